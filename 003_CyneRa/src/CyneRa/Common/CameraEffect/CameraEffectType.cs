@@ -1,0 +1,10 @@
+namespace CyneRa.Common.CameraEffect
+{
+    public enum CameraEffectType
+    {
+        None,
+        GenericFadeInOut,
+        GenericFadeInOnly,
+        GenericFadeOutOnly,
+    }
+}

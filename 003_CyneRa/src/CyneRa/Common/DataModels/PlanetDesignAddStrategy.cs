@@ -1,0 +1,10 @@
+namespace CyneRa.Common.DataModels
+{
+    public enum PlanetDesignAddStrategy
+    {
+        AllPlayers,
+        SchoolUserOnly,
+        AdminOnly,
+        NoOne,
+    }
+}

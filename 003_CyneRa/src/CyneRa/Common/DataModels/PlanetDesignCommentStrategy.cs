@@ -1,0 +1,10 @@
+namespace CyneRa.Common.DataModels
+{
+    public enum PlanetDesignCommentStrategy
+    {
+        AllPlayers,
+        SchoolUsersOnly,
+        AdminOnly,
+        NoOne,
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyneRa.Common.DataModels
+{
+    public enum PlanetDesignComplexityStrategy
+    {
+        None,
+        ShowWarningOnly,
+        NeedUserConfirm,
+        BelowThresholdOnly
+    }
+}

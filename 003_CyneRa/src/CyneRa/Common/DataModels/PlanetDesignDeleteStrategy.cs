@@ -1,0 +1,10 @@
+namespace CyneRa.Common.DataModels
+{
+    public enum PlanetDesignDeleteStrategy
+    {
+        OwnerOrAdminOnly,
+        AllPlayers,
+        AdminOnly,
+        NoOne
+    }
+}

@@ -1,0 +1,11 @@
+namespace CyneRa.Common.DataModels
+{
+    public enum PlanetDesignModifyStrategy
+    {
+        OwnerOrAdminOnly,
+        AllPlayers,
+        SchoolUsersOnly,
+        AdminOnly,
+        NoOne,
+    }
+}

@@ -1,0 +1,7 @@
+namespace CyneRa.Common.EventNotifiedPopups
+{
+    public interface IPopupData
+    {
+        void SetData(object dataObj);
+    }
+}

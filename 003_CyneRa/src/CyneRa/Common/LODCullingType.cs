@@ -1,0 +1,8 @@
+namespace CyneRa.Common
+{
+    public enum LODCullingType
+    {
+        UsingScreenRatio,
+        UsingDistance
+    }
+}

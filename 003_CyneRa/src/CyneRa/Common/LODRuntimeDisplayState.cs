@@ -1,0 +1,9 @@
+namespace CyneRa.Common
+{
+    public enum LODRuntimeDisplayState
+    {
+        None,
+        ForceToDisplay,
+        ForceToBeCulled,
+    }
+}

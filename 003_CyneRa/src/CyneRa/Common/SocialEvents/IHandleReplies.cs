@@ -1,0 +1,7 @@
+namespace CyneRa.Common.SocialEvents
+{
+    public interface IHandleReplies
+    {
+        void HandleReplies(object requestDataObject);
+    }
+}

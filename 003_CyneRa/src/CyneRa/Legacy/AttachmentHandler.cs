@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+    public class AttachmentHandler : SnapIndicator
+    {
+        public Collider visualCollider;
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+namespace CyneRa.Legacy
+{
+    public enum CanvasType
+    {
+        None,
+        ShaperCanvas,
+        ReplayerCanvas,
+        AdvancedModuleCanvas,
+    };
+}

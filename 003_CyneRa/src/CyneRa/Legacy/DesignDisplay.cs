@@ -1,0 +1,447 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+  /// <summary>
+  /// Shows one shared design under this object: finds it in memory, cache or server, fills a
+  /// ShapeCanvas with its shapes, measures local bounds, then reports through the load callback.
+  /// </summary>
+  public class DesignDisplay : MonoBehaviour
+  {
+    public delegate void DesignLoadCallback(GameObject gobj);
+
+    public enum State
+    {
+      Unassigned,
+      Loading,
+      Filling,
+      Ready,
+      Failed
+    }
+
+    /// <summary>
+    /// Counted in frames: while Loading, the design lookup is retried only once every 60 Update
+    /// calls.
+    /// </summary>
+    private int scanTimeout = 60;
+
+    /// <summary>
+    /// Counted in lookup retries, not frames, so 20 retries of 60 frames give about 1200 frames
+    /// before the load is marked Failed.
+    /// </summary>
+    private int loadTimeout = 20;
+
+    internal DesignInfo displayedDesign;
+
+    internal string displayUid = "";
+
+    private int layer = -1;
+
+    internal DesignInfo editCanvasSaveInfo;
+
+    public bool collisionEnabled = true;
+
+    public bool autoScale;
+
+    public bool correctForRotation;
+
+    public DataModelMesh relatedMesh;
+
+    public ShapeCanvas canv;
+
+    public bool planetDesign;
+
+    /// <summary>
+    /// Shared by every display; an id is added on each DisplayDesign call and removed on Ready or
+    /// Failed, and duplicates are kept, so one Remove clears only one entry.
+    /// </summary>
+    public static List<string> loadingIds = new List<string>();
+
+    private float _addShapeTimeout;
+
+    private Bounds _bounds;
+
+    /// <summary>
+    /// Snapshot taken just before shapes are built, so ResetDesignDataWithCachedCopy can roll back
+    /// later edits to the design.
+    /// </summary>
+    private byte[] _savedSerializedDesignData;
+
+    public State state;
+
+    private bool sentDataReq;
+
+    private DesignLoadCallback loadCompleteCallback;
+
+    public Bounds GetBounds()
+    {
+      return _bounds;
+    }
+
+    /// <summary>
+    /// Rolls the design back to its snapshot before dropping it, so edits made on this display do
+    /// not stay in the shared design object.
+    /// </summary>
+    public void CleanUpAndReset()
+    {
+      ResetDesignDataWithCachedCopy();
+      state = State.Unassigned;
+      sentDataReq = false;
+      displayedDesign = null;
+      displayUid = "";
+      if (canv != null)
+      {
+        canv.undoStates.Clear();
+        canv.redoStates.Clear();
+        canv.ClearCanvasShapes();
+      }
+      else
+      {
+        Debug.LogWarning((object)("Display on " + ((Object)((Component)this).gameObject).name + " didn't have a canvas?"));
+      }
+    }
+
+    public void SyncSerializedDesigndataWithLatest()
+    {
+      if (displayedDesign != null)
+      {
+        _savedSerializedDesignData = displayedDesign.Serialize();
+      }
+      else
+      {
+        _savedSerializedDesignData = null;
+      }
+    }
+
+    /// <summary>
+    /// Returns false and changes nothing when there is no design or no snapshot.
+    /// </summary>
+    public bool ResetDesignDataWithCachedCopy()
+    {
+      if (displayedDesign == null)
+      {
+        return false;
+      }
+      if (_savedSerializedDesignData == null)
+      {
+        return false;
+      }
+      displayedDesign.Deserialize(_savedSerializedDesignData);
+      return true;
+    }
+
+    /// <summary>
+    /// Always returns true; success or failure is reported later through SetState and the callback.
+    /// </summary>
+    public bool DisplayDesign(string uid, System.DateTime updatedAt, int layer = -1, bool userPopup = false, DesignLoadCallback loadCompleteCallback = null, bool waitForOwnedDesigns = true, bool enableCollision = true)
+    {
+      collisionEnabled = enableCollision;
+      // Resets the retry budget, because a failed earlier load may have used it up.
+      loadTimeout = 20;
+      loadingIds.Add(uid);
+      canv = ((Component)this).gameObject.GetComponent<ShapeCanvas>();
+      if ((Object)(object)canv == (Object)null)
+      {
+        canv = ((Component)this).gameObject.AddComponent<ShapeCanvas>();
+      }
+      canv.designDisplay = this;
+      // Object.Destroy runs at the end of the frame, so old children still exist while this call
+      // continues.
+      if (state != State.Unassigned || displayedDesign != null)
+      {
+        foreach (Transform item in ((Component)this).gameObject.transform)
+        {
+          Transform val = item;
+          Object.Destroy((Object)(object)((Component)val).gameObject);
+        }
+      }
+      displayUid = uid;
+      displayedDesign = DesignManager.Instance.GetDesign(uid);
+      if (displayedDesign == null)
+      {
+        displayedDesign = MakerAssets.Instance.GetCachedDesign(uid, updatedAt);
+      }
+      // A null callback keeps any callback from an earlier call.
+      if (loadCompleteCallback != null)
+      {
+        this.loadCompleteCallback = loadCompleteCallback;
+      }
+      // A server preview is asked for only when no local copy exists, and when the owned-design
+      // list is not still arriving or the caller chose not to wait for it.
+      if (displayedDesign == null && (!HandleSocialEvents.Instance.isWaitingForOwnedDesigns || !waitForOwnedDesigns))
+      {
+        if (userPopup)
+        {
+          PopupManager.Instance.loadingPartsForUserPopup.Add(displayUid);
+        }
+        DesignManager.Instance.StartCoroutine(SocialManager.Instance.PreviewDesign(displayUid, updatedAt, ((Component)HandleSocialEvents.Instance).gameObject));
+      }
+      if (displayedDesign != null)
+      {
+        canv.SetDesign(displayedDesign);
+      }
+      state = State.Loading;
+      sentDataReq = false;
+      this.layer = layer;
+      return true;
+    }
+
+    private void Update()
+    {
+      if (state != State.Loading)
+      {
+        return;
+      }
+      // A design with no shapes counts as not yet loaded, except hero costumes, which are shown
+      // without shape data.
+      if (displayedDesign == null || (displayedDesign.designType != EnuDesignType.HeroCostume && displayedDesign.shapeList.Count == 0))
+      {
+        scanTimeout--;
+        if (scanTimeout > 0)
+        {
+          return;
+        }
+        displayedDesign = DesignManager.Instance.GetDesign(displayUid);
+        scanTimeout = 60;
+        // The full design data is requested at most once per DisplayDesign call; later passes only
+        // use up the retry budget.
+        if (displayedDesign != null && !sentDataReq && !HandleSocialEvents.Instance.isWaitingForOwnedDesigns && displayedDesign.designType != EnuDesignType.HeroCostume && displayedDesign.shapeList.Count == 0)
+        {
+          sentDataReq = true;
+          SocialManager.Instance.GetDesignData(displayUid);
+          return;
+        }
+        loadTimeout--;
+        if (loadTimeout <= 0)
+        {
+          if (SocialManager.Instance.isImageMaker)
+          {
+            Debug.LogError((object)("Design Display " + displayUid + " design load failed"));
+          }
+          else
+          {
+            Debug.LogError((object)("Design Display " + displayUid + " design load failed"));
+          }
+          SetState(State.Failed);
+        }
+      }
+      else if (displayedDesign.designType != EnuDesignType.HeroCostume)
+      {
+        // Resets scale so the later bounds, measured in local space, are not affected by an
+        // earlier auto-scale.
+        if (autoScale)
+        {
+          ((Component)this).transform.localScale = new Vector3(1f, 1f, 1f);
+        }
+        if (canv.editCanvasSaveInfo == null)
+        {
+          canv.SetDesign(displayedDesign);
+        }
+        SyncSerializedDesigndataWithLatest();
+        ((MonoBehaviour)this).StartCoroutine(LoadDesign(true));
+        // Moving to Filling stops Update from starting LoadDesign a second time.
+        state = State.Filling;
+      }
+      else
+      {
+        // Hero costumes skip LoadDesign, so they stay in Filling and the callback is not called
+        // from here.
+        if (canv.editCanvasSaveInfo == null)
+        {
+          canv.SetDesign(displayedDesign);
+          if (loadingIds.Contains(displayedDesign.globalUID))
+          {
+            loadingIds.Remove(displayedDesign.globalUID);
+          }
+        }
+        state = State.Filling;
+      }
+    }
+
+    /// <summary>
+    /// Makes sure a waiting caller hears about a load that ends because the object was destroyed.
+    /// </summary>
+    private void OnDestroy()
+    {
+      if (state == State.Loading || state == State.Filling)
+      {
+        SetState(State.Failed);
+      }
+    }
+
+    /// <summary>
+    /// The callback fires only for Ready or Failed; the id is removed from loadingIds for any
+    /// state.
+    /// </summary>
+    public void SetState(State newState)
+    {
+      state = newState;
+      if (loadCompleteCallback != null && (state == State.Ready || state == State.Failed))
+      {
+        loadCompleteCallback(((Component)this).gameObject);
+      }
+      if (loadingIds.Contains(displayUid))
+      {
+        loadingIds.Remove(displayUid);
+      }
+    }
+
+    private IEnumerator LoadDesign(bool separateDMS = false)
+    {
+      while (displayedDesign == null)
+      {
+        yield return null;
+      }
+      rocket_flight component = ((Component)this).GetComponent<rocket_flight>();
+      if ((Object)(object)component != (Object)null)
+      {
+        ((Behaviour)component).enabled = false;
+      }
+      if (correctForRotation)
+      {
+        ((Component)this).gameObject.transform.localRotation = Quaternion.identity;
+      }
+      canv.PrepareToLoadDesign(displayedDesign);
+      yield return ((MonoBehaviour)this).StartCoroutine(canv.FillCanvasAndGoToEditor(((Component)this).gameObject, ((Component)this).gameObject, false, editCanvasSaveInfo, collisionEnabled));
+      // Counts 0.1 s waits, so 200 gives about 20 s; LoadFailed sets it to 0 to end the wait
+      // early.
+      _addShapeTimeout = 200f;
+      while (canv.isWaitingForMissingMeshes)
+      {
+        yield return (object)new WaitForSeconds(0.1f);
+        if (_addShapeTimeout-- <= 0f)
+        {
+          Debug.LogError((object)("Design display " + displayUid + " timed out waiting for meshes"));
+          SetState(State.Failed);
+          yield break;
+        }
+      }
+      canv.SetDesign(displayedDesign);
+      if (separateDMS)
+      {
+        canv.CloneDataModelShapes();
+      }
+      // The canvas is filled at the origin with no parent and unit scale, then the old transform
+      // is put back so shapes are built in clean local space.
+      Vector3 oldPos = ((Component)this).gameObject.transform.localPosition;
+      Quaternion oldRot = ((Component)this).gameObject.transform.localRotation;
+      Vector3 oldScale = ((Component)this).gameObject.transform.localScale;
+      Transform oldParent = ((Component)this).gameObject.transform.parent;
+      ((Component)this).gameObject.transform.SetParent((Transform)null, false);
+      ((Component)this).gameObject.transform.localRotation = Quaternion.identity;
+      ((Component)this).gameObject.transform.localPosition = Vector3.zero;
+      ((Component)this).gameObject.transform.localScale = Vector3.one;
+      yield return ((MonoBehaviour)this).StartCoroutine(canv.FillCanvas(((Component)this).gameObject, collisionEnabled, editCanvasSaveInfo));
+      // Design types of 100 or more are failed and destroyed when the object had no parent.
+      if ((Object)(object)oldParent == (Object)null && (int)displayedDesign.designType >= 100)
+      {
+        SetState(State.Failed);
+        Object.Destroy((Object)(object)((Component)this).gameObject);
+        yield break;
+      }
+      ((Component)this).gameObject.transform.localRotation = oldRot;
+      ((Component)this).gameObject.transform.localPosition = oldPos;
+      ((Component)this).gameObject.transform.localScale = oldScale;
+      ((Component)this).gameObject.transform.SetParent(oldParent, false);
+      if (correctForRotation)
+      {
+        ((Component)this).gameObject.transform.localEulerAngles = new Vector3(90f, 180f, 0f);
+      }
+      // Starts from the extreme values so the first vertex sets both ends; with no vertices these
+      // stay the extremes and the bounds are meaningless.
+      Vector3 minSize = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+      Vector3 maxSize = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+      foreach (Transform item in ((Component)this).gameObject.transform)
+      {
+        Transform val = item;
+        // Particle objects are left out of the bounds, the layer change and tagging.
+        if (!((Object)(object)((Component)val).gameObject.GetComponent<ParticleSystem>() != (Object)null))
+        {
+          GameObject gameObject = ((Component)val).gameObject;
+          if (layer > 0)
+          {
+            gameObject.layer = layer;
+          }
+          else if ((Object)(object)gameObject != (Object)null && (Object)(object)gameObject.transform.parent != (Object)null && (Object)(object)gameObject.transform.parent.parent != (Object)null)
+          {
+            gameObject.layer = ((Component)gameObject.transform.parent.parent).gameObject.layer;
+          }
+          ViewShape component2 = gameObject.GetComponent<ViewShape>();
+          if ((Object)(object)component2 != (Object)null && component2.dataModelMesh != null && component2.dataModelMesh.vertices != null)
+          {
+            // Moves each vertex, after the shape's own scale, from shape space into this object's
+            // local space.
+            Matrix4x4 val2 = ((Component)this).transform.worldToLocalMatrix * gameObject.transform.localToWorldMatrix;
+            Vector3[] vertices = component2.dataModelMesh.vertices;
+            foreach (Vector3 vector in vertices)
+            {
+              Vector3 val3 = val2.MultiplyPoint(Vector3.Scale(vector, component2.currentScale));
+              for (int j = 0; j < 3; j++)
+              {
+                if (val3[j] > maxSize[j])
+                {
+                  maxSize[j] = val3[j];
+                }
+                if (val3[j] < minSize[j])
+                {
+                  minSize[j] = val3[j];
+                }
+              }
+            }
+          }
+          if (planetDesign)
+          {
+            ((Component)val).tag = "PlanetItem";
+          }
+        }
+      }
+      // Scales the largest extent to 1.5 units, with depth weighted by 1/1.2; e.g. a size of
+      // 3×2×2.4 gives max(3,2,2) = 3 and scale 0.5.
+      if (autoScale)
+      {
+        Vector3 val4 = maxSize - minSize;
+        float num = Mathf.Max(new float[3]
+        {
+          val4.x,
+          val4.y,
+          val4.z / 1.2f
+        });
+        float num2 = 1.5f;
+        ((Component)this).transform.localScale = new Vector3(num2 / num, num2 / num, num2 / num);
+      }
+      if ((Object)(object)component != (Object)null)
+      {
+        ((Behaviour)component).enabled = true;
+      }
+      _bounds = new Bounds(0.5f * (maxSize + minSize), maxSize - minSize);
+      if (loadCompleteCallback != null)
+      {
+        loadCompleteCallback(((Component)this).gameObject);
+      }
+      if (displayedDesign != null && loadingIds.Contains(displayedDesign.globalUID))
+      {
+        loadingIds.Remove(displayedDesign.globalUID);
+      }
+      // State is set directly, so SetState is not called and the callback is not run a second
+      // time.
+      state = State.Ready;
+    }
+
+    /// <summary>
+    /// Makes the mesh wait loop in LoadDesign fail on its next check.
+    /// </summary>
+    public void LoadFailed()
+    {
+      _addShapeTimeout = 0f;
+    }
+
+    public void RunMatchReplay()
+    {
+      DesignManager.Instance.designLoadReason = DesignManager.DesignLoadReason.matchReplay;
+      ReplayManager.Instance.SetupReplay(displayedDesign.globalUID);
+      DesignManager.Instance.StartGoToEditor("Create", null, false, displayedDesign.designType);
+    }
+  }
+}

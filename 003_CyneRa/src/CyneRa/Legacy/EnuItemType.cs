@@ -1,0 +1,4 @@
+namespace CyneRa.Legacy { 
+    //NOTE: ORDER OF THESE ENUMS CANNOT BE EDITED, AS DEPLOYED APPS ALREADY HAVE THESE VALUES HARD CODED
+    public enum EnuItemType { Design, Mesh }
+}

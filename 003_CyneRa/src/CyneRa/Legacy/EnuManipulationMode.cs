@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+    public enum EnuManipulationMode
+    {
+        Both,
+        Attachment,
+        RovingControls
+    }
+}

@@ -1,0 +1,14 @@
+namespace CyneRa.Legacy { 
+    //NOTE: ORDER OF THESE ENUMS CANNOT BE EDITED, AS DEPLOYED APPS ALREADY HAVE THESE VALUES HARD CODED
+    public enum EnuRegion
+    {
+        Unspecified,
+        China,
+        UAE,
+        Staging,
+        USA,
+        ChinaStaging,
+        UAEStaging,
+        APIStaging
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyneRa.Legacy { 
+    public enum EnuShapeEditorUndoRedoType
+    {
+        PointChange,
+        ShapeTypeChange,
+        PointTypeChange,
+        VertexCountChange
+    } 
+}

@@ -1,0 +1,8 @@
+namespace CyneRa.Legacy
+{
+    public enum EnuSlideType
+    {
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+    /// <summary>
+    /// Empty component with no behaviour of its own.
+    /// </summary>
+    public class EyeBlink : MonoBehaviour
+    {
+        // Use this for initialization
+        void Start()
+        {
+
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace CyneRa.Legacy { 
+    public enum FileInputType
+    {
+        Texture, Video, Mesh, Photo, Screenshot, MovieCapture, Stl, Zip, Text, Report, Log, Test, ARPhoto
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyneRa.Legacy
+{
+    public enum GameState
+    {
+        Inactive,
+        Editing,
+        Playing
+    }
+}

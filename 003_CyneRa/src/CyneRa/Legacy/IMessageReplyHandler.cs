@@ -1,0 +1,10 @@
+    using System.Collections.Generic;
+    using UnityEngine;
+
+    namespace CyneRa.Legacy
+    {
+        public interface IMessageReplyHandler
+        {
+            void HandleReplies(Dictionary<string, object> data);
+        }
+    }

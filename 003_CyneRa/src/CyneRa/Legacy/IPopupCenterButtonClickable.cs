@@ -1,0 +1,7 @@
+namespace CyneRa.Legacy
+{
+    public interface IPopupCenterButtonClickable
+    {
+        void OnCenterButtonClicked();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CyneRa.Legacy
+{
+    public interface IPopupRightButtonClickable
+    {
+        void OnRightButtonClicked();
+    }
+}

@@ -1,0 +1,1 @@
+namespace CyneRa.Legacy { public enum KeyCodeState { off, down, held, up } }

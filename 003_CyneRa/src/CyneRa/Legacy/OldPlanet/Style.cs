@@ -1,0 +1,6 @@
+namespace CyneRa.Legacy.OldPlanet {
+    using Newtonsoft.Json;
+    using UnityEngine;
+
+    public enum Style { LowPoly, Terrace }//00-LIVE
+}

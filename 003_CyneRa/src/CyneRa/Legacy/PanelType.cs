@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+    public enum PanelType
+    { 
+        regular,competition
+    }
+}

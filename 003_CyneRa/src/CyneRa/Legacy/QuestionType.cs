@@ -1,0 +1,10 @@
+namespace CyneRa.Legacy { 
+    public enum QuestionType
+    {
+        Regular,
+        SelectMultipleNoWrong,
+        TextInput,
+        SelectMultipleRightAndWrong,
+        SelectAnyOneAnswer
+    }
+}

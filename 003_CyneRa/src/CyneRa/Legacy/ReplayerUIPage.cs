@@ -1,0 +1,6 @@
+namespace CyneRa.Legacy
+{
+    public enum ReplayerUIPage {
+        StartUI, LearnUI, ReplayUI, LearnFinishUI, RevealUI
+    }
+}

@@ -1,0 +1,262 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+    public partial class ShapeManager : MonoBehaviour
+    {
+        private struct ControlType
+        {
+            public ShapeUIType type;
+            public GameObject parent;
+            public Vector2 shapePos;
+            public Vector2? menuPosShaper;
+            public Vector2? menuPosVoxel;
+            
+            /// <summary>
+            /// All position arguments are optional; a missing shapePos becomes Vector2.zero, while
+            /// the two menu positions stay null so callers can tell "not given" apart from the
+            /// origin.
+            /// </summary>
+            public ControlType(ShapeUIType type, GameObject parent, Vector2? shapePos = null, Vector2? menuPosShaper = null, Vector2? menuPosVoxel = null)
+            {
+                this.type = type;
+                this.parent = parent;
+                this.shapePos = shapePos == null ? Vector2.zero : shapePos.Value;
+                this.menuPosShaper = menuPosShaper;
+                this.menuPosVoxel = menuPosVoxel;
+            }
+        }
+
+        public enum ActionType
+        {
+            None,
+            Move,
+            Rotate,
+            Scale,
+            Shear
+        }
+
+        public enum ShapeActionType
+        {
+            None,
+            Move,
+            Scale,
+            Shear,
+            Rotate,
+            Extrude,
+            Raise,
+            Rotate3D,
+            Rotate3Dx,
+            Rotate3Dy,
+            Rotate3Dz,
+            Rotate3Dfree,
+            CameraOrbit,
+            CameraPan,
+            CameraZoom,
+            [Obsolete("Bend isn't used.")]
+            BendCenter,
+            Loading,
+            AdjustGear,
+            DrawJoiningRod,
+            Delete,
+            Flip,
+            Capture,
+            SelectDimension,
+            DoNothing,
+            Painting,
+            Snapping
+        }
+
+        public enum UGUIPanel
+        {
+            None,
+            AR,
+            Presentation,
+            Workspace,
+            Print
+        }
+        
+        public delegate void OnDesignLoadStartedEvent(DesignInfo designToLoad);
+        
+        public float additionalZoomOnFocus = 2;
+        public float globalShapeScalingFactor = 1f;
+        public float globalShapeExtrudeAmount = 1.6f;
+        public int subdivisionAmountForModifiers = 16;
+        public float minimumShapeScale = 1f;
+        public float maximumShapeScale = 200;
+        public float maximumHeroPartScale = 100;
+        public float defaultShapeMetallic = 0.165f;
+        public float defaultShapeSmoothness = 0.35f;
+        public float defaultShapeNormalStrength = 0.75f;
+        public float sizeGuideLinePadding = 4f;
+        public float sizeGuideLineLength = 10f;
+        public float shapeArrowMoveAmount = 1;
+        public List<GameObject> selectedShapes = new List<GameObject>();
+
+        public string lastEditedDesignId = "";
+        public Bounds currentSelectionBounds = new Bounds(Vector3.zero, Vector3.zero);
+        public Bounds currentLocalBounds = new Bounds(Vector3.zero, Vector3.zero);
+        public Quaternion currentSelectionWorldRotation = Quaternion.identity;
+        public Bounds previousSelectionBounds = new Bounds(Vector3.zero, Vector3.zero);
+        public Bounds unSnappedSelectionBounds = new Bounds(Vector3.zero, Vector3.zero);
+        public Quaternion previousSelectionRotation = Quaternion.identity;
+        public Vector3 previousLocalPosition = Vector3.zero;
+        public Vector3 previousWorldPosition = Vector3.zero;
+        public Vector3 previousScale = Vector3.zero;
+        [Obsolete("Bend isn't used.")]
+        Vector3 bendCenterOffset = new Vector3(0, 11, 0);
+
+        private List<EnuManipulationMode> _modes = new List<EnuManipulationMode>();
+        
+        public float currentControlScaler = 1f;
+
+        public Color linecolor = new Color32(50, 223, 227, 255);
+        public float lineThickness = 5;
+        public Color snapColor = new Color(0.9529412f, 0.47058824f, 0.1254902f);
+        
+        public float maximumShapeHeight = 50;
+        public float minimumShapeHeight = 1.6f;
+
+        [HideInInspector] public List<GameObject> unselectedObjectsMoving = new List<GameObject>();
+        public float zoomMax = 10f;
+        public float zoomMin = 0.05f;
+        public float zoomInStep = 1f;
+        public float addAngle = 180;
+        public float paddingMaker3D = 10f;
+        public float paddingNormal = 0.1f;
+        private float surfaceThicknessThreshold = 0.001f;
+        public string shapeToAdd = "";
+
+        public List<int> CachedBooleanSelectedShapeIDs { get; set; } = new List<int>();
+
+        private Dictionary<int, string> _initialGroups = new Dictionary<int, string>();
+        private List<GameObject> _initialShapes = new List<GameObject>();
+
+        public List<string> groupsAffectedByBoolean = new List<string>();
+
+        private List<CachedUIStatus> _cachedUIStatusList = new List<CachedUIStatus>();
+
+        public Vector3 voxelSizes = new Vector3(40, 40, 40);
+
+        public void InitSnappingTool()
+        {
+            // The prefab is instantiated only once and cached; later calls reuse the same
+            // controller and just re-run its initialization and snapping action.
+            if (!_snappingToolController)
+            {
+                var controller = Instantiate(Resources.Load("Prefabs/SnappingToolController") as GameObject, PrecisionToolUIManager.Instance.transform.parent);
+                _snappingToolController = controller.GetComponent<SnappingToolController>();
+            }
+            
+            _snappingToolController.InitSnappingToolController();
+            _snappingToolController.TriggerSnappingAction();
+
+            // When snapping for an annotation the UGUI panel stays visible; every other snapping
+            // session hides it temporarily.
+            if (!isSnappingForAnnotation) { TemporarilyHideUGUIPanel(); }
+        }
+
+        public void InitSpecialModeUI(SpecialModeUIType page)
+        {
+            // SpecialModeUIController.Instance is expected to be set by the instantiated prefab
+            // itself, which is why the result of Instantiate is not kept.
+            if (SpecialModeUIController.Instance == null)
+            {
+                Instantiate(Resources.Load("Prefabs/SpecialModeUI") as GameObject, PrecisionToolUIManager.Instance.transform.parent);
+            }
+
+            SpecialModeUIController.Instance.InitUI(page);
+
+            // If the challenge panel was open, click the "Get Started" button after the modal has already been initialized.
+            if (ReferenceManagerStart.Instance.challengePanel.activeSelf)
+            {
+                ChallengeManager.Instance.GetStartedButtonPressed();
+            }
+
+            // This null check comes after challengePanel has already been read through the same
+            // Instance, so it only guards the tab bar and colour panel steps.
+            if (ReferenceManagerStart.Instance)
+            {
+                ReferenceManagerStart.Instance.tabButtonParent.SetActive(false);
+                DesignManager.Instance.customColour.CloseCustomColourPanelOnly();
+            }
+
+            TemporarilyHideUGUIPanel();
+        }
+        
+        public bool IsSpecialModeOpen(SpecialModeUIType mode)
+        {
+            return SpecialModeUIController.Instance != null && SpecialModeUIController.Instance.IsModeOpen(mode);
+        }
+        
+
+        /// <summary>
+        /// Passing true draws wireframes on the selected shapes; passing false removes every
+        /// wireframe, not only those on selected shapes.
+        /// </summary>
+        public void SetSelectedShapeMode(bool to)
+        {
+            if (to)
+            {
+                // Iterates the whole canvas dictionary and filters by selectedShapes, so selected
+                // objects that are not in ShapesDict get no wireframe.
+                foreach (var shapePair in Instance.shapeCanvas.ShapesDict)
+                {
+                    GameObject shape = shapePair.Value;
+
+                    if (selectedShapes.Contains(shape))
+                    {
+                        var vs = shape.GetComponent<ViewShape>();
+
+                        // Annotations and shapes already merged by a boolean operation keep their
+                        // normal renderer and get no wireframe.
+                        if (!vs.dataModelShape.modelBase.isAnnotation && !vs.dataModelShape.modelBase.wasMergedByBoolean)
+                        {
+                            // An empty groupUID marks a shape outside any group; grouped and
+                            // ungrouped shapes get different wireframe materials.
+                            var selectedMaterial = vs.dataModelShape.modelBase.groupUID == string.Empty ? wireframeMaterialNotInGroup : wireframeMaterialInGroup;
+
+                            if (vs.wireframeObject == null)
+                            {
+                                vs.wireframeObject = vs.AddWireframeObject(vs.transform, vs.meshForDisplay, selectedMaterial);
+                            }
+                            else
+                            {
+                                // The material is assigned only when it differs, since reading and
+                                // setting MeshRenderer.material works on a per-renderer instance.
+                                if (vs.wireframeObject.GetComponent<MeshRenderer>().material != selectedMaterial)
+                                {
+                                    vs.wireframeObject.GetComponent<MeshRenderer>().material = selectedMaterial;
+                                }
+
+                                vs.wireframeObject.SetActive(true);
+                            }
+
+                            // The shape's own renderer is turned off so only the wireframe shows
+                            // while it is selected.
+                            shape.GetComponent<Renderer>().enabled = false;
+                        }
+
+                    }
+                }
+            }
+            else
+            {
+                RemoveAllWireframes();
+            }
+
+        }
+
+        
+        /// <summary>
+        /// Wraps the canvas coroutine so callers can yield on it through ShapeManager.
+        /// </summary>
+        public IEnumerator FillCanvasAndLoadDesignDataForExportSTL(GameObject parentObject, DesignInfo editCanvasSaveInfo = null)
+        {
+            yield return shapeCanvas.FillCanvasAndLoadDesignDataForExportSTL(parentObject, editCanvasSaveInfo);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyneRa.Legacy
+{
+    public enum SnappingMode
+    {
+        MoveOnly,
+        MoveAndRotate
+    }
+}

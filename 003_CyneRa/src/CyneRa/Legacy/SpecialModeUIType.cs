@@ -1,0 +1,6 @@
+namespace CyneRa.Legacy
+{
+    public enum SpecialModeUIType {
+        Grouping, Boolean, ImportDesign
+    }
+}

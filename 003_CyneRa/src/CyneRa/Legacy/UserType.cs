@@ -1,0 +1,9 @@
+namespace CyneRa.Legacy { 
+    public enum UserType : int
+    {
+        Student,
+        Educator,
+        Other,
+        Parent 
+    }
+}

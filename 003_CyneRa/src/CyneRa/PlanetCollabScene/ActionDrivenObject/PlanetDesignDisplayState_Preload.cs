@@ -1,0 +1,76 @@
+using System.IO;
+using CyneRa.Legacy;
+using CyneRa.PlanetCollabScene.DataCaching;
+using UnityEngine;
+
+namespace CyneRa.PlanetCollabScene.ActionDrivenObject
+{
+    public class PlanetDesignDisplayState_Preload : DesignDisplayState_Preload
+    {
+        /// <summary>
+        /// Reacts only to the reply for this state's design; every failure path completes the state
+        /// with false.
+        /// </summary>
+        protected override void OnPrewviewDesignReplyListener(string designID, bool status)
+        {
+            if (this._targetDesignID != designID)
+                return;
+            if (!status)
+            {
+                Debug.LogError((object)("[DesignDisplayFSM]: preview design " + designID + " failed..."));
+                this._localEventNotifier.NotifyEvent("OnStateComplete", (object)false);
+            }
+            else
+            {
+                this._designToLoad = DesignManager.Instance.GetDesign(this._targetDesignID);
+                if (this._designToLoad == null)
+                {
+                    Debug.LogError((object)("[DesignDisplayFSM]: design " + designID + " data not found..."));
+                    this._localEventNotifier.NotifyEvent("OnStateComplete", (object)false);
+                }
+                else
+                {
+                    if (!this.InitCanvas())
+                    {
+                        Debug.LogError((object)("[DesignDisplayFSM]: design " + designID + " data not found..."));
+                        this._localEventNotifier.NotifyEvent("OnStateComplete", (object)false);
+                    }
+                    else
+                    {
+                        // Runs before SetDesign so the forceRegenerate setting is on the
+                        // blackboard before later steps read it.
+                        ValidateLocalCaches(_designToLoad);
+                        _shapeCanvas.SetDesign(this._designToLoad);
+                        this._localDataBlackBoard.TryAddData("DesignDisplayFSM_DesignInfo", (object)this._designToLoad);
+                        this._localEventNotifier.NotifyEvent("OnStateComplete", (object)true);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Forces regeneration when the level-0 merged mesh file is missing or older than the
+        /// design's modification date; otherwise clears the flag. The settings are re-added to the
+        /// blackboard on every path.
+        /// </summary>
+        private void ValidateLocalCaches(DesignInfo targetDesign)
+        {
+            string mergedMeshLODPath = PlanetCollabDataCachingHelper.GetMergedMeshLODPath(targetDesign.globalUID, 0);
+            if (string.IsNullOrEmpty(mergedMeshLODPath) || !File.Exists(mergedMeshLODPath))
+            {
+                _localSettings.forceRegenerate = true;
+                this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", (object)_localSettings);
+                return;
+            }
+            // File time is local time; this compares it directly against modificationDate.
+            if (File.GetLastWriteTime(mergedMeshLODPath) < targetDesign.modificationDate)
+            {
+                _localSettings.forceRegenerate = true;
+                this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", (object)_localSettings);
+                return;
+            }
+            _localSettings.forceRegenerate = false;
+            this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", (object)_localSettings);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using Battlehub.RTCollaboration;
+using Battlehub.RTCommon;
+using Battlehub.Utils;
+using Battlehub.RTHandles;
+using Battlehub.UIControls;
+using Battlehub.UIControls.Dialogs;
+
+using UnityEngine;
+using UnityEngine.Events;
+using Battlehub.UIControls.MenuControl;
+using Battlehub.UIControls.Docking;
+using Custom.PriorityEventService;
+
+namespace CyneRa.PlanetCollabScene.RuntimeEditor
+{
+    /// <summary>
+    /// Scene input that records on the shared blackboard whether the runtime editor or the camera
+    /// currently owns input.
+    /// </summary>
+    public class PlanetRuntimeEditorSceneInput : RuntimeSceneInput
+    {
+        [SerializeField]
+        private DataBlackboard _externalDataBlackboard;
+        
+        public void UpdateBlackboardPriorityToRuntimeEditor()
+        {
+            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (object)((int)PlanetInputSystemEnum.RuntimeEditor));
+        }
+
+        protected override void OnDestroy()
+        {
+            // When destroyed, ownership goes back to the camera so input is not left with an
+            // editor that no longer exists.
+            base.OnDestroy();
+            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (object)((int)PlanetInputSystemEnum.AntiDesignCamera));
+        }
+
+        public void UpdateBlackboardPriorityToCamera()
+        {
+            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (object)((int)PlanetInputSystemEnum.AntiDesignCamera));
+        }
+
+    }
+
+}

@@ -1,0 +1,3088 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Clipper2Lib;
+using MCut_Dotnet;
+using CyneRa.Geometry3Sharp;
+using CyneRa.Legacy;
+using Poly2Tri;
+using SmartLocalization;
+using UnityEngine;
+
+namespace CyneRa.SvgImporter
+{
+	public static class SvgImporterHelper
+	{
+		private class SvgContour
+		{
+			public List<Vector3> points;
+
+			public float signedArea;
+
+			public bool isHole;
+
+			public int parent = -1;
+		}
+
+		private class DrawerShapeDeleteReceiver : MonoBehaviour
+		{
+			public void ConfirmDrawerShapeDelete(bool confirmed)
+			{
+				SvgImporterHelper.ConfirmDrawerShapeDelete(confirmed);
+				UnityEngine.Object.Destroy(base.gameObject);
+			}
+		}
+
+		public const int SVG_MAX_FILE_BYTES = 1048576;
+
+		private const float SVG_ALLOWANCE_REPLY_TIMEOUT_SECONDS = 5f;
+
+		private const int SVG_MAX_CONTOUR_POINTS = 6000;
+
+		private const int SVG_MAX_MESH_VERTICES = 30000;
+
+		private const int SVG_MAX_MESH_TRIANGLES = 30000;
+
+		private const int SVG_MAX_SEPARATE_SPLINE_FALLBACK = 32;
+
+		private const int SVG_COLOUR_TRACE_MIN_PATHS = 64;
+
+		private const int SVG_COLOUR_TRACE_MIN_FILLS = 16;
+
+		private const float SVG_MIN_FILL_COVERAGE = 0.99f;
+
+		private const float SVG_MAX_FILL_COVERAGE = 1.01f;
+
+		private const float SVG_MIN_CONTOUR_AREA = 1E-05f;
+
+		private const long SVG_CLIPPER_SCALE = 1000000L;
+
+		public const string SVG_IMPORT_CATEGORY = "_drawn";
+
+		private const string SVG_IMPORT_TAG = "svg";
+
+		private const string SVG_IMPORT_ID_TAG_PREFIX = "svg-import:";
+
+		private const string SVG_IMPORT_COUNT_TAG = "svg-import-count";
+
+		private const string SVG_PRIMARY_COLOR_TAG_PREFIX = "svg-color:";
+
+		private const string SVG_SECONDARY_COLOR_TAG_PREFIX = "svg-color2:";
+
+		private const string SVG_GROUP_PIECE_TAG_PREFIX = "svg-piece:";
+
+		private const string SVG_GROUP_MEMBER_TAG = "svg-piece-member";
+
+		private const float SVG_GROUP_DOWNLOAD_TIMEOUT_SECONDS = 60f;
+
+		private static readonly Color32 SVG_ICON_BACKGROUND = new Color32((byte)23, (byte)176, (byte)166, byte.MaxValue);
+
+		private const int SVG_ICON_SIZE = 256;
+
+		private const int SVG_ICON_THUMB_SIZE = 64;
+
+		private const float SVG_TRIANGULATION_SCALE = 10000f;
+
+		private const float SVG_TRIANGULATION_INVERSE_SCALE = 0.0001f;
+
+		private const bool ALLOW_DELETING_DRAWN_SHAPES = false;
+
+		private const bool ALLOW_DELETING_IMPORTED_SVG_SHAPES = true;
+
+		private static string pendingShapeDeleteUid;
+
+		private const float SVG_MCUT_WELD_GRID = 1E-05f;
+
+		private const float SVG_MCUT_CANVAS_SCALE = 20f;
+
+		private static bool _svgImportFailureReported;
+
+		public static void TryImportSvg(ref byte[] data, string fileName, string[] aTags, bool bIsInDrawer)
+		{
+			LanguageManager instance = LanguageManager.Instance;
+			// A 1 MiB cap on raw bytes is applied before decoding or parsing. Null data passes
+			// this check.
+			if (data != null && data.Length > 1048576)
+			{
+				UnityEngine.Debug.Log((object)("SVG import: refused - " + data.Length + " bytes is over the " + SVG_MAX_FILE_BYTES + " byte limit"));
+				HitSvgImportFunnelEvent("Fail:File too large");
+				PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle45"), instance.GetTextValue("PopupContentSvgFileSize"), instance.GetTextValue("ButtonOk"), null, "");
+				return;
+			}
+			byte[] payload = data;
+			// Without the coroutine host, there is no progress indicator and no timeout, and the
+			// import runs whenever the server callback fires.
+			if (MakerAssets.Instance == null)
+			{
+				SvgImportPolicy.CheckWithServer(delegate(SvgAllowanceAnswer answer, string blockedReason)
+				{
+					if (answer == SvgAllowanceAnswer.Blocked)
+					{
+						RefuseImportNotAllowed(blockedReason);
+					}
+					else if (answer == SvgAllowanceAnswer.Unavailable)
+					{
+						RefuseImportAllowanceUnavailable();
+					}
+					else
+					{
+						ImportAndReportOutcome(payload, fileName, aTags, bIsInDrawer);
+					}
+				});
+			}
+			else
+			{
+				MakerAssets.Instance.StartCoroutine(ImportSvgWhileShowingProgress(payload, fileName, aTags, bIsInDrawer));
+			}
+		}
+
+		private static IEnumerator ImportSvgWhileShowingProgress(byte[] data, string fileName, string[] aTags, bool bIsInDrawer)
+		{
+			ShapeManager.Instance.ShowLoadingIndicator();
+			// One yielded frame plus end-of-frame lets the loading indicator draw before the
+			// blocking import starts.
+			yield return null;
+			yield return new WaitForEndOfFrame();
+			bool answered = false;
+			SvgAllowanceAnswer answer = SvgAllowanceAnswer.Unavailable;
+			string blockedReason = null;
+			SvgImportPolicy.CheckWithServer(delegate(SvgAllowanceAnswer serverAnswer, string serverReason)
+			{
+				answer = serverAnswer;
+				blockedReason = serverReason;
+				answered = true;
+			});
+			float waitedSeconds = 0f;
+			// Waits at most 5 seconds of unscaled time, so a paused timescale cannot stall the
+			// check.
+			while (!answered && waitedSeconds < 5f)
+			{
+				waitedSeconds += Time.unscaledDeltaTime;
+				yield return null;
+			}
+			// After a timeout the pending check is abandoned and the answer stays Unavailable, so
+			// the user is asked to retry.
+			if (!answered)
+			{
+				SvgImportPolicy.AbandonPendingCheck();
+				UnityEngine.Debug.Log((object)("SVG import: no allowance answer within " + 5f + "s"));
+			}
+			// Any answer other than the first enum value, which means allowed here, refuses the
+			// import.
+			if (answer != 0)
+			{
+				ShapeManager.Instance.HideLoadingIndicator();
+				if (answer == SvgAllowanceAnswer.Blocked)
+				{
+					RefuseImportNotAllowed(blockedReason);
+				}
+				else
+				{
+					RefuseImportAllowanceUnavailable();
+				}
+			}
+			else
+			{
+				// The finally block hides the indicator even if the import throws.
+				try
+				{
+					ImportAndReportOutcome(data, fileName, aTags, bIsInDrawer);
+				}
+				finally
+				{
+					ShapeManager.Instance.HideLoadingIndicator();
+				}
+			}
+		}
+
+		private static void RefuseImportNotAllowed(string blockedReason)
+		{
+			LanguageManager instance = LanguageManager.Instance;
+			UnityEngine.Debug.Log((object)("SVG import: refused by the server" + ((!string.IsNullOrEmpty(blockedReason)) ? (" - " + blockedReason) : "")));
+			HitSvgImportFunnelEvent("Fail:Import limit reached");
+			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitleSvgLimit"), instance.GetTextValue("PopupContentSvgLimit"), instance.GetTextValue("ButtonOk"), null, "");
+		}
+
+		private static void RefuseImportAllowanceUnavailable()
+		{
+			LanguageManager instance = LanguageManager.Instance;
+			UnityEngine.Debug.Log((object)"SVG import: could not confirm the import allowance - asking the user to retry");
+			HitSvgImportFunnelEvent("Fail:No server answer");
+			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("ConnectionErrorTitle"), instance.GetTextValue("ConnectionErrorTryAgain"), instance.GetTextValue("ButtonOk"), null, "");
+		}
+
+		private static void ImportAndReportOutcome(byte[] data, string fileName, string[] aTags, bool bIsInDrawer)
+		{
+			// Cleared before each import so a failure popup from this run suppresses the generic
+			// outcome event. Success is then judged by whether the mesh count grew.
+			_svgImportFailureReported = false;
+			int shapeCountBefore = MeshManager.Instance.Meshes.Count;
+			ImportSvg(ref data, fileName, aTags, bIsInDrawer);
+			bool importCreatedAShape = MeshManager.Instance.Meshes.Count > shapeCountBefore;
+			if (!_svgImportFailureReported)
+			{
+				HitSvgImportFunnelEvent(importCreatedAShape ? "Success" : "Fail:Cannot Import");
+			}
+		}
+
+		public static void ImportSvg(ref byte[] data, string fileName, string[] aTags, bool bIsInDrawer)
+		{
+			bIsInDrawer = false;
+			string xmlData = System.Text.Encoding.Default.GetString(data);
+			SvgImportError unsupportedReason;
+			string unsupportedDetail;
+			if (TryGetUnsupportedSvgReason(xmlData, out unsupportedReason, out unsupportedDetail))
+			{
+				ShowSvgImportFailure(unsupportedReason, unsupportedDetail);
+				return;
+			}
+			CountSvgDrawablePieces(xmlData, out var drawableElements, out var drawablePieces);
+			if (drawablePieces == 0)
+			{
+				ShowSvgImportFailure(SvgImportError.NothingDrawable, "no subpaths across " + drawableElements + " drawable element(s)");
+				return;
+			}
+			UnityEngine.Debug.Log((object)("SVG import: " + drawablePieces + " subpath(s) across " + drawableElements + " element(s)"));
+			GameObject gameObject = new GameObject(fileName);
+			gameObject.transform.localScale = Vector3.one;
+			RageSvgIn rageSvgIn = gameObject.AddComponent<RageSvgIn>();
+			rageSvgIn.AntialiasWidth = 0f;
+			rageSvgIn.CreateHoles = false;
+			// A second subpath anywhere means the per-spline meshes are not generated at import.
+			// Density is forced to 1 and refresh is skipped; the fallback paths rebuild meshes
+			// only if they need them.
+			if (SvgContainsCompoundPath(xmlData))
+			{
+				rageSvgIn.MinVertexDensity = 1;
+				rageSvgIn.MaxVertexDensity = 1;
+				rageSvgIn.SkipMeshRefresh = true;
+			}
+			bool useEvenOddFill = SvgUsesEvenOddFill(xmlData);
+			bool flag;
+			try
+			{
+				flag = rageSvgIn.ImportData(ref xmlData);
+			}
+			catch (Exception ex)
+			{
+				UnityEngine.Debug.LogWarning((object)("SVG import: the parser threw on this file - " + ex));
+				ShowSvgImportFailure(SvgImportError.ParserThrew, ex.Message);
+				UnityEngine.Object.Destroy(gameObject);
+				return;
+			}
+			if (flag)
+			{
+				PopupManager.SetLayer(gameObject, 1);
+				// Only splines with a visible fill or stroke take part. Fully transparent pieces
+				// are dropped before choosing a path.
+				RageSpline[] source = Array.FindAll(gameObject.GetComponentsInChildren<RageSpline>(), IsSvgSplineRenderable);
+				string importUID = SocialManager.Instance.GenerateGUID();
+				if (source.Length != 0)
+				{
+					// A single gradient piece becomes one solid in its midpoint colour. A single
+					// stroke-only piece becomes a ribbon solid. Any other single piece keeps its
+					// spline data. Several pieces are first tried as one merged solid.
+					if (source.Length == 1 && source[0].GetFill() == RageSpline.Fill.Gradient)
+					{
+						Vector3[] meshVertices;
+						int[] meshTriangles;
+						Vector2[] meshUVs;
+						Color fallbackColor;
+						string failureReason;
+						if (TryBuildSvgGradientFallback(source[0], out meshVertices, out meshTriangles, out meshUVs, out fallbackColor, out failureReason))
+						{
+							UnityEngine.Debug.Log((object)"SVG import: gradient fill converted to its midpoint colour because Shaper does not support gradient materials");
+							AddSvgSolidShape(fileName, meshVertices, meshTriangles, meshUVs, fallbackColor, aTags, bIsInDrawer);
+						}
+						else
+						{
+							ShowSvgImportFailure(SvgImportError.GradientNotSolid, failureReason);
+						}
+					}
+					else if (source.Length == 1 && IsSvgStrokeOnly(source[0]))
+					{
+						Vector3[] meshVertices2;
+						int[] meshTriangles2;
+						Vector2[] meshUVs2;
+						Color strokeColor;
+						string failureReason2;
+						if (TryBuildSvgStrokeSolid(source[0], out meshVertices2, out meshTriangles2, out meshUVs2, out strokeColor, out failureReason2))
+						{
+							AddSvgSolidShape(fileName, meshVertices2, meshTriangles2, meshUVs2, strokeColor, aTags, bIsInDrawer);
+						}
+						else
+						{
+							ShowSvgImportFailure(SvgImportError.StrokeNotSolid, failureReason2);
+						}
+					}
+					else if (source.Length == 1)
+					{
+						RageSpline rageSpline = source[0];
+						// With mesh refresh skipped, the spline has no mesh yet, so one is
+						// generated before its vertices are read.
+						if (rageSvgIn.SkipMeshRefresh)
+						{
+							RefreshSvgMeshesForFallback(source);
+						}
+						DataModelMesh data2 = new DataModelMesh
+						{
+							isOnServer = false,
+							isInDrawer = bIsInDrawer,
+							uniqueID = SocialManager.Instance.GenerateGUID(),
+							meshName = fileName,
+							isBaseDataLoaded = true,
+							modificationDate = DateTime.Now
+						};
+						StampSvgShapeForShapePack(data2, importUID, countsAsImport: true);
+						StampSvgColorsForShapePack(data2, rageSpline);
+						AddSvgTags(data2, aTags);
+						MeshManager.Instance.AddMeshData(data2);
+						data2.isFilled = rageSpline.GetFill() != RageSpline.Fill.Hollow;
+						data2.vertexCount = rageSpline.GetVertexCount();
+						data2.vertices = new Vector3[rageSpline.rageMeshVerts.Length];
+						for (int i = 0; i < rageSpline.rageMeshVerts.Length; i++)
+						{
+							// Vertices are taken in world space so the parent transforms applied
+							// by the parser are baked in.
+							data2.vertices[i] = rageSpline.transform.TransformPoint(rageSpline.rageMeshVerts[i]);
+						}
+						data2.uv = new Vector2[data2.vertices.Length];
+						data2.triangles = new int[rageSpline.rageMeshTris.Length];
+						for (int j = 0; j < rageSpline.rageMeshTris.Length; j++)
+						{
+							data2.triangles[j] = rageSpline.rageMeshTris[j];
+						}
+						RageSplinePoint[] points = rageSpline.spline.points;
+						data2.points = new Vector3[points.Length];
+						// Controls hold two entries per point: in-control at 2k and out-control at
+						// 2k+1.
+						data2.controls = new Vector3[points.Length * 2];
+						data2.natural = new bool[points.Length];
+						for (int k = 0; k < points.Length; k++)
+						{
+							RageSplinePoint rageSplinePoint = points[k];
+							data2.points[k] = rageSplinePoint.point;
+							data2.controls[k * 2] = rageSplinePoint.inCtrl;
+							data2.controls[k * 2 + 1] = rageSplinePoint.outCtrl;
+							data2.natural[k] = rageSplinePoint.natural;
+						}
+						RuntimeEditor.UVGeneratingAndMeshShrink(ref data2.vertices, ref data2.uv, rageSpline.extrudeDepth > 0f);
+						data2.GenerateSmoothSplitMesh();
+						data2.ExtractOutlinePoints();
+						data2.Save(useThread: true, alsoSaveToServer: true, readOnly: false, setInDrawer: false, destroyModel: false);
+						if (bIsInDrawer)
+						{
+							AddSvgShapeToShapePack(data2.uniqueID);
+						}
+						MarkNextCanvasStepAsDrawnShape(bIsInDrawer);
+						ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(Vector3.zero, data2.uniqueID, true, true, false, false, -1f, false, null);
+						ApplySvgSplineColors(viewShape, rageSpline);
+						ShapeExplorer.Instance.Close();
+						LanguageManager instance = LanguageManager.Instance;
+						PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle52"), instance.GetTextValue("PopupContent37"), instance.GetTextValue("ButtonOk"), null, "");
+					}
+					else
+					{
+						Vector3[] meshVertices3;
+						int[] meshTriangles3;
+						Vector2[] meshUVs3;
+						Color fillColor;
+						string failureReason3;
+						if (TryBuildSvgSolid(source, useEvenOddFill, out meshVertices3, out meshTriangles3, out meshUVs3, out fillColor, out failureReason3))
+						{
+							AddSvgSolidShape(fileName, meshVertices3, meshTriangles3, meshUVs3, fillColor, aTags, bIsInDrawer);
+						}
+						else
+						{
+							// More than 32 pieces would become that many canvas shapes, so the
+							// import is refused instead.
+							if (source.Length > 32)
+							{
+								ShowSvgImportFailure(SvgImportError.TooManyPieces, failureReason3 + " - refusing to create " + source.Length + " separate shapes");
+								UnityEngine.Object.Destroy(gameObject);
+								return;
+							}
+							UnityEngine.Debug.LogWarning((object)("SVG import: " + failureReason3 + " - falling back to one shape per subpath"));
+							if (rageSvgIn.SkipMeshRefresh)
+							{
+								RefreshSvgMeshesForFallback(source);
+							}
+							List<RageSpline> list = new List<RageSpline>(source);
+							// Sorted by descending z so pieces further back are created first and
+							// piece order follows the SVG's stacking.
+							list.Sort((RageSpline g1, RageSpline g2) => g2.transform.position.z.CompareTo(g1.transform.position.z));
+							ShapeManager.Instance.selectedShapes.Clear();
+							List<GameObject> list2 = new List<GameObject>();
+							List<Bounds> list3 = new List<Bounds>(source.Length);
+							Vector3 spawnPosition = Vector3.zero;
+							for (int l = 0; l < list.Count; l++)
+							{
+								DataModelMesh dataModelMesh = new DataModelMesh
+								{
+									isOnServer = false,
+									uniqueID = SocialManager.Instance.GenerateGUID(),
+									meshName = fileName + l,
+									isBaseDataLoaded = true,
+									modificationDate = DateTime.Now
+								};
+								// Only the first piece carries the import-count tag, so one file
+								// counts once against the allowance.
+								StampSvgShapeForShapePack(dataModelMesh, importUID, l == 0);
+								MeshManager.Instance.AddMeshData(dataModelMesh);
+								RageSpline rageSpline2 = list[l];
+								StampSvgColorsForShapePack(dataModelMesh, rageSpline2);
+								dataModelMesh.isFilled = rageSpline2.GetFill() != RageSpline.Fill.Hollow;
+								dataModelMesh.vertexCount = rageSpline2.GetVertexCount();
+								dataModelMesh.vertices = new Vector3[rageSpline2.rageMeshVerts.Length];
+								for (int m = 0; m < rageSpline2.rageMeshVerts.Length; m++)
+								{
+									dataModelMesh.vertices[m] = rageSpline2.transform.TransformPoint(rageSpline2.rageMeshVerts[m]);
+								}
+								dataModelMesh.uv = new Vector2[dataModelMesh.vertices.Length];
+								dataModelMesh.triangles = new int[rageSpline2.rageMeshTris.Length];
+								for (int n = 0; n < rageSpline2.rageMeshTris.Length; n++)
+								{
+									dataModelMesh.triangles[n] = rageSpline2.rageMeshTris[n];
+								}
+								RageSplinePoint[] points2 = rageSpline2.spline.points;
+								dataModelMesh.points = new Vector3[points2.Length];
+								dataModelMesh.controls = new Vector3[points2.Length * 2];
+								dataModelMesh.natural = new bool[points2.Length];
+								for (int num = 0; num < points2.Length; num++)
+								{
+									RageSplinePoint rageSplinePoint2 = points2[num];
+									dataModelMesh.points[num] = rageSplinePoint2.point;
+									dataModelMesh.controls[num * 2] = rageSplinePoint2.inCtrl;
+									dataModelMesh.controls[num * 2 + 1] = rageSplinePoint2.outCtrl;
+									dataModelMesh.natural[num] = rageSplinePoint2.natural;
+								}
+								Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline2.extrudeDepth > 0f, convexity: true);
+								dataModelMesh.GenerateSmoothSplitMesh();
+								dataModelMesh.ExtractOutlinePoints();
+								dataModelMesh.Save(useThread: true, alsoSaveToServer: true, readOnly: false, setInDrawer: false, destroyModel: false);
+								MarkNextCanvasStepAsDrawnShape(bIsInDrawer);
+								ViewShape viewShape2 = ShapeManager.Instance.AddAndSelectShape(spawnPosition, dataModelMesh.uniqueID, true, true, false, false, -1f, false, null);
+								if (viewShape2 == null)
+								{
+									UnityEngine.Debug.LogWarning((object)("SVG import: subpath " + l + " could not be added to the canvas"));
+								}
+								else
+								{
+									if (bIsInDrawer)
+									{
+										AddSvgShapeToShapePack(dataModelMesh.uniqueID);
+									}
+									GameObject gameObject2 = viewShape2.gameObject;
+									list2.Add(gameObject2);
+									list3.Add(item);
+									ApplySvgSplineColors(viewShape2, rageSpline2);
+								}
+							}
+							if (list2.Count == 0)
+							{
+								ShowSvgImportFailure(SvgImportError.NoShapeCreated, "none of the " + source.Length + " pieces reached the canvas");
+								UnityEngine.Object.Destroy(gameObject);
+								return;
+							}
+							Bounds bounds = list3[0];
+							for (int num2 = 1; num2 < list3.Count; num2++)
+							{
+								bounds.Encapsulate(list3[num2]);
+							}
+							// Layout is normalised by the largest side of the union of all piece
+							// bounds. For example, a piece whose centre is 5 units right of the
+							// group centre in a 50-unit drawing moves 20*5/50 = 2 canvas units.
+							// Its scale is its own largest side divided by 50.
+							float num3 = Mathf.Max(bounds.size.x, bounds.size.y);
+							for (int num4 = 0; num4 < list2.Count; num4++)
+							{
+								Bounds bounds2 = list3[num4];
+								float num5 = Mathf.Max(bounds2.size.x, bounds2.size.y) / num3;
+								float num6 = 20f * ((bounds2.center.x - bounds.center.x) / num3);
+								float num7 = 20f * (bounds2.center.y - bounds.center.y) / num3;
+								ViewShape component3 = list2[num4].GetComponent<ViewShape>();
+								// A zero-size union makes the ratio NaN, so such pieces keep their
+								// spawn size and position.
+								if (!float.IsNaN(num5))
+								{
+									component3.Scale(spawnPosition, new Vector3(num5, num5, 1f), absolute: true, ShapeManager.Instance.CurrentTime);
+									component3.Move(new Vector3(num6, num7, 0f) - spawnPosition, ShapeManager.Instance.CurrentTime, true, true);
+								}
+								PlaceSvgShapeOnGridPlane(component3);
+							}
+							// A group shares one GUID, and the first piece becomes the group king.
+							if (list2.Count > 1)
+							{
+								string guid = SocialManager.Instance.GenerateGUID();
+								for (int num8 = 0; num8 < list2.Count; num8++)
+								{
+									ViewShape component4 = list2[num8].GetComponent<ViewShape>();
+									component4.dataModelShape.modelBase.groupUID = guid;
+									component4.dataModelShape.modelBase.isGroupKing = num8 == 0;
+								}
+							}
+							ShapeManager.Instance.selectedShapes.Clear();
+							foreach (GameObject item2 in list2)
+							{
+								ShapeManager.Instance.selectedShapes.Add(item2);
+							}
+							ShapeExplorer.Instance.Close();
+							LanguageManager instance2 = LanguageManager.Instance;
+							PopupManager.Instance.ShowInfoPopup(instance2.GetTextValue("PopupTitle52"), instance2.GetTextValue("PopupContent37"), instance2.GetTextValue("ButtonOk"), null, "");
+						}
+					}
+				}
+			}
+			else
+			{
+				ShowSvgImportFailure(SvgImportError.ParserRefused, "RageSvgIn.ImportData returned false");
+			}
+			// The parser's temporary object is destroyed on every path that reaches here. Early
+			// returns destroy it themselves once it exists.
+			UnityEngine.Object.Destroy(gameObject);
+		}
+
+		private static bool TryGetUnsupportedSvgReason(string xmlData, out SvgImportError code, out string detail)
+		{
+			code = SvgImportError.Unknown;
+			detail = null;
+			// Any embedded image element or data URI marks the file as raster, even one not drawn.
+			if (Regex.IsMatch(xmlData, "<image\\b|data:image/", RegexOptions.IgnoreCase | RegexOptions.Singleline))
+			{
+				code = SvgImportError.RasterImage;
+				detail = "the file embeds a raster image";
+				return true;
+			}
+			MatchCollection matchCollection = Regex.Matches(xmlData, "<path\\b[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			// The colour-trace test only runs with at least 64 paths and 16 distinct visible
+			// fills.
+			if (matchCollection.Count < 64)
+			{
+				return false;
+			}
+			HashSet<string> hashSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			for (int i = 0; i < matchCollection.Count; i++)
+			{
+				string value = matchCollection[i].Value;
+				string svgAttribute = GetSvgAttribute(value, "fill");
+				if (string.IsNullOrEmpty(svgAttribute))
+				{
+					Match match = Regex.Match(GetSvgAttribute(value, "style") ?? string.Empty, "(?:^|;)\\s*fill\\s*:\\s*(?<value>[^;]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+					if (match.Success)
+					{
+						svgAttribute = match.Groups["value"].Value;
+					}
+				}
+				if (string.IsNullOrEmpty(svgAttribute))
+				{
+					// A path with no fill attribute or style fill counts as black, which follows
+					// the SVG default.
+					svgAttribute = "#000000";
+				}
+				svgAttribute = svgAttribute.Trim();
+				if (!svgAttribute.Equals("none", StringComparison.OrdinalIgnoreCase) && !svgAttribute.Equals("transparent", StringComparison.OrdinalIgnoreCase))
+				{
+					hashSet.Add(svgAttribute);
+				}
+			}
+			if (hashSet.Count < 16 || !TryGetSvgCanvas(xmlData, out var minX, out var minY, out var width, out var height))
+			{
+				return false;
+			}
+			// Only the first four paths are checked for a full-canvas background rectangle, which
+			// traced art puts first.
+			int num = Math.Min(4, matchCollection.Count);
+			for (int j = 0; j < num; j++)
+			{
+				string value2 = matchCollection[j].Value;
+				if (IsFullCanvasSvgPath(GetSvgAttribute(value2, "d"), GetSvgAttribute(value2, "transform"), minX, minY, width, height))
+				{
+					code = SvgImportError.ColourTrace;
+					detail = matchCollection.Count + " paths, " + hashSet.Count + " distinct fills";
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private static string GetSvgAttribute(string tag, string attributeName)
+		{
+			Match match = Regex.Match(tag, "\\b" + Regex.Escape(attributeName) + "\\s*=\\s*(?<quote>[\"'])(?<value>.*?)\\k<quote>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			if (!match.Success)
+			{
+				return null;
+			}
+			return match.Groups["value"].Value;
+		}
+
+		private static bool TryGetSvgCanvas(string xmlData, out double minX, out double minY, out double width, out double height)
+		{
+			minX = 0.0;
+			minY = 0.0;
+			width = 0.0;
+			height = 0.0;
+			Match match = Regex.Match(xmlData, "<svg\\b[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			if (!match.Success)
+			{
+				return false;
+			}
+			string value = match.Value;
+			List<double> list = ParseSvgNumbers(GetSvgAttribute(value, "viewBox"));
+			// The viewBox wins when it has four numbers with positive size. Otherwise the leading
+			// number of width and height is used, ignoring units.
+			if (list.Count >= 4 && list[2] > 0.0 && list[3] > 0.0)
+			{
+				minX = list[0];
+				minY = list[1];
+				width = list[2];
+				height = list[3];
+				return true;
+			}
+			return TryParseSvgLength(GetSvgAttribute(value, "width"), out width) && TryParseSvgLength(GetSvgAttribute(value, "height"), out height) && width > 0.0 && height > 0.0;
+		}
+
+		private static bool TryParseSvgLength(string value, out double result)
+		{
+			result = 0.0;
+			if (string.IsNullOrEmpty(value))
+			{
+				return false;
+			}
+			Match match = Regex.Match(value, "[-+]?(?:\\d+\\.?\\d*|\\.\\d+)(?:[eE][-+]?\\d+)?");
+			return match.Success && double.TryParse(match.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+		}
+
+		private static List<double> ParseSvgNumbers(string value)
+		{
+			List<double> list = new List<double>();
+			if (string.IsNullOrEmpty(value))
+			{
+				return list;
+			}
+			MatchCollection matchCollection = Regex.Matches(value, "[-+]?(?:\\d+\\.?\\d*|\\.\\d+)(?:[eE][-+]?\\d+)?");
+			for (int i = 0; i < matchCollection.Count; i++)
+			{
+				if (double.TryParse(matchCollection[i].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
+				{
+					list.Add(result);
+				}
+			}
+			return list;
+		}
+
+		private static bool IsFullCanvasSvgPath(string pathData, string transform, double minX, double minY, double width, double height)
+		{
+			if (string.IsNullOrEmpty(pathData) || pathData.Length > 1024 || (pathData.IndexOf('z') < 0 && pathData.IndexOf('Z') < 0) || Regex.IsMatch(pathData, "[AaHhQqSsTtVv]"))
+			{
+				return false;
+			}
+			// Any transform other than a zero translate could move the path, so it is rejected.
+			if (!string.IsNullOrWhiteSpace(transform) && !Regex.IsMatch(transform, "^\\s*translate\\(\\s*0(?:\\.0+)?(?:\\s*,\\s*|\\s+)0(?:\\.0+)?\\s*\\)\\s*$", RegexOptions.IgnoreCase))
+			{
+				return false;
+			}
+			List<double> list = ParseSvgNumbers(pathData);
+			// The numbers must form at least four x,y pairs.
+			if (list.Count < 8 || (list.Count & 1) != 0)
+			{
+				return false;
+			}
+			double num = double.MaxValue;
+			double num2 = double.MaxValue;
+			double num3 = double.MinValue;
+			double num4 = double.MinValue;
+			for (int i = 0; i < list.Count; i += 2)
+			{
+				num = Math.Min(num, list[i]);
+				num3 = Math.Max(num3, list[i]);
+				num2 = Math.Min(num2, list[i + 1]);
+				num4 = Math.Max(num4, list[i + 1]);
+			}
+			double num5 = minX + width;
+			double num6 = minY + height;
+			// The tolerance is 0.5% of the larger canvas side. For example, a 400 x 300 viewBox
+			// allows 2 units.
+			double num7 = Math.Max(width, height) * 0.005;
+			if (Math.Abs(num - minX) > num7 || Math.Abs(num3 - num5) > num7 || Math.Abs(num2 - minY) > num7 || Math.Abs(num4 - num6) > num7)
+			{
+				return false;
+			}
+			for (int j = 0; j < list.Count; j += 2)
+			{
+				double num8 = list[j];
+				double num9 = list[j + 1];
+				// Every point must lie on some canvas edge, so the path is a border rectangle
+				// rather than a shape that merely spans the canvas.
+				if (!(Math.Abs(num8 - minX) <= num7 || Math.Abs(num8 - num5) <= num7 || Math.Abs(num9 - minY) <= num7 || Math.Abs(num9 - num6) <= num7))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private static void CountSvgDrawablePieces(string xmlData, out int elementCount, out int subpathCount)
+		{
+			// Comments and defs are stripped so templates that are never drawn are not counted.
+			string text = Regex.Replace(xmlData, "<!--.*?-->", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			text = Regex.Replace(text, "<defs\\b.*?</defs\\s*>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			elementCount = Regex.Matches(text, "<(?:rect|circle|ellipse|line|polyline|polygon|use)\\b", RegexOptions.IgnoreCase | RegexOptions.Singleline).Count;
+			// Each basic shape counts as one subpath. Each M/m in a path's d attribute starts
+			// another, so a path with none adds an element but no subpath.
+			subpathCount = elementCount;
+			foreach (Match item in Regex.Matches(text, "<path\\b[^>]*\\bd\\s*=\\s*(?<quote>[\"'])(?<data>.*?)\\k<quote>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
+			{
+				elementCount++;
+				string value = item.Groups["data"].Value;
+				for (int i = 0; i < value.Length; i++)
+				{
+					if (value[i] == 'M' || value[i] == 'm')
+					{
+						subpathCount++;
+					}
+				}
+			}
+		}
+
+		private static bool SvgContainsCompoundPath(string xmlData)
+		{
+			MatchCollection matchCollection = Regex.Matches(xmlData, "<path\\b[^>]*\\bd\\s*=\\s*(?<quote>[\"'])(?<data>.*?)\\k<quote>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			int num = 0;
+			foreach (Match item in matchCollection)
+			{
+				string value = item.Groups["data"].Value;
+				for (int i = 0; i < value.Length; i++)
+				{
+					if (value[i] == 'M' || value[i] == 'm')
+					{
+						num++;
+						if (num > 1)
+						{
+							return true;
+						}
+					}
+				}
+			}
+			return false;
+		}
+
+		private static bool SvgUsesEvenOddFill(string xmlData)
+		{
+			// Any even-odd fill-rule anywhere in the file switches the whole merged solid to
+			// even-odd.
+			if (!Regex.IsMatch(xmlData, "fill-rule\\s*=\\s*[\"']\\s*evenodd\\s*[\"']", RegexOptions.IgnoreCase))
+			{
+				return Regex.IsMatch(xmlData, "fill-rule\\s*:\\s*evenodd\\b", RegexOptions.IgnoreCase);
+			}
+			return true;
+		}
+
+		private static bool TryBuildSvgSolid(RageSpline[] splines, bool useEvenOddFill, out Vector3[] meshVertices, out int[] meshTriangles, out Vector2[] meshUVs, out Color fillColor, out string failureReason)
+		{
+			meshVertices = null;
+			meshTriangles = null;
+			meshUVs = null;
+			fillColor = Color.white;
+			failureReason = null;
+			if (!TryGetSvgSolidFillColor(splines, out fillColor, out failureReason))
+			{
+				return false;
+			}
+			List<SvgContour> list = FlattenSvgContours(splines);
+			if (list.Count == 0)
+			{
+				failureReason = "no usable contours";
+				return false;
+			}
+			NormaliseSvgContours(list);
+			SimplifySvgContours(list);
+			if (list.Count == 0)
+			{
+				failureReason = "contours collapsed while simplifying";
+				return false;
+			}
+			if (!ResolveSvgFillContours(list, useEvenOddFill, out failureReason))
+			{
+				return false;
+			}
+			return TryBuildSvgMesh(list, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
+		}
+
+		private static bool TryBuildSvgGradientFallback(RageSpline spline, out Vector3[] meshVertices, out int[] meshTriangles, out Vector2[] meshUVs, out Color fallbackColor, out string failureReason)
+		{
+			meshVertices = null;
+			meshTriangles = null;
+			meshUVs = null;
+			fallbackColor = Color.white;
+			failureReason = null;
+			if (spline == null || spline.GetFill() != RageSpline.Fill.Gradient)
+			{
+				failureReason = "no gradient fill was found";
+				return false;
+			}
+			List<SvgContour> list = FlattenSvgContours(new RageSpline[1] { spline });
+			if (list.Count == 0)
+			{
+				failureReason = "the gradient path has no usable contour";
+				return false;
+			}
+			NormaliseSvgContours(list);
+			SimplifySvgContours(list);
+			if (list.Count == 0)
+			{
+				failureReason = "the gradient contour collapsed while simplifying";
+				return false;
+			}
+			if (!ResolveSvgFillContours(list, useEvenOddFill: false, out failureReason))
+			{
+				return false;
+			}
+			fallbackColor = Color.Lerp(spline.GetFillColor1(), spline.GetFillColor2(), 0.5f);
+			return TryBuildSvgMesh(list, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
+		}
+
+		private static bool TryBuildSvgStrokeSolid(RageSpline spline, out Vector3[] meshVertices, out int[] meshTriangles, out Vector2[] meshUVs, out Color strokeColor, out string failureReason)
+		{
+			meshVertices = null;
+			meshTriangles = null;
+			meshUVs = null;
+			strokeColor = Color.white;
+			failureReason = null;
+			if (!IsSvgStrokeOnly(spline) || spline.spline == null || spline.spline.points == null)
+			{
+				failureReason = "no visible stroke was found";
+				return false;
+			}
+			int num = spline.spline.points.Length;
+			bool flag = spline.GetOutline() == RageSpline.Outline.Closed;
+			// The sampling density falls as point count rises: 8 samples per point under 30
+			// points, 2 under 100, then 1. The total is capped at 4096, with at least 3 samples
+			// for a closed outline and 2 for an open one.
+			int num2 = ((num >= 100) ? 1 : ((num >= 30) ? 2 : 8));
+			int num3 = Mathf.Clamp(num * num2, flag ? 3 : 2, 4096);
+			Path64 centreLine = new Path64(num3);
+			for (int i = 0; i < num3; i++)
+			{
+				// Closed outlines sample t in [0,1) so the start point is not repeated. Open
+				// outlines include t=1 so the far end is reached.
+				float num4 = (flag ? ((float)i / (float)num3) : ((float)i / (float)(num3 - 1)));
+				Vector3 vector = spline.transform.TransformPoint(spline.spline.GetPoint(num4));
+				Point64 point = new Point64((long)Math.Round((double)(vector.x * 1000000f)), (long)Math.Round((double)(vector.y * 1000000f)));
+				if (centreLine.Count == 0 || centreLine[centreLine.Count - 1] != point)
+				{
+					centreLine.Add(point);
+				}
+			}
+			if (centreLine.Count < (flag ? 3 : 2))
+			{
+				failureReason = "the stroke collapsed while sampling";
+				return false;
+			}
+			float magnitude = spline.transform.TransformVector(Vector3.right).magnitude;
+			float magnitude2 = spline.transform.TransformVector(Vector3.up).magnitude;
+			// The stroke width is scaled by the larger axis of the spline transform, then
+			// converted to Clipper units. Clipper offsets by this amount, so the result covers a
+			// total thickness of twice the stored width.
+			double num5 = spline.GetOutlineWidth() * Mathf.Max(magnitude, magnitude2) * 1000000f;
+			// Under 1 Clipper unit (1e-6 world units) the offset would round to nothing.
+			if (num5 < 1.0)
+			{
+				failureReason = "the stroke is too thin to import";
+				return false;
+			}
+			// Miter limit 2. The arc tolerance is 0.25% of the offset with a floor of 1 unit,
+			// which keeps round joins smooth without exploding point counts on wide strokes.
+			ClipperOffset clipperOffset = new ClipperOffset(2.0, Math.Max(1.0, num5 * 0.0025));
+			// Closed strokes join their ends into a loop, giving an outer ring and an inner hole.
+			// Open strokes get round caps.
+			clipperOffset.AddPath(centreLine, JoinType.Round, flag ? EndType.Joined : EndType.Round);
+			Paths64 paths64 = clipperOffset.Execute(num5);
+			if (paths64.Count == 0)
+			{
+				failureReason = "the stroke produced no filled ribbon";
+				return false;
+			}
+			float num6 = 1E-06f;
+			List<SvgContour> list = new List<SvgContour>(paths64.Count);
+			for (int j = 0; j < paths64.Count; j++)
+			{
+				Path64 path = paths64[j];
+				if (path.Count >= 3)
+				{
+					List<Vector3> list2 = new List<Vector3>(path.Count);
+					for (int k = 0; k < path.Count; k++)
+					{
+						Point64 point2 = path[k];
+						list2.Add(new Vector3((float)point2.X * num6, (float)point2.Y * num6, 0f));
+					}
+					list.Add(new SvgContour
+					{
+						points = list2
+					});
+				}
+			}
+			if (list.Count == 0)
+			{
+				failureReason = "the stroke ribbon collapsed while cleaning";
+				return false;
+			}
+			NormaliseSvgContours(list);
+			SimplifySvgContours(list);
+			if (list.Count == 0)
+			{
+				failureReason = "the stroke ribbon collapsed while simplifying";
+				return false;
+			}
+			if (!ResolveSvgFillContours(list, useEvenOddFill: false, out failureReason))
+			{
+				return false;
+			}
+			strokeColor = spline.GetOutlineColor1();
+			return TryBuildSvgMesh(list, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
+		}
+
+		private static bool TryBuildSvgMesh(List<SvgContour> contours, out Vector3[] meshVertices, out int[] meshTriangles, out Vector2[] meshUVs, out string failureReason)
+		{
+			meshVertices = null;
+			meshTriangles = null;
+			meshUVs = null;
+			failureReason = null;
+			int num = 0;
+			for (int i = 0; i < contours.Count; i++)
+			{
+				num += contours[i].points.Count;
+			}
+			// The 6000-point check is repeated here because Clipper output after union can hold
+			// more points than the simplified input.
+			if (num > 6000)
+			{
+				failureReason = num + " resolved contour points is over the mesh budget";
+				return false;
+			}
+			// The solid is centred on z=0 with a total thickness equal to the manager's extrude
+			// depth, or 0.02 when no manager exists.
+			float num2 = 0.5f * ((MeshManager.Instance != null) ? MeshManager.Instance.extrudeDepth : 0.02f);
+			List<Vector3> list = new List<Vector3>(num * 4);
+			List<int> list2 = new List<int>(num * 12);
+			List<SvgContour>[] array = new List<SvgContour>[contours.Count];
+			for (int j = 0; j < contours.Count; j++)
+			{
+				SvgContour svgContour = contours[j];
+				// Holes are grouped under their parent's index. Only non-hole contours are
+				// triangulated, each with its own holes, and nested islands inside a hole are
+				// separate solids with their own parent chains.
+				if (svgContour.isHole && svgContour.parent >= 0)
+				{
+					if (array[svgContour.parent] == null)
+					{
+						array[svgContour.parent] = new List<SvgContour>();
+					}
+					array[svgContour.parent].Add(svgContour);
+				}
+			}
+			int num3 = 0;
+			int num4 = 0;
+			for (int k = 0; k < contours.Count; k++)
+			{
+				if (!contours[k].isHole)
+				{
+					List<SvgContour> holes = array[k];
+					if (!AppendSvgSolid(contours[k], holes, num2, list, list2))
+					{
+						failureReason = "solid contour " + k + " could not be triangulated";
+						return false;
+					}
+					num3++;
+					num4 += ((holes != null) ? holes.Count : 0);
+				}
+			}
+			if (list.Count == 0)
+			{
+				failureReason = "none of the " + contours.Count + " contours could be triangulated";
+				return false;
+			}
+			// The vertex and triangle budgets apply after capping and walls. Every contour point
+			// adds two wall vertices on top of the cap vertices.
+			if (list.Count > 30000)
+			{
+				failureReason = list.Count + " vertices is over the runtime mesh budget";
+				return false;
+			}
+			if (list2.Count / 3 > 30000)
+			{
+				failureReason = list2.Count / 3 + " triangles is over the runtime mesh budget";
+				return false;
+			}
+			meshVertices = list.ToArray();
+			meshTriangles = list2.ToArray();
+			meshUVs = new Vector2[meshVertices.Length];
+			for (int l = 0; l < meshVertices.Length; l++)
+			{
+				// Because vertices are normalised to the -0.5..0.5 range, adding 0.5 maps UVs into
+				// 0..1.
+				meshUVs[l] = new Vector2(meshVertices[l].x + 0.5f, meshVertices[l].y + 0.5f);
+			}
+			UnityEngine.Debug.Log((object)("SVG import: " + contours.Count + " contours resolved to " + num3 + " solid area(s) and " + num4 + " hole(s), " + meshVertices.Length + " verts"));
+			return true;
+		}
+
+		private static List<SvgContour> FlattenSvgContours(RageSpline[] splines)
+		{
+			List<SvgContour> list = new List<SvgContour>(splines.Length);
+			for (int i = 0; i < splines.Length; i++)
+			{
+				RageSpline rageSpline = splines[i];
+				if (rageSpline == null || rageSpline.spline == null || rageSpline.spline.points == null)
+				{
+					continue;
+				}
+				int num = rageSpline.spline.points.Length;
+				if (num >= 3)
+				{
+					int num2 = ((num >= 100) ? 1 : ((num < 30) ? 4 : 2));
+					int num3 = num * num2;
+					List<Vector3> list2 = new List<Vector3>(num3);
+					for (int j = 0; j < num3; j++)
+					{
+						Vector3 vector = rageSpline.transform.TransformPoint(rageSpline.spline.GetPoint((float)j / (float)num3));
+						list2.Add(new Vector3(vector.x, vector.y, 0f));
+					}
+					list.Add(new SvgContour
+					{
+						points = list2
+					});
+				}
+			}
+			return list;
+		}
+
+		private static void NormaliseSvgContours(List<SvgContour> contours)
+		{
+			float num = float.MaxValue;
+			float num2 = float.MaxValue;
+			float num3 = float.MinValue;
+			float num4 = float.MinValue;
+			for (int i = 0; i < contours.Count; i++)
+			{
+				for (int j = 0; j < contours[i].points.Count; j++)
+				{
+					Vector3 vector = contours[i].points[j];
+					if (vector.x < num)
+					{
+						num = vector.x;
+					}
+					if (vector.x > num3)
+					{
+						num3 = vector.x;
+					}
+					if (vector.y < num2)
+					{
+						num2 = vector.y;
+					}
+					if (vector.y > num4)
+					{
+						num4 = vector.y;
+					}
+				}
+			}
+			// Scales by the larger extent so the drawing fits a unit square centred on the origin.
+			// For example, a 200 x 100 drawing gets a scale of 0.005 and spans x -0.5..0.5 and y
+			// -0.25..0.25. All-identical or empty input gives Infinity, which falls back to 1.
+			float num5 = 1f / Mathf.Max(num3 - num, num4 - num2);
+			if (float.IsNaN(num5) || float.IsInfinity(num5))
+			{
+				num5 = 1f;
+			}
+			float num6 = 0.5f * (num + num3);
+			float num7 = 0.5f * (num2 + num4);
+			for (int k = 0; k < contours.Count; k++)
+			{
+				List<Vector3> list = contours[k].points;
+				for (int l = 0; l < list.Count; l++)
+				{
+					list[l] = new Vector3((list[l].x - num6) * num5, (list[l].y - num7) * num5, 0f);
+				}
+			}
+		}
+
+		private static void SimplifySvgContours(List<SvgContour> contours)
+		{
+			List<List<Vector3>> list = new List<List<Vector3>>(contours.Count);
+			for (int i = 0; i < contours.Count; i++)
+			{
+				list.Add(contours[i].points);
+			}
+			float num = 0.0004f;
+			int num2 = 0;
+			while (true)
+			{
+				int num3 = 0;
+				for (int j = 0; j < contours.Count; j++)
+				{
+					contours[j].points = SimplifySvgContour(list[j], num);
+					num3 += contours[j].points.Count;
+				}
+				// The tolerance starts at 0.0004 in the normalised unit square and doubles up to
+				// 10 times, to at most about 0.41, until the total is within 6000 points. Each
+				// pass re-simplifies from the original points held in the list, not from the
+				// previous result.
+				if (num3 <= 6000 || num2 >= 10)
+				{
+					break;
+				}
+				num *= 2f;
+				num2++;
+			}
+			// Contours under 3 points or with area below 1e-5 of the unit square are removed. This
+			// runs after the budget loop because a coarse tolerance can flatten small rings.
+			for (int num4 = contours.Count - 1; num4 >= 0; num4--)
+			{
+				if (contours[num4].points.Count < 3 || Mathf.Abs(SignedSvgArea(contours[num4].points)) < 1E-05f)
+				{
+					contours.RemoveAt(num4);
+				}
+			}
+		}
+
+		private static List<Vector3> SimplifySvgContour(List<Vector3> points, float tolerance)
+		{
+			int count = points.Count;
+			if (count < 4)
+			{
+				return new List<Vector3>(points);
+			}
+			int num = 1;
+			float num2 = 0f;
+			for (int i = 1; i < count; i++)
+			{
+				float sqrMagnitude = (points[i] - points[0]).sqrMagnitude;
+				if (sqrMagnitude > num2)
+				{
+					num2 = sqrMagnitude;
+					num = i;
+				}
+			}
+			// The ring is split at the point farthest from point 0, and each half is simplified as
+			// an open line. Both halves keep their ends, so point 0 and the far point always
+			// survive.
+			List<Vector3> list = points.GetRange(0, num + 1);
+			List<Vector3> list2 = points.GetRange(num, count - num);
+			// The second half is closed back to point 0 so its chord spans the wrap-around. Its
+			// first and last points repeat the ends of the first half and are skipped when
+			// joining.
+			list2.Add(points[0]);
+			list = SimplifyOpenSvgContour(list, tolerance);
+			list2 = SimplifyOpenSvgContour(list2, tolerance);
+			List<Vector3> list3 = new List<Vector3>(list.Count + list2.Count - 2);
+			list3.AddRange(list);
+			for (int j = 1; j < list2.Count - 1; j++)
+			{
+				list3.Add(list2[j]);
+			}
+			// If simplification leaves fewer than 3 points, three points spread at thirds of the
+			// original ring are used instead. The contour stays a polygon, and the area check
+			// later decides whether it is kept.
+			if (list3.Count < 3)
+			{
+				list3.Clear();
+				list3.Add(points[0]);
+				list3.Add(points[count / 3]);
+				list3.Add(points[2 * count / 3]);
+			}
+			return list3;
+		}
+
+		private static List<Vector3> SimplifyOpenSvgContour(List<Vector3> points, float tolerance)
+		{
+			int count = points.Count;
+			if (count < 3)
+			{
+				return new List<Vector3>(points);
+			}
+			bool[] array = new bool[count];
+			array[0] = true;
+			array[count - 1] = true;
+			float num = tolerance * tolerance;
+			Stack<int> stack = new Stack<int>();
+			stack.Push(0);
+			stack.Push(count - 1);
+			while (stack.Count > 0)
+			{
+				int num2 = stack.Pop();
+				int num3 = stack.Pop();
+				// The stack holds (start, end) pairs pushed start first, so end pops first. Any
+				// range with no interior point needs no further split.
+				if (num2 <= num3 + 1)
+				{
+					continue;
+				}
+				float num4 = 0f;
+				int num5 = -1;
+				for (int i = num3 + 1; i < num2; i++)
+				{
+					float num6 = SqrDistanceToSvgSegment(points[i], points[num3], points[num2]);
+					if (!(num6 <= num4))
+					{
+						num4 = num6;
+						num5 = i;
+					}
+				}
+				// Points within the tolerance of the chord are dropped. Otherwise the farthest
+				// point is kept and both halves are queued, which is iterative Douglas-Peucker
+				// with no recursion depth limit.
+				if (num5 >= 0 && !(num4 < num))
+				{
+					array[num5] = true;
+					stack.Push(num3);
+					stack.Push(num5);
+					stack.Push(num5);
+					stack.Push(num2);
+				}
+			}
+			List<Vector3> list = new List<Vector3>(count);
+			for (int j = 0; j < count; j++)
+			{
+				if (!array[j])
+				{
+					continue;
+				}
+				if (list.Count > 0 && (points[j] - list[list.Count - 1]).sqrMagnitude < 1E-10f)
+				{
+					continue;
+				}
+				list.Add(points[j]);
+			}
+			return list;
+		}
+
+		private static float SqrDistanceToSvgSegment(Vector3 point, Vector3 start, Vector3 end)
+		{
+			float num = end.x - start.x;
+			float num2 = end.y - start.y;
+			float num3 = point.x - start.x;
+			float num4 = point.y - start.y;
+			float num5 = num * num + num2 * num2;
+			if (num5 < 1E-12f)
+			{
+				return num3 * num3 + num4 * num4;
+			}
+			float num6 = Mathf.Clamp01((num3 * num + num4 * num2) / num5);
+			float num7 = num3 - num6 * num;
+			float num8 = num4 - num6 * num2;
+			return num7 * num7 + num8 * num8;
+		}
+
+		private static bool TryGetSvgSolidFillColor(RageSpline[] splines, out Color fillColor, out string failureReason)
+		{
+			fillColor = Color.white;
+			failureReason = null;
+			bool flag = false;
+			bool flag2 = false;
+			for (int i = 0; i < splines.Length; i++)
+			{
+				RageSpline rageSpline = splines[i];
+				if (rageSpline == null)
+				{
+					continue;
+				}
+				// Combining into one solid is only for plain solid fills without outlines.
+				// Anything else returns false so the caller falls back to separate shapes.
+				if (rageSpline.GetFill() != RageSpline.Fill.Solid || rageSpline.GetOutline() != RageSpline.Outline.None)
+				{
+					failureReason = "mixed fills, gradients, or outlines must remain separate shapes";
+					return false;
+				}
+				Color fillColor2 = rageSpline.GetFillColor1();
+				if (!flag)
+				{
+					fillColor = fillColor2;
+					// Colours differing by more than one 8-bit step in any channel count as
+					// distinct.
+					flag = true;
+				}
+				else if (Mathf.Abs(fillColor2.r - fillColor.r) > 1f / 255f || Mathf.Abs(fillColor2.g - fillColor.g) > 1f / 255f || Mathf.Abs(fillColor2.b - fillColor.b) > 1f / 255f || Mathf.Abs(fillColor2.a - fillColor.a) > 1f / 255f)
+				{
+					flag2 = true;
+				}
+			}
+			if (!flag)
+			{
+				failureReason = "no solid fill was found";
+				return false;
+			}
+			if (flag2)
+			{
+				// With 32 or fewer pieces, differing colours refuse the merge so the per-piece
+				// fallback can keep them. Above 32 pieces that fallback is refused, so the pieces
+				// are merged in the first colour instead.
+				if (splines.Length <= 32)
+				{
+					failureReason = "multiple fill colours must remain separate grouped parts";
+					return false;
+				}
+				UnityEngine.Debug.Log((object)"SVG import: multiple fill colours combined using the first fill colour");
+			}
+			return true;
+		}
+
+		private static void RefreshSvgMeshesForFallback(RageSpline[] splines)
+		{
+			for (int i = 0; i < splines.Length; i++)
+			{
+				RageSpline rageSpline = splines[i];
+				if (!(rageSpline == null))
+				{
+					rageSpline.SetVertexCount(Mathf.Max(3, rageSpline.GetPointCount() * 5));
+					rageSpline.RefreshMeshInEditor();
+				}
+			}
+		}
+
+		private static bool IsSvgSplineRenderable(RageSpline spline)
+		{
+			if (spline == null)
+			{
+				return false;
+			}
+			bool flag = spline.GetFill() switch
+			{
+				RageSpline.Fill.Solid => spline.GetFillColor1().a > 0.003921569f, 
+				RageSpline.Fill.Hollow => false, 
+				_ => spline.GetFillColor1().a > 0.003921569f || spline.GetFillColor2().a > 0.003921569f, 
+			};
+			// The stroke is visible only with an outline, a width over 1e-5 and alpha above one
+			// 8-bit step.
+			return flag | (spline.GetOutline() != RageSpline.Outline.None && spline.GetOutlineWidth() > 1E-05f && spline.GetOutlineColor1().a > 0.003921569f);
+		}
+
+		private static bool IsSvgStrokeOnly(RageSpline spline)
+		{
+			if (spline != null && spline.GetFill() == RageSpline.Fill.Hollow && spline.GetOutline() != RageSpline.Outline.None && spline.GetOutlineWidth() > 1E-05f)
+			{
+				return spline.GetOutlineColor1().a > 0.003921569f;
+			}
+			return false;
+		}
+
+		private static void ApplySvgShapeColor(ViewShape viewShape, Color color, Color? secondaryColor = null)
+		{
+			if (!(viewShape == null))
+			{
+				float currentTime = ShapeManager.Instance.CurrentTime;
+				viewShape.SetMatcap(0, currentTime);
+				viewShape.SetColor("_Color", color, currentTime);
+				if (secondaryColor.HasValue)
+				{
+					viewShape.SetColor("_Color2", secondaryColor.Value, currentTime);
+				}
+				viewShape.EvaluateShape(currentTime);
+			}
+		}
+
+		private static void ApplySvgSplineColors(ViewShape viewShape, RageSpline spline)
+		{
+			if (!(viewShape == null) && !(spline == null))
+			{
+				Color svgSplineIconColor = GetSvgSplineIconColor(spline);
+				Color? secondaryColor = ((spline.GetFill() == RageSpline.Fill.Solid || spline.GetFill() == RageSpline.Fill.Hollow) ? ((Color?)null) : new Color?(spline.GetFillColor2()));
+				ApplySvgShapeColor(viewShape, svgSplineIconColor, secondaryColor);
+			}
+		}
+
+		private static bool ResolveSvgFillContours(List<SvgContour> contours, bool useEvenOddFill, out string failureReason)
+		{
+			failureReason = null;
+			Paths64 paths64 = new Paths64(contours.Count);
+			for (int i = 0; i < contours.Count; i++)
+			{
+				List<Vector3> list = contours[i].points;
+				Path64 path = new Path64(list.Count);
+				for (int j = 0; j < list.Count; j++)
+				{
+					// Clipper works in integers, so coordinates are scaled by 1e6. In the
+					// normalised -0.5..0.5 range this keeps about a millionth of the drawing size
+					// as resolution with no overflow risk.
+					Point64 pt = new Point64((long)Math.Round((double)(list[j].x * 1000000f)), (long)Math.Round((double)(list[j].y * 1000000f)));
+					if (path.Count <= 0 || !(path[path.Count - 1] == pt))
+					{
+						path.Add(pt);
+					}
+				}
+				// A closing point that repeats the first is dropped, because Clipper treats paths
+				// as implicitly closed.
+				if (path.Count > 2 && path[0] == path[path.Count - 1])
+				{
+					path.RemoveAt(path.Count - 1);
+				}
+				if (path.Count >= 3)
+				{
+					path = Clipper.TrimCollinear(path);
+					if (path.Count >= 3)
+					{
+						paths64.Add(path);
+					}
+				}
+			}
+			if (paths64.Count == 0)
+			{
+				failureReason = "all contours collapsed while cleaning";
+				return false;
+			}
+			Clipper64 clipper = new Clipper64();
+			clipper.AddSubject(paths64);
+			PolyTree64 polytree = new PolyTree64();
+			FillRule fillRule = (useEvenOddFill ? FillRule.EvenOdd : FillRule.NonZero);
+			// The union with the file's fill rule merges overlaps and turns even-odd or winding
+			// holes into explicit outer/hole rings in the tree.
+			if (!clipper.Execute(ClipType.Union, fillRule, polytree))
+			{
+				failureReason = "the SVG fill could not be resolved";
+				return false;
+			}
+			List<SvgContour> list2 = new List<SvgContour>(paths64.Count);
+			for (int k = 0; k < polytree.Count; k++)
+			{
+				AddSvgPolyTreeContour(polytree[k], -1, list2);
+			}
+			if (list2.Count == 0)
+			{
+				failureReason = "the SVG fill resolved to no solid areas";
+				return false;
+			}
+			// Contours are replaced in place only on success, so on failure the caller's list
+			// keeps its earlier contents.
+			contours.Clear();
+			contours.AddRange(list2);
+			return true;
+		}
+
+		private static void AddSvgPolyTreeContour(PolyPath64 node, int parent, List<SvgContour> contours)
+		{
+			Path64 polygon = node.Polygon;
+			if (polygon == null || polygon.Count < 3)
+			{
+				return;
+			}
+			float num = 1E-06f;
+			List<Vector3> list = new List<Vector3>(polygon.Count);
+			for (int i = 0; i < polygon.Count; i++)
+			{
+				list.Add(new Vector3((float)polygon[i].X * num, (float)polygon[i].Y * num, 0f));
+			}
+			SvgContour svgContour = new SvgContour
+			{
+				points = list,
+				isHole = node.IsHole,
+				parent = parent,
+				signedArea = SignedSvgArea(list)
+			};
+			// Clipper reports hole status through the tree, but the winding of its output can
+			// disagree with it. Outer rings are made counter-clockwise (positive area) and holes
+			// clockwise, so later steps can rely on the sign.
+			if ((svgContour.signedArea < 0f) != svgContour.isHole)
+			{
+				svgContour.points.Reverse();
+				svgContour.signedArea = 0f - svgContour.signedArea;
+			}
+			// The node's own index is recorded before recursion, so children point at it as their
+			// parent. Because of depth-first order, a parent always comes before its children.
+			int count = contours.Count;
+			contours.Add(svgContour);
+			for (int j = 0; j < node.Count; j++)
+			{
+				AddSvgPolyTreeContour(node[j], count, contours);
+			}
+		}
+
+		private static float SignedSvgArea(List<Vector3> points)
+		{
+			float num = 0f;
+			int index = 0;
+			int index2 = points.Count - 1;
+			for (; index < points.Count; index++)
+			{
+				num += points[index2].x * points[index].y - points[index].x * points[index2].y;
+				index2 = index;
+			}
+			return 0.5f * num;
+		}
+
+		private static bool AppendSvgSolid(SvgContour solid, List<SvgContour> holes, float halfDepth, List<Vector3> vertices, List<int> triangles)
+		{
+			if (!TryTriangulateSvgContour(solid, holes, out var capVertices, out var capTriangles))
+			{
+				return false;
+			}
+			if (capVertices.Length == 0 || capTriangles.Length == 0)
+			{
+				return false;
+			}
+			int count = vertices.Count;
+			for (int i = 0; i < capVertices.Length; i++)
+			{
+				vertices.Add(new Vector3(capVertices[i].x, capVertices[i].y, 0f - halfDepth));
+			}
+			int count2 = vertices.Count;
+			for (int j = 0; j < capVertices.Length; j++)
+			{
+				vertices.Add(new Vector3(capVertices[j].x, capVertices[j].y, halfDepth));
+			}
+			for (int k = 0; k + 2 < capTriangles.Length; k += 3)
+			{
+				int num = capTriangles[k];
+				int num2 = capTriangles[k + 1];
+				int num3 = capTriangles[k + 2];
+				Vector3 vector = capVertices[num];
+				Vector3 vector2 = capVertices[num2];
+				Vector3 vector3 = capVertices[num3];
+				// The cap triangles come back from the triangulator in either winding. A positive
+				// cross product means counter-clockwise, so two corners are swapped to make every
+				// back-cap triangle clockwise. The front cap is then emitted in the reverse order
+				// so each cap faces outward.
+				if ((vector2.x - vector.x) * (vector3.y - vector.y) - (vector3.x - vector.x) * (vector2.y - vector.y) > 0f)
+				{
+					int num4 = num2;
+					num2 = num3;
+					num3 = num4;
+				}
+				triangles.Add(count + num);
+				triangles.Add(count + num2);
+				triangles.Add(count + num3);
+				// The front cap (at +halfDepth) uses the reversed order of the back cap, so the
+				// two caps face opposite ways.
+				triangles.Add(count2 + num);
+				triangles.Add(count2 + num3);
+				triangles.Add(count2 + num2);
+			}
+			AppendSvgWall(solid, halfDepth, vertices, triangles);
+			if (holes != null)
+			{
+				for (int l = 0; l < holes.Count; l++)
+				{
+					AppendSvgWall(holes[l], halfDepth, vertices, triangles);
+				}
+			}
+			return true;
+		}
+
+		private static bool TryTriangulateSvgContour(SvgContour solid, List<SvgContour> holes, out Vector3[] capVertices, out int[] capTriangles)
+		{
+			capVertices = null;
+			capTriangles = null;
+			try
+			{
+				Polygon polygon = new Polygon(ToPoly2TriPoints(solid.points));
+				if (holes != null)
+				{
+					for (int i = 0; i < holes.Count; i++)
+					{
+						polygon.AddHole(new Polygon(ToPoly2TriPoints(holes[i].points)));
+					}
+				}
+				DTSweepContext dTSweepContext = new DTSweepContext();
+				dTSweepContext.PrepareTriangulation(polygon);
+				DTSweep.Triangulate(dTSweepContext);
+				// Poly2Tri shares point objects between triangles, so the vertex code deduplicates
+				// them into one indexed vertex each. The 1e4 scale applied before triangulation is
+				// undone here.
+				Dictionary<uint, int> dictionary = new Dictionary<uint, int>();
+				List<Vector3> list = new List<Vector3>();
+				foreach (DelaunayTriangle triangle in polygon.Triangles)
+				{
+					foreach (TriangulationPoint point in triangle.Points)
+					{
+						if (!dictionary.ContainsKey(point.VertexCode))
+						{
+							dictionary[point.VertexCode] = list.Count;
+							list.Add(new Vector3(point.Xf * 0.0001f, point.Yf * 0.0001f, 0f));
+						}
+					}
+				}
+				List<int> list2 = new List<int>(polygon.Triangles.Count * 3);
+				foreach (DelaunayTriangle triangle2 in polygon.Triangles)
+				{
+					list2.Add(dictionary[triangle2.Points[0].VertexCode]);
+					list2.Add(dictionary[triangle2.Points[1].VertexCode]);
+					list2.Add(dictionary[triangle2.Points[2].VertexCode]);
+				}
+				capVertices = list.ToArray();
+				capTriangles = list2.ToArray();
+				return capVertices.Length != 0 && capTriangles.Length != 0;
+			}
+			catch (Exception ex)
+			{
+				UnityEngine.Debug.LogWarning((object)("SVG import: contour skipped - " + ex.GetType().Name + ": " + ex.Message));
+				return false;
+			}
+		}
+
+		private static List<PolygonPoint> ToPoly2TriPoints(List<Vector3> points)
+		{
+			List<PolygonPoint> list = new List<PolygonPoint>(points.Count);
+			for (int i = 0; i < points.Count; i++)
+			{
+				// Scaled by 1e4 before triangulating, so the sweep does not work on very small
+				// normalised coordinates. The inverse 0.0001 is applied to the output.
+				list.Add(new PolygonPoint(points[i].x * 10000f, points[i].y * 10000f));
+			}
+			return list;
+		}
+
+		private static void AppendSvgWall(SvgContour contour, float halfDepth, List<Vector3> vertices, List<int> triangles)
+		{
+			int count = contour.points.Count;
+			if (count < 3)
+			{
+				return;
+			}
+			int count2 = vertices.Count;
+			for (int i = 0; i < count; i++)
+			{
+				Vector3 vector = contour.points[i];
+				vertices.Add(new Vector3(vector.x, vector.y, 0f - halfDepth));
+				vertices.Add(new Vector3(vector.x, vector.y, halfDepth));
+			}
+			// Each contour point has two vertices, back at 2*j and front at 2*j+1, so each edge j
+			// to j+1 becomes a quad of two triangles. The modulo closes the ring from the last
+			// point back to the first.
+			for (int j = 0; j < count; j++)
+			{
+				int num = (j + 1) % count;
+				int num2 = count2 + 2 * j;
+				int num3 = count2 + 2 * num;
+				triangles.Add(num2);
+				triangles.Add(num3);
+				triangles.Add(num3 + 1);
+				triangles.Add(num2);
+				triangles.Add(num3 + 1);
+				triangles.Add(num2 + 1);
+			}
+		}
+
+		private static void StampSvgShapeForShapePack(DataModelMesh newMesh, string importUID, bool countsAsImport)
+		{
+			newMesh.meshType = DataModel.MeshType.Drawn;
+			newMesh.category = "_drawn";
+			AddSvgMetadataTag(newMesh, "svg");
+			if (countsAsImport)
+			{
+				AddSvgMetadataTag(newMesh, "svg-import-count");
+			}
+		}
+
+		private static void StampSvgColorsForShapePack(DataModelMesh newMesh, RageSpline spline)
+		{
+			if (!(spline == null))
+			{
+				AddSvgMetadataTag(newMesh, "svg-color:" + ColorUtility.ToHtmlStringRGBA(GetSvgSplineIconColor(spline)));
+				if (spline.GetFill() != 0 && spline.GetFill() != RageSpline.Fill.Solid)
+				{
+					AddSvgMetadataTag(newMesh, "svg-color2:" + ColorUtility.ToHtmlStringRGBA(spline.GetFillColor2()));
+				}
+			}
+		}
+
+		private static void StampSvgColorsForShapePack(DataModelMesh newMesh, Color fillColor)
+		{
+			AddSvgMetadataTag(newMesh, "svg-color:" + ColorUtility.ToHtmlStringRGBA(fillColor));
+		}
+
+		private static void AddSvgMetadataTag(DataModelMesh newMesh, string text)
+		{
+			DataModel.DataModelTag dataModelTag = new DataModel.DataModelTag();
+			dataModelTag.text = text;
+			dataModelTag.userID = SocialManager.Instance.m_nUserID;
+			dataModelTag.languageCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
+			if (!CyneRa.Helper.DesignActionHelper.TagExists(in newMesh.tagDatas, in dataModelTag))
+			{
+				newMesh.tagDatas.Add(dataModelTag);
+			}
+		}
+
+		private static void AddSvgTags(DataModelMesh newMesh, string[] tags)
+		{
+			if (newMesh == null || tags == null)
+			{
+				return;
+			}
+			foreach (string text in tags)
+			{
+				DataModel.DataModelTag dataModelTag = new DataModel.DataModelTag();
+				dataModelTag.text = text;
+				dataModelTag.userID = SocialManager.Instance.m_nUserID;
+				dataModelTag.languageCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
+				if (!CyneRa.Helper.DesignActionHelper.TagExists(in newMesh.tagDatas, in dataModelTag))
+				{
+					newMesh.tagDatas.Add(dataModelTag);
+				}
+			}
+		}
+
+		public static bool IsImportedSvgShape(DataModelMesh meshData)
+		{
+			if (meshData == null || meshData.category != "_drawn" || meshData.tagDatas == null)
+			{
+				return false;
+			}
+			for (int i = 0; i < meshData.tagDatas.Count; i++)
+			{
+				if (string.Equals(meshData.tagDatas[i].text, "svg", StringComparison.OrdinalIgnoreCase))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public static void ApplyStoredSvgColors(ViewShape viewShape, DataModelMesh meshData)
+		{
+			if (!(viewShape == null) && IsImportedSvgShape(meshData) && (TryGetStoredSvgColor(meshData, "svg-color:", out var color) || TryGetLegacySvgIconColor(meshData, out color)))
+			{
+				ApplySvgShapeColor(viewShape, color, TryGetStoredSvgColor(meshData, "svg-color2:", out var color2) ? new Color?(color2) : ((Color?)null));
+			}
+		}
+
+		public static void PlaceSvgShapeOnGridPlane(ViewShape viewShape)
+		{
+			if (!(viewShape == null) && !(viewShape.meshForDisplay == null))
+			{
+				Bounds bounds = viewShape.meshForDisplay.bounds;
+				Vector3 vector = viewShape.transform.localToWorldMatrix.MultiplyPoint(bounds.center + Vector3.forward * bounds.extents.z);
+				// Moves the shape so its back face rests on z=0.
+				if (!Mathf.Approximately(vector.z, 0f))
+				{
+					viewShape.Move(new Vector3(0f, 0f, 0f - vector.z), ShapeManager.Instance.CurrentTime, true, true);
+				}
+			}
+		}
+
+		private static bool TryGetStoredSvgColor(DataModelMesh meshData, string prefix, out Color color)
+		{
+			color = Color.white;
+			if (meshData == null || meshData.tagDatas == null)
+			{
+				return false;
+			}
+			for (int i = 0; i < meshData.tagDatas.Count; i++)
+			{
+				string text = meshData.tagDatas[i].text;
+				if (!string.IsNullOrEmpty(text) && text.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+				{
+					// The first tag with the prefix wins. A malformed hex value returns false
+					// without trying later tags.
+					return ColorUtility.TryParseHtmlString("#" + text.Substring(prefix.Length), out color);
+				}
+			}
+			return false;
+		}
+
+		private static bool TryGetLegacySvgIconColor(DataModelMesh meshData, out Color color)
+		{
+			color = Color.white;
+			Texture2D texture2D = meshData.GetLargeTexture();
+			if (texture2D == null || !texture2D.isReadable)
+			{
+				texture2D = meshData.GetTexture();
+			}
+			if (texture2D == null || !texture2D.isReadable)
+			{
+				return false;
+			}
+			Color32[] pixels;
+			try
+			{
+				pixels = texture2D.GetPixels32();
+			}
+			catch (UnityException)
+			{
+				return false;
+			}
+			if (pixels.Length == 0)
+			{
+				return false;
+			}
+			// The pixel farthest in RGB from the first pixel, assumed to be background, is taken
+			// as the shape colour. A squared distance under 64 (about 8 levels) means a flat image
+			// with no usable colour.
+			Color32 color2 = pixels[0];
+			Color32 result = color2;
+			int num = 0;
+			for (int i = 1; i < pixels.Length; i++)
+			{
+				int num2 = pixels[i].r - color2.r;
+				int num3 = pixels[i].g - color2.g;
+				int num4 = pixels[i].b - color2.b;
+				int num5 = num2 * num2 + num3 * num3 + num4 * num4;
+				if (num5 > num)
+				{
+					num = num5;
+					result = pixels[i];
+				}
+			}
+			if (num < 64)
+			{
+				return false;
+			}
+			result.a = byte.MaxValue;
+			color = result;
+			return true;
+		}
+
+		public static bool CountsTowardSvgImportAllowance(DataModelMesh meshData)
+		{
+			if (SvgImportPolicy.IsLimitIgnored)
+			{
+				return false;
+			}
+			if (!IsImportedSvgShape(meshData))
+			{
+				return false;
+			}
+			bool flag = false;
+			for (int i = 0; i < meshData.tagDatas.Count; i++)
+			{
+				string text = meshData.tagDatas[i].text;
+				if (string.Equals(text, "svg-import-count", StringComparison.OrdinalIgnoreCase))
+				{
+					return true;
+				}
+				if (!string.IsNullOrEmpty(text) && text.StartsWith("svg-import:", StringComparison.OrdinalIgnoreCase))
+				{
+					flag = true;
+				}
+			}
+			// Shapes with the count tag always count. Shapes with only an import-id tag do not.
+			// Shapes with neither count, and none count while the limit is ignored.
+			return !flag;
+		}
+
+		private static void MarkNextCanvasStepAsDrawnShape(bool bIsInDrawer)
+		{
+			if (bIsInDrawer)
+			{
+				ShapeManager.Instance.newDrawnShape = true;
+			}
+		}
+
+		private static Color GetSvgSplineIconColor(RageSpline spline)
+		{
+			if (spline == null)
+			{
+				return Color.white;
+			}
+			if (spline.GetFill() != 0)
+			{
+				return spline.GetFillColor1();
+			}
+			return spline.GetOutlineColor1();
+		}
+
+		private static void GenerateSvgShapeIcon(DataModelMesh newMesh, Color fillColor)
+		{
+			SaveSvgShapeIcon(newMesh, RasterizeSvgShapeIcon(newMesh.vertices, newMesh.triangles, fillColor, 256));
+		}
+
+		private static void RepaintSvgTileIconFromGroup(DataModelMesh tile, List<DataModelMesh> pieces, List<Color> colors, List<Vector3> layouts)
+		{
+			SaveSvgShapeIcon(tile, RasterizeSvgGroupIcon(pieces, colors, layouts, 256));
+		}
+
+		private static void SaveSvgShapeIcon(DataModelMesh newMesh, Texture2D largeIcon)
+		{
+			if (largeIcon == null)
+			{
+				UnityEngine.Debug.LogWarning((object)("SVG import: could not paint a drawer thumbnail for " + newMesh.meshName));
+				return;
+			}
+			Texture2D texture2D = new Texture2D(256, 256, TextureFormat.ARGB32, mipChain: false);
+			texture2D.SetPixels32(largeIcon.GetPixels32());
+			texture2D.Apply();
+			// The small thumbnail is a bilinear downscale of a copy, so the large icon is left
+			// untouched.
+			TextureScale.Bilinear(texture2D, 64, 64);
+			newMesh.largeTexture = largeIcon;
+			newMesh.texture = texture2D;
+			// Saved both threaded and immediately.
+			newMesh.SaveTexture(useThread: true);
+			newMesh.SaveTexture(useThread: false);
+		}
+
+		private static Texture2D RasterizeSvgShapeIcon(Vector3[] vertices, int[] triangles, Color fillColor, int size)
+		{
+			if (vertices == null || triangles == null || vertices.Length < 3 || triangles.Length < 3)
+			{
+				return null;
+			}
+			float num = float.MaxValue;
+			float num2 = float.MaxValue;
+			float num3 = float.MinValue;
+			float num4 = float.MinValue;
+			for (int i = 0; i < vertices.Length; i++)
+			{
+				Vector3 vector = vertices[i];
+				if (vector.x < num)
+				{
+					num = vector.x;
+				}
+				if (vector.x > num3)
+				{
+					num3 = vector.x;
+				}
+				if (vector.y < num2)
+				{
+					num2 = vector.y;
+				}
+				if (vector.y > num4)
+				{
+					num4 = vector.y;
+				}
+			}
+			float num5 = Mathf.Max(num3 - num, num4 - num2);
+			if (num5 <= 0f || float.IsNaN(num5) || float.IsInfinity(num5))
+			{
+				return null;
+			}
+			// The drawing fills 88% of the icon and is centred. For example, at size 256 with
+			// extent 2, the scale is 112.64.
+			float scale = (float)size * 0.88f / num5;
+			float offsetX = 0.5f * ((float)size - (num + num3) * scale);
+			float offsetY = 0.5f * ((float)size - (num2 + num4) * scale);
+			bool[] covered = new bool[size * size];
+			for (int j = 0; j + 2 < triangles.Length; j += 3)
+			{
+				FillSvgIconTriangle(covered, size, vertices[triangles[j]], vertices[triangles[j + 1]], vertices[triangles[j + 2]], scale, offsetX, offsetY);
+			}
+			Color32 color = fillColor;
+			color.a = byte.MaxValue;
+			Color32 color2 = GetSvgIconBackground(fillColor);
+			Color32[] array = new Color32[covered.Length];
+			bool flag = false;
+			for (int k = 0; k < array.Length; k++)
+			{
+				array[k] = (covered[k] ? color : color2);
+				flag |= covered[k];
+			}
+			if (!flag)
+			{
+				return null;
+			}
+			Texture2D texture2D = new Texture2D(size, size, TextureFormat.ARGB32, mipChain: false);
+			texture2D.SetPixels32(array);
+			texture2D.Apply();
+			texture2D.name = "SVG import icon";
+			return texture2D;
+		}
+
+		private static Texture2D RasterizeSvgGroupIcon(List<DataModelMesh> pieces, List<Color> colors, List<Vector3> layouts, int size)
+		{
+			float num = float.MaxValue;
+			float num2 = float.MaxValue;
+			float num3 = float.MinValue;
+			float num4 = float.MinValue;
+			for (int i = 0; i < pieces.Count; i++)
+			{
+				Vector3[] array = pieces[i].vertices;
+				if (array == null)
+				{
+					continue;
+				}
+				for (int j = 0; j < array.Length; j++)
+				{
+					float num5 = array[j].x * layouts[i].z + layouts[i].x;
+					float num6 = array[j].y * layouts[i].z + layouts[i].y;
+					if (num5 < num)
+					{
+						num = num5;
+					}
+					if (num5 > num3)
+					{
+						num3 = num5;
+					}
+					if (num6 < num2)
+					{
+						num2 = num6;
+					}
+					if (num6 > num4)
+					{
+						num4 = num6;
+					}
+				}
+			}
+			float num7 = Mathf.Max(num3 - num, num4 - num2);
+			if (num7 <= 0f || float.IsNaN(num7) || float.IsInfinity(num7))
+			{
+				return null;
+			}
+			float scale = (float)size * 0.88f / num7;
+			float offsetX = 0.5f * ((float)size - (num + num3) * scale);
+			float offsetY = 0.5f * ((float)size - (num2 + num4) * scale);
+			Color32 background = GetSvgIconBackground(colors[0]);
+			Color32[] array2 = new Color32[size * size];
+			for (int k = 0; k < array2.Length; k++)
+			{
+				array2[k] = background;
+			}
+			bool[] array3 = new bool[size * size];
+			bool flag = false;
+			// Pieces are painted from last to first, so piece 0 ends on top. Each piece gets its
+			// own coverage mask so colours overwrite rather than mix.
+			for (int num8 = pieces.Count - 1; num8 >= 0; num8--)
+			{
+				Vector3[] array4 = pieces[num8].vertices;
+				int[] array5 = pieces[num8].triangles;
+				if (array4 == null || array5 == null || array4.Length < 3 || array5.Length < 3)
+				{
+					continue;
+				}
+				// The layouts store offsets and scale relative to the group's largest side,
+				// matching the placement used on the canvas.
+				float scale2 = scale * layouts[num8].z;
+				float offsetX2 = offsetX + layouts[num8].x * scale;
+				float offsetY2 = offsetY + layouts[num8].y * scale;
+				Array.Clear(array3, 0, array3.Length);
+				for (int l = 0; l + 2 < array5.Length; l += 3)
+				{
+					FillSvgIconTriangle(array3, size, array4[array5[l]], array4[array5[l + 1]], array4[array5[l + 2]], scale2, offsetX2, offsetY2);
+				}
+				Color32 color = colors[num8];
+				color.a = byte.MaxValue;
+				for (int m = 0; m < array3.Length; m++)
+				{
+					if (array3[m])
+					{
+						array2[m] = color;
+						flag = true;
+					}
+				}
+			}
+			if (!flag)
+			{
+				return null;
+			}
+			Texture2D texture2D = new Texture2D(size, size, TextureFormat.ARGB32, mipChain: false);
+			texture2D.SetPixels32(array2);
+			texture2D.Apply();
+			texture2D.name = "SVG import group icon";
+			return texture2D;
+		}
+
+		private static Color32 GetSvgIconBackground(Color fillColor)
+		{
+			float num = fillColor.r - (float)SVG_ICON_BACKGROUND.r / 255f;
+			float num2 = fillColor.g - (float)SVG_ICON_BACKGROUND.g / 255f;
+			float num3 = fillColor.b - (float)SVG_ICON_BACKGROUND.b / 255f;
+			// When the fill is close to the teal background (squared distance under 0.02), the
+			// icon background switches to white so the shape stays visible.
+			if (num * num + num2 * num2 + num3 * num3 < 0.02f)
+			{
+				return new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+			}
+			return SVG_ICON_BACKGROUND;
+		}
+
+		private static void FillSvgIconTriangle(bool[] covered, int size, Vector3 a, Vector3 b, Vector3 c, float scale, float offsetX, float offsetY)
+		{
+			float num = a.x * scale + offsetX;
+			float num2 = a.y * scale + offsetY;
+			float num3 = b.x * scale + offsetX;
+			float num4 = b.y * scale + offsetY;
+			float num5 = c.x * scale + offsetX;
+			float num6 = c.y * scale + offsetY;
+			float num7 = (num3 - num) * (num6 - num2) - (num5 - num) * (num4 - num2);
+			if (Mathf.Abs(num7) < 1E-06f)
+			{
+				return;
+			}
+			// Only the pixel box around the triangle is scanned, clamped to the icon.
+			int num8 = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(num, Mathf.Min(num3, num5))));
+			int num9 = Mathf.Min(size - 1, Mathf.CeilToInt(Mathf.Max(num, Mathf.Max(num3, num5))));
+			int num10 = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(num2, Mathf.Min(num4, num6))));
+			int num11 = Mathf.Min(size - 1, Mathf.CeilToInt(Mathf.Max(num2, Mathf.Max(num4, num6))));
+			float num12 = 1f / num7;
+			for (int i = num10; i <= num11; i++)
+			{
+				float num13 = (float)i + 0.5f;
+				int num14 = i * size;
+				for (int j = num8; j <= num9; j++)
+				{
+					float num15 = (float)j + 0.5f;
+					// Barycentric weights are normalised by the signed area, so either winding
+					// works. A pixel centre is covered when all three weights are non-negative.
+					float num16 = ((num3 - num15) * (num6 - num13) - (num5 - num15) * (num4 - num13)) * num12;
+					if (!(num16 < 0f))
+					{
+						float num17 = ((num5 - num15) * (num2 - num13) - (num - num15) * (num6 - num13)) * num12;
+						if (!(num17 < 0f) && !(1f - num16 - num17 < 0f))
+						{
+							covered[num14 + j] = true;
+						}
+					}
+				}
+			}
+		}
+
+		private static void AddSvgShapeToShapePack(string uniqueID)
+		{
+			if (HandleSocialEvents.Instance != null && HandleSocialEvents.Instance.meshInCategoriesIds.ContainsKey("_drawn"))
+			{
+				ShapeExplorer.ShapePackData[] array = ShapeExplorer.Instance.shaperInternalPackDatas ?? new ShapeExplorer.ShapePackData[0];
+				foreach (ShapeExplorer.ShapePackData shapePackData in array)
+				{
+					if (!(shapePackData.packCategory != "_drawn") && shapePackData.meshIdsInPack.Count > 0)
+					{
+						ShapeExplorer.Instance.AddShapeToInternalPack(EnuDesignType.Shaper, "_drawn", uniqueID);
+					}
+				}
+				// The new shape is put first in the drawn category so it shows at the top.
+				HandleSocialEvents.Instance.meshInCategoriesIds["_drawn"].Insert(0, uniqueID);
+			}
+			PopulateAssets.Instance.AddNewShape(uniqueID, "_drawn");
+		}
+
+		public static bool IsDeletableDrawerShape(DataModelMesh meshData)
+		{
+			if (meshData == null || meshData.readOnly || meshData.wasDeleted || meshData.meshType != 0 || meshData.category != "_drawn" || meshData.ownerID != SocialManager.Instance.m_nUserID)
+			{
+				return false;
+			}
+			if (!IsImportedSvgShape(meshData))
+			{
+				return false;
+			}
+			return true;
+		}
+
+		public static void RequestDrawerShapeDelete(string uniqueID)
+		{
+			if (IsDeletableDrawerShape(MeshManager.Instance.GetMeshData(uniqueID)))
+			{
+				pendingShapeDeleteUid = uniqueID;
+				GameObject receiver = new GameObject("SvgDrawerShapeDeleteReceiver");
+				receiver.AddComponent<DrawerShapeDeleteReceiver>();
+				LanguageManager instance = LanguageManager.Instance;
+				PopupManager.Instance.ShowYesNoPopup(instance.GetTextValue("DialogTitle10"), instance.GetTextValue("PopupLabelDeleteShapeConfirm"), instance.GetTextValue("ButtonYes"), instance.GetTextValue("ButtonNo"), receiver, "ConfirmDrawerShapeDelete", PopupType.delete, 10);
+			}
+		}
+
+		public static void ConfirmDrawerShapeDelete(bool confirmed)
+		{
+			// The pending id is taken and cleared first, so a repeated or cancelled reply cannot
+			// delete twice.
+			string text = pendingShapeDeleteUid;
+			pendingShapeDeleteUid = null;
+			if (confirmed && !string.IsNullOrEmpty(text))
+			{
+				DeleteDrawerShape(MeshManager.Instance.GetMeshData(text));
+			}
+		}
+
+		private static void DeleteDrawerShape(DataModelMesh meshData)
+		{
+			// The check is repeated because the shape may have changed while the dialog was open.
+			if (!IsDeletableDrawerShape(meshData))
+			{
+				return;
+			}
+			string uniqueID = meshData.uniqueID;
+			if (HandleSocialEvents.Instance != null && HandleSocialEvents.Instance.meshInCategoriesIds.ContainsKey("_drawn"))
+			{
+				HandleSocialEvents.Instance.meshInCategoriesIds["_drawn"].Remove(uniqueID);
+			}
+			if (UserSettings.Instance.currentCategory == "_drawn" && ShapeExplorer.Instance != null)
+			{
+				ShapeExplorer.Instance.RemoveShapeFromGrid(ReferenceManagerStart.Instance.shape3DInShapePanelGrid.GetComponent<UIGrid>(), uniqueID);
+			}
+			if (ShapeExplorer.Instance != null)
+			{
+				ShapeExplorer.Instance.RemoveShapeFromInternalPack(EnuDesignType.Shaper, "_drawn", uniqueID);
+			}
+			// The shape is marked deleted locally. Removal from the server is only requested when
+			// online.
+			meshData.wasDeleted = true;
+			meshData.SaveMetadata(useThread: false);
+			if (SocialManager.Instance.m_bIsConnectedToInternet)
+			{
+				SocialManager.Instance.RemoveMeshFromDrawer(uniqueID, DataModel.MeshType.Drawn, HandleSocialEvents.Instance.gameObject);
+			}
+		}
+
+		private static void AddSvgSplineGroup(RageSpline[] splines, string fileName, string importUID, string[] aTags, bool bIsInDrawer)
+		{
+			List<RageSpline> list = new List<RageSpline>(splines);
+			list.Sort((RageSpline g1, RageSpline g2) => g2.transform.position.z.CompareTo(g1.transform.position.z));
+			ShapeManager.Instance.selectedShapes.Clear();
+			List<GameObject> list2 = new List<GameObject>();
+			List<Bounds> list3 = new List<Bounds>(splines.Length);
+			List<DataModelMesh> list4 = new List<DataModelMesh>(splines.Length);
+			List<Color> list5 = new List<Color>(splines.Length);
+			Vector3 spawnPosition = Vector3.zero;
+			int num = 0;
+			bool countsAsImport = false;
+			for (int i = 0; i < list.Count; i++)
+			{
+				RageSpline rageSpline = list[i];
+				if (!TryGetImportableSvgSpline(rageSpline))
+				{
+					num++;
+					continue;
+				}
+				DataModelMesh dataModelMesh = new DataModelMesh
+				{
+					isOnServer = false,
+					isInDrawer = bIsInDrawer,
+					uniqueID = SocialManager.Instance.GenerateGUID(),
+					meshName = fileName + i,
+					isBaseDataLoaded = true,
+					modificationDate = DateTime.Now
+				};
+				// Only the first importable piece counts toward the allowance. Skipped pieces do
+				// not take the tag.
+				StampSvgShapeForShapePack(dataModelMesh, importUID, !countsAsImport);
+				countsAsImport = true;
+				StampSvgColorsForShapePack(dataModelMesh, rageSpline);
+				AddSvgTags(dataModelMesh, aTags);
+				MeshManager.Instance.AddMeshData(dataModelMesh);
+				dataModelMesh.isFilled = rageSpline.GetFill() != RageSpline.Fill.Hollow;
+				dataModelMesh.vertexCount = rageSpline.GetVertexCount();
+				dataModelMesh.vertices = new Vector3[rageSpline.rageMeshVerts.Length];
+				for (int j = 0; j < rageSpline.rageMeshVerts.Length; j++)
+				{
+					dataModelMesh.vertices[j] = rageSpline.transform.TransformPoint(rageSpline.rageMeshVerts[j]);
+				}
+				dataModelMesh.uv = new Vector2[dataModelMesh.vertices.Length];
+				dataModelMesh.triangles = new int[rageSpline.rageMeshTris.Length];
+				for (int k = 0; k < rageSpline.rageMeshTris.Length; k++)
+				{
+					dataModelMesh.triangles[k] = rageSpline.rageMeshTris[k];
+				}
+				RageSplinePoint[] points = rageSpline.spline.points;
+				dataModelMesh.points = new Vector3[points.Length];
+				dataModelMesh.controls = new Vector3[points.Length * 2];
+				dataModelMesh.natural = new bool[points.Length];
+				for (int l = 0; l < points.Length; l++)
+				{
+					RageSplinePoint rageSplinePoint = points[l];
+					dataModelMesh.points[l] = rageSplinePoint.point;
+					dataModelMesh.controls[l * 2] = rageSplinePoint.inCtrl;
+					dataModelMesh.controls[l * 2 + 1] = rageSplinePoint.outCtrl;
+					dataModelMesh.natural[l] = rageSplinePoint.natural;
+				}
+				Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline.extrudeDepth > 0f, convexity: true);
+				dataModelMesh.GenerateSmoothSplitMesh();
+				dataModelMesh.ExtractOutlinePoints();
+				GenerateSvgShapeIcon(dataModelMesh, GetSvgSplineIconColor(rageSpline));
+				ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, dataModelMesh.uniqueID, true, true, true, false, -1f, false, null);
+				if (viewShape == null)
+				{
+					UnityEngine.Debug.LogWarning((object)("SVG import: piece " + i + " could not be added to the canvas"));
+					num++;
+					continue;
+				}
+				list2.Add(viewShape.gameObject);
+				list3.Add(item);
+				list4.Add(dataModelMesh);
+				list5.Add(GetSvgSplineIconColor(rageSpline));
+				ApplySvgSplineColors(viewShape, rageSpline);
+			}
+			if (list2.Count == 0)
+			{
+				ShowSvgImportFailure(SvgImportError.NoPieceUsable, "none of the " + splines.Length + " pieces could be made into a shape");
+				return;
+			}
+			if (num > 0)
+			{
+				UnityEngine.Debug.LogWarning((object)("SVG import: " + num + " of " + splines.Length + " pieces were skipped because they could not be filled"));
+			}
+			Bounds bounds = list3[0];
+			for (int m = 1; m < list3.Count; m++)
+			{
+				bounds.Encapsulate(list3[m]);
+			}
+			float num2 = Mathf.Max(bounds.size.x, bounds.size.y);
+			List<Vector3> list6 = new List<Vector3>(list2.Count);
+			for (int n = 0; n < list2.Count; n++)
+			{
+				Bounds bounds2 = list3[n];
+				float num3 = Mathf.Max(bounds2.size.x, bounds2.size.y) / num2;
+				float num4 = (bounds2.center.x - bounds.center.x) / num2;
+				float num5 = (bounds2.center.y - bounds.center.y) / num2;
+				list6.Add(new Vector3(num4, num5, num3));
+				ViewShape component2 = list2[n].GetComponent<ViewShape>();
+				if (!float.IsNaN(num3))
+				{
+					PlaceSvgGroupPiece(component2, spawnPosition, num4, num5, num3);
+				}
+			}
+			GroupSvgShapes(list2);
+			if (bIsInDrawer)
+			{
+				StampSvgGroupAsOneDrawerShape(list4, list5, list6);
+			}
+			// Member pieces are saved before the tile so the tile's piece tags never point at
+			// unsaved meshes.
+			for (int num6 = 1; num6 < list4.Count; num6++)
+			{
+				list4[num6].Save(useThread: true, alsoSaveToServer: true, readOnly: false, bIsInDrawer);
+			}
+			list4[0].Save(useThread: true, alsoSaveToServer: true, readOnly: false, bIsInDrawer);
+			if (bIsInDrawer)
+			{
+				AddSvgShapeToShapePack(list4[0].uniqueID);
+			}
+			ShapeManager.Instance.AddToUndo(list2, (!bIsInDrawer) ? DataModel.UndoRedoType.Add : DataModel.UndoRedoType.DuplicateDrawerMesh);
+			ShapeManager.Instance.selectedShapes.Clear();
+			foreach (GameObject item2 in list2)
+			{
+				ShapeManager.Instance.selectedShapes.Add(item2);
+			}
+			ShapeExplorer.Instance.Close();
+			LanguageManager instance = LanguageManager.Instance;
+			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle52"), instance.GetTextValue("PopupContent37"), instance.GetTextValue("ButtonOk"), null, "");
+		}
+
+		private static void PlaceSvgGroupPiece(ViewShape viewShape, Vector3 spawnPosition, float offsetX, float offsetY, float scale)
+		{
+			float currentTime = ShapeManager.Instance.CurrentTime;
+			viewShape.Scale(spawnPosition, new Vector3(scale, scale, 1f), absolute: true, currentTime);
+			viewShape.Move(new Vector3(20f * offsetX, 20f * offsetY, 0f), currentTime, true, true);
+		}
+
+		private static void GroupSvgShapes(List<GameObject> shapes)
+		{
+			if (shapes.Count <= 1)
+			{
+				return;
+			}
+			string guid = SocialManager.Instance.GenerateGUID();
+			for (int i = 0; i < shapes.Count; i++)
+			{
+				ViewShape component = shapes[i].GetComponent<ViewShape>();
+				component.dataModelShape.modelBase.groupUID = guid;
+				component.dataModelShape.modelBase.isGroupKing = i == 0;
+			}
+		}
+
+		private static void StampSvgGroupAsOneDrawerShape(List<DataModelMesh> pieces, List<Color> colors, List<Vector3> layouts)
+		{
+			if (pieces.Count < 2)
+			{
+				return;
+			}
+			DataModelMesh newMesh = pieces[0];
+			for (int i = 0; i < pieces.Count; i++)
+			{
+				// The tile stores every piece, itself included, as id|x|y|scale. Round-trip
+				// formatting with the invariant culture lets the values parse back exactly on any
+				// locale.
+				AddSvgMetadataTag(newMesh, "svg-piece:" + pieces[i].uniqueID + "|" + FormatSvgLayoutNumber(layouts[i].x) + "|" + FormatSvgLayoutNumber(layouts[i].y) + "|" + FormatSvgLayoutNumber(layouts[i].z));
+			}
+			for (int j = 1; j < pieces.Count; j++)
+			{
+				// Members are tagged so drawer listings can hide them behind the tile.
+				AddSvgMetadataTag(pieces[j], "svg-piece-member");
+			}
+			RepaintSvgTileIconFromGroup(newMesh, pieces, colors, layouts);
+		}
+
+		public static bool TryAddSvgImportGroup(string uniqueID, Vector3 spawnPosition)
+		{
+			if (!TryGetSvgGroupPieces(MeshManager.Instance.GetMeshData(uniqueID), out var pieceIDs, out var layouts))
+			{
+				return false;
+			}
+			List<DataModelMesh> list = new List<DataModelMesh>(pieceIDs.Count);
+			for (int i = 0; i < pieceIDs.Count; i++)
+			{
+				DataModelMesh meshData = MeshManager.Instance.GetMeshData(pieceIDs[i]);
+				// Returns false if any piece is not available locally, so the caller can download
+				// the missing pieces and try again.
+				if (meshData == null || (!meshData.isBaseDataLoaded && !meshData.GetBaseData()))
+				{
+					UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + uniqueID + ": piece " + pieceIDs[i] + " is not on this device"));
+					return false;
+				}
+				list.Add(meshData);
+			}
+			ShapeManager.Instance.selectedShapes.Clear();
+			List<GameObject> list2 = new List<GameObject>(list.Count);
+			for (int j = 0; j < list.Count; j++)
+			{
+				ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, list[j].uniqueID, true, false, true, false, -1f, false, null);
+				if (!(viewShape == null))
+				{
+					PlaceSvgGroupPiece(viewShape, spawnPosition, layouts[j].x, layouts[j].y, layouts[j].z);
+					ApplyStoredSvgColors(viewShape, list[j]);
+					list2.Add(viewShape.gameObject);
+				}
+			}
+			if (list2.Count == 0)
+			{
+				return false;
+			}
+			GroupSvgShapes(list2);
+			ShapeManager.Instance.AddToUndo(list2, DataModel.UndoRedoType.Add);
+			ShapeManager.Instance.selectedShapes.Clear();
+			foreach (GameObject item in list2)
+			{
+				ShapeManager.Instance.selectedShapes.Add(item);
+			}
+			return true;
+		}
+
+		public static bool IsSvgImportGroup(string uniqueID)
+		{
+			List<string> pieceIDs;
+			List<Vector3> layouts;
+			return TryGetSvgGroupPieces(MeshManager.Instance.GetMeshData(uniqueID), out pieceIDs, out layouts);
+		}
+
+		public static IEnumerator AddSvgImportGroup(string uniqueID, Vector3 spawnPosition)
+		{
+			if (TryAddSvgImportGroup(uniqueID, spawnPosition))
+			{
+				yield break;
+			}
+			// Metadata is fetched first because mesh data can only be requested for known ids.
+			// Each stage waits up to 60 seconds of real time.
+			if (!TryGetSvgGroupPieces(MeshManager.Instance.GetMeshData(uniqueID), out var pieceIDs, out var _))
+			{
+				yield break;
+			}
+			ShapeManager.Instance.ShowLoadingIndicator();
+			List<string> missingMetadataIDs = new List<string>();
+			for (int i = 0; i < pieceIDs.Count; i++)
+			{
+				if (MeshManager.Instance.GetMeshData(pieceIDs[i]) == null)
+				{
+					missingMetadataIDs.Add(pieceIDs[i]);
+				}
+			}
+			if (missingMetadataIDs.Count > 0)
+			{
+				if (!CanDownloadSvgGroupPieces())
+				{
+					StopSvgGroupLoadingWithError();
+					yield break;
+				}
+				SocialManager.Instance.GetBasicMeshInfo(missingMetadataIDs, HandleSocialEvents.Instance.gameObject);
+				float deadline = Time.realtimeSinceStartup + 60f;
+				while (Time.realtimeSinceStartup < deadline)
+				{
+					bool metadataLoaded = true;
+					for (int m = 0; m < missingMetadataIDs.Count; m++)
+					{
+						if (MeshManager.Instance.GetMeshData(missingMetadataIDs[m]) == null)
+						{
+							metadataLoaded = false;
+							break;
+						}
+					}
+					if (metadataLoaded)
+					{
+						break;
+					}
+					yield return null;
+				}
+			}
+			List<string> missingDataIDs = new List<string>();
+			for (int j = 0; j < pieceIDs.Count; j++)
+			{
+				DataModelMesh meshData = MeshManager.Instance.GetMeshData(pieceIDs[j]);
+				if (meshData == null)
+				{
+					UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + uniqueID + ": piece " + pieceIDs[j] + " metadata is unavailable after download"));
+					StopSvgGroupLoadingWithError();
+					yield break;
+				}
+				if (!meshData.isBaseDataLoaded && !meshData.GetBaseData())
+				{
+					missingDataIDs.Add(pieceIDs[j]);
+				}
+			}
+			if (missingDataIDs.Count > 0)
+			{
+				if (!CanDownloadSvgGroupPieces())
+				{
+					StopSvgGroupLoadingWithError();
+					yield break;
+				}
+				for (int k = 0; k < missingDataIDs.Count; k++)
+				{
+					SocialManager.Instance.GetMeshData(missingDataIDs[k], HandleSocialEvents.Instance.gameObject);
+				}
+				float deadline = Time.realtimeSinceStartup + 60f;
+				while (Time.realtimeSinceStartup < deadline)
+				{
+					bool flag = true;
+					for (int l = 0; l < missingDataIDs.Count; l++)
+					{
+						DataModelMesh dataModelMesh = MeshManager.Instance.GetMeshData(missingDataIDs[l]);
+						if (dataModelMesh == null || !dataModelMesh.isBaseDataLoaded)
+						{
+							flag = false;
+							break;
+						}
+					}
+					if (flag)
+					{
+						break;
+					}
+					yield return null;
+				}
+			}
+			// A final retry decides the outcome, so a timed-out wait still succeeds if everything
+			// arrived.
+			if (!TryAddSvgImportGroup(uniqueID, spawnPosition))
+			{
+				UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + uniqueID + ": not all group pieces were available after download"));
+				StopSvgGroupLoadingWithError();
+			}
+			else
+			{
+				ShapeManager.Instance.HideLoadingIndicator();
+			}
+		}
+
+		private static bool CanDownloadSvgGroupPieces()
+		{
+			if (SocialManager.Instance != null && HandleSocialEvents.Instance != null)
+			{
+				return SocialManager.Instance.m_bIsConnectedToInternet;
+			}
+			return false;
+		}
+
+		private static void StopSvgGroupLoadingWithError()
+		{
+			ShapeManager.Instance.HideLoadingIndicator();
+			LanguageManager instance = LanguageManager.Instance;
+			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("ConnectionErrorTitle"), instance.GetTextValue("PopupContentMissingMeshData"), instance.GetTextValue("ButtonOk"), null, string.Empty);
+		}
+
+		private static bool TryGetSvgGroupPieces(DataModelMesh meshData, out List<string> pieceIDs, out List<Vector3> layouts)
+		{
+			pieceIDs = null;
+			layouts = null;
+			if (!IsImportedSvgShape(meshData))
+			{
+				return false;
+			}
+			for (int i = 0; i < meshData.tagDatas.Count; i++)
+			{
+				string text = meshData.tagDatas[i].text;
+				if (string.IsNullOrEmpty(text) || !text.StartsWith("svg-piece:", StringComparison.OrdinalIgnoreCase))
+				{
+					continue;
+				}
+				string[] array = text.Substring("svg-piece:".Length).Split('|');
+				if (array.Length != 4 || string.IsNullOrEmpty(array[0]) || !TryParseSvgLayoutNumber(array[1], out var value) || !TryParseSvgLayoutNumber(array[2], out var value2) || !TryParseSvgLayoutNumber(array[3], out var value3))
+				{
+					UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + meshData.uniqueID + ": ignoring a piece tag it cannot read - " + text));
+					continue;
+				}
+				if (pieceIDs == null)
+				{
+					pieceIDs = new List<string>();
+					layouts = new List<Vector3>();
+				}
+				pieceIDs.Add(array[0]);
+				layouts.Add(new Vector3(value, value2, value3));
+			}
+			// One readable piece is not a group. Unreadable tags are skipped rather than failing
+			// the tile.
+			return pieceIDs != null && pieceIDs.Count > 1;
+		}
+
+		private static string FormatSvgLayoutNumber(float value)
+		{
+			return value.ToString("R", CultureInfo.InvariantCulture);
+		}
+
+		private static bool TryParseSvgLayoutNumber(string text, out float value)
+		{
+			return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+		}
+
+		public static bool IsHiddenSvgGroupPiece(string uniqueID)
+		{
+			if (string.IsNullOrEmpty(uniqueID))
+			{
+				return false;
+			}
+			return IsHiddenSvgGroupPiece(MeshManager.Instance.GetMeshData(uniqueID));
+		}
+
+		public static bool IsHiddenSvgGroupPiece(DataModelMesh meshData)
+		{
+			if (meshData == null || meshData.tagDatas == null)
+			{
+				return false;
+			}
+			for (int i = 0; i < meshData.tagDatas.Count; i++)
+			{
+				if (string.Equals(meshData.tagDatas[i].text, "svg-piece-member", StringComparison.OrdinalIgnoreCase))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private static bool TryGetImportableSvgSpline(RageSpline spline)
+		{
+			if (spline == null)
+			{
+				return false;
+			}
+			if (spline.GetFill() == RageSpline.Fill.Gradient)
+			{
+				ConvertSvgGradientToSolid(spline);
+			}
+			if (spline.GetFill() == RageSpline.Fill.Hollow)
+			{
+				UnityEngine.Debug.LogWarning((object)"SVG import: refused - the artwork is a stroke with no fill, and an imported shape is a solid");
+				return false;
+			}
+			if (!CanSvgSplineBeFilled(spline, out var failureReason))
+			{
+				if (TryRepairSvgSplineOutline(spline) && CanSvgSplineBeFilled(spline, out failureReason))
+				{
+					UnityEngine.Debug.Log((object)"SVG import: the outline was rebuilt from its corners so the fill completes");
+					return true;
+				}
+				UnityEngine.Debug.LogWarning((object)("SVG import: refused - " + failureReason));
+				return false;
+			}
+			return true;
+		}
+
+		private static void ConvertSvgGradientToSolid(RageSpline spline)
+		{
+			Color color = Color.Lerp(spline.GetFillColor1(), spline.GetFillColor2(), 0.5f);
+			spline.SetFill(RageSpline.Fill.Solid);
+			spline.SetFillColor1(color);
+			spline.SetFillColor2(color);
+			spline.RefreshMeshInEditor();
+			UnityEngine.Debug.Log((object)"SVG import: gradient fill converted to its midpoint colour because Shaper does not support gradient materials");
+		}
+
+		private static bool CanSvgSplineBeFilled(RageSpline spline, out string failureReason)
+		{
+			failureReason = null;
+			if (spline == null || spline.spline == null || spline.spline.points == null)
+			{
+				failureReason = "the path carries no spline data";
+				return false;
+			}
+			if (spline.GetFill() == RageSpline.Fill.Hollow)
+			{
+				failureReason = "the shape has no fill, so there is no area to triangulate";
+				return false;
+			}
+			if (spline.spline.points.Length < 2)
+			{
+				failureReason = "the outline has fewer than two control points";
+				return false;
+			}
+			Vector2[] array = SampleSvgSplineOutline(spline);
+			if (array.Length < 3)
+			{
+				failureReason = "the outline collapsed when it was sampled";
+				return false;
+			}
+			int[] array2 = spline.Triangulator.Triangulate(array);
+			// A simple polygon of n points triangulates into n-2 triangles. Fewer triangles means
+			// the outline touches or crosses itself.
+			int num = array.Length - 2;
+			if (array2.Length < num * 3)
+			{
+				failureReason = "the fill stopped at " + array2.Length / 3 + " of " + num + " triangles, so the outline crosses or touches itself";
+				return false;
+			}
+			float num2 = Mathf.Abs(SvgPolygonArea(array));
+			if (num2 <= Mathf.Epsilon)
+			{
+				failureReason = "the outline encloses no area";
+				return false;
+			}
+			float num3 = 0f;
+			for (int i = 0; i + 2 < array2.Length; i += 3)
+			{
+				num3 += Mathf.Abs(SvgTriangleArea(array[array2[i]], array[array2[i + 1]], array[array2[i + 2]]));
+			}
+			float num4 = num3 / num2;
+			// The triangle areas must match the enclosed area within 1%. A larger total means
+			// triangles overlap.
+			if (num4 < 0.99f || num4 > 1.01f)
+			{
+				failureReason = "the fill covers " + num4.ToString("0.00") + " of the area the outline encloses, so it overlaps itself";
+				return false;
+			}
+			return true;
+		}
+
+		private static bool IsSvgMeshUsableByMCut(Vector3[] meshVertices, int[] meshTriangles, out string failureReason)
+		{
+			failureReason = null;
+			if (meshVertices == null || meshVertices.Length == 0 || meshTriangles == null || meshTriangles.Length < 3)
+			{
+				failureReason = "the built mesh is empty";
+				return false;
+			}
+			if (meshTriangles.Length % 3 != 0)
+			{
+				failureReason = "the built mesh has " + meshTriangles.Length + " indices, which is not a whole number of triangles";
+				return false;
+			}
+			Vector3[] array = new Vector3[meshVertices.Length];
+			Dictionary<ValueTuple<long, long, long>, int> dictionary = new Dictionary<ValueTuple<long, long, long>, int>(meshVertices.Length);
+			int[] array2 = new int[meshVertices.Length];
+			int num = 0;
+			for (int i = 0; i < meshVertices.Length; i++)
+			{
+				Vector3 vector = meshVertices[i];
+				if (float.IsNaN(vector.x) || float.IsNaN(vector.y) || float.IsNaN(vector.z) || float.IsInfinity(vector.x) || float.IsInfinity(vector.y) || float.IsInfinity(vector.z))
+				{
+					failureReason = "vertex " + i + " is not a finite position";
+					return false;
+				}
+				// The check runs at canvas scale (x20), welding vertices on a 1e-5 grid, so it
+				// sees the mesh as cutting will.
+				Vector3 vector2 = vector * 20f;
+				array[i] = vector2;
+				ValueTuple<long, long, long> key = new ValueTuple<long, long, long>((long)Math.Round(vector2.x / 1E-05f), (long)Math.Round(vector2.y / 1E-05f), (long)Math.Round(vector2.z / 1E-05f));
+				if (!dictionary.TryGetValue(key, out var value))
+				{
+					value = num++;
+					dictionary.Add(key, value);
+				}
+				array2[i] = value;
+			}
+			int[] componentParents = new int[num];
+			int FindComponentRoot(int node)
+			{
+				while (componentParents[node] != node)
+				{
+					componentParents[node] = componentParents[componentParents[node]];
+					node = componentParents[node];
+				}
+				return node;
+			}
+			void JoinComponents(int left, int right)
+			{
+				int leftRoot = FindComponentRoot(left);
+				int rightRoot = FindComponentRoot(right);
+				if (leftRoot != rightRoot)
+				{
+					componentParents[rightRoot] = leftRoot;
+				}
+			}
+			for (int j = 0; j < num; j++)
+			{
+				componentParents[j] = j;
+			}
+			List<int> list = new List<int>(meshTriangles.Length / 3);
+			for (int k = 0; k < meshTriangles.Length; k += 3)
+			{
+				int num2 = meshTriangles[k];
+				int num3 = meshTriangles[k + 1];
+				int num4 = meshTriangles[k + 2];
+				if (num2 < 0 || num2 >= meshVertices.Length || num3 < 0 || num3 >= meshVertices.Length || num4 < 0 || num4 >= meshVertices.Length)
+				{
+					failureReason = "triangle " + k / 3 + " indexes a vertex that does not exist";
+					return false;
+				}
+				int num5 = array2[num2];
+				int num6 = array2[num3];
+				int num7 = array2[num4];
+				// Triangles that collapse after welding add no connectivity and are ignored.
+				if (num5 != num6 && num6 != num7 && num5 != num7)
+				{
+					list.Add(num5);
+					JoinComponents(num5, num6);
+					JoinComponents(num6, num7);
+				}
+			}
+			if (list.Count == 0)
+			{
+				failureReason = "all " + meshTriangles.Length / 3 + " triangles collapse to nothing once vertices are welded";
+				return false;
+			}
+			HashSet<int> hashSet = new HashSet<int>();
+			for (int l = 0; l < list.Count; l++)
+			{
+				hashSet.Add(FindComponentRoot(list[l]));
+			}
+			UnityEngine.Debug.Log((object)("SVG import: at canvas scale the built solid welds to " + num + " vertices and " + list.Count + " triangles with area, forming " + hashSet.Count + " connected components"));
+			MCutController instance = MCutController.Instance;
+			// One connected component is accepted directly. Otherwise the mesh must at least split
+			// into pieces that can each be cut.
+			if (instance != null && instance.IsSingleConnectedComponent_Triangulated(meshVertices, meshTriangles))
+			{
+				UnityEngine.Debug.Log((object)"SVG import: MCut reads the built solid as a single connected component");
+				return true;
+			}
+			if (!Geometry3SharpLibHelper.ConvertMeshDataToDMeshes(new List<Vector3>(array), new List<int>(meshTriangles), out var pieces) || pieces == null || pieces.Count == 0)
+			{
+				failureReason = "MCut cannot read it as one connected component and it cannot be split into pieces either, so every cut on it would silently do nothing";
+				return false;
+			}
+			UnityEngine.Debug.Log((object)("SVG import: the built solid splits into " + pieces.Count + " pieces - MCut will treat it as that many cut inputs"));
+			return true;
+		}
+
+		private static void AddSvgSolidShape(string fileName, Vector3[] meshVertices, int[] meshTriangles, Vector2[] meshUVs, Color fillColor, string[] aTags, bool bIsInDrawer)
+		{
+			if (!IsSvgMeshUsableByMCut(meshVertices, meshTriangles, out var failureReason))
+			{
+				int vertexCount = ((meshVertices != null) ? meshVertices.Length : 0);
+				int triangleCount = ((meshTriangles != null) ? (meshTriangles.Length / 3) : 0);
+				ShowSvgImportFailure((SvgImportError)306, failureReason + " - " + vertexCount + " verts, " + triangleCount + " tris");
+				return;
+			}
+			DataModelMesh dataModelMesh = new DataModelMesh
+			{
+				isOnServer = false,
+				isInDrawer = bIsInDrawer,
+				uniqueID = SocialManager.Instance.GenerateGUID(),
+				meshName = fileName,
+				isBaseDataLoaded = true,
+				modificationDate = DateTime.Now
+			};
+			dataModelMesh.SetLocalisedName(fileName);
+			// Solid shapes use their own id as import id and always count once.
+			StampSvgShapeForShapePack(dataModelMesh, dataModelMesh.uniqueID, countsAsImport: true);
+			StampSvgColorsForShapePack(dataModelMesh, fillColor);
+			dataModelMesh.isFilled = true;
+			dataModelMesh.points = new Vector3[0];
+			dataModelMesh.controls = new Vector3[0];
+			dataModelMesh.natural = new bool[0];
+			dataModelMesh.attachmentPoints = new Vector3[0];
+			dataModelMesh.attachmentRotations = new Vector3[0];
+			if (aTags != null)
+			{
+				string[] array = aTags;
+				foreach (string text in array)
+				{
+					DataModel.DataModelTag dataModelTag = new DataModel.DataModelTag();
+					dataModelTag.text = text;
+					dataModelTag.userID = SocialManager.Instance.m_nUserID;
+					dataModelTag.languageCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
+					if (!CyneRa.Helper.DesignActionHelper.TagExists(in dataModelMesh.tagDatas, in dataModelTag))
+					{
+						dataModelMesh.tagDatas.Add(dataModelTag);
+					}
+				}
+			}
+			MeshManager.Instance.AddMeshData(dataModelMesh);
+			dataModelMesh.vertices = meshVertices;
+			dataModelMesh.triangles = meshTriangles;
+			// The welded and split copies start as clones of the built mesh, so later edits to one
+			// array do not change the others.
+			dataModelMesh.trianglesWeldedVerts = (int[])meshTriangles.Clone();
+			dataModelMesh.uv = meshUVs;
+			dataModelMesh.vertexCount = meshVertices.Length;
+			dataModelMesh.splitVertices = (Vector3[])meshVertices.Clone();
+			dataModelMesh.splitTriangles = (int[])meshTriangles.Clone();
+			dataModelMesh.splitUVs = (Vector2[])meshUVs.Clone();
+			dataModelMesh.Save(useThread: true, alsoSaveToServer: true, readOnly: false, setInDrawer: false, destroyModel: false);
+			if (bIsInDrawer)
+			{
+				AddSvgShapeToShapePack(dataModelMesh.uniqueID);
+			}
+			MarkNextCanvasStepAsDrawnShape(bIsInDrawer);
+			ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(Vector3.zero, dataModelMesh.uniqueID, true, false, false, false, -1f, false, null);
+			if (viewShape != null)
+			{
+				ApplySvgShapeColor(viewShape, fillColor);
+				PlaceSvgShapeOnGridPlane(viewShape);
+			}
+			ShapeExplorer.Instance.Close();
+			LanguageManager instance = LanguageManager.Instance;
+			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle52"), instance.GetTextValue("PopupContent37"), instance.GetTextValue("ButtonOk"), null, "");
+		}
+
+		private static bool TryRepairSvgSplineOutline(RageSpline spline)
+		{
+			if (spline == null || spline.spline == null || spline.spline.points == null || spline.spline.points.Length < 3)
+			{
+				return false;
+			}
+			Vector2[] array = SampleSvgSplineOutline(spline);
+			if (array.Length < 3)
+			{
+				return false;
+			}
+			List<Vector2> list = ReduceSvgOutlineToCorners(array);
+			if (list.Count < 3)
+			{
+				return false;
+			}
+			// An outline that is already all corners would rebuild to the same spline, so no
+			// repair is attempted.
+			if (list.Count == spline.spline.points.Length && SvgSplineHasNoCurves(spline))
+			{
+				return false;
+			}
+			Vector3[] array2 = new Vector3[list.Count];
+			Vector3[] array3 = new Vector3[list.Count * 2];
+			bool[] array4 = new bool[list.Count];
+			float[] array5 = new float[list.Count];
+			for (int num = 0; num < list.Count; num++)
+			{
+				array2[num] = new Vector3(list[num].x, list[num].y, 0f);
+				array3[num * 2] = Vector3.zero;
+				array3[num * 2 + 1] = Vector3.zero;
+				array4[num] = false;
+				array5[num] = 1f;
+			}
+			spline.spline = new RageCurve(array2, array3, array4, array5);
+			spline.styleLocalVertexCount = true;
+			spline.SetVertexCount(array2.Length);
+			spline.RefreshMesh();
+			return true;
+		}
+
+		private static List<Vector2> ReduceSvgOutlineToCorners(Vector2[] outline)
+		{
+			float num = float.MaxValue;
+			float num2 = float.MaxValue;
+			float num3 = float.MinValue;
+			float num4 = float.MinValue;
+			for (int i = 0; i < outline.Length; i++)
+			{
+				if (outline[i].x < num)
+				{
+					num = outline[i].x;
+				}
+				if (outline[i].x > num3)
+				{
+					num3 = outline[i].x;
+				}
+				if (outline[i].y < num2)
+				{
+					num2 = outline[i].y;
+				}
+				if (outline[i].y > num4)
+				{
+					num4 = outline[i].y;
+				}
+			}
+			float magnitude = new Vector2(num3 - num, num4 - num2).magnitude;
+			if (magnitude <= Mathf.Epsilon)
+			{
+				return new List<Vector2>();
+			}
+			float num5 = magnitude * 0.0001f;
+			List<Vector2> list = new List<Vector2>(outline.Length);
+			for (int j = 0; j < outline.Length; j++)
+			{
+				if (list.Count == 0 || !((outline[j] - list[list.Count - 1]).sqrMagnitude <= num5 * num5))
+				{
+					list.Add(outline[j]);
+				}
+			}
+			// Trailing points that duplicate the start are dropped so the ring does not close on
+			// itself.
+			while (list.Count > 3 && (list[list.Count - 1] - list[0]).sqrMagnitude <= num5 * num5)
+			{
+				list.RemoveAt(list.Count - 1);
+			}
+			bool flag = true;
+			while (flag && list.Count > 3)
+			{
+				flag = false;
+				int num6 = 0;
+				while (num6 < list.Count && list.Count > 3)
+				{
+					Vector2 vector = list[(num6 - 1 + list.Count) % list.Count];
+					Vector2 vector2 = list[num6];
+					Vector2 vector3 = list[(num6 + 1) % list.Count] - vector;
+					float magnitude2 = vector3.magnitude;
+					// A point whose distance from the line through its neighbours is within 0.01%
+					// of the bounding diagonal is removed. Passes repeat until no point is
+					// removed, keeping at least 3.
+					if (!(magnitude2 <= num5) && !(Mathf.Abs(vector3.x * (vector2.y - vector.y) - vector3.y * (vector2.x - vector.x)) / magnitude2 > num5))
+					{
+						list.RemoveAt(num6);
+						flag = true;
+					}
+					else
+					{
+						num6++;
+					}
+				}
+			}
+			return list;
+		}
+
+		private static bool SvgSplineHasNoCurves(RageSpline spline)
+		{
+			RageSplinePoint[] points = spline.spline.points;
+			foreach (RageSplinePoint rageSplinePoint in points)
+			{
+				if (rageSplinePoint.inCtrl != Vector3.zero || rageSplinePoint.outCtrl != Vector3.zero)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private static Vector2[] SampleSvgSplineOutline(RageSpline spline)
+		{
+			// Straight outlines are sampled once per control point. Curved ones are sampled at the
+			// spline's vertex count.
+			int num = (SvgSplineHasNoCurves(spline) ? spline.spline.points.Length : spline.GetVertexCount());
+			if (num < 3)
+			{
+				return new Vector2[0];
+			}
+			Vector2[] array = new Vector2[num];
+			for (int i = 0; i < num; i++)
+			{
+				Vector3 point = spline.spline.GetPoint((float)i / (float)num);
+				array[i] = new Vector2(point.x, point.y);
+			}
+			return array;
+		}
+
+		private static float SvgPolygonArea(Vector2[] points)
+		{
+			float num = 0f;
+			int index = 0;
+			int index2 = points.Length - 1;
+			for (; index < points.Length; index++)
+			{
+				num += points[index2].x * points[index].y - points[index].x * points[index2].y;
+				index2 = index;
+			}
+			return num * 0.5f;
+		}
+
+		private static float SvgTriangleArea(Vector2 a, Vector2 b, Vector2 c)
+		{
+			return 0.5f * ((b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x));
+		}
+
+		private static void HitSvgImportFunnelEvent(string outcome)
+		{
+			if (SocialManager.Instance != null)
+			{
+				SocialManager.Instance.HitFunnelEvent("SVGImport:" + outcome);
+			}
+		}
+
+		private static void ShowSvgImportFailure(SvgImportError code, string detail)
+		{
+			UnityEngine.Debug.Log((object)("SVG import failed - code " + (int)code + " (" + code.ToString() + "): " + detail));
+			_svgImportFailureReported = true;
+			HitSvgImportFunnelEvent("Fail:" + code);
+			LanguageManager instance = LanguageManager.Instance;
+			string message = instance.GetTextValue("PopupContentSvgImportFailed") + "\n" + instance.GetTextValue("PopupLabelErrorCode") + " " + (int)code;
+			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle50"), message, instance.GetTextValue("ButtonOk"), null, "");
+		}
+	}
+}

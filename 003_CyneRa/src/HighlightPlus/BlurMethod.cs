@@ -1,0 +1,6 @@
+namespace HighlightPlus {
+    public enum BlurMethod {
+        Gaussian,
+        Kawase
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace HighlightPlus {
+    public enum ColorStyle {
+        SingleColor,
+        Gradient
+    }
+
+}

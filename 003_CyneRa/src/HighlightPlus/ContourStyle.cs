@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace HighlightPlus {
+    public enum ContourStyle {
+        AroundVisibleParts,
+        AroundObjectShape
+    }
+}

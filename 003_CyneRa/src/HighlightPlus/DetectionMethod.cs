@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace HighlightPlus {
+    public enum DetectionMethod {
+        Stencil,
+        RayCast
+    }
+}

@@ -1,0 +1,11 @@
+namespace MCut_Dotnet
+{
+    public enum InOutQueryResultType
+    {
+        NoIntersection,
+        StandardIntersection,
+        SourceInsideCut,
+        CutInsideSource,
+        Unknown,
+    }
+}

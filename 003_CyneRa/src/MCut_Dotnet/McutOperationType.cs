@@ -1,0 +1,10 @@
+namespace MCut_Dotnet
+{
+    public enum McutOperationType
+    {
+        ANotB,
+        BNotA,
+        Union,
+        Intersection,
+    }
+}

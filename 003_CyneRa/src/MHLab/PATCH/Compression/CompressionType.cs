@@ -1,0 +1,9 @@
+namespace MHLab.PATCH.Compression
+{
+    public enum CompressionType
+    {
+        ZIP,
+        TAR,
+        TARGZ
+    }
+}

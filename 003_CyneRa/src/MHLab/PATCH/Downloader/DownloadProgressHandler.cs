@@ -1,0 +1,4 @@
+namespace MHLab.PATCH.Downloader
+{
+    public delegate void DownloadProgressHandler(object sender, DownloadEventArgs e);
+}

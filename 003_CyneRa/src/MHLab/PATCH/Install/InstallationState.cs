@@ -1,0 +1,9 @@
+namespace MHLab.PATCH.Install
+{
+    public enum InstallationState
+    {
+        FAILED,
+        NOT_NEEDED,
+        SUCCESS
+    }
+}

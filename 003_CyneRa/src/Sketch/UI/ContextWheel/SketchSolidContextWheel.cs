@@ -1,0 +1,17 @@
+using Custom.ContextWheel;
+using TMPro;
+
+namespace Sketch.UI.ContextWheel {
+    public class SketchSolidContextWheel : SketchContextWheelBase {
+        protected override void OnDisplay() {
+
+            // The base shows the wheel first, then the centre label is set to the wheel's name.
+            base.OnDisplay();
+            if (centerTextLabel) {
+                centerTextLabel.text = LocalContextWheelData.contextWheelName;
+            }
+        }
+
+
+    }
+}
