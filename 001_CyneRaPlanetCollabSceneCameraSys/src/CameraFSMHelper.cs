@@ -6,6 +6,26 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
 {
     public static class CameraFSMHelper
     {
+        // The names the camera FSM and its states use for CameraFSMConstants' values; the change-state
+        // event is the state queue's own.
+        public const string FSM_EVENT_ONCHANGESTATE = Custom.Tool.CustomStateQueueGeneric.OnTryChangeState;
+        public const string FSM_EXTERNAL_EVENT_INIT = CameraFSMConstants.CameraFSMEvent_InitExternal;
+        public const string FSM_EXTERNAL_EVENT_CHANGECAMERA = CameraFSMConstants.CameraFSMEvent_ChangeCameraExternal;
+        public const string FSM_EXTERNAL_EVENT_DISPOSE = CameraFSMConstants.CameraFSMEvent_DisposeExternal;
+        public const string FSM_EXTERNAL_EVENT_SENSITIVITY = CameraFSMConstants.CameraFSMEvent_OnSensitivitySettingsChange;
+        public const string CAMERA_EVENT_SETLAYERMASK = CameraFSMConstants.CameraFSMEvent_SetLayerMask;
+        public const string FSM_EVENT_ON_CAMERA_TRANSITION_FINISH = CameraFSMConstants.CameraFSMEvent_OnCameraTransitionFinish;
+        public const string FSM_EVENT_ON_ENABLE_CAMERA_INPUT = CameraFSMConstants.CameraFSMEvent_OnEnableCameraInput;
+        public const string FSM_EVENT_ON_DISABLE_CAMERA_INPUT = CameraFSMConstants.CameraFSMEvent_OnDisableCameraInput;
+        public const string CAMERAFSM_TARGET = CameraFSMConstants.CameraFSM_TargetTransform;
+        public const string CAMERAFSM_SENSITIVITY = CameraFSMConstants.CameraFSM_Sensitivity;
+        public const string CAMERAFSM_FINALPOSITION = CameraFSMConstants.CameraFSM_CameraFinalPosition;
+        public const string CAMERAFSM_FINALROTATION = CameraFSMConstants.CameraFSM_CameraFinalRotation;
+        public const string CAMERAFSM_ZOOMDISTANCE = CameraFSMConstants.CameraFSM_CameraZoomDistance;
+        public const string CAMERAFSM_TOPDOWN_POSITIONOFFSET = CameraFSMConstants.CameraFSM_TopDownPositionOffset;
+        public const string CAMERAFSM_TOPDOWN_ROTATE = CameraFSMConstants.CameraFSM_TopDownRotate;
+        public const string CAMERA_RENDERTEXTURE = CameraFSMConstants.CameraFSM_CameraRenderTexture;
+
         /// <summary>
         /// Clamps an angle between two values. If a cannot be clamped between the two values due to the infinite nature of angles,
         /// it determines which angle is closer to a and uses that instead of clamping.

@@ -167,7 +167,7 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
         {
             if (_inputsReader.IsMobilePlatform())
             {
-                if (_inputsReader.TryGetSingleFingerDrag(out _, out Vector2 deltaPosition))
+                if (_inputsReader.TryGetSingleFingerDrag(out Vector2 deltaPosition, out _))
                 {
                     // Sensitivity is applied per axis, with x for yaw and y for pitch.
                     Vector2 touchDelta = deltaPosition * _sensitivity * 2f;

@@ -437,10 +437,8 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
                 float rotX = drag.x * _sensitivity.x * _trackpadPanScale;
                 float rotY = drag.y * _sensitivity.y * _trackpadPanScale;
 
-                // Sensitivity is applied twice (here and when rotX was computed), so touch
-                // rotation scales with its square.
-                _yaw = CameraFSMHelper.ClampAngle(_yaw + rotX * _sensitivity.x, -180f, 180f);
-                _pitch = CameraFSMHelper.ClampAngle(_pitch + -rotY * _sensitivity.y, -89.9f, 89.9f);
+                _yaw = CameraFSMHelper.ClampAngle(_yaw + rotX, -180f, 180f);
+                _pitch = CameraFSMHelper.ClampAngle(_pitch + -rotY, -89.9f, 89.9f);
             }
             // Two-finger pinch/pan → zoom / drag
             else if (_inputsReader.TryGetMultiTouchGesture(out int fingers, out float deltaDist, out Vector2 deltaPos))

@@ -72,6 +72,7 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
                         if (_nextStateSetting.isKeepPreviousAngle)
                         {
                             SetValueToNextState();
+                            _localEventNotifier.NotifyEvent(CameraFSMHelper.FSM_EVENT_ON_CAMERA_TRANSITION_FINISH, (target, _nextStateSetting.cameraType));
                             break;
                         }
                         _targetCameraRotate = (Quaternion)topDownRotateObj;

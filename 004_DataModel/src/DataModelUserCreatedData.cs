@@ -42,6 +42,22 @@ namespace DataModel
         String = 8,
         [ProtoEnum]
         Condition = 9,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] NONE = 0, [ProtoEnum] STRING = 0,
+        [ProtoEnum] BODY_DEFINITION = 1, [ProtoEnum] INT = 1,
+        [ProtoEnum] FLOAT = 2, [ProtoEnum] GRAPH_BINARY = 2,
+        [ProtoEnum] GRAPH_JSON = 3, [ProtoEnum] VECTOR2 = 3,
+        [ProtoEnum] HEAD = 4, [ProtoEnum] VECTOR3 = 4,
+        [ProtoEnum] IRIS = 5, [ProtoEnum] VECTOR4 = 5,
+        [ProtoEnum] COLOR = 6, [ProtoEnum] MARKING = 6,
+        [ProtoEnum] BODY_TRAITS = 7, [ProtoEnum] LABELS = 7,
+        [ProtoEnum] ARRAY = 8, [ProtoEnum] HEAD_TRAITS = 8,
+        [ProtoEnum] DICTIONARY = 9, [ProtoEnum] END = 9,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] COMMAND = 10, [ProtoEnum] CONDITION = 11, [ProtoEnum] CommandType = 12,
+        [ProtoEnum] ConditionType = 13, [ProtoEnum] EVENT = 14, [ProtoEnum] EventType = 15,
+        [ProtoEnum] Option = 16, [ProtoEnum] command = 17, [ProtoEnum] condition = 18,
+        [ProtoEnum] integer = 19, [ProtoEnum] text = 20,
     }
 
     #endregion
@@ -58,7 +74,11 @@ namespace DataModel
         [ProtoEnum]
         Vertical,
         [ProtoEnum]
-        Horizontal
+        Horizontal,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] Unknown = 0,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] UP_DOWN = 2,
     }
 
     [ProtoContract]
@@ -69,7 +89,13 @@ namespace DataModel
         [ProtoEnum]
         Linear,
         [ProtoEnum]
-        Radial
+        Radial,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] Unknown = 0,
+        [ProtoEnum] Linear64 = 1,
+        [ProtoEnum] Radial64 = 2, [ProtoEnum] Stepped = 2,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] LINEAR = 3, [ProtoEnum] RADIAL = 4, [ProtoEnum] SHADING = 5,
     }
 
     /// <summary>
@@ -133,7 +159,46 @@ namespace DataModel
         [ProtoEnum]
         Portal,      
         [ProtoEnum]
-        MissionControl
+        MissionControl,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] Default = 0,
+        [ProtoEnum] Dropdown = 1,
+        [ProtoEnum] Number = 2,
+        [ProtoEnum] LongNumber = 3,
+        [ProtoEnum] Text = 4,
+        [ProtoEnum] LongText = 5,
+        [ProtoEnum] Lock = 6,
+        [ProtoEnum] Logic = 7,
+        [ProtoEnum] Builtin = 8,
+        [ProtoEnum] Container = 9,
+        [ProtoEnum] AIOpponent = 10,
+        [ProtoEnum] Banner = 11,
+        [ProtoEnum] Decal = 12,
+        [ProtoEnum] DecalSpot = 13,
+        [ProtoEnum] Grid = 14,
+        [ProtoEnum] LogoGrid = 15,
+        [ProtoEnum] Block = 16,
+        [ProtoEnum] TargetGrid = 17,
+        [ProtoEnum] Trigger = 19,
+        [ProtoEnum] VariableTrigger = 20,
+        [ProtoEnum] CircleTrigger = 21,
+        [ProtoEnum] ResultTrigger = 22,
+        [ProtoEnum] NumberGateImmediate = 23,
+        [ProtoEnum] NumberGateEnd = 24,
+        [ProtoEnum] TriggerSR = 25,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] CameraLook = 26, [ProtoEnum] CameraMovement = 27, [ProtoEnum] Character = 28,
+        [ProtoEnum] CheckPoint = 29, [ProtoEnum] ContextSensitive = 30, [ProtoEnum] Design = 31,
+        [ProtoEnum] End = 32, [ProtoEnum] EndMarker = 33, [ProtoEnum] GameKitAvatar = 34,
+        [ProtoEnum] GameKitBillboard = 35, [ProtoEnum] GameKitButton = 36,
+        [ProtoEnum] GameKitCameraPosition = 37, [ProtoEnum] GameKitCameraTargetPosition = 38,
+        [ProtoEnum] GameKitDesignDisplay = 39, [ProtoEnum] GameKitObject = 40,
+        [ProtoEnum] GameKitQuiz = 41, [ProtoEnum] GameKitTimer = 42, [ProtoEnum] JumpRefill = 43,
+        [ProtoEnum] LevelLink = 44, [ProtoEnum] PET_HOUSE = 45, [ProtoEnum] PortalBlock = 46,
+        [ProtoEnum] Quizzes = 47, [ProtoEnum] SW_TOWER = 48, [ProtoEnum] SW_TREE = 49,
+        [ProtoEnum] SW_WALL = 50, [ProtoEnum] SingleUseJump = 51, [ProtoEnum] SpawnJump = 52,
+        [ProtoEnum] Start = 53, [ProtoEnum] StartMarker = 54, [ProtoEnum] ZombieBlock = 55,
+        [ProtoEnum] custom = 56,
     }
 
 
@@ -193,7 +258,81 @@ namespace DataModel
         /// every real part.
         /// </summary>
         [ProtoEnum]
-        MeshTypeMax
+        MeshTypeMax,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] Box = 0, [ProtoEnum] NONE = 0, [ProtoEnum] Undefined = 0,
+        [ProtoEnum] BuiltIn = 1, [ProtoEnum] Cylinder = 1, [ProtoEnum] FEYE_LEFT = 1,
+        [ProtoEnum] Custom = 2, [ProtoEnum] FEYE_RIGHT = 2, [ProtoEnum] Sphere = 2,
+        [ProtoEnum] Clone = 3, [ProtoEnum] FEAR_FRONT = 3, [ProtoEnum] Quad = 3,
+        [ProtoEnum] Cone = 4, [ProtoEnum] Duplicate = 4, [ProtoEnum] FEAR_TOP = 4,
+        [ProtoEnum] Cube = 100, [ProtoEnum] MARK_CROWN = 100, [ProtoEnum] Stroke = 100,
+        [ProtoEnum] MARK_DRONE = 101, [ProtoEnum] PodstrokoboID = 101,
+        [ProtoEnum] Disc = 102, [ProtoEnum] HalfSphere = 102, [ProtoEnum] MARK_E1 = 102,
+        [ProtoEnum] MARK_E2 = 103, [ProtoEnum] Quarter = 103, [ProtoEnum] Tendril = 103,
+        [ProtoEnum] Eighth = 104, [ProtoEnum] MARK_H1_LEFT = 104, [ProtoEnum] Pyramid = 104,
+        [ProtoEnum] MARK_H1_RIGHT = 105, [ProtoEnum] Ribbon = 105, [ProtoEnum] RoundQuarter = 105,
+        [ProtoEnum] MARK_H2_LEFT = 106, [ProtoEnum] RoundEighth = 106, [ProtoEnum] Solid = 106,
+        [ProtoEnum] BoID = 107, [ProtoEnum] MARK_H2_RIGHT = 107, [ProtoEnum] Wedge = 107,
+        [ProtoEnum] Arrowhead = 108, [ProtoEnum] Corner = 108, [ProtoEnum] MARK_I1_LEFT = 108,
+        [ProtoEnum] MARK_I1_RIGHT = 109, [ProtoEnum] Origami = 109,
+        [ProtoEnum] MARK_J1 = 110, [ProtoEnum] Robonoid = 110,
+        [ProtoEnum] MARK_L1_LEFT = 111, [ProtoEnum] RobonoidS3 = 111, [ProtoEnum] Torus = 111,
+        [ProtoEnum] DotMatrix = 112, [ProtoEnum] Ellipsoid = 112, [ProtoEnum] MARK_L1_RIGHT = 112,
+        [ProtoEnum] MARK_L2_LEFT = 113, [ProtoEnum] SHSphere = 113, [ProtoEnum] Tube = 113,
+        [ProtoEnum] Chair = 114, [ProtoEnum] MARK_L2_RIGHT = 114, [ProtoEnum] Trapezoid = 114,
+        [ProtoEnum] CutCone = 115, [ProtoEnum] MARK_L3_LEFT = 115, [ProtoEnum] Table = 115,
+        [ProtoEnum] MARK_L3_RIGHT = 116, [ProtoEnum] SemiCone = 116, [ProtoEnum] TableLeg = 116,
+        [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 119, [ProtoEnum] AVATAR_BASE = 120,
+        [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = 122, [ProtoEnum] Back = 123,
+        [ProtoEnum] Background = 124, [ProtoEnum] Base = 125, [ProtoEnum] Basic = 126,
+        [ProtoEnum] BasicHeroFace = 127, [ProtoEnum] BasicHeroHead = 128, [ProtoEnum] Beard = 129,
+        [ProtoEnum] Blank2 = 130, [ProtoEnum] Blocks = 131, [ProtoEnum] Body = 132,
+        [ProtoEnum] COSTUME = 133, [ProtoEnum] COSTUME_ANIMAL = 134, [ProtoEnum] COSTUME_BACK = 135,
+        [ProtoEnum] COSTUME_HAND = 136, [ProtoEnum] COSTUME_HEAD = 137,
+        [ProtoEnum] COSTUME_SHIELD = 138, [ProtoEnum] Capture = 139, [ProtoEnum] Classic = 140,
+        [ProtoEnum] Costume = 141, [ProtoEnum] CostumeSelect = 142, [ProtoEnum] Decal = 143,
+        [ProtoEnum] DefaultSketchSurface = 144, [ProtoEnum] DesignEffect = 145,
+        [ProtoEnum] DominantHand = 146, [ProtoEnum] Drawn = 147, [ProtoEnum] Ear = 148,
+        [ProtoEnum] Environment = 149, [ProtoEnum] EnvironmentStage = 150, [ProtoEnum] Eye = 151,
+        [ProtoEnum] Feet = 152, [ProtoEnum] Feets = 153, [ProtoEnum] Freeform = 154,
+        [ProtoEnum] FurnitureItems = 155, [ProtoEnum] FurniturePackArtefacts = 156,
+        [ProtoEnum] Generic = 157, [ProtoEnum] Hair = 158, [ProtoEnum] HairFront = 159,
+        [ProtoEnum] HairRear = 160, [ProtoEnum] HandAccessoryL = 161, [ProtoEnum] HandAccessoryR = 162,
+        [ProtoEnum] HandLeft = 163, [ProtoEnum] HandRight = 164, [ProtoEnum] Hat = 165,
+        [ProtoEnum] Head = 166, [ProtoEnum] HeadAccessoryB = 167, [ProtoEnum] Helmet = 168,
+        [ProtoEnum] HeroBody = 169, [ProtoEnum] HeroFace = 170, [ProtoEnum] HeroHandExtended = 171,
+        [ProtoEnum] Heroes = 172, [ProtoEnum] Hole = 173, [ProtoEnum] HumanPoster = 174,
+        [ProtoEnum] Imported = 175, [ProtoEnum] LeftArms = 176, [ProtoEnum] LeftHand = 177,
+        [ProtoEnum] LeftHandShape = 178, [ProtoEnum] LeftHandSign = 179, [ProtoEnum] Look = 180,
+        [ProtoEnum] LookSelect = 181, [ProtoEnum] MakerBrick = 182, [ProtoEnum] Man3DModel = 183,
+        [ProtoEnum] MeCharacterBodyShape = 184, [ProtoEnum] MeCharacterDetailPiece = 185,
+        [ProtoEnum] MeCharacterHairPiece = 186, [ProtoEnum] MeCharacterHandPiece = 187,
+        [ProtoEnum] MeCharacterMakeupPiece = 188, [ProtoEnum] Mesh = 189, [ProtoEnum] MeshType2D = 190,
+        [ProtoEnum] MeshType3D = 191, [ProtoEnum] Mouth = 192, [ProtoEnum] NATIVE = 193,
+        [ProtoEnum] Nose = 194, [ProtoEnum] OnlineSchoolboyCube = 195,
+        [ProtoEnum] OnlineSchoolboySpline = 196, [ProtoEnum] POLYGON = 197,
+        [ProtoEnum] PackEffect = 198, [ProtoEnum] Paint = 199, [ProtoEnum] Plugin = 200,
+        [ProtoEnum] PoseSelect = 201, [ProtoEnum] Preset = 202, [ProtoEnum] Primitive = 203,
+        [ProtoEnum] RAGE_CURVE = 204, [ProtoEnum] Regular = 205, [ProtoEnum] RightArms = 206,
+        [ProtoEnum] RightHand = 207, [ProtoEnum] RightHandShape = 208, [ProtoEnum] SHADER = 209,
+        [ProtoEnum] SHAPE2D = 210, [ProtoEnum] SKELETON_BEARD = 211, [ProtoEnum] SKELETON_EARS = 212,
+        [ProtoEnum] SKELETON_EYES = 213, [ProtoEnum] SKELETON_HAIR = 214,
+        [ProtoEnum] SKELETON_MOUTH = 215, [ProtoEnum] SKELETON_NOSE = 216, [ProtoEnum] Shape = 217,
+        [ProtoEnum] Shaper = 218, [ProtoEnum] Shoes = 219, [ProtoEnum] Skin = 220,
+        [ProtoEnum] Sound = 221, [ProtoEnum] SoundSelect = 222, [ProtoEnum] StructureCreator = 223,
+        [ProtoEnum] Text = 224, [ProtoEnum] ThreeD = 225, [ProtoEnum] UNDEFINED = 226,
+        [ProtoEnum] UNKNOWN = 227, [ProtoEnum] User = 228, [ProtoEnum] VOICE = 229,
+        [ProtoEnum] VOXEL = 230, [ProtoEnum] VoxelModel = 231, [ProtoEnum] Woman3DModel = 232,
+        [ProtoEnum] _01_body = 233, [ProtoEnum] _22_skin = 234, [ProtoEnum] armLeft = 235,
+        [ProtoEnum] background = 236, [ProtoEnum] blend7 = 237, [ProtoEnum] bodyShape = 238,
+        [ProtoEnum] costume = 239, [ProtoEnum] cpet1 = 240, [ProtoEnum] eyes = 241,
+        [ProtoEnum] generated = 242, [ProtoEnum] glasses1 = 243, [ProtoEnum] hair = 244,
+        [ProtoEnum] hat2 = 245, [ProtoEnum] head = 246, [ProtoEnum] headTexture = 247,
+        [ProtoEnum] leftHand = 248, [ProtoEnum] mtCostume = 249, [ProtoEnum] mtHand = 250,
+        [ProtoEnum] randomizedHairColor = 251, [ProtoEnum] rightHand = 252, [ProtoEnum] shape = 253,
+        [ProtoEnum] shapes = 254, [ProtoEnum] svg = 255,
     }
     /// <summary>
     /// Values are implicit and positional, so new modifiers must be added at the end to keep saved
@@ -231,7 +370,38 @@ namespace DataModel
         [ProtoEnum]
         UsingMCutImprovedV1,
         [ProtoEnum]
-        UsingBevelV1
+        UsingBevelV1,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] SemiSphere = 0, [ProtoEnum] Unknown = 0,
+        [ProtoEnum] Cube = 1, [ProtoEnum] Normals = 1,
+        [ProtoEnum] Cylinder = 2, [ProtoEnum] Inflate = 2,
+        [ProtoEnum] Dash = 3, [ProtoEnum] LShape = 3,
+        [ProtoEnum] BoxyHalf = 4, [ProtoEnum] Pierce = 4,
+        [ProtoEnum] Fracture = 5, [ProtoEnum] Parabola = 5,
+        [ProtoEnum] Erode = 6, [ProtoEnum] Ramp = 6,
+        [ProtoEnum] Dilate = 7, [ProtoEnum] Hole = 7,
+        [ProtoEnum] Loft = 8, [ProtoEnum] Smooth = 8,
+        [ProtoEnum] Gear = 9, [ProtoEnum] Lift = 9,
+        [ProtoEnum] Surface = 10,
+        [ProtoEnum] Extrude = 11, [ProtoEnum] FromShape = 11,
+        [ProtoEnum] Bevel = 12, [ProtoEnum] ImageShape = 12,
+        [ProtoEnum] Cog = 13, [ProtoEnum] Subdivision = 13,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] Add = 14, [ProtoEnum] Addition = 15, [ProtoEnum] AllShapes = 16,
+        [ProtoEnum] Boolean = 17, [ProtoEnum] BooleanHider = 18, [ProtoEnum] BooleanIntersect = 19,
+        [ProtoEnum] BooleanResult = 20, [ProtoEnum] BooleanSubtract = 21, [ProtoEnum] CSG = 22,
+        [ProtoEnum] CSGNone = 23, [ProtoEnum] CSGSubtract = 24, [ProtoEnum] CSG_CGAL = 25,
+        [ProtoEnum] CSG_INTERSECT = 26, [ProtoEnum] CSG_SUBTRACT = 27, [ProtoEnum] CSG_UNION = 28,
+        [ProtoEnum] Carve = 29, [ProtoEnum] Chamfer = 30, [ProtoEnum] Cutter = 31,
+        [ProtoEnum] DIFFERENCE = 32, [ProtoEnum] Difference = 33, [ProtoEnum] Empty = 34,
+        [ProtoEnum] Flat = 35, [ProtoEnum] INTERSECT = 36, [ProtoEnum] INTERSECTION = 37,
+        [ProtoEnum] Intersection = 38, [ProtoEnum] MCUT_SUBTRACT_V2 = 39,
+        [ProtoEnum] MCUT_SUBTRACT_V3 = 40, [ProtoEnum] MCUT_SUBTRACT_V4 = 41, [ProtoEnum] NONE = 42,
+        [ProtoEnum] Null = 43, [ProtoEnum] Round = 44, [ProtoEnum] SUBTRACT = 45,
+        [ProtoEnum] SUBTRACTION = 46, [ProtoEnum] SubtractForMCut = 47,
+        [ProtoEnum] SubtractHighestSolid = 48, [ProtoEnum] Subtraction = 49, [ProtoEnum] UNION = 50,
+        [ProtoEnum] Union = 51, [ProtoEnum] UnionForMCut = 52, [ProtoEnum] UnionJUCE = 53,
+        [ProtoEnum] Unite = 54, [ProtoEnum] Visual = 55,
     }
     [ProtoContract]
     public enum PrecisionType
@@ -247,7 +417,25 @@ namespace DataModel
         [ProtoEnum]
         InputY,
         [ProtoEnum]
-        InputZ
+        InputZ,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] Float0 = 0, [ProtoEnum] INT = 0,
+        [ProtoEnum] Float1 = 1, [ProtoEnum] INT2 = 1,
+        [ProtoEnum] Float2 = 2, [ProtoEnum] INT3 = 2,
+        [ProtoEnum] Float3 = 3, [ProtoEnum] SINGLE = 3,
+        [ProtoEnum] Float4 = 4, [ProtoEnum] SINGLE2 = 4,
+        [ProtoEnum] Float5 = 5, [ProtoEnum] SINGLE3 = 5,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] Absolute = 6, [ProtoEnum] Default = 7, [ProtoEnum] Direction = 8,
+        [ProtoEnum] FormulaParsed = 9, [ProtoEnum] FormulaRaw = 10, [ProtoEnum] Full = 11,
+        [ProtoEnum] HANDLE = 12, [ProtoEnum] Level1 = 13, [ProtoEnum] MINUSCULE = 14,
+        [ProtoEnum] Manual = 15, [ProtoEnum] ManualFormulaResult = 16, [ProtoEnum] Mid = 17,
+        [ProtoEnum] Milli = 18, [ProtoEnum] NUMERICAL = 19, [ProtoEnum] NoPrecisionUI = 20,
+        [ProtoEnum] Normal = 21, [ProtoEnum] Not = 22, [ProtoEnum] Object = 23, [ProtoEnum] Offcut = 24,
+        [ProtoEnum] POSITION_X = 25, [ProtoEnum] POSITION_Y = 26, [ProtoEnum] POSITION_Z = 27,
+        [ProtoEnum] PrecisionUI = 28, [ProtoEnum] YawAll = 29, [ProtoEnum] none = 30,
+        [ProtoEnum] precision_2 = 31, [ProtoEnum] preview = 32, [ProtoEnum] resetToOriginX = 33,
+        [ProtoEnum] resetToOriginY = 34, [ProtoEnum] resetToOriginZ = 35,
     }
     [ProtoContract]
     public enum PresentationItemType
@@ -269,7 +457,14 @@ namespace DataModel
         /// a stored 5 cannot tell them apart.
         /// </summary>
         [ProtoEnum]
-        VoiceRecording = 5
+        VoiceRecording = 5,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] None = 0, [ProtoEnum] Unknown = 0,
+        [ProtoEnum] Link = 1, [ProtoEnum] Scene = 1,
+        [ProtoEnum] Document = 2, [ProtoEnum] MovableShape = 2,
+        [ProtoEnum] Image = 3, [ProtoEnum] StaticShape = 3,
+        [ProtoEnum] Terrain = 4, [ProtoEnum] Video = 4,
+        [ProtoEnum] Audio = 5, [ProtoEnum] GameKitAtom = 5, [ProtoEnum] Gesture = 5,
     }
 
     /// <summary>
@@ -294,7 +489,24 @@ namespace DataModel
         [ProtoEnum]
         ModifyPointConstraint,
         [ProtoEnum]
-        RemovePointConstraint
+        RemovePointConstraint,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] NOT_SET = 0, [ProtoEnum] PATH = 0,
+        [ProtoEnum] LAYER = 1, [ProtoEnum] NODE_MOVE = 1,
+        [ProtoEnum] NODE = 2, [ProtoEnum] NODE_MOVE_INFO = 2,
+        [ProtoEnum] POINT_CONSTRAINT = 3, [ProtoEnum] PROCEDURE = 3,
+        [ProtoEnum] GRAPH_NODES = 4, [ProtoEnum] REPLACEMENT_RULE = 4,
+        [ProtoEnum] NODE_SPLINE = 5, [ProtoEnum] VISIBILITY = 5,
+        [ProtoEnum] BUILD_SURFACE = 6, [ProtoEnum] PARAMSET = 6,
+        [ProtoEnum] HIG = 7, [ProtoEnum] INIT_NODE_MOVE = 7,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] ADD_POINT = 8, [ProtoEnum] Add = 9, [ProtoEnum] CloseSpline = 10,
+        [ProtoEnum] CreateConstraint = 11, [ProtoEnum] CreateNode = 12,
+        [ProtoEnum] ENFORCE_PARALLELISM_CONSTRAINT = 13,
+        [ProtoEnum] ENFORCE_PERPENDICULARITY_CONSTRAINT = 14,
+        [ProtoEnum] ENFORCE_UNILINEAR_CONSTRAINT = 15, [ProtoEnum] ModifiedConstraint = 16,
+        [ProtoEnum] MoveNode = 17, [ProtoEnum] POINT_MOVE = 18, [ProtoEnum] REMOVE_POINT = 19,
+        [ProtoEnum] Remove = 20, [ProtoEnum] RemoveConstraint = 21, [ProtoEnum] RemoveNode = 22,
     }
 
     /// <summary>
@@ -376,7 +588,94 @@ namespace DataModel
         [ProtoEnum]
         PB_EdgeExtrude,
         [ProtoEnum]
-        Bevel
+        Bevel,
+        // Names the precompiled serializer (007) maps, with its wire numbers.
+        [ProtoEnum] Invalid = 0, [ProtoEnum] STORE_ADD = 0,
+        [ProtoEnum] PolyUnwrap = 1, [ProtoEnum] STORE_DELETE = 1,
+        [ProtoEnum] RESET_CAMERA = 2, [ProtoEnum] Split = 2,
+        [ProtoEnum] Lift = 3, [ProtoEnum] SELECT = 3,
+        [ProtoEnum] LiftDrag = 4, [ProtoEnum] POSITION_CHANGE = 4,
+        [ProtoEnum] LiftLoad = 5, [ProtoEnum] ROTATE_CHANGE = 5,
+        [ProtoEnum] CutShape = 6, [ProtoEnum] SCALE_CHANGE = 6,
+        [ProtoEnum] PrimitiveCircle = 7, [ProtoEnum] SHEAR_CHANGE = 7,
+        [ProtoEnum] DEPTH_MODIFIER_CHANGE = 8, [ProtoEnum] ResetUVCoords = 8,
+        [ProtoEnum] GRADIENT_RAMP_CHANGE = 9, [ProtoEnum] PolyPaint = 9,
+        [ProtoEnum] Split_Resplit = 10, [ProtoEnum] TEX_GRADIENT_RAMP_CHANGE = 10,
+        [ProtoEnum] OUTLINE_WIDTH_CHANGE = 11, [ProtoEnum] Split_Collapse = 11,
+        [ProtoEnum] Collapse_Cut = 12, [ProtoEnum] SNAP_ROTATION_X_CHANGE = 12,
+        [ProtoEnum] Collapse_Deletion = 13, [ProtoEnum] SNAP_ROTATION_Y_CHANGE = 13,
+        [ProtoEnum] CutShape_Duplicate = 14, [ProtoEnum] SNAP_ROTATION_Z_CHANGE = 14,
+        [ProtoEnum] CutShape_Collapse = 15, [ProtoEnum] SNAP_OFFSET_Z_CHANGE = 15,
+        [ProtoEnum] CutShape_Keep = 16, [ProtoEnum] MOVE_FOREGROUND = 16,
+        [ProtoEnum] CutShape_Cut = 17, [ProtoEnum] MOVE_BACKGROUND = 17,
+        [ProtoEnum] CutShape_Trim = 18, [ProtoEnum] MOVE_UP = 18,
+        [ProtoEnum] CutShape_DeleteHoles = 19, [ProtoEnum] MOVE_DOWN = 19,
+        [ProtoEnum] CutShape_DSlash = 20, [ProtoEnum] STORE_SHIFT = 20,
+        [ProtoEnum] ARRANGE = 21, [ProtoEnum] Cut_CutMinus = 21,
+        [ProtoEnum] EdgeSplit = 22, [ProtoEnum] METALLIC_CHANGE = 22,
+        [ProtoEnum] CutShape_QSlash = 23, [ProtoEnum] SMOOTHNESS_CHANGE = 23,
+        [ProtoEnum] NORMAL_STRENGTH_CHANGE = 24, [ProtoEnum] PrimitiveCorners = 24,
+        [ProtoEnum] MATCAP_CHANGE = 25, [ProtoEnum] RemoveSurface = 25,
+        [ProtoEnum] ModifyImageShape = 26, [ProtoEnum] VERTICES_CHANGE = 26,
+        [ProtoEnum] DoSplitDeletion = 27, [ProtoEnum] ORIGIN_CHANGE = 27,
+        [ProtoEnum] DoSplitDeletion_Separate = 28, [ProtoEnum] UVS_CHANGE = 28,
+        [ProtoEnum] COPY = 29, [ProtoEnum] PaintSplit = 29,
+        [ProtoEnum] LiftToWallThickness = 30, [ProtoEnum] PASTE = 30,
+        [ProtoEnum] CutRim = 31, [ProtoEnum] TOGGLE_ASPECT_LOCK = 31,
+        [ProtoEnum] EdgeBlend = 32, [ProtoEnum] NOTATION_CHANGE = 32,
+        [ProtoEnum] BEZIER_CHANGE = 33, [ProtoEnum] Pinch = 33,
+        [ProtoEnum] HSV = 34, [ProtoEnum] Lift_Trim = 34,
+        [ProtoEnum] COLOR_PICKER_CHANGE = 35, [ProtoEnum] UV_Seams = 35,
+        [ProtoEnum] COLOR_VAR_CHANGE = 36, [ProtoEnum] CombineAndSplit = 36,
+        // Names the 003 code uses that the serializer does not map: saving one throws.
+        [ProtoEnum] ADD = 37, [ProtoEnum] ADD_COMMENT = 38, [ProtoEnum] Action = 39,
+        [ProtoEnum] ActionTypeFlip_25 = 40, [ProtoEnum] ActionTypeGrouping_13 = 41,
+        [ProtoEnum] Add = 42, [ProtoEnum] AddDataModel = 43, [ProtoEnum] AddItem = 44,
+        [ProtoEnum] AddObject = 45, [ProtoEnum] AddShape = 46, [ProtoEnum] AddShapesToGroup = 47,
+        [ProtoEnum] AddText = 48, [ProtoEnum] Adjust = 49, [ProtoEnum] ApplyModifier = 50,
+        [ProtoEnum] ArrayShape = 51, [ProtoEnum] AttachShape = 52, [ProtoEnum] BOOLEAN = 53,
+        [ProtoEnum] BevelsChange = 54, [ProtoEnum] Bool = 55, [ProtoEnum] Boolean = 56,
+        [ProtoEnum] BooleanGroup = 57, [ProtoEnum] BooleanShape = 58, [ProtoEnum] BooleanSplit = 59,
+        [ProtoEnum] COLOUR = 60, [ProtoEnum] Change = 61, [ProtoEnum] ChangedHeroColors = 62,
+        [ProtoEnum] ChangedMesh = 63, [ProtoEnum] ChangedMeshColours = 64, [ProtoEnum] CheckObject = 65,
+        [ProtoEnum] Color = 66, [ProtoEnum] Colour = 67, [ProtoEnum] ColourChange = 68,
+        [ProtoEnum] ColourChanged = 69, [ProtoEnum] Comment = 70, [ProtoEnum] Create = 71,
+        [ProtoEnum] CreateNew = 72, [ProtoEnum] DELETE = 73, [ProtoEnum] DRAW = 74,
+        [ProtoEnum] DUPLICATE = 75, [ProtoEnum] Delete = 76, [ProtoEnum] DeleteAnnotation = 77,
+        [ProtoEnum] DeleteShape = 78, [ProtoEnum] Drag = 79, [ProtoEnum] Draw = 80,
+        [ProtoEnum] DrawnShape = 81, [ProtoEnum] DuplicateDrawerMesh = 82,
+        [ProtoEnum] EditorActionUndo = 83, [ProtoEnum] Extrude = 84,
+        [ProtoEnum] ExtrudeShapeCreate = 85, [ProtoEnum] ExtrudingShape = 86, [ProtoEnum] FLIP = 87,
+        [ProtoEnum] GROUP = 88, [ProtoEnum] GroupModifier = 89, [ProtoEnum] HeroColour = 90,
+        [ProtoEnum] HeroEyeSelectChange = 91, [ProtoEnum] HeroFloatSlider = 92,
+        [ProtoEnum] InkClone = 93, [ProtoEnum] InkColorChange = 94, [ProtoEnum] InkGroupShape = 95,
+        [ProtoEnum] Instruction = 96, [ProtoEnum] MAGNETSHAPE = 97, [ProtoEnum] MOVE = 98,
+        [ProtoEnum] Merge = 99, [ProtoEnum] ModifySnap = 100, [ProtoEnum] Modify_Move = 101,
+        [ProtoEnum] Modify_Rotate = 102, [ProtoEnum] Modify_Scale = 103, [ProtoEnum] Move3D = 104,
+        [ProtoEnum] Move_Object = 105, [ProtoEnum] MovedShapeTowardsPoint = 106,
+        [ProtoEnum] MovementUndo = 107, [ProtoEnum] MultipleCopy = 108, [ProtoEnum] None = 109,
+        [ProtoEnum] PATTERNSELSHAPE = 110, [ProtoEnum] Prefab = 111, [ProtoEnum] RESIZE = 112,
+        [ProtoEnum] ROTATE = 113, [ProtoEnum] Remove = 114, [ProtoEnum] ReplaceMesh = 115,
+        [ProtoEnum] Resize = 116, [ProtoEnum] Resize3D = 117, [ProtoEnum] ResizeUndo = 118,
+        [ProtoEnum] RotateShape = 119, [ProtoEnum] RotatingMesh = 120, [ProtoEnum] Rotation = 121,
+        [ProtoEnum] RotationLock = 122, [ProtoEnum] RotationUndo = 123, [ProtoEnum] SNAP = 124,
+        [ProtoEnum] ScaingMesh = 125, [ProtoEnum] SetShapeColour = 126, [ProtoEnum] ShapeAdd = 127,
+        [ProtoEnum] ShapeColour = 128, [ProtoEnum] SingleColourHole = 129,
+        [ProtoEnum] SingleColourShape = 130, [ProtoEnum] Spin3D = 131, [ProtoEnum] Spline = 132,
+        [ProtoEnum] SplitStart = 133, [ProtoEnum] TEXTCHANGE = 134, [ProtoEnum] Text = 135,
+        [ProtoEnum] TextSend = 136, [ProtoEnum] TextUpdate = 137, [ProtoEnum] TransformingMesh = 138,
+        [ProtoEnum] UNGROUP = 139, [ProtoEnum] UngroupModifier = 140, [ProtoEnum] active = 141,
+        [ProtoEnum] addShape = 142, [ProtoEnum] addText = 143, [ProtoEnum] booleanUnion = 144,
+        [ProtoEnum] boolean_change = 145, [ProtoEnum] changeColour = 146,
+        [ProtoEnum] changeShapeColour = 147, [ProtoEnum] chooseColour = 148,
+        [ProtoEnum] convoFinished = 149, [ProtoEnum] delete = 150, [ProtoEnum] deleteShape = 151,
+        [ProtoEnum] duplicate = 152, [ProtoEnum] editText = 153, [ProtoEnum] editTransform = 154,
+        [ProtoEnum] learnType = 155, [ProtoEnum] none = 156, [ProtoEnum] normal = 157,
+        [ProtoEnum] note_text = 158, [ProtoEnum] replaceShape = 159, [ProtoEnum] rewind = 160,
+        [ProtoEnum] rotate = 161, [ProtoEnum] scale = 162, [ProtoEnum] select = 163,
+        [ProtoEnum] shapeAdd = 164, [ProtoEnum] shapeUpdated = 165, [ProtoEnum] storeComment = 166,
+        [ProtoEnum] translate = 167, [ProtoEnum] undo_add = 168, [ProtoEnum] undo_comments = 169,
+        [ProtoEnum] undo_delete = 170, [ProtoEnum] undo_view_point = 171,
     }
 
     #endregion

@@ -264,7 +264,7 @@ public sealed partial class DataModelSerializer : TypeModel
 		int num = challengeCurriculumInfo.parentCurriculumId;
 		if (num != 0)
 		{
-			ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num, b);
 		}
 	}
@@ -353,7 +353,7 @@ public sealed partial class DataModelSerializer : TypeModel
 		int num = dataModelTask.id;
 		if (num != 0)
 		{
-			ProtoWriter.WriteFieldHeader(1, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num, b);
 		}
 		string text = dataModelTask.title;
@@ -365,7 +365,7 @@ public sealed partial class DataModelSerializer : TypeModel
 		int num2 = dataModelTask.points;
 		if (num2 != 0)
 		{
-			ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num2, b);
 		}
 		string text2 = dataModelTask.objective;
@@ -377,7 +377,7 @@ public sealed partial class DataModelSerializer : TypeModel
 		int num3 = dataModelTask.iValue;
 		if (num3 != 0)
 		{
-			ProtoWriter.WriteFieldHeader(5, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num3, b);
 		}
 		string text3 = dataModelTask.sValue;
@@ -389,19 +389,19 @@ public sealed partial class DataModelSerializer : TypeModel
 		bool flag = dataModelTask.onboarding;
 		if (flag)
 		{
-			ProtoWriter.WriteFieldHeader(7, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(7, WireType.Variant, b);
 			ProtoWriter.WriteBoolean(flag, b);
 		}
 		int num4 = dataModelTask.parentId;
 		if (num4 != 0)
 		{
-			ProtoWriter.WriteFieldHeader(8, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(8, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num4, b);
 		}
 		bool flag2 = dataModelTask.cumulative;
 		if (flag2)
 		{
-			ProtoWriter.WriteFieldHeader(9, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(9, WireType.Variant, b);
 			ProtoWriter.WriteBoolean(flag2, b);
 		}
 		string text4 = dataModelTask.iconType;
@@ -573,31 +573,31 @@ public sealed partial class DataModelSerializer : TypeModel
 		int num = dataModelUserTask.taskId;
 		if (num != 0)
 		{
-			ProtoWriter.WriteFieldHeader(1, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num, b);
 		}
 		int num2 = dataModelUserTask.userId;
 		if (num2 != 0)
 		{
-			ProtoWriter.WriteFieldHeader(2, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num2, b);
 		}
 		int num3 = dataModelUserTask.progress;
 		if (num3 != 0)
 		{
-			ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num3, b);
 		}
 		bool flag = dataModelUserTask.done;
 		if (flag)
 		{
-			ProtoWriter.WriteFieldHeader(4, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
 			ProtoWriter.WriteBoolean(flag, b);
 		}
 		bool flag2 = dataModelUserTask.isSynced;
 		if (flag2)
 		{
-			ProtoWriter.WriteFieldHeader(5, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
 			ProtoWriter.WriteBoolean(flag2, b);
 		}
 		// updatedAt is written unconditionally, unlike every other member here, so even a
@@ -696,7 +696,7 @@ public sealed partial class DataModelSerializer : TypeModel
 	/// </summary>
 	private static void Write(PresentationItemType a, ProtoWriter b)
 	{
-		ProtoWriter.WriteFieldHeader(1, WireType.Varint, b);
+		ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
 		if (a == PresentationItemType.Unknown)
 		{
 			ProtoWriter.WriteInt32(0, b);
@@ -747,7 +747,7 @@ public sealed partial class DataModelSerializer : TypeModel
 		// keeps its own default for that field.
 		if (presentationItemType != 0)
 		{
-			ProtoWriter.WriteFieldHeader(1, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
 			PresentationItemType presentationItemType2 = presentationItemType;
 			if (presentationItemType2 == PresentationItemType.Unknown)
 			{
@@ -791,13 +791,13 @@ public sealed partial class DataModelSerializer : TypeModel
 		int num = dataModelPresentationItem.shapeID;
 		if (num != 0)
 		{
-			ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num, b);
 		}
 		int num2 = dataModelPresentationItem.userID;
 		if (num2 != 0)
 		{
-			ProtoWriter.WriteFieldHeader(4, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
 			ProtoWriter.WriteInt32(num2, b);
 		}
 		// rootAtom goes out as a length-prefixed sub-message under field 5. StartSubItem and

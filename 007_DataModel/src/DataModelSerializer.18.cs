@@ -63,7 +63,7 @@ public sealed partial class DataModelSerializer : TypeModel
     {
         // The header goes out before the value is checked. An unlisted value therefore throws
         // after a partial field has already been written to dest.
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
         if (obj == DataModel.GradientType.Unknown)
         {
             ProtoWriter.WriteInt32(0, dest);
@@ -119,7 +119,7 @@ public sealed partial class DataModelSerializer : TypeModel
     /// </summary>
     private static void Write(DataModel.GradientOrientation obj, ProtoBuf.ProtoWriter dest)
     {
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
         if (obj == DataModel.GradientOrientation.Unknown)
         {
             ProtoWriter.WriteInt32(0, dest);
@@ -163,7 +163,7 @@ public sealed partial class DataModelSerializer : TypeModel
     /// </summary>
     private static void Write(DataModel.ModifierType obj, ProtoBuf.ProtoWriter dest)
     {
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
         if (obj == DataModel.ModifierType.SemiSphere)
         {
             ProtoWriter.WriteInt32(0, dest);
@@ -308,7 +308,7 @@ public sealed partial class DataModelSerializer : TypeModel
         if (!ReferenceEquals(value.GetType(), typeof(DataModel.StableEdgeHandleProto))) { TypeModel.ThrowUnexpectedSubtype(typeof(DataModel.StableEdgeHandleProto), value.GetType()); }
         if (value.schemaVersion != (uint)0u)
         {
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
             ProtoWriter.WriteUInt32(value.schemaVersion, dest);
         }
         if (value.positionA != null)
@@ -345,12 +345,12 @@ public sealed partial class DataModelSerializer : TypeModel
         // because it is omitted.
         if (value.originalIndexA != default(int))
         {
-            ProtoWriter.WriteFieldHeader(6, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(6, WireType.Variant, dest);
             ProtoWriter.WriteInt32(value.originalIndexA, dest);
         }
         if (value.originalIndexB != default(int))
         {
-            ProtoWriter.WriteFieldHeader(7, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(7, WireType.Variant, dest);
             ProtoWriter.WriteInt32(value.originalIndexB, dest);
         }
     }
@@ -533,7 +533,7 @@ public sealed partial class DataModelSerializer : TypeModel
         // A shapeID of 0 is not written, so on reading it is indistinguishable from a missing ID.
         if (value.shapeID != default(int))
         {
-            ProtoWriter.WriteFieldHeader(7, WireType.Varint, dest);
+            ProtoWriter.WriteFieldHeader(7, WireType.Variant, dest);
             ProtoWriter.WriteInt32(value.shapeID, dest);
         }
     }
@@ -615,7 +615,7 @@ public sealed partial class DataModelSerializer : TypeModel
     /// </summary>
     private static void Write(DataModel.UndoRedoType obj, ProtoBuf.ProtoWriter dest)
     {
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, dest);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
         if (obj == DataModel.UndoRedoType.Invalid)
         {
             ProtoWriter.WriteInt32(0, dest);

@@ -128,7 +128,7 @@ reader.ThrowEnumException(typeof(global::DataModel.UndoRedoType), raw);break;}re
     /// The field header is always field 1 as a varint, written before the value is checked. Each
     /// named member is written as its wire number 0 to 5. A value outside these members throws.
     /// </summary>
-    private static void Write(global::DataModel.PrecisionType value, ProtoBuf.ProtoWriter writer){ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);switch ((int)value){
+    private static void Write(global::DataModel.PrecisionType value, ProtoBuf.ProtoWriter writer){ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);switch ((int)value){
 case (int)(global::DataModel.PrecisionType.INT):
 ProtoWriter.WriteInt32(0, writer);
 break;
@@ -363,7 +363,7 @@ value=created;}return value;}
     private static void Write(global::DataModel.DataModelHero value, ProtoBuf.ProtoWriter writer){if (value.GetType() != typeof(global::DataModel.DataModelHero)){ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::DataModel.DataModelHero), value.GetType());}{List<global::DataModel.DataHeroPartSetup> val=value.parts;if (val != null){
 using (List<global::DataModel.DataHeroPartSetup>.Enumerator enumerator = val.GetEnumerator()){while (enumerator.MoveNext()){var item = enumerator.Current;ProtoWriter.WriteFieldHeader(1, WireType.String, writer);SubItemToken token=ProtoWriter.StartSubItem(item, writer);Write(item, writer);ProtoWriter.EndSubItem(token, writer);}}
 }
-}{string val=value.animationName;if (val != null){ProtoWriter.WriteFieldHeader(2, WireType.String, writer);ProtoWriter.WriteString(val, writer);}}{int val=value.animationFrame;if (val != 0){ProtoWriter.WriteFieldHeader(3, WireType.Varint, writer);ProtoWriter.WriteInt32(val, writer);}}{global::DataModel.SerializableColor val=value.skinColor;if (val != null){ProtoWriter.WriteFieldHeader(4, WireType.String, writer);SubItemToken token=ProtoWriter.StartSubItem(val, writer);Write(val, writer);ProtoWriter.EndSubItem(token, writer);}}{global::DataModel.SerializableColor val=value.hairColor;if (val != null){ProtoWriter.WriteFieldHeader(5, WireType.String, writer);SubItemToken token=ProtoWriter.StartSubItem(val, writer);Write(val, writer);ProtoWriter.EndSubItem(token, writer);}}}
+}{string val=value.animationName;if (val != null){ProtoWriter.WriteFieldHeader(2, WireType.String, writer);ProtoWriter.WriteString(val, writer);}}{int val=value.animationFrame;if (val != 0){ProtoWriter.WriteFieldHeader(3, WireType.Variant, writer);ProtoWriter.WriteInt32(val, writer);}}{global::DataModel.SerializableColor val=value.skinColor;if (val != null){ProtoWriter.WriteFieldHeader(4, WireType.String, writer);SubItemToken token=ProtoWriter.StartSubItem(val, writer);Write(val, writer);ProtoWriter.EndSubItem(token, writer);}}{global::DataModel.SerializableColor val=value.hairColor;if (val != null){ProtoWriter.WriteFieldHeader(5, WireType.String, writer);SubItemToken token=ProtoWriter.StartSubItem(val, writer);Write(val, writer);ProtoWriter.EndSubItem(token, writer);}}}
     
     private static global::DataModel.DataModelHero Read(global::DataModel.DataModelHero value, ProtoBuf.ProtoReader reader){int field;while ((field = reader.ReadFieldHeader())>0){switch (field){
 case 1:
@@ -445,7 +445,7 @@ value=created;}return value;}
     /// A null designUid or username and a userId of 0 are left out of the stream. On reading, a
     /// userId of 0 therefore cannot be told apart from an absent one.
     /// </summary>
-    private static void Write(global::DataModel.DesignImportData value, ProtoBuf.ProtoWriter writer){if (value.GetType() != typeof(global::DataModel.DesignImportData)){ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::DataModel.DesignImportData), value.GetType());}{string val=value.designUid;if (val != null){ProtoWriter.WriteFieldHeader(1, WireType.String, writer);ProtoWriter.WriteString(val, writer);}}{int val=value.userId;if (val != 0){ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);ProtoWriter.WriteInt32(val, writer);}}{string val=value.username;if (val != null){ProtoWriter.WriteFieldHeader(3, WireType.String, writer);ProtoWriter.WriteString(val, writer);}}}
+    private static void Write(global::DataModel.DesignImportData value, ProtoBuf.ProtoWriter writer){if (value.GetType() != typeof(global::DataModel.DesignImportData)){ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::DataModel.DesignImportData), value.GetType());}{string val=value.designUid;if (val != null){ProtoWriter.WriteFieldHeader(1, WireType.String, writer);ProtoWriter.WriteString(val, writer);}}{int val=value.userId;if (val != 0){ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);ProtoWriter.WriteInt32(val, writer);}}{string val=value.username;if (val != null){ProtoWriter.WriteFieldHeader(3, WireType.String, writer);ProtoWriter.WriteString(val, writer);}}}
     
     private static global::DataModel.DesignImportData Read(global::DataModel.DesignImportData value, ProtoBuf.ProtoReader reader){int field;while ((field = reader.ReadFieldHeader())>0){switch (field){
 case 1:

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 
 public sealed partial class DataModelSerializer : TypeModel
 {
+    private readonly Type[] knownTypes;
+
     /// <summary>
     /// Builds the type table that the key-based Serialize and Deserialize overrides dispatch on. A
     /// type's position in knownTypes is the same number as its case label in both switches, so the
@@ -112,7 +114,7 @@ public sealed partial class DataModelSerializer : TypeModel
     /// nothing here guards against that. A key outside 0 to 82 matches no case and writes nothing,
     /// with no error.
     /// </summary>
-    protected internal override void Serialize(int key, object value, ProtoWriter dest)
+    protected override void Serialize(int key, object value, ProtoWriter dest)
     {
         switch (key)
         {
@@ -375,7 +377,7 @@ public sealed partial class DataModelSerializer : TypeModel
     /// types cannot be unboxed from null, so those keys go through the Read... helpers below
     /// instead of an inline cast.
     /// </summary>
-    protected internal override object Deserialize(int key, object value, ProtoReader source)
+    protected override object Deserialize(int key, object value, ProtoReader source)
     {
         switch (key)
         {

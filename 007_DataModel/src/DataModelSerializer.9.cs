@@ -97,7 +97,7 @@ public sealed partial class DataModelSerializer : ProtoBuf.Meta.TypeModel {
 	case DataModel.MeshType.Cube:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)100, writer);
 			 break;
-	case DataModel.MeshType.Sphere:
+	case DataModel.MeshType.HeroEye:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)101, writer);
 			 break;
 	case DataModel.MeshType.HalfSphere:
@@ -121,10 +121,10 @@ public sealed partial class DataModelSerializer : ProtoBuf.Meta.TypeModel {
 	case DataModel.MeshType.Corner:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)108, writer);
 			 break;
-	case DataModel.MeshType.Cylinder:
+	case DataModel.MeshType.HeroRightHand:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)109, writer);
 			 break;
-	case DataModel.MeshType.Cone:
+	case DataModel.MeshType.HeroBase:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)110, writer);
 			 break;
 	case DataModel.MeshType.Torus:

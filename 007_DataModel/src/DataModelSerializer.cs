@@ -47,7 +47,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         var isText = obj.isText;
         if (isText != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isText, dest);
         }
         var text = obj.text;
@@ -64,7 +64,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         // A default enum value is skipped before the switch runs, so whichever member sits at zero
         // never reaches its case and is never written.
         if (baseGradient != default(global::DataModel.GradientType)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(7, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(7, global::ProtoBuf.WireType.Variant, dest);
             // The switch fixes the wire numbers independently of the enum's underlying values;
             // reordering or renumbering the C# enum does not change the file format, but adding a
             // member without a case here throws at save time.
@@ -79,7 +79,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         var textureGradient = obj.textureGradient;
         if (textureGradient != default(global::DataModel.GradientType)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(8, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(8, global::ProtoBuf.WireType.Variant, dest);
             switch (textureGradient) {
                 case global::DataModel.GradientType.Unknown: global::ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
                 case global::DataModel.GradientType.Linear64: global::ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
@@ -89,7 +89,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         var isVideo = obj.isVideo;
         if (isVideo != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(9, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(9, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isVideo, dest);
         }
         var groupUID = obj.groupUID;
@@ -99,27 +99,27 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         int groupCreatorID = obj.groupCreatorID;
         if (groupCreatorID != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(11, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(11, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(groupCreatorID, dest);
         }
         var baseGradientOrientation = obj.baseGradientOrientation;
-        // The orientation field follows the gradient field's rule: Horizontal maps to 0, and the
+        // The orientation field follows the gradient field's rule: Vertical maps to 0, and the
         // default value is skipped before the switch runs, so a shape that keeps the default
         // orientation carries no field 12.
         if (baseGradientOrientation != default(global::DataModel.GradientOrientation)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(12, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(12, global::ProtoBuf.WireType.Variant, dest);
             switch (baseGradientOrientation) {
-                case global::DataModel.GradientOrientation.Horizontal: global::ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case global::DataModel.GradientOrientation.Vertical: global::ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
+                case global::DataModel.GradientOrientation.Vertical: global::ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
+                case global::DataModel.GradientOrientation.Horizontal: global::ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
                 default: global::ProtoBuf.ProtoWriter.ThrowEnumException(dest, baseGradientOrientation); break;
             }
         }
         var textureGradientOrientation = obj.textureGradientOrientation;
         if (textureGradientOrientation != default(global::DataModel.GradientOrientation)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(13, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(13, global::ProtoBuf.WireType.Variant, dest);
             switch (textureGradientOrientation) {
-                case global::DataModel.GradientOrientation.Horizontal: global::ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case global::DataModel.GradientOrientation.Vertical: global::ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
+                case global::DataModel.GradientOrientation.Vertical: global::ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
+                case global::DataModel.GradientOrientation.Horizontal: global::ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
                 default: global::ProtoBuf.ProtoWriter.ThrowEnumException(dest, textureGradientOrientation); break;
             }
         }
@@ -129,7 +129,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
                 // Modifiers are repeated unpacked varints: for example, two modifiers Inflate and
                 // Gear produce two field-14 entries holding 2 and 9, in list order, and the reader
                 // is expected to keep that order.
-                global::ProtoBuf.ProtoWriter.WriteFieldHeader(14, global::ProtoBuf.WireType.Varint, dest);
+                global::ProtoBuf.ProtoWriter.WriteFieldHeader(14, global::ProtoBuf.WireType.Variant, dest);
                 switch (item) {
                     case global::DataModel.ModifierType.Unknown: global::ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
                     case global::DataModel.ModifierType.Normals: global::ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
@@ -141,7 +141,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
                     case global::DataModel.ModifierType.Dilate: global::ProtoBuf.ProtoWriter.WriteInt32((int)7, dest); break;
                     case global::DataModel.ModifierType.Loft: global::ProtoBuf.ProtoWriter.WriteInt32((int)8, dest); break;
                     case global::DataModel.ModifierType.Gear: global::ProtoBuf.ProtoWriter.WriteInt32((int)9, dest); break;
-                    case global::DataModel.ModifierType.Twist: global::ProtoBuf.ProtoWriter.WriteInt32((int)10, dest); break;
+                    case global::DataModel.ModifierType.UsingMCut: global::ProtoBuf.ProtoWriter.WriteInt32((int)10, dest); break;
                     case global::DataModel.ModifierType.Extrude: global::ProtoBuf.ProtoWriter.WriteInt32((int)11, dest); break;
                     case global::DataModel.ModifierType.Bevel: global::ProtoBuf.ProtoWriter.WriteInt32((int)12, dest); break;
                     case global::DataModel.ModifierType.Subdivision: global::ProtoBuf.ProtoWriter.WriteInt32((int)13, dest); break;
@@ -154,24 +154,24 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         var isSnapping = obj.isSnapping;
         if (isSnapping != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(15, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(15, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isSnapping, dest);
         }
         var isIgnoringBoolean = obj.isIgnoringBoolean;
         if (isIgnoringBoolean != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(16, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(16, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isIgnoringBoolean, dest);
         }
         // Zero means "not set" for every integer ID here, so a shape, parent or group whose real
         // ID is 0 cannot be distinguished from one with no ID.
         int shapeID = obj.shapeID;
         if (shapeID != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(17, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(17, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(shapeID, dest);
         }
         int parentShapeID = obj.parentShapeID;
         if (parentShapeID != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(18, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(18, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(parentShapeID, dest);
         }
         var visibilityFlags = obj.visibilityFlags;
@@ -185,7 +185,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         var isFlipped = obj.isFlipped;
         if (isFlipped != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(20, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(20, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isFlipped, dest);
         }
         float gearRadius = obj.gearRadius;
@@ -206,7 +206,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         // while -1 goes through WriteInt32 as sign-extended 64-bit and costs ten.
         int toothCount = obj.toothCount;
         if (toothCount != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(23, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(23, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(toothCount, dest);
         }
         float toothLength = obj.toothLength;
@@ -246,47 +246,47 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         var hasPower = obj.hasPower;
         if (hasPower != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(31, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(31, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(hasPower, dest);
         }
         var isJoined = obj.isJoined;
         if (isJoined != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(32, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(32, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isJoined, dest);
         }
         int joinedGearID = obj.joinedGearID;
         if (joinedGearID != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(33, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(33, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(joinedGearID, dest);
         }
         int joinedPinIndex = obj.joinedPinIndex;
         if (joinedPinIndex != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(34, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(34, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(joinedPinIndex, dest);
         }
         int groupID = obj.groupID;
         if (groupID != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(35, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(35, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(groupID, dest);
         }
         var isGroupKing = obj.isGroupKing;
         if (isGroupKing != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(36, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(36, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isGroupKing, dest);
         }
         var isFlippedY = obj.isFlippedY;
         if (isFlippedY != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(37, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(37, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isFlippedY, dest);
         }
         var isFlippedZ = obj.isFlippedZ;
         if (isFlippedZ != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(38, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(38, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isFlippedZ, dest);
         }
         var wasMergedByBoolean = obj.wasMergedByBoolean;
         if (wasMergedByBoolean != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(39, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(39, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(wasMergedByBoolean, dest);
         }
         var createdByShapes = obj.createdByShapes;
@@ -295,40 +295,40 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
             // become two field-40 varints, and duplicates are written as many times as they
             // appear.
             foreach (var item in createdByShapes) {
-                global::ProtoBuf.ProtoWriter.WriteFieldHeader(40, global::ProtoBuf.WireType.Varint, dest);
+                global::ProtoBuf.ProtoWriter.WriteFieldHeader(40, global::ProtoBuf.WireType.Variant, dest);
                 global::ProtoBuf.ProtoWriter.WriteInt32(item, dest);
             }
         }
         int booleanMaster = obj.booleanMaster;
         if (booleanMaster != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(41, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(41, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(booleanMaster, dest);
         }
         int booleanStyleMaster = obj.booleanStyleMaster;
         if (booleanStyleMaster != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(42, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(42, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(booleanStyleMaster, dest);
         }
         var isLocked = obj.isLocked;
         if (isLocked != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(43, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(43, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isLocked, dest);
         }
         var isAnnotation = obj.isAnnotation;
         if (isAnnotation != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(44, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(44, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isAnnotation, dest);
         }
         var facesCamera = obj.facesCamera;
         if (facesCamera != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(45, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(45, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(facesCamera, dest);
         }
         // Ordering value 0 is omitted like any other default, so code that sorts on orderBy after
         // loading sees 0 for both explicit zero and unset.
         int orderBy = obj.orderBy;
         if (orderBy != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(46, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(46, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(orderBy, dest);
         }
         // The field-47 string and the field-48 integer are written independently of each other;
@@ -340,7 +340,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         int userID = obj.userID;
         if (userID != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(48, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(48, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(userID, dest);
         }
         var audioID = obj.audioID;
@@ -350,7 +350,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         var isAudioUploaded = obj.isAudioUploaded;
         if (isAudioUploaded != default(bool)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(50, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(50, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteBoolean(isAudioUploaded, dest);
         }
         var createdByNodeIds = obj.createdByNodeIds;
@@ -372,7 +372,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
         }
         int actionIntValue = obj.actionIntValue;
         if (actionIntValue != default(int)) {
-            global::ProtoBuf.ProtoWriter.WriteFieldHeader(54, global::ProtoBuf.WireType.Varint, dest);
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(54, global::ProtoBuf.WireType.Variant, dest);
             global::ProtoBuf.ProtoWriter.WriteInt32(actionIntValue, dest);
         }
         // Bevel edge handles use the same nested-message framing as keyframes but under field 55;

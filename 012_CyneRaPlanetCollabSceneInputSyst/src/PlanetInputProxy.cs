@@ -44,12 +44,11 @@ namespace CyneRa.PlanetCollabScene.InputSystem
                 {
                     if (!IsMouseOverUI() && !IsMouseOverJoystick())
                     {
-                        return Input.mousePosition;
+                        return _lastPointerPosition = Input.mousePosition;
                     }
 
-                    // While the mouse is over UI or the joystick, the last stored position is
-                    // returned instead of the live one. Nothing in this class ever updates that
-                    // stored value.
+                    // While the mouse is over UI or the joystick, the last position off them is
+                    // returned instead of the live one.
                     return _lastPointerPosition;
                 }
 
@@ -67,7 +66,7 @@ namespace CyneRa.PlanetCollabScene.InputSystem
                             _joystickFingerIds.Add(id);
 
                         if (!_joystickFingerIds.Contains(id) && !IsFingerOverUI(touch))
-                            return touch.position;
+                            return _lastPointerPosition = touch.position;
                     }
                 }
                 

@@ -1,4 +1,4 @@
-namespace DataModel {
+using DataModel;
   public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeModel {
     #pragma warning disable CS0169, IDE0049
 /// <summary>
@@ -493,5 +493,4 @@ private static void Write(SketchRecordNodesAction __type, global::ProtoBuf.Proto
 }
 #pragma warning restore CS0169, IDE0049
   }
-}
 #pragma warning restore CS1591 // no XML docs

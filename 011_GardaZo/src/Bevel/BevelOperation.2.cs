@@ -1031,7 +1031,7 @@ namespace GardaZo.Bevel
             }
 
             // Phase 13.5: Weighted normals face strength assignment
-            if (faceStrengthMode != FaceStrengthMode.NONE)
+            if (faceStrengthMode != FaceStrengthMode.None)
             {
                 BevelSetWeightedNormalFaceStrength(mesh, faceStrengthMode);
             }

@@ -769,7 +769,7 @@ namespace GardaZo.DataStructures
             return _halfEdges[_halfEdges[h.Index].Next.Index].Origin;
         }
 
-        public (VertexHandle, VertexHandle) GetEdgeVertices(HalfEdgeHandle h)
+        public (VertexHandle v0, VertexHandle v1) GetEdgeVertices(HalfEdgeHandle h)
         {
             var he = _halfEdges[h.Index];
             var dest = GetDestination(h);

@@ -220,9 +220,9 @@ namespace GardaZo.Math
                 }
                 // dir1Toward + dir2Away is the shared edge direction when the edges are collinear.
                 // Crossing it with the normal gives the in-face perpendicular to offset along.
-                Vector3 ln = Vector3.Cross(dir1Toward + dir2Away, mapN);
-                if (ln.sqrMagnitude < 1e-12f) { meetPoint = vertexPos; return false; }
-                ln = ln.normalized;
+                Vector3 lnMid = Vector3.Cross(dir1Toward + dir2Away, mapN);
+                if (lnMid.sqrMagnitude < 1e-12f) { meetPoint = vertexPos; return false; }
+                lnMid = lnMid.normalized;
 
                 // Scale the offset by the half miter angle
                 float minDist = Mathf.Max(offset1, offset2);
@@ -230,7 +230,7 @@ namespace GardaZo.Math
                 if (cosHalf > BEVEL_EPSILON)
                     minDist /= cosHalf;
 
-                meetPoint = vertexPos + minDist * ln;
+                meetPoint = vertexPos + minDist * lnMid;
                 return true;
             }
 

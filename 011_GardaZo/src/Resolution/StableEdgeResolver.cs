@@ -34,7 +34,7 @@ namespace GardaZo.Resolution
                     "Handle is uninitialized (default struct)."));
             }
 
-            // A default result carries ResolveConfidence.None, so any failure in tier zero drops
+            // A default result carries ResolveConfidence.Unresolved, so any failure in tier zero drops
             // through to the position search.
             var tierZero = TryTierZero(handle);
             if (tierZero.Confidence == ResolveConfidence.Exact)
@@ -196,7 +196,7 @@ namespace GardaZo.Resolution
         {
             if (result.Confidence < _options.MinAcceptedConfidence)
             {
-                var diag = result.Confidence == ResolveConfidence.None
+                var diag = result.Confidence == ResolveConfidence.Unresolved
                     ? result.Diagnostic
                     : $"Best confidence was {result.Confidence}, below minimum {_options.MinAcceptedConfidence}. " +
                       result.Diagnostic;
@@ -204,7 +204,7 @@ namespace GardaZo.Resolution
                 return ResolveResult.Unresolved(diag);
             }
 
-            if (result.Confidence == ResolveConfidence.None && _options.ThrowOnUnresolved)
+            if (result.Confidence == ResolveConfidence.Unresolved && _options.ThrowOnUnresolved)
                 throw new HandleResolveException(handle, result.Diagnostic);
 
             return result;

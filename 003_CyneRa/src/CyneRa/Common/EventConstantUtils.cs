@@ -1,6 +1,6 @@
 namespace CyneRa.Common
 {
-    public static class EventConstantUtils
+    public static class EventName
     {
         // For UAE login
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using DataModelSerializer;
 using SmartLocalization;
 using CyneRa.Helper;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using DataModelSerializer;
 using CyneRa.Common.Util;
 using CyneRa.Legacy;
 using CyneRa.Utilities;

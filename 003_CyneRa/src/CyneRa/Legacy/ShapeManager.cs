@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DataModel;
-using DataModelSerializer;
 using Custom.SerializableDictionary;
 using GameTypes;
 using CyneRa.Analytics;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DataModelSerializer;
 using JetBrains.Annotations;
 using CyneRa.Common.ExternalLink;
 using SmartLocalization;

@@ -5,7 +5,6 @@ using Custom.PriorityEventService;
 using CyneRa.Utilities;
 using System.Collections;
 using System.Collections.Generic;
-using DataModelSerializer;
 using UnityEngine.SceneManagement;
 using CyneRa.Common;
 using Newtonsoft.Json;

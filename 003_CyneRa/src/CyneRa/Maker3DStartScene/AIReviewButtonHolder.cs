@@ -27,7 +27,7 @@ namespace CyneRa.Maker3DStartScene
 
 		void OnEnable()
 		{
-			ME_EventService.AddListener(EventName.ME_TriggerAIREviewButton, IntialiseAI);
+			ME_EventService.AddListener(EventName.ME_TriggerAIReviewButton, IntialiseAI);
             // The button is hidden on every enable until review data arrives.
             _button.gameObject.SetActive(false);
 			DisabledButton();
@@ -35,7 +35,7 @@ namespace CyneRa.Maker3DStartScene
 
 		void OnDisable()
 		{
-			ME_EventService.RemoveListener(EventName.ME_TriggerAIREviewButton, IntialiseAI);
+			ME_EventService.RemoveListener(EventName.ME_TriggerAIReviewButton, IntialiseAI);
 		}
 
 		void IntialiseAI(Custom.PriorityEventService.CustomEventData aData)

@@ -11,7 +11,6 @@ using Sketch.UI.ContextWheel;
 using Sketch.UI.Core;
 using Custom.ContextWheel;
 using Sketch.UI.Hierarchy;
-using DataModelSerializer;
 
 namespace Sketch.Core.FSM
 {

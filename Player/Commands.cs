@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    /// <summary>The input lines the Player reads: each is handed to the stand-in Input and UI.</summary>
+    public static class Commands
+    {
+        public const float Quit = -1f;
+
+        /// <summary>Runs one line; returns the seconds to wait before the next, or Quit.</summary>
+        public static float Run(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return 0f;
+            switch (parts[0])
+            {
+                case "quit":
+                    return Quit;
+                case "wait":
+                    return parts.Length > 1 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 0f;
+                case "key":
+                    if (parts.Length > 1 && Enum.TryParse(parts[1], true, out KeyCode key)) Input.PressKey(key);
+                    else Console.WriteLine("[Player] unknown key: " + line);
+                    return 0f;
+                case "click":
+                    Click(parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : "");
+                    return 0f;
+                case "type":
+                    if (parts.Length > 2) Type(parts[1], parts[2]);
+                    return 0f;
+                case "show":
+                    Console.Write(Show());
+                    return 0f;
+            }
+            Console.WriteLine("[Player] unknown command: " + line);
+            return 0f;
+        }
+
+        /// <summary>The active object at a path of names from a scene root ("Canvas/Panel/Button").</summary>
+        public static GameObject FindPath(string path)
+        {
+            var names = path.Trim('/').Split('/');
+            for (int i = 0; i < SceneManager.sceneCount; i++)
+                foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
+                {
+                    if (root.name != names[0] || !root.activeInHierarchy) continue;
+                    var t = names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)));
+                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                }
+            return null;
+        }
+
+        /// <summary>A pointer click on the object, handled by the nearest handler up its parents, as Unity's event system does.</summary>
+        public static void Click(string path)
+        {
+            var go = FindPath(path);
+            if (go == null) { Console.WriteLine("[Player] nothing active at " + path); return; }
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1, position = Input.mousePosition };
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<IPointerClickHandler>();
+                if (handlers.Length == 0) continue;
+                foreach (var h in handlers) h.OnPointerClick(data);
+                return;
+            }
+            Console.WriteLine("[Player] nothing at " + path + " takes a click");
+        }
+
+        /// <summary>Types text into an input field: it is selected, its text set, and the edit ended (onEndEdit, onSubmit).</summary>
+        public static void Type(string path, string text)
+        {
+            var go = FindPath(path);
+            var field = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetProperty("text") != null && c.GetType().GetMethod("ActivateInputField") != null);
+            if (field == null) { Console.WriteLine("[Player] no input field at " + path); return; }
+            var type = field.GetType();
+            type.GetMethod("ActivateInputField").Invoke(field, null);
+            type.GetProperty("text").SetValue(field, text);
+            var deactivate = type.GetMethods().FirstOrDefault(m => m.Name == "DeactivateInputField");
+            deactivate?.Invoke(field, deactivate.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray());
+            var submit = type.GetField("onSubmit")?.GetValue(field);
+            submit?.GetType().GetMethod("Invoke")?.Invoke(submit, new object[] { text });
+        }
+
+        /// <summary>The active objects of the loaded scenes, with the text their labels hold.</summary>
+        public static string Show()
+        {
+            var sb = new StringBuilder();
+            for (int i = 0; i < SceneManager.sceneCount; i++)
+            {
+                var scene = SceneManager.GetSceneAt(i);
+                sb.AppendLine("scene " + scene.name);
+                foreach (var root in scene.GetRootGameObjects()) Show(root.transform, 1, sb);
+            }
+            return sb.ToString();
+        }
+
+        static void Show(Transform t, int depth, StringBuilder sb)
+        {
+            if (!t.gameObject.activeSelf) return;
+            sb.Append(new string(' ', depth * 2)).Append(t.name);
+            foreach (var c in t.GetComponents<Component>())
+            {
+                var text = c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);
+                if (text != null && text.PropertyType == typeof(string) && text.GetIndexParameters().Length == 0)
+                    sb.Append(" \"").Append(text.GetValue(c)).Append('"');
+            }
+            sb.AppendLine();
+            foreach (Transform child in t) Show(child, depth + 1, sb);
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// What a scene file would hold: objects, their components and the values of their serialized fields.
+    /// Components are named by their full type name, so a scene still builds while a class is out of the build
+    /// (the missing part is reported and left out).
+    /// </summary>
+    public static class SceneBuilder
+    {
+        static readonly Assembly s_App = Assembly.Load("App");
+
+        public static Type Find(string typeName)
+        {
+            return s_App.GetType(typeName) ?? typeof(UnityEngine.Object).Assembly.GetType(typeName);
+        }
+
+        public static GameObject Make(string name, Transform parent = null, bool active = true)
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            go.SetActive(active);
+            return go;
+        }
+
+        public static GameObject MakeUI(string name, Transform parent = null, bool active = true)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            if (parent != null) go.transform.SetParent(parent, false);
+            go.SetActive(active);
+            return go;
+        }
+
+        public static T Add<T>(GameObject go) where T : Component { return go.AddComponent<T>(); }
+
+        public static Component Add(GameObject go, string typeName)
+        {
+            var type = Find(typeName);
+            if (type == null)
+            {
+                Console.WriteLine("[Player] " + typeName + " is not in the build; " + go.name + " goes without it.");
+                return null;
+            }
+            return go.AddComponent(type);
+        }
+
+        /// <summary>Sets a serialized field (or property) by name, as Unity's deserializer does.</summary>
+        public static T Set<T>(T target, string member, object value)
+        {
+            if (target == null) return target;
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                var field = t.GetField(member, flags);
+                if (field != null) { field.SetValue(target, Convert(value, field.FieldType)); return target; }
+                var prop = t.GetProperty(member, flags);
+                if (prop != null && prop.CanWrite) { prop.SetValue(target, Convert(value, prop.PropertyType)); return target; }
+            }
+            throw new MissingMemberException(target.GetType().FullName, member);
+        }
+
+        public static object Get(object target, string member)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                var field = t.GetField(member, flags);
+                if (field != null) return field.GetValue(target);
+                var prop = t.GetProperty(member, flags);
+                if (prop != null) return prop.GetValue(target);
+            }
+            throw new MissingMemberException(target.GetType().FullName, member);
+        }
+
+        /// <summary>Turns a list of values into the field's list or array type.</summary>
+        static object Convert(object value, Type type)
+        {
+            if (value is System.Collections.IEnumerable items && !(value is string) && !type.IsInstanceOfType(value))
+            {
+                var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments().FirstOrDefault();
+                var list = (System.Collections.IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(element));
+                foreach (var item in items) list.Add(item);
+                if (!type.IsArray) return list;
+                var array = Array.CreateInstance(element, list.Count);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            return value;
+        }
+
+        /// <summary>A ScriptableObject asset with its field values.</summary>
+        public static ScriptableObject Asset(string typeName, string name, params (string member, object value)[] values)
+        {
+            var type = Find(typeName);
+            if (type == null)
+            {
+                Console.WriteLine("[Player] " + typeName + " is not in the build; asset " + name + " left out.");
+                return null;
+            }
+            var asset = ScriptableObject.CreateInstance(type);
+            asset.name = name;
+            foreach (var (member, value) in values) Set(asset, member, value);
+            return asset;
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The persistent scene: the event service, the scene manager with its scene configs, the scene queue
+    /// (splash, then the login scene), the loading canvas, the device log, the sub-module loaders and the
+    /// expiry check (whose date is left as the scene has it: not set).
+    /// </summary>
+    public static class PersistentScene
+    {
+        static ScriptableObject Config(string sceneName, bool active, bool progress)
+        {
+            return Asset("CyneRa.Common.SceneConfigScriptable", sceneName,
+                ("sceneName", sceneName), ("setToActiveScene", active), ("showLoadingProgress", progress), ("sceneLoadMode", LoadSceneMode.Additive));
+        }
+
+        public static void Build(Scene scene)
+        {
+            var splash = Config(SplashOnlyScene.Name, false, false);
+            var login = Config(LoginScene.Name, true, true);
+            var configs = new List<ScriptableObject> { splash, login };
+            foreach (var name in new[] { "Maker3DStart", "Maker3DEditor", "Maker3D_PlanetCollabScene", "Maker3D_AdvanceModuleScene", "Maker3D_MeshImporterScene", "Maker3D_PersistentDataScene" })
+                configs.Add(Config(name, true, true));
+
+            var managers = Make("PersistentManagers");
+            Add(managers, "CyneRa.Utilities.ME_EventService");
+            Set(Add(managers, "CyneRa.PersistentScene.MakersSceneManager"), "_localSceneAssets", configs);
+            Set(Add(managers, "CyneRa.PersistentScene.PersistentSceneController"), "_sceneLoadingQueue", new List<ScriptableObject> { splash, login });
+            Add(managers, "CyneRa.PersistentScene.DeviceLogFileHandler");
+            Add(managers, "CyneRa.PersistentScene.DateTimeLocker");
+
+            var loaders = Make("SubModuleLoaders");
+            var handler = Add(loaders, "CyneRa.Common.ME_SubModuleLoadingHandler");
+            if (handler != null)
+            {
+                var dictionary = (System.Collections.IDictionary)Get(handler, "_subModuleLoaderDictionary");
+                foreach (var (child, typeName) in new[] { ("AdvanceModuleLoader", "CyneRa.Common.AdvanceModuleLoader"), ("PlanetCollabModuleLoader", "CyneRa.Common.PlanetCollabModuleLoader") })
+                {
+                    var loader = Add(Make(child, loaders.transform), typeName);
+                    if (loader != null) dictionary[(string)loader.GetType().GetField("StateName").GetValue(null)] = loader;
+                }
+                Set(handler, "_currentActiveLoader", new List<Component>());
+            }
+
+            var canvas = MakeUI("PersistentLoadingCanvas");
+            canvas.AddComponent<Canvas>();
+            Add(canvas, "CyneRa.PersistentScene.PersistentLoadingCanvasController");
+            var view = MakeUI("LoadingView", canvas.transform);
+            var fill = MakeUI("ProgressFill", view.transform).AddComponent<UnityEngine.UI.Image>();
+            fill.type = UnityEngine.UI.Image.Type.Filled;
+            Set(Add(view, "CyneRa.PersistentScene.PersistentLoadingViewUI"), "_loadingProgressFillImage", fill);
+        }
+    }
+}

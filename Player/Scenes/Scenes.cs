@@ -1,0 +1,17 @@
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    /// <summary>The scenes of the build, each registered under its name with the code that builds it.</summary>
+    public static class Scenes
+    {
+        public const string Persistent = "Maker3D_PersistentScene";
+
+        public static void Register()
+        {
+            SceneManager.RegisterScene(Persistent, PersistentScene.Build);
+            SceneManager.RegisterScene(SplashOnlyScene.Name, SplashOnlyScene.Build);
+            SceneManager.RegisterScene(LoginScene.Name, LoginScene.Build);
+        }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for TMPro.TextMeshProUGUI (TextMesh Pro): a UI text.
+namespace TMPro
+{
+    public class TextMeshProUGUI : TMP_Text { }
+}

@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.UI.MaskableGraphic (Unity UI).
+namespace UnityEngine.UI
+{
+    public abstract class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine.UI.RawImage (Unity UI): keeps its texture and UV rectangle.
+namespace UnityEngine.UI
+{
+    public class RawImage : MaskableGraphic
+    {
+        [SerializeField] Texture m_Texture;
+
+        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
+        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.LayerMask (Unity engine): a bit mask of the 32 layers; converts to and from int. Layer names are Unity's built-in ones.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        static readonly string[] s_BuiltIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+        int m_Mask;
+
+        public int value { get { return m_Mask; } set { m_Mask = value; } }
+
+        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+        public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
+
+        /// <summary>The layer index of a built-in layer name, or -1.</summary>
+        public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_BuiltIn, layerName); }
+    }
+}
