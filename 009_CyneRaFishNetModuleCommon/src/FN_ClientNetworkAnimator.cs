@@ -5,7 +5,6 @@ using FishNet;
 using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Managing; 
-using FishNet.Object.Prediction;
 using FishNet.Object.Synchronizing;
 using Custom.Editor;
 using Custom.PriorityEventService;
@@ -380,9 +379,8 @@ namespace CyneRa.FishNetModule.Common
                 return;
             }
 
-            // Walks from the last entry to the first, so for a repeated parameter the earliest
-            // queued value is applied last and wins.
-            for (int n = _parameterChanges.Count - 1; n >= 0; n--)
+            // Walks the batch in the order queued, so for a repeated parameter the latest value wins.
+            for (int n = 0; n < _parameterChanges.Count; n++)
             {
                 var p = this._parameterChanges[n];
 

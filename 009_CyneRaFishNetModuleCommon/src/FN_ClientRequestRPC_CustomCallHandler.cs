@@ -196,7 +196,7 @@ namespace CyneRa.FishNetModule.Common
 
             #region OnCustomContentCalled
 
-            if (targetClientConn.ClientId != OwnerId)
+            if (targetClientConn.ClientId != LocalConnection.ClientId)
             {
                 return;
             }
@@ -222,7 +222,7 @@ namespace CyneRa.FishNetModule.Common
 
             #region OnCustomContentCalled
 
-            if (targetClientConn.ClientId != OwnerId)
+            if (targetClientConn.ClientId != LocalConnection.ClientId)
             {
                 return;
             }

@@ -19,6 +19,10 @@ namespace CyneRa.FishNetModule.Common {
       All_ExcludeSender,
       TargetOnly_RunLocally,
       TargetOnly_RunRemotely,
-      ServerOnly
+      ServerOnly,
+      /// <summary>
+      /// The name the demo uses for ServerOnly (same value, nothing new on the wire).
+      /// </summary>
+      Server = ServerOnly
    }
 }

@@ -59,11 +59,12 @@ namespace CyneRa.FishNetModule.Client
                     _localEventNotifier.NotifyEvent(FN_ClientConstants.FN_ClientEvent_OnLobbyServerConnected, args);
                     _localEventNotifier.NotifyEvent(EventConstants.OnStateComplete, true);
                     break;
-                // Both outcomes complete the state with true. Failure is reported only through the
-                // separate failed event.
+                // A failure is reported with the failed event and completes the state with false, leaving
+                // the timeout code for the error state.
                 case LocalConnectionState.Stopped: // failed to start
                     _localEventNotifier.NotifyEvent(FN_ClientConstants.FN_ClientEvent_OnConnectLobbyServerFailed, args);
-                    _localEventNotifier.NotifyEvent(EventConstants.OnStateComplete, true);
+                    _localDataBlackBoard.TryAddData(FN_ClientConstants.FN_ClientKey_RequestErrorCode, 1);
+                    _localEventNotifier.NotifyEvent(EventConstants.OnStateComplete, false);
                     break;
             }
         }

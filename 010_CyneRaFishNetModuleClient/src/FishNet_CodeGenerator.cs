@@ -17,6 +17,14 @@ namespace CyneRa.FishNetModule.Client
         Lobby = 2,
         GameRoom = 3,
         Stopping = 4,
+        /// <summary>
+        /// The names the demo (ConnectedToLobby, ConnectedToGame) and the planet scene (ConnectedLobby,
+        /// ConnectedRoom) compare with.
+        /// </summary>
+        ConnectedToLobby = Lobby,
+        ConnectedToGame = GameRoom,
+        ConnectedLobby = Lobby,
+        ConnectedRoom = GameRoom,
     }
 
     /// <summary>

@@ -48,11 +48,10 @@ namespace Player
 
             var canvas = MakeUI("PersistentLoadingCanvas");
             canvas.AddComponent<Canvas>();
-            Add(canvas, "CyneRa.PersistentScene.PersistentLoadingCanvasController");
-            var view = MakeUI("LoadingView", canvas.transform);
-            var fill = MakeUI("ProgressFill", view.transform).AddComponent<UnityEngine.UI.Image>();
+            var fill = MakeUI("ProgressFill", canvas.transform).AddComponent<UnityEngine.UI.Image>();
             fill.type = UnityEngine.UI.Image.Type.Filled;
-            Set(Add(view, "CyneRa.PersistentScene.PersistentLoadingViewUI"), "_loadingProgressFillImage", fill);
+            Set(Add(canvas, "CyneRa.PersistentScene.PersistentLoadingViewUI"), "_loadingProgressFillImage", fill);
+            Add(canvas, "CyneRa.PersistentScene.PersistentLoadingCanvasController");
         }
     }
 }

@@ -79,14 +79,6 @@ namespace DG.Tweening
             return this;
         }
 
-        internal Sequence DoPrependInterval(float interval)
-        {
-            if (!CanChange("PrependInterval")) return this;
-            Shift(Math.Max(0f, interval));
-            m_LastInsertTime = 0f;
-            return this;
-        }
-
         internal Sequence DoInsertCallback(float atPosition, TweenCallback callback)
         {
             if (!CanChange("InsertCallback") || callback == null) return this;
@@ -98,8 +90,6 @@ namespace DG.Tweening
         }
 
         internal Sequence DoAppendCallback(TweenCallback callback) { return DoInsertCallback(m_Duration, callback); }
-
-        internal Sequence DoPrependCallback(TweenCallback callback) { return DoInsertCallback(0f, callback); }
 
         void Shift(float by)
         {

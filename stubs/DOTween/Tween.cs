@@ -10,7 +10,7 @@ namespace DG.Tweening
         public bool isBackwards;
         public object id;
         public object target;
-        public TweenCallback onStart, onPlay, onPause, onRewind, onUpdate, onStepComplete, onComplete, onKill;
+        public TweenCallback onStart, onUpdate, onComplete, onKill;
 
         internal bool m_Active = true, m_Playing = true, m_StartupDone, m_StartFired, m_IsComplete, m_AutoKill = true;
         internal bool m_Relative, m_IndependentUpdate;
@@ -70,7 +70,6 @@ namespace DG.Tweening
             {
                 m_StartFired = true;
                 Fire(onStart);
-                Fire(onPlay);
             }
             return m_Active;
         }
@@ -99,7 +98,6 @@ namespace DG.Tweening
             if (float.IsNaN(fullPosition) || fullPosition < 0f) fullPosition = 0f;
             bool complete = fullPosition >= total;
             if (complete) fullPosition = total;
-            int previousLoops = m_CompletedLoops;
             m_FullPosition = fullPosition;
 
             int loopIndex;
@@ -133,7 +131,6 @@ namespace DG.Tweening
             }
             if (!m_Active) return;
 
-            if (m_CompletedLoops > previousLoops && !complete) { Fire(onStepComplete); if (!m_Active) return; }
             Fire(onUpdate);
             if (!m_Active) return;
 
@@ -141,8 +138,6 @@ namespace DG.Tweening
             if (m_IsComplete) return;
             m_IsComplete = true;
             if (m_Parent == null) m_Playing = false;
-            Fire(onStepComplete);
-            if (!m_Active) return;
             Fire(onComplete);
             if (m_Active && m_AutoKill && m_Parent == null) DoKill();
         }
@@ -183,9 +178,7 @@ namespace DG.Tweening
 
         internal void SetPlaying(bool playing)
         {
-            if (!m_Active || m_Playing == playing) return;
-            m_Playing = playing;
-            if (m_StartFired) Fire(playing ? onPlay : onPause);
+            if (m_Active) m_Playing = playing;
         }
 
         /// <summary>Driven by the parent Sequence: time relative to this tween's slot (its delay included).</summary>

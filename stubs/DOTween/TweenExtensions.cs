@@ -59,15 +59,6 @@ namespace DG.Tweening
             if (Usable(t) && t.m_Parent == null) t.DoComplete();
         }
 
-        public static void Rewind(this Tween t, bool includeDelay = true)
-        {
-            if (!Usable(t) || t.m_Parent != null) return;
-            t.isBackwards = false;
-            t.DoRewind(includeDelay);
-            t.SetPlaying(false);
-            Tween.Fire(t.onRewind);
-        }
-
         public static void Restart(this Tween t, bool includeDelay = true)
         {
             if (!Usable(t) || t.m_Parent != null) return;
@@ -76,34 +67,14 @@ namespace DG.Tweening
             t.SetPlaying(true);
         }
 
-        public static void Goto(this Tween t, float to, bool andPlay = false)
-        {
-            if (!Usable(t) || t.m_Parent != null) return;
-            t.m_ElapsedDelay = t.m_Delay;
-            t.Goto(to);
-            if (Usable(t)) t.SetPlaying(andPlay);
-        }
-
         public static float Duration(this Tween t, bool includeLoops = true)
         {
             if (t == null) return 0f;
             return includeLoops ? t.TotalDuration : t.m_Duration;
         }
 
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null) return 0f;
-            if (includeLoops || t.m_Duration <= 0f) return t.m_FullPosition;
-            return t.m_IsComplete ? t.m_Duration : t.m_FullPosition - t.m_CompletedLoops * t.m_Duration;
-        }
-
-        public static float Delay(this Tween t) { return t == null ? 0f : t.m_Delay; }
-        public static int Loops(this Tween t) { return t == null ? 0 : t.m_Loops; }
-        public static int CompletedLoops(this Tween t) { return t == null ? 0 : t.m_CompletedLoops; }
         public static bool IsActive(this Tween t) { return Usable(t); }
         public static bool IsPlaying(this Tween t) { return Usable(t) && t.m_Playing && !t.m_IsComplete; }
-        public static bool IsComplete(this Tween t) { return Usable(t) && t.m_IsComplete; }
-        public static bool IsBackwards(this Tween t) { return t != null && t.isBackwards; }
 
         /// <summary>A yield instruction for Unity coroutines that waits until the tween is killed or complete.</summary>
         public static YieldInstruction WaitForCompletion(this Tween t)

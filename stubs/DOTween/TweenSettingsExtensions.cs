@@ -74,11 +74,7 @@ namespace DG.Tweening
         }
 
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStart = action; return t; }
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onPlay = action; return t; }
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onPause = action; return t; }
-        public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onRewind = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onUpdate = action; return t; }
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStepComplete = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onKill = action; return t; }
 
@@ -87,9 +83,7 @@ namespace DG.Tweening
         public static Sequence Join(this Sequence s, Tween t) { return s?.DoJoin(t); }
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return s?.DoInsert(atPosition, t); }
         public static Sequence AppendInterval(this Sequence s, float interval) { return s?.DoAppendInterval(interval); }
-        public static Sequence PrependInterval(this Sequence s, float interval) { return s?.DoPrependInterval(interval); }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { return s?.DoAppendCallback(callback); }
-        public static Sequence PrependCallback(this Sequence s, TweenCallback callback) { return s?.DoPrependCallback(callback); }
         public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) { return s?.DoInsertCallback(atPosition, callback); }
     }
 }

@@ -114,25 +114,11 @@ namespace MEC
             return n;
         }
 
-        public static int PauseCoroutines()
-        {
-            int n = 0;
-            foreach (var r in s_Routines) if (!r.Done && !r.Paused) { r.Paused = true; n++; }
-            return n;
-        }
-
         public static int PauseCoroutines(CoroutineHandle handle)
         {
             if (!s_ByKey.TryGetValue(handle.m_Key, out var r) || r.Done || r.Paused) return 0;
             r.Paused = true;
             return 1;
-        }
-
-        public static int ResumeCoroutines()
-        {
-            int n = 0;
-            foreach (var r in s_Routines) if (!r.Done && r.Paused) { r.Paused = false; n++; }
-            return n;
         }
 
         public static int ResumeCoroutines(CoroutineHandle handle)
@@ -170,16 +156,10 @@ namespace MEC
             return Hold(() => operation == null || operation.isDone);
         }
 
-        /// <summary>Waits while the custom yield instruction keeps waiting.</summary>
-        public static float WaitUntilDone(CustomYieldInstruction operation)
-        {
-            return Hold(() => operation == null || !operation.keepWaiting);
-        }
-
         /// <summary>Waits until the tween is complete or killed.</summary>
         public static float WaitUntilDone(DG.Tweening.Tween tween)
         {
-            return Hold(() => !DG.Tweening.TweenExtensions.IsActive(tween) || DG.Tweening.TweenExtensions.IsComplete(tween));
+            return Hold(() => tween == null || !tween.m_Active || tween.m_IsComplete);
         }
 
         static float Hold(Func<bool> condition)

@@ -28,6 +28,9 @@ namespace Unity.Collections
             Array.Copy(array.Items, m_Buffer.Items, array.Length);
         }
 
+        /// <summary>Stand-in only: a NativeArray over an existing managed buffer (writes go to that buffer).</summary>
+        internal static NativeArray<T> Wrap(T[] items) { return new NativeArray<T> { m_Buffer = new Buffer { Items = items } }; }
+
         public bool IsCreated => m_Buffer != null && m_Buffer.Items != null;
         public int Length => Items.Length;
 

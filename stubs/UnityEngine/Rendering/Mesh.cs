@@ -379,5 +379,263 @@ namespace UnityEngine
             }
             return true;
         }
+        // ---- Bones, vertex streams, CombineMeshes and MeshData (added for the design display merge and STL export) ----
+
+        BoneWeight[] m_BoneWeights = new BoneWeight[0];
+        Matrix4x4[] m_Bindposes = new Matrix4x4[0];
+
+        public BoneWeight[] boneWeights
+        {
+            get => (BoneWeight[])m_BoneWeights.Clone();
+            set => m_BoneWeights = value == null ? new BoneWeight[0] : (BoneWeight[])value.Clone();
+        }
+
+        public Matrix4x4[] bindposes
+        {
+            get => (Matrix4x4[])m_Bindposes.Clone();
+            set => m_Bindposes = value == null ? new Matrix4x4[0] : (Matrix4x4[])value.Clone();
+        }
+
+        /// <summary>All attributes are kept interleaved in one stream, as Unity lays out a mesh by default.</summary>
+        public int vertexBufferCount => m_Vertices.Length > 0 ? 1 : 0;
+
+        /// <summary>Bytes per vertex in the stream: position 12, normal 12, tangent 16, color 16, 8 per UV channel.</summary>
+        public int GetVertexBufferStride(int stream)
+        {
+            if (stream != 0 || m_Vertices.Length == 0) return 0;
+            int stride = 12;
+            if (m_Normals.Length > 0) stride += 12;
+            if (m_Tangents.Length > 0) stride += 16;
+            if (m_Colors.Length > 0) stride += 16;
+            foreach (var ch in m_UVs) if (ch != null) stride += 8;
+            return stride;
+        }
+
+        /// <summary>
+        /// Appends each instance's mesh (all its vertices, the triangles of its submesh) moved by its
+        /// matrix when useMatrices; one submesh in all when mergeSubMeshes, else one per instance.
+        /// </summary>
+        public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true); }
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true); }
+
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        {
+            var verts = new List<Vector3>();
+            var norms = new List<Vector3>();
+            var tans = new List<Vector4>();
+            var cols = new List<Color>();
+            var uvs = new List<Vector4>[8];
+            bool anyNormals = false, anyTangents = false, anyColors = false;
+            var anyUV = new bool[8];
+            foreach (var ci in combine)
+            {
+                if (ci.mesh == null) continue;
+                anyNormals |= ci.mesh.m_Normals.Length > 0;
+                anyTangents |= ci.mesh.m_Tangents.Length > 0;
+                anyColors |= ci.mesh.m_Colors.Length > 0;
+                for (int c = 0; c < 8; c++) anyUV[c] |= ci.mesh.m_UVs[c] != null;
+            }
+            for (int c = 0; c < 8; c++) if (anyUV[c]) uvs[c] = new List<Vector4>();
+
+            var subIndices = new List<List<int>>();
+            foreach (var ci in combine)
+            {
+                var m = ci.mesh;
+                if (m == null) continue;
+                if (ci.subMeshIndex < 0 || ci.subMeshIndex >= m.m_Indices.Length)
+                {
+                    Debug.LogError("Combine mesh: submesh index " + ci.subMeshIndex + " is out of range for mesh " + m.name + ".");
+                    continue;
+                }
+                int offset = verts.Count;
+                var mat = ci.transform;
+                for (int i = 0; i < m.m_Vertices.Length; i++)
+                {
+                    verts.Add(useMatrices ? mat.MultiplyPoint3x4(m.m_Vertices[i]) : m.m_Vertices[i]);
+                    if (anyNormals)
+                    {
+                        var n = i < m.m_Normals.Length ? m.m_Normals[i] : Vector3.zero;
+                        norms.Add(useMatrices ? mat.MultiplyVector(n).normalized : n);
+                    }
+                    if (anyTangents)
+                    {
+                        var t = i < m.m_Tangents.Length ? m.m_Tangents[i] : Vector4.zero;
+                        if (useMatrices) { var d = mat.MultiplyVector(new Vector3(t.x, t.y, t.z)).normalized; t = new Vector4(d.x, d.y, d.z, t.w); }
+                        tans.Add(t);
+                    }
+                    if (anyColors) cols.Add(i < m.m_Colors.Length ? m.m_Colors[i] : Color.white);
+                    for (int c = 0; c < 8; c++)
+                        if (anyUV[c]) uvs[c].Add(m.m_UVs[c] != null ? m.m_UVs[c][i] : Vector4.zero);
+                }
+                var idx = new List<int>();
+                foreach (int k in m.m_Indices[ci.subMeshIndex]) idx.Add(k + offset);
+                if (mergeSubMeshes && subIndices.Count > 0) subIndices[0].AddRange(idx);
+                else subIndices.Add(idx);
+            }
+
+            if (m_IndexFormat == IndexFormat.UInt16 && verts.Count > MaxUInt16Vertices)
+            {
+                Debug.LogError("Mesh.CombineMeshes: the result has more than 65535 vertices; set indexFormat to UInt32 first.");
+                return;
+            }
+
+            Clear();
+            m_Vertices = verts.ToArray();
+            m_Normals = anyNormals ? norms.ToArray() : new Vector3[0];
+            m_Tangents = anyTangents ? tans.ToArray() : new Vector4[0];
+            m_Colors = anyColors ? cols.ToArray() : new Color[0];
+            for (int c = 0; c < 8; c++) m_UVs[c] = anyUV[c] ? uvs[c].ToArray() : null;
+            if (subIndices.Count == 0) subIndices.Add(new List<int>());
+            m_Indices = new int[subIndices.Count][];
+            m_Topologies = new MeshTopology[subIndices.Count];
+            for (int s = 0; s < subIndices.Count; s++) { m_Indices[s] = subIndices[s].ToArray(); m_Topologies[s] = MeshTopology.Triangles; }
+            RecalculateBounds();
+        }
+
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) { return AcquireReadOnlyMeshData(new List<Mesh> { mesh }); }
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh[] meshes) { return AcquireReadOnlyMeshData(new List<Mesh>(meshes)); }
+
+        /// <summary>Read-only views of the meshes: their positions and all submesh indices in one buffer.</summary>
+        public static MeshDataArray AcquireReadOnlyMeshData(List<Mesh> meshes)
+        {
+            var data = new MeshData[meshes.Count];
+            for (int i = 0; i < data.Length; i++)
+            {
+                var m = meshes[i];
+                var store = new MeshData.Store { Vertices = (Vector3[])m.m_Vertices.Clone(), Format = m.m_IndexFormat };
+                var all = new List<int>();
+                store.SubMeshes = new SubMeshDescriptor[m.m_Indices.Length];
+                for (int s = 0; s < m.m_Indices.Length; s++)
+                {
+                    store.SubMeshes[s] = new SubMeshDescriptor(all.Count, m.m_Indices[s].Length, m.m_Topologies[s]);
+                    all.AddRange(m.m_Indices[s]);
+                }
+                store.SetIndices(all.ToArray());
+                data[i] = new MeshData { m_Store = store };
+            }
+            return new MeshDataArray { m_Data = data };
+        }
+
+        public static MeshDataArray AllocateWritableMeshData(int meshCount)
+        {
+            var data = new MeshData[meshCount];
+            for (int i = 0; i < meshCount; i++) data[i] = new MeshData { m_Store = new MeshData.Store() };
+            return new MeshDataArray { m_Data = data };
+        }
+
+        /// <summary>Writes the written mesh data (positions, submesh indices) into the mesh and releases the data.</summary>
+        public static void ApplyAndDisposeWritableMeshData(MeshDataArray data, Mesh mesh, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+        {
+            var store = data[0].m_Store;
+            mesh.Clear();
+            mesh.m_IndexFormat = store.Format;
+            mesh.m_Vertices = (Vector3[])store.Vertices.Clone();
+            var all = store.AllIndices();
+            int count = Math.Max(1, store.SubMeshes.Length);
+            mesh.m_Indices = new int[count][];
+            mesh.m_Topologies = new MeshTopology[count];
+            for (int s = 0; s < count; s++)
+            {
+                var d = s < store.SubMeshes.Length ? store.SubMeshes[s] : new SubMeshDescriptor(0, 0);
+                var part = new int[d.indexCount];
+                for (int k = 0; k < part.Length; k++) part[k] = all[d.indexStart + k] + d.baseVertex;
+                mesh.m_Indices[s] = part;
+                mesh.m_Topologies[s] = d.topology;
+            }
+            if ((flags & MeshUpdateFlags.DontRecalculateBounds) == 0) mesh.RecalculateBounds();
+            data.Dispose();
+        }
+
+        /// <summary>The meshes' data views of Mesh.AcquireReadOnlyMeshData / AllocateWritableMeshData.</summary>
+        public struct MeshDataArray : IDisposable
+        {
+            internal MeshData[] m_Data;
+            public int Length => m_Data.Length;
+            public MeshData this[int index] => m_Data[index];
+            public void Dispose() { m_Data = null; }
+        }
+
+        /// <summary>One mesh's data: positions (Float32 x3) and an index buffer of 16- or 32-bit indices with submesh ranges.</summary>
+        public struct MeshData
+        {
+            internal sealed class Store
+            {
+                public Vector3[] Vertices = new Vector3[0];
+                public int[] Indices32 = new int[0];
+                public ushort[] Indices16 = new ushort[0];
+                public IndexFormat Format = IndexFormat.UInt16;
+                public SubMeshDescriptor[] SubMeshes = new SubMeshDescriptor[0];
+
+                public void SetIndices(int[] all)
+                {
+                    if (Format == IndexFormat.UInt32) { Indices32 = all; return; }
+                    Indices16 = new ushort[all.Length];
+                    for (int i = 0; i < all.Length; i++) Indices16[i] = (ushort)all[i];
+                }
+
+                public int[] AllIndices()
+                {
+                    if (Format == IndexFormat.UInt32) return Indices32;
+                    var r = new int[Indices16.Length];
+                    for (int i = 0; i < r.Length; i++) r[i] = Indices16[i];
+                    return r;
+                }
+            }
+
+            internal Store m_Store;
+
+            public int vertexCount => m_Store.Vertices.Length;
+            public IndexFormat indexFormat => m_Store.Format;
+
+            public int subMeshCount
+            {
+                get => m_Store.SubMeshes.Length;
+                set
+                {
+                    var a = m_Store.SubMeshes;
+                    Array.Resize(ref a, value);
+                    m_Store.SubMeshes = a;
+                }
+            }
+
+            public void GetVertices(Unity.Collections.NativeArray<Vector3> outVertices)
+            {
+                for (int i = 0; i < outVertices.Length && i < m_Store.Vertices.Length; i++) outVertices[i] = m_Store.Vertices[i];
+            }
+
+            /// <summary>The vertex buffer itself (positions as Vector3 or float3); writes go to this data.</summary>
+            public Unity.Collections.NativeArray<T> GetVertexData<T>(int stream = 0) where T : struct
+            {
+                if (typeof(T) == typeof(Vector3)) return (Unity.Collections.NativeArray<T>)(object)Unity.Collections.NativeArray<Vector3>.Wrap(m_Store.Vertices);
+                throw new ArgumentException("The stand-in mesh data holds positions only (Vector3).");
+            }
+
+            /// <summary>The index buffer itself, as ushort for UInt16 data or int for UInt32 data.</summary>
+            public Unity.Collections.NativeArray<T> GetIndexData<T>() where T : struct
+            {
+                if (typeof(T) == typeof(int) && m_Store.Format == IndexFormat.UInt32) return (Unity.Collections.NativeArray<T>)(object)Unity.Collections.NativeArray<int>.Wrap(m_Store.Indices32);
+                if (typeof(T) == typeof(ushort) && m_Store.Format == IndexFormat.UInt16) return (Unity.Collections.NativeArray<T>)(object)Unity.Collections.NativeArray<ushort>.Wrap(m_Store.Indices16);
+                throw new ArgumentException("Type passed to GetIndexData can't capture the index buffer (" + m_Store.Format + ").");
+            }
+
+            public SubMeshDescriptor GetSubMesh(int index) { return m_Store.SubMeshes[index]; }
+
+            public void SetVertexBufferParams(int vertexCount, params VertexAttributeDescriptor[] attributes)
+            {
+                m_Store.Vertices = new Vector3[vertexCount];
+            }
+
+            public void SetIndexBufferParams(int indexCount, IndexFormat format)
+            {
+                m_Store.Format = format;
+                m_Store.Indices32 = format == IndexFormat.UInt32 ? new int[indexCount] : new int[0];
+                m_Store.Indices16 = format == IndexFormat.UInt16 ? new ushort[indexCount] : new ushort[0];
+            }
+
+            public void SetSubMesh(int index, SubMeshDescriptor desc, MeshUpdateFlags flags = MeshUpdateFlags.Default)
+            {
+                m_Store.SubMeshes[index] = desc;
+            }
+        }
     }
 }

@@ -52,6 +52,20 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i]; }
 
+        /// <summary>Raw texture data (compressed formats) is kept as given; the pixels stay as they were.</summary>
+        public void LoadRawTextureData(byte[] data) { m_RawData = data; }
+        byte[] m_RawData;
+
+        static Texture2D s_Black;
+        public static Texture2D blackTexture
+        {
+            get
+            {
+                if (s_Black == null) { s_Black = new Texture2D(4, 4); var c = new Color[16]; for (int i = 0; i < 16; i++) c[i] = new Color(0, 0, 0, 0); s_Black.SetPixels(c); }
+                return s_Black;
+            }
+        }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }

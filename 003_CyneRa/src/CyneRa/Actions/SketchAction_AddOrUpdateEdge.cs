@@ -6,7 +6,6 @@ using DataModel;
 using Sketch.Components;
 using Sketch.Components.UI;
 using Sketch.Core;
-using Sketch.Core.EventChannel;
 using Sketch.Helper;
 using Sketch.Tool;
 using UnityEngine;

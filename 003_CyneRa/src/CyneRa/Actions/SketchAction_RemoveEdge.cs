@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks;
 using DataModel;
 using Sketch.Components;
 using Sketch.Core;
-using Sketch.Core.EventChannel;
 using Sketch.Helper;
 using UnityEngine;
 using Event = Sketch.EventEnum.Event;

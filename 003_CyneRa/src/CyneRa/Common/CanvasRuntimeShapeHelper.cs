@@ -1,23 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Battlehub.RTCommon.EditorTools.MeshTopologyHelpers;
-using Battlehub.RTEditor.Models;
-using Battlehub.SplineEditor;
 using Custom.Tool;
-using CyneRa.BooleanRTModule.Shared;
-using CyneRa.Cutting.RealTime;
 using CyneRa.Helper;
 using CyneRa.Legacy;
-using CyneRa.Planet.Utility;
 using CyneRa.Utilities;
 using MCut_Dotnet;
-using Obvious.Soap;
 using Unity.Mathematics;
 using UnityEngine;
-using BooleanShape = FindObjectSnippets.BooleanShape;
-using DrawnShape = FindObjectSnippets.DrawnShape;
-using NormalShape = FindObjectSnippets.NormalShape;
 using Object = System.Object;
 
 namespace CyneRa.Common

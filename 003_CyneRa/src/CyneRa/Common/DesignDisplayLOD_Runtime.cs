@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using Custom.Editor;
-using GeNa.Core;
 using CyneRa;
 using MantisLODEditor;
 using UnityEngine;

@@ -1,4 +1,4 @@
-namespace CyneRa.Common
+namespace CyneRa.Utilities
 {
     public static class EventName
     {

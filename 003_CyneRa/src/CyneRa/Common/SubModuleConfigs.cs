@@ -1,6 +1,5 @@
 using System;
 using Sketch.Core;
-using Sketch.Core.Port;
 using CyneRa.Legacy;
 using UnityEngine;
 using UnityEngine.SceneManagement;

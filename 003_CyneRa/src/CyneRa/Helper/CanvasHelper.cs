@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI.Extensions;
 using DataModel;
 using CyneRa.Legacy;
-using UvCalculator = CyneRa.Gameplay.PrintSelector.UvCalculator;
 
 namespace CyneRa.Helper
 {

@@ -1,5 +1,4 @@
 using System;
-using CyneRa.Analytics;
 using CyneRa.Utilities;
 using UnityEngine;
 

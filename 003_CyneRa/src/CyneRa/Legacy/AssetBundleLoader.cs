@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using AssetBundles;
 using DataModel;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using CyneRa.CRM;
 using ArabicSupport;
 using SmartLocalization;
 using UnityEngine;

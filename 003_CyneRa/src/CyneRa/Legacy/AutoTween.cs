@@ -37,7 +37,7 @@ namespace CyneRa.Legacy
         public float delay;
         public bool killOnDisable;
 
-        [Tooltip("If you're fading in, a canvas group must be set")]
+        [UnityEngine.Tooltip("If you're fading in, a canvas group must be set")]
         public CanvasGroup canvasGroup;
         public float initialValue = -1;
 

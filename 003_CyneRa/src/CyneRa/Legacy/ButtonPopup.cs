@@ -1,16 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using CyneRa.Common.Analytics;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using CyneRa.Extensions;
 using System;
 using DarkTonic.MasterAudio;
-using GoogleClassroomIntegration;
-using LTUnityPackage;
-using CyneRa.LMS.Clever;
-using CyneRa.LMS.Common;
-using CyneRa.ProfileScene.Model;
 using SmartLocalization;
 using CyneRa.UI;
 

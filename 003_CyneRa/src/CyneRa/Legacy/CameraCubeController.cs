@@ -1,12 +1,6 @@
 using UnityEngine;
-using CyneRa.ManufactureScene.ManufactureComponentsSystem;
-using CyneRa.PlanetCollabScene.IndicatorSystem;
-using CyneRa.PlanetCollabScene.IndicatorSystem.Pins;
 using Obvious.Soap;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
-using CustomExtensions;
 using DarkTonic.MasterAudio;
-using CyneRa.Common.Analytics;
 using CyneRa.Extensions;
 
 namespace CyneRa.Legacy {

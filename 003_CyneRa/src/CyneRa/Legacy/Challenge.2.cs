@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Michsky.MUIP;
 using System;
 using TMPro;
 
-using Michsky.UI.Reach;
 using SmartLocalization;
 
 namespace CyneRa.Legacy

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using CyneRa.Common.Analytics;
 using CyneRa.Common.ExternalLink;
 using CyneRa.Extensions;
 using DarkTonic.MasterAudio;
-using CyneRa.HotspotTutorial;
 using SmartLocalization;
 using ArabicSupport;
 

@@ -1,4 +1,3 @@
-using CyneRa.Customizer;
 
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using ArabicSupport;
 using UnityEngine;
 using SmartLocalization;
-using Custom.ObservableCollections;
 using CyneRa.Legacy;
 
 namespace CyneRa.Legacy {

@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CyneRa.InAppNotifications;
 using UnityEngine;
 using CyneRa.Legacy;
 using Custom.PriorityEventService;
 using static CyneRa.UI.InAppNotifications.Utilities.UIPopupHelper;
 using CyneRa.Utilities;
-using Custom.Localization;
 
 namespace CyneRa.Legacy {
     /// <summary>

@@ -1,11 +1,7 @@
 using Battlehub.RTHandles;
 using Custom.Tool;
 using DataModel;
-using FreeDraw;
-using Lofelt.NiceVibrations;
-using CyneRa.DesignTreatment;
 using CyneRa.PlanetCollabScene;
-using CyneRa.Theme;
 using CyneRa.Utilities;
 using Newtonsoft.Json;
 using Obvious.Soap;
@@ -21,7 +17,7 @@ namespace CyneRa.Legacy
 {
     public class Competition : MonoBehaviour, IMessageReplyHandler
     {
-        [Tooltip("Set this if you want to force a particular competition id to show... for dev use only!!!")]
+        [UnityEngine.Tooltip("Set this if you want to force a particular competition id to show... for dev use only!!!")]
         public int forcedCompetitionId = -1;
 
         public static Competition Instance;

@@ -3,12 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DataModel;
-using DataModel.olderRevs;
 using UnityEngine;
-using CyneRa.AnalyticsSystem;
 using Custom.Tool;
-using Custom.Encryptor;
-using Communication;
 using CyneRa.PrintCheck;
 using MEC;
 using SmartLocalization;
@@ -16,9 +12,6 @@ using UnityEngine.AddressableAssets;
 using static CyneRa.Legacy.PrintManager;
 using Doozy.Engine.UI;
 using Color = UnityEngine.Color;
-using CyneRa.Legacy.UX;
-using CyneRa.Legacy.Challenges;
-using CyneRa.FishNetModule.Editor;
 
 namespace CyneRa.Legacy
 {
@@ -27,7 +20,8 @@ namespace CyneRa.Legacy
         public enum FadingPhase{
             None,
             FadeToBlack,
-            FadeBackIn
+            FadeBackIn,
+            Null
         };
 
         public enum DesignLoadReason{
@@ -38,7 +32,11 @@ namespace CyneRa.Legacy
             doAR,
             playGame,
             editTemplate,
-            matchReplay
+            matchReplay,
+            editAsNew,
+            none,
+            userDesign,
+            Editor
         };
 
         public int gallerySearchLimit = 30;
@@ -54,7 +52,8 @@ namespace CyneRa.Legacy
         public List<DesignInfo> searchedDesigns = new List<DesignInfo>(); //modified when fetching gallery items
         public enum GalleryType{
             Regular,
-            Hero
+            Hero,
+            New
         }
 
         public List<DesignInfo> previewedDesigns = new List<DesignInfo>(); //modified when fetching gallery items

@@ -6,7 +6,6 @@ using CyneRa.Utilities;
 using CyneRa.Helper;
 using DataModel;
 using ProtoBuf.Meta;
-using CyneRa.Instanced;
 using CyneRa.Geometry3Sharp;
 
 namespace CyneRa.Legacy

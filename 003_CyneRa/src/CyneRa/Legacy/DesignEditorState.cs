@@ -2,7 +2,6 @@ using DataModel;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VacuumShaders.TextureAdjustments;
 
 namespace CyneRa.Legacy
 {

@@ -13,23 +13,16 @@ using Doozy.Engine.UI;
 
 using FishNet.Object;
 
-using CyneRa.CollaborativeDesigns;
 
 using CyneRa.Common;
 
-using CyneRa.Core.Addressables;
 
-using CyneRa.Core.Cameras;
 
-using CyneRa.Core.Common.Commands;
 
-using CyneRa.Core.InputSystem;
 
-using CyneRa.FishNetModule.Common.Core;
 
 using CyneRa.Legacy;
 
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 
 using CyneRa.PrintCheck;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using ArabicSupport;
 using DataModel;
 using CyneRa.Legacy;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using Obvious.Soap;
 using SmartLocalization;
 using UnityEngine;
@@ -40,7 +39,6 @@ namespace CyneRa.Legacy
         public GameObject buyDesignControls;
         public UILabel buyDesignLabel;
         public GameObject buyDesignCuratorPrefab;
-        private GameObject _buyDesignCurator;
         public Transform curatorOnscreenTransform;
         public Transform curatorOffscreenTransform;
         public float buyDesignCuratorScale;
@@ -678,33 +676,6 @@ namespace CyneRa.Legacy
             this.localDesignList.Clear();
             // The loading flag is released only after the merge finishes.
             MakerAssets.Instance.isLoadingLocalDesigns = false;
-        }
-
-        public enum GalleryType
-        {
-            Regular,
-            Competition,
-        }
-
-        public enum FadingPhase
-        {
-            FadeIn,
-            Tweening,
-            FadeOut,
-            OffScreen,
-        }
-
-        public enum DesignLoadReason
-        {
-            editAsNew,
-            putInGallery,
-            showReplay,
-            doAR,
-            recordVideo,
-            playGame,
-            testGame,
-            editTemplate,
-            notSet,
         }
     }
 }

@@ -12,10 +12,7 @@ using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using Battlehub.VoxelCombat;
-using CyneRa.Legacy.Serialize;
 using CyneRa.Legacy.OldPlanet;
-using CyneRa.Nucleus;
-using CyneRa.Nucleus.VisualToggle;
 
 namespace CyneRa.Legacy
 {

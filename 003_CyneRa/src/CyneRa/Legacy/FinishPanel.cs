@@ -1,4 +1,3 @@
-using Custom.Audio;
 using Custom.Tool;
 using DarkTonic.MasterAudio;
 using CyneRa;

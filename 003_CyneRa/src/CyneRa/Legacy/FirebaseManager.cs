@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Firebase;
 using System;
-using Firebase.Messaging;
 using SmartLocalization;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Custom.Audio;
 using DarkTonic.MasterAudio;
 using CyneRa.Extensions;
 using SmartLocalization;

@@ -3,9 +3,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using ArabicSupport;
 using LitJson;
-using CyneRa.Legacy.Analytics;
-using CyneRa.Legacy.Auth;
-using CyneRa.Legacy.Competition;
 using SmartLocalization;
 using UnityEngine.SceneManagement;
 
@@ -275,7 +272,7 @@ namespace CyneRa.Legacy
                         DesignManager.Instance.currentGallery = DesignManager.Instance.previousGallery != null ? DesignManager.Instance.previousGallery : DesignManager.Instance.buttonGallery;
                     }
 
-                    DesignManager.Instance.UpdateDesignButtons(Competition.Competition.Instance.inHallOfFame, HomeMenu.Instance.myDesignsTab.isSelected);
+                    DesignManager.Instance.UpdateDesignButtons(Competition.Instance.inHallOfFame, HomeMenu.Instance.myDesignsTab.isSelected);
                     DesignManager.Instance.currentGallery.isSelected = true;
                 }
             }
@@ -381,7 +378,7 @@ namespace CyneRa.Legacy
             }
 
             int nLimit = DesignManager.Instance.gallerySearchLimit;
-            bool isHOF = DesignManager.Instance.currentModule == EnuDesignType.Competition && Competition.Competition.Instance.inHallOfFame;
+            bool isHOF = DesignManager.Instance.currentModule == EnuDesignType.Competition && Competition.Instance.inHallOfFame;
 
             if (DesignManager.Instance.currentGallery == null)
             {
@@ -393,7 +390,7 @@ namespace CyneRa.Legacy
             {
                 if (DesignManager.Instance.buttonCurrentEntries.isSelected)
                 {
-                    currentTimeframe = Competition.Competition.Instance.currentCompetitionDetails.id;
+                    currentTimeframe = Competition.Instance.currentCompetitionDetails.id;
                 }
             }
 
@@ -586,7 +583,7 @@ namespace CyneRa.Legacy
             {
                 if (buttonName == CurrentEntriesSortName || buttonName == HallOfFameSortName)
                 {
-                    Competition.Competition.Instance.inHallOfFame = buttonName == HallOfFameSortName;
+                    Competition.Instance.inHallOfFame = buttonName == HallOfFameSortName;
                     sPreviousInputText = "";
                 }
 

@@ -69,6 +69,12 @@ namespace CyneRa.Legacy
 
 		}
 
+		// Missing override: this game places no items (-1, as NewGameTemplate).
+		public override int GetPlacingItemType()
+		{
+			return -1;
+		}
+
 		void Update()
 		{
 			if(_playing || _waitingForMatch){

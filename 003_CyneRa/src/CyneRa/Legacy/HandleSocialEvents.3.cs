@@ -1,13 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using Newtonsoft.Json;
 using UnityEngine;
 using SmartLocalization;
 using System.Threading;
-using ME_PostProcessing;
-using SplineMesh;
 
 namespace CyneRa.Legacy {
     public partial class HandleSocialEvents : MonoBehaviour, IMessageReplyHandler {

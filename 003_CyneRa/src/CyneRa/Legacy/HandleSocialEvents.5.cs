@@ -3,7 +3,6 @@ namespace CyneRa.Legacy {
     using UnityEngine;
     using System.Collections.Generic;
     using System.Linq;
-    using Pathfinding.Serialization.JsonFx;
     using SmartLocalization;
     using DataModel;
 

@@ -1,4 +1,3 @@
-using CyneRa.Common.SceneLifetime;
 using CyneRa.SvgImporter;
 using System;
 using System.Collections;

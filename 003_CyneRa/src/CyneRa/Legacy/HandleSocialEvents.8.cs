@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CyneRa.FishNetModule.Client;
-using CyneRa.FishNetModule.Client.Messages;
 using DataModel;
-using CyneRa.Legacy.FlowDesign;
-using Sketch.Social.Client;
 using UnityEngine;
 
 namespace CyneRa.Legacy

@@ -6,7 +6,6 @@ using UnityEngine;
 using SmartLocalization;
 using System.Net.Http;
 using System;
-using MHLab.PATCH.Debugging;
 using System.Linq;
 using Debug = UnityEngine.Debug;
 using Newtonsoft.Json;
@@ -17,8 +16,6 @@ namespace CyneRa.Legacy
 {
 	public partial class HandleSocialEvents : MonoBehaviour, IMessageReplyHandler
 	{
-		public delegate void AudioReceived(string audioName, AudioClip clip, string category);
-
 		public event AudioReceived audioReceivedEvent;
 
 		[HideInInspector]

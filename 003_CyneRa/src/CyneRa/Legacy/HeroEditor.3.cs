@@ -1,4 +1,3 @@
-using AssetBundles;
 using DarkTonic.MasterAudio;
 using SmartLocalization;
 using System;

@@ -3,17 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DataModel;
-using Com.LuisPedroFonseca.ProCamera2D;
 using PaintIn3D;
 using SmartLocalization;
-using I2.Loc;
 using UnityEngine;
 using CyneRa.Utilities;
 using UnityEngine.Networking;
 using Action = System.Action;
 using Random = UnityEngine.Random;
 using DesignType = DataModel.DesignType;
-using CyneRa.Legacy.ECS;
 
 namespace CyneRa.Legacy {
     public partial class HeroEditor : MonoBehaviour {

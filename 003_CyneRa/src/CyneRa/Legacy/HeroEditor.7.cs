@@ -1,12 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GardaZo.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Obvious.Soap;
 using DataModel;
-using ObviousUtils;
 using UnityEngine.Experimental.Rendering;
 using MeshType = DataModel.MeshType;
 

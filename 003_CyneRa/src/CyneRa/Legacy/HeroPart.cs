@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DataModel;
 using UnityEngine;
-using VacuumShaders.TextureAdjustments;
 
 namespace CyneRa.Legacy
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CyneRa.Legacy;
-using CyneRa.Social.Core.Data.GalleryNotification;
 using UnityEngine;
 
 namespace CyneRa.Legacy

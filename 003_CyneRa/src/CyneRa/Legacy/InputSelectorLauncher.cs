@@ -1,5 +1,4 @@
 using UnityEngine;
-using CyneRa.Shared;
 
 namespace CyneRa.Legacy
 {

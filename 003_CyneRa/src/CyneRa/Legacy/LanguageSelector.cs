@@ -1,7 +1,5 @@
 using ArabicSupport;
 using CyneRa;
-using ME;
-using Plugins.SmartLocalization.AdvancedLanguageSelector;
 using SmartLocalization;
 using UnityEngine;
 

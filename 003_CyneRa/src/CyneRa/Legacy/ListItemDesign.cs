@@ -1,4 +1,3 @@
-using SuperScrollView;
 using TMPro;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System;
 using CyneRa.Legacy;
-using CyneRa.FullscreenMessageCanvas;
 using CyneRa.PlanetCollabScene;
 using SmartLocalization;
 using DataModel;

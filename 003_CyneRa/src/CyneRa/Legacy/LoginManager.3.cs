@@ -5,13 +5,8 @@ using System.Linq;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using UnityEngine;
-using Common.Util;
-using CyneRa.CommonInterface;
 using Custom.PriorityEventService;
 using Cysharp.Threading.Tasks;
-using CyneRa.Common.FirebaseUtilities;
-using CyneRa.Core.Manager.Firebase;
-using CyneRa.Designs.DataModels;
 using Newtonsoft.Json.Linq;
 using Object = UnityEngine.Object;
 

@@ -7,9 +7,6 @@ using SmartLocalization;
 using CyneRa.Legacy;
 using DataModel;
 using Obvious.Soap;
-using CyneRa.Core;
-using CyneRa.Common.Extensions;
-using CyneRa.Common.Integration.WebLogin;
 using CyneRa.OAuth2;
 
 namespace CyneRa.Legacy

@@ -1,20 +1,10 @@
 using Makers. Analytics;
-using Makers.ApplicationControl;
-using Makers.Configuration.Runtime;
-using Makers.Configuration.Runtime.Loader;
-using Makers.Google;
-using Makers.IAP.Legacy;
-using Makers.Login;
-using Makers.Utils;
-using CyneRa.SavedLogic.Inventory;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
-using CyneRa.Common.Models;
-using CyneRa.SavedLogic;
 using SmartLocalization;
 using UnityEngine;
 

@@ -1,18 +1,14 @@
 using System.Collections.Generic;
 using System.Collections;
 using System.IO;
-using ImaginationOverflow.UniversalDeepLinking;
 using CyneRa.Common.Util;
 using CyneRa.OAuth2;
 using UnityEngine;
 using SmartLocalization;
-using CyneRa.Utilities.ServiceLocators;
 using System.Linq;
 using CyneRa.Legacy.QRCode;
 using CyneRa.Utilities;
 using CyneRa.PlatformPermissions;
-using CyneRa.Prototype.UI;
-using CyneRa.Prototype.TemplateCreator;
 using CyneRa.Common;
 
 namespace CyneRa.Legacy

@@ -1,14 +1,8 @@
 using SmartLocalization;
 using System.Collections.Generic;
-using SpeakText;
 using System.Linq;
 using DataModel;
 using System;
-using Core;
-using Dialogue;
-using CyneRa.ThreeD.Core;
-using CyneRa.ThreeD.Parts;
-using Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

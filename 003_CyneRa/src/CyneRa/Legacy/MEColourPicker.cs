@@ -5,7 +5,6 @@ using DarkTonic.MasterAudio;
 using DataModel;
 using Doozy.Engine;
 using Doozy.Engine.UI;
-using HSVPicker;
 using SmartLocalization;
 using TMPro;
 using CyneRa.Extensions;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VacuumShaders.TextureAdjustments;
 using System.Collections.Generic;
 
 namespace CyneRa.Legacy

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Crosstales.FB;
 using Custom.Tool;
 using CyneRa.SvgImporter;
 using CyneRa.Utilities;

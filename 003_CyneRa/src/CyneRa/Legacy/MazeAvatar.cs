@@ -1,6 +1,5 @@
 using System.Collections;
 using DarkTonic.MasterAudio;
-using Makers.Minecraft;
 using CyneRa.Legacy.MiniGameKit;
 using CyneRa.Maker3DStartScene;
 using PicaVoxel;

@@ -10,17 +10,17 @@ namespace CyneRa.Legacy
     public class MazeDropShadow : MonoBehaviour
     {
         [Header("Settings")]
-        [Tooltip("Diameter of the shadow blob in world units.")]
+        [UnityEngine.Tooltip("Diameter of the shadow blob in world units.")]
         public float shadowSize = 0.85f;
 
-        [Tooltip("Opacity of the blob (0-1).")]
+        [UnityEngine.Tooltip("Opacity of the blob (0-1).")]
         [Range(0f, 1f)]
         public float opacity = 0.5f;
 
-        [Tooltip("How far below the feet to look for a surface to project onto.")]
+        [UnityEngine.Tooltip("How far below the feet to look for a surface to project onto.")]
         public float maxCastDistance = 60f;
 
-        [Tooltip("Lifts the blob slightly off the surface (towards the camera) to avoid z-fighting.")]
+        [UnityEngine.Tooltip("Lifts the blob slightly off the surface (towards the camera) to avoid z-fighting.")]
         public float surfaceOffset = 0.03f;
 
         /// <summary>

@@ -9,11 +9,7 @@ using CyneRa.Helper;
 using UnityStandardAssets.ImageEffects;
 using Newtonsoft.Json.Linq;
 using CyneRa;
-using CyneRa.Update;
-using BooleanReforged;
 using ArabicSupport;
-using CyneRa.CoreGame.Extensions;
-using LoggingHelper;
 
 namespace CyneRa.Legacy
 {

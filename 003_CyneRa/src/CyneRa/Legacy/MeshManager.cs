@@ -3,8 +3,6 @@ using System.Linq;
 using UnityEngine;
 using FileInfo = System.IO.FileInfo;
 using DataModel;
-using CyneRa.Customisation.Editor;
-using CyneRa.Customisation.HeroData;
 namespace CyneRa.Legacy
 {
 	/// <summary>

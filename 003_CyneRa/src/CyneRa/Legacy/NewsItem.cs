@@ -4,7 +4,6 @@ using Custom.Tool;
 using SmartLocalization;
 using UnityEngine;
 using DarkTonic.MasterAudio;
-using Custom.EditorTools;
 
 namespace CyneRa.Legacy
 {

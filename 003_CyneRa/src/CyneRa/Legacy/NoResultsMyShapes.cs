@@ -1,6 +1,5 @@
 using UnityEngine;
 using ArabicSupport;
-using CyneRa.App;
 
 namespace CyneRa.Legacy
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using SmartLocalization;
 using DG.Tweening;
 using Custom.Tool;
-using ME_Legacy;
 
 namespace CyneRa.Legacy
 {

@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System;
 using CyneRa.Common.Util;
 using UnityEngine;
-using CyneRa.Circuits;
-using CyneRa.Common.Chat;
-using CyneRa.Common.SiblingModule;
 using SmartLocalization;
-using CircuitsUI;
 using CyneRa.Common;
 using CyneRa.Common.ExternalLink;
 using Custom.Tool;
-using Launch;
 
 namespace CyneRa.Legacy
 {

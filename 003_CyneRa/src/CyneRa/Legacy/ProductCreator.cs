@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using PicaVoxel;
 
-using BestHTTP;
-using ACS3_out;
-using Pathfinding.Serialization.JsonFx;
 using TMPro;
 
 using UnityEngine;
@@ -16,13 +13,11 @@ using System.Text;
 using System.Xml;
 
 
-using TELVOZO.Triangulator;
 
 using ICSharpCode.SharpZipLib.Zip;
 
 using CyneRa.Common;
 using CyneRa.DesignExport;
-using CyneRa.Core;
 using CyneRa.Utilities;
 
 using Sketch.Core;
@@ -106,7 +101,7 @@ namespace CyneRa.Legacy
 		public string curaPath = "";
 		private IEnumerator _generateCoroutine;
 
-		[Tooltip("Desired volume in mm3.")]
+		[UnityEngine.Tooltip("Desired volume in mm3.")]
 		public float totalVolume = -1;
 
 		public bool usingVoxelGenForCurrentProduct = false;

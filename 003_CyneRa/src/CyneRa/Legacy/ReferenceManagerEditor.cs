@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CyneRa.UI.Tooltips;
 using UnityEngine;
 
 namespace CyneRa.Legacy

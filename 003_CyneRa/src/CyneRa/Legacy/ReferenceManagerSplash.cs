@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using CyneRa.UI.Tooltips;
 using UnityEngine;
 using UnityEngine.UI;
 

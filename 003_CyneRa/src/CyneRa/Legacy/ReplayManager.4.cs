@@ -4,24 +4,16 @@ using DataModel;
 using TMPro;
 using UnityEngine;
 using ArabicSupport;
-using GardaZo.Core;
-using MoreMountains.NiceVibrations;
 using Battlehub.RTEditor;
 using CyneRa.Common.InputSystem;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 using Obvious.Soap;
 using SpaceGraphicsToolkit;
-using Custom.EditorTools;
-using Custom.Observables.Fonts;
-using CyneRa.ScreenshotHandler;
 using Custom.PriorityEventService;
 using Newtonsoft.Json;
-using CyneRa.Ultility;
-using ShapesRuntime;
 using SmartLocalization;
 using UnityEngine.XR.ARSubsystems;
-using Training;
 
 namespace CyneRa.Legacy
 {

@@ -1,13 +1,10 @@
 using UnityEngine;
 using DataModel;
 using SmartLocalization;
-using Paroxe.PdfRenderer;
 using TMPro;
 using ArabicSupport;
 using System;
-using PlanetCreatorInterface;
 using System.Linq;
-using FactorySystem.Platform.Shape;
 
 namespace CyneRa.Legacy
 {

@@ -1,7 +1,5 @@
 namespace CyneRa.Legacy {
 	using DataModel;
-	using ShapeLogo;
-	using DataModel.AppEvent;
 	using System;
 	using System.Linq;
 	using UnityEngine;
@@ -53,16 +51,6 @@ namespace CyneRa.Legacy {
 		private int								_mistakes;
 		private int								_mistakesThisStep;
 		public LearnResult 						lastLearnResult;
-
-		public enum LearnResult
-		{
-			None,
-			Fail,
-			Distracted,
-			LostAsFlag,
-			FailThenWin,
-			Win
-		}
 
 		public bool								showAuthorCamera;
 		public GameObject						authorCameraPrefab;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DataModel;
-using I2.Loc;
-using TextFx;
 using TMPro;
 using UnityEngine;
 

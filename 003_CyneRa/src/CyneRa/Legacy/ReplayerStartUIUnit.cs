@@ -1,9 +1,7 @@
 using ArabicSupport;
 using DarkTonic.MasterAudio;
 using DataModel;
-using OmniMatrix;
 using SmartLocalization;
-using TextFx;
 using UnityEngine;
 
 namespace CyneRa.Legacy

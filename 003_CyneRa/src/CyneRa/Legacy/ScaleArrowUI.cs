@@ -1,4 +1,3 @@
-using CyneRa.UISystem;
 using UnityEngine;
 
 namespace CyneRa.Legacy

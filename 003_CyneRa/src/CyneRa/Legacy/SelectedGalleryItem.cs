@@ -10,7 +10,6 @@ using System;
 using SmartLocalization;
 using UnityEngine.SceneManagement;
 using ArabicSupport;
-using BooleanRTLib;
 using DataModel;
 using CyneRa.Common;
 using CyneRa.Legacy.OldPlanet;

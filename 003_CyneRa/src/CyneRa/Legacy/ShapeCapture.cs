@@ -1,5 +1,4 @@
 #pragma warning disable 0109
-using ME;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using SmartLocalization;
 using UnityEngine;
-using CyneRa.DataModel.Parser;
 using System.Collections.Generic;
 using DataModel;
 using CyneRa.Helper;

@@ -1,12 +1,7 @@
 using System;
 using System.Linq;
 using DarkTonic.MasterAudio;
-using GardaZo.Core;
-using CyneRa.Analytics;
 using CyneRa.Extensions;
-using CyneRa.Lobby;
-using CyneRa.Main.Editor.ObjectSelector;
-using CyneRa.Stingers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering;

@@ -10,9 +10,7 @@ using UnityEngine;
 using JetBrains.Annotations;
 using UnityEngine.UI;
 using DataModel;
-using DataModel.Extensions;
 #if !UNITY_WEBGL
-using geometry3Sharp;
 #endif
 using Unity.Mathematics;
 using ICSharpCode.SharpZipLib.Zip;
@@ -22,14 +20,11 @@ using TMPro;
 using CyneRa.Common;
 using Battlehub.RTCommon;
 using CyneRa.FishNetModule.Common;
-using CyneRa.FishNetModule.Common.Core;
 using CyneRa.Legacy.OldPlanet;
 using CyneRa.PlanetCollabScene;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
-using Vertx.Payloads;
 using PlanetCapture = global::CyneRa.Legacy.OldPlanet.PlanetCapture;
 using UI = Doozy.Engine.UI;
 #if UNITY_WEBGL

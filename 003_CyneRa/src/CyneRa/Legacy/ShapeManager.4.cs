@@ -3,9 +3,7 @@ using UnityEngine;
 using DG.Tweening;
 using SpaceGraphicsToolkit;
 using Doozy.Engine.UI;
-using CyneRa.Controls;
 using DataModel;
-using UIWidgets;
 
 namespace CyneRa.Legacy
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using DarkTonic.MasterAudio;
-using CyneRa.AntiquaProductCreators.CouponStuff;
 using CyneRa.Helper;
 using CyneRa.Settings;
 using CyneRa.Utilities;

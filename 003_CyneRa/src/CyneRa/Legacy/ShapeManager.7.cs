@@ -3,27 +3,16 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using GardaZoForPool;
 using DataModel;
 using DarkTonic.MasterAudio;
-using Shapes2D;
-using WebServices;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine.UI;
 using Image = UnityEngine.UI.Image;
-using UI;
-using FMOD.Studio;
 using DG.Tweening;
-using FGenerators.Serialization;
-using Lightbug.UIElementPanner;
 using Sequence = DG.Tweening.Sequence;
-using SGGames.Scripts.Behaviours;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
-using Michsky.UI.ModernUIPack;
-using ProBuilder2.Common;
-using UniTask.Internal;
 
 namespace CyneRa.Legacy
 {

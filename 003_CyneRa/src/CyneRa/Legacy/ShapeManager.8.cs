@@ -3,14 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DarkTonic.MasterAudio;
 using DataModel;
-using CyneRa.LevelEditor;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
-using CyneRa.PrintEditor;
-using CyneRa.Ui.SaveVersionControl;
-using CyneRa.Ui.Settings;
-using Project.Scripts.Manager.Game;
-using Project.Scripts.ScriptableObjects.Annotations;
-using Project.Scripts.Ui.ColourPicker;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -4,7 +4,6 @@ using DataModel;
 using Shapes;
 using System;
 using System.Linq;
-using Tilia.Tools;
 using UnityEngine;
 
 namespace CyneRa.Legacy

@@ -2,24 +2,15 @@ using System;
 using System.Collections.Generic;
 using DataModel;
 using Custom.SerializableDictionary;
-using GameTypes;
-using CyneRa.Analytics;
 using UnityEngine.SceneManagement;
-using Vectrosity;
-using ATTRIBUTES;
 using DG.Tweening;
-using CyneRa.Blocker;
-using CyneRa.Common.Core;
-using CyneRa.Common.Utility;
 using CyneRa.Legacy;
 using UnityEngine;
 using UnityEngine.UI;
 using Event = CyneRa.Analytics.Event;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using CyneRa.PrintCheck;
 using UnityEngine.EventSystems;
 using UnityEngine.Profiling;
-using CyneRa.RealWorldConnect.BouncyCastle.Utilities;
 
 namespace CyneRa.Legacy
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
-using CyneRa.CyneRaCore;
-using CyneRa.SkillSense;
 using SmartLocalization;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using CyneRa.Legacy;
 using CyneRa.Utilities;
 using Newtonsoft.Json;
-using Pathfinding.Serialization.JsonFx;
 using SmartLocalization;
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using GardaZo;
 using Debug = UnityEngine.Debug;
 using CyneRa;
 using CyneRa.Common;
-using CyneRa.Data;
 using CyneRa.Utilities;
 using Microsoft.Win32;
 using SmartLocalization;
@@ -24,7 +23,7 @@ namespace CyneRa.Legacy
     public WebPipeClient webPipe = new WebPipeClient();
     List<object> uploadRequests = new List<object>();
 
-		[Tooltip("EDITOR ONLY | Design UID used to test the generator on play")]
+		[UnityEngine.Tooltip("EDITOR ONLY | Design UID used to test the generator on play")]
 		public List<string> designsToTest = new List<string>();
 		public bool doVoxelExport = true;
 
@@ -47,7 +46,7 @@ namespace CyneRa.Legacy
 		public string m_sServiceUrl = "";
 		public string m_sUrlFirstConnection = "";
 		public string m_sUrlConnectionTest = "";
-        [Tooltip("Address for webserver, but also just the base URL for our website for links to it.")]
+        [UnityEngine.Tooltip("Address for webserver, but also just the base URL for our website for links to it.")]
 		public string activeWebServerAddress = "";
 
 		[Space(20)]
@@ -125,7 +124,6 @@ namespace CyneRa.Legacy
 		List<object> _activeFileDownloads = new List<object>();
 		int allowedErrorAttempts = 1;
 		float largeUploadTimeout = 3600f;
-		public delegate void OnAppStartedEvent();
 
 		/// <summary>
 		/// Writes the outcome into the shared request object rather than returning it; callers poll

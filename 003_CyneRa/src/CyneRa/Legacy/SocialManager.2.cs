@@ -13,12 +13,8 @@ using System.IO;
 using System.Linq;
 using JetBrains.Annotations;
 using CyneRa.Common.ExternalLink;
-using CyneRa.Curriculum;
-using CyneRa.PlanetCollabScene.Profile.Settings;
 using CyneRa.Settings;
-using CyneRa.UI.Rendering;
 using CyneRa.Utilities;
-using GardaZo.Core;
 using SmartLocalization;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -39,9 +35,9 @@ namespace CyneRa.Legacy
         public const float FloatBetterPrecision = 1000000f;
 
         [Header("~ Generator Options ~")]
-        [Tooltip("Enable to make build / editor a Generator")]
+        [UnityEngine.Tooltip("Enable to make build / editor a Generator")]
         public bool isImageMaker;
-        [Tooltip("Type of file the Generator generates")]
+        [UnityEngine.Tooltip("Type of file the Generator generates")]
         public EnuProductType productCreatorType;
         public bool usePhpQueue;
         public bool forceVoxelExport;
@@ -71,14 +67,14 @@ namespace CyneRa.Legacy
 
         [Space(20)]
         [Header("~ Device Information ~")]
-        [Tooltip("Will auto fill with current local device model info")]
+        [UnityEngine.Tooltip("Will auto fill with current local device model info")]
         public string deviceModel;
-        [Tooltip("Will fill out with current local operating system info")]
+        [UnityEngine.Tooltip("Will fill out with current local operating system info")]
         public string operatingSystem;
         static SocialManager m_pInstance;
         public UserInfo localUserInfo;
         [Header("~ Region Information ~")]
-        [Tooltip("Current detected region for user")]
+        [UnityEngine.Tooltip("Current detected region for user")]
         public EnuRegion activeRegion;
         public EnuCultureRegion cultureRegion;
 

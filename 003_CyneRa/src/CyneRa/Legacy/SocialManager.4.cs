@@ -2,21 +2,12 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 using System.Security.Cryptography;
-using Core.Environment.Logging.Extension;
-using ME_SmartLocalization;
 using SmartLocalization;
 
 using CyneRa;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using CyneRa.ReferenceLookup;
-using CyneRa.PlanetCollabScene.BridgeArea;
-using CyneRa.UIToolkit.MonetisationSystem.BuyPopup;
-using CyneRa.UIToolkit.MonetisationSystem.RerollPopup;
-using CyneRa.UIToolkit.MonetisationSystem.Subscription;
-using CyneRa.PlanetCollabScene.MyPanel.UnlockPopup;
-using CyneRa.Chunking;
 
 namespace CyneRa.Legacy
 { 

@@ -7,9 +7,6 @@ using SmartLocalization;
 using System.Collections.Generic;
 using DataModel;
 using ICSharpCode.SharpZipLib.Zip;
-using CyneRa.Buildings.Data;
-using CyneRa.Core;
-using CyneRa.FishNetModule.Callback;
 using CyneRa.PrintCheck;
 using Newtonsoft.Json;
 

@@ -5,9 +5,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using DataModel;
-using DataModel.Trick;
-using DataModel.Trick.Signing;
-using FancyToasts;
 using CyneRa;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -18,12 +15,10 @@ using UnityEngine.Networking;
 using GardaZo;
 using UnityEngine.UI;
 using System.IO;
-using RTLTMPro;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine.XR.ARSubsystems;
 using FishNet.Object;
 using FishNet.Connection;
-using Utilities;
 
 namespace CyneRa.Legacy
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
-using CyneRaPlanet;
 using SmartLocalization;
 
 namespace CyneRa.Legacy

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CyneRa.Custom.StateMachine;
 using UnityEngine;
 
 namespace CyneRa.Legacy

@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using CyneRa.Legacy;
 using GardaZo;
-using CyneRa.Data;
 using ArabicSupport;
 using SmartLocalization;
 

@@ -1,5 +1,4 @@
 using DataModel;
-using CyneRa.Signup;
 using System;
 using System.Collections;
 using System.Collections.Generic;

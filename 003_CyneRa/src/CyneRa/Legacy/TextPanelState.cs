@@ -6,7 +6,6 @@ namespace CyneRa.Legacy
     using System.Linq;
     using UnityEngine;
     using DarkTonic.MasterAudio;
-    using Crosstales.BadWord;
     using SmartLocalization;
 
     /// <summary>

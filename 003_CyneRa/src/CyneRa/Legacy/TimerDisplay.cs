@@ -3,7 +3,6 @@ using DarkTonic.MasterAudio;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
-using CyneRa.ShapesV2;
 using MEC;
 
 namespace CyneRa.Legacy

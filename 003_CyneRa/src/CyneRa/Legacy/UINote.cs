@@ -1,5 +1,4 @@
 using System.Linq;
-using Febucci.UI;
 using ArabicSupport;
 using DataModel;
 using DG.Tweening;

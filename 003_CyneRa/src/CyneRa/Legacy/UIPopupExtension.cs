@@ -16,7 +16,6 @@ namespace CyneRa.Legacy
     using Doozy.Engine;
     using Doozy.Engine.Utils;
     using Doozy.Engine.Utils.ColorModels;
-    using Febucci.UI;
 
     public class UIPopupExtension : UIPopup
     {

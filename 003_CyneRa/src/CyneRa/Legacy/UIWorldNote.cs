@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 
 using ArabicSupport;
-using Febucci.UI.Core;
 using DG.Tweening;
 using DarkTonic.MasterAudio;
 using CyneRa.Legacy.OldPlanet;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using ArabicSupport;
-using AssetBundles;
 using DarkTonic.MasterAudio;
 using JetBrains.Annotations;
 using CyneRa.Common.ExternalLink;

@@ -2,7 +2,6 @@ using UnityEngine;
 using PicaVoxel;
 using CyneRa.Legacy;
 using CyneRa.Drawing;
-using ObdaVex.UI;
 
 namespace CyneRa.Legacy
 {

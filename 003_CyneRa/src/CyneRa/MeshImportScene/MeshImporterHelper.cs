@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Crosstales.FB;
-using dotnow3d.Core;
-using ExTools;
 using g3;
 using CyneRa.Helper;
 using CyneRa.Legacy;
-using MarchingCubes;
 using MCut_Dotnet;
 using Newtonsoft.Json;
 using Unity.Mathematics;

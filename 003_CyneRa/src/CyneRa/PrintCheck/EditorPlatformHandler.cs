@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common.ME_Cut;
 using MCut_Dotnet;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using DataModel;
 using CyneRa.Common;
 using CyneRa.Helper;
 using CyneRa.Legacy;
-using CyneRa.Sketch.Helper;
 using MEC;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Battlehub.RTEditor;
 using UnityEngine;
 
 namespace CyneRa.Utilities

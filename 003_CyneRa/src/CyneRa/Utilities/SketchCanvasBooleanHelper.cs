@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using Sketch.Helper;
 using CyneRa.Legacy;
-using Custom.Extensions;
 using Custom.Tool;
 
 namespace CyneRa.Utilities

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyneRa.Customisation.ModelGeneration;
 using CyneRa.Legacy;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using System;
-using Custom.StateMachine;
 using DG.Tweening;
 using Sketch.Core;
 using Sketch.Core.Cam;
-using Sketch.DataModel.SketchData;
 using Sketch.Helper;
 using Sketch.UI;
 using Sketch.UI.ContextWheel;

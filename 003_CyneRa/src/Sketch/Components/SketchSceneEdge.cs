@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Custom.Utilities.Core.Base;
 using DataModel;
 using CyneRa.Actions;
-using Obvious.Extensions;
-using Obvious.Observers.CPoints;
 using Obvious.Soap;
 using Sketch.Components.UI;
 using Sketch.Core;
 using Sketch.Core.Cam;
 using Sketch.Core.FSM;
-using Sketch.Core.FSM.Drawing;
 using Sketch.Helper;
 using Sketch.Tool;
 using Sketch.UI.ContextWheel;

@@ -7,12 +7,10 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using SmartLocalization;
 using UnityEngine.SceneManagement;
-using AssetBundles;
 using CyneRa.Common;
 using CyneRa.Actions;
 using MEC;
 #if USE_SCALEARITHMETICS
-using ScaleArithmetics;
 #endif
 using DG.Tweening;
 using MCut_Dotnet;

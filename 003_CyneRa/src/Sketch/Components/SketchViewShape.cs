@@ -6,9 +6,6 @@ using CyneRa.Geometry3Sharp;
 using CyneRa.Legacy;
 using MCut_Dotnet;
 using Sketch.Core;
-using Sketch.Core.DrawingManager;
-using Sketch.DrawingPipe.Scripts;
-using Sketch.DrawingPipe.Scripts.UI.Simple;
 using UnityEngine;
 
 namespace Sketch.Components

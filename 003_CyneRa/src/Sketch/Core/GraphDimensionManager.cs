@@ -1,19 +1,14 @@
 using System.Collections;
 using System.Collections.Generic;
 using Linefy;
-using CyneRa.Common.Core;
-using CyneRa.GenericPopup;
-using CyneRa.Objects.Serialization;
 using Shapes;
 using Sketch.Components;
 using Sketch.Components.UI;
 using Sketch.Data;
 using Sketch.Helper;
-using Sketch.StateMachine;
 using Sketch.UI;
 using TMPro;
 using UnityEngine;
-using VaporCollabScene.UI;
 using Draw = Shapes.Draw;
 
 namespace Sketch.Core

@@ -1,9 +1,6 @@
 using System.Threading;
 using Cysharp.Threading.Tasks;
-using CyneRa.Core.DesignSystem;
 using CyneRa.Legacy;
-using CyneRa.Standalone.Utilities;
-using Sketch.Target;
 using Sketch.Tool;
 
 namespace Sketch.Core

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Custom.PriorityEventService;
-using CyneRa.ArchiveEditor;
 using CyneRa.Legacy;
 using SmartLocalization;
 using UnityEngine;

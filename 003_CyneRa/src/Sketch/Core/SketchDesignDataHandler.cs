@@ -4,24 +4,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using Battlehub.RTEditor;
 using Cysharp.Threading.Tasks;
 using DataModel;
 using CyneRa.Actions;
 using CyneRa.Common;
 using CyneRa.Legacy;
-using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using CyneRa.Utilities;
 using MCut_Dotnet;
 using MEC;
 using Obvious.Soap;
-using ShapesRuntime;
 using Sketch.Helper;
 using Sketch.UI.Hierarchy;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Custom.PriorityEventService;
-using UnityEngine.XR.ARFoundation;
 using Legacy = CyneRa.Legacy;
 
 namespace Sketch.Core {

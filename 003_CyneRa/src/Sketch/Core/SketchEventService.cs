@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.AI;
 using Custom.PriorityEventService;
 using UnityEngine.Events;
 

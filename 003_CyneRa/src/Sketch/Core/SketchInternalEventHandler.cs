@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
 using System.Linq;
 using Custom.PriorityEventService;
 using Sketch.UI.ContextWheel;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Custom.Tool;
 using CyneRa.Legacy;
-using Sketch.Common;
 using UnityEngine;
 using UnityEngine.UI;
 

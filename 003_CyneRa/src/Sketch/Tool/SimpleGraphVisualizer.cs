@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Sketch.Core;
-using Sketch.Core.Managers;
 
 
 namespace Sketch.Tool

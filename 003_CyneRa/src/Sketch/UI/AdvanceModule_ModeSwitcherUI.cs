@@ -1,4 +1,3 @@
-using NodeCanvas.Framework;
 using Sketch.Core;
 using Sketch.Helper;
 using UnityEngine;

@@ -1,6 +1,4 @@
-using Custom.Attributes;
 using CyneRa.Legacy;
-using CyneRa.Localisation;
 using Sketch.Core;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using DataModel;
 using Sketch.Components;
 using Sketch.Data;
-using Sketch.Data.Polygon;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -9,8 +9,6 @@ using Sketch.Helper;
 using TMPro;
 using Sketch.UI.ContextWheel;
 using CyneRa.Legacy;
-using AssetBundles;
-using Crosstales.BadWord;
 using Sketch.Core;
 using Sketch.Components;
 namespace Sketch.UI

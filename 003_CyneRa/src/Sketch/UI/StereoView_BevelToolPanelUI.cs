@@ -2,7 +2,6 @@ using Sketch.Core;
 using Sketch.Core.FSM;
 using System.Collections.Generic;
 using Custom.Tool;
-using CyneRa.ObjectSelection;
 using SmartLocalization;
 using Sketch.Components;
 using Sketch.Helper;

@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using Sketch.Components;
 using Sketch.Core.FSM;
-using CyneRa.Common.Tweening;
 using Sketch.Core;
 using TMPro;
 using Sketch.UI.REAL3D;

@@ -1,6 +1,5 @@
 using Custom.Tool;
 using Sketch.Components;
-using Sketch.Components.Geometry;
 using Sketch.Components.UI;
 using Sketch.Core;
 using Sketch.Core.FSM;
@@ -9,7 +8,6 @@ using Sketch.Helper;
 using SmartLocalization;
 using TMPro;
 using Unity.Mathematics;
-using Custom.StateMachine;
 using UnityEngine;
 using UnityEngine.UI;
 

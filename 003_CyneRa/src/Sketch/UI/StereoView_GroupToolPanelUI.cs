@@ -1,4 +1,3 @@
-using Custom.ToastSystem;
 using Sketch.Core;
 using Sketch.Core.FSM;
 using UnityEngine;

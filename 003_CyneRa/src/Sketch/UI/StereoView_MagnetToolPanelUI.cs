@@ -1,10 +1,8 @@
 using Custom.ColorToggleVisual;
-using Custom.Serializable;
 using Custom.Tool;
 using Sketch.Core;
 using Sketch.Core.FSM;
 using Sketch.Helper;
-using Sketch.Panel;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

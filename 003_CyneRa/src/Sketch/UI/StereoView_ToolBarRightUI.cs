@@ -13,7 +13,6 @@ using Sketch.Core.FSM;
 using static Sketch.Core.SketchCameraManager;
 using static Sketch.Core.DrawingManager;
 using Sketch.Helper;
-using Sketch.PopupContainers;
 
 namespace Sketch.UI
 {

@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 using Custom.ExpendableButton;
 using Custom.SerializableDictionary;
 using Doozy.Engine.UI;
-using CustomDOTween;
 using DG.Tweening;
 using DG.Tweening.Core;
 

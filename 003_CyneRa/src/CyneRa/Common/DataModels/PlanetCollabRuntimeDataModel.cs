@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MoreMountains.Tools;
 using UnityEngine;
 using CyneRa.PlanetCollabScene;
 using Newtonsoft.Json;

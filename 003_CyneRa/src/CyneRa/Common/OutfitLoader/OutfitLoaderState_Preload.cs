@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Custom.Editor;
-using Custom.StateMachine;
 using Newtonsoft.Json;
 using CyneRa.Legacy;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using CyneRa.FishNetModule.Client.PlanetScene.Planet;
-using SteamModule;
 using UnityEngine;
 using UnityEngine.Events;
 using Debug = UnityEngine.Debug;

@@ -1,4 +1,3 @@
-using ComponentModules;
 using DataModel;
 using DG.Tweening;
 using CyneRa.Legacy.MiniGameKit;
@@ -8,7 +7,6 @@ using SpaceGraphicsToolkit;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using ntw.CurvedTextMeshPro;
 using DesignManager = ComponentModules.DesignManager;
 
 namespace CyneRa.Legacy.OldPlanet

@@ -1,4 +1,3 @@
-using ntw.CurvedTextMeshPro;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,8 +7,6 @@ using CyneRa;
 using CyneRa.Extensions;
 using CyneRa.Legacy.MiniGameKit;
 using DG.Tweening;
-using CyneRa.Legacy.MiniGameKit.UI;
-using CyneRa.Modules.Events;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;

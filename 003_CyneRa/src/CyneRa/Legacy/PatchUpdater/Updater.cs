@@ -4,8 +4,6 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using MHLab.PATCH;
-using MHLab.PATCH.Debugging;
-using MHLab.PATCH.Utilities;
 using UnityEngine;
 
 namespace CyneRa.Legacy.PatchUpdater

@@ -2,17 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Biweekly.Geometry;
 using Custom.Tool;
 using Cysharp.Threading.Tasks;
 using CyneRa.Actions;
 using CyneRa.Legacy;
-using CyneRa.ME2.ProjectSettings;
-using CyneRa.SplitMesh;
-using CyneRa.UGC.Data;
 using MCut_Dotnet;
 using MEC;
-using Michsky.UI.ModernUIPack;
 using SmartLocalization;
 using Unity.Mathematics;
 using UnityEngine;
@@ -20,7 +15,6 @@ using UnityEngine.Rendering;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Vector3 = UnityEngine.Vector3;
-using VHACD;
 
 namespace CyneRa.PrintCheck.FSM
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Custom.StateMachine;
 using Custom.Tool;
 using CyneRa.PrintCheck.FSM;
 using MEC;

@@ -1,14 +1,7 @@
 using CyneRa.Legacy;
-using Michsky.UI.ModernUIPack;
 using System;
 using System.Collections.Generic;
-using Biweekly;
-using Biweekly.Geometry;
-using Cinemachine;
 using Custom.Tool;
-using CyneRa.ShapeData;
-using CyneRa.SplitMesh;
-using CyneRa.UGC.Data;
 using MCut_Dotnet;
 using MEC;
 using SmartLocalization;
@@ -19,8 +12,6 @@ using UnityEngine.UI.Extensions;
 using ColorUtility = UnityEngine.ColorUtility;
 using Mesh = UnityEngine.Mesh;
 using Vector3 = UnityEngine.Vector3;
-using Util = CyneRa.ShapeData.Util;
-using CyneRa.ME2.ProjectSettings;
 using Mathf = UnityEngine.Mathf;
 
 namespace CyneRa.PrintCheck.FSM

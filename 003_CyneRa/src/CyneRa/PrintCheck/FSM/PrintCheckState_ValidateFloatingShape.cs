@@ -1,5 +1,4 @@
 using CyneRa.Legacy;
-using CyneRa.Gameplay.PrintSelector;
 using CyneRa.Helper;
 using System.Collections.Generic;
 using System.Linq;

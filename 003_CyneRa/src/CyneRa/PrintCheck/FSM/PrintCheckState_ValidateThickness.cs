@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CyneRa.Gameplay.PrintSelector;
 using CyneRa.Helper;
 using UnityEngine;
 

@@ -1,10 +1,7 @@
 using Custom;
 using Custom.Tool;
-using CyneRa.Core.DataModel;
 using System;
-using Ticker;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 namespace Sketch.Core.Cam
 {

@@ -6,7 +6,6 @@ using Sketch.Components;
 using Sketch.Helper;
 using Unity.Mathematics;
 using UnityEngine;
-using Sketch.Components.DataModel;
 using Sketch.Components.UI;
 
 namespace Sketch.Core.FSM

@@ -2,7 +2,6 @@ using CyneRa.Common;
 using Sketch;
 using Sketch.Components;
 using Sketch.Components.UI;
-using Sketch.Events;
 using Sketch.Helper;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.ProBuilder;
 using Sketch.Components;
-using ClipperLib;
-using Sketch.Core.Validation;
 using CyneRa.Actions;
 using CyneRa.Common;
 using Sketch.UI.ContextWheel;

@@ -4,7 +4,6 @@ using UnityEngine.ProBuilder;
 using Sketch.Components;
 using System;
 using System.Linq;
-using ClipperLib;
 using DataModel;
 using CyneRa.Actions;
 using CyneRa.Legacy;

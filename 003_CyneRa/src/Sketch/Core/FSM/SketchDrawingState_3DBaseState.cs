@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GardaZo.Core;
 using CyneRa.Common;
 using CyneRa.Legacy;
 using Custom.Tool;
@@ -10,7 +9,6 @@ using Sketch.Helper;
 using Sketch.UI;
 using Sketch.UI.ContextWheel;
 using Sketch.UI.Core;
-using Sketch.Unity;
 using UnityEngine;
 
 namespace Sketch.Core.FSM

@@ -5,7 +5,6 @@ using CommandUndoRedo;
 using CyneRa;
 using CyneRa.Actions;
 using CyneRa.Legacy;
-using CyneRa.Manager;
 using RuntimeGizmos;
 using Sketch.Helper;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Custom.ContextWheel;
 using Custom.Tool;
 using CyneRa.Common;
 using Sketch.Components;
-using Sketch.Components.Material;
 using Sketch.Components.UI;
 using Sketch.Tool.AlignmentTool;
 using Sketch.UI.ContextWheel;

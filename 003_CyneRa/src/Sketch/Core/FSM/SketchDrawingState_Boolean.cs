@@ -5,8 +5,6 @@ using Custom.ContextWheel;
 using Custom.Tool;
 using CyneRa.Actions;
 using CyneRa.Common;
-using CyneRa.Core.ProductAnalytics;
-using CyneRa.Core.ProductAnalytics.EventCategories;
 using MCut_Dotnet;
 using Newtonsoft.Json.Serialization;
 using Obvious.Soap;

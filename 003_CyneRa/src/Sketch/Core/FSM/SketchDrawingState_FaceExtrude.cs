@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Custom.Extensions;
 using Custom.Tool;
 using Linefy;
 using CyneRa.Common;

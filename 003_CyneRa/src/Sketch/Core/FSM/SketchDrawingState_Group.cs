@@ -6,7 +6,6 @@ using CyneRa.Common;
 using CyneRa.Legacy;
 using CyneRa.Actions;
 using Sketch.Components;
-using Sketch.Debugger;
 using Sketch.UI.ContextWheel;
 using Sketch.UI.Core;
 using Custom.ContextWheel;

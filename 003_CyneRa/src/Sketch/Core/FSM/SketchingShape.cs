@@ -1,17 +1,12 @@
-using GardaZo.Core;
 using CyneRa.Actions;
 using System.Collections.Generic;
 using Sketch.Components;
-using Sketch.Core.Data.State;
 using Sketch.Helper;
 using Sketch.UI.ContextWheel;
-using SketchAdvancedCheck;
-using SketchRuleValidation;
 using UnityEngine;
 using UnityEngine.Splines;
 using Custom.Tool;
 using Sketch.Components.UI;
-using SketchMemento;
 using CyneRa.Common;
 using System;
 

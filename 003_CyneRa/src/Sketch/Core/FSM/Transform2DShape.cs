@@ -12,7 +12,6 @@ using Sketch.UI;
 using Sketch.UI.ContextWheel;
 using Sketch.UI.Core;
 using RuntimeGizmos;
-using Sketch.Unity;
 using UnityEngine;
 
 namespace Sketch.Core.FSM

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Custom.ContextWheel;
-using GardaZo.Core;
 using Sketch.Core;
 using TMPro;
 using UnityEngine;

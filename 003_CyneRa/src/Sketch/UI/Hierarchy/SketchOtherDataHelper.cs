@@ -5,9 +5,6 @@ using CyneRa.Legacy;
 using Newtonsoft.Json;
 using Sketch.Components;
 using Sketch.Core;
-using Sketch.Core.Schema;
-using Sketch.Core.Sketch_Kernel;
-using Sketch.Core.Sketch_Kernel.Connectivity;
 using UnityEngine;
 
 namespace Sketch.UI.Hierarchy

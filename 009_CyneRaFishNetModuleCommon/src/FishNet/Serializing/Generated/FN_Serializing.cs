@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FishNet.Serializing.Helping;
-using GameKit.Dependencies.Utilities;
 using FishNet.Serializing;
 using FishNet.Object.Synchronizing.Internal;
-using FishNet.Utility.Extension;
 using CyneRa.FishNetModule.Common;
 using FishNet.Connection;
 

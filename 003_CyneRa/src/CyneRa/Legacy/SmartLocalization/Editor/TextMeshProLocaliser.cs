@@ -1,5 +1,4 @@
 using System;
-using EnumExtensions;
 using SmartLocalization;
 using SmartLocalization.Editor;
 using TMPro;
@@ -12,10 +11,10 @@ namespace CyneRa.Legacy.SmartLocalization.Editor
     /// </summary>
     public class TextMeshProLocaliser : MonoBehaviour
     {
-        [SerializeField, Tooltip("Set this if you have multiple text objects in this gameobject... Why do you have that?")]
+        [SerializeField, UnityEngine.Tooltip("Set this if you have multiple text objects in this gameobject... Why do you have that?")]
         private TextMeshProUGUI _textDisplay;
 
-        [Header("Arabic"), Tooltip("Makes it so Arabic can be left justified if it is set that way already."), SerializeField]
+        [Header("Arabic"), UnityEngine.Tooltip("Makes it so Arabic can be left justified if it is set that way already."), SerializeField]
         private bool _arabicForceKeepAlignment;
 
         [SerializeField] private float _arabicExtraFontSize;
@@ -24,7 +23,7 @@ namespace CyneRa.Legacy.SmartLocalization.Editor
         [Header("Chinese"), SerializeField]
         private float _chineseExtraFontSize;
 
-        [SerializeField, Tooltip("Use empty to handle setting the localised text in code instead.")]
+        [SerializeField, UnityEngine.Tooltip("Use empty to handle setting the localised text in code instead.")]
         private string _localisationKey = string.Empty;
 
         private TMP_FontAsset _fontAssetOriginal;

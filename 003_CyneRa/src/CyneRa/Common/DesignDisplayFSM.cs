@@ -1,0 +1,156 @@
+using System;
+using Custom.Editor;
+using Custom.Tool;
+using UnityEngine;
+
+namespace CyneRa.Common
+{
+    /// <summary>
+    /// Displays one design through its queued states (preload, mesh merge, LOD) and tears it down
+    /// through the dispose state. The states share the run's data on the local blackboard and
+    /// report through the local event notifier.
+    /// </summary>
+    public class DesignDisplayFSM : CustomStateQueueGeneric
+    {
+        [Header("Components")]
+        [Tooltip("Parent of the design's shapes; created under this object when not set.")]
+        [SerializeField] private Transform _designRoot;
+        [SerializeField] private Camera _targetCamera;
+
+        [Header("Runtime")]
+        [InspectorReadOnly, SerializeField] private string _designId;
+        [InspectorReadOnly, SerializeField] private string _requestId;
+        [InspectorReadOnly, SerializeField] private DesignDisplayFSMSettings _settings;
+
+        public string DesignId => _designId;
+        public string RequestId => _requestId;
+
+        /// <summary>Raised with the LOD object once the standalone LOD has been built.</summary>
+        public Action<DesignDisplayFSM, GameObject> OnStandaloneLODCreated;
+        /// <summary>Raised with the combined root once the design's meshes have been merged.</summary>
+        public Action<DesignDisplayFSM, Transform> OnMeshMergeCompleted;
+        /// <summary>Raised when a state of the run fails.</summary>
+        public Action<DesignDisplayFSM> OnThrowError;
+        /// <summary>Raised when the dispose state has been left.</summary>
+        public Action<DesignDisplayFSM> OnDisposed;
+
+        protected virtual void Awake()
+        {
+            if (!InitStates())
+            {
+                Debug.LogError("[DesignDisplayFSM]: InitStates failed...");
+                return;
+            }
+
+            InitListeners(true);
+            ChangeToDefaultState();
+        }
+
+        protected virtual void OnDestroy()
+        {
+            if (_localEventNotifier != null)
+            {
+                InitListeners(false);
+            }
+            CleanUpBlackBoard();
+        }
+
+        /// <summary>
+        /// Starts a run: the blackboard is refilled and the first queued state (preload) entered.
+        /// </summary>
+        public void LoadDesign(string requestId, string designId, DesignDisplayFSMSettings settings)
+        {
+            if (string.IsNullOrEmpty(designId) || _runtimeStateQueue.Count == 0)
+            {
+                Debug.LogError("[DesignDisplayFSM]: no design id or no states to run...");
+                OnThrowError?.Invoke(this);
+                return;
+            }
+
+            _requestId = requestId;
+            _designId = designId;
+            _settings = settings ?? new DesignDisplayFSMSettings();
+
+            if (_designRoot == null)
+            {
+                _designRoot = new GameObject("DesignRoot").transform;
+                _designRoot.SetParent(transform, false);
+            }
+            _designRoot.gameObject.SetActive(true);
+
+            CleanUpBlackBoard();
+            _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_DesignId, _designId);
+            _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_Settings, _settings);
+            _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_Root, transform);
+            _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_DesignRoot, _designRoot);
+            _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_TargetCamera, _targetCamera);
+
+            ChangeState(_runtimeStateQueue[0], null, null);
+        }
+
+        /// <summary>
+        /// Tears the current design down through the dispose state, which returns to idle.
+        /// </summary>
+        public void UnloadDesign()
+        {
+            if (!_runtimeStateDictionary.ContainsKey(DesignDisplayState_Dispose.StateName))
+            {
+                return;
+            }
+
+            var disposeState = _runtimeStateDictionary[DesignDisplayState_Dispose.StateName];
+            if (CurrentState == disposeState)
+            {
+                return;
+            }
+
+            ChangeState(disposeState, null, null);
+        }
+
+        private void ChangeToDefaultState()
+        {
+            if (_defaultStateTemplate != null && _runtimeStateDictionary.ContainsKey(_defaultStateTemplate.GetStateName))
+            {
+                ChangeState(_runtimeStateDictionary[_defaultStateTemplate.GetStateName], null, null);
+            }
+        }
+
+        protected override void OnEventNotified(string eventName, object eventData)
+        {
+            if (eventName == OnStateComplete && eventData is bool isSuccess)
+            {
+                bool wasLastQueuedState = isSuccess && CurrentState != null && GetNextRuntimeState() == null
+                                          && _runtimeStateQueue.Contains(CurrentState);
+                base.OnEventNotified(eventName, eventData);
+
+                if (!isSuccess)
+                {
+                    OnThrowError?.Invoke(this);
+                }
+                else if (wasLastQueuedState)
+                {
+                    _settings?.onSequenceCompleteAction?.Invoke();
+                }
+                return;
+            }
+
+            base.OnEventNotified(eventName, eventData);
+
+            switch (eventName)
+            {
+                case DesignDisplayFSMConstants.DesignDisplayFSMEvent_OnStandaloneLODCreated:
+                    OnStandaloneLODCreated?.Invoke(this, eventData as GameObject);
+                    break;
+                case DesignDisplayFSMConstants.DesignDisplayFSMEvent_OnMeshMergeCompleted:
+                    OnMeshMergeCompleted?.Invoke(this, eventData as Transform);
+                    break;
+                case DesignDisplayFSMConstants.DesignDisplayFSMEvent_ErrorThrown:
+                    OnThrowError?.Invoke(this);
+                    break;
+                case DesignDisplayFSMConstants.DesignDisplayFSMEvent_OnDisposed:
+                    OnDisposed?.Invoke(this);
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Unity.Mathematics;
+
+namespace MantisLODNativeRuntime
+{
+    /// <summary>
+    /// A triangle of the working mesh: submesh (material) mat, first half-edge edge, and its normal.
+    /// </summary>
+    internal struct HalfFace
+    {
+        public byte alive;
+        public int mat;
+        public int edge;
+        public float3 normal;
+    }
+}

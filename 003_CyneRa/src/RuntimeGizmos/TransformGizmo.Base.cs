@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace RuntimeGizmos
+{
+    public abstract class TransformGizmo : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace RuntimeGizmos
+{
+    public enum TransformSpace { Global, Local }
+}

@@ -1,0 +1,4 @@
+namespace RuntimeGizmos
+{
+    public enum TransformType { Move, Rotate, Scale, All }
+}

@@ -1,0 +1,9 @@
+namespace Sketch.Core.FSM
+{
+    public enum BevelStatePhase
+    {
+        SelectingShape,
+        SelectingEdges,
+        Processing
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sketch.Core.FSM
+{
+    public enum SketchDrawingBooleanStateType
+    {
+        None,
+        SelectingSourceShapes,
+        SelectingCutShapes,
+        Processing,
+        ExitBoolean
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sketch.Core.FSM
+{
+    public enum SketchDrawingMagnetStateType
+    {
+        None,
+        SelectingShape,
+        SelectingTarget,
+        SelectSnapPoint
+    }
+}

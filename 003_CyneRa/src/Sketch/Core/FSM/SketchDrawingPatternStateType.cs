@@ -1,0 +1,10 @@
+namespace Sketch.Core.FSM
+{
+    public enum SketchDrawingPatternStateType
+    {
+        None,
+        SelectingSourceShape,
+        EditingPattern,
+        Processing
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sketch.Core.FSM
+{
+    public enum SnapPointMode
+    {
+        FaceCenter,
+        Choose
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sketch.Core
+{
+    public enum IntersectionIdType
+    {
+        DesignNotLoad,
+        Legacy,
+        Normal
+    }
+}

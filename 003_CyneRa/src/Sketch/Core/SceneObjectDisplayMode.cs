@@ -1,0 +1,10 @@
+namespace Sketch.Core
+{
+    public enum SceneObjectDisplayMode
+    {
+        DefaultMode,
+        HighlightPolygons,
+        ShowSolidShapesOnly,
+        ShowAll
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sketch.Core
+{
+    public enum SketchConstraintModifyStatusType
+    {
+        Success,
+        AddNewConstraintFailed,
+        RemoveConstraintFailed
+    }
+}

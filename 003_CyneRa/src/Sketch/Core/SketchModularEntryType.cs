@@ -1,0 +1,13 @@
+namespace Sketch.Core
+{
+    /// <summary>
+    /// Where the sketch module was entered from.
+    /// </summary>
+    public enum SketchModularEntryType
+    {
+        None,
+        FromModularPage,
+        FromExistingDesign,
+        FromChallengePath
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sketch.Core
+{
+    public enum SketchNodeMoveStatusType
+    {
+        Success,
+        Fail,
+        FoundLoop
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sketch.Core
+{
+    public enum SketchRulerReferenceMode
+    {
+        Shape,
+        Grid
+    }
+}

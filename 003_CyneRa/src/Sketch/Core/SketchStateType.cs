@@ -1,0 +1,38 @@
+namespace Sketch.Core
+{
+    public enum SketchStateType
+    {
+        None,
+        Idle,
+        SlerpToPrevious,
+        SlerpToPlane,
+        Move2DPoint,
+        EditSelectedSketch,
+        WaitForPlaneSelection,
+        SketchingShape,
+        Scale2DShape,
+        Extrude,
+        OrientWorld,
+        DragRectangleShape,
+        DragCircleShape,
+        DragPolygonShape,
+        Move3DShape,
+        Scale3DShape,
+        Rotate3DShape,
+        Boolean3DShape,
+        Group3DShape,
+        AddNodeConstraint,
+        DataInitState,
+        Change3DShapeColor,
+        FaceExtrude,
+        Bevel,
+        ChangeSketchTangent,
+        AddPrimitiveSolid,
+        AddText,
+        Magnet3DShape,
+        Pattern3DShape,
+        AlignmentTool,
+        Select3DAxis,
+        Scale3DAxis
+    }
+}

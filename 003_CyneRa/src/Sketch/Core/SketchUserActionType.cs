@@ -1,0 +1,11 @@
+namespace Sketch.Core
+{
+    public enum SketchUserActionType
+    {
+        None,
+        PointSelected,
+        OneNodeSelected,
+        TwoNodesSelected,
+        ShapeSelected
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sketch.Core
+{
+    public enum VisualConstraintState
+    {
+        Uninitialized,
+        Unconfirmed,
+        Editing,
+        Confirmed
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sketch.Data.ContextWheel
+{
+    public enum ContextWheelConstraintActionType
+    {
+        None,
+        AddConstraint,
+        EditConstraint,
+        RemoveConstraint
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sketch.Data.ContextWheel
+{
+    public enum PolygonContextWheelActionType
+    {
+        ShowInfo,
+        EditSketch,
+        Delete
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sketch.Data.ContextWheel
+{
+    public enum SolidContextWheelActionType
+    {
+        ShowInfo,
+        Clone,
+        SketchSurface,
+        RemoveSolid
+    }
+}

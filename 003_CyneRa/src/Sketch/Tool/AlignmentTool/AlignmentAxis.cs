@@ -1,0 +1,9 @@
+namespace Sketch.Tool.AlignmentTool
+{
+    public enum AlignmentAxis
+    {
+        X,
+        Y,
+        Z
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sketch.Tool.AlignmentTool
+{
+    public enum AlignmentMode
+    {
+        Min,
+        Center,
+        Max
+    }
+}

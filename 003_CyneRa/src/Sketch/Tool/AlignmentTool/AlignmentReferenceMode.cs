@@ -1,0 +1,10 @@
+namespace Sketch.Tool.AlignmentTool
+{
+    public enum AlignmentReferenceMode
+    {
+        SelectionBounds,
+        LastSelected,
+        LastSelectedShape,
+        TargetReference
+    }
+}

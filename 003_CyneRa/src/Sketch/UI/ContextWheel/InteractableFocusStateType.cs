@@ -1,0 +1,10 @@
+namespace Sketch.UI.ContextWheel
+{
+    public enum InteractableFocusStateType
+    {
+        None,
+        Hovering,
+        Selected,
+        Displaying
+    }
+}

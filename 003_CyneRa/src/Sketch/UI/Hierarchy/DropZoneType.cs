@@ -1,0 +1,10 @@
+namespace Sketch.UI.Hierarchy
+{
+    public enum DropZoneType
+    {
+        None,
+        Top,
+        Center,
+        Bottom
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sketch.UI
+{
+    public enum SketchContextWheelButtonType
+    {
+        Default,
+        First,
+        Last,
+        Single
+    }
+}
