@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI.Slider (Unity UI): a clamped value raising onValueChanged on change.
 using System;
+using UnityEngine.EventSystems;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -31,6 +32,7 @@ namespace UnityEngine.UI
         }
 
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
+        public virtual void OnDrag(PointerEventData eventData) { }
 
         protected virtual void Set(float input, bool sendCallback)
         {

@@ -31,6 +31,8 @@ namespace UnityEngine
             set { var d = value - offsetMax; m_SizeDelta += d; anchoredPosition += Vector2.Scale(d, m_Pivot); }
         }
 
+        public void ForceUpdateRectTransforms() { }
+
         public void SetSizeWithCurrentAnchors(Axis axis, float size) { var s = m_SizeDelta; s[(int)axis] = size; m_SizeDelta = s; }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)

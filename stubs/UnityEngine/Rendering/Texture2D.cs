@@ -66,6 +66,24 @@ namespace UnityEngine
             }
         }
 
+        public Vector2 texelSize => new Vector2(1f / Mathf.Max(1, width), 1f / Mathf.Max(1, height));
+
+        /// <summary>Copies pixels of the active render texture (what Graphics.Blit drew there; grey when nothing was) into this texture at (destX, destY).</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
+
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            var rt = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y;
+                    Color c = new Color(0.5f, 0.5f, 0.5f, 1f);
+                    if (rt != null && rt.Pixels != null && sx >= 0 && sy >= 0 && sx < rt.width && sy < rt.height) c = rt.Pixels[sy * rt.width + sx];
+                    SetPixel(destX + x, destY + y, c);
+                }
+        }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }

@@ -384,7 +384,7 @@ public partial class DesignManager : MonoBehaviour
 	/// </summary>
 	/// <returns>The relative timespan.</returns>
 	/// <param name="creationDate">Creation date.</param>
-	public string GetRelativeTimespan(DateTime creationDate, bool futureTime)
+	public string GetRelativeTimespan(DateTime creationDate, bool futureTime = false)
 	{
 		// Units are counted in seconds because delta is compared in TotalSeconds. A day is 24 * 60
 		// * 60 = 86400.

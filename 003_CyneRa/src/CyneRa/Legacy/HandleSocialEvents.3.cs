@@ -330,7 +330,7 @@ namespace CyneRa.Legacy {
             }
         }
 
-        public void CompletePreviewDesignReply(DesignInfo design, bool newPurchase, string clientData = "") {
+        public void CompletePreviewDesignReply(DesignInfo design, bool newPurchase = false, string clientData = "") {
             if (SocialManager.Instance.isImageMaker && ProductCreator.Instance.currentProduct.request == design.globalUID) {
                 DesignManager.Instance.AddPreviewedDesign(design, true);
                 DesignManager.Instance.ConfigureEditor(design.designType, false);

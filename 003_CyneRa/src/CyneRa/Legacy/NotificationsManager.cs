@@ -751,7 +751,7 @@ namespace CyneRa.Legacy
         {
         }
 
-        public InAppNotification AddInAppNotification(int id, string type, string icon_url, string text, string text_argument, string target_design_uid, string message, string message_argument, string message_argument_2, int tokens, bool isLocalized, string location = "", string nName = "", string question = "", bool localAssessment = false, string createdAt = "")
+        public InAppNotification AddInAppNotification(int id, string type, string icon_url, string text, string text_argument = "", string target_design_uid = "", string message = "", string message_argument = "", string message_argument_2 = "", int tokens = 0, bool isLocalized = false, string location = "", string nName = "", string question = "", bool localAssessment = false, string createdAt = "")
         {
             // Returns null for duplicates. Callers treat null as "nothing new to show".
             if (InAppNotificationExists(id))

@@ -336,7 +336,7 @@ namespace CyneRa.Legacy {
 
 		}
 
-        IEnumerator PerformQuery(string sUrl, WWWForm sQuery, string sMethod, GameObject pReceiver, float wwwTimeout = 20f, int retries = 3, string clientData = null, string extraUrlDebug = null)
+        IEnumerator PerformQuery(string sUrl, WWWForm sQuery, string sMethod, GameObject pReceiver = null, float wwwTimeout = 20f, int retries = 3, string clientData = null, string extraUrlDebug = null)
         {
 
 			string connection = GetCurrentConnection();

@@ -857,7 +857,7 @@ namespace CyneRa.Legacy {
         /// Every native request gets a User-Agent unless the caller set one. '=' is stripped from
         /// the device and OS strings.
         /// </summary>
-        public object SendNativeRequest(string url, Dictionary<string, string> postHeaders, byte[] postData, string method, int timeout = 20) {
+        public object SendNativeRequest(string url, Dictionary<string, string> postHeaders = null, byte[] postData = null, string method = "GET", int timeout = 20) {
             if (postHeaders == null) {
                 postHeaders = new Dictionary<string, string>();
             }
@@ -908,7 +908,7 @@ namespace CyneRa.Legacy {
         /// Returns at once. The request runs on a worker task, and the caller polls isDone, bytes
         /// and error.
         /// </summary>
-        public static UnifiedHttpRequest SendUnifiedHttpRequest(string url, Dictionary<string, string> requestHeaders, byte[] postData, Dictionary<string, string> contentHeaders, string method) {
+        public static UnifiedHttpRequest SendUnifiedHttpRequest(string url, Dictionary<string, string> requestHeaders = null, byte[] postData = null, Dictionary<string, string> contentHeaders = null, string method = "GET") {
             var unifiedRequest = new UnifiedHttpRequest();
             unifiedRequest.url = url;
             unifiedRequest.postData = postData;

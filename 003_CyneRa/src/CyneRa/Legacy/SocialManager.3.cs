@@ -506,7 +506,7 @@ namespace CyneRa.Legacy
             }
         }
 
-        string GetToken(bool newToken = false)
+        string GetToken(bool newToken = false, bool logEvents = true)
         {
             if (newToken)
             {
@@ -754,7 +754,7 @@ namespace CyneRa.Legacy
             StartCoroutine(PerformQuery(m_sServiceUrl, pQuery, "AddQrCodeAtCheckpoint", pReceiver, 60.0f, 0));
         }
 
-        public void LoginWithOAuth2(string method, string authorizationCode, string accessToken, string oAuthServiceIn, bool isLogInProcess, string redirectMethod)
+        public void LoginWithOAuth2(string method, string authorizationCode, string accessToken, string oAuthServiceIn, bool isLogInProcess, string redirectMethod = null)
         {
             bool bIsCheckpoint = IsLoggedIn && !offlineFromLogin;
             m_sClientSessionToken = GetToken(!bIsCheckpoint);

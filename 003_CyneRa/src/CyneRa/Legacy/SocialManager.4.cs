@@ -198,7 +198,7 @@ namespace CyneRa.Legacy
 			StartCoroutine(PerformQuery(m_sServiceUrl, form, "EmailCrashReport", pReceiver, 20.0f, 3));
 		}
 
-		public void EmailUserQuestion(string question, string deviceInfo, string encodedLogFile, bool isFeedback, GameObject pReceiver, string expMessage = null, bool isPrintshop = false)
+		public void EmailUserQuestion(string question, string deviceInfo, string encodedLogFile = "", bool isFeedback = false, GameObject pReceiver = null, string expMessage = null, bool isPrintshop = false)
 		{			
 			string token = GetToken(false);
 			string password = m_sSessionToken;
@@ -657,7 +657,7 @@ namespace CyneRa.Legacy
 			StartCoroutine(PerformQuery(m_sServiceUrl, form, "UserHasLevelledUp", pReceiver, 20.0f, 3));
 		}
 
-		public void AwardPoints(string completionName, GameObject pReceiver, bool silent = false, int pointsValue = -1)
+		public void AwardPoints(string completionName, GameObject pReceiver = null, bool silent = false, int pointsValue = -1)
 		{
 			string token = GetToken(false);
 			string password = m_sSessionToken;
@@ -746,7 +746,7 @@ namespace CyneRa.Legacy
 			StartCoroutine(PerformQuery(m_sServiceUrl, form, "UserCompletedTutorial", pReceiver, 20.0f, 3));
 		}
 
-		public void UserCreatedFirstDesign(GameObject pReceiver)
+		public void UserCreatedFirstDesign(GameObject pReceiver = null)
 		{
 			string token = GetToken(false);
 			string password = m_sSessionToken;
@@ -809,7 +809,7 @@ namespace CyneRa.Legacy
 			StartCoroutine(PerformQuery(m_sServiceUrl, form, "UserPlayedVideo", pReceiver, 20.0f, 3));
 		}
 
-		public void UserEditingDesign(bool duplicated, GameObject pReceiver)
+		public void UserEditingDesign(bool duplicated, GameObject pReceiver = null)
 		{
 			string token = GetToken(false);
 			string password = m_sSessionToken;

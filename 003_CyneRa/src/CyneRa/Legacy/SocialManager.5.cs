@@ -385,7 +385,7 @@ namespace CyneRa.Legacy
             }
         }
 
-        public void UploadNoteAudio(string designUID, string audioID, byte[] audio, GameObject pReceiver)
+        public void UploadNoteAudio(string designUID, string audioID, byte[] audio, GameObject pReceiver = null)
         {
             
             string sToken = GetToken(logEvents: false);

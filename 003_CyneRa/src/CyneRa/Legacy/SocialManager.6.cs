@@ -657,7 +657,7 @@ namespace CyneRa.Legacy
 
         pForm.AddField("method", "PurchaseDesign");
 
-        StartCoroutine(PerformQuery(m_sServiceUrl, pForm, "PurchaseDesign", pReceiver, 160F, requestInfo: newUid));
+        StartCoroutine(PerformQuery(m_sServiceUrl, pForm, "PurchaseDesign", pReceiver, 160F, clientData: newUid));
     }
 
     #endregion
@@ -872,7 +872,7 @@ namespace CyneRa.Legacy
 
     #region IncrementTODOTask Method
 
-    public void IncrementTODOTask(int TODOTaskId, int incrementBy, GameObject pReceiver)
+    public void IncrementTODOTask(int TODOTaskId, int incrementBy, GameObject pReceiver = null)
     {
         string sToken = GetToken();
         string sPasswordHash = m_sSessionToken;

@@ -43,7 +43,7 @@ namespace CyneRa.Legacy
             }
 
             form.AddField("method", "ExportDesignToSTL");
-            StartCoroutine(PerformQuery(m_sServiceUrl, form, "ExportDesignToSTL", pReceiver, 60f, attempts: 3));
+            StartCoroutine(PerformQuery(m_sServiceUrl, form, "ExportDesignToSTL", pReceiver, 60f, retries: 3));
         }
 
         public void GetDeliveryPrice(string sCountry, GameObject pReceiver)
@@ -59,7 +59,7 @@ namespace CyneRa.Legacy
             form.AddField("country", sCountry);
 
             form.AddField("method", "GetDeliveryPrice");
-            StartCoroutine(PerformQuery(m_sServiceUrl, form, "GetDeliveryPrice", pReceiver, attempts: 3));
+            StartCoroutine(PerformQuery(m_sServiceUrl, form, "GetDeliveryPrice", pReceiver, retries: 3));
         }
 
         public void AddDesignToPrintQueue(string designUID, int printScore, int floatingShapes, bool isCutOff, Vector3 bounds, float volume, GameObject pReceiver)
@@ -85,7 +85,7 @@ namespace CyneRa.Legacy
             form.AddField("volume", volume.ToString());
 
             form.AddField("method", "AddDesignToPrintQueue");
-            StartCoroutine(PerformQuery(m_sServiceUrl, form, "AddDesignToPrintQueue", pReceiver, attempts: 3));
+            StartCoroutine(PerformQuery(m_sServiceUrl, form, "AddDesignToPrintQueue", pReceiver, retries: 3));
         }
 
         public void RemoveDesignFromPrintQueue(string designUID, GameObject pReceiver)
@@ -101,7 +101,7 @@ namespace CyneRa.Legacy
             form.AddField("DesignUID", designUID);
 
             form.AddField("method", "RemoveDesignFromPrintQueue");
-            StartCoroutine(PerformQuery(m_sServiceUrl, form, "RemoveDesignFromPrintQueue", pReceiver, attempts: 3));
+            StartCoroutine(PerformQuery(m_sServiceUrl, form, "RemoveDesignFromPrintQueue", pReceiver, retries: 3));
         }
 
         public void ResumeLoadTextureWWW(string sLocation, string sTextureId, string sDesignId, bool bIsLoadPanelTexture, bool bIsThumbnailTexture, bool bIsPhoto,

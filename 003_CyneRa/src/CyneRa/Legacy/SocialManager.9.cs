@@ -274,7 +274,7 @@ namespace CyneRa.Legacy
             form.AddField("method", "GetChallengePathsForUser");
             // Guests can list paths too; the credentials block is skipped when logged out, but
             // version and language are always sent. Two tries are allowed.
-            StartCoroutine(PerformQuery(m_sServiceUrl, form, "GetChallengePathsForUser", pReceiver, maxTries: 2));
+            StartCoroutine(PerformQuery(m_sServiceUrl, form, "GetChallengePathsForUser", pReceiver, retries: 2));
         }
         
         public void SearchCustomChallenges(string keywords, int authorId, int maxResults, Challenge.ChallengeType challengeType, int offset, string sort, string scope, string status, bool liked, string requestInfo, GameObject pReceiver, string tag = "")
@@ -335,7 +335,7 @@ namespace CyneRa.Legacy
             // requestInfo is passed through to PerformQuery unchanged, so the receiver can match
             // this reply to the search that produced it. maxTries: 2 allows one more attempt
             // beyond the first.
-            StartCoroutine(PerformQuery(m_sServiceUrl, form, "SearchCustomChallenges", pReceiver, maxTries: 2, requestInfo: requestInfo));
+            StartCoroutine(PerformQuery(m_sServiceUrl, form, "SearchCustomChallenges", pReceiver, retries: 2, clientData: requestInfo));
         }
 
         public void RateChallenge(int challengeId, int stars, GameObject pReceiver)
@@ -472,7 +472,7 @@ namespace CyneRa.Legacy
             // lookingForId is not sent to the server. It travels only as requestInfo, so the
             // receiver knows which challenge to look for in the reply; the default of -1 becomes
             // null, meaning no target.
-            StartCoroutine (PerformQuery (m_sServiceUrl, form, "GetPathChallenges", pReceiver, requestInfo: lookingForId != -1 ? lookingForId.ToString() : null));
+            StartCoroutine (PerformQuery (m_sServiceUrl, form, "GetPathChallenges", pReceiver, clientData: lookingForId != -1 ? lookingForId.ToString() : null));
         }
 
         public void GetQuizData(int challengeID, GameObject receiver)
@@ -703,7 +703,7 @@ namespace CyneRa.Legacy
             StartCoroutine (PerformQuery (m_sServiceUrl, form, "ConsumeGroupNotificationReward", pReceiver));
         }
 
-        public void MarkGroupNotificationAsRead (int groupNotificationId, GameObject pReceiver)
+        public void MarkGroupNotificationAsRead (int groupNotificationId, GameObject pReceiver = null)
         {
             WWWForm form = new WWWForm ();
 

@@ -1488,7 +1488,7 @@ namespace CyneRa.Legacy
         /// <summary>
         /// Only refreshes the online status. The parameters are not read.
         /// </summary>
-        public void UpdateProfileButton(bool show, bool colliderEnabled, bool maintainProfileSelection = false)
+        public void UpdateProfileButton(bool show = true, bool colliderEnabled = true, bool maintainProfileSelection = false)
         {
             UpdateProfileOnlineStatus();
         }

@@ -38,7 +38,7 @@ namespace CyneRa.OAuth2
         static bool isLogInProcess = false;
         #endregion
 
-        public static void LoginWithAppleOAuth2(bool isLoggingIn)
+        public static void LoginWithAppleOAuth2(bool isLoggingIn = false)
         {
             // The loopback browser flow is the one used for every login.
             LoginLoopbackAddress(isLoggingIn);

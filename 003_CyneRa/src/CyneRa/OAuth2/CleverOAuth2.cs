@@ -31,7 +31,7 @@ namespace CyneRa.OAuth2
         /// Returns at once. The login is not awaited, and its result goes to SocialManager rather
         /// than back to the caller.
         /// </summary>
-        public static void LoginWithCleverOAuth2(bool isLoggingIn)
+        public static void LoginWithCleverOAuth2(bool isLoggingIn = false)
         {
             LoginLoopbackAddress(isLoggingIn);
         }

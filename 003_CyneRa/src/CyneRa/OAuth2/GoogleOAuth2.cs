@@ -38,7 +38,7 @@ namespace CyneRa.OAuth2
         public const int serviceEnum = 2;
         public const string oAuthMethod = "LoginWithGoogleOAuth";
 
-        public static void LoginWithGoogleOAuth2(bool isLoggingIn)
+        public static void LoginWithGoogleOAuth2(bool isLoggingIn = false)
         {
             LoginLoopbackAddress(isLoggingIn);
         }

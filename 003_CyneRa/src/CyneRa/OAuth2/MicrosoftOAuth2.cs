@@ -44,7 +44,7 @@ namespace CyneRa.OAuth2
         /// Always uses the loopback flow; the custom-link flow is reached only through
         /// LoginCustomScheme.
         /// </summary>
-        public static void LoginWithMicrosoftOAuth2(bool isLoggingIn)
+        public static void LoginWithMicrosoftOAuth2(bool isLoggingIn = false)
         {
             LoginLoopbackAddress(isLoggingIn);
         }

@@ -85,7 +85,7 @@ namespace CyneRa.OAuth2
         /// Finds a free port by opening one briefly and closing it. Another process may take it
         /// before HttpListener starts. With no range given, port 0 lets the system choose.
         /// </summary>
-        public static int GetRandomUnusedPort(int maxPort, int minPort)
+        public static int GetRandomUnusedPort(int maxPort = 0, int minPort = 0)
         {
             //try to use minPort to maxPort, else use random
             int port = maxPort;

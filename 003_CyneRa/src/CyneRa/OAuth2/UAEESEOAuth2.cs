@@ -26,7 +26,7 @@ namespace CyneRa.OAuth2
         public static string currentState = null;
         private static bool isLogInProcess = false;
 
-        public static void LoginWithUAEESEOAuth2(bool isLoggingIn)
+        public static void LoginWithUAEESEOAuth2(bool isLoggingIn = false)
         {
             LoginLoopbackAddress(isLoggingIn);
         }

@@ -27,7 +27,7 @@ namespace CyneRa.OAuth2
         public static bool fromUAEESELogin = false;
         private static bool isLogInProcess = false;
 
-        public static void LoginWithUAEMOEOAuth2(bool isLoggingIn)
+        public static void LoginWithUAEMOEOAuth2(bool isLoggingIn = false)
         {
             LoginLoopbackAddress(isLoggingIn);
         }
