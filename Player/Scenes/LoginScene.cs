@@ -1,16 +1,80 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Player.SceneBuilder;
 
 namespace Player
 {
-    /// <summary>The login scene that the persistent scene's queue opens after the splash.</summary>
+    /// <summary>
+    /// The login scene that the persistent scene's queue opens after the splash: the scene references
+    /// (ReferenceManagerSplash with its cameras), the account managers (SocialManager, HandleSocialEvents, LoginManager,
+    /// UserSettings, PopupManager, NotificationsManager...) and the login panels LoginManager shows. SocialManager's
+    /// Awake restores the saved user and starts the connection test; the servers are reached at LocalServer's address.
+    /// </summary>
     public static class LoginScene
     {
         public const string Name = "M3DSplashAnim";
 
+        /// <summary>Sets a field when the class has it (the scene keeps going without a member a class lacks).</summary>
+        static void TrySet(Component target, string member, object value)
+        {
+            if (target == null) return;
+            try { Set(target, member, value); }
+            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
+        }
+
+        static Camera MakeCamera(string name, Transform parent, bool withUICamera)
+        {
+            var go = Make(name, parent);
+            var camera = go.AddComponent<Camera>();
+            if (withUICamera) Add(go, "UICamera");
+            return camera;
+        }
+
         public static void Build(Scene scene)
         {
-            Make("LoginRoot");
+            var cameras = Make("Cameras");
+            var loginCamera = MakeCamera("LoginScreenCamera", cameras.transform, true);
+            var popupsCamera = MakeCamera("PopupsCamera", cameras.transform, true);
+            var homeCamera = MakeCamera("Home3DSceneCamera", cameras.transform, false);
+            var shapesCamera = MakeCamera("EditorShapesCamera", cameras.transform, false);
+
+            var references = Add(Make("ReferenceManagerSplash"), "CyneRa.Legacy.ReferenceManagerSplash");
+            TrySet(references, "loginScreenCamera", loginCamera);
+            TrySet(references, "popupsCamera", popupsCamera);
+            TrySet(references, "home3DSceneCamera", homeCamera);
+            TrySet(references, "editorShapesCamera", shapesCamera);
+            TrySet(references, "objectsToTweenOnStart", new GameObject[0]);
+            TrySet(references, "sceneCameras", new List<Camera> { loginCamera, homeCamera });
+
+            var managers = Make("SocialManagers");
+            Add(managers, "CyneRa.Legacy.PerfManager");
+            foreach (var type in new[] { "CyneRa.Legacy.AnalyticsManager", "CyneRa.Legacy.PopupManager", "CyneRa.Legacy.NotificationsManager",
+                                         "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets" })
+                Add(Make(type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
+            var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");
+            TrySet(social, "connectionTestURLs", new List<string>());
+            var handler = Add(Make("HandleSocialEvents", managers.transform), "CyneRa.Legacy.HandleSocialEvents");
+
+            var loginRoot = MakeUI("LoginUI", loginCamera.transform);
+            var login = Add(loginRoot, "CyneRa.Legacy.LoginManager");
+            var panels = new[] { MakeUI("LoginOptionsPanel", loginRoot.transform), MakeUI("LoginOptionsPanelSmall", loginRoot.transform, false) };
+            TrySet(login, "loginOptionFirstPanels", panels);
+            TrySet(login, "loginOrNewPanel", panels[0]);
+            TrySet(login, "usernamePanel", MakeUI("UsernamePanel", loginRoot.transform, false));
+            TrySet(login, "loginUserPanel", MakeUI("LoginUserPanel", loginRoot.transform, false));
+            TrySet(login, "moreOptionsButton", MakeUI("MoreOptionsButton", loginRoot.transform, false));
+            TrySet(login, "createNewButton", new[] { MakeUI("CreateNewButton", panels[0].transform), MakeUI("CreateNewButtonSmall", panels[1].transform) });
+            TrySet(login, "createNewButtonOnLogin", MakeUI("CreateNewButtonOnLogin", loginRoot.transform));
+            TrySet(login, "offlineOverlays", new[] { MakeUI("OfflineOverlay", loginRoot.transform, false) });
+            TrySet(login, "languageSelectors", new List<Component>());
+            var listType = Find("UIPopupListEx");
+            if (listType != null)
+            {
+                var lists = new[] { MakeUI("UsernameList", panels[0].transform).AddComponent(listType), MakeUI("UsernameListSmall", panels[1].transform).AddComponent(listType) };
+                TrySet(login, "usernameListStep1", lists);
+            }
         }
     }
 }

@@ -12,6 +12,9 @@ namespace Player
             SceneManager.RegisterScene(Persistent, PersistentScene.Build);
             SceneManager.RegisterScene(SplashOnlyScene.Name, SplashOnlyScene.Build);
             SceneManager.RegisterScene(LoginScene.Name, LoginScene.Build);
+            SceneManager.RegisterScene(StartScene.Name, StartScene.Build);
+            SceneManager.RegisterScene(AdvanceModuleScene.Name, AdvanceModuleScene.Build);
+            SceneManager.RegisterScene(MeshImporterScene.Name, MeshImporterScene.Build);
         }
     }
 }

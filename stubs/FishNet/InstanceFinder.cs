@@ -17,7 +17,8 @@ namespace FishNet
                 {
                     if (manager == null) continue;
                     if (first == null) first = manager;
-                    if (manager.ServerManager.Started) return manager;
+                    ServerManager server = manager.GetComponent<ServerManager>();
+                    if (server != null && server.Started) return manager;
                 }
                 return first;
             }

@@ -116,12 +116,14 @@ public static class MeshExtrusion
             for (int e = 0; e < edges.Length; e++)
             {
                 int t = i * edges.Length * 6 + e * 6;
+                // Wound against the boundary edge's own direction, as the cap triangle that owns
+                // the edge, so walls and caps form one consistently oriented closed surface.
                 triangles[t] = baseIndex + e * 2;
-                triangles[t + 1] = nextIndex + e * 2;
-                triangles[t + 2] = baseIndex + e * 2 + 1;
+                triangles[t + 1] = baseIndex + e * 2 + 1;
+                triangles[t + 2] = nextIndex + e * 2;
                 triangles[t + 3] = nextIndex + e * 2;
-                triangles[t + 4] = nextIndex + e * 2 + 1;
-                triangles[t + 5] = baseIndex + e * 2 + 1;
+                triangles[t + 4] = baseIndex + e * 2 + 1;
+                triangles[t + 5] = nextIndex + e * 2 + 1;
             }
         }
 

@@ -1,14 +1,10 @@
-// Stand-in for Cysharp.Threading.Tasks.PlayerLoopTiming (UniTask): the loop point a wait resumes at (all resume on Update here).
+// Part of the stand-in for Cysharp UniTask (UniTask): the player loop phase a wait resumes in.
 namespace Cysharp.Threading.Tasks
 {
     public enum PlayerLoopTiming
     {
-        Initialization = 0,
-        EarlyUpdate = 2,
-        FixedUpdate = 4,
-        PreUpdate = 6,
-        Update = 8,
-        PreLateUpdate = 10,
-        PostLateUpdate = 12
+        Initialization = 0, LastInitialization = 1, EarlyUpdate = 2, LastEarlyUpdate = 3, FixedUpdate = 4, LastFixedUpdate = 5,
+        PreUpdate = 6, LastPreUpdate = 7, Update = 8, LastUpdate = 9, PreLateUpdate = 10, LastPreLateUpdate = 11,
+        PostLateUpdate = 12, LastPostLateUpdate = 13, TimeUpdate = 14, LastTimeUpdate = 15
     }
 }

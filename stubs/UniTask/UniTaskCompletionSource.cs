@@ -1,14 +1,17 @@
-// Stand-in for Cysharp.Threading.Tasks.UniTaskCompletionSource (UniTask): a UniTask completed by hand.
+// Stand-in for Cysharp UniTask's UniTaskCompletionSource<T> (UniTask): a task completed by hand.
 using System;
+using System.Threading;
 
 namespace Cysharp.Threading.Tasks
 {
-    public class UniTaskCompletionSource
+    public class UniTaskCompletionSource<T>
     {
-        readonly UniTaskPromise m_Promise = new UniTaskPromise();
-        public UniTask Task => new UniTask(m_Promise);
-        public bool TrySetResult() => m_Promise.TrySetResult(null);
-        public bool TrySetException(Exception exception) => m_Promise.TrySetException(exception);
-        public bool TrySetCanceled() => m_Promise.TrySetCanceled();
+        readonly UniTaskPromise<T> promise = new UniTaskPromise<T>();
+
+        public UniTask<T> Task { get { return new UniTask<T>(promise); } }
+
+        public bool TrySetResult(T result) { return promise.TrySetResult(result); }
+        public bool TrySetException(Exception exception) { return promise.TrySetException(exception); }
+        public bool TrySetCanceled(CancellationToken cancellationToken = default(CancellationToken)) { return promise.TrySetCanceled(cancellationToken); }
     }
 }

@@ -1,65 +1,71 @@
-// Stand-in support for Cysharp.Threading.Tasks (UniTask): the completion state behind a pending UniTask; continuations run inline, on the engine's frame.
+// Part of the stand-in for Cysharp UniTask (UniTask): the completion source behind a pending UniTask; continuations run on the thread that completes it.
 using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 
 namespace Cysharp.Threading.Tasks
 {
-    public sealed class UniTaskPromise
+    public sealed class UniTaskPromise<T>
     {
-        List<Action> m_Continuations;
-        ExceptionDispatchInfo m_Error;
-        object m_Result;
+        readonly object gate = new object();
+        List<Action> continuations;
+        UniTaskStatus status = UniTaskStatus.Pending;
+        T result;
+        ExceptionDispatchInfo error;
+        bool observed;
 
-        public bool IsCompleted { get; private set; }
-        public bool IsFaulted => m_Error != null;
-        public bool IsCanceled => m_Error != null && m_Error.SourceException is OperationCanceledException;
-        internal bool Observed { get; set; }
+        public UniTaskStatus Status { get { lock (gate) return status; } }
 
-        public bool TrySetResult(object result)
+        public bool TrySetResult(T value) { return Complete(UniTaskStatus.Succeeded, value, null); }
+        public bool TrySetException(Exception ex)
         {
-            if (IsCompleted) return false;
-            m_Result = result;
-            Complete();
+            if (ex is OperationCanceledException) return Complete(UniTaskStatus.Canceled, default(T), ExceptionDispatchInfo.Capture(ex));
+            return Complete(UniTaskStatus.Faulted, default(T), ExceptionDispatchInfo.Capture(ex));
+        }
+        public bool TrySetCanceled(CancellationToken token = default(CancellationToken))
+        {
+            return Complete(UniTaskStatus.Canceled, default(T), ExceptionDispatchInfo.Capture(new OperationCanceledException(token)));
+        }
+
+        bool Complete(UniTaskStatus s, T value, ExceptionDispatchInfo ex)
+        {
+            List<Action> run;
+            lock (gate)
+            {
+                if (status != UniTaskStatus.Pending) return false;
+                status = s; result = value; error = ex;
+                run = continuations; continuations = null;
+            }
+            if (run != null) foreach (var c in run) c();
             return true;
-        }
-
-        public bool TrySetException(Exception exception)
-        {
-            if (IsCompleted) return false;
-            m_Error = ExceptionDispatchInfo.Capture(exception);
-            Complete();
-            return true;
-        }
-
-        public bool TrySetCanceled()
-        {
-            return TrySetException(new OperationCanceledException());
-        }
-
-        void Complete()
-        {
-            IsCompleted = true;
-            var continuations = m_Continuations;
-            m_Continuations = null;
-            if (continuations == null)
-                return;
-            foreach (var c in continuations) c();
         }
 
         public void OnCompleted(Action continuation)
         {
-            Observed = true;
-            if (IsCompleted) { continuation(); return; }
-            (m_Continuations ??= new List<Action>()).Add(continuation);
+            lock (gate)
+            {
+                if (status == UniTaskStatus.Pending)
+                {
+                    (continuations ?? (continuations = new List<Action>())).Add(continuation);
+                    return;
+                }
+            }
+            continuation();
         }
 
-        public object GetResult()
+        public T GetResult()
         {
-            Observed = true;
-            if (!IsCompleted) throw new InvalidOperationException("UniTask is not completed yet.");
-            m_Error?.Throw();
-            return m_Result;
+            lock (gate)
+            {
+                observed = true;
+                if (status == UniTaskStatus.Pending) throw new InvalidOperationException("UniTask is not completed yet.");
+            }
+            if (error != null) error.Throw();
+            return result;
         }
+
+        public Exception Exception { get { return error != null ? error.SourceException : null; } }
+        public bool Observed { get { lock (gate) return observed; } }
     }
 }

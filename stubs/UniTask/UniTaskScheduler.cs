@@ -1,41 +1,20 @@
-// Stand-in support for Cysharp.Threading.Tasks (UniTask): completes frame and time waits from the engine's update loop.
+// Stand-in for Cysharp UniTask's UniTaskScheduler (UniTask): where faults of forgotten tasks are reported (logged when nobody listens).
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
 {
     public static class UniTaskScheduler
     {
-        static readonly List<Func<bool>> s_Waits = new List<Func<bool>>();
-        static bool s_Hooked;
-        static float s_LastTime;
+        public static event Action<Exception> UnobservedTaskException;
+        public static bool PropagateOperationCanceledException = false;
 
-        public static bool PropagateOperationCanceledException { get; set; }
-
-        /// <summary>Polls done once per frame (after this frame) until it returns true.</summary>
-        internal static void AddWait(Func<bool> done)
+        public static void PublishUnobservedTaskException(Exception ex)
         {
-            if (!s_Hooked)
-            {
-                s_Hooked = true;
-                EngineLoop.OnUpdate += Tick;
-            }
-            s_Waits.Add(done);
-        }
-
-        static void Tick()
-        {
-            // A restarted engine (EngineLoop.Reset) drops the waits of the old run.
-            if (Time.time < s_LastTime) s_Waits.Clear();
-            s_LastTime = Time.time;
-            foreach (var wait in s_Waits.ToArray())
-            {
-                bool finished;
-                try { finished = wait(); }
-                catch (Exception e) { Debug.LogException(e); finished = true; }
-                if (finished) s_Waits.Remove(wait);
-            }
+            if (ex == null) return;
+            if (!PropagateOperationCanceledException && ex is OperationCanceledException) return;
+            if (UnobservedTaskException != null) UnobservedTaskException(ex);
+            else Debug.LogException(ex);
         }
     }
 }

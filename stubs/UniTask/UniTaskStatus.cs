@@ -1,11 +1,5 @@
-// Stand-in for Cysharp.Threading.Tasks.UniTaskStatus (UniTask).
+// Part of the stand-in for Cysharp UniTask (UniTask): the state of a task.
 namespace Cysharp.Threading.Tasks
 {
-    public enum UniTaskStatus
-    {
-        Pending = 0,
-        Succeeded = 1,
-        Faulted = 2,
-        Canceled = 3
-    }
+    public enum UniTaskStatus { Pending = 0, Succeeded = 1, Faulted = 2, Canceled = 3 }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Cysharp.Threading.Tasks.UniTaskVoid (UniTask): a fire-and-forget async method; its exceptions are logged.
+// Stand-in for Cysharp UniTask's UniTaskVoid (UniTask): a fire-and-forget async method; its faults go to UniTaskScheduler.
 using System.Runtime.CompilerServices;
 using Cysharp.Threading.Tasks.CompilerServices;
 

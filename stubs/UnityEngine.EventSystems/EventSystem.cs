@@ -33,8 +33,8 @@ namespace UnityEngine.EventSystems
         }
         public bool alreadySelecting { get; private set; }
 
-        protected virtual void OnEnable() { if (!s_Current) s_Current = this; }
-        protected virtual void OnDisable() { if (s_Current == this) s_Current = null; }
+        protected override void OnEnable() { if (!s_Current) s_Current = this; }
+        protected override void OnDisable() { if (s_Current == this) s_Current = null; }
 
         public void SetSelectedGameObject(GameObject selected)
         {

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI.InputField (Unity UI): text set by code or typed (the Player's "type" input), with its events.
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -34,6 +35,8 @@ namespace UnityEngine.UI
             if (textComponent != null) textComponent.text = value;
             if (notify) onValueChanged.Invoke(value);
         }
+
+        public virtual void OnUpdateSelected(BaseEventData eventData) { }
 
         public void ActivateInputField() { isFocused = true; }
         public void DeactivateInputField() { if (isFocused) { isFocused = false; onEndEdit.Invoke(m_Text); } }

@@ -32,6 +32,11 @@ namespace UnityEngine.UI
         public float horizontalNormalizedPosition { get => m_NormalizedPosition.x; set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
 
+        public Scrollbar horizontalScrollbar { get; set; }
+        public Scrollbar verticalScrollbar { get; set; }
+
         public void StopMovement() { }
+        protected virtual void LateUpdate() { }
+        public virtual void Rebuild(CanvasUpdate executing) { }
     }
 }

@@ -24,8 +24,8 @@ namespace UnityEngine.UI
             set { if (m_Group != null) m_Group.UnregisterToggle(this); m_Group = value; if (m_Group != null) m_Group.RegisterToggle(this); }
         }
 
-        protected virtual void OnEnable() { if (m_Group != null) m_Group.RegisterToggle(this); }
-        protected virtual void OnDisable() { if (m_Group != null) m_Group.UnregisterToggle(this); }
+        protected override void OnEnable() { if (m_Group != null) m_Group.RegisterToggle(this); }
+        protected override void OnDisable() { if (m_Group != null) m_Group.UnregisterToggle(this); }
 
         public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 

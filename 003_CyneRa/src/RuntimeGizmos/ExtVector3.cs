@@ -10,7 +10,7 @@ namespace RuntimeGizmos
         /// <param name="vector">Vector to check</param>
         /// <param name="direction">Direction to project on. The direction vector must be normalized, otherwise the result will also contain the magnitude of the direction vector</param>
         /// <param name="normalizeParameters">Normalizes the direction vector so that the result will represent the magnitude of the projection of vector on the direction vector</param>
-        public static float MagnitudeInDirection(Vector3 vector, Vector3 direction, bool normalizeParameters = true)
+        public static float MagnitudeInDirection(this Vector3 vector, Vector3 direction, bool normalizeParameters = true)
         {
             // direction is a copy, so normalising doesn't change the caller's vector. A zero
             // direction gives 0. E.g. vector (3,4,0) on direction (0,2,0) gives 4, or 8 without

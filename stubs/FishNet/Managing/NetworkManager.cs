@@ -31,10 +31,6 @@ namespace FishNet.Managing
 
         public TransportManager TransportManager { get { return Get(ref m_TransportManager); } }
 
-        public bool IsServerStarted { get { return ServerManager.Started; } }
-
-        public bool IsClientStarted { get { return ClientManager.Started; } }
-
         T Get<T>(ref T field) where T : UnityEngine.Component
         {
             if (field == null) field = GetComponent<T>();

@@ -96,15 +96,10 @@ namespace FishNet.Serializing
         {
             if (type.IsEnum) return Enum.ToObject(type, ReadInt32());
             if (type == typeof(bool)) return ReadBoolean();
-            if (type == typeof(byte)) return Take(1)[0];
             if (type == typeof(int)) return ReadInt32();
-            if (type == typeof(ushort)) return BinaryPrimitives.ReadUInt16LittleEndian(Take(2));
-            if (type == typeof(long)) return BinaryPrimitives.ReadInt64LittleEndian(Take(8));
             if (type == typeof(float)) return ReadSingle();
-            if (type == typeof(double)) return BitConverter.Int64BitsToDouble(BinaryPrimitives.ReadInt64LittleEndian(Take(8)));
             if (type == typeof(string)) return ReadStringAllocated();
             if (type == typeof(DateTime)) return ReadDateTime();
-            if (type == typeof(Vector2)) return new Vector2(ReadSingle(), ReadSingle());
             if (type == typeof(Vector3)) return new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
             if (type == typeof(Quaternion)) return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
             if (typeof(NetworkConnection).IsAssignableFrom(type)) return ReadNetworkConnection();

@@ -1,6 +1,6 @@
 // Stand-in for FishNet.Serializing.Writer (FishNet, asset store): writes values into a growing byte buffer, little
-// endian: with the writer registered for a type (GenericWriter), else FishNet's built-in ones (primitives, strings as
-// a length and UTF-8 bytes with -1 for null, DateTime, enums as Int32, Vector2/3, Quaternion, a connection as its
+// endian: with the writer registered for a type (GenericWriter), else FishNet's built-in ones (bool, int, float, strings as
+// a length and UTF-8 bytes with -1 for null, DateTime, enums as Int32, Vector3, Quaternion, a connection as its
 // client id); lists and dictionaries as a count (-1 for null) and their items.
 using System;
 using System.Buffers.Binary;
@@ -88,9 +88,8 @@ namespace FishNet.Serializing
         #region Stand-in plumbing
         internal static bool BuiltIn(Type type)
         {
-            return type.IsEnum || type == typeof(bool) || type == typeof(byte) || type == typeof(int) || type == typeof(ushort)
-                || type == typeof(long) || type == typeof(float) || type == typeof(double) || type == typeof(string)
-                || type == typeof(DateTime) || type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Quaternion)
+            return type.IsEnum || type == typeof(bool) || type == typeof(int) || type == typeof(float) || type == typeof(string)
+                || type == typeof(DateTime) || type == typeof(Vector3) || type == typeof(Quaternion)
                 || typeof(NetworkConnection).IsAssignableFrom(type);
         }
 
@@ -98,15 +97,10 @@ namespace FishNet.Serializing
         {
             if (type.IsEnum) WriteInt32(Convert.ToInt32(value));
             else if (type == typeof(bool)) WriteBoolean((bool)value);
-            else if (type == typeof(byte)) Take(1)[0] = (byte)value;
             else if (type == typeof(int)) WriteInt32((int)value);
-            else if (type == typeof(ushort)) BinaryPrimitives.WriteUInt16LittleEndian(Take(2), (ushort)value);
-            else if (type == typeof(long)) BinaryPrimitives.WriteInt64LittleEndian(Take(8), (long)value);
             else if (type == typeof(float)) WriteSingle((float)value);
-            else if (type == typeof(double)) BinaryPrimitives.WriteInt64LittleEndian(Take(8), BitConverter.DoubleToInt64Bits((double)value));
             else if (type == typeof(string)) WriteString((string)value);
             else if (type == typeof(DateTime)) WriteDateTime((DateTime)value);
-            else if (type == typeof(Vector2)) { var v = (Vector2)value; WriteSingle(v.x); WriteSingle(v.y); }
             else if (type == typeof(Vector3)) { var v = (Vector3)value; WriteSingle(v.x); WriteSingle(v.y); WriteSingle(v.z); }
             else if (type == typeof(Quaternion)) { var q = (Quaternion)value; WriteSingle(q.x); WriteSingle(q.y); WriteSingle(q.z); WriteSingle(q.w); }
             else if (typeof(NetworkConnection).IsAssignableFrom(type)) WriteInt32(value is NetworkConnection conn ? conn.ClientId : -1);

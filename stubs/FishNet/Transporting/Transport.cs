@@ -1,7 +1,8 @@
 // Stand-in for FishNet.Transporting.Transport (FishNet, asset store): the base of the transports. Here every transport
 // is the in-process loopback (LoopbackNetwork): a server listens on its port on this machine; a client connects to the
 // port it is given, at this machine whatever address it is given; connection states and received data are raised as
-// FishNet raises them (Starting, then Started or, when nothing listens there, Stopping and Stopped).
+// FishNet raises them to the client (Starting, then Started or, when nothing listens there, Stopping and Stopped); the
+// server side is told to its ServerManager.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,10 +14,7 @@ namespace FishNet.Transporting
     public abstract class Transport : MonoBehaviour
     {
         public event Action<ClientConnectionStateArgs> OnClientConnectionState;
-        public event Action<ServerConnectionStateArgs> OnServerConnectionState;
-        public event Action<RemoteConnectionStateArgs> OnRemoteConnectionState;
         public event Action<ClientReceivedDataArgs> OnClientReceivedData;
-        public event Action<ServerReceivedDataArgs> OnServerReceivedData;
 
         [SerializeField] protected ushort _port = 7770;
 
@@ -39,8 +37,6 @@ namespace FishNet.Transporting
         public void SetClientAddress(string address) { m_ClientAddress = LoopbackNetwork.ServerAddress; }
 
         public void SetPort(ushort port) { _port = port; }
-
-        public ushort GetPort() { return _port; }
 
         public bool StartConnection(bool server)
         {
@@ -159,7 +155,6 @@ namespace FishNet.Transporting
             {
                 if (server == null || !server.m_Remotes.TryGetValue(id, out Transport known) || !ReferenceEquals(known, this)) return;
                 server.Manager.ServerManager.HandlePacket(id, packet);
-                LoopbackNetwork.Raise(server.OnServerReceivedData, new ServerReceivedDataArgs(packet.Data, id, 0));
             });
         }
 
@@ -185,13 +180,11 @@ namespace FishNet.Transporting
         {
             m_ServerState = state;
             if (Manager != null) LoopbackNetwork.Guard(() => Manager.ServerManager.OnServerConnectionState_Internal(state));
-            LoopbackNetwork.Raise(OnServerConnectionState, new ServerConnectionStateArgs(state, 0));
         }
 
         void RaiseRemote(RemoteConnectionState state, int id)
         {
             if (Manager != null) LoopbackNetwork.Guard(() => Manager.ServerManager.OnRemoteConnectionState_Internal(state, id));
-            LoopbackNetwork.Raise(OnRemoteConnectionState, new RemoteConnectionStateArgs(state, id, 0));
         }
         #endregion
     }

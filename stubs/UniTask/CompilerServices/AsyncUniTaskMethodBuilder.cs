@@ -1,4 +1,4 @@
-// Stand-in for Cysharp.Threading.Tasks.CompilerServices.AsyncUniTaskMethodBuilder (UniTask): builds "async UniTask" methods; continuations run inline.
+// Part of the stand-in for Cysharp UniTask (UniTask): the builder behind `async UniTask` methods.
 using System;
 using System.Runtime.CompilerServices;
 
@@ -6,54 +6,51 @@ namespace Cysharp.Threading.Tasks.CompilerServices
 {
     public struct AsyncUniTaskMethodBuilder
     {
-        UniTaskPromise m_Promise;
-        bool m_Done;
-        Exception m_Error;
+        UniTaskPromise<AsyncUnit> promise;
+        Exception error;
+        bool done;
 
-        public static AsyncUniTaskMethodBuilder Create() => default;
+        public static AsyncUniTaskMethodBuilder Create() { return default(AsyncUniTaskMethodBuilder); }
 
         public UniTask Task
         {
             get
             {
-                if (m_Promise != null) return new UniTask(m_Promise);
-                if (m_Error != null) return UniTask.FromException(m_Error);
-                if (m_Done) return UniTask.CompletedTask;
-                m_Promise = new UniTaskPromise();
-                return new UniTask(m_Promise);
+                if (promise != null) return new UniTask(promise);
+                if (error != null) return UniTask.FromException(error);
+                if (done) return UniTask.CompletedTask;
+                promise = new UniTaskPromise<AsyncUnit>();
+                return new UniTask(promise);
             }
-        }
-
-        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => stateMachine.MoveNext();
-
-        public void SetStateMachine(IAsyncStateMachine stateMachine) { }
-
-        public void SetResult()
-        {
-            if (m_Promise != null) m_Promise.TrySetResult(null);
-            else m_Done = true;
         }
 
         public void SetException(Exception exception)
         {
-            if (m_Promise != null) m_Promise.TrySetException(exception);
-            else m_Error = exception;
+            if (promise == null) error = exception; else promise.TrySetException(exception);
+        }
+
+        public void SetResult()
+        {
+            if (promise == null) done = true; else promise.TrySetResult(AsyncUnit.Default);
         }
 
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (m_Promise == null) m_Promise = new UniTaskPromise();
-            IAsyncStateMachine boxed = stateMachine;
-            awaiter.OnCompleted(boxed.MoveNext);
+            if (promise == null) promise = new UniTaskPromise<AsyncUnit>();
+            IAsyncStateMachine box = stateMachine;
+            awaiter.OnCompleted(box.MoveNext);
         }
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (m_Promise == null) m_Promise = new UniTaskPromise();
-            IAsyncStateMachine boxed = stateMachine;
-            awaiter.UnsafeOnCompleted(boxed.MoveNext);
+            if (promise == null) promise = new UniTaskPromise<AsyncUnit>();
+            IAsyncStateMachine box = stateMachine;
+            awaiter.UnsafeOnCompleted(box.MoveNext);
         }
+
+        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine { stateMachine.MoveNext(); }
+        public void SetStateMachine(IAsyncStateMachine stateMachine) { }
     }
 }

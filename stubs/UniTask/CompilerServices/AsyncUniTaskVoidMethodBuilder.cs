@@ -1,40 +1,33 @@
-// Stand-in for Cysharp.Threading.Tasks.CompilerServices.AsyncUniTaskVoidMethodBuilder (UniTask): builds "async UniTaskVoid" methods; an exception is logged.
+// Part of the stand-in for Cysharp UniTask (UniTask): the builder behind `async UniTaskVoid` methods; a fault is reported to UniTaskScheduler.
 using System;
 using System.Runtime.CompilerServices;
-using UnityEngine;
 
 namespace Cysharp.Threading.Tasks.CompilerServices
 {
     public struct AsyncUniTaskVoidMethodBuilder
     {
-        public static AsyncUniTaskVoidMethodBuilder Create() => default;
+        public static AsyncUniTaskVoidMethodBuilder Create() { return default(AsyncUniTaskVoidMethodBuilder); }
 
-        public UniTaskVoid Task => default;
+        public UniTaskVoid Task { get { return default(UniTaskVoid); } }
 
-        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => stateMachine.MoveNext();
-
-        public void SetStateMachine(IAsyncStateMachine stateMachine) { }
-
+        public void SetException(Exception exception) { UniTaskScheduler.PublishUnobservedTaskException(exception); }
         public void SetResult() { }
-
-        public void SetException(Exception exception)
-        {
-            if (!(exception is OperationCanceledException))
-                Debug.LogException(exception);
-        }
 
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            IAsyncStateMachine boxed = stateMachine;
-            awaiter.OnCompleted(boxed.MoveNext);
+            IAsyncStateMachine box = stateMachine;
+            awaiter.OnCompleted(box.MoveNext);
         }
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            IAsyncStateMachine boxed = stateMachine;
-            awaiter.UnsafeOnCompleted(boxed.MoveNext);
+            IAsyncStateMachine box = stateMachine;
+            awaiter.UnsafeOnCompleted(box.MoveNext);
         }
+
+        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine { stateMachine.MoveNext(); }
+        public void SetStateMachine(IAsyncStateMachine stateMachine) { }
     }
 }

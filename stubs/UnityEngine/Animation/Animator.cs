@@ -22,6 +22,8 @@ namespace UnityEngine
             }
         }
 
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
         public void SetBool(int id, bool value) { m_Bools[id] = value; }
         public bool GetBool(int id) { return m_Bools.TryGetValue(id, out bool value) && value; }
 
@@ -31,7 +33,6 @@ namespace UnityEngine
         public void SetFloat(int id, float value) { m_Floats[id] = value; }
         /// <summary>Damping is not simulated: the value is set at once.</summary>
         public void SetFloat(int id, float value, float dampTime, float deltaTime) { m_Floats[id] = value; }
-        public float GetFloat(int id) { return m_Floats.TryGetValue(id, out float value) ? value : 0f; }
 
         public void SetTrigger(int id) { m_Triggers[id] = (m_Triggers.TryGetValue(id, out int count) ? count : 0) + 1; }
     }

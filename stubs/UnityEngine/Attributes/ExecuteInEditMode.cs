@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)] // Unity declares no usage, so methods may carry it too.
     public class ExecuteInEditMode : Attribute
     {
 

@@ -4,7 +4,11 @@ namespace UnityEngine
 {
     public static class GUI
     {
+        public static GUISkin skin { get; set; }
+
         public static void Label(Rect position, string text) { }
+
+        public static void DrawTexture(Rect position, Texture image) { }
 
         public static bool Button(Rect position, string text) { return false; }
 

@@ -17,5 +17,17 @@ namespace UnityEngine
 
         /// <summary>The layer index of a built-in layer name, or -1.</summary>
         public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_BuiltIn, layerName); }
+
+        /// <summary>The mask of the named layers; unknown names add nothing.</summary>
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (var name in layerNames)
+            {
+                int layer = NameToLayer(name);
+                if (layer >= 0) mask |= 1 << layer;
+            }
+            return mask;
+        }
     }
 }

@@ -90,6 +90,12 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
+        /// <summary>A box swept along direction, approximated by the sphere around the box (half-diagonal radius): the nearest collider met.</summary>
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return SphereCast(center, halfExtents.magnitude, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+        }
+
         /// <summary>True when a sphere at position touches any collider.</summary>
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {

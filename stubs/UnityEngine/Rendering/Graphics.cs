@@ -16,5 +16,10 @@ namespace UnityEngine
         }
 
         public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest); }
+
+        public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
+
+        /// <summary>Draws nothing (rendering is inert).</summary>
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null, int submeshIndex = 0, MaterialPropertyBlock properties = null) { }
     }
 }

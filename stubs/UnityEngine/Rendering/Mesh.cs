@@ -492,6 +492,14 @@ namespace UnityEngine
             RecalculateBounds();
         }
 
+        /// <summary>The submesh's range in the mesh's index buffer (all submeshes' indices in order).</summary>
+        public SubMeshDescriptor GetSubMesh(int index)
+        {
+            int start = 0;
+            for (int s = 0; s < index; s++) start += m_Indices[s].Length;
+            return new SubMeshDescriptor(start, m_Indices[index].Length, m_Topologies[index]);
+        }
+
         public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) { return AcquireReadOnlyMeshData(new List<Mesh> { mesh }); }
         public static MeshDataArray AcquireReadOnlyMeshData(Mesh[] meshes) { return AcquireReadOnlyMeshData(new List<Mesh>(meshes)); }
 

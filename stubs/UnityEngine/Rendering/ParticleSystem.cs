@@ -9,5 +9,28 @@ namespace UnityEngine
         public void Stop() { isPlaying = false; }
         public void Stop(bool withChildren) { isPlaying = false; }
         public void Clear() { }
+
+        public MainModule main { get; } = new MainModule();
+        public VelocityOverLifetimeModule velocityOverLifetime { get; } = new VelocityOverLifetimeModule();
+
+        public class MainModule
+        {
+            public MinMaxCurve startSize { get; set; } = new MinMaxCurve(1f);
+        }
+
+        public class VelocityOverLifetimeModule
+        {
+            public bool enabled { get; set; }
+            public float speedModifierMultiplier { get; set; } = 1f;
+        }
+
+        public struct MinMaxCurve
+        {
+            public MinMaxCurve(float constant) { constantMin = constant; constantMax = constant; }
+            public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
+            public float constantMin { get; set; }
+            public float constantMax { get; set; }
+            public float constant { get => constantMax; set { constantMin = value; constantMax = value; } }
+        }
     }
 }

@@ -17,6 +17,21 @@ namespace UnityEngine
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
         public int sortingOrder { get; set; }
 
+        MaterialPropertyBlock m_PropertyBlock;
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null) { m_PropertyBlock = null; return; }
+            (m_PropertyBlock ??= new MaterialPropertyBlock()).CopyFrom(properties);
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock dest)
+        {
+            if (m_PropertyBlock == null) dest.Clear(); else dest.CopyFrom(m_PropertyBlock);
+        }
+
+        public bool HasPropertyBlock() { return m_PropertyBlock != null; }
+
         public Material sharedMaterial
         {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;

@@ -1,4 +1,3 @@
-using GardaZo.Core;
 using UnityEngine;
 
 namespace Custom.Tool

@@ -11,8 +11,8 @@ namespace CyneRa.Actions
         /// </summary>
         UniTask Execute(Action<bool, object> onExecuteComplete);
         UniTask UnExecute(Action<bool, object> onUnExecuteComplete);
-        (bool, object) InstantExecute();
-        (bool, object) InstantUnExecute();
+        (bool status, object retData) InstantExecute();
+        (bool status, object retData) InstantUnExecute();
         void ApplyToHistory();
         void NotifyChanges();
     }

@@ -81,6 +81,41 @@ namespace CyneRa.Actions
 			return tempReturnValueHolder;
 		}
 
+		/// <summary>
+		/// The two paths an action can take: from a recorded editor state (replay, undo and redo)
+		/// or from a direct user request (no state). Actions that offer them override these.
+		/// </summary>
+		protected virtual bool DoActionBasedOnDataState()
+		{
+			return false;
+		}
+
+		protected virtual bool UnDoActionBasedOnDataState()
+		{
+			return false;
+		}
+
+		protected virtual bool DoActionBasedOnUser()
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// Undoes what the user path did by undoing the record it made, through the recorded-state
+		/// path.
+		/// </summary>
+		protected virtual bool UnDoActionBasedOnUser()
+		{
+			if (UndoRecords.Count == 0)
+			{
+				return false;
+			}
+
+			LocalDesignEditorState = UndoRecords[UndoRecords.Count - 1];
+			UndoRecords.RemoveAt(UndoRecords.Count - 1);
+			return UnDoActionBasedOnDataState();
+		}
+
 		protected virtual DesignEditorState CloneRecord(DesignEditorState templateState)
 		{
 			// Only shape IDs are copied from the template state.

@@ -48,11 +48,23 @@ public abstract class SketchAction : IDesignAction
         /// only filled if Execute calls back before its first real await; otherwise the default
         /// (false, null) comes back.
         /// </summary>
-        public (bool, object) InstantExecute()
+        public (bool status, object retData) InstantExecute()
         {
-            (bool, object) tempReturnValueHolder = (false, null);
+            (bool status, object retData) tempReturnValueHolder = (false, null);
 
             Execute(delegate (bool status, object retData)
+            {
+                tempReturnValueHolder = (status, retData);
+            });
+
+            return tempReturnValueHolder;
+        }
+
+        public (bool status, object retData) InstantUnExecute()
+        {
+            (bool status, object retData) tempReturnValueHolder = (false, null);
+
+            UnExecute(delegate (bool status, object retData)
             {
                 tempReturnValueHolder = (status, retData);
             });

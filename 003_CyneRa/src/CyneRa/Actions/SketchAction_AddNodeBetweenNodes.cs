@@ -8,7 +8,6 @@ using Sketch.Components.UI;
 using Sketch.Core;
 using Sketch.Helper;
 using UnityEngine;
-using Event = Sketch.EventEnum.Event;
 
 namespace CyneRa.Actions
 {

@@ -9,7 +9,6 @@ using Sketch.Core;
 using Sketch.Helper;
 using Sketch.Tool;
 using UnityEngine;
-using Event = Sketch.EventEnum.Event;
 
 namespace CyneRa.Actions
 {

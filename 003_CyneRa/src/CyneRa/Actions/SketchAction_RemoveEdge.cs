@@ -6,7 +6,6 @@ using Sketch.Components;
 using Sketch.Core;
 using Sketch.Helper;
 using UnityEngine;
-using Event = Sketch.EventEnum.Event;
 
 namespace CyneRa.Actions
 {

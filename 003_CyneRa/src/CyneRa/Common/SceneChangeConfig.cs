@@ -14,7 +14,7 @@ namespace CyneRa.Common
         public bool showProgress;
         public bool isActiveScene;
 
-        public SceneChangeConfig(string name, LoadSceneMode loadMode, bool enableProgress, bool setToActive)
+        public SceneChangeConfig(string name, LoadSceneMode loadMode, bool enableProgress = true, bool setToActive = true)
         {
             sceneName = name;
             sceneLoadMode = loadMode;

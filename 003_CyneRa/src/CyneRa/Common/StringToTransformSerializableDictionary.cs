@@ -4,8 +4,8 @@ using UnityEngine;
 namespace CyneRa.Common
 {
     /// <summary>
-    /// Transform name to scene transform.
+    /// Part name to the scene transforms of that name.
     /// </summary>
     [Serializable]
-    public class StringToTransformSerializableDictionary : Custom.SerializableDictionary.SerializableDictionaryGeneric<string, Transform> { }
+    public class StringToTransformSerializableDictionary : Custom.SerializableDictionary.SerializableDictionaryGeneric<string, System.Collections.Generic.List<Transform>> { }
 }

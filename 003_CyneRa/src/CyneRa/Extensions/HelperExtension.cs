@@ -43,22 +43,22 @@ namespace CyneRa.Extensions
                    Math.Abs(a.z - b.z) < epsilon;
         }
 
-        public static SerializableVector3 ToSerializableVector(Vector3 v)
+        public static SerializableVector3 ToSerializableVector(this Vector3 v)
         {
             return new SerializableVector3(v.x, v.y, v.z);
         }
 
-        public static Color32 SerializableColorToColor32(SerializableColor color)
+        public static Color32 SerializableColorToColor32(this SerializableColor color)
         {
             return new Color32(color.r, color.g, color.b, color.a);
         }
 
-        public static SerializableColor Color32ToSerializableColor(Color32 color)
+        public static SerializableColor Color32ToSerializableColor(this Color32 color)
         {
             return new SerializableColor(color.r, color.g, color.b, color.a);
         }
 
-        public static Vector3 ToVector(SerializableVector3 sv)
+        public static Vector3 ToVector(this SerializableVector3 sv)
         {
             return new Vector3(sv.x, sv.y, sv.z);
         }
@@ -73,7 +73,7 @@ namespace CyneRa.Extensions
             return b - a;
         }
 
-        public static void DestroyChildren(Transform parent)
+        public static void DestroyChildren(this Transform parent)
         {
             // Goes backwards over the children. Destroy is deferred, so childCount stays the same
             // during this loop.
@@ -91,7 +91,7 @@ namespace CyneRa.Extensions
                 100.0f);
         }
 
-        public static void SetLayerRecursively(GameObject go, int layerNumber)
+        public static void SetLayerRecursively(this GameObject go, int layerNumber)
         {
             // Passing true also reaches inactive children, and the root object is included.
             foreach (Transform trans in go.GetComponentsInChildren<Transform>(true))

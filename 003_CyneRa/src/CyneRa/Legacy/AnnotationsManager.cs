@@ -405,7 +405,7 @@ namespace CyneRa.Legacy
                 view.GetComponent<Collider>().enabled = true;
         }
         
-        public void HideNotes(bool instant)
+        public void HideNotes(bool instant = false)
         {
             if (isPresenting)
             {
@@ -793,7 +793,7 @@ namespace CyneRa.Legacy
             _countingForNextStep = true;
         }
         
-        public void EndPresentation(bool manuallyStopped)
+        public void EndPresentation(bool manuallyStopped = false)
         {
             // These two flags both come from ShouldBeEditable; ExitPresentationMode takes them as
             // edit-buttons and camera-cube arguments.

@@ -36,7 +36,7 @@ public bool FadedOut{get{return _fadedToBlack;}
 	private string _returnMethodName;
 	private Camera _zoomingCamera;
 	private Transform _zoomingTarget;
-	public void FadeToBlack(float time, GameObject caller, string returnMethodName, bool showLoadingIndicator = false) {
+	public void FadeToBlack(float time, GameObject caller, string returnMethodName = "", bool showLoadingIndicator = false) {
 		_fadingToBlack = true;
 		_caller = caller;
 		_returnMethodName = returnMethodName;
@@ -44,7 +44,7 @@ public bool FadedOut{get{return _fadedToBlack;}
 		_tweener.duration = time;
 		_tweener.PlayForward();
 	}
-	public void FadeBackIn(float time) {
+	public void FadeBackIn(float time = 0.5f) {
 		_fadingToBlack = false;
 		_fadedToBlack = false;
 		_tweener.duration = time;

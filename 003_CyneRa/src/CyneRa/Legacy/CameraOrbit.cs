@@ -157,7 +157,7 @@ namespace CyneRa.Legacy
             _initialPositionShift = totalPositionShift;
         }
 
-        public void ActivateConstantRotation(float initialWaitTime)
+        public void ActivateConstantRotation(float initialWaitTime = 0f)
         {
             // Calling this while already active keeps the original start time instead of pushing
             // it back.

@@ -37,6 +37,13 @@ namespace CyneRa.Legacy
             reward,
             talkShow,
             planetCollab,
+            // Used by the server replies' handlers (HandleSocialEvents) but missing here; numbers after the others.
+            contest,
+            hero,
+            theGame,
+            testYourMetal,
+            seeResults,
+            gallery,
         }
 
         public enum RewardType

@@ -221,7 +221,10 @@ namespace CyneRa.Legacy
             choice,
             advancedChallenges,
             videoRoom,
-            chooseYourPath
+            chooseYourPath,
+            // Used by HandleSocialEvents' challenge filters but missing here; numbers after the others.
+            available,
+            results
         }
         public ChallengeLocation currentLoadedChallenges;
 

@@ -354,7 +354,7 @@ namespace CyneRa.Legacy
             NotificationsManager.Instance.CloseNotification();
         }
 
-        public void DisplayCompetitionZone(bool visible, bool dontShowVisible = false, bool fetchNewDesigns = true, bool fromEditor = false)
+        public void DisplayCompetitionZone(bool visible = true, bool dontShowVisible = false, bool fetchNewDesigns = true, bool fromEditor = false)
         {
             // The zone panel is set before the banner coroutine starts, because the coroutine
             // checks activeInHierarchy when it finishes.

@@ -35,6 +35,7 @@ namespace CyneRa.Legacy
         HeroPose = 112,     //*these () were Hero Customisation Add-on
         HeroSkin = 113,     //*these () were Hero Customisation Add-on
         HeroLeftHand = 114,
-        HeroLook = 115      //*used by ScenePlayerCustomisation to encode hero look requested via webpage url
+        HeroLook = 115,     //*used by ScenePlayerCustomisation to encode hero look requested via webpage url
+        LoadedHero = 99     // the first of the hero parts' numbers: types from here on are parts of a hero (DesignManager)
     }
 }

@@ -10,6 +10,8 @@ namespace CyneRa.Legacy
         Class = 1,
         School = 2,
         AllSchools = 3,
-        Worldwide = 4
+        Worldwide = 4,
+        /// <summary>The generator's viewing policy: every design, whatever its owner's scope (not stored on designs).</summary>
+        ADMINOWNERPUBLIC = 5
     }
 }

@@ -382,7 +382,7 @@ namespace CyneRa.Legacy
             }
         }
 
-        public static void EnableHomeScreenCameras(bool enable, bool showMyDesigns = false, bool fromSelectedGalleryItem = false, bool supressAnalytics = false)
+        public static void EnableHomeScreenCameras(bool enable = true, bool showMyDesigns = false, bool fromSelectedGalleryItem = false, bool supressAnalytics = false)
         {
             // Competition mode uses the zone panels instead of the gallery and my-designs scenes.
             // Leaving it (enable false) changes nothing here.

@@ -49,7 +49,7 @@ namespace CyneRa.Legacy
             inUse = true;
         }
 
-        public void Close(bool slideInPanel, bool showChallengeGallery = false)
+        public void Close(bool slideInPanel = false, bool showChallengeGallery = false)
         {
             StopRotatingEditorShapesCamera();
 

@@ -585,6 +585,40 @@ namespace CyneRa.Legacy
         }
 
         /// <summary>
+        /// Reply to GetMatchingLevels and GetClosestDesigns: one page of a design search. The designs of the reply are
+        /// parsed (a deleted one is left out) and handed on by the request's clientData to the gallery, a template
+        /// browser or a challenge (GetMatchingLevelsInternal). A failed reply hands on an empty page.
+        /// </summary>
+        IEnumerator GetMatchingLevelsReply(Dictionary<string, object> aData, bool isSearchResult)
+        {
+            List<DesignInfo> matchingDesigns = new List<DesignInfo>();
+            if (!aData.ContainsKey("connectionError") && aData.ContainsKey("result") && (int)aData["result"] != 0 && aData.ContainsKey("designs"))
+            {
+                Dictionary<string, object>[] designList = aData["designs"] as Dictionary<string, object>[];
+                if (designList != null)
+                {
+                    foreach (Dictionary<string, object> serverDesign in designList)
+                    {
+                        DesignInfo design = ParseDesign(serverDesign);
+                        if (design != null)
+                        {
+                            matchingDesigns.Add(design);
+                        }
+                    }
+                }
+            }
+
+            string requestInfo = aData.ContainsKey("clientData") ? aData["clientData"] as string : null;
+            if (string.IsNullOrEmpty(requestInfo) || DesignManager.Instance == null)
+            {
+                yield break;
+            }
+
+            string currentGalleryName = DesignManager.Instance.currentGallery != null ? DesignManager.Instance.currentGallery.name : "";
+            GetMatchingLevelsInternal(matchingDesigns, requestInfo, aData, currentGalleryName);
+        }
+
+        /// <summary>
         /// Routes matching designs by the prefix of requestInfo. Gallery results are applied only
         /// when requestInfo equals the current gallery name, a space, and the current search
         /// options.

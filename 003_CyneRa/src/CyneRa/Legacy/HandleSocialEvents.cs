@@ -297,7 +297,7 @@ namespace CyneRa.Legacy
 			{
 				if (SocialManager.IsLoggedIn)
 				{
-					Debugger.SendLogfile();
+					Utilities.UnifiedHttpClient.SendLogFile();
 					// Starts the countdown that Update uses to offer going offline when the server
 					// is slow.
 					_timeoutTimer = timeoutLengthForLogin;

@@ -173,7 +173,7 @@ namespace CyneRa.Legacy
             }
         }
 
-        public void Clear(bool isEditorHero)
+        public void Clear(bool isEditorHero = false)
         {
             //Delete all children
             List<GameObject> toDelete = new List<GameObject>();

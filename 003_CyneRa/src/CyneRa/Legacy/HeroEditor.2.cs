@@ -13,7 +13,7 @@ namespace CyneRa.Legacy
 		/// Spinning parents the hero to the spawn transform and loops a slow z rotation on it.
 		/// Stopping detaches the hero and resets both transforms.
 		/// </summary>
-		public void SetHeroParentWithSpin(bool spinning, bool checkpoint = false)
+		public void SetHeroParentWithSpin(bool spinning = true, bool checkpoint = false)
 		{
 			var hero = ReferenceManagerSplash.Instance.editorHero;
 			if(spinning)

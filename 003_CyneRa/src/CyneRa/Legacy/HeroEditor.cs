@@ -526,7 +526,7 @@ namespace CyneRa.Legacy
             CurrentScroller.scrollView.resetPositionNow = true;
         }
 
-        public void ClearDrawers(bool populateWithDefault)
+        public void ClearDrawers(bool populateWithDefault = true)
         {
             if (_showingDefaultMeshes && populateWithDefault)
                 return;

@@ -5,7 +5,7 @@ using CyneRa.OAuth2;
 using SmartLocalization;
 using UnityEngine;
 
-namespace CyneRa.Legacy;
+namespace CyneRa.Legacy {
 
 public class HomeMenu : MonoBehaviour
 {
@@ -572,4 +572,5 @@ public class HomeMenu : MonoBehaviour
 		}
 		return false;
 	}
+}
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace CyneRa.Legacy;
+namespace CyneRa.Legacy {
 
 public class HomePageLeftPanelScaler : MonoBehaviour
 {
@@ -26,4 +26,5 @@ public class HomePageLeftPanelScaler : MonoBehaviour
 		}
 		panel.baseClipRegion = new Vector4(panel.baseClipRegion.x, panel.baseClipRegion.y, width, panel.baseClipRegion.w);
 	}
+}
 }

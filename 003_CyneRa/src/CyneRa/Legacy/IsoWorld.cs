@@ -103,8 +103,8 @@ namespace CyneRa.Legacy
 
         public Rocketship RocketPad;
         public Rocketship RocketFlight;
-        public MasterAudio.PlaySoundResult _loopChallengeCentral;
-        public MasterAudio.PlaySoundResult _loopRocketPad;
+        public PlaySoundResult _loopChallengeCentral;
+        public PlaySoundResult _loopRocketPad;
 
         public static Action<bool> OnHomeWorldVisibilityChanged;
 

@@ -431,7 +431,7 @@ namespace CyneRa.Legacy
 
                         if (d != null)
                         {
-                            if (d.designType == EnuDesignType.Standard || d.designType == EnuDesignType.Shaper)
+                            if (d.designType == EnuDesignType.Normal || d.designType == EnuDesignType.Shaper)
                             {
                                 if (ShapeManager.Instance.scrollViewShapes3DPanel)
                                 {

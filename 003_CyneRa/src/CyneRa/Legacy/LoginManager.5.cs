@@ -683,7 +683,7 @@ namespace CyneRa.Legacy
 
 			if (aData.ContainsKey("GoogleClasses") || aData.ContainsKey("CleverClasses") || aData.ContainsKey("UAEMOEClasses"))
 			{
-				var type = aData.ContainsKey("GoogleClasses") ? OAuthClass.OAuthType.Google : aData.ContainsKey("CleverClasses") ? OAuthClass.OAuthType.Clever : OAuthClass.OAuthType.UAE_MOE;
+				var type = aData.ContainsKey("GoogleClasses") ? OAuthClass.OAuthType.Google : aData.ContainsKey("CleverClasses") ? OAuthClass.OAuthType.Clever : OAuthClass.OAuthType.UAEMOE;
 				var location = type == OAuthClass.OAuthType.Clever ? "CleverClasses" : type == OAuthClass.OAuthType.Google ? "GoogleClasses" : "UAEMOEClasses";
 				var idLocation = type == OAuthClass.OAuthType.Clever ? "clever_id" : type == OAuthClass.OAuthType.Google ? "google_id" : "uaemoe_id";
 				foreach (var googleClass in (Dictionary<string, object>[])aData[location])
@@ -788,7 +788,7 @@ namespace CyneRa.Legacy
 			if (SocialManager.Instance.offlineFromLogin && SocialManager.Instance.m_nUserID > 0)
 			{
 				SocialManager.Instance.m_bIsConnectedToInternet = true;
-				UserSettings.Instance.SetConnectionState((int)ConnectionStatus.Online);
+				UserSettings.Instance.SetConnectionState((int)ConnectionStates.ONLINE_SYNCD);
 				UserSettings.Instance.UpdateProfileOnlineStatus();
 			}
 

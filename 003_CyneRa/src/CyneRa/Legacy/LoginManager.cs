@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections;
 using System.IO;
+using ImaginationOverflow.UniversalDeepLinking;
 using CyneRa.Common.Util;
 using CyneRa.OAuth2;
 using UnityEngine;
@@ -355,7 +356,7 @@ namespace CyneRa.Legacy
 
 			StartCoroutine(StartAfterDeepLinkDelay());
 
-			ME_EventService.AddListener("OnVELTANOLoginBtnClicked", OnVELTANOLoginEventTriggered);
+			ME_EventService.AddListener("OnVELTANOLoginBtnClicked", OnUAEESELoginEventTriggered);
 		}
 
 		private IEnumerator StartAfterDeepLinkDelay()
@@ -762,7 +763,7 @@ namespace CyneRa.Legacy
 			}
 		}
 
-		public void LoginWithBELVOLIN()
+		public void LoginWithUAEMOE()
 		{
 			AnalyticsManager.Instance.LogEvent("User:LoginWith:BELVOLIN");
 			UAEMOEOAuth2.LoginWithUAEMOEOAuth2();
@@ -773,7 +774,7 @@ namespace CyneRa.Legacy
 			}
 		}
 
-		public void LoginWithVELTANO()
+		public void LoginWithUAEESE()
 		{
 			AnalyticsManager.Instance.LogEvent("User:LoginWith:VELTANO");
 			UAEESEOAuth2.LoginWithUAEESEOAuth2();

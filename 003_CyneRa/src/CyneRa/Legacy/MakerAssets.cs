@@ -588,7 +588,7 @@ namespace CyneRa.Legacy
 
         #endregion
 
-        public List<string> GetLocalMeshListForCategory(List<DataModelMesh> meshes, bool includeLocked)
+        public List<string> GetLocalMeshListForCategory(List<DataModelMesh> meshes, bool includeLocked = false)
         {
             var meshList = new List<string>();
             List<DataModelMesh> unlockedMeshes = meshes.Where(s => s.unlocked == true).ToList();

@@ -152,7 +152,7 @@ public class MaskedMakers : MonoBehaviour
         _boyAnimator.Play("Relax");
     }
 
-    public void SaySomething(string header, string text, bool clearExisting)
+    public void SaySomething(string header, string text, bool clearExisting = false)
     {
         // Null or empty text shows no popup.
         if (String.IsNullOrEmpty(text))
@@ -179,7 +179,7 @@ public class MaskedMakers : MonoBehaviour
     {
     }
 
-    public void HideMaskedMakersOnCompleteScreen(bool instant)
+    public void HideMaskedMakersOnCompleteScreen(bool instant = false)
     {
         if (_completeMaker == null)
             return;

@@ -18,7 +18,11 @@ namespace CyneRa.Legacy
             UnlockWorldIntro,
             ReadyForAdvancedTutorialIntro,
             AdvancedTutorialIntro,
-            Unlocked
+            Unlocked,
+            // Phases the social replies and the login check but missing here; none is "no phase running".
+            UnlockShape,
+            ThreeDisplayShapeInInventory,
+            none = -1
         }
         
         [Serializable]

@@ -27,7 +27,7 @@ namespace CyneRa.Legacy
     {
     }
 
-    public PhotoInfo(int nPhotoUID, int nOwnerUID, string sPhotoUrl, string sThumbnailUrl, bool bIsAccepted)
+    public PhotoInfo(int nPhotoUID, int nOwnerUID, string sPhotoUrl, string sThumbnailUrl, bool bIsAccepted = false)
     {
       photoUID = nPhotoUID;
       ownerUID = nOwnerUID;

@@ -621,7 +621,7 @@ namespace CyneRa.Legacy
             return null;
         }
 
-        public void ClearShapes(bool shapeExplorer, bool voxel = false)
+        public void ClearShapes(bool shapeExplorer = false, bool voxel = false)
         {
             if (!shapeExplorer && !voxel)
             {

@@ -255,7 +255,7 @@ namespace CyneRa.Legacy
             }
         }
 
-        public GameObject ShowInfoPopup(string title, string message, string buttonLabel, Action doneCallback, PopupType popupStyle = PopupType.message, string url = "", bool worldUnlock = false)
+        public GameObject ShowInfoPopup(string title, string message, string buttonLabel, Action doneCallback = null, PopupType popupStyle = PopupType.message, string url = "", bool worldUnlock = false)
         {
             // Wraps the callback in a SendMessageReceiver so it can go through the GameObject and
             // method-name path. A null callback gives a null receiver, so the button then only

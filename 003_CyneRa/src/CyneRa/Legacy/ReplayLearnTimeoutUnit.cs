@@ -5,7 +5,7 @@ using DG.Tweening;
 using SmartLocalization;
 using UnityEngine;
 
-namespace CyneRa.Legacy;
+namespace CyneRa.Legacy {
 
 public class ReplayLearnTimeoutUnit : ReplayUIBase
 {
@@ -420,4 +420,5 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 	{
 		ReplayManager.Instance.ResetLearnMode();
 	}
+}
 }

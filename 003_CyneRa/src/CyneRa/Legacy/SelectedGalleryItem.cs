@@ -30,7 +30,11 @@ namespace CyneRa.Legacy
             Link,
             ChallengeTop5,
             Notification,
-            None
+            None,
+            // Load reasons the notifications ask for, missing here.
+            ViaNotification,
+            ViaMessage,
+            ViaChallengeWeb
         }
 
         public enuLoadReason loadReason;
@@ -1830,7 +1834,7 @@ namespace CyneRa.Legacy
             }
         }
 
-        public void OnSelectionLost(bool forced)
+        public void OnSelectionLost(bool forced = false)
         {
             // If we're gonna be running on a low memory device make the dispose of the snapshot texture mandatory.
             if (PerfManager.Instance.IsLowMemoryDevice() || PerfManager.Instance.IsInLowMemoryState())

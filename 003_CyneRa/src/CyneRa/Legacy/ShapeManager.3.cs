@@ -416,7 +416,7 @@ namespace CyneRa.Legacy
 		/// <param name="fromClick">
 		/// true = toggle, false = forced user set
 		/// </param>
-		public bool SetScaleMode(bool newOption, bool fromClick)
+		public bool SetScaleMode(bool newOption, bool fromClick = false)
 		{
 			bool result = GetOptionScaleProportional();
 

@@ -10,7 +10,7 @@ namespace CyneRa.Legacy
 {
 	public partial class ShapeManager : MonoBehaviour
 	{
-		public void SelectOrDeselectShape(GameObject shape, bool shouldAffectGroup, bool ignoreGroupedShapes = false, bool fromClick = false)
+		public void SelectOrDeselectShape(GameObject shape, bool shouldAffectGroup = true, bool ignoreGroupedShapes = false, bool fromClick = false)
 		{
 			ViewShape viewShape = shape.GetComponent<ViewShape>();
 			if (viewShape == null)

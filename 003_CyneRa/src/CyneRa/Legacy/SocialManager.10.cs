@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Custom.PriorityEventService;
 using Custom.Tool;
@@ -92,7 +93,7 @@ namespace CyneRa.Legacy
                 }
                 // The top bar is shown only when no onboarding phase is running, so onboarding
                 // keeps control of the screen. HomeMenu.Instance is not null-checked here.
-                if(Onboarding.Instance.phase == OnboardingPhase.none)
+                if(Onboarding.Instance.phase == Onboarding.Phase.none)
                     HomeMenu.Instance.ShowTopBar();
 
                 IsoWorld.Instance.SetCameraToDefaultView();

@@ -158,7 +158,7 @@ namespace CyneRa.Legacy {
 
 					// The reply is read before the extra wait, because the request is closed right
 					// after this branch.
-					responseString = GetResponseText(request).CleanUnicode();
+					responseString = OutputUtilities.CleanUnicode(GetResponseText(request));
 
 					// Probes to any URL other than the application server or the first-connection
 					// URL are held for a further second before they count as a success.
@@ -232,7 +232,7 @@ namespace CyneRa.Legacy {
 					if (url == m_sUrlFirstConnection) {
 						Dictionary<string, object> blob = null;
 						try {
-							blob = JsonReader.Deserialize(responseString) as Dictionary<string, object>;
+							blob = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize(responseString) as Dictionary<string, object>;
 						} catch (Exception e) {
 						}
 						if (blob == null) {
@@ -365,7 +365,7 @@ namespace CyneRa.Legacy {
 					if (sMethod == "GetDesignData") {
 						LanguageManager lm = LanguageManager.Instance;
 						PopupManager.Instance.ShowInfoPopup(lm.GetTextValue("PopupTitle42"), lm.GetTextValue("PopupContent8"), lm.GetTextValue("ButtonOk"), null, "", PopupType.message);
-						DesignManager.Instance.LeaveEditor(confirmed: false, clearDesign: false, unloadAssets: true);
+						DesignManager.Instance.LeaveEditor(forced: true); // the user did not ask to leave: the editor is left without confirming
 						SelectedGalleryItem.Instance.HideFullScreenLoadingIndicator();
 						DesignManager.Instance.HideLoadingIndicator();
 					}

@@ -155,7 +155,8 @@ namespace CyneRa.Legacy
 		void SetDefaultConnection()
 		{
 			usingUnifiedHttpClient = false;
-			usingNativeRequest = !isImageMaker;
+			// The web pipe is a Windows helper program (StreamingAssets\\CyneRaWebPipe*.exe): elsewhere requests go through WWW.
+			usingNativeRequest = !isImageMaker && OperatingSystem.IsWindows();
 		}
 
 		/// <summary>
@@ -164,7 +165,7 @@ namespace CyneRa.Legacy
 		/// </summary>
 		void SetRegistrySettings()
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\CyneRa\CyneRa");
+			RegistryKey key = Registry.LocalMachine?.OpenSubKey(@"Software\CyneRa\CyneRa"); // no registry off Windows: no key
 			if (key != null)
 			{
 				var value = key.GetValue("Region");

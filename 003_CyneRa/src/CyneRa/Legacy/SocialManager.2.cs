@@ -360,6 +360,10 @@ namespace CyneRa.Legacy
                 }
             }
 
+            // The servers are reached on this machine (LocalServer's setting), never at the addresses above.
+            m_sApplicationServerAddress = LocalServer.Redirect(m_sApplicationServerAddress);
+            activeWebServerAddress = LocalServer.Redirect(activeWebServerAddress);
+
             //Make HTTP version of this address - some older phones can't do https
             m_sApplicationServerAddressHttp = m_sApplicationServerAddress.Replace("https://", "http://");
 
@@ -776,6 +780,7 @@ namespace CyneRa.Legacy
                 {
                     m_sAssetRootUrl = "https://assets-staging.example/assets/";
                 }
+                m_sAssetRootUrl = LocalServer.Redirect(m_sAssetRootUrl);
             }
             
             SetWebpipeDeviceInfo();

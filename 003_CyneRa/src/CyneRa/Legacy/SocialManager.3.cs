@@ -140,7 +140,7 @@ namespace CyneRa.Legacy
                             _connectCount = 2;
                             offlineFromLogin = true;
 
-                            UserSettings.Instance.SetConnectionState((int)ConnectionState.OFFLINE);
+                            UserSettings.Instance.SetConnectionState((int)ConnectionStates.OFFLINE);
                             HandleSocialEvents.Instance.LoginOffline(LoginManager.Instance.usernameInputText, m_sPassword, localUsers[nUserIndex].id);
                             return true;
                         }

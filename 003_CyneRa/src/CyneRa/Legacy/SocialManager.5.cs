@@ -363,7 +363,7 @@ namespace CyneRa.Legacy
                         OAuthClass activeOAuthClass = GetActiveOAuthClass();
                         if (activeOAuthClass != null)
                         {
-                            form.AddField(activeOAuthClass.oAuthType == SocialCommon.enu_OAUTH.EOAUTH_GOOGLE ? "googleClassId" : "cleverClassId", activeOAuthClass.id);
+                            form.AddField(activeOAuthClass.oAuthType == OAuthClass.OAuthType.Google ? "googleClassId" : "cleverClassId", activeOAuthClass.id);
                         }
                     }
 

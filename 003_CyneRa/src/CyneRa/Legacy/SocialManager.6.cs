@@ -440,7 +440,7 @@ namespace CyneRa.Legacy
             OAuthClass oAuthClass = GetActiveOAuthClass();
             if (oAuthClass != null)
             {
-                pForm.AddField(oAuthClass.oAuthType == OAuthType.Google ? "googleClassId" : "cleverClassId", oAuthClass.id);
+                pForm.AddField(oAuthClass.oAuthType == OAuthClass.OAuthType.Google ? "googleClassId" : "cleverClassId", oAuthClass.id);
             }
         }
         pForm.AddField("IsFavorited", bLiked.ToString());

@@ -313,7 +313,7 @@ namespace CyneRa.Legacy
                 {
                     // The field name depends on the provider: a Google class sends googleClassId,
                     // and every other OAuth type falls through to cleverClassId.
-                    form.AddField(oAuthClass.oAuthType == OAuthService.OAuthType.Google ? "googleClassId" : "cleverClassId", oAuthClass.id);
+                    form.AddField(oAuthClass.oAuthType == OAuthClass.OAuthType.Google ? "googleClassId" : "cleverClassId", oAuthClass.id);
                 }
             }
 

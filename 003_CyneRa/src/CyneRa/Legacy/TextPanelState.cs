@@ -360,7 +360,7 @@ namespace CyneRa.Legacy
             }
         }
 
-        public void OnLayerSelect(GameObject shape, bool isText)
+        public void OnLayerSelect(GameObject shape, bool isText = false)
         {
 
             if (ShapeManager.Instance != null)

@@ -1343,8 +1343,8 @@ namespace CyneRa.Legacy
             parentViewingToggle.value = parentAllowsViewing;
             parentSharingToggle.value = parentAllowsSharing;
             parentCommentsToggle.value = parentAllowsComments;
-            SocialManager.Instance.m_eViewingPolicy = parentAllowsViewing ? EnuPolicyScope.Public : EnuPolicyScope.None;
-            SocialManager.Instance.m_eSharingPolicy = parentAllowsSharing ? EnuPolicyScope.Public : EnuPolicyScope.None;
+            SocialManager.Instance.m_eViewingPolicy = parentAllowsViewing ? EnuPolicyScope.Worldwide : EnuPolicyScope.Blocked;
+            SocialManager.Instance.m_eSharingPolicy = parentAllowsSharing ? EnuPolicyScope.Worldwide : EnuPolicyScope.Blocked;
             SocialManager.Instance.banComments = !parentAllowsComments;
         }
 
@@ -1380,8 +1380,8 @@ namespace CyneRa.Legacy
                 parentAllowsViewing = parentViewingToggle.value;
                 parentAllowsSharing = parentSharingToggle.value;
                 parentAllowsComments = parentCommentsToggle.value;
-                SocialManager.Instance.m_eViewingPolicy = parentAllowsViewing ? EnuPolicyScope.Public : EnuPolicyScope.None;
-                SocialManager.Instance.m_eSharingPolicy = parentAllowsSharing ? EnuPolicyScope.Public : EnuPolicyScope.None;
+                SocialManager.Instance.m_eViewingPolicy = parentAllowsViewing ? EnuPolicyScope.Worldwide : EnuPolicyScope.Blocked;
+                SocialManager.Instance.m_eSharingPolicy = parentAllowsSharing ? EnuPolicyScope.Worldwide : EnuPolicyScope.Blocked;
                 SocialManager.Instance.banComments = !parentAllowsComments;
                 SocialManager.Instance.SetParentPermissions(parentPIN, parentAllowsViewing, parentAllowsSharing, parentAllowsComments, HandleSocialEvents.Instance.gameObject);
             }

@@ -2,15 +2,11 @@ using System;
 using SpaceGraphicsToolkit.NotificationSystem;
 using UnityEngine;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
-using CyneRa.PlanetCollabScene.Common;
-using CyneRa.PlanetCollabScene.PlanetPlayerControllerCommon;
-using CyneRa.PlanetCollabScene.UIView.FeedbackView;
 using Obvious.Soap;
 using TMPro;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UIElements;
 
 namespace CyneRa.PlanetCollabScene
 {

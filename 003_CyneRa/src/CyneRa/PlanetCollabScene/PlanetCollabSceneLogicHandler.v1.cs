@@ -1,7 +1,6 @@
 using CyneRa.Common;
 using CyneRa.Common.DataModels;
 using CyneRa.Common.OutfitLoader;
-using GardaZoCore.Scripts.DataModels;
 using Custom.PriorityEventService;
 using Newtonsoft.Json;
 using System.Collections;
@@ -9,12 +8,8 @@ using System.Collections.Generic;
 using CyneRa.FishNetModule.Common;
 using UnityEngine;
 using Custom.Editor;
-using Custom.Pooling;
-using Item = CyneRa.Doodle.Item;
-using CyneRa.Common.FishNetModule;      
 using CyneRa.PlanetCollabScene.ActionDrivenObject;     
 using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
-using CyneRa.Common.Audio;
 using UnityEngine.Rendering.PostProcessing;
 
 namespace CyneRa.PlanetCollabScene

@@ -1,6 +1,5 @@
 using CyneRa.Common.SocialEvents;
 using CyneRa.Legacy;
-using CyneRa.PlanetCollabScene.Social;
 using UnityEngine;
 
 namespace CyneRa.PlanetCollabScene

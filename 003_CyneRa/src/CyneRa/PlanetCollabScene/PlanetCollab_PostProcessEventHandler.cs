@@ -2,7 +2,6 @@ using Custom.Observables;
 using Custom.PriorityEventService;
 using FishNet.Object;
 using CyneRa.Common;
-using CyneRa.Common.PlanetCollab;
 using CyneRa.FishNetModule.Common;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using UnityEngine;

@@ -9,7 +9,6 @@ using Cysharp.Threading.Tasks;
 using FishNet.Managing;
 using FishNet.Serializing;
 using FishNet.Transporting;
-using CyneRa.Common.Core;
 using CyneRa.Common.DataModels;
 using CyneRa.FishNetModule.Client;
 using CyneRa.Common;
@@ -683,7 +682,8 @@ namespace CyneRa.PlanetCollabScene
                         };
                     
                     _externalEventNotifier.NotifyEvent("PlanetCollab_TrySpawnLocalPlayer", spawnRequest);
-                    _externalDataBlackBoard.TryAddData("PlanetCollab_CurrentInputSystem", InputSystemType.Desktop);
+                    // Stored as an int, as the runtime editor stores it: the camera FSM unboxes it with (int).
+                    _externalDataBlackBoard.TryAddData("PlanetCollab_CurrentInputSystem", (object)(int)InputSystemType.Desktop);
                     break;
 
                 case LoadingStatus_Player.PlayerSpawned:

@@ -2,7 +2,6 @@ using System.Collections;
 using Battlehub.RTCommon;
 using Custom.Editor;
 using Custom.PriorityEventService;
-using DataModel.Planet;
 using CyneRa.Common;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using CyneRa.PlanetCollabScene.CameraSystem;

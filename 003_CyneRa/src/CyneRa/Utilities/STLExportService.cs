@@ -3,7 +3,6 @@ using Crosstales.FB;
 using CyneRa.Common;
 using CyneRa.Legacy;
 using CyneRa.PlatformPermissions;
-using NativeFilePickerNamespace;
 using Sketch.Core;
 using Sketch.Helper;
 using System;

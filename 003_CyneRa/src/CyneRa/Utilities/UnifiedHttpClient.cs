@@ -130,7 +130,7 @@ namespace CyneRa.Utilities
                     stopRetry = (tries >= retryLimit);
                     // Only HttpRequestException is caught; I/O errors while writing the file reach
                     // the caller.
-                    Stream contentStream = await client.GetStreamAsync(requestUri);
+                    Stream contentStream = await client.GetStreamAsync(LocalServer.Redirect(requestUri));
                     using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
                         contentStream.CopyTo(fileStream);
@@ -160,6 +160,8 @@ namespace CyneRa.Utilities
         /// </summary>
         public static async Task<HttpResponseMessage> SendHttpRequest(HttpRequestMessage message, int requestTimeout = 100, int retryLimit = 3)
         {
+            // Every server is reached on this machine (LocalServer's setting).
+            message.RequestUri = new Uri(LocalServer.Redirect(message.RequestUri.ToString()));
             if (useUnifiedHttpClient)
             {
                 return await GetHttpRequestMessageResponse(message, requestTimeout, retryLimit, false);

@@ -82,7 +82,7 @@ namespace Sketch.Helper
         /// Copies all sixteen elements one by one, so starting from identity has no effect on the
         /// result.
         /// </summary>
-        public static Matrix4x4 SerializableMatrixToMatrix4x4(SerializableMatrix m)
+        public static Matrix4x4 SerializableMatrixToMatrix4x4(this SerializableMatrix m)
         {
             var resultValue = Matrix4x4.identity;
             resultValue.m00 = m.m00;
@@ -112,7 +112,7 @@ namespace Sketch.Helper
         /// Diagonal zeros are swapped for float.Epsilon only in the serialized copy; the input
         /// matrix keeps its zeros.
         /// </summary>
-        public static SerializableMatrix Matrix4x4ToSerializableMatrix(Matrix4x4 targetMatrix)
+        public static SerializableMatrix Matrix4x4ToSerializableMatrix(this Matrix4x4 targetMatrix)
         {
             var result = new SerializableMatrix(
                 targetMatrix.m00,

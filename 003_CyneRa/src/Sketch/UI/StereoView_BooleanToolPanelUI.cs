@@ -4,7 +4,6 @@ using Sketch.Components;
 using Sketch.Core.FSM;
 using Sketch.Core;
 using TMPro;
-using Sketch.UI.REAL3D;
 using UnityEngine;
 using UnityEngine.UI;
 using SmartLocalization;

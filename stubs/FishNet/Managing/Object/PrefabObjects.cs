@@ -11,8 +11,6 @@ namespace FishNet.Managing.Object
     {
         [SerializeField] private List<NetworkObject> _prefabs = new List<NetworkObject>();
 
-        public int GetObjectCount() { return _prefabs.Count; }
-
         public void AddObject(NetworkObject networkObject)
         {
             networkObject.m_PrefabId = _prefabs.Count;

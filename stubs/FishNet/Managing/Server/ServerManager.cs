@@ -16,7 +16,6 @@ namespace FishNet.Managing.Server
     public sealed class ServerManager : MonoBehaviour
     {
         public event Action<NetworkConnection, RemoteConnectionStateArgs> OnRemoteConnectionState;
-        public event Action<ServerConnectionStateArgs> OnServerConnectionState;
 
         /// <summary>Stand-in hook for PlayerSpawner: a client is connected and has been sent the spawned objects.</summary>
         internal event Action<NetworkConnection> ClientReady;
@@ -34,8 +33,6 @@ namespace FishNet.Managing.Server
         public Dictionary<int, NetworkConnection> Clients { get { return m_Clients; } }
 
         public bool Started { get { return m_Started; } }
-
-        public bool StartConnection() { return Transport.StartConnection(true); }
 
         public bool StartConnection(ushort port)
         {
@@ -86,12 +83,6 @@ namespace FishNet.Managing.Server
             foreach (NetworkConnection conn in m_Clients.Values.ToList()) Send(conn, packet);
         }
 
-        public void Despawn(GameObject go, DespawnType? despawnType = null)
-        {
-            NetworkObject nob = go == null ? null : go.GetComponent<NetworkObject>();
-            if (nob != null) Despawn(nob, despawnType);
-        }
-
         public void Despawn(NetworkObject networkObject, DespawnType? despawnType = null)
         {
             if (networkObject == null || !networkObject.IsServerInitialized) return;
@@ -123,7 +114,6 @@ namespace FishNet.Managing.Server
                 m_Spawned.Clear();
                 m_Clients.Clear();
             }
-            LoopbackNetwork.Raise(OnServerConnectionState, new ServerConnectionStateArgs(state, 0));
         }
 
         internal void OnRemoteConnectionState_Internal(RemoteConnectionState state, int clientId)

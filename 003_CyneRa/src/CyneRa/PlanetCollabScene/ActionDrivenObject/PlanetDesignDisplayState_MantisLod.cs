@@ -2,7 +2,6 @@ using Battlehub.RTEditor.Models;
 using Custom.PriorityEventService;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using I2.Loc.SimpleJSON;
 using CyneRa.Common;
 using CyneRa.PlanetCollabScene.DataCaching;
 using UnityEngine;

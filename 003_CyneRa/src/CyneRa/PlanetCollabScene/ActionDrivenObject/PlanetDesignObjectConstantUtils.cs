@@ -1,7 +1,5 @@
 #region
 
-using CyneRa.PlanetCollabScene.Common;
-using ParadoxNotion;
 using UnityEngine;
 using UnityEngine.UI;
 

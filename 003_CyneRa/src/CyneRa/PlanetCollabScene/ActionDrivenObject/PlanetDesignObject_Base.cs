@@ -2,7 +2,6 @@ using System.Collections;
 using Custom.Editor;
 using Custom.PriorityEventService;
 using Custom.Tool;
-using I2.Loc.SimpleJSON;
 using CyneRa.Common;
 using CyneRa.Common.DataModels;
 using Obvious.Soap;

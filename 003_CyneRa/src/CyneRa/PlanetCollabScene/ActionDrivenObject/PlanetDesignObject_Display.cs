@@ -1,10 +1,8 @@
 using CyneRa.Common;
 using DG.Tweening;
-using Custom.StateMachine;
 using Custom.Editor;
 using CyneRa.Common.DataModels;
 using CyneRa.FishNetModule.Common;
-using CyneRa.PlanetCollabScene.DesignSelectionSystem;
 using CyneRa.PlanetCollabScene.PlanetParticleSystem;
 using System;
 using System.Collections;

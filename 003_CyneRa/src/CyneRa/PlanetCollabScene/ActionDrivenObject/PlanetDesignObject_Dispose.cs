@@ -1,9 +1,7 @@
 using Custom.PriorityEventService;
-using Custom.StateMachine;
 using Custom.Editor;
 using DG.Tweening;
 using MEC;
-using CyneRa.PlanetCollabScene.DesignSelectionSystem;
 using CyneRa.PlanetCollabScene.PlanetParticleSystem;
 using CyneRa.Common;
 using System;

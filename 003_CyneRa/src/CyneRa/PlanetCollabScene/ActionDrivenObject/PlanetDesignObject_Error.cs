@@ -1,4 +1,3 @@
-using Custom.StateMachine;
 
 namespace CyneRa.PlanetCollabScene.ActionDrivenObject
 {

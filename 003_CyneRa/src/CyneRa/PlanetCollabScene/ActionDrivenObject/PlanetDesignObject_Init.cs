@@ -1,4 +1,3 @@
-using Custom.StateMachine;
 using UnityEngine;
 
 namespace CyneRa.PlanetCollabScene.ActionDrivenObject

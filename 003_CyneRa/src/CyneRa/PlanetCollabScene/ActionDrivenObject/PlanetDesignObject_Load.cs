@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using CyneRa.PlanetCollabScene.PlanetParticleSystem;
 using CyneRa.Common;
 using Obvious.Soap;
-using CyneRa.PlanetCollabScene.PlanetResourceSystem;
 using CyneRa.Legacy;
 
 using SDebug = UnityEngine.Debug;

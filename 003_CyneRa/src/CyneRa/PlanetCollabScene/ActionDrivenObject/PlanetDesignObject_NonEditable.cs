@@ -5,9 +5,6 @@ using CyneRa.Legacy;
 
 using SDebug = UnityEngine.Debug;
 using CyneRa.FishNetModule.Common;
-using ECM2.Examples.FPS;
-using CyneRa.PlanetCollabScene.PlanetShieldSystem;
-using CyneRa.PlanetCollabScene.PlanetAtmosphereSystem;
 
 namespace CyneRa.PlanetCollabScene.ActionDrivenObject
 {

@@ -7,7 +7,6 @@ using CyneRa.Legacy;
 using UnityEngine;
 using Newtonsoft.Json;
 using Custom.PriorityEventService;
-using Custom.Observables.ObservableCollections;
 
 namespace CyneRa.PlanetCollabScene.ActionDrivenObject
 {

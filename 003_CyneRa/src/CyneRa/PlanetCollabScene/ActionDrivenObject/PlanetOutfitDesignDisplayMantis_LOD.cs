@@ -17,7 +17,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         [SerializeField]
         private MemorySizeToIntSerializableDictionaryScriptable _deviceMemorySizeTable;
 
-        [Custom.Editor.InspectorReadOnlyAttribute]
+        [Custom.Editor.InspectorReadOnly]
         [SerializeField]
         private bool _isDeviceLowMemory;
 

@@ -3,8 +3,6 @@
 using DG.Tweening;
 using FishNet.Object;
 using FishNet.Connection;
-using CyneRa.PlanetCollabScene.Common;
-using CyneRa.PlanetCollabScene.PlanetPlayerControllerCommon;
 using Newtonsoft.Json;
 using Obvious.Soap;
 using UnityEngine;

@@ -1,15 +1,10 @@
 using SpaceGraphicsToolkit.NotificationSystem;
 using UnityEngine;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
-using CyneRa.PlanetCollabScene.PlanetEnvironmentSystem.Chunks;
-using CyneRa.PlanetCollabScene.PropSystem;
 using Newtonsoft.Json;
-using ParadoxNotion;
-using UnityEngine.AddressableAssets;
 using Vector3 = UnityEngine.Vector3;
 using Random = UnityEngine.Random;
 using System;
-using CyneRa.PlanetCollabScene.PlanetPlayerControllerCommon;
 
 namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
 {

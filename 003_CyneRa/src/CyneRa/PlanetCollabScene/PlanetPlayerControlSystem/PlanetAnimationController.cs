@@ -1,4 +1,3 @@
-using FishNet.Component.Animating;
 using CyneRa.FishNetModule.Common;
 using System.Collections;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using FishNet.Object;
 using CyneRa.FishNetModule.Common;
-using CyneRa.FishNetModule.Common.Core.Networking;
 using UnityEngine;
 
 namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem

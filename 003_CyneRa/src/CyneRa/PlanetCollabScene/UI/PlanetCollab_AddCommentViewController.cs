@@ -1,6 +1,5 @@
 using Custom.PriorityEventService;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
-using CyneRa.PlanetCollabScene.MetaverseSocial;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Custom.PriorityEventService;
 using CyneRa.Common;
 using Newtonsoft.Json;
-using CyneRa.Common.Utilities;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using CyneRa.Common.DataModels;
 

@@ -1,8 +1,6 @@
 using Custom.PriorityEventService;
 using Custom.SerializableDictionary;
-using CyneRa.Planet.UI.PlanetEmote;
 using CyneRa.FishNetModule.Common;
-using CyneRa.Common.Utilities;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;

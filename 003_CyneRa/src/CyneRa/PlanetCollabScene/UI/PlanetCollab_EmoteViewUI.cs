@@ -7,7 +7,6 @@ using Custom.SerializableDictionary;
 using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
 using CyneRa.Common;
 using CyneRa.Common.DataModels;
-using CyneRa.Common.Utilities;
 
 namespace CyneRa.PlanetCollabScene.UI
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyneRa.PlanetCollabScene.SceneAssets;
 using TMPro;
 using DG.Tweening;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using CyneRa.PlanetCollabScene.ModifyDesignView;
 using SpaceGraphicsToolkit;
 using UnityEngine;
 

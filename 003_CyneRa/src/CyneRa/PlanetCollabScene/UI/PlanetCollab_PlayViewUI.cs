@@ -7,7 +7,6 @@ using CyneRa.Common.DataModels;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
 using Custom.PriorityEventService;
-using ECM2.Character;
 
 
 namespace CyneRa.PlanetCollabScene.UI

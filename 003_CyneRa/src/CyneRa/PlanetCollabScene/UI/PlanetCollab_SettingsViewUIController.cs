@@ -7,7 +7,6 @@ using TMPro;
 using SmartLocalization;
 using System;
 using CyneRa.Common.DataModels;
-using CyneRa.PlanetCollabScene.FSMSystem;
 using Custom.PriorityEventService;
 
 namespace CyneRa.PlanetCollabScene.UI

@@ -5,7 +5,6 @@ using Custom.PriorityEventService;
 using System.Collections.Generic;
 using DG.Tweening;
 using Custom.Editor;
-using CyneRa.FishNetModule.Common.Core;
 
 namespace CyneRa.PlanetCollabScene.UI
 {

@@ -6,6 +6,7 @@ using Sketch.Core;
 using Sketch.Helper;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Sketch.Components;
 using Sketch.Components.UI;
 
 namespace Sketch.UI.ContextWheel {

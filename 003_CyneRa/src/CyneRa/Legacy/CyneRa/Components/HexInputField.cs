@@ -1,6 +1,7 @@
 using UnityEngine;
+using CyneRa.Legacy;
 
-namespace CyneRa.Legacy.CyneRa.Components
+namespace CyneRa.Components
 {
     public class HexInputField : MonoBehaviour
     {

@@ -4,7 +4,7 @@ using SmartLocalization.Editor;
 using TMPro;
 using UnityEngine;
 
-namespace CyneRa.Legacy.SmartLocalization.Editor
+namespace SmartLocalization.Editor
 {
     /// <summary>
     /// An extension to allow localization in gameobjects with TextMeshProGUIText script.

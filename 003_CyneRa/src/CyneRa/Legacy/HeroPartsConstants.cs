@@ -1,0 +1,15 @@
+using DataModel;
+
+namespace CyneRa.Legacy
+{
+    /// <summary>
+    /// Hero editor tabs whose colour comes from the colour picker rather than a part tint: hair,
+    /// facial hair and skin. HeroEditor.GetSelectedTab answers with these slot types.
+    /// </summary>
+    public static class HeroPartsConstants
+    {
+        public const MeshType HAIR = MeshType.SKELETON_HAIR;
+        public const MeshType FACIALHAIR = MeshType.SKELETON_BEARD;
+        public const MeshType SKIN = MeshType.HeroSkin;
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+    /// <summary>A recorded clip as the bytes of a WAV file (16-bit PCM), for a note's voice upload.</summary>
+    public static class SavWav
+    {
+        /// <summary>The clip's samples as a WAV file, and its sampling frequency.</summary>
+        public static byte[] GetWav(AudioClip clip, out uint frequency)
+        {
+            var samples = new float[clip.samples * clip.channels];
+            clip.GetData(samples, 0);
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                int dataSize = samples.Length * 2;
+                writer.Write(new[] { 'R', 'I', 'F', 'F' });
+                writer.Write(36 + dataSize);
+                writer.Write(new[] { 'W', 'A', 'V', 'E', 'f', 'm', 't', ' ' });
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)clip.channels);
+                writer.Write(clip.frequency);
+                writer.Write(clip.frequency * clip.channels * 2);
+                writer.Write((short)(clip.channels * 2));
+                writer.Write((short)16);
+                writer.Write(new[] { 'd', 'a', 't', 'a' });
+                writer.Write(dataSize);
+                foreach (float s in samples)
+                {
+                    writer.Write((short)(Mathf.Clamp(s, -1f, 1f) * short.MaxValue));
+                }
+                writer.Flush();
+                frequency = (uint)clip.frequency;
+                return stream.ToArray();
+            }
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace CyneRa.Legacy
+{
+	/// <summary>
+	/// An NGUI button that stays selected once clicked. Buttons under the same selectableButtonRoot
+	/// form a group: selecting one deselects the others. A click on a selected button with
+	/// keepOneSelected does not deselect it. onClickWhenSelecting runs when a click selects it.
+	/// </summary>
+	public class UIButtonSelectable : UIButton
+	{
+		public bool isSelected = false;
+		public bool keepOneSelected = false;
+		public Transform selectableButtonRoot;
+		public SelectableButtonType buttonType = SelectableButtonType.None;
+		public UIWidget[] sprites = new UIWidget[0];
+		public Color selectedColor = Color.white;
+		public Color unselectedColor = new Color(0.6f, 0.6f, 0.6f, 1f);
+		public List<EventDelegate> onClickWhenSelecting = new List<EventDelegate>();
+
+		protected virtual void Start()
+		{
+			UpdateColor();
+		}
+
+		public override void OnClick()
+		{
+			if (!isEnabled)
+				return;
+
+			bool wasSelected = isSelected;
+			if (!(wasSelected && keepOneSelected))
+				ChangeSelection(!wasSelected);
+
+			if (isSelected && selectableButtonRoot != null)
+			{
+				foreach (UIButtonSelectable other in selectableButtonRoot.GetComponentsInChildren<UIButtonSelectable>(true))
+				{
+					if (other != this && other.selectableButtonRoot == selectableButtonRoot && other.isSelected)
+						other.ChangeSelection(false);
+				}
+			}
+
+			base.OnClick();
+
+			if (isSelected && !wasSelected)
+				EventDelegate.Execute(onClickWhenSelecting);
+		}
+
+		public void ChangeSelection(bool selected = false)
+		{
+			isSelected = selected;
+			UpdateColor();
+		}
+
+		public void UpdateColor()
+		{
+			if (sprites == null)
+				return;
+			foreach (UIWidget sprite in sprites)
+			{
+				if (sprite != null)
+					sprite.color = isSelected ? selectedColor : unselectedColor;
+			}
+		}
+	}
+}

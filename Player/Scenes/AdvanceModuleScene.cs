@@ -1,0 +1,159 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The advance module (sketch) scene, opened additively by AdvanceModuleLoader on
+    /// ME_OnInitializingSubModule: the scene singletons (drawing manager with its state, design-data and
+    /// snapshot handlers, records, shortcuts, cameras, input, UI, dimensions, constraints, selection,
+    /// drawing resources, outline effect), the default XZ drawing plane (tagged "DrawingSurface", with a
+    /// collider), the shape canvas and the prefab templates the module instantiates (control point,
+    /// edge, polygon, solid), kept inactive under a "Templates" root.
+    /// </summary>
+    public static class AdvanceModuleScene
+    {
+        public const string Name = "Maker3D_AdvanceModuleScene";
+
+        public static void Build(Scene scene)
+        {
+            var root = Make("AdvanceModule");
+            var managers = Make("Managers", root.transform);
+
+            var stateHandler = Add(managers, "Sketch.Core.SketchStateHandler");
+            var dataHandler = Add(managers, "Sketch.Core.SketchDesignDataHandler");
+            var snapshotHandler = Add(managers, "Sketch.Core.SketchSnapshotHandler");
+            foreach (var typeName in new[]
+            {
+                "Sketch.Core.SketchRecordsManager", "Sketch.Core.SketchKeyboardShortcutService", "Sketch.Core.SketchInputManager",
+                "Sketch.UI.AdvanceModuleUIManager", "Sketch.Core.GraphDimensionManager", "Sketch.Core.VisualDimensionsManager",
+                "Sketch.Core.GraphNodeConstraintManager", "Sketch.UI.Core.SketchInteractableSelection", "Sketch.Rendering.ScreenSpaceOutlineEffect"
+            })
+                Add(Make(typeName.Substring(typeName.LastIndexOf('.') + 1), managers.transform), typeName);
+
+            // Cameras: the 2D sketch camera and the 3D (stereo) camera, each with a physics raycaster.
+            var cameras = Make("Cameras", root.transform);
+            var sketchCamera = Make("SketchCamera", cameras.transform).AddComponent<Camera>();
+            sketchCamera.orthographic = true;
+            sketchCamera.transform.position = new Vector3(0f, 20f, 0f);
+            sketchCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            var stereoCamera = Make("StereoCamera", cameras.transform).AddComponent<Camera>();
+            stereoCamera.transform.position = new Vector3(0f, 10f, -10f);
+            stereoCamera.transform.LookAt(Vector3.zero);
+            var cameraManager = Add(Make("SketchCameraManager", cameras.transform), "Sketch.Core.SketchCameraManager");
+            if (cameraManager != null)
+            {
+                Set(cameraManager, "_sketchCamera", sketchCamera);
+                Set(cameraManager, "_stereoCamera", stereoCamera);
+                Set(cameraManager, "_sketchCamRaycaster", Add(sketchCamera.gameObject, "UnityEngine.EventSystems.PhysicsRaycaster"));
+                Set(cameraManager, "_stereoCamRaycaster", Add(stereoCamera.gameObject, "UnityEngine.EventSystems.PhysicsRaycaster"));
+                Set(cameraManager, "_sketchCamController", Add(stereoCamera.gameObject, "Sketch.Core.Cam.SketchCameraController"));
+                Set(cameraManager, "_transformGizmo3D", Add(stereoCamera.gameObject, "RuntimeGizmos.TransformGizmo3D"));
+                Set(cameraManager, "_transformGizmo2D", Add(sketchCamera.gameObject, "RuntimeGizmos.TransformGizmo2D"));
+            }
+
+            // Scene roots the drawing manager parents generated objects under.
+            var parentRoot = Make("SketchRoot", root.transform);
+            var surfacesRoot = Make("Surfaces", parentRoot.transform);
+            var solids = Make("SolidShapes", parentRoot.transform);
+            var polygons = Make("PolygonShapes", parentRoot.transform);
+
+            var canvas = Make("SketchShapeCanvas", parentRoot.transform);
+            var shapeCanvas = Add(canvas, "Sketch.Components.SketchShapeCanvas");
+            if (dataHandler != null) Set(dataHandler, "_sketchShapeCanvas", shapeCanvas);
+
+            var defaultPlane = MakeSurface("DefaultPlane_XZ", surfacesRoot.transform, true);
+
+            var drawingManager = Add(managers, "Sketch.Core.DrawingManager");
+            if (drawingManager != null)
+            {
+                Set(drawingManager, "_sketchStateHandler", stateHandler);
+                Set(drawingManager, "_sketchDesignDataHandler", dataHandler);
+                Set(drawingManager, "_sketchSnapshotHandler", snapshotHandler);
+                if (defaultPlane != null)
+                    Set(drawingManager, "_defaultPlaneSurfaces", new List<Component> { defaultPlane });
+                Set(drawingManager, "_parentRoot", parentRoot.transform);
+                Set(drawingManager, "_surfacesRoot", surfacesRoot.transform);
+                Set(drawingManager, "_solidObjectsParentRoot", solids.transform);
+                Set(drawingManager, "_polygonShapesParentRoot", polygons.transform);
+            }
+
+            // Prefab templates, inactive so they only live through Instantiate.
+            var templates = Make("Templates", root.transform, false);
+            var resources = Add(Make("SketchDrawingResourceManager", managers.transform), "Sketch.Components.UI.SketchDrawingResourceManager");
+            if (resources != null)
+            {
+                Set(resources, "_controlPointPrefab", MakeControlPoint(templates.transform));
+                Set(resources, "_edgePrefab", MakeWithMesh("EdgeTemplate", templates.transform, "Sketch.Components.SketchSceneEdge", "Edge"));
+                Set(resources, "_polygonPrefab", MakeWithMesh("PolygonTemplate", templates.transform, "Sketch.Components.PolygonShape", "Polygon"));
+                Set(resources, "_solidPrefab", MakeWithMesh("SolidTemplate", templates.transform, "Sketch.Components.SolidShape", "SolidShape"));
+                Set(resources, "_sketchSurfaceTemplatePrefab", MakeSurface("SurfaceTemplate", templates.transform, false)?.gameObject);
+            }
+        }
+
+        /// <summary>A drawing surface: the SketchOnSurface root, its visual plane (a collider tagged "DrawingSurface") and its roots.</summary>
+        static Component MakeSurface(string name, Transform parent, bool isDefaultPlane)
+        {
+            var surfaceObject = Make(name, parent);
+            var visual = Make("VisualDrawingSurface", surfaceObject.transform);
+            visual.tag = "DrawingSurface";
+            var filter = visual.AddComponent<MeshFilter>();
+            filter.sharedMesh = Plane(50f);
+            var collider = visual.AddComponent<MeshCollider>();
+            collider.sharedMesh = filter.sharedMesh;
+            var surface = Add(surfaceObject, "Sketch.Core.SketchOnSurface");
+            if (surface == null) return null;
+            Set(surface, "_isDefaultPlane", isDefaultPlane);
+            Set(surface, "_visualDrawingSurface", visual);
+            Set(surface, "_visualSurfaceCollider", collider);
+            Set(surface, "_sketchRoot", Make("SketchRoot", surfaceObject.transform).transform);
+            Set(surface, "_cPointRoot", Make("CPoints", surfaceObject.transform).transform);
+            Set(surface, "_edgeRoot", Make("Edges", surfaceObject.transform).transform);
+            Set(surface, "_staticConstraintSpawnRoot", Make("Constraints", surfaceObject.transform).transform);
+            return surface;
+        }
+
+        static GameObject MakeControlPoint(Transform parent)
+        {
+            var go = Make("ControlPointTemplate", parent);
+            go.tag = "ControlPoint";
+            var sphere = go.AddComponent<SphereCollider>();
+            sphere.radius = 0.15f;
+            go.AddComponent<MeshFilter>();
+            var renderer = go.AddComponent<MeshRenderer>();
+            var cpoint = Add(go, "Sketch.Components.CPoint");
+            if (cpoint != null)
+            {
+                Set(cpoint, "_localMeshRenderer", renderer);
+                Set(cpoint, "_localMeshCollider", sphere);
+            }
+            return go;
+        }
+
+        static GameObject MakeWithMesh(string name, Transform parent, string typeName, string tag)
+        {
+            var go = Make(name, parent);
+            go.tag = tag;
+            go.AddComponent<MeshFilter>();
+            var renderer = go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshCollider>();
+            var component = Add(go, typeName);
+            if (component != null && typeName.EndsWith("SolidShape"))
+                Set(component, "_meshRenderer", renderer);
+            return go;
+        }
+
+        /// <summary>A flat square on XZ, centred on the origin, facing up.</summary>
+        static Mesh Plane(float halfSize)
+        {
+            var mesh = new Mesh();
+            mesh.vertices = new[] { new Vector3(-halfSize, 0f, -halfSize), new Vector3(-halfSize, 0f, halfSize), new Vector3(halfSize, 0f, halfSize), new Vector3(halfSize, 0f, -halfSize) };
+            mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+            mesh.RecalculateNormals();
+            mesh.RecalculateBounds();
+            return mesh;
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The home scene, opened additively by SocialManager's login flow through the persistent scene's
+    /// ME_TryOpenScene event: the home references (ReferenceManagerStart), the gallery (DesignManager with a paged
+    /// list of eight cells, GallerySearch) and the home menu.
+    /// </summary>
+    public static class StartScene
+    {
+        public const string Name = "Maker3DStart";
+
+        static void TrySet(Component target, string member, object value)
+        {
+            if (target == null) return;
+            try { Set(target, member, value); }
+            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
+        }
+
+        public static void Build(Scene scene)
+        {
+            var root = Make("StartRoot");
+            var references = Add(root, "CyneRa.Legacy.ReferenceManagerStart");
+            TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
+
+            var gallery = MakeUI("Gallery", root.transform);
+            var wrap = MakeUI("GalleryWrapContent", gallery.transform);
+            var wrapContent = wrap.AddComponent<UIWrapContent>();
+            wrapContent.columnCount = 4;
+            for (int i = 0; i < 8; i++) Add(MakeUI("GalleryItem" + i, wrap.transform), "CyneRa.Legacy.BrowserItemClick");
+
+            var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
+            TrySet(designs, "wrapContent", wrapContent);
+            TrySet(designs, "selectedGalleryItemRoot", Make("SelectedGalleryItem", gallery.transform, false));
+            TrySet(designs, "ownedDesignsLoadingLabel", Make("OwnedDesignsLoading", gallery.transform, false));
+            foreach (var button in new[] { "buttonGallery", "buttonMyDesigns", "buttonOtherUsersDesigns" })
+            {
+                var go = MakeUI(button, gallery.transform);
+                var selectable = Add(go, "CyneRa.Legacy.UIButtonSelectable");
+                TrySet(designs, button, selectable);
+            }
+            Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
+            Add(Make("HomeMenu", root.transform), "CyneRa.Legacy.HomeMenu");
+        }
+    }
+}

@@ -1,0 +1,62 @@
+// Stand-in for ArabicSupport.ArabicFixer (Arabic Support, with the app's own IsCurrentLanguageArabic): text with Arabic letters is put in visual (right-to-left) order; letters are not joined into their presentation forms, and lines are not re-wrapped.
+using SmartLocalization;
+using UnityEngine;
+
+namespace ArabicSupport
+{
+    public static class ArabicFixer
+    {
+        /// <summary>True when the loaded language is Arabic or Persian.</summary>
+        public static bool IsCurrentLanguageArabic
+        {
+            get
+            {
+                if (!LanguageManager.HasInstance) return false;
+                var code = LanguageManager.Instance.CurrentlyLoadedCulture?.languageCode;
+                return code != null && (code.StartsWith("ar") || code.StartsWith("fa"));
+            }
+        }
+
+        public static bool HasArabicCharacters(string text)
+        {
+            if (string.IsNullOrEmpty(text)) return false;
+            foreach (char c in text)
+                if ((c >= '\u0600' && c <= '\u06FF') || (c >= '\u0750' && c <= '\u077F') || (c >= '\uFB50' && c <= '\uFEFF')) return true;
+            return false;
+        }
+
+        public static string Fix(string str, bool showTashkeel = false, bool useHinduNumbers = true)
+        {
+            if (!HasArabicCharacters(str)) return str;
+            var chars = str.ToCharArray();
+            System.Array.Reverse(chars);
+            return new string(chars);
+        }
+
+        public static string GetCorrectMultiLineText(string text, int width, UIFont font, int fontSize)
+        {
+            return Fix(text, true);
+        }
+
+        public static string GetCorrectMultiLineTextTMP(TMPro.TMP_Text textComponent, string text, int width, float fontSize)
+        {
+            return Fix(text, true);
+        }
+
+        /// <summary>In Arabic, left and right pivots swap sides.</summary>
+        public static UIWidget.Pivot GetProperPivot(UIWidget.Pivot pivot)
+        {
+            if (!IsCurrentLanguageArabic) return pivot;
+            switch (pivot)
+            {
+                case UIWidget.Pivot.TopLeft: return UIWidget.Pivot.TopRight;
+                case UIWidget.Pivot.TopRight: return UIWidget.Pivot.TopLeft;
+                case UIWidget.Pivot.Left: return UIWidget.Pivot.Right;
+                case UIWidget.Pivot.Right: return UIWidget.Pivot.Left;
+                case UIWidget.Pivot.BottomLeft: return UIWidget.Pivot.BottomRight;
+                case UIWidget.Pivot.BottomRight: return UIWidget.Pivot.BottomLeft;
+                default: return pivot;
+            }
+        }
+    }
+}

@@ -1,0 +1,88 @@
+// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), shown and hidden at once; a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Doozy.Engine.UI
+{
+    public class UIPopup : MonoBehaviour
+    {
+        static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
+
+        /// <summary>The popups shown and not yet hidden, oldest first.</summary>
+        public static readonly List<UIPopup> VisiblePopups = new List<UIPopup>();
+
+        public string PopupName;
+        public UIPopupContentReferences Data = new UIPopupContentReferences();
+        public UIContainer Container = new UIContainer();
+        public bool HideOnClickOverlay;
+        public bool DestroyAfterHide = true;
+        public int QueueRank;
+        public bool AddToPopupQueue;
+
+        public bool IsVisible { get; private set; }
+        public bool IsHidden => !IsVisible;
+
+        public static bool AnyPopupVisible { get { Prune(); return VisiblePopups.Count > 0; } }
+
+        /// <summary>The most recently shown popup still visible, or null.</summary>
+        public static UIPopup LastShownPopup { get { Prune(); return VisiblePopups.Count > 0 ? VisiblePopups[VisiblePopups.Count - 1] : null; } }
+
+        /// <summary>Stand-in only: what Doozy's popup database holds, the prefab of a popup name.</summary>
+        public static void RegisterPopup(string popupName, GameObject prefab) { s_Prefabs[popupName] = prefab; }
+
+        /// <summary>A new, not yet shown instance of the named popup (under the "PopupCanvas" canvas when there is one), or null for an unknown name.</summary>
+        public static UIPopup GetPopup(string popupName)
+        {
+            if (string.IsNullOrEmpty(popupName) || !s_Prefabs.TryGetValue(popupName, out var prefab) || prefab == null)
+            {
+                Debug.LogWarning("UIPopup: no popup named '" + popupName + "' in the popup database");
+                return null;
+            }
+            var canvas = UICanvas.GetUICanvas("PopupCanvas");
+            var go = canvas != null ? Instantiate(prefab, canvas.transform) : Instantiate(prefab);
+            go.name = popupName;
+            var popup = go.GetComponent<UIPopup>();
+            if (popup == null) { Destroy(go); return null; }
+            popup.PopupName = popupName;
+            return popup;
+        }
+
+        public static void HidePopup(string popupName, bool instantAction = false)
+        {
+            Prune();
+            foreach (var popup in VisiblePopups.ToArray())
+                if (popup.PopupName == popupName) popup.Hide(instantAction);
+        }
+
+        static void Prune() { VisiblePopups.RemoveAll(p => p == null); }
+
+        public virtual void Awake() { }
+        public virtual void Start() { }
+        public virtual void OnEnable() { }
+        public virtual void OnDisable() { }
+
+        public virtual void OnDestroy()
+        {
+            VisiblePopups.Remove(this);
+            UIPopupManager.Forget(this);
+        }
+
+        public void Show(bool instantAction = false)
+        {
+            if (IsVisible) return;
+            gameObject.SetActive(true);
+            IsVisible = true;
+            VisiblePopups.Add(this);
+        }
+
+        public void Hide(bool instantAction = false)
+        {
+            if (!IsVisible) return;
+            IsVisible = false;
+            VisiblePopups.Remove(this);
+            if (DestroyAfterHide) Destroy(gameObject);
+            else gameObject.SetActive(false);
+            UIPopupManager.OnPopupHidden(this);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+// Stand-in for Doozy.Engine.UI.UIView (Doozy UI): a named view (category/name) shown or hidden at once, raising its show/hide behaviours' start and finish actions.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Doozy.Engine.UI
+{
+    public class UIView : MonoBehaviour
+    {
+        static readonly List<UIView> s_Views = new List<UIView>();
+
+        public string ViewCategory = "Uncategorized";
+        public string ViewName = "Unnamed";
+        public UIViewBehavior ShowBehavior = new UIViewBehavior();
+        public UIViewBehavior HideBehavior = new UIViewBehavior();
+        public UIContainer Container = new UIContainer();
+
+        /// <summary>A view counts as visible while its object is active, until Hide.</summary>
+        public bool IsVisible { get; private set; } = true;
+        public bool IsHidden => !IsVisible;
+
+        protected virtual void Awake() { if (!s_Views.Contains(this)) s_Views.Add(this); }
+        protected virtual void OnDestroy() { s_Views.Remove(this); }
+
+        public void Show(bool instantAction = false)
+        {
+            gameObject.SetActive(true);
+            ShowBehavior.OnStart.Event.Invoke();
+            IsVisible = true;
+            ShowBehavior.OnFinished.Event.Invoke();
+        }
+
+        public void Hide(bool instantAction = false)
+        {
+            HideBehavior.OnStart.Event.Invoke();
+            IsVisible = false;
+            HideBehavior.OnFinished.Event.Invoke();
+        }
+
+        static IEnumerable<UIView> Views(string category, string name)
+        {
+            s_Views.RemoveAll(v => v == null);
+            return s_Views.FindAll(v => v.ViewCategory == category && (name == null || v.ViewName == name));
+        }
+
+        public static bool IsViewVisible(string viewCategory, string viewName)
+        {
+            foreach (var view in Views(viewCategory, viewName))
+                if (view.IsVisible && view.gameObject.activeInHierarchy) return true;
+            return false;
+        }
+
+        public static void ShowView(string viewCategory, string viewName, bool instantAction = false)
+        {
+            foreach (var view in Views(viewCategory, viewName)) view.Show(instantAction);
+        }
+
+        public static void HideView(string viewCategory, string viewName, bool instantAction = false)
+        {
+            foreach (var view in Views(viewCategory, viewName)) view.Hide(instantAction);
+        }
+
+        public static void HideViewCategory(string viewCategory, bool instantAction = false)
+        {
+            foreach (var view in Views(viewCategory, null)) view.Hide(instantAction);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for IT_Gesture (IT_Gesture input toolkit): the gesture events the code subscribes to; the Player or a test raises them with the Fire* helpers (no recogniser runs).
+using System;
+using UnityEngine;
+
+public class IT_Gesture : MonoBehaviour
+{
+    public static event Action<DragInfo> onDraggingStartE;
+    public static event Action<DragInfo> onDraggingE;
+    public static event Action<DragInfo> onDraggingEndE;
+    public static event Action<DragInfo> onMFDraggingStartE;
+    public static event Action<DragInfo> onMFDraggingE;
+    public static event Action<DragInfo> onMFDraggingEndE;
+    public static event Action<PinchInfo> onPinchE;
+    public static event Action<RotateInfo> onRotateE;
+    public static event Action<Vector2> onShortTapE;
+    public static event Action<Vector2> onDoubleTapE;
+    public static event Action<Vector2> onMouse1DownE;
+    public static event Action<Vector2> onMouse1E;
+    public static event Action<Vector2> onMouse1UpE;
+    public static event Action<Vector2> onMouse2DownE;
+    public static event Action<Vector2> onMouse2UpE;
+    public static event Action<Vector2> onMouse3DownE;
+    public static event Action<Vector2> onMouse3UpE;
+    public static event Action<Touch> onTouchDownE;
+    public static event Action<Vector2> onTouchPosE;
+    public static event Action<Touch> onTouchUpE;
+
+    public static void FireDraggingStart(DragInfo info) { if (info.fingerCount > 1) onMFDraggingStartE?.Invoke(info); else onDraggingStartE?.Invoke(info); }
+    public static void FireDragging(DragInfo info) { if (info.fingerCount > 1) onMFDraggingE?.Invoke(info); else onDraggingE?.Invoke(info); }
+    public static void FireDraggingEnd(DragInfo info) { if (info.fingerCount > 1) onMFDraggingEndE?.Invoke(info); else onDraggingEndE?.Invoke(info); }
+    public static void FirePinch(PinchInfo info) { onPinchE?.Invoke(info); }
+    public static void FireRotate(RotateInfo info) { onRotateE?.Invoke(info); }
+    public static void FireShortTap(Vector2 pos) { onShortTapE?.Invoke(pos); }
+    public static void FireDoubleTap(Vector2 pos) { onDoubleTapE?.Invoke(pos); }
+    public static void FireMouse1Down(Vector2 pos) { onMouse1DownE?.Invoke(pos); }
+    public static void FireMouse1(Vector2 pos) { onMouse1E?.Invoke(pos); }
+    public static void FireMouse1Up(Vector2 pos) { onMouse1UpE?.Invoke(pos); }
+    public static void FireMouse2Down(Vector2 pos) { onMouse2DownE?.Invoke(pos); }
+    public static void FireMouse2Up(Vector2 pos) { onMouse2UpE?.Invoke(pos); }
+    public static void FireMouse3Down(Vector2 pos) { onMouse3DownE?.Invoke(pos); }
+    public static void FireMouse3Up(Vector2 pos) { onMouse3UpE?.Invoke(pos); }
+    public static void FireTouchDown(Touch touch) { onTouchDownE?.Invoke(touch); }
+    public static void FireTouchPos(Vector2 pos) { onTouchPosE?.Invoke(pos); }
+    public static void FireTouchUp(Touch touch) { onTouchUpE?.Invoke(touch); }
+}

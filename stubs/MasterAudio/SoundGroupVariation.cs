@@ -1,0 +1,19 @@
+// Stand-in for DarkTonic.MasterAudio.SoundGroupVariation (Master Audio): one clip of a sound group, on an AudioSource; keeps its volume.
+using UnityEngine;
+
+namespace DarkTonic.MasterAudio
+{
+    public class SoundGroupVariation : MonoBehaviour
+    {
+        public delegate void SoundFinishedEventHandler();
+
+        public event SoundFinishedEventHandler SoundFinished;
+
+        public AudioSource VarAudio => GetComponent<AudioSource>();
+
+        public void AdjustVolume(float volumePercentage)
+        {
+            if (VarAudio != null) VarAudio.volume = volumePercentage;
+        }
+    }
+}

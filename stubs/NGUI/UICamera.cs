@@ -1,0 +1,115 @@
+// Stand-in for NGUI's UICamera (NGUI): the UI event source; Notify sends an event message (OnClick, OnPress...) to an object, as UICamera does for the object under the pointer.
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+    public enum ControlScheme { Mouse, Touch, Controller }
+    public enum EventType { World_3D, UI_3D, World_2D, UI_2D }
+
+    public delegate void VoidDelegate(GameObject go);
+    public delegate void BoolDelegate(GameObject go, bool state);
+
+    public class MouseOrTouch
+    {
+        public KeyCode key = KeyCode.None;
+        public Vector2 pos;
+        public Vector2 lastPos;
+        public Vector2 delta;
+        public Vector2 totalDelta;
+        public Camera pressedCam;
+        public GameObject last;
+        public GameObject current;
+        public GameObject pressed;
+        public GameObject dragged;
+        public float pressTime = 0f;
+        public float clickTime = 0f;
+        public bool touchBegan = true;
+        public bool pressStarted = false;
+        public bool dragStarted = false;
+        public int ignoreDelta = 0;
+    }
+
+    public static MouseOrTouch currentTouch;
+    public static int currentTouchID = -100;
+    public static GameObject hoveredObject;
+    public static GameObject fallThrough;
+    public static RaycastHit lastHit;
+    public static Vector2 lastEventPosition;
+    public static bool ignoreInput = false;
+    public static bool inputHasFocus { get { return UIInput.selection != null; } }
+    public static VoidDelegate onClick;
+    public static VoidDelegate onDoubleClick;
+    public static BoolDelegate onPress;
+    public static BoolDelegate onHover;
+    public static ControlScheme currentScheme = ControlScheme.Mouse;
+    public static Camera currentCamera;
+
+    static GameObject mSelected;
+
+    public static GameObject selectedObject
+    {
+        get { return mSelected; }
+        set
+        {
+            if (mSelected == value) return;
+            var prev = mSelected;
+            mSelected = value;
+            if (prev != null) Notify(prev, "OnSelect", false);
+            if (value != null) Notify(value, "OnSelect", true);
+        }
+    }
+
+    public EventType eventType = EventType.UI_3D;
+    public LayerMask eventReceiverMask = -1;
+    public bool useMouse = true;
+    public bool useTouch = true;
+    public bool useKeyboard = true;
+    public bool allowMultiTouch = true;
+    public float tooltipDelay = 1f;
+    public float mouseDragThreshold = 4f;
+    public float touchDragThreshold = 40f;
+
+    public Camera cachedCamera { get { return GetComponent<Camera>(); } }
+
+    public static bool isDragging { get { return currentTouch != null && currentTouch.dragStarted; } }
+
+    /// <summary>Sends an event message to the object, as UICamera does; a click also runs the static onClick.</summary>
+    public static void Notify(GameObject go, string funcName, object obj)
+    {
+        if (go == null || !go.activeInHierarchy) return;
+        go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+        if (funcName == "OnClick") onClick?.Invoke(go);
+        else if (funcName == "OnDoubleClick") onDoubleClick?.Invoke(go);
+        else if (funcName == "OnPress" && obj is bool p) onPress?.Invoke(go, p);
+        else if (funcName == "OnHover" && obj is bool h) onHover?.Invoke(go, h);
+    }
+
+    /// <summary>A full click on an object: hover, press, release, click, as UICamera sends them.</summary>
+    public static void Click(GameObject go)
+    {
+        if (go == null || ignoreInput) return;
+        currentTouch = new MouseOrTouch { pos = Input.mousePosition, current = go, pressed = go };
+        currentTouchID = -1;
+        hoveredObject = go;
+        Notify(go, "OnHover", true);
+        Notify(go, "OnPress", true);
+        selectedObject = go;
+        Notify(go, "OnPress", false);
+        Notify(go, "OnClick", null);
+        currentTouch = null;
+        currentTouchID = -100;
+    }
+
+    public static Camera FindCameraForLayer(int layer)
+    {
+        foreach (var c in Object.FindObjectsOfType<UICamera>())
+        {
+            var cam = c.GetComponent<Camera>();
+            if (cam != null && (cam.cullingMask & (1 << layer)) != 0) return cam;
+        }
+        return null;
+    }
+
+    public static bool Raycast(Vector3 inPos) { return false; }
+    public static bool IsPressed(GameObject go) { return currentTouch != null && currentTouch.pressed == go; }
+}

@@ -1,0 +1,95 @@
+// Stand-in for NGUI's UIScrollView (NGUI): a scrolled panel; keeps its scroll state, moves its content on request (no dragging physics).
+using UnityEngine;
+
+public class UIScrollView : MonoBehaviour
+{
+    public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+    public enum DragEffect { None, Momentum, MomentumAndSpring }
+    public enum ShowCondition { Always, OnlyIfNeeded, WhenDragging }
+
+    public delegate void OnDragNotification();
+
+    public static System.Collections.Generic.List<UIScrollView> list = new System.Collections.Generic.List<UIScrollView>();
+
+    public Movement movement = Movement.Horizontal;
+    public DragEffect dragEffect = DragEffect.MomentumAndSpring;
+    public bool restrictWithinPanel = true;
+    public bool disableDragIfFits = false;
+    public bool smoothDragStart = true;
+    public float momentumAmount = 35f;
+    public float scrollWheelFactor = 0.25f;
+    public UIProgressBar horizontalScrollBar;
+    public UIProgressBar verticalScrollBar;
+    public ShowCondition showScrollBars = ShowCondition.OnlyIfNeeded;
+    public Vector2 customMovement = new Vector2(1f, 0f);
+    public Vector3 currentMomentum = Vector3.zero;
+
+    public OnDragNotification onDragStarted;
+    public OnDragNotification onDragFinished;
+    public OnDragNotification onMomentumMove;
+    public OnDragNotification onStoppedMoving;
+    // The project's addition: run when the content is scrolled to its end.
+    public OnDragNotification onEndReached;
+
+    UIPanel mPanel;
+    Bounds mBounds;
+    bool mCalculatedBounds;
+
+    public UIPanel panel { get { if (mPanel == null) mPanel = GetComponent<UIPanel>(); return mPanel; } }
+    public bool isDragging { get { return false; } }
+
+    public Bounds bounds
+    {
+        get
+        {
+            if (!mCalculatedBounds) { mCalculatedBounds = true; mBounds = NGUIMath.CalculateRelativeWidgetBounds(transform, transform); }
+            return mBounds;
+        }
+    }
+
+    public bool canMoveHorizontally { get { return movement == Movement.Horizontal || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.x != 0f); } }
+    public bool canMoveVertically { get { return movement == Movement.Vertical || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.y != 0f); } }
+    public virtual bool shouldMoveHorizontally { get { return canMoveHorizontally && (panel == null || bounds.size.x > panel.GetViewSize().x); } }
+    public virtual bool shouldMoveVertically { get { return canMoveVertically && (panel == null || bounds.size.y > panel.GetViewSize().y); } }
+
+    protected virtual void OnEnable() { list.Add(this); }
+    protected virtual void OnDisable() { list.Remove(this); }
+
+    public void InvalidateBounds() { mCalculatedBounds = false; }
+    public void DisableSpring() { }
+    public void StopSpring() { }
+    public void UpdateScrollbars() { }
+    public virtual void UpdateScrollbars(bool recalculateBounds) { if (recalculateBounds) InvalidateBounds(); }
+    public bool RestrictWithinBounds(bool instant) { return false; }
+    public bool RestrictWithinBounds(bool instant, bool horizontal, bool vertical) { return false; }
+
+    public virtual void SetDragAmount(float x, float y, bool updateScrollbars) { }
+
+    public void ResetPosition()
+    {
+        InvalidateBounds();
+        SetDragAmount(0f, 0f, false);
+        currentMomentum = Vector3.zero;
+    }
+
+    public void UpdatePosition() { }
+
+    public virtual void MoveRelative(Vector3 relative)
+    {
+        transform.localPosition += relative;
+        if (panel != null) { var co = panel.clipOffset; co.x -= relative.x; co.y -= relative.y; panel.clipOffset = co; }
+    }
+
+    public void MoveAbsolute(Vector3 absolute)
+    {
+        var a = transform.InverseTransformPoint(absolute);
+        var b = transform.InverseTransformPoint(Vector3.zero);
+        MoveRelative(a - b);
+    }
+
+    public void PositionAtEnd() { InvalidateBounds(); SetDragAmount(1f, 1f, false); }
+    public void DisableScroll() { enabled = false; }
+    public void Press(bool pressed) { }
+    public void Drag() { }
+    public void Scroll(float delta) { }
+}

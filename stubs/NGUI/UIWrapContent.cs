@@ -1,0 +1,87 @@
+// Stand-in for NGUI's UIWrapContent (NGUI, with the project's paging fields): a pool of child cells laid out at itemSize steps; each laid-out cell is handed to onInitializeItem.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIWrapContent : MonoBehaviour
+{
+    public delegate void OnInitializeItem(GameObject go, int wrapIndex, int realIndex, bool changingGallery, bool down);
+
+    public int itemSize = 100;
+    public bool cullContent = true;
+    public int minIndex = 0;
+    public int maxIndex = 0;
+    public bool hideInactive = false;
+    public OnInitializeItem onInitializeItem;
+
+    // The project's additions for paged lists: columns per row, the visible window, custom row sizes and the content size.
+    public int columnCount = 1;
+    public int startIdx = 0;
+    public int endIdx = 0;
+    public bool customSizes = false;
+    public List<float> itemPositions = new List<float>();
+    public List<float> itemHeights = new List<float>();
+    public Vector2 minContent = Vector2.zero;
+
+    protected List<Transform> mChildren = new List<Transform>();
+
+    protected virtual void Start() { SortBasedOnScrollMovement(); }
+
+    public virtual void SortBasedOnScrollMovement()
+    {
+        mChildren.Clear();
+        for (int i = 0; i < transform.childCount; ++i)
+        {
+            var t = transform.GetChild(i);
+            if (hideInactive && !t.gameObject.activeInHierarchy) continue;
+            mChildren.Add(t);
+        }
+        ResetChildPositions(true, false);
+    }
+
+    public void ResetChildPositions() { ResetChildPositions(true, false); }
+
+    public virtual void ResetChildPositions(bool initialise, bool keepPositions)
+    {
+        if (mChildren.Count != transform.childCount)
+        {
+            mChildren.Clear();
+            for (int i = 0; i < transform.childCount; ++i) mChildren.Add(transform.GetChild(i));
+        }
+        int cols = Mathf.Max(1, columnCount);
+        for (int i = 0; i < mChildren.Count; ++i)
+        {
+            var t = mChildren[i];
+            if (!keepPositions)
+            {
+                float y = customSizes && i < itemPositions.Count ? itemPositions[i] : -(i / cols) * itemSize;
+                t.localPosition = new Vector3((i % cols) * itemSize, y, 0f);
+            }
+            if (initialise) UpdateItem(t, i);
+        }
+    }
+
+    protected virtual void UpdateItem(Transform item, int index)
+    {
+        if (onInitializeItem == null) return;
+        int realIndex = startIdx + index;
+        if (minIndex == maxIndex || (minIndex <= realIndex && realIndex <= maxIndex))
+            onInitializeItem(item.gameObject, index, realIndex, false, true);
+    }
+
+    public int GetActiveChildCount()
+    {
+        int n = 0;
+        for (int i = 0; i < transform.childCount; ++i) if (transform.GetChild(i).gameObject.activeSelf) n++;
+        return n;
+    }
+
+    public void ResetCustomSizes() { itemPositions.Clear(); itemHeights.Clear(); }
+
+    public float GetRelativeCustomSize()
+    {
+        if (itemPositions.Count == 0) return 0f;
+        return Mathf.Abs(itemPositions[itemPositions.Count - 1]) + (itemHeights.Count > 0 ? itemHeights[itemHeights.Count - 1] : 0f);
+    }
+
+    public void WrapContent() { }
+}

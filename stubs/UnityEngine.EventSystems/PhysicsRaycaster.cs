@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.EventSystems.PhysicsRaycaster (Unity UI): reports the 3D colliders under a pointer, nearest first, from its camera.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.EventSystems
+{
+    public class PhysicsRaycaster : BaseRaycaster
+    {
+        public LayerMask eventMask { get; set; } = Physics.DefaultRaycastLayers;
+
+        public override Camera eventCamera => GetComponent<Camera>();
+
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var cam = eventCamera;
+            if (cam == null) return;
+            var ray = cam.ScreenPointToRay(eventData.position);
+            int index = resultAppendList.Count;
+            foreach (var hit in Physics.RaycastAll(ray, Mathf.Infinity, eventMask).OrderBy(h => h.distance))
+            {
+                resultAppendList.Add(new RaycastResult
+                {
+                    gameObject = hit.collider.gameObject,
+                    module = this,
+                    distance = hit.distance,
+                    index = index++,
+                    worldPosition = hit.point,
+                    worldNormal = hit.normal,
+                    screenPosition = eventData.position
+                });
+            }
+        }
+    }
+}
