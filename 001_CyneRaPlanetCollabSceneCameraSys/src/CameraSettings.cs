@@ -15,7 +15,12 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
         public enum CameraChooseType
         {
             OrbitalFollow,
-            TopDown
+            TopDown,
+            // The names the planet scene (003) uses: its orbit is this orbital follow; the
+            // external camera is a camera mode of its own (modify design).
+            Orbit = OrbitalFollow,
+            orbit = OrbitalFollow,
+            ExternalCamera = 2
         }
 
         public Transform targetTransform;
@@ -80,7 +85,14 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
         {
             defaultOrbitalFollow,
             ThirdPersonFollow,
-            CustomOrbitFollow
+            CustomOrbitFollow,
+            // The names the planet scene (003) uses: its fixed, simple-target and default cameras
+            // are the default orbital follow; its design view passes custom distances.
+            Fixed = defaultOrbitalFollow,
+            SimpleTarget = defaultOrbitalFollow,
+            default_cam = defaultOrbitalFollow,
+            regular_default_cam = defaultOrbitalFollow,
+            designView = CustomOrbitFollow
         }
 
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 
+[AddComponentMenu("Camera-Control/Smooth Follow")]
 public class SmoothFollow : MonoBehaviour
 {
     public Transform target;
@@ -11,7 +12,6 @@ public class SmoothFollow : MonoBehaviour
     /// <summary>
     /// LateUpdate runs after the target has moved in Update this frame.
     /// </summary>
-    [AddComponentMenu("Camera-Control/Smooth Follow")]
     void LateUpdate()
     {
         if (!target)

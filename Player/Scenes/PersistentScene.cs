@@ -30,7 +30,7 @@ namespace Player
             Add(managers, "CyneRa.Utilities.ME_EventService");
             Set(Add(managers, "CyneRa.PersistentScene.MakersSceneManager"), "_localSceneAssets", configs);
             Set(Add(managers, "CyneRa.PersistentScene.PersistentSceneController"), "_sceneLoadingQueue", new List<ScriptableObject> { splash, login });
-            Add(managers, "CyneRa.PersistentScene.DeviceLogFileHandler");
+            Set(Add(managers, "CyneRa.PersistentScene.DeviceLogFileHandler"), "_allowedLogType", new[] { LogType.Error, LogType.Assert, LogType.Warning, LogType.Log, LogType.Exception });
             Add(managers, "CyneRa.PersistentScene.DateTimeLocker");
 
             var loaders = Make("SubModuleLoaders");

@@ -13,5 +13,12 @@ namespace DG.Tweening
             t.plugOptions.snapping = snapping;
             return t.SetTarget(target);
         }
+
+        public static TweenerCore<Vector3, Vector3, VectorOptions> DOAnchorPos3D(this RectTransform target, Vector3 endValue, float duration, bool snapping = false)
+        {
+            var t = DOTween.To(() => target.anchoredPosition3D, x => target.anchoredPosition3D = x, endValue, duration);
+            t.plugOptions.snapping = snapping;
+            return t.SetTarget(target);
+        }
     }
 }

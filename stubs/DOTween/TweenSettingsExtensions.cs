@@ -73,6 +73,15 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>Links the tween to a GameObject: it is killed when the object is destroyed (KillOnDestroy, and always on destroy as DOTween does).</summary>
+        public static T SetLink<T>(this T t, UnityEngine.GameObject gameObject, LinkBehaviour behaviour = LinkBehaviour.KillOnDestroy) where T : Tween
+        {
+            if (t == null || gameObject == null) return t;
+            var link = gameObject.GetComponent<DOTweenLink>() ?? gameObject.AddComponent<DOTweenLink>();
+            link.Add(t, behaviour);
+            return t;
+        }
+
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStart = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onUpdate = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }

@@ -128,6 +128,9 @@ public class UIInput : MonoBehaviour
     public void SaveValue() { if (!string.IsNullOrEmpty(savedAs)) PlayerPrefs.SetString(savedAs, mValue); }
     public void LoadValue() { if (!string.IsNullOrEmpty(savedAs)) Set(PlayerPrefs.GetString(savedAs, mValue), true); }
 
+    // The project's addition: there is no touch keyboard here.
+    public void HideTouchScreenKeyboard() { }
+
     public void UpdateLabel()
     {
         if (label == null) return;

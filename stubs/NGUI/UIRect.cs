@@ -52,6 +52,15 @@ public abstract class UIRect : MonoBehaviour
         ResetAnchors(); UpdateAnchors();
     }
 
+    public virtual void SetAnchor(GameObject go, float left, int leftOffset, float bottom, int bottomOffset, float right, int rightOffset, float top, int topOffset)
+    {
+        var t = go != null ? go.transform : null;
+        leftAnchor.target = t; rightAnchor.target = t; topAnchor.target = t; bottomAnchor.target = t;
+        leftAnchor.relative = left; rightAnchor.relative = right; bottomAnchor.relative = bottom; topAnchor.relative = top;
+        leftAnchor.absolute = leftOffset; rightAnchor.absolute = rightOffset; bottomAnchor.absolute = bottomOffset; topAnchor.absolute = topOffset;
+        ResetAnchors(); UpdateAnchors();
+    }
+
     public void ResetAnchors() { }
     public void ResetAndUpdateAnchors() { ResetAnchors(); UpdateAnchors(); }
     public void UpdateAnchors() { }

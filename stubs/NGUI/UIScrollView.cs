@@ -30,6 +30,8 @@ public class UIScrollView : MonoBehaviour
     public OnDragNotification onStoppedMoving;
     // The project's addition: run when the content is scrolled to its end.
     public OnDragNotification onEndReached;
+    // The project's addition: set to reset the position on the next frame.
+    public bool resetPositionNow;
 
     UIPanel mPanel;
     Bounds mBounds;
@@ -73,6 +75,11 @@ public class UIScrollView : MonoBehaviour
     }
 
     public void UpdatePosition() { }
+
+    protected virtual void LateUpdate()
+    {
+        if (resetPositionNow) { resetPositionNow = false; ResetPosition(); }
+    }
 
     public virtual void MoveRelative(Vector3 relative)
     {

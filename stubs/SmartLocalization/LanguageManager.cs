@@ -70,6 +70,12 @@ namespace SmartLocalization
             return key != null && m_Texts.TryGetValue(key, out var value) ? value : null;
         }
 
+        /// <summary>The app's overload (a flag and the label the text goes to): the stand-in gives the plain text, as GetTextValue(key).</summary>
+        public string GetTextValue(string key, bool flag, UILabel label = null)
+        {
+            return GetTextValue(key);
+        }
+
         public bool HasKey(string key) { return key != null && m_Texts.ContainsKey(key); }
 
         public bool IsCultureSupported(string languageCode)

@@ -28,6 +28,12 @@ namespace TMPro
         public float preferredWidth { get { return m_text.Length * fontSize * 0.5f; } }
         public float preferredHeight { get { return m_text.Split('\n').Length * fontSize * 1.2f; } }
 
+        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
+        public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
+        public float outlineWidth { get; set; }
+        /// <summary>The local bounds of the text: the preferred size, centred on the pivot.</summary>
+        public Bounds textBounds { get { return new Bounds(Vector3.zero, new Vector3(preferredWidth, preferredHeight, 0f)); } }
+
         public void SetText(string sourceText) { text = sourceText; }
         public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
         public string GetParsedText() { return System.Text.RegularExpressions.Regex.Replace(m_text, "<[^>]*>", ""); }

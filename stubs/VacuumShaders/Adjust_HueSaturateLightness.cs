@@ -5,7 +5,7 @@ namespace VacuumShaders.TextureAdjustments
 {
     public class Adjust_HueSaturateLightness : AdjustmentBase
     {
-        public enum SELECTION_TYPE { ALL, COLOR_MATCH }
+        public enum SELECTION_TYPE { ALL, COLOR_MATCH, ColorCustom = COLOR_MATCH }
 
         public SELECTION_TYPE selectionType = SELECTION_TYPE.ALL;
         public Color keyColor = Color.white;
@@ -15,6 +15,12 @@ namespace VacuumShaders.TextureAdjustments
         public float lightness;
 
         public Adjust_HueSaturateLightness(bool enabled) { this.enabled = enabled; }
+
+        public Adjust_HueSaturateLightness(Adjust_HueSaturateLightness source)
+        {
+            enabled = source.enabled; selectionType = source.selectionType; keyColor = source.keyColor;
+            threshold = source.threshold; hue = source.hue; saturation = source.saturation; lightness = source.lightness;
+        }
 
         public override Color Apply(Color pixel)
         {

@@ -6,6 +6,7 @@ namespace VacuumShaders.TextureAdjustments
     public abstract class AdjustmentBase
     {
         public bool enabled = true;
+        public bool isEnabled { get { return enabled; } set { enabled = value; } }
 
         public abstract Color Apply(Color pixel);
     }

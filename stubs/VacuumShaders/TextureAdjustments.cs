@@ -1,4 +1,5 @@
 // Stand-in for VacuumShaders.TextureAdjustments.TextureAdjustments (VacuumShaders Texture Adjustments): RenderAll applies the adjustments in order to every pixel of a copy of the source.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace VacuumShaders.TextureAdjustments
@@ -16,6 +17,16 @@ namespace VacuumShaders.TextureAdjustments
                     if (a != null && a.enabled) pixels[i] = a.Apply(pixels[i]);
             destination.SetPixels(pixels);
             destination.Apply();
+        }
+    
+        public static void RenderAll(Texture source, ref Texture2D destination, AdjustmentBase[] adjustments)
+        {
+            RenderAll(source as Texture2D, ref destination, adjustments);
+        }
+
+        public static void RenderAll(Texture source, ref Texture2D destination, List<AdjustmentBase> adjustments)
+        {
+            RenderAll(source as Texture2D, ref destination, adjustments.ToArray());
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for g3.StandardMeshReader (geometry3Sharp): reads binary STL (and ASCII STL) from a stream, welding vertices at the same position, as g3's STL reader does by default.
+// Stand-in for g3.StandardMeshReader (geometry3Sharp): reads binary STL (and ASCII STL) from a stream, welding vertices at the same position, as g3's STL reader does by default; and OBJ (its v and f lines; polygons as fans).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,6 +11,8 @@ namespace g3
     {
         public static DMesh3 ReadMesh(Stream stream, string sExtension)
         {
+            if (string.Equals(sExtension, "obj", StringComparison.OrdinalIgnoreCase))
+                return ReadObj(stream);
             if (!string.Equals(sExtension, "stl", StringComparison.OrdinalIgnoreCase))
                 throw new NotSupportedException("StandardMeshReader: format '" + sExtension + "' is not supported");
             var ms = new MemoryStream();
@@ -23,6 +25,32 @@ namespace g3
             {
                 int a = Weld(mesh, weld, corners[i]), b = Weld(mesh, weld, corners[i + 1]), c = Weld(mesh, weld, corners[i + 2]);
                 mesh.AppendTriangle(a, b, c);
+            }
+            return mesh;
+        }
+
+        static DMesh3 ReadObj(Stream stream)
+        {
+            var mesh = new DMesh3();
+            using (var reader = new StreamReader(stream, Encoding.UTF8, true, 4096, true))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    var parts = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length >= 4 && parts[0] == "v")
+                        mesh.AppendVertex(new Vector3d(double.Parse(parts[1], CultureInfo.InvariantCulture), double.Parse(parts[2], CultureInfo.InvariantCulture), double.Parse(parts[3], CultureInfo.InvariantCulture)));
+                    else if (parts.Length >= 4 && parts[0] == "f")
+                    {
+                        var ids = new int[parts.Length - 1];
+                        for (int i = 1; i < parts.Length; i++)
+                        {
+                            int v = int.Parse(parts[i].Split('/')[0], CultureInfo.InvariantCulture);
+                            ids[i - 1] = v < 0 ? mesh.VertexCount + v : v - 1;
+                        }
+                        for (int i = 1; i + 1 < ids.Length; i++) mesh.AppendTriangle(ids[0], ids[i], ids[i + 1]);
+                    }
+                }
             }
             return mesh;
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Sketch.Core;
 using UnityEngine;
-using UnityEngine.Profiling;
 
 namespace GraphJobHelper
 {

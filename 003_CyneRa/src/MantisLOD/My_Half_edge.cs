@@ -1,16 +1,32 @@
+using System.Collections.Generic;
+using UnityEngine;
+
 namespace MantisLOD
 {
     /// <summary>
-    /// A corner of a face: the half-edge leaving vertex v on face, followed by next around the face.
-    /// index is the original mesh vertex index that the corner writes into the triangle list.
+    /// Stores the endpoint indices of an edge alongside the edge so the change can be recorded.
     /// </summary>
-    class My_Half_edge
+    class My_Half_edge_index
     {
-        public My_Half_edge(){}
+        public My_Half_edge_index(){}
 
-        public My_Half_vertex v;
-        public My_Half_face face;
-        public My_Half_edge next;
-        public int index;
+        public My_Half_edge edge;
+        public int index_from;
+        public int index_to;
+    }
+
+    /// <summary>
+    /// Records one collapse from v_from to v_to with the faces and edge indices it changed; safe
+    /// starts true.
+    /// </summary>
+    class My_Half_trace
+    {
+        public My_Half_trace(){ safe = true; }
+
+        public bool safe;
+        public My_Half_vertex v_from;
+        public My_Half_vertex v_to;
+        public List<My_Half_face> erased_faces = new List<My_Half_face>();
+        public List<My_Half_edge_index> updated_edge_indices = new List<My_Half_edge_index>();
     }
 }

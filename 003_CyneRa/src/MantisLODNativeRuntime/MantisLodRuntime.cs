@@ -6,7 +6,6 @@ using UnityEngine.Rendering;
 using Unity.Mathematics;
 using Cysharp.Threading.Tasks;
 using Unity.Collections;
-using Unity.Collections.LowLevel.Unsafe;
 using MantisLODNativeRuntime;
 
 namespace MantisLODNativeRuntime

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using CyneRa.Common.Network;
 using UnityEngine;
 
 namespace WindowsUpdate {

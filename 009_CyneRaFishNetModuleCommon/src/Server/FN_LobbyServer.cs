@@ -15,12 +15,14 @@ namespace CyneRa.FishNetModule.Server
 {
     public class FN_LobbyServer : MonoBehaviour
     {
+        private const string LocalAddress = FN_CommonConstantUtils.FN_ServerAddressKey_LocalHost;
+
         [Header("Components")]
         [Tooltip("The lobby's NetworkManager; its PlayerSpawner spawns the player with the room request handler.")]
         [SerializeField] private NetworkManager _lobbyNetworkManager;
         [Tooltip("The notifier the lobby players' FN_ClientRequestRPC_ServerRoomHandler use on this server.")]
         [SerializeField] private EventNotifier _rpcEventNotifier;
-        [Tooltip("An inactive object with a NetworkManager (and its PlayerSpawner) copied for each game room.")]
+        [Tooltip("A prefab (outside the running scene) with a NetworkManager, transport and PlayerSpawner, copied for each game room.")]
         [SerializeField] private GameObject _gameServerTemplate;
 
         [Header("Settings")]
@@ -118,7 +120,5 @@ namespace CyneRa.FishNetModule.Server
             };
             return (overview, server);
         }
-
-        private const string LocalAddress = FN_CommonConstantUtils.FN_ServerAddressKey_LocalHost;
     }
 }

@@ -52,6 +52,7 @@ namespace FishNet.Object
 
         internal static void Link(Type type)
         {
+            var patched = new List<MethodInfo>();
             for (Type t = type; t != null && t != typeof(NetworkBehaviour); t = t.BaseType)
             {
                 if (!s_Linked.Add(t)) break;
@@ -61,20 +62,32 @@ namespace FishNet.Object
                     if (rpc == null) continue;
                     s_ByMethod[method.MethodHandle] = rpc;
                     s_ByKey[rpc.Key] = rpc;
-                    try
-                    {
-                        if (s_Harmony == null)
-                        {
-                            s_Harmony = new Harmony("stand-in.fishnet.rpc");
-                            s_Prefix = new HarmonyMethod(typeof(RpcLinker).GetMethod(nameof(Prefix), BindingFlags.Static | BindingFlags.Public));
-                        }
-                        s_Harmony.Patch(method, prefix: s_Prefix);
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogError($"[FishNet stand-in] cannot route RPC {rpc.Key}: {e.Message}");
-                    }
+                    if (Patch(method, rpc, false)) patched.Add(method);
                 }
+            }
+            // A patched method's body is compiled when patched, and may take in an RPC method of the same type patched
+            // after it (as an inlined call, which no prefix sees): patched again once all are patched, it calls them.
+            if (patched.Count > 1)
+                foreach (MethodInfo method in patched) Patch(method, s_ByMethod[method.MethodHandle], true);
+        }
+
+        static bool Patch(MethodInfo method, Rpc rpc, bool again)
+        {
+            try
+            {
+                if (s_Harmony == null)
+                {
+                    s_Harmony = new Harmony("stand-in.fishnet.rpc");
+                    s_Prefix = new HarmonyMethod(typeof(RpcLinker).GetMethod(nameof(Prefix), BindingFlags.Static | BindingFlags.Public));
+                }
+                if (again) s_Harmony.Unpatch(method, HarmonyPatchType.Prefix, s_Harmony.Id);
+                s_Harmony.Patch(method, prefix: s_Prefix);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogError($"[FishNet stand-in] cannot route RPC {rpc.Key}: {e.Message}");
+                return false;
             }
         }
 

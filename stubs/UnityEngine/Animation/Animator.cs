@@ -23,6 +23,10 @@ namespace UnityEngine
         }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public bool applyRootMotion { get; set; }
+
+        /// <summary>Nothing plays, so no state is current: the info names no state.</summary>
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return default; }
 
         public void SetBool(int id, bool value) { m_Bools[id] = value; }
         public bool GetBool(int id) { return m_Bools.TryGetValue(id, out bool value) && value; }
@@ -34,6 +38,15 @@ namespace UnityEngine
         /// <summary>Damping is not simulated: the value is set at once.</summary>
         public void SetFloat(int id, float value, float dampTime, float deltaTime) { m_Floats[id] = value; }
 
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
+        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+
         public void SetTrigger(int id) { m_Triggers[id] = (m_Triggers.TryGetValue(id, out int count) ? count : 0) + 1; }
+
+        /// <summary>Nothing plays: starting or blending to a state does nothing.</summary>
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { }
     }
 }

@@ -57,6 +57,34 @@ namespace UnityEngine
 
         public void Render() { }
 
+        public delegate void CameraCallback(Camera cam);
+        /// <summary>Called after a camera renders: the stand-in renders nothing, so it is never raised.</summary>
+        public static CameraCallback onPostRender;
+
+        /// <summary>The projection matrix set, else an OpenGL-style one from the field of view (or orthographic size), aspect and clip planes.</summary>
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (m_ProjectionSet) return m_Projection;
+                float n = nearClipPlane, f = farClipPlane;
+                var halfExtent = HalfExtent();
+                var m = new Matrix4x4();
+                if (orthographic)
+                {
+                    m.m00 = 1f / halfExtent.x; m.m11 = 1f / halfExtent.y; m.m22 = -2f / (f - n); m.m23 = -(f + n) / (f - n); m.m33 = 1f;
+                }
+                else
+                {
+                    m.m00 = 1f / halfExtent.x; m.m11 = 1f / halfExtent.y; m.m22 = -(f + n) / (f - n); m.m23 = -2f * f * n / (f - n); m.m32 = -1f;
+                }
+                return m;
+            }
+            set { m_Projection = value; m_ProjectionSet = true; }
+        }
+        Matrix4x4 m_Projection;
+        bool m_ProjectionSet;
+
         /// <summary>Camera space as Unity's view uses it: x right, y up, z the depth along forward.</summary>
         Vector3 ToView(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.position);
         Vector3 FromView(Vector3 view) => transform.position + transform.rotation * view;

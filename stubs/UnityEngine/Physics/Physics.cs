@@ -12,6 +12,7 @@ namespace UnityEngine
         public const int AllLayers = ~0;
 
         public static bool queriesHitTriggers { get; set; } = true;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -48,6 +49,15 @@ namespace UnityEngine
             foreach (var c in Colliders(layerMask, queryTriggerInteraction))
                 if (c.Raycast(ray, out var hit, maxDistance)) hits.Add(hit);
             return hits.ToArray();
+        }
+
+        /// <summary>RaycastAll's hits written into results, as many as fit; returns how many were written.</summary>
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            var hits = RaycastAll(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
+            int n = System.Math.Min(hits.Length, results.Length);
+            for (int i = 0; i < n; i++) results[i] = hits[i];
+            return n;
         }
 
         /// <summary>The nearest collider a sphere meets when swept along direction; colliders the sphere already overlaps at the start are not reported (as Unity).</summary>

@@ -8,6 +8,8 @@ namespace UnityEngine
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadOrtho() { }
+        public static void LoadProjectionMatrix(Matrix4x4 mat) { }
+        public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
         public static bool sRGBWrite { get; set; }
     }
 }

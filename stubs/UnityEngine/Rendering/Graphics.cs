@@ -3,6 +3,9 @@ namespace UnityEngine
 {
     public static class Graphics
     {
+        /// <summary>Rendering is inert: instanced draws draw nothing.</summary>
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count, MaterialPropertyBlock properties = null, UnityEngine.Rendering.ShadowCastingMode castShadows = UnityEngine.Rendering.ShadowCastingMode.On, bool receiveShadows = true, int layer = 0) { }
+
         public static void Blit(Texture source, RenderTexture dest)
         {
             if (dest == null) return;
@@ -17,7 +20,16 @@ namespace UnityEngine
 
         public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest); }
 
+        /// <summary>Draws nothing (rendering is inert).</summary>
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
+
         public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
+
+        /// <summary>Draws the texture over the whole active render texture (its pixels copied as Blit does); the rectangle is not read.</summary>
+        public static void DrawTexture(Rect screenRect, Texture texture)
+        {
+            if (RenderTexture.active != null) Blit(texture, RenderTexture.active);
+        }
 
         /// <summary>Draws nothing (rendering is inert).</summary>
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null, int submeshIndex = 0, MaterialPropertyBlock properties = null) { }

@@ -12,11 +12,14 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
+        public bool enableInstancing { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
         T Get<T>(string name, T fallback) { return m_Values.TryGetValue(name, out var v) && v is T t ? t : fallback; }
 
+        /// <summary>Rendering is inert: the pass is "set" and nothing is drawn.</summary>
+        public bool SetPass(int pass) { return true; }
         public bool HasProperty(string name) { return m_Values.ContainsKey(name); }
         public bool HasProperty(int nameID) { return HasProperty(Shader.NameOf(nameID)); }
         public void SetColor(string name, Color value) { m_Values[name] = value; }

@@ -114,6 +114,33 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) { SetVertexArray(inVertices.ToArray()); }
         public void SetVertices(Vector3[] inVertices) { SetVertexArray((Vector3[])inVertices.Clone()); }
+        public void SetVertices(Unity.Collections.NativeArray<Vector3> inVertices) { SetVertexArray(inVertices.ToArray()); }
+        public void SetNormals(Unity.Collections.NativeArray<Vector3> inNormals) { SetNormals(inNormals.ToArray()); }
+        public void SetColors(Unity.Collections.NativeArray<Color> inColors) { SetColors(inColors.ToArray()); }
+        public void SetUVs(int channel, Unity.Collections.NativeArray<Vector2> uvs) { SetUVs(channel, uvs.ToArray()); }
+
+        /// <summary>The submesh's indices are indices[start .. start + length).</summary>
+        public void SetIndices(Unity.Collections.NativeArray<int> indices, int start, int length, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
+        {
+            var part = new int[length];
+            for (int k = 0; k < length; k++) part[k] = indices[start + k];
+            SetIndices(part, topology, submesh, calculateBounds, baseVertex);
+        }
+
+        /// <summary>Whether the mesh has data for the attribute (position, normal, tangent, color, UV channels).</summary>
+        public bool HasVertexAttribute(VertexAttribute attr)
+        {
+            switch (attr)
+            {
+                case VertexAttribute.Position: return m_Vertices.Length > 0;
+                case VertexAttribute.Normal: return m_Normals.Length > 0;
+                case VertexAttribute.Tangent: return m_Tangents.Length > 0;
+                case VertexAttribute.Color: return m_Colors.Length > 0;
+                default:
+                    int channel = (int)attr - (int)VertexAttribute.TexCoord0;
+                    return channel >= 0 && channel < m_UVs.Length && m_UVs[channel] != null;
+            }
+        }
         public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
 
         public void SetNormals(List<Vector3> inNormals) { SetChannel(ref m_Normals, inNormals.ToArray(), "normals"); }
@@ -510,7 +537,8 @@ namespace UnityEngine
             for (int i = 0; i < data.Length; i++)
             {
                 var m = meshes[i];
-                var store = new MeshData.Store { Vertices = (Vector3[])m.m_Vertices.Clone(), Format = m.m_IndexFormat };
+                var store = new MeshData.Store { Vertices = (Vector3[])m.m_Vertices.Clone(), Format = m.m_IndexFormat,
+                    Normals = (Vector3[])m.m_Normals.Clone(), Colors = (Color[])m.m_Colors.Clone(), UV0 = (Vector4[])(m.m_UVs[0] ?? new Vector4[0]).Clone() };
                 var all = new List<int>();
                 store.SubMeshes = new SubMeshDescriptor[m.m_Indices.Length];
                 for (int s = 0; s < m.m_Indices.Length; s++)
@@ -569,6 +597,9 @@ namespace UnityEngine
             internal sealed class Store
             {
                 public Vector3[] Vertices = new Vector3[0];
+                public Vector3[] Normals = new Vector3[0];
+                public Color[] Colors = new Color[0];
+                public Vector4[] UV0 = new Vector4[0];
                 public int[] Indices32 = new int[0];
                 public ushort[] Indices16 = new ushort[0];
                 public IndexFormat Format = IndexFormat.UInt16;
@@ -609,6 +640,30 @@ namespace UnityEngine
             public void GetVertices(Unity.Collections.NativeArray<Vector3> outVertices)
             {
                 for (int i = 0; i < outVertices.Length && i < m_Store.Vertices.Length; i++) outVertices[i] = m_Store.Vertices[i];
+            }
+
+            public void GetNormals(Unity.Collections.NativeArray<Vector3> outNormals)
+            {
+                for (int i = 0; i < outNormals.Length && i < m_Store.Normals.Length; i++) outNormals[i] = m_Store.Normals[i];
+            }
+
+            public void GetColors(Unity.Collections.NativeArray<Color> outColors)
+            {
+                for (int i = 0; i < outColors.Length && i < m_Store.Colors.Length; i++) outColors[i] = m_Store.Colors[i];
+            }
+
+            public void GetUVs(int channel, Unity.Collections.NativeArray<Vector2> outUVs)
+            {
+                if (channel != 0) throw new ArgumentException("The stand-in mesh data keeps UV channel 0 only.");
+                for (int i = 0; i < outUVs.Length && i < m_Store.UV0.Length; i++) outUVs[i] = m_Store.UV0[i];
+            }
+
+            /// <summary>The submesh's indices (plus its base vertex when applyBaseVertex) into outIndices.</summary>
+            public void GetIndices(Unity.Collections.NativeArray<int> outIndices, int submesh, bool applyBaseVertex = true)
+            {
+                var d = m_Store.SubMeshes[submesh];
+                var all = m_Store.AllIndices();
+                for (int k = 0; k < d.indexCount && k < outIndices.Length; k++) outIndices[k] = all[d.indexStart + k] + (applyBaseVertex ? d.baseVertex : 0);
             }
 
             /// <summary>The vertex buffer itself (positions as Vector3 or float3); writes go to this data.</summary>

@@ -9,6 +9,9 @@ namespace UnityEngine
         public void Stop() { isPlaying = false; }
         public void Stop(bool withChildren) { isPlaying = false; }
         public void Clear() { }
+        // The old emission members (kept values only).
+        public float emissionRate { get; set; } = 10f;
+        public bool enableEmission { get; set; } = true;
 
         public MainModule main { get; } = new MainModule();
         public VelocityOverLifetimeModule velocityOverLifetime { get; } = new VelocityOverLifetimeModule();
@@ -16,6 +19,7 @@ namespace UnityEngine
         public class MainModule
         {
             public MinMaxCurve startSize { get; set; } = new MinMaxCurve(1f);
+            public float duration { get; set; } = 5f;
         }
 
         public class VelocityOverLifetimeModule

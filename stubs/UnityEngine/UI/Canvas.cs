@@ -11,6 +11,21 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
         public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
 
+        /// <summary>The outermost canvas above this one (itself when it is the root).</summary>
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (var t = transform.parent; t != null; t = t.parent)
+                {
+                    var c = t.GetComponent<Canvas>();
+                    if (c != null) root = c;
+                }
+                return root;
+            }
+        }
+
         public static void ForceUpdateCanvases() { }
     }
 

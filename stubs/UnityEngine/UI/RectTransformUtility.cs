@@ -11,6 +11,12 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>The screen point of a world point: the camera's projection, or the point itself without a camera (overlay canvas).</summary>
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
+        }
+
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
         {
             ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local);

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using DataModel;
 using DG.Tweening;
-using CyneRa.Common.Utilities;
 using CyneRa.Legacy;
 using CyneRa.Utilities;
 using MCut_Dotnet;

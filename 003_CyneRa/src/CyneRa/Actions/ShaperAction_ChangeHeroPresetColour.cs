@@ -1,7 +1,7 @@
 using Cysharp.Threading.Tasks;
+using VacuumShaders.TextureAdjustments;
 using System;
 using UnityEngine;
-using VacuumShaders.TextureAdjustments;
 
 namespace CyneRa.Actions
 {

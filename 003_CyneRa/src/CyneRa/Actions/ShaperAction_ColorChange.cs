@@ -4,8 +4,6 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using CyneRa;
 using CyneRa.Legacy;
-using CyneRa.FishNetModule.Common.ANetClasses;
-using ME_GPU_Renderer;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using CyneRa;
 using CyneRa.Legacy;
-using ME_GPU_Renderer;
 using System;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using CyneRa;
 using CyneRa.Legacy;
-using CyneRa.FishNetModule.Common.ANetClasses;
 using UnityEngine;
 using DataModel;
 using Cysharp.Threading.Tasks;

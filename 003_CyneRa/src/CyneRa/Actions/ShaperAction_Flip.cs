@@ -1,6 +1,5 @@
 using CyneRa;
 using CyneRa.Legacy;
-using ME_GPU_Renderer;
 using System;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;

@@ -95,7 +95,7 @@ namespace CyneRa.Actions
             for (int i = 0; i < targetDesignState.shapeStatesList.Count; i++)
             {
                 UndoRedoState state = targetDesignState.shapeStatesList[i];
-                GameObject shap = LocalShapeCanvas.UnDoDeletedObject(state);
+                ViewShape shap = LocalShapeCanvas.UnDoDeletedObject(state);
                 if (shap != null)
                 {
                     success = true;

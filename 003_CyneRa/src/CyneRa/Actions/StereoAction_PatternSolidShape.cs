@@ -184,7 +184,7 @@ namespace CyneRa.Actions
                             newCopyDataShape.SetPosition(0, newWorldPosition);
 
                             GameObject copy = LocalShapeCanvas.AddShapeWithDataShape_Legacy(newCopyDataShape,
-                                DrawingManager.SolidObjectsParentRoot.gameObject, isDuplicatedShape: false);
+                                DrawingManager.SolidObjectsParentRoot.gameObject, false);
 
                             copiedLinear.Add(copy);
                             // The related list holds the source ID for each copy, index for index

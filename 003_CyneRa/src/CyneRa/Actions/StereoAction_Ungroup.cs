@@ -127,7 +127,7 @@ namespace CyneRa.Actions
             
             // Do and undo both reapply the same stored buffer with objects hidden, so each
             // direction restores whatever that state captured.
-            LocalDesignEditorState.shapeStatesList.ForEach(x => x.ExtractBufferInfoToShapesInCanvas(isVisibleObject: false));
+            LocalDesignEditorState.shapeStatesList.ForEach(x => x.ExtractBufferInfoToShapesInCanvas(false));
             
             return true;
         }
@@ -140,7 +140,7 @@ namespace CyneRa.Actions
             var newRecord = CloneRecord(LocalDesignEditorState);
             RedoRecords.Add(newRecord);
 
-            LocalDesignEditorState.shapeStatesList.ForEach(x => x.ExtractBufferInfoToShapesInCanvas(isVisibleObject: false));
+            LocalDesignEditorState.shapeStatesList.ForEach(x => x.ExtractBufferInfoToShapesInCanvas(false));
             
             return true;
         }

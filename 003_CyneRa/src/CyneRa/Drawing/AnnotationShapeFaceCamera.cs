@@ -1,4 +1,5 @@
 using UnityEngine;
+using CyneRa.Legacy;
 
 namespace CyneRa.Drawing
 {

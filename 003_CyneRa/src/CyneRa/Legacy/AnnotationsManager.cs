@@ -1,5 +1,6 @@
 using DarkTonic.MasterAudio;
 using DataModel;
+using CyneRa.Drawing;
 using DG.Tweening;
 using System;
 using System.Collections;

@@ -1,4 +1,5 @@
 using System.Collections;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections.Generic;
 using UnityEngine;
 using CyneRa.Extensions;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using Obvious.Soap;
 using DarkTonic.MasterAudio;
 using CyneRa.Extensions;

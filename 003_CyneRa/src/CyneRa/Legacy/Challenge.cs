@@ -38,9 +38,6 @@ namespace CyneRa.Legacy
             talkShow,
             planetCollab,
             // Used by the server replies' handlers (HandleSocialEvents) but missing here; numbers after the others.
-            contest,
-            hero,
-            theGame,
             testYourMetal,
             seeResults,
             gallery,

@@ -222,9 +222,6 @@ namespace CyneRa.Legacy
             advancedChallenges,
             videoRoom,
             chooseYourPath,
-            // Used by HandleSocialEvents' challenge filters but missing here; numbers after the others.
-            available,
-            results
         }
         public ChallengeLocation currentLoadedChallenges;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using CyneRa.Legacy;
 using Custom.PriorityEventService;
-using static CyneRa.UI.InAppNotifications.Utilities.UIPopupHelper;
 using CyneRa.Utilities;
 
 namespace CyneRa.Legacy {

@@ -8,8 +8,6 @@ using Custom.Tool;
 using CyneRa.PrintCheck;
 using MEC;
 using SmartLocalization;
-using UnityEngine.AddressableAssets;
-using static CyneRa.Legacy.PrintManager;
 using Doozy.Engine.UI;
 using Color = UnityEngine.Color;
 

@@ -1,4 +1,5 @@
 using DataModel;
+using VacuumShaders.TextureAdjustments;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -69,7 +69,7 @@ public partial class DesignManager : MonoBehaviour
 						// Cover pictures are requested only for designs with a thumbnail URL and
 						// no cached snapshot, and only while online.
 						if (designInfo.GetThumbnailSnapshot() == null && designInfo.thumbnailUrl != "" && SocialManager.IsConnectedToInternet)
-							StartCoroutine(SocialManager.Instance.GetCoverPicture(designInfo, loadHighRes: true, loadThumbnail: true, callbackObject: item.gameObject, callbackFunction: "", userData: item.realIndex));
+							StartCoroutine(SocialManager.Instance.GetCoverPicture(designInfo, true, true, item.gameObject, "", item.realIndex));
 
 						item.SetDesignInfo(designInfo);
 						item.gameObject.SetActive(true);
@@ -772,10 +772,10 @@ public partial class DesignManager : MonoBehaviour
 		
 		ShowLoadingIndicator(false);
 
-		UpdateDesignButtons(hallOfFameToggle: hallOfFame, myDesignsToggle: galleryButton == buttonMyDesigns);
+		UpdateDesignButtons(hallOfFame, galleryButton == buttonMyDesigns);
 		createNewDesignInfoPanel.SetActive(false);
-		// gameMode is on for every gallery except my designs.
-		ResetGallery(gameMode: galleryButton != buttonMyDesigns);
+		// Every gallery except my designs shows its cells (with loading indicators) while it waits for the server.
+		ResetGallery(showItems: galleryButton != buttonMyDesigns);
 
 		if (galleryButton == buttonMyDesigns || GallerySearch.Instance.CurrentSelectedScope == ETwoButtonScopeLabel.Mine.ToString())
 		{

@@ -1,4 +1,5 @@
 using System.Collections;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections.Generic;
 using System.Linq;
 using CyneRa.Legacy.OldPlanet;
@@ -6,9 +7,6 @@ using CyneRa.Utilities;
 using SmartLocalization;
 using Battlehub.RTHandles;
 using UnityEngine;
-using SpaceGraphicsToolkit.Pointer;
-using Battlehub.RTSaveLoad;
-using Battlehub.RTSaveLoad.Components;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

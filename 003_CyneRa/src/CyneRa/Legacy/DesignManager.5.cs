@@ -1,4 +1,5 @@
 using System;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 
 
 using System.Collections.Generic;
@@ -149,7 +150,7 @@ namespace CyneRa.Legacy
                 }
                 ShapeManager.Instance.isEditorEnabled = true;
                 if (TextPanelState.Instance != null)
-                    TextPanelState.Instance.OnLayerSelect();
+                    TextPanelState.Instance.OnLayerSelect(null, false);
                 ShapeManager.Instance.IsRotationHandlesOn = false;
                 if (enuDesignType == EnuDesignType.Voxel)
                 {
@@ -214,7 +215,7 @@ namespace CyneRa.Legacy
                         PopupTutorials.Instance.StartPopupTutorial("hero");
                         if (!LoginManager.Instance.TempHeroHasData)
                         {
-                            HeroEditor.Instance.SelectPart(MeshType._22_skin, "clear", null, uiButtonSelectable: false, ReferenceManagerSplash.Instance.editorHero, isAddon: true, tempHeadless: false, forceSelect: true);
+                            HeroEditor.Instance.SelectPart(MeshType._22_skin, "clear", null, false, ReferenceManagerSplash.Instance.editorHero, true, false, true);
                         }
                         else
                         {
@@ -265,7 +266,7 @@ namespace CyneRa.Legacy
                         {
                             if (PopupTutorials.Instance.ActiveTutorial == null || !PopupTutorials.Instance.ActiveTutorial.challenge.IsCameraTutorial)
                             {
-                                PurchaseActiveDesign(takeTokens: true, GameMaker.Instance.ActiveGame != null && designLoadReason != DesignLoadReason.playGame);
+                                PurchaseActiveDesign(true, GameMaker.Instance.ActiveGame != null && designLoadReason != DesignLoadReason.playGame);
                             }
                         }
                         else if (currentModule != EnuDesignType.Competition && ((selectedDesign.cost != -1 && SocialManager.Instance.tokens >= selectedDesign.cost) || SocialManager.Instance.isTeacher))
@@ -275,17 +276,17 @@ namespace CyneRa.Legacy
                         AnnotationsManager.Instance.ShowPresentationControls(selectedDesign);
                         if (SocialManager.Instance.m_bIsConnectedToInternet)
                         {
-                            SocialManager.Instance.AddToUserMetricTally((int)EnuUserMetricTally.gallery_open);
+                            SocialManager.Instance.AddToUserMetricTally((int)EnuUserMetricTally.gallery_open, 1, null);
                         }
                     }
                 }
-                ReferenceManagerStart.Instance.presentationPanel.UpdateBadge(forceHide: true);
+                ReferenceManagerStart.Instance.presentationPanel.UpdateBadge(true);
                 if (designLoadReason != DesignLoadReason.recordVideo && designLoadReason != DesignLoadReason.saveImage && enuDesignType != EnuDesignType.Planet)
                 {
                     // The Challenge tab opens first only for the owner's own non-Hero design in a
                     // challenge with an id above 4. It also requires no tutorial, no replay and no
                     // intro popup. Otherwise, the Tools tab opens.
-                    if (ChallengeManager.Instance.activeChallenge != null && enuDesignType != EnuDesignType.Hero && enuDesignType < EnuDesignType.HA && ChallengeManager.Instance.activeChallenge.id > 4 && !flag && ownerOfCurrentDesign && designLoadReason != DesignLoadReason.matchReplay && !showingArabicTutorial)
+                    if (ChallengeManager.Instance.activeChallenge != null && enuDesignType != EnuDesignType.Hero && enuDesignType < EnuDesignType.LoadedHero && ChallengeManager.Instance.activeChallenge.id > 4 && !flag && ownerOfCurrentDesign && designLoadReason != DesignLoadReason.matchReplay && !showingArabicTutorial)
                     {
                         ChallengeManager.Instance.challengeGetStartedButton.SetActive(true);
                         SetVisibleTab(TabType.Challenge);
@@ -310,7 +311,7 @@ namespace CyneRa.Legacy
                     {
                         if (UserSettings.Instance.currentCategory != "_44")
                         {
-                            ShapePanelManager.Instance.UserCategoryChanged("_44", showStartBlock: false);
+                            ShapePanelManager.Instance.UserCategoryChanged("_44", false);
                         }
                     }
                 }
@@ -508,7 +509,7 @@ namespace CyneRa.Legacy
             {
                 // Shaper designs, module value 0, and hero part sub-editing all use the ShapeMaker
                 // picker. Every other case uses the HeroMaker picker.
-                customColour.OpenCustomColourPicker(paletteColor.GetComponent<Renderer>().material.color, Instance.currentModule == EnuDesignType.Shaper || (int)Instance.currentModule == 0 || HeroEditor.Instance.inPartSubedit ? CustomColourType.ShapeMaker : CustomColourType.HeroMaker);
+                customColour.OpenCustomColourPicker(paletteColor.GetComponent<Renderer>().material.color, Instance.currentModule == EnuDesignType.Shaper || (int)Instance.currentModule == 0 || HeroEditor.Instance.inPartSubedit ? CustomColourType.Shape : CustomColourType.Blocks);
             }
 
             if (GameMaker.Instance.ActiveGame != null)

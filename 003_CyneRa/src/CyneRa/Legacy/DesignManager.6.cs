@@ -1,12 +1,11 @@
 using System;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using Battlehub.RTSaveLoad;
 using Doozy.Engine;
-using Doozy.Engine.Extensions;
 using Doozy.Engine.Progress;
 using Doozy.Engine.UI;
 using DG.Tweening;
@@ -69,7 +68,7 @@ namespace CyneRa.Legacy
 			}
 
 			// Disable AR
-			if (ARManager.Instance != null && ARManager.Instance.arState != ARManager.AugmentedRealityState.Disabled)
+			if (ARManager.Instance != null && ARManager.Instance.arState != ARManager.ARState.None)
 			{
 				ARManager.Instance.SetAREnabled(false);
 			}
@@ -236,7 +235,7 @@ namespace CyneRa.Legacy
 			}
 			
 			// Reset feedback safety check
-			PrintCheckFSM.Instance.ChangeState(new PrintCheckState_CleanUp(), fsm: PrintCheckFSM.Instance);
+			PrintCheckFSM.Instance.ChangeState(new PrintCheckState_CleanUp());
 			
 			// This short wait lets the PrintCheck clean-up state settle before any saving starts.
 			yield return new WaitForSeconds(0.1f);
@@ -650,7 +649,7 @@ namespace CyneRa.Legacy
                     if (selectedDesign == null)
                     {
                         SelectedGalleryItem.Instance.ShowFullScreenLoadingIndicator();
-                        SelectedGalleryItem.Instance.loadReason = NotificationsManager.Instance.lastNotificationTypeClicked == "comment" ? SelectedGalleryItem.enuLoadReason.showComment : SelectedGalleryItem.enuLoadReason.showOnly;
+                        SelectedGalleryItem.Instance.loadReason = SelectedGalleryItem.enuLoadReason.Notification; // a comment is opened by OpenTargetDesign from lastNotificationTypeClicked
                         StartCoroutine(SocialManager.Instance.PreviewDesign(NotificationsManager.Instance.currentlyDisplayedInAppNotification.target_uid, DateTime.MaxValue, HandleSocialEvents.Instance.gameObject));
                     }
                 }

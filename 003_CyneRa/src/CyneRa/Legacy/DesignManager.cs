@@ -1,7 +1,9 @@
 using System;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using IEnumerableExtension = Custom.Tool.IEnumerableExtension;
 using ArabicSupport;
 using DataModel;
 using CyneRa.Legacy;

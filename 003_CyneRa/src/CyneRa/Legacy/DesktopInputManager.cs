@@ -11,7 +11,6 @@ using Custom.Tool;
 using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
-using Battlehub.VoxelCombat;
 using CyneRa.Legacy.OldPlanet;
 
 namespace CyneRa.Legacy

@@ -10,7 +10,6 @@ using System.Collections;
 using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using static DataModels.NeedAssist.NABitMeshPlayground;
 
 namespace CyneRa.Legacy
 {

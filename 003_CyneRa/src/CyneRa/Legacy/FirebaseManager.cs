@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Firebase.Messaging;
+using Firebase;
 using System.Threading.Tasks;
 using System;
 using SmartLocalization;

@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using ArabicSupport;
-using LitJson;
 using SmartLocalization;
 using UnityEngine.SceneManagement;
 

@@ -6,7 +6,6 @@ using CyneRa.Legacy.MiniGameKit;
 using SmartLocalization;
 using System;
 using System.Linq;
-using Battlehub.RTEditor;
 using CyneRa.Legacy.OldPlanet;
 using DarkTonic.MasterAudio;
 using Event = CyneRa.Legacy.MiniGameKit.Event;

@@ -1,4 +1,5 @@
 using System;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -390,7 +391,7 @@ namespace CyneRa.Legacy {
                 {
                     MECharacterManager.Instance.CharacterDataReceived(design, clientData);
                 }
-                else if (design.designType >= EnuDesignType.Body && PopupManager.Instance.loadingPartsForUserPopup.Contains(design.globalUID))
+                else if (design.designType >= EnuDesignType.LoadedHero && PopupManager.Instance.loadingPartsForUserPopup.Contains(design.globalUID))
                 {
                     PopupManager.Instance.loadingPartsForUserPopup.Remove(design.globalUID);
                     DesignManager.Instance.AddPreviewedDesign(design, true);

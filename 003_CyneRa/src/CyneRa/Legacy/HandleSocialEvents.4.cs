@@ -477,9 +477,9 @@ namespace CyneRa.Legacy
                 challengeType = int.Parse((string)aData["challengeType"]);
             }
 
-            // Types numbered at or above contest count as games. This choice also decides which
+            // Types numbered at or above maze count as games. This choice also decides which
             // browser's isSearchRequestRunning flag is cleared at the end.
-            var isGame = challengeType >= (int) Challenge.ChallengeType.contest;
+            var isGame = challengeType >= (int) Challenge.ChallengeType.maze;
             
             if (aData.ContainsKey("clientData") == true)
             {
@@ -534,7 +534,7 @@ namespace CyneRa.Legacy
                                 // the game range.
                                 if (isGame && challengeType != 17)
                                 {
-                                    if (challengeType == (int) Challenge.ChallengeType.contest)
+                                    if (challengeType == (int) Challenge.ChallengeType.maze)
                                     {
                                         if ((int) aData["result"] != 0)
                                         {

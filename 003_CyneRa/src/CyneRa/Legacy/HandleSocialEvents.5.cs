@@ -1,5 +1,6 @@
 namespace CyneRa.Legacy {
     using System;
+using Pathfinding.Serialization.JsonFx;
     using UnityEngine;
     using System.Collections.Generic;
     using System.Linq;
@@ -669,7 +670,7 @@ namespace CyneRa.Legacy {
                 // response.
                 if (lNewDesign == null || lNewDesign.waitingForResponse)
                 {
-                    StartCoroutine(SocialManager.Instance.PreviewDesign(newDesignUid, DateTime.MaxValue, gameObject, resetOnSuccess: false, networkRequest: true));
+                    StartCoroutine(SocialManager.Instance.PreviewDesign(newDesignUid, DateTime.MaxValue, gameObject, false, true));
                 }
 
                 if ( aData.ContainsKey( "partMesh" ) )

@@ -23,7 +23,7 @@ namespace CyneRa.Legacy
 				int challengeId = int.Parse((string)aData["challengeId"]);
 				int challengeType = int.Parse((string)aData["challengeType"]);
 				string templateUid = (string)aData["templateUid"];
-				if (challengeType == (int)Challenge.ChallengeType.hero)
+				if (challengeType == (int)Challenge.ChallengeType.custom)
 				{
 					ChallengeBrowser.Instance.createChallengeLoading.SetActive(false);
 					ChallengeBrowser.Instance.AddedChallenge(challengeId);
@@ -57,7 +57,7 @@ namespace CyneRa.Legacy
 					if (GameMaker.Instance.ActiveGame != null)
 						GameMaker.Instance.ActiveGame.templateDesign = null;
 
-					if (challengeType == (int)Challenge.ChallengeType.theGame)
+					if (challengeType == (int)Challenge.ChallengeType.maze)
 					{
 						GameBrowser.Instance.createGameLoading.SetActive(false);
 						GameBrowser.Instance.AddedGame(challengeId);
@@ -555,7 +555,7 @@ namespace CyneRa.Legacy
 						// Location types in this range are stored from index 0 for this page;
 						// other types use a global index of PerPage * (page - 1) + position, so
 						// with 20 per page the first challenge of page 3 lands at 40.
-						if (filterType >= (int)ChallengeManager.ChallengeLocation.available && filterType <= (int)ChallengeManager.ChallengeLocation.results)
+						if (filterType >= (int)ChallengeManager.ChallengeLocation.firstChallenges && filterType <= (int)ChallengeManager.ChallengeLocation.dailyChallenges)
 						{
 							// The first challenge of a curriculum page sets the user's stored
 							// curriculum level.
@@ -794,7 +794,7 @@ namespace CyneRa.Legacy
 
 					if(design.tagDatas.Exists(x => x.text == "_maze_in_progress"))
 					{
-						design.challengeType = (int)Challenge.ChallengeType.theGame;
+						design.challengeType = (int)Challenge.ChallengeType.maze;
 						design.SaveMetadata(true);
 					}
 				}

@@ -862,7 +862,7 @@ namespace CyneRa.Legacy
                         ChallengeManager.Instance.AddAdvancedTutorialTag(text.Trim());
                 }
 
-                ChallengeManager.Instance.locationsFetchedThisSession[(int) EnuChallengeTypes.Advanced] = true;
+                ChallengeManager.Instance.locationsFetchedThisSession[(int) ChallengeManager.ChallengeLocation.advancedChallenges] = true;
 
                 ChallengeManager.Instance.ShowAdvancedTutorialTags();
             }

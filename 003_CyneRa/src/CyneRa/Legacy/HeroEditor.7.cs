@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Obvious.Soap;
 using DataModel;
-using UnityEngine.Experimental.Rendering;
 using MeshType = DataModel.MeshType;
 
 namespace CyneRa.Legacy

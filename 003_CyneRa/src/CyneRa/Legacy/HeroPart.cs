@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using VacuumShaders.TextureAdjustments;
 using DataModel;
 using UnityEngine;
+using VacuumShaders.TextureAdjustments;
 
 namespace CyneRa.Legacy
 {

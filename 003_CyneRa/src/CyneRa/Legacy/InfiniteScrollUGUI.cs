@@ -1,4 +1,5 @@
 using UnityEngine;
+using SuperScrollView;
 using UnityEngine.UI;
 
 namespace CyneRa.Legacy

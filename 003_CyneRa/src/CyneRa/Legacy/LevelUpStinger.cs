@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Battlehub.RTEditor;
 using DarkTonic.MasterAudio;
 using CyneRa.Utilities;
 using NodeCanvas.Framework;

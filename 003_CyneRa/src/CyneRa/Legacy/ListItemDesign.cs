@@ -1,4 +1,5 @@
 using TMPro;
+using SuperScrollView;
 using UnityEngine;
 
 namespace CyneRa.Legacy

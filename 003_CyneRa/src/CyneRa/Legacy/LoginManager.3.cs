@@ -161,7 +161,7 @@ namespace CyneRa.Legacy
 
         public void ShowInfoPopup(string sTitle, string sMessage)
         {
-            PopupManager.Instance.ShowInfoPopup(sTitle, sMessage, SmartLocalization.LanguageManager.Instance.GetTextValue("ButtonOk"), gameObject);
+            PopupManager.Instance.ShowInfoPopup(sTitle, sMessage, SmartLocalization.LanguageManager.Instance.GetTextValue("ButtonOk"), gameObject, "");
 
             // disable the no student now & create student buttons
             if (popupCreateStudent)

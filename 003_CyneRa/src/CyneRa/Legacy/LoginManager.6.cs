@@ -1,4 +1,3 @@
-using Makers. Analytics;
 using System;
 using System.Collections;
 using System.Collections.Generic;

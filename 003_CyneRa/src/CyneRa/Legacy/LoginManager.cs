@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ImaginationOverflow.UniversalDeepLinking;
 using System.Collections;
 using System.IO;
 using ImaginationOverflow.UniversalDeepLinking;

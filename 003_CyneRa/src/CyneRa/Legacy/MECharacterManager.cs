@@ -5,6 +5,7 @@ using DataModel;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using DialogueNode = CyneRa.Legacy.Dialogue.DialogueNode;
 
 namespace CyneRa.Legacy
 {

@@ -1,4 +1,5 @@
 using System;
+using HSVPicker;
 using System.Collections;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
@@ -11,7 +12,6 @@ using CyneRa.Extensions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.XR.ARFoundation;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 

@@ -1,4 +1,6 @@
 using UnityEngine;
+using VacuumShaders.TextureAdjustments;
+using VacuumShaders.TextureAdjustments;
 using System.Collections.Generic;
 
 namespace CyneRa.Legacy

@@ -1,4 +1,5 @@
 using System.Collections;
+using Crosstales.FB;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

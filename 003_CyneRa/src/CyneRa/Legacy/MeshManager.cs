@@ -612,7 +612,7 @@ namespace CyneRa.Legacy
         /// <summary>
         /// Builds from a clone so loading base data does not touch the caller's mesh data.
         /// </summary>
-        public Mesh GenerateMesh(GameObject go, DataModelMesh meshDataOriginal, bool isLayer)
+        public Mesh GenerateMesh(GameObject go, DataModelMesh meshDataOriginal, bool isLayer = true)
         {
             DataModelMesh meshData = meshDataOriginal.Clone();
 

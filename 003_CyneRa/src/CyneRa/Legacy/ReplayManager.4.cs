@@ -4,7 +4,6 @@ using DataModel;
 using TMPro;
 using UnityEngine;
 using ArabicSupport;
-using Battlehub.RTEditor;
 using CyneRa.Common.InputSystem;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -13,7 +12,6 @@ using SpaceGraphicsToolkit;
 using Custom.PriorityEventService;
 using Newtonsoft.Json;
 using SmartLocalization;
-using UnityEngine.XR.ARSubsystems;
 
 namespace CyneRa.Legacy
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TextFx;
 using System.Linq;
 using DataModel;
 using TMPro;

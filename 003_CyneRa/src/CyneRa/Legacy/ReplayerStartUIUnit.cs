@@ -1,7 +1,9 @@
 using ArabicSupport;
+using TextFx;
 using DarkTonic.MasterAudio;
 using DataModel;
 using SmartLocalization;
+using TextFx;
 using UnityEngine;
 
 namespace CyneRa.Legacy

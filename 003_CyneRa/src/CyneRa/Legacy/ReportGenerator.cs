@@ -398,7 +398,7 @@ namespace CyneRa.Legacy
             {
                 DesignInfo di = designs[designIndex];
 
-                if (di.challengeType == (int)EnuChallengeType.Curriculum)
+                if (di.challengeType == (int)Challenge.ChallengeType.curriculum)
                 {
                     AddDesign(di, true, challenges);
                     // AddDesign has already incremented designsWritten, so this yields after every
@@ -431,9 +431,9 @@ namespace CyneRa.Legacy
                 {
                     DesignInfo di = designs[designIndex];
 
-                    if (di.challengeType != (int)EnuChallengeType.Curriculum)
+                    if (di.challengeType != (int)Challenge.ChallengeType.curriculum)
                     {
-                        if (di.challengeType == (int)EnuChallengeType.Custom)
+                        if (di.challengeType == (int)Challenge.ChallengeType.custom)
                         {
                             // Yields the custom challenge lookup. In a nested Unity coroutine an
                             // IEnumerator is only run when it is wrapped in StartCoroutine.

@@ -1619,10 +1619,10 @@ namespace CyneRa.Legacy
                     //For the next step in mesh importer we need to convert that imported mesh into dataMeshModel and add it to shaper app
                     tempBlackBoard.AddVariable<ImportMeshDataContainer>("MeshImport_CurrentImportedMeshData");
                     MeshImporterHelper.ConvertAndAddToLocalShaper(
-                        importedMeshDataContainer: importedMeshDataContainer,
-                        importTagIds: new[] {"imported", "_imported"},
-                        usedLanguageCode: LanguageManager.Instance.CurrentlyLoadedCulture.languageCode,
-                        OnResultReceived: delegate(DataModelMesh resultDataModelMesh)
+                        importedMeshData: importedMeshDataContainer,
+                        aTags: new[] {"imported", "_imported"},
+                        languageCode: LanguageManager.Instance.CurrentlyLoadedCulture.languageCode,
+                        onComplete: delegate(DataModelMesh resultDataModelMesh)
                         {
                             tempBlackBoard.AddVariable<Texture2D>("MeshImport_SnapshotTexture");
                             tempBlackBoard.AddVariable("MeshImport_ImportedDataModelMesh", resultDataModelMesh);

@@ -1,4 +1,5 @@
 using System;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -18,14 +19,11 @@ using ICSharpCode.SharpZipLib.GZip;
 using MCut_Dotnet;
 using TMPro;
 using CyneRa.Common;
-using Battlehub.RTCommon;
 using CyneRa.FishNetModule.Common;
 using CyneRa.Legacy.OldPlanet;
 using CyneRa.PlanetCollabScene;
 using Newtonsoft.Json.Linq;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
-using PlanetCapture = global::CyneRa.Legacy.OldPlanet.PlanetCapture;
 using UI = Doozy.Engine.UI;
 #if UNITY_WEBGL
 using File = System.IO.File;

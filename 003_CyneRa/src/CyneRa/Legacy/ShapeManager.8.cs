@@ -1,4 +1,5 @@
 using System;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections.Generic;
 using System.Linq;
 using DarkTonic.MasterAudio;

@@ -1,4 +1,3 @@
-using Battlehub.RTEditor;
 using Custom.Tool;
 using DataModel;
 using Shapes;

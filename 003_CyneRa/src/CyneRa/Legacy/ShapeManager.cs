@@ -1,4 +1,5 @@
 using System;
+using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections.Generic;
 using DataModel;
 using Custom.SerializableDictionary;
@@ -7,10 +8,8 @@ using DG.Tweening;
 using CyneRa.Legacy;
 using UnityEngine;
 using UnityEngine.UI;
-using Event = CyneRa.Analytics.Event;
 using CyneRa.PrintCheck;
 using UnityEngine.EventSystems;
-using UnityEngine.Profiling;
 
 namespace CyneRa.Legacy
 {

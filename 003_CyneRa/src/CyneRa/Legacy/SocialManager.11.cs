@@ -1,4 +1,5 @@
 using System;
+using Pathfinding.Serialization.JsonFx;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;

@@ -8,14 +8,11 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Battlehub.Utils;
-using FishNet.Client;
 using CyneRa;
 using CyneRa.Utilities;
 using SmartLocalization;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.TextCore;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 

@@ -225,7 +225,7 @@ namespace CyneRa.Legacy
                 LoginManager.Instance.LoginDefaultUser();
 
                 LanguageManager pLM = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(pLM.GetTextValue("PopupTitleGoOffline"), pLM.GetTextValue("PopupContentGoOffline"));
+                PopupManager.Instance.ShowInfoPopup(pLM.GetTextValue("PopupTitleGoOffline"), pLM.GetTextValue("PopupContentGoOffline"), pLM.GetTextValue("ButtonOk"));
             }
         }
 

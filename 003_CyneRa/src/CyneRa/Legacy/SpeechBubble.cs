@@ -116,7 +116,7 @@ else if(textToSay.Contains("<string>"))
 
 		private static Font s_simplifiedChineseFont;
 		private const string SimplifiedChineseFontResourcePath = "Fonts/Chinese/NotoSansSC-Regular";
-		private INGUIFont _originalNguiFont;
+		private UIFont _originalNguiFont;
 		private Font _originalTrueTypeFont;
 		private bool _originalUsedTrueType;
 		private bool _fontCached;

@@ -18,6 +18,19 @@ namespace CyneRa.Legacy
 		public Color selectedColor = Color.white;
 		public Color unselectedColor = new Color(0.6f, 0.6f, 0.6f, 1f);
 		public List<EventDelegate> onClickWhenSelecting = new List<EventDelegate>();
+		// A second widget tinted along with the button (UserSettings sets it on the me tab).
+		public GameObject additionalTweenTarget;
+
+		// The pressed look for a keyboard shortcut (PopupManager); the click itself is sent afterwards.
+		public void OnPressed()
+		{
+		}
+
+		public void ResetDefaultColours(bool selected, bool updateNow)
+		{
+			if (updateNow)
+				UpdateColor();
+		}
 
 		protected virtual void Start()
 		{

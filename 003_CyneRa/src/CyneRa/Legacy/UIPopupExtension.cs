@@ -1,9 +1,7 @@
 namespace CyneRa.Legacy
 {
     using UnityEngine;
-    using UnityEngine.XR.ARFoundation;
     using UnityEngine.SceneManagement;
-    using Doozy.Engine.Navigation;
     using Doozy.Engine.UI;
     using UnityEngine.UI;
     using DG.Tweening;
@@ -14,8 +12,6 @@ namespace CyneRa.Legacy
     using DG.Tweening.Core;
     using DG.Tweening.Plugins.Options;
     using Doozy.Engine;
-    using Doozy.Engine.Utils;
-    using Doozy.Engine.Utils.ColorModels;
 
     public class UIPopupExtension : UIPopup
     {

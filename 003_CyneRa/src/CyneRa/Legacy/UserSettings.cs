@@ -543,7 +543,7 @@ namespace CyneRa.Legacy
                 if (ShapeManager.Instance != null && ShapeManager.Instance.GetDesign() != null && ShapeManager.Instance.GetDesign().lastChange != ShapeManager.Instance.lastChangeSaveTime)
                 {
                     ShapeManager.Instance.PrepareCanvasToSave();
-                    yield return StartCoroutine(ShapeManager.Instance.GetSnapshotAndSave());
+                    yield return StartCoroutine(ShapeManager.Instance.GetSnapshotAndSave(false));
                 }
                 else
                     yield return new WaitForEndOfFrame();
@@ -2042,7 +2042,7 @@ namespace CyneRa.Legacy
             while (HeroEditor.Instance == null)
                 yield return null;
 
-            while (!AssetBundleManager.IsInitialized())
+            while (!AssetBundles.AssetBundleManager.IsInitialized())
                 yield return null;
 
             loadingHero = true;

@@ -148,7 +148,7 @@ namespace CyneRa.MeshImportScene
             
             MCut_Dotnet.WindOrderType wot = MCut_Dotnet.MCutHelper.GetMeshWindingOrder(vertices, faces);
             
-            if (wot == MCut_Dotnet.WindOrderType.ERROR)
+            if (wot == MCut_Dotnet.WindOrderType.None)
             {
                 UnityEngine.Debug.LogError("RebuildMesh: Get winding order error...");
                 return null;

@@ -172,13 +172,8 @@ namespace CyneRa.PersistentScene
             PopupManager.Instance.ShowInfoPopup(
                 title: LanguageManager.Instance.GetTextValue("Notification"),
                 message: isSuccess ? "Save log file success. (" + _pathCache + ")" : "Failed to save log file, please try again...",
-                buttonName: "OK",
-                icon: null,
-                buttonCaption: "",
-                popupType: PopupType.message,
-                description: "",
-                additionalText: "",
-                unHideExitButton: false);
+                buttonLabel: "OK",
+                popupStyle: PopupType.message);
             
             Debug.Log(isSuccess ? "[DeviceLogFileHandler]: save log file success..." : "[DeviceLogFileHandler]: fail to save log file...");
         }

@@ -1,5 +1,4 @@
 using System;
-using SpaceGraphicsToolkit.NotificationSystem;
 using UnityEngine;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using Obvious.Soap;

@@ -17,7 +17,6 @@ using CyneRa.Legacy;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using CyneRa.PlanetCollabScene.CameraSystem;
 using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
-using MoreMountains.Tools;
 using NodeCanvas.Framework;
 using UnityEngine;
 using Unity.Collections;

@@ -82,7 +82,7 @@ namespace CyneRa.PlatformPermissions
                 buttonText,
                 waitForOK.TargetGameObject,
                 WaitForSendMessage.TargetMethodName,
-                popupTypeDoNotUse: PopupType.message);
+                pType: PopupType.message);
 
             yield return waitForOK;
         }

@@ -393,6 +393,20 @@ namespace CyneRa.PrintCheck
         }
 
         /// <summary>
+        /// The states take their machine from the enter data (PrintCheckState.Enter), so a change
+        /// made without data hands over this machine.
+        /// </summary>
+        public override void ChangeState(ICustomStateGeneric newState, object exitData, object enterData)
+        {
+            base.ChangeState(newState, exitData ?? this, enterData ?? this);
+        }
+
+        public void ChangeState(ICustomStateGeneric newState, object dataObj)
+        {
+            ChangeState(newState, dataObj, dataObj);
+        }
+
+        /// <summary>
         /// Cancels the ongoing print check and return it to the latest stable state.
         /// </summary>
         public void CancelPrintCheck()

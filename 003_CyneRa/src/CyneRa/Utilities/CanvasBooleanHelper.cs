@@ -689,7 +689,7 @@ namespace CyneRa.Utilities
 			    // A CSGSubtract becomes an MCut Difference, and every other CSG type becomes a
 			    // Union. The operation type comes from preConfigModifierType unless that is
 			    // CSGNone, in which case it is taken from the cut parent.
-			    var outputControl = MCut_Dotnet.MCutController.Instance.MultiCCBoolean(inputSource, inputCut, tempResultCSGType == ModifierType.CSGSubtract ? MCut_Dotnet.McutOperationType.Difference : MCut_Dotnet.McutOperationType.Union, tempResultMCutVersionType, resultMinVolume, null, true /*forMCutGenerated:*/ );
+			    var outputControl = MCut_Dotnet.MCutController.Instance.MultiCCBoolean(inputSource, inputCut, tempResultCSGType == ModifierType.CSGSubtract ? MCut_Dotnet.McutOperationType.ANotB : MCut_Dotnet.McutOperationType.Union, tempResultMCutVersionType, resultMinVolume, null, true /*forMCutGenerated:*/ );
 			    yield return Timing.WaitUntilDone(outputControl);
 				    
 			    if (string.IsNullOrEmpty(MCut_Dotnet.MCutController.coroutineError))

@@ -507,7 +507,7 @@ namespace CyneRa.Utilities
                                             }
                                             else
                                             {
-                                                var tempHandle = MCutController.Instance.MultiCCBoolean(targetMCutObjs, mCutObjs, modifierType == ModifierType.INTERSECT ? McutOperationType.INTERSECT : McutOperationType.DIFFERENCE, tempTargetMCutVersionType);
+                                                var tempHandle = MCutController.Instance.MultiCCBoolean(targetMCutObjs, mCutObjs, modifierType == ModifierType.INTERSECT ? McutOperationType.Intersection : McutOperationType.ANotB, tempTargetMCutVersionType);
                                                 // Yields each frame until the MCut job ends. Its
                                                 // outcome is read from the static error string and
                                                 // result list on MCutController.

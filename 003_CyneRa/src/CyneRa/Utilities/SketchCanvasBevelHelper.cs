@@ -555,7 +555,7 @@ namespace CyneRa.Utilities
             targetDataMesh.triangles = newMesh.triangles;
 
             targetDataMesh.GenerateSmoothSplitMesh();
-            targetDataMesh.Save(isOverWrite: true);
+            targetDataMesh.Save();
             MeshManager.Instance.AddMeshData(targetDataMesh);
         }
 
@@ -631,7 +631,7 @@ namespace CyneRa.Utilities
             tempResult.triangles = newMesh.triangles;
 
             tempResult.GenerateSmoothSplitMesh();
-            tempResult.Save(isOverWrite: true);
+            tempResult.Save();
             MeshManager.Instance.AddMeshData(tempResult);
             return tempResult;
         }

@@ -145,7 +145,7 @@ namespace CyneRa.Utilities
                 // becomes A-not-B, and every other type runs as a union.
                 var tempModifierType = preConfigModifierType == DataModel.ModifierType.NONE ?
                                         tempParentCutViewShape.dataModelShape.GetCSGType() : preConfigModifierType;
-                var tempBooleanType = tempModifierType == DataModel.ModifierType.SUBTRACT ? MCut_Dotnet.McutOperationType.OPERATION_A_NOT_B : MCut_Dotnet.McutOperationType.OPERATION_UNION;
+                var tempBooleanType = tempModifierType == DataModel.ModifierType.SUBTRACT ? MCut_Dotnet.McutOperationType.ANotB : MCut_Dotnet.McutOperationType.Union;
                 var tempMultiCoroutine = MCut_Dotnet.MCutController.Instance.MultiCCBoolean(tempOriginalMCutInputs, tempMCutInputs,
                                             tempBooleanType, tempMcutVersionType, resultMinVolume);
                 // The loop waits for the operation to finish before reading the controller's

@@ -468,8 +468,8 @@ namespace Sketch.Components
             if (!SketchDrawingState_2DBaseState.IsUserAllowingChange)
             {
                 castState.ShowExtrudedShapeModifiedWarningPopup(
-                    onConfirm: () => { SketchDrawingState_2DBaseState.SetUserAllowChange(true); },
-                    onCancel: () =>
+                    () => { SketchDrawingState_2DBaseState.SetUserAllowChange(true); },
+                    () =>
                     {
                         SketchRecordsManager.Instance.TryUndoAction(true);
                         SketchDrawingState_2DBaseState.SetExtrudedShapeModifiedFlag(false);

@@ -1295,8 +1295,8 @@ namespace Sketch.Components
                 if (readyBooleanCandidates.Count > 0)
                 {
                     var tempSplitCandidatesResult = CanvasBooleanHelper.GenerateBooleanShapes_SplitBooleanCandidates(readyBooleanCandidates, editCanvasSaveInfo, ShapesDict);
-                    var tempMCutBooleanCandidates = tempSplitCandidatesResult.mcutBooleanCandidates;
-                    var tempInvalidBooleanCandidates = tempSplitCandidatesResult.invalidBooleanCandidates;
+                    var tempMCutBooleanCandidates = tempSplitCandidatesResult.booleanShapesToErase;
+                    var tempInvalidBooleanCandidates = tempSplitCandidatesResult.booleanShapesRemaining;
                     int tempMismatchedBooleanCountStep = tempInvalidBooleanCandidates == null ? 0 : tempInvalidBooleanCandidates.Count;
 
                     var tempBooleanHandle = Timing.RunCoroutine(SketchCanvasBooleanHelper.RegenerateAndMatchingBooleanResults_MCut(this,
@@ -1442,7 +1442,7 @@ namespace Sketch.Components
                         var tempSplitCandidatesResult = CanvasBooleanHelper.GenerateBooleanShapes_SplitBooleanCandidates(readyBooleanCandidates, editCanvasSaveInfo, ShapesDict);
 
                         var tempBooleanHandle = Timing.RunCoroutine(SketchCanvasBooleanHelper.RegenerateAndMatchingBooleanResults_MCut(this,
-                                                                                                                                     tempSplitCandidatesResult.mcutBooleanCandidates,
+                                                                                                                                     tempSplitCandidatesResult.booleanShapesToErase,
                                                                                                                                      parentObject,
                                                                                                                                      0.01f,
                                                                                                                                      forUndo,
@@ -1750,7 +1750,7 @@ namespace Sketch.Components
                 return tempParentIds;
 
             // Only use topology-based filtering for boolean operations
-            return tempShape.GetCreatedByShapesOnly();
+            return tempShape.GetCreatedByShapesOnly(true);
         }
 
         private void ExpandPendingWithNestedAncestors(List<DataModelShape> pending)

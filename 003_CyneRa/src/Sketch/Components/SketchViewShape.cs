@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DataModel;
 using CyneRa.Geometry3Sharp;
 using CyneRa.Legacy;
@@ -376,7 +377,7 @@ namespace Sketch.Components
                     {
                         if (!skipIndividualUndo)
                         {
-                            SketchDesignDataHandler.RecordUndoAction(groupedShapes, UndoRedoType.Move);
+                            DrawingManager.SketchDesignDataHandler.RecordUndoAction(groupedShapes, UndoRedoType.Move);
                         }
                         Move(this.transform.position - currentPosition, 0, true, true);
                     }
@@ -387,7 +388,7 @@ namespace Sketch.Components
                     {
                         if (!skipIndividualUndo)
                         {
-                            SketchDesignDataHandler.RecordUndoAction(groupedShapes, changeType);
+                            DrawingManager.SketchDesignDataHandler.RecordUndoAction(groupedShapes, changeType);
                         }
                         Rotate3DTo(this.transform.rotation);
                         // Rotation can also shift the position, so the position is synced too.
@@ -400,7 +401,7 @@ namespace Sketch.Components
                     {
                         if (!skipIndividualUndo)
                         {
-                            SketchDesignDataHandler.RecordUndoAction(groupedShapes, UndoRedoType.Scale);
+                            DrawingManager.SketchDesignDataHandler.RecordUndoAction(groupedShapes, UndoRedoType.Scale);
                         }
                         var newScale = this.transform.localScale;
                         Scale(this.transform.position, newScale, false, 0f);

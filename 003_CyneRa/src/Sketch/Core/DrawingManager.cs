@@ -869,7 +869,7 @@ namespace Sketch.Core
                 if (hasContentChanges)
                 {
                     SketchDesignDataHandler.SyncSerializedDesigndataWithLatest();
-                    HandleSocialEvents.Instance.SaveChanges(designInfoToSave, true); 
+                    HandleSocialEvents.Instance.SaveChanges(designInfoToSave, true, CyneRa.Legacy.ShapeManager.Instance.currentTime); 
                 }
 
                 return (true, hasContentChanges);

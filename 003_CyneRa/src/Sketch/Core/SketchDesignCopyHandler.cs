@@ -256,7 +256,7 @@ namespace Sketch.Core
 
             HandleSocialEvents.OnDesignSaveReplied -= OnHandleDesignSaveReplyListener;
             HandleSocialEvents.OnDesignSaveReplied += OnHandleDesignSaveReplyListener;
-            HandleSocialEvents.Instance.SaveChanges(_copy);
+            HandleSocialEvents.Instance.SaveChanges(_copy, false, CyneRa.Legacy.ShapeManager.Instance.currentTime);
         }
 
 

@@ -450,7 +450,7 @@ namespace Sketch.Core
         {
             // Runs only in the Geometry group-selection mode; in any other mode a selection stays
             // on the single shape.
-            if (SketchDrawingState_Group.GroupSelectionState != SketchDrawingState_Group.GroupSelectionStateType.Geometry)
+            if (SketchDrawingState_Group.GroupSelectionState != SketchDrawingGroupStateType.Geometry)
                 return;
 
             if (selectedShape == null)
@@ -489,7 +489,7 @@ namespace Sketch.Core
         {
             // Also limited to the Geometry mode, so deselecting outside that mode leaves the other
             // members selected.
-            if (SketchDrawingState_Group.GroupSelectionState != SketchDrawingState_Group.GroupSelectionStateType.Geometry)
+            if (SketchDrawingState_Group.GroupSelectionState != SketchDrawingGroupStateType.Geometry)
                 return;
 
             if (deselectedShape == null)

@@ -123,7 +123,7 @@ namespace Sketch.Core
                             return;
                         }
 
-                        List<SketchPlanePoint> allNodes = selectedCPoints.Select(x => x.parentCPoint.RefNodeData).ToList();
+                        List<SketchPlanePoint> allNodes = selectedCPoints.Select(x => (SketchPlanePoint)x.parentCPoint.RefNodeData).ToList();
 
                         SketchAction_DeleteNode actionInstance = new SketchAction_DeleteNode(DrawingManager.CurrentSketchSurface, allNodes);
                         // Runs, records and notifies in this order, so the change is undoable and
@@ -135,7 +135,7 @@ namespace Sketch.Core
                         SketchCameraManager.TransformGizmo2D.ClearTargets(true);
                         // make sure the spline shapes also get reset after the delete
                         SketchOnSurface.RebuildSplinesOnSurface(DrawingManager.CurrentSketchSurface);
-                        SketchOnSurface.RebuildPolyMeshOnSurface(DrawingManager.CurrentSketchSurface, isForceToRefresh: false);
+                        SketchOnSurface.RebuildPolyMeshOnSurface(DrawingManager.CurrentSketchSurface, false);
                     }
                     else if (selectedSolids.Count > 0)
                     {
@@ -151,7 +151,7 @@ namespace Sketch.Core
                             }
                         }
 
-                        ShaperAction_DeleteType deleteShapeAction = new ShaperAction_DeleteType(allGroupShapeGOs.ToList(), DrawingManager.SketchDesignDataHandler.SketchShapeCanvas, isPathObjectIncluded: false);
+                        ShaperAction_DeleteType deleteShapeAction = new ShaperAction_DeleteType(allGroupShapeGOs.ToList(), DrawingManager.SketchDesignDataHandler.SketchShapeCanvas, false);
                         deleteShapeAction.InstantExecute();
                         deleteShapeAction.ApplyToHistory();
                         deleteShapeAction.NotifyChanges();
@@ -186,7 +186,7 @@ namespace Sketch.Core
                 return;
             }
 
-            StereoAction_CloneSolidShape cloneShapeUserAction = new StereoAction_CloneSolidShape(SketchGroupHelper.GetShapesIncludingGroup(solid.parentSolidShape), DrawingManager.SketchDesignDataHandler.SketchShapeCanvas, isHistoryAction: true);
+            StereoAction_CloneSolidShape cloneShapeUserAction = new StereoAction_CloneSolidShape(SketchGroupHelper.GetShapesIncludingGroup(solid.parentSolidShape), DrawingManager.SketchDesignDataHandler.SketchShapeCanvas, true);
             cloneShapeUserAction.InstantExecute();
             cloneShapeUserAction.ApplyToHistory();
             cloneShapeUserAction.NotifyChanges();

@@ -251,7 +251,7 @@ namespace Sketch.Core
                     {
                         continue;
                     }
-                    Line3D targetEdge = targetSurface.PaintedEdges[refEdgeId];
+                    Sketch.Components.SketchSceneEdge targetEdge = targetSurface.PaintedEdges[refEdgeId];
                     SketchAction_RemoveEdge tempRemoveEdgeAction = new SketchAction_RemoveEdge(targetEdge);
                     tempRemoveEdgeAction.InstantExecute(); //for updating graph state at the same time
                 }

@@ -246,7 +246,7 @@ namespace Sketch.Helper
         /// Generates an edge ID from a pair of node IDs regardless of their order: AB == BA.
         /// </summary>
         /// <returns>The edge ID and the ordered start and end node IDs</returns>
-        public static (string edgeId, string start, string end) GenerateGraphEdgeId(string startNodeId, string endNodeId)
+        public static (string PrimaryEdgeId, string StartNodeId, string EndNodeId) GenerateGraphEdgeId(string startNodeId, string endNodeId)
         {
             string result = string.Empty;
             string start = string.Empty;

@@ -220,9 +220,9 @@ namespace Sketch.Helper
                     if (nb == id || !nodePoints.ContainsKey(nb))
                         continue;
                     var edgeId = GraphHashHelper.GenerateGraphEdgeId(id, nb);
-                    if (!seen.Add(edgeId.edgeId))
+                    if (!seen.Add(edgeId.PrimaryEdgeId))
                         continue;
-                    var segment = new VirtualLineSegment(nodePoints[edgeId.start], nodePoints[edgeId.end]);
+                    var segment = new VirtualLineSegment(nodePoints[edgeId.StartNodeId], nodePoints[edgeId.EndNodeId]);
                     var samples = new List<Vector2>();
                     if (segment.IsCurved)
                     {
@@ -237,7 +237,7 @@ namespace Sketch.Helper
                         samples.Add(segment.StartNodePos);
                         samples.Add(segment.EndNodePos);
                     }
-                    edges.Add(new ParentEdge { Key = edgeId.edgeId, StartId = edgeId.start, EndId = edgeId.end, Segment = segment, Samples = samples });
+                    edges.Add(new ParentEdge { Key = edgeId.PrimaryEdgeId, StartId = edgeId.StartNodeId, EndId = edgeId.EndNodeId, Segment = segment, Samples = samples });
                 }
             }
             return edges;

@@ -24,23 +24,23 @@ namespace Sketch.Helper
             }
         }
 
-        public static float ToDisplayValue(float worldValue)
+        public static float ToDisplayValue(this float worldValue)
         {
             return worldValue * UnitFactor();
         }
 
-        public static float FromDisplayValue(float displayValue)
+        public static float FromDisplayValue(this float displayValue)
         {
             return displayValue / UnitFactor();
         }
 
-        public static float ToDisplayValueSq(float worldArea)
+        public static float ToDisplayValueSq(this float worldArea)
         {
             float f = UnitFactor();
             return worldArea * f * f;
         }
 
-        public static float ToDisplayValueCubed(float worldVolume)
+        public static float ToDisplayValueCubed(this float worldVolume)
         {
             float f = UnitFactor();
             return worldVolume * f * f * f;

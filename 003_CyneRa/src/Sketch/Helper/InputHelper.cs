@@ -5,7 +5,7 @@ namespace Sketch.Helper
     /// <summary>Parses the text of the tool panels' input fields.</summary>
     public static class InputHelper
     {
-        public static bool TryGetFloatValue(string text, out float value)
+        public static bool TryGetFloatValue(this string text, out float value)
         {
             value = 0f;
             if (string.IsNullOrWhiteSpace(text))
@@ -16,7 +16,7 @@ namespace Sketch.Helper
             return !float.IsNaN(value) && !float.IsInfinity(value);
         }
 
-        public static bool TryGetIntValue(string text, out int value)
+        public static bool TryGetIntValue(this string text, out int value)
         {
             value = 0;
             if (string.IsNullOrWhiteSpace(text))
@@ -25,7 +25,7 @@ namespace Sketch.Helper
         }
 
         /// <summary>Trims the text; false when nothing is left.</summary>
-        public static bool TryGetValidString(string text, out string validString)
+        public static bool TryGetValidString(this string text, out string validString)
         {
             validString = text == null ? string.Empty : text.Trim();
             return validString.Length > 0;

@@ -247,7 +247,7 @@ namespace Sketch.Helper {
             // GenerateGraphEdgeId may swap the two ends. When the start stays the same, it keeps
             // the start knot's TangentOut and the end knot's TangentIn. Otherwise the pair is
             // swapped, so the tangents follow the ends they now belong to.
-            if (edgeHash.startHashId == startNodeId) {
+            if (edgeHash.StartNodeId == startNodeId) {
                 // Both knot indices must be keys in RecalculatedKnotInfoDict, or the indexer
                 // throws KeyNotFoundException.
                 newStartTangent = targetSplineKnotData[startNodeContainer.KnotIndex].TangentOut;
@@ -258,9 +258,9 @@ namespace Sketch.Helper {
                 newEndTangent = targetSplineKnotData[startNodeContainer.KnotIndex].TangentOut;
             }
             var edgeInfoToRecord = new GraphEdgeInfoContainer {
-                RefEdgeId = edgeHash.edgeId,
-                StartNodeId = edgeHash.startHashId,
-                EndNodeId = edgeHash.endHashId,
+                RefEdgeId = edgeHash.PrimaryEdgeId,
+                StartNodeId = edgeHash.StartNodeId,
+                EndNodeId = edgeHash.EndNodeId,
                 StartTangent = newStartTangent.ToSerializeVec3(),
                 EndTangent = newEndTangent.ToSerializeVec3()
             };

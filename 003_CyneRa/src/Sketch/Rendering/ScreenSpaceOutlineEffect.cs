@@ -202,7 +202,7 @@ namespace Sketch.Rendering
             if (_outlineMaterial == null || _silhouetteMaterial == null ||
                 (_registeredRenderers.Count == 0 && _selectionOnlyRenderers.Count == 0 && _meshEdgeRenderers.Count == 0))
             {
-                Graphics.Blit(src, dst);
+                UnityEngine.Graphics.Blit(src, dst);
                 return;
             }
 
@@ -247,7 +247,7 @@ namespace Sketch.Rendering
             _outlineMaterial.SetFloat("_MeshEdgeThickness", meshEdgeThickness);
 
             // Render the outline using our post-processing effect
-            Graphics.Blit(src, dst, _outlineMaterial);
+            UnityEngine.Graphics.Blit(src, dst, _outlineMaterial);
 
             // Release temporary render textures
             RenderTexture.ReleaseTemporary(silhouetteRT);
@@ -264,7 +264,7 @@ namespace Sketch.Rendering
                 objectIndex++;
                 _silhouetteMaterial.SetFloat("_ObjectID", GetObjectId(objectIndex));
                 _silhouetteMaterial.SetPass(0);
-                Graphics.DrawMeshNow(mesh, filter.transform.localToWorldMatrix);
+                UnityEngine.Graphics.DrawMeshNow(mesh, filter.transform.localToWorldMatrix);
             }
         }
 
@@ -299,7 +299,7 @@ namespace Sketch.Rendering
                 if (!TryGetRenderableMesh(renderer, false, out MeshFilter filter, out Mesh mesh))
                     continue;
 
-                Graphics.DrawMeshNow(mesh, filter.transform.localToWorldMatrix);
+                UnityEngine.Graphics.DrawMeshNow(mesh, filter.transform.localToWorldMatrix);
             }
 
             _meshEdgeMaterial.SetColor("_Color", Color.white);
@@ -314,7 +314,7 @@ namespace Sketch.Rendering
                 if (edgeMesh == null || edgeMesh.vertexCount == 0)
                     continue;
 
-                Graphics.DrawMeshNow(edgeMesh, filter.transform.localToWorldMatrix);
+                UnityEngine.Graphics.DrawMeshNow(edgeMesh, filter.transform.localToWorldMatrix);
             }
 
             GL.PopMatrix();

@@ -1,3 +1,4 @@
+using NodeCanvas.Framework;
 using Sketch.Core;
 using Sketch.Helper;
 using UnityEngine;

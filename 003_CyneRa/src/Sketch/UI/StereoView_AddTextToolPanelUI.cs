@@ -11,6 +11,7 @@ using Sketch.UI.ContextWheel;
 using CyneRa.Legacy;
 using Sketch.Core;
 using Sketch.Components;
+using Crosstales.BadWord;
 namespace Sketch.UI
 {
 public class StereoView_AddTextToolPanelUI : MonoBehaviour

@@ -231,7 +231,7 @@ namespace Sketch.UI
                         };
                         // The popup is only queued and does not block, so the bevel is still
                         // confirmed straight after.
-                        PopupGenerator.QueuePopupWithData(nameof(PopupKey.SketchMessagePopup), container);
+                        PopupGenerator.QueuePopupWithData("SketchMessagePopup", container);
                     }
                 }
             }

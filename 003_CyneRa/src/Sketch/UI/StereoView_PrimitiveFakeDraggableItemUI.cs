@@ -166,7 +166,7 @@ namespace Sketch.UI
 
                 if (tex != null)
                 {
-                    meshData.SetTexture(tex, true);
+                    meshData.SetTexture(tex, true, false);
                     // Only update the image if the tile still shows the same mesh that was
                     // fetched.
                     if (_targetMeshData == meshData)
@@ -264,7 +264,7 @@ namespace Sketch.UI
         {
             // A drag already in progress continues even if the tile has become unclickable since
             // it started.
-            if (!_isClickable && _currentDragStatus == DragStatus.None)
+            if (!_isClickable && _currentDragStatus == DraggableStatusType.None)
                 return;
 
             base.OnDrag(eventData);
@@ -273,7 +273,7 @@ namespace Sketch.UI
         public override void OnEndDrag(PointerEventData eventData)
         {
             // Ends only drags that actually began, since OnBeginDrag may have been refused.
-            if (_currentDragStatus == DragStatus.None)
+            if (_currentDragStatus == DraggableStatusType.None)
                 return;
 
             base.OnEndDrag(eventData);

@@ -68,7 +68,7 @@ namespace Sketch.UI
                 SketchInteractableElement.SetSelectedObjects(null);
                 // This leads the state to raise OnToolCompleted, which clears _activeKey and the
                 // highlights in the listener above.
-                tempBaseState.CompleteToolToMoveState();
+                tempBaseState.CompleteToolToMoveState(null);
             }
             else
             {

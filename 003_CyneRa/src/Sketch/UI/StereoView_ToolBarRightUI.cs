@@ -18,6 +18,11 @@ namespace Sketch.UI
 {
     public class StereoView_ToolBarRightUI : ToolBarUIBase
     {
+        // These types and DrawingManager's properties (using static) share names; the properties are meant.
+        private static Sketch.Core.SketchDesignDataHandler SketchDesignDataHandler => DrawingManager.SketchDesignDataHandler;
+        private static Sketch.Core.SketchModularEntryType SketchModularEntryType => DrawingManager.SketchModularEntryType;
+        private static Sketch.Core.SceneObjectDisplayMode SceneObjectDisplayMode => DrawingManager.SceneObjectDisplayMode;
+
         /// <summary>
         /// Indexed by display mode: 0 default, 1 highlight polygons, 2 solid shapes only. This
         /// needs at least three entries.

@@ -91,7 +91,7 @@ namespace CyneRa.Common.AssetBundleLoader
         {
             // The payload must be exactly this tuple type; anything else is ignored without any
             // message.
-            if (!(eventData is (string requestID, string bundleKey, string assetName, string uid, MeshType meshType, int slotIndex, GameObject requestCaller) meshParams))
+            if (!(eventData is (string requestID, string bundleKey, string assetName, string uid, MeshType meshType, int slotIndex, GameObject requestCaller)))
             {
                 return;
             }
@@ -101,7 +101,7 @@ namespace CyneRa.Common.AssetBundleLoader
         
         private void StartLoadTextureAsync(object eventData)
         {
-            if (!(eventData is (string requestID, string bundleKey, string assetName, string uid, SkinnedMeshRenderer rendererObject, GameObject requestCaller) texParams))
+            if (!(eventData is (string requestID, string bundleKey, string assetName, string uid, SkinnedMeshRenderer rendererObject, GameObject requestCaller)))
             {
                 return;
             }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Custom.Editor;
 using Custom.PriorityEventService;
 using UnityEngine;

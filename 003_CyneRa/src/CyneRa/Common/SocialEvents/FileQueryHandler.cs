@@ -1,8 +1,5 @@
-using CyneRa.Common.Extensions;
 using System;
 using UnityEngine;
-using static CyneRa.Common.Extensions.DictionaryExtension;
-using static CyneRa.Common.Extensions.GameObjectExtension;
 using Random = UnityEngine.Random;
 using TMPro;
 using Custom.PriorityEventService;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using static CyneRa.Common.Extensions.DictionaryExtension;
 using Newtonsoft.Json;
 using Formatting = Newtonsoft.Json.Formatting;
 using Object = UnityEngine.Object;

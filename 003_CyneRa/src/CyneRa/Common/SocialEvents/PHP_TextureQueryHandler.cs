@@ -200,7 +200,7 @@ namespace CyneRa.Common.SocialEvents
 				}
 
 				if (cachedToDisk)
-					targetDesignInfo.SaveImages(undistortedImagePath: "");
+					targetDesignInfo.SaveImages("");
 			}
 
 
@@ -212,7 +212,7 @@ namespace CyneRa.Common.SocialEvents
 				// The caller is gone or inactive, so nobody takes the textures. On low-memory
 				// devices they are released at once.
 				if (SocialQueryHelper.IsLowMemoryDevice())
-					targetDesignInfo.DestroyTextures(destroyUndistorted: false);
+					targetDesignInfo.DestroyTextures(false);
 			}
 		}
 		
@@ -377,7 +377,7 @@ namespace CyneRa.Common.SocialEvents
 			if (_isDebugMode) Debug.Log($"[<color=blue>{nameof(PHP_TextureQueryHandler)}</color>]: <color=green>LoadMeshTextureWWW {requestId} started.</color>");
 
 			UpdateRequestStatus(requestId, RequestStatus.Requesting);
-			_socialQueryHelper.RequestLegacyTextureQuery(requestId, sLocation, gameObject, _loadMeshTextureRetryLimit, cachedPicPath: string.Empty);
+			_socialQueryHelper.RequestLegacyTextureQuery(requestId, sLocation, gameObject, _loadMeshTextureRetryLimit, cachePath: string.Empty);
 
 			// Same polling as the other requests. The reply below also carries sLocation and
 			// sMeshUID so the caller can match the texture to its mesh.

@@ -7,7 +7,6 @@ using SpaceGraphicsToolkit;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DesignManager = ComponentModules.DesignManager;
 
 namespace CyneRa.Legacy.OldPlanet
 {

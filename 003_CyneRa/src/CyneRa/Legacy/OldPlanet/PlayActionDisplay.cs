@@ -2,7 +2,7 @@ using CyneRa.Legacy.MiniGameKit;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static CyneRa.Extensions.IEnumerableExtension;
+using System.Linq;
 
 namespace CyneRa.Legacy.OldPlanet
 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using MHLab.PATCH;
+using MHLab.PATCH.Utilities;
 using UnityEngine;
 
 namespace CyneRa.Legacy.PatchUpdater

@@ -127,7 +127,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 _lodLevelSettings.Add(tempHighestLevelSettings);
             }
             
-            if (!PlanetCollabDataCachingHelper.HasFoundLODMeshes(_designId) || forceRegenerate)
+            if (!PlanetCollabDataCachingHelper.HasFoundLODMeshes(_designId, 0) || forceRegenerate)
             {
                 if (isSimpleDesign || _isDeviceLowMemory)  // No need to use LOD process....
                 {

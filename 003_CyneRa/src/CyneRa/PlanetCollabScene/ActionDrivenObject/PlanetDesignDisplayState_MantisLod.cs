@@ -1,4 +1,3 @@
-using Battlehub.RTEditor.Models;
 using Custom.PriorityEventService;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Battlehub.RTEditor.Models;
 using Custom.Editor;
 using Custom.PriorityEventService;
 using Custom.Tool;

@@ -1,4 +1,3 @@
-using Battlehub.RTEditor.Models;
 using Custom.Editor;
 using DG.Tweening;
 using CyneRa.Common;

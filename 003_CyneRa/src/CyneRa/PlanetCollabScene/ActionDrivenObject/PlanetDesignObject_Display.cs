@@ -244,7 +244,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 {
                     targetMethod = "PlanetCollab_RPC_OnPlayerUpdateDesign"
                 };
-                _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_SendCustomRPC",(designPayload.ToSerializedValue(), RPCTargetType.Others));
+                _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_SendCustomRPC",(designPayload.ToSerializedValue(), RPCTargetType.All_ExcludeSender));
                 _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_OnServerUpdateDesignComplete", (requestId, true));
             }
             else

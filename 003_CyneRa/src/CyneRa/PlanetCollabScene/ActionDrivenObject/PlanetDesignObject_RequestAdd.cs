@@ -245,7 +245,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 // Notify the spawner.
                 _externalEventNotifier.NotifyEvent(
                     "PlanetCollab_UserAction_SendCustomRPC", 
-                    (payload.ToSerializedValue(), RPCTargetType.All)
+                    (payload.ToSerializedValue(), RPCTargetType.All_IncludeSender)
                 );
 
                 _externalEventNotifier.NotifyEvent(

@@ -117,7 +117,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 var rpcRequest = new PlanetRPC_ContentPayload { targetMethod = "PlanetCollab_RPC_OnPlayerUpdateDesign" };
                 // On success the other players are told through an RPC sent only to others, and
                 // the outer scene and this state machine are both told the outcome.
-                _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_SendCustomRPC", (rpcRequest.ToSerializedValue(), RPCTargetType.OnlyOthers));
+                _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_SendCustomRPC", (rpcRequest.ToSerializedValue(), RPCTargetType.All_ExcludeSender));
                 _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_OnServerRemoveDesignComplete", (requestId, true));
                 _localEventNotifier.NotifyEvent("OnStateComplete", true);
             }

@@ -136,7 +136,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 var rpcRequest = new PlanetRPC_ContentPayload { targetMethod = "PlanetCollab_RPC_OnPlayerUpdateDesign" };
                 // On success the change is broadcast to the other players only, and the update
                 // outcome goes out both to the scene and to this state machine.
-                _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_SendCustomRPC", (rpcRequest.ToSerializedValue(), RPCTargetType.OnlyOthers));
+                _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_SendCustomRPC", (rpcRequest.ToSerializedValue(), RPCTargetType.All_ExcludeSender));
                 _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_OnServerUpdateDesignComplete", (requestId, true));
                 _localEventNotifier.NotifyEvent("OnStateComplete", true);
             }

@@ -1,4 +1,3 @@
-using SpaceGraphicsToolkit.NotificationSystem;
 using UnityEngine;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using Newtonsoft.Json;

@@ -32,6 +32,10 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
         [SerializeField] private bool _loadTerrainEditorPipeline;
         [SerializeField] private PlanetEnvironmentConfig _editorBaseConfig;
 
+        [Header("Servers (not rebuilt here: these point at this machine)")]
+        [SerializeField] private string _environmentStorageUrl = "http://127.0.0.1:8080/planets/environments/";
+        [SerializeField] private string _environmentListUrl = "http://127.0.0.1:8080/planet_environments/list";
+
         private string _environmentKey;
 
         private string _configURL;
@@ -283,7 +287,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
         /// </summary>
         IEnumerator CheckCacheConfig()
         {
-            UnityWebRequest request = UnityWebRequest.Get("https://dash.example/planet_environments/list");
+            UnityWebRequest request = UnityWebRequest.Get(_environmentListUrl);
             request.SendWebRequest();
 
             float timer = 0f;
@@ -373,8 +377,8 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 testChannel = "STAGING/";
             }
             _environmentKey = environmentKey;
-            _dataURL = "https://planet-storage.example/planets/environments/" + (string.IsNullOrEmpty(testChannel) ? "" : testChannel) + "Data/" + environmentKey + "_Data.json";
-            _configURL = "https://planet-storage.example/planets/environments/" + (string.IsNullOrEmpty(testChannel) ? "" : testChannel) + "Config/" + environmentKey + "_Config.json";
+            _dataURL = _environmentStorageUrl + (string.IsNullOrEmpty(testChannel) ? "" : testChannel) + "Data/" + environmentKey + "_Data.json";
+            _configURL = _environmentStorageUrl + (string.IsNullOrEmpty(testChannel) ? "" : testChannel) + "Config/" + environmentKey + "_Config.json";
 
             // Staging caches append STAGING after the extension, so they never overwrite
             // production cache files with the same key.

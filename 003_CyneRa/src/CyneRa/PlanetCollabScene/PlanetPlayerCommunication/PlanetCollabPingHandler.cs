@@ -74,7 +74,7 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerCommunication
                 serializedParameters = JsonConvert.SerializeObject(info)
             };
             // AllOtherPlayer means the sender never receives its own ping back over this path.
-            var content = (payload.ToSerializedValue(), RPCTargetType.AllOtherPlayer);
+            var content = (payload.ToSerializedValue(), RPCTargetType.All_ExcludeSender);
             _externalEventNotifier.NotifyEvent("PlanetCollab_UserAction_SendCustomRPC", content);
         }
 

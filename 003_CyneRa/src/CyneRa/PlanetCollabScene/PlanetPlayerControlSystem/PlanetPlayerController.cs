@@ -101,6 +101,15 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem
         #endregion
         
         public bool IsPlanetAvatarPaused { get; private set; }
+
+        /// <summary>
+        /// Pauses or resumes the avatar (its movement too) and records it for IsPlanetAvatarPaused.
+        /// </summary>
+        private void PausePlayer(bool pause)
+        {
+            IsPlanetAvatarPaused = pause;
+            Pause(pause, true);
+        }
         
 
         #region Init

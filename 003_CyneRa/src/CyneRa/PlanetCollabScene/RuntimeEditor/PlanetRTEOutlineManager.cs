@@ -3,10 +3,6 @@ using Battlehub.RTHandles;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Battlehub.UIControls;
-using Battlehub.UIControls.MenuControl;
-using Battlehub.UIControls.Dialogs;
-using Battlehub.UIControls.Docking;
 using Battlehub.Utils;
 using UnityEngine;
 

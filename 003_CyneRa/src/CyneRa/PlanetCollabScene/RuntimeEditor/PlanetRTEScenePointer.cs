@@ -2,7 +2,6 @@ using UnityEngine;
 using Battlehub.RTCommon;
 using Battlehub.RTHandles;
 using Battlehub.Utils;
-using Battlehub.UIControls;
 using System;
 using UnityEngine.Serialization;
 

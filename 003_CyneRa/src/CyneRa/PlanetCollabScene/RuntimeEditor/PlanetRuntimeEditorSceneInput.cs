@@ -1,14 +1,9 @@
-using Battlehub.RTCollaboration;
 using Battlehub.RTCommon;
 using Battlehub.Utils;
 using Battlehub.RTHandles;
-using Battlehub.UIControls;
-using Battlehub.UIControls.Dialogs;
 
 using UnityEngine;
 using UnityEngine.Events;
-using Battlehub.UIControls.MenuControl;
-using Battlehub.UIControls.Docking;
 using Custom.PriorityEventService;
 
 namespace CyneRa.PlanetCollabScene.RuntimeEditor

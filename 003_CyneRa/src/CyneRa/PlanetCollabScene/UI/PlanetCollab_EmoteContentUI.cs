@@ -194,7 +194,7 @@ namespace CyneRa.PlanetCollabScene.UI
 
             _externalEventNotifier.NotifyEvent(
                 "PlanetCollab_UserAction_SendCustomRPC",
-                (tempPayload.ToSerializedValue(), RPCTargetType.ALL));
+                (tempPayload.ToSerializedValue(), RPCTargetType.All_IncludeSender));
         }
         
         /// A Coroutine for button cooldown visual. It's more efficient to trigger a

@@ -1,4 +1,3 @@
-using SpaceGraphicsToolkit;
 using UnityEngine;
 
 namespace CyneRa.PlanetCollabScene.UI

@@ -6,6 +6,7 @@ using Doozy.Engine;
 using CyneRa.Common.DataModels;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
 using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
+using static ECM2.Character;
 using Custom.PriorityEventService;
 
 

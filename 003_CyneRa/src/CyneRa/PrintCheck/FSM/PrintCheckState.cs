@@ -123,7 +123,8 @@ namespace CyneRa.PrintCheck.FSM
 			}
 			PopupManager.Instance.ShowInfoPopup(
 				LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch"),
-				LanguageManager.Instance.GetTextValue("PrintShopOldShape"));
+				LanguageManager.Instance.GetTextValue("PrintShopOldShape"),
+				LanguageManager.Instance.GetTextValue("ButtonOk"));
 			ParentFSM.ChangeState(new PrintCheckState_CleanUp(), dataObj: ParentFSM);
 		}
 

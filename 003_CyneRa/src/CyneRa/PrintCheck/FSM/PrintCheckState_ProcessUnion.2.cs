@@ -262,7 +262,7 @@ namespace CyneRa.PrintCheck.FSM
             // starting the platform-cut stage.
             if (tempUnionShapeToGroupInfoMap == null || tempUnionShapeToGroupInfoMap.Count == 0)
             {
-                PopupManager.Instance.ShowInfoPopup(header: LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch"), message: LanguageManager.Instance.GetTextValue("EditorScreenBooleanFail"));
+                PopupManager.Instance.ShowInfoPopup(title: LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch"), message: LanguageManager.Instance.GetTextValue("EditorScreenBooleanFail"), buttonLabel: LanguageManager.Instance.GetTextValue("ButtonOk"));
                 ParentFSM.ChangeState(new PrintCheckState_CleanUp());
             }
             else

@@ -74,7 +74,7 @@ namespace CyneRa.PrintCheck.FSM
             ParentFSM.SwitchViewShapesAndUnionDummyShapesVisiability(false);
 
             ParentFSM.CleanUpIntermRecords();
-            ParentFSM.ChangeState(new PrintCheckState_ValidateThickness(), obj: ParentFSM);
+            ParentFSM.ChangeState(new PrintCheckState_ValidateThickness(), dataObj: ParentFSM);
         }
 
         /// <summary>

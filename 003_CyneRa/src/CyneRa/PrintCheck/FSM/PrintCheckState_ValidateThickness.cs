@@ -65,7 +65,7 @@ namespace CyneRa.PrintCheck.FSM
                 return;
             }
 
-            ParentFSM.ChangeState(new PrintCheckState_Idle(), obj: ParentFSM);
+            ParentFSM.ChangeState(new PrintCheckState_Idle(), dataObj: ParentFSM);
         }
 
         private void OnThicknessTestProgressChanged(float value)

@@ -68,7 +68,7 @@ namespace Sketch.Core.FSM
                     // Only the snapped point goes into the corner list; the raw hit point is kept
                     // for the rotation angle.
                     var snapWorldPos = SnapToGrid(hit.point);
-                    DrawingCandidateCorners.Add(snapWorldPos.adjustedPosition);
+                    DrawingCandidateCorners.Add(snapWorldPos.position);
                     _centreHitPoint = hit.point;
                 }
 
@@ -96,13 +96,13 @@ namespace Sketch.Core.FSM
                     // overwritten.
                     if (DrawingCandidateCorners.Count == 1)
                     {
-                        DrawingCandidateCorners.Add(snapWorldPos.adjustedPosition);
+                        DrawingCandidateCorners.Add(snapWorldPos.position);
                     }
                     else
                     {
-                        DrawingCandidateCorners[1] = snapWorldPos.adjustedPosition;
+                        DrawingCandidateCorners[1] = snapWorldPos.position;
                     }
-                    _circumferenceHitPoint = snapWorldPos.adjustedPosition;
+                    _circumferenceHitPoint = snapWorldPos.position;
                 }
 
                 // Continue dragging
@@ -179,11 +179,11 @@ namespace Sketch.Core.FSM
                             {
                                 // show check if use want modify shape
                                 ShowExtrudedShapeModifiedWarningPopup(
-                                    allowChange: () =>
+                                    () =>
                                     {
                                         SetUserAllowChange(true);
                                     },
-                                    denyChange: () =>
+                                    () =>
                                     {
                                         // Denying undoes the shape just drawn and resets the
                                         // modified flag.
@@ -222,7 +222,7 @@ namespace Sketch.Core.FSM
             if (DrawingCandidateCorners.Count() == 2)
             {
                 _rotatedAngle = Vector3.SignedAngle(DrawingManager.CurrentSketchSurface.transform.right, _circumferenceHitPoint - _centreHitPoint, DrawingManager.CurrentSketchSurface.transform.up);
-                GraphDimensionManager.Instance.DrawPolygonDimensions_Frame(DrawingCandidateCorners[0], _sideCount, Vector3.Distance(DrawingCandidateCorners[0], DrawingCandidateCorners[1]), _rotatedAngle, DrawingManager.CurrentSketchSurface.transform);
+                GraphDimensionManager.Instance.DrawPolygonDimensions_Frame(DrawingCandidateCorners[0], _sideCount, Vector3.Distance(DrawingCandidateCorners[0], DrawingCandidateCorners[1]), _rotatedAngle, DrawingManager.CurrentSketchSurface.transform, 0.5f);
             }
         }
 

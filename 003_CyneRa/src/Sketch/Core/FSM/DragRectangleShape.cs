@@ -87,7 +87,7 @@ namespace Sketch.Core.FSM
                     // corners 2 and 3 are then computed, not taken from the hit.
                     if (rectangleMode == SubDrawingMode.ThreePointRectangle && DrawingCandidateCorners.Count >= 2)
                     {
-                        var corners = ComputeThreePointFinalCorners(snapWorldPos.adjustedPosition);
+                        var corners = ComputeThreePointFinalCorners(snapWorldPos.position);
 
                         if (DrawingCandidateCorners.Count == 2)
                         {
@@ -102,7 +102,7 @@ namespace Sketch.Core.FSM
                     }
                     else
                     {
-                        DrawingCandidateCorners.Add(snapWorldPos.adjustedPosition);
+                        DrawingCandidateCorners.Add(snapWorldPos.position);
                         // The first corner is also the centre used by centre-drag mode.
                         _centrePosition = DrawingCandidateCorners[0];
                     }
@@ -130,15 +130,15 @@ namespace Sketch.Core.FSM
                     var snapWorldPos = SnapToGrid(hit.point);
                     if (rectangleMode == SubDrawingMode.ThreePointRectangle)
                     {
-                        var corners = ComputeThreePointFinalCorners(snapWorldPos.adjustedPosition);
+                        var corners = ComputeThreePointFinalCorners(snapWorldPos.position);
                         DrawingCandidateCorners[2] = corners.finalCornerThree;
                         DrawingCandidateCorners[3] = corners.finalCornerFour;
                     }
                     else if (DrawingCandidateCorners.Count == 1)
                     {
-                        DrawingCandidateCorners.Add(snapWorldPos.adjustedPosition);
-                        DrawingCandidateCorners.Add(snapWorldPos.adjustedPosition);
-                        DrawingCandidateCorners.Add(snapWorldPos.adjustedPosition);
+                        DrawingCandidateCorners.Add(snapWorldPos.position);
+                        DrawingCandidateCorners.Add(snapWorldPos.position);
+                        DrawingCandidateCorners.Add(snapWorldPos.position);
                     }
                     else if (rectangleMode == SubDrawingMode.TwoPointRectangle)
                     {
@@ -148,7 +148,7 @@ namespace Sketch.Core.FSM
                         // Corners are built in surface-local space so the rectangle stays aligned
                         // to the surface axes; local y is forced to 0.
                         var pivotPos = localTransform.InverseTransformPoint(DrawingCandidateCorners[0]);
-                        DrawingCandidateCorners[2] = snapWorldPos.adjustedPosition;
+                        DrawingCandidateCorners[2] = snapWorldPos.position;
 
                         var localDragPos = localTransform.InverseTransformPoint(DrawingCandidateCorners[2]);
                         var localCorner3 = new Vector3(pivotPos.x, 0, localDragPos.z);
@@ -162,7 +162,7 @@ namespace Sketch.Core.FSM
                         Debug.Log("Center Drag");
                         var localTransform = DrawingManager.CurrentSketchSurface.transform;
 
-                        DrawingCandidateCorners[2] = snapWorldPos.adjustedPosition;
+                        DrawingCandidateCorners[2] = snapWorldPos.position;
                         // Corner 0 mirrors the drag point through the centre, e.g. centre (0,0,0)
                         // and drag (2,0,1) give (-2,0,-1).
                         DrawingCandidateCorners[0] = _centrePosition + (_centrePosition - DrawingCandidateCorners[2]);
@@ -221,11 +221,11 @@ namespace Sketch.Core.FSM
                         {
                             // show check if use want modify shape
                             ShowExtrudedShapeModifiedWarningPopup(
-                                allowChange: () =>
+                                () =>
                                 {
                                     SetUserAllowChange(true);
                                 },
-                                denyChange: () =>
+                                () =>
                                 {
                                     SketchRecordsManager.Instance.TryUndoAction(true);
                                     SetExtrudedShapeModifiedFlag(false);
@@ -256,9 +256,9 @@ namespace Sketch.Core.FSM
                     if (PhysicsHelper.RaycastDidHit(ray, "DrawingSurface", out RaycastHit hit))
                     {
                         var snapWorldPos = SnapToGrid(hit.point);
-                        GraphDimensionManager.Instance.DrawMouseIndicator_Frame(snapWorldPos.adjustedPosition, 0.1f, DrawingManager.CurrentSketchSurface.transform, SketchDrawingResourceManager.ME_Turquoise);
-                        GraphDimensionManager.Instance.DrawLineByPosition_Frame(DrawingCandidateCorners[0], snapWorldPos.adjustedPosition, 1);
-                        GraphDimensionManager.Instance.DrawLineDimensionByPositions_Frame(DrawingCandidateCorners[0], snapWorldPos.adjustedPosition, DrawingManager.CurrentSketchSurface.transform, 1f, 0.5f, true);
+                        GraphDimensionManager.Instance.DrawMouseIndicator_Frame(snapWorldPos.position, 0.1f, DrawingManager.CurrentSketchSurface.transform, SketchDrawingResourceManager.ME_Turquoise);
+                        GraphDimensionManager.Instance.DrawLineByPosition_Frame(DrawingCandidateCorners[0], snapWorldPos.position, 1);
+                        GraphDimensionManager.Instance.DrawLineDimensionByPositions_Frame(DrawingCandidateCorners[0], snapWorldPos.position, DrawingManager.CurrentSketchSurface.transform, 1f, 0.5f, true);
                     }
                 }
 
@@ -272,8 +272,8 @@ namespace Sketch.Core.FSM
                     if (PhysicsHelper.RaycastDidHit(ray, "DrawingSurface", out RaycastHit hit))
                     {
                         var snapWorldPos = SnapToGrid(hit.point);
-                        var corners = ComputeThreePointFinalCorners(snapWorldPos.adjustedPosition);
-                        GraphDimensionManager.Instance.DrawMouseIndicator_Frame(snapWorldPos.adjustedPosition, 0.1f, DrawingManager.CurrentSketchSurface.transform, SketchDrawingResourceManager.ME_Turquoise);
+                        var corners = ComputeThreePointFinalCorners(snapWorldPos.position);
+                        GraphDimensionManager.Instance.DrawMouseIndicator_Frame(snapWorldPos.position, 0.1f, DrawingManager.CurrentSketchSurface.transform, SketchDrawingResourceManager.ME_Turquoise);
                         GraphDimensionManager.Instance.DrawLineByPosition_Frame(DrawingCandidateCorners[1], corners.finalCornerThree, 1);
                         GraphDimensionManager.Instance.DrawLineByPosition_Frame(corners.finalCornerThree, corners.finalCornerFour, 1);
                         GraphDimensionManager.Instance.DrawLineByPosition_Frame(corners.finalCornerFour, DrawingCandidateCorners[0], 1);

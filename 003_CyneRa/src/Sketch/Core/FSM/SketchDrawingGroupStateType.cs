@@ -4,6 +4,7 @@ namespace Sketch.Core.FSM
     {
         None,
         SelectingGroupMembers,
-        SelectingAnchorShape
+        SelectingAnchorShape,
+        Geometry
     }
 }

@@ -95,7 +95,7 @@ namespace Sketch.Core.FSM
         /// 3), about 0.22 away, but (2.3, 0, 2.8) is about 0.36 away and is not snapped. The bool
         /// reports whether a snap happened.
         /// </summary>
-        protected (Vector3, bool) SnapToGrid(Vector3 worldPosition)
+        protected (Vector3 position, bool isSnapped) SnapToGrid(Vector3 worldPosition)
         {
             if (!DrawingManager.SnapToGrid)
             {
@@ -183,7 +183,7 @@ namespace Sketch.Core.FSM
         /// the node could not be created. Records from the sub-actions are merged into a single
         /// history entry, so one undo removes the point together with its edge.
         /// </summary>
-        public (GraphSketchNode, CPoint) AddSinglePointToGraphAndSceneWithEdge(SketchOnSurface targetSurface,
+        public (GraphSketchNode _node, CPoint _cPoint) AddSinglePointToGraphAndSceneWithEdge(SketchOnSurface targetSurface,
                                                                             Vector3 worldSpawnPosition,
                                                                             GraphSketchNode lastNeighborNode,
                                                                             GraphSketchNode secondLastNeighborNode
@@ -449,7 +449,7 @@ namespace Sketch.Core.FSM
             {
                 TitleTextLocalised = LanguageManager.Instance.GetTextValue("LabelInfo"),
                 BodyTextLocalised = LanguageManager.Instance.GetTextValue("PopupLabelExtrudeModified"),
-                Mode = SketchMessageInfoContainer.PopupMode.TwoButton,
+                Mode = 1,
                 OnYesAction = onYesClickAction,
                 OnNoAction = onNoClickAction,
             };

@@ -126,7 +126,7 @@ namespace Sketch.Core.FSM
                 clickedCPoint.RefNodeData, 
                 DrawingManager.CurrentSketchSurface.SurfaceData, 
                 DrawingManager.CurrentSketchSurface.ConstraintSpawnRoot,
-                  spawnType: Sketch.Components.VisualConstraintState.Uninitialized
+                  forceState: Sketch.Components.VisualConstraintState.Uninitialized
             );
             if (line == null)
             {

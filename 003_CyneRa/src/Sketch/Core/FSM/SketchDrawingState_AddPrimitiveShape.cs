@@ -235,7 +235,7 @@ namespace Sketch.Core.FSM
 
             SketchInteractableElement.SetSelectedObjects(
                 new System.Collections.Generic.List<SketchInteractableElement> { element },
-                requestPendingObjects: false);
+                false);
         }
 
         #endregion
@@ -298,7 +298,7 @@ namespace Sketch.Core.FSM
             // Select the hit shape
             SketchInteractableElement.SetSelectedObjects(
                 new System.Collections.Generic.List<SketchInteractableElement> { solidInteractable },
-                requestPendingObjects: false);
+                false);
 
             // Selection is set before the state change, so the Move3D state enters with the tapped
             // shape already selected.

@@ -10,6 +10,7 @@ using Sketch.Components;
 using Sketch.Components.UI;
 using Sketch.Tool.AlignmentTool;
 using Sketch.UI.ContextWheel;
+using UnityEngine.UIElements;
 using Sketch.UI.Hierarchy;
 using UnityEngine;
 
@@ -72,7 +73,7 @@ namespace Sketch.Core.FSM {
             }
 
             if (Input.GetKeyDown(KeyCode.Escape)) {
-                CompleteToolToMoveState();
+                CompleteToolToMoveState(null);
                 return;
             }
 
@@ -312,11 +313,11 @@ namespace Sketch.Core.FSM {
                 return;
             }
 
-            CompleteToolToMoveState();
+            CompleteToolToMoveState(null);
         }
 
         public void ExitToMoveState() {
-            CompleteToolToMoveState();
+            CompleteToolToMoveState(null);
         }
 
         // Reset the tool's selection back to the fresh "no shapes selected"

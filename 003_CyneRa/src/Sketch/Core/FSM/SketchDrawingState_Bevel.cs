@@ -436,7 +436,7 @@ namespace Sketch.Core.FSM
             {
                 if (newSketchViewShape.dataModelShape?.modelBase?.keyframes?.Count > 0)
                 {
-                    SerializableColor originalColor = newSketchViewShape.dataModelShape.modelBase.keyframes[0].colorPrimary;
+                    DataModel.SerializableColor originalColor = newSketchViewShape.dataModelShape.modelBase.keyframes[0].colorPrimary;
                     // Colour channels are 0 to 255. A primary colour of exactly 200, 200, 200, 255
                     // is skipped and the new shape keeps its own colour; any other value is
                     // copied, e.g. 255, 0, 0, 255 becomes Color(1, 0, 0, 1).

@@ -244,7 +244,7 @@ namespace Sketch.Core.FSM {
                 if (!solidShape.gameObject.activeSelf) continue;
 
                 if (solidShape.IsReExtrudable) {
-                    solidShape.SetVisuals(isVerticesOn:false, isSelected:false, alwaysOff:true);
+                    solidShape.SetVisuals(false, false, true);
                 } else {
                     // hide shapes that cannot be extruded so clicks ignore them
                     solidShape.SetToolHidden(true);
@@ -286,7 +286,7 @@ namespace Sketch.Core.FSM {
                 // A selected solid keeps its visuals; only unselected ones lose the alwaysOff
                 // setting applied while preparing.
                 if (!solidShape.IsSelected) {
-                    solidShape.SetVisuals(isVerticesOn:false, isSelected:false, alwaysOff:false);
+                    solidShape.SetVisuals(false, false, false);
                 }
             }
         }

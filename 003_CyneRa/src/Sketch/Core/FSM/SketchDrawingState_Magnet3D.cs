@@ -729,9 +729,9 @@ namespace Sketch.Core.FSM
                 // The data model gets a delta, not an absolute position. The delta is measured
                 // from the model's stored position, which may differ from the transform that was
                 // just written.
-                var latestPosition = shape.LocalSketchViewShape.dataModelShape.GetPosition();
+                var latestPosition = shape.LocalSketchViewShape.dataModelShape.GetPosition(0f);
                 var movementDelta = shape.transform.position - latestPosition;
-                shape.LocalSketchViewShape.Move(movementDelta, delay: 0, isFinish: true);
+                shape.LocalSketchViewShape.Move(movementDelta, 0f);
             }
 
             var finalSelection = _selectedShapes;

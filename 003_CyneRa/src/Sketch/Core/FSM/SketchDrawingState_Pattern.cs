@@ -326,7 +326,7 @@ namespace Sketch.Core.FSM
             try
             {
                 _isUpdatingSourceSelection = true;
-                SketchInteractableElement.SetSelectedObjects(sourceInteractables, doubleClick: false);
+                SketchInteractableElement.SetSelectedObjects(sourceInteractables, false);
             }
             finally
             {
@@ -849,7 +849,7 @@ namespace Sketch.Core.FSM
 
         private static void GreyOutAllShapes()
         {
-            ForEachCanvasShape(shape => shape.SetVisuals(false, false, greyOut: true));
+            ForEachCanvasShape(shape => shape.SetVisuals(false, false, true));
         }
 
         private static void HighlightSourceShapes(List<SolidShape> selectedShapes)

@@ -235,7 +235,7 @@ namespace Sketch.Core.FSM
                         if (CachedLastAddedCPoint != null)
                         {
                             GraphDimensionManager.Instance.DrawLineByPosition_Frame(LastAddedCPoint.transform.position, snapInfo.position);
-                            GraphDimensionManager.Instance.DrawLineDimensionByPositions_Frame(LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform, airBoundOffsetAggressiveValue: 1f);
+                            GraphDimensionManager.Instance.DrawLineDimensionByPositions_Frame(LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform, 1f);
                             GraphDimensionManager.Instance.DrawLineAngles_Frame(CachedLastAddedCPoint.transform.position, LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform);
                         }
                         else
@@ -245,7 +245,7 @@ namespace Sketch.Core.FSM
                             // measured from that axis.
                             var substituteForPrevPoint = LastAddedCPoint.transform.position + DrawingManager.CurrentSketchSurface.transform.right;
                             GraphDimensionManager.Instance.DrawLineByPosition_Frame(LastAddedCPoint.transform.position, snapInfo.position);
-                            GraphDimensionManager.Instance.DrawLineDimensionByPositions_Frame(LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform, airBoundOffsetAggressiveValue: 1f);
+                            GraphDimensionManager.Instance.DrawLineDimensionByPositions_Frame(LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform, 1f);
                             GraphDimensionManager.Instance.DrawLineAngles_Frame(substituteForPrevPoint, LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform);
                         }
 

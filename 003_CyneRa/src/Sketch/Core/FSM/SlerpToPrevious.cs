@@ -115,7 +115,7 @@ namespace Sketch.Core.FSM
             DrawingManager.SketchAutoSaveHandler.DeregisterAutoSavingSchedule();
             var sketchMessageInfo = new SketchMessageInfoContainer
             {
-                Mode = SketchMessageInfoContainer.ModeType.OKOnly,
+                Mode = 0,
                 TitleTextLocalised = SmartLocalization.LanguageManager.Instance.GetTextValue("LabelInfo"),
                 BodyTextLocalised =
                     "An unexpected error occurred while rebuilding the 3D model from the updated sketch. The design will close without saving to prevent invalid data from being saved.",
@@ -139,7 +139,7 @@ namespace Sketch.Core.FSM
         public override void Exit()
         {
             base.Exit();
-            SketchCPointInteractable.IsInDisplayingMode = false;
+            Sketch.UI.ContextWheel.SketchCPointInteractable.IsInDisplayingMode = false;
             SketchCameraManager.Instance.ViewCubeManager.SyncViewCubePositionWithCamera();
         }
     }

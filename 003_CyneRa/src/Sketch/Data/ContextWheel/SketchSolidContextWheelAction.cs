@@ -1,4 +1,5 @@
 using Custom.ContextWheel;
+using Custom.Tool;
 using CyneRa.Actions;
 using CyneRa.Legacy;
 using CyneRa.PrintCheck;
@@ -31,7 +32,7 @@ namespace Sketch.Data.ContextWheel
 
                     // The new sketch plane uses the normal and point of the last click hit, not
                     // the solid's data.
-                    var surfaceData = new SurfaceData(SketchOnSurface.LastClickHitNormal, SketchOnSurface.LastClickHitPoint);
+                    var surfaceData = new SurfaceData(SketchOnSurface.LastClickHitNormal, SketchOnSurface.LastClickHitPoint, null);
 
                     DrawingManager.Instance.CreateAndLoadSketchSurface(surfaceData);
                     DrawingManager.ChangeSketchState(SketchStateType.SlerpToPlane);
@@ -41,7 +42,7 @@ namespace Sketch.Data.ContextWheel
 
                     // Deleting includes every shape in the solid's group, so grouped solids go
                     // together.
-                    var deleteShapeAction = new ShaperAction_DeleteType(SketchGroupHelper.GetShapeGameObjectsIncludingGroup(solidShape), (ShapeCanvas)DrawingManager.SketchDesignDataHandler.SketchShapeCanvas);
+                    var deleteShapeAction = new ShaperAction_DeleteType(SketchGroupHelper.GetShapeGameObjectsIncludingGroup(solidShape), (ShapeCanvas)DrawingManager.SketchDesignDataHandler.SketchShapeCanvas, false);
 
                     deleteShapeAction.InstantExecute();
                     deleteShapeAction.ApplyToHistory();

@@ -80,7 +80,7 @@ namespace Sketch.UI.ContextWheel
 
         public override void OnPointerUp(PointerEventData eventData)
         {
-            if (PopupGenerator.IsPopupDisplaying)
+            if (Custom.Tool.PopupGenerator.IsPopupDisplaying)
             {
                 return;
             }

@@ -60,7 +60,7 @@ namespace Sketch.UI.ContextWheel {
             }
             else if (eventData.button == PointerEventData.InputButton.Left) {
                 // Outside Move2DPoint, a left click only toggles selection.
-                parentPolygon.ToggleSelected();
+                parentPolygon.ToggleSelected(!parentPolygon.IsSelected);
                 return;
             }
             else if (currentSketchState != SketchStateType.Move3DShape || eventData.button != PointerEventData.InputButton.Right) {

@@ -51,7 +51,7 @@ namespace Sketch.UI.ContextWheel {
                 return;
             }
 
-            if (PopupGenerator.IsPopupDisplaying) return;
+            if (Custom.Tool.PopupGenerator.IsPopupDisplaying) return;
             if (!AllowInteractable) return;
             if (DrawingManager.IsInPreviewMode) return;
 
@@ -72,7 +72,7 @@ namespace Sketch.UI.ContextWheel {
                 // Clicking a selected shape without the modifier changes nothing.
                 if (!parentSolidShape.IsSelected) {
                     // Click: select this object AND its group
-                    parentSolidShape.ToggleSelected();
+                    parentSolidShape.ToggleSelected(true);
                     SketchGroupHelper.ExpandSelectionToGroup(parentSolidShape);
                 }
                 else if (IsMultiSelectModifierHeld) {
@@ -89,7 +89,7 @@ namespace Sketch.UI.ContextWheel {
 
         public override void OnPointerDown(PointerEventData eventData) {
             if (SketchInputManager.IsDragging) return;
-            if (PopupGenerator.IsPopupDisplaying) return;
+            if (Custom.Tool.PopupGenerator.IsPopupDisplaying) return;
             if (!AllowInteractable) return;
             if (DrawingManager.IsInPreviewMode) return;
 

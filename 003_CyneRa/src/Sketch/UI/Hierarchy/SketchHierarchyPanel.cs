@@ -25,6 +25,9 @@ namespace Sketch.UI.Hierarchy
     /// </summary>
     public class SketchHierarchyPanel : MonoBehaviour
     {
+        // The type and DrawingManager's property (using static) share this name; the property is meant.
+        private static Sketch.Core.SketchDesignDataHandler SketchDesignDataHandler => DrawingManager.SketchDesignDataHandler;
+
         [Header("Item Prefab")]
         [SerializeField] private GameObject _itemPrefab;
 

@@ -1,4 +1,4 @@
-namespace Sketch.Core
+namespace Sketch.Components
 {
     public enum VisualConstraintState
     {

@@ -1,0 +1,5 @@
+// Stand-in for Battlehub.RTCommon.RuntimeSelectionChanged (Battlehub Runtime Editor): the selection-changed handler.
+namespace Battlehub.RTCommon
+{
+    public delegate void RuntimeSelectionChanged(UnityEngine.Object[] unselectedObjects);
+}

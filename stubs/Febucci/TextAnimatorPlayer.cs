@@ -1,0 +1,19 @@
+// Stand-in for Febucci.UI.TextAnimatorPlayer (Text Animator): a typewriter for a TMP text; the whole text shows at once (the letter-by-letter reveal is not animated).
+using UnityEngine;
+
+namespace Febucci.UI
+{
+    public class TextAnimatorPlayer : MonoBehaviour
+    {
+        public string textShown { get; private set; } = "";
+
+        public void ShowText(string text)
+        {
+            textShown = text ?? "";
+            var tmp = GetComponent<TMPro.TMP_Text>();
+            if (tmp != null) tmp.text = textShown;
+        }
+
+        public void StartShowingText() { }
+    }
+}

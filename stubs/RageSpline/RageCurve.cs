@@ -1,0 +1,53 @@
+// Stand-in for RageCurve (RageSpline): a closed cubic Bezier curve through its points; GetPoint samples it by t in [0,1).
+using System;
+using UnityEngine;
+
+[Serializable]
+public class RageCurve
+{
+    public RageSplinePoint[] points = new RageSplinePoint[0];
+
+    public RageCurve() { }
+
+    public RageCurve(Vector3[] pts, Vector3[] ctrls, bool[] natural, float[] widths)
+    {
+        points = new RageSplinePoint[pts.Length];
+        for (int i = 0; i < pts.Length; i++)
+        {
+            // ctrls holds two handles a point: in, then out.
+            Vector3 inCtrl = ctrls != null && ctrls.Length > i * 2 ? ctrls[i * 2] : Vector3.zero;
+            Vector3 outCtrl = ctrls != null && ctrls.Length > i * 2 + 1 ? ctrls[i * 2 + 1] : Vector3.zero;
+            points[i] = new RageSplinePoint(pts[i], inCtrl, outCtrl, widths != null && widths.Length > i ? widths[i] : 1f, natural != null && natural.Length > i && natural[i]);
+        }
+    }
+
+    public RageCurve Clone()
+    {
+        var c = new RageCurve();
+        c.points = new RageSplinePoint[points.Length];
+        for (int i = 0; i < points.Length; i++) c.points[i] = points[i].Clone();
+        return c;
+    }
+
+    /// <summary>The point at t along the closed curve: segment i runs from point i to point i+1.</summary>
+    public Vector3 GetPoint(float t)
+    {
+        int n = points.Length;
+        if (n == 0) return Vector3.zero;
+        if (n == 1) return points[0].point;
+        t = Mathf.Repeat(t, 1f);
+        float f = t * n;
+        int i = Mathf.Min((int)f, n - 1);
+        return GetSegmentPoint(i, f - i);
+    }
+
+    public Vector3 GetSegmentPoint(int i, float u)
+    {
+        int n = points.Length;
+        var a = points[i];
+        var b = points[(i + 1) % n];
+        Vector3 p0 = a.point, p1 = a.point + a.outCtrl, p2 = b.point + b.inCtrl, p3 = b.point;
+        float v = 1f - u;
+        return v * v * v * p0 + 3f * v * v * u * p1 + 3f * v * u * u * p2 + u * u * u * p3;
+    }
+}
