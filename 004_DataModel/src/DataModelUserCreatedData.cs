@@ -53,11 +53,12 @@ namespace DataModel
         [ProtoEnum] BODY_TRAITS = 7, [ProtoEnum] LABELS = 7,
         [ProtoEnum] ARRAY = 8, [ProtoEnum] HEAD_TRAITS = 8,
         [ProtoEnum] DICTIONARY = 9, [ProtoEnum] END = 9,
-        // Names the 003 code uses that the serializer does not map: saving one throws.
-        [ProtoEnum] COMMAND = 10, [ProtoEnum] CONDITION = 11, [ProtoEnum] CommandType = 12,
-        [ProtoEnum] ConditionType = 13, [ProtoEnum] EVENT = 14, [ProtoEnum] EventType = 15,
-        [ProtoEnum] Option = 16, [ProtoEnum] command = 17, [ProtoEnum] condition = 18,
-        [ProtoEnum] integer = 19, [ProtoEnum] text = 20,
+        // Other names the 003 code uses for the same kinds: the game kit script writes EVENT/COMMAND/CONDITION
+        // atoms and the planet items EventType/CommandType/Option ones, and Script reads both as one.
+        [ProtoEnum] COMMAND = 1, [ProtoEnum] CONDITION = 9, [ProtoEnum] CommandType = 1,
+        [ProtoEnum] ConditionType = 9, [ProtoEnum] EVENT = 0, [ProtoEnum] EventType = 0,
+        [ProtoEnum] Option = 8, [ProtoEnum] command = 1, [ProtoEnum] condition = 9,
+        [ProtoEnum] integer = 2, [ProtoEnum] text = 8,
     }
 
     #endregion
@@ -283,15 +284,16 @@ namespace DataModel
         [ProtoEnum] CutCone = 115, [ProtoEnum] MARK_L3_LEFT = 115, [ProtoEnum] Table = 115,
         [ProtoEnum] MARK_L3_RIGHT = 116, [ProtoEnum] SemiCone = 116, [ProtoEnum] TableLeg = 116,
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
-        // Names the 003 code uses that the serializer does not map: saving one throws.
-        [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 119, [ProtoEnum] AVATAR_BASE = 120,
+        // Names the 003 code uses that the serializer does not map: saving one throws. The hero editor's
+        // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE names are its slots 100-116 (it indexes its tabs by value - 100).
+        [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 112, [ProtoEnum] AVATAR_BASE = 120,
         [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = 122, [ProtoEnum] Back = 123,
         [ProtoEnum] Background = 124, [ProtoEnum] Base = 125, [ProtoEnum] Basic = 126,
         [ProtoEnum] BasicHeroFace = 127, [ProtoEnum] BasicHeroHead = 128, [ProtoEnum] Beard = 129,
         [ProtoEnum] Blank2 = 130, [ProtoEnum] Blocks = 131, [ProtoEnum] Body = 132,
-        [ProtoEnum] COSTUME = 133, [ProtoEnum] COSTUME_ANIMAL = 134, [ProtoEnum] COSTUME_BACK = 135,
-        [ProtoEnum] COSTUME_HAND = 136, [ProtoEnum] COSTUME_HEAD = 137,
-        [ProtoEnum] COSTUME_SHIELD = 138, [ProtoEnum] Capture = 139, [ProtoEnum] Classic = 140,
+        [ProtoEnum] COSTUME = 107, [ProtoEnum] COSTUME_ANIMAL = 110, [ProtoEnum] COSTUME_BACK = 108,
+        [ProtoEnum] COSTUME_HAND = 109, [ProtoEnum] COSTUME_HEAD = 106,
+        [ProtoEnum] COSTUME_SHIELD = 114, [ProtoEnum] Capture = 139, [ProtoEnum] Classic = 140,
         [ProtoEnum] Costume = 141, [ProtoEnum] CostumeSelect = 142, [ProtoEnum] Decal = 143,
         [ProtoEnum] DefaultSketchSurface = 144, [ProtoEnum] DesignEffect = 145,
         [ProtoEnum] DominantHand = 146, [ProtoEnum] Drawn = 147, [ProtoEnum] Ear = 148,
@@ -316,14 +318,14 @@ namespace DataModel
         [ProtoEnum] PackEffect = 198, [ProtoEnum] Paint = 199, [ProtoEnum] Plugin = 200,
         [ProtoEnum] PoseSelect = 201, [ProtoEnum] Preset = 202, [ProtoEnum] Primitive = 203,
         [ProtoEnum] RAGE_CURVE = 204, [ProtoEnum] Regular = 205, [ProtoEnum] RightArms = 206,
-        [ProtoEnum] RightHand = 207, [ProtoEnum] RightHandShape = 208, [ProtoEnum] SHADER = 209,
-        [ProtoEnum] SHAPE2D = 210, [ProtoEnum] SKELETON_BEARD = 211, [ProtoEnum] SKELETON_EARS = 212,
-        [ProtoEnum] SKELETON_EYES = 213, [ProtoEnum] SKELETON_HAIR = 214,
-        [ProtoEnum] SKELETON_MOUTH = 215, [ProtoEnum] SKELETON_NOSE = 216, [ProtoEnum] Shape = 217,
+        [ProtoEnum] RightHand = 207, [ProtoEnum] RightHandShape = 208, [ProtoEnum] SHADER = 111,
+        [ProtoEnum] SHAPE2D = 210, [ProtoEnum] SKELETON_BEARD = 105, [ProtoEnum] SKELETON_EARS = 104,
+        [ProtoEnum] SKELETON_EYES = 101, [ProtoEnum] SKELETON_HAIR = 100,
+        [ProtoEnum] SKELETON_MOUTH = 103, [ProtoEnum] SKELETON_NOSE = 102, [ProtoEnum] Shape = 217,
         [ProtoEnum] Shaper = 218, [ProtoEnum] Shoes = 219, [ProtoEnum] Skin = 220,
         [ProtoEnum] Sound = 221, [ProtoEnum] SoundSelect = 222, [ProtoEnum] StructureCreator = 223,
         [ProtoEnum] Text = 224, [ProtoEnum] ThreeD = 225, [ProtoEnum] UNDEFINED = 226,
-        [ProtoEnum] UNKNOWN = 227, [ProtoEnum] User = 228, [ProtoEnum] VOICE = 229,
+        [ProtoEnum] UNKNOWN = 227, [ProtoEnum] User = 228, [ProtoEnum] VOICE = 116,
         [ProtoEnum] VOXEL = 230, [ProtoEnum] VoxelModel = 231, [ProtoEnum] Woman3DModel = 232,
         [ProtoEnum] _01_body = 233, [ProtoEnum] _22_skin = 234, [ProtoEnum] armLeft = 235,
         [ProtoEnum] background = 236, [ProtoEnum] blend7 = 237, [ProtoEnum] bodyShape = 238,

@@ -21,19 +21,33 @@ namespace Player
         {
             var root = Make("AdvanceModule");
             var managers = Make("Managers", root.transform);
+            // Prefab templates, inactive so they only live through Instantiate.
+            var templates = Make("Templates", root.transform, false);
 
             var stateHandler = Add(managers, "Sketch.Core.SketchStateHandler");
             var dataHandler = Add(managers, "Sketch.Core.SketchDesignDataHandler");
             var snapshotHandler = Add(managers, "Sketch.Core.SketchSnapshotHandler");
+            Component Manager(string typeName) => Add(Make(typeName.Substring(typeName.LastIndexOf('.') + 1), managers.transform), typeName);
             foreach (var typeName in new[]
             {
                 "Sketch.Core.SketchRecordsManager", "Sketch.Core.SketchKeyboardShortcutService", "Sketch.Core.SketchInputManager",
-                "Sketch.UI.AdvanceModuleUIManager", "Sketch.Core.GraphDimensionManager", "Sketch.Core.VisualDimensionsManager",
-                "Sketch.Core.GraphNodeConstraintManager", "Sketch.UI.Core.SketchInteractableSelection", "Sketch.Rendering.ScreenSpaceOutlineEffect"
+                "Sketch.Core.GraphNodeConstraintManager"
             })
-                Add(Make(typeName.Substring(typeName.LastIndexOf('.') + 1), managers.transform), typeName);
+                Manager(typeName);
+            var outline = Manager("Sketch.Rendering.ScreenSpaceOutlineEffect");
+            if (outline != null)
+            {
+                Set(outline, "_silhouetteShader", Shader.Find("Hidden/Silhouette"));
+                Set(outline, "_screenSpaceOutlineShader", Shader.Find("Hidden/ScreenSpaceOutline"));
+            }
+            var visualDimensions = Manager("Sketch.Core.VisualDimensionsManager");
+            if (visualDimensions != null)
+                Set(visualDimensions, "_visualLineEditableDimensionsPrefab", Template("VisualLineEditableDimensions", templates.transform, "Sketch.Components.VisualLineEditableDimensions"));
+            var graphDimensions = Manager("Sketch.Core.GraphDimensionManager");
+            if (graphDimensions != null)
+                Set(graphDimensions, "_visualLineConstraintPrefab", Template("VisualLineConstraint", templates.transform, "Sketch.Components.VisualLineConstraint"));
 
-            // Cameras: the 2D sketch camera and the 3D (stereo) camera, each with a physics raycaster.
+            // Cameras: the 2D sketch camera and the 3D (stereo) camera, each with a physics raycaster, and the UI canvas camera.
             var cameras = Make("Cameras", root.transform);
             var sketchCamera = Make("SketchCamera", cameras.transform).AddComponent<Camera>();
             sketchCamera.orthographic = true;
@@ -42,6 +56,7 @@ namespace Player
             var stereoCamera = Make("StereoCamera", cameras.transform).AddComponent<Camera>();
             stereoCamera.transform.position = new Vector3(0f, 10f, -10f);
             stereoCamera.transform.LookAt(Vector3.zero);
+            var uiCamera = Make("UICamera", cameras.transform).AddComponent<Camera>();
             var cameraManager = Add(Make("SketchCameraManager", cameras.transform), "Sketch.Core.SketchCameraManager");
             if (cameraManager != null)
             {
@@ -52,6 +67,28 @@ namespace Player
                 Set(cameraManager, "_sketchCamController", Add(stereoCamera.gameObject, "Sketch.Core.Cam.SketchCameraController"));
                 Set(cameraManager, "_transformGizmo3D", Add(stereoCamera.gameObject, "RuntimeGizmos.TransformGizmo3D"));
                 Set(cameraManager, "_transformGizmo2D", Add(sketchCamera.gameObject, "RuntimeGizmos.TransformGizmo2D"));
+                var viewCube = Add(Make("ViewCube", cameras.transform), "Sketch.Tool.SketchViewCubeManager");
+                if (viewCube != null)
+                {
+                    var cube = Make("ViewCubeVisual", viewCube.transform);
+                    cube.AddComponent<BoxCollider>();
+                    Set(viewCube, "_colliderListener", Add(cube, "Custom.Tool.ColliderListener"));
+                    Set(viewCube, "_viewCubeFollowCamera", stereoCamera);
+                    Set(viewCube, "_viewCubeVisualRoot", cube.transform);
+                }
+                Set(cameraManager, "_sketchViewCubeManager", viewCube);
+                Set(cameraManager, "_sketchPlaneLine", Add(Make("SketchPlaneLine", cameras.transform), "Custom.Tool.SketchPlaneLine"));
+            }
+            // The camera states the controller switches to, registered by id (orbit for 3D, top-down for 2D).
+            RegisterCamera(stereoCamera, "StereoOrbitCamera", "Custom.Tool.CustomOrbitSettingProfile");
+            RegisterCamera(sketchCamera, "SketchCamera", "Custom.Tool.CustomTopDownSettingProfile");
+
+            var ui = MakeUI("AdvanceModuleCanvas", root.transform);
+            var uiManager = Add(ui, "Sketch.UI.AdvanceModuleUIManager");
+            if (uiManager != null)
+            {
+                Set(uiManager, "_masterCanvas", ui.AddComponent<Canvas>());
+                Set(uiManager, "_masterCanvasCam", uiCamera);
             }
 
             // Scene roots the drawing manager parents generated objects under.
@@ -64,7 +101,16 @@ namespace Player
             var shapeCanvas = Add(canvas, "Sketch.Components.SketchShapeCanvas");
             if (dataHandler != null) Set(dataHandler, "_sketchShapeCanvas", shapeCanvas);
 
-            var defaultPlane = MakeSurface("DefaultPlane_XZ", surfacesRoot.transform, true);
+            // The three default planes, in the order the plane-selection popup numbers them: XZ, XY, YZ.
+            var defaultPlanes = new List<Component>();
+            foreach (var (planeName, normal, id) in new[] { ("XZ", Vector3.up, "1"), ("XY", Vector3.back, "2"), ("YZ", Vector3.right, "3") })
+            {
+                var plane = MakeSurface("DefaultPlane_" + planeName, surfacesRoot.transform, true);
+                if (plane == null) continue;
+                plane.transform.rotation = Quaternion.FromToRotation(Vector3.up, normal);
+                Set(plane, "_defaultPlaneUniqueId", id);
+                defaultPlanes.Add(plane);
+            }
 
             var drawingManager = Add(managers, "Sketch.Core.DrawingManager");
             if (drawingManager != null)
@@ -72,17 +118,14 @@ namespace Player
                 Set(drawingManager, "_sketchStateHandler", stateHandler);
                 Set(drawingManager, "_sketchDesignDataHandler", dataHandler);
                 Set(drawingManager, "_sketchSnapshotHandler", snapshotHandler);
-                if (defaultPlane != null)
-                    Set(drawingManager, "_defaultPlaneSurfaces", new List<Component> { defaultPlane });
+                Set(drawingManager, "_defaultPlaneSurfaces", defaultPlanes);
                 Set(drawingManager, "_parentRoot", parentRoot.transform);
                 Set(drawingManager, "_surfacesRoot", surfacesRoot.transform);
                 Set(drawingManager, "_solidObjectsParentRoot", solids.transform);
                 Set(drawingManager, "_polygonShapesParentRoot", polygons.transform);
             }
 
-            // Prefab templates, inactive so they only live through Instantiate.
-            var templates = Make("Templates", root.transform, false);
-            var resources = Add(Make("SketchDrawingResourceManager", managers.transform), "Sketch.Components.UI.SketchDrawingResourceManager");
+            var resources = Manager("Sketch.Components.UI.SketchDrawingResourceManager");
             if (resources != null)
             {
                 Set(resources, "_controlPointPrefab", MakeControlPoint(templates.transform));
@@ -90,7 +133,46 @@ namespace Player
                 Set(resources, "_polygonPrefab", MakeWithMesh("PolygonTemplate", templates.transform, "Sketch.Components.PolygonShape", "Polygon"));
                 Set(resources, "_solidPrefab", MakeWithMesh("SolidTemplate", templates.transform, "Sketch.Components.SolidShape", "SolidShape"));
                 Set(resources, "_sketchSurfaceTemplatePrefab", MakeSurface("SurfaceTemplate", templates.transform, false)?.gameObject);
+                Set(resources, "_touchPulse", Make("TouchPulse", root.transform, false));
+                Set(resources, "_pivotPoint", Make("PivotPointTemplate", templates.transform));
+                Set(resources, "_magnetIndicatorPrefab", Make("MagnetIndicatorTemplate", templates.transform));
+                Set(resources, "_alignmentBoundsGizmoPrefab", Make("AlignmentBoundsGizmoTemplate", templates.transform));
+                Set(resources, "_draggableArrow", Add(Make("DraggableArrow", root.transform, false), "Sketch.Components.UI.DraggableArrow"));
+                Set(resources, "_extrudeArrow", Add(Make("ExtrudeArrow", root.transform, false), "Sketch.Components.UI.LinefyArrow"));
+                Set(resources, "_sketch2DRulerService", Add(Make("Sketch2DRuler", root.transform), "Sketch.Core.Sketch2DRulerService"));
+                foreach (var material in new[] { "_polyDefaultShapeMaterial", "_polyInactiveShapeMaterial", "_solidDefaultShapeMaterial", "_transparentDefaultShapeMaterial",
+                                                 "_solidInactiveShapeMaterial", "_bevelEdgeHoverMaterial", "_bevelEdgeSeeThroughMaterial" })
+                    Set(resources, material, new Material(Shader.Find("Standard")) { name = material.TrimStart('_') });
             }
+
+            // The module's popups, as Doozy's popup database holds them.
+            foreach (var (popupName, typeName) in new[] { ("SketchSurfaceSelectionPopup", "Sketch.UI.SketchSurfaceSelectionPopupUI"), ("SketchMessagePopup", "Sketch.UI.SketchMessagePopupUI") })
+            {
+                var popup = Template(popupName, templates.transform, typeName);
+                Doozy.Engine.UI.UIPopup.RegisterPopup(popupName, popup);
+            }
+
+            // What the scene file gives every other serialized reference (engine and package objects, empty lists).
+            foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
+                SceneReferences.Fill(component);
+        }
+
+        static void RegisterCamera(Camera camera, string id, string profileType)
+        {
+            var register = Add(camera.gameObject, "Custom.Tool.CustomCameraRegister");
+            if (register == null) return;
+            Set(register, "_uniqueStrId", id);
+            Set(register, "_profileSetting", Asset(profileType, id + "Profile"));
+            Set(register, "_targetCamera", camera);
+            Set(register, "_targetCameraRoot", camera.transform);
+        }
+
+        /// <summary>An inactive template object holding one of the module's components.</summary>
+        static GameObject Template(string name, Transform parent, string typeName)
+        {
+            var go = Make(name, parent);
+            Add(go, typeName);
+            return go;
         }
 
         /// <summary>A drawing surface: the SketchOnSurface root, its visual plane (a collider tagged "DrawingSurface") and its roots.</summary>

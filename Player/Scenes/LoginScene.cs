@@ -57,6 +57,9 @@ namespace Player
             TrySet(social, "connectionTestURLs", new List<string>());
             var handler = Add(Make("HandleSocialEvents", managers.transform), "CyneRa.Legacy.HandleSocialEvents");
 
+            // The home menu (tabs, top bar) is shown over both scenes; the connection test updates it before the home scene opens.
+            Add(MakeUI("HomeMenu", popupsCamera.transform), "CyneRa.Legacy.HomeMenu");
+
             var loginRoot = MakeUI("LoginUI", loginCamera.transform);
             var login = Add(loginRoot, "CyneRa.Legacy.LoginManager");
             var panels = new[] { MakeUI("LoginOptionsPanel", loginRoot.transform), MakeUI("LoginOptionsPanelSmall", loginRoot.transform, false) };
@@ -75,6 +78,17 @@ namespace Player
                 var lists = new[] { MakeUI("UsernameList", panels[0].transform).AddComponent(listType), MakeUI("UsernameListSmall", panels[1].transform).AddComponent(listType) };
                 TrySet(login, "usernameListStep1", lists);
             }
+
+            // Prefabs the code loads from Resources, under an inactive holder.
+            var prefabs = Make("Prefabs", null, false);
+            var staging = Make("StagingIndicator", prefabs.transform);
+            Add(staging, "CyneRa.Legacy.StagingServerIndicatorUI");
+            Resources.Register("Prefabs/StagingIndicator", staging);
+
+            // Every other reference the scene file sets gets a plain object of its own.
+            foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
+                foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
+                    SceneReferences.Fill(component);
         }
     }
 }

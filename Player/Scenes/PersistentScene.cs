@@ -33,6 +33,10 @@ namespace Player
             Set(Add(managers, "CyneRa.PersistentScene.DeviceLogFileHandler"), "_allowedLogType", new[] { LogType.Error, LogType.Assert, LogType.Warning, LogType.Log, LogType.Exception });
             Add(managers, "CyneRa.PersistentScene.DateTimeLocker");
 
+            // The app's shared NodeCanvas blackboard ("CyneRaBlackBoard": login state, user, server address...).
+            var globalBlackboard = Make("CyneRaBlackBoard").AddComponent<NodeCanvas.Framework.GlobalBlackboard>();
+            globalBlackboard.identifier = "CyneRaBlackBoard";
+
             var loaders = Make("SubModuleLoaders");
             var handler = Add(loaders, "CyneRa.Common.ME_SubModuleLoadingHandler");
             if (handler != null)
@@ -42,6 +46,7 @@ namespace Player
                 {
                     var loader = Add(Make(child, loaders.transform), typeName);
                     if (loader != null) dictionary[(string)loader.GetType().GetField("StateName").GetValue(null)] = loader;
+                    if (loader != null && child == "PlanetCollabModuleLoader") Set(loader, "_globalBlackboard", globalBlackboard);
                 }
                 Set(handler, "_currentActiveLoader", new List<Component>());
             }

@@ -15,6 +15,8 @@ namespace Player
             SceneManager.RegisterScene(StartScene.Name, StartScene.Build);
             SceneManager.RegisterScene(AdvanceModuleScene.Name, AdvanceModuleScene.Build);
             SceneManager.RegisterScene(MeshImporterScene.Name, MeshImporterScene.Build);
+            StartScenePopups.Register();
+            SceneManager.RegisterScene(PlanetCollabScene.Name, PlanetCollabScene.Build);
         }
     }
 }

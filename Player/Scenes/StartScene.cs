@@ -9,7 +9,7 @@ namespace Player
     /// <summary>
     /// The home scene, opened additively by SocialManager's login flow through the persistent scene's
     /// ME_TryOpenScene event: the home references (ReferenceManagerStart), the gallery (DesignManager with a paged
-    /// list of eight cells, GallerySearch) and the home menu.
+    /// list of eight cells, GallerySearch); the home menu is in the login scene, which the connection test reaches first.
     /// </summary>
     public static class StartScene
     {
@@ -27,6 +27,7 @@ namespace Player
             var root = Make("StartRoot");
             var references = Add(root, "CyneRa.Legacy.ReferenceManagerStart");
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
+            TrySet(references, "freeDesignPanel", MakeUI("FreeDesignPanel", root.transform));
 
             var gallery = MakeUI("Gallery", root.transform);
             var wrap = MakeUI("GalleryWrapContent", gallery.transform);
@@ -45,7 +46,10 @@ namespace Player
                 TrySet(designs, button, selectable);
             }
             Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
-            Add(Make("HomeMenu", root.transform), "CyneRa.Legacy.HomeMenu");
+
+            // Every other reference the scene file sets gets a plain object of its own.
+            foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
+                SceneReferences.Fill(component);
         }
     }
 }

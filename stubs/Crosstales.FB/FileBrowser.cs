@@ -13,5 +13,7 @@ namespace Crosstales.FB
 
         public string SaveFile(string title, string directory, string defaultName, params string[] extensions) { return Take(); }
         public string OpenSingleFile(string title, string directory, string defaultName, params string[] extensions) { return Take(); }
+        public void SaveFileAsync(System.Action<string> cb, string title, string directory, string defaultName, params string[] extensions) { cb?.Invoke(Take()); }
+        public void OpenFoldersAsync(System.Action<string[]> cb, string title, string directory, bool multiSelect) { var p = Take(); cb?.Invoke(p.Length == 0 ? new string[0] : new[] { p }); }
     }
 }

@@ -14,6 +14,13 @@ namespace ECM2
         public float rotationRate = 540f;
         public float gravityScale = 1f;
         public bool useRootMotion;
+        public Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+        public int jumpMaxCount = 1;
+        public float mass = 1f;
+        public bool enablePhysicsInteraction;
+        public float maxAcceleration = 20f;
+        public float brakingDeceleration = 20f;
+        public float maxFlySpeed = 10f;
 
         [SerializeField] Camera _camera;
         [SerializeField] protected MovementMode _movementMode = MovementMode.Walking;

@@ -33,6 +33,9 @@ public abstract class UIRect : MonoBehaviour
 
     public abstract float alpha { get; set; }
 
+    /// <summary>The nearest UIRect above this one.</summary>
+    public UIRect parent { get { return transform.parent != null ? transform.parent.GetComponentInParent<UIRect>() : null; } }
+
     public bool isAnchored { get { return leftAnchor.target || rightAnchor.target || topAnchor.target || bottomAnchor.target; } }
 
     public virtual void SetAnchor(Transform t)
@@ -66,4 +69,13 @@ public abstract class UIRect : MonoBehaviour
     public void UpdateAnchors() { }
 
     public virtual void Invalidate(bool includeChildren) { }
+
+    /// <summary>NGUI's per-frame refresh: updates the anchors, then lets the widget refresh itself.</summary>
+    public void Update()
+    {
+        UpdateAnchors();
+        OnUpdate();
+    }
+
+    protected virtual void OnUpdate() { }
 }

@@ -19,15 +19,8 @@ public class UITable : MonoBehaviour
     protected bool mReposition = false;
     public bool repositionNow { set { if (value) { mReposition = true; enabled = true; } } }
 
-    public int maxChildDepth
-    {
-        get
-        {
-            int d = 0;
-            foreach (var w in GetComponentsInChildren<UIWidget>()) if (w.depth > d) d = w.depth;
-            return d;
-        }
-    }
+    /// <summary>How deep under the table the widgets sized for each cell are looked for.</summary>
+    public int maxChildDepth = 0;
 
     public List<Transform> GetChildList()
     {

@@ -5,7 +5,7 @@ using UnityEngine;
 public abstract class UITweener : MonoBehaviour
 {
     public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
-    public enum Style { Once, Loop, PingPong }
+    public enum Style { Once, Loop, PingPong, BounceOnce }
 
     public static UITweener current;
 
@@ -59,13 +59,14 @@ public abstract class UITweener : MonoBehaviour
         mFactor += (duration == 0f) ? 1f : amountPerDelta * delta;
 
         if (style == Style.Loop) { if (mFactor > 1f) mFactor -= Mathf.Floor(mFactor); }
-        else if (style == Style.PingPong)
+        else if (style == Style.PingPong || style == Style.BounceOnce)
         {
             if (mFactor > 1f) { mFactor = 1f - (mFactor - Mathf.Floor(mFactor)); mAmountPerDelta = -mAmountPerDelta; }
-            else if (mFactor < 0f) { mFactor = -mFactor; mFactor -= Mathf.Floor(mFactor); mAmountPerDelta = -mAmountPerDelta; }
+            else if (mFactor < 0f && style == Style.PingPong) { mFactor = -mFactor; mFactor -= Mathf.Floor(mFactor); mAmountPerDelta = -mAmountPerDelta; }
         }
 
-        if ((style == Style.Once) && (duration == 0f || mFactor > 1f || mFactor < 0f))
+        // BounceOnce goes to the end and back once, then finishes at the start.
+        if ((style == Style.Once && (duration == 0f || mFactor > 1f || mFactor < 0f)) || (style == Style.BounceOnce && mFactor < 0f))
         {
             mFactor = Mathf.Clamp01(mFactor);
             Sample(mFactor, true);

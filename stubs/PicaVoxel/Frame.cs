@@ -61,6 +61,36 @@ namespace PicaVoxel
         }
 
         public void SetVoxelAtArrayPosition(PicaVoxelPoint p, Voxel voxel) { SetVoxelAtArrayPosition(p.X, p.Y, p.Z, voxel); }
+        public void SetVoxelAtArrayPosition(PicaVoxelPoint p, Voxel voxel, bool updateMesh) { SetVoxelAtArrayPosition(p.X, p.Y, p.Z, voxel); }
+
+        public Voxel? GetVoxelAtWorldPosition(Vector3 worldPosition) { return GetVoxelAtArrayPosition(GetVoxelArrayPosition(worldPosition)); }
+
+        /// <summary>Whether a filled voxel is at the array position.</summary>
+        public bool IsVoxelAtArrayPosition(PicaVoxelPoint p)
+        {
+            var v = GetVoxelAtArrayPosition(p);
+            return v.HasValue && v.Value.Active;
+        }
+
+        public int GetNumActiveVoxels()
+        {
+            int n = 0;
+            if (Voxels != null) foreach (var v in Voxels) if (v.Active) n++;
+            return n;
+        }
+
+        /// <summary>The number of filled voxels inside the box.</summary>
+        public int GetNumActiveVoxels(PicaVoxelBox box)
+        {
+            int n = 0;
+            for (int z = box.BottomLeftFront.Z; z <= box.TopRightBack.Z; z++)
+                for (int y = box.BottomLeftFront.Y; y <= box.TopRightBack.Y; y++)
+                    for (int x = box.BottomLeftFront.X; x <= box.TopRightBack.X; x++)
+                        if (IsVoxelAtArrayPosition(new PicaVoxelPoint(x, y, z))) n++;
+            return n;
+        }
+
+        public void DestroyChunks() { chunks = new Chunk[0, 0, 0]; }
 
         public void SetVoxelAtArrayPosition(int x, int y, int z, Voxel voxel)
         {
@@ -100,6 +130,24 @@ namespace PicaVoxel
             }
             var v = GetVoxelAtArrayPosition(p + step);
             return v.HasValue && v.Value.Active;
+        }
+
+        /// <summary>Whether the voxel next to the one at worldPosition, on the named side, is inside the frame and empty.</summary>
+        public bool IsEmptyVoxelInDirectionOfWorldPosition(Vector3 worldPosition, string direction, Vector3 normal = default(Vector3))
+        {
+            var p = GetVoxelArrayPosition(worldPosition);
+            PicaVoxelPoint step;
+            switch (direction)
+            {
+                case "right": step = new PicaVoxelPoint(1, 0, 0); break;
+                case "left": step = new PicaVoxelPoint(-1, 0, 0); break;
+                case "up": step = new PicaVoxelPoint(0, 1, 0); break;
+                case "down": step = new PicaVoxelPoint(0, -1, 0); break;
+                case "forward": step = new PicaVoxelPoint(0, 0, 1); break;
+                default: step = new PicaVoxelPoint(0, 0, -1); break;
+            }
+            var v = GetVoxelAtArrayPosition(p + step);
+            return v.HasValue && !v.Value.Active;
         }
 
         /// <summary>The array positions of all filled voxels, moved by offset.</summary>

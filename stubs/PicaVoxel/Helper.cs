@@ -21,6 +21,31 @@ namespace PicaVoxel
                     }
         }
 
+        /// <summary>Copies a whole array into another of the same size (clipped to both).</summary>
+        public static void CopyVoxelsInBox(ref Voxel[] src, ref Voxel[] dst, PicaVoxelPoint srcSize, PicaVoxelPoint dstSize, bool onlyActive)
+        {
+            var box = new PicaVoxelBox(PicaVoxelPoint.zero, srcSize - PicaVoxelPoint.one);
+            CopyVoxelsInBox(ref src, ref dst, box, box, srcSize, dstSize, onlyActive);
+        }
+
+        /// <summary>As CopyVoxelsInBox; with onlyActive, empty source voxels leave the destination as it is.</summary>
+        public static void CopyVoxelsInBox(ref Voxel[] src, ref Voxel[] dst, PicaVoxelBox srcBox, PicaVoxelBox dstBox, PicaVoxelPoint srcSize, PicaVoxelPoint dstSize, bool onlyActive)
+        {
+            var size = srcBox.GetSize();
+            for (int z = 0; z < size.Z; z++)
+                for (int y = 0; y < size.Y; y++)
+                    for (int x = 0; x < size.X; x++)
+                    {
+                        int sx = srcBox.BottomLeftFront.X + x, sy = srcBox.BottomLeftFront.Y + y, sz = srcBox.BottomLeftFront.Z + z;
+                        int dx = dstBox.BottomLeftFront.X + x, dy = dstBox.BottomLeftFront.Y + y, dz = dstBox.BottomLeftFront.Z + z;
+                        if (sx < 0 || sy < 0 || sz < 0 || sx >= srcSize.X || sy >= srcSize.Y || sz >= srcSize.Z) continue;
+                        if (dx < 0 || dy < 0 || dz < 0 || dx >= dstSize.X || dy >= dstSize.Y || dz >= dstSize.Z) continue;
+                        var v = src[Index(srcSize, sx, sy, sz)];
+                        if (onlyActive && !v.Active) continue;
+                        dst[Index(dstSize, dx, dy, dz)] = v;
+                    }
+        }
+
         /// <summary>An empty box of boxSize in the volume, nearest the middle of the floor (y = 0); null when none fits.</summary>
         public static PicaVoxelBox GetCentralEmptyBox(ref Voxel[] voxels, PicaVoxelPoint volumeSize, PicaVoxelPoint boxSize)
         {

@@ -6,8 +6,8 @@ namespace PicaVoxel
     [Serializable]
     public class PicaVoxelBox
     {
-        public PicaVoxelPoint BottomLeftFront;
-        public PicaVoxelPoint TopRightBack;
+        public PicaVoxelPoint BottomLeftFront = new PicaVoxelPoint();
+        public PicaVoxelPoint TopRightBack = new PicaVoxelPoint();
 
         public PicaVoxelBox() { }
 
@@ -16,6 +16,8 @@ namespace PicaVoxel
             BottomLeftFront = new PicaVoxelPoint(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
             TopRightBack = new PicaVoxelPoint(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
         }
+
+        public PicaVoxelBox(PicaVoxelBox other) : this(other.BottomLeftFront, other.TopRightBack) { }
 
         public PicaVoxelBox(int x0, int y0, int z0, int x1, int y1, int z1) : this(new PicaVoxelPoint(x0, y0, z0), new PicaVoxelPoint(x1, y1, z1)) { }
 
@@ -40,6 +42,10 @@ namespace PicaVoxel
                 && BottomLeftFront.Y <= other.TopRightBack.Y && TopRightBack.Y >= other.BottomLeftFront.Y
                 && BottomLeftFront.Z <= other.TopRightBack.Z && TopRightBack.Z >= other.BottomLeftFront.Z;
         }
+
+        /// <summary>The box moved by an offset.</summary>
+        public static PicaVoxelBox operator +(PicaVoxelBox box, PicaVoxelPoint offset) { return new PicaVoxelBox(box.BottomLeftFront + offset, box.TopRightBack + offset); }
+        public static PicaVoxelBox operator -(PicaVoxelBox box, PicaVoxelPoint offset) { return new PicaVoxelBox(box.BottomLeftFront - offset, box.TopRightBack - offset); }
 
         public override string ToString() { return BottomLeftFront + " - " + TopRightBack; }
     }

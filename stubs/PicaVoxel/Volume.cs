@@ -147,13 +147,13 @@ namespace PicaVoxel
             if (frame != null) frame.SetVoxelAtArrayPosition(x, y, z, voxel);
         }
 
-        /// <summary>Sets the voxel under a world point; gives the voxel that was there, or null outside the volume.</summary>
-        public Voxel? SetVoxelAtWorldPosition(Vector3 worldPosition, Voxel voxel)
+        /// <summary>Sets the voxel under a world point; false outside the volume.</summary>
+        public bool SetVoxelAtWorldPosition(Vector3 worldPosition, Voxel voxel)
         {
             var p = GetVoxelArrayPosition(worldPosition);
-            var before = GetVoxelAtArrayPosition(p);
-            if (before.HasValue) SetVoxelAtArrayPosition(p, voxel);
-            return before;
+            if (IsPointOutsideOfFrame(p)) return false;
+            SetVoxelAtArrayPosition(p, voxel);
+            return true;
         }
 
         public void UpdateChunks(bool immediate) { }

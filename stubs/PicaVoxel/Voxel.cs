@@ -8,6 +8,8 @@ namespace PicaVoxel
     {
         public byte data;
 
+        public Voxel(byte data) { this.data = data; }
+
         public bool Active { get { return data != 0; } }
         public VoxelState State { get { return data != 0 ? VoxelState.Active : VoxelState.Inactive; } set { if (value != VoxelState.Active) data = 0; else if (data == 0) data = 1; } }
     }

@@ -21,6 +21,17 @@ public class RageCurve
         }
     }
 
+    /// <summary>Whether segment p1-p2 crosses segment p3-p4 in the XY plane (touching ends do not count).</summary>
+    public static bool LinesIntersect(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4)
+    {
+        float d = (p2.x - p1.x) * (p4.y - p3.y) - (p2.y - p1.y) * (p4.x - p3.x);
+        if (Mathf.Abs(d) < 1e-12f) return false;
+        float u = ((p3.x - p1.x) * (p4.y - p3.y) - (p3.y - p1.y) * (p4.x - p3.x)) / d;
+        float v = ((p3.x - p1.x) * (p2.y - p1.y) - (p3.y - p1.y) * (p2.x - p1.x)) / d;
+        const float eps = 1e-6f;
+        return u > eps && u < 1f - eps && v > eps && v < 1f - eps;
+    }
+
     public RageCurve Clone()
     {
         var c = new RageCurve();

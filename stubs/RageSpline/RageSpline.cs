@@ -4,8 +4,9 @@ using UnityEngine;
 
 public class RageSpline : MonoBehaviour, IRageSpline
 {
-    public enum Fill { None, Solid, Gradient, Landscape, Hollow }
-    public enum Outline { None, Loop, Free }
+    // The app's own names: Hollow (no fill) and Fill (a solid fill); Closed and Outline (a closed outline), Wire (an open one).
+    public enum Fill { None, Solid, Gradient, Landscape, Hollow = None, Fill = Solid }
+    public enum Outline { None, Loop, Free, Closed = Loop, Outline = Loop, Wire = Free }
 
     [SerializeField] RageCurve mSpline = new RageCurve();
     public RageCurve spline { get { return mSpline; } set { mSpline = value ?? new RageCurve(); } }
@@ -27,6 +28,7 @@ public class RageSpline : MonoBehaviour, IRageSpline
     public int[] rageMeshTrisWeldedVerts { get; private set; } = new int[0];
     public Vector2[] rageMeshUVs { get; private set; } = new Vector2[0];
     public float extrudeDepth { get { return mExtrudeDepth; } set { mExtrudeDepth = value; } }
+    public RageTriangulator Triangulator { get; } = new RageTriangulator();
 
     public int GetPointCount() { return mSpline.points.Length; }
     public Vector3 GetPosition(int index) { return mSpline.points[index].point; }
@@ -87,6 +89,9 @@ public class RageSpline : MonoBehaviour, IRageSpline
     public Outline GetOutline() { return outline; }
     public void SetOutline(Outline value) { outline = value; }
     public float GetOutlineWidth() { return outlineWidth; }
+    public void SetOutlineWidth(float width) { outlineWidth = width; }
+    public float antialiasingWidth = 1f;
+    public void SetAntialiasingWidth(float width) { antialiasingWidth = width; }
     public Color GetFillColor1() { return fillColor1; }
     public Color GetFillColor2() { return fillColor2; }
     public void SetFillColor1(Color c) { fillColor1 = c; }

@@ -1,13 +1,14 @@
-// Stand-in for TTFTextFontStore (TTFText): the scene-held list of embedded fonts; Instance is set when the component wakes.
+// Stand-in for TTFTextFontStore (TTF Text asset): the scene object holding the embedded fonts; Instance is the one in the loaded scenes.
 using System.Collections.Generic;
 using UnityEngine;
 
 public class TTFTextFontStore : MonoBehaviour
 {
-    public static TTFTextFontStore Instance;
+    public static TTFTextFontStore Instance { get; private set; }
 
     public List<TTFTextFontStoreFont> embeddedFonts = new List<TTFTextFontStoreFont>();
 
-    protected virtual void Awake() { Instance = this; }
-    protected virtual void OnDestroy() { if (Instance == this) Instance = null; }
+    void Awake() { Instance = this; }
+
+    void OnDestroy() { if (Instance == this) Instance = null; }
 }

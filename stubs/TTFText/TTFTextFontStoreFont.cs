@@ -1,8 +1,6 @@
-// Stand-in for TTFTextFontStoreFont (TTFText): a font the font store holds, by id.
+// Stand-in for TTFTextFontStoreFont (TTF Text asset): one embedded font, known by its id.
+[System.Serializable]
 public class TTFTextFontStoreFont
 {
-    public string fontid;
-
-    public TTFTextFontStoreFont() { }
-    public TTFTextFontStoreFont(string fontid) { this.fontid = fontid; }
+    public string fontid = "";
 }

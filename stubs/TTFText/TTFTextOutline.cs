@@ -1,15 +1,10 @@
-// Stand-in for TTFTextOutline (TTFText): the closed outlines (boundaries) of laid-out text.
+// Stand-in for TTFTextOutline (TTF Text asset): the closed boundaries of a glyph outline, each a list of points.
 using System.Collections.Generic;
 using UnityEngine;
 
 public class TTFTextOutline
 {
-    /// <summary>One closed contour, as a list of points.</summary>
-    public class Boundary : List<Vector3>
-    {
-        public Boundary() { }
-        public Boundary(IEnumerable<Vector3> points) : base(points) { }
-    }
+    public class Boundary : List<Vector3> { }
 
     public List<Boundary> boundaries = new List<Boundary>();
 }

@@ -11,8 +11,9 @@ namespace UnityEngine.UI
 
         public bool allowSwitchOff { get; set; }
 
-        internal void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
-        internal void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
+        public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
+        public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
+        public Toggle GetFirstActiveToggle() { return m_Toggles.FirstOrDefault(t => t.isOn); }
 
         public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {

@@ -48,6 +48,29 @@ namespace Tests.CyneRaScenes
         }
 
         [Fact]
+        public void AnEntryLargerThanTheDecompressorsBufferUnpacksWholeAndTheNextEntryStillReads()
+        {
+            var dir = TempDir();
+            var archive = Path.Combine(dir, "large.tar.gz");
+            var data = new byte[300000];
+            new System.Random(1).NextBytes(data);
+            using (var file = File.Create(archive))
+            using (var gzip = new GZipStream(file, CompressionLevel.Optimal))
+            using (var tar = new TarWriter(gzip, TarEntryFormat.V7))
+            {
+                tar.WriteEntry(new V7TarEntry(TarEntryType.V7RegularFile, "big.bin") { DataStream = new MemoryStream(data) });
+                tar.WriteEntry(new V7TarEntry(TarEntryType.V7RegularFile, "after.txt") { DataStream = new MemoryStream(Encoding.UTF8.GetBytes("after")) });
+            }
+
+            var output = Path.Combine(dir, "out");
+            Directory.CreateDirectory(output);
+            TarGzManager.ExtractTarGz(archive, output);
+
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(output, "big.bin")));
+            Assert.Equal("after", File.ReadAllText(Path.Combine(output, "after.txt")));
+        }
+
+        [Fact]
         public async Task WritesQueuedOnOnePathRunOneAtATimeInOrder()
         {
             var path = Path.Combine(TempDir(), "queue.txt");

@@ -52,6 +52,86 @@ namespace CyneRa
             return (stream, writer);
         }
 
+        /// <summary>
+        /// Reads a binary or ASCII STL into meshes (Z-up turned back to Unity's Y-up, so a file
+        /// this class wrote reads back as it was), each triangle with its own three vertices and
+        /// at most 65535 vertices a mesh. Data that holds no triangle gives no mesh.
+        /// </summary>
+        public static Mesh[] ImportMeshesFromData(byte[] data)
+        {
+            var corners = IsBinary(data) ? ReadBinaryCorners(data) : ReadAsciiCorners(data);
+            var meshes = new List<Mesh>();
+            const int maxVertices = 65535 / 3 * 3;
+            for (int start = 0; start + 2 < corners.Count; start += maxVertices)
+            {
+                int count = Math.Min(maxVertices, corners.Count - start) / 3 * 3;
+                var vertices = new Vector3[count];
+                var indices = new int[count];
+                for (int i = 0; i < count; i += 3)
+                {
+                    vertices[i] = ToZUp(corners[start + i]);
+                    vertices[i + 1] = ToZUp(corners[start + i + 2]);
+                    vertices[i + 2] = ToZUp(corners[start + i + 1]);
+                    indices[i] = i;
+                    indices[i + 1] = i + 1;
+                    indices[i + 2] = i + 2;
+                }
+                var mesh = new Mesh { name = "STL mesh " + meshes.Count };
+                mesh.vertices = vertices;
+                mesh.triangles = indices;
+                mesh.RecalculateNormals();
+                mesh.RecalculateBounds();
+                meshes.Add(mesh);
+            }
+            return meshes.ToArray();
+        }
+
+        private static bool IsBinary(byte[] data)
+        {
+            if (data == null || data.Length < 84)
+            {
+                return false;
+            }
+            uint count = BitConverter.ToUInt32(data, 80);
+            return 84L + count * 50L == data.Length || Encoding.ASCII.GetString(data, 0, 5) != "solid";
+        }
+
+        private static List<Vector3> ReadBinaryCorners(byte[] data)
+        {
+            var corners = new List<Vector3>();
+            uint count = BitConverter.ToUInt32(data, 80);
+            for (long t = 0; t < count && 84 + (t + 1) * 50 <= data.Length; t++)
+            {
+                int offset = (int)(84 + t * 50 + 12);
+                for (int k = 0; k < 3; k++, offset += 12)
+                {
+                    corners.Add(new Vector3(BitConverter.ToSingle(data, offset), BitConverter.ToSingle(data, offset + 4), BitConverter.ToSingle(data, offset + 8)));
+                }
+            }
+            return corners;
+        }
+
+        private static List<Vector3> ReadAsciiCorners(byte[] data)
+        {
+            var corners = new List<Vector3>();
+            if (data == null)
+            {
+                return corners;
+            }
+            foreach (var line in Encoding.ASCII.GetString(data).Split('\n'))
+            {
+                var parts = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 4 && parts[0] == "vertex"
+                    && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float x)
+                    && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float y)
+                    && float.TryParse(parts[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float z))
+                {
+                    corners.Add(new Vector3(x, y, z));
+                }
+            }
+            return corners;
+        }
+
         private static void AddWorldTriangles(List<(Vector3, Vector3, Vector3)> triangles, Mesh mesh, Transform transform)
         {
             var matrix = transform.localToWorldMatrix;

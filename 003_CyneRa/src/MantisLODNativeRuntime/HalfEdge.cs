@@ -3,7 +3,7 @@ namespace MantisLODNativeRuntime
     /// <summary>
     /// A half-edge starting at the welded vertex `vertex` (original index `index`), on face `face`,
     /// followed by `next` around the face. cost is its collapse cost and pqIndex its heap slot
-    /// (-1 when not queued).
+    /// (-1 when not queued); dirty is 1 while its cost waits to be recomputed.
     /// </summary>
     internal struct HalfEdge
     {
@@ -14,5 +14,6 @@ namespace MantisLODNativeRuntime
         public int face;
         public int next;
         public float cost;
+        public byte dirty;
     }
 }

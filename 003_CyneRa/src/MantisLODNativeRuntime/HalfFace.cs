@@ -3,7 +3,8 @@ using Unity.Mathematics;
 namespace MantisLODNativeRuntime
 {
     /// <summary>
-    /// A triangle of the working mesh: submesh (material) mat, first half-edge edge, and its normal.
+    /// A triangle of the working mesh: submesh (material) mat, first half-edge edge, and its normal;
+    /// scratchMark holds per-collapse bit flags.
     /// </summary>
     internal struct HalfFace
     {
@@ -11,5 +12,6 @@ namespace MantisLODNativeRuntime
         public int mat;
         public int edge;
         public float3 normal;
+        public byte scratchMark;
     }
 }

@@ -9,5 +9,6 @@ namespace UnityEngine
         public Object objectReferenceParameter { get; set; }
         public string functionName { get; set; }
         public float time { get; set; }
+        public AnimatorClipInfo animatorClipInfo { get; set; }
     }
 }

@@ -48,5 +48,12 @@ namespace UnityEngine
         /// <summary>Nothing plays: starting or blending to a state does nothing.</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { }
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f) { }
+        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f) { }
+
+        public float speed { get; set; } = 1f;
+
+        /// <summary>Nothing plays, so no clip is current.</summary>
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
     }
 }

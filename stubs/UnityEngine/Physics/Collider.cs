@@ -9,6 +9,13 @@ namespace UnityEngine
         /// <summary>World-space box around the collider.</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
+        /// <summary>The point of the collider's box nearest position (the position itself when inside).</summary>
+        public Vector3 ClosestPoint(Vector3 position)
+        {
+            var b = bounds;
+            return new Vector3(Mathf.Clamp(position.x, b.min.x, b.max.x), Mathf.Clamp(position.y, b.min.y, b.max.y), Mathf.Clamp(position.z, b.min.z, b.max.z));
+        }
+
         /// <summary>Casts a ray against this collider only, ignoring every other; false when disabled, inactive or missed within maxDistance.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {

@@ -15,6 +15,8 @@ namespace UnityEngine
         public bool enableInstancing { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
         T Get<T>(string name, T fallback) { return m_Values.TryGetValue(name, out var v) && v is T t ? t : fallback; }
 
@@ -37,6 +39,10 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
         public void SetTexture(int nameID, Texture value) { SetTexture(Shader.NameOf(nameID), value); }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
+        public void SetTextureScale(string name, Vector2 value) { m_Values[name + "_ST.scale"] = value; }
+        public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
+        public void SetTextureOffset(string name, Vector2 value) { m_Values[name + "_ST.offset"] = value; }
+        public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
         public void EnableKeyword(string keyword) { m_Values["keyword:" + keyword] = true; }
         public void DisableKeyword(string keyword) { m_Values.Remove("keyword:" + keyword); }
         public bool IsKeywordEnabled(string keyword) { return m_Values.ContainsKey("keyword:" + keyword); }

@@ -19,6 +19,9 @@ namespace UnityEngine
         public static void ReleaseTemporary(RenderTexture temp) { }
 
         public bool Create() { return true; }
+        public int antiAliasing { get; set; } = 1;
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
         public void Release() { }
 
         /// <summary>Stand-in only: the pixels drawn into this target (Graphics.Blit copies a Texture2D's pixels here); null when nothing was drawn.</summary>

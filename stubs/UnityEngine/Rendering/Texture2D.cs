@@ -52,6 +52,12 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i]; }
 
+        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
+        {
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+        }
+
         /// <summary>Raw texture data (compressed formats) is kept as given; the pixels stay as they were.</summary>
         public void LoadRawTextureData(byte[] data) { m_RawData = data; }
         byte[] m_RawData;

@@ -11,5 +11,6 @@ namespace UnityEngine
         public static WebCamDevice[] devices => new WebCamDevice[0];
         public void Play() { }
         public void Stop() { }
+        public void Pause() { }
     }
 }

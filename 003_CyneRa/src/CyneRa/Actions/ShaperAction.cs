@@ -28,7 +28,7 @@ namespace CyneRa.Actions
 		public string Error { get; protected set; }
 		public Sequence TransitionSequences { get; protected set; }
 
-		public ShaperAction(DesignEditorState stateInfo, ShapeCanvas targetShaper, bool withTransition, float transitionTime)
+		public ShaperAction(DesignEditorState stateInfo, ShapeCanvas targetShaper, bool withTransition, float transitionTime = 0f)
 		{
 			LocalDesignEditorState = stateInfo;
 			LocalShapeCanvas = targetShaper;

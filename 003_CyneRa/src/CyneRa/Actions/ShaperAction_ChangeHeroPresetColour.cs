@@ -80,7 +80,7 @@ namespace CyneRa.Actions
                 targetPart.hue[i] = LocalDesignEditorState.hueTargets[i];
             }
 
-            targetPart.UpdateColours();
+            targetPart.UpdateColours(true);
         }
     }
 }

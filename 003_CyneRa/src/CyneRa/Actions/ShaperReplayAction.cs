@@ -109,9 +109,9 @@ public class ShaperReplayAction : ShaperAction
                         // Disable the Learn UI on undo.
                         ReplayLearnUIUnit replayLearnUIUnit = LocalReplayManager.ReplayerUIManager.GetLearnUI();
                         replayLearnUIUnit.descriptionPanel.SetActive(false);
-                        replayLearnUIUnit.timerDisplay.SetTimerPaused();
+                        replayLearnUIUnit.timerDisplay.SetTimerPaused(true);
                         // the learn is within the endConvoSeq and is moved to the front by the replayler before tranversing all states, including the comments
-                        if (LocalDesignEditorState.cameraPos != Vector3.zero && !LocalDesignEditorState.cameraPos.AreRoughlyEqual(ReferenceManagerSplash.Instance.editorShapesCamera.transform.position))
+                        if (LocalDesignEditorState.cameraPos != Vector3.zero && !HelperExtension.AreRoughlyEqual(LocalDesignEditorState.cameraPos, ReferenceManagerSplash.Instance.editorShapesCamera.transform.position))
                         {
                             LocalReplayManager.MoveCamera(LocalDesignEditorState.cameraPos, LocalDesignEditorState.cameraDir, LocalReplayManager.ShowCurrentComment);
                             HasValidatedCommentCamera = true;
@@ -146,7 +146,8 @@ public class ShaperReplayAction : ShaperAction
                 // count. If every step back returns learn, the loop never ends.
                 while (actionSkip > 0)
                 {
-                    if (LocalReplayManager.PrevStep(withCam:false, withSound:true, withTransition: false) != DataModel.UndoRedoType.learnType)
+                    // Stepped back without a transition (PrevStep's animate flag).
+                    if (LocalReplayManager.PrevStep(false) != DataModel.UndoRedoType.learnType)
                     {
                         actionSkip--;
                         LocalReplayManager.RemoveOldShapeLink();

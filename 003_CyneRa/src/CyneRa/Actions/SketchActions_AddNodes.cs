@@ -157,7 +157,7 @@ public class SketchAction_AddNode : SketchAction
             // Keyed by the point's own unique node id; a duplicate key makes Add throw.
             LocalSketchSurface.PaintedCPoints.Add(paintedNodePoint.UniqueNodeId, paintedNodePoint);
 
-            SketchRecordGraphNodesAction addRecord = SketchRecordsManager.CreateAddNodeAction(LocalSketchSurface, nodeToAdd);
+            SketchRecordGraphNodesAction addRecord = SketchRecordsManager.CreateAddNodeAction(LocalSketchSurface, nodeToAdd, null);
 
             ActionRecords.Add(addRecord);
 

@@ -165,7 +165,7 @@ namespace CyneRa.Common
                 _designToLoad.waitingForResponse = true;
             }
 
-            _previewDesignCoroutine = StartCoroutine(Legacy.SocialManager.Instance.PreviewDesign(_targetDesignID, DateTime.MaxValue, gameObject, isFromCache: true));
+            _previewDesignCoroutine = StartCoroutine(Legacy.SocialManager.Instance.PreviewDesign(_targetDesignID, DateTime.MaxValue, gameObject));
         }
         
         protected void CancelPrewviewDesignRequest()

@@ -41,6 +41,8 @@ namespace CyneRa.Legacy
             None,
             UserPreparing,
             ChoosingPlane,
+            PlaneSelected,
+            PlaceFromPreview,
             Active,
             Stopping,
             Stopped
@@ -48,7 +50,8 @@ namespace CyneRa.Legacy
 
         public enum ARMode
         {
-            WithEditing, NoEditing, NoEditingAutoEnableWithTab
+            WithEditing, NoEditing, NoEditingAutoEnableWithTab,
+            EditingAndAR = WithEditing
         }
 
         public ARMode arMode = ARMode.NoEditing;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using CyneRa.Utilities;
 using CyneRa.Helper;
 using DataModel;
@@ -19,6 +20,22 @@ namespace CyneRa.Legacy
         public event MeshChangeHandler onMeshChangedE;
         public event TextureChangeHandler onTextureChangedE;
         public event OwnerNameChangeHandler onOwnerNameChangedE;
+
+        /// <summary>
+        /// True for a piece of an imported SVG group that is kept out of the shape lists: the
+        /// mesh carries the tag "svg-piece-member".
+        /// </summary>
+        public bool IsHiddenSvgGroupPiece()
+        {
+            if (tagDatas == null)
+                return false;
+            for (int i = 0; i < tagDatas.Count; i++)
+            {
+                if (tagDatas[i] != null && string.Equals(tagDatas[i].text, "svg-piece-member", StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
+        }
 
         public Vector3[] vertices;
         public Vector2[] uv;
@@ -1864,7 +1881,7 @@ namespace CyneRa.Legacy
                     alreadyACC = MCut_Dotnet.MCutController.Instance.IsSingleConnectedComponent_Triangulated(vertices, triangles);
 
                     uv = new Vector2[vertices.Length];
-                    RuntimeEditor.UVGeneratingAndMeshShrink(ref vertices, ref uv, shouldNormalizeVertices: true);
+                    RuntimeEditor.UVGeneratingAndMeshShrink(ref vertices, ref uv); // always normalises the vertices
                     return true;
                 }
                 else

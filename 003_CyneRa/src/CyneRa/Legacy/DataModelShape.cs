@@ -702,7 +702,7 @@ namespace CyneRa.Legacy
         /// Returns -1 when there are no keyframes; otherwise the value of the keyframe after fTime,
         /// not blended.
         /// </summary>
-        public int GetMatcap(float fTime)
+        public int GetMatcap(float fTime = 0f)
         {
             int nIndex;
             bool bEnclosed;
@@ -714,7 +714,7 @@ namespace CyneRa.Legacy
             return -1;
         }
 
-        public Vector3 GetMetallicSmoothnessNormalStrength(float fTime)
+        public Vector3 GetMetallicSmoothnessNormalStrength(float fTime = 0f)
         {
             int nIndex;
             bool bEnclosed;
@@ -742,7 +742,7 @@ namespace CyneRa.Legacy
             return Vector3.zero;
         }
 
-        public Vector3 GetPosition(float fTime)
+        public Vector3 GetPosition(float fTime = 0f)
         {
             int nIndex;
             bool bEnclosed;
@@ -798,7 +798,7 @@ namespace CyneRa.Legacy
         }
 
 
-        public Quaternion GetSnapRotation(float fTime)
+        public Quaternion GetSnapRotation(float fTime = 0f)
         {
             int num;
             bool bEnclosed;
@@ -829,7 +829,7 @@ namespace CyneRa.Legacy
         /// <summary>
         /// Also overwrites the rotation field with the value for fTime.
         /// </summary>
-        public float GetRotation(float fTime)
+        public float GetRotation(float fTime = 0f)
         {
             GetKeyframeIndex(fTime, false, out int index, out bool enclosed);
             if (modelBase.keyframes.Count > 0)
@@ -853,7 +853,7 @@ namespace CyneRa.Legacy
             return rotation;
         }
 
-        public Vector3 GetScale(float fTime)
+        public Vector3 GetScale(float fTime = 0f)
         {
             GetKeyframeIndex(fTime, false, out int index, out bool enclosed);
             if (modelBase.keyframes.Count > 0)

@@ -18,7 +18,11 @@ namespace CyneRa.Legacy
       Loading,
       Filling,
       Ready,
-      Failed
+      Failed,
+      Idle,
+      Activated,
+      Deactivated,
+      ItemToBuild
     }
 
     /// <summary>

@@ -69,18 +69,18 @@ namespace CyneRa.Legacy
 			this.cameraDir = cameraDir;
 		}
 
-		public DesignEditorState(UndoRedoType type, string commentText, string authorName, Vector3 cameraPos, Vector3 cameraDir)
+		public DesignEditorState(UndoRedoType undoRedoType, string comment, string authorName, Vector3 cameraPos, Vector3 cameraDir)
 		{
-			actionType = type;
-			text = commentText;
+			actionType = undoRedoType;
+			text = comment;
 			username = authorName;
 			this.cameraPos = cameraPos;
 			this.cameraDir = cameraDir;
 		}
 
-		public DesignEditorState(UndoRedoType type, string authorName)
+		public DesignEditorState(UndoRedoType undoRedoType, string authorName)
 		{
-			actionType = type;
+			actionType = undoRedoType;
 			username = authorName;
 		}
 
@@ -270,11 +270,11 @@ namespace CyneRa.Legacy
 			username = authorName;
 		}
 
-		public DesignEditorState(global::DataModel.Item item, UndoRedoType type, long time, string authorName)
+		public DesignEditorState(global::DataModel.Item item, UndoRedoType type, long timeCode, string authorName)
 		{
 			itemData = item;
 			actionType = type;
-			modificationTime = time;
+			modificationTime = timeCode;
 			username = authorName;
 		}
 

@@ -532,7 +532,7 @@ namespace CyneRa.Legacy
         /// Block-based designs toggle the block dimension guides and return, so ignoreList only
         /// applies to other designs. With no design loaded, nothing changes.
         /// </summary>
-        public void SetAllActive(bool active, InSceneUIType[] ignoreList = null)
+        public void SetAllActive(bool active, params InSceneUIType[] ignoreList)
         {
             if (ShapeManager.Instance.GetDesign() != null)
             {

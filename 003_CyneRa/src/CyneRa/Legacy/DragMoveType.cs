@@ -6,6 +6,8 @@ namespace CyneRa.Legacy
         None,
         FreeMove,
         OnPlane,
-        OnAxis
+        OnAxis,
+        SingleAxisMove,
+        StepMove
     }
 }

@@ -36,6 +36,15 @@ namespace CyneRa.Legacy
         HeroSkin = 113,     //*these () were Hero Customisation Add-on
         HeroLeftHand = 114,
         HeroLook = 115,     //*used by ScenePlayerCustomisation to encode hero look requested via webpage url
-        LoadedHero = 99     // the first of the hero parts' numbers: types from here on are parts of a hero (DesignManager)
+        LoadedHero = 99,    // the first of the hero parts' numbers: types from here on are parts of a hero (DesignManager)
+        // Names the code uses that were not declared, with numbers not used before.
+        Advance = 14,
+        Shapes = 15,
+        Brain = 16,
+        Hand = 17,
+        Snow = 18,
+        TestTube = 19,
+        NotSet = -2,
+        Unknown = -3
     }
 }

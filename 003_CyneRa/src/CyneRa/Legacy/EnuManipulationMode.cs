@@ -6,6 +6,7 @@ namespace CyneRa.Legacy
     {
         Both,
         Attachment,
-        RovingControls
+        RovingControls,
+        None
     }
 }

@@ -4,6 +4,7 @@ namespace CyneRa.Legacy {
         PointChange,
         ShapeTypeChange,
         PointTypeChange,
-        VertexCountChange
+        VertexCountChange,
+        ControlPointChange
     } 
 }

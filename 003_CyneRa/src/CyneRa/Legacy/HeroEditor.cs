@@ -53,6 +53,9 @@ namespace CyneRa.Legacy
         public Material transparentMaterial;
 
         public Dictionary<DataModel.MeshType, List<DataModelMesh>> meshesBySlot;
+        // Declared in no piece: the part materials of owned hero-part designs, by design id and slot. Nothing
+        // fills it, so owned designs are not added to the slot lists.
+        public Dictionary<string, Dictionary<DataModel.MeshType, Material>> heroPartMaterialsByDesignIdAndType = new Dictionary<string, Dictionary<DataModel.MeshType, Material>>();
         public UIButtonSelectable showHidePartsButton;
         public GameObject paintSubPanel;
         public GameObject stickerSubPanel;

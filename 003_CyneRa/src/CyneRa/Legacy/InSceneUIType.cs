@@ -10,6 +10,8 @@ namespace CyneRa.Legacy
         Move=5,
         DisplacementX=6,
         DisplacementY=7,
-        ScaleArrow=8
+        ScaleArrow=8,
+        GetTallerThan=9,
+        GetWiderThan=10
     }
 }

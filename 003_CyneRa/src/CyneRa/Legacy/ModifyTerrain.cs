@@ -150,7 +150,7 @@ namespace CyneRa.Legacy
 			}
 			// Copies the whole volume into the preview buffer. Strokes then draw into
 			// EditingVoxels while Voxels stays the committed state.
-			Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().Voxels, ref this.voxelObject.GetCurrentFrame().EditingVoxels, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
+			PicaVoxel.Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().Voxels, ref this.voxelObject.GetCurrentFrame().EditingVoxels, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
 			this.voxelObject.GetCurrentFrame().isEditingVoxels = true;
 		}
 
@@ -332,7 +332,7 @@ namespace CyneRa.Legacy
 			return ReferenceManagerEditor.Instance.hitboxCollider.Raycast(ray, out raycastHit, float.MaxValue) || (ReferenceManagerEditor.Instance.baseInnerRenderer.GetComponent<Collider>().Raycast(ray, out raycastHit, float.MaxValue) && ReferenceManagerEditor.Instance.hitboxCollider.bounds.Contains(ReferenceManagerSplash.Instance.editorShapesCamera.transform.position));
 		}
 
-		public void MouseActivity(Vector2 currentMousePixels, bool mouse1Down, bool mouse1Up, bool mouseDrag, Vector2 previousPosition)
+		public void MouseActivity(Vector2 currentMousePixels, bool mouse1Down, bool mouse1Up = true, bool mouseDrag = false, Vector2 previousPosition = default)
 		{
 			if (GameMaker.Instance.gameState == GameState.Playing || (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame.controlsLocked))
 			{
@@ -669,7 +669,7 @@ namespace CyneRa.Legacy
 					{
 						// Every drag update first restores the previous box area from Voxels, so
 						// shrinking the box undoes cells the larger box had set.
-						Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().Voxels, ref this.voxelObject.GetCurrentFrame().EditingVoxels, this._currentBox, this._currentBox, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
+						PicaVoxel.Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().Voxels, ref this.voxelObject.GetCurrentFrame().EditingVoxels, this._currentBox, this._currentBox, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
 						DesignInfo boxDesign = ShapeManager.Instance.GetDesign();
 						if (boxDesign.editingItems != null && boxDesign.gameData != null && boxDesign.gameData.items != null)
 						{
@@ -1800,7 +1800,7 @@ namespace CyneRa.Legacy
 			}
 			// Copies brush cells back into Voxels at BrushSourceBounds. The last argument is
 			// assumed to make only the brush's solid cells overwrite the scene.
-			Helper.CopyVoxelsInBox(ref VoxelPersistance.Brush, ref this.voxelObject.GetCurrentFrame().Voxels, new PicaVoxelBox(PicaVoxelPoint.zero, VoxelPersistance.BrushSourceBounds.TopRightBack - VoxelPersistance.BrushSourceBounds.BottomLeftFront), VoxelPersistance.BrushSourceBounds, VoxelPersistance.BrushSize, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), true);
+			PicaVoxel.Helper.CopyVoxelsInBox(ref VoxelPersistance.Brush, ref this.voxelObject.GetCurrentFrame().Voxels, new PicaVoxelBox(PicaVoxelPoint.zero, VoxelPersistance.BrushSourceBounds.TopRightBack - VoxelPersistance.BrushSourceBounds.BottomLeftFront), VoxelPersistance.BrushSourceBounds, VoxelPersistance.BrushSize, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), true);
 		}
 
 		private void ClearBrushFromEditingVoxels()
@@ -1814,7 +1814,7 @@ namespace CyneRa.Legacy
 			// Restores the preview around the brush's last position from Voxels, padded by one
 			// chunk on every side. This removes the old brush image even where it overlapped other
 			// chunks.
-			Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().Voxels, ref this.voxelObject.GetCurrentFrame().EditingVoxels, new PicaVoxelBox(this._previousBrushPos.X - this.voxelObject.XChunkSize, this._previousBrushPos.Y - this.voxelObject.YChunkSize, this._previousBrushPos.Z - this.voxelObject.ZChunkSize, this._previousBrushPos.X + scaledSize.X + this.voxelObject.XChunkSize, this._previousBrushPos.Y + scaledSize.Y + this.voxelObject.YChunkSize, this._previousBrushPos.Z + scaledSize.Z + this.voxelObject.ZChunkSize), new PicaVoxelBox(this._previousBrushPos.X - this.voxelObject.XChunkSize, this._previousBrushPos.Y - this.voxelObject.YChunkSize, this._previousBrushPos.Z - this.voxelObject.ZChunkSize, this._previousBrushPos.X + scaledSize.X + this.voxelObject.XChunkSize, this._previousBrushPos.Y + scaledSize.Y + this.voxelObject.YChunkSize, this._previousBrushPos.Z + scaledSize.Z + this.voxelObject.ZChunkSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
+			PicaVoxel.Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().Voxels, ref this.voxelObject.GetCurrentFrame().EditingVoxels, new PicaVoxelBox(this._previousBrushPos.X - this.voxelObject.XChunkSize, this._previousBrushPos.Y - this.voxelObject.YChunkSize, this._previousBrushPos.Z - this.voxelObject.ZChunkSize, this._previousBrushPos.X + scaledSize.X + this.voxelObject.XChunkSize, this._previousBrushPos.Y + scaledSize.Y + this.voxelObject.YChunkSize, this._previousBrushPos.Z + scaledSize.Z + this.voxelObject.ZChunkSize), new PicaVoxelBox(this._previousBrushPos.X - this.voxelObject.XChunkSize, this._previousBrushPos.Y - this.voxelObject.YChunkSize, this._previousBrushPos.Z - this.voxelObject.ZChunkSize, this._previousBrushPos.X + scaledSize.X + this.voxelObject.XChunkSize, this._previousBrushPos.Y + scaledSize.Y + this.voxelObject.YChunkSize, this._previousBrushPos.Z + scaledSize.Z + this.voxelObject.ZChunkSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
 			this.SetChunksInBoxDirty(new PicaVoxelBox(this._previousBrushPos.X - this.voxelObject.XChunkSize, this._previousBrushPos.Y - this.voxelObject.YChunkSize, this._previousBrushPos.Z - this.voxelObject.ZChunkSize, this._previousBrushPos.X + scaledSize.X + this.voxelObject.XChunkSize, this._previousBrushPos.Y + scaledSize.Y + this.voxelObject.YChunkSize, this._previousBrushPos.Z + scaledSize.Z + this.voxelObject.ZChunkSize));
 		}
 
@@ -1889,7 +1889,7 @@ namespace CyneRa.Legacy
 				}
 				if (this._itemChangesEditing.itemsAdded != null && this._itemChangesEditing.itemsAdded.Count > 0)
 				{
-					List<DataModel.Item> addedItems = IEnumerableExtension.ToList<DataModel.Item>(this._itemChangesEditing.itemsAdded);
+					List<DataModel.Item> addedItems = Custom.Tool.IEnumerableExtension.ToList<DataModel.Item>(this._itemChangesEditing.itemsAdded);
 					for (int l = addedItems.Count - 1; l >= 0; l--)
 					{
 						DataModel.Item item = addedItems[l];
@@ -2438,7 +2438,7 @@ namespace CyneRa.Legacy
 				{
 					editedBox.FillPaletteArrays();
 				}
-				Helper.CopyVoxelsInBox(ref sourceVoxels, ref editedBox.voxels, sourceBox, targetBox, sourceSize, new PicaVoxelPoint(size.X, size.Y, size.Z), false);
+				PicaVoxel.Helper.CopyVoxelsInBox(ref sourceVoxels, ref editedBox.voxels, sourceBox, targetBox, sourceSize, new PicaVoxelPoint(size.X, size.Y, size.Z), false);
 				hasChanges = true;
 			}
 			if (add != null && add.Count > 0)
@@ -2513,7 +2513,7 @@ namespace CyneRa.Legacy
 			{
 				PicaVoxelPoint size = editedBox.sourceBox.GetSize();
 				PicaVoxelBox sourceBox = new PicaVoxelBox(new PicaVoxelPoint(Vector3.zero), size);
-				Helper.CopyVoxelsInBox(ref editedBox.voxels, ref this.voxelObject.GetCurrentFrame().Voxels, sourceBox, editedBox.sourceBox, new PicaVoxelPoint(size.X, size.Y, size.Z), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
+				PicaVoxel.Helper.CopyVoxelsInBox(ref editedBox.voxels, ref this.voxelObject.GetCurrentFrame().Voxels, sourceBox, editedBox.sourceBox, new PicaVoxelPoint(size.X, size.Y, size.Z), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
 			}
 			if (editedBox.itemsAdded != null && editedBox.itemsAdded.Count > 0)
 			{
@@ -2616,7 +2616,7 @@ namespace CyneRa.Legacy
 			{
 				PicaVoxelPoint size = editedBox.sourceBox.GetSize();
 				PicaVoxelBox sourceBox = new PicaVoxelBox(new PicaVoxelPoint(Vector3.zero), size);
-				Helper.CopyVoxelsInBox(ref editedBox.voxels, ref this.voxelObject.GetCurrentFrame().Voxels, sourceBox, editedBox.sourceBox, new PicaVoxelPoint(size.X, size.Y, size.Z), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
+				PicaVoxel.Helper.CopyVoxelsInBox(ref editedBox.voxels, ref this.voxelObject.GetCurrentFrame().Voxels, sourceBox, editedBox.sourceBox, new PicaVoxelPoint(size.X, size.Y, size.Z), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
 				for (int i = editedBox.sourceBox.BottomLeftFront.X - 1; i <= editedBox.sourceBox.TopRightBack.X + 1; i++)
 				{
 					for (int j = editedBox.sourceBox.BottomLeftFront.Y - 1; j <= editedBox.sourceBox.TopRightBack.Y + 1; j++)
@@ -2788,7 +2788,7 @@ namespace CyneRa.Legacy
 			{
 				if (this._changedVoxelExtents != null)
 				{
-					Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().EditingVoxels, ref this.voxelObject.GetCurrentFrame().Voxels, this._changedVoxelExtents, this._changedVoxelExtents, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
+					PicaVoxel.Helper.CopyVoxelsInBox(ref this.voxelObject.GetCurrentFrame().EditingVoxels, ref this.voxelObject.GetCurrentFrame().Voxels, this._changedVoxelExtents, this._changedVoxelExtents, new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), new PicaVoxelPoint(this.voxelObject.XSize, this.voxelObject.YSize, this.voxelObject.ZSize), false);
 				}
 				this.voxelObject.GetCurrentFrame().isEditingVoxels = false;
 				this._currentBox = null;

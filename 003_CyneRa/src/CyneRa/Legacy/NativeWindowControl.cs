@@ -20,7 +20,9 @@ namespace CyneRa.Legacy
         public static extern IntPtr FindWindow(string className, string windowName);
         public static void SetTitle(string newTitle)
         {
-            SetWindowText(NativeWindowControl.FindWindow(null, title), newTitle);
+            // user32 exists only on Windows: elsewhere the lookup finds no window to rename.
+            if (OperatingSystem.IsWindows())
+                SetWindowText(NativeWindowControl.FindWindow(null, title), newTitle);
             // Recorded even when the lookup found no window, so a failed rename leaves the next
             // search looking for the wrong title.
             title = newTitle;

@@ -162,7 +162,7 @@ namespace CyneRa.Legacy
         /// it copies the triangle list and resets the live spline to a two-point placeholder before
         /// rebuilding the handle widgets.
         /// </summary>
-        public void Reset(DataModelMesh meshData, string sMeshId)
+        public void Reset(DataModelMesh meshData = null, string sMeshId = "")
         {
             this.creatorCamera.transform.localPosition = Vector3.zero;
 

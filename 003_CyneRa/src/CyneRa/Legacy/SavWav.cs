@@ -7,6 +7,23 @@ namespace CyneRa.Legacy
     /// <summary>A recorded clip as the bytes of a WAV file (16-bit PCM), for a note's voice upload.</summary>
     public static class SavWav
     {
+        /// <summary>Writes the clip as a WAV file at the path (".wav" added when missing); trim is
+        /// accepted as the callers pass it, the whole clip is written.</summary>
+        public static bool Save(string filepath, AudioClip clip, bool trim = false)
+        {
+            if (clip == null || string.IsNullOrEmpty(filepath))
+            {
+                return false;
+            }
+            if (!filepath.ToLower().EndsWith(".wav"))
+            {
+                filepath += ".wav";
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filepath)));
+            File.WriteAllBytes(filepath, GetWav(clip, out _));
+            return true;
+        }
+
         /// <summary>The clip's samples as a WAV file, and its sampling frequency.</summary>
         public static byte[] GetWav(AudioClip clip, out uint frequency)
         {

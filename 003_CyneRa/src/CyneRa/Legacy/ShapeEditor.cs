@@ -275,7 +275,7 @@ namespace CyneRa.Legacy
         {
         }
 
-        public void RefreshPointType(bool isPointSelected, bool isSmoothed)
+        public void RefreshPointType(bool isPointSelected, bool isSmoothed = false)
         {
             if (isPointSelected)
             {
@@ -432,7 +432,7 @@ namespace CyneRa.Legacy
             AnalyticsManager.Instance.LogEvent("Shaper:ShapeCreate:Failed");
             ShapePanelManager.Instance.OnDrawButtonClicked(true);
         }
-        public void CreateOrEditShape(bool bIsNew)
+        public void CreateOrEditShape(bool bIsNew = false)
         {
             // This flag is read later by SaveChanges to decide whether the shape is treated as new
             // or edited.

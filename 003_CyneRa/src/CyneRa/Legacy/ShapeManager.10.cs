@@ -627,7 +627,7 @@ namespace CyneRa.Legacy
 			anyActionMade = true;
 		}
 
-		public void RotateShape3D(Vector3 currentMousePos, Vector3 previousMousePos, Vector3 allowedAxes, bool useCameraAxis)
+		public void RotateShape3D(Vector3 currentMousePos, Vector3 previousMousePos, Vector3 allowedAxes, bool useCameraAxis = false)
 		{
 
 			bool affectingImportedMesh = MeshImporter.Instance.panel.activeSelf && MeshImporter.Instance.CurrentObject != null;

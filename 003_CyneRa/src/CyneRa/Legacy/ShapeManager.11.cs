@@ -333,7 +333,7 @@ namespace CyneRa.Legacy
         /// cube, reward dropdown, shape explorer, then UI blocking, manipulation handles, and
         /// shapes. The first hit wins, so changing the order changes what gets clicked.
         /// </summary>
-        public bool IsMouseOverCanvas(Vector2 currentMousePixels, out Transform hitTransform, out Vector3 mousePositionOnCanvas, bool allowIfInputSelected)
+        public bool IsMouseOverCanvas(Vector2 currentMousePixels, out Transform hitTransform, out Vector3 mousePositionOnCanvas, bool allowIfInputSelected = false)
         {
             // && binds tighter than ||. This blocks input when a UGUI input is focused and the
             // flag is off, or when the pointer is over any UI object and the flag is on.

@@ -47,10 +47,10 @@ namespace CyneRa.Legacy
                     // An active tutorial is paused and its overlays hidden while the precise tool
                     // is open, and both come back when it closes. The order is reversed on resume,
                     // so the tutorial runs again before its overlays appear.
-                    if (CyneRa.Tutorial.PopupTutorials.Instance.ActiveTutorial != null)
+                    if (PopupTutorials.Instance.ActiveTutorial != null)
                     {
-                        CyneRa.Tutorial.PopupTutorials.Instance.SetOverlaysActive(false);
-                        CyneRa.Tutorial.PopupTutorials.Instance.PauseTutorial();
+                        PopupTutorials.Instance.SetOverlaysActive(false);
+                        PopupTutorials.Instance.PauseTutorial();
                     }
                 }
 
@@ -60,10 +60,10 @@ namespace CyneRa.Legacy
                     // reappear in the right place.
                     DimensionsManager.Instance.UpdateNow();
                     
-                    if (CyneRa.Tutorial.PopupTutorials.Instance.ActiveTutorial != null)
+                    if (PopupTutorials.Instance.ActiveTutorial != null)
                     {
-                        CyneRa.Tutorial.PopupTutorials.Instance.ResumeTutorial();
-                        CyneRa.Tutorial.PopupTutorials.Instance.SetOverlaysActive(true);
+                        PopupTutorials.Instance.ResumeTutorial();
+                        PopupTutorials.Instance.SetOverlaysActive(true);
                     }
                 }
             }
@@ -94,18 +94,18 @@ namespace CyneRa.Legacy
                     DimensionsManager.Instance.SetAllActive(!IsPreciseMoveUIOn, InSceneUIType.Move,
                         InSceneUIType.DisplacementX, InSceneUIType.DisplacementY);
 
-                    if (CyneRa.Tutorial.PopupTutorials.Instance.ActiveTutorial != null)
+                    if (PopupTutorials.Instance.ActiveTutorial != null)
                     {
-                        CyneRa.Tutorial.PopupTutorials.Instance.SetOverlaysActive(false);
-                        CyneRa.Tutorial.PopupTutorials.Instance.PauseTutorial();
+                        PopupTutorials.Instance.SetOverlaysActive(false);
+                        PopupTutorials.Instance.PauseTutorial();
                     }
                 }
                 else
                 {
-                    if (CyneRa.Tutorial.PopupTutorials.Instance.ActiveTutorial != null)
+                    if (PopupTutorials.Instance.ActiveTutorial != null)
                     {
-                        CyneRa.Tutorial.PopupTutorials.Instance.ResumeTutorial();
-                        CyneRa.Tutorial.PopupTutorials.Instance.SetOverlaysActive(true);
+                        PopupTutorials.Instance.ResumeTutorial();
+                        PopupTutorials.Instance.SetOverlaysActive(true);
                     }
                 }
             }
@@ -135,20 +135,20 @@ namespace CyneRa.Legacy
 
                     // In the tutorial named "Grow your hair", the scale tool does not pause the
                     // tutorial until its last step. Any other active tutorial is paused at once.
-                    if (CyneRa.Tutorial.PopupTutorials.Instance.ActiveTutorial != null
-                        && (CyneRa.Tutorial.PopupTutorials.Instance.IsTutorialOnLastStep
-                            || CyneRa.Tutorial.PopupTutorials.Instance.ActiveTutorialName != "Grow your hair"))
+                    if (PopupTutorials.Instance.ActiveTutorial != null
+                        && (PopupTutorials.Instance.IsTutorialOnLastStep
+                            || PopupTutorials.Instance.ActiveTutorialName != "Grow your hair"))
                     {
-                        CyneRa.Tutorial.PopupTutorials.Instance.SetOverlaysActive(false);
-                        CyneRa.Tutorial.PopupTutorials.Instance.PauseTutorial();
+                        PopupTutorials.Instance.SetOverlaysActive(false);
+                        PopupTutorials.Instance.PauseTutorial();
                     }
                 }
                 else
                 {
-                    if (CyneRa.Tutorial.PopupTutorials.Instance.ActiveTutorial != null)
+                    if (PopupTutorials.Instance.ActiveTutorial != null)
                     {
-                        CyneRa.Tutorial.PopupTutorials.Instance.ResumeTutorial();
-                        CyneRa.Tutorial.PopupTutorials.Instance.SetOverlaysActive(true);
+                        PopupTutorials.Instance.ResumeTutorial();
+                        PopupTutorials.Instance.SetOverlaysActive(true);
                     }
                 }
             }

@@ -36,7 +36,8 @@ namespace CyneRa.Legacy
             Move,
             Rotate,
             Scale,
-            Shear
+            Shear,
+            NA
         }
 
         public enum ShapeActionType
@@ -67,7 +68,8 @@ namespace CyneRa.Legacy
             SelectDimension,
             DoNothing,
             Painting,
-            Snapping
+            Snapping,
+            NA
         }
 
         public enum UGUIPanel

@@ -152,7 +152,8 @@ namespace CyneRa.Legacy
                                 cutInputData,
                                 modifierType == ModifierType.Union
                                     ? McutOperationType.Union
-                                    : McutOperationType.Subtraction
+                                    : McutOperationType.Subtraction,
+                                McutVersionType.ImprovedV1
                             );
                             // The boolean runs asynchronously. The coroutine yields one frame at a
                             // time until the handle stops, so shapes may be destroyed while it

@@ -148,12 +148,12 @@ namespace CyneRa.Legacy
 				EvaluateMode();
 
 				if (DesignManager.Instance.designLoadReason == DesignManager.DesignLoadReason.matchReplay) {
-					ReplayManager.Instance.ActionMade(true, UndoRedoType.ActionTypeGrouping_13, processingRedoCommand: false);
+					ReplayManager.Instance.ActionMade(true, UndoRedoType.ActionTypeGrouping_13, false);
 				}
 			}
 		}
 
-		public void ShowOrHidePanelShields(bool showShields, bool fromProTrainingFeedback = false)
+		public void ShowOrHidePanelShields(bool showShields = false, bool fromProTrainingFeedback = false)
 		{
 			if (showShields)
 			{
@@ -604,7 +604,7 @@ namespace CyneRa.Legacy
 		/// Else --> Zoom in
 		/// </summary>
 		/// <param name="zoomAtTouchPosition"></param>
-		public void ZoomEvent(bool zoomAtTouchPosition)
+		public void ZoomEvent(bool zoomAtTouchPosition = false)
 		{
 			if (ReferenceManagerSplash.Instance.editorShapesCamera.orthographicSize == 4f)
 			{
@@ -620,12 +620,12 @@ namespace CyneRa.Legacy
 			}
 		}
 
-		public void ZoomIn(bool zoomAtTouchPosition)
+		public void ZoomIn(bool zoomAtTouchPosition = false)
 		{
 			OnPinchOccurred(-zoomInStep, 1, zoomAtTouchPosition);
 		}
 
-		public void OnPinchOccurred(float val, float zoomMultiplier, bool zoomAtTouchPosition)
+		public void OnPinchOccurred(float val, float zoomMultiplier, bool zoomAtTouchPosition = false)
 		{
 			Camera actualCamera = ReferenceManagerSplash.Instance.editorShapesCamera;
 			float zoomIntensity = val * 0.15f;
@@ -639,6 +639,17 @@ namespace CyneRa.Legacy
 			}
 
 			OnZoom();
+		}
+
+		/// <summary>
+		/// Turns the editor camera to look straight down on the canvas, as for drawing a shape.
+		/// </summary>
+		public void SetBirdsEyeView()
+		{
+			Camera editorCamera = ReferenceManagerSplash.Instance != null ? ReferenceManagerSplash.Instance.editorShapesCamera : null;
+			CameraOrbit orbit = editorCamera != null ? editorCamera.GetComponent<CameraOrbit>() : null;
+			if (orbit != null)
+				orbit.BirdsEyeView();
 		}
 
 		public void ZoomCanvasToNormal()

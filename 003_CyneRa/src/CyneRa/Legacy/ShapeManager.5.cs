@@ -238,7 +238,7 @@ namespace CyneRa.Legacy
             Transform shapeTransform;
             Vector3 hitPoint;
 
-            if (IsMouseOverCanvas(mousePos, out shapeTransform, out hitPoint))
+            if (IsMouseOverCanvas(mousePos, out shapeTransform, out hitPoint, false))
             {
                 // Only a shape that is already selected can be deleted by clicking it, and
                 // DeleteShape then removes the whole selection, not just the clicked shape.
@@ -412,7 +412,7 @@ namespace CyneRa.Legacy
             {
                 foreach (var go in shapesToDelete)
                 {
-                    WarningManager.Instance.CheckObjectForWarnings(go);
+                    WarningManager.Instance.CheckObjectForWarnings(go, true, false);
                 }
             }
 

@@ -298,7 +298,7 @@ namespace CyneRa.Legacy
 
 		public bool LoadDesign(DesignInfo canvasInfo, GameObject caller, GameObject parentObject, EnuDesignType typeIfNew = EnuDesignType.Shaper, bool isNew = false, bool goToEditor = true, bool preserveCamera = false, string designUID = "")
 		{
-			this.OnDesignLoadStarted?.Invoke(canvasInfo);
+			OnDesignLoadStarted?.Invoke(canvasInfo);
 			return LoadDesign(canvasInfo, ref shapeCanvas.editCanvasSaveInfo, caller, parentObject, typeIfNew, isNew, goToEditor, preserveCamera, designUID);
 		}
 

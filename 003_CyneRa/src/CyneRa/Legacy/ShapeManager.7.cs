@@ -746,7 +746,7 @@ namespace CyneRa.Legacy
         /// Selects or toggles the shape under the pointer, or clears the selection on empty space.
         /// Annotations stay selectable in designs that are otherwise read-only.
         /// </summary>
-        public void SelectShapeAtPosition(Vector2 mousePos, bool shouldAffectGroup, bool ignoreGroupedShapes = false)
+        public void SelectShapeAtPosition(Vector2 mousePos, bool shouldAffectGroup = false, bool ignoreGroupedShapes = false)
         {
             if (AnnotationsManager.Instance.isPresenting || MeshImporter.Instance.panel.activeInHierarchy)
             {

@@ -1,4 +1,5 @@
 using System;
+using Vectrosity;
 using CyneRa.PlanetCollabScene.PlanetCameraSystem;
 using System.Collections.Generic;
 using DataModel;
@@ -187,7 +188,6 @@ namespace CyneRa.Legacy
         float                               _timeOfLastTick;
         float                               _lastTickValue1;
         float                               _lastTickValue2;
-        ControlType[]						ShaperControls                    = {ControlType.width, ControlType.height, ControlType.length, ControlType.lock2d };                        
         DrawLine                            _circleLine;
         DrawLine                            _sectorEdgeLine;
         const int                           CIRCLE_POINT_SIZE = 720;        
@@ -513,7 +513,7 @@ namespace CyneRa.Legacy
         {
             // An active print check is cancelled before boolean mode starts, so the two modes
             // never run together.
-            if(PrintCheckFSM.Instance.CurrentPrintCheckState != PrintCheckFSM.PrintCheckState.DISABLED)
+            if(PrintCheckFSM.IsPrintCheckInProgress)
                 PrintCheckFSM.Instance.CancelPrintCheck();
             EnterBooleanMode();
         }

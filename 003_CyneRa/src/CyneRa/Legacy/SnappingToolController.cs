@@ -125,7 +125,7 @@ namespace CyneRa.Legacy
 			{
 				MasterAudio.StopAllOfSound("MagnetLoop");
 			}
-			if (ShapeManager.Instance.tempHiddenPanel != PanelType.NONE)
+			if (ShapeManager.Instance.tempHiddenPanel != ShapeManager.UGUIPanel.None)
 			{
 				ShapeManager.Instance.ShowTemporarilyHiddenUGUIPanel();
 			}

@@ -1,6 +1,7 @@
 namespace CyneRa.Legacy
 {
     using System;
+    using Crosstales.BadWord;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;

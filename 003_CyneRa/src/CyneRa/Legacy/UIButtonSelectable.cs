@@ -12,6 +12,10 @@ namespace CyneRa.Legacy
 	{
 		public bool isSelected = false;
 		public bool keepOneSelected = false;
+		/// <summary>
+		/// A button that is not selectable runs its click delegates without becoming selected.
+		/// </summary>
+		public bool isSelectable = true;
 		public Transform selectableButtonRoot;
 		public SelectableButtonType buttonType = SelectableButtonType.None;
 		public UIWidget[] sprites = new UIWidget[0];
@@ -43,7 +47,7 @@ namespace CyneRa.Legacy
 				return;
 
 			bool wasSelected = isSelected;
-			if (!(wasSelected && keepOneSelected))
+			if (isSelectable && !(wasSelected && keepOneSelected))
 				ChangeSelection(!wasSelected);
 
 			if (isSelected && selectableButtonRoot != null)
@@ -67,7 +71,7 @@ namespace CyneRa.Legacy
 			UpdateColor();
 		}
 
-		public void UpdateColor()
+		public void UpdateColor(bool instant = false, bool hoverOff = false)
 		{
 			if (sprites == null)
 				return;

@@ -432,7 +432,7 @@ namespace CyneRa.Legacy
 			return shapeRenderer != null ? shapeRenderer.sharedMaterial : null;
 		}
 
-		public void SetColor(string colorName, Color color, float fTime)
+		public void SetColor(string colorName, Color color, float fTime = 0f, bool evaluate = false)
 		{
 			dataModelShape.SetColor(color, colorName, fTime);
 			Material material = ShapeMaterial();
@@ -819,6 +819,28 @@ namespace CyneRa.Legacy
 		public void OnSelected()
 		{
 			Selected = true;
+		}
+
+		public bool isSelected
+		{
+			get { return Selected; }
+		}
+
+		/// <summary>
+		/// Marks the start of a manipulation: the scale now becomes the one the action starts from.
+		/// </summary>
+		public void ActionBegun()
+		{
+			lastScale = currentScale;
+		}
+
+		/// <summary>
+		/// The given world box grown to hold this shape.
+		/// </summary>
+		public Bounds Encapsulate(Bounds bounds)
+		{
+			bounds.Encapsulate(GetWorldBounds());
+			return bounds;
 		}
 	}
 }

@@ -982,7 +982,7 @@ namespace CyneRa.Legacy
                 SocialManager.Instance.AwardPoints("import_blocker_image");
             }
 
-            ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>().ResetView(ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<Legacy.TweenTransform>());
+            ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>().ResetView(ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<TweenTransform>());
         }
 
         private int GetActualBlockSize(int sizeIndex)

@@ -133,11 +133,11 @@ namespace CyneRa.Maker3DStartScene
             // An empty word shows the whole cache rather than the filtered list.
             if (_challengeCourseSearchInputWord == string.Empty)
             {
-                ChallengeManager.Instance.challengePathScroller.AddSearchResults(isbsForEmptyInputText);
+                ChallengeManager.Instance.challengePathScroller.AddSearchResults(isbsForEmptyInputText, 0);
             }
             else
             {
-                ChallengeManager.Instance.challengePathScroller.AddSearchResults(isbs);
+                ChallengeManager.Instance.challengePathScroller.AddSearchResults(isbs, 0);
             }
         }
 

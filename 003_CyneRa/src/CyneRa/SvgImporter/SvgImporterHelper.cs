@@ -371,7 +371,7 @@ namespace CyneRa.SvgImporter
 						RuntimeEditor.UVGeneratingAndMeshShrink(ref data2.vertices, ref data2.uv, rageSpline.extrudeDepth > 0f);
 						data2.GenerateSmoothSplitMesh();
 						data2.ExtractOutlinePoints();
-						data2.Save(useThread: true, alsoSaveToServer: true, readOnly: false, setInDrawer: false, destroyModel: false);
+						data2.Save();
 						if (bIsInDrawer)
 						{
 							AddSvgShapeToShapePack(data2.uniqueID);
@@ -458,10 +458,10 @@ namespace CyneRa.SvgImporter
 									dataModelMesh.controls[num * 2 + 1] = rageSplinePoint2.outCtrl;
 									dataModelMesh.natural[num] = rageSplinePoint2.natural;
 								}
-								Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline2.extrudeDepth > 0f, convexity: true);
+								Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline2.extrudeDepth > 0f);
 								dataModelMesh.GenerateSmoothSplitMesh();
 								dataModelMesh.ExtractOutlinePoints();
-								dataModelMesh.Save(useThread: true, alsoSaveToServer: true, readOnly: false, setInDrawer: false, destroyModel: false);
+								dataModelMesh.Save();
 								MarkNextCanvasStepAsDrawnShape(bIsInDrawer);
 								ViewShape viewShape2 = ShapeManager.Instance.AddAndSelectShape(spawnPosition, dataModelMesh.uniqueID, true, true, false, false, -1f, false, null);
 								if (viewShape2 == null)
@@ -898,7 +898,8 @@ namespace CyneRa.SvgImporter
 			// Closed strokes join their ends into a loop, giving an outer ring and an inner hole.
 			// Open strokes get round caps.
 			clipperOffset.AddPath(centreLine, JoinType.Round, flag ? EndType.Joined : EndType.Round);
-			Paths64 paths64 = clipperOffset.Execute(num5);
+			Paths64 paths64 = new Paths64();
+			clipperOffset.Execute(num5, paths64);
 			if (paths64.Count == 0)
 			{
 				failureReason = "the stroke produced no filled ribbon";
@@ -1904,9 +1905,9 @@ namespace CyneRa.SvgImporter
 			TextureScale.Bilinear(texture2D, 64, 64);
 			newMesh.largeTexture = largeIcon;
 			newMesh.texture = texture2D;
-			// Saved both threaded and immediately.
-			newMesh.SaveTexture(useThread: true);
-			newMesh.SaveTexture(useThread: false);
+			// The small and the large icon are both saved.
+			newMesh.SaveTexture(isThumbnail: true, isExtra: false);
+			newMesh.SaveTexture(isThumbnail: false, isExtra: false);
 		}
 
 		private static Texture2D RasterizeSvgShapeIcon(Vector3[] vertices, int[] triangles, Color fillColor, int size)
@@ -2201,7 +2202,7 @@ namespace CyneRa.SvgImporter
 			// The shape is marked deleted locally. Removal from the server is only requested when
 			// online.
 			meshData.wasDeleted = true;
-			meshData.SaveMetadata(useThread: false);
+			meshData.SaveMetadata();
 			if (SocialManager.Instance.m_bIsConnectedToInternet)
 			{
 				SocialManager.Instance.RemoveMeshFromDrawer(uniqueID, DataModel.MeshType.Drawn, HandleSocialEvents.Instance.gameObject);
@@ -2269,7 +2270,7 @@ namespace CyneRa.SvgImporter
 					dataModelMesh.controls[l * 2 + 1] = rageSplinePoint.outCtrl;
 					dataModelMesh.natural[l] = rageSplinePoint.natural;
 				}
-				Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline.extrudeDepth > 0f, convexity: true);
+				Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline.extrudeDepth > 0f);
 				dataModelMesh.GenerateSmoothSplitMesh();
 				dataModelMesh.ExtractOutlinePoints();
 				GenerateSvgShapeIcon(dataModelMesh, GetSvgSplineIconColor(rageSpline));
@@ -2324,9 +2325,9 @@ namespace CyneRa.SvgImporter
 			// unsaved meshes.
 			for (int num6 = 1; num6 < list4.Count; num6++)
 			{
-				list4[num6].Save(useThread: true, alsoSaveToServer: true, readOnly: false, bIsInDrawer);
+				list4[num6].Save();
 			}
-			list4[0].Save(useThread: true, alsoSaveToServer: true, readOnly: false, bIsInDrawer);
+			list4[0].Save();
 			if (bIsInDrawer)
 			{
 				AddSvgShapeToShapePack(list4[0].uniqueID);
@@ -2887,7 +2888,7 @@ namespace CyneRa.SvgImporter
 			dataModelMesh.splitVertices = (Vector3[])meshVertices.Clone();
 			dataModelMesh.splitTriangles = (int[])meshTriangles.Clone();
 			dataModelMesh.splitUVs = (Vector2[])meshUVs.Clone();
-			dataModelMesh.Save(useThread: true, alsoSaveToServer: true, readOnly: false, setInDrawer: false, destroyModel: false);
+			dataModelMesh.Save();
 			if (bIsInDrawer)
 			{
 				AddSvgShapeToShapePack(dataModelMesh.uniqueID);

@@ -138,7 +138,7 @@ namespace CyneRa.UI
         {
             if (ARManager.Instance.isARSupported)
             {
-                if (ARManager.Instance.arState == ARManager.ARState.Inactive)
+                if (ARManager.Instance.arState == ARManager.ARState.None)
                 {
                     StartScanning();
                 }

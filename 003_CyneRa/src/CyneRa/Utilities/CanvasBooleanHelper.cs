@@ -8,6 +8,7 @@ using CyneRa.Common;
 using CyneRa.Helper;
 using CyneRa.Legacy;
 using MEC;
+using Sketch.Helper;
 using UnityEngine;
 
 namespace CyneRa.Utilities
@@ -532,7 +533,7 @@ namespace CyneRa.Utilities
 		    int tempCalculatedIndexCount = childDataModelShapesToMatch.Count;
 		    foreach (var tempDataModelShape  in childDataModelShapesToMatch)
 		    {
-			    int tempParsedIndex = tempDataModelShape.GetGeneratedShapeIndex() + 1; // +1 to deduce max size IE index start from 0 + next index result range to append (sum)
+			    int tempParsedIndex = tempDataModelShape.GetGeneratedShapeIndex(true) + 1; // +1 to deduce max size IE index start from 0 + next index result range to append (sum)
 			    if (tempParsedIndex > tempCalculatedIndexCount)
 			    {
 				    tempCalculatedIndexCount = Math.Clamp(tempParsedIndex, 0, childDataModelShapesToMatch.Count*10); // since MCut can exceed 2X, but better limit this up to 10X the input count
@@ -545,7 +546,7 @@ namespace CyneRa.Utilities
 		    //Assign child shapes by index for reference match all occurences
 		    foreach (var tempDataModelShape  in childDataModelShapesToMatch)
 		    {
-			    int tempGeneratedIndex = tempDataModelShape.GetGeneratedShapeIndex();
+			    int tempGeneratedIndex = tempDataModelShape.GetGeneratedShapeIndex(true);
 
 			    // Indices that are negative or beyond the cap are left unmatched. When two shapes
 			    // claim the same index, the first one in list order keeps the slot.

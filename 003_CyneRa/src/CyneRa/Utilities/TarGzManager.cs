@@ -39,7 +39,7 @@ namespace CyneRa.Utilities
             while (true)
             {
                 // Filename
-                currentStreamPosition += stream.Read(buffer, 0, 100);
+                currentStreamPosition += ReadFully(stream, buffer, 100);
                 // The name field is 100 bytes padded with NUL characters, so stripping them leaves
                 // the entry path.
                 var name = Encoding.ASCII.GetString(buffer).Trim('\0');
@@ -50,7 +50,7 @@ namespace CyneRa.Utilities
                 currentStreamPosition += 24;
 
                 // Octal filesize
-                currentStreamPosition += stream.Read(buffer, 0, 12);
+                currentStreamPosition += ReadFully(stream, buffer, 12);
                 // The size field is 12 bytes of octal text, for example "00000001750" gives 1000
                 // bytes.
                 var size = Convert.ToInt64(Encoding.UTF8.GetString(buffer, 0, 12).Trim('\0').Trim(), 8);
@@ -74,7 +74,7 @@ namespace CyneRa.Utilities
                         using (var str = File.Open(outputFile, FileMode.OpenOrCreate, FileAccess.Write))
                         {
                             var contents = new byte[size];
-                            currentStreamPosition += stream.Read(contents, 0, contents.Length);
+                            currentStreamPosition += ReadFully(stream, contents, contents.Length);
                             str.Write(contents, 0, contents.Length);
                         }
                     }
@@ -82,7 +82,7 @@ namespace CyneRa.Utilities
                     {
                         // Entry points outside the output directory: consume its contents without writing them
                         var contents = new byte[size];
-                        currentStreamPosition += stream.Read(contents, 0, contents.Length);
+                        currentStreamPosition += ReadFully(stream, contents, contents.Length);
                     }
                 }
 
@@ -110,6 +110,23 @@ namespace CyneRa.Utilities
             string fullPath = Path.GetFullPath(path);
             return fullPath.StartsWith(fullBase, StringComparison.Ordinal)
                 || string.Equals(fullPath + separator, fullBase, StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// Reads count bytes, or up to the end of the stream. A single Read on a GZipStream can
+        /// return fewer bytes than asked (an entry larger than its buffer came out short and the
+        /// next header was misread), so it reads until the count is reached.
+        /// </summary>
+        private static int ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int total = 0;
+            while (total < count)
+            {
+                int read = stream.Read(buffer, total, count - total);
+                if (read == 0) break;
+                total += read;
+            }
+            return total;
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using SmartLocalization;
 using UnityEngine.SceneManagement;
+using AssetBundles;
 using CyneRa.Common;
 using CyneRa.Actions;
 using MEC;

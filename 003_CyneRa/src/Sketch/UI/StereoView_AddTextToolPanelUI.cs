@@ -9,9 +9,10 @@ using Sketch.Helper;
 using TMPro;
 using Sketch.UI.ContextWheel;
 using CyneRa.Legacy;
+using AssetBundles;
+using Crosstales.BadWord;
 using Sketch.Core;
 using Sketch.Components;
-using Crosstales.BadWord;
 namespace Sketch.UI
 {
 public class StereoView_AddTextToolPanelUI : MonoBehaviour

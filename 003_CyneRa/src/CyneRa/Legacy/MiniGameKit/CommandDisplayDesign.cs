@@ -24,7 +24,7 @@ namespace CyneRa.Legacy.MiniGameKit
             var refreshExisting = false;
             // An existing display is replaced only while it is in the ItemToBuild state. In any
             // other state the call does nothing.
-            if (existing != null && existing.gameObject.GetComponent<DesignDisplay>().state == DesignDisplay.DesignState.ItemToBuild)
+            if (existing != null && existing.gameObject.GetComponent<DesignDisplay>().state == DesignDisplay.State.ItemToBuild)
             {
                 refreshExisting = true;
             }

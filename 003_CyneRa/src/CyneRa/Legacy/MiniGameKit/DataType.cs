@@ -14,6 +14,7 @@ namespace CyneRa.Legacy.MiniGameKit
 		TwoVectors,
 		ThreeVectors,
 		String,
-        CommandPlayAnimation
+        CommandPlayAnimation,
+        None
 	}
 }

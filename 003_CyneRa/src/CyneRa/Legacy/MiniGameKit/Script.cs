@@ -244,7 +244,7 @@ namespace CyneRa.Legacy.MiniGameKit
             {
                 // Outside the editor planet state, every command is sent ConditionFailed. This
                 // puts them back in their failed state rather than leaving them as they were.
-                if (PlanetManager.Instance.planetState == PlanetState.Editor)
+                if (PlanetManager.Instance.planetState == PlanetManager.PlanetState.Editing)
                 {
                     // The Int parameter holds the target item id and the Float holds the radius,
                     // both parsed from their string form. A missing parameter or non-numeric text
@@ -256,7 +256,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     GameObject target = itemID == -1 ? PlanetManager.Instance.avatar.gameObject : PlanetManager.Instance.planetMaker.GetItemObjectById(itemID);
                     // The test is inclusive. With a radius of 3, an item exactly 3 units away
                     // counts as met.
-                    if (Vector3.Distance(transform.position, target.transform.position) <= distance && PlanetManager.Instance.planetState == PlanetState.Editor)
+                    if (Vector3.Distance(transform.position, target.transform.position) <= distance && PlanetManager.Instance.planetState == PlanetManager.PlanetState.Editing)
                     {
                         foreach (Command command in condition.commands)
                         {
@@ -732,7 +732,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     foreach (Atom parameter in command.parameters)
                     {
                         DataModelGameKitAtom atomAtom = new DataModelGameKitAtom();
-                        atomAtom.type = parameter.type;
+                        atomAtom.type = (DataModelGameKitDataType)parameter.type;
                         atomAtom.str = parameter.str;
                         atomAtom.i = parameter.i;
                         atomAtom.f = parameter.f;
@@ -761,7 +761,7 @@ namespace CyneRa.Legacy.MiniGameKit
                 foreach (Atom parameter in conditionTrigger.parameters)
                 {
                     DataModelGameKitAtom atomAtom = new DataModelGameKitAtom();
-                    atomAtom.type = parameter.type;
+                    atomAtom.type = (DataModelGameKitDataType)parameter.type;
                     atomAtom.str = parameter.str;
                     atomAtom.i = parameter.i;
                     atomAtom.f = parameter.f;
@@ -785,7 +785,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     foreach (Atom parameter in command.parameters)
                     {
                         DataModelGameKitAtom atomAtom = new DataModelGameKitAtom();
-                        atomAtom.type = parameter.type;
+                        atomAtom.type = (DataModelGameKitDataType)parameter.type;
                         atomAtom.str = parameter.str;
                         atomAtom.i = parameter.i;
                         atomAtom.f = parameter.f;
@@ -915,9 +915,9 @@ namespace CyneRa.Legacy.MiniGameKit
                         Atom parameter;
 
                         if (command == null)
-                            parameter = new Atom(condition, atom.type);
+                            parameter = new Atom(condition, (DataType)atom.type);
                         else
-                            parameter = new Atom(command, atom.type);
+                            parameter = new Atom(command, (DataType)atom.type);
 
                         parameter.i = atom.i;
                         parameter.f = atom.f;
@@ -985,7 +985,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     }
                     else
                     {
-                        Atom parameter = new Atom(command, atom.type);
+                        Atom parameter = new Atom(command, (DataType)atom.type);
                         parameter.i = atom.i;
                         parameter.f = atom.f;
                         parameter.str = atom.str;

@@ -329,7 +329,7 @@ namespace CyneRa.PrintCheck.FSM
                 // for the same shape skip validation.
                 var tempCachedValidatedInput =
                     childShape.ValidatedWorldMCutInput ??
-                    MCutHelper.ValidateInput(childShape.TargetMCutInput, useWorldSpace: true);
+                    MCutHelper.ValidateInput(childShape.TargetMCutInput, true);
                 childShape.ValidatedWorldMCutInput = tempCachedValidatedInput;
 
                 var tempValidatedWorldInput = tempCachedValidatedInput;
@@ -588,7 +588,7 @@ namespace CyneRa.PrintCheck.FSM
                         continue;
                     }
 
-                    var tempIntersectResult = MCutController.Instance.InOutQuery(tempChildMCutInput, cutInput);
+                    var tempIntersectResult = MCutController.Instance.InOutQuery(tempChildMCutInput, cutInput, McutVersionType.ImprovedV1);
                     // Crossing, either shape inside the other, all count as overlap. Only
                     // NoIntersection and Unknown do not.
                     if (tempIntersectResult == InOutQueryResultType.StandardIntersection ||
@@ -645,7 +645,7 @@ namespace CyneRa.PrintCheck.FSM
 
                     EditorPlatformHandler.Instance.CachedCutInput = tempPlatformCutInput;
                 }
-                InOutQueryResultType tempIntersectResult = MCutController.Instance.InOutQuery(tempUnionedGroup.Value.UnionedResultInput, tempPlatformCutInput);
+                InOutQueryResultType tempIntersectResult = MCutController.Instance.InOutQuery(tempUnionedGroup.Value.UnionedResultInput, tempPlatformCutInput, McutVersionType.ImprovedV1);
                 switch (tempIntersectResult)
                 {
                     case InOutQueryResultType.StandardIntersection:

@@ -1,4 +1,4 @@
-namespace CyneRa.Common
+namespace Sketch.Core
 {
     /// <summary>
     /// How the advanced module is loaded: shown, only to take a snapshot, or in the background.

@@ -1,0 +1,419 @@
+using System;
+using System.Collections.Generic;
+using Custom.PriorityEventService;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The planet collaboration scene ("Maker3D_PlanetCollabScene"), which PlanetCollabModuleLoader opens additively:
+    /// the planet's notifiers and blackboard, the game state machine with its state templates (Init ... Exiting), the
+    /// environment builder with its states, the camera state machine and input manager, the FishNet client handler
+    /// (lobby and room server addresses come from the planet summary, or the FishNet module's default: this machine),
+    /// the social query handler, the design manager, the player spawn manager with the player prefab, and the
+    /// in-scene UI, fog, post-processing and audio handlers. Prefabs sit under an inactive "Prefabs" object.
+    /// The environment storage the builder downloads configs from is not rebuilt: it points at this machine
+    /// (EnvironmentStorageUrl, which the Player and tests may set, e.g. to a file:// folder).
+    /// </summary>
+    public static class PlanetCollabScene
+    {
+        public const string Name = "Maker3D_PlanetCollabScene";
+
+        /// <summary>Where the environment builder downloads "Config/{key}_Config.json" and "Data/{key}_Data.json".</summary>
+        public static string EnvironmentStorageUrl = "http://127.0.0.1:8080/planets/environments/";
+        /// <summary>The environment list the builder checks cached configs against.</summary>
+        public static string EnvironmentListUrl = "http://127.0.0.1:8080/planet_environments/list";
+
+        /// <summary>The objects a test or the Player reaches after the scene is built.</summary>
+        public sealed class Parts
+        {
+            public EventNotifier External, UI, FishNetClient;
+            public DataBlackboard Board;
+            public Component GameFsm, EnvironmentFsm, FishNetHandler, DesignManager, SpawnManager, SocialHandler;
+            public Camera Camera;
+            public Transform Prefabs;
+        }
+
+        /// <summary>The last built scene's parts.</summary>
+        public static Parts Last { get; private set; }
+
+        static void TrySet(Component target, string member, object value)
+        {
+            if (target == null) return;
+            try { Set(target, member, value); }
+            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
+        }
+
+        static T Asset<T>(string name) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            asset.name = name;
+            return asset;
+        }
+
+        public static void Build(Scene scene)
+        {
+            var parts = new Parts
+            {
+                External = Asset<EventNotifier>("PlanetCollabEventNotifier"),
+                UI = Asset<EventNotifier>("PlanetCollabUIEventNotifier"),
+                FishNetClient = Asset<EventNotifier>("PlanetCollabFishNetClientEventNotifier"),
+                Board = Asset<DataBlackboard>("PlanetCollabDataBlackBoard"),
+            };
+            Last = parts;
+
+            var prefabs = Make("Prefabs", null, false);
+            parts.Prefabs = prefabs.transform;
+
+            // Camera, its state machine and the input manager (as the camera part of the scene holds them).
+            parts.Camera = Make("PlanetSceneCamera").AddComponent<Camera>();
+            parts.Camera.transform.position = new Vector3(0f, 10f, -10f);
+            parts.Board.TryAddData("PlanetCollab_SceneCamera", parts.Camera);
+            parts.Board.TryAddData("PlanetCollab_UICanvasCamera", parts.Camera);
+            BuildCamera(parts);
+
+            BuildGameFsm(parts);
+            BuildEnvironment(parts);
+            BuildFishNet(parts);
+            BuildHandlers(parts);
+        }
+
+        static Component Handler(Parts parts, string name, string typeName, Transform parent = null)
+        {
+            var handler = Add(Make(name, parent), typeName);
+            TrySet(handler, "_externalEventNotifier", parts.External);
+            TrySet(handler, "_externalDataBlackboard", parts.Board);
+            return handler;
+        }
+
+        /// <summary>A state machine's common fields: local templates (cloned at init), runtime root and state templates.</summary>
+        static void Machine(Component fsm, EventNotifier external, List<Component> states, Component defaultState, Component errorState = null)
+        {
+            if (fsm == null) return;
+            var runtime = Make("RuntimeStates", fsm.transform).transform;
+            TrySet(fsm, "_runtimeStateRoot", runtime);
+            TrySet(fsm, "_localDataBlackBoardTemplate", ScriptableObject.CreateInstance<DataBlackboard>());
+            TrySet(fsm, "_useClonedBlackBoardTemplate", true);
+            TrySet(fsm, "_localEventNotifierTemplate", ScriptableObject.CreateInstance<EventNotifier>());
+            TrySet(fsm, "_externalEventNotifier", external);
+            states.RemoveAll(s => s == null);
+            TrySet(fsm, "_stateTemplateDictionary", states);
+            TrySet(fsm, "_defaultStateTemplate", defaultState);
+            TrySet(fsm, "_errorStateTemplate", errorState ?? defaultState);
+        }
+
+        static Component Template(Transform holder, string typeName)
+        {
+            return Add(Make(typeName.Substring(typeName.LastIndexOf('.') + 1), holder), typeName);
+        }
+
+        static void BuildCamera(Parts parts)
+        {
+            var holder = Make("CameraStateTemplates", parts.Prefabs).transform;
+            var reader = ScriptableObject.CreateInstance<CyneRa.PlanetCollabScene.InputSystem.PlanetCameraInputReader>();
+            var states = new List<Component>();
+            foreach (var type in new[] { "CameraIdleState", "CameraTransitionState", "CameraOrbitFollowState", "CameraTopDownState" })
+            {
+                var state = Template(holder, "CyneRa.PlanetCollabScene.CameraSystem." + type);
+                TrySet(state, "_mainCamera", parts.Camera);
+                TrySet(state, "_inputsReader", reader);
+                states.Add(state);
+            }
+            TrySet(states[2], "_orbitSettingProfile", ScriptableObject.CreateInstance<CyneRa.PlanetCollabScene.CameraSystem.CameraOrbitFollowStateSettingProfile>());
+            TrySet(states[3], "_topDownSettingProfile", ScriptableObject.CreateInstance<CyneRa.PlanetCollabScene.CameraSystem.CameraTopDownStateSettingProfile>());
+
+            var eventSystemPrefab = new GameObject("PlanetEventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+            eventSystemPrefab.transform.SetParent(parts.Prefabs, false);
+            var input = Add(Make("PlanetInputManager"), "CyneRa.PlanetCollabScene.InputSystem.PlanetInputManager");
+            TrySet(input, "_eventSystemGameObject", eventSystemPrefab);
+
+            var fsm = Add(Make("PlanetCameraFSM"), "CyneRa.PlanetCollabScene.PlanetCameraFSM");
+            Machine(fsm, parts.External, states, states[0]);
+            TrySet(fsm, "_mainCamera", parts.Camera);
+            TrySet(fsm, "_externalDataBlackboard", parts.Board);
+            var renderTexture = new RenderTexture(1280, 720, 24) { name = "PlanetDownScaleRenderTexture" };
+            TrySet(fsm, "_downScaleRenderTexture", renderTexture);
+        }
+
+        static void BuildGameFsm(Parts parts)
+        {
+            var holder = Make("GameStateTemplates", parts.Prefabs).transform;
+            var states = new List<Component>();
+            foreach (var type in new[] { "Init", "Play", "AddDesign", "AddComment", "AddReaction", "UserFeedback", "DesignInspect", "ViewDesign", "Setting", "DesignTour", "ModifyDesign", "Exiting" })
+            {
+                var state = Template(holder, "CyneRa.PlanetCollabScene.PlanetGameState_" + type);
+                TrySet(state, "_externalEventNotifier", parts.External);
+                if (state == null) continue;
+                foreach (var board in new[] { "_externalDataBlackBoard", "_externalDataBlackboard" })
+                    if (HasField(state, board)) Set(state, board, parts.Board);
+                if (HasField(state, "_uiEventNotifier")) Set(state, "_uiEventNotifier", parts.UI);
+                states.Add(state);
+            }
+
+            var init = states.Find(s => s.GetType().Name == "PlanetGameState_Init");
+            if (init != null)
+            {
+                var config = SceneBuilder.Asset("CyneRa.Common.DataModels.PlanetCollabConfigScriptable", "PlanetCollabDefaultConfig");
+                var settingsType = Find("CyneRa.Common.DataModels.PlanetCollabConfigSettings");
+                if (config != null && settingsType != null) Set(config, "_templateSettings", Activator.CreateInstance(settingsType));
+                TrySet(init, "_defaultConfigTemplate", config);
+                TrySet(init, "_downScaleRenderTexture", new RenderTexture(1280, 720, 24));
+            }
+            var play = states.Find(s => s.GetType().Name == "PlanetGameState_Play");
+            if (play != null)
+            {
+                TrySet(play, "planetSurfaceBuildMarkObject", Make("PlanetSurfaceBuildMark", parts.Prefabs));
+                TrySet(play, "_contextWheelEventNotifier", ScriptableObject.CreateInstance<EventNotifier>());
+                TrySet(play, "_detectionLayerMask", (LayerMask)(~0));
+            }
+            var modify = states.Find(s => s.GetType().Name == "PlanetGameState_ModifyDesign");
+            if (modify != null)
+            {
+                var rte = Make("PlanetRuntimeEditor", parts.Prefabs);
+                rte.AddComponent<Battlehub.RTCommon.RTEBase>();
+                TrySet(modify, "_planetRTEPrefab", rte);
+                var handles = Make("PlanetRuntimeHandles", parts.Prefabs);
+                handles.AddComponent<Battlehub.RTHandles.PositionHandle>();
+                TrySet(modify, "rtHandlerPrefab", handles);
+            }
+
+            var fsm = Add(Make("PlanetCollabGameFSM"), "CyneRa.PlanetCollabScene.PlanetCollabGameFSM");
+            parts.GameFsm = fsm;
+            Machine(fsm, parts.External, states, init ?? (states.Count > 0 ? states[0] : null));
+            TrySet(fsm, "_uiEventNotifier", parts.UI);
+        }
+
+        static bool HasField(object target, string member)
+        {
+            try { Get(target, member); return true; }
+            catch (MissingMemberException) { return false; }
+        }
+
+        static void BuildEnvironment(Parts parts)
+        {
+            const string ns = "CyneRa.PlanetCollabScene.PlanetEnvironmentSystem.";
+            var holder = Make("EnvironmentStateTemplates", parts.Prefabs).transform;
+            var states = new Dictionary<string, Component>();
+            foreach (var type in new[] { "Init", "Load", "Shape", "Generate", "CustomGenerate", "Decorate", "Fogger", "SetWeather", "Complete" })
+                states[type] = Template(holder, ns + "PlanetEnvironmentState_" + type);
+
+            // The standard pipeline: load the theme, shape and generate the 4x4 chunks, decorate, fog, weather.
+            // (The weld state has no Enter of its own, so it never completes: it is left out of the queues.)
+            var standard = new List<Component> { states["Load"], states["Shape"], states["Generate"], states["Decorate"], states["Fogger"], states["SetWeather"], states["Complete"] };
+            var custom = new List<Component> { states["Load"], states["CustomGenerate"], states["Decorate"], states["Fogger"], states["SetWeather"], states["Complete"] };
+            standard.RemoveAll(s => s == null);
+            custom.RemoveAll(s => s == null);
+            TrySet(states["Init"], "_standardStateQueue", standard);
+            TrySet(states["Init"], "_customStateQueue", custom);
+            TrySet(states["Init"], "_editorStateQueue", standard);
+            TrySet(states["Init"], "_environmentStorageUrl", EnvironmentStorageUrl);
+            TrySet(states["Init"], "_environmentListUrl", EnvironmentListUrl);
+
+            var drawer = Add(Make("DecorationDrawer", parts.Prefabs), ns + "PlanetEnvironment_DecorationDrawer");
+            TrySet(drawer, "_externalEventNotifier", parts.External);
+            TrySet(states["Decorate"], "_decorationDrawerPrefab", drawer);
+
+            var fog = Make("Fog", parts.Prefabs);
+            fog.AddComponent<MeshFilter>();
+            fog.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "FogMaterial" };
+            TrySet(states["Fogger"], "_fogPreFab", fog);
+
+            TrySet(states["SetWeather"], "_skyboxMaterial", new Material(Shader.Find("Skybox/Procedural")) { name = "PlanetSkybox" });
+            TrySet(states["SetWeather"], "_profile", ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>());
+
+            var fsm = Add(Make("PlanetEnvironmentFSM"), ns + "PlanetEnvironmentFSM");
+            parts.EnvironmentFsm = fsm;
+            var list = new List<Component>(states.Values);
+            Machine(fsm, parts.External, list, states["Complete"]);
+            TrySet(fsm, "_externalDataBlackboard", parts.Board);
+            TrySet(fsm, "_regenerateStateQueue", new List<Component> { states["Shape"], states["Generate"], states["Complete"] });
+        }
+
+        static void BuildFishNet(Parts parts)
+        {
+            const string client = "CyneRa.FishNetModule.Client.";
+            var holder = Make("FishNetStateTemplates", parts.Prefabs).transform;
+            var rpc = ScriptableObject.CreateInstance<EventNotifier>();
+            var states = new List<Component>();
+            foreach (var type in new[] { "Idle", "ConnectToLobby", "ConnectToRoom", "Error", "Disconnect", "Dispose" })
+            {
+                var state = Template(holder, client + "FN_ClientState_" + type);
+                TrySet(state, "_rpcEventNotifier", rpc);
+                states.Add(state);
+            }
+
+            var network = Make("PlanetFishNetNetworkManager");
+            var manager = network.AddComponent<FishNet.Managing.NetworkManager>();
+            manager.SpawnablePrefabs = FishNetPrefabs(parts, rpc);
+            network.AddComponent<FishNet.Transporting.Tugboat.Tugboat>();
+
+            var go = Make("PlanetCollabFishNetHandler", null, false);
+            var handler = Add(go, "CyneRa.PlanetCollabScene.PlanetCollabFishNetHandler");
+            parts.FishNetHandler = handler;
+            Machine(handler, parts.External, states, states[0], states[3]);
+            TrySet(handler, "_networkManager", manager);
+            TrySet(handler, "_rpcEventNotifier", rpc);
+            TrySet(handler, "_customContentEventNotifier", parts.FishNetClient);
+            TrySet(handler, "_planetCollabBlackBoard", parts.Board);
+            go.SetActive(true);
+        }
+
+        /// <summary>The client's network prefabs, in the order the FishNet module's servers list theirs: lobby player, room player, network object.</summary>
+        static FishNet.Managing.Object.PrefabObjects FishNetPrefabs(Parts parts, EventNotifier rpc)
+        {
+            const string common = "CyneRa.FishNetModule.Common.";
+            var lobbyPlayer = Make("LobbyPlayer", parts.Prefabs).AddComponent<FishNet.Object.NetworkObject>();
+            TrySet(Add(lobbyPlayer.gameObject, common + "FN_ClientRequestRPC_ServerRoomHandler"), "_rpcEventNotifier", rpc);
+
+            var networkObject = Make("NetworkObject", parts.Prefabs).AddComponent<FishNet.Object.NetworkObject>();
+            var networkTransform = networkObject.gameObject.AddComponent<FishNet.Component.Transforming.NetworkTransform>();
+            var animator = networkObject.gameObject.AddComponent<Animator>();
+            var clientObject = Add(networkObject.gameObject, common + "FN_ClientNetworkObject");
+            TrySet(clientObject, "_localNetworkObject", networkObject);
+            TrySet(clientObject, "_localNetworkTransform", networkTransform);
+            TrySet(clientObject, "_externalEventNotifier", parts.FishNetClient);
+            TrySet(Add(networkObject.gameObject, common + "FN_ClientNetworkAnimator"), "_externalAnimator", animator);
+
+            var roomPlayer = Make("RoomPlayer", parts.Prefabs).AddComponent<FishNet.Object.NetworkObject>();
+            var data = Add(roomPlayer.gameObject, common + "FN_ClientRequestRPC_GameRoomDataHandler");
+            TrySet(data, "_rpcEventNotifier", rpc);
+            TrySet(data, "_externalEventnotifier", parts.FishNetClient);
+            TrySet(data, "_externalDataBlackboard", parts.Board);
+            var calls = Add(roomPlayer.gameObject, common + "FN_ClientRequestRPC_CustomCallHandler");
+            TrySet(calls, "_rpcEventNotifier", rpc);
+            TrySet(calls, "_externalEventnotifier", parts.FishNetClient);
+            var objects = Add(roomPlayer.gameObject, common + "FN_ClientRequestRPC_NetworkObjectHandler");
+            TrySet(objects, "_rpcEventNotifier", rpc);
+            TrySet(objects, "_clientNetworkObjectTemplatePrefab", networkObject.gameObject);
+
+            var list = ScriptableObject.CreateInstance<FishNet.Managing.Object.PrefabObjects>();
+            list.AddObject(lobbyPlayer);
+            list.AddObject(roomPlayer);
+            list.AddObject(networkObject);
+            return list;
+        }
+
+        static void BuildHandlers(Parts parts)
+        {
+            var handlers = Make("PlanetCollabHandlers").transform;
+
+            // Social queries: the Rails/PHP/file handlers reach the app server at the address the login put on the
+            // global blackboard ("ME_ServerUrl"), which points at this machine.
+            var social = Handler(parts, "PlanetCollabSocialHandler", "CyneRa.PlanetCollabScene.PlanetCollabSocialHandler", handlers);
+            parts.SocialHandler = social;
+            if (social != null)
+            {
+                foreach (var (field, type) in new[] { ("_railsQueryHandler", "Rails_QueryHandler"), ("_phpQueryHandler", "PHP_QueryHandler"),
+                                                     ("_textureQueryHandler", "PHP_TextureQueryHandler"), ("_fileQueryHandler", "FileQueryHandler") })
+                {
+                    var queryHandler = Add(social.gameObject, "CyneRa.Common.SocialEvents." + type);
+                    TrySet(queryHandler, "_externalEventNotifier", parts.External);
+                    TrySet(social, field, queryHandler);
+                }
+            }
+
+            // Designs: the manager loads each design into a copy of the design object template.
+            var memoryTable = SceneBuilder.Asset("CyneRa.PlanetCollabScene.DataCaching.MemorySizeToIntSerializableDictionaryScriptable", "DeviceMemoryTable");
+            var tableType = Find("CyneRa.Common.MemorySizeToIntSerializableDictionary");
+            if (memoryTable != null && tableType != null) Set(memoryTable, "MemorySizeToIntSerializableDictionary", Activator.CreateInstance(tableType));
+            var designManager = Handler(parts, "PlanetCollabDesignManager", "CyneRa.PlanetCollabScene.PlanetCollabDesignManager", handlers);
+            parts.DesignManager = designManager;
+            TrySet(designManager, "_deviceMemorySizeTable", memoryTable);
+            TrySet(designManager, "_designDisplayTemplate", DesignObjectTemplate(parts));
+            Handler(parts, "PlanetCollabDesignRPCHandler", "CyneRa.PlanetCollabScene.PlanetCollabDesignRPCHandler", handlers);
+
+            // Players: the spawn manager asks FishNet for the local player's network object and puts the character on it.
+            var spawn = Handler(parts, "PlanetPlayerSpawnManager", "CyneRa.PlanetCollabScene.PlanetPlayerControlSystem.PlanetPlayerSpawnManager", handlers);
+            parts.SpawnManager = spawn;
+            TrySet(spawn, "_playerCharPrefab", PlayerPrefab(parts));
+            TrySet(spawn, "m_camera", parts.Camera);
+            TrySet(spawn, "_fishNetClientEventNotifier", parts.FishNetClient);
+
+            var inScene = Handler(parts, "PlanetCollabInSceneUIHandler", "CyneRa.PlanetCollabScene.UI.PlanetCollab_InSceneUIHandler", handlers);
+            if (inScene != null)
+            {
+                var dictionary = (System.Collections.IDictionary)Get(inScene, "_sceneUIDictionary");
+                var uiType = Find("CyneRa.PlanetCollabScene.UI.PlanetCollabInSceneUIType");
+                foreach (var (key, typeName) in new[] { ("PlayerNamePlate", "PlanetCollab_InScenePlayerNameUI"), ("RandomNamePlate", "PlanetCollab_InSceneRandomNameUI"), ("PlayerDialogBubble", "PlanetCollab_InSceneDialogBubbleUI") })
+                {
+                    var plate = Make(typeName, parts.Prefabs);
+                    var ui = Add(plate, "CyneRa.PlanetCollabScene.UI." + typeName);
+                    TrySet(ui, "_externalEventNotifier", parts.External);
+                    TrySet(ui, "_externalDataBlackboard", parts.Board);
+                    if (typeName == "PlanetCollab_InScenePlayerNameUI")
+                    {
+                        foreach (var part in new[] { "level", "name" })
+                        {
+                            var parent = Make(part == "level" ? "Level" : "Name", plate.transform);
+                            TrySet(ui, "_" + part + "Parent", parent);
+                            TrySet(ui, "_" + part + "Text", Make("Text", parent.transform).AddComponent<TMPro.TextMeshPro>());
+                            TrySet(ui, "_" + part + "TextShadow", Make("Shadow", parent.transform).AddComponent<TMPro.TextMeshPro>());
+                        }
+                    }
+                    dictionary[Enum.Parse(uiType, key)] = plate;
+                }
+            }
+
+            Handler(parts, "PlanetCollabPingHandler", "CyneRa.PlanetCollabScene.PlanetPlayerCommunication.PlanetCollabPingHandler", handlers);
+            var postProcess = Handler(parts, "PlanetCollabPostProcess", "CyneRa.PlanetCollabScene.PlanetCollab_PostProcessEventHandler", handlers);
+            if (postProcess != null) postProcess.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
+            var fog = Handler(parts, "PlanetCollabFog", "CyneRa.PlanetCollabScene.Fog.PlanetCollab_FogHandler", handlers);
+            if (fog != null)
+            {
+                TrySet(fog, "_mainCam", parts.Camera);
+                TrySet(fog, "_atmosphere", fog.gameObject.AddComponent<SpaceGraphicsToolkit.SgtAtmosphere>());
+                var presets = new List<ScriptableObject>();
+                foreach (var preset in new[] { "FogPerformance", "FogHigh" })
+                    presets.Add(SceneBuilder.Asset("CyneRa.PlanetCollabScene.Fog.PlanetCollab_FogDataScriptableObject", preset));
+                TrySet(fog, "fogPresets", presets);
+            }
+        }
+
+        /// <summary>The design object template: a PlanetDesignObject state machine with its states.</summary>
+        static GameObject DesignObjectTemplate(Parts parts)
+        {
+            const string ns = "CyneRa.PlanetCollabScene.ActionDrivenObject.";
+            var template = Make("PlanetDesignObject", parts.Prefabs);
+            var holder = Make("DesignStateTemplates", parts.Prefabs).transform;
+            var states = new List<Component>();
+            foreach (var type in new[] { "Init", "Load", "Display", "RequestAdd", "RequestRemove", "SubmitChangeToServer", "ValidateComplexity", "SnapPosition", "ConstraintSize", "NonEditable", "Error", "Dispose" })
+            {
+                var state = Template(holder, ns + "PlanetDesignObject_" + type);
+                TrySet(state, "_externalEventNotifier", parts.External);
+                TrySet(state, "_externalDataBlackboard", parts.Board);
+                states.Add(state);
+            }
+            var design = Add(template, ns + "PlanetDesignObject");
+            Machine(design, parts.External, states, states.Find(s => s != null && s.GetType().Name.EndsWith("_Init")), states.Find(s => s != null && s.GetType().Name.EndsWith("_Error")));
+            TrySet(design, "_externalDataBlackboard", parts.Board);
+            return template;
+        }
+
+        /// <summary>The player character: ECM2 character with the planet controller, input and animation.</summary>
+        static GameObject PlayerPrefab(Parts parts)
+        {
+            const string ns = "CyneRa.PlanetCollabScene.PlanetPlayerControlSystem.";
+            var player = Make("PlanetPlayer", parts.Prefabs);
+            player.AddComponent<Rigidbody>();
+            player.AddComponent<CapsuleCollider>();
+            player.AddComponent<ECM2.CharacterMovement>();
+            var model = Make("Model", player.transform);
+            model.AddComponent<Animator>();
+            var renderer = model.AddComponent<SkinnedMeshRenderer>();
+            var controller = Add(player, ns + "PlanetPlayerController");
+            TrySet(controller, "_localDataBlackBoard", ScriptableObject.CreateInstance<DataBlackboard>());
+            TrySet(controller, "_externalEventNotifier", parts.External);
+            TrySet(controller, "_externalDataBlackboard", parts.Board);
+            TrySet(controller, "_playerRenderer", renderer);
+            Add(player, ns + "PlanetPlayerInput");
+            var animation = Add(model, ns + "PlanetAnimationController");
+            TrySet(animation, "_externalEventNotifier", parts.External);
+            var remote = Add(player, ns + "PlanetRemotePlayer");
+            TrySet(remote, "_externalEventNotifier", parts.External);
+            TrySet(remote, "_externalDataBlackboard", parts.Board);
+            return player;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Vectrosity.VectorLine (Vectrosity): the camera lines are drawn for is kept; lines are not drawn.
+using UnityEngine;
+
+namespace Vectrosity
+{
+    public class VectorLine
+    {
+        static Camera s_Camera;
+
+        public static void SetCamera(Camera camera) { s_Camera = camera; }
+        public static void SetCamera3D(Camera camera) { s_Camera = camera; }
+        public static Camera GetCamera() { return s_Camera; }
+    }
+}
