@@ -58,7 +58,7 @@ namespace DataModel
         [ProtoEnum] COMMAND = 1, [ProtoEnum] CONDITION = 9, [ProtoEnum] CommandType = 1,
         [ProtoEnum] ConditionType = 9, [ProtoEnum] EVENT = 0, [ProtoEnum] EventType = 0,
         [ProtoEnum] Option = 8, [ProtoEnum] command = 1, [ProtoEnum] condition = 9,
-        [ProtoEnum] integer = 2, [ProtoEnum] text = 8,
+        [ProtoEnum] integer = 2, [ProtoEnum] text = 8, [ProtoEnum] @event = 0, [ProtoEnum] @float = 3,
     }
 
     #endregion
@@ -216,6 +216,9 @@ namespace DataModel
         Voxel,
         [ProtoEnum]
         Sketch,
+        /// <summary>The advance module's drawing-surface meshes (saved with every sketch): the sketch kind's wire number, which the serializer maps.</summary>
+        [ProtoEnum]
+        DefaultSketchSurface = Sketch,
         /// <summary>
         /// Hero parts start at 100, apart from the basic mesh kinds; the members after it count up
         /// from 101.
@@ -295,7 +298,7 @@ namespace DataModel
         [ProtoEnum] COSTUME_HAND = 109, [ProtoEnum] COSTUME_HEAD = 106,
         [ProtoEnum] COSTUME_SHIELD = 114, [ProtoEnum] Capture = 139, [ProtoEnum] Classic = 140,
         [ProtoEnum] Costume = 141, [ProtoEnum] CostumeSelect = 142, [ProtoEnum] Decal = 143,
-        [ProtoEnum] DefaultSketchSurface = 144, [ProtoEnum] DesignEffect = 145,
+        [ProtoEnum] DesignEffect = 145,
         [ProtoEnum] DominantHand = 146, [ProtoEnum] Drawn = 147, [ProtoEnum] Ear = 148,
         [ProtoEnum] Environment = 149, [ProtoEnum] EnvironmentStage = 150, [ProtoEnum] Eye = 151,
         [ProtoEnum] Feet = 152, [ProtoEnum] Feets = 153, [ProtoEnum] Freeform = 154,
@@ -492,6 +495,13 @@ namespace DataModel
         ModifyPointConstraint,
         [ProtoEnum]
         RemovePointConstraint,
+        // The advance module's names for the same records (its records manager dispatches on them; the records
+        // the data model builds set the names above): one value each.
+        [ProtoEnum] RemoveNode = RemoveNodes, [ProtoEnum] Remove = RemoveNodes,
+        [ProtoEnum] CreateNode = AddNodes, [ProtoEnum] Add = AddNodes,
+        [ProtoEnum] MoveNode = MoveNodes, [ProtoEnum] CloseSpline = ClosePolygon,
+        [ProtoEnum] CreateConstraint = AddPointConstraint, [ProtoEnum] ModifiedConstraint = ModifyPointConstraint,
+        [ProtoEnum] RemoveConstraint = RemovePointConstraint,
         // Names the precompiled serializer (007) maps, with its wire numbers.
         [ProtoEnum] NOT_SET = 0, [ProtoEnum] PATH = 0,
         [ProtoEnum] LAYER = 1, [ProtoEnum] NODE_MOVE = 1,
@@ -502,13 +512,11 @@ namespace DataModel
         [ProtoEnum] BUILD_SURFACE = 6, [ProtoEnum] PARAMSET = 6,
         [ProtoEnum] HIG = 7, [ProtoEnum] INIT_NODE_MOVE = 7,
         // Names the 003 code uses that the serializer does not map: saving one throws.
-        [ProtoEnum] ADD_POINT = 8, [ProtoEnum] Add = 9, [ProtoEnum] CloseSpline = 10,
-        [ProtoEnum] CreateConstraint = 11, [ProtoEnum] CreateNode = 12,
+        [ProtoEnum] ADD_POINT = 8,
         [ProtoEnum] ENFORCE_PARALLELISM_CONSTRAINT = 13,
         [ProtoEnum] ENFORCE_PERPENDICULARITY_CONSTRAINT = 14,
-        [ProtoEnum] ENFORCE_UNILINEAR_CONSTRAINT = 15, [ProtoEnum] ModifiedConstraint = 16,
-        [ProtoEnum] MoveNode = 17, [ProtoEnum] POINT_MOVE = 18, [ProtoEnum] REMOVE_POINT = 19,
-        [ProtoEnum] Remove = 20, [ProtoEnum] RemoveConstraint = 21, [ProtoEnum] RemoveNode = 22,
+        [ProtoEnum] ENFORCE_UNILINEAR_CONSTRAINT = 15,
+        [ProtoEnum] POINT_MOVE = 18, [ProtoEnum] REMOVE_POINT = 19,
     }
 
     /// <summary>

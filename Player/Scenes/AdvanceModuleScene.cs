@@ -28,12 +28,27 @@ namespace Player
             var dataHandler = Add(managers, "Sketch.Core.SketchDesignDataHandler");
             var snapshotHandler = Add(managers, "Sketch.Core.SketchSnapshotHandler");
             Component Manager(string typeName) => Add(Make(typeName.Substring(typeName.LastIndexOf('.') + 1), managers.transform), typeName);
-            foreach (var typeName in new[]
-            {
-                "Sketch.Core.SketchRecordsManager", "Sketch.Core.SketchKeyboardShortcutService", "Sketch.Core.SketchInputManager",
-                "Sketch.Core.GraphNodeConstraintManager"
-            })
+            foreach (var typeName in new[] { "Sketch.Core.SketchRecordsManager", "Sketch.Core.SketchInputManager", "Sketch.Core.GraphNodeConstraintManager" })
                 Manager(typeName);
+            // The keyboard shortcuts: the last key is pressed while the others are held.
+            var shortcuts = Manager("Sketch.Core.SketchKeyboardShortcutService");
+            var shortcutType = Find("Sketch.Core.KeyboardShortcutRef");
+            if (shortcuts != null && shortcutType != null)
+            {
+                var table = (System.Collections.IDictionary)Get(shortcuts, "candidateShortcutEvents");
+                foreach (var (eventName, keys) in new[]
+                {
+                    ("SketchEvent_Undo", new[] { KeyCode.LeftControl, KeyCode.Z }), ("SketchEvent_Redo", new[] { KeyCode.LeftControl, KeyCode.Y }),
+                    ("SketchEvent_Delete", new[] { KeyCode.Delete }), ("SketchEvent_SaveDesign", new[] { KeyCode.LeftControl, KeyCode.S }),
+                    ("SketchEvent_Clone3DShape", new[] { KeyCode.LeftControl, KeyCode.D })
+                })
+                {
+                    var shortcut = System.Activator.CreateInstance(shortcutType);
+                    Set(shortcut, "shortCuts", new List<KeyCode>(keys));
+                    Set(shortcut, "triggeredActionStr", eventName);
+                    table[eventName] = shortcut;
+                }
+            }
             var outline = Manager("Sketch.Rendering.ScreenSpaceOutlineEffect");
             if (outline != null)
             {
@@ -56,7 +71,11 @@ namespace Player
             var stereoCamera = Make("StereoCamera", cameras.transform).AddComponent<Camera>();
             stereoCamera.transform.position = new Vector3(0f, 10f, -10f);
             stereoCamera.transform.LookAt(Vector3.zero);
+            // Both are tagged MainCamera: the manager keeps one enabled, which Camera.main then gives.
+            sketchCamera.tag = stereoCamera.tag = "MainCamera";
             var uiCamera = Make("UICamera", cameras.transform).AddComponent<Camera>();
+            // The gesture toolkit's detector, which turns mouse input into the gesture events the 2D tools listen to.
+            Make("Gesture", root.transform).AddComponent<IT_Gesture>();
             var cameraManager = Add(Make("SketchCameraManager", cameras.transform), "Sketch.Core.SketchCameraManager");
             if (cameraManager != null)
             {
@@ -129,9 +148,9 @@ namespace Player
             if (resources != null)
             {
                 Set(resources, "_controlPointPrefab", MakeControlPoint(templates.transform));
-                Set(resources, "_edgePrefab", MakeWithMesh("EdgeTemplate", templates.transform, "Sketch.Components.SketchSceneEdge", "Edge"));
-                Set(resources, "_polygonPrefab", MakeWithMesh("PolygonTemplate", templates.transform, "Sketch.Components.PolygonShape", "Polygon"));
-                Set(resources, "_solidPrefab", MakeWithMesh("SolidTemplate", templates.transform, "Sketch.Components.SolidShape", "SolidShape"));
+                Set(resources, "_edgePrefab", MakeWithMesh("EdgeTemplate", templates.transform, "Sketch.Components.SketchSceneEdge", "Edge", "Sketch.UI.ContextWheel.SketchEdgeInteractable", "parentEdge"));
+                Set(resources, "_polygonPrefab", MakeWithMesh("PolygonTemplate", templates.transform, "Sketch.Components.PolygonShape", "Polygon", "Sketch.UI.ContextWheel.SketchPolygonInteractable", "parentPolygon"));
+                Set(resources, "_solidPrefab", MakeWithMesh("SolidTemplate", templates.transform, "Sketch.Components.SolidShape", "SolidShape", "Sketch.UI.ContextWheel.SketchSolidInteractable", "parentSolidShape"));
                 Set(resources, "_sketchSurfaceTemplatePrefab", MakeSurface("SurfaceTemplate", templates.transform, false)?.gameObject);
                 Set(resources, "_touchPulse", Make("TouchPulse", root.transform, false));
                 Set(resources, "_pivotPoint", Make("PivotPointTemplate", templates.transform));
@@ -151,6 +170,12 @@ namespace Player
                 var popup = Template(popupName, templates.transform, typeName);
                 Doozy.Engine.UI.UIPopup.RegisterPopup(popupName, popup);
             }
+
+            // The module's objects live on the project's "3DScene" layer, which its raycasts mask.
+            int sceneLayer = LayerMask.NameToLayer("3DScene");
+            foreach (var branch in new[] { parentRoot, templates })
+                foreach (var t in branch.GetComponentsInChildren<Transform>(true))
+                    t.gameObject.layer = sceneLayer;
 
             // What the scene file gives every other serialized reference (engine and package objects, empty lists).
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -205,25 +230,45 @@ namespace Player
             sphere.radius = 0.15f;
             go.AddComponent<MeshFilter>();
             var renderer = go.AddComponent<MeshRenderer>();
+            renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = "ControlPoint" };
             var cpoint = Add(go, "Sketch.Components.CPoint");
             if (cpoint != null)
             {
                 Set(cpoint, "_localMeshRenderer", renderer);
                 Set(cpoint, "_localMeshCollider", sphere);
+                var interactable = Add(go, "Sketch.UI.ContextWheel.SketchCPointInteractable");
+                if (interactable != null)
+                {
+                    Set(interactable, "parentCPoint", cpoint);
+                    Set(interactable, "_visualMeshRenderer", renderer);
+                }
             }
             return go;
         }
 
-        static GameObject MakeWithMesh(string name, Transform parent, string typeName, string tag)
+        /// <summary>A template of a drawn object: its mesh, renderer and collider, the component, and the interactable that takes its pointer input.</summary>
+        static GameObject MakeWithMesh(string name, Transform parent, string typeName, string tag, string interactableType, string parentField)
         {
             var go = Make(name, parent);
             go.tag = tag;
-            go.AddComponent<MeshFilter>();
+            var filter = go.AddComponent<MeshFilter>();
             var renderer = go.AddComponent<MeshRenderer>();
-            go.AddComponent<MeshCollider>();
+            renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = tag };
+            var collider = go.AddComponent<MeshCollider>();
             var component = Add(go, typeName);
-            if (component != null && typeName.EndsWith("SolidShape"))
+            if (component == null) return go;
+            var interactable = Add(go, interactableType);
+            if (interactable != null) Set(interactable, parentField, component);
+            if (Find("Sketch.Components.VisualEntity").IsInstanceOfType(component))
+            {
                 Set(component, "_meshRenderer", renderer);
+                Set(component, "_sketchInteractable", interactable);
+            }
+            if (Find("Sketch.Components.PolytopeShape").IsInstanceOfType(component))
+            {
+                Set(component, "_meshFilter", filter);
+                Set(component, "_meshCollider", collider);
+            }
             return go;
         }
 

@@ -40,6 +40,8 @@ namespace Player
             var homeCamera = MakeCamera("Home3DSceneCamera", cameras.transform, false);
             var shapesCamera = MakeCamera("EditorShapesCamera", cameras.transform, false);
 
+            Add(popupsCamera.gameObject, "CyneRa.Legacy.CameraFader");
+
             var references = Add(Make("ReferenceManagerSplash"), "CyneRa.Legacy.ReferenceManagerSplash");
             TrySet(references, "loginScreenCamera", loginCamera);
             TrySet(references, "popupsCamera", popupsCamera);
@@ -51,7 +53,8 @@ namespace Player
             var managers = Make("SocialManagers");
             Add(managers, "CyneRa.Legacy.PerfManager");
             foreach (var type in new[] { "CyneRa.Legacy.AnalyticsManager", "CyneRa.Legacy.PopupManager", "CyneRa.Legacy.NotificationsManager",
-                                         "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets" })
+                                         "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets",
+                                         "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager" })
                 Add(Make(type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");
             TrySet(social, "connectionTestURLs", new List<string>());
@@ -85,10 +88,22 @@ namespace Player
             Add(staging, "CyneRa.Legacy.StagingServerIndicatorUI");
             Resources.Register("Prefabs/StagingIndicator", staging);
 
+            // The profile's points bars: sliders with their fill sprite.
+            var settingsType = Find("CyneRa.Legacy.UserSettings");
+            var settings = settingsType != null ? managers.GetComponentInChildren(settingsType) : null;
+            foreach (var bar in new[] { "pointsFill", "incomingPointsFill" })
+            {
+                var slider = MakeUI(bar, managers.transform).AddComponent<UISlider>();
+                slider.foregroundWidget = MakeUI("Foreground", slider.transform).AddComponent<UISprite>();
+                TrySet(settings, bar, slider);
+            }
+
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component);
+            // The profile's connection label is localised by key.
+            if (settings != null) Add(((Component)Get(settings, "profileConnectionSubStatusLabel")).gameObject, "CyneRa.Legacy.SL_NGUILabel");
         }
     }
 }

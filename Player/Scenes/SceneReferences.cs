@@ -49,7 +49,15 @@ namespace Player
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || type.IsGenericTypeDefinition) return null;
-                if (IsWidget(type)) return Child(name, parent).AddComponent(type);
+                if (IsWidget(type))
+                {
+                    var widget = Child(name, parent).AddComponent(type);
+                    // An input field shows its text in a label of its own.
+                    if (widget is UIInput input) input.label = Child("Label", widget.transform).AddComponent<UILabel>();
+                    // What NGUI clicks on: inputs and buttons carry a collider.
+                    if ((widget is UIInput || widget is UIButton) && widget.GetComponent<BoxCollider>() == null) widget.gameObject.AddComponent<BoxCollider>();
+                    return widget;
+                }
                 var existing = UnityEngine.Object.FindObjectOfType(type);
                 if (existing != null) return existing;
                 if (depth <= 0) return null;

@@ -9,10 +9,12 @@ namespace Player
 
         public static void Register()
         {
+            ProjectSettings.Apply();
             SceneManager.RegisterScene(Persistent, PersistentScene.Build);
             SceneManager.RegisterScene(SplashOnlyScene.Name, SplashOnlyScene.Build);
             SceneManager.RegisterScene(LoginScene.Name, LoginScene.Build);
             SceneManager.RegisterScene(StartScene.Name, StartScene.Build);
+            SceneManager.RegisterScene(EditorScene.Name, EditorScene.Build);
             SceneManager.RegisterScene(AdvanceModuleScene.Name, AdvanceModuleScene.Build);
             SceneManager.RegisterScene(MeshImporterScene.Name, MeshImporterScene.Build);
             StartScenePopups.Register();

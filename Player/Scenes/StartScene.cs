@@ -30,13 +30,17 @@ namespace Player
             TrySet(references, "freeDesignPanel", MakeUI("FreeDesignPanel", root.transform));
 
             var gallery = MakeUI("Gallery", root.transform);
-            var wrap = MakeUI("GalleryWrapContent", gallery.transform);
+            var grid = MakeUI("GalleryGrid", gallery.transform);
+            grid.AddComponent<UIPanel>();
+            grid.AddComponent<UIScrollView>().verticalScrollBar = MakeUI("GalleryScrollBar", gallery.transform).AddComponent<UIScrollBar>();
+            var wrap = MakeUI("GalleryWrapContent", grid.transform);
             var wrapContent = wrap.AddComponent<UIWrapContent>();
             wrapContent.columnCount = 4;
             for (int i = 0; i < 8; i++) Add(MakeUI("GalleryItem" + i, wrap.transform), "CyneRa.Legacy.BrowserItemClick");
 
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
             TrySet(designs, "wrapContent", wrapContent);
+            TrySet(designs, "gridPanel", grid);
             TrySet(designs, "selectedGalleryItemRoot", Make("SelectedGalleryItem", gallery.transform, false));
             TrySet(designs, "ownedDesignsLoadingLabel", Make("OwnedDesignsLoading", gallery.transform, false));
             foreach (var button in new[] { "buttonGallery", "buttonMyDesigns", "buttonOtherUsersDesigns" })
@@ -46,10 +50,16 @@ namespace Player
                 TrySet(designs, button, selectable);
             }
             Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
+            // The browsers whose designs the gallery also looks up.
+            Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
+            Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
 
             // Every other reference the scene file sets gets a plain object of its own.
+            // (The gallery's selection and current tab are set at run time: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                SceneReferences.Fill(component);
+                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery" } : new string[0]);
+            // The home page camera draws the NGUI home page.
+            if (references != null) Add(((Component)Get(references, "homePageCamera")).gameObject, "UICamera");
         }
     }
 }

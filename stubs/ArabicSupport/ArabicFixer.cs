@@ -33,14 +33,16 @@ namespace ArabicSupport
             return new string(chars);
         }
 
+        /// <summary>The already fixed text, left on one line (lines are not re-wrapped).</summary>
         public static string GetCorrectMultiLineText(string text, int width, UIFont font, int fontSize)
         {
-            return Fix(text, true);
+            return text;
         }
 
+        /// <summary>The already fixed text, left on one line (lines are not re-wrapped).</summary>
         public static string GetCorrectMultiLineTextTMP(TMPro.TMP_Text textComponent, string text, int width, float fontSize)
         {
-            return Fix(text, true);
+            return text;
         }
 
         /// <summary>In Arabic, left and right pivots swap sides.</summary>

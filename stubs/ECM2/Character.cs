@@ -55,10 +55,11 @@ namespace ECM2
         protected virtual void OnTriggerEnter(Collider other) { }
         protected virtual void OnTriggerExit(Collider other) { }
 
-        protected virtual void Update()
+        /// <summary>The movement runs in the physics step, so a subclass's own Update leaves it running.</summary>
+        protected virtual void FixedUpdate()
         {
             if (isPaused && m_PauseMovement) return;
-            float deltaTime = Time.deltaTime;
+            float deltaTime = Time.fixedDeltaTime;
             Simulate(deltaTime);
             UpdateRotation(deltaTime);
         }

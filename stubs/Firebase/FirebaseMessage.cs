@@ -9,5 +9,7 @@ namespace Firebase.Messaging
         public bool NotificationOpened { get; set; }
         public string MessageId { get; set; }
         public string From { get; set; }
+        public FirebaseNotification Notification { get; set; }
+        public System.Uri Link { get; set; }
     }
 }

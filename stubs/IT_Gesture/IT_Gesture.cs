@@ -1,4 +1,5 @@
-// Stand-in for IT_Gesture (IT_Gesture input toolkit): the gesture events the code subscribes to; the Player or a test raises them with the Fire* helpers (no recogniser runs).
+// Stand-in for IT_Gesture (IT_Gesture input toolkit): the gesture events the code subscribes to. An IT_Gesture in the scene raises the mouse button events
+// from Input each frame, as the package's basic detector does; the other gestures are raised with the Fire* helpers (no gesture recogniser runs).
 using System;
 using UnityEngine;
 
@@ -42,4 +43,23 @@ public class IT_Gesture : MonoBehaviour
     public static void FireTouchDown(Touch touch) { onTouchDownE?.Invoke(touch); }
     public static void FireTouchPos(Vector2 pos) { onTouchPosE?.Invoke(pos); }
     public static void FireTouchUp(Touch touch) { onTouchUpE?.Invoke(touch); }
+
+    static IT_Gesture s_Detector;
+
+    void OnEnable() { if (s_Detector == null) s_Detector = this; }
+    void OnDisable() { if (s_Detector == this) s_Detector = null; }
+
+    /// <summary>The basic detector: left, right and middle mouse buttons down, held and up, at the mouse position.</summary>
+    void Update()
+    {
+        if (s_Detector != this) return;
+        Vector2 pos = Input.mousePosition;
+        if (Input.GetMouseButtonDown(0)) onMouse1DownE?.Invoke(pos);
+        else if (Input.GetMouseButton(0)) onMouse1E?.Invoke(pos);
+        if (Input.GetMouseButtonUp(0)) onMouse1UpE?.Invoke(pos);
+        if (Input.GetMouseButtonDown(1)) onMouse2DownE?.Invoke(pos);
+        if (Input.GetMouseButtonUp(1)) onMouse2UpE?.Invoke(pos);
+        if (Input.GetMouseButtonDown(2)) onMouse3DownE?.Invoke(pos);
+        if (Input.GetMouseButtonUp(2)) onMouse3UpE?.Invoke(pos);
+    }
 }

@@ -96,7 +96,8 @@ namespace PicaVoxel
             XSize = xSize; YSize = ySize; ZSize = zSize;
         }
 
-        public void ChangeCurrentFrameSize(int xSize, int ySize, int zSize) { SetBounds(xSize, ySize, zSize, true); }
+        /// <summary>Resizes the current frame, keeping the blocks that still fit.</summary>
+        public void ChangeCurrentFrameSize(int xSize, int ySize, int zSize, bool loading = false) { SetBounds(xSize, ySize, zSize, true); }
 
         public bool IsEmpty()
         {

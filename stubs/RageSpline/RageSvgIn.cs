@@ -1,4 +1,4 @@
-// Stand-in for RageSvgIn (RageSpline's SVG importer): ImportData parses the SVG text and makes, under this object, one child with a RageSpline for every subpath of its path, rect, circle, ellipse, line, polyline and polygon elements (through g, svg, a and use), in document order, each later piece a little nearer the camera (lower z). Group and element transforms are baked into the points, y is turned up. Fill and stroke come from attributes and style (colours, opacity, gradients by their first and last stops); CSS classes, clip paths, masks and text are not read. Returns false when the text is not an SVG document.
+// Stand-in for RageSvgIn (RageSpline's SVG importer): ImportData parses the SVG text and makes, under this object, one child with a RageSpline for every subpath of its path, rect, circle, ellipse, line, polyline and polygon elements (through g, svg, a and use), in document order, each later piece a little nearer the camera (lower z). Group and element transforms are baked into the points, y is turned up. Fill and stroke come from attributes, class rules of style elements and the style attribute (colours, opacity, gradients by their first and last stops); clip paths, masks and text are not read. Returns false when the text is not an SVG document.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -63,6 +63,7 @@ public class RageSvgIn : MonoBehaviour
 
     readonly Dictionary<string, XmlElement> m_ById = new Dictionary<string, XmlElement>();
     readonly Dictionary<string, List<Color>> m_GradientStops = new Dictionary<string, List<Color>>();
+    readonly Dictionary<string, string> m_ClassRules = new Dictionary<string, string>();
     int m_PieceCount;
 
     public bool ImportData(ref string svgData)
@@ -88,6 +89,7 @@ public class RageSvgIn : MonoBehaviour
 
         m_ById.Clear();
         m_GradientStops.Clear();
+        m_ClassRules.Clear();
         m_PieceCount = 0;
         foreach (XmlNode node in document.GetElementsByTagName("*"))
         {
@@ -95,6 +97,10 @@ public class RageSvgIn : MonoBehaviour
             if (element == null) continue;
             string id = element.GetAttribute("id");
             if (!string.IsNullOrEmpty(id) && !m_ById.ContainsKey(id)) m_ById[id] = element;
+        }
+        foreach (XmlNode node in document.GetElementsByTagName("*"))
+        {
+            if (node is XmlElement styleElement && styleElement.LocalName == "style") ReadClassRules(styleElement.InnerText);
         }
         foreach (var pair in m_ById)
         {
@@ -116,7 +122,7 @@ public class RageSvgIn : MonoBehaviour
             case "metadata": case "text": case "image":
                 return;
         }
-        Style style = ReadStyle(element, parentStyle);
+        Style style = ReadStyle(element, parentStyle, m_ClassRules);
         if (Attr(element, "display") == "none" || Attr(element, "visibility") == "hidden") return;
         Matrix matrix = parentMatrix * ParseTransform(element.GetAttribute("transform"));
 
@@ -286,11 +292,11 @@ public class RageSvgIn : MonoBehaviour
         return stops;
     }
 
-    static Style ReadStyle(XmlElement element, Style parent)
+    static Style ReadStyle(XmlElement element, Style parent, Dictionary<string, string> classRules)
     {
         var style = parent.Inherit();
         style.opacity = parent.opacity;
-        var props = Properties(element);
+        var props = Properties(element, classRules);
         if (props.TryGetValue("fill", out string fill)) style.fill = fill;
         if (props.TryGetValue("stroke", out string stroke)) style.stroke = stroke;
         if (props.TryGetValue("stroke-width", out string width)) style.strokeWidth = Number(width, 1f);
@@ -300,22 +306,57 @@ public class RageSvgIn : MonoBehaviour
         return style;
     }
 
-    /// <summary>Presentation attributes, overridden by the style attribute's declarations.</summary>
-    static Dictionary<string, string> Properties(XmlElement element)
+    /// <summary>Presentation attributes, overridden by the element's class rules, then by the style attribute's declarations.</summary>
+    static Dictionary<string, string> Properties(XmlElement element, Dictionary<string, string> classRules = null)
     {
         var props = new Dictionary<string, string>();
         foreach (XmlAttribute attribute in element.Attributes) props[attribute.LocalName] = attribute.Value.Trim();
-        string style = element.GetAttribute("style");
-        if (!string.IsNullOrEmpty(style))
+        if (classRules != null)
         {
-            foreach (string declaration in style.Split(';'))
+            foreach (string name in element.GetAttribute("class").Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
             {
-                int colon = declaration.IndexOf(':');
-                if (colon <= 0) continue;
-                props[declaration.Substring(0, colon).Trim()] = declaration.Substring(colon + 1).Trim();
+                if (classRules.TryGetValue(name, out string rule)) AddDeclarations(props, rule);
             }
         }
+        AddDeclarations(props, element.GetAttribute("style"));
         return props;
+    }
+
+    static void AddDeclarations(Dictionary<string, string> props, string declarations)
+    {
+        if (string.IsNullOrEmpty(declarations)) return;
+        foreach (string declaration in declarations.Split(';'))
+        {
+            int colon = declaration.IndexOf(':');
+            if (colon <= 0) continue;
+            props[declaration.Substring(0, colon).Trim()] = declaration.Substring(colon + 1).Trim();
+        }
+    }
+
+    /// <summary>Rules of a style element whose selectors are classes (".a, .b { fill: red }"); other selectors are skipped.</summary>
+    void ReadClassRules(string css)
+    {
+        if (string.IsNullOrEmpty(css)) return;
+        for (int start = css.IndexOf("/*"); start >= 0; start = css.IndexOf("/*"))
+        {
+            int end = css.IndexOf("*/", start + 2);
+            css = end < 0 ? css.Substring(0, start) : css.Remove(start, end + 2 - start);
+        }
+        int i = 0;
+        while (i < css.Length)
+        {
+            int open = css.IndexOf('{', i), close = open < 0 ? -1 : css.IndexOf('}', open);
+            if (open < 0 || close < 0) break;
+            string body = css.Substring(open + 1, close - open - 1);
+            foreach (string selector in css.Substring(i, open - i).Split(','))
+            {
+                string name = selector.Trim();
+                if (name.Length < 2 || name[0] != '.' || name.IndexOfAny(new[] { ' ', '>', ':', '#', '[' }) >= 0) continue;
+                name = name.Substring(1);
+                m_ClassRules[name] = m_ClassRules.TryGetValue(name, out string earlier) ? earlier + ";" + body : body;
+            }
+            i = close + 1;
+        }
     }
 
     static string Attr(XmlElement element, string name)

@@ -14,6 +14,7 @@ namespace SmartLocalization
         static LanguageManager s_Instance;
 
         readonly Dictionary<string, string> m_Texts = new Dictionary<string, string>();
+        bool m_HasFile;
         SmartCultureInfoCollection m_Cultures;
 
         public event ChangeLanguageEventHandler OnChangeLanguage;
@@ -64,9 +65,11 @@ namespace SmartLocalization
             if (s_Instance == this) s_Instance = null;
         }
 
-        /// <summary>The text of a key in the current language, or null when there is none.</summary>
+        /// <summary>The text of a key in the current language, or null when there is none. Without the language's file
+        /// (the texts are assets, not in the source) every key stands for its own text.</summary>
         public string GetTextValue(string key)
         {
+            if (!m_HasFile) return key;
             return key != null && m_Texts.TryGetValue(key, out var value) ? value : null;
         }
 
@@ -106,6 +109,7 @@ namespace SmartLocalization
             CurrentlyLoadedCulture = culture;
             m_Texts.Clear();
             var asset = Resources.Load<TextAsset>(ResourceFolder + "Language." + culture.languageCode);
+            m_HasFile = asset != null;
             if (asset == null) return;
             foreach (var data in XDocument.Parse(asset.text).Root.Elements("data"))
             {

@@ -30,6 +30,7 @@ namespace Tests.LegacySocial
         readonly CancellationTokenSource _stop = new CancellationTokenSource();
 
         public Func<Request, string> Answer = r => "{\"result\":1}";
+        public Func<Request, int> Status = r => 200;
         public string Address { get; }
         public IReadOnlyList<Request> Requests { get { return _requests.ToList(); } }
 
@@ -74,6 +75,7 @@ namespace Tests.LegacySocial
                 var bytes = Encoding.UTF8.GetBytes(answer);
                 try
                 {
+                    context.Response.StatusCode = Status(request);
                     context.Response.ContentType = "application/json";
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     context.Response.Close();

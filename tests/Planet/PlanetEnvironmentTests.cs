@@ -73,6 +73,18 @@ namespace Tests.Planet
             }
             Assert.Equal(16, chunks.Select(c => c.name).Distinct().Count());
 
+            // Together the chunks tile the whole 32 x 32 terrain, with no gaps or overlaps.
+            float area = 0f;
+            foreach (var chunk in chunks)
+            {
+                Mesh mesh = chunk.GetComponent<MeshFilter>().mesh;
+                var v = mesh.vertices;
+                var t = mesh.triangles;
+                for (int i = 0; i < t.Length; i += 3)
+                    area += Mathf.Abs((v[t[i + 1]].x - v[t[i]].x) * (v[t[i + 2]].z - v[t[i]].z) - (v[t[i + 2]].x - v[t[i]].x) * (v[t[i + 1]].z - v[t[i]].z)) / 2f;
+            }
+            Assert.InRange(area, 1024f * 0.999f, 1024f * 1.001f);
+
             // The config was cached for the next visit; fog and weather came from it.
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "PlanetEnvironmentConfigs", Key + "_Config.enviro")));
             var fog = GameObject.Find("FOG_CONTAINER");

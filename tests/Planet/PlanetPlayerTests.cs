@@ -50,6 +50,12 @@ namespace Tests.Planet
             Assert.NotNull(player);
             Assert.Null(player.GetComponent<PlanetPlayerController>().LocalClientNetworkObject);
             Assert.False(scene.Saw("PlanetCollab_TrySpawnFishNetObject"));
+
+            // The in-scene UI handler puts the player's name plate over its head.
+            EngineLoop.Frames(2);
+            var plate = player.GetComponentInChildren<CyneRa.PlanetCollabScene.UI.PlanetCollab_InScenePlayerNameUI>();
+            Assert.NotNull(plate);
+            Assert.Equal(new Vector3(0f, 2.2f, 0f), plate.transform.localPosition);
         }
     }
 }

@@ -119,7 +119,7 @@ namespace WindowsUpdate {
         public bool DownloadRepair() {
             string fastBuildCachePath = Path.Combine("PATCH", "builds");
 
-            string baseDownloadUrl = "https://updatecdn.example//versions/win/builds/";
+            string baseDownloadUrl = UpdateServerSettings.BuildsRoot;
 
             // The index is downloaded once and cached in checksumIndex, so later calls reuse it
             // rather than fetching it again.

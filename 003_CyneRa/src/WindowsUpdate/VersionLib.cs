@@ -28,7 +28,7 @@ namespace WindowsUpdate {
             versions.Clear();
             patches.Clear();
 
-            const string versionIndexUrl = "https://updates.example/versions/win/index";
+            string versionIndexUrl = UpdateServerSettings.IndexRoot + "index";
             string versionsIndexChecksum = NetworkHelper.DownloadText(versionIndexUrl);
 
             string[] lines = versionsIndexChecksum.Split(new char[]{'\n'});
@@ -44,7 +44,7 @@ namespace WindowsUpdate {
                         if (selectedStream == null)
                             selectedStream = stream;
                         if (bits.Length >= 2 && !string.IsNullOrWhiteSpace(bits[1])) {
-                            stream.ReadFromServer("https://updates.example/versions/win/version_info/"+bits[1].Trim());
+                            stream.ReadFromServer(UpdateServerSettings.IndexRoot + "version_info/"+bits[1].Trim());
                             stream.Parse();
                         }
                     }

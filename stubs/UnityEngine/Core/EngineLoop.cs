@@ -44,6 +44,7 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime = DefaultDeltaTime)
         {
+            UnitySynchronizationContext.Install();
             int fixedSteps = Time.Advance(deltaTime);
             for (int i = 0; i < fixedSteps; i++)
             {
@@ -53,6 +54,7 @@ namespace UnityEngine
             RunStarts();
             Send("Update");
             Guard(OnUpdate);
+            UnitySynchronizationContext.ExecuteTasks();
             RunInvokes();
             RunCoroutines(false);
             foreach (var op in s_Operations.ToList())
@@ -228,6 +230,7 @@ namespace UnityEngine
             foreach (var so in ScriptableObject.Live.ToList()) so.DestroyNow();
             SceneManagement.SceneManager.Reset();
             s_Coroutines.Clear(); s_Invokes.Clear(); s_Destroys.Clear(); s_StartQueue.Clear(); s_Operations.Clear();
+            UnitySynchronizationContext.Clear();
             Time.Reset();
             Input.Reset();
             Application.Reset();

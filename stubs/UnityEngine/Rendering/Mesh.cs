@@ -14,6 +14,7 @@ namespace UnityEngine
         Vector4[] m_Tangents = new Vector4[0];
         Color[] m_Colors = new Color[0];
         Vector4[][] m_UVs = new Vector4[8][];
+        readonly int[] m_UVDimensions = new int[8];
         int[][] m_Indices = { new int[0] };
         MeshTopology[] m_Topologies = { MeshTopology.Triangles };
         Bounds m_Bounds;
@@ -125,6 +126,19 @@ namespace UnityEngine
             var part = new int[length];
             for (int k = 0; k < length; k++) part[k] = indices[start + k];
             SetIndices(part, topology, submesh, calculateBounds, baseVertex);
+        }
+
+        /// <summary>The layout of the mesh's vertex data: position, then normal, tangent, colour and the UV channels it has (with the dimension they were set with).</summary>
+        public VertexAttributeDescriptor[] GetVertexAttributes()
+        {
+            var list = new List<VertexAttributeDescriptor>();
+            if (m_Vertices.Length > 0) list.Add(new VertexAttributeDescriptor(VertexAttribute.Position, VertexAttributeFormat.Float32, 3));
+            if (m_Normals.Length > 0) list.Add(new VertexAttributeDescriptor(VertexAttribute.Normal, VertexAttributeFormat.Float32, 3));
+            if (m_Tangents.Length > 0) list.Add(new VertexAttributeDescriptor(VertexAttribute.Tangent, VertexAttributeFormat.Float32, 4));
+            if (m_Colors.Length > 0) list.Add(new VertexAttributeDescriptor(VertexAttribute.Color, VertexAttributeFormat.Float32, 4));
+            for (int c = 0; c < m_UVs.Length; c++)
+                if (m_UVs[c] != null) list.Add(new VertexAttributeDescriptor(VertexAttribute.TexCoord0 + c, VertexAttributeFormat.Float32, m_UVDimensions[c] > 0 ? m_UVDimensions[c] : 2));
+            return list.ToArray();
         }
 
         /// <summary>Whether the mesh has data for the attribute (position, normal, tangent, color, UV channels).</summary>
@@ -344,6 +358,7 @@ namespace UnityEngine
                 return;
             }
             m_UVs[channel] = value;
+            m_UVDimensions[channel] = dimension;
         }
 
         Vector4[] UVChannel(int channel)

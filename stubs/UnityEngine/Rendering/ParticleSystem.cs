@@ -30,6 +30,14 @@ namespace UnityEngine
         }
 
         public ShapeModule shape { get; } = new ShapeModule();
+        public TrailModule trails { get; } = new TrailModule();
+
+        public class TrailModule
+        {
+            public bool enabled { get; set; }
+            public MinMaxGradient colorOverLifetime { get; set; } = new MinMaxGradient(Color.white);
+            public MinMaxGradient colorOverTrail { get; set; } = new MinMaxGradient(Color.white);
+        }
 
         public class ShapeModule
         {

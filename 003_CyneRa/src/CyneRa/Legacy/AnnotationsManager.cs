@@ -1,4 +1,5 @@
 using DarkTonic.MasterAudio;
+using IEnumerableExtension = Custom.Tool.IEnumerableExtension;
 using DataModel;
 using CyneRa.Drawing;
 using DG.Tweening;

@@ -41,6 +41,11 @@ namespace CyneRa.Legacy
             testYourMetal,
             seeResults,
             gallery,
+            // Values the callers use that were missing:
+            all,
+            easy,
+            practice,
+            rocket
         }
 
         public enum RewardType
@@ -48,6 +53,8 @@ namespace CyneRa.Legacy
             points,
             tokens,
             shape,
+            // Values the callers use that were missing:
+            none
         }
 
         public int idx;

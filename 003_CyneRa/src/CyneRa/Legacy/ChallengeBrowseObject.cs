@@ -5,6 +5,7 @@ using ArabicSupport;
 using DarkTonic.MasterAudio;
 
 using UnityEngine;
+using CyneRa.Extensions;
 
 namespace CyneRa.Legacy
 {

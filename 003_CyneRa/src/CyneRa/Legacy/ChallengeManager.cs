@@ -222,6 +222,8 @@ namespace CyneRa.Legacy
             advancedChallenges,
             videoRoom,
             chooseYourPath,
+            // Values the callers use that were missing:
+            basicChallenges
         }
         public ChallengeLocation currentLoadedChallenges;
 

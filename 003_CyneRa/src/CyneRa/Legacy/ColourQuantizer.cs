@@ -1,4 +1,5 @@
 using System;
+using IEnumerableExtension = Custom.Tool.IEnumerableExtension;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -13,6 +13,8 @@ namespace CyneRa.Legacy
         AvatarHair=4,
         AvatarPaint=5,
         AvatarPreset=6,
-        Blocks=7
+        Blocks=7,
+        // Values the callers use that were missing:
+        PartTint
     }
 }

@@ -15,6 +15,8 @@ namespace CyneRa.Legacy {
         Glb           = 8,
         Obj           = 9,
         ConnectedComponent = 10,
-        NoProduct = 11
+        NoProduct = 11,
+        // Values the callers use that were missing:
+        MultiPart3D
     }
 }

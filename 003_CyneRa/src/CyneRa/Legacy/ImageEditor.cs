@@ -513,7 +513,7 @@ namespace CyneRa.Legacy
         /// Scale is added then held between 1/zoomMin and zoomMax, e.g. with zoomMin 5 it never
         /// drops below 0.2.
         /// </summary>
-        public void OnPinchOccurred(float value, bool zoomAtTouchPosition)
+        public void OnPinchOccurred(float value, bool zoomAtTouchPosition = false)
         {
             texture.transform.localScale += new Vector3(value, value, 0);
 

@@ -419,7 +419,7 @@ namespace CyneRa.Legacy
         /// Movement and agent are off during the reparent so the agent does not pull the character
         /// back; they are turned on again only if withMovement.
         /// </summary>
-        public void SetCharacterParent(MECharacter character, Transform parent, bool withMovement)
+        public void SetCharacterParent(MECharacter character, Transform parent, bool withMovement = false)
         {
 	        if (character == trainingLabCharacter)
 	        {

@@ -886,7 +886,7 @@ namespace CyneRa.Legacy
 		/// Ends the lesson. It records the result, updates challenge progress when the time has not
 		/// run out, resets selection and highlights, and logs analytics and the funnel event.
 		/// </summary>
-		public void ShowFinish(bool timeExpired)
+		public void ShowFinish(bool timeExpired = false)
 		{
 			_finished = true;
 

@@ -22,7 +22,17 @@ namespace CyneRa.Legacy
             // Phases the social replies and the login check but missing here; none is "no phase running".
             UnlockShape,
             ThreeDisplayShapeInInventory,
-            none = -1
+            none = -1,
+            // Values the callers use that were missing:
+            Game,
+            Intro,
+            Loading,
+            Medal,
+            Miranda,
+            NewUserWorldIntro,
+            OpenWorldIntro,
+            TrainingLabIntro,
+            Workshop
         }
         
         [Serializable]

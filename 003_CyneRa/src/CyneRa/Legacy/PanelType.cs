@@ -4,6 +4,8 @@ namespace CyneRa.Legacy
 {
     public enum PanelType
     { 
-        regular,competition
+        regular,competition,
+        // Values the callers use that were missing:
+        complete
     }
 }

@@ -5,6 +5,9 @@ namespace CyneRa.Legacy {
         SelectMultipleNoWrong,
         TextInput,
         SelectMultipleRightAndWrong,
-        SelectAnyOneAnswer
+        SelectAnyOneAnswer,
+        // Values the callers use that were missing:
+        SelectOne,
+        SelectOneAnswer
     }
 }

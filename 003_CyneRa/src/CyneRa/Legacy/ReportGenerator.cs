@@ -119,7 +119,7 @@ namespace CyneRa.Legacy
             StartCoroutine(MakerAssets.Instance.ShowFileInput(FileInputType.Report));
         }
 
-        public void GenerateReportAtLocation(string path, bool cancelled)
+        public void GenerateReportAtLocation(string path, bool cancelled = false)
         {
             if (cancelled)
             {

@@ -142,7 +142,7 @@ namespace CyneRa.Legacy
                 ZoomToNormal();
         }
 
-        public void ZoomIn(bool zoomAtTouchPosition)
+        public void ZoomIn(bool zoomAtTouchPosition = false)
         {
             // Dividing by scaleMultiplier cancels the multiply in OnPinchOccurred, so the field of
             // view drops by exactly zoomInStep (80 to 60 by default).
@@ -160,7 +160,7 @@ namespace CyneRa.Legacy
                 ShapeManager.Instance.button3DZoomIn.isEnabled = true;
         }
 
-        public void OnPinchOccurred(float val, bool zoomAtTouchPosition)
+        public void OnPinchOccurred(float val, bool zoomAtTouchPosition = false)
         {
             // Already at a limit in the requested direction; returning early avoids moving the
             // camera or touching the buttons.

@@ -3,6 +3,8 @@ namespace CyneRa.Legacy
     public enum TriggerType
     {
         Tutorial,
-        Timer
+        Timer,
+        // Values the callers use that were missing:
+        FinishLine
     }
 }

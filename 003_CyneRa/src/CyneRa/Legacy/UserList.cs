@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IEnumerableExtension = Custom.Tool.IEnumerableExtension;
 using System.Linq;
 using UnityEngine;
 

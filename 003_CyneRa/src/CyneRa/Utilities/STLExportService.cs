@@ -41,7 +41,7 @@ namespace CyneRa.Utilities
             }
             Instance = this;
         }
-        public void StartUserSTLExportProcess(DesignInfo designInfo, Action fallbackAction)
+        public void StartUserSTLExportProcess(DesignInfo designInfo, Action fallbackAction = null)
         {
             // The passed fallback is discarded here, so _fallbackAction is always null and the
             // fallback invocations below never run.
@@ -280,7 +280,7 @@ namespace CyneRa.Utilities
                     HandleSocialEvents.OnDesignDataReceived -= OnDesignDataReceived;
                     HandleSocialEvents.OnDesignDataReceived += OnDesignDataReceived;
 
-                    SocialManager.Instance.GetDesignData(designInfo.globalUID);
+                    SocialManager.Instance.GetDesignData(designInfo.globalUID, HandleSocialEvents.Instance.gameObject);
                 }
             }
             else

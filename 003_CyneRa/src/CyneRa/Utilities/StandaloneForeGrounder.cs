@@ -39,9 +39,13 @@ namespace CyneRa.Utilities
             IntPtr activeWindow = IntPtr.Zero;
             // Foreground changes by other processes are blocked while the handle is read, then
             // allowed again.
-            LockSetForegroundWindow(LOCK);
-            activeWindow = GetActiveWindow();
-            LockSetForegroundWindow(UNLOCK);
+            // user32 exists only on Windows: elsewhere there is no window handle to read.
+            if (OperatingSystem.IsWindows())
+            {
+                LockSetForegroundWindow(LOCK);
+                activeWindow = GetActiveWindow();
+                LockSetForegroundWindow(UNLOCK);
+            }
             // A zero handle is returned as is; StandaloneBringAppToForeground ignores it.
             if (activeWindow == IntPtr.Zero)
             {

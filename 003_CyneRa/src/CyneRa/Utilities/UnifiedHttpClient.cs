@@ -192,8 +192,10 @@ namespace CyneRa.Utilities
                 {
                     tries++;
                     stopRetry = (tries >= retryLimit);
-                    // The same message object is sent again on retry, so it must not have been
-                    // disposed when a try fails.
+                    // A request message can be sent only once, so a retry sends a copy of it (same
+                    // content, headers and timeout).
+                    if (tries > 1)
+                        message = CopyOf(message);
                     HttpResponseMessage response = await client.SendAsync(message);
                     // Non-success status codes throw here, so they go through the same retry path
                     // as transport errors.
@@ -206,9 +208,8 @@ namespace CyneRa.Utilities
                     if (expStatus["retry"])
                     {
                         Debug.Log("UNIFIED_HTTP - Retry request to: " + message.RequestUri.OriginalString + " number " + tries);
-                        // Content can be null, for example on the HEAD test request; that would
-                        // throw here when a retry is logged.
-                        Debug.Log("UNIFIED_HTTP - Request content: " + message.Content.ReadAsStringAsync());
+                        // Content can be null, for example on a GET or the HEAD test request.
+                        Debug.Log("UNIFIED_HTTP - Request content: " + message.Content?.ReadAsStringAsync());
                         continue;
                     }
                     if (sendExceptionReport)
@@ -219,6 +220,16 @@ namespace CyneRa.Utilities
             // Null means every try failed; callers must check for null instead of catching an
             // exception.
             return null;
+        }
+
+        private static HttpRequestMessage CopyOf(HttpRequestMessage message)
+        {
+            HttpRequestMessage copy = new HttpRequestMessage(message.Method, message.RequestUri) { Content = message.Content, Version = message.Version };
+            foreach (var header in message.Headers)
+                copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            foreach (var option in message.Options)
+                ((IDictionary<string, object>)copy.Options)[option.Key] = option.Value;
+            return copy;
         }
 
         /// <summary>

@@ -13,8 +13,8 @@ namespace CyneRa.Legacy.PatchUpdater
 
     public class Updater
     {
-        public static string CdnServer = "http://cdn.cynera.com";
-        public static string DashServer = "http://dash.cynera.com";
+        public static string CdnServer = "http://127.0.0.1:8080";
+        public static string DashServer = "http://127.0.0.1:8080";
         WindowsUpdate.VersionLib versionLib = new WindowsUpdate.VersionLib();
         WindowsUpdate.Version us;
         WindowsUpdate.Stream onDisk;

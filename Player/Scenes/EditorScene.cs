@@ -1,0 +1,192 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The legacy 3D editor scene, opened additively by LoginManager once the home scene is up: the shape manager
+    /// with its canvas (ShapeCanvas) and the manipulation icons it places around a selection, the editor references
+    /// (ReferenceManagerEditor, which hands the home scene's undo/redo and group buttons to the shape manager), the
+    /// mesh store (MeshManager), the precision tools and snapping, and the voxel editor (World and ModifyTerrain on
+    /// a PicaVoxel volume and its wireframe volume).
+    /// </summary>
+    public static class EditorScene
+    {
+        public const string Name = "Maker3DEditor";
+
+        static void TrySet(Component target, string member, object value)
+        {
+            if (target == null) return;
+            try { Set(target, member, value); }
+            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
+        }
+
+        /// <summary>A component of the given type, unless one is already in the loaded scenes.</summary>
+        static Component AddOnce(Transform parent, string typeName)
+        {
+            var type = Find(typeName);
+            if (type == null) { Console.WriteLine("[Player] " + typeName + " is not in the build."); return null; }
+            var existing = UnityEngine.Object.FindObjectOfType(type);
+            if (existing != null) return (Component)existing;
+            return Make(type.Name, parent).AddComponent(type);
+        }
+
+        public static void Build(Scene scene)
+        {
+            var root = Make("EditorRoot");
+
+            // The shape manager first: the editor references hand it the home scene's widgets in their Awake.
+            var shapes = Make("ShapeManager", root.transform);
+            var shapeManager = Add(shapes, "CyneRa.Legacy.ShapeManager");
+            var canvas = Make("ShapesCanvas", shapes.transform);
+            var shapeCanvas = Add(canvas, "CyneRa.Legacy.ShapeCanvas");
+            TrySet(shapeCanvas, "canvas", canvas.transform);
+            TrySet(shapeManager, "canvas", canvas.transform);
+            TrySet(shapeManager, "shapeCanvas", shapeCanvas);
+            TrySet(shapeManager, "globalShapeScalingFactor", 20f);
+            TrySet(shapeManager, "freeRotateSpeedCurveByScalar", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+            TrySet(shapeManager, "dpiControlMultiplier", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+            TrySet(shapeManager, "cachedOriginMatrix", Make("OriginMatrix", shapes.transform).transform);
+            foreach (var material in new[] { "materialMaker3DObject", "materialNote", "wireframeMaterialMaker3DObject", "wireframeMaterialInGroup",
+                                             "wireframeMaterialNotInGroup", "wireframeInsideObject", "wireframeInsideBlocker", "snapTargetMaterial",
+                                             "silhouettedDiffuseMaterial", "selectionLineMaterial", "subtractionLineMaterial" })
+                TrySet(shapeManager, material, new Material(Shader.Find("Standard")) { name = material });
+
+            // Each manipulation icon (move, rotate, scale, delete...) is a small clickable object with a collider; the
+            // scene holds one of each, hidden until a shape is selected.
+            var icons = Make("ShapeControls", shapes.transform);
+            var iconsType = Find("CyneRa.Legacy.CachedShapeUIs");
+            var uiType = Find("CyneRa.Legacy.ShapeUIType");
+            if (iconsType != null && uiType != null)
+            {
+                var cached = (IDictionary)Activator.CreateInstance(iconsType);
+                var prefabs = (IDictionary)Activator.CreateInstance(Find("CyneRa.Legacy.ShapeUIPrefabs"));
+                foreach (var kind in Enum.GetValues(uiType))
+                {
+                    var icon = Make(kind.ToString(), icons.transform, false);
+                    icon.AddComponent<BoxCollider>();
+                    cached[kind] = icon;
+                    prefabs[kind] = icon;
+                }
+                TrySet(shapeManager, "cachedShapeUIs", cached);
+                TrySet(shapeManager, "shapeUIPrefabs", prefabs);
+            }
+
+            // The shape menu (delete, boolean, snap, flip, duplicate, group, capture) hands its seven buttons to the
+            // shape manager's icons in its Awake.
+            var menuType = Find("CyneRa.Legacy.MenuControl");
+            if (menuType != null && iconsType != null)
+            {
+                var menu = Make("MenuControl", shapes.transform).AddComponent(menuType);
+                var controlType = menuType.GetNestedType("Control");
+                var controls = Array.CreateInstance(controlType, 7);
+                for (int i = 0; i < controls.Length; i++)
+                {
+                    var control = Activator.CreateInstance(controlType);
+                    var button = Make("MenuButton" + i, menu.transform, false);
+                    button.AddComponent<BoxCollider>();
+                    controlType.GetField("o").SetValue(control, button);
+                    controlType.GetField("shaper").SetValue(control, true);
+                    controls.SetValue(control, i);
+                }
+                TrySet(menu, "controls", controls);
+                TrySet(shapeManager, "menuControl", menu);
+            }
+
+            // The outline editor of the shape drawer: a spline whose points the runtime editor moves.
+            if (Find("CyneRa.Legacy.RuntimeEditor") is Type runtimeEditorType && UnityEngine.Object.FindObjectOfType(runtimeEditorType) == null)
+            {
+                // Hidden until the drawer opens it (ShapeEditor shows it to draw a shape).
+                var meshCreator = Make("MeshCreator", root.transform, false);
+                var outline = Make("Outline", meshCreator.transform);
+                outline.AddComponent<RageSpline>();
+                outline.AddComponent(runtimeEditorType);
+                var shapeEditorType = Find("CyneRa.Legacy.ShapeEditor");
+                var shapeEditor = shapeEditorType != null ? (Component)UnityEngine.Object.FindObjectOfType(shapeEditorType) : null;
+                if (shapeEditor != null) TrySet(shapeEditor, "meshCreator", meshCreator);
+            }
+
+            // The editor camera (made with the splash references) orbits the canvas's centre and fits its view to the
+            // editor's viewport.
+            var splashType = Find("CyneRa.Legacy.ReferenceManagerSplash");
+            var splash = splashType?.GetField("Instance")?.GetValue(null) as Component;
+            var editorCamera = splash != null ? Get(splash, "editorShapesCamera") as Camera : null;
+            var orbitType = Find("CyneRa.Legacy.CameraOrbit");
+            if (editorCamera != null && orbitType != null && editorCamera.GetComponent(orbitType) == null)
+            {
+                var orbit = editorCamera.gameObject.AddComponent(orbitType);
+                TrySet(orbit, "_camera", editorCamera);
+                TrySet(orbit, "target", Make("CameraTarget", root.transform).transform);
+                TrySet(orbit, "distance", 120f);
+                TrySet(orbit, "y", 50f);
+                if (editorCamera.GetComponent<UIViewport>() == null) editorCamera.gameObject.AddComponent<UIViewport>();
+            }
+
+            // The UI event system the editor asks which text field is being typed in.
+            if (UnityEngine.EventSystems.EventSystem.current == null)
+                Make("EventSystem", root.transform).AddComponent<UnityEngine.EventSystems.EventSystem>();
+
+            // The editor's other managers, unless the scenes already loaded hold them.
+            foreach (var type in new[] { "CyneRa.Legacy.DimensionsManager", "CyneRa.Legacy.GetSnapShot", "CyneRa.Legacy.Colours", "CyneRa.Legacy.PopupTutorials",
+                                         "CyneRa.Legacy.GameMaker", "CyneRa.Legacy.HeroEditor", "CyneRa.Legacy.ReplayManager", "CyneRa.Legacy.ARManager",
+                                         "CyneRa.Legacy.MeshImporter", "CyneRa.Legacy.TextPanelState", "CyneRa.Legacy.ShapeCapture", "CyneRa.Legacy.AnnotationsManager",
+                                         "CyneRa.Legacy.ChallengeManager", "CyneRa.Legacy.PopulateAssets", "CyneRa.Legacy.ShapeExplorer", "CyneRa.Legacy.WarningManager",
+                                         "CyneRa.Legacy.SelectedGalleryItem", "CyneRa.Legacy.Onboarding", "CyneRa.Legacy.CompleteStepsHandler",
+                                         "CyneRa.Legacy.SpecialModeUIController", "CyneRa.Legacy.ColourQuantizer", "CyneRa.Legacy.DesktopInputManager" })
+                AddOnce(root.transform, type);
+
+            var editor = Make("ReferenceManagerEditor", root.transform);
+            var references = Add(editor, "CyneRa.Legacy.ReferenceManagerEditor");
+            // The build platform under the canvas: a plain one and the detailed one, each a mesh with its grid material.
+            var platformRoot = Make("PlatformRoot", editor.transform);
+            TrySet(references, "platformRoot", platformRoot);
+            foreach (var platform in new[] { "platformObject", "simplePlatformObject", "simpleARPlatformObject" })
+            {
+                var go = Make(platform, platformRoot.transform);
+                go.AddComponent<MeshFilter>();
+                go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = platform };
+                TrySet(references, platform, go);
+            }
+            var inner = Make("BaseInner", platformRoot.transform).AddComponent<MeshRenderer>();
+            TrySet(references, "baseInnerRenderer", inner);
+            var productCreator = Add(Make("ProductCreator", editor.transform), "CyneRa.Legacy.ProductCreator");
+            TrySet(references, "productCreator", productCreator);
+
+            AddOnce(root.transform, "CyneRa.Legacy.MeshManager");
+            AddOnce(root.transform, "CyneRa.Legacy.PrecisionToolUIManager");
+
+            // Prefabs and pictures the editor loads from Resources, under an inactive holder: the snapping tool and
+            // the voxel editor's material swatches (lava, ice, grass, brick, stone, wood).
+            var held = Make("EditorPrefabs", null, false);
+            var snapping = Make("SnappingToolController", held.transform);
+            Add(snapping, "CyneRa.Legacy.SnappingToolController");
+            Resources.Register("Prefabs/SnappingToolController", snapping);
+            Resources.Register("SnappingIndicator", Make("SnappingIndicator", held.transform));
+            Resources.Register("Prefabs/SpecialModeUI", MakeUI("SpecialModeUI", held.transform));
+            foreach (var swatch in new[] { "lava", "ice", "grass", "red_brick", "grey_stone", "wood" })
+                Resources.Register("Items/" + swatch, new Texture2D(32, 32, TextureFormat.RGBA32, false) { name = swatch });
+
+            // The voxel editor: the world and its terrain tool on one object, editing a 32-cube volume; a second volume
+            // shows the wireframe of a selection being moved.
+            var worldObject = Make("World", root.transform);
+            var modifyTerrain = Add(worldObject, "CyneRa.Legacy.ModifyTerrain");
+            var world = Add(worldObject, "CyneRa.Legacy.World");
+            TrySet(world, "modifyTerrain", modifyTerrain);
+            var volume = Make("VoxelObject", worldObject.transform).AddComponent<PicaVoxel.Volume>();
+            volume.CreateNew(32, 32, 32);
+            var wireframe = Make("WireframeVoxelObject", worldObject.transform).AddComponent<PicaVoxel.Volume>();
+            wireframe.CreateNew(32, 32, 32);
+            TrySet(modifyTerrain, "voxelObject", volume);
+            TrySet(modifyTerrain, "wireframeVoxelObject", wireframe);
+            TrySet(references, "voxelObject", volume.gameObject);
+
+            // Every other reference the scene file sets gets a plain object of its own.
+            foreach (var holder in new[] { root, held })
+                foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
+                    SceneReferences.Fill(component);
+        }
+    }
+}

@@ -1,0 +1,314 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Custom.Tool;
+using Cysharp.Threading.Tasks;
+using Doozy.Engine.UI;
+using Habrador_Computational_Geometry;
+using Habrador_Computational_Geometry.Marching_Squares;
+using ImageExtrudeWrapper;
+using MantisLODNativeRuntime;
+using MCut_Dotnet;
+using SmartLocalization;
+using SmartLocalization.Editor;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Player.SceneBuilder;
+
+namespace Tests.CustomLibraries
+{
+    /// <summary>J31, J33–J35, J37: popups and tooltips, mesh booleans, runtime LOD, geometry helpers and localised text.</summary>
+    public class LibraryTests
+    {
+        /// <summary>A bumpy grid of n x n quads (2n² triangles) with normals.</summary>
+        static Mesh Terrain(int n)
+        {
+            var vertices = new List<Vector3>();
+            var triangles = new List<int>();
+            for (int z = 0; z <= n; z++)
+                for (int x = 0; x <= n; x++)
+                    vertices.Add(new Vector3(x, Mathf.Sin(x * 0.7f) * Mathf.Cos(z * 0.5f), z));
+            for (int z = 0; z < n; z++)
+                for (int x = 0; x < n; x++)
+                {
+                    int a = z * (n + 1) + x, b = a + 1, c = a + n + 1, d = c + 1;
+                    triangles.AddRange(new[] { a, c, b, b, c, d });
+                }
+            var mesh = new Mesh { name = "Terrain" };
+            mesh.SetVertices(vertices);
+            mesh.SetTriangles(triangles, 0);
+            mesh.RecalculateNormals();
+            return mesh;
+        }
+
+        /// <summary>Runs frames until the task ends (its work runs on the thread pool meanwhile).</summary>
+        static bool Wait(System.Func<bool> done)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > 30) return false;
+                EngineLoop.Frame();
+                Thread.Sleep(1);
+            }
+            return true;
+        }
+
+        static T Run<T>(UniTask<T> task)
+        {
+            Assert.True(Wait(() => task.Status != UniTaskStatus.Pending));
+            return task.GetAwaiter().GetResult();
+        }
+
+        [Fact]
+        public void TheRuntimeLodSimplifiesAMeshToFewerTrianglesAtEachLevel()
+        {
+            EngineLoop.Reset();
+            var source = Terrain(12);
+            int sourceTriangles = source.triangles.Length / 3;
+            var settings = RuntimeSimplifySettings.Default;
+
+            var half = Run(MantisLodRuntime.SimplifyMeshAsync(source, settings));
+            int halfTriangles = half.triangles.Length / 3;
+            Assert.InRange(halfTriangles, 1, sourceTriangles - 1);
+            Assert.Equal(sourceTriangles, source.triangles.Length / 3);
+
+            var levels = Run(MantisLodRuntime.SimplifyMeshToLevelsAsync(source, settings, new[] { 1f, 0.6f, 0.2f }));
+            Assert.Same(source, levels[0]);
+            int[] counts = levels.Select(m => m.triangles.Length / 3).ToArray();
+            Assert.True(counts[0] > counts[1] && counts[1] > counts[2] && counts[2] > 0, string.Join(",", counts));
+            Assert.All(levels.Skip(1), m => Assert.All(m.triangles, i => Assert.InRange(i, 0, m.vertexCount - 1)));
+        }
+
+        [Fact]
+        public void TheClusterDecimatorKeepsAMeshWithinItsTriangleBudget()
+        {
+            EngineLoop.Reset();
+            var mesh = Terrain(16);
+            var task = MeshClusterDecimator.ClusterDecimateMeshAsync(mesh, 100);
+            Assert.True(Wait(() => task.Status != UniTaskStatus.Pending));
+            task.GetAwaiter().GetResult();
+            Assert.InRange(mesh.triangles.Length / 3, 1, 100);
+        }
+
+        [Fact]
+        public void TheEditorSimplifierReducesTrianglesButKeepsTheVertices()
+        {
+            var source = Terrain(8);
+            Assert.True(MCut_Dotnet.MeshReduceHelper.GetSimplifiedMesh(source.vertices, source.triangles, out var vertices, out var indices, 50f));
+            Assert.Equal(source.vertexCount, vertices.Count);
+            Assert.InRange(indices.Count / 3, 1, 64);
+            Assert.All(indices, i => Assert.InRange(i, 0, vertices.Count - 1));
+            Assert.False(MCut_Dotnet.MeshReduceHelper.GetSimplifiedMesh(null, source.triangles, out _, out _));
+        }
+
+        static GameObject Cube(string name, Vector3 position)
+        {
+            var go = new GameObject(name);
+            go.transform.position = position;
+            var unit = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            go.AddComponent<MeshFilter>().sharedMesh = unit.GetComponent<MeshFilter>().sharedMesh;
+            Object.DestroyImmediate(unit);
+            return go;
+        }
+
+        [Fact]
+        public void AMeshBooleanJobReportsTheMissingNativeLibraryAndGivesNoMesh()
+        {
+            EngineLoop.Reset();
+            var system = new GameObject("Jobs").AddComponent<CustomThreadJobSystem>();
+            var job = new MCutJob();
+            job.Initialize(Cube("Source", Vector3.zero), Cube("Cut", new Vector3(0.5f, 0, 0)), McutOperationType.Subtraction, McutVersionType.Original);
+            Assert.Contains("f ", job.SrcObjStr);
+            JobState state = JobState.None;
+            system.QueueJob(job, (s, j) => state = s);
+            Assert.True(Wait(() => state != JobState.None));
+            Assert.Equal(JobState.Completed, state);
+            Assert.Contains("MCut_Wrapper_Dotnet", MCutJob.ErrorMsg);
+            Assert.Empty(MCutJob.MCutResult);
+            Assert.Equal(McutOperationType.ANotB, McutOperationType.Subtraction);
+        }
+
+        [Fact]
+        public void TheConvexHullOfAPointCloudInAPlaneIsItsCorners()
+        {
+            var cloud = new List<Vector3>
+            {
+                new Vector3(0, 2, 0), new Vector3(4, 2.01f, 0), new Vector3(4, 2, 3), new Vector3(0, 1.99f, 3),
+                new Vector3(2, 2, 1), new Vector3(1, 2, 2), new Vector3(2, 2, 0),
+            };
+            Assert.Equal(1, ImageDrawerHelper.CheckProjectionPlane(cloud, out float level));
+            Assert.Equal(2f, level, 2);
+            var corners = new[] { new Vector3(0, level, 0), new Vector3(4, level, 0), new Vector3(4, level, 3), new Vector3(0, level, 3) };
+
+            foreach (bool quick in new[] { false, true })
+            {
+                var hull = ImageDrawerHelper.GetConvexHull2D(cloud, 1, level, quick);
+                var expected = quick ? corners.Take(1).Append(new Vector3(2, level, 0)).Concat(corners.Skip(1)) : corners;
+                Assert.Equal(expected.Count(), hull.Count);
+                foreach (var p in expected) Assert.Contains(hull, h => (h - p).sqrMagnitude < 1e-6f);
+            }
+            Assert.Empty(ImageDrawerHelper.GetConvexHull2D(cloud.Take(2).ToList(), 1, level));
+        }
+
+        [Fact]
+        public void MarchingSquaresGiveEachCellTheCaseOfItsActiveCorners()
+        {
+            var map = new float[3, 3];
+            map[1, 1] = 1f;
+            map[2, 2] = 1f;
+            var grid = new SquareGrid(map, 2f);
+            Assert.Equal(2, grid.squares.GetLength(0));
+            // Corners sit at -2, 0 and 2 on each axis; the active ones are (0,0) and (2,2).
+            Assert.Equal(4, grid.squares[0, 0].configuration);
+            Assert.Equal(1 + 4, grid.squares[1, 1].configuration);
+            Assert.Equal(2, grid.squares[0, 1].configuration);
+            Assert.Equal(8, grid.squares[1, 0].configuration);
+            var cell = grid.squares[0, 0];
+            Assert.Equal(new MyVector2(0, 0), cell.topRight.pos);
+            Assert.Equal(new MyVector2(-1, 0), cell.centreTop.pos);
+        }
+
+        static void RegisterLanguages()
+        {
+            Resources.Register("Localization/AvailableCultures", new TextAsset(
+                "<SmartCultureInfoCollection><cultureInfos>" +
+                "<SmartCultureInfo><languageCode>en</languageCode><englishName>English</englishName><nativeName>English</nativeName><isRightToLeft>false</isRightToLeft></SmartCultureInfo>" +
+                "<SmartCultureInfo><languageCode>ar</languageCode><englishName>Arabic</englishName><nativeName>العربية</nativeName><isRightToLeft>true</isRightToLeft></SmartCultureInfo>" +
+                "</cultureInfos></SmartCultureInfoCollection>"));
+            Resources.Register("Localization/Language.en", new TextAsset("<root><data name=\"Greeting\"><value>Hello</value></data><data name=\"Tip\"><value>Move the shape</value></data></root>"));
+            Resources.Register("Localization/Language.ar", new TextAsset("<root><data name=\"Greeting\"><value>مرحبا</value></data></root>"));
+        }
+
+        [Fact]
+        public void LocalisedTextComesFromTheLanguageManagerAndIsFixedForArabic()
+        {
+            EngineLoop.Reset();
+            RegisterLanguages();
+            new GameObject("Fonts").AddComponent<FontManager>();
+            var go = MakeUI("Label", active: false);
+            var label = go.AddComponent<TextMeshProUGUI>();
+            var localised = go.AddComponent<LocalisedTextExtension>();
+            localised.initialKey = "Greeting";
+            go.SetActive(true);
+            EngineLoop.Frame();
+            Assert.Equal("Hello", label.text);
+
+            localised.LocalisedKey = "Missing";
+            Assert.Equal("Missing", label.text);
+            localised.LocalisedKey = "Greeting";
+
+            LanguageManager.Instance.ChangeLanguage("ar");
+            Assert.True(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);
+            Assert.Equal("مرحبا", localised.arabicUnfixedText);
+            Assert.Equal(new string("مرحبا".Reverse().ToArray()), label.text);
+
+            LanguageManager.Instance.ChangeLanguage("fr");
+            Assert.Equal("ar", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+            LanguageManager.Instance.ChangeLanguage("en");
+            Assert.Equal("Hello", label.text);
+            Assert.False(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);
+        }
+
+        static GameObject Label(Transform parent, string name)
+        {
+            var go = MakeUI(name, parent);
+            go.AddComponent<TextMeshProUGUI>();
+            go.AddComponent<LocalisedTextExtension>();
+            return go;
+        }
+
+        /// <summary>A popup prefab as the popup database holds one: a title and a message label, and a confirm and a cancel button.</summary>
+        static void RegisterPopup(Transform templates, string name, int buttons)
+        {
+            var go = MakeUI(name, templates);
+            var popup = go.AddComponent<UIPopup>();
+            popup.Data.Labels.Add(Label(go.transform, "Title"));
+            popup.Data.Labels.Add(Label(go.transform, "Message"));
+            for (int i = 0; i < buttons; i++)
+            {
+                var button = MakeUI("Button" + i, go.transform);
+                button.AddComponent<Button>();
+                Label(button.transform, "Text");
+                popup.Data.Buttons.Add(button.AddComponent<Doozy.Engine.UI.UIButton>());
+            }
+            UIPopup.RegisterPopup(name, go);
+        }
+
+        static string Text(UIPopup popup, int label) => popup.Data.Labels[label].GetComponent<TextMeshProUGUI>().text;
+
+        [Fact]
+        public void PopupsShowTheirTextOneAtATimeAndTheConfirmButtonRunsItsAction()
+        {
+            EngineLoop.Reset();
+            RegisterLanguages();
+            var templates = Make("Templates", active: false).transform;
+            RegisterPopup(templates, "MessagePopup", 0);
+            RegisterPopup(templates, "ToastPopup", 0);
+            RegisterPopup(templates, "UniversalConfirmPopup", 2);
+            var canvas = MakeUI("PopupCanvas");
+            canvas.AddComponent<UICanvas>().CanvasName = "PopupCanvas";
+
+            var message = PopupGenerator.QueuePopup("MessagePopup", "Saved", "Your design is saved");
+            Assert.True(PopupGenerator.IsPopupDisplaying);
+            Assert.Same(canvas.transform, message.transform.parent);
+            Assert.Equal("Saved", Text(message, 0));
+            Assert.Equal("Your design is saved", Text(message, 1));
+
+            PopupGenerator.ShowToast("Copied");
+            Assert.False(PopupGenerator.IsPopupOpened("ToastPopup"));
+            PopupGenerator.HideCurrentPopup();
+            Assert.True(PopupGenerator.IsPopupOpened("ToastPopup"));
+            Assert.Equal("Copied", Text(UIPopup.LastShownPopup, 0));
+            PopupGenerator.HidePopup("ToastPopup");
+            Assert.False(PopupGenerator.IsPopupDisplaying);
+
+            bool confirmed = false, cancelled = false;
+            var confirm = PopupGenerator.QueueUniversalConfirmPopup(null, "Delete?", "It can't be undone", "Yes", "No",
+                () => confirmed = true, () => cancelled = true, null);
+            Assert.Equal("Yes", confirm.Data.Buttons[0].GetComponentInChildren<TextMeshProUGUI>().text);
+            confirm.Data.Buttons[0].Button.onClick.Invoke();
+            Assert.True(confirmed);
+            Assert.False(cancelled);
+            Assert.False(confirm.IsVisible);
+            EngineLoop.Frame();
+            Assert.True(confirm == null);
+
+            Assert.Null(PopupGenerator.QueuePopup("NoSuchPopup"));
+        }
+
+        [Fact]
+        public void TheTooltipShowsTheTextOfItsKeyAndHides()
+        {
+            EngineLoop.Reset();
+            RegisterLanguages();
+            var parent = MakeUI("Canvas");
+            var go = MakeUI("Tooltip", parent.transform, active: false);
+            var tweenerRoot = MakeUI("TweenerRoot", go.transform);
+            var background = MakeUI("Background", tweenerRoot.transform);
+            var text = Label(background.transform, "Text");
+            var tweener = go.AddComponent<FadeMoveTweener>();
+            tweener.tweenTarget = tweenerRoot;
+            tweener.tweenerType = TweenerType.Fade;
+            tweener.endFadeValue = 1f;
+            var tooltip = go.AddComponent<TooltipManager>();
+            Set(tooltip, "_parentRootRectTransform", parent.transform);
+            Set(tooltip, "_tweenerRootRectTransform", tweenerRoot.transform);
+            Set(tooltip, "_backgroundRectTransform", background.transform);
+            Set(tooltip, "_tooltipText", text.GetComponent<TextMeshProUGUI>());
+            Set(tooltip, "_tweener", tweener);
+            Set(tooltip, "_localisedTextExtention", text.GetComponent<LocalisedTextExtension>());
+            go.SetActive(true);
+            EngineLoop.Frame();
+
+            TooltipManager.ShowToolTipStatic("Tip");
+            Assert.Equal("Move the shape", text.GetComponent<TextMeshProUGUI>().text);
+            Assert.True(tweenerRoot.activeSelf);
+            EngineLoop.RunFor(0.2f);
+            TooltipManager.HideToolTipStatic();
+            Assert.False(tweenerRoot.activeSelf);
+        }
+    }
+}

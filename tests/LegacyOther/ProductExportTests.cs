@@ -1,0 +1,61 @@
+using System.IO;
+using System.Text;
+using CyneRa.DesignExport;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J57: a design's shapes are exported as a binary glTF file, as the product export does (ExportTransformsAsGlb).</summary>
+    public class ProductExportTests
+    {
+        class Runner : MonoBehaviour { }
+
+        static GameObject Shape(string name, Color colour, Vector3 position)
+        {
+            var go = new GameObject(name);
+            go.transform.position = position;
+            var mesh = new Mesh { name = name + "Mesh" };
+            mesh.vertices = new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1) };
+            mesh.triangles = new[] { 0, 2, 1, 0, 1, 3, 0, 3, 2, 1, 2, 3 };
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { color = colour };
+            return go;
+        }
+
+        [Fact]
+        public void TheShapesAreWrittenAsOneGlbFile()
+        {
+            EngineLoop.Reset();
+            var design = new GameObject("Design");
+            Shape("Red", Color.red, new Vector3(2, 0, 0)).transform.SetParent(design.transform, true);
+            Shape("Blue", Color.blue, new Vector3(-2, 0, 0)).transform.SetParent(design.transform, true);
+            var path = Path.Combine(Path.GetTempPath(), "h10-export-" + System.Guid.NewGuid().ToString("N") + ".glb");
+
+            var runner = new GameObject("Runner").AddComponent<Runner>();
+            bool done = false;
+            runner.StartCoroutine(Run());
+            System.Collections.IEnumerator Run()
+            {
+                yield return ExportGLTF.ExportTransformsGenerator(new[] { design.transform }, path);
+                done = true;
+            }
+            EngineLoop.RunUntil(() => done, 60);
+
+            Assert.True(done);
+            var bytes = File.ReadAllBytes(path);
+            File.Delete(path);
+            Assert.Equal("glTF", Encoding.ASCII.GetString(bytes, 0, 4));
+            Assert.Equal(2u, System.BitConverter.ToUInt32(bytes, 4));
+            Assert.Equal((uint)bytes.Length, System.BitConverter.ToUInt32(bytes, 8));
+            var jsonLength = (int)System.BitConverter.ToUInt32(bytes, 12);
+            var json = Encoding.UTF8.GetString(bytes, 20, jsonLength);
+            Assert.Contains("\"name\":\"Red\"", json);
+            Assert.Contains("\"name\":\"Blue\"", json);
+            Assert.Contains("\"POSITION\"", json);
+            Assert.Contains("\"count\":4,\"type\":\"VEC3\"", json);
+            // Colours go to the file in linear space (the export converts them), so red stays pure red.
+            Assert.Contains("\"baseColorFactor\":[1,0,0,1]", json);
+        }
+    }
+}
