@@ -63,6 +63,14 @@ namespace Player
             throw new MissingMemberException(target.GetType().FullName, member);
         }
 
+        /// <summary>Sets a field when the class has it (the scene keeps going without a member a class lacks).</summary>
+        public static void TrySet(Component target, string member, object value)
+        {
+            if (target == null) return;
+            try { Set(target, member, value); }
+            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
+        }
+
         public static object Get(object target, string member)
         {
             for (var t = target.GetType(); t != null; t = t.BaseType)

@@ -113,7 +113,6 @@ namespace Player
             // Scene roots the drawing manager parents generated objects under.
             var parentRoot = Make("SketchRoot", root.transform);
             var surfacesRoot = Make("Surfaces", parentRoot.transform);
-            var solids = Make("SolidShapes", parentRoot.transform);
             var polygons = Make("PolygonShapes", parentRoot.transform);
 
             var canvas = Make("SketchShapeCanvas", parentRoot.transform);
@@ -140,7 +139,8 @@ namespace Player
                 Set(drawingManager, "_defaultPlaneSurfaces", defaultPlanes);
                 Set(drawingManager, "_parentRoot", parentRoot.transform);
                 Set(drawingManager, "_surfacesRoot", surfacesRoot.transform);
-                Set(drawingManager, "_solidObjectsParentRoot", solids.transform);
+                // The solids live under the shape canvas: the canvas re-creates them there and rotations re-parent them to it.
+                Set(drawingManager, "_solidObjectsParentRoot", canvas.transform);
                 Set(drawingManager, "_polygonShapesParentRoot", polygons.transform);
             }
 
@@ -149,14 +149,16 @@ namespace Player
             {
                 Set(resources, "_controlPointPrefab", MakeControlPoint(templates.transform));
                 Set(resources, "_edgePrefab", MakeWithMesh("EdgeTemplate", templates.transform, "Sketch.Components.SketchSceneEdge", "Edge", "Sketch.UI.ContextWheel.SketchEdgeInteractable", "parentEdge"));
-                Set(resources, "_polygonPrefab", MakeWithMesh("PolygonTemplate", templates.transform, "Sketch.Components.PolygonShape", "Polygon", "Sketch.UI.ContextWheel.SketchPolygonInteractable", "parentPolygon"));
-                Set(resources, "_solidPrefab", MakeWithMesh("SolidTemplate", templates.transform, "Sketch.Components.SolidShape", "SolidShape", "Sketch.UI.ContextWheel.SketchSolidInteractable", "parentSolidShape"));
+                Set(resources, "_polygonPrefab", MakeWithMesh("PolygonTemplate", templates.transform, "Sketch.Components.PolygonShape", "SplinePolygon", "Sketch.UI.ContextWheel.SketchPolygonInteractable", "parentPolygon"));
+                Set(resources, "_solidPrefab", MakeWithMesh("SolidTemplate", templates.transform, "Sketch.Components.SolidShape", "SplineSolid", "Sketch.UI.ContextWheel.SketchSolidInteractable", "parentSolidShape"));
                 Set(resources, "_sketchSurfaceTemplatePrefab", MakeSurface("SurfaceTemplate", templates.transform, false)?.gameObject);
                 Set(resources, "_touchPulse", Make("TouchPulse", root.transform, false));
                 Set(resources, "_pivotPoint", Make("PivotPointTemplate", templates.transform));
                 Set(resources, "_magnetIndicatorPrefab", Make("MagnetIndicatorTemplate", templates.transform));
                 Set(resources, "_alignmentBoundsGizmoPrefab", Make("AlignmentBoundsGizmoTemplate", templates.transform));
-                Set(resources, "_draggableArrow", Add(Make("DraggableArrow", root.transform, false), "Sketch.Components.UI.DraggableArrow"));
+                var arrow = Make("DraggableArrow", root.transform, false);
+                arrow.tag = "DraggableArrow";
+                Set(resources, "_draggableArrow", Add(arrow, "Sketch.Components.UI.DraggableArrow"));
                 Set(resources, "_extrudeArrow", Add(Make("ExtrudeArrow", root.transform, false), "Sketch.Components.UI.LinefyArrow"));
                 Set(resources, "_sketch2DRulerService", Add(Make("Sketch2DRuler", root.transform), "Sketch.Core.Sketch2DRulerService"));
                 foreach (var material in new[] { "_polyDefaultShapeMaterial", "_polyInactiveShapeMaterial", "_solidDefaultShapeMaterial", "_transparentDefaultShapeMaterial",
@@ -190,6 +192,14 @@ namespace Player
             Set(register, "_profileSetting", Asset(profileType, id + "Profile"));
             Set(register, "_targetCamera", camera);
             Set(register, "_targetCameraRoot", camera.transform);
+        }
+
+        static System.Collections.IList States(params string[] names)
+        {
+            var type = Find("Sketch.Core.SketchStateType");
+            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            foreach (var name in names) list.Add(System.Enum.Parse(type, name));
+            return list;
         }
 
         /// <summary>An inactive template object holding one of the module's components.</summary>
@@ -240,6 +250,7 @@ namespace Player
                 if (interactable != null)
                 {
                     Set(interactable, "parentCPoint", cpoint);
+                    Set(interactable, "attachedMeshCollider", sphere);
                     Set(interactable, "_visualMeshRenderer", renderer);
                 }
             }
@@ -258,7 +269,23 @@ namespace Player
             var component = Add(go, typeName);
             if (component == null) return go;
             var interactable = Add(go, interactableType);
-            if (interactable != null) Set(interactable, parentField, component);
+            if (interactable != null)
+            {
+                Set(interactable, parentField, component);
+                Set(interactable, "attachedMeshCollider", collider);
+            }
+            // The tool states in which the object takes clicks (its collider is on): polygons are picked to select, sketch on
+            // and extrude; edges are picked while editing in 2D.
+            if (typeName.EndsWith("PolygonShape"))
+                Set(component, "_interactableStates", States("Idle", "Move2DPoint", "Scale2DShape", "Move3DShape", "Extrude"));
+            if (typeName.EndsWith("SketchSceneEdge"))
+                Set(component, "_interactableStates", States("Move2DPoint", "Scale2DShape", "AddNodeConstraint", "SketchingShape"));
+            if (typeName.EndsWith("SketchSceneEdge"))
+            {
+                Set(component, "localCollisionMeshFilter", filter);
+                Set(component, "localEdgeInteractable", interactable);
+                Set(component, "splineLineRenderer", go.AddComponent<LineRenderer>());
+            }
             if (Find("Sketch.Components.VisualEntity").IsInstanceOfType(component))
             {
                 Set(component, "_meshRenderer", renderer);

@@ -34,9 +34,20 @@ namespace Player
             return Make(type.Name, parent).AddComponent(type);
         }
 
+        /// <summary>A prefab held under the inactive holder: one component of the type, its widgets made for it.</summary>
+        static Component ScenePrefab(Transform holder, string name, string typeName)
+        {
+            var go = MakeUI(name, holder);
+            var component = Add(go, typeName);
+            if (component != null) SceneReferences.Fill(component, 0);
+            return component;
+        }
+
         public static void Build(Scene scene)
         {
             var root = Make("EditorRoot");
+            // Prefabs and pictures the editor loads or copies, under an inactive holder.
+            var held = Make("EditorPrefabs", null, false);
 
             // The shape manager first: the editor references hand it the home scene's widgets in their Awake.
             var shapes = Make("ShapeManager", root.transform);
@@ -68,6 +79,10 @@ namespace Player
                 {
                     var icon = Make(kind.ToString(), icons.transform, false);
                     icon.AddComponent<BoxCollider>();
+                    Add(icon, "CyneRa.Legacy.UIButtonSelectable");
+                    // The icon's picture; the size labels line up against it (and the move icon's label point).
+                    MakeUI("Sprite", icon.transform).AddComponent<UISprite>();
+                    if (kind.ToString() == "MoveIcon") MakeUI("ForLabelPositioning", icon.transform).AddComponent<UIWidget>();
                     cached[kind] = icon;
                     prefabs[kind] = icon;
                 }
@@ -88,6 +103,7 @@ namespace Player
                     var control = Activator.CreateInstance(controlType);
                     var button = Make("MenuButton" + i, menu.transform, false);
                     button.AddComponent<BoxCollider>();
+                    Add(button, "CyneRa.Legacy.UIButtonSelectable");
                     controlType.GetField("o").SetValue(control, button);
                     controlType.GetField("shaper").SetValue(control, true);
                     controls.SetValue(control, i);
@@ -123,11 +139,62 @@ namespace Player
                 TrySet(orbit, "distance", 120f);
                 TrySet(orbit, "y", 50f);
                 if (editorCamera.GetComponent<UIViewport>() == null) editorCamera.gameObject.AddComponent<UIViewport>();
+                // The tween that brings the camera back to its normal view (ShapeManager.ZoomCanvasToNormal).
+                if (editorCamera.GetComponent<TweenTransform>() == null) editorCamera.gameObject.AddComponent<TweenTransform>();
+            }
+
+            // The NGUI cameras the editor turns on and off with their event handling (the shapes camera, the
+            // manipulation controls, the side bars) carry a UICamera.
+            var startType = Find("CyneRa.Legacy.ReferenceManagerStart");
+            var start = startType?.GetField("Instance")?.GetValue(null) as Component;
+            foreach (var (holder, field) in new[] { (splash, "editorShapesCamera"), (splash, "manipulationControlsCamera"), (start, "uiBarsEditorScreenCamera"),
+                                                    (start, "otherUICamera"), (start, "uiBarsHomeScreenCamera"), (start, "FoldOutCategoryCamera"), (start, "homePageCamera") })
+            {
+                if (holder == null) continue;
+                Camera camera = null;
+                try { camera = Get(holder, field) as Camera; } catch (MissingMemberException) { }
+                if (camera != null && camera.GetComponent<UICamera>() == null) camera.gameObject.AddComponent<UICamera>();
+            }
+
+            // The workspace panel's colour swatches (background and lighting): each button shows its colour and a
+            // selection mark.
+            var workspaceType = Find("CyneRa.Legacy.WorkspacePanel");
+            var workspace = workspaceType != null ? (Component)UnityEngine.Object.FindObjectOfType(workspaceType) : null;
+            foreach (var field in new[] { "backgroundColourButtons", "lightingColourButtons" })
+            {
+                if (workspace == null || !(Get(workspace, field) is UnityEngine.UI.Button[] swatches)) continue;
+                foreach (var swatch in swatches)
+                    foreach (var part in new[] { "Image (Top)", "Image (Icon)", "Image (Colour)", "SelectedObject" })
+                        if (swatch != null && swatch.transform.Find(part) == null)
+                            MakeUI(part, swatch.transform, part != "SelectedObject").AddComponent<UnityEngine.UI.Image>();
             }
 
             // The UI event system the editor asks which text field is being typed in.
             if (UnityEngine.EventSystems.EventSystem.current == null)
                 Make("EventSystem", root.transform).AddComponent<UnityEngine.EventSystems.EventSystem>();
+
+            // The side panel of the special modes (grouping, boolean, importing a design): one page each.
+            var specialType = Find("CyneRa.Legacy.SpecialModeUIController");
+            if (specialType != null && UnityEngine.Object.FindObjectOfType(specialType) == null)
+            {
+                var special = MakeUI("SpecialModeUI", root.transform);
+                var controller = special.AddComponent(specialType);
+                var panelRoot = MakeUI("PanelRoot", special.transform, false);
+                TrySet(controller, "_panelRoot", panelRoot);
+                var pages = (IDictionary)Activator.CreateInstance(Find("CyneRa.Legacy.SpecialModeUIDictionary"));
+                var pageKind = Find("CyneRa.Legacy.SpecialModeUIType");
+                foreach (var (kind, page) in new[] { ("Grouping", "CyneRa.Legacy.GroupingSidePanelUI"), ("Boolean", "CyneRa.Legacy.BooleanSidePanelUI"), ("ImportDesign", "CyneRa.Legacy.SpecialModeUIBase") })
+                    pages[Enum.Parse(pageKind, kind)] = Add(MakeUI(kind + "Page", panelRoot.transform, false), page);
+                TrySet(controller, "specialModeUIDict", pages);
+            }
+
+            // The print check, which counts the floating shapes as the design changes; its shop panel stays hidden.
+            var printCheckType = Find("CyneRa.PrintCheck.PrintCheckFSM");
+            if (printCheckType != null && UnityEngine.Object.FindObjectOfType(printCheckType) == null)
+            {
+                var printCheck = Make("PrintCheckFSM", root.transform).AddComponent(printCheckType);
+                TrySet(printCheck, "printPanel", Add(MakeUI("PrintShopPanel", printCheck.transform, false), "CyneRa.PrintCheck.PrintShopPanel"));
+            }
 
             // The editor's other managers, unless the scenes already loaded hold them.
             foreach (var type in new[] { "CyneRa.Legacy.DimensionsManager", "CyneRa.Legacy.GetSnapShot", "CyneRa.Legacy.Colours", "CyneRa.Legacy.PopupTutorials",
@@ -135,8 +202,30 @@ namespace Player
                                          "CyneRa.Legacy.MeshImporter", "CyneRa.Legacy.TextPanelState", "CyneRa.Legacy.ShapeCapture", "CyneRa.Legacy.AnnotationsManager",
                                          "CyneRa.Legacy.ChallengeManager", "CyneRa.Legacy.PopulateAssets", "CyneRa.Legacy.ShapeExplorer", "CyneRa.Legacy.WarningManager",
                                          "CyneRa.Legacy.SelectedGalleryItem", "CyneRa.Legacy.Onboarding", "CyneRa.Legacy.CompleteStepsHandler",
-                                         "CyneRa.Legacy.SpecialModeUIController", "CyneRa.Legacy.ColourQuantizer", "CyneRa.Legacy.DesktopInputManager" })
+                                         "CyneRa.Legacy.SpecialModeUIController", "CyneRa.Legacy.ColourQuantizer", "CyneRa.Legacy.DesktopInputManager",
+                                         "CyneRa.Legacy.LevelUpStinger", "CyneRa.Legacy.GenericEventHandler" })
                 AddOnce(root.transform, type);
+
+            // The hero editor starts on its first part slot (hair), the slot its part shelves count from.
+            var heroType = Find("CyneRa.Legacy.HeroEditor");
+            var hero = heroType != null ? (Component)UnityEngine.Object.FindObjectOfType(heroType) : null;
+            var slotType = Find("DataModel.MeshType");
+            if (hero != null && slotType != null) TrySet(hero, "selectedSlot", Enum.Parse(slotType, "HeroHair"));
+
+            // The labels the dimensions manager puts by the selection: its width, height and turn, the step-move and
+            // scale arrows, and the distance to the shape below.
+            var dimensionsType = Find("CyneRa.Legacy.DimensionsManager");
+            var dimensions = dimensionsType != null ? (Component)UnityEngine.Object.FindObjectOfType(dimensionsType) : null;
+            if (dimensions != null && Get(dimensions, "_dimensionLabelPrefab") == null)
+            {
+                var label = ScenePrefab(held.transform, "DimensionLabel", "CyneRa.Legacy.DimensionLabelUI");
+                if (label != null && Get(label, "squashDetection") is UIWidget squash)
+                    SceneReferences.Fill(squash.gameObject.AddComponent(Find("CyneRa.Legacy.TriggerOnSizeThreshold")), 0);
+                TrySet(dimensions, "_dimensionLabelPrefab", label != null ? label.gameObject : null);
+                TrySet(dimensions, "_preciseMovePrefab", ScenePrefab(held.transform, "PreciseMoveUI", "CyneRa.Legacy.StepMoveUI")?.gameObject);
+                TrySet(dimensions, "_displacementUIPrefab", ScenePrefab(held.transform, "DisplacementUI", "CyneRa.Legacy.DimensionLabelUI")?.gameObject);
+                TrySet(dimensions, "_scaleArrowPrefab", ScenePrefab(held.transform, "ScaleArrowUI", "CyneRa.Legacy.ScaleArrowUI")?.gameObject);
+            }
 
             var editor = Make("ReferenceManagerEditor", root.transform);
             var references = Add(editor, "CyneRa.Legacy.ReferenceManagerEditor");
@@ -160,12 +249,25 @@ namespace Player
 
             // Prefabs and pictures the editor loads from Resources, under an inactive holder: the snapping tool and
             // the voxel editor's material swatches (lava, ice, grass, brick, stone, wood).
-            var held = Make("EditorPrefabs", null, false);
             var snapping = Make("SnappingToolController", held.transform);
             Add(snapping, "CyneRa.Legacy.SnappingToolController");
             Resources.Register("Prefabs/SnappingToolController", snapping);
             Resources.Register("SnappingIndicator", Make("SnappingIndicator", held.transform));
             Resources.Register("Prefabs/SpecialModeUI", MakeUI("SpecialModeUI", held.transform));
+            // The loading indicator the editor puts over the screen while it works (a dimmed background and a spinner),
+            // for the popup manager to copy when its own prefab holder lacks one.
+            var indicatorType = Find("CyneRa.Legacy.LoadingIndicator");
+            var popupsType = Find("CyneRa.Legacy.PopupManager");
+            var popups = popupsType != null ? (Component)UnityEngine.Object.FindObjectOfType(popupsType) : null;
+            if (indicatorType != null && popups != null && Get(popups, "loadingIndicatorPrefab") is GameObject current && current.GetComponent(indicatorType) == null)
+            {
+                var indicator = MakeUI("LoadingIndicator", held.transform);
+                indicator.AddComponent<UIPanel>();
+                var loading = indicator.AddComponent(indicatorType);
+                TrySet(loading, "background", MakeUI("Background (Overlay)", indicator.transform).AddComponent<UISprite>());
+                TrySet(loading, "spinner", MakeUI("Sprite(LoadingIndicator)", indicator.transform).AddComponent<UISprite>());
+                TrySet(popups, "loadingIndicatorPrefab", indicator);
+            }
             foreach (var swatch in new[] { "lava", "ice", "grass", "red_brick", "grey_stone", "wood" })
                 Resources.Register("Items/" + swatch, new Texture2D(32, 32, TextureFormat.RGBA32, false) { name = swatch });
 

@@ -16,13 +16,6 @@ namespace Player
     {
         public const string Name = "M3DSplashAnim";
 
-        /// <summary>Sets a field when the class has it (the scene keeps going without a member a class lacks).</summary>
-        static void TrySet(Component target, string member, object value)
-        {
-            if (target == null) return;
-            try { Set(target, member, value); }
-            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
-        }
 
         static Camera MakeCamera(string name, Transform parent, bool withUICamera)
         {

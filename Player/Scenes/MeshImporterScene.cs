@@ -72,10 +72,14 @@ namespace Player
             Set(popup, "_childPages", pages);
         }
 
-        /// <summary>A page object "Page_{name}" with the page component and one child per serialized widget field.</summary>
+        /// <summary>
+        /// A page object "Page_{name}" with the page component and one child per serialized widget field. Only the
+        /// intro page starts shown: the popup shows a page by hiding the one before it, and a page reads its data
+        /// when it first starts.
+        /// </summary>
         static Component Page(Transform parent, string name, params string[] widgets)
         {
-            var pageObject = MakeUI("Page_" + name, parent);
+            var pageObject = MakeUI("Page_" + name, parent, name == "Intro");
             var page = Add(pageObject, "CyneRa.MeshImportScene.MeshImportPopPage_" + name);
             if (page == null) return null;
             foreach (var widget in widgets)

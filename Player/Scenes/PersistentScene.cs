@@ -18,6 +18,33 @@ namespace Player
                 ("sceneName", sceneName), ("setToActiveScene", active), ("showLoadingProgress", progress), ("sceneLoadMode", LoadSceneMode.Additive));
         }
 
+        /// <summary>
+        /// The screen-effect canvas and, per generic fade, a prefab (kept inactive under the manager): a full-screen cover
+        /// image whose alpha the fade effect drives. The planet's module loader waits for its fade to finish.
+        /// </summary>
+        static void FadeEffects(Component manager)
+        {
+            if (manager == null) return;
+            var canvas = MakeUI("ScreenEffectCanvas", manager.transform, false);
+            canvas.AddComponent<Canvas>();
+            Set(manager, "_screenEffectCanvas", canvas.GetComponent<Canvas>());
+            var prefabs = Make("EffectPrefabs", manager.transform, false);
+            var candidates = (System.Collections.IDictionary)Get(manager, "EffectCandidateDictionary");
+            var effectType = Find("CyneRa.Common.CameraEffect.CameraEffectType");
+            foreach (var (effect, fade) in new[] { ("GenericFadeInOut", "FadeInOut"), ("GenericFadeInOnly", "FadeInOnly"), ("GenericFadeOutOnly", "FadeOutOnly") })
+            {
+                var prefab = MakeUI(effect, prefabs.transform);
+                var cover = prefab.AddComponent<UnityEngine.UI.Image>();
+                cover.color = Color.clear;
+                var fader = Add(prefab, "CyneRa.Common.CameraEffect.CameraFadeEffect");
+                if (fader == null) continue;
+                var fadeField = fader.GetType().GetField("_fadeType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                fadeField.SetValue(fader, System.Enum.Parse(fadeField.FieldType, fade));
+                Set(fader, "_fadeCoverImage", cover);
+                candidates[System.Enum.Parse(effectType, effect)] = prefab;
+            }
+        }
+
         public static void Build(Scene scene)
         {
             var splash = Config(SplashOnlyScene.Name, false, false);
@@ -32,6 +59,8 @@ namespace Player
             Set(Add(managers, "CyneRa.PersistentScene.PersistentSceneController"), "_sceneLoadingQueue", new List<ScriptableObject> { splash, login });
             Set(Add(managers, "CyneRa.PersistentScene.DeviceLogFileHandler"), "_allowedLogType", new[] { LogType.Error, LogType.Assert, LogType.Warning, LogType.Log, LogType.Exception });
             Add(managers, "CyneRa.PersistentScene.DateTimeLocker");
+            // The app-wide screen effects (fades between scenes and modules): the effect canvas and the fade prefabs.
+            FadeEffects(Add(managers, "CyneRa.Common.CameraEffect.GlobalCameraEffectManager"));
 
             // The app's shared NodeCanvas blackboard ("CyneRaBlackBoard": login state, user, server address...).
             var globalBlackboard = Make("CyneRaBlackBoard").AddComponent<NodeCanvas.Framework.GlobalBlackboard>();

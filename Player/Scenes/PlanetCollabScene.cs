@@ -34,6 +34,9 @@ namespace Player
             public Component GameFsm, EnvironmentFsm, FishNetHandler, DesignManager, SpawnManager, SocialHandler;
             public Camera Camera;
             public Transform Prefabs;
+            /// <summary>The down-scaled texture the scene camera renders into (taps are scaled to its size).</summary>
+            public RenderTexture DownScale;
+            public Doozy.Engine.UI.UIView LoadingView, TutorialView;
         }
 
         /// <summary>The last built scene's parts.</summary>
@@ -64,6 +67,7 @@ namespace Player
             };
             Last = parts;
 
+            parts.DownScale = new RenderTexture(1280, 720, 24) { name = "PlanetDownScaleRenderTexture" };
             var prefabs = Make("Prefabs", null, false);
             parts.Prefabs = prefabs.transform;
 
@@ -78,6 +82,79 @@ namespace Player
             BuildEnvironment(parts);
             BuildFishNet(parts);
             BuildHandlers(parts);
+            BuildUI(parts);
+        }
+
+        /// <summary>
+        /// The views the planet's start and end go through (Doozy views, hidden until shown): the loading view and the
+        /// tutorial view, each a view UI and its controller sharing a local notifier; and the part of the Doozy graph the
+        /// game states' events drive: "ShowLoadingView" and "ShowTutorialView" show them, and the tutorial view, once
+        /// shown, runs its controller's LateInit.
+        /// </summary>
+        static void BuildUI(Parts parts)
+        {
+            var canvas = MakeUI("PlanetCollabCanvas");
+            canvas.AddComponent<Canvas>();
+            var loading = View(parts, canvas.transform, "LoadingView", "PlanetCollab_LoadingViewUI", "PlanetCollab_LoadingViewController");
+            var tutorial = View(parts, canvas.transform, "TutorialView", "PlanetCollab_TutorialViewUI", "PlanetCollab_TutorialViewController");
+            parts.LoadingView = loading;
+            parts.TutorialView = tutorial;
+            var tutorialController = tutorial.GetComponent(Find("CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewController"));
+            TrySet(tutorialController, "_externalDataBlackboard", parts.Board);
+            var lateInit = tutorialController?.GetType().GetMethod("LateInit");
+            if (lateInit != null) tutorial.ShowBehavior.OnFinished.Event.AddListener(() => lateInit.Invoke(tutorialController, null));
+
+            var graph = Make("PlanetCollabUIGraph", canvas.transform);
+            foreach (var (gameEvent, view) in new[] { ("ShowLoadingView", loading), ("ShowTutorialView", tutorial) })
+            {
+                var listener = graph.AddComponent<Doozy.Engine.GameEventListener>();
+                listener.GameEvent = gameEvent;
+                listener.Event.AddListener(() => { if (view != null) view.Show(); });
+            }
+        }
+
+        static Doozy.Engine.UI.UIView View(Parts parts, Transform canvas, string name, string uiType, string controllerType)
+        {
+            var go = MakeUI(name, canvas, false);
+            var view = go.AddComponent<Doozy.Engine.UI.UIView>();
+            view.ViewCategory = "PlanetCollab";
+            view.ViewName = name;
+            var local = ScriptableObject.CreateInstance<EventNotifier>();
+            foreach (var typeName in new[] { uiType, controllerType })
+            {
+                var component = Add(go, "CyneRa.PlanetCollabScene.UI." + typeName);
+                TrySet(component, "_externalEventNotifier", parts.External);
+                TrySet(component, "_localEventNotifier", local);
+                if (typeName == controllerType) TrySet(component, "_localDataBlackboard", ScriptableObject.CreateInstance<DataBlackboard>());
+                FillUI(component);
+            }
+            return view;
+        }
+
+        /// <summary>
+        /// What a view's prefab holds: each UI reference the component serializes and has not been given (images, canvas
+        /// groups, buttons, texts, its own sub-components) becomes a child object, and serialized lists start empty.
+        /// </summary>
+        static void FillUI(Component component)
+        {
+            if (component == null) return;
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            for (var t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var field in t.GetFields(flags))
+                {
+                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
+                    var type = field.FieldType;
+                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        if (field.GetValue(component) == null) field.SetValue(component, Activator.CreateInstance(type));
+                        continue;
+                    }
+                    if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || field.GetValue(component) as UnityEngine.Object != null) continue;
+                    var child = MakeUI(field.Name.TrimStart('_'), component.transform);
+                    var value = type == typeof(RectTransform) || type == typeof(Transform) ? child.transform : child.AddComponent(type);
+                    field.SetValue(component, value);
+                    if (type.Namespace != null && type.Namespace.StartsWith("CyneRa")) FillUI(value);
+                }
         }
 
         static Component Handler(Parts parts, string name, string typeName, Transform parent = null)
@@ -133,8 +210,7 @@ namespace Player
             Machine(fsm, parts.External, states, states[0]);
             TrySet(fsm, "_mainCamera", parts.Camera);
             TrySet(fsm, "_externalDataBlackboard", parts.Board);
-            var renderTexture = new RenderTexture(1280, 720, 24) { name = "PlanetDownScaleRenderTexture" };
-            TrySet(fsm, "_downScaleRenderTexture", renderTexture);
+            TrySet(fsm, "_downScaleRenderTexture", parts.DownScale);
         }
 
         static void BuildGameFsm(Parts parts)
@@ -159,7 +235,7 @@ namespace Player
                 var settingsType = Find("CyneRa.Common.DataModels.PlanetCollabConfigSettings");
                 if (config != null && settingsType != null) Set(config, "_templateSettings", Activator.CreateInstance(settingsType));
                 TrySet(init, "_defaultConfigTemplate", config);
-                TrySet(init, "_downScaleRenderTexture", new RenderTexture(1280, 720, 24));
+                TrySet(init, "_downScaleRenderTexture", parts.DownScale);
             }
             var play = states.Find(s => s.GetType().Name == "PlanetGameState_Play");
             if (play != null)
@@ -183,6 +259,10 @@ namespace Player
             parts.GameFsm = fsm;
             Machine(fsm, parts.External, states, init ?? (states.Count > 0 ? states[0] : null));
             TrySet(fsm, "_uiEventNotifier", parts.UI);
+            // The game states share the planet blackboard itself (not a copy): Play, Setting and AddDesign read the local
+            // player controller the spawn manager puts there.
+            TrySet(fsm, "_localDataBlackBoardTemplate", parts.Board);
+            TrySet(fsm, "_useClonedBlackBoardTemplate", false);
         }
 
         static bool HasField(object target, string member)
@@ -305,11 +385,15 @@ namespace Player
             parts.SocialHandler = social;
             if (social != null)
             {
+                // Each query handler on its own object: the query helper answers a request by SendMessage("HandleReplies")
+                // to the object that asked.
+                var queryHelper = Add(social.gameObject, "CyneRa.Common.SocialEvents.SocialQueryHelper");
                 foreach (var (field, type) in new[] { ("_railsQueryHandler", "Rails_QueryHandler"), ("_phpQueryHandler", "PHP_QueryHandler"),
                                                      ("_textureQueryHandler", "PHP_TextureQueryHandler"), ("_fileQueryHandler", "FileQueryHandler") })
                 {
-                    var queryHandler = Add(social.gameObject, "CyneRa.Common.SocialEvents." + type);
+                    var queryHandler = Add(Make(type, social.transform), "CyneRa.Common.SocialEvents." + type);
                     TrySet(queryHandler, "_externalEventNotifier", parts.External);
+                    TrySet(queryHandler, "_socialQueryHelper", queryHelper);
                     TrySet(social, field, queryHandler);
                 }
             }
@@ -356,6 +440,13 @@ namespace Player
                 }
             }
 
+            // Hover and selection of designs and players (Play turns select-on-click on).
+            var highlight = Handler(parts, "PlanetHighlightManager", "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetHighlightManager", handlers);
+            TrySet(highlight, "_raycastCamera", parts.Camera);
+            TrySet(highlight, "_downScaleRenderTexture", parts.DownScale);
+            foreach (var profile in new[] { "_desginProfile", "_playerProfile", "_selectedProfile", "_selectedAndHighlightedProfile" })
+                TrySet(highlight, profile, ScriptableObject.CreateInstance<HighlightPlus.HighlightProfile>());
+
             Handler(parts, "PlanetCollabPingHandler", "CyneRa.PlanetCollabScene.PlanetPlayerCommunication.PlanetCollabPingHandler", handlers);
             var postProcess = Handler(parts, "PlanetCollabPostProcess", "CyneRa.PlanetCollabScene.PlanetCollab_PostProcessEventHandler", handlers);
             if (postProcess != null) postProcess.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
@@ -365,8 +456,10 @@ namespace Player
                 TrySet(fog, "_mainCam", parts.Camera);
                 TrySet(fog, "_atmosphere", fog.gameObject.AddComponent<SpaceGraphicsToolkit.SgtAtmosphere>());
                 var presets = new List<ScriptableObject>();
-                foreach (var preset in new[] { "FogPerformance", "FogHigh" })
-                    presets.Add(SceneBuilder.Asset("CyneRa.PlanetCollabScene.Fog.PlanetCollab_FogDataScriptableObject", preset));
+                // The presets' values as the assets hold them: the fog sphere and how far the camera then sees.
+                foreach (var (preset, far) in new[] { ("FogPerformance", 150f), ("FogHigh", 300f) })
+                    presets.Add(SceneBuilder.Asset("CyneRa.PlanetCollabScene.Fog.PlanetCollab_FogDataScriptableObject", preset,
+                        ("fogColor", new Color(1f, 1f, 1f, 0.5f)), ("innerMeshRadius", 40f), ("outerMeshRadius", 60f), ("outerSoftness", 0.5f), ("cameraFarClipPlane", far)));
                 TrySet(fog, "fogPresets", presets);
             }
         }
@@ -385,6 +478,8 @@ namespace Player
                 TrySet(state, "_externalDataBlackboard", parts.Board);
                 states.Add(state);
             }
+            // What a tap on the design's (display) colliders finds in their parents: the design is selectable.
+            TrySet(Add(template, ns + "PlanetDesignDetectableObjectAction"), "_externalEventNotifier", parts.External);
             var design = Add(template, ns + "PlanetDesignObject");
             Machine(design, parts.External, states, states.Find(s => s != null && s.GetType().Name.EndsWith("_Init")), states.Find(s => s != null && s.GetType().Name.EndsWith("_Error")));
             TrySet(design, "_externalDataBlackboard", parts.Board);

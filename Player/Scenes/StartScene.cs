@@ -15,12 +15,6 @@ namespace Player
     {
         public const string Name = "Maker3DStart";
 
-        static void TrySet(Component target, string member, object value)
-        {
-            if (target == null) return;
-            try { Set(target, member, value); }
-            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
-        }
 
         public static void Build(Scene scene)
         {
@@ -53,6 +47,11 @@ namespace Player
             // The browsers whose designs the gallery also looks up.
             Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
             Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
+            // The home world the hero walks, with its buildings and doors.
+            HomeHub.Build(root.transform);
+
+            // The audio listener that follows the hero (the planet module hides it with the home world while it is open).
+            Add(Make("AudioListener", root.transform), "CyneRa.Legacy.AudioListenerTarget");
 
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time: none in the scene.)

@@ -15,5 +15,13 @@ namespace Febucci.UI
         }
 
         public void StartShowingText() { }
+
+        /// <summary>Seconds the typewriter takes to show the text: none, as the whole text shows at once.</summary>
+        public float GetTotalWaitTime(string text) { return 0f; }
+
+        public void StopShowingText() { }
+
+        /// <summary>Shows the whole text now (it already is).</summary>
+        public void SkipTypewriter() { ShowText(textShown); }
     }
 }

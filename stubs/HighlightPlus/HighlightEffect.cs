@@ -59,5 +59,11 @@ namespace HighlightPlus
         public void Refresh(bool discardCachedMeshes = false) { RefreshCount++; }
 
         public void UpdateMaterialProperties(bool forceRecreate = false) { }
+
+        /// <summary>Puts back the settings kept in previousSettings (none kept: nothing changes).</summary>
+        public void RestorePreviousHighlightEffectSettings()
+        {
+            if (previousSettings != null) previousSettings.Load(this);
+        }
     }
 }

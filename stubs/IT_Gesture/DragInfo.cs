@@ -11,6 +11,13 @@ public class DragInfo
 
     public DragInfo() { }
 
+    public DragInfo(Vector2 pos, Vector2 delta, int fingerCount)
+    {
+        this.pos = pos;
+        this.delta = delta;
+        this.fingerCount = fingerCount;
+    }
+
     public DragInfo(Vector2 pos, Vector2 delta, int index, int fingerCount, bool isMouse)
     {
         this.pos = pos;

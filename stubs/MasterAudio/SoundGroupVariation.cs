@@ -11,6 +11,17 @@ namespace DarkTonic.MasterAudio
 
         public AudioSource VarAudio => GetComponent<AudioSource>();
 
+        public void Stop()
+        {
+            if (VarAudio != null) VarAudio.Stop();
+            SoundFinished?.Invoke();
+        }
+
+        public void FadeOutNowAndStop() { Stop(); }
+
+        /// <summary>Audio is inert, so the fade is not heard: the variation stops now.</summary>
+        public void FadeOutNowAndStop(float fadeTime) { Stop(); }
+
         public void AdjustVolume(float volumePercentage)
         {
             if (VarAudio != null) VarAudio.volume = volumePercentage;

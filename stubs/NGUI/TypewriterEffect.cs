@@ -35,6 +35,8 @@ public class TypewriterEffect : MonoBehaviour
         Update();
     }
 
+    public void Finish(bool skipToEnd) { Finish(); }
+
     public void Finish()
     {
         if (mActive)

@@ -139,7 +139,7 @@ namespace PicaVoxel
         public Voxel? GetVoxelAtWorldPosition(Vector3 worldPosition) { return GetVoxelAtArrayPosition(GetVoxelArrayPosition(worldPosition)); }
 
         public void SetVoxelAtArrayPosition(PicaVoxelPoint p, Voxel voxel) { SetVoxelAtArrayPosition(p.X, p.Y, p.Z, voxel, true); }
-        public void SetVoxelAtArrayPosition(PicaVoxelPoint p, Voxel voxel, bool updateMesh) { SetVoxelAtArrayPosition(p.X, p.Y, p.Z, voxel, updateMesh); }
+        public void SetVoxelAtArrayPosition(PicaVoxelPoint p, Voxel voxel, bool updateChunks) { SetVoxelAtArrayPosition(p.X, p.Y, p.Z, voxel, updateChunks); }
         public void SetVoxelAtArrayPosition(int x, int y, int z, Voxel voxel) { SetVoxelAtArrayPosition(x, y, z, voxel, true); }
 
         public void SetVoxelAtArrayPosition(int x, int y, int z, Voxel voxel, bool updateMesh)

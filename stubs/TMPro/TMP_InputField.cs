@@ -24,6 +24,7 @@ namespace TMPro
         public SelectionEvent onSelect = new SelectionEvent();
         public SelectionEvent onDeselect = new SelectionEvent();
         public TMP_Text textComponent { get; set; }
+        public TMP_FontAsset fontAsset { get; set; }
         public Graphic placeholder { get; set; }
         public ContentType contentType { get; set; }
         public LineType lineType { get; set; }

@@ -9,6 +9,7 @@ namespace TMPro
         [SerializeField] protected string m_text = "";
 
         public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
+        public TMP_TextInfo textInfo { get; } = new TMP_TextInfo();
         public TMP_FontAsset font { get; set; }
         public virtual float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;

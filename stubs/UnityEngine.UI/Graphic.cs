@@ -11,6 +11,7 @@ namespace UnityEngine.UI
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public bool raycastTarget { get; set; } = true;
         public virtual Material material { get { return m_Material; } set { m_Material = value; } }
+        public virtual Material materialForRendering { get { return material; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 

@@ -69,6 +69,14 @@ public class iTween : MonoBehaviour
         foreach (var tween in target.GetComponents<iTween>()) Destroy(tween);
     }
 
+    /// <summary>Stops every tween on the target, and on its children too when includechildren is set.</summary>
+    public static void Stop(GameObject target, bool includechildren)
+    {
+        if (target == null) return;
+        if (!includechildren) { Stop(target); return; }
+        foreach (var tween in target.GetComponentsInChildren<iTween>(true)) Destroy(tween);
+    }
+
     public static void Stop()
     {
         foreach (var tween in FindObjectsOfType<iTween>()) Destroy(tween);

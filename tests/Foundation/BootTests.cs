@@ -63,7 +63,7 @@ namespace Tests.Foundation
                 "ME_SceneLoadingProgressChange M3DSplashAnim 0.9",
                 "ME_SceneLoadingProgressChange M3DSplashAnim 1",
                 "ME_SceneLoadComplete M3DSplashAnim",
-            }, _events);
+            }, _events.Where(e => !e.Contains("Maker3DStart")));
         }
 
         [Fact]

@@ -16,28 +16,33 @@ namespace PaintIn3D
 		public Color Color { set { color = value; } get { return color; } }
 
 		public bool Activated { get; private set; }
-		public Texture Current { get; private set; }
+		public RenderTexture Current { get; private set; }
 
 		public void Activate()
 		{
 			if (Activated) return;
-			if (texture != null)
-			{
-				Current = texture;
-			}
-			else
-			{
-				var blank = new Texture2D(width, height);
-				var pixels = new Color[width * height];
-				for (int i = 0; i < pixels.Length; i++) pixels[i] = color;
-				blank.SetPixels(pixels);
-				blank.Apply();
-				Current = blank;
-			}
+			var source = texture as Texture2D;
+			Current = source != null ? new RenderTexture(source.width, source.height, 0) : new RenderTexture(width, height, 0);
+			if (source != null) Graphics.Blit(source, Current); else Clear(color);
 			var material = slot.FindMaterial(gameObject);
 			if (material != null) material.SetTexture(slot.Name, Current);
 			Activated = true;
 		}
+
+		/// <summary>Fills the working texture with one colour.</summary>
+		public void Clear(Color clearColor)
+		{
+			if (Current == null) return;
+			var blank = new Texture2D(Current.width, Current.height);
+			var pixels = new Color[Current.width * Current.height];
+			for (int i = 0; i < pixels.Length; i++) pixels[i] = clearColor;
+			blank.SetPixels(pixels);
+			blank.Apply();
+			Graphics.Blit(blank, Current);
+		}
+
+		/// <summary>Forgets the undo/redo states of the painting (none are kept: painting is not done).</summary>
+		public void ClearStates() { }
 
 		/// <summary>Tells the IPaintHandler components on this object and its children that it was painted.</summary>
 		public void NotifyOnModified(bool preview)

@@ -75,6 +75,15 @@ namespace Doozy.Engine.UI
             VisiblePopups.Add(this);
         }
 
+        /// <summary>Hides after the delay in seconds (on the engine's frames).</summary>
+        public void Hide(float delay)
+        {
+            if (delay <= 0f) { Hide(); return; }
+            Invoke(nameof(HideNow), delay);
+        }
+
+        void HideNow() { Hide(); }
+
         public void Hide(bool instantAction = false)
         {
             if (!IsVisible) return;

@@ -39,6 +39,7 @@ namespace UnityEngine
         public void SetFloat(int id, float value, float dampTime, float deltaTime) { m_Floats[id] = value; }
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }

@@ -85,6 +85,11 @@ namespace UnityEngine
             logMessageReceivedThreaded?.Invoke(condition, trace, type);
         }
 
-        internal static void Reset() { QuitRequested = false; }
+        /// <summary>Each start over (tests) gets a fresh persistent data folder, as a fresh install would.</summary>
+        internal static void Reset()
+        {
+            QuitRequested = false;
+            s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "UnityPlayer", "run-" + Guid.NewGuid().ToString("N"));
+        }
     }
 }

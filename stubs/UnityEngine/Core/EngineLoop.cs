@@ -234,6 +234,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.Reset();
+            Resources.Reset();
         }
     }
 }

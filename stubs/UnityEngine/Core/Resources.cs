@@ -13,6 +13,8 @@ namespace UnityEngine
         /// <summary>Makes an asset loadable under a path (not part of Unity's API).</summary>
         public static void Register(string path, Object asset) { s_Assets[path] = asset; }
 
+        internal static void Reset() { s_Assets.Clear(); }
+
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 

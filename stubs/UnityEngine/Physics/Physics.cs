@@ -111,6 +111,17 @@ namespace UnityEngine
             return SphereCast(center, halfExtents.magnitude, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
+        public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return SphereCast(ray.origin, radius, ray.direction, out RaycastHit hit, maxDistance, layerMask, queryTriggerInteraction);
+        }
+
+        /// <summary>The colliders a sphere at position touches.</summary>
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return Colliders(layerMask, queryTriggerInteraction).Where(c => c.OverlapSphereShape(position, radius)).ToArray();
+        }
+
         /// <summary>True when a sphere at position touches any collider.</summary>
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {

@@ -88,6 +88,13 @@ namespace CyneRa.Common
             ChangeState(_runtimeStateQueue[0], null, null);
         }
 
+        /// <summary>What the run keeps on its local blackboard under the key, or null.</summary>
+        public object GetDataFromBlackboard(string key)
+        {
+            if (_localDataBlackBoard == null || string.IsNullOrEmpty(key)) return null;
+            return _localDataBlackBoard.TryGetData(key, out var data) ? data : null;
+        }
+
         /// <summary>
         /// Tears the current design down through the dispose state, which returns to idle.
         /// </summary>

@@ -80,7 +80,7 @@ namespace CyneRa.Common
         }
 
         /// <summary>The layer index of a one-layer mask value (lowest set bit); 0 for an empty mask.</summary>
-        public static int ToLayer(int layerMaskValue)
+        public static int ToLayer(this int layerMaskValue)
         {
             if (layerMaskValue == 0)
             {

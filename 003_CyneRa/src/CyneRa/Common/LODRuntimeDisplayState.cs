@@ -5,5 +5,8 @@ namespace CyneRa.Common
         None,
         ForceToDisplay,
         ForceToBeCulled,
+        // The names the planet's design selection uses for the same two states.
+        Visible = ForceToDisplay,
+        Invisible = ForceToBeCulled,
     }
 }

@@ -63,7 +63,7 @@ namespace CyneRa.Extensions
             return new Vector3(sv.x, sv.y, sv.z);
         }
         
-        public static float AbsoluteDifference(float a, float b)
+        public static float AbsoluteDifference(this float a, float b)
         {
             if (a > b)
             {
@@ -84,7 +84,7 @@ namespace CyneRa.Extensions
         }
         
         // returns a sprite from a texture
-        public static Sprite TextureToSprite(Texture tex)
+        public static Sprite TextureToSprite(this Texture tex)
         {
             // Expects a Texture2D; the pivot is the centre and the size is 100 pixels per unit.
             return Sprite.Create(tex as Texture2D, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f),
@@ -100,7 +100,7 @@ namespace CyneRa.Extensions
             }
         }
 
-        public static T[] AddtoArray<T>(T[] Org, T New_Value)
+        public static T[] AddtoArray<T>(this T[] Org, T New_Value)
         {
             // Builds a new array each call, so every append costs O(n).
             var New_Array = new T[Org.Length + 1];
@@ -118,7 +118,7 @@ namespace CyneRa.Extensions
                    EventSystem.current.currentSelectedGameObject.GetComponent<InputFieldME>() != null;
         }
 
-        public static int ColorToInt(Color cColor)
+        public static int ColorToInt(this Color cColor)
         {
             // Packs 8-bit RGBA with red in the high byte. A red value of 128 or more sets the sign
             // bit, so the result is negative.

@@ -1028,7 +1028,7 @@ namespace CyneRa.Legacy
             setupPopup = PopupGenerator.ShowViewPopup("ARSetupPopup", null);
         }
 
-        public void ShowMovementUI(bool enabled)
+        public void ShowMovementUI(bool enabled = true)
         {
             if (enabled)
             {

@@ -51,7 +51,7 @@ namespace CyneRa.Legacy
 				OnNextButtonPressed();
 			}
 			// Tab buttons stay shielded until ExitSetupWizard lifts the shields.
-			DesignManager.Instance.ToggleShieldOnTabButtons(toggleShields: true);
+			DesignManager.Instance.ToggleShieldOnTabButtons(active: true);
 		}
 
 		public void OnCancelButtonPressed()
@@ -116,7 +116,7 @@ namespace CyneRa.Legacy
 		{
 			ReferenceManagerStart.Instance.arPanel.shield.SetActive(!isDesignPlaced);
 			ReferenceManagerStart.Instance.arPanel.ResetScanIcon();
-			DesignManager.Instance.ToggleShieldOnTabButtons(toggleShields: false);
+			DesignManager.Instance.ToggleShieldOnTabButtons(active: false);
 			// Not placed means cancelled: AR is turned off and the shapes hidden for it are shown
 			// again.
 			if (!isDesignPlaced)

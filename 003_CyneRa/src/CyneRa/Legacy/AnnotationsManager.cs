@@ -485,7 +485,7 @@ namespace CyneRa.Legacy
                         bool purge = false;
                         for (int j = designEditorState.shapeStatesList.Count - 1; j >= 0; j--)
                         {
-                            ShapeState test = designEditorState.shapeStatesList[j];
+                            UndoRedoState test = designEditorState.shapeStatesList[j];
                             if (test.shapeID == shapeIdToDelete)
                             {
                                 designEditorState.shapeStatesList.RemoveAt(j);

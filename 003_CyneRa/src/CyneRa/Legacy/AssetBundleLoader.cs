@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using DataModel;
+using AssetBundles;
 using UnityEngine;
 
 namespace CyneRa.Legacy
@@ -267,7 +268,7 @@ namespace CyneRa.Legacy
                 // Children take the parent's layer, and then clickability is refreshed including
                 // the parent.
                 NGUITools.SetChildLayer(parentTransform, parentTransform.gameObject.layer);
-                HeroEditor.Instance.UpdateClickabilityOnPart(parentTransform, includeParent: true);
+                HeroEditor.Instance.UpdateClickabilityOnPart(parentTransform, state: true);
             }
 
             if (editorHero)

@@ -62,7 +62,7 @@ namespace CyneRa.Legacy
             {
                 // Runs on SocialManager, so the download keeps going if this button is disabled or
                 // destroyed.
-                SocialManager.Instance.StartCoroutine(SocialManager.Instance.GetUserPicture(heroUrl, texture, isTrophy: false, textureLoading, null, null));
+                SocialManager.Instance.StartCoroutine(SocialManager.Instance.GetUserPicture(heroUrl, texture, isComment: false, textureLoading, null, null));
             }
             else
             {

@@ -65,7 +65,7 @@ namespace CyneRa.Legacy {
                     messageTypePopupButton.iconName = NotificationsManager.Instance.notificationGroupMetaInfos[j].iconName;
                     messageTypePopupButton.innerColour = NotificationsManager.Instance.notificationGroupMetaInfos[j].backgroundColour;
                     EventDelegate del = new EventDelegate();
-                    del.Set(NotificationsManager.Instance.messageScroller, (nameof(MessageScroller.SelectedFilter)));
+                    del.Set(NotificationsManager.Instance.messageScroller, (nameof(InfiniteScrollMessages.SelectedFilter)));
                     del.parameters[0].value = messageTypePopupButton.title;
                     messageTypePopupButton.onClick = del;
                     // Shifted by one because index 0 is filled with the "All" button after the
@@ -79,7 +79,7 @@ namespace CyneRa.Legacy {
                 everythingPopupButton.iconName = "MAK_64px_Message";
                 everythingPopupButton.innerColour = new Color(43f / 255f, 171f / 255f, 227f / 255f);
                 EventDelegate everythingDel = new EventDelegate();
-                everythingDel.Set(NotificationsManager.Instance.messageScroller, (nameof(MessageScroller.SelectedFilter)));
+                everythingDel.Set(NotificationsManager.Instance.messageScroller, (nameof(InfiniteScrollMessages.SelectedFilter)));
                 everythingDel.parameters[0].value = "All";
                 everythingPopupButton.onClick = everythingDel;
                 popupButtons[0] = everythingPopupButton;
@@ -183,7 +183,7 @@ namespace CyneRa.Legacy {
             } else if (isDesignTypePopup) {
                 foreach (PopupButton popupButton in popupButtons) {
                     if (popupButton.title != "Users" && popupButton.title != "Missions" && popupButton.title != "Mazes" && popupButton.title != "HeroParts") {
-                        if (DesignManager.Instance.galleryType == DesignType.Rubix) {
+                        if (DesignManager.Instance.galleryType == DesignManager.GalleryType.Rubix) {
                             if (popupButton.title.ToLower() == "all") {
                                 popupButton.iconName = "MAK_64px_All_Rubix";
                                 popupButton.extendedLabelKey = "LabelAllGalleryExtended";
@@ -414,7 +414,7 @@ namespace CyneRa.Legacy {
             _selectedPopupButton = popupButton;
 
             if (isDesignTypePopup && popupButton.title.ToLower() == "all") {
-                if (DesignManager.Instance.galleryType == DesignType.Rubix) {
+                if (DesignManager.Instance.galleryType == DesignManager.GalleryType.Rubix) {
                     popupButton.iconName = "MAK_64px_All_Rubix";
                 } else {
                     popupButton.iconName = "MAK_64px_All_Hero";

@@ -53,7 +53,7 @@ public class Card : MonoBehaviour {
 			base.StartCoroutine("FetchImage");
 		}
 	}
-	public void SetMesh(DataModelMesh dataModelMesh, bool fetchImageIfDoesNotExist) {
+	public void SetMesh(DataModelMesh dataModelMesh, bool fetchImageIfDoesNotExist = true) {
 		this.dataModelMesh = dataModelMesh;
 		string title = dataModelMesh.GetLocalisedName();
 		string description = dataModelMesh.GetLocalisedDescription();

@@ -73,7 +73,7 @@ namespace CyneRa.Legacy
 			}
 			if (!string.IsNullOrEmpty(designUid))
 			{
-				design.DisplayDesign(designUid, System.DateTime.MinValue, -1, historical: false, null, loadThumbnail: true, displayDefaultThumbnail: true);
+				design.DisplayDesign(designUid, System.DateTime.MinValue, -1, userPopup: false, null, waitForOwnedDesigns: true, enableCollision: true);
 			}
 			// Fetches the template when it is not held locally, because the template branch of
 			// RunChallenge reads it through GetDesign.
@@ -102,7 +102,7 @@ namespace CyneRa.Legacy
 			gameKit.ClearItemDisplays();
 			if ((int)challenge.challengeType == 0)
 			{
-				ChallengeManager.Instance.ChallengeActionButtonPressed(null, challenge, playMode: false);
+				ChallengeManager.Instance.ChallengeActionButtonPressed(null, challenge, goAheadWithDummy: false);
 			}
 			else if (!forceTemplate && design.displayedDesign != null && design.displayedDesign.globalUID != challenge.templateDesignUID)
 			{

@@ -492,7 +492,7 @@ namespace CyneRa.Legacy
             if (SocialManager.Instance.waitingMissions.Count > 0)
             {
                 ChallengeBrowser.Instance.ResetScopes("teacher", "hot", "all");
-                ChallengeBrowser.Instance.missionScroller.Search("teacher", "hot", "all");
+                ChallengeBrowser.Instance.missionScroller.Search("teacher", "hot", "all", 0);
             }
             else
             {
@@ -2175,13 +2175,13 @@ namespace CyneRa.Legacy
             {
                 PopupManager.Instance.ShowInfoPopup(LanguageManager.Instance.GetTextValue("ChallengePathPassedTitle"),
                     LanguageManager.Instance.GetTextValue("ChallengePathPassedMessage").Replace("<arg>", feedback),
-                    LanguageManager.Instance.GetTextValue("ButtonOk"), gameObject);
+                    LanguageManager.Instance.GetTextValue("ButtonOk"), gameObject, "");
             }
             else
             {
                 PopupManager.Instance.ShowInfoPopup(LanguageManager.Instance.GetTextValue("ChallengePathPassedTitle"),
                     LanguageManager.Instance.GetTextValue("ChallengePathPassedMessageNoFeedback"),
-                    LanguageManager.Instance.GetTextValue("ButtonOk"), gameObject);
+                    LanguageManager.Instance.GetTextValue("ButtonOk"), gameObject, "");
             }
         }
 

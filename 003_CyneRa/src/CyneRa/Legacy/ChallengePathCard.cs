@@ -152,9 +152,9 @@ namespace CyneRa.Legacy {
 
             // Navigate to local challenges page if needed
             ChallengeManager.Instance.ConfigureChallengeTab(
-                toggleMenu: false,
-                pagingCaseStudies: false,
-                toggleLoading: false,
+                noSearch: false,
+                fromRocketDesign: false,
+                challengesFilled: false,
                 ChallengeManager.ChallengeLocation.navigationMap
             );
         }

@@ -51,7 +51,8 @@ namespace CyneRa.Legacy
         public enum GalleryType{
             Regular,
             Hero,
-            New
+            New,
+            Rubix
         }
 
         public List<DesignInfo> previewedDesigns = new List<DesignInfo>(); //modified when fetching gallery items

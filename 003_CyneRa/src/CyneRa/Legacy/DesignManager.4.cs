@@ -380,7 +380,7 @@ namespace CyneRa.Legacy
         /// <summary>
         /// Called when the user opens a design to edit it. Selects the module then loads the design into it.
         /// </summary>
-        public void StartGoToEditor(string action, GameObject button, bool showChallengeDescription = false, EnuDesignType setModule = EnuDesignType.NoModule, bool preserveCamera = false)
+        public void StartGoToEditor(string action, GameObject button = null, bool showChallengeDescription = false, EnuDesignType setModule = EnuDesignType.NoModule, bool preserveCamera = false)
         {
             StartCoroutine(GoToEditor(action, button, showChallengeDescription, setModule, preserveCamera));
         }

@@ -434,7 +434,7 @@ namespace CyneRa.Legacy
 
         public bool ShouldPaletteButtonsBeActive()
         {
-            return ShapeManager.Instance.GetDesign()?.designType != EnuDesignType.Planet && !PrecisionToolUIManager.Instance.IsPrecisionOpen && !ShapeManager.Instance.groupingActive && ShapeManager.Instance.booleanMode == ModifierType.Add && !UIView.IsViewVisible("Editor", "WorkspacePanel");
+            return ShapeManager.Instance.GetDesign()?.designType != EnuDesignType.Planet && !PrecisionToolUIManager.Instance.IsPrecisionOpen && !ShapeManager.Instance.groupingActive && ShapeManager.Instance.booleanMode == ModifierType.None && !UIView.IsViewVisible("Editor", "WorkspacePanel");
         }
 
         public void ShowHeroEditorControls()

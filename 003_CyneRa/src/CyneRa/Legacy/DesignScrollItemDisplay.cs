@@ -125,7 +125,7 @@ namespace CyneRa.Legacy
                 loadingIndicator.SetActive(true);
                 // LOAD FROM SERVER
                 string location = _designData.thumbnailUrl;
-                yield return SocialManager.Instance.LoadTexturePerformQuery(location, "", SocialManager.QueryType.TEXTURE_DESIGN, false, "");
+                yield return SocialManager.Instance.LoadTexturePerformQuery(location, "", 2, false, "");
                 // The query leaves its result in a shared dictionary, so the entry is removed once
                 // read to stop it building up.
                 Texture2D tex = SocialManager.Instance.m_dRequestedTextures[location];

@@ -67,7 +67,8 @@ namespace CyneRa.Legacy
             Instance = this;
             // One slot per KeyCode enum entry, indexed by the key's integer value in GetKeyDown
             // and GetKey.
-            keyStates = new KeyCodeState[Enum.GetValues(typeof(KeyCode)).Length];
+            // (Mended: sized by the largest key value, not by the number of keys, as it is indexed by value.)
+            keyStates = new KeyCodeState[(int)System.Linq.Enumerable.Max((KeyCode[])Enum.GetValues(typeof(KeyCode))) + 1];
         }
 
         protected void OnEnable()

@@ -380,7 +380,7 @@ namespace CyneRa.Legacy
                 return;
             }
 
-            if (SocialManager.Instance.m_eSharingPolicy == SocialManager.SharingPolicy.Never)
+            if (SocialManager.Instance.m_eSharingPolicy == EnuPolicyScope.Blocked)
             {
                 LanguageManager lm = LanguageManager.Instance;
                 PopupManager.Instance.ShowInfoPopup(lm.GetTextValue("PopupTitleParentBlocked"), lm.GetTextValue("PopupContentParentBlocked"),
@@ -407,7 +407,7 @@ namespace CyneRa.Legacy
                     return;
                 }
 
-                if (SocialManager.Instance.m_eSharingPolicy == SocialManager.SharingPolicy.Never)
+                if (SocialManager.Instance.m_eSharingPolicy == EnuPolicyScope.Blocked)
                 {
                     PrivateButtonPressed();
                     LanguageManager lm = LanguageManager.Instance;

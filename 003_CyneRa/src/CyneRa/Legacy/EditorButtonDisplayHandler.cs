@@ -16,7 +16,7 @@ namespace CyneRa.Legacy
         {
             foreach (UIButtonSelectable b in this.buttons)
             {
-                if (validList.Contains(b.buttonType))
+                if (validList.Contains((ItemType)b.buttonType))
                 {
                     b.gameObject.SetActive(true);
                 }

@@ -492,7 +492,7 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    if (DesignManager.Instance.galleryType == DesignManager.GalleryTypes.Popular)
+                    if (DesignManager.Instance.galleryType == DesignManager.GalleryType.Regular)
                     {
                         ReferenceManagerSplash.Instance.home3DSceneBackground.gradientTop = Sketch.Core.HomeScreenBackgroundColour.TealTop;
                         ReferenceManagerSplash.Instance.home3DSceneBackground.gradientBottom = Sketch.Core.HomeScreenBackgroundColour.TealBottom;

@@ -507,11 +507,11 @@ namespace CyneRa.Legacy
                 {
                     // Leaving the panel waits until the reminder popup is confirmed.
                     PopupGenerator.ShowViewPopup("CompetitionReminderPopup",
-                        () =>
+                        (System.Action)(() =>
                         {
                             ContinueCompleteDesignProcess(skipGallery, viewMoreChallengeDesigns);
                             PopupGenerator.ShowViewPopup("CompetitionThankYouPopup");
-                        }
+                        })
                     );
                     return;
                 }

@@ -9,6 +9,9 @@ namespace CyneRa.Legacy
 
 		public MakerGame[] games;
 
+		/// <summary>Index into games: the maze, the planet game, then the game-kit editor game.</summary>
+		public enum EnuGameSanctuary { Maze, Planet, Editor }
+
 		public MakerGame ActiveGame { get { return _activeGame; } set { _activeGame = value; } }
 		public MakerGame PausedGame { get { return _pausedGame; } set { _pausedGame = value; } }
 		public static bool IsGameActive { get { return Instance.ActiveGame != null; } }

@@ -190,8 +190,8 @@ namespace CyneRa.Legacy
 		/// </summary>
 		public void SaveChanges(
 			DesignInfo canvasInfo,
-			bool bIsAutoSave,
-			float fSnapshotTime,
+			bool bIsAutoSave = false,
+			float fSnapshotTime = 0f,
 			bool savingNewHero = false,
 			bool localOnly = false)
 		{

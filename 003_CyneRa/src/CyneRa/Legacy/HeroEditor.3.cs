@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using AssetBundles;
 using UnityEngine;
 using DataModel;
 
@@ -750,7 +751,7 @@ namespace CyneRa.Legacy
 
                 bool currentUserPopup = PopupManager.Instance.currentUserPopup != null && PopupManager.Instance.currentUserPopup.hero == heroToUse;
                 HeroPartLoadingState loadingState = new HeroPartLoadingState(heroToUse, meshType, meshUid, loadingIndicator);
-                displayManager.DisplayDesign(includedDesignUid, meshData.modificationDate, -1, currentUserPopup, loadingState.LoadCompleteCallback, meshData.ownerID == SocialManager.Instance.m_nUserID, load3d: true);
+                displayManager.DisplayDesign(includedDesignUid, meshData.modificationDate, -1, currentUserPopup, loadingState.LoadCompleteCallback, meshData.ownerID == SocialManager.Instance.m_nUserID, enableCollision: true);
 
                 displayManager.relatedMesh = meshData;
                 HeroPart heroPart = display.gameObject.AddComponent<HeroPart>();

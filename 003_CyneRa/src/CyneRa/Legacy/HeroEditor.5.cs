@@ -133,7 +133,7 @@ namespace CyneRa.Legacy
     		}
     		else if (selectedSlot != DataModel.MeshType.headTexture && selectedSlot != DataModel.MeshType.randomizedHairColor)
     		{
-    			StartCoroutine(PartCreateEdit(selectedSlot, EditType.Create));
+    			StartCoroutine(EditPart(selectedSlot, EditType.Create));
     		}
     	}
 
@@ -146,7 +146,7 @@ namespace CyneRa.Legacy
     		}
     		else if (selectedSlot != DataModel.MeshType.headTexture && selectedSlot != DataModel.MeshType.randomizedHairColor)
     		{
-    			StartCoroutine(PartCreateEdit(selectedSlot, EditType.Edit));
+    			StartCoroutine(EditPart(selectedSlot, EditType.Edit));
     		}
     	}
 
@@ -159,7 +159,7 @@ namespace CyneRa.Legacy
     		}
     		else if (selectedSlot != DataModel.MeshType.headTexture && selectedSlot != DataModel.MeshType.randomizedHairColor)
     		{
-    			StartCoroutine(PartCreateEdit(selectedSlot, EditType.Duplicate));
+    			StartCoroutine(EditPart(selectedSlot, EditType.Duplicate));
     		}
     	}
 

@@ -215,9 +215,9 @@ namespace CyneRa.Legacy {
                 var extraTexture = _currentPartMesh.extraTexture;
                 // EncodeToJPG needs a readable texture, so an unreadable one is replaced by the
                 // readable copy returned through the out parameter.
-                if (_currentPartMesh.texture.IsNotReadable(out compressTexture1)) texture = compressTexture1;
-                if (_currentPartMesh.largeTexture.IsNotReadable(out compressTexture2)) largeTexture = compressTexture2;
-                if (_currentPartMesh.extraTexture != null && _currentPartMesh.extraTexture.IsNotReadable(out compressTexture3)) extraTexture = compressTexture3;
+                if (ImageCompression.IsNotReadable(_currentPartMesh.texture, out compressTexture1)) texture = compressTexture1;
+                if (ImageCompression.IsNotReadable(_currentPartMesh.largeTexture, out compressTexture2)) largeTexture = compressTexture2;
+                if (_currentPartMesh.extraTexture != null && ImageCompression.IsNotReadable(_currentPartMesh.extraTexture, out compressTexture3)) extraTexture = compressTexture3;
                 StartCoroutine(SocialManager.Instance.EditMeshIcons(_currentPartMesh.uniqueID, texture.EncodeToJPG(95), largeTexture.EncodeToJPG(95),
                         extraTexture != null ? extraTexture.EncodeToPNG() : null,
                         null,
@@ -561,7 +561,7 @@ namespace CyneRa.Legacy {
                 }
                 var profit = productCost - productNewCost;
 
-                parts += GetSaveSlotName(meshData.meshType) + "\n";
+                parts += GetSaveSlotName((EnuDesignType)meshData.meshType) + "\n";
                 // Zero values show as "-" rather than 0.
                 partCost += (productCost == 0 ? "-" : productCost.ToString()) + "\n";
                 partNewCost += (productNewCost == 0 ? "-" : productNewCost.ToString()) + "\n";

@@ -561,7 +561,7 @@ namespace CyneRa.Legacy
 			if (action == EditType.Create || origOverrideDesign == null)
 			{
 				// Start editor (go to CreateIntro state).
-				DesignManager.Instance.StartGoToEditor("Create", null, false, selectedSlot);
+				DesignManager.Instance.StartGoToEditor("Create", null, false, (EnuDesignType)selectedSlot);
 			}
 			else
 			{
@@ -569,7 +569,7 @@ namespace CyneRa.Legacy
 				{
 					_currentPartMesh = origOverrideMesh;
 					DesignManager.Instance.selectedDesign = origOverrideDesign;
-					DesignManager.Instance.StartGoToEditor("Edit", null, false, selectedSlot);
+					DesignManager.Instance.StartGoToEditor("Edit", null, false, (EnuDesignType)selectedSlot);
 				}
 				else if (action == EditType.Duplicate)
 				{
@@ -581,7 +581,7 @@ namespace CyneRa.Legacy
 					_currentPartMesh.Save();
 
 					DesignManager.Instance.selectedDesign = origOverrideDesign;
-					DesignManager.Instance.StartGoToEditor("Customise", null, false, selectedSlot);
+					DesignManager.Instance.StartGoToEditor("Customise", null, false, (EnuDesignType)selectedSlot);
 				}
 			}
 			

@@ -276,7 +276,7 @@ namespace CyneRa.Legacy
 
 				if (HeroEditor.Instance.WearingPartInSelectedSlot(_mesh.uniqueID))
 				{
-					HeroEditor.Instance.ClearPart(ReferenceManagerSplash.Instance.editorHero, deleteTemp: true, deleteListStuff: true, _mesh.meshType);
+					HeroEditor.Instance.ClearPart(ReferenceManagerSplash.Instance.editorHero, isInEditor: true, isEditorHero: true, _mesh.meshType);
 
 					// If the part is still worn after clearing its own slot, it sits in the paired
 					// hand, so that hand is cleared too.
@@ -284,11 +284,11 @@ namespace CyneRa.Legacy
 					{
 						if (_mesh.meshType == MeshType.rightHand)
 						{
-							HeroEditor.Instance.ClearPart(ReferenceManagerSplash.Instance.editorHero, deleteTemp: true, deleteListStuff: true, meshType: MeshType.leftHand);
+							HeroEditor.Instance.ClearPart(ReferenceManagerSplash.Instance.editorHero, isInEditor: true, isEditorHero: true, meshType: MeshType.leftHand);
 						}
 						else if (_mesh.meshType == MeshType.leftHand)
 						{
-							HeroEditor.Instance.ClearPart(ReferenceManagerSplash.Instance.editorHero, deleteTemp: true, deleteListStuff: true, meshType: MeshType.rightHand);
+							HeroEditor.Instance.ClearPart(ReferenceManagerSplash.Instance.editorHero, isInEditor: true, isEditorHero: true, meshType: MeshType.rightHand);
 						}
 					}
 

@@ -304,7 +304,7 @@ public class HomeMenu : MonoBehaviour
 		if (UserSettings.Instance.userLevel >= 3 && !SocialManager.Instance.hasPromised)
 		{
 			string textValue = LanguageManager.Instance.GetTextValue("NotificationAskPromise");
-			NotificationsManager.Instance.AddInAppNotification(-100, "makers_promise", "", textValue, "", "", "", "", "", 0, flipPanelToLeft: false, "", "", "", addAsFirstItem: false, "");
+			NotificationsManager.Instance.AddInAppNotification(-100, "makers_promise", "", textValue, "", "", "", "", "", 0, isLocalized: false, "", "", "", localAssessment: false, "");
 		}
 	}
 
@@ -319,7 +319,7 @@ public class HomeMenu : MonoBehaviour
 		// the rest of this method is skipped.
 		if ((bool)ShapeManager.Instance && ShapeManager.Instance.isEditorEnabled)
 		{
-			DesignManager.Instance.LeaveEditor(resetToHome: false, isFreeDesignFromIsoWorld: false, isSuperDesigner: false, isShareDesign: false, challengeTab, tabChanged: false, asyncFetchModels: false, asyncRefreshGalleryItems: false);
+			DesignManager.Instance.LeaveEditor(fromNotification: false, viewMoreChallengeDesigns: false, forced: false, forcedNoChallenge: false, challengeTab, openSettings: false, fromCompleteButton: false, dontSave: false);
 			return;
 		}
 		if (Competition.Instance.zonePanel.activeSelf)
@@ -353,7 +353,7 @@ public class HomeMenu : MonoBehaviour
 		UserSettings.Instance.buttonSettings.GetComponentInChildren<UILabel>();
 		UserSettings.Instance.buttonProfile.GetComponentInChildren<UILabel>();
 		NotificationsManager.Instance.messageScroller.selectedNotification = false;
-		IsoWorld.Instance.ToggleVisibility(state: false);
+		IsoWorld.Instance.ToggleVisibility(show: false);
 		ChallengeManager.Instance.ClosePopupTutorials();
 		ChallengeManager.Instance.HideChallengeScreen();
 		GameMaker.Instance.HideGameBrowser();
@@ -384,7 +384,7 @@ public class HomeMenu : MonoBehaviour
 	{
 		CameraFader.Instance.CancelCameraFades();
 		NotificationsManager.Instance.messageScroller.selectedNotification = false;
-		IsoWorld.Instance.ToggleVisibility(state: false);
+		IsoWorld.Instance.ToggleVisibility(show: false);
 		ChallengeManager.Instance.ClosePopupTutorials();
 		GameMaker.Instance.HideGameBrowser();
 		if (!AnalyticsManager.Instance.loggedFirstAction)
@@ -397,7 +397,7 @@ public class HomeMenu : MonoBehaviour
 		// As in the other tabs, leaving the editor returns early; LeaveEditor is given this tab.
 		if (ShapeManager.Instance.isEditorEnabled)
 		{
-			DesignManager.Instance.LeaveEditor(resetToHome: false, isFreeDesignFromIsoWorld: false, isSuperDesigner: false, isShareDesign: false, galleryTab, tabChanged: false, asyncFetchModels: false, asyncRefreshGalleryItems: false);
+			DesignManager.Instance.LeaveEditor(fromNotification: false, viewMoreChallengeDesigns: false, forced: false, forcedNoChallenge: false, galleryTab, openSettings: false, fromCompleteButton: false, dontSave: false);
 			return;
 		}
 		if (ChallengeManager.Instance.rootObject.activeSelf)
@@ -418,8 +418,8 @@ public class HomeMenu : MonoBehaviour
 		}
 		DesignManager.Instance.SetGalleryType(DesignManager.GalleryType.Regular);
 		DesignManager.Instance.currentModule = EnuDesignType.Normal;
-		DesignManager.Instance.ChangeGallery(DesignManager.Instance.buttonGallery, force: true);
-		EventManager.EnableHomeScreenCameras(state: true, showHero: false, isShareAutoFillingThroughLink: false, supressAnalytics);
+		DesignManager.Instance.ChangeGallery(DesignManager.Instance.buttonGallery, clearCurrentSearch: true);
+		EventManager.EnableHomeScreenCameras(enable: true, showMyDesigns: false, fromSelectedGalleryItem: false, supressAnalytics);
 		if (GameMaker.Instance.ActiveGame != null)
 		{
 			GameMaker.Instance.ActiveGame.EndPlaying(GameState.Inactive);
@@ -431,7 +431,7 @@ public class HomeMenu : MonoBehaviour
 	{
 		CameraFader.Instance.CancelCameraFades();
 		NotificationsManager.Instance.messageScroller.selectedNotification = false;
-		IsoWorld.Instance.ToggleVisibility(state: false);
+		IsoWorld.Instance.ToggleVisibility(show: false);
 		ChallengeManager.Instance.ClosePopupTutorials();
 		GameMaker.Instance.HideGameBrowser();
 		AnalyticsManager.Instance.LogScreen("freeDesign");
@@ -443,7 +443,7 @@ public class HomeMenu : MonoBehaviour
 		anchorWidget.transform.position = designTab.transform.position;
 		if (ShapeManager.Instance.isEditorEnabled)
 		{
-			DesignManager.Instance.LeaveEditor(resetToHome: false, isFreeDesignFromIsoWorld: false, isSuperDesigner: false, isShareDesign: false, designTab, tabChanged: false, asyncFetchModels: false, asyncRefreshGalleryItems: false);
+			DesignManager.Instance.LeaveEditor(fromNotification: false, viewMoreChallengeDesigns: false, forced: false, forcedNoChallenge: false, designTab, openSettings: false, fromCompleteButton: false, dontSave: false);
 			return;
 		}
 		DesignManager.Instance.CloseMultiClassPopup();
@@ -487,7 +487,7 @@ public class HomeMenu : MonoBehaviour
 	{
 		CameraFader.Instance.CancelCameraFades();
 		NotificationsManager.Instance.messageScroller.selectedNotification = false;
-		IsoWorld.Instance.ToggleVisibility(state: false);
+		IsoWorld.Instance.ToggleVisibility(show: false);
 		// Puts the hero back at the fixed spot where it is shown with the designs.
 		IsoWorld.Instance.hero.transform.position = new Vector3(0f, 0f, 26.5f);
 		ChallengeManager.Instance.ClosePopupTutorials();
@@ -500,10 +500,10 @@ public class HomeMenu : MonoBehaviour
 		anchorWidget.transform.position = myDesignsTab.transform.position;
 		if (ShapeManager.Instance.isEditorEnabled)
 		{
-			DesignManager.Instance.LeaveEditor(resetToHome: false, isFreeDesignFromIsoWorld: false, isSuperDesigner: false, isShareDesign: false, myDesignsTab, tabChanged: false, asyncFetchModels: false, asyncRefreshGalleryItems: false);
+			DesignManager.Instance.LeaveEditor(fromNotification: false, viewMoreChallengeDesigns: false, forced: false, forcedNoChallenge: false, myDesignsTab, openSettings: false, fromCompleteButton: false, dontSave: false);
 			return;
 		}
-		HeroEditor.Instance.SetHeroParentWithSpin(enableSpin: false, userDragSpin: false);
+		HeroEditor.Instance.SetHeroParentWithSpin(spinning: false, checkpoint: false);
 		DesignManager.Instance.CloseMultiClassPopup();
 		if (ChallengeManager.Instance.rootObject.activeSelf)
 		{
@@ -523,8 +523,8 @@ public class HomeMenu : MonoBehaviour
 		}
 		DesignManager.Instance.SetGalleryType(DesignManager.GalleryType.Regular);
 		DesignManager.Instance.currentModule = EnuDesignType.Normal;
-		DesignManager.Instance.ChangeGallery(DesignManager.Instance.buttonMyDesigns, force: true);
-		EventManager.EnableHomeScreenCameras(state: true, showHero: true, isShareAutoFillingThroughLink: false, supressAnalytics);
+		DesignManager.Instance.ChangeGallery(DesignManager.Instance.buttonMyDesigns, clearCurrentSearch: true);
+		EventManager.EnableHomeScreenCameras(enable: true, showMyDesigns: true, fromSelectedGalleryItem: false, supressAnalytics);
 		// Opening my designs counts as having seen the new designs.
 		if (newDesignsBadge.activeSelf)
 		{

@@ -53,7 +53,7 @@ namespace CyneRa.Legacy
 			}
 		}
 
-		public void SetWidgetAlpha(float target, float duration)
+		public void SetWidgetAlpha(float target, float duration = 0.33f)
 		{
 			if (_fadeTween != null)
 			{

@@ -1875,7 +1875,7 @@ namespace CyneRa.Legacy
                 newDesign.shapeList.Add(shape);
                 MeshManager.Instance.AddMeshData(newMesh);
                 DesignManager.Instance.ConfigureEditor(newDesign.designType, false);
-                ProductCreator.Instance.LoadDesign(newDesign.GetAnimationLength(), newDesign, false);
+                ProductCreator.Instance.LoadDesign(newDesign.GetAnimationLength(), newDesign);
             }
             else
             {

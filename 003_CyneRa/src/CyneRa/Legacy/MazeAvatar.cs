@@ -756,7 +756,7 @@ namespace CyneRa.Legacy
                         jumps--;
                         mazeMaker.UpdateJumps();
                     }
-                    mazeMaker.SaveGhostFrame(isJumped: true);
+                    mazeMaker.SaveGhostFrame(jump: true);
                 }
             }
             else if (isOnFloor)
@@ -810,7 +810,7 @@ namespace CyneRa.Legacy
             {
                 MazeMaker mazeMaker = GameMaker.Instance.ActiveGame as MazeMaker;
                 mazeMaker.StopZombies();
-                mazeMaker.SetWinnable(state: true);
+                mazeMaker.SetWinnable(newState: true);
                 mazeMaker.ReachedMazeEnd();
                 return;
             }

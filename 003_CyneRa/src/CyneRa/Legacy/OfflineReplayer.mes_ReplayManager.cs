@@ -918,7 +918,7 @@ namespace CyneRa.Legacy
 						.UpdateUserChallenge(ChallengeManager.Instance.activeChallenge,
 							SocialManager.Instance.m_nUserID, ShapeManager.Instance.GetDesign().globalUID,
 							challengeStatus,
-							data: null,
+							assessment: null,
 							totalScore, (int)ShapeManager.Instance.GetDesign().editingTime);
 
 					if (challengeStatus == "complete")

@@ -229,7 +229,7 @@ namespace CyneRa.Legacy
 							// Shape not loaded so get data from the server
 							if( !SvgImporterHelper.IsSvgImportGroup( dataModelMesh.uniqueID )
 								&& !dataModelMesh.isBaseDataLoaded
-								&& !dataModelMesh.GetBaseData( fetchMissing: true ))
+								&& !dataModelMesh.GetBaseData( deserializeNow: true ))
 							{
 								if(!SocialManager.Instance.m_bIsConnectedToInternet)
 								{

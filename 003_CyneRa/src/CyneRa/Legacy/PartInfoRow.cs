@@ -82,7 +82,7 @@ namespace CyneRa.Legacy
 
                 // Metadata is always saved locally; the server edit is sent only while connected.
                 if (SocialManager.Instance.m_bIsConnectedToInternet)
-                HandleSocialEvents.Instance.EditMesh(_dataModelMesh);
+                HandleSocialEvents.Instance.EditMesh(_dataModelMesh, true);
         }
 
         #endregion

@@ -597,7 +597,7 @@ namespace CyneRa.Legacy
 		// Captured before ClearCanvas empties the canvas, because afterwards the design would
 		// always look empty.
 		bool flag = ShapeManager.Instance.GetDesign() != null && !DesignManager.Instance.DesignIsEmpty(ShapeManager.Instance.GetDesign());
-		ShapeManager.Instance.ClearCanvas();
+		ShapeManager.Instance.ClearCanvas(true);
 		// Assumes previousDesigns is not empty. Calling this with no history throws
 		// ArgumentOutOfRangeException.
 		currentDesign = previousDesigns[previousDesigns.Count - 1];
@@ -610,7 +610,7 @@ namespace CyneRa.Legacy
 		{
 			script.TriggerEvent(Script.OnLoad);
 		}
-		ShapeManager.Instance.ShowHideEditorSlidePanel(state: false);
+		ShapeManager.Instance.ShowHideEditorSlidePanel(showPanel: false);
 		PlanetManager.Instance.SwitchToPlanetView(flag);
 	}
 
@@ -640,7 +640,7 @@ namespace CyneRa.Legacy
 		}
 		currentDesign = designInfo;
 		ShapeManager.Instance.LoadDesign(designInfo, DesignManager.Instance.gameObject, null, EnuDesignType.Voxel, false, false, false, "");
-		DesignManager.Instance.FinishGoingToEditor();
+		DesignManager.Instance.FinishGoingToEditor(true);
 		CreateItems(currentDesign.gameData.items);
 		ShapeManager.Instance.ShowHideEditorSlidePanel(GameMaker.Instance.gameState != GameState.Playing);
 		Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
@@ -661,9 +661,9 @@ namespace CyneRa.Legacy
 		previousDesigns.Add(currentDesign);
 		EnuDesignType designType = (EnuDesignType)designTypeInt;
 		ShapeManager.Instance.LoadDesign(null, DesignManager.Instance.gameObject, null, designType, false, false, false, "");
-		DesignManager.Instance.FinishGoingToEditor();
+		DesignManager.Instance.FinishGoingToEditor(true);
 		currentDesign = ShapeManager.Instance.GetDesign();
-		ShapeManager.Instance.ShowHideEditorSlidePanel(state: true);
+		ShapeManager.Instance.ShowHideEditorSlidePanel(showPanel: true);
 	}
 
 	public void CheckpointDetachDesign(GameObject itemObj)
@@ -1447,7 +1447,7 @@ namespace CyneRa.Legacy
 
 	private IEnumerator FadeInWhenReady()
 	{
-		ShapeManager.Instance.ShowLoadingIndicator(showFullscreenLoader: false);
+		ShapeManager.Instance.ShowLoadingIndicator(blackWithNoSpinner: false);
 		// Waits a fixed second, then until every active design display is Ready or Failed, then
 		// for a stable frame rate. Only after all three does it fire OnReady and spawn the player.
 		yield return new WaitForSeconds(1f);
@@ -1657,7 +1657,7 @@ namespace CyneRa.Legacy
 		}
 		if (!batch)
 		{
-			World.Instance.modifyTerrain.OnItemChange(item, add: false);
+			World.Instance.modifyTerrain.OnItemChange(item, added: false);
 		}
 		if (!ignoreData)
 		{
@@ -1801,7 +1801,7 @@ namespace CyneRa.Legacy
 			item.itemPosition = ToSerializableVector(arrayPoint);
 			item.itemData = voxel.data;
 			design.gameData.items.Add(item);
-			World.Instance.modifyTerrain.OnItemChange(item, add: true);
+			World.Instance.modifyTerrain.OnItemChange(item, added: true);
 			break;
 		case ItemType.SpawnJump:
 			item = new DataModel.Item();
@@ -1809,7 +1809,7 @@ namespace CyneRa.Legacy
 			item.itemPosition = ToSerializableVector(arrayPoint);
 			item.itemData = ((voxel._data != 0) ? voxel._data : ((byte)VoxelPersistance.SelectedColor));
 			design.gameData.items.Add(item);
-			World.Instance.modifyTerrain.OnItemChange(item, add: true);
+			World.Instance.modifyTerrain.OnItemChange(item, added: true);
 			break;
 		default:
 			item = new DataModel.Item();
@@ -1819,7 +1819,7 @@ namespace CyneRa.Legacy
 			// always stores a non-zero block byte.
 			item.itemData = ((voxel._data != 0) ? voxel._data : ((byte)VoxelPersistance.SelectedColor));
 			design.gameData.items.Add(item);
-			World.Instance.modifyTerrain.OnItemChange(item, add: true);
+			World.Instance.modifyTerrain.OnItemChange(item, added: true);
 			break;
 		}
 		design.SaveMetadata();

@@ -283,7 +283,7 @@ namespace CyneRa.Legacy
         /// Rebuilds the shape grid, the voxel grid or both, skipping a grid whose displayed
         /// category already matches unless forceUpdate is set. NoModule fills both.
         /// </summary>
-        public IEnumerator PopulateShapes(bool shapeExplorer, EnuDesignType designType = EnuDesignType.NoModule, bool clear = true,
+        public IEnumerator PopulateShapes(bool shapeExplorer = false, EnuDesignType designType = EnuDesignType.NoModule, bool clear = true,
             bool forceUpdate = false, string forcedCategory = "")
         {
             // Local meshes must be loaded first or the copy of the mesh table below would be

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using PicaVoxel;
+using BestHTTP;
 
 using TMPro;
 
@@ -1226,7 +1227,7 @@ namespace CyneRa.Legacy
 			}
 			else
 			{
-				ShapeManager.Instance.ClearCanvas();
+				ShapeManager.Instance.ClearCanvas(true);
 
 				if (GameMaker.Instance.ActiveGame != null)
 				{
@@ -1646,7 +1647,7 @@ namespace CyneRa.Legacy
 
 			// Create Dummy version of all visible shapes (with set transform)...
 			(Transform tempAdvancedModularShapeDummyRootTransform, List<MeshFilter> tempAdvancedModularShapeDummyMeshFilters) = 
-				AdvanceModuleHelper.CreateDummyAdvancedModularShapes(DrawingManager.ExtractAdvancedModularVisibleShapes());
+				AdvanceModuleHelper.CreateDummyAdvancedModularShapes(DrawingManager.ExtractAdvancedModularVisibleShapes(), Vector3.zero);
 
 			// Give the new dummy shapes time to load before exporting
 			yield return new WaitForSeconds(1f);
@@ -1743,7 +1744,7 @@ namespace CyneRa.Legacy
 			// centred on the part, and moved 40 units toward the camera.
 			if ((int)currentDesign.designType >= 100 && (int)currentDesign.designType < 115)
 			{
-				var eyePartTransform = HeroEditor.Instance.GetPartParentTransform(currentDesign.designType, ReferenceManagerSplash.Instance.editorHero);
+				var eyePartTransform = HeroEditor.Instance.GetPartParentTransform((DataModel.MeshType)currentDesign.designType, ReferenceManagerSplash.Instance.editorHero);
 				var heroTransform = ReferenceManagerSplash.Instance.editorHero.transform;
 				// The z term uses lossyScale where x and y use localScale.
 				heroTransform.localScale = new Vector3(Mathf.Abs(60f * heroTransform.localScale.x / eyePartTransform.lossyScale.x), Mathf.Abs(60f * heroTransform.localScale.y / eyePartTransform.lossyScale.y), Mathf.Abs(60f * heroTransform.lossyScale.z / eyePartTransform.lossyScale.z));
@@ -1826,7 +1827,7 @@ namespace CyneRa.Legacy
 				yield return null;
 
 				Debug.Log("GetSnapshot for hero part - is design type still the same? " + currentDesign.designType);
-                HeroEditor.Instance.PartCreateSetCamera(currentDesign.designType, true);
+                HeroEditor.Instance.PartCreateSetCamera((DataModel.MeshType)currentDesign.designType, true);
 				ReferenceManagerSplash.Instance.editorHero.gameObject.SetActive(true);
 			}
 
@@ -2023,7 +2024,7 @@ namespace CyneRa.Legacy
 				{
 					ReferenceManagerSplash.Instance.editorHero.baseModelTransform.gameObject.GetComponent<SkinnedMeshRenderer>().material = HeroEditor.Instance.WhiteMaterialForSnapshot;
 				}
-				HeroEditor.Instance.SetCameraForPart(currentDesign.designType);
+				HeroEditor.Instance.SetCameraForPart((DataModel.MeshType)currentDesign.designType);
 
 				yield return new WaitForSeconds(2f);
 
@@ -2760,7 +2761,7 @@ namespace CyneRa.Legacy
 
 					yield return null;
 
-					HeroEditor.Instance.PartCreateSetCamera(currentDesign.designType, true);
+					HeroEditor.Instance.PartCreateSetCamera((DataModel.MeshType)currentDesign.designType, true);
 
 					Mesh partBakedMesh = new Mesh();
 					SkinnedMeshRenderer partHeroSkinnedMeshRenderer = ReferenceManagerSplash.Instance.editorHero.GetComponentInChildren<SkinnedMeshRenderer>();
@@ -3325,7 +3326,7 @@ namespace CyneRa.Legacy
 			}
 
 			// File names in the zip use UTF-8.
-			ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+			ZipStrings.CodePage = Encoding.UTF8.CodePage;
 			FastZip fastZip = new FastZip();
 			// Enabled so that empty directories are zipped across, which is important for letting blender autoscan texture directory
 			fastZip.CreateEmptyDirectories = true;

@@ -40,7 +40,7 @@ namespace CyneRa.Legacy
             if(wasAnsweredCorrectly || (!quizDisplay.CanSelectMoreAnswers() && !isSelected))
                 return;
 
-            if(quizDisplay.GetStage() == QuizAnswerState.Unanswered)
+            if(quizDisplay.GetStage() == QuizDisplay.Stage.WaitingForAnswer)
             {
                 // Multiple-choice types only toggle the selection; checking waits for the submit
                 // button.

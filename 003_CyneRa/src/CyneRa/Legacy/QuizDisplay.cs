@@ -431,7 +431,7 @@ namespace CyneRa.Legacy
                     //Setup for this question only
                     currentQuestionScore = -1;
                     
-                    CharacterVoice.SpeakForDuration(gameObject, 1.5f, ChallengeManager.Instance.QuizHostName, false, voicePitch: 0.2f);
+                    CharacterVoice.SpeakForDuration(gameObject, 1.5f, ChallengeManager.Instance.QuizHostName, false, clipOverlap: 0.2f);
                 }
                 else if (CurrentQuestion.questionType == QuestionType.SelectMultipleRightAndWrong)
                 {
@@ -820,12 +820,12 @@ namespace CyneRa.Legacy
             if (AreAllAnswersCorrect())
             {
                 animationList = new [] { "clap" };
-                CharacterVoice.SpeakWhileTyping(gameObject, feedbackTypewriter, ChallengeManager.Instance.QuizHostName, true, voicePitch: 0.2f);
+                CharacterVoice.SpeakWhileTyping(gameObject, feedbackTypewriter, ChallengeManager.Instance.QuizHostName, true, clipOverlap: 0.2f);
             }
             else
             {
                 animationList = new [] { "no" };
-                CharacterVoice.SpeakWhileTyping(gameObject, feedbackTypewriter, ChallengeManager.Instance.QuizHostName, false, voicePitch: 0.2f);
+                CharacterVoice.SpeakWhileTyping(gameObject, feedbackTypewriter, ChallengeManager.Instance.QuizHostName, false, clipOverlap: 0.2f);
             }
             
             gameKit.GetFirstAvatar().GetComponent<Animator>().CrossFadeInFixedTime(animationList[Random.Range(0, animationList.Length)], 0.2f);

@@ -490,7 +490,8 @@ namespace CyneRa.Legacy
 					delay = 0f;
 				}
 					
-				CharacterVoice.SpeakWhileTyping(commenterObject, commentTypewriter, author,voiceDelay:delay);
+				// CharacterVoice takes no start delay, so the delay chosen above is not applied.
+				CharacterVoice.SpeakWhileTyping(commenterObject, commentTypewriter, author, false);
 			}
 		}
 

@@ -86,7 +86,7 @@ namespace CyneRa.Legacy
                     // map.
                     int tempReplayerTargetShapeId = LastShape.modelBase.shapeID;
                     //find the matching shape
-                    ShapeLink foundShapeLink = shapeLinks.Where(obj => obj.shapeId == tempReplayerTargetShapeId).FirstOrDefault();
+                    ShapeLink foundShapeLink = shapeLinks.Where(obj => obj.replayShapeId == tempReplayerTargetShapeId).FirstOrDefault();
                     if (foundShapeLink != null)
                     {
                         int tempUserShapeId = foundShapeLink.userShapeId;
@@ -117,7 +117,7 @@ namespace CyneRa.Legacy
                         idToLookFor = thisDesignEditorState.relatedShapeIDList[0];
                     }
 
-                    ShapeLink tempLink = shapeLinks.Where(obj => obj.shapeId == idToLookFor).FirstOrDefault();
+                    ShapeLink tempLink = shapeLinks.Where(obj => obj.replayShapeId == idToLookFor).FirstOrDefault();
 
                     if (tempLink != null)
                     {
@@ -480,7 +480,7 @@ namespace CyneRa.Legacy
                         foreach (UndoRedoState shapeState in thisDesignEditorState.shapeStatesList)
                         {
                             ShapeLink foundShapeLink =
-                                shapeLinks.Where(p => p.shapeId == shapeState.rm.originalShapeID).FirstOrDefault();
+                                shapeLinks.Where(p => p.replayShapeId == shapeState.shapeID).FirstOrDefault();
 
                             if (foundShapeLink != null)
                             {
@@ -501,7 +501,7 @@ namespace CyneRa.Legacy
                         // Scans the replayer's own canvas, not the user's, for recorded shapes
                         // that are group kings. It then highlights the linked user shape, so the
                         // last matching king wins.
-                        var groupids = thisDesignEditorState.shapeStatesList.Select(obj => obj.rm.originalShapeID).ToList();
+                        var groupids = thisDesignEditorState.shapeStatesList.Select(obj => obj.shapeID).ToList();
                         foreach (var pair in ReplayerShapeCanvas.ShapesDict.Where(pair => groupids.Contains(pair.Key)).ToList())
                         {
                             ViewShape vs = pair.Value.GetComponent<ViewShape>();
@@ -509,7 +509,7 @@ namespace CyneRa.Legacy
                             if (vs.dataModelShape.modelBase.isGroupKing)
                             {
                                 ShapeLink foundShapeLink =
-                                    shapeLinks.Where(p => p.shapeId == vs.dataModelShape.modelBase.shapeID).FirstOrDefault();
+                                    shapeLinks.Where(p => p.replayShapeId == vs.dataModelShape.modelBase.shapeID).FirstOrDefault();
 
                                 if (foundShapeLink != null)
                                 {

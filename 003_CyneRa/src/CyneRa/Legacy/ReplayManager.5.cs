@@ -762,7 +762,7 @@ namespace CyneRa.Legacy
 			}
 			else if (undoStepPlayed.actionType == UndoRedoType.BooleanSplit)
 			{
-				ShowSplitLabel();
+				ShowSplitLabel(false);
 			}
 			return undoStepPlayed.actionType;
 		}

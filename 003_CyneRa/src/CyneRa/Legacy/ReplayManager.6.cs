@@ -170,7 +170,7 @@ namespace CyneRa.Legacy
 			lives--;
 
 			GoBackOneStep();
-			_replayerUIManager.SetReplayerUIPage(ReplayerUIPage.LearnUI, reset: true);
+			_replayerUIManager.SetReplayerUIPage(ReplayerUIPage.LearnUI, to: true);
 			Debug.LogFormat("PRO: UseLife() lives = {0}", lives);
 			// Uses equality, so a call made when lives is already 0 drives it negative and skips
 			// disabling the timer.

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using DataModel;
 using UnityEngine;
 
 namespace CyneRa.Legacy
@@ -183,7 +184,7 @@ namespace CyneRa.Legacy
                 ToggleReplay();
             }
 
-            ReplayManager.Instance.InsertReplayStep(UndoRedoType.AdvancedTutorSplitFlag, string.Empty);
+            ReplayManager.Instance.InsertReplayStep(UndoRedoType.ReplaySplit, string.Empty);
         }
 
         void SaveAdvancedTutorial()
@@ -208,7 +209,7 @@ namespace CyneRa.Legacy
                 ToggleReplay();
             }
 
-            ReplayManager.Instance.InsertReplayStep(UndoRedoType.DeselectAllShape, string.Empty);
+            ReplayManager.Instance.InsertReplayStep(UndoRedoType.DeselectShapes, string.Empty);
         }
 
         void AddCloseShapeMenuStep()
@@ -218,7 +219,7 @@ namespace CyneRa.Legacy
                 ToggleReplay();
             }
 
-            ReplayManager.Instance.InsertReplayStep(UndoRedoType.CloseForSelectedShape, string.Empty);
+            ReplayManager.Instance.InsertReplayStep(UndoRedoType.CloseShapeMenu, string.Empty);
         }
 
         void RemoveCommentHighlight()

@@ -378,7 +378,7 @@ public class SelectedNotificationDisplay : WrapObject
                     else
                     {
                         //offline challenges
-                        ChallengeManager.Instance.challenges = MakerAssets.Instance.GetChallenges(ChallengeManager.ChallengeLocation.curriculumChallenges, SocialManager.Instance.curriculum);
+                        ChallengeManager.Instance.challenges = MakerAssets.Instance.GetChallenges((int)ChallengeManager.ChallengeLocation.curriculumChallenges, SocialManager.Instance.curriculum);
 
                         //Check that the challenge belongs to the right curriculum
                         var found = false;
@@ -405,7 +405,7 @@ public class SelectedNotificationDisplay : WrapObject
                                 ChallengeManager.Instance.currentLoadedChallenges = ChallengeManager.Instance.currentLocation;
                             }
 
-                            ChallengeManager.Instance.challenges = MakerAssets.Instance.GetChallenges(ChallengeManager.ChallengeLocation.curriculumChallenges, SocialManager.Instance.curriculum);
+                            ChallengeManager.Instance.challenges = MakerAssets.Instance.GetChallenges((int)ChallengeManager.ChallengeLocation.curriculumChallenges, SocialManager.Instance.curriculum);
                             NotificationsManager.Instance.OpenChallengeList(challengeId);
 
                             //close window

@@ -399,7 +399,7 @@ namespace CyneRa.Legacy
             if (!SocialManager.Instance.m_bIsConnectedToInternet)
             {
                 LanguageManager localLanguageManager = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(localLanguageManager.GetTextValue("ConnectionErrorTitle"), localLanguageManager.GetTextValue("PopupContentShapeExplorerOffline"), localLanguageManager.GetTextValue("ButtonOk"), (GameObject)null);
+                PopupManager.Instance.ShowInfoPopup(localLanguageManager.GetTextValue("ConnectionErrorTitle"), localLanguageManager.GetTextValue("PopupContentShapeExplorerOffline"), localLanguageManager.GetTextValue("ButtonOk"), (GameObject)null, "");
             }
             else
             {
@@ -1011,7 +1011,7 @@ namespace CyneRa.Legacy
             if (!SocialManager.Instance.m_bIsConnectedToInternet)
             {
                 LanguageManager localLanguageManager = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(localLanguageManager.GetTextValue("ConnectionErrorTitle"), localLanguageManager.GetTextValue("ConnectionErrorTryAgain"), localLanguageManager.GetTextValue("ButtonOk"), (GameObject)null);
+                PopupManager.Instance.ShowInfoPopup(localLanguageManager.GetTextValue("ConnectionErrorTitle"), localLanguageManager.GetTextValue("ConnectionErrorTryAgain"), localLanguageManager.GetTextValue("ButtonOk"), (GameObject)null, "");
             }
             else
             {

@@ -302,8 +302,10 @@ namespace CyneRa.Legacy
         }
 
         /// <summary>
-        /// Places the control icons on a box in the canvas's space and shows them; with nothing
-        /// selected they are hidden.
+        /// Places the control icons on the selection box and shows them; with nothing selected
+        /// they are hidden. The box is in world space when global, otherwise in the space of the
+        /// selection's transform (the group king's mesh space, as CalculateBounds builds it).
+        /// The control axes are the ones EvaluateMode last worked out.
         /// </summary>
         public void CreateManipulationControls(Bounds bounds, Quaternion rotation, bool global)
         {
@@ -313,11 +315,10 @@ namespace CyneRa.Legacy
                 return;
             }
 
-            EvaluateMode();
-            PlaceControlIcons(bounds, rotation, shapeCanvas.canvas);
+            PlaceControlIcons(bounds, global || currentSelectionTransform == null ? null : currentSelectionTransform);
         }
 
-        void PlaceControlIcons(Bounds bounds, Quaternion rotation, Transform space)
+        void PlaceControlIcons(Bounds bounds, Transform space)
         {
             Vector3 right = selectionControlsRightNormalised == Vector3.zero ? Vector3.right : selectionControlsRightNormalised;
             Vector3 up = selectionControlsUpNormalised == Vector3.zero ? Vector3.up : selectionControlsUpNormalised;
@@ -328,7 +329,7 @@ namespace CyneRa.Legacy
                 {
                     continue;
                 }
-                Vector3 local = bounds.center + rotation * Vector3.Scale(bounds.extents, place.Value.x * right + place.Value.y * up);
+                Vector3 local = bounds.center + Vector3.Scale(bounds.extents, place.Value.x * right + place.Value.y * up);
                 icon.transform.position = space != null ? space.TransformPoint(local) : local;
                 if (!icon.activeSelf)
                 {
@@ -362,8 +363,7 @@ namespace CyneRa.Legacy
             Bounds bounds = new Bounds((boundsMin + boundsMax) * 0.5f, Vector3.zero);
             bounds.Encapsulate(boundsMin);
             bounds.Encapsulate(boundsMax);
-            EvaluateMode();
-            PlaceControlIcons(bounds, Quaternion.Euler(rotation), null);
+            PlaceControlIcons(bounds, null);
         }
 
         /// <summary>

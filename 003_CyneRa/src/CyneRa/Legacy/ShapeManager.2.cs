@@ -55,7 +55,7 @@ namespace CyneRa.Legacy
 
             if (unsupportedShapes.Count > 0)
                 PopupManager.Instance.ShowInfoPopup("Oops!", "One of your shapes is too old to CUT with!", "",
-                    null);
+                    doneCallback: null);
 
             var error = booleans.Count == 0 || unsupportedShapes.Count > 0;
             List<DataModelMesh> errorCachedDataModelMeshes = new List<DataModelMesh>();

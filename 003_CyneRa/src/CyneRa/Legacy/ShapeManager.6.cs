@@ -313,7 +313,7 @@ namespace CyneRa.Legacy
 			// touched.
 			if (canvasInfo != null && new int[4] { 2, 3, 8, 9 }.Contains((int)canvasInfo.designType))
 			{
-				PopupManager.Instance.ShowInfoPopup(LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch"), "CyneRa no longer supports [c][F27B7D]" + DesignManager.Instance.GetDeprecatedModuleName((int)canvasInfo.designType) + "[-][/c]", "Ok", null);
+				PopupManager.Instance.ShowInfoPopup(LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch"), "CyneRa no longer supports [c][F27B7D]" + DesignManager.Instance.GetDeprecatedModuleName((int)canvasInfo.designType) + "[-][/c]", "Ok", doneCallback: null);
 				DesignManager.Instance.HideLoadingIndicator();
 				HideLoadingIndicator();
 				LoginManager.Instance.HideLoadingIndicator();

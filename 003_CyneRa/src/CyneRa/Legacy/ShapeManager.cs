@@ -168,7 +168,7 @@ namespace CyneRa.Legacy
         public float sessionTimeInEditor;
 
         public bool                         groupingActive                   = false;
-        public ModifierType                 booleanMode                      = ModifierType.Unite;
+        public ModifierType                 booleanMode                      = ModifierType.None;
         
         ViewShape _lastSelectedShape;
         

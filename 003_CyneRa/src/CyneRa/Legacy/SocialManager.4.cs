@@ -35,7 +35,7 @@ namespace CyneRa.Legacy
 			StartCoroutine(PerformQuery(m_sServiceUrl, form, "AddNotificationDeviceToken", pReceiver, 20.0f, 3));
 		}
 
-		public void AddNotificationForUser(string notificationType, int userId, string notificationText, string notificationTextArgument, string targetId, string icon_url, string message, string message_argument, bool isLocalized, GameObject pReceiver)
+		public void AddNotificationForUser(string notificationType, int userId, string notificationText, string notificationTextArgument, string targetId, string icon_url, string message, string message_argument, bool isLocalized, GameObject pReceiver = null)
 		{
 			WWWForm form = new WWWForm();
 

@@ -411,7 +411,7 @@ namespace CyneRa.Legacy
             StartCoroutine(PerformQuery(m_sServiceUrl, form, "UploadNoteAudio", pReceiver, 60));
         }
 
-        public void DeleteNoteAudio(string designUID, string audioID, GameObject pReceiver)
+        public void DeleteNoteAudio(string designUID, string audioID, GameObject pReceiver = null)
         {
             string sToken = GetToken(logEvents: false);
             string sPassword = this.m_sSessionToken;

@@ -553,7 +553,7 @@ namespace CyneRa.Legacy
     /// </summary>
     /// <param name="sDesignID">Unique ID of the design to get</param>
     /// <param name="pReceiver">Callback receiver (if applicable</param>
-    public void GetDesignData(string sDesignID, GameObject pReceiver)
+    public void GetDesignData(string sDesignID, GameObject pReceiver = null)
     {
         WWWForm pForm = new WWWForm();
         if (m_bIsLoggedIn && isImageMaker == false)
@@ -779,7 +779,7 @@ namespace CyneRa.Legacy
 
     #region UpdateUserChallenge Method
 
-    public void UpdateUserChallenge(string designId, string status, int challengeId, GameObject pReceiver, int timeMs = -1, bool bestTime = false, bool finished = true, int score = 0, int score2 = 0, int score3 = 0, string sessionUID = "")
+    public void UpdateUserChallenge(string designId, string status, int challengeId, GameObject pReceiver = null, int timeMs = -1, bool bestTime = false, bool finished = true, int score = 0, int score2 = 0, int score3 = 0, string sessionUID = "")
     {
         if (challengeId == 0)
         {

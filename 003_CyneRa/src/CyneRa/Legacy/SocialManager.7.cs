@@ -117,7 +117,7 @@ namespace CyneRa.Legacy
         /// applied or deleted.
         /// </summary>
         public IEnumerator LoadTextureWWW(string sLocation, string sTextureId, string sDesignId, bool bIsLoadPanelTexture, bool bIsThumbnailTexture, bool bIsPhoto,
-            GameObject pReceiver, string filePath = "")
+            GameObject pReceiver = null, string filePath = "")
         {
             yield return StartCoroutine(LoadTexturePerformQuery(sLocation, filePath, 2, false, ""));
 
@@ -707,7 +707,7 @@ namespace CyneRa.Legacy
             StartCoroutine(PerformQuery(m_sServiceUrl, form, "DeleteLevel", pReceiver));
         }
 
-        public void LikeDesign(string sDesignID, GameObject pReceiver)
+        public void LikeDesign(string sDesignID, GameObject pReceiver = null)
         {
             string sToken = GetToken(false);
             string sHashedToken = GetMd5Hash(sToken + m_sSessionToken);
@@ -726,7 +726,7 @@ namespace CyneRa.Legacy
             StartCoroutine(PerformQuery(m_sServiceUrl, form, "LikeDesign", pReceiver));
         }
 
-        public void UnlikeDesign(string sDesignID, GameObject pReceiver)
+        public void UnlikeDesign(string sDesignID, GameObject pReceiver = null)
         {
             string sToken = GetToken(false);
             string sHashedToken = GetMd5Hash(sToken + m_sSessionToken);

@@ -303,7 +303,7 @@ namespace CyneRa.Legacy
                 {
                     browseObject.designLoading.SetActive(true);
                     string location = challenge.topDesignThumbUrl;
-                    yield return SocialManager.Instance.LoadTexturePerformQuery(location, "", DeviceTools.ParsingType.GET_TEXTURE, false, "");
+                    yield return SocialManager.Instance.LoadTexturePerformQuery(location, "", 2, false, "");
                     // Once the query has been awaited, the texture is read from the shared
                     // dictionary and removed there, so each request consumes its own entry. The
                     // indexer throws if the key is absent.

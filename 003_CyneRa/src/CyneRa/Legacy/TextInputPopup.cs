@@ -345,13 +345,13 @@ namespace CyneRa.Legacy
 						iTween.ScaleTo(incorrectEmailError, iTween.Hash("scale", Vector3.one, "time", 0.5f, "easetype", "easeOutBack"));
 						return;
 					}
-					SocialManager.Instance.SendSchoolDetails(alreadySavedInGData: false, thirdInput.value, email, textInput.value, string.Empty, HandleSocialEvents.Instance.gameObject);
+					SocialManager.Instance.SendSchoolDetails(educator: false, thirdInput.value, email, textInput.value, string.Empty, HandleSocialEvents.Instance.gameObject);
 					LanguageManager languageManager = LanguageManager.Instance;
 					PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("DialogTitle13"), languageManager.GetTextValue("QuestionSchoolDetailsReceived"), languageManager.GetTextValue("ButtonOk"), null);
 					break;
 				}
 				case EnuTextInputPopupType.SetProxyCredentials:
-					SocialManager.Instance.SetProxyInfo(true, emailInput.value, thirdInput.value, textInput.value, fourthInput.value, retryNow: true);
+					SocialManager.Instance.SetProxyInfo(true, emailInput.value, thirdInput.value, textInput.value, fourthInput.value, checkForNewConnection: true);
 					break;
 				case EnuTextInputPopupType.Feedback:
 				{

@@ -262,23 +262,46 @@ namespace CyneRa.Legacy
 				_transform.localRotation = Quaternion.Euler(snapRotation) * Quaternion.AngleAxis(rotation, -Vector3.forward);
 			}
 
-			// The flip flags give the sign, the keyframe scale the size.
-			_transform.localScale = new Vector3((dataModelShape.modelBase.isFlipped ? -1 : 1) * Mathf.Abs(currentScale.x),
-				(dataModelShape.modelBase.isFlippedY ? -1 : 1) * Mathf.Abs(currentScale.y),
-				(dataModelShape.modelBase.isFlippedZ ? -1 : 1) * Mathf.Abs(currentScale.z));
-
-			// Shear and the extra matrix cannot live in a transform, so they go into the display
-			// mesh's vertices.
-			Matrix4x4 vertexMatrix = currentShearMatrix * currentExtraMatrix;
+			// The transform carries only the flips (a sign per axis); the keyframe scale, shear and
+			// extra matrix go into the display mesh's vertices, so the mesh bounds in the shape's
+			// own space are its real size (the selection box and the size fields read them).
+			ApplyFlips();
+			Vector3 size = new Vector3(Mathf.Abs(currentScale.x), Mathf.Abs(currentScale.y), Mathf.Abs(currentScale.z));
+			Matrix4x4 vertexMatrix = Matrix4x4.Scale(size) * currentShearMatrix * currentExtraMatrix;
 			ApplyVertexMatrix(vertexMatrix);
 
-			lastFinalMatrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, currentScale) * vertexMatrix;
+			lastFinalMatrix = vertexMatrix;
 			lastScale = currentScale;
 
 			Renderer shapeRenderer = GetComponent<Renderer>();
 			if (shapeRenderer != null && shapeRenderer.sharedMaterial != null)
 			{
 				dataModelShape.SetComponentsToMaterial(shapeRenderer.sharedMaterial, fTime);
+			}
+		}
+
+		void ApplyFlips()
+		{
+			_transform.localScale = new Vector3(dataModelShape.modelBase.isFlipped ? -1 : 1,
+				dataModelShape.modelBase.isFlippedY ? -1 : 1,
+				dataModelShape.modelBase.isFlippedZ ? -1 : 1);
+		}
+
+		/// <summary>
+		/// Puts the keyframe position and rotation on the transform, leaving the flips and the
+		/// mesh as they are (a flip sets the transform's sign before its flags are stored).
+		/// </summary>
+		void EvaluatePlacement(float fTime)
+		{
+			if (_transform == null)
+			{
+				_transform = transform;
+			}
+			dataModelShape.GetTransformComponents(fTime, out Vector3 position, out float rotation, out Quaternion snapRotation, out _, out _, out _, out _);
+			if (!float.IsNaN(position.x) && !float.IsNaN(position.y) && !float.IsNaN(position.z) && !float.IsNaN(rotation))
+			{
+				_transform.localPosition = position;
+				_transform.localRotation = snapRotation * Quaternion.AngleAxis(rotation, -Vector3.forward);
 			}
 		}
 
@@ -333,7 +356,7 @@ namespace CyneRa.Legacy
 		public virtual void Move(Vector3 worldDelta, float fTime, bool allowMoveBelowZeroZ = true, bool moveChildren = true)
 		{
 			dataModelShape.Move(worldDelta, fTime, moveChildren);
-			EvaluateShape(fTime);
+			EvaluatePlacement(fTime);
 		}
 
 		/// <summary>

@@ -12,6 +12,12 @@ namespace CyneRa.Legacy
         [HideInInspector]
         public int realIndex;
 
+        /// <summary>Shown while the cell's image loads.</summary>
+        public GameObject loadingIndicator;
+
+        /// <summary>The cell's image.</summary>
+        public UITexture uiTexture;
+
         public virtual void Awake() { }
 
         public virtual void Update() { }

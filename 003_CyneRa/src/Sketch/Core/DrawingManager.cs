@@ -1133,7 +1133,9 @@ namespace Sketch.Core
                 SketchStateType stereoState = type == SketchStateType.Move3DShape
                     ? SketchStateType.Select3DAxis
                     : SketchStateType.Scale3DAxis;
-                _sketchStateHandler.ChangeState(stereoState);
+                // The axis-selector states are not among the handler's states, so a tool turned off would stay
+                // active: it goes back to moving shapes instead.
+                _sketchStateHandler.ChangeState(_sketchStateHandler.LoadedSketchStates.ContainsKey(stereoState) ? stereoState : SketchStateType.Move3DShape);
             }
         }
 

@@ -26,7 +26,8 @@ namespace CyneRa.Common.SocialEvents
 
 
 		#region API Paths
-		public const string RailsServiceUrl = "https://dash.cynera.com";
+		// The dashboard server is not called at the address the code names: the setting (LocalServer) points it at this machine.
+		public static string RailsServiceUrl => CyneRa.Legacy.LocalServer.Redirect("https://dash.cynera.com");
 		private const string Rails_API_GetPlanetSummaryInfo = "/go/v1/planets/info";
 		private const string Rails_API_GetPlanetDesigns = "/go/v1/planets/designs";
 		private const string Rails_API_UpdatePlanetDesign = "/go/v1/planet_designs/update";

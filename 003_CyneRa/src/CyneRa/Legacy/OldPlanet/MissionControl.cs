@@ -40,7 +40,7 @@ namespace CyneRa.Legacy.OldPlanet
         {
             // The button shows only in the default planet state and within 8 units of the avatar;
             // otherwise it hides.
-            if (starmapTransform != null && PlanetManager.Instance.planetState == PlanetState.Default)
+            if (starmapTransform != null && PlanetManager.Instance.planetState == PlanetManager.PlanetState.Playing)
             {
                 if (Vector3.Distance(starmapTransform.transform.position,
                     PlanetManager.Instance.avatar.transform.position) < 8f)

@@ -1,4 +1,5 @@
 using System.IO;
+using CyneRa.Common;
 using CyneRa.Legacy;
 using CyneRa.PlanetCollabScene.DataCaching;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using static CyneRa.Common.SocialEvents.SocialQueryConstants;
 using Custom.Editor;
 using CyneRa.FishNetModule.Common;
 using System.Collections.Generic;

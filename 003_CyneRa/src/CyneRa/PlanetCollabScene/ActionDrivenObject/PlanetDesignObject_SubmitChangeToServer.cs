@@ -1,3 +1,4 @@
+using static CyneRa.Common.SocialEvents.SocialQueryConstants;
 using Custom.Editor;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Custom.PriorityEventService;
 using CyneRa.FishNetModule.Common;
 using CyneRa.PlanetCollabScene.ActionDrivenObject;
@@ -259,7 +260,7 @@ namespace CyneRa.PlanetCollabScene.UI
                         // Tells the other client that this design changed, so it can refresh its
                         // reactions.
                         _externalEventNotifier.NotifyEvent(NotifyEventName.PlanetCollab_UserAction_SendCustomRPC,
-                            (contentPayLoad.ToSerializedValue(), RPCTargetType.SingleClient));
+                            (contentPayLoad.ToSerializedValue(), RPCTargetType.All_ExcludeSender));
                         return;
                         }
                     case GetPlanetDesignReactions:

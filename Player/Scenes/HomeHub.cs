@@ -1,0 +1,91 @@
+using System;
+using UnityEngine;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The home world of the home scene (IsoWorld): the hub's ground the hero walks on, the buildings with their
+    /// doors (a door trigger at each entrance), the iso camera that looks down on it, the click marker, and the
+    /// editor hero walking on it with a navigation agent. Hidden until the home screen shows it.
+    /// </summary>
+    public static class HomeHub
+    {
+        public static void Build(Transform parent)
+        {
+            var isoType = Find("CyneRa.Legacy.IsoWorld");
+            var doorType = Find("CyneRa.Legacy.DoorType");
+            if (isoType == null || doorType == null) { Console.WriteLine("[Player] the home world is not in the build."); return; }
+            int layer = Math.Max(0, LayerMask.NameToLayer("Hero"));
+
+            var hub = Make("IsoWorld", parent);
+            var iso = hub.AddComponent(isoType);
+            var root = Make("IsoWorldRoot", hub.transform, false);
+            TrySet(iso, "isoWorldRoot", root);
+
+            var camera = Make("IsoWorldCamera", hub.transform).AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 110f;
+            camera.transform.position = new Vector3(0f, 300f, 0f);
+            camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            TrySet(iso, "isoWorldCamera", camera);
+
+            var ground = Make("Ground", root.transform);
+            ground.tag = "Walkable";
+            ground.layer = layer;
+            ground.AddComponent<BoxCollider>().size = new Vector3(400f, 1f, 400f);
+
+            // One building per door kind, in DoorType order, round the square; each has its entrance and a door trigger.
+            var kinds = Enum.GetValues(doorType);
+            var buildings = new GameObject[kinds.Length];
+            var toDisable = new GameObject[kinds.Length];
+            var exits = new Transform[kinds.Length];
+            for (int i = 0; i < kinds.Length; i++)
+            {
+                var kind = kinds.GetValue(i);
+                var angle = i * Mathf.PI * 2f / kinds.Length;
+                var building = Make("Building_" + kind, root.transform);
+                building.transform.position = new Vector3(Mathf.Cos(angle) * 120f, 0f, Mathf.Sin(angle) * 120f);
+                buildings[i] = building;
+                toDisable[i] = Make("Components_" + kind, building.transform);
+                var entrance = Make("Entrance", building.transform).transform;
+                entrance.position = building.transform.position * 0.8f;
+                exits[i] = Make("Exit", building.transform).transform;
+                exits[i].position = building.transform.position * 0.7f;
+                var door = Make("Door_" + kind, building.transform);
+                door.tag = "Door";
+                door.layer = layer;
+                door.transform.position = entrance.position + Vector3.up * 5f;
+                door.AddComponent<BoxCollider>().size = new Vector3(20f, 10f, 20f);
+                var trigger = Add(door, "CyneRa.Legacy.DoorEnterTrigger");
+                TrySet(trigger, "doorType", kind);
+                TrySet(trigger, "entranceTransform", entrance);
+                TrySet(trigger, "targetZoomTransform", building.transform);
+            }
+            TrySet(iso, "buildings", buildings);
+            TrySet(iso, "buildingComponentsToDisable", toDisable);
+            TrySet(iso, "heroExitRoomTransforms", exits);
+
+            var marker = Make("ClickMarker", root.transform, false);
+            marker.AddComponent<Animator>();
+            TrySet(iso, "clickMarker", marker);
+            TrySet(iso, "environmentalAudioCurve", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(200f, 0f)));
+
+            // The hero walks the hub with a navigation agent.
+            var splash = Find("CyneRa.Legacy.ReferenceManagerSplash")?.GetField("Instance")?.GetValue(null) as Component;
+            var hero = splash != null ? Get(splash, "editorHero") as Component : null;
+            if (hero != null)
+            {
+                if (hero.GetComponent<UnityEngine.AI.NavMeshAgent>() == null) hero.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 60f;
+                hero.gameObject.tag = "Hero";
+            }
+
+            // The character manager the hub's walk clicks disengage, unless the scenes already hold one.
+            var charactersType = Find("CyneRa.Legacy.MECharacterManager");
+            if (charactersType != null && UnityEngine.Object.FindObjectOfType(charactersType) == null)
+                SceneReferences.Fill(Make("MECharacterManager", hub.transform).AddComponent(charactersType));
+
+            SceneReferences.Fill(iso);
+        }
+    }
+}
