@@ -118,11 +118,35 @@ namespace Player
                 // Hidden until the drawer opens it (ShapeEditor shows it to draw a shape).
                 var meshCreator = Make("MeshCreator", root.transform, false);
                 var outline = Make("Outline", meshCreator.transform);
-                outline.AddComponent<RageSpline>();
-                outline.AddComponent(runtimeEditorType);
+                // The outline a new drawing starts from: a 40 mm square, filled and extruded to a shape's depth.
+                var outlineSpline = outline.AddComponent<RageSpline>();
+                outlineSpline.spline = new RageCurve(
+                    new[] { new Vector3(-20, -20, 0), new Vector3(20, -20, 0), new Vector3(20, 20, 0), new Vector3(-20, 20, 0) }, null, null, null);
+                outlineSpline.extrudeDepth = 1.6f;
+                var runtimeEditor = outline.AddComponent(runtimeEditorType);
+                // The drawer's own orthographic camera, the anchor its control points hang from, and the point,
+                // handle and handle-line prefabs (small splines).
+                var creatorCamera = Make("CreatorCamera", meshCreator.transform).AddComponent<Camera>();
+                creatorCamera.orthographic = true;
+                creatorCamera.orthographicSize = 60f;
+                TrySet(runtimeEditor, "creatorCamera", creatorCamera);
+                TrySet(runtimeEditor, "mainAnchor", Make("MainAnchor", meshCreator.transform).transform);
+                foreach (var prefab in new[] { "controlPointPrefab", "handleControlPointPrefab", "handleLinePrefab" })
+                {
+                    var point = Make(prefab, held.transform);
+                    // A handle line runs through three points: the in handle, the point, the out handle.
+                    var pointSpline = point.AddComponent<RageSpline>();
+                    if (prefab == "handleLinePrefab") pointSpline.spline = new RageCurve(new[] { Vector3.left, Vector3.zero, Vector3.right }, null, null, null);
+                    TrySet(runtimeEditor, prefab, point);
+                }
                 var shapeEditorType = Find("CyneRa.Legacy.ShapeEditor");
                 var shapeEditor = shapeEditorType != null ? (Component)UnityEngine.Object.FindObjectOfType(shapeEditorType) : null;
-                if (shapeEditor != null) TrySet(shapeEditor, "meshCreator", meshCreator);
+                if (shapeEditor != null)
+                {
+                    TrySet(shapeEditor, "meshCreator", meshCreator);
+                    // The drawer's own buttons (undo, redo and the rest) are the editor scene's.
+                    SceneReferences.Fill(shapeEditor, 1);
+                }
             }
 
             // The editor camera (made with the splash references) orbits the canvas's centre and fits its view to the
@@ -140,7 +164,13 @@ namespace Player
                 TrySet(orbit, "y", 50f);
                 if (editorCamera.GetComponent<UIViewport>() == null) editorCamera.gameObject.AddComponent<UIViewport>();
                 // The tween that brings the camera back to its normal view (ShapeManager.ZoomCanvasToNormal).
-                if (editorCamera.GetComponent<TweenTransform>() == null) editorCamera.gameObject.AddComponent<TweenTransform>();
+                if (editorCamera.GetComponent<TweenTransform>() == null)
+                {
+                    var tween = editorCamera.gameObject.AddComponent<TweenTransform>();
+                    tween.from = Make("CameraTweenFrom", root.transform).transform;
+                    tween.to = Make("CameraTweenTo", root.transform).transform;
+                    tween.enabled = false;
+                }
             }
 
             // The NGUI cameras the editor turns on and off with their event handling (the shapes camera, the
@@ -203,7 +233,8 @@ namespace Player
                                          "CyneRa.Legacy.ChallengeManager", "CyneRa.Legacy.PopulateAssets", "CyneRa.Legacy.ShapeExplorer", "CyneRa.Legacy.WarningManager",
                                          "CyneRa.Legacy.SelectedGalleryItem", "CyneRa.Legacy.Onboarding", "CyneRa.Legacy.CompleteStepsHandler",
                                          "CyneRa.Legacy.SpecialModeUIController", "CyneRa.Legacy.ColourQuantizer", "CyneRa.Legacy.DesktopInputManager",
-                                         "CyneRa.Legacy.LevelUpStinger", "CyneRa.Legacy.GenericEventHandler" })
+                                         "CyneRa.Legacy.LevelUpStinger", "CyneRa.Legacy.GenericEventHandler",
+                                         "MCut_Dotnet.MCutController" })
                 AddOnce(root.transform, type);
 
             // The hero editor starts on its first part slot (hair), the slot its part shelves count from.
@@ -241,7 +272,8 @@ namespace Player
             }
             var inner = Make("BaseInner", platformRoot.transform).AddComponent<MeshRenderer>();
             TrySet(references, "baseInnerRenderer", inner);
-            var productCreator = Add(Make("ProductCreator", editor.transform), "CyneRa.Legacy.ProductCreator");
+            // The product creator sits on the shapes' canvas: it fills the canvas under itself and exports the canvas's shapes.
+            var productCreator = Add(canvas, "CyneRa.Legacy.ProductCreator");
             TrySet(references, "productCreator", productCreator);
 
             AddOnce(root.transform, "CyneRa.Legacy.MeshManager");
@@ -273,7 +305,8 @@ namespace Player
 
             // The voxel editor: the world and its terrain tool on one object, editing a 32-cube volume; a second volume
             // shows the wireframe of a selection being moved.
-            var worldObject = Make("World", root.transform);
+            // (Under a parent of its own: AR places and scales the voxel world by moving that parent.)
+            var worldObject = Make("World", Make("WorldParent", root.transform).transform);
             var modifyTerrain = Add(worldObject, "CyneRa.Legacy.ModifyTerrain");
             var world = Add(worldObject, "CyneRa.Legacy.World");
             TrySet(world, "modifyTerrain", modifyTerrain);
@@ -284,6 +317,13 @@ namespace Player
             TrySet(modifyTerrain, "voxelObject", volume);
             TrySet(modifyTerrain, "wireframeVoxelObject", wireframe);
             TrySet(references, "voxelObject", volume.gameObject);
+
+            // The notes' world-space prefab and colours.
+            EditorNotes.Build(held.transform);
+            // The challenge path's cards.
+            EditorChallengePath.Build(held.transform);
+            // The AR rig and its set-up popup.
+            EditorAR.Build(root.transform, held.transform);
 
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var holder in new[] { root, held })

@@ -71,19 +71,18 @@ namespace Player
             TrySet(iso, "clickMarker", marker);
             TrySet(iso, "environmentalAudioCurve", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(200f, 0f)));
 
-            // The hero walks the hub with a navigation agent.
+            // The hero (made with the splash references) walks the hub.
             var splash = Find("CyneRa.Legacy.ReferenceManagerSplash")?.GetField("Instance")?.GetValue(null) as Component;
             var hero = splash != null ? Get(splash, "editorHero") as Component : null;
-            if (hero != null)
-            {
-                if (hero.GetComponent<UnityEngine.AI.NavMeshAgent>() == null) hero.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 60f;
-                hero.gameObject.tag = "Hero";
-            }
+            if (hero != null) hero.gameObject.tag = "Hero";
 
             // The character manager the hub's walk clicks disengage, unless the scenes already hold one.
             var charactersType = Find("CyneRa.Legacy.MECharacterManager");
             if (charactersType != null && UnityEngine.Object.FindObjectOfType(charactersType) == null)
                 SceneReferences.Fill(Make("MECharacterManager", hub.transform).AddComponent(charactersType));
+
+            // The gesture detector that turns the mouse and touches into the clicks and drags the input manager handles.
+            if (UnityEngine.Object.FindObjectOfType<IT_Gesture>() == null) Make("Gesture", parent).AddComponent<IT_Gesture>();
 
             SceneReferences.Fill(iso);
         }

@@ -42,6 +42,16 @@ namespace Player
             TrySet(references, "editorShapesCamera", shapesCamera);
             TrySet(references, "objectsToTweenOnStart", new GameObject[0]);
             TrySet(references, "sceneCameras", new List<Camera> { loginCamera, homeCamera });
+            // The hero shown on the home world and in the hero editor: it walks with a navigation agent that drives its
+            // animator (AvatarMovement places it as the animator moves).
+            var heroObject = Make("EditorHero", references.transform);
+            heroObject.tag = "Hero";
+            heroObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 60f;
+            heroObject.AddComponent<Animator>();
+            var avatarMovement = Add(heroObject, "CyneRa.Legacy.AvatarMovement");
+            var editorHero = Add(heroObject, "CyneRa.Legacy.Hero");
+            TrySet(editorHero, "avatarMovement", avatarMovement);
+            TrySet(references, "editorHero", editorHero);
 
             var managers = Make("SocialManagers");
             Add(managers, "CyneRa.Legacy.PerfManager");

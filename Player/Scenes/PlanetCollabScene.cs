@@ -405,7 +405,7 @@ namespace Player
             var designManager = Handler(parts, "PlanetCollabDesignManager", "CyneRa.PlanetCollabScene.PlanetCollabDesignManager", handlers);
             parts.DesignManager = designManager;
             TrySet(designManager, "_deviceMemorySizeTable", memoryTable);
-            TrySet(designManager, "_designDisplayTemplate", DesignObjectTemplate(parts));
+            TrySet(designManager, "_designDisplayTemplate", DesignObjectTemplate(parts, memoryTable));
             Handler(parts, "PlanetCollabDesignRPCHandler", "CyneRa.PlanetCollabScene.PlanetCollabDesignRPCHandler", handlers);
 
             // Players: the spawn manager asks FishNet for the local player's network object and puts the character on it.
@@ -465,7 +465,7 @@ namespace Player
         }
 
         /// <summary>The design object template: a PlanetDesignObject state machine with its states.</summary>
-        static GameObject DesignObjectTemplate(Parts parts)
+        static GameObject DesignObjectTemplate(Parts parts, ScriptableObject memoryTable)
         {
             const string ns = "CyneRa.PlanetCollabScene.ActionDrivenObject.";
             var template = Make("PlanetDesignObject", parts.Prefabs);
@@ -483,6 +483,60 @@ namespace Player
             var design = Add(template, ns + "PlanetDesignObject");
             Machine(design, parts.External, states, states.Find(s => s != null && s.GetType().Name.EndsWith("_Init")), states.Find(s => s != null && s.GetType().Name.EndsWith("_Error")));
             TrySet(design, "_externalDataBlackboard", parts.Board);
+
+            // Loading builds the design through a copy of the design display machine, on the invisible layer until shown.
+            var load = states.Find(s => s != null && s.GetType().Name.EndsWith("_Load"));
+            TrySet(load, "_designDisplayFSMTemplate", DesignDisplayTemplate(parts, memoryTable));
+            TrySet(load, "_invisibleLayer", (LayerMask)(1 << 2));
+            var display = states.Find(s => s != null && s.GetType().Name.EndsWith("_Display"));
+            TrySet(display, "_displayLayer", (LayerMask)1);
+            TrySet(display, "_memorySizeTable", memoryTable);
+            return template;
+        }
+
+        /// <summary>
+        /// The design display machine each design object copies: idle, then preload (the planet's, which also checks the
+        /// local LOD cache), mesh combine and the standalone LOD (the planet's LOD runtime on a mesh of its own), and dispose.
+        /// </summary>
+        static GameObject DesignDisplayTemplate(Parts parts, ScriptableObject memoryTable)
+        {
+            var template = Make("DesignDisplayFSM", parts.Prefabs);
+            var holder = Make("DesignDisplayStateTemplates", parts.Prefabs).transform;
+            var idle = Template(holder, "CyneRa.Common.DesignDisplayState_Idle");
+            var preload = Template(holder, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayState_Preload");
+            var combine = Template(holder, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayState_EasyMeshCombiner");
+            TrySet(combine, "_deviceMemorySizeTable", memoryTable);
+            var lod = Template(holder, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayState_MantisLod");
+            TrySet(lod, "_deviceMemorySizeTable", memoryTable);
+            var dispose = Template(holder, "CyneRa.Common.DesignDisplayState_Dispose");
+
+            var lodObject = Make("PlanetDesignLOD", parts.Prefabs);
+            var filter = lodObject.AddComponent<MeshFilter>();
+            var renderer = lodObject.AddComponent<MeshRenderer>();
+            var runtime = Add(lodObject, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayLOD_Runtime");
+            TrySet(runtime, "_localMeshFilter", filter);
+            TrySet(runtime, "_localMeshRenderer", renderer);
+            TrySet(runtime, "_externalEventNotifier", parts.External);
+            TrySet(runtime, "_deviceMemorySizeTable", memoryTable);
+            var level = Find("CyneRa.Common.LOD_Level_Settings");
+            if (runtime != null && level != null)
+            {
+                var levels = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(level));
+                foreach (var (ratio, distance) in new[] { (0.3f, 20f), (0.1f, 60f), (0.02f, 150f) })
+                {
+                    var entry = Activator.CreateInstance(level);
+                    Set(entry, "triggerScreenRatio", ratio);
+                    Set(entry, "triggerDistance", distance);
+                    levels.Add(entry);
+                }
+                Set(runtime, "_lodLevelSettings", levels);
+            }
+            TrySet(lod, "_standaloneLODTemplate", lodObject);
+
+            var fsm = Add(template, "CyneRa.Common.DesignDisplayFSM");
+            Machine(fsm, null, new List<Component> { idle, preload, combine, lod, dispose }, idle);
+            TrySet(fsm, "_candidateStateQueue", new List<Component> { preload, combine, lod });
+            TrySet(fsm, "_targetCamera", parts.Camera);
             return template;
         }
 

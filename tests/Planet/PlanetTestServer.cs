@@ -9,8 +9,9 @@ using System.Threading;
 namespace Tests.Planet
 {
     /// <summary>
-    /// The dashboard server as far as the planet asks it, on this machine: each path answers the JSON the test gives it
-    /// (unknown paths: 404). LocalServer points the app at it while it runs; Dispose points it back.
+    /// The app's servers as far as the planet asks them, on this machine: each dashboard path answers the JSON the test
+    /// gives it, and the gateway's posted "method" is answered by <see cref="Gateway"/> (unknown: 404). LocalServer points
+    /// the app at it while it runs; Dispose points it back.
     /// </summary>
     sealed class PlanetTestServer : IDisposable
     {
@@ -18,6 +19,8 @@ namespace Tests.Planet
         readonly Dictionary<string, string> _replies = new Dictionary<string, string>();
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
         public readonly string Address;
+        /// <summary>The gateway's answer to a posted form (its "method" field), or null for none.</summary>
+        public Func<Dictionary<string, string>, string> Gateway = form => null;
 
         public PlanetTestServer()
         {
@@ -43,6 +46,23 @@ namespace Tests.Planet
                 string path = context.Request.Url.AbsolutePath, json;
                 Requests.Enqueue(path + context.Request.Url.Query);
                 lock (_replies) _replies.TryGetValue(path, out json);
+                var form = new Dictionary<string, string>();
+                if (context.Request.HasEntityBody)
+                {
+                    string posted;
+                    using (var reader = new System.IO.StreamReader(context.Request.InputStream, Encoding.UTF8)) posted = reader.ReadToEnd();
+                    foreach (var pair in posted.Split('&', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        int eq = pair.IndexOf('=');
+                        if (eq > 0) form[Uri.UnescapeDataString(pair.Substring(0, eq))] = Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+                    }
+                }
+                if (json == null && (form.ContainsKey("method") || context.Request.Url.Query.Contains("method=")))
+                {
+                    if (!form.ContainsKey("method")) form["method"] = System.Web.HttpUtility.ParseQueryString(context.Request.Url.Query)["method"];
+                    Requests.Enqueue("method=" + form["method"]);
+                    try { json = Gateway(form); } catch (Exception) { json = null; }
+                }
                 var body = Encoding.UTF8.GetBytes(json ?? "");
                 context.Response.StatusCode = json == null ? 404 : 200;
                 context.Response.ContentType = "application/json";

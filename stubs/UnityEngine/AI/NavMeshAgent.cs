@@ -3,6 +3,18 @@ namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
     {
+        // Behaviours other than scripts get no Update message: the agents walk on the engine's update hook.
+        static readonly System.Collections.Generic.List<NavMeshAgent> s_Agents = new System.Collections.Generic.List<NavMeshAgent>();
+        static NavMeshAgent() { EngineLoop.OnUpdate += StepAll; }
+        public NavMeshAgent() { s_Agents.Add(this); }
+
+        static void StepAll()
+        {
+            s_Agents.RemoveAll(a => a == null);
+            foreach (var agent in s_Agents.ToArray())
+                if (agent != null && agent.enabled && agent.gameObject.activeInHierarchy) agent.Step();
+        }
+
         Vector3 m_NextPosition;
         bool m_HasNext;
         bool m_HasPath;
@@ -35,7 +47,7 @@ namespace UnityEngine.AI
 
         public bool Warp(Vector3 newPosition) { m_HasPath = false; nextPosition = newPosition; transform.position = newPosition; return true; }
 
-        void Update()
+        void Step()
         {
             if (!m_HasPath || isStopped) return;
             var from = nextPosition;

@@ -22,6 +22,20 @@ namespace UnityEngine
             }
         }
 
+        // Each frame, after the scripts' Update, an animator hands its object's scripts their root motion (OnAnimatorMove), as
+        // Unity does; nothing plays here, so it brings no motion of its own. (Animators get no Update message: the engine's hook.)
+        static readonly List<Animator> s_Animators = new List<Animator>();
+        static Animator() { EngineLoop.OnUpdate += MoveAll; }
+        public Animator() { s_Animators.Add(this); }
+
+        static void MoveAll()
+        {
+            s_Animators.RemoveAll(a => a == null);
+            foreach (var animator in s_Animators.ToArray())
+                if (animator != null && animator.enabled && animator.gameObject.activeInHierarchy)
+                    animator.gameObject.SendMessage("OnAnimatorMove", SendMessageOptions.DontRequireReceiver);
+        }
+
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool applyRootMotion { get; set; }
 

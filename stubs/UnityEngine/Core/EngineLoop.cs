@@ -226,8 +226,15 @@ namespace UnityEngine
         /// <summary>Starts over: destroys every object of every scene and clears time, input and the queues (tests call this between cases).</summary>
         public static void Reset()
         {
-            foreach (var root in SceneManagement.SceneManager.AllRoots().ToList()) root.DestroyNow();
-            foreach (var so in ScriptableObject.Live.ToList()) so.DestroyNow();
+            // Objects made while others are destroyed (an OnDestroy asking for a singleton) are destroyed too.
+            for (int round = 0; round < 10; round++)
+            {
+                var roots = SceneManagement.SceneManager.AllRoots().ToList();
+                var assets = ScriptableObject.Live.ToList();
+                if (roots.Count == 0 && assets.Count == 0) break;
+                foreach (var root in roots) root.DestroyNow();
+                foreach (var so in assets) so.DestroyNow();
+            }
             SceneManagement.SceneManager.Reset();
             s_Coroutines.Clear(); s_Invokes.Clear(); s_Destroys.Clear(); s_StartQueue.Clear(); s_Operations.Clear();
             UnitySynchronizationContext.Clear();

@@ -113,7 +113,8 @@ namespace CyneRa.Legacy
         {
             string groupID = "";
             DataModelMesh dataModelMesh = MeshManager.Instance.GetMeshData(noteMeshUid);
-            GameObject shapeGO = ShapeManager.Instance.AddShape("", dataModelMesh.uniqueID, Vector3.zero, false, "", groupID);
+            // (Mended: the note's shape is added as an annotation; the call had lost the flag, so notes were plain shapes.)
+            GameObject shapeGO = ShapeManager.Instance.AddShape("", dataModelMesh.uniqueID, Vector3.zero, false, "", groupID, isAnnotation: true);
             ShapeManager.Instance.selectedShapes.Clear();
             ShapeManager.Instance.unselectedObjectsMoving.Clear();
             ShapeManager.Instance.selectedShapes.Add(shapeGO);

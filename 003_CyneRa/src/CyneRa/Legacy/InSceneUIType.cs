@@ -11,7 +11,8 @@ namespace CyneRa.Legacy
         DisplacementX=6,
         DisplacementY=7,
         ScaleArrow=8,
-        GetTallerThan=9,
-        GetWiderThan=10
+        // The size labels' names in the precise sizing code: typing a height or a width.
+        GetTallerThan=Height,
+        GetWiderThan=Width
     }
 }

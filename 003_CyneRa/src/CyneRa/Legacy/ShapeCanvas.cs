@@ -851,6 +851,13 @@ namespace CyneRa.Legacy
 			{
 				yield return WaitForMissingMeshes();
 			}
+			else if (goToEditor && SocialManager.Instance != null && SocialManager.Instance.isImageMaker && ProductCreator.Instance != null)
+			{
+				// The image maker's product creator fills the canvas itself once the design's meshes are in (as the
+				// missing-meshes replies do when meshes had to be fetched).
+				ProductCreator.Instance.FinishLoadingDesign();
+				yield break;
+			}
 
 			yield return StartCoroutine(FillCanvas(parentObject, createCollision, editCanvasSaveInfo, 0f, false));
 

@@ -2,11 +2,12 @@ namespace CyneRa.SvgImporter
 {
     /// <summary>
     /// The server's answer on whether an SVG import is allowed; Unavailable when it gave none.
+    /// Allowed is the first value: the importer refuses any answer other than the first.
     /// </summary>
     public enum SvgAllowanceAnswer
     {
-        Unavailable,
         Allowed,
+        Unavailable,
         Blocked
     }
 }

@@ -1,0 +1,84 @@
+using System;
+using UnityEngine;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The challenge path of the challenge screen (ChallengeManager.path): the path's cards are copies of a
+    /// challenge card and a reward card, each with the dotted links it draws to the next card (left, right, down).
+    /// </summary>
+    public static class EditorChallengePath
+    {
+        public static void Build(Transform held)
+        {
+            var managerType = Find("CyneRa.Legacy.ChallengeManager");
+            var pathType = Find("CyneRa.Legacy.ChallengePath");
+            var manager = managerType != null ? (Component)UnityEngine.Object.FindObjectOfType(managerType) : null;
+            if (manager == null || pathType == null) return;
+
+            var path = Get(manager, "path") as Component;
+            if (path == null || path.GetType() != pathType)
+            {
+                path = MakeUI("ChallengePath", manager.transform).AddComponent(pathType);
+                TrySet(manager, "path", path);
+            }
+            TrySet(path, "xGap", 320f);
+            TrySet(path, "yGap", -260f);
+            TrySet(path, "loadingIcon", MakeUI("LoadingIcon", path.transform, false));
+            TrySet(path, "dummyBottom", MakeUI("DummyBottom", path.transform).transform);
+            TrySet(path, "challengeCardPrefab", Card(held, "PathChallengeCard", "CyneRa.Legacy.PathChallengeCard"));
+            TrySet(path, "rewardCardPrefab", Card(held, "PathRewardCard", "CyneRa.Legacy.PathRewardCard"));
+
+            // The path's progress strip in the header (a dot a challenge, the finish flag, the teacher's feedback
+            // button), loaded from Resources.
+            var status = MakeUI("PathStatusUI", held);
+            MakeUI("Dots", status.transform).AddComponent<UITable>();
+            MakeUI("Label", status.transform).AddComponent<UILabel>();
+            MakeUI("Flag", status.transform);
+            MakeUI("FinishFlag", status.transform).AddComponent<UISprite>();
+            MakeUI("SentIcon", status.transform).AddComponent<UISprite>();
+            MakeUI("FeedbackButton", status.transform).AddComponent<UIButton>();
+            Resources.Register("Prefabs/PathStatusUI", status);
+            var dot = MakeUI("PathStatusDot", held);
+            dot.AddComponent<UISprite>();
+            Resources.Register("Prefabs/PathStatusDot", dot);
+        }
+
+        /// <summary>A card with its three links to the next card, each a row of three dots.</summary>
+        static GameObject Card(Transform held, string name, string typeName)
+        {
+            var card = MakeUI(name, held);
+            var component = Add(card, typeName);
+            if (component == null) return card;
+            var pathStruct = Find("CyneRa.Legacy.PathCardBase")?.GetNestedType("Path");
+            var directionType = Find("CyneRa.Legacy.ChallengePath")?.GetNestedType("Direction");
+            if (pathStruct != null && directionType != null)
+            {
+                var directions = Enum.GetValues(directionType);
+                var links = Array.CreateInstance(pathStruct, directions.Length);
+                for (int i = 0; i < directions.Length; i++)
+                {
+                    var root = MakeUI("Path" + directions.GetValue(i), card.transform, false);
+                    var dots = MakeUI("Dots", root.transform).transform;
+                    for (int d = 0; d < 3; d++) MakeUI("Dot" + d, dots).AddComponent<UISprite>();
+                    var link = Activator.CreateInstance(pathStruct);
+                    pathStruct.GetField("root").SetValue(link, root);
+                    pathStruct.GetField("direction").SetValue(link, directions.GetValue(i));
+                    pathStruct.GetField("dotParent").SetValue(link, dots);
+                    links.SetValue(link, i);
+                }
+                TrySet(component, "paths", links);
+            }
+            // The lock over a card not yet reached: a tinted sprite.
+            var locked = MakeUI("LockedPanel", card.transform);
+            MakeUI("LockedSprite", locked.transform).AddComponent<UISprite>();
+            TrySet(component, "lockedPanel", locked);
+            SceneReferences.Fill(component, 1);
+            // The status icon spins while the challenge waits for its assessment.
+            try { if (Get(component, "statusIcon") is UISprite icon && icon.GetComponent<TweenRotation>() == null) icon.gameObject.AddComponent<TweenRotation>(); }
+            catch (MissingMemberException) { }
+            return card;
+        }
+    }
+}

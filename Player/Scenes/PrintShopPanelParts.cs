@@ -1,0 +1,55 @@
+using System;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The widgets of the editor's print shop panel (PrintShopPanel), as its prefab holds them: one child per
+    /// serialized field, and on each of its theme buttons (MEButtonUGUI) the themes the panel switches between.
+    /// </summary>
+    public static class PrintShopPanelParts
+    {
+        static readonly string[] ButtonThemes = { "start", "cancel", "enabled", "disabled", "find", "findNext" };
+
+        public static void Fill(Component panel)
+        {
+            if (panel == null) return;
+            var buttonType = Find("CyneRa.Legacy.MEButtonUGUI");
+            foreach (var field in panel.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+            {
+                if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+                var child = MakeUI(field.Name, panel.transform);
+                if (field.FieldType == typeof(GameObject)) field.SetValue(panel, child);
+                else if (field.FieldType == typeof(TextMeshProUGUI)) field.SetValue(panel, child.AddComponent<TextMeshProUGUI>());
+                else if (field.FieldType == typeof(Image)) field.SetValue(panel, child.AddComponent<Image>());
+                else if (buttonType != null && field.FieldType == buttonType) field.SetValue(panel, ThemeButton(child, buttonType));
+                else UnityEngine.Object.Destroy(child);
+            }
+        }
+
+        static Component ThemeButton(GameObject go, Type buttonType)
+        {
+            go.AddComponent<Button>();
+            var button = go.AddComponent(buttonType);
+            Set(button, "label", MakeUI("Label", go.transform).AddComponent<TextMeshProUGUI>());
+            var themeType = buttonType.GetNestedType("ColourTheme");
+            var imageColourType = buttonType.GetNestedType("ImageColour");
+            var themes = Array.CreateInstance(themeType, ButtonThemes.Length);
+            for (int i = 0; i < ButtonThemes.Length; i++)
+            {
+                object theme = Activator.CreateInstance(themeType);
+                themeType.GetField("name").SetValue(theme, ButtonThemes[i]);
+                themeType.GetField("imageColours").SetValue(theme, Array.CreateInstance(imageColourType, 0));
+                themeType.GetField("enableObjects").SetValue(theme, new GameObject[0]);
+                themeType.GetField("interactable").SetValue(theme, ButtonThemes[i] != "disabled");
+                themes.SetValue(theme, i);
+            }
+            Set(button, "colourThemes", themes);
+            return button;
+        }
+    }
+}

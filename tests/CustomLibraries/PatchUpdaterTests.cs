@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using WindowsUpdate;
+using Xunit;
+
+namespace Tests.CustomLibraries
+{
+    /// <summary>J36: the patch updater's version streams and checksum repair, served from a local folder.</summary>
+    public class PatchUpdaterTests : IDisposable
+    {
+        readonly string _server = Path.Combine(Path.GetTempPath(), "update-server-" + Guid.NewGuid().ToString("N"));
+        readonly string _work = Path.Combine(Path.GetTempPath(), "update-work-" + Guid.NewGuid().ToString("N"));
+        readonly string _savedDirectory = Environment.CurrentDirectory;
+        readonly string _savedIndexRoot = UpdateServerSettings.IndexRoot;
+        readonly string _savedBuildsRoot = UpdateServerSettings.BuildsRoot;
+
+        public PatchUpdaterTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_server, "version_info"));
+            Directory.CreateDirectory(Path.Combine(_server, "builds", "1.2.0.5"));
+            Directory.CreateDirectory(_work);
+            UpdateServerSettings.IndexRoot = new Uri(_server).AbsoluteUri + "/";
+            UpdateServerSettings.BuildsRoot = new Uri(Path.Combine(_server, "builds")).AbsoluteUri + "/";
+            Environment.CurrentDirectory = _work;
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = _savedDirectory;
+            UpdateServerSettings.IndexRoot = _savedIndexRoot;
+            UpdateServerSettings.BuildsRoot = _savedBuildsRoot;
+            Directory.Delete(_server, true);
+            Directory.Delete(_work, true);
+        }
+
+        static string Sha1(string text)
+        {
+            using (var sha1 = System.Security.Cryptography.SHA1.Create())
+                return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+
+        [Fact]
+        public void TheServerIndexGivesTheStreamsTheirVersionsNewestFirstAndTheirPatches()
+        {
+            File.WriteAllText(Path.Combine(_server, "index"), "Release>release.txt\nBeta>beta.txt\n");
+            File.WriteAllText(Path.Combine(_server, "version_info", "release.txt"), "version>1.2.0.4\nversion>1.2.0.5\nupdate>1.2.0.4>1.2.0.5>abc>ZIP\nlauncher>ffee\n");
+            File.WriteAllText(Path.Combine(_server, "version_info", "beta.txt"), "version>1.2.0.5\nversion>1.3.0.0\nversion>bad\n");
+
+            var lib = new VersionLib();
+            Assert.True(lib.GetServerVersions());
+            Assert.Equal(new[] { "Release", "Beta" }, lib.streams.Select(s => s.name));
+            Assert.Same(lib.streams[0], lib.selectedStream);
+            Assert.Equal(new[] { "1.3.0.0", "1.2.0.5", "1.2.0.4" }, lib.versions.Select(v => v.name.Trim()));
+            var shared = lib.versions.Single(v => v.name.Trim() == "1.2.0.5");
+            Assert.Equal(2, shared.streamsIn.Count);
+            var patch = lib.patches.Single();
+            Assert.Equal("abc", patch.hash);
+            Assert.Equal("ffee", lib.streams[0].currentCLauncherHash);
+            Assert.Equal(1, WindowsUpdate.Version.Compare(lib.versions[0], lib.versions[1]));
+            Assert.Null(WindowsUpdate.Version.ParseVersionNumber("1.2.3"));
+        }
+
+        [Fact]
+        public void ARepairDownloadsMissingAndChangedFilesUntilTheirChecksumsMatch()
+        {
+            const string content = "build file";
+            File.WriteAllText(Path.Combine(_server, "builds", "1.2.0.5", "data.txt"), content);
+            File.WriteAllText(Path.Combine(_server, "builds", "index_1.2.0.5.bix"), "version>1.2.0.5\ndata.txt>" + Sha1(content) + "\n");
+            var version = new WindowsUpdate.Version("1.2.0.5", new VersionLib());
+
+            Assert.True(version.DownloadRepair());
+            string local = Path.Combine(_work, "PATCH", "builds", "1.2.0.5", "data.txt");
+            Assert.Equal(content, File.ReadAllText(local));
+            Assert.Equal(Sha1(content), MHLab.PATCH.Utilities.Hashing.SHA1(local));
+
+            File.WriteAllText(local, "damaged");
+            Assert.True(version.DownloadRepair());
+            Assert.Equal(content, File.ReadAllText(local));
+
+            File.WriteAllText(Path.Combine(_server, "builds", "1.2.0.5", "data.txt"), "tampered on the server");
+            File.WriteAllText(local, "damaged");
+            Assert.False(version.DownloadRepair());
+        }
+
+        [Fact]
+        public void ARepairRefusesAPathOutsideTheBuildFolder()
+        {
+            File.WriteAllText(Path.Combine(_server, "builds", "index_1.2.0.5.bix"), "../../escape.txt>" + Sha1("x") + "\n");
+            var version = new WindowsUpdate.Version("1.2.0.5", new VersionLib());
+            Assert.False(version.DownloadRepair());
+            Assert.False(File.Exists(Path.Combine(_work, "escape.txt")));
+        }
+    }
+}

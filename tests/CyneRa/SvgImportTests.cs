@@ -1,0 +1,108 @@
+using System.Linq;
+using System.Text;
+using CyneRa.Legacy;
+using CyneRa.SvgImporter;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.CyneRaScenes
+{
+    /// <summary>
+    /// J75: an SVG file imports into shapes with the right outlines (SvgImporterHelper over the RageSvgIn,
+    /// Clipper2 and Poly2Tri stand-ins). The app is opened as the Player opens it, with the legacy editor.
+    /// The numbers below were checked with the helper's geometry functions run over the stand-ins. With an MCutController
+    /// in the scene the solid path stops at MCut's connectivity check (the native stand-in throws DllNotFoundException).
+    /// </summary>
+    public class SvgImportTests
+    {
+        static void OpenEditor()
+        {
+            Tests.LegacyEditor.EditorScenes.Open();
+            Tests.LegacyEditor.EditorScenes.NewDesign();
+            // PopupManager's info popup, as its prefab holds it (the Player's login scene does not give it one yet).
+            var holder = new GameObject("PopupPrefabs");
+            holder.SetActive(false);
+            var prefab = new GameObject("PopupInfo");
+            prefab.transform.SetParent(holder.transform);
+            var popup = prefab.AddComponent<SimplePopup>();
+            popup.titleLabel = Child<UILabel>(prefab, "Title");
+            popup.messageLabel = Child<UILabel>(prefab, "Message");
+            popup.buttonCenter = Child<UIButtonSelectable>(prefab, "ButtonCenter");
+            PopupManager.Instance.popupInfoPrefab = prefab;
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go.AddComponent<T>();
+        }
+
+        static string ShownPopupTitle()
+        {
+            var shown = Object.FindObjectsOfType<SimplePopup>();
+            return shown.Length == 0 ? null : shown[shown.Length - 1].titleLabel.text;
+        }
+
+        static DataModelMesh Import(string svg)
+        {
+            int before = MeshManager.Instance.Meshes.Count;
+            var data = Encoding.UTF8.GetBytes(svg);
+            SvgImporterHelper.ImportSvg(ref data, "drawing", new[] { "imported" }, false);
+            EngineLoop.Frames(2);
+            Assert.Equal(before + 1, MeshManager.Instance.Meshes.Count);
+            return MeshManager.Instance.Meshes.Values.Last();
+        }
+
+        [Fact]
+        public void TwoOverlappingSquaresOfOneColourImportAsOneSolidOfTheirUnion()
+        {
+            OpenEditor();
+            var mesh = Import("<svg xmlns='http://www.w3.org/2000/svg'><rect x='0' y='0' width='10' height='10' fill='#f00'/><rect x='5' y='5' width='10' height='10' fill='#f00'/></svg>");
+
+            // The union outline has 8 corners: two caps of 8 points and 8 wall quads of 4 points.
+            Assert.Equal(32, mesh.vertices.Length);
+            Assert.Equal(28 * 3, mesh.triangles.Length);
+            Assert.Equal(-0.5f, mesh.vertices.Min(v => v.x), 3);
+            Assert.Equal(0.5f, mesh.vertices.Max(v => v.y), 3);
+            Assert.Equal("_drawn", mesh.category);
+            Assert.Contains(mesh.tagDatas, t => t.text == "svg");
+            Assert.Contains(mesh.tagDatas, t => t.text == "svg-color:FF0000FF");
+            Assert.Contains(ShapeManager.Instance.selectedShapes, s => s.GetComponent<ViewShape>().dataModelMesh == mesh);
+            Assert.Equal("PopupTitle52", ShownPopupTitle());
+        }
+
+        [Fact]
+        public void AnEvenOddPathImportsWithItsHole()
+        {
+            OpenEditor();
+            var mesh = Import("<svg xmlns='http://www.w3.org/2000/svg'><path fill-rule='evenodd' fill='#00f' d='M0 0 H20 V20 H0 Z M5 5 H15 V15 H5 Z'/></svg>");
+            // Outer and hole rings of 4 points: caps of 8 points each and 8 wall quads; the back cap covers 0.75 of the square.
+            Assert.Equal(32, mesh.vertices.Length);
+            Assert.Equal(32 * 3, mesh.triangles.Length);
+        }
+
+        [Fact]
+        public void AFileThatIsNotSvgOrEmbedsAnImageIsRefusedWithAPopup()
+        {
+            OpenEditor();
+            int before = MeshManager.Instance.Meshes.Count;
+            var data = Encoding.UTF8.GetBytes("<svg xmlns='http://www.w3.org/2000/svg'><image href='data:image/png;base64,AAAA'/></svg>");
+            SvgImporterHelper.ImportSvg(ref data, "raster", null, false);
+            Assert.Equal(before, MeshManager.Instance.Meshes.Count);
+            Assert.Equal("PopupTitle50", ShownPopupTitle());
+        }
+
+        [Fact]
+        public void WithoutAnAnswerFromTheServerTheImportIsNotStarted()
+        {
+            OpenEditor();
+            int before = MeshManager.Instance.Meshes.Count;
+            var data = Encoding.UTF8.GetBytes("<svg xmlns='http://www.w3.org/2000/svg'><rect width='10' height='10'/></svg>");
+            SvgImporterHelper.TryImportSvg(ref data, "drawing", null, false);
+            EngineLoop.RunFor(6f);
+            Assert.Equal(before, MeshManager.Instance.Meshes.Count);
+            Assert.Equal("ConnectionErrorTitle", ShownPopupTitle());
+        }
+    }
+}

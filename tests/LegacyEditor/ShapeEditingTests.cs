@@ -1,0 +1,100 @@
+using System.Linq;
+using CyneRa.Legacy;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyEditor
+{
+    /// <summary>J39: copy, group, delete, hide and show, lock, colour of shapes in the legacy editor.</summary>
+    public class ShapeEditingTests
+    {
+        [Fact]
+        public void CopyingPutsADuplicateBesideTheOriginalAndSelectsIt()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign();
+            var original = EditorScenes.AddCube();
+
+            ShapeManager.Instance.DuplicateLayers();
+            EngineLoop.Frames(60);
+
+            var shapes = ShapeManager.Instance.shapeCanvas.ShapesInCanvas;
+            Assert.Equal(2, shapes.Count);
+            var copy = shapes.Single(s => s != original.gameObject).GetComponent<ViewShape>();
+            Assert.Equal(new[] { copy.gameObject }, ShapeManager.Instance.selectedShapes);
+            Assert.Equal(original.dataModelShape.modelBase.meshUID, copy.dataModelShape.modelBase.meshUID);
+            Assert.NotEqual(original.dataModelShape.modelBase.shapeID, copy.dataModelShape.modelBase.shapeID);
+            Assert.Equal(5f, Vector3.Distance(original.transform.position, copy.transform.position), 1);
+        }
+
+        [Fact]
+        public void GroupingTwoShapesGivesThemOneGroupLedByTheFirst()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign();
+            var second = EditorScenes.AddCube(new Vector3(30, 0, 0));
+            var first = EditorScenes.AddCube();
+
+            ShapeManager.Instance.ToggleGrouping();
+            ShapeManager.Instance.SelectOrDeselectShape(second.gameObject, true, false, true);
+            ShapeManager.Instance.ToggleGrouping();
+            EngineLoop.Frames(2);
+
+            var group = first.dataModelShape.modelBase.groupUID;
+            Assert.False(string.IsNullOrEmpty(group), EditorScenes.Report());
+            Assert.Equal(group, second.dataModelShape.modelBase.groupUID);
+            Assert.True(first.dataModelShape.modelBase.isGroupKing);
+            Assert.Same(first.gameObject, ShapeManager.Instance.GetGroupKing(group));
+        }
+
+        [Fact]
+        public void DeletingTakesTheSelectionOffTheCanvas()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign();
+            var kept = EditorScenes.AddCube(new Vector3(30, 0, 0));
+            var removed = EditorScenes.AddCube();
+
+            ShapeManager.Instance.DeleteShape();
+            EngineLoop.Frames(5);
+
+            Assert.Equal(new[] { kept.gameObject }, ShapeManager.Instance.shapeCanvas.ShapesInCanvas);
+            Assert.True(removed == null);
+            Assert.DoesNotContain(ShapeManager.Instance.shapeCanvas.dataShapes, d => d.modelBase.shapeID == 2);
+            Assert.Empty(ShapeManager.Instance.selectedShapes);
+        }
+
+        [Fact]
+        public void APaletteColourColoursTheSelectedShape()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign();
+            var view = EditorScenes.AddCube();
+            var swatch = new GameObject("Red").AddComponent<PaletteColor>();
+            swatch.metallic = 0.5f;
+
+            ShapeManager.Instance.SetMaker3DColor(Color.red, swatch);
+            EngineLoop.Frames(2);
+
+            Assert.Equal(Color.red, view.GetColour());
+            Assert.Equal(0.5f, view.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime).x, 2);
+        }
+
+        [Fact]
+        public void HiddenShapesShowAgainAndLockedShapesStayLocked()
+        {
+            EditorScenes.Open();
+            var design = EditorScenes.NewDesign();
+            var view = EditorScenes.AddCube();
+
+            ShapeManager.Instance.HideAllShapes();
+            Assert.False(view.GetComponent<Renderer>().enabled);
+            ShapeManager.Instance.ShowHiddenShapes();
+            Assert.True(view.GetComponent<Renderer>().enabled);
+
+            ShapeManager.Instance.PrepareCanvasToSave();
+            ShapeManager.Instance.LockShapes(design);
+            Assert.All(design.shapeList, s => Assert.True(s.modelBase.isLocked));
+        }
+    }
+}

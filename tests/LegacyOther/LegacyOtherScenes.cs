@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyneRa.Legacy;
+using DataModel;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>
+    /// Opens the app as the Player does up to the home scene, then the editor scene as LoginManager opens it after
+    /// sign-in (it holds the hero editor, the replayer, the challenge manager, the notes, the product creator and AR).
+    /// </summary>
+    static class LegacyOtherScenes
+    {
+        public static readonly List<string> Errors = new List<string>();
+
+        public static void OpenEditor()
+        {
+            EngineLoop.Reset();
+            Errors.Clear();
+            Application.logMessageReceived -= Collect;
+            Application.logMessageReceived += Collect;
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerStart.Instance != null && DesignManager.Instance != null, 3000));
+            SceneManager.LoadScene(Player.EditorScene.Name, LoadSceneMode.Additive);
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 300));
+            EngineLoop.Frames(2);
+            Errors.Clear();
+        }
+
+        /// <summary>A new design of the given kind, opened as the home screen's "new design" button opens it.</summary>
+        public static DesignInfo NewDesign(EnuDesignType type = EnuDesignType.Shaper)
+        {
+            DesignManager.Instance.StartGoToEditor("Create", null, false, type);
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign() != null, 60), Report());
+            EngineLoop.Frames(3);
+            return ShapeManager.Instance.GetDesign();
+        }
+
+        /// <summary>A cube picked from the drawer and dropped on the canvas at the given point; it is left selected.</summary>
+        public static ViewShape AddCube(Vector3 at = default)
+        {
+            if (MeshManager.Instance.GetMeshData("cube") == null) Cube();
+            var view = ShapeManager.Instance.AddAndSelectShape(at, "cube");
+            EngineLoop.Frames(30);
+            return view;
+        }
+
+        public static string Report() { return string.Join("\n", Errors); }
+
+        static void Collect(string condition, string stackTrace, LogType type)
+        {
+            if (type != LogType.Exception && type != LogType.Error) return;
+            var at = (condition + "\n" + stackTrace).Split('\n').FirstOrDefault(l => l.Contains(" in /work/main/0")) ?? "";
+            var entry = condition.Split('\n')[0] + " " + at.Trim();
+            if (!Errors.Contains(entry)) Errors.Add(entry);
+        }
+
+        /// <summary>A 2x2x2 cube centred on its origin, in the shape store under the given id.</summary>
+        public static DataModelMesh Cube(string id = "cube")
+        {
+            var mesh = new DataModelMesh();
+            mesh.uniqueID = id;
+            mesh.meshName = id;
+            mesh.meshType = MeshType.MakerBrick;
+            mesh.vertices = new[]
+            {
+                new Vector3(-1, -1, -1), new Vector3(1, -1, -1), new Vector3(1, 1, -1), new Vector3(-1, 1, -1),
+                new Vector3(-1, -1, 1), new Vector3(1, -1, 1), new Vector3(1, 1, 1), new Vector3(-1, 1, 1),
+            };
+            mesh.uv = new Vector2[8];
+            mesh.triangles = new[] { 0, 2, 1, 0, 3, 2, 4, 5, 6, 4, 6, 7, 0, 1, 5, 0, 5, 4, 3, 7, 6, 3, 6, 2, 0, 4, 7, 0, 7, 3, 1, 2, 6, 1, 6, 5 };
+            // Unwelded for flat faces, as the store does when it reads a mesh.
+            mesh.GenerateSplitMesh();
+            mesh.isBaseDataLoaded = true;
+            mesh.unlocked = true;
+            MeshManager.Instance.AddMeshData(mesh);
+            return mesh;
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyneRa.Legacy;
+using CyneRa.Legacy.MiniGameKit;
+using DataModel;
+using UnityEngine;
+using Xunit;
+using Event = CyneRa.Legacy.MiniGameKit.Event;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J54: a game-kit item's saved script (its atoms) is read back and runs its events' commands in the active game.</summary>
+    public class MiniGameKitTests
+    {
+        static DataModelGameKitAtom A(DataModelGameKitDataType type, string str = null, int i = 0, float f = 0)
+        {
+            return new DataModelGameKitAtom { type = type, str = str, i = i, f = f };
+        }
+
+        /// <summary>"On Touch": add 5 points; "On Load": add 2 points then say hello; a "Time Passes" condition that wins.</summary>
+        static List<DataModelGameKitAtom> SavedScript()
+        {
+            return new List<DataModelGameKitAtom>
+            {
+                A(DataModelGameKitDataType.EVENT, "On Touch"),
+                A(DataModelGameKitDataType.COMMAND, "Add Points"), A(DataModelGameKitDataType.Int, "5", 5),
+                A(DataModelGameKitDataType.EVENT, "On Load"),
+                A(DataModelGameKitDataType.COMMAND, "Add Points"), A(DataModelGameKitDataType.Int, "2", 2),
+                A(DataModelGameKitDataType.COMMAND, "Say"), A(DataModelGameKitDataType.String, "hello"),
+                A(DataModelGameKitDataType.CONDITION, "Time Passes"), A(DataModelGameKitDataType.Float, "3", 0, 3f),
+                A(DataModelGameKitDataType.COMMAND, "Win Game"),
+            };
+        }
+
+        /// <summary>The game kit as the editor scene holds it, with the command assets its dictionary names.</summary>
+        static GameKit ActiveGameKit()
+        {
+            var go = new GameObject("GameKit");
+            go.SetActive(false);
+            var kit = go.AddComponent<GameKit>();
+            kit.itemButtonParent = new GameObject("ItemButtons").transform;
+            kit.avatar = new GameObject("Avatar");
+            kit.commandDictionary = new CommandDictionary();
+            kit.commandDictionary["Add Points"] = ScriptableObject.CreateInstance<AddScore>();
+            go.SetActive(true);
+            GameMaker.Instance.ActiveGame = kit;
+            return kit;
+        }
+
+        [Fact]
+        public void ASavedScriptRunsItsEventsCommandsInTheActiveGame()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var kit = ActiveGameKit();
+            var item = new GameObject("Lever").AddComponent<Script>();
+
+            item.Deserialise(SavedScript());
+            Assert.Equal(new[] { "On Touch", "On Load" }, item.eventTriggers.Select(e => e.e.name));
+            Assert.Equal(new[] { "Add Points", "Say" }, item.eventTriggers[1].commands.Select(c => c.commandType.name));
+            var condition = Assert.Single(item.conditions);
+            Assert.Equal("Time Passes", condition.conditionType.name);
+            Assert.Equal(3f, condition.parameters.Single().f);
+            Assert.Equal("Win Game", condition.commands.Single().commandType.name);
+
+            item.TriggerEvent(Script.OnTouch);
+            Assert.Equal(5, kit.GameScore);
+            item.TriggerEvent(Script.OnLoad);
+            Assert.Equal(7, kit.GameScore);
+            item.TriggerEvent(Script.OnTouch);
+            Assert.Equal(12, kit.GameScore);
+            Assert.True(item.RespondsToEvent(Script.OnLoad));
+            Assert.False(item.RespondsToEvent(Script.OnExit));
+        }
+
+        [Fact]
+        public void TheScriptIsSavedAsTheSameAtoms()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var item = new GameObject("Lever").AddComponent<Script>();
+            item.Deserialise(SavedScript());
+
+            var saved = item.Serialise();
+
+            Assert.Equal(SavedScript().Select(a => (a.type, a.str, a.i, a.f)), saved.Select(a => (a.type, a.str, a.i, a.f)));
+        }
+
+        [Fact]
+        public void ACommandWithTheWrongParametersIsRefused()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var kit = ActiveGameKit();
+            var item = new GameObject("Lever").AddComponent<Script>();
+            var touch = new Event(item, Script.OnTouch);
+            touch.commands.Add(new Command(touch, Script.CommandAddPoints, new List<Atom> { new Atom(DataType.String) { str = "5" } }));
+            item.eventTriggers.Add(touch);
+
+            item.TriggerEvent(Script.OnTouch);
+
+            Assert.Equal(0, kit.GameScore);
+            Assert.Contains(LegacyOtherScenes.Errors, e => e.Contains("Wrong parameter type"));
+        }
+    }
+}

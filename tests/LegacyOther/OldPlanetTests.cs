@@ -1,0 +1,125 @@
+using System.Linq;
+using CyneRa.Legacy.OldPlanet;
+using DataModel;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    // (Inside the namespace, so that it wins over the Tests.Planet namespace.)
+    using Planet = CyneRa.Legacy.OldPlanet.Planet;
+
+    /// <summary>J54: an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
+    public class OldPlanetTests
+    {
+        static GlobalPlanetSettings Settings()
+        {
+            var layer = ScriptableObject.CreateInstance<LayerData>();
+            layer.name = "Rocky";
+            for (int i = 0; i < layer.layers.Length; i++) layer.layers[i] = new LayerData.Layer { layer = i, colour = Color.Lerp(Color.blue, Color.white, i / 7f) };
+            var ocean = ScriptableObject.CreateInstance<OceanData>();
+            ocean.name = "Sea";
+            ocean.material = new Material(Shader.Find("Ocean"));
+            ocean.shaderColours = new[] { new OceanData.ShaderColours { key = "_Color", possibleColours = new[] { Color.blue, Color.cyan } } };
+            var population = ScriptableObject.CreateInstance<PopulateData>();
+            population.name = "Trees";
+            population.prefabs = new[] { new GameObject("Tree"), new GameObject("Rock") };
+            population.count = 6;
+            var settings = ScriptableObject.CreateInstance<GlobalPlanetSettings>();
+            settings.layerDatas = new[] { layer };
+            settings.oceanDatas = new[] { ocean };
+            settings.populationOptions = new[] { population };
+            return settings;
+        }
+
+        static Planet NewPlanet(GlobalPlanetSettings settings)
+        {
+            var planet = new GameObject("Planet").AddComponent<Planet>();
+            planet.settings = settings;
+            return planet;
+        }
+
+        static Planet.GenerationVars Vars() => new Planet.GenerationVars { octaves = 4, persistance = 0.5f, lacunarity = 2f, scale = 1.5f, heightMulti = 1.2f, minHeight = 0.1f };
+
+        static byte[] Save(MEPlanet planet)
+        {
+            var stream = new System.IO.MemoryStream();
+            new DataModelSerializer().Serialize(stream, planet);
+            return stream.ToArray();
+        }
+
+        static MEPlanet Load(byte[] data)
+        {
+            var planet = new MEPlanet();
+            new DataModelSerializer().Deserialize(new System.IO.MemoryStream(data), planet, typeof(MEPlanet));
+            return planet;
+        }
+
+        [Fact]
+        public void APlanetIsGeneratedFromItsDataAndAgainFromTheSavedData()
+        {
+            EngineLoop.Reset();
+            var settings = Settings();
+            var first = NewPlanet(settings);
+            int generated = 0;
+            first.OnGenerated += () => generated++;
+            first.AddPlanetToQueue("Ixme", Vector3.zero, 1234, false, Style.Terrace, 0.3f, settings.layerDatas[0], settings.oceanDatas[0],
+                settings.populationOptions[0], new Material(Shader.Find("Planet")), 10f, Vars(), 3, 1, 0, "Untagged");
+            first.StartDataQueue();
+            Assert.False(first.HasGenerated());
+            EngineLoop.RunUntil(() => first.HasGenerated(), 10);
+
+            Assert.Equal(1, generated);
+            Assert.Equal("Ixme", first.name);
+            var terrain = first.GetComponentInChildren<MeshFilter>().sharedMesh;
+            Assert.Equal(6 * 9 * 9, terrain.vertexCount);
+            Assert.All(terrain.vertices, v => Assert.InRange(v.magnitude, 10f - 1e-3f, 12f + 1e-3f));
+            Assert.NotNull(first.gravityAttractor);
+            var placed = first.GetDataModelInPlacePopulations();
+            Assert.Equal(6, placed.Length);
+
+            // Saved as the planet screen saves it, then read back.
+            var saved = Load(Save(new MEPlanet
+            {
+                name = first.name, radius = (int)first.radius, seed = first.GetSeed(), seaLevel = first.GetSeaLevel(),
+                layerDataName = first.layerData.name,
+                ocean = new MEPlanetOcean { oceanDataName = first.oceanData.name, oceanShaderColours = first.oceanData.ShaderColoursToDataModelShaderColourOptions(first.oceanDataSelectedShaderColours) },
+                population = new MEPlanetPopulation { populationDataName = first.GetPopulation().name, placedPopulations = placed },
+                octaves = first.generationVars.octaves, persistance = first.generationVars.persistance, lacunarity = first.generationVars.lacunarity,
+                scale = first.generationVars.scale, minHeight = first.generationVars.minHeight, heightMulti = first.generationVars.heightMulti, invert = first.generationVars.invert
+            }));
+
+            var second = NewPlanet(settings);
+            var vars = new Planet.GenerationVars { octaves = saved.octaves, persistance = saved.persistance, lacunarity = saved.lacunarity, minHeight = saved.minHeight, heightMulti = saved.heightMulti, scale = saved.scale, invert = saved.invert };
+            second.AddSavedPlanetToQueue(Planet.RenderDetail.Full, saved.name, Vector3.zero, saved.seed, Style.Terrace, saved.seaLevel, vars,
+                settings.layerDatas.First(l => l.name == saved.layerDataName), saved.ocean, saved.population, new Material(Shader.Find("Planet")),
+                saved.radius, 3, 1, 0, "uid-1");
+            second.StartDataQueue();
+            EngineLoop.RunUntil(() => second.HasGenerated(), 10);
+
+            Assert.Equal("uid-1", second.designUid);
+            Assert.Same(settings.oceanDatas[0], second.oceanData);
+            Assert.Equal(first.oceanDataSelectedShaderColours, second.oceanDataSelectedShaderColours);
+            Assert.Equal(terrain.vertices, second.GetComponentInChildren<MeshFilter>().sharedMesh.vertices);
+            var restored = second.GetDataModelInPlacePopulations();
+            Assert.Equal(placed.Select(p => p.prefabIndex), restored.Select(p => p.prefabIndex));
+            Assert.Equal(placed.Select(p => p.itemPosition.x), restored.Select(p => p.itemPosition.x));
+        }
+
+        [Fact]
+        public void AReducedPlanetUsesTheLeastDetailAndAnUnknownSavedOceanLeavesNone()
+        {
+            EngineLoop.Reset();
+            var settings = Settings();
+            var planet = NewPlanet(settings);
+            planet.AddSavedPlanetToQueue(Planet.RenderDetail.Reduced, "Far", Vector3.zero, 7, Style.LowPoly, 0.2f, Vars(), settings.layerDatas[0],
+                new MEPlanetOcean { oceanDataName = "Lava" }, null, new Material(Shader.Find("Hologram")), 5f, 4, 1, 0, "uid-2");
+            planet.StartDataQueue();
+            EngineLoop.RunUntil(() => planet.HasGenerated(), 10);
+
+            Assert.Equal(6 * 3 * 3, planet.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+            Assert.Null(planet.oceanData);
+            Assert.Empty(planet.GetDataModelInPlacePopulations());
+        }
+    }
+}

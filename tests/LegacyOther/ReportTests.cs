@@ -1,0 +1,115 @@
+using System.IO;
+using System.Linq;
+using CyneRa.Legacy;
+using DataModel;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J58: the teacher's report of the students on this device is written as one HTML file (pictures inline).</summary>
+    public class ReportTests
+    {
+        const string Pin = "4321";
+
+        /// <summary>A student on this device as the app keeps one: a folder of designs (.psv with a picture), user challenges and the user file.</summary>
+        static string LocalStudent()
+        {
+            var root = Path.Combine(MakerAssets.PATH_ROOT, "pupil_pw_7");
+            Directory.CreateDirectory(Path.Combine(root, "Designs"));
+            Directory.CreateDirectory(Path.Combine(root, "UserChallenges"));
+            var picture = new Texture2D(4, 4);
+            var i = 0;
+            foreach (var (uid, title, type) in new[] { ("d-rocket-1", "Rocket", (int)Challenge.ChallengeType.curriculum), ("d-house-22", "House <1>", (int)Challenge.ChallengeType.none) })
+            {
+                var design = new DesignInfo { globalUID = uid, title = title, description = "made at school", authorID = 7, challengeType = type, creationDate = new System.DateTime(2024, 5, 1 + i++) };
+                File.WriteAllBytes(Path.Combine(root, "Designs", uid + ".psv"), design.Serialize());
+                File.WriteAllBytes(Path.Combine(root, "Designs", uid + ".png"), picture.EncodeToPNG());
+            }
+            var result = new UserChallenge { challengeId = 90001, userId = 7, designUID = "d-rocket-1", status = "complete", updatedAt = new System.DateTime(2024, 5, 3) };
+            result.assessment = new DataModelAssessment { ChallengeId = 90001, UserId = 7, DesignId = "d-rocket-1", ResultIndex = 1, Feedback = "Great work" };
+            File.WriteAllBytes(Path.Combine(root, "UserChallenges", "90001.uc"), result.Serialize());
+            File.WriteAllBytes(Path.Combine(root, "7.user"), new UserInfo { realname = "Ada Lovelace" }.Serialize());
+            return root;
+        }
+
+        /// <summary>The export is offered in the UAE regions to a teacher with a password.</summary>
+        static ReportGenerator ReportPanel()
+        {
+            SocialManager.Instance.activeRegion = EnuRegion.UAE;
+            SocialManager.Instance.teacherPIN = SocialManager.Instance.GetMd5Hash(Pin).ToUpper();
+            new GameObject("TeacherPasswordAccess").AddComponent<TeacherPasswordAccess>();
+            var go = new GameObject("ReportGenerator");
+            go.SetActive(false);
+            var report = go.AddComponent<ReportGenerator>();
+            report.StudentDropdown = new GameObject("StudentDropdown").AddComponent<UIPopupListEx>();
+            report.ContentDropdown = new GameObject("ContentDropdown").AddComponent<UIPopupListEx>();
+            Player.SceneReferences.Fill(report);
+            // The export button (its idle and loading looks) sits in the teacher's settings, apart from the dialogue.
+            var button = new GameObject("ExportReportButton").transform;
+            report.NotLoading.transform.SetParent(button);
+            report.Loading.transform.SetParent(button);
+            report.ContentDropdown.AddItem("All designs");
+            report.ContentDropdown.AddItem("Curriculum challenges");
+            go.SetActive(true);
+            EngineLoop.Frames(2);
+            return report;
+        }
+
+        static string OutputFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "h10-report-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void TheReportIsWrittenAsOneHtmlFile()
+        {
+            LegacyOtherScenes.OpenEditor();
+            LocalStudent();
+            var report = ReportPanel();
+            var folder = OutputFolder();
+
+            Assert.True(report.NotLoading.transform.parent.gameObject.activeSelf);
+            report.ShowDialogue();
+            Assert.Contains("Ada Lovelace (pupil)", report.StudentDropdown.items);
+            report.StudentDropdown.value = "Ada Lovelace (pupil)";
+            report.TeacherPassword.value = Pin;
+            Crosstales.FB.FileBrowser.NextSelectedPath = folder;
+            report.GenerateReport();
+            Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(folder, "*.html").Length == 1 && File.ReadAllText(Directory.GetFiles(folder, "*.html")[0]).Contains("</html>"), 600), LegacyOtherScenes.Report());
+
+            var file = Assert.Single(Directory.GetFiles(folder, "*.html"));
+            Assert.Equal("report_Ada_Lovelace_pupil.html", Path.GetFileName(file));
+            var html = File.ReadAllText(file);
+            Assert.Contains("<h1>pupil</h1>", html);
+            Assert.Contains("<p style=\"color:#82BC00\">1 Above Satisfactory</p>", html);
+            Assert.Contains("<b>Design title: Rocket</b>", html);
+            Assert.Contains("<b>Teacher's Feedback:</b> Great work", html);
+            Assert.True(html.Contains("<b>House &lt;1&gt;</b>"), html);
+            Assert.Contains("src=\"data:image/png;base64,", html);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void AWrongTeacherPasswordWritesNothing()
+        {
+            LegacyOtherScenes.OpenEditor();
+            LocalStudent();
+            var report = ReportPanel();
+            var folder = OutputFolder();
+
+            report.ShowDialogue();
+            report.TeacherPassword.value = "0000";
+            Crosstales.FB.FileBrowser.NextSelectedPath = folder;
+            report.GenerateReport();
+            EngineLoop.Frames(30);
+
+            Assert.True(report.DownloadErrorPanel.activeSelf);
+            Assert.Empty(Directory.GetFiles(folder));
+            Crosstales.FB.FileBrowser.NextSelectedPath = "";
+            Directory.Delete(folder, true);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using CyneRa.Legacy;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.LegacySocial
+{
+    /// <summary>Opens the app as the Player does (persistent scene, splash, login scene, home scene) and waits for the home scene.</summary>
+    static class LegacyScenes
+    {
+        public static void BootToHome()
+        {
+            EngineLoop.Reset();
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerStart.Instance != null && DesignManager.Instance != null && GallerySearch.Instance != null, 3000));
+            EngineLoop.Frames(5);
+        }
+
+        /// <summary>A server reply as SocialManager hands it on: the JSON read by the same reader, with the request's method and data.</summary>
+        public static Dictionary<string, object> Reply(string method, string json, string clientData = null)
+        {
+            var data = (Dictionary<string, object>)Pathfinding.Serialization.JsonFx.JsonReader.Deserialize(json);
+            data["request_type"] = method;
+            if (clientData != null) data["clientData"] = clientData;
+            return data;
+        }
+
+        /// <summary>One design as the gateway lists it.</summary>
+        public static string Design(string uid, string title, int owner = 42)
+        {
+            return "{\"DesignUID\":\"" + uid + "\",\"DisplayName\":\"" + title + "\",\"OwnerUID\":\"" + owner + "\",\"OwnerName\":\"maker" + owner + "\"," +
+                   "\"Type\":\"1\",\"CreationDate\":\"2024-03-01 10:00:00\",\"ModificationDate\":\"2024-03-02 10:00:00\",\"ParentUID\":\"\"," +
+                   "\"PictureUrl\":\"\",\"ThumbnailUrl\":\"\",\"Likes\":\"3\",\"ViewCount\":\"10\",\"Comments\":\"1\",\"Description\":\"\"," +
+                   "\"language_code\":\"en\",\"cost\":\"0\",\"bg_color\":\"\"}";
+        }
+
+        public static void Cleanup()
+        {
+            foreach (var key in new[] { "Username", "PasswordHash", "Password", "AutoLogin", "UserID" }) PlayerPrefs.DeleteKey(key);
+        }
+    }
+}

@@ -1,0 +1,128 @@
+using System.IO;
+using System.Linq;
+using Custom.PriorityEventService;
+using CyneRa.Common;
+using CyneRa.PlanetCollabScene.DataCaching;
+using CyneRa.PlanetCollabScene.PlanetEnvironmentSystem;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Planet
+{
+    public class PlanetEnvironmentTests
+    {
+        internal const string Key = "TestPlanet";
+        const string Theme = "TestTheme";
+
+        internal static string Config(string bundleVersion) =>
+            "{ \"addressableKey\": \"" + Theme + "\", \"bundleVersionNumbers\": [\"" + bundleVersion + "\"], \"customTerrainData\": false," +
+            " \"totalTerrainSize\": 32, \"seed\": 7, \"noiseScale\": 10, \"octaves\": 3, \"persistence\": 0.5, \"lacunarity\": 2," +
+            " \"heightModifier\": 5, \"designZoneSize\": 4, \"customHeightMap\": false, \"minPointDistance\": 2, \"maxPointDistance\": 3," +
+            " \"fogColor\": { \"r\": 0.5, \"g\": 0.6, \"b\": 0.7, \"a\": 1 }," +
+            " \"fogTransforms\": [ { \"position\": { \"x\": 0, \"y\": 8, \"z\": 0 }, \"rotation\": { \"x\": 0, \"y\": 45, \"z\": 0 }, \"scale\": { \"x\": 2, \"y\": 2, \"z\": 2 } } ]," +
+            " \"bloom\": true, \"bloomIntensityEnabled\": true, \"bloomIntensity\": 3 }";
+
+        /// <summary>The theme's content as its bundle holds it: the terrain material and one rock decoration.</summary>
+        internal static void RegisterTheme()
+        {
+            string path = "PlanetThemes/" + Theme + "/1.0.0";
+            Resources.Register(path + "/TerrainMaterial", new Material(Shader.Find("Standard")) { name = "Terrain" });
+            var holder = new GameObject("ThemeBundle");
+            holder.SetActive(false);
+            var rock = new GameObject("Rock");
+            rock.transform.SetParent(holder.transform, false);
+            rock.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+            rock.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            var decorator = rock.AddComponent<PlanetEnvironment_Decorator>();
+            decorator.customData = new System.Collections.Generic.List<CustomTransformData>();
+            decorator.massDensity = 100f;
+            decorator.slopeAngleMax = 90f;
+            Resources.Register(path + "/Prefabs/Rock", rock);
+        }
+
+        /// <summary>What the design manager publishes for the builder: the device memory table.</summary>
+        static void PublishMemoryTable(DataBlackboard board)
+        {
+            var table = ScriptableObject.CreateInstance<MemorySizeToIntSerializableDictionaryScriptable>();
+            table.MemorySizeToIntSerializableDictionary = new MemorySizeToIntSerializableDictionary();
+            table.isDebugMode = true;
+            board.TryAddData("PlanetCollab_DeviceMemoryTable", table);
+        }
+
+        [Fact]
+        public void TheEnvironmentBuilderDownloadsTheConfigAndGeneratesTheTerrainChunksDecorationsFogAndWeather()
+        {
+            var scene = PlanetSceneFixture.Load();
+            scene.WriteEnvironmentConfig(Key, Config("1.0.0"));
+            RegisterTheme();
+            PublishMemoryTable(scene.Board);
+
+            scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "v1.2.0" });
+            Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_OnComplete"), 600));
+            Assert.False(scene.Saw("PlanetEnvironmentFSM_BuildingFailed"));
+
+            // 4x4 chunks with meshes and colliders, centred on the origin, heights within the height modifier.
+            var chunks = Object.FindObjectsOfType<MeshCollider>().Where(c => c.name.StartsWith("Chunk: ")).ToList();
+            Assert.Equal(16, chunks.Count);
+            foreach (var chunk in chunks)
+            {
+                Mesh mesh = chunk.GetComponent<MeshFilter>().mesh;
+                Assert.True(mesh.triangles.Length >= 3 && mesh.triangles.Length % 3 == 0);
+                Assert.All(mesh.vertices, v => Assert.InRange(v.y, -0.001f, 5.001f));
+                Assert.All(mesh.vertices, v => Assert.InRange(v.x, -16.01f, 16.01f));
+            }
+            Assert.Equal(16, chunks.Select(c => c.name).Distinct().Count());
+
+            // Together the chunks tile the whole 32 x 32 terrain, with no gaps or overlaps.
+            float area = 0f;
+            foreach (var chunk in chunks)
+            {
+                Mesh mesh = chunk.GetComponent<MeshFilter>().mesh;
+                var v = mesh.vertices;
+                var t = mesh.triangles;
+                for (int i = 0; i < t.Length; i += 3)
+                    area += Mathf.Abs((v[t[i + 1]].x - v[t[i]].x) * (v[t[i + 2]].z - v[t[i]].z) - (v[t[i + 2]].x - v[t[i]].x) * (v[t[i + 1]].z - v[t[i]].z)) / 2f;
+            }
+            Assert.InRange(area, 1024f * 0.999f, 1024f * 1.001f);
+
+            // The config was cached for the next visit; fog and weather came from it.
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "PlanetEnvironmentConfigs", Key + "_Config.enviro")));
+            var fog = GameObject.Find("FOG_CONTAINER");
+            Assert.Equal(1, fog.transform.childCount);
+            Assert.Equal(new Vector3(0f, 8f, 0f), fog.transform.GetChild(0).position);
+            Assert.Equal(UnityEngine.Rendering.AmbientMode.Flat, RenderSettings.ambientMode);
+            Assert.True(scene.Saw("PlanetCollab_PostProcessing_ProfileChange"));
+
+            // The rock decoration was scattered over the terrain by ray casts.
+            var drawer = Object.FindObjectsOfType<PlanetEnvironment_DecorationDrawer>().Single(d => d.name.StartsWith("Rock"));
+            var batches = PlanetSceneFixture.Get<System.Collections.Generic.List<System.Collections.Generic.List<Matrix4x4>>>(drawer, "_matrices");
+            Assert.True(batches.Sum(b => b.Count) > 0);
+        }
+
+        [Fact]
+        public void AThemeWithNoBundleForThisAppVersionReportsTheBuildAsFailed()
+        {
+            var scene = PlanetSceneFixture.Load();
+            scene.WriteEnvironmentConfig(Key, Config("9.0.0"));
+            RegisterTheme();
+            PublishMemoryTable(scene.Board);
+
+            scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "1.2.0" });
+            Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_BuildingFailed"), 300));
+            Assert.False(scene.Saw("PlanetEnvironmentFSM_OnComplete"));
+            Assert.DoesNotContain(Object.FindObjectsOfType<MeshCollider>(), c => c.name.StartsWith("Chunk: "));
+        }
+
+        [Fact]
+        public void WithNoEnvironmentStorageAnsweringTheBuilderStopsBeforeShapingTheTerrain()
+        {
+            var scene = PlanetSceneFixture.Load();
+            PublishMemoryTable(scene.Board);
+
+            scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = "Missing", GenericData = "1.2.0" });
+            EngineLoop.Frames(120);
+            Assert.False(scene.Saw("PlanetEnvironmentFSM_OnComplete"));
+            Assert.DoesNotContain(Object.FindObjectsOfType<MeshCollider>(), c => c.name.StartsWith("Chunk: "));
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System.Linq;
+using Custom.PriorityEventService;
+using CyneRa.Common;
+using CyneRa.PlanetCollabScene;
+using CyneRa.Utilities;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Tests.Planet
+{
+    public class PlanetInitTests
+    {
+        [Fact]
+        public void WithNoPlanetServerAnsweringTheInitStopsAtTheDataGateAndTheLoadingViewLeavesThePlanet()
+        {
+            var scene = PlanetSceneFixture.Load();
+            SubModuleConfigs disposing = null;
+            UnityAction<CustomEventData> onDisposing = data => disposing = data?.GenericData as SubModuleConfigs;
+            ME_EventService.AddListener("ME_OnDisposingSubmodule", onDisposing);
+            try
+            {
+                // As the module loader starts the planet once its scene is loaded.
+                PlanetCollabEventService.TriggerEvent("PlanetCollab_OnInit", new CustomEventData("CustomData"));
+                Assert.True(EngineLoop.RunUntil(() => disposing != null, 1800));
+
+                // UI gate, then the summary request, which the (absent) server fails: the data gate reports a failed pass
+                // and nothing after it runs.
+                Assert.True(scene.IndexOf("PlanetCollab_UIPass") >= 0);
+                Assert.True(scene.IndexOf("PlanetCollab_UIPass") < scene.IndexOf("PlanetCollab_Request_GetPlanetSummaryInfo"));
+                var pass = scene.Events.First(e => e.Name == "PlanetCollab_NetworkPass");
+                Assert.Equal(false, pass.Data);
+                Assert.True(scene.IndexOf("PlanetCollab_Request_GetPlanetSummaryInfo") < scene.IndexOf("PlanetCollab_NetworkPass"));
+                Assert.False(scene.Saw("PlanetCollab_Request_GetPlanetAllowDesign"));
+                Assert.False(scene.Saw("PlanetCollab_TryConnectToFishNetLobby"));
+                Assert.False(scene.Saw("PlanetEnvironmentFSM_INIT"));
+
+                // The loading view turns the failure into the exit state, which clears the planet's data and asks for the
+                // module to be disposed.
+                Assert.Equal("PlanetGameState_Exiting", scene.GameState);
+                Assert.Equal("PlanetCollabModuleLoader", disposing.subModuleName);
+                Assert.False(scene.Board.TryGetData("PlanetCollab_ME_UserId", out _));
+            }
+            finally
+            {
+                ME_EventService.RemoveListener("ME_OnDisposingSubmodule", onDisposing);
+            }
+        }
+            [Fact]
+        public void WithThePlanetServerAnsweringTheInitPassesItsGatesInOrderAndThePlayerEntersPlay()
+        {
+            using var server = PlanetSceneFixture.PlanetServer();
+            var scene = PlanetSceneFixture.LoadAndInit();
+            Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetCollab_TriggerLoadingDoneCutscene"), 3600), string.Join(", ", scene.Events.Select(e => e.Name).Distinct()));
+
+            // UI, the three data requests, lobby and room, environment, then the player: each gate after the one before.
+            var gates = new[]
+            {
+                "PlanetCollab_UIPass", "PlanetCollab_Request_GetPlanetSummaryInfo", "PlanetCollab_Request_GetPlanetAllowDesign", "PlanetCollab_Request_GetPlanetDesigns",
+                "PlanetCollab_TryConnectToFishNetLobby", "PlanetCollab_TryCreateOrJoinGameRoom", "PlanetCollab_NetworkPass", "PlanetEnvironmentFSM_INIT",
+                "PlanetEnvironmentFSM_OnComplete", "PlanetCollab_EnvironmentPass", "PlanetCollab_TrySpawnLocalPlayer", "PlanetCollab_PlayerSpawnPass", "PlanetCollab_TriggerLoadingDoneCutscene"
+            };
+            var at = gates.Select(scene.IndexOf).ToList();
+            Assert.DoesNotContain(-1, at);
+            Assert.Equal(at.OrderBy(i => i), at);
+            foreach (var pass in new[] { "PlanetCollab_UIPass", "PlanetCollab_NetworkPass", "PlanetCollab_EnvironmentPass", "PlanetCollab_PlayerSpawnPass" })
+                Assert.All(scene.Events.Where(e => e.Name == pass), e => Assert.Equal(true, e.Data));
+            Assert.Contains("/go/v1/planets/info?code=3_ME_CLASS1", server.Requests);
+
+            // The lobby is the one the summary names; the room is the planet code's.
+            var lobby = (CyneRa.FishNetModule.Common.ServerInfo)scene.Events.First(e => e.Name == "PlanetCollab_TryConnectToFishNetLobby").Data;
+            Assert.Equal(("127.0.0.1", (ushort)7770), (lobby.serverAddress, lobby.serverPort));
+            var room = (CreateOrJoinRoomRequest)scene.Events.First(e => e.Name == "PlanetCollab_TryCreateOrJoinGameRoom").Data;
+            Assert.Equal("3_ME_CLASS1", room.roomName);
+
+            // The loading view plays out, the tutorial shows, and the user's "continue" starts play.
+            scene.ContinueTutorial();
+            Assert.Equal("PlanetGameState_Play", scene.GameState);
+            Assert.Equal(true, scene.Events.Last(e => e.Name == "PlanetCollab_OnPlanetInitComplete").Data);
+            Assert.True(scene.Board.TryGetData("PlanetCollab_LocalPlayerController", out var player));
+            Assert.NotNull(player);
+        }
+            [Fact]
+        public void WithNoLobbyInThePlanetSummaryTheInitJoinsTheFishNetModulesDefaultLobby()
+        {
+            using var server = PlanetSceneFixture.PlanetServer();
+            server.Reply("/go/v1/planets/info", "{\"result\":1,\"id\":7,\"code\":\"" + PlanetSceneFixture.PlanetCode + "\",\"environment\":\"" + PlanetEnvironmentTests.Key + "\"}");
+            var scene = PlanetSceneFixture.LoadAndInit();
+            Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetCollab_NetworkPass"), 1800));
+
+            // "Connecting to Default Lobby": no server info goes out, and the client's own default (this machine) is used.
+            Assert.Null(scene.Events.First(e => e.Name == "PlanetCollab_TryConnectToFishNetLobby").Data);
+            Assert.Equal(true, scene.Events.First(e => e.Name == "PlanetCollab_NetworkPass").Data);
+            Assert.True(scene.Saw("FN_ClientEvent_OnGameRoomJoined"));
+        }
+    }
+}

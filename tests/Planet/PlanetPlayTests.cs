@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyneRa.Common.DataModels;
+using CyneRa.PlanetCollabScene;
+using CyneRa.PlanetCollabScene.ActionDrivenObject;
+using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Planet
+{
+    public class PlanetPlayTests
+    {
+        /// <summary>A mouse click (press, then release on the next frame) at the screen point where the camera sees the world point.</summary>
+        static Vector3 Tap(Camera camera, Vector3 world)
+        {
+            var point = camera.WorldToScreenPoint(world);
+            point.z = 0f;
+            Input.SetMousePosition(point);
+            Input.SetMouseButton(0, true);
+            EngineLoop.Frame();
+            Input.SetMouseButton(0, false);
+            EngineLoop.Frame();
+            return point;
+        }
+
+        /// <summary>The planet in play (server answers, lobby and room, environment, local player, tutorial passed).</summary>
+        static PlanetSceneFixture EnterPlay()
+        {
+            var scene = PlanetSceneFixture.LoadAndInit();
+            scene.ContinueTutorial();
+            Assert.Equal("PlanetGameState_Play", scene.GameState);
+            // The scene camera renders at the down-scaled texture's size: taps need no rescaling.
+            Screen.SetResolution(scene.Parts.DownScale.width, scene.Parts.DownScale.height, false);
+            EngineLoop.RunFor(3f);
+            return scene;
+        }
+
+        [Fact]
+        public void InPlayATapOnADesignSelectsItAndATapOnTheGroundPutsTheBuildMarkAndWheelThere()
+        {
+            using var server = PlanetSceneFixture.PlanetServer();
+            var scene = EnterPlay();
+            try { TapDesignThenGround(scene); }
+            finally { Screen.SetResolution(1920, 1080, true); }
+        }
+
+        static void TapDesignThenGround(PlanetSceneFixture scene)
+        {
+            var camera = scene.Parts.Camera;
+            scene.Board.TryGetData("PlanetCollab_LocalPlayerController", out var controller);
+            var player = ((PlanetPlayerController)controller).transform;
+
+            // A design of the planet's list, spawned by the design manager, with the collider its display gives it.
+            var info = new PlanetDesignInfo { planetDesignUID = "pd-1", planetDesignId = "1", designId = "design-1", rotation = Quaternion.identity, scale = Vector3.one };
+            scene.Board.TryGetData("PlanetCollab_CurrentPlanetDesigns", out var designs);
+            ((Dictionary<string, PlanetDesignInfo>)designs)[info.planetDesignUID] = info;
+            var at = player.position + Vector3.up * 3f + camera.transform.right * 2f;
+            scene.External.NotifyEvent("PlanetCollab_TrySpawnPlanetDesignObject", new PlanetDesignDisplayRequest
+            {
+                initState = "PlanetDesignObject_Init", requestId = "pd-1", planetDesignId = "1", designInfoId = "design-1",
+                targetWorldPos = at, targetWorldRot = Quaternion.identity, targetScale = Vector3.one
+            });
+            var design = Object.FindObjectsOfType<PlanetDesignObject>().Single();
+            var shape = new GameObject("DesignShape");
+            shape.transform.SetParent(design.transform, false);
+            shape.AddComponent<BoxCollider>();
+            EngineLoop.Frame();
+
+            Tap(camera, at);
+            var toggled = scene.Events.Where(e => e.Name == "PlanetCollab_OnToggleObject").Select(e => ((RaycastHit, Transform))e.Data).Single();
+            Assert.Same(design.transform, toggled.Item2);
+            Assert.Same(design, scene.Events.Single(e => e.Name == "PlanetCollab_OnPlanetDesignObjectSelected").Data);
+            Assert.False(scene.Saw("PlanetCollab_AudioEvent_ContextWheelShow"));
+
+            // The ground beside the player: a build mark stands where the tap's ray meets the terrain.
+            Physics.Raycast(player.position - camera.transform.right * 3f + Vector3.up * 20f, Vector3.down, out var ground, 100f);
+            var screen = Tap(camera, ground.point);
+            Assert.True(Physics.Raycast(camera.ScreenPointToRay(screen), out var expected, 25f));
+            Assert.StartsWith("Chunk: ", expected.collider.name);
+            var mark = (Transform)scene.Events.Single(e => e.Name == "PlanetCollab_AudioEvent_ContextWheelShow").Data;
+            Assert.True(Vector3.Distance(expected.point, mark.position) < 0.01f);
+            Assert.True(scene.Board.TryGetData("PlanetCollab_AddLastMousePosition", out var last));
+            Assert.Equal(mark.position, (Vector3)last);
+            Assert.Single(scene.Events, e => e.Name == "PlanetCollab_OnToggleObject");
+        }
+    }
+}

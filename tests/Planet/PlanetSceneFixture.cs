@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Custom.PriorityEventService;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests.Planet
+{
+    /// <summary>
+    /// The planet scene as the Player builds it ("Maker3D_PlanetCollabScene", loaded additively as the module loader
+    /// does), with a fresh data folder, the environment storage on this machine (a file:// folder the test fills),
+    /// and a record of the events on the planet's notifier.
+    /// </summary>
+    sealed class PlanetSceneFixture
+    {
+        public Player.PlanetCollabScene.Parts Parts;
+        public string Storage;
+        public readonly List<(string Name, object Data)> Events = new List<(string, object)>();
+
+        public EventNotifier External => Parts.External;
+        public DataBlackboard Board => Parts.Board;
+
+        /// <summary>Resets the engine, runs the setup (e.g. the FishNet module's lobby server coming up), then loads the scene.</summary>
+        public static PlanetSceneFixture Load(Action setup = null)
+        {
+            EngineLoop.Reset();
+            setup?.Invoke();
+            var fixture = new PlanetSceneFixture();
+            string root = Path.Combine(Path.GetTempPath(), "planet-tests-" + Guid.NewGuid().ToString("N"));
+            Application.persistentDataPath = Path.Combine(root, "data");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            fixture.Storage = Path.Combine(root, "storage");
+            Directory.CreateDirectory(Path.Combine(fixture.Storage, "Config"));
+            Player.PlanetCollabScene.EnvironmentStorageUrl = new Uri(fixture.Storage + "/").AbsoluteUri;
+
+            // The persistent scene's event system, which the planet's input manager swaps for its own.
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
+            fixture.Global = SignedInBlackboard();
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.PlanetCollabScene.Name, LoadSceneMode.Additive);
+            EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Player.PlanetCollabScene.Name).isLoaded, 10);
+            EngineLoop.Frames(2);
+            fixture.Parts = Player.PlanetCollabScene.Last;
+            fixture.External.OnEventNotified += (name, data) => fixture.Events.Add((name, data));
+            return fixture;
+        }
+
+        public bool Saw(string eventName) => Events.Exists(e => e.Name == eventName);
+
+        static readonly List<string> s_Errors = new List<string>();
+
+        static void OnLog(string condition, string stack, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error) lock (s_Errors) s_Errors.Add(type + ": " + condition.Split('\n')[0]);
+        }
+
+        /// <summary>The errors and exceptions logged since the boot, one line each.</summary>
+        public static string Errors() { lock (s_Errors) return string.Join("\n", s_Errors); }
+
+        public static bool Loaded(string scene) => SceneManager.GetSceneByName(scene).isLoaded;
+
+        /// <summary>The app as far as the home world (persistent, login, home and legacy editor scenes), from where the planet is entered.</summary>
+        public static void BootToHome(Action setup = null)
+        {
+            EngineLoop.Reset();
+            if (setup != null)
+            {
+                // What runs beside the app (the FishNet module's servers) outlives the app's own scene loads.
+                setup();
+                foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects()) UnityEngine.Object.DontDestroyOnLoad(root);
+            }
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "planet-tests-" + Guid.NewGuid().ToString("N"), "data");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            Application.logMessageReceived -= OnLog;
+            Application.logMessageReceived += OnLog;
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            if (!EngineLoop.RunUntil(() => Loaded(Player.LoginScene.Name), 900)) throw new TimeoutException("login scene");
+            SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
+            if (!EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60)) throw new TimeoutException("home scene");
+            SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
+            if (!EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name), 60)) throw new TimeoutException("editor scene");
+            lock (s_Errors) s_Errors.Clear();
+        }
+
+        /// <summary>
+        /// The account as sign-in leaves it (user 42 online; its folders and the global blackboard set as the end of
+        /// sign-in sets them), and the planet the home's planet entry targets.
+        /// </summary>
+        public static void SignIn()
+        {
+            var social = CyneRa.Legacy.SocialManager.Instance;
+            social.m_bIsLoggedIn = true;
+            social.m_bIsConnectedToInternet = true;
+            social.offlineFromLogin = false;
+            social.m_nUserID = 42;
+            social.m_sUsername = "maker42";
+            CyneRa.Legacy.MakerAssets.Instance.SetPaths(false);
+            NodeCanvas.Framework.GlobalBlackboard.Find("CyneRaBlackBoard").AddVariable("ME_TargetPlanetCode", PlanetCode);
+        }
+
+        public const string PlanetCode = "3_ME_CLASS1";
+
+        /// <summary>The dashboard's answers for the planet: its summary (environment, lobby at the FishNet module's port), no designs.</summary>
+        public static PlanetTestServer PlanetServer(string designsJson = "[]")
+        {
+            return new PlanetTestServer()
+                .Reply("/go/v1/planets/info", "{\"result\":1,\"id\":7,\"code\":\"" + PlanetCode + "\",\"display_name\":\"Class planet\",\"environment\":\"" +
+                       PlanetEnvironmentTests.Key + "\",\"multiplayer_address\":\"127.0.0.1\",\"multiplayer_port\":" + Tests.FishNet.FishNetWorld.LobbyPort + "," +
+                       "\"settings\":{\"System_MinimumAppVersion\":\"1.0.0\"},\"settings_changed_at\":\"2024-03-01 10:00:00\"}")
+                .Reply("/go/v1/planets/allowed_designs", "{\"result\":1,\"designs\":[]}")
+                .Reply("/go/v1/planets/designs", "{\"result\":1,\"designs\":" + designsJson + "}");
+        }
+
+        /// <summary>The planet environment in storage (a file:// folder the scene's builder reads) and its theme's content.</summary>
+        public static void Environment()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "planet-tests-" + Guid.NewGuid().ToString("N"), "storage");
+            Directory.CreateDirectory(Path.Combine(storage, "Config"));
+            Player.PlanetCollabScene.EnvironmentStorageUrl = new Uri(storage + "/").AbsoluteUri;
+            File.WriteAllText(Path.Combine(storage, "Config", PlanetEnvironmentTests.Key + "_Config.json"), PlanetEnvironmentTests.Config("1.0.0"));
+            PlanetEnvironmentTests.RegisterTheme();
+        }
+
+        /// <summary>The planet scene with the FishNet servers up and the environment in storage, started as the module loader starts it.</summary>
+        public static PlanetSceneFixture LoadAndInit()
+        {
+            var scene = Load(() => Tests.FishNet.FishNetWorld.Start());
+            scene.WriteEnvironmentConfig(PlanetEnvironmentTests.Key, PlanetEnvironmentTests.Config("1.0.0"));
+            PlanetEnvironmentTests.RegisterTheme();
+            CyneRa.PlanetCollabScene.PlanetCollabEventService.TriggerEvent("PlanetCollab_OnInit", new CustomEventData("CustomData"));
+            return scene;
+        }
+
+        /// <summary>Waits for the tutorial view the end of loading shows and presses its "continue", as a first-time user does.</summary>
+        public void ContinueTutorial()
+        {
+            if (!EngineLoop.RunUntil(() => Parts.TutorialView.gameObject.activeInHierarchy, 3600)) throw new TimeoutException(string.Join(", ", Events.ConvertAll(e => e.Name)));
+            var tutorial = Parts.TutorialView.GetComponent<CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewUI>();
+            Get<UnityEngine.UI.Button>(tutorial, "_finishButton").onClick.Invoke();
+            EngineLoop.Frames(2);
+        }
+
+        public string GameState => ((Custom.Tool.CustomStateQueueGeneric)Parts.GameFsm).CurrentState?.GetStateName;
+
+        public int IndexOf(string eventName) => Events.FindIndex(e => e.Name == eventName);
+
+        public NodeCanvas.Framework.GlobalBlackboard Global;
+
+        /// <summary>The persistent scene's "CyneRaBlackBoard" as the home scene leaves it for a signed-in user (MakerAssets).</summary>
+        static NodeCanvas.Framework.GlobalBlackboard SignedInBlackboard()
+        {
+            var board = new GameObject("CyneRaBlackBoard").AddComponent<NodeCanvas.Framework.GlobalBlackboard>();
+            board.identifier = "CyneRaBlackBoard";
+            board.AddVariable("ME_UserID", 42);
+            board.AddVariable("ME_UserName", "Tester");
+            board.AddVariable("ME_Legacy_UserLevel", 3);
+            board.AddVariable("ME_IsLoggedIn", true);
+            board.AddVariable("ME_IsConnectedToInternet", true);
+            board.AddVariable("ME_IsAdmin", false);
+            board.AddVariable("ME_IsSchoolUser", false);
+            board.AddVariable("ME_AppVersion", "6.0.0");
+            board.AddVariable("ME_SessionToken", "session");
+            board.AddVariable("ME_ClientSessionToken", "client");
+            board.AddVariable("ME_ServerUrl", CyneRa.Legacy.LocalServer.Address);
+            board.AddVariable("ME_PlayerOwnedDesigns", new CyneRa.Legacy.OrderedDict<string, CyneRa.Legacy.DesignInfo>());
+            board.AddVariable("ME_TargetPlanetCode", "3_ME_CLASS1");
+            return board;
+        }
+
+        public void WriteEnvironmentConfig(string key, string json)
+        {
+            File.WriteAllText(Path.Combine(Storage, "Config", key + "_Config.json"), json);
+        }
+
+        public static T Get<T>(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static T Set<T>(T target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return target; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}

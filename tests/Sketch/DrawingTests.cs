@@ -1,0 +1,72 @@
+using System.Linq;
+using Sketch.Components;
+using Sketch.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Sketch
+{
+    /// <summary>J62: shapes drawn on a surface with the mouse become polygon shapes with their outline.</summary>
+    public class DrawingTests
+    {
+        [Fact]
+        public void ADraggedRectangleBecomesAPolygonWithItsFourCorners()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Rectangle);
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+
+            var surface = DrawingManager.CurrentSketchSurface;
+            var polygon = Assert.Single(surface.GeneratedClosedPolygonShapes.Values);
+            var outline = Outline(polygon);
+            Assert.Equal((-2f, -1f, 2f, 1f), (outline.min.x, outline.min.z, outline.max.x, outline.max.z));
+            Assert.Equal(4, polygon.controlPoints.Count);
+        }
+
+        [Fact]
+        public void AClosedPolylineBecomesATriangle()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Line);
+            foreach (var p in new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(0, 0, 2), new Vector3(0, 0, 0) })
+            {
+                SketchHarness.Click(p);
+                EngineLoop.RunFor(0.5f);
+            }
+            var surface = DrawingManager.CurrentSketchSurface;
+            var polygon = Assert.Single(surface.GeneratedClosedPolygonShapes.Values);
+            var outline = Outline(polygon);
+            Assert.Equal((0f, 0f, 3f, 2f), (outline.min.x, outline.min.z, outline.max.x, outline.max.z));
+            Assert.Equal(3, polygon.controlPoints.Count);
+        }
+
+        [Fact]
+        public void ADraggedCircleBecomesARoundPolygon()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Circle);
+            SketchHarness.Drag(new Vector3(1, 0, 1), new Vector3(2, 0, 1), new Vector3(3, 0, 1));
+            var surface = DrawingManager.CurrentSketchSurface;
+            var polygon = Assert.Single(surface.GeneratedClosedPolygonShapes.Values);
+            var outline = Outline(polygon);
+            Assert.Equal(1f, outline.center.x, 1);
+            Assert.Equal(1f, outline.center.z, 1);
+            Assert.Equal(4f, outline.size.x, 1);
+        }
+
+        /// <summary>The world box of the polygon's mesh (its outline on the surface).</summary>
+        static Bounds Outline(PolygonShape polygon)
+        {
+            var vertices = polygon.AttachedMeshFilter.sharedMesh.vertices.Select(v => polygon.transform.TransformPoint(v)).ToArray();
+            var b = new Bounds(vertices[0], Vector3.zero);
+            foreach (var v in vertices) b.Encapsulate(v);
+            b.min = Round(b.min); b.max = Round(b.max);
+            return b;
+        }
+
+        static Vector3 Round(Vector3 v) { return new Vector3(Mathf.Round(v.x * 1000) / 1000, Mathf.Round(v.y * 1000) / 1000, Mathf.Round(v.z * 1000) / 1000); }
+    }
+}

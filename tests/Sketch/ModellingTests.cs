@@ -1,0 +1,77 @@
+using System.Linq;
+using Sketch.Components;
+using Sketch.Core;
+using Sketch.Core.FSM;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Sketch
+{
+    /// <summary>J64: a polygon extruded becomes a solid of that height; 3D undo and redo restore it.</summary>
+    public class ModellingTests
+    {
+        internal static Bounds WorldBounds(SolidShape solid)
+        {
+            var mesh = solid.GetComponent<MeshFilter>().sharedMesh;
+            var vertices = mesh.vertices.Select(v => solid.transform.TransformPoint(v)).ToArray();
+            var b = new Bounds(vertices[0], Vector3.zero);
+            foreach (var v in vertices) b.Encapsulate(v);
+            return b;
+        }
+
+        [Fact]
+        public void AnExtrudedRectangleBecomesASolidOfThatHeight()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Rectangle);
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+            DrawingManager.Instance.FinishSketch();
+            Assert.True(EngineLoop.RunUntil(() => SketchStateHandler.IsStereoState(DrawingManager.CurrentSketchState), 600), SketchHarness.Dump());
+
+            DrawingManager.Instance.ToggleStereoViewToolMode(true, SketchStateType.Extrude);
+            SketchHarness.Click(new Vector3(0, 0, 0));
+            var extrude = (SketchDrawingState_HeightExtrude)DrawingManager.SketchStateHandler.CurrentState;
+            Assert.NotNull(extrude.TargetSolidShape);
+            // What the extrude panel does when a height is typed: extrude by the difference.
+            extrude.TargetSolidShape.TryToExtrudeShape(2f - extrude.TargetSolidShape.ExtrudedHeight, true);
+            EngineLoop.Frames(5);
+
+            var solid = extrude.TargetSolidShape;
+            var bounds = WorldBounds(solid);
+            Assert.Equal(2f, bounds.size.y, 2);
+            Assert.Equal(4f, bounds.size.x, 2);
+            Assert.Equal(2f, bounds.size.z, 2);
+
+            // 3D undo and redo (the shortcuts) step back through the height change and the new solid, and forward again.
+            SolidShape[] Solids() => DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>();
+            Assert.Equal(2, DrawingManager.SketchDesignDataHandler.SketchShapeCanvas.undoStates.Count);
+            Shortcut(KeyCode.Z);
+            Assert.Equal(0.01f, WorldBounds(Assert.Single(Solids())).size.y, 2);
+            Shortcut(KeyCode.Z);
+            Assert.Empty(Solids());
+            Shortcut(KeyCode.Y);
+            Shortcut(KeyCode.Y);
+            Assert.Equal(2f, WorldBounds(Assert.Single(Solids())).size.y, 2);
+        }
+
+        [Fact]
+        public void TurningAToolOffGoesBackToMovingShapes()
+        {
+            SketchHarness.OpenNewSketch();
+            DrawingManager.Instance.ToggleStereoViewToolMode(true, SketchStateType.Extrude);
+            Assert.Equal(SketchStateType.Extrude, DrawingManager.CurrentSketchState);
+            DrawingManager.Instance.ToggleStereoViewToolMode(false, SketchStateType.Extrude);
+            Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
+        }
+
+        static void Shortcut(KeyCode key)
+        {
+            Input.SetKey(KeyCode.LeftControl, true);
+            Input.PressKey(key);
+            EngineLoop.Frames(2);
+            Input.SetKey(KeyCode.LeftControl, false);
+            EngineLoop.Frames(10);
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyneRa.Legacy;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Sketch
+{
+    /// <summary>
+    /// Boots the app as far as the home scene (persistent scene, splash/login scene, start scene), from where
+    /// the module is opened, and keeps the warnings and errors the frames log (one line each, deduplicated).
+    /// </summary>
+    static class SketchHarness
+    {
+        public static readonly List<string> Log = new List<string>();
+
+        static void OnLog(string condition, string stack, LogType type)
+        {
+            if (type == LogType.Log) return;
+            var frames = (condition + "\n" + stack).Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("at ") && !l.Contains(" System.") && !l.Contains("UnityEngine.") && !l.Contains("Xunit") && !l.Contains("Tests.") && !l.Contains("InvokeStub")).Take(3);
+            var line = type + ": " + condition.Split('\n')[0] + " | " + string.Join(" < ", frames);
+            if (!Log.Contains(line)) Log.Add(line);
+        }
+
+        static bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
+
+        public static void BootToHome()
+        {
+            EngineLoop.Reset();
+            // A new process starts with the module closed: statics a failed test left set are cleared.
+            foreach (var (name, value) in new (string, object)[] { ("IsAdvanceModuleActive", false), ("IsInPreviewMode", false), ("SketchToolMode", global::Sketch.Core.SketchToolModeType.None) })
+                typeof(global::Sketch.Core.DrawingManager).GetProperty(name).GetSetMethod(true).Invoke(null, new[] { value });
+            Log.Clear();
+            Application.logMessageReceived -= OnLog;
+            Application.logMessageReceived += OnLog;
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => Loaded(Player.LoginScene.Name), 900));
+            SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
+            Assert.True(EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60));
+            // The module turns off the splash scene's sixth scene camera (sceneCameras[5]); the login scene builder gives fewer.
+            var splash = ReferenceManagerSplash.Instance;
+            while (splash.sceneCameras.Count < 6) splash.sceneCameras.Add(new GameObject("SceneCamera").AddComponent<Camera>());
+            // The legacy editor scene (mesh store, shape manager), which the login flow opens after the home scene.
+            SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
+            Assert.True(EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name), 60));
+            Log.Clear();
+        }
+
+        public static string Dump() { return string.Join("\n", Log); }
+
+        /// <summary>Opens the module on a new sketch as the modular page does (AdvanceModuleLoader, default mode) and waits until it is open.</summary>
+        public static void OpenNewSketch()
+        {
+            BootToHome();
+            Open(null);
+        }
+
+        /// <summary>Opens the module on a design (null: a new sketch) through AdvanceModuleLoader in its default mode.</summary>
+        public static void Open(DesignInfo design)
+        {
+            bool opened = false;
+            var config = new CyneRa.Common.AdvanceModuleConfig
+            {
+                isEnable = true, entryType = global::Sketch.Core.SketchModularEntryType.FromModularPage,
+                moduleMode = global::Sketch.Core.AdvanceModuleMode.Default, targetDesign = design, postProcessAction = _ => opened = true
+            };
+            CyneRa.Utilities.ME_EventService.TriggerEvent("ME_OnInitializingSubModule",
+                new Custom.PriorityEventService.CustomEventData(new CyneRa.Common.SubModuleConfigs(CyneRa.Common.AdvanceModuleLoader.StateName, config)));
+            Assert.True(EngineLoop.RunUntil(() => opened, 900), Dump());
+        }
+
+        /// <summary>Closes the module as its exit does (ME_OnDisposingSubmodule to AdvanceModuleLoader) and waits until the loader reports it disposed.</summary>
+        public static void Close(bool allowSave)
+        {
+            bool disposed = false;
+            UnityEngine.Events.UnityAction<Custom.PriorityEventService.CustomEventData> onDisposed = d => disposed |= d?.CustomStringData == CyneRa.Common.AdvanceModuleLoader.StateName;
+            CyneRa.Utilities.ME_EventService.AddListener("ME_OnSubModuleDisposed", onDisposed);
+            var config = new CyneRa.Common.AdvanceModuleConfig { moduleMode = global::Sketch.Core.AdvanceModuleMode.Default, allowSave = allowSave };
+            CyneRa.Utilities.ME_EventService.TriggerEvent("ME_OnDisposingSubmodule",
+                new Custom.PriorityEventService.CustomEventData(new CyneRa.Common.SubModuleConfigs(CyneRa.Common.AdvanceModuleLoader.StateName, config)));
+            try { Assert.True(EngineLoop.RunUntil(() => disposed, 900), Dump()); }
+            finally { CyneRa.Utilities.ME_EventService.RemoveListener("ME_OnSubModuleDisposed", onDisposed); }
+            Assert.False(Loaded(Player.AdvanceModuleScene.Name));
+        }
+
+        /// <summary>Draws a rectangle on the ground plane, ends the sketch and extrudes the polygon to a height with the extrude tool.</summary>
+        public static global::Sketch.Components.SolidShape DrawAndExtrudeBox(Vector3 corner, Vector3 oppositeCorner, float height)
+        {
+            BeginSketchOnGroundPlane();
+            global::Sketch.Core.DrawingManager.Instance.SetSketchToolMode(global::Sketch.Core.SketchToolModeType.Rectangle);
+            Drag(corner, (corner + oppositeCorner) / 2, oppositeCorner);
+            global::Sketch.Core.DrawingManager.Instance.FinishSketch();
+            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.SketchStateHandler.IsStereoState(global::Sketch.Core.DrawingManager.CurrentSketchState), 600), Dump());
+            global::Sketch.Core.DrawingManager.Instance.ToggleStereoViewToolMode(true, global::Sketch.Core.SketchStateType.Extrude);
+            Click((corner + oppositeCorner) / 2);
+            var extrude = (global::Sketch.Core.FSM.SketchDrawingState_HeightExtrude)global::Sketch.Core.DrawingManager.SketchStateHandler.CurrentState;
+            Assert.NotNull(extrude.TargetSolidShape);
+            // What the extrude panel does when a height is typed: extrude by the difference.
+            extrude.TargetSolidShape.TryToExtrudeShape(height - extrude.TargetSolidShape.ExtrudedHeight, true);
+            EngineLoop.Frames(5);
+            return extrude.TargetSolidShape;
+        }
+
+        /// <summary>The sketch button, then the XZ plane in the plane-selection popup; waits for the 2D view.</summary>
+        public static void BeginSketchOnGroundPlane()
+        {
+            global::Sketch.Core.DrawingManager.Instance.BeginSketch();
+            var popup = Object.FindObjectOfType<global::Sketch.UI.SketchSurfaceSelectionPopupUI>();
+            Assert.NotNull(popup);
+            EngineLoop.Frame();
+            ((UnityEngine.UI.Button)typeof(global::Sketch.UI.SketchSurfaceSelectionPopupUI).GetField("_xzPlaneBtn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(popup)).onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.DrawingManager.CurrentSketchState == global::Sketch.Core.SketchStateType.Move2DPoint, 600), Dump());
+        }
+
+        /// <summary>The screen point of a world point in the camera the module shows (the sketch camera in 2D, the stereo camera in 3D).</summary>
+        static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+
+        static UnityEngine.EventSystems.PointerEventData s_Press;
+
+        /// <summary>
+        /// What the event system's input module does for a press and a release of the left button: the object its raycasters find under
+        /// the pointer gets pointer down, then pointer up and click (the stand-in's input module leaves these to the Player).
+        /// </summary>
+        static void PointerEvent(bool down)
+        {
+            var system = UnityEngine.EventSystems.EventSystem.current;
+            if (system == null) system = new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var data = new UnityEngine.EventSystems.PointerEventData(system) { position = Input.mousePosition, button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+            var results = new List<UnityEngine.EventSystems.RaycastResult>();
+            system.RaycastAll(data, results);
+            var target = results.Count > 0 ? results[0].gameObject : null;
+            data.pointerCurrentRaycast = results.Count > 0 ? results[0] : default;
+            if (down)
+            {
+                data.pointerPressRaycast = data.pointerCurrentRaycast;
+                s_Press = data;
+                if (target != null) foreach (var h in target.GetComponents<UnityEngine.EventSystems.IPointerDownHandler>()) h.OnPointerDown(data);
+                return;
+            }
+            if (s_Press == null) return;
+            data.pointerPressRaycast = s_Press.pointerPressRaycast;
+            var pressed = s_Press.pointerPressRaycast.gameObject;
+            s_Press = null;
+            if (pressed == null) return;
+            foreach (var h in pressed.GetComponents<UnityEngine.EventSystems.IPointerUpHandler>()) h.OnPointerUp(data);
+            if (pressed == target) foreach (var h in pressed.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>()) h.OnPointerClick(data);
+        }
+
+        /// <summary>Presses the left button over a world point, drags through the others and releases over the last, a frame each.</summary>
+        public static void Drag(params Vector3[] worldPoints)
+        {
+            Input.SetMousePosition(Screen(worldPoints[0]));
+            Input.SetMouseButton(0, true);
+            PointerEvent(true);
+            EngineLoop.Frame();
+            for (int i = 1; i < worldPoints.Length; i++)
+            {
+                Input.SetMousePosition(Screen(worldPoints[i]));
+                EngineLoop.Frames(HoldFrames);
+            }
+            Input.SetMouseButton(0, false);
+            PointerEvent(false);
+            EngineLoop.Frame();
+            EngineLoop.Frame();
+        }
+
+        public static void Click(Vector3 world) { Drag(world); }
+
+        /// <summary>Frames the pointer rests at each point of a drag (tools wait a moment before a press becomes a drag).</summary>
+        public static int HoldFrames = 1;
+    }
+}
