@@ -35,6 +35,17 @@ namespace Player
             ground.layer = layer;
             ground.AddComponent<BoxCollider>().size = new Vector3(400f, 1f, 400f);
 
+            // The mission maker who waves at the hero when missions wait (kept still here: no dialogue runs on the hub);
+            // the character doors lead to him.
+            Component missionMaker = null;
+            var characterType = Find("CyneRa.Legacy.MECharacter");
+            if (characterType != null)
+            {
+                missionMaker = Make("MissionMaker", root.transform, false).AddComponent(characterType);
+                SceneReferences.Fill(missionMaker, 0);
+                TrySet(iso, "missionMakerCharacter", missionMaker);
+            }
+
             // One building per door kind, in DoorType order, round the square; each has its entrance and a door trigger.
             var kinds = Enum.GetValues(doorType);
             var buildings = new GameObject[kinds.Length];
@@ -61,6 +72,7 @@ namespace Player
                 TrySet(trigger, "doorType", kind);
                 TrySet(trigger, "entranceTransform", entrance);
                 TrySet(trigger, "targetZoomTransform", building.transform);
+                TrySet(trigger, "meCharacter", missionMaker);
             }
             TrySet(iso, "buildings", buildings);
             TrySet(iso, "buildingComponentsToDisable", toDisable);

@@ -10,7 +10,7 @@ using ProtoBuf;
 using ProtoBuf.Meta;
 using Xunit;
 
-namespace Tests.DataModel
+namespace Tests.DataModelSerialization
 {
     // J20: the precompiled DataModelSerializer saves and loads every data model type as
     // protobuf-net's own model, built from 004's attributes, does.
