@@ -69,6 +69,12 @@ namespace Player
                 foreach (var h in handlers) h.OnPointerClick(data);
                 return;
             }
+            // NGUI: UICamera sends OnClick to the object under the pointer (a UIButton runs its onClick delegates).
+            if (go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null))
+            {
+                UICamera.Notify(go, "OnClick", null);
+                return;
+            }
             Console.WriteLine("[Player] nothing at " + path + " takes a click");
         }
 
@@ -76,6 +82,16 @@ namespace Player
         public static void Type(string path, string text)
         {
             var go = FindPath(path);
+            // NGUI: the input is selected, its value typed (onChange) and submitted with Return (onSubmit).
+            var input = go == null ? null : go.GetComponent<UIInput>();
+            if (input != null)
+            {
+                input.isSelected = true;
+                input.value = text;
+                input.Submit();
+                input.isSelected = false;
+                return;
+            }
             var field = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetProperty("text") != null && c.GetType().GetMethod("ActivateInputField") != null);
             if (field == null) { Console.WriteLine("[Player] no input field at " + path); return; }
             var type = field.GetType();

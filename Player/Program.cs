@@ -32,6 +32,7 @@ namespace Player
             reader.Start();
 
             Scenes.Register();
+            Trace();
             SceneManager.LoadScene(Scenes.Persistent);
 
             var clock = Stopwatch.StartNew();
@@ -53,6 +54,17 @@ namespace Player
                 }
             }
             return 0;
+        }
+
+        /// <summary>Prints the scene loads and the persistent scene's loading events, so a person can follow the start.</summary>
+        static void Trace()
+        {
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[Player] scene loaded: " + scene.name + " (" + mode + ")");
+            SceneManager.sceneUnloaded += scene => Console.WriteLine("[Player] scene unloaded: " + scene.name);
+            foreach (var name in new[] { "ME_TryOpenScene", "ME_ShowLoadProgressScreen", "ME_SceneLoadingProgressChange", "ME_SceneLoadComplete", "ME_SplashScenePlayComplete", "ME_TryUnloadScene", "ME_UnloadSceneComplete" })
+                CyneRa.Utilities.ME_EventService.AddListener(name, (Custom.PriorityEventService.CustomEventData data) =>
+                    Console.WriteLine("[Player] " + name + " " + (data == null ? "" : data.CustomStringData ?? (data.GenericData as CyneRa.Common.SceneChangeConfig)?.sceneName)
+                        + (name == "ME_SceneLoadingProgressChange" ? " " + data.CustomFloatData.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) : "")));
         }
     }
 }

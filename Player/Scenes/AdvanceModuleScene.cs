@@ -158,7 +158,9 @@ namespace Player
                 Set(resources, "_alignmentBoundsGizmoPrefab", Make("AlignmentBoundsGizmoTemplate", templates.transform));
                 var arrow = Make("DraggableArrow", root.transform, false);
                 arrow.tag = "DraggableArrow";
-                Set(resources, "_draggableArrow", Add(arrow, "Sketch.Components.UI.DraggableArrow"));
+                var draggableArrow = Add(arrow, "Sketch.Components.UI.DraggableArrow");
+                Set(draggableArrow, "arrow", arrow.AddComponent<MeshRenderer>());
+                Set(resources, "_draggableArrow", draggableArrow);
                 Set(resources, "_extrudeArrow", Add(Make("ExtrudeArrow", root.transform, false), "Sketch.Components.UI.LinefyArrow"));
                 Set(resources, "_sketch2DRulerService", Add(Make("Sketch2DRuler", root.transform), "Sketch.Core.Sketch2DRulerService"));
                 foreach (var material in new[] { "_polyDefaultShapeMaterial", "_polyInactiveShapeMaterial", "_solidDefaultShapeMaterial", "_transparentDefaultShapeMaterial",
@@ -173,6 +175,8 @@ namespace Player
                 Doozy.Engine.UI.UIPopup.RegisterPopup(popupName, popup);
             }
 
+            BuildPanels(ui, templates.transform);
+
             // The module's objects live on the project's "3DScene" layer, which its raycasts mask.
             int sceneLayer = LayerMask.NameToLayer("3DScene");
             foreach (var branch in new[] { parentRoot, templates })
@@ -182,6 +186,123 @@ namespace Player
             // What the scene file gives every other serialized reference (engine and package objects, empty lists).
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component);
+        }
+
+        /// <summary>
+        /// The 3D view's UI (the Doozy views are shown all the time; Doozy's graph that shows and hides them is not modelled): the left
+        /// toolbar with a button per tool and the tool panels it opens, the right toolbar (undo, redo, delete, the hierarchy panel), the
+        /// hierarchy panel with its item template, and the context wheel spawner with the solid's wheel (clone, remove, sketch on its
+        /// face, info), which the drawn objects' interactables open through the shared event notifier.
+        /// </summary>
+        static void BuildPanels(GameObject canvas, Transform templates)
+        {
+            var stereoView = MakeUI("StereoView", canvas.transform);
+            var leftBar = Add(MakeUI("ToolBarLeft", stereoView.transform), "Sketch.UI.StereoView_ToolBarLeftUI");
+            if (leftBar != null)
+            {
+                var buttons = Dictionary(leftBar, "_toolBtnDictionary");
+                var panels = Dictionary(leftBar, "_toolPanelsDictionary");
+                foreach (var (tool, panelType) in new[]
+                {
+                    ("Move3DShape", "Sketch.UI.StereoView_MoveToolPanelUI"), ("Rotate3DShape", "Sketch.UI.StereoView_RotateToolPanelUI"),
+                    ("Scale3DShape", "Sketch.UI.StereoView_ScaleToolPanelUI"), ("Extrude", null), ("Boolean3DShape", "Sketch.UI.StereoView_BooleanToolPanelUI"),
+                    ("Bevel", "Sketch.UI.StereoView_BevelToolPanelUI"), ("Change3DShapeColor", "Sketch.UI.StereoView_ColorToolPanelUI"),
+                    ("Group3DShape", "Sketch.UI.StereoView_GroupToolPanelUI"), ("Pattern3DShape", "Sketch.UI.StereoView_PatternUI")
+                })
+                {
+                    string key = "SketchStateType." + tool;
+                    var button = MakeUI(tool + "Button", leftBar.transform);
+                    button.AddComponent<UnityEngine.UI.Button>();
+                    buttons[key] = button;
+                    if (panelType == null) continue;
+                    var panel = MakeUI(tool + "Panel", leftBar.transform, false);
+                    var panelComponent = Add(panel, panelType);
+                    if (panelComponent == null) continue;
+                    panels[key] = panel;
+                    // A localised instruction label sits on a text of its own.
+                    if (tool == "Group3DShape")
+                    {
+                        var label = MakeUI("InstructionLabel", panel.transform);
+                        label.AddComponent<TMPro.TextMeshProUGUI>();
+                        Set(panelComponent, "_instructionLabel", Add(label, "CyneRa.Common.LocalizedTextExtension"));
+                    }
+                }
+            }
+
+            var rightBar = Add(MakeUI("ToolBarRight", stereoView.transform), "Sketch.UI.StereoView_ToolBarRightUI");
+            var hierarchyPanel = MakeUI("HierarchyPanel", stereoView.transform, false);
+            var hierarchy = Add(hierarchyPanel, "Sketch.UI.Hierarchy.SketchHierarchyPanel");
+            if (rightBar != null)
+            {
+                var buttons = Dictionary(rightBar, "_toolBtnDictionary");
+                foreach (var key in new[] { "undo", "redo", "delete", "hierarchy" })
+                {
+                    var button = MakeUI(key + "Button", rightBar.transform);
+                    button.AddComponent<UnityEngine.UI.Button>();
+                    buttons[key] = button;
+                }
+                Dictionary(rightBar, "_toolPanelsDictionary")["hierarchy"] = hierarchyPanel;
+            }
+            if (hierarchy != null)
+            {
+                Set(hierarchy, "_itemPrefab", Template("HierarchyItem", templates, "Sketch.UI.Hierarchy.HierarchyItemUI"));
+                Set(hierarchy, "_contentParent", MakeUI("Content", hierarchyPanel.transform).transform);
+                Set(hierarchy, "_rootCanvas", canvas.GetComponent<Canvas>());
+                var ghost = MakeUI("DragGhost", templates);
+                ghost.AddComponent<TMPro.TextMeshProUGUI>();
+                Set(hierarchy, "_dragGhostPrefab", ghost);
+                Set(hierarchy, "_groupWrapperPrefab", Template("HierarchyGroupWrapper", templates, "Sketch.UI.Hierarchy.HierarchyGroupWrapper"));
+            }
+
+            // The context wheels: the spawner and the drawn objects' interactables share one event notifier.
+            var notifier = Asset("Custom.PriorityEventService.EventNotifier", "SketchContextWheelNotifier");
+            var spawner = Add(MakeUI("ContextWheelSpawner", canvas.transform), "Sketch.UI.ContextWheel.SketchContextWheelSpawner");
+            if (spawner != null)
+            {
+                Set(spawner, "_localEventNotifier", notifier);
+                Set(spawner, "_localBlackBoard", Asset("Custom.PriorityEventService.DataBlackboard", "SketchContextWheelBlackboard"));
+                Set(spawner, "trackingCanvas", canvas.GetComponent<Canvas>());
+                var wheel = MakeUI("SolidContextWheel", templates);
+                var wheelComponent = Add(wheel, "Sketch.UI.ContextWheel.SketchSolidContextWheel");
+                var wheelRoot = MakeUI("Root", wheel.transform);
+                Set(wheelComponent, "m_RectTransform", wheel.GetComponent<RectTransform>());
+                Set(wheelComponent, "rootCanvasGroup", wheelRoot.AddComponent<CanvasGroup>());
+                var fade = Add(wheelRoot, "Custom.Tool.FadeMoveTweener");
+                Set(fade, "tweenTarget", wheelRoot);
+                Set(wheelComponent, "rootFadeTweener", fade);
+                var wheelButton = Template("ContextWheelButton", templates, "Sketch.UI.SketchContextWheelButton");
+                Set(wheelButton.GetComponent(Find("Sketch.UI.SketchContextWheelButton")), "m_button", wheelButton.AddComponent<UnityEngine.UI.Button>());
+                Set(wheelComponent, "contextWheelButtonPrefab", wheelButton);
+                Dictionary(spawner, "_contextWheelPrefabDictionary")["Solid"] = wheel;
+            }
+            // The solid's wheel: its data and one action asset per entry.
+            var actionType = Find("Sketch.Data.ContextWheel.SolidContextWheelActionType");
+            var actions = new List<ScriptableObject>();
+            if (actionType != null)
+                foreach (var action in new[] { "Clone", "RemoveSolid", "SketchSurface", "ShowInfo" })
+                    actions.Add(Asset("Sketch.Data.ContextWheel.SketchSolidContextWheelAction", action, ("actionName", action), ("actionType", System.Enum.Parse(actionType, action))));
+            var solidWheel = Asset("Custom.ContextWheel.GenericContextWeelData", "SolidContextWheelData", ("type", "Solid"), ("contextWheelName", "Solid"), ("contextWheelActions", actions));
+            var interactableType = Find("Custom.ContextWheel.GenericContextWheelInteractable");
+            if (interactableType != null)
+                foreach (var interactable in templates.GetComponentsInChildren(interactableType, true))
+                {
+                    Set(interactable, "_localEventNotifier", notifier);
+                    if (interactable.GetType().Name == "SketchSolidInteractable") Set(interactable, "contextWheelData", solidWheel);
+                }
+        }
+
+        /// <summary>A serialized dictionary field, made when the component leaves it unset.</summary>
+        static System.Collections.IDictionary Dictionary(Component component, string field)
+        {
+            var dictionary = (System.Collections.IDictionary)Get(component, field);
+            if (dictionary != null) return dictionary;
+            var type = component.GetType();
+            System.Reflection.FieldInfo info = null;
+            for (var t = type; info == null && t != null; t = t.BaseType)
+                info = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            dictionary = (System.Collections.IDictionary)System.Activator.CreateInstance(info.FieldType);
+            info.SetValue(component, dictionary);
+            return dictionary;
         }
 
         static void RegisterCamera(Camera camera, string id, string profileType)
@@ -290,6 +411,10 @@ namespace Player
             {
                 Set(component, "_meshRenderer", renderer);
                 Set(component, "_sketchInteractable", interactable);
+                // The highlight (hover, selection outline), with the profile the selection saves its settings into.
+                var highlight = go.AddComponent<HighlightPlus.HighlightEffect>();
+                highlight.profile = ScriptableObject.CreateInstance<HighlightPlus.HighlightProfile>();
+                Set(component, "_highlightEffect", highlight);
             }
             if (Find("Sketch.Components.PolytopeShape").IsInstanceOfType(component))
             {

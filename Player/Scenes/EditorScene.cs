@@ -199,9 +199,9 @@ namespace Player
                             MakeUI(part, swatch.transform, part != "SelectedObject").AddComponent<UnityEngine.UI.Image>();
             }
 
-            // The UI event system the editor asks which text field is being typed in.
+            // The UI event system the editor asks which text field is being typed in, with its input module (pointer events).
             if (UnityEngine.EventSystems.EventSystem.current == null)
-                Make("EventSystem", root.transform).AddComponent<UnityEngine.EventSystems.EventSystem>();
+                Make("EventSystem", root.transform).AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
 
             // The side panel of the special modes (grouping, boolean, importing a design): one page each.
             var specialType = Find("CyneRa.Legacy.SpecialModeUIController");
@@ -237,11 +237,18 @@ namespace Player
                                          "MCut_Dotnet.MCutController" })
                 AddOnce(root.transform, type);
 
-            // The hero editor starts on its first part slot (hair), the slot its part shelves count from.
-            var heroType = Find("CyneRa.Legacy.HeroEditor");
-            var hero = heroType != null ? (Component)UnityEngine.Object.FindObjectOfType(heroType) : null;
-            var slotType = Find("DataModel.MeshType");
-            if (hero != null && slotType != null) TrySet(hero, "selectedSlot", Enum.Parse(slotType, "HeroHair"));
+            // The shape capture's cameras: the two capture cameras lay their viewports out against the popups camera; the
+            // outline and shadow cameras follow whichever of them is active.
+            var captureType = Find("CyneRa.Legacy.ShapeCapture");
+            var capture = captureType != null ? (Component)UnityEngine.Object.FindObjectOfType(captureType) : null;
+            foreach (var field in new[] { "blockerCaptureCamera", "shaperCaptureCamera", "outlineCamera", "shadowCamera" })
+            {
+                if (capture == null) continue;
+                var captureCamera = Get(capture, field) as Camera;
+                if (captureCamera == null) TrySet(capture, field, captureCamera = Make(field, capture.transform).AddComponent<Camera>());
+                if (field.EndsWith("CaptureCamera")) { if (captureCamera.GetComponent<UIViewport>() == null) captureCamera.gameObject.AddComponent<UIViewport>(); }
+                else if (captureCamera.GetComponent(Find("CyneRa.Legacy.FollowObject")) == null) Add(captureCamera.gameObject, "CyneRa.Legacy.FollowObject");
+            }
 
             // The labels the dimensions manager puts by the selection: its width, height and turn, the step-move and
             // scale arrows, and the distance to the shape below.
@@ -324,6 +331,8 @@ namespace Player
             EditorChallengePath.Build(held.transform);
             // The AR rig and its set-up popup.
             EditorAR.Build(root.transform, held.transform);
+            // The hero editor's panels.
+            EditorHeroEditor.Build(held.transform);
 
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var holder in new[] { root, held })

@@ -91,10 +91,12 @@ namespace Player
             // The character manager the hub's walk clicks disengage, unless the scenes already hold one.
             var charactersType = Find("CyneRa.Legacy.MECharacterManager");
             if (charactersType != null && UnityEngine.Object.FindObjectOfType(charactersType) == null)
-                SceneReferences.Fill(Make("MECharacterManager", hub.transform).AddComponent(charactersType));
-
-            // The gesture detector that turns the mouse and touches into the clicks and drags the input manager handles.
-            if (UnityEngine.Object.FindObjectOfType<IT_Gesture>() == null) Make("Gesture", parent).AddComponent<IT_Gesture>();
+            {
+                var characters = Make("MECharacterManager", hub.transform).AddComponent(charactersType);
+                // The training lab's character stays still too.
+                TrySet(characters, "trainingLabCharacter", missionMaker);
+                SceneReferences.Fill(characters);
+            }
 
             SceneReferences.Fill(iso);
         }

@@ -25,6 +25,33 @@ namespace Player
             return camera;
         }
 
+        /// <summary>An NGUI button (with the collider NGUI clicks on) whose click runs the target's method, as the scene wires it.</summary>
+        static GameObject Button(string name, Transform parent, Component target, string method, bool active = true, Type type = null)
+        {
+            var go = MakeUI(name, parent, active);
+            go.AddComponent<BoxCollider>();
+            var button = (UIButton)go.AddComponent(type ?? typeof(UIButton));
+            if (target != null) button.onClick.Add(new EventDelegate((MonoBehaviour)target, method));
+            return go;
+        }
+
+        /// <summary>An NGUI input with its label; its edits and Return run the target's methods.</summary>
+        static UIInput MakeInput(string name, Transform parent, Component target, string onChange, string onSubmit)
+        {
+            var go = MakeUI(name, parent);
+            go.AddComponent<BoxCollider>();
+            var input = go.AddComponent<UIInput>();
+            input.label = MakeUI("Label", go.transform).AddComponent<UILabel>();
+            if (target != null && onChange != null)
+            {
+                var change = new EventDelegate((MonoBehaviour)target, onChange);
+                if (change.parameters.Length > 0) { change.parameters[0].obj = input; change.parameters[0].field = "value"; }
+                input.onChange.Add(change);
+            }
+            if (target != null && onSubmit != null) input.onSubmit.Add(new EventDelegate((MonoBehaviour)target, onSubmit));
+            return input;
+        }
+
         public static void Build(Scene scene)
         {
             var cameras = Make("Cameras");
@@ -41,7 +68,6 @@ namespace Player
             TrySet(references, "home3DSceneCamera", homeCamera);
             TrySet(references, "editorShapesCamera", shapesCamera);
             TrySet(references, "objectsToTweenOnStart", new GameObject[0]);
-            TrySet(references, "sceneCameras", new List<Camera> { loginCamera, homeCamera });
             // The hero shown on the home world and in the hero editor: it walks with a navigation agent that drives its
             // animator (AvatarMovement places it as the animator moves).
             var heroObject = Make("EditorHero", references.transform);
@@ -50,6 +76,11 @@ namespace Player
             heroObject.AddComponent<Animator>();
             var avatarMovement = Add(heroObject, "CyneRa.Legacy.AvatarMovement");
             var editorHero = Add(heroObject, "CyneRa.Legacy.Hero");
+            // Its body: the costume material and the skin material.
+            var body = Make("Body", heroObject.transform);
+            body.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "HeroBody" };
+            body.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")) { name = "Costume" }, new Material(Shader.Find("Standard")) { name = "Skin" } };
+            TrySet(editorHero, "baseModelTransform", body.transform);
             TrySet(editorHero, "avatarMovement", avatarMovement);
             TrySet(references, "editorHero", editorHero);
 
@@ -57,7 +88,9 @@ namespace Player
             Add(managers, "CyneRa.Legacy.PerfManager");
             foreach (var type in new[] { "CyneRa.Legacy.AnalyticsManager", "CyneRa.Legacy.PopupManager", "CyneRa.Legacy.NotificationsManager",
                                          "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets",
-                                         "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager" })
+                                         "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager", "CyneRa.Legacy.Colours", "CyneRa.Legacy.MaskedMakers",
+                                         // The desktop input (keys, world clicks: the login screen guards them too) and what it asks each frame.
+                                         "CyneRa.Legacy.DesktopInputManager", "CyneRa.Legacy.GameMaker", "CyneRa.Legacy.MeshImporter", "CyneRa.Legacy.ShapeCapture" })
                 Add(Make(type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");
             TrySet(social, "connectionTestURLs", new List<string>());
@@ -74,14 +107,59 @@ namespace Player
             TrySet(login, "usernamePanel", MakeUI("UsernamePanel", loginRoot.transform, false));
             TrySet(login, "loginUserPanel", MakeUI("LoginUserPanel", loginRoot.transform, false));
             TrySet(login, "moreOptionsButton", MakeUI("MoreOptionsButton", loginRoot.transform, false));
-            TrySet(login, "createNewButton", new[] { MakeUI("CreateNewButton", panels[0].transform), MakeUI("CreateNewButtonSmall", panels[1].transform) });
+            TrySet(login, "createNewButton", new[] { Button("CreateNewButton", panels[0].transform, login, "CreateNewButtonPressed"), Button("CreateNewButtonSmall", panels[1].transform, login, "CreateNewButtonPressed") });
+            // The login screen's buttons and inputs, as the scene wires them: "log in" opens the user panel, where the
+            // name and password are typed and sent, or a single sign-on service is chosen (the large layout, and the
+            // small one for small screens).
+            foreach (var panel in panels) Button("LoginButton", panel.transform, login, "LoginButtonPressed");
+            var userPanel = (GameObject)Get(login, "loginUserPanel");
+            var layouts = new[] { userPanel.transform, MakeUI("Small", userPanel.transform, false).transform };
+            var names = new List<UIInput>(); var passwords = new List<UIInput>(); var send = new List<GameObject>(); var dummies = new List<GameObject>(); var sso = new List<GameObject>();
+            foreach (var layout in layouts)
+            {
+                names.Add(MakeInput("UsernameInput", layout, login, "UsernameTextChanged", "OnInputLoginStep1Submit"));
+                var password = MakeInput("PasswordInput", layout, login, null, "OnLoginButtonPressed");
+                password.inputType = UIInput.InputType.Password;
+                passwords.Add(password);
+                send.Add(Button("LoginButton", layout, login, "OnLoginButtonPressed", false));
+                dummies.Add(MakeUI("LoginDummyButton", layout));
+                Button("BackButton", layout, login, "BackToLoginOrNewPanel");
+                foreach (var service in new[] { "Google", "Microsoft", "Apple", "Clever" })
+                    sso.Add(Button(service + "Button", layout, login, "LoginWith" + service));
+            }
+            TrySet(login, "existingUsernameInputStep1", names);
+            TrySet(login, "passwordStep1Input", passwords);
+            TrySet(login, "loginButtonsC", send);
+            TrySet(login, "loginDummyButtonsC", dummies);
+            TrySet(login, "loginButtons", sso);
             TrySet(login, "createNewButtonOnLogin", MakeUI("CreateNewButtonOnLogin", loginRoot.transform));
             TrySet(login, "offlineOverlays", new[] { MakeUI("OfflineOverlay", loginRoot.transform, false) });
             TrySet(login, "languageSelectors", new List<Component>());
-            var listType = Find("UIPopupListEx");
+            // The makers logo (a quad with its material) fades out, and the main panel with it, when the login screen
+            // hides; both tweens wait, disabled, until then.
+            var logo = Make("MakersLogo", loginRoot.transform);
+            logo.AddComponent<MeshFilter>();
+            logo.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent")) { name = "MakersLogo", color = Color.white };
+            var logoTween = logo.AddComponent<TweenColor>();
+            logoTween.from = Color.white;
+            logoTween.to = new Color(1f, 1f, 1f, 0f);
+            logoTween.duration = 0.5f;
+            logoTween.enabled = false;
+            TrySet(login, "makersLogoTweener", logoTween);
+            panels[0].AddComponent<UIPanel>();
+            var panelTween = panels[0].AddComponent<TweenAlpha>();
+            panelTween.from = 1f;
+            panelTween.to = 0f;
+            panelTween.duration = 0.5f;
+            panelTween.enabled = false;
+            TrySet(login, "mainPanelTweener", panelTween);
+
+            var listType = Find("CyneRa.Legacy.UIPopupListEx");
             if (listType != null)
             {
                 var lists = new[] { MakeUI("UsernameList", panels[0].transform).AddComponent(listType), MakeUI("UsernameListSmall", panels[1].transform).AddComponent(listType) };
+                // The saved users follow the list's first item, which starts a new name.
+                foreach (var list in lists) ((List<string>)Get(list, "items")).Add("New user");
                 TrySet(login, "usernameListStep1", lists);
             }
 
@@ -90,6 +168,13 @@ namespace Player
             var staging = Make("StagingIndicator", prefabs.transform);
             Add(staging, "CyneRa.Legacy.StagingServerIndicatorUI");
             Resources.Register("Prefabs/StagingIndicator", staging);
+            // The two masked makers who come down to speak on the login screen, each a model with its animator.
+            foreach (var maker in new[] { "masked_maker_male", "masked_maker_female" })
+            {
+                var model = Make(maker, prefabs.transform);
+                Make("Model", model.transform).AddComponent<Animator>();
+                Resources.Register("masked_makers/" + maker, model);
+            }
 
             // The profile's points bars: sliders with their fill sprite.
             var settingsType = Find("CyneRa.Legacy.UserSettings");
@@ -101,10 +186,101 @@ namespace Player
                 TrySet(settings, bar, slider);
             }
 
+            // The settings' drop-down lists, each with its own items: the single sign-on service to link (with the
+            // arrow it hides once linked) and who may comment.
+            if (settings != null)
+            {
+                var listExType = Find("CyneRa.Legacy.UIPopupListEx");
+                var link = MakeUI("LinkOAuthServicePopupList", managers.transform);
+                link.AddComponent<BoxCollider>();
+                MakeUI("Arrow", link.transform);
+                var linkList = link.AddComponent(listExType);
+                ((System.Collections.Generic.List<string>)Get(linkList, "items")).AddRange(new[] { "None", "Google", "Microsoft", "Apple", "Clever" });
+                TrySet(settings, "linkOAuthServicePopupList", link);
+                var comment = MakeUI("WhoCanCommentPopupList", managers.transform).AddComponent(listExType);
+                ((System.Collections.Generic.List<string>)Get(comment, "items")).AddRange(new[] { "Everyone", "Followed", "Nobody" });
+                TrySet(settings, "whoCanCommentPopupList", comment);
+            }
+
+            // The to-do list's panel: the task grid, the task row and padding prefabs, the completed / new task popups,
+            // the progress colours and an icon for each kind of task.
+            var todoType = Find("CyneRa.Legacy.TODOList");
+            var todo = todoType != null ? managers.GetComponentInChildren(todoType) : null;
+            var todoUIType = Find("CyneRa.Legacy.TODOListUI");
+            if (todo != null && todoUIType != null)
+            {
+                var ui = MakeUI("TODOListUI", popupsCamera.transform).AddComponent(todoUIType);
+                TrySet(ui, "taskGrid", MakeUI("TaskGrid", ui.transform).transform);
+                TrySet(ui, "taskPadding", 10f);
+                foreach (var (field, typeName) in new[] { ("taskDisplayPrefab", "CyneRa.Legacy.TODOTaskDisplay"), ("taskCompletePopupPrefab", "CyneRa.Legacy.PopupTODOComplete"), ("popupNewTaskPrefab", "CyneRa.Legacy.PopupTODONew") })
+                {
+                    var prefab = Add(MakeUI(typeName.Substring(typeName.LastIndexOf('.') + 1), prefabs.transform), typeName);
+                    SceneReferences.Fill(prefab, 0);
+                    TrySet(ui, field, prefab != null ? prefab.gameObject : null);
+                }
+                TrySet(ui, "dummyPaddingPrefab", MakeUI("DummyPadding", prefabs.transform));
+                TrySet(ui, "progressColours", new[] { Color.green, Color.yellow, Color.cyan });
+                var iconInfo = todoUIType.GetNestedType("IconInfo");
+                var iconType = todoUIType.GetNestedType("IconType");
+                var icons = Array.CreateInstance(iconInfo, Enum.GetValues(iconType).Length);
+                int n = 0;
+                foreach (var kind in Enum.GetValues(iconType))
+                {
+                    var info = Activator.CreateInstance(iconInfo);
+                    iconInfo.GetField("iconType").SetValue(info, kind);
+                    iconInfo.GetField("spriteName").SetValue(info, "TODO" + kind);
+                    iconInfo.GetField("iconSize").SetValue(info, new Vector2(48f, 48f));
+                    icons.SetValue(info, n++);
+                }
+                TrySet(ui, "iconInfos", icons);
+                SceneReferences.Fill(ui, 0);
+                TrySet(todo, "ui", ui);
+            }
+
+            // The popup manager's info popup (title, message, one button that closes it), copied under the popups root.
+            var popupsType = Find("CyneRa.Legacy.PopupManager");
+            var popups = popupsType != null ? managers.GetComponentInChildren(popupsType) : null;
+            var simplePopupType = Find("CyneRa.Legacy.SimplePopup");
+            if (popups != null && simplePopupType != null)
+            {
+                var info = MakeUI("PopupInfo", prefabs.transform);
+                info.AddComponent<UIPanel>();
+                var popup = info.AddComponent(simplePopupType);
+                foreach (var (field, method) in new[] { ("buttonCenter", "OnCenterButtonClicked"), ("buttonLeft", "OnLeftButtonClicked"), ("buttonRight", "OnRightButtonClicked") })
+                {
+                    var button = Button(field, info.transform, popup, method, true, Find("CyneRa.Legacy.UIButtonSelectable"));
+                    TrySet(popup, field, button.GetComponent<UIButton>());
+                }
+                SceneReferences.Fill(popup, 0);
+                TrySet(popups, "popupInfoPrefab", info);
+            }
+
+            // The news modal the login reply opens: a scroll view with its grid and scroll bar, and the news row prefab.
+            var newsType = Find("CyneRa.Legacy.NewsManager");
+            var news = newsType != null ? managers.GetComponentInChildren(newsType) : null;
+            if (news != null)
+            {
+                var modal = MakeUI("NewsModal", popupsCamera.transform, false);
+                var view = MakeUI("Scroll View", modal.transform);
+                view.AddComponent<UIPanel>();
+                var scroll = view.AddComponent<UIScrollView>();
+                var bar = MakeUI("NewsScrollBar", modal.transform).AddComponent<UIScrollBar>();
+                scroll.verticalScrollBar = bar;
+                TrySet(news, "newsModal", modal);
+                TrySet(news, "newsItemGrid", MakeUI("Grid", view.transform).AddComponent<UIGrid>().gameObject);
+                TrySet(news, "newsScrollBar", bar.gameObject);
+                var item = Add(MakeUI("NewsItem", prefabs.transform), "CyneRa.Legacy.NewsItem");
+                SceneReferences.Fill(item, 0);
+                TrySet(news, "newsItemPrefab", item.gameObject);
+            }
+
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component);
+            // The scene's cameras: the four above and the design-bounds and manipulation-controls cameras (the advance module turns off the sixth).
+            TrySet(references, "sceneCameras", new List<Camera> { loginCamera, popupsCamera, homeCamera, shapesCamera,
+                (Camera)Get(references, "designBoundsCamera"), (Camera)Get(references, "manipulationControlsCamera") });
             // The profile's connection label is localised by key.
             if (settings != null) Add(((Component)Get(settings, "profileConnectionSubStatusLabel")).gameObject, "CyneRa.Legacy.SL_NGUILabel");
         }

@@ -83,9 +83,11 @@ namespace Player
             return null;
         }
 
-        /// <summary>Engine and UI components, and the project's own kinds of them (a button that extends NGUI's UIButton).</summary>
+        /// <summary>Engine and UI components, and the project's own kinds of them (a button that extends NGUI's UIButton,
+        /// the project's own drop-down list): each reference gets one of its own.</summary>
         static bool IsWidget(Type type)
         {
+            if (type.FullName == "CyneRa.Legacy.UIPopupListEx") return true;
             var t = type;
             while (t.Assembly != s_Stubs) t = t.BaseType;
             return t == type || (t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component));

@@ -44,9 +44,46 @@ namespace Player
                 TrySet(designs, button, selectable);
             }
             Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
+            // The page of the design chosen in the gallery (its author, likes, comments), and the rows its comment list
+            // copies: a comment and the divider that sums up its replies.
+            var selected = Add(Make("SelectedGalleryItemPage", gallery.transform), "CyneRa.Legacy.SelectedGalleryItem");
+            if (selected != null)
+            {
+                var held = Make("SelectedGalleryItemPrefabs", selected.transform, false);
+                var author = MakeUI("BaseAuthorLabel", selected.transform).AddComponent<UILabel>();
+                author.gameObject.AddComponent<BoxCollider>();
+                TrySet(selected, "baseAuthorLabel", author);
+                var commentPanel = MakeUI("CommentList", selected.transform);
+                commentPanel.AddComponent<UIPanel>();
+                var comments = Add(commentPanel, "CyneRa.Legacy.CommentList");
+                var table = MakeUI("CommentTable", comments.transform);
+                TrySet(comments, "container", table.AddComponent<UITable>());
+                TrySet(comments, "scrollView", MakeUI("CommentScrollView", comments.transform).AddComponent<UIScrollView>());
+                foreach (var (field, type) in new[] { ("commentPrefab", "CyneRa.Legacy.Comment"), ("discussionDividerPrefab", "CyneRa.Legacy.CommentSummary") })
+                {
+                    var row = Add(MakeUI(type.Substring(type.LastIndexOf('.') + 1), held.transform), type);
+                    SceneReferences.Fill(row, 0);
+                    TrySet(comments, field, row != null ? row.gameObject : null);
+                }
+                // The divider's like and dislike icons, whose outline sprites turn solid for the user's own rating.
+                var summary = ((GameObject)Get(comments, "discussionDividerPrefab"))?.GetComponent(Find("CyneRa.Legacy.CommentSummary"));
+                if (summary != null)
+                {
+                    ((UISprite)Get(summary, "likeSprite")).spriteName = "IconLikeOutline";
+                    ((UISprite)Get(summary, "dislikeOnSprite")).spriteName = "IconDislikeOutline";
+                }
+                TrySet(selected, "commentList", comments);
+            }
             // The browsers whose designs the gallery also looks up.
             Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
             Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
+            // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene).
+            Add(Make("ChallengeManager", root.transform), "CyneRa.Legacy.ChallengeManager");
+            Add(Make("Onboarding", root.transform), "CyneRa.Legacy.Onboarding");
+            // The shape packs the home scene's shape panel lists (the login reply refreshes the user's categories).
+            Add(Make("ShapeExplorer", root.transform), "CyneRa.Legacy.ShapeExplorer");
+            // The teacher's local assessment of a challenge (its password and assessment panels).
+            Add(Make("LocalAssessmentManager", root.transform), "CyneRa.Legacy.LocalAssessmentManager");
             // The home world the hero walks, with its buildings and doors.
             HomeHub.Build(root.transform);
 

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's TweenColor (NGUI): tweens the colour of the object's UIWidget.
+// Stand-in for NGUI's TweenColor (NGUI): tweens the colour of the object's UIWidget, or else of its renderer's material.
 using UnityEngine;
 
 public class TweenColor : UITweener
@@ -10,8 +10,13 @@ public class TweenColor : UITweener
 
     public Color value
     {
-        get { if (mWidget == null) mWidget = GetComponent<UIWidget>(); return mWidget != null ? mWidget.color : Color.white; }
-        set { if (mWidget == null) mWidget = GetComponent<UIWidget>(); if (mWidget != null) mWidget.color = value; }
+        get { if (mWidget == null) mWidget = GetComponent<UIWidget>(); return mWidget != null ? mWidget.color : Material != null ? Material.color : Color.white; }
+        set { if (mWidget == null) mWidget = GetComponent<UIWidget>(); if (mWidget != null) mWidget.color = value; else if (Material != null) Material.color = value; }
+    }
+
+    Material Material
+    {
+        get { var r = GetComponent<Renderer>(); return r != null && r.sharedMaterial != null ? r.material : null; }
     }
 
     protected override void OnUpdate(float factor, bool isFinished) { value = Color.Lerp(from, to, factor); }

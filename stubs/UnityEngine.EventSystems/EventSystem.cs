@@ -4,6 +4,8 @@ using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
+    // Unity runs the EventSystem script before the others (script execution order -1000), so pointer events come before the frame's Updates.
+    [DefaultExecutionOrder(-1000)]
     public class EventSystem : UIBehaviour
     {
         static EventSystem s_Current;

@@ -16,6 +16,9 @@ namespace Tests.LegacyOther
             Assert.NotNull(world);
             world.ToggleVisibility(true);
             world.visible = true;
+            // The gesture detector that turns the mouse into the clicks the input manager handles. (The scenes built so
+            // far put it only in the advance module's scene; a second one in the home scene upsets that module's drags.)
+            if (Object.FindObjectOfType<IT_Gesture>() == null) new GameObject("Gesture").AddComponent<IT_Gesture>();
             EngineLoop.RunFor(1f);
             return world;
         }

@@ -39,9 +39,6 @@ namespace Tests.Sketch
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.LoginScene.Name), 900));
             SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60));
-            // The module turns off the splash scene's sixth scene camera (sceneCameras[5]); the login scene builder gives fewer.
-            var splash = ReferenceManagerSplash.Instance;
-            while (splash.sceneCameras.Count < 6) splash.sceneCameras.Add(new GameObject("SceneCamera").AddComponent<Camera>());
             // The legacy editor scene (mesh store, shape manager), which the login flow opens after the home scene.
             SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name), 60));
@@ -117,54 +114,35 @@ namespace Tests.Sketch
         /// <summary>The screen point of a world point in the camera the module shows (the sketch camera in 2D, the stereo camera in 3D).</summary>
         static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
-        static UnityEngine.EventSystems.PointerEventData s_Press;
-
         /// <summary>
-        /// What the event system's input module does for a press and a release of the left button: the object its raycasters find under
-        /// the pointer gets pointer down, then pointer up and click (the stand-in's input module leaves these to the Player).
+        /// Moves the mouse over a world point, presses the left button, drags through the others (in small steps, a frame each, as a hand
+        /// moves a mouse) and releases over the last. The event system's input module sends the pointer events to what is under the mouse.
         /// </summary>
-        static void PointerEvent(bool down)
-        {
-            var system = UnityEngine.EventSystems.EventSystem.current;
-            if (system == null) system = new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            var data = new UnityEngine.EventSystems.PointerEventData(system) { position = Input.mousePosition, button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-            var results = new List<UnityEngine.EventSystems.RaycastResult>();
-            system.RaycastAll(data, results);
-            var target = results.Count > 0 ? results[0].gameObject : null;
-            data.pointerCurrentRaycast = results.Count > 0 ? results[0] : default;
-            if (down)
-            {
-                data.pointerPressRaycast = data.pointerCurrentRaycast;
-                s_Press = data;
-                if (target != null) foreach (var h in target.GetComponents<UnityEngine.EventSystems.IPointerDownHandler>()) h.OnPointerDown(data);
-                return;
-            }
-            if (s_Press == null) return;
-            data.pointerPressRaycast = s_Press.pointerPressRaycast;
-            var pressed = s_Press.pointerPressRaycast.gameObject;
-            s_Press = null;
-            if (pressed == null) return;
-            foreach (var h in pressed.GetComponents<UnityEngine.EventSystems.IPointerUpHandler>()) h.OnPointerUp(data);
-            if (pressed == target) foreach (var h in pressed.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>()) h.OnPointerClick(data);
-        }
-
-        /// <summary>Presses the left button over a world point, drags through the others and releases over the last, a frame each.</summary>
         public static void Drag(params Vector3[] worldPoints)
         {
-            Input.SetMousePosition(Screen(worldPoints[0]));
+            Vector3 at = Screen(worldPoints[0]);
+            Input.SetMousePosition(at);
+            EngineLoop.Frame();
             Input.SetMouseButton(0, true);
-            PointerEvent(true);
             EngineLoop.Frame();
             for (int i = 1; i < worldPoints.Length; i++)
             {
-                Input.SetMousePosition(Screen(worldPoints[i]));
-                EngineLoop.Frames(HoldFrames);
+                Vector3 to = Screen(worldPoints[i]);
+                int steps = Mathf.Max(1, Mathf.CeilToInt(Vector3.Distance(at, to) / StepPixels));
+                for (int k = 1; k <= steps; k++)
+                {
+                    Input.SetMousePosition(Vector3.Lerp(at, to, k / (float)steps));
+                    EngineLoop.Frames(HoldFrames);
+                }
+                at = to;
             }
             Input.SetMouseButton(0, false);
-            PointerEvent(false);
             EngineLoop.Frame();
             EngineLoop.Frame();
         }
+
+        /// <summary>The most pixels the mouse travels in one frame of a drag.</summary>
+        const float StepPixels = 8f;
 
         public static void Click(Vector3 world) { Drag(world); }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.DefaultExecutionOrder (Unity engine): an inspector/serialization marker, kept for the scripts' declarations.
+// Stand-in for UnityEngine.DefaultExecutionOrder (Unity engine): a script's execution order; the engine loop sends FixedUpdate, Update and LateUpdate lowest first.
 using System;
 
 namespace UnityEngine

@@ -82,8 +82,19 @@ namespace UnityEngine
 
         static void Send(string message)
         {
-            foreach (var mb in ActiveBehaviours().ToList())
+            foreach (var mb in ActiveBehaviours().OrderBy(ExecutionOrder).ToList())
                 if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled && Lifecycle.Has(mb, message)) Lifecycle.Send(mb, message);
+        }
+
+        static readonly Dictionary<Type, int> s_ExecutionOrder = new Dictionary<Type, int>();
+
+        /// <summary>A script's execution order, as Unity runs the messages: its DefaultExecutionOrder (else 0), lower first; equal orders keep the scene order.</summary>
+        static int ExecutionOrder(MonoBehaviour mb)
+        {
+            var type = mb.GetType();
+            if (!s_ExecutionOrder.TryGetValue(type, out int order))
+                s_ExecutionOrder[type] = order = type.GetCustomAttributes(typeof(DefaultExecutionOrder), false).Cast<DefaultExecutionOrder>().Select(a => a.order).FirstOrDefault();
+            return order;
         }
 
         static IEnumerable<MonoBehaviour> ActiveBehaviours()

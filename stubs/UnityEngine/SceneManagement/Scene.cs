@@ -20,7 +20,7 @@ namespace UnityEngine.SceneManagement
         public bool isDirty { get { return false; } }
         public int rootCount { get { return Data == null ? 0 : Data.Roots.Count; } }
 
-        public bool IsValid() { return Data != null; }
+        public bool IsValid() { return Data != null && !Data.Unloaded; }
 
         public GameObject[] GetRootGameObjects() { return Data == null ? new GameObject[0] : Data.Roots.Where(g => g).ToArray(); }
 

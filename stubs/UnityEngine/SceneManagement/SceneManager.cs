@@ -13,13 +13,14 @@ namespace UnityEngine.SceneManagement
         {
             public int Handle;
             public string Name;
-            public bool Loaded;
+            public bool Loaded, Unloaded;
             public readonly List<GameObject> Roots = new List<GameObject>();
         }
 
         static readonly Dictionary<string, Action<Scene>> s_Builders = new Dictionary<string, Action<Scene>>();
         static readonly List<string> s_BuildOrder = new List<string>();
         static readonly List<SceneData> s_Loaded = new List<SceneData>();
+        static readonly Dictionary<int, SceneData> s_Unloaded = new Dictionary<int, SceneData>();
         static SceneData s_Active, s_Building, s_DontDestroy;
         static int s_NextHandle;
 
@@ -41,7 +42,7 @@ namespace UnityEngine.SceneManagement
         {
             if (handle == 0) return null;
             if (s_DontDestroy != null && s_DontDestroy.Handle == handle) return s_DontDestroy;
-            return s_Loaded.FirstOrDefault(d => d.Handle == handle);
+            return s_Loaded.FirstOrDefault(d => d.Handle == handle) ?? (s_Unloaded.TryGetValue(handle, out var gone) ? gone : null);
         }
 
         internal static int BuildIndexOf(string name) { return s_BuildOrder.IndexOf(name); }
@@ -156,13 +157,15 @@ namespace UnityEngine.SceneManagement
             foreach (var root in data.Roots.ToList()) root.DestroyNow();
             s_Loaded.Remove(data);
             data.Loaded = false;
+            data.Unloaded = true;
+            s_Unloaded[data.Handle] = data;
             if (s_Active == data) s_Active = s_Loaded.FirstOrDefault();
             sceneUnloaded?.Invoke(new Scene(data.Handle));
         }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
-            if (go.transform.parent != null || scene.Data == null) return;
+            if (go.transform.parent != null || !scene.IsValid()) return;
             RemoveRoot(go);
             go.m_Scene = scene;
             scene.Data.Roots.Add(go);
@@ -194,6 +197,7 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             s_Loaded.Clear();
+            s_Unloaded.Clear();
             s_Active = s_Building = s_DontDestroy = null;
         }
     }

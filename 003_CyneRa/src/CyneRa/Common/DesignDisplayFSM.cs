@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using Custom.Editor;
 using Custom.Tool;
 using UnityEngine;
@@ -21,6 +22,9 @@ namespace CyneRa.Common
         [InspectorReadOnly, SerializeField] private string _designId;
         [InspectorReadOnly, SerializeField] private string _requestId;
         [InspectorReadOnly, SerializeField] private DesignDisplayFSMSettings _settings;
+
+        private Coroutine _fillCanvasCoroutine;
+        private bool _isCanvasFilled;
 
         public string DesignId => _designId;
         public string RequestId => _requestId;
@@ -79,6 +83,7 @@ namespace CyneRa.Common
             _designRoot.gameObject.SetActive(true);
 
             CleanUpBlackBoard();
+            StopFillCanvas();
             _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_DesignId, _designId);
             _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_Settings, _settings);
             _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_Root, transform);
@@ -111,6 +116,8 @@ namespace CyneRa.Common
                 return;
             }
 
+            StopFillCanvas();
+
             ChangeState(disposeState, null, null);
         }
 
@@ -122,10 +129,49 @@ namespace CyneRa.Common
             }
         }
 
+        private IEnumerator FillCanvasThenComplete(Custom.Tool.CustomEventStateGeneric preloadState)
+        {
+            var canvas = GetDataFromBlackboard(DesignDisplayFSMConstants.DesignDisplayFSM_ShapeCanvas) as Legacy.ShapeCanvas;
+            var design = GetDataFromBlackboard(DesignDisplayFSMConstants.DesignDisplayFSM_DesignInfo) as Legacy.DesignInfo;
+            // (Without forceRegenerate the combiner reuses its earlier result and needs no shapes.)
+            if (canvas != null && design != null && _settings.forceRegenerate)
+            {
+                // Kept for the dispose state, which puts the design back as it was before the canvas used it.
+                _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_SerializedDesignInfo, design.Serialize());
+                yield return canvas.FillCanvasAndGoToEditor(_designRoot.gameObject, null, false, design, _settings.enableCollision);
+            }
+
+            _fillCanvasCoroutine = null;
+            if (CurrentState != preloadState)
+            {
+                yield break;
+            }
+
+            _isCanvasFilled = true;
+            _localEventNotifier.NotifyEvent(OnStateComplete, canvas != null && design != null);
+        }
+
+        private void StopFillCanvas()
+        {
+            if (_fillCanvasCoroutine != null)
+            {
+                StopCoroutine(_fillCanvasCoroutine);
+                _fillCanvasCoroutine = null;
+            }
+            _isCanvasFilled = false;
+        }
+
         protected override void OnEventNotified(string eventName, object eventData)
         {
             if (eventName == OnStateComplete && eventData is bool isSuccess)
             {
+                // The preload leaves the design on the canvas; its shapes are built under the design root
+                // (missing meshes fetched first) before the queue goes on to the mesh combiner.
+                if (isSuccess && !_isCanvasFilled && CurrentState is DesignDisplayState_Preload)
+                {
+                    if (_fillCanvasCoroutine == null) _fillCanvasCoroutine = StartCoroutine(FillCanvasThenComplete(CurrentState));
+                    return;
+                }
                 bool wasLastQueuedState = isSuccess && CurrentState != null && GetNextRuntimeState() == null
                                           && _runtimeStateQueue.Contains(CurrentState);
                 base.OnEventNotified(eventName, eventData);

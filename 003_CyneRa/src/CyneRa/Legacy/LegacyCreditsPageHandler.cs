@@ -87,7 +87,7 @@ namespace CyneRa.Legacy
         /// </summary>
         public static IEnumerator TryDownloadCreditPage()
         {
-            using UnityWebRequest www = UnityWebRequest.Get(CreditPageUrl);
+            using UnityWebRequest www = UnityWebRequest.Get(LocalServer.Redirect(CreditPageUrl)); // the server is reached on this machine
             yield return www.SendWebRequest();
 
             if (www.result == UnityWebRequest.Result.ConnectionError || www.result == UnityWebRequest.Result.ProtocolError || www.result == UnityWebRequest.Result.DataProcessingError)

@@ -925,158 +925,7 @@ namespace CyneRa.Legacy
 			editCanvasSaveInfo.undoList.Clear();
 			foreach (DesignEditorState state in undoStates)
 			{
-				DataModelUndoHistory history = state.ToDataModelUndoHistory();
-				history.actionType = SavedActionType(history.actionType);
-				history.precisionType = SavedPrecisionType(history.precisionType);
-				editCanvasSaveInfo.undoList.Add(history);
-			}
-		}
-
-		/// <summary>
-		/// The precision a step is saved with: the design file knows None, Input, Handle and the
-		/// three axis inputs; typed-in kinds are saved as Input, handle drags as Handle, the rest
-		/// as None.
-		/// </summary>
-		public static PrecisionType SavedPrecisionType(PrecisionType type)
-		{
-			if ((int)type >= (int)PrecisionType.None && (int)type <= (int)PrecisionType.InputZ)
-			{
-				return type;
-			}
-			switch (type)
-			{
-				case PrecisionType.HANDLE:
-					return PrecisionType.Handle;
-				case PrecisionType.POSITION_X:
-					return PrecisionType.InputX;
-				case PrecisionType.POSITION_Y:
-					return PrecisionType.InputY;
-				case PrecisionType.POSITION_Z:
-					return PrecisionType.InputZ;
-				case PrecisionType.Manual:
-				case PrecisionType.NUMERICAL:
-				case PrecisionType.PrecisionUI:
-				case PrecisionType.FormulaParsed:
-				case PrecisionType.FormulaRaw:
-				case PrecisionType.ManualFormulaResult:
-					return PrecisionType.Input;
-				default:
-					return PrecisionType.None;
-			}
-		}
-
-		/// <summary>
-		/// The kind a step is saved under. The design file knows the first 37 kinds (NoneType to
-		/// Bevel); the editor records its steps under other names too (Action, Resize3D,
-		/// SetShapeColour...), which are saved as the kind that undoes them the same way. A step
-		/// with no such kind is saved as a Move: undoing it puts the recorded shapes back.
-		/// </summary>
-		public static UndoRedoType SavedActionType(UndoRedoType type)
-		{
-			if ((int)type >= (int)UndoRedoType.NoneType && (int)type <= (int)UndoRedoType.Bevel)
-			{
-				return type;
-			}
-			switch (type)
-			{
-				case UndoRedoType.Action:
-				case UndoRedoType.CreateNew:
-				case UndoRedoType.Create:
-				case UndoRedoType.Add:
-				case UndoRedoType.ADD:
-				case UndoRedoType.AddShape:
-				case UndoRedoType.addShape:
-				case UndoRedoType.shapeAdd:
-				case UndoRedoType.ShapeAdd:
-				case UndoRedoType.AddObject:
-				case UndoRedoType.AddText:
-				case UndoRedoType.addText:
-				case UndoRedoType.DuplicateDrawerMesh:
-					return UndoRedoType.NewType;
-				case UndoRedoType.DrawnShape:
-					return UndoRedoType.NewDrawnShape;
-				case UndoRedoType.duplicate:
-				case UndoRedoType.DUPLICATE:
-				case UndoRedoType.MultipleCopy:
-					return UndoRedoType.Copy;
-				case UndoRedoType.Delete:
-				case UndoRedoType.deleteShape:
-				case UndoRedoType.DeleteShape:
-				case UndoRedoType.DELETE:
-				case UndoRedoType.delete:
-				case UndoRedoType.DeleteAnnotation:
-					return UndoRedoType.DeleteType;
-				case UndoRedoType.scale:
-				case UndoRedoType.Resize:
-				case UndoRedoType.Resize3D:
-				case UndoRedoType.RESIZE:
-					return UndoRedoType.Scale;
-				case UndoRedoType.rotate:
-				case UndoRedoType.ROTATE:
-				case UndoRedoType.RotateShape:
-				case UndoRedoType.Rotation:
-				case UndoRedoType.Spin3D:
-					return UndoRedoType.Rotate;
-				case UndoRedoType.Color:
-				case UndoRedoType.Colour:
-				case UndoRedoType.ColourChange:
-				case UndoRedoType.ColourChanged:
-				case UndoRedoType.SetShapeColour:
-				case UndoRedoType.ShapeColour:
-				case UndoRedoType.changeColour:
-				case UndoRedoType.chooseColour:
-				case UndoRedoType.COLOUR:
-					return UndoRedoType.ColorChange;
-				case UndoRedoType.FLIP:
-				case UndoRedoType.ActionTypeFlip_25:
-					return UndoRedoType.Flip;
-				case UndoRedoType.GROUP:
-				case UndoRedoType.ActionTypeGrouping_13:
-					return UndoRedoType.Group;
-				case UndoRedoType.UNGROUP:
-					return UndoRedoType.Ungroup;
-				case UndoRedoType.replaceShape:
-					return UndoRedoType.ShapeChange;
-				case UndoRedoType.TextUpdate:
-				case UndoRedoType.TEXTCHANGE:
-				case UndoRedoType.editText:
-				case UndoRedoType.note_text:
-					return UndoRedoType.TextChange;
-				case UndoRedoType.SNAP:
-				case UndoRedoType.ModifySnap:
-					return UndoRedoType.Snap;
-				case UndoRedoType.Boolean:
-				case UndoRedoType.BOOLEAN:
-				case UndoRedoType.Bool:
-				case UndoRedoType.boolean_change:
-				case UndoRedoType.booleanUnion:
-					return UndoRedoType.BooleanChange;
-				case UndoRedoType.BevelsChange:
-					return UndoRedoType.Bevel;
-				case UndoRedoType.ChangedMesh:
-				case UndoRedoType.ChangeHeroPart:
-					return UndoRedoType.ChangeHeroPart;
-				case UndoRedoType.ChangedMeshColours:
-				case UndoRedoType.ChangeHeroPresetColour:
-					return UndoRedoType.ChangeHeroPresetColour;
-				case UndoRedoType.SingleColourShape:
-				case UndoRedoType.ChangeHeroSkinColour:
-					return UndoRedoType.ChangeHeroSkinColour;
-				case UndoRedoType.SingleColourHole:
-				case UndoRedoType.ChangeHeroHairColour:
-					return UndoRedoType.ChangeHeroHairColour;
-				case UndoRedoType.ChangedHeroColors:
-				case UndoRedoType.CompleteHeroChange:
-					return UndoRedoType.CompleteHeroChange;
-				case UndoRedoType.AddItem:
-				case UndoRedoType.NewItem:
-					return UndoRedoType.NewItem;
-				case UndoRedoType.Comment:
-					return UndoRedoType.ReplayComment;
-				case UndoRedoType.SplitStart:
-					return UndoRedoType.ReplaySplit;
-				default:
-					return UndoRedoType.Move;
+				editCanvasSaveInfo.undoList.Add(state.ToDataModelUndoHistory());
 			}
 		}
 
@@ -1143,122 +992,55 @@ namespace CyneRa.Legacy
 		{
 			switch (state.actionType)
 			{
-				case UndoRedoType.Action:
 				case UndoRedoType.NewType:
-				case UndoRedoType.CreateNew:
-				case UndoRedoType.Create:
-				case UndoRedoType.Add:
-				case UndoRedoType.ADD:
-				case UndoRedoType.AddShape:
-				case UndoRedoType.addShape:
-				case UndoRedoType.shapeAdd:
-				case UndoRedoType.ShapeAdd:
-				case UndoRedoType.AddObject:
-				case UndoRedoType.AddText:
-				case UndoRedoType.addText:
-				case UndoRedoType.DuplicateDrawerMesh:
 					return new ShaperAction_NewType(state, this, animate);
-				case UndoRedoType.DrawnShape:
 				case UndoRedoType.NewDrawnShape:
 					return new ShaperAction_NewDrawnShape(state, this, animate);
 				case UndoRedoType.Copy:
-				case UndoRedoType.duplicate:
-				case UndoRedoType.DUPLICATE:
-				case UndoRedoType.MultipleCopy:
 					return new ShaperAction_Copy(state, this, animate);
-				case UndoRedoType.Delete:
 				case UndoRedoType.DeleteType:
-				case UndoRedoType.deleteShape:
-				case UndoRedoType.DeleteShape:
-				case UndoRedoType.DELETE:
-				case UndoRedoType.delete:
-				case UndoRedoType.DeleteAnnotation:
 					return new ShaperAction_DeleteType(state, this, animate);
 				case UndoRedoType.Scale:
-				case UndoRedoType.scale:
-				case UndoRedoType.Resize:
-				case UndoRedoType.Resize3D:
-				case UndoRedoType.RESIZE:
 					return new ShaperAction_Scale(state, this, animate);
 				case UndoRedoType.Rotate:
-				case UndoRedoType.rotate:
-				case UndoRedoType.ROTATE:
-				case UndoRedoType.RotateShape:
-				case UndoRedoType.Rotation:
-				case UndoRedoType.Spin3D:
 					return new ShaperAction_Rotate(state, this, animate);
 				case UndoRedoType.ColorChange:
-				case UndoRedoType.Color:
-				case UndoRedoType.Colour:
-				case UndoRedoType.ColourChange:
-				case UndoRedoType.ColourChanged:
-				case UndoRedoType.SetShapeColour:
-				case UndoRedoType.ShapeColour:
-				case UndoRedoType.changeColour:
-				case UndoRedoType.chooseColour:
-				case UndoRedoType.COLOUR:
 					return new ShaperAction_ColorChange(state, this, animate);
 				case UndoRedoType.Flip:
-				case UndoRedoType.FLIP:
-				case UndoRedoType.ActionTypeFlip_25:
 					return new ShaperAction_Flip(state, this, animate);
 				case UndoRedoType.Group:
-				case UndoRedoType.GROUP:
 				case UndoRedoType.Ungroup:
-				case UndoRedoType.UNGROUP:
-				case UndoRedoType.ActionTypeGrouping_13:
 					return new ShaperAction_Group(state, this, animate);
 				case UndoRedoType.ShapeChange:
-				case UndoRedoType.replaceShape:
 					return new ShaperAction_ShapeChange(state, this, animate);
 				case UndoRedoType.TextChange:
-				case UndoRedoType.TextUpdate:
-				case UndoRedoType.TEXTCHANGE:
-				case UndoRedoType.editText:
-				case UndoRedoType.note_text:
 					return new ShaperAction_TextChange(state, this, animate);
 				case UndoRedoType.TextureChange:
 					return new ShaperAction_TextureChange(state, this, animate);
 				case UndoRedoType.OutlineThickness:
 					return new ShaperAction_OutlineThickness(state, this, animate);
 				case UndoRedoType.Snap:
-				case UndoRedoType.SNAP:
-				case UndoRedoType.ModifySnap:
 					return new ShaperAction_Snap(state, this, animate);
 				case UndoRedoType.BooleanChange:
-				case UndoRedoType.Boolean:
-				case UndoRedoType.BOOLEAN:
-				case UndoRedoType.Bool:
-				case UndoRedoType.boolean_change:
-				case UndoRedoType.booleanUnion:
 					return new ShaperAction_BooleanChange(state, this, animate, forceRegenerate);
-				case UndoRedoType.BevelsChange:
 				case UndoRedoType.Bevel:
 					return new AdvanceModuleAction_Bevel(state, this, animate, ReplayManager.Instance != null ? ReplayManager.Instance.StepTime : 0f, forceRegenerate);
-				case UndoRedoType.ChangedMesh:
 				case UndoRedoType.ChangeHeroPart:
 					return new ShaperAction_ChangeHeroPart(state, this);
-				case UndoRedoType.ChangedMeshColours:
 				case UndoRedoType.ChangeHeroPresetColour:
 					return new ShaperAction_ChangeHeroPresetColour(state, this);
-				case UndoRedoType.SingleColourShape:
 				case UndoRedoType.ChangeHeroSkinColour:
 					return new ShaperAction_ChangeHeroSkinColour(state, this);
-				case UndoRedoType.SingleColourHole:
 				case UndoRedoType.ChangeHeroHairColour:
 					return new ShaperAction_ChangeHeroHairColour(state, this);
-				case UndoRedoType.ChangedHeroColors:
 				case UndoRedoType.CompleteHeroChange:
 					return new ShaperAction_CompleteHeroChange(state, this);
-				case UndoRedoType.AddItem:
 				case UndoRedoType.NewItem:
 					return new GameMakerAction_AddItem(state, this, GameMaker.Instance);
 				case UndoRedoType.DeleteItem:
 					return new GameMakerAction_DeleteItem(state, this, GameMaker.Instance);
-				case UndoRedoType.Comment:
 				case UndoRedoType.ReplayComment:
 					return new ReplayerAction_ReplayComment(state, this, animate);
-				case UndoRedoType.SplitStart:
 				case UndoRedoType.ReplaySplit:
 					return new ReplayerAction_ReplaySplit(state, this, animate);
 				default:
@@ -1448,23 +1230,16 @@ namespace CyneRa.Legacy
 			string sound;
 			switch (actionType)
 			{
-				case UndoRedoType.Delete:
 				case UndoRedoType.DeleteType:
-				case UndoRedoType.deleteShape:
 					sound = "Delete";
 					break;
-				case UndoRedoType.Color:
-				case UndoRedoType.Colour:
 				case UndoRedoType.ColorChange:
-				case UndoRedoType.SetShapeColour:
 					sound = "Paint";
 					break;
 				case UndoRedoType.Scale:
-				case UndoRedoType.Resize3D:
 					sound = "Scale";
 					break;
 				case UndoRedoType.Rotate:
-				case UndoRedoType.RotateShape:
 					sound = "Rotate";
 					break;
 				default:

@@ -202,6 +202,15 @@ namespace CyneRa.Legacy
 		public virtual void CreateCollisionMesh()
 		{
 			meshForCollision = meshForDisplay;
+			// The collision object: a hidden child holding the same mesh, where the legacy CSG works and shows its result.
+			if (collisionObject == null)
+			{
+				collisionObject = new GameObject("Collision");
+				collisionObject.transform.SetParent(transform, false);
+				collisionObject.AddComponent<MeshFilter>();
+				collisionObject.AddComponent<MeshRenderer>().enabled = false;
+			}
+			collisionObject.GetComponent<MeshFilter>().sharedMesh = meshForCollision;
 			if (meshForCollision == null)
 			{
 				return;

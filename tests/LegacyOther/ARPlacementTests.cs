@@ -1,0 +1,53 @@
+using CyneRa.Legacy;
+using UnityEngine;
+using UnityEngine.XR.ARFoundation;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J60: AR placement: with AR at hand the set-up wizard waits for a plane, and a tap places the design on it.</summary>
+    public class ARPlacementTests
+    {
+        [Fact]
+        public void WithoutAnARDeviceARIsNotOffered()
+        {
+            ARSession.SetAvailability(ARSessionState.Unsupported);
+            LegacyOtherScenes.OpenEditor();
+            EngineLoop.Frames(3);
+
+            Assert.False(ARManager.Instance.isARSupported);
+        }
+
+        [Fact]
+        public void TheDesignIsPlacedOnTheDetectedPlane()
+        {
+            ARSession.SetAvailability(ARSessionState.Ready);
+            LegacyOtherScenes.OpenEditor();
+            EngineLoop.Frames(3);
+            var ar = ARManager.Instance;
+            Assert.True(ar.isARSupported);
+            LegacyOtherScenes.NewDesign();
+            LegacyOtherScenes.AddCube();
+
+            ar.SetAREnabled(true);
+            EngineLoop.Frames(2);
+            Assert.Equal(ARManager.ARState.UserPreparing, ar.arState);
+            var wizard = ar.setupPopup.GetComponent<ARSetupWizard>();
+            wizard.OnNextButtonPressed();
+            Assert.Equal(ARManager.ARState.ChoosingPlane, ar.arState);
+
+            // The device finds the floor a metre and a half below and two metres ahead.
+            var floor = new GameObject("Floor").AddComponent<ARPlane>();
+            floor.transform.position = new Vector3(0f, -1.5f, 2f);
+            Assert.True(Object.FindObjectOfType<ARPlaneManager>().AddPlane(floor));
+            Assert.True(wizard.hasDetectedPlane);
+
+            ar.PositionOnRay(new Ray(Vector3.zero, new Vector3(0f, -1.5f, 2f).normalized));
+
+            var canvas = ShapeManager.Instance.shapeCanvas.canvas;
+            Assert.True(Vector3.Distance(new Vector3(0f, -1.5f, 2f), canvas.position) < 1e-3f, canvas.position.ToString());
+            Assert.True(wizard.isDesignPlaced, LegacyOtherScenes.Report());
+            ARSession.SetAvailability(ARSessionState.Unsupported);
+        }
+    }
+}

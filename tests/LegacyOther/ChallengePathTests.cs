@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyneRa.Legacy;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J53: a challenge path is built from the challenges' data: cards snaking three a row, links drawn complete up to the pupil's place.</summary>
+    public class ChallengePathTests
+    {
+        /// <summary>A challenge as the gateway lists it.</summary>
+        static Dictionary<string, object> Data(int id, string title, Challenge.ChallengeType type)
+        {
+            return new Dictionary<string, object>
+            {
+                { "id", id.ToString() }, { "challenge_type", ((int)type).ToString() }, { "title", title },
+                { "description", "Make a " + title }, { "sub_title", "Step\\nby step" }, { "module", ((int)EnuDesignType.Shaper).ToString() },
+            };
+        }
+
+        static List<Challenge> PathData()
+        {
+            var titles = new[] { "Cup", "Chair", "Table", "Lamp", "House", "Bridge" };
+            var data = titles.Select((t, i) => Data(500 + i, t, Challenge.ChallengeType.curriculum)).ToList();
+            data.Add(Data(506, "Well done", Challenge.ChallengeType.reward));
+            return data.Select(d => ChallengeManager.Instance.ParseChallenge(d)).ToList();
+        }
+
+        [Fact]
+        public void ThePathIsLaidOutFromTheChallengesData()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var manager = ChallengeManager.Instance;
+            manager.challenges = PathData();
+            manager.numCompleted = 2;
+
+            manager.FillChallenges();
+            EngineLoop.Frames(2);
+
+            var cards = manager.path.pathCards;
+            Assert.True(cards.Count == 7, LegacyOtherScenes.Report());
+            Assert.Equal("Step\nby step", cards[0].challenge.subtitle);
+            Assert.IsType<PathRewardCard>(cards[6]);
+            Assert.Equal("Bridge", ((PathChallengeCard)cards[5]).titleLabel.text);
+            // Right along the first row, down, back left along the second, down again.
+            var expected = new[] { (0f, 0f), (320f, 0f), (640f, 0f), (640f, -260f), (320f, -260f), (0f, -260f), (0f, -520f) };
+            Assert.Equal(expected, cards.Select(c => (c.transform.localPosition.x, c.transform.localPosition.y)));
+            // The links before the pupil's place (two challenges done) are drawn complete.
+            Assert.True(cards[0].IsNextUnlocked);
+            Assert.True(cards[1].IsNextUnlocked);
+            Assert.False(cards[2].IsNextUnlocked);
+            Assert.Equal(ChallengePath.Direction.Down, cards[2].nextPath.Value.direction);
+            Assert.Equal(ChallengePath.Direction.Left, cards[3].nextPath.Value.direction);
+        }
+
+        [Fact]
+        public void AnArabicHeaderStartsThePathFromTheRight()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var manager = ChallengeManager.Instance;
+            manager.headerLabel.text = "تحديات";
+            manager.challenges = PathData().Take(3).ToList();
+
+            manager.FillChallenges();
+
+            Assert.Equal(new[] { 640f, 320f, 0f }, manager.path.pathCards.Select(c => c.transform.localPosition.x));
+        }
+    }
+}

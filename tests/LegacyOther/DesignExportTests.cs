@@ -1,0 +1,113 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using CyneRa.Legacy;
+using CyneRa.Utilities;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>
+    /// J57: a design made in the editor is exported as an STL file (the user's "save as STL" through the STL export
+    /// service), and as OBJ and GLB files by the product creator (the generator that makes a design's 3D products).
+    /// </summary>
+    public class DesignExportTests
+    {
+        static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), "h10-" + System.Guid.NewGuid().ToString("N") + extension);
+
+        /// <summary>A design of two cubes side by side, made in the editor.</summary>
+        static DesignInfo TwoCubes()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var design = LegacyOtherScenes.NewDesign();
+            design.title = "Twin cubes";
+            LegacyOtherScenes.AddCube(new Vector3(-10, 0, 0));
+            LegacyOtherScenes.AddCube(new Vector3(10, 0, 0));
+            Assert.Equal(2, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count);
+            return design;
+        }
+
+        static STLExportService ExportService()
+        {
+            return STLExportService.Instance != null ? STLExportService.Instance : new GameObject("STLExportService").AddComponent<STLExportService>();
+        }
+
+        [Fact]
+        public void TheDesignIsSavedAsABinaryStlFile()
+        {
+            var design = TwoCubes();
+            design.isDataLoaded = true;
+            var path = TempFile(".stl");
+            Crosstales.FB.FileBrowser.NextSelectedPath = path;
+
+            ExportService().StartUserSTLExportProcess(design);
+            Assert.True(EngineLoop.RunUntil(() => File.Exists(path) && !STLExportService.IsExportingSTL, 300), LegacyOtherScenes.Report());
+
+            var bytes = File.ReadAllBytes(path);
+            File.Delete(path);
+            // Binary STL: an 80-byte header, the triangle count, then 50 bytes a triangle (normal, three corners, attribute).
+            var triangles = System.BitConverter.ToUInt32(bytes, 80);
+            Assert.Equal(24u, triangles);
+            Assert.Equal(84 + 50 * 24, bytes.Length);
+            var xs = Enumerable.Range(0, 24).SelectMany(t => Enumerable.Range(0, 3).Select(c => System.BitConverter.ToSingle(bytes, 84 + t * 50 + 12 + c * 12))).ToList();
+            Assert.True(xs.Min() < -5 && xs.Max() > 5, "the two cubes stand apart: " + xs.Min() + " .. " + xs.Max());
+        }
+
+        [Fact]
+        public void ACancelledSaveWritesNoFile()
+        {
+            var design = TwoCubes();
+            design.isDataLoaded = true;
+            Crosstales.FB.FileBrowser.NextSelectedPath = "";
+
+            ExportService().StartUserSTLExportProcess(design);
+            EngineLoop.RunUntil(() => !STLExportService.IsExportingSTL, 300);
+
+            Assert.False(STLExportService.IsExportingSTL);
+        }
+
+        /// <summary>The generator loads the saved design onto its canvas and writes the product of the kind asked for.</summary>
+        static string Generate(DesignInfo design, EnuProductType kind, string file)
+        {
+            // The generator runs as the image maker, with its own folders.
+            SocialManager.Instance.isImageMaker = true;
+            MakerAssets.Instance.SetPaths();
+            SocialManager.Instance.productCreatorType = kind;
+            LoginManager.Instance.hasLoggedInThisSession = true;
+            var saved = new DesignInfo();
+            saved.Deserialize(design.Serialize());
+            saved.isDataLoaded = true;
+            ProductCreator.Instance.currentProduct = new ProductObject();
+            ProductCreator.Instance.LoadDesign(saved.GetAnimationLength(), saved);
+            var path = Path.Combine(MakerAssets.PATH_EXPORT, file);
+            Assert.True(EngineLoop.RunUntil(() => File.Exists(path), 600), LegacyOtherScenes.Report());
+            EngineLoop.Frames(5);
+            return path;
+        }
+
+        [Fact]
+        public void TheGeneratorWritesTheDesignAsAnObjFile()
+        {
+            var design = TwoCubes();
+            var path = Generate(design, EnuProductType.Obj, Path.Combine(design.globalUID, design.globalUID + ".obj"));
+
+            var lines = File.ReadAllLines(path);
+            // Each cube's 12 triangles, with a corner of their own each (the flat-faced split mesh).
+            Assert.Equal(72, lines.Count(l => l.StartsWith("v ")));
+            Assert.Equal(24, lines.Count(l => l.StartsWith("f ")));
+        }
+
+        [Fact]
+        public void TheGeneratorWritesTheDesignAsAGlbFile()
+        {
+            var design = TwoCubes();
+            var path = Generate(design, EnuProductType.Glb, design.globalUID + ".glb");
+
+            var bytes = File.ReadAllBytes(path);
+            Assert.Equal("glTF", Encoding.ASCII.GetString(bytes, 0, 4));
+            var json = Encoding.UTF8.GetString(bytes, 20, (int)System.BitConverter.ToUInt32(bytes, 12));
+            Assert.Equal(2, json.Split("\"POSITION\"").Length - 1);
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Linq;
+using Sketch.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Sketch
+{
+    /// <summary>J63: moving a point reshapes its polygon, and the 2D undo/redo shortcuts replay the records.</summary>
+    public class EditingTests
+    {
+        static (float, float, float, float) Outline()
+        {
+            var polygon = Assert.Single(DrawingManager.CurrentSketchSurface.GeneratedClosedPolygonShapes.Values);
+            var vertices = polygon.AttachedMeshFilter.sharedMesh.vertices.Select(v => polygon.transform.TransformPoint(v)).ToArray();
+            float R(float f) => Mathf.Round(f * 100) / 100;
+            return (R(vertices.Min(v => v.x)), R(vertices.Min(v => v.z)), R(vertices.Max(v => v.x)), R(vertices.Max(v => v.z)));
+        }
+
+        static void Shortcut(KeyCode key)
+        {
+            Input.SetKey(KeyCode.LeftControl, true);
+            Input.PressKey(key);
+            EngineLoop.Frames(2);
+            Input.SetKey(KeyCode.LeftControl, false);
+            EngineLoop.Frames(2);
+        }
+
+        [Fact]
+        public void MovingACornerReshapesThePolygonAndUndoRedoReplayIt()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Rectangle);
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+            Assert.Equal((-2f, -1f, 2f, 1f), Outline());
+
+            // The move tool: the corner is pressed and dragged.
+            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.None);
+            EngineLoop.Frames(2);
+            SketchHarness.Drag(new Vector3(2, 0, 1), new Vector3(3, 0, 2));
+            Assert.Equal((-2f, -1f, 3f, 2f), Outline());
+            Assert.Equal(2, SketchRecordsManager.Instance.LoadedUndoActions.Count);
+
+            Shortcut(KeyCode.Z);
+            Assert.Equal((-2f, -1f, 2f, 1f), Outline());
+            Shortcut(KeyCode.Y);
+            Assert.Equal((-2f, -1f, 3f, 2f), Outline());
+        }
+    }
+}
