@@ -72,7 +72,9 @@ namespace Player
             // NGUI: UICamera sends OnClick to the object under the pointer (a UIButton runs its onClick delegates).
             if (go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null))
             {
-                UICamera.Notify(go, "OnClick", null);
+                UICamera.hoveredObject = go;
+                try { UICamera.Notify(go, "OnClick", null); }
+                catch (Exception e) { Debug.LogException(e); } // as UICamera's event loop does: logged, the frame goes on
                 return;
             }
             Console.WriteLine("[Player] nothing at " + path + " takes a click");

@@ -159,7 +159,9 @@ namespace Player
                 var arrow = Make("DraggableArrow", root.transform, false);
                 arrow.tag = "DraggableArrow";
                 var draggableArrow = Add(arrow, "Sketch.Components.UI.DraggableArrow");
-                Set(draggableArrow, "arrow", arrow.AddComponent<MeshRenderer>());
+                var arrowRenderer = arrow.AddComponent<MeshRenderer>();
+                arrowRenderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = "DraggableArrow" };
+                Set(draggableArrow, "arrow", arrowRenderer);
                 Set(resources, "_draggableArrow", draggableArrow);
                 Set(resources, "_extrudeArrow", Add(Make("ExtrudeArrow", root.transform, false), "Sketch.Components.UI.LinefyArrow"));
                 Set(resources, "_sketch2DRulerService", Add(Make("Sketch2DRuler", root.transform), "Sketch.Core.Sketch2DRulerService"));
@@ -172,6 +174,14 @@ namespace Player
             foreach (var (popupName, typeName) in new[] { ("SketchSurfaceSelectionPopup", "Sketch.UI.SketchSurfaceSelectionPopupUI"), ("SketchMessagePopup", "Sketch.UI.SketchMessagePopupUI") })
             {
                 var popup = Template(popupName, templates.transform, typeName);
+                // The message popup's texts are localised by key.
+                if (popupName == "SketchMessagePopup")
+                    foreach (var field in new[] { "_headerText", "_messageText" })
+                    {
+                        var text = MakeUI(field.TrimStart('_'), popup.transform);
+                        Set(popup.GetComponent(Find(typeName)), field, text.AddComponent<TMPro.TextMeshProUGUI>());
+                        Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
+                    }
                 Doozy.Engine.UI.UIPopup.RegisterPopup(popupName, popup);
             }
 
@@ -219,6 +229,10 @@ namespace Player
                     var panelComponent = Add(panel, panelType);
                     if (panelComponent == null) continue;
                     panels[key] = panel;
+                    // The bevel panel shows and hides the rows its apply and change-shape buttons sit in.
+                    if (tool == "Bevel")
+                        foreach (var (row, field) in new[] { ("ApplyRow", "_applyButton"), ("ChangeShapeRow", "_changeShapeButton") })
+                            Set(panelComponent, field, MakeUI(field.TrimStart('_'), MakeUI(row, panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
                     // A localised instruction label sits on a text of its own.
                     if (tool == "Group3DShape")
                     {

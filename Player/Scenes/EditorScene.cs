@@ -278,6 +278,8 @@ namespace Player
                 TrySet(references, platform, go);
             }
             var inner = Make("BaseInner", platformRoot.transform).AddComponent<MeshRenderer>();
+            // Its collider (CameraOrbit turns it off for heroes; no art here, so no mesh to hit).
+            inner.gameObject.AddComponent<MeshCollider>();
             TrySet(references, "baseInnerRenderer", inner);
             // The product creator sits on the shapes' canvas: it fills the canvas under itself and exports the canvas's shapes.
             var productCreator = Add(canvas, "CyneRa.Legacy.ProductCreator");
@@ -333,6 +335,8 @@ namespace Player
             EditorAR.Build(root.transform, held.transform);
             // The hero editor's panels.
             EditorHeroEditor.Build(held.transform);
+            // The replayer's UI.
+            EditorReplayer.Build(held.transform);
 
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var holder in new[] { root, held })

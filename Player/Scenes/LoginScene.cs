@@ -52,6 +52,101 @@ namespace Player
             return input;
         }
 
+        /// <summary>The popups the popup manager has open: none when the scene starts.</summary>
+        static readonly string[] OpenPopups = { "currentTextPopup", "currentReportPopup", "currentPromisePopup", "currentMembersOnlyPopup", "currentUserPopup", "currentSyncUserPopup" };
+        static readonly string[] OpenLoginPopups = { "popupCreateStudent", "popupPasswordAsk" };
+
+        /// <summary>A popup prefab under the inactive holder: its panel and one component of the type.</summary>
+        static Component Prefab(Transform holder, string name, string typeName)
+        {
+            var go = MakeUI(name, holder);
+            go.AddComponent<UIPanel>();
+            return Add(go, typeName);
+        }
+
+        /// <summary>A paged list (InfiniteScroll) with its scroll view and wrap content, its other widgets made for it.</summary>
+        static Component Scroller(Transform parent, string name, Type type)
+        {
+            var go = MakeUI(name, parent);
+            var scroller = go.AddComponent(type);
+            TrySet(scroller, "scrollView", go.AddComponent<UIScrollView>());
+            TrySet(scroller, "wrapContent", MakeUI("WrapContent", go.transform).AddComponent<UIWrapContent>());
+            SceneReferences.Fill(scroller, 0);
+            return scroller;
+        }
+
+        /// <summary>A "next" button as the report screens have it: a button that scales when pressed.</summary>
+        static GameObject NextButton(Transform parent, Component screen, string method)
+        {
+            var next = Button("ButtonNext", parent, screen, method);
+            next.AddComponent<UIButtonScale>();
+            return next;
+        }
+
+        /// <summary>
+        /// The popups the popup manager and the settings open from prefabs: another maker's profile (with its follow
+        /// button), the abuse report (its option, text and e-mail pages, each with a "next" button) and the account deletion.
+        /// </summary>
+        static void AccountPopups(Component popups, Component settings, Transform held)
+        {
+            var user = Prefab(held, "UserPopup", "CyneRa.Legacy.UserPopup");
+            if (user != null)
+            {
+                var follow = Button("FollowButton", user.transform, null, null, true, Find("CyneRa.Legacy.UIButtonSelectable"));
+                ((List<EventDelegate>)Get(follow.GetComponent<UIButton>(), "onClickWhenSelecting")).Add(new EventDelegate((MonoBehaviour)user, "FollowUserButtonPressed"));
+                TrySet(user, "followButton", follow.GetComponent<UIButton>());
+                SceneReferences.Fill(user, 0);
+                TrySet(popups, "userPopup", user.gameObject);
+            }
+
+            var report = Prefab(held, "ReportDesignPopup", "CyneRa.Legacy.ReportPopup");
+            if (report != null)
+            {
+                TrySet(report, "reportScreen", report.gameObject);
+                var options = Add(MakeUI("ReportOptionsScreen", report.transform), "CyneRa.Legacy.ReportOptionsScreen");
+                var backgrounds = new List<GameObject>(); var labels = new List<UILabel>();
+                for (int i = 1; i <= 3; i++)
+                {
+                    var option = Button("Option" + i, options.transform, null, null);
+                    var background = MakeUI("Background", option.transform, false);
+                    var label = MakeUI("Label", option.transform).AddComponent<UILabel>();
+                    label.text = "Option " + i;
+                    var select = new EventDelegate((MonoBehaviour)options, "OnOptionSelect");
+                    select.parameters[0].value = option; select.parameters[1].value = background; select.parameters[2].value = label;
+                    option.GetComponent<UIButton>().onClick.Add(select);
+                    backgrounds.Add(background); labels.Add(label);
+                }
+                TrySet(options, "optionsBackground", backgrounds);
+                TrySet(options, "optionsLabel", labels);
+                TrySet(options, "buttonNext", NextButton(options.transform, options, "OnNextButtonClick"));
+                TrySet(report, "reportOptionsScreen", options);
+                var text = Add(MakeUI("ReportTextInputScreen", report.transform, false), "CyneRa.Legacy.ReportTextInputScreen");
+                TrySet(text, "textInput", MakeInput("TextInput", text.transform, text, "TextInputChange", null));
+                TrySet(text, "buttonNext", NextButton(text.transform, text, "OnNextButtonClick"));
+                TrySet(report, "reportTextInputScreen", text);
+                var email = Add(MakeUI("ReportEmailInputScreen", report.transform, false), "CyneRa.Legacy.ReportEmailInputScreen");
+                TrySet(email, "emailInput", MakeInput("EmailInput", email.transform, null, null, null));
+                Button("ButtonOk", email.transform, email, "OnOkButtonClick");
+                TrySet(report, "reportEmailInputScreen", email);
+                foreach (var screen in new[] { "ReportMessageOnlyScreen", "ReportMessageIconScreen" })
+                    TrySet(report, char.ToLower(screen[0]) + screen.Substring(1), Add(MakeUI(screen, report.transform, false), "CyneRa.Legacy." + screen));
+                foreach (var screen in report.GetComponentsInChildren<MonoBehaviour>(true)) SceneReferences.Fill(screen, 0);
+                TrySet(popups, "reportDesignPrefab", report.gameObject);
+            }
+
+            var delete = Prefab(held, "PopupDeleteAccount", "CyneRa.Legacy.PopupDeleteAccount");
+            if (delete != null && settings != null)
+            {
+                TrySet(delete, "passwordInput", MakeInput("PasswordInput", delete.transform, delete, "OnPasswordChanged", null));
+                var ok = Button("OkButton", delete.transform, delete, "DeleteAccount");
+                ok.AddComponent<UIButtonScale>();
+                TrySet(delete, "okButton", ok);
+                Button("NextButton", delete.transform, delete, "GoToPageTwo");
+                SceneReferences.Fill(delete, 0);
+                TrySet(settings, "popupDeleteAccountPrefab", delete.gameObject);
+            }
+        }
+
         public static void Build(Scene scene)
         {
             var cameras = Make("Cameras");
@@ -76,10 +171,11 @@ namespace Player
             heroObject.AddComponent<Animator>();
             var avatarMovement = Add(heroObject, "CyneRa.Legacy.AvatarMovement");
             var editorHero = Add(heroObject, "CyneRa.Legacy.Hero");
-            // Its body: the costume material and the skin material.
-            var body = Make("Body", heroObject.transform);
-            body.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "HeroBody" };
-            body.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")) { name = "Costume" }, new Material(Shader.Find("Standard")) { name = "Skin" } };
+            // Its body, the rigged model's skinned mesh ("Base", as Hero.SetPartReferences finds it): the costume material and the skin material.
+            var body = Make("Base", heroObject.transform);
+            body.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh { name = "HeroBody" };
+            body.GetComponent<SkinnedMeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")) { name = "Costume" }, new Material(Shader.Find("Standard")) { name = "Skin" } };
+            body.AddComponent<BoxCollider>();
             TrySet(editorHero, "baseModelTransform", body.transform);
             TrySet(editorHero, "avatarMovement", avatarMovement);
             TrySet(references, "editorHero", editorHero);
@@ -88,7 +184,7 @@ namespace Player
             Add(managers, "CyneRa.Legacy.PerfManager");
             foreach (var type in new[] { "CyneRa.Legacy.AnalyticsManager", "CyneRa.Legacy.PopupManager", "CyneRa.Legacy.NotificationsManager",
                                          "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets",
-                                         "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager", "CyneRa.Legacy.Colours", "CyneRa.Legacy.MaskedMakers",
+                                         "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager", "CyneRa.Legacy.Colours", "CyneRa.Legacy.MaskedMakers", "CyneRa.Legacy.PauseManager",
                                          // The desktop input (keys, world clicks: the login screen guards them too) and what it asks each frame.
                                          "CyneRa.Legacy.DesktopInputManager", "CyneRa.Legacy.GameMaker", "CyneRa.Legacy.MeshImporter", "CyneRa.Legacy.ShapeCapture" })
                 Add(Make(type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
@@ -198,7 +294,7 @@ namespace Player
                 ((System.Collections.Generic.List<string>)Get(linkList, "items")).AddRange(new[] { "None", "Google", "Microsoft", "Apple", "Clever" });
                 TrySet(settings, "linkOAuthServicePopupList", link);
                 var comment = MakeUI("WhoCanCommentPopupList", managers.transform).AddComponent(listExType);
-                ((System.Collections.Generic.List<string>)Get(comment, "items")).AddRange(new[] { "Everyone", "Followed", "Nobody" });
+                ((System.Collections.Generic.List<string>)Get(comment, "items")).AddRange(new[] { "Everyone", "People I follow", "Nobody" });
                 TrySet(settings, "whoCanCommentPopupList", comment);
             }
 
@@ -233,7 +329,10 @@ namespace Player
                     icons.SetValue(info, n++);
                 }
                 TrySet(ui, "iconInfos", icons);
-                SceneReferences.Fill(ui, 0);
+                SceneReferences.Fill(ui, 0, "currentTaskCompletePopup", "currentNewTaskPopup");
+                // The completed task's popup: its button collects the reward.
+                var complete = ((GameObject)Get(ui, "taskCompletePopupPrefab"))?.GetComponent(Find("CyneRa.Legacy.PopupTODOComplete"));
+                if (complete != null) ((UIButton)Get(complete, "getRewardButton")).onClick.Add(new EventDelegate((MonoBehaviour)complete, "CollectReward"));
                 TrySet(todo, "ui", ui);
             }
 
@@ -253,6 +352,53 @@ namespace Player
                 }
                 SceneReferences.Fill(popup, 0);
                 TrySet(popups, "popupInfoPrefab", info);
+            }
+
+            if (popups != null) AccountPopups(popups, settings, prefabs.transform);
+            // Choosing who may comment tells the server.
+            if (settings != null)
+            {
+                var whoCanComment = (Component)Get(settings, "whoCanCommentPopupList");
+                ((List<EventDelegate>)Get(whoCanComment, "onChange")).Add(new EventDelegate((MonoBehaviour)settings, "OnCommentsOptionChanged"));
+            }
+            // The kinds of notification this build shows (others the server sends are ignored).
+            var notificationsType = Find("CyneRa.Legacy.NotificationsManager");
+            var notifications = notificationsType != null ? managers.GetComponentInChildren(notificationsType) : null;
+            var kindType = Find("CyneRa.Legacy.NotificationType");
+            if (notifications != null && kindType != null)
+            {
+                var kinds = Array.CreateInstance(kindType, 4);
+                int k = 0;
+                foreach (var (kind, icon) in new[] { ("design_like", "IconHeart"), ("design_comment", "IconComment"), ("new_follower", "IconFollow"), ("level_up", "IconLevel") })
+                {
+                    var entry = Activator.CreateInstance(kindType);
+                    Set(entry, "typeName", kind); Set(entry, "iconName", icon);
+                    kinds.SetValue(entry, k++);
+                }
+                TrySet(notifications, "notificationTypes", kinds);
+            }
+
+            // The notifications screen: the list of notification groups and the list of the chosen group's messages.
+            var messagesType = Find("CyneRa.Legacy.InfiniteScrollMessages");
+            var selectedMessagesType = Find("CyneRa.Legacy.InfiniteScrollSelectedMessages");
+            if (notifications != null && messagesType != null && selectedMessagesType != null)
+            {
+                var screen = MakeUI("MessagesScreen", popupsCamera.transform, false);
+                var groups = Scroller(screen.transform, "MessageScroller", messagesType);
+                TrySet(groups, "selectedMessageScroll", Scroller(screen.transform, "SelectedMessageScroller", selectedMessagesType));
+                TrySet(notifications, "messageScroller", groups);
+            }
+
+            // The games the game maker offers, the maze first.
+            var gameMakerType = Find("CyneRa.Legacy.GameMaker");
+            var gameMaker = gameMakerType != null ? managers.GetComponentInChildren(gameMakerType) : null;
+            var maze = gameMaker != null ? Add(Make("MazeMaker", gameMaker.transform), "CyneRa.Legacy.MazeMaker") : null;
+            if (maze != null)
+            {
+                SceneReferences.Fill(maze, 0);
+                // The maze's avatar carries its MazeAvatar (MakerGame.Awake takes it from there); it is shown only while a maze is played.
+                TrySet(maze, "mazeAvatar", Add((GameObject)Get(maze, "avatar"), "CyneRa.Legacy.MazeAvatar"));
+                TrySet(gameMaker, "games", new[] { maze });
             }
 
             // The news modal the login reply opens: a scroll view with its grid and scroll bar, and the news row prefab.
@@ -277,7 +423,7 @@ namespace Player
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                    SceneReferences.Fill(component);
+                    SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : new string[0]);
             // The scene's cameras: the four above and the design-bounds and manipulation-controls cameras (the advance module turns off the sixth).
             TrySet(references, "sceneCameras", new List<Camera> { loginCamera, popupsCamera, homeCamera, shapesCamera,
                 (Camera)Get(references, "designBoundsCamera"), (Camera)Get(references, "manipulationControlsCamera") });

@@ -20,6 +20,10 @@ namespace Player
         {
             var root = Make("StartRoot");
             var references = Add(root, "CyneRa.Legacy.ReferenceManagerStart");
+            // The home screen's NGUI root, and the grids of the shapes panel (shaper and blocker) its rows are laid out in.
+            TrySet(references, "mainUiRoot", root.AddComponent<UIRoot>());
+            foreach (var shapeGrid in new[] { "shape3DInShapePanelGrid", "shape3DInVoxelGrid" })
+                TrySet(references, shapeGrid, MakeUI(shapeGrid, root.transform, false).AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
             TrySet(references, "freeDesignPanel", MakeUI("FreeDesignPanel", root.transform));
 
@@ -73,6 +77,16 @@ namespace Player
                     ((UISprite)Get(summary, "dislikeOnSprite")).spriteName = "IconDislikeOutline";
                 }
                 TrySet(selected, "commentList", comments);
+                // The author's name opens their profile (the popup manager's user popup).
+                var popupsType = Find("CyneRa.Legacy.PopupManager");
+                var popups = popupsType != null ? (Component)UnityEngine.Object.FindObjectOfType(popupsType) : null;
+                var authorButton = Add(MakeUI("AuthorButton", selected.transform), "CyneRa.Legacy.EventManager");
+                if (authorButton != null && popups != null)
+                {
+                    authorButton.gameObject.AddComponent<BoxCollider>();
+                    TrySet(authorButton, "clicktype", Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), "ShowUserPopup"));
+                    TrySet(authorButton, "objectToUse", Get(popups, "userPopup"));
+                }
             }
             // The browsers whose designs the gallery also looks up.
             Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");

@@ -16,15 +16,19 @@ namespace Tests.LegacyOther
     {
         public static readonly List<string> Errors = new List<string>();
 
-        public static void OpenEditor()
+        /// <summary>A new session; with a data folder, on the same device as an earlier one (its saved files kept).</summary>
+        public static void OpenEditor(string persistentDataPath = null)
         {
             EngineLoop.Reset();
+            if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
             Errors.Clear();
             Application.logMessageReceived -= Collect;
             Application.logMessageReceived += Collect;
             Player.Scenes.Register();
             SceneManager.LoadScene(Player.Scenes.Persistent);
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerStart.Instance != null && DesignManager.Instance != null, 3000));
+            // The device folders of the signed-out user, as LoginManager sets them for a guest.
+            MakerAssets.Instance.SetPaths(true);
             SceneManager.LoadScene(Player.EditorScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 300));
             EngineLoop.Frames(2);

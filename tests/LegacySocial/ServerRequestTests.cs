@@ -33,7 +33,10 @@ namespace Tests.LegacySocial
 
             // The characters request the login scene sends waits 20 s, then 40, 80 and 160 s: four attempts, then the
             // reply that says the connection failed.
-            Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsConnectedToInternet, 1200, 1f / 3f));
+            // (Frames and physics steps of two seconds, so the five minutes of waits pass in few frames.)
+            Time.maximumDeltaTime = Time.fixedDeltaTime = 2f;
+            try { Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsConnectedToInternet, 300, 2f)); }
+            finally { Time.maximumDeltaTime = 1f / 3f; Time.fixedDeltaTime = 0.02f; }
 
             var attempts = _server.Calls("AppGetMECharacters").ToList();
             Assert.Equal(4, attempts.Count);

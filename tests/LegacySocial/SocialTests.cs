@@ -87,5 +87,61 @@ namespace Tests.LegacySocial
             Assert.Contains("Nice rocket", rows);
             Assert.Contains("Cool fins", rows);
         }
+        [Fact]
+        public void FollowingTheAuthorFromTheirProfileSendsTheFollow()
+        {
+            LoginAndOpenADesign(r => r.Method == "GetUserInfo"
+                ? "{\"result\":1,\"UserUID\":\"42\",\"UserName\":\"maker42\",\"Description\":\"I build boats\",\"Location\":\"\",\"AccountCreationDate\":\"2023-01-01 00:00:00\"," +
+                  "\"Designs\":3,\"Views\":40,\"Likes\":9,\"Followers\":\"5\",\"Comments\":2,\"IsFollowedByMe\":\"0\",\"Blocked\":\"f\",\"LevelName\":\"Builder\",\"LevelNum\":\"3\"," +
+                  "\"tokens\":\"4\",\"mentions\":0,\"heroUID\":\"\"}"
+                : null);
+            DesignManager.Instance.ShowSelectedGalleryItem();
+            Player.Commands.Click(PathOf(SelectedGalleryItem.Instance.transform) + "/AuthorButton");
+
+            var popup = PopupManager.Instance.currentUserPopup;
+            Assert.NotNull(popup);
+            Assert.Equal("42", LegacyScenes.WaitForCall(_server, "GetUserInfo").Form["UserUID"]);
+            Assert.True(EngineLoop.RunUntil(() => popup.followerCountLabel.text == "5", 300));
+            Assert.Equal("I build boats", popup.descriptionLabel.text);
+
+            popup.followButton.OnClick();
+            Assert.Equal("42", LegacyScenes.WaitForCall(_server, "FollowUser").Form["toFollowId"]);
+            Assert.Equal("6", popup.followerCountLabel.text);
+        }
+
+        static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+        [Fact]
+        public void TheLoginsNewsIsShownAndClosingItTellsTheServer()
+        {
+            LegacyScenes.LoginOnline(_server);
+            var news = NewsManager.Instance;
+            Assert.True(news.newsModal.activeSelf);
+            var item = news.newsItemGrid.GetComponentsInChildren<NewsItem>(true).Single();
+            Assert.Equal("Space week", item.titleLabel.text);
+            Assert.Equal("Build a rocket", item.messageLabel.text);
+
+            news.CloseNewsModal();
+            Assert.False(news.newsModal.activeSelf);
+            Assert.Equal("7", LegacyScenes.WaitForCall(_server, "CloseNewsForUser").Form["idsToClose"]);
+            Assert.Contains(7, NotificationsManager.Instance.notificationIdsClosed);
+        }
+
+        [Fact]
+        public void TheNotificationPollCountsTheUnreadAndQueuesTheNewOnes()
+        {
+            LegacyScenes.LoginOnline(_server, answer: r => r.Method == "CheckGroupNotifications"
+                ? "{\"result\":1,\"count\":\"2\",\"Notifications\":[" +
+                  "{\"id\":\"81\",\"type_of\":\"design_like\",\"image_url\":\"\",\"text\":\"maker42 liked your design\",\"text_argument\":\"\",\"design_uid\":\"d-9\",\"message\":\"\",\"message_argument\":\"\",\"message_argument_2\":\"\",\"tokens\":\"0\",\"is_localized\":\"f\",\"created_at\":\"2024-03-03 09:00:00\"}," +
+                  "{\"id\":\"82\",\"type_of\":\"unknown_kind\",\"image_url\":\"\",\"text\":\"?\",\"text_argument\":\"\",\"message\":\"\",\"message_argument\":\"\",\"message_argument_2\":\"\",\"tokens\":\"0\",\"is_localized\":\"f\",\"created_at\":\"2024-03-03 09:00:00\"}]}"
+                : null);
+            var notifications = NotificationsManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => notifications.unreadNotificationCount == 2, 600));
+            Assert.True(UserSettings.Instance.unreadNotificationsBadge.activeSelf);
+            // A kind this build knows is kept (shown, or queued while the editor is open); one it does not is ignored.
+            var kept = notifications.inAppNotifications.Concat(notifications.queuedNotifications).ToList();
+            Assert.Contains(kept, n => n.id == 81 && n.type == "design_like" && n.target_uid == "d-9");
+            Assert.DoesNotContain(kept, n => n.id == 82);
+        }
     }
 }

@@ -146,6 +146,71 @@ namespace Tests.Sketch
 
         public static void Click(Vector3 world) { Drag(world); }
 
+        /// <summary>A right click over a world point (the context wheels open on the right button's release).</summary>
+        public static void RightClick(Vector3 world)
+        {
+            Input.SetMousePosition(Screen(world));
+            EngineLoop.Frame();
+            Input.SetMouseButton(1, true);
+            EngineLoop.Frame();
+            Input.SetMouseButton(1, false);
+            EngineLoop.Frames(2);
+        }
+
+        /// <summary>A click on a UI object, as the Player's "click" line gives it: to the nearest click handler up its parents.</summary>
+        public static void ClickUI(GameObject target)
+        {
+            Assert.True(target != null && target.activeInHierarchy, "nothing active to click");
+            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, clickCount = 1, position = Input.mousePosition };
+            Assert.NotNull(UnityEngine.EventSystems.ExecuteEvents.ExecuteHierarchy(target, data, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler));
+            EngineLoop.Frames(2);
+        }
+
+        /// <summary>A serialized field of a component, as the scene file sets it.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            for (var t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                var field = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (field != null) return (T)field.GetValue(owner);
+            }
+            throw new System.MissingMemberException(owner.GetType().Name, name);
+        }
+
+        /// <summary>Types into an input field as the Player's "type" line does: selected, its text set, the edit ended.</summary>
+        public static void TypeUI(TMPro.TMP_InputField field, string text)
+        {
+            Assert.True(field != null && field.gameObject.activeInHierarchy, "no active input field");
+            field.ActivateInputField();
+            field.text = text;
+            field.DeactivateInputField();
+            EngineLoop.Frame();
+        }
+
+        /// <summary>The left toolbar's button of a 3D tool (a second click turns the tool off).</summary>
+        public static void ToolButton(global::Sketch.Core.SketchStateType tool)
+        {
+            var bar = Object.FindObjectOfType<global::Sketch.UI.StereoView_ToolBarLeftUI>();
+            ClickUI(Field<IDictionary<string, GameObject>>(bar, "_toolBtnDictionary")["SketchStateType." + tool]);
+        }
+
+        /// <summary>The right toolbar's button (undo, redo, delete, hierarchy).</summary>
+        public static void RightToolBarButton(string key)
+        {
+            var bar = Object.FindObjectOfType<global::Sketch.UI.StereoView_ToolBarRightUI>();
+            ClickUI(Field<IDictionary<string, GameObject>>(bar, "_toolBtnDictionary")[key]);
+        }
+
+        /// <summary>A keyboard shortcut: the last key pressed while Control is held.</summary>
+        public static void Shortcut(KeyCode key)
+        {
+            Input.SetKey(KeyCode.LeftControl, true);
+            Input.PressKey(key);
+            EngineLoop.Frames(2);
+            Input.SetKey(KeyCode.LeftControl, false);
+            EngineLoop.Frames(10);
+        }
+
         /// <summary>Frames the pointer rests at each point of a drag (tools wait a moment before a press becomes a drag).</summary>
         public static int HoldFrames = 1;
     }

@@ -82,8 +82,8 @@ namespace UnityEngine
 
         static void Send(string message)
         {
-            foreach (var mb in ActiveBehaviours().OrderBy(ExecutionOrder).ToList())
-                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled && Lifecycle.Has(mb, message)) Lifecycle.Send(mb, message);
+            foreach (var mb in ActiveBehaviours(message).OrderBy(ExecutionOrder).ToList())
+                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Lifecycle.Send(mb, message);
         }
 
         static readonly Dictionary<Type, int> s_ExecutionOrder = new Dictionary<Type, int>();
@@ -97,12 +97,16 @@ namespace UnityEngine
             return order;
         }
 
-        static IEnumerable<MonoBehaviour> ActiveBehaviours()
+        /// <summary>The enabled behaviours of the active objects that have the message, in hierarchy order.</summary>
+        static List<MonoBehaviour> ActiveBehaviours(string message)
         {
-            foreach (var go in SceneManagement.SceneManager.AllGameObjects())
-                if (go.activeInHierarchy)
-                    foreach (var c in go.ComponentList)
-                        if (c is MonoBehaviour mb && mb.enabled) yield return mb;
+            var result = new List<MonoBehaviour>();
+            foreach (var root in SceneManagement.SceneManager.AllRoots())
+                if (root.activeSelf)
+                    foreach (var go in root.SelfAndDescendants(false))
+                        foreach (var c in go.ComponentList)
+                            if (c is MonoBehaviour mb && mb.enabled && Lifecycle.Has(mb, message)) result.Add(mb);
+            return result;
         }
 
         internal static void QueueStart(MonoBehaviour mb) { if (!s_StartQueue.Contains(mb)) s_StartQueue.Add(mb); }

@@ -83,13 +83,25 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) { return ComponentList.Where(type.IsInstanceOfType).ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(ComponentList.OfType<T>()); }
 
-        internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
+        /// <summary>This object and those below it, parents before children, in hierarchy order.</summary>
+        internal List<GameObject> SelfAndDescendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
-            yield return this;
-            foreach (var child in transform.Children.ToList())
-                foreach (var go in child.gameObject.SelfAndDescendants(includeInactive))
-                    yield return go;
+            var result = new List<GameObject>();
+            if (!includeInactive && !activeInHierarchy) return result;
+            var stack = new Stack<GameObject>();
+            stack.Push(this);
+            while (stack.Count > 0)
+            {
+                var go = stack.Pop();
+                result.Add(go);
+                var children = go.transform.Children;
+                for (int i = children.Count - 1; i >= 0; i--)
+                {
+                    var child = children[i].gameObject;
+                    if (includeInactive || child.activeSelf) stack.Push(child);
+                }
+            }
+            return result;
         }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }

@@ -192,7 +192,12 @@ namespace UnityEngine.SceneManagement
 
         internal static IEnumerable<GameObject> AllRoots() { return AllScenes().SelectMany(s => s.Roots).ToList(); }
 
-        internal static IEnumerable<GameObject> AllGameObjects() { return AllRoots().SelectMany(r => r.SelfAndDescendants(true)); }
+        internal static List<GameObject> AllGameObjects()
+        {
+            var all = new List<GameObject>();
+            foreach (var root in AllRoots()) all.AddRange(root.SelfAndDescendants(true));
+            return all;
+        }
 
         internal static void Reset()
         {

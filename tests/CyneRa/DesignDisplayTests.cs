@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using CyneRa.Common;
+using CyneRa.Legacy;
+using Tests.LegacySocial;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.CyneRaScenes
+{
+    /// <summary>
+    /// J73: the design display machine as the outfit loader's parts hold it (Player.DesignDisplayMachine), in the app
+    /// booted as the Player boots it, signed in, with the gateway on this machine answering the design preview.
+    /// </summary>
+    public class DesignDisplayTests
+    {
+        /// <summary>The gateway's PreviewDesign answer: the design's shapes as the data model serializer saves them, and its details.</summary>
+        static string PreviewReply(DesignInfo design)
+        {
+            var data = Convert.ToBase64String(design.ShapesToByteArray());
+            return "{\"result\":1,\"Data\":\"" + data + "\",\"DesignUID\":\"" + design.globalUID + "\",\"Type\":\"1\",\"OtherData\":\"\",\"ParentUID\":\"\"," +
+                   "\"DisplayName\":\"" + design.title + "\",\"language_code\":\"en\",\"PictureUrl\":\"\",\"ThumbnailUrl\":\"\",\"bg_color\":\"70C1BE\"," +
+                   "\"OwnerUID\":\"42\",\"OwnerName\":\"maker42\",\"OwnerPictureUrl\":\"\",\"Likes\":\"0\",\"ViewCount\":\"0\",\"Comments\":\"0\",\"Description\":\"\"," +
+                   "\"CreationDate\":\"2024-03-01 10:00:00\",\"ModificationDate\":\"2024-03-02 10:00:00\",\"IsCustomisable\":\"t\",\"IsShared\":\"t\"}";
+        }
+
+        /// <summary>The app booted and signed in (user 42, online), the gateway answering with the given function, and a copy of the machine at a place in the world.</summary>
+        static DesignDisplayFSM Boot(TestServer server, Func<TestServer.Request, string> gateway)
+        {
+            server.Answer = gateway;
+            Tests.Planet.PlanetSceneFixture.BootToHome();
+            var social = SocialManager.Instance;
+            social.m_bIsLoggedIn = true;
+            social.m_bIsConnectedToInternet = true;
+            social.offlineFromLogin = false;
+            social.m_nUserID = 42;
+            social.m_sUsername = "maker42";
+            MakerAssets.Instance.SetPaths(false);
+            // The design's shape kind is in the shape store, as a shape pack gives it.
+            Tests.LegacyEditor.EditorScenes.Cube();
+
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var machine = UnityEngine.Object.Instantiate(Player.DesignDisplayMachine.Template(prefabs.transform));
+            machine.transform.position = new Vector3(5f, 0f, 2f);
+            EngineLoop.Frame();
+            return machine.GetComponent<DesignDisplayFSM>();
+        }
+
+        static DesignInfo Tower()
+        {
+            var design = new DesignInfo { globalUID = "D-7", title = "Tower", designType = EnuDesignType.Shaper };
+            design.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
+            return design;
+        }
+
+        [Fact]
+        public void ADesignIsFetchedBuiltFromItsShapesCombinedIntoOneLODObjectAndDisposed()
+        {
+            using var server = new TestServer();
+            var fsm = Boot(server, r => r.Method == "PreviewDesign" ? PreviewReply(Tower()) : "{\"result\":1}");
+            GameObject lod = null;
+            bool sequenceDone = false, disposed = false, failed = false;
+            fsm.OnStandaloneLODCreated += (caller, created) => lod = created;
+            fsm.OnDisposed += caller => disposed = true;
+            fsm.OnThrowError += caller => failed = true;
+
+            fsm.LoadDesign("request-1", "D-7", new DesignDisplayFSMSettings { standaloneLOD = true, enableCollision = true, onSequenceCompleteAction = () => sequenceDone = true });
+            Assert.True(EngineLoop.RunUntil(() => sequenceDone || failed, 600), Tests.Planet.PlanetSceneFixture.Errors());
+            Assert.False(failed);
+            Assert.Equal("D-7", server.Calls("PreviewDesign").Single().Form["DesignUID"]);
+
+            // The shapes were built under the design root from the fetched data, then replaced by one combined mesh,
+            // which the LOD state gave an object of its own where the machine stands, with a collider.
+            var design = (DesignInfo)fsm.GetDataFromBlackboard(DesignDisplayFSMConstants.DesignDisplayFSM_DesignInfo);
+            Assert.Equal("Tower", design.title);
+            var designRoot = (Transform)fsm.GetDataFromBlackboard(DesignDisplayFSMConstants.DesignDisplayFSM_DesignRoot);
+            Assert.False(designRoot.gameObject.activeSelf);
+            Assert.Single(designRoot.GetComponentsInChildren<ViewShape>(true));
+            Assert.NotNull(lod);
+            var filter = lod.GetComponentInChildren<MeshFilter>();
+            Assert.Equal(12, filter.sharedMesh.triangles.Length / 3);
+            Assert.Equal(new Vector3(2f, 2f, 2f), filter.sharedMesh.bounds.size);
+            Assert.NotNull(lod.GetComponentInChildren<MeshCollider>());
+            Assert.True(Vector3.Distance(new Vector3(5f, 0f, 2f), lod.transform.position) < 0.01f);
+            Assert.Equal(DesignDisplayState_Idle.StateName, fsm.CurrentState.GetStateName);
+
+            // Unloading disposes the built shapes and the combined mesh and returns to idle.
+            var combined = (Transform)fsm.GetDataFromBlackboard(DesignDisplayFSMConstants.DesignDisplayFSM_CombinerRoot);
+            fsm.UnloadDesign();
+            EngineLoop.Frames(2);
+            Assert.True(disposed);
+            Assert.Empty(designRoot.GetComponentsInChildren<ViewShape>(true));
+            Assert.True(combined == null);
+            Assert.Equal("Tower", design.title);
+            Assert.Single(design.shapeList);
+            Assert.Equal(DesignDisplayState_Idle.StateName, fsm.CurrentState.GetStateName);
+        }
+
+        [Fact]
+        public void ARefusedPreviewOrAMissingDesignIdEndsTheRunInError()
+        {
+            using var server = new TestServer();
+            var fsm = Boot(server, r => r.Method == "PreviewDesign" ? "{\"result\":0,\"msg\":\"Design not found\"}" : "{\"result\":1}");
+            int errors = 0;
+            GameObject lod = null;
+            fsm.OnThrowError += caller => errors++;
+            fsm.OnStandaloneLODCreated += (caller, created) => lod = created;
+
+            fsm.LoadDesign("request-1", "", new DesignDisplayFSMSettings());
+            Assert.Equal(1, errors);
+            Assert.Empty(server.Calls("PreviewDesign"));
+
+            fsm.LoadDesign("request-2", "D-404", new DesignDisplayFSMSettings { standaloneLOD = true });
+            Assert.True(EngineLoop.RunUntil(() => errors == 2, 600));
+            Assert.Single(server.Calls("PreviewDesign"));
+            Assert.Null(lod);
+            Assert.Equal(DesignDisplayState_Idle.StateName, fsm.CurrentState.GetStateName);
+        }
+    }
+}

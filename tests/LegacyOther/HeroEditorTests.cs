@@ -1,0 +1,102 @@
+using System.Linq;
+using CyneRa.Legacy;
+using DataModel;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J51: the hero editor puts a part on the hero's record, colours its skin, and prices the look from its parts.</summary>
+    public class HeroEditorTests
+    {
+        /// <summary>A hero part in the shape store: a mesh of its slot, with its price and owner.</summary>
+        static DataModelMesh Part(string uid, MeshType slot, int cost, int originalCost, int owner)
+        {
+            var mesh = LegacyOtherScenes.Cube(uid);
+            mesh.meshType = slot;
+            mesh.cost = cost;
+            mesh.originalCost = originalCost;
+            mesh.ownerID = owner;
+            return mesh;
+        }
+
+        /// <summary>A part as the hero shows it in its slot.</summary>
+        static void Wear(DataModelMesh mesh)
+        {
+            var part = new GameObject(mesh.uniqueID).AddComponent<HeroPart>();
+            part.meshUid = mesh.uniqueID;
+            HeroEditor.Instance.displayedParts[(int)mesh.meshType - 100] = part.gameObject;
+        }
+
+        [Fact]
+        public void TheLookIsPricedFromItsParts()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var editor = HeroEditor.Instance;
+            var me = SocialManager.Instance.m_nUserID;
+            // Hair another maker sells for 10; eyes of the user's own, made for 3 and sold for 5; a free stock nose.
+            Wear(Part("hair-1", MeshType.HeroHair, 10, 10, me + 1));
+            Wear(Part("eye-1", MeshType.HeroEye, 5, 3, me));
+            Wear(Part("nose-1", MeshType.HeroNose, 4, 4, -1));
+            editor.meshPriceInput.value = "30";
+
+            editor.ShowMinimumPriceDetailPanel();
+
+            Assert.True(editor.minimumPriceDetailPanel.activeSelf);
+            Assert.Equal("10\n5\n-\n\n15", editor.minimumPriceDetailPartsPriceLabel.text);
+            Assert.Equal("10\n3\n-\n\n13", editor.minimumPriceDetailPartsCostLabel.text);
+            Assert.Equal("-\n2\n-\n\n2", editor.minimumPriceDetailPartsProfitLabel.text);
+            Assert.Equal("30", editor.minimumPriceDetailPartsSellPriceLabel.text);
+            Assert.Equal("15", editor.minimumPriceDetailPartsSellProfitLabel.text);
+            Assert.Equal("17", editor.minimumPriceDetailPartsYouGetLabel.text);
+
+            // The price goes up by one, to fifty at most; the table follows.
+            editor.PlusPriceButtonPressed();
+            Assert.Equal("31", editor.meshPriceInput.value);
+            Assert.Equal("18", editor.minimumPriceDetailPartsYouGetLabel.text);
+            editor.meshPriceInput.value = "50";
+            editor.PlusPriceButtonPressed();
+            Assert.Equal("50", editor.meshPriceInput.value);
+            Assert.True(string.IsNullOrEmpty(LegacyOtherScenes.Report()), LegacyOtherScenes.Report());
+        }
+
+        [Fact]
+        public void APartAndASkinColourGoOnTheUsersHero()
+        {
+            LegacyOtherScenes.OpenEditor();
+            var editor = HeroEditor.Instance;
+            // The user's hero, as the gallery holds the user's own designs.
+            var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero() };
+            DesignManager.Instance.ownedDesigns.Add(hero.globalUID, hero);
+            // Hair another maker made (a design of theirs), among the hair the slot offers.
+            var hair = Part("hair-1", MeshType.HeroHair, 10, 10, 77);
+            hair.designUid = "hair-design-1";
+            MeshManager.Instance.initialHeroMeshUids.Add(hair.uniqueID);
+
+            // The profile's hero button opens the hero in the editor; the hair tab lists the hair; a press on one wears it.
+            UserSettings.Instance.OnShowHeroClicked();
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), LegacyOtherScenes.Report());
+            editor.SlotSelected("Hair");
+            EngineLoop.Frames(5);
+            var button = editor.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == "hair-1");
+            button.GetComponent<UIButton>().OnClick();
+            // A skin swatch pressed.
+            var swatch = editor.skinButtonParent.GetChild(2).GetComponentInChildren<UISprite>();
+            var skin = swatch.color;
+            editor.SetSkinColourButtonPressed(swatch);
+
+            var part = Assert.Single(hero.heroData.parts);
+            Assert.Equal("hair-1", part.meshUID);
+            Assert.Equal(77, part.meshUserId);
+            Assert.Equal("hair-1", editor.displayedParts[0].name);
+            Assert.Equal(skin, ReferenceManagerSplash.Instance.editorHero.skinColour);
+            Assert.Equal(skin, ReferenceManagerSplash.Instance.editorHero.GetComponentInChildren<Renderer>().materials[1].color);
+            Assert.Equal((Color32)skin, DataModelShape.SerializableColorToColor32(hero.heroData.skinColor));
+            // Undo puts the colour back.
+            ShapeManager.Instance.Undo();
+            EngineLoop.Frames(5);
+            Assert.Equal(Color.white, ReferenceManagerSplash.Instance.editorHero.skinColour);
+            Assert.True(string.IsNullOrEmpty(LegacyOtherScenes.Report()), LegacyOtherScenes.Report());
+        }
+    }
+}

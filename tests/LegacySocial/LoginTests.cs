@@ -1,0 +1,125 @@
+using System;
+using System.Linq;
+using CyneRa.Legacy;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.LegacySocial
+{
+    /// <summary>J46: the login screen, as the Player opens it (persistent scene, splash, login scene), against a test server.</summary>
+    public class LoginTests : IDisposable
+    {
+        readonly TestServer _server = new TestServer();
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            LegacyScenes.Cleanup();
+        }
+
+        static void Boot()
+        {
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+        }
+
+        [Fact]
+        public void TheSavedUserIsRestoredAndItsLoginFormSentOnceTheServerAnswers()
+        {
+            const string hash = LegacyScenes.PasswordHash;
+            // The reset gives a fresh data folder: the saved user goes into the new one.
+            EngineLoop.Reset();
+            // A name no earlier run has left as a local (offline) user.
+            string name = "maker" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            PlayerPrefs.SetString("Username", name);
+            PlayerPrefs.SetString("PasswordHash", hash);
+            PlayerPrefs.SetInt("AutoLogin", 1);
+            Boot();
+
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Any(), 3000));
+            var form = _server.Calls("LoginUser").First().Form;
+            Assert.Equal(name, form["username"]);
+            Assert.Equal(SocialManager.Instance.GetMd5Hash(form["token"] + hash), form["password"]);
+            Assert.Equal(name, LoginManager.Instance.usernameInputText);
+            Assert.EndsWith("/gateway.php", _server.Calls("LoginUser").First().Path);
+        }
+
+        [Fact]
+        public void TheServersLoginReplyLogsTheUserInAndFillsTheirProfile()
+        {
+            LegacyScenes.LoginOnline(_server, "rocketmaker", 4242);
+
+            var social = SocialManager.Instance;
+            Assert.True(SocialManager.IsLoggedIn);
+            Assert.Equal(4242, social.m_nUserID);
+            Assert.Equal("session-4242", social.m_sSessionToken);
+            Assert.Equal("rocketmaker@school.example", social.m_sEmail);
+            Assert.Equal(4242, PlayerPrefs.GetInt("UserID"));
+            Assert.Equal("rocketmaker", UserSettings.Instance.profileUsernameLabel.text);
+            Assert.Equal("3", UserSettings.Instance.profileSettingsLevelNumLabel.text);
+            Assert.Equal("Builder", UserSettings.Instance.profileSettingsLevelNameLabel.text);
+            Assert.True(social.worldAvailableForUser);
+            Assert.Contains("rocketmaker", LoginManager.Instance.usernameListStep1[LoginManager.Instance.visibleIdx].items);
+            // The home screen asks for the user's own designs once logged in.
+            Assert.NotEmpty(_server.Calls("GetOwnedDesigns"));
+        }
+
+        [Fact]
+        public void TheLoginScreensButtonsSendTheTypedNameAndPassword()
+        {
+            EngineLoop.Reset();
+            _server.Answer = r => LegacyScenes.Gateway(r, "typedmaker", 77, _server.Address);
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
+            EngineLoop.Frames(30);
+
+            const string root = "Cameras/LoginScreenCamera/LoginUI/";
+            Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            Assert.True(LoginManager.Instance.loginUserPanel.activeSelf);
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput typedmaker");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput secret-pw");
+
+            var form = LegacyScenes.WaitForCall(_server, "LoginUser").Form;
+            Assert.Equal("typedmaker", form["username"]);
+            Assert.Equal(SocialManager.Instance.GetMd5Hash(form["token"] + SocialManager.Instance.GetMd5Hash("secret-pw")), form["password"]);
+            Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance.isLoggedIn, 600));
+            Assert.Equal(77, SocialManager.Instance.m_nUserID);
+        }
+        [Fact]
+        public void LoggingOutTellsTheServerForgetsTheSavedPasswordAndShowsTheLoginScreen()
+        {
+            LegacyScenes.LoginOnline(_server);
+
+            LoginManager.Instance.LogOut();
+
+            LegacyScenes.WaitForCall(_server, "LogoutUser");
+            Assert.False(SocialManager.IsLoggedIn);
+            Assert.Equal("", PlayerPrefs.GetString("PasswordHash"));
+            Assert.Equal(0, PlayerPrefs.GetInt("AutoLogin"));
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
+        }
+
+        [Fact]
+        public void AWrongPasswordKeepsTheUserLoggedOut()
+        {
+            EngineLoop.Reset();
+            _server.Answer = r => r.Method == "LoginUser" ? "{\"result\":0,\"msg\":\"Password incorrect\"}" : LegacyScenes.Gateway(r, "x", 1, _server.Address);
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
+            EngineLoop.Frames(30);
+
+            const string root = "Cameras/LoginScreenCamera/LoginUI/";
+            Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput typedmaker");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput wrong-pw");
+            LegacyScenes.WaitForCall(_server, "LoginUser");
+            EngineLoop.Frames(60);
+
+            Assert.False(SocialManager.IsLoggedIn);
+            Assert.False(HandleSocialEvents.Instance.isLoggedIn);
+            Assert.Equal(0, SocialManager.Instance.m_nUserID);
+            Assert.Empty(_server.Calls("GetOwnedDesigns"));
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System.Linq;
+using Sketch.Components;
+using Sketch.Core;
+using Sketch.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests.Sketch
+{
+    /// <summary>J64: the tools that work on several solids or make new ones (group, pattern, bevel, boolean), driven through their panels.</summary>
+    public class ToolSetTests
+    {
+        static SolidShape[] Solids() { return DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>(); }
+
+        static void Undo()
+        {
+            SketchHarness.Shortcut(KeyCode.Z);
+            EngineLoop.RunFor(1f);
+        }
+
+        static T Panel<T>() where T : Component
+        {
+            var panel = Object.FindObjectOfType<T>();
+            Assert.NotNull(panel);
+            return panel;
+        }
+
+        static void Press(Component panel, string button) { SketchHarness.ClickUI(SketchHarness.Field<Button>(panel, button).gameObject); }
+
+        [Fact]
+        public void GroupingTwoSolidsGivesThemOneGroupAndUndoUngroupsThem()
+        {
+            SketchHarness.OpenNewSketch();
+            var a = SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(0, 0, 1), 2f);
+            var b = SketchHarness.DrawAndExtrudeBox(new Vector3(1, 0, -1), new Vector3(3, 0, 1), 2f);
+            SketchHarness.ToolButton(SketchStateType.Group3DShape);
+            Assert.Equal(SketchStateType.Group3DShape, DrawingManager.CurrentSketchState);
+            SketchHarness.Click(new Vector3(-1, 2, 0));
+            SketchHarness.Click(new Vector3(2, 2, 0));
+            Press(Panel<StereoView_GroupToolPanelUI>(), "_confirmBtn");
+
+            string Group(SolidShape s) => s.LocalSketchViewShape.dataModelShape.modelBase.groupUID;
+            Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
+            Assert.False(string.IsNullOrEmpty(Group(a)));
+            Assert.Equal(Group(a), Group(b));
+
+            Undo();
+            Assert.All(Solids(), s => Assert.True(string.IsNullOrEmpty(Group(s))));
+        }
+
+        [Fact]
+        public void ALinearPatternOfThreeMakesCopiesAlongXAndUndoRemovesThem()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(0, 0, 1), 2f);
+            SketchHarness.ToolButton(SketchStateType.Pattern3DShape);
+            SketchHarness.Click(new Vector3(-1, 2, 0));
+            var panel = Panel<StereoView_PatternUI>();
+            SketchHarness.TypeUI(SketchHarness.Field<TMPro.TMP_InputField>(panel, "_countInput"), "3");
+            // The panel shows millimetres (a sketch unit is a centimetre): 30 mm apart.
+            Assert.Equal(MeasurementUnit.Millimeter, DrawingManager.CurrentMeasurementUnit);
+            SketchHarness.TypeUI(SketchHarness.Field<TMPro.TMP_InputField>(panel, "_spacingInput"), "30");
+            Press(panel, "_confirmButton");
+
+            var xs = Solids().Select(s => Mathf.Round(s.transform.position.x * 100) / 100).OrderBy(x => x).ToArray();
+            Assert.Equal(new[] { 0f, 3f, 6f }, xs);
+            Undo();
+            Assert.Single(Solids());
+        }
+
+        [Fact]
+        public void BevellingATopEdgeReplacesTheSolidWithABevelledOneAndUndoBringsItBack()
+        {
+            SketchHarness.OpenNewSketch();
+            var box = SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
+            int boxVertices = box.AttachedMeshFilter.sharedMesh.vertexCount;
+            SketchHarness.ToolButton(SketchStateType.Bevel);
+            var panel = Panel<StereoView_BevelToolPanelUI>();
+            // The solid, then its top front edge.
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            Assert.Same(box, ((global::Sketch.Core.FSM.SketchDrawingState_Bevel)DrawingManager.SketchStateHandler.CurrentState).SelectedShape);
+            SketchHarness.Click(new Vector3(0, 2, -1));
+            Assert.Equal("1 edge", SketchHarness.Field<TMPro.TextMeshProUGUI>(panel, "_edgeCountText").text);
+            SketchHarness.TypeUI(SketchHarness.Field<TMPro.TMP_InputField>(panel, "_amountInputField"), "0.5");
+            Press(panel, "_applyButton");
+
+            Assert.True(EngineLoop.RunUntil(() => DrawingManager.CurrentSketchState == SketchStateType.Move3DShape, 600), SketchHarness.Dump());
+            var bevelled = Assert.Single(Solids().Where(s => s.gameObject.activeInHierarchy));
+            Assert.NotSame(box, bevelled);
+            var bounds = ModellingTests.WorldBounds(bevelled);
+            Assert.Equal(4f, bounds.size.x, 2);
+            Assert.Equal(2f, bounds.size.y, 2);
+            // The chamfer cuts the edge: the front face no longer reaches the top.
+            var mesh = bevelled.AttachedMeshFilter.sharedMesh;
+            Assert.DoesNotContain(mesh.vertices.Select(v => bevelled.transform.TransformPoint(v)), v => Mathf.Abs(v.z + 1) < 0.01f && Mathf.Abs(v.y - 2) < 0.01f);
+            Assert.Contains(mesh.vertices.Select(v => bevelled.transform.TransformPoint(v)), v => Mathf.Abs(v.z + 0.5f) < 0.01f && Mathf.Abs(v.y - 2) < 0.01f);
+
+            Undo();
+            Assert.Equal(boxVertices, Assert.Single(Solids().Where(s => s.gameObject.activeInHierarchy)).AttachedMeshFilter.sharedMesh.vertexCount);
+        }
+    }
+}

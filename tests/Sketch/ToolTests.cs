@@ -1,0 +1,94 @@
+using System.Linq;
+using Sketch.Components;
+using Sketch.Core;
+using Sketch.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests.Sketch
+{
+    /// <summary>J64: the 3D tools, opened from the left toolbar, change the solids; the 3D undo puts them back.</summary>
+    public class ToolTests
+    {
+        static SolidShape Box()
+        {
+            SketchHarness.OpenNewSketch();
+            var solid = SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
+            SketchHarness.ToolButton(SketchStateType.Move3DShape);
+            Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
+            return solid;
+        }
+
+        [Fact]
+        public void DraggingASolidWithTheMoveGizmoMovesItAndUndoPutsItBack()
+        {
+            var solid = Box();
+            // The press on the box's top face picks it up; the drag moves it over that face's plane.
+            SketchHarness.Drag(new Vector3(0, 2, 0), new Vector3(1, 2, 0));
+            Assert.InRange(solid.transform.position.x, 0.8f, 1.05f);
+            Assert.Equal(0f, solid.transform.position.y, 2);
+            Assert.Equal(0f, solid.transform.position.z, 2);
+
+            Undo();
+            Assert.Equal(0f, Solid().transform.position.x, 2);
+        }
+
+        [Fact]
+        public void TheRotateAndScaleGizmosTurnAndGrowTheSelectedSolidAndUndoPutsThemBack()
+        {
+            var solid = Box();
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            Assert.True(solid.IsSelected);
+
+            // Rotate: a drag inside the gizmo's sphere turns the solid freely.
+            SketchHarness.ToolButton(SketchStateType.Rotate3DShape);
+            SketchHarness.Drag(new Vector3(1.5f, 2, 0), new Vector3(1.5f, 2, 1));
+            Assert.True(Quaternion.Angle(Quaternion.identity, solid.transform.rotation) > 10f);
+            Undo();
+            solid = Solid();
+            Assert.True(Quaternion.Angle(Quaternion.identity, solid.transform.rotation) < 0.5f);
+
+            // Scale: the handle on the box's +X side dragged a unit outward grows it evenly about its pivot.
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            SketchHarness.ToolButton(SketchStateType.Scale3DShape);
+            var handle = Object.FindObjectsOfType<RuntimeGizmos.GizmoHandleTag>()
+                .Where(t => t.Kind == RuntimeGizmos.GizmoHandleKind.ScaleCube && t.GetComponent<Collider>().enabled)
+                .Select(t => t.GetComponent<Collider>().bounds.center).OrderByDescending(c => c.x).First();
+            SketchHarness.Drag(handle, handle + Vector3.right);
+            Assert.InRange(solid.transform.localScale.x, 1.1f, 2f);
+            Assert.Equal(solid.transform.localScale.x, solid.transform.localScale.y, 3);
+            Undo();
+            Assert.Equal(1f, Solid().transform.localScale.x, 3);
+        }
+
+        [Fact]
+        public void TheColourToolRecoloursThePickedSolidAndUndoPutsTheColourBack()
+        {
+            var solid = Box();
+            Color before = solid.LocalSketchViewShape.GetColour();
+            SketchHarness.ToolButton(SketchStateType.Change3DShapeColor);
+            Assert.Equal(SketchStateType.Change3DShapeColor, DrawingManager.CurrentSketchState);
+            var panel = Object.FindObjectOfType<StereoView_ColorToolPanelUI>();
+            Assert.NotNull(panel);
+
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            Assert.Same(solid, panel.SelectedSolidShape);
+            SketchHarness.Field<FlexibleColorPicker>(panel, "_localColorPicker").SetColor(Color.red);
+            SketchHarness.ClickUI(SketchHarness.Field<Button>(panel, "_applyBtn").gameObject);
+            Assert.Equal(Color.red, solid.LocalSketchViewShape.GetColour());
+
+            Undo();
+            Assert.Equal(before, Solid().LocalSketchViewShape.GetColour());
+        }
+
+        static SolidShape Solid() { return Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>()); }
+
+        /// <summary>The 3D undo shortcut, and the time its tween takes to put the shape back.</summary>
+        static void Undo()
+        {
+            SketchHarness.Shortcut(KeyCode.Z);
+            EngineLoop.RunFor(1f);
+        }
+    }
+}
