@@ -293,7 +293,7 @@ namespace DataModel
         [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
         [ProtoEnum] Background = 124, [ProtoEnum] Base = 125, [ProtoEnum] Basic = 126,
         [ProtoEnum] BasicHeroFace = 127, [ProtoEnum] BasicHeroHead = 128, [ProtoEnum] Beard = 129,
-        [ProtoEnum] Blank2 = 130, [ProtoEnum] Blocks = 131, [ProtoEnum] Body = 132,
+        [ProtoEnum] Blank2 = 130, [ProtoEnum] Blocks = 131, [ProtoEnum] Body = HeroCostume,
         [ProtoEnum] COSTUME = 107, [ProtoEnum] COSTUME_ANIMAL = 110, [ProtoEnum] COSTUME_BACK = 108,
         [ProtoEnum] COSTUME_HAND = 109, [ProtoEnum] COSTUME_HEAD = 106,
         [ProtoEnum] COSTUME_SHIELD = 114, [ProtoEnum] Capture = 139, [ProtoEnum] Classic = 140,

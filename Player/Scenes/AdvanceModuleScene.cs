@@ -259,7 +259,15 @@ namespace Player
             }
             if (hierarchy != null)
             {
-                Set(hierarchy, "_itemPrefab", Template("HierarchyItem", templates, "Sketch.UI.Hierarchy.HierarchyItemUI"));
+                var item = Template("HierarchyItem", templates, "Sketch.UI.Hierarchy.HierarchyItemUI");
+                // The row: its name label, the field a rename types into, the select toggle and the rename and eye buttons.
+                var itemUI = item.GetComponent(Find("Sketch.UI.Hierarchy.HierarchyItemUI"));
+                Set(itemUI, "_nameText", MakeUI("Name", item.transform).AddComponent<TMPro.TextMeshProUGUI>());
+                Set(itemUI, "_nameInput", MakeUI("NameInput", item.transform).AddComponent<TMPro.TMP_InputField>());
+                Set(itemUI, "_selectToggle", MakeUI("SelectToggle", item.transform).AddComponent<UnityEngine.UI.Toggle>());
+                foreach (var field in new[] { "_renameButton", "_visibilityButton" })
+                    Set(itemUI, field, MakeUI(field.TrimStart('_'), item.transform).AddComponent<UnityEngine.UI.Button>());
+                Set(hierarchy, "_itemPrefab", item);
                 Set(hierarchy, "_contentParent", MakeUI("Content", hierarchyPanel.transform).transform);
                 Set(hierarchy, "_rootCanvas", canvas.GetComponent<Canvas>());
                 var ghost = MakeUI("DragGhost", templates);

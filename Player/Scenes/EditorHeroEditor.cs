@@ -14,7 +14,7 @@ namespace Player
         {
             var heroType = Find("CyneRa.Legacy.HeroEditor");
             var hero = heroType != null ? (Component)UnityEngine.Object.FindObjectOfType(heroType) : null;
-            if (hero == null) return;
+            if (hero == null || Get(hero, "heroFinishPanel") != null) return; // (built already, with the home scene)
 
             // (Active: HeroEditor.Awake takes its button with GetComponentInChildren, which skips inactive objects.)
             var finish = MakeUI("HeroFinishPanel", hero.transform);

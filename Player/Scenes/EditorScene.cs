@@ -17,13 +17,6 @@ namespace Player
     {
         public const string Name = "Maker3DEditor";
 
-        static void TrySet(Component target, string member, object value)
-        {
-            if (target == null) return;
-            try { Set(target, member, value); }
-            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
-        }
-
         /// <summary>A component of the given type, unless one is already in the loaded scenes.</summary>
         static Component AddOnce(Transform parent, string typeName)
         {
@@ -336,7 +329,7 @@ namespace Player
             // The hero editor's panels.
             EditorHeroEditor.Build(held.transform);
             // The replayer's UI.
-            EditorReplayer.Build(held.transform);
+            EditorReplayer.Build(root.transform, held.transform);
 
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var holder in new[] { root, held })

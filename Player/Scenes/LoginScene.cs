@@ -196,7 +196,8 @@ namespace Player
             Add(MakeUI("HomeMenu", popupsCamera.transform), "CyneRa.Legacy.HomeMenu");
 
             var loginRoot = MakeUI("LoginUI", loginCamera.transform);
-            var login = Add(loginRoot, "CyneRa.Legacy.LoginManager");
+            // LoginManager itself stays active when the login screen hides: replies come to it after the login too (a sync's login).
+            var login = Add(Make("LoginManager", managers.transform), "CyneRa.Legacy.LoginManager");
             var panels = new[] { MakeUI("LoginOptionsPanel", loginRoot.transform), MakeUI("LoginOptionsPanelSmall", loginRoot.transform, false) };
             TrySet(login, "loginOptionFirstPanels", panels);
             TrySet(login, "loginOrNewPanel", panels[0]);
@@ -270,6 +271,25 @@ namespace Player
                 var model = Make(maker, prefabs.transform);
                 Make("Model", model.transform).AddComponent<Animator>();
                 Resources.Register("masked_makers/" + maker, model);
+            }
+
+            // The class login screen: the class's students in a scrolled grid, one card each (the card's button picks the
+            // student named on its label).
+            var studentType = Find("CyneRa.Legacy.StudentDetails");
+            if (studentType != null)
+            {
+                var mass = MakeUI("MassLoginScreen", loginRoot.transform, false);
+                var students = MakeUI("StudentsScrollView", mass.transform);
+                students.AddComponent<UIPanel>();
+                students.AddComponent<UIScrollView>();
+                TrySet(login, "massLoginScreen", mass);
+                TrySet(login, "studentsGrid", MakeUI("StudentsGrid", students.transform).AddComponent<UIGrid>());
+                var card = MakeUI("StudentDetails", prefabs.transform);
+                var student = card.AddComponent(studentType);
+                Button("Button", card.transform, null, null);
+                TrySet(student, "labelName", MakeUI("LabelName", card.transform).AddComponent<UILabel>());
+                SceneReferences.Fill(student, 0);
+                TrySet(login, "studentDetailsPrefab", card);
             }
 
             // The profile's points bars: sliders with their fill sprite.
@@ -354,7 +374,26 @@ namespace Player
                 TrySet(popups, "popupInfoPrefab", info);
             }
 
+            // The loading indicator the login screen and the popups copy over the screen: a dimmed background and a spinner.
+            var indicatorType = Find("CyneRa.Legacy.LoadingIndicator");
+            if (popups != null && indicatorType != null)
+            {
+                var indicator = MakeUI("LoadingIndicator", prefabs.transform);
+                indicator.AddComponent<UIPanel>();
+                var loading = indicator.AddComponent(indicatorType);
+                TrySet(loading, "background", MakeUI("Background (Overlay)", indicator.transform).AddComponent<UISprite>());
+                TrySet(loading, "spinner", MakeUI("Sprite(LoadingIndicator)", indicator.transform).AddComponent<UISprite>());
+                TrySet(popups, "loadingIndicatorPrefab", indicator);
+            }
+
             if (popups != null) AccountPopups(popups, settings, prefabs.transform);
+            // The popup that syncs a local (offline) user to an account on the server.
+            var sync = popups != null ? Prefab(prefabs.transform, "PopupSyncUser", "CyneRa.Legacy.PopupSyncUser") : null;
+            if (sync != null)
+            {
+                SceneReferences.Fill(sync, 0);
+                TrySet(popups, "syncUserPopup", sync.gameObject);
+            }
             // Choosing who may comment tells the server.
             if (settings != null)
             {
@@ -424,6 +463,10 @@ namespace Player
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : new string[0]);
+            // The objects made for the login manager's references belong to the login screen: they hide with it.
+            var madeForLogin = new List<Transform>();
+            foreach (Transform child in login.transform) madeForLogin.Add(child);
+            foreach (var child in madeForLogin) child.SetParent(loginRoot.transform, false);
             // The scene's cameras: the four above and the design-bounds and manipulation-controls cameras (the advance module turns off the sixth).
             TrySet(references, "sceneCameras", new List<Camera> { loginCamera, popupsCamera, homeCamera, shapesCamera,
                 (Camera)Get(references, "designBoundsCamera"), (Camera)Get(references, "manipulationControlsCamera") });

@@ -42,13 +42,6 @@ namespace Player
         /// <summary>The last built scene's parts.</summary>
         public static Parts Last { get; private set; }
 
-        static void TrySet(Component target, string member, object value)
-        {
-            if (target == null) return;
-            try { Set(target, member, value); }
-            catch (MissingMemberException) { Console.WriteLine("[Player] " + target.GetType().Name + "." + member + " is not in the build."); }
-        }
-
         static T Asset<T>(string name) where T : ScriptableObject
         {
             var asset = ScriptableObject.CreateInstance<T>();
@@ -411,7 +404,7 @@ namespace Player
             // Players: the spawn manager asks FishNet for the local player's network object and puts the character on it.
             var spawn = Handler(parts, "PlanetPlayerSpawnManager", "CyneRa.PlanetCollabScene.PlanetPlayerControlSystem.PlanetPlayerSpawnManager", handlers);
             parts.SpawnManager = spawn;
-            TrySet(spawn, "_playerCharPrefab", PlayerPrefab(parts));
+            TrySet(spawn, "_playerCharPrefab", PlayerPrefab(parts, memoryTable));
             TrySet(spawn, "m_camera", parts.Camera);
             TrySet(spawn, "_fishNetClientEventNotifier", parts.FishNetClient);
 
@@ -447,7 +440,39 @@ namespace Player
             foreach (var profile in new[] { "_desginProfile", "_playerProfile", "_selectedProfile", "_selectedAndHighlightedProfile" })
                 TrySet(highlight, profile, ScriptableObject.CreateInstance<HighlightPlus.HighlightProfile>());
 
-            Handler(parts, "PlanetCollabPingHandler", "CyneRa.PlanetCollabScene.PlanetPlayerCommunication.PlanetCollabPingHandler", handlers);
+            // Pings of other players: the ping effect (a trail falling onto the spot, then a burst) and its sound.
+            var ping = Handler(parts, "PlanetCollabPingHandler", "CyneRa.PlanetCollabScene.PlanetPlayerCommunication.PlanetCollabPingHandler", handlers);
+            if (ping != null)
+            {
+                var effect = Make("PingEffect", parts.Prefabs);
+                var pingEffect = Add(effect, "CyneRa.PlanetCollabScene.PlanetPlayerCommunication.PingEffect");
+                TrySet(pingEffect, "_trail", Make("Trail", effect.transform).AddComponent<TrailRenderer>());
+                TrySet(pingEffect, "_burstParticle", Make("Burst", effect.transform).AddComponent<ParticleSystem>());
+                TrySet(pingEffect, "_height", 5f);
+                TrySet(pingEffect, "_trailDuration", 0.3f);
+                TrySet(pingEffect, "_burstDelay", 0.3f);
+                TrySet(ping, "_pingPrefab", effect);
+                var emitter = Add(ping.gameObject, "CyneRa.PlanetCollabScene.AudioSystem.PlanetCollab_AudioEventEmitter");
+                var audioEvents = Find("CyneRa.PlanetCollabScene.AudioSystem.AudioEvents");
+                if (audioEvents != null) TrySet(emitter, "_eventToFire", Enum.Parse(audioEvents, "Ping"));
+                TrySet(emitter, "_externalEventNotifier", parts.External);
+                TrySet(ping, "_audioEventEmitter", emitter);
+            }
+            // Particle effects the planet asks for by name (a design added, loaded, disposed; a player joining, leaving):
+            // each a particle object that clears itself after two seconds.
+            var particles = Handler(parts, "PlanetParticleSystemHandler", "CyneRa.PlanetCollabScene.PlanetParticleSystem.PlanetParticleSystemHandler", handlers);
+            if (particles != null)
+            {
+                var templates = (System.Collections.IDictionary)Get(particles, "_particleTemplatesDict");
+                foreach (var name in new[] { "AddDesign", "LoadDesign", "LoadDesignComplete", "DisposingDesign", "PlayerJoinPlanet", "PlayerLeavePlanet", "DesignStartCulling", "DesignStartDeCulling" })
+                {
+                    var effect = Make("Particle_" + name, parts.Prefabs);
+                    effect.AddComponent<ParticleSystem>();
+                    Add(effect, "CyneRa.PlanetCollabScene.PlanetParticleSystem.PlanetParticleUnit");
+                    templates["ParticleName_" + name] = SceneBuilder.Asset("CyneRa.PlanetCollabScene.PlanetParticleSystem.PlanetParticleEffect", name,
+                        ("effectPrefab", effect), ("IsAutoDestory", true), ("AutoDestoryTime", 2f));
+                }
+            }
             var postProcess = Handler(parts, "PlanetCollabPostProcess", "CyneRa.PlanetCollabScene.PlanetCollab_PostProcessEventHandler", handlers);
             if (postProcess != null) postProcess.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
             var fog = Handler(parts, "PlanetCollabFog", "CyneRa.PlanetCollabScene.Fog.PlanetCollab_FogHandler", handlers);
@@ -497,26 +522,28 @@ namespace Player
         /// <summary>
         /// The design display machine each design object copies: idle, then preload (the planet's, which also checks the
         /// local LOD cache), mesh combine and the standalone LOD (the planet's LOD runtime on a mesh of its own), and dispose.
+        /// The outfit loader's machine (outfit): the common preload and mesh combine, and the planet's outfit LOD.
         /// </summary>
-        static GameObject DesignDisplayTemplate(Parts parts, ScriptableObject memoryTable)
+        static GameObject DesignDisplayTemplate(Parts parts, ScriptableObject memoryTable, bool outfit = false)
         {
+            const string ns = "CyneRa.PlanetCollabScene.ActionDrivenObject.";
             var template = Make("DesignDisplayFSM", parts.Prefabs);
             var holder = Make("DesignDisplayStateTemplates", parts.Prefabs).transform;
             var idle = Template(holder, "CyneRa.Common.DesignDisplayState_Idle");
-            var preload = Template(holder, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayState_Preload");
-            var combine = Template(holder, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayState_EasyMeshCombiner");
-            TrySet(combine, "_deviceMemorySizeTable", memoryTable);
-            var lod = Template(holder, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayState_MantisLod");
+            var preload = Template(holder, outfit ? "CyneRa.Common.DesignDisplayState_Preload" : ns + "PlanetDesignDisplayState_Preload");
+            var combine = Template(holder, outfit ? "CyneRa.Common.DesignDisplayState_EasyMeshCombiner" : ns + "PlanetDesignDisplayState_EasyMeshCombiner");
+            if (!outfit) TrySet(combine, "_deviceMemorySizeTable", memoryTable);
+            var lod = Template(holder, ns + (outfit ? "PlanetOutfitDesignDisplayMantis_LOD" : "PlanetDesignDisplayState_MantisLod"));
             TrySet(lod, "_deviceMemorySizeTable", memoryTable);
             var dispose = Template(holder, "CyneRa.Common.DesignDisplayState_Dispose");
 
-            var lodObject = Make("PlanetDesignLOD", parts.Prefabs);
+            var lodObject = Make(outfit ? "PlanetOutfitLOD" : "PlanetDesignLOD", parts.Prefabs);
             var filter = lodObject.AddComponent<MeshFilter>();
             var renderer = lodObject.AddComponent<MeshRenderer>();
-            var runtime = Add(lodObject, "CyneRa.PlanetCollabScene.ActionDrivenObject.PlanetDesignDisplayLOD_Runtime");
+            var runtime = Add(lodObject, ns + (outfit ? "PlanetOutfitDesignDisplayLODRuntime" : "PlanetDesignDisplayLOD_Runtime"));
             TrySet(runtime, "_localMeshFilter", filter);
             TrySet(runtime, "_localMeshRenderer", renderer);
-            TrySet(runtime, "_externalEventNotifier", parts.External);
+            if (!outfit) TrySet(runtime, "_externalEventNotifier", parts.External);
             TrySet(runtime, "_deviceMemorySizeTable", memoryTable);
             var level = Find("CyneRa.Common.LOD_Level_Settings");
             if (runtime != null && level != null)
@@ -540,8 +567,8 @@ namespace Player
             return template;
         }
 
-        /// <summary>The player character: ECM2 character with the planet controller, input and animation.</summary>
-        static GameObject PlayerPrefab(Parts parts)
+        /// <summary>The player character: ECM2 character with the planet controller, input, animation and outfit loader.</summary>
+        static GameObject PlayerPrefab(Parts parts, ScriptableObject memoryTable)
         {
             const string ns = "CyneRa.PlanetCollabScene.PlanetPlayerControlSystem.";
             var player = Make("PlanetPlayer", parts.Prefabs);
@@ -549,20 +576,65 @@ namespace Player
             player.AddComponent<CapsuleCollider>();
             player.AddComponent<ECM2.CharacterMovement>();
             var model = Make("Model", player.transform);
-            model.AddComponent<Animator>();
+            var animator = model.AddComponent<Animator>();
             var renderer = model.AddComponent<SkinnedMeshRenderer>();
             var controller = Add(player, ns + "PlanetPlayerController");
             TrySet(controller, "_localDataBlackBoard", ScriptableObject.CreateInstance<DataBlackboard>());
             TrySet(controller, "_externalEventNotifier", parts.External);
             TrySet(controller, "_externalDataBlackboard", parts.Board);
             TrySet(controller, "_playerRenderer", renderer);
-            Add(player, ns + "PlanetPlayerInput");
+            // The input on a child object of its own (a remote player's copy loses that object).
+            TrySet(Add(Make("Input", player.transform), ns + "PlanetPlayerInput"), "_playerController", controller);
             var animation = Add(model, ns + "PlanetAnimationController");
             TrySet(animation, "_externalEventNotifier", parts.External);
+            TrySet(animation, "_playerController", controller);
+            TrySet(animation, "_localAnimator", animator);
             var remote = Add(player, ns + "PlanetRemotePlayer");
             TrySet(remote, "_externalEventNotifier", parts.External);
             TrySet(remote, "_externalDataBlackboard", parts.Board);
+            OutfitLoader(parts, memoryTable, player.transform, model.transform, renderer);
             return player;
+        }
+
+        /// <summary>
+        /// The player's outfit loader (on a child of its own, which it hides once the outfit is on): idle, preload (the
+        /// outfit design from the gateway, a design display machine on each part bone of the avatar), load (each part:
+        /// a user design through that machine, the planet's outfit LOD), dispose, error.
+        /// </summary>
+        static void OutfitLoader(Parts parts, ScriptableObject memoryTable, Transform player, Transform avatarRoot, SkinnedMeshRenderer renderer)
+        {
+            const string ns = "CyneRa.Common.OutfitLoader.";
+            var holder = Make("OutfitStateTemplates", parts.Prefabs).transform;
+            var states = new Dictionary<string, Component>();
+            foreach (var type in new[] { "Idle", "Preload", "Load", "Dispose", "Error" })
+                states[type] = Template(holder, ns + "OutfitLoaderState_" + type);
+            TrySet(states["Load"], "_assetBundleLoaderEventNotifier", ScriptableObject.CreateInstance<EventNotifier>());
+            TrySet(states["Load"], "_externalEventNotifier", parts.External);
+            TrySet(states["Load"], "_regularCostumeMat", new Material(Shader.Find("Standard")) { name = "RegularCostume" });
+            TrySet(states["Load"], "_customCostumeMat", new Material(Shader.Find("Standard")) { name = "CustomCostume" });
+
+            // The avatar's part bones, named as the part keys name them.
+            var bones = new[] { (DataModel.MeshType.HeroHair, "Hair"), (DataModel.MeshType.HeroHead, "Head"), (DataModel.MeshType.HeroBack, "Back"),
+                                (DataModel.MeshType.HeroRightHand, "RightHand"), (DataModel.MeshType.HeroLeftHand, "LeftHand") };
+            var names = new List<string>();
+            var partTypes = Find("CyneRa.Common.MeshTypeToStringSerializableDictionary");
+            var dictionary = partTypes == null ? null : (System.Collections.IDictionary)Activator.CreateInstance(partTypes);
+            foreach (var (type, bone) in bones)
+            {
+                Make(bone, avatarRoot);
+                names.Add(bone);
+                if (dictionary != null) dictionary[type] = bone;
+            }
+
+            var fsm = Add(Make("OutfitLoader", player), "CyneRa.PlanetCollabScene.PlanetCollabOutfitLoaderFSM");
+            Machine(fsm, parts.External, new List<Component> { states["Idle"], states["Preload"], states["Load"], states["Dispose"], states["Error"] }, states["Idle"], states["Error"]);
+            TrySet(fsm, "_candidateStateQueue", new List<Component> { states["Idle"], states["Preload"], states["Load"] });
+            TrySet(fsm, "_avatarRoot", avatarRoot);
+            TrySet(fsm, "_baseSkinnedMeshRenderer", renderer);
+            TrySet(fsm, "_designDisplayFSMTemplate", DesignDisplayTemplate(parts, memoryTable, true));
+            TrySet(fsm, "_outfitPartKeysTemplate", SceneBuilder.Asset("CyneRa.Common.OutfitPartKeys_Scriptable", "OutfitPartKeys", ("partTransfromNames", names)));
+            TrySet(fsm, "_meshTypeToStringDict", dictionary);
+            TrySet(fsm, "_externalDataBlackboard", parts.Board);
         }
     }
 }

@@ -98,6 +98,12 @@ namespace Player
             Add(Make("ShapeExplorer", root.transform), "CyneRa.Legacy.ShapeExplorer");
             // The teacher's local assessment of a challenge (its password and assessment panels).
             Add(Make("LocalAssessmentManager", root.transform), "CyneRa.Legacy.LocalAssessmentManager");
+            // The hero editor and its panels: the home screen's hero panel edits the hero, and the offline login fills its
+            // default parts as soon as this scene is up (before the editor scene opens).
+            var heroEditor = Add(Make("HeroEditor", root.transform), "CyneRa.Legacy.HeroEditor");
+            // Its asset bundle loader keeps itself across scene loads (DontDestroyOnLoad), as only a root object can.
+            TrySet(heroEditor, "assetBundleLoader", Add(Make("AssetBundleLoader"), "CyneRa.Legacy.AssetBundleLoader"));
+            EditorHeroEditor.Build(root.transform);
             // The home world the hero walks, with its buildings and doors.
             HomeHub.Build(root.transform);
 
@@ -108,8 +114,9 @@ namespace Player
             // (The gallery's selection and current tab are set at run time: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery" } : new string[0]);
-            // The home page camera draws the NGUI home page.
-            if (references != null) Add(((Component)Get(references, "homePageCamera")).gameObject, "UICamera");
+            // The home page camera draws the NGUI home page, the UI bars camera its top and bottom bars.
+            if (references != null)
+                foreach (var camera in new[] { "homePageCamera", "uiBarsHomeScreenCamera" }) Add(((Component)Get(references, camera)).gameObject, "UICamera");
         }
     }
 }

@@ -23,6 +23,7 @@ namespace Player
             ("ChangeInputPopup", "CyneRa.UI.ChangeInputPopup", new[] { "_titleText", "_backButton", "_touchButton", "_trackpadButton", "_mouseButton", "_mouseWheelButton", "_mouseNoWheelButton" }),
             ("HomeToPlanetConfirmPopup", "CyneRa.UI.HomeToPlanetConfirmPopupUI", new[] { "_planetCodeInputField", "_yesButton", "_noButton" }),
             ("AppPausePopup", "CyneRa.UI.AppPausePopup", new[] { "text", "hand" }),
+            ("AIDesignReviewPopup", "CyneRa.UI.AIDesignReviewPopup", new[] { "_bodyText", "_dateText", "_backButton", "_editButton", "_snapshotImage" }),
         };
 
         /// <summary>The keys-to-success popup's pages: title and body of each.</summary>
@@ -55,6 +56,7 @@ namespace Player
             if (field.EndsWith("InputField")) return child.AddComponent<TMP_InputField>();
             if (field.EndsWith("scrollRect")) return child.AddComponent<ScrollRect>();
             if (field == "hand") return child.AddComponent<MeshRenderer>();
+            if (field.EndsWith("Image")) return child.AddComponent<RawImage>();
             return child.AddComponent<TextMeshProUGUI>();
         }
 

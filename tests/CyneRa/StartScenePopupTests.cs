@@ -130,5 +130,94 @@ namespace Tests.CyneRaScenes
             EngineLoop.Frames(1);
             Assert.False(UIPopup.AnyPopupVisible);
         }
+
+        // J79: the home world's planet portal (for a signed-in user online) asks for the planet's code; "yes" keeps the
+        // code, letters, digits, '_' and '.' only, for the planet and opens the planet module; the popup closes.
+        [Fact]
+        public void TheHomeToPlanetPopupKeepsTheTypedPlanetCodeAndOpensThePlanetModule()
+        {
+            Tests.Planet.PlanetSceneFixture.BootToHome();
+            Tests.Planet.PlanetSceneFixture.SignIn();
+            CyneRa.Common.SubModuleConfigs opened = null;
+            UnityEngine.Events.UnityAction<CustomEventData> onOpen = data => opened = data?.GenericData as CyneRa.Common.SubModuleConfigs;
+            CyneRa.Utilities.ME_EventService.AddListener("ME_OnInitializingSubModule", onOpen);
+            try
+            {
+                // As the portal queues it when the user's avatar walks in.
+                Custom.Tool.PopupGenerator.QueuePopup("HomeToPlanetConfirmPopup");
+                EngineLoop.Frames(2);
+                var popup = UIPopup.LastShownPopup;
+                Assert.IsType<HomeToPlanetConfirmPopupUI>(popup);
+                Assert.True(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
+
+                popup.transform.Find("planetCodeInputField").GetComponent<TMP_InputField>().text = "class 7.b!";
+                Press(popup, "yesButton");
+                Assert.Equal("PlanetCollabModuleLoader", opened?.subModuleName);
+                Assert.Equal("class7.b", NodeCanvas.Framework.GlobalBlackboard.Find("CyneRaBlackBoard").GetVariableValue<string>("ME_TargetPlanetCode"));
+                Assert.False(UIPopup.AnyPopupVisible);
+                Assert.False(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
+            }
+            finally
+            {
+                CyneRa.Utilities.ME_EventService.RemoveListener("ME_OnInitializingSubModule", onOpen);
+            }
+        }
+
+        // J79: the AI review of the selected design arrives (its event), the review button shows, and its click opens the
+        // review popup with the review's date, text and the design's snapshot; "back" frees the screen.
+        [Fact]
+        public void AnAIReviewShowsItsButtonWhoseClickOpensTheReviewWithTheDesignsSnapshot()
+        {
+            Tests.Planet.PlanetSceneFixture.BootToHome();
+            var snapshot = new Texture2D(4, 4);
+            DesignManager.Instance.selectedDesign = new DesignInfo { globalUID = "D-1", title = "Tower", snapshotTexture = snapshot };
+            // The home's review button, as the start scene holds it: the holder and its (NGUI) button as first child.
+            var holder = new GameObject("AIReviewButton");
+            holder.SetActive(false);
+            var button = new GameObject("Button").AddComponent<UIButtonSelectable>();
+            button.transform.SetParent(holder.transform, false);
+            holder.AddComponent<AIReviewButtonHolder>();
+            holder.SetActive(true);
+            Assert.False(button.gameObject.activeSelf);
+
+            CyneRa.Utilities.ME_EventService.TriggerEvent("ME_TriggerAIREviewButton", new CustomEventData { GenericData = ("Strong base, add a roof.", "2024-03-02 10:00") });
+            Assert.True(button.gameObject.activeSelf);
+            EventDelegate.Execute(button.onClick);
+            EngineLoop.Frames(2);
+
+            var popup = UIPopup.LastShownPopup;
+            Assert.IsType<AIDesignReviewPopup>(popup);
+            Assert.Equal("2024-03-02 10:00", Text(popup, "dateText"));
+            Assert.Equal("Strong base, add a roof.", Text(popup, "bodyText"));
+            Assert.Same(snapshot, popup.transform.Find("snapshotImage").GetComponent<RawImage>().texture);
+            Assert.True(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
+            Press(popup, "backButton");
+            Assert.False(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
+        }
+
+        // J79: after a competition entry the reminder shows how long the competition still runs (days, hours, minutes to
+        // its end) and, on the tick, closes, frees the screen and lets the finish go on.
+        [Fact]
+        public void TheCompetitionReminderCountsDownToTheEndAndItsTickLetsTheFinishGoOn()
+        {
+            var blocker = Setup();
+            var competition = new GameObject("Competition").AddComponent<Competition>();
+            competition.currentCompetitionDetails = new CompetitionDetails { end_time = System.DateTime.UtcNow.AddDays(3).AddHours(5).AddMinutes(30) };
+            bool finished = false;
+            // As the finish panel opens it after the entry is submitted.
+            Custom.Tool.PopupGenerator.ShowViewPopup("CompetitionReminderPopup", (System.Action)(() => finished = true));
+            EngineLoop.Frames(2);
+
+            var popup = UIPopup.LastShownPopup;
+            Assert.IsType<CompetitionReminderPopup>(popup);
+            Assert.Equal(("03", "05"), (Text(popup, "daysText"), Text(popup, "hoursText")));
+            Assert.Contains(Text(popup, "minsText"), new[] { "29", "30" });
+            Assert.True(blocker.activeSelf);
+
+            Press(popup, "tickButton");
+            Assert.True(finished);
+            Assert.False(UIPopup.AnyPopupVisible);
+            Assert.False(blocker.activeSelf);
+        }
     }
 }

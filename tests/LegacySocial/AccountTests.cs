@@ -157,6 +157,39 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void ALocalUserMadeOfflineIsSyncedToTheirAccountOnceTheServerAnswers()
+        {
+            EngineLoop.Reset();
+            // The server is down at first (every request fails): the name typed on the login screen becomes a local user.
+            _server.Status = r => 503;
+            _server.Answer = r => r.Method == "TestOfflineCredentials" ? "{\"result\":1,\"startSync\":\"0\"}" : LegacyScenes.Gateway(r, "syncmaker", 900, _server.Address);
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            EngineLoop.Frames(30);
+            const string root = "Cameras/LoginScreenCamera/LoginUI/";
+            Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput syncmaker");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput secret-pw");
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == -1, 600));
+
+            // The server is back: once the connection tests pass, the profile's sync button opens the sync popup, which
+            // checks the local user's name and password, logs in with them and moves the local user's data to the account.
+            _server.Status = r => 200;
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.connectionAvailable, 3000));
+            UserSettings.Instance.SyncButtonPressed();
+
+            var check = LegacyScenes.WaitForCall(_server, "TestOfflineCredentials").Form;
+            Assert.Equal("syncmaker", check["username"]);
+            Assert.Equal(SocialManager.Instance.GetMd5Hash("secret-pw"), check["password"]);
+            Assert.Equal("syncmaker", LegacyScenes.WaitForCall(_server, "LoginUser").Form["username"]);
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.m_nUserID == 900 && HandleSocialEvents.Instance.isLoggedIn, 600));
+            var users = MakerAssets.Instance.GetLocalUsers();
+            Assert.Contains(users, u => u.username == "syncmaker" && u.id == 900);
+            Assert.DoesNotContain(users, u => u.id == -1);
+        }
+
+        [Fact]
         public void ANameWithSymbolsOrTooShortIsNotSent()
         {
             EngineLoop.Reset();

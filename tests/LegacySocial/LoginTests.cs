@@ -101,6 +101,63 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void WithNoServerATypedNewNameLogsInOfflineAndTheEditorOpens()
+        {
+            EngineLoop.Reset();
+            // Nothing answers on this machine: the connection test finds the app offline.
+            LocalServer.Address = null;
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            EngineLoop.Frames(30);
+            Assert.False(SocialManager.IsConnectedToInternet);
+
+            const string root = "Cameras/LoginScreenCamera/LoginUI/";
+            Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput offlinemaker");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput secret-pw");
+
+            // The new local user gets the next offline id; the login screen gives way to the editor scene.
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted
+                                                 && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
+            Assert.True(SocialManager.IsLoggedIn);
+            Assert.Equal(-1, SocialManager.Instance.m_nUserID);
+            Assert.Equal("offlinemaker", UserSettings.Instance.profileUsernameLabel.text);
+            Assert.Equal("offlinemaker", PlayerPrefs.GetString("Username"));
+            Assert.Equal(SocialManager.Instance.GetMd5Hash("secret-pw"), PlayerPrefs.GetString("PasswordHash"));
+            Assert.Empty(_server.Requests);
+        }
+
+        [Fact]
+        public void AClassLoginListsItsStudentsAndThePickedOneIsLoggedIn()
+        {
+            EngineLoop.Reset();
+            // The class account's login reply lists its students; a student's login is answered as theirs.
+            const string students = "\"UserInfos\":[{\"UserUID\":\"501\",\"UserName\":\"ada\",\"PictureUrl\":\"\",\"Level\":\"2\",\"NumDesigns\":\"3\",\"CategoryName\":\"7B\"}," +
+                                    "{\"UserUID\":\"502\",\"UserName\":\"alan\",\"PictureUrl\":\"\",\"Level\":\"1\",\"NumDesigns\":\"0\",\"CategoryName\":\"7B\"}],";
+            _server.Answer = r => r.Method != "LoginUser" ? LegacyScenes.Gateway(r, "x", 1, _server.Address)
+                : r.Form["username"] == "class7b" ? "{" + students + LegacyScenes.LoginReply("class7b", 500, _server.Address).Substring(1)
+                : LegacyScenes.LoginReply(r.Form["username"], r.Form["username"] == "ada" ? 501 : 502, _server.Address);
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
+            EngineLoop.Frames(30);
+
+            const string root = "Cameras/LoginScreenCamera/LoginUI/";
+            Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput class7b");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput class-pw");
+            var grid = LoginManager.Instance.studentsGrid;
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance.massLoginScreen.activeSelf && grid.transform.childCount == 2, 600));
+            Assert.False(HandleSocialEvents.Instance.isLoggedIn);
+
+            Player.Commands.Run("click " + root + "MassLoginScreen/StudentsScrollView/StudentsGrid/ada/Button");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 2, 600));
+            var form = _server.Calls("LoginUser").Last().Form;
+            Assert.Equal("ada", form["username"]);
+            Assert.Equal("class7b", form["groupUsername"]);
+            Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance.isLoggedIn && SocialManager.Instance.m_nUserID == 501, 600));
+        }
+
+        [Fact]
         public void AWrongPasswordKeepsTheUserLoggedOut()
         {
             EngineLoop.Reset();

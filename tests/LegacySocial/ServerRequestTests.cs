@@ -33,9 +33,14 @@ namespace Tests.LegacySocial
 
             // The characters request the login scene sends waits 20 s, then 40, 80 and 160 s: four attempts, then the
             // reply that says the connection failed.
-            // (Frames and physics steps of two seconds, so the five minutes of waits pass in few frames.)
+            // (Frames and physics steps of two seconds, so the five minutes of waits pass in few frames; each frame leaves the
+            // connection tests, which go on meanwhile, a moment of real time for their answer.)
             Time.maximumDeltaTime = Time.fixedDeltaTime = 2f;
-            try { Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsConnectedToInternet, 300, 2f)); }
+            try
+            {
+                for (int i = 0; i < 300 && SocialManager.IsConnectedToInternet; i++) { EngineLoop.Frame(2f); System.Threading.Thread.Sleep(20); }
+                Assert.False(SocialManager.IsConnectedToInternet);
+            }
             finally { Time.maximumDeltaTime = 1f / 3f; Time.fixedDeltaTime = 0.02f; }
 
             var attempts = _server.Calls("AppGetMECharacters").ToList();

@@ -61,6 +61,112 @@ namespace Tests.Planet
             Assert.NotNull(runtime.GetComponentInChildren<Collider>());
             Assert.True(Vector3.Distance(new Vector3(3f, 10f, 4f), runtime.transform.position) < 1f, runtime.transform.position.ToString());
             Assert.Contains("method=PreviewDesign", server.Requests);
+            // Its LOD mesh is kept on disk for the next visit.
+            Assert.True(EngineLoop.RunUntil(() => CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.HasFoundLODMeshes("D-1", 0), 100, 0.1f));
+        }
+
+        static string DesignEntry(string uid, string id, string design, string transform) =>
+            "{\"planet_design_uid\":\"" + uid + "\",\"id\":\"" + id + "\",\"design_uid\":\"" + design + "\",\"user_id\":\"42\"," +
+            "\"created_at\":\"2024-03-01 10:00:00\",\"updated_at\":\"2024-03-02 10:00:00\",\"transform\":\"" + transform + "\"}";
+
+        // J70: another player's design change (its planet's call to the room) makes this planet pull the planet's design
+        // list again: a design no longer listed is removed from the scene, a new one is loaded and displayed where listed.
+        [Fact]
+        public void AnotherPlayersDesignChangeSyncsTheListRemovingTheGoneDesignAndAddingTheNewOne()
+        {
+            DesignInfo design = null;
+            using var server = PlanetSceneFixture.PlanetServer("[" + DesignEntry("pd-1", "1", "D-1", "3,10,4_0,0,0,1_1,1,1") + "]");
+            server.Gateway = form => form["method"] == "PreviewDesign" ? PreviewReply(design) : "{\"result\":1}";
+            PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
+            PlanetSceneFixture.Environment();
+            PlanetSceneFixture.SignIn();
+            design = new DesignInfo { globalUID = "D-1", title = "Tower", designType = EnuDesignType.Shaper };
+            design.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
+            Tests.LegacyEditor.EditorScenes.Cube();
+            ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new SubModuleConfigs("PlanetCollabModuleLoader", null)));
+            Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name), 300, 0.1f), PlanetSceneFixture.Errors());
+            var displayed = new List<string>();
+            var removed = new List<object>();
+            CyneRa.PlanetCollabScene.PlanetDesignDisplayRequest added = null;
+            Player.PlanetCollabScene.Last.External.OnEventNotified += (name, data) =>
+            {
+                if (name == "Event_OnPlanetObjectDisplayed") displayed.Add(data as string);
+                if (name == "PlanetCollab_TryRemovePlanetDesignSceneObject") removed.Add(data);
+                if (name == "PlanetCollab_TrySpawnPlanetDesignObject" && data is CyneRa.PlanetCollabScene.PlanetDesignDisplayRequest request && request.requestId == "pd-2") added = request;
+            };
+            Assert.True(EngineLoop.RunUntil(() => displayed.Contains("pd-1"), 300, 0.1f), PlanetSceneFixture.Errors());
+            var first = UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single();
+
+            // The planet's list now holds another design instead; another player's planet tells the room so (its call, as
+            // the FishNet handler hands a planet call on: see PlanetRoomTests for the network leg).
+            server.Reply("/go/v1/planets/designs", "{\"result\":1,\"designs\":[" + DesignEntry("pd-2", "2", "D-1", "-6,10,2_0,0,0,1_1,1,1") + "]}");
+            Player.PlanetCollabScene.Last.External.NotifyEvent("PlanetCollab_RPC_OnPlayerUpdateDesign", ("", CyneRa.FishNetModule.Common.RPCTargetType.All_ExcludeSender, (global::FishNet.Connection.NetworkConnection)null));
+            Assert.True(EngineLoop.RunUntil(() => added != null, 600, 0.1f), PlanetSceneFixture.Errors());
+
+            // The new design is loaded where the list puts it; the gone one shrinks away, then its object is disposed.
+            Assert.Equal(("D-1", new Vector3(-6f, 10f, 2f)), (added.designInfoId, added.targetWorldPos));
+            Assert.Equal(new object[] { "pd-1" }, removed);
+            // J72: as it shrinks away, the disposing particle effect plays where it stood; it goes with the design.
+            GameObject burst = null;
+            Assert.True(EngineLoop.RunUntil(() => (burst = UnityEngine.Object.FindObjectsOfType<CyneRa.PlanetCollabScene.PlanetParticleSystem.PlanetParticleUnit>()
+                .Select(p => p.gameObject).FirstOrDefault(p => p.name == "Particle_DisposingDesign(Clone)")) != null, 300, 0.1f));
+            Assert.True(Vector3.Distance(new Vector3(3f, 10f, 4f), burst.transform.position) < 1f, burst.transform.position.ToString());
+            Assert.True(EngineLoop.RunUntil(() => first == null && burst == null, 300, 0.1f));
+            Assert.Equal("pd-2", UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single().PlanetDesignInfo.planetDesignUID);
+        }
+
+        // J68/J70: in play, a tap on the ground, the wheel's build action and a design picked in the gallery place that
+        // design where the tap hit: its object checks the design's complexity, asks the planet's server to add it, and
+        // once confirmed tells the room and shows it.
+        [Fact]
+        public void ADesignPickedAfterTheBuildActionIsPlacedWhereTheGroundWasTappedAndAddedOnTheServer()
+        {
+            DesignInfo design = null;
+            using var server = PlanetSceneFixture.PlanetServer();
+            server.Reply("/go/v1/planet_designs/update", "{\"result\":1,\"planet_design_id\":5}");
+            server.Gateway = form => form["method"] == "PreviewDesign" ? PreviewReply(design) : "{\"result\":1}";
+            PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
+            PlanetSceneFixture.Environment();
+            PlanetSceneFixture.SignIn();
+            design = new DesignInfo { globalUID = "D-9", title = "Tower", designType = EnuDesignType.Shaper };
+            design.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
+            Tests.LegacyEditor.EditorScenes.Cube();
+            var scene = PlanetSceneFixture.EnterFromHome();
+            // (Frames of a tenth of a second: the planet's start waits on its views' fades and its servers.)
+            scene.ContinueTutorial(0.1f);
+            Assert.Equal("PlanetGameState_Play", scene.GameState);
+            Screen.SetResolution(scene.Parts.DownScale.width, scene.Parts.DownScale.height, false);
+            try
+            {
+                EngineLoop.RunFor(1f, 0.1f);
+                scene.Board.TryGetData("PlanetCollab_LocalPlayerController", out var controller);
+                var player = ((CyneRa.PlanetCollabScene.PlanetPlayerControlSystem.PlanetPlayerController)controller).transform;
+                Physics.Raycast(player.position - scene.Parts.Camera.transform.right * 3f + Vector3.up * 20f, Vector3.down, out var ground, 100f);
+                PlanetPlayTests.Tap(scene.Parts.Camera, ground.point);
+                Assert.True(scene.Board.TryGetData("PlanetCollab_AddLastMousePosition", out var mark));
+
+                // As the context wheel's build action and the gallery's design button send them.
+                scene.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_AddDesign" });
+                EngineLoop.Frame();
+                Assert.Equal("PlanetGameState_AddDesign", scene.GameState);
+                scene.External.NotifyEvent("PlanetCollab_OnAddDesignInfoData", new CustomEventData { CustomStringData = "D-9" });
+                EngineLoop.Frame();
+                Assert.Equal("PlanetGameState_Play", scene.GameState);
+
+                Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetCollab_UserAction_OnServerAddDesignComplete"), 600, 0.1f), PlanetSceneFixture.Errors());
+                var (requestId, added) = ((string, bool))scene.Events.Single(e => e.Name == "PlanetCollab_UserAction_OnServerAddDesignComplete").Data;
+                Assert.True(added);
+                var placed = UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single();
+                Assert.Equal((requestId, "D-9", "5"), (placed.PlanetDesignInfo.planetDesignUID, placed.PlanetDesignInfo.designId, placed.PlanetDesignInfo.planetDesignId));
+                var post = server.Posts.Single(p => p.Path == "/go/v1/planet_designs/update").Form;
+                Assert.Equal(("D-9", requestId, ""), (post["design_uid"], post["planet_design_uid"], post["planet_design_id"]));
+                var at = ((Vector3)mark).ToSerializeVec3().ToValueString();
+                Assert.StartsWith(at + "_", post["transform"]);
+                var call = ((string, CyneRa.FishNetModule.Common.RPCTargetType))scene.Events.Last(e => e.Name == "PlanetCollab_UserAction_SendCustomRPC").Data;
+                Assert.Equal(("PlanetCollab_RPC_OnPlayerUpdateDesign", CyneRa.FishNetModule.Common.RPCTargetType.All_IncludeSender),
+                    (CyneRa.PlanetCollabScene.PlanetRPC_ContentPayload.ParseValue(call.Item1).targetMethod, call.Item2));
+            }
+            finally { Screen.SetResolution(1920, 1080, true); }
         }
     }
 }

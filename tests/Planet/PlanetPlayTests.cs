@@ -12,7 +12,7 @@ namespace Tests.Planet
     public class PlanetPlayTests
     {
         /// <summary>A mouse click (press, then release on the next frame) at the screen point where the camera sees the world point.</summary>
-        static Vector3 Tap(Camera camera, Vector3 world)
+        internal static Vector3 Tap(Camera camera, Vector3 world)
         {
             var point = camera.WorldToScreenPoint(world);
             point.z = 0f;
@@ -45,6 +45,44 @@ namespace Tests.Planet
             finally { Screen.SetResolution(1920, 1080, true); }
         }
 
+        // J71: in play, the movement keys walk the local player the way the camera looks, over the ground; its animator
+        // (and its network copy's) gets the forward speed; letting go stops it.
+        [Fact]
+        public void InPlayTheMovementKeysWalkThePlayerWhereTheCameraLooksAndAnimateIt()
+        {
+            using var server = PlanetSceneFixture.PlanetServer();
+            var scene = EnterPlay();
+            try
+            {
+                scene.Board.TryGetData("PlanetCollab_LocalPlayerController", out var controllerData);
+                var controller = (PlanetPlayerController)controllerData;
+                var start = controller.transform.position;
+                var look = Vector3.ProjectOnPlane(scene.Parts.Camera.transform.forward, Vector3.up).normalized;
+
+                Input.SetAxis("Vertical", 1f);
+                EngineLoop.RunFor(1f);
+                var walked = Vector3.ProjectOnPlane(controller.transform.position - start, Vector3.up);
+                Assert.True(walked.magnitude > 1f, walked.ToString());
+                Assert.True(Vector3.Angle(look, walked) < 10f, Vector3.Angle(look, walked).ToString());
+                // (The engine stand-in's animator keeps the floats set; nothing in the app reads them back.)
+                int forward = Animator.StringToHash("Forward");
+                Assert.True(PlanetSceneFixture.Get<Dictionary<int, float>>(controller.GetAnimator(), "m_Floats")[forward] > 0.5f);
+                var networkAnimator = controller.LocalClientNetworkObject.GetComponent<CyneRa.FishNetModule.Common.FN_ClientNetworkAnimator>().TargetAnimator;
+                Assert.True(PlanetSceneFixture.Get<Dictionary<int, float>>(networkAnimator, "m_Floats")[forward] > 0.5f);
+
+                Input.SetAxis("Vertical", 0f);
+                EngineLoop.RunFor(0.5f);
+                var stopped = controller.transform.position;
+                EngineLoop.RunFor(0.5f);
+                Assert.True(Vector3.Distance(stopped, controller.transform.position) < 0.01f);
+            }
+            finally
+            {
+                Input.SetAxis("Vertical", 0f);
+                Screen.SetResolution(1920, 1080, true);
+            }
+        }
+
         static void TapDesignThenGround(PlanetSceneFixture scene)
         {
             var camera = scene.Parts.Camera;
@@ -71,6 +109,10 @@ namespace Tests.Planet
             var toggled = scene.Events.Where(e => e.Name == "PlanetCollab_OnToggleObject").Select(e => ((RaycastHit, Transform))e.Data).Single();
             Assert.Same(design.transform, toggled.Item2);
             Assert.Same(design, scene.Events.Single(e => e.Name == "PlanetCollab_OnPlanetDesignObjectSelected").Data);
+            // J72: the highlight manager marks the tapped design selected and highlighted.
+            EngineLoop.Frame();
+            var highlight = design.GetComponent<HighlightPlus.HighlightEffect>();
+            Assert.True(highlight != null && highlight.isSelected && highlight.highlighted);
             Assert.False(scene.Saw("PlanetCollab_AudioEvent_ContextWheelShow"));
 
             // The ground beside the player: a build mark stands where the tap's ray meets the terrain.

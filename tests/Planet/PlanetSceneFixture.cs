@@ -103,6 +103,16 @@ namespace Tests.Planet
 
         public const string PlanetCode = "3_ME_CLASS1";
 
+        /// <summary>The planet entered from the home world as its planet entry enters it (the module loader), recording the planet's events once its scene is loaded.</summary>
+        public static PlanetSceneFixture EnterFromHome()
+        {
+            CyneRa.Utilities.ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new CyneRa.Common.SubModuleConfigs("PlanetCollabModuleLoader", null)));
+            if (!EngineLoop.RunUntil(() => Loaded(Player.PlanetCollabScene.Name), 300, 0.1f)) throw new TimeoutException("planet scene: " + Errors());
+            var fixture = new PlanetSceneFixture { Parts = Player.PlanetCollabScene.Last };
+            fixture.External.OnEventNotified += (name, data) => fixture.Events.Add((name, data));
+            return fixture;
+        }
+
         /// <summary>The dashboard's answers for the planet: its summary (environment, lobby at the FishNet module's port), no designs.</summary>
         public static PlanetTestServer PlanetServer(string designsJson = "[]")
         {
@@ -135,9 +145,9 @@ namespace Tests.Planet
         }
 
         /// <summary>Waits for the tutorial view the end of loading shows and presses its "continue", as a first-time user does.</summary>
-        public void ContinueTutorial()
+        public void ContinueTutorial(float frameTime = 1f / 60f)
         {
-            if (!EngineLoop.RunUntil(() => Parts.TutorialView.gameObject.activeInHierarchy, 3600)) throw new TimeoutException(string.Join(", ", Events.ConvertAll(e => e.Name)));
+            if (!EngineLoop.RunUntil(() => Parts.TutorialView.gameObject.activeInHierarchy, (int)(60f / frameTime), frameTime)) throw new TimeoutException(string.Join(", ", Events.ConvertAll(e => e.Name)));
             var tutorial = Parts.TutorialView.GetComponent<CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewUI>();
             Get<UnityEngine.UI.Button>(tutorial, "_finishButton").onClick.Invoke();
             EngineLoop.Frames(2);

@@ -18,6 +18,8 @@ namespace Tests.Planet
         readonly HttpListener _listener = new HttpListener();
         readonly Dictionary<string, string> _replies = new Dictionary<string, string>();
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+        /// <summary>The forms posted to the dashboard paths: (path, fields).</summary>
+        public readonly ConcurrentQueue<(string Path, Dictionary<string, string> Form)> Posts = new ConcurrentQueue<(string, Dictionary<string, string>)>();
         public readonly string Address;
         /// <summary>The gateway's answer to a posted form (its "method" field), or null for none.</summary>
         public Func<Dictionary<string, string>, string> Gateway = form => null;
@@ -57,6 +59,7 @@ namespace Tests.Planet
                         if (eq > 0) form[Uri.UnescapeDataString(pair.Substring(0, eq))] = Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
                     }
                 }
+                if (json != null && form.Count > 0) Posts.Enqueue((path, form));
                 if (json == null && (form.ContainsKey("method") || context.Request.Url.Query.Contains("method=")))
                 {
                     if (!form.ContainsKey("method")) form["method"] = System.Web.HttpUtility.ParseQueryString(context.Request.Url.Query)["method"];

@@ -28,9 +28,7 @@ namespace Tests.Sketch
         public static void BootToHome()
         {
             EngineLoop.Reset();
-            // A new process starts with the module closed: statics a failed test left set are cleared.
-            foreach (var (name, value) in new (string, object)[] { ("IsAdvanceModuleActive", false), ("IsInPreviewMode", false), ("SketchToolMode", global::Sketch.Core.SketchToolModeType.None) })
-                typeof(global::Sketch.Core.DrawingManager).GetProperty(name).GetSetMethod(true).Invoke(null, new[] { value });
+            ResetStatics();
             Log.Clear();
             Application.logMessageReceived -= OnLog;
             Application.logMessageReceived += OnLog;
@@ -43,6 +41,42 @@ namespace Tests.Sketch
             SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name), 60));
             Log.Clear();
+        }
+
+        static List<(System.Reflection.FieldInfo field, object value)> s_Statics;
+
+        /// <summary>
+        /// Puts back the static state a new process starts with: a test (of any area) ends with EngineLoop.Reset, not with the exits
+        /// that take listeners off and turn flags back, and statics outlive the reset. The event services' tables kept the listeners of
+        /// destroyed objects (a planet loader's on ME_SceneLoadComplete, hundreds of login managers'); they run before the live ones,
+        /// and one that throws stops the event, so the module's loader never heard its scene load and every test opening the module
+        /// failed after its 900 frames, depending on which tests the suite ran before. Static events of the module kept handlers of
+        /// destroyed wheels, and flags (tangent mode, gizmo handle mode, interactables allowed) kept what the last test left. The
+        /// flags and counters get the values seen at the first boot, static events and object references are emptied, and the event
+        /// services' tables are cleared.
+        /// </summary>
+        static void ResetStatics()
+        {
+            const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            var app = typeof(global::Sketch.Core.DrawingManager).Assembly;
+            if (s_Statics == null)
+            {
+                s_Statics = new List<(System.Reflection.FieldInfo, object)>();
+                foreach (var type in app.GetTypes())
+                    if (!type.ContainsGenericParameters && type.Namespace != null && (type.Namespace.StartsWith("Sketch") || type.Namespace.StartsWith("Custom") || type.Namespace == "RuntimeGizmos"))
+                        foreach (var field in type.GetFields(Static))
+                        {
+                            if (field.IsLiteral || field.IsInitOnly) continue;
+                            bool value = field.FieldType.IsValueType || field.FieldType == typeof(string);
+                            if (value || typeof(System.Delegate).IsAssignableFrom(field.FieldType) || typeof(Object).IsAssignableFrom(field.FieldType))
+                                s_Statics.Add((field, value ? field.GetValue(null) : null));
+                        }
+            }
+            foreach (var (field, value) in s_Statics) field.SetValue(null, value);
+            foreach (var type in app.GetTypes())
+                if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(Custom.PriorityEventService.PriorityEventServiceGeneric<>))
+                    foreach (var table in new[] { "_events", "_typedEvents" })
+                        ((System.Collections.IDictionary)type.BaseType.GetField(table, Static).GetValue(null)).Clear();
         }
 
         public static string Dump() { return string.Join("\n", Log); }
@@ -89,7 +123,7 @@ namespace Tests.Sketch
             global::Sketch.Core.DrawingManager.Instance.SetSketchToolMode(global::Sketch.Core.SketchToolModeType.Rectangle);
             Drag(corner, (corner + oppositeCorner) / 2, oppositeCorner);
             global::Sketch.Core.DrawingManager.Instance.FinishSketch();
-            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.SketchStateHandler.IsStereoState(global::Sketch.Core.DrawingManager.CurrentSketchState), 600), Dump());
+            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.SketchStateHandler.IsStereoState(global::Sketch.Core.DrawingManager.CurrentSketchState), 200, TransitionDeltaTime), Dump());
             global::Sketch.Core.DrawingManager.Instance.ToggleStereoViewToolMode(true, global::Sketch.Core.SketchStateType.Extrude);
             Click((corner + oppositeCorner) / 2);
             var extrude = (global::Sketch.Core.FSM.SketchDrawingState_HeightExtrude)global::Sketch.Core.DrawingManager.SketchStateHandler.CurrentState;
@@ -108,7 +142,7 @@ namespace Tests.Sketch
             Assert.NotNull(popup);
             EngineLoop.Frame();
             ((UnityEngine.UI.Button)typeof(global::Sketch.UI.SketchSurfaceSelectionPopupUI).GetField("_xzPlaneBtn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(popup)).onClick.Invoke();
-            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.DrawingManager.CurrentSketchState == global::Sketch.Core.SketchStateType.Move2DPoint, 600), Dump());
+            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.DrawingManager.CurrentSketchState == global::Sketch.Core.SketchStateType.Move2DPoint, 200, TransitionDeltaTime), Dump());
         }
 
         /// <summary>The screen point of a world point in the camera the module shows (the sketch camera in 2D, the stereo camera in 3D).</summary>
@@ -210,6 +244,12 @@ namespace Tests.Sketch
             Input.SetKey(KeyCode.LeftControl, false);
             EngineLoop.Frames(10);
         }
+
+        /// <summary>
+        /// The frame time while waiting for a timed transition (the camera's turn to a plane and back, an undo's tween): the transitions
+        /// run on game time, so a coarser frame (as a slow machine gives) ends them in a third of the frames.
+        /// </summary>
+        public const float TransitionDeltaTime = 0.05f;
 
         /// <summary>Frames the pointer rests at each point of a drag (tools wait a moment before a press becomes a drag).</summary>
         public static int HoldFrames = 1;

@@ -88,7 +88,7 @@ namespace Tests.Sketch
         static void Undo()
         {
             SketchHarness.Shortcut(KeyCode.Z);
-            EngineLoop.RunFor(1f);
+            EngineLoop.RunFor(1f, SketchHarness.TransitionDeltaTime);
         }
     }
 }

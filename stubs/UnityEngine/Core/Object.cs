@@ -87,12 +87,19 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             var found = new List<Object>();
-            foreach (var go in SceneManagement.SceneManager.AllGameObjects())
+            // One walk in hierarchy order; without includeInactive an inactive or destroyed object's subtree is skipped (= activeInHierarchy).
+            var stack = new Stack<GameObject>();
+            var roots = SceneManagement.SceneManager.AllRoots().ToList();
+            for (int r = roots.Count - 1; r >= 0; r--) stack.Push(roots[r]);
+            while (stack.Count > 0)
             {
-                if (!includeInactive && !go.activeInHierarchy) continue;
+                var go = stack.Pop();
+                if (!includeInactive && (!go.activeSelf || go.m_Destroyed)) continue;
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 foreach (var c in go.ComponentList)
                     if (type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled)) found.Add(c);
+                var children = go.transform.Children;
+                for (int i = children.Count - 1; i >= 0; i--) stack.Push(children[i].gameObject);
             }
             foreach (var so in ScriptableObject.Live)
                 if (type.IsInstanceOfType(so)) found.Add(so);

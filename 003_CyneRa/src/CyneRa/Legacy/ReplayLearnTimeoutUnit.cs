@@ -303,12 +303,17 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 		MasterAudio.PlaySoundAndForget("SlideDownSmall", 1f, null, 0.3f);
 		MasterAudio.PlaySoundAndForget("SlideUpSmall", 1f, null, 0.6f);
 		avatarMask.SetActive(value: true);
+		// The author's avatar is made only for a design with comments (ReplayerStartUIUnit).
+		bool hasCommenter = ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject != null;
+		if (hasCommenter)
+		{
 		MECharacter component = ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.GetComponent<MECharacter>();
 		// Sets the commenter's material depth so it draws in this panel's layering.
 		component.SetMaterialDepth(2002);
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.transform.localScale = Vector3.one * 0.45f;
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.transform.position = commenterTransform.position;
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.SetActive(value: true);
+		}
 		string textValue = LanguageManager.Instance.GetTextValue("ReplayUnitAuthorSays");
 		string text = ReplayManager.Instance.ReplayerShapeCanvas.GetDesign().authorName;
 		if (ArabicFixer.IsCurrentLanguageArabic)
@@ -347,8 +352,11 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 			textValue2 = ArabicFixer.GetCorrectMultiLineText(textValue2, authorCommentLabel.width, authorCommentLabel.bitmapFont, authorCommentLabel.ArabicFontSize);
 		}
 		authorCommentLabel.text = textValue2;
+		if (hasCommenter)
+		{
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.GetComponent<MECharacter>().anim.SetBool("in3d", value: true);
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.GetComponent<MECharacter>().PlayAnimation("Talking");
+		}
 		_doneMove = true;
 	}
 
@@ -359,9 +367,12 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 		_doneMove = false;
 		buttonScaler.DOScaleY(0f, 0.25f).SetEase(Ease.InOutCubic);
 		pathTransform.DOScale(new Vector3(1f, 0f, 0f), 0.25f).SetEase(Ease.InOutCubic);
+		if (ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject != null)
+		{
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.SetActive(value: false);
 		// Returns the commenter to the editor avatar's on-screen spot before the lesson resumes.
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.transform.position = HeroEditor.Instance.avatarOnScreenTransform.position;
+		}
 		avatarMask.SetActive(value: false);
 		quitButton.gameObject.SetActive(value: false);
 		authorCommentLabel.text = "";

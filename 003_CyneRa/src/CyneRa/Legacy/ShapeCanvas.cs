@@ -1072,7 +1072,7 @@ namespace CyneRa.Legacy
 
 		/// <summary>
 		/// Undoes a step (the last one when null): its action runs backwards, and the redo record
-		/// it makes goes onto the redo list. Returns the next step to undo, or null.
+		/// it makes goes onto the redo list. Returns the step undone, or null when it failed.
 		/// </summary>
 		public virtual DesignEditorState Undo(DesignEditorState tempUndoStep, bool animate = false, bool enableCollision = true)
 		{
@@ -1106,7 +1106,7 @@ namespace CyneRa.Legacy
 			undoStates.Remove(tempUndoStep);
 			RaiseDesignModified();
 
-			return undoStates.Count > 0 ? undoStates[undoStates.Count - 1] : null;
+			return tempUndoStep;
 		}
 
 		/// <summary>
@@ -1150,12 +1150,12 @@ namespace CyneRa.Legacy
 
 		/// <summary>
 		/// Moves the last step from one list to the other without running it (a replay passing
-		/// over a step with nothing to show).
+		/// over a step with nothing to show): true passes over the next redo step, false over the last undo step.
 		/// </summary>
 		public bool SkipHistoryUndoRedoStep(bool isUndo, out DesignEditorState editorState)
 		{
-			ObservedDesignEditorStateList from = isUndo ? undoStates : redoStates;
-			ObservedDesignEditorStateList to = isUndo ? redoStates : undoStates;
+			ObservedDesignEditorStateList from = isUndo ? redoStates : undoStates;
+			ObservedDesignEditorStateList to = isUndo ? undoStates : redoStates;
 			if (from.Count == 0)
 			{
 				editorState = null;

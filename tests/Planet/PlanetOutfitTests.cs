@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Custom.PriorityEventService;
+using CyneRa.Common;
+using CyneRa.Legacy;
+using CyneRa.PlanetCollabScene;
+using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
+using CyneRa.Utilities;
+using DataModel;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Planet
+{
+    public class PlanetOutfitTests
+    {
+        /// <summary>The gateway's PreviewDesign answer: the design's data (shapes, or the hero's parts) and its details.</summary>
+        static string PreviewReply(DesignInfo design, byte[] data)
+        {
+            return "{\"result\":1,\"Data\":\"" + Convert.ToBase64String(data) + "\",\"DesignUID\":\"" + design.globalUID + "\",\"Type\":\"" + (int)design.designType + "\"," +
+                   "\"OtherData\":\"\",\"ParentUID\":\"\",\"DisplayName\":\"" + design.title + "\",\"language_code\":\"en\",\"PictureUrl\":\"\",\"ThumbnailUrl\":\"\"," +
+                   "\"bg_color\":\"70C1BE\",\"OwnerUID\":\"42\",\"OwnerName\":\"maker42\",\"OwnerPictureUrl\":\"\",\"Likes\":\"0\",\"ViewCount\":\"0\",\"Comments\":\"0\"," +
+                   "\"Description\":\"\",\"CreationDate\":\"2024-03-01 10:00:00\",\"ModificationDate\":\"2024-03-02 10:00:00\",\"IsCustomisable\":\"t\",\"IsShared\":\"t\"}";
+        }
+
+        static DataModelMesh PartMesh(string uid, MeshType type, string designUid = null)
+        {
+            return new DataModelMesh { uniqueID = uid, meshName = uid, meshType = type, designUid = designUid, isBaseDataLoaded = true, vertices = new Vector3[0], triangles = new int[0] };
+        }
+
+        // J71/J73: the signed-in user's outfit (their hero design) loads onto their planet avatar as the planet starts:
+        // the player's outfit loader takes the outfit id from the room's player list, previews the hero design, puts a
+        // design display machine on each part bone, builds the hat (a user design) through it into the outfit LOD on the
+        // head bone, skips the base part as the planet asks, and reports the outfit created.
+        [Fact]
+        public void TheLocalPlayersOutfitLoadsItsHatDesignOntoTheAvatarsHeadAsThePlanetStarts()
+        {
+            var hero = new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero };
+            hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup> { new DataHeroPartSetup { meshUID = "m-hat" }, new DataHeroPartSetup { meshUID = "m-base" }, new DataHeroPartSetup { meshUID = "m-base2" } } };
+            DesignInfo hat = null;
+            using var server = PlanetSceneFixture.PlanetServer();
+            server.Gateway = form => form["method"] != "PreviewDesign" ? "{\"result\":1}"
+                : form["DesignUID"] == "H-1" ? PreviewReply(hero, hero.HeroDataToByteArray()) : PreviewReply(hat, hat.ShapesToByteArray());
+            PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
+            PlanetSceneFixture.Environment();
+            PlanetSceneFixture.SignIn();
+            hat = new DesignInfo { globalUID = "D-2", title = "Hat", designType = EnuDesignType.Shaper };
+            hat.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
+            Tests.LegacyEditor.EditorScenes.Cube();
+            // The user's own hero design and the part meshes, as the account and the shape packs give them.
+            DesignManager.Instance.ownedDesigns.Add("H-1", new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero });
+            MeshManager.Instance.AddMeshData(PartMesh("m-hat", MeshType.HeroHead, "D-2"));
+            MeshManager.Instance.AddMeshData(PartMesh("m-base", MeshType.Base));
+            MeshManager.Instance.AddMeshData(PartMesh("m-base2", MeshType.Base));
+
+            ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new SubModuleConfigs("PlanetCollabModuleLoader", null)));
+            Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name), 300, 0.1f), PlanetSceneFixture.Errors());
+            var board = Player.PlanetCollabScene.Last.Board;
+            PlanetPlayerController player = null;
+            Assert.True(EngineLoop.RunUntil(() => board.TryGetData("PlanetCollab_LocalPlayerController", out var c) && (player = c as PlanetPlayerController) != null, 600, 0.1f), PlanetSceneFixture.Errors());
+            var loader = player.GetComponentInChildren<PlanetCollabOutfitLoaderFSM>(true);
+            Assert.True(EngineLoop.RunUntil(() => loader.LastLoadedOutfitID != "", 600, 0.1f), PlanetSceneFixture.Errors());
+
+            Assert.Equal("H-1", loader.LastLoadedOutfitID);
+            Assert.False(loader.gameObject.activeSelf);
+            Assert.Contains("method=PreviewDesign", server.Requests);
+            // The hat's LOD object took the display machine's place on the head bone; the unused bones were cleared.
+            var head = player.transform.Find("Model/Head");
+            Assert.Equal(new[] { "LOD_D-2" }, head.Cast<Transform>().Select(t => t.name));
+            Assert.NotNull(head.GetComponentInChildren<DesignDisplayLOD_Runtime>());
+            Assert.Empty(player.transform.Find("Model/Back").Cast<Transform>());
+            Assert.Empty(player.GetComponentsInChildren<DesignDisplayFSM>(true));
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System.Linq;
+using Sketch.Components;
+using Sketch.Core;
+using Sketch.UI.ContextWheel;
+using Sketch.UI.Hierarchy;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests.Sketch
+{
+    /// <summary>J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid opens its context wheel.</summary>
+    public class PanelTests
+    {
+        [Fact]
+        public void TheHierarchyPanelListsTheSolidAndRenamesAndHidesIt()
+        {
+            SketchHarness.OpenNewSketch();
+            var box = SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
+            SketchHarness.RightToolBarButton("hierarchy");
+            var panel = Object.FindObjectOfType<SketchHierarchyPanel>();
+            Assert.NotNull(panel);
+            var item = Assert.Single(panel.GetComponentsInChildren<HierarchyItemUI>());
+            int id = box.LocalSketchViewShape.dataModelShape.modelBase.shapeID;
+            Assert.Equal(id, item.ShapeID);
+            Assert.Equal(SketchOtherDataHelper.GetDefaultSolidShapeDisplayName(box.LocalSketchViewShape), SketchHarness.Field<TMPro.TextMeshProUGUI>(item, "_nameText").text);
+
+            // Selecting the row selects the solid and shows its rename button; the name typed is kept in the design.
+            SketchHarness.ClickUI(SketchHarness.Field<Toggle>(item, "_selectToggle").gameObject);
+            Assert.True(box.IsSelected);
+            SketchHarness.ClickUI(SketchHarness.Field<Button>(item, "_renameButton").gameObject);
+            SketchHarness.TypeUI(SketchHarness.Field<TMPro.TMP_InputField>(item, "_nameInput"), " Tower ");
+            var design = DrawingManager.SketchDesignDataHandler.LoadedDesign;
+            Assert.Equal("Tower", SketchOtherDataHelper.ResolveDisplayName(design, id, "default"));
+            Assert.Equal("Tower", SketchHarness.Field<TMPro.TextMeshProUGUI>(item, "_nameText").text);
+
+            // The eye hides the solid and keeps the hidden flag in the design.
+            SketchHarness.ClickUI(SketchHarness.Field<Button>(item, "_visibilityButton").gameObject);
+            Assert.True(box.IsHiddenByUser);
+            Assert.False(box.AttachedMeshRenderer.enabled);
+            Assert.True(SketchOtherDataHelper.IsShapeHidden(design.otherData, id));
+        }
+
+        [Fact]
+        public void ARightClickOnASolidOpensItsWheelWhoseCloneButtonCopiesIt()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
+            // The wheel opens while moving shapes (the extrude tool, still on, takes the clicks).
+            SketchHarness.ToolButton(SketchStateType.Move3DShape);
+            SketchHarness.RightClick(new Vector3(0, 2, 0));
+            var wheel = Object.FindObjectOfType<SketchSolidContextWheel>();
+            Assert.NotNull(wheel);
+            var actions = wheel.SpawnedContextButtons.Select(b => ((global::Sketch.Data.ContextWheel.SketchSolidContextWheelAction)b.LocalContextWheelAction).actionType.ToString()).ToArray();
+            Assert.Equal(new[] { "Clone", "RemoveSolid", "SketchSurface", "ShowInfo" }, actions);
+
+            // The buttons take clicks once the wheel has flown in.
+            Assert.True(EngineLoop.RunUntil(() => wheel.HasInitialized, 120));
+            SketchHarness.ClickUI(SketchHarness.Field<Button>(wheel.SpawnedContextButtons[0], "m_button").gameObject);
+            Assert.Equal(2, DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>().Length);
+        }
+    }
+}
