@@ -61,8 +61,7 @@ namespace Tests.LegacyEditor
             if (type != LogType.Exception && type != LogType.Error) return;
             var at = (condition + "\n" + stackTrace).Split('\n').FirstOrDefault(l => l.Contains(" in /work/main/0")) ?? "";
             var entry = condition.Split('\n')[0] + " " + at.Trim();
-            // (A method another helper's file still lacks is replaced by a throw in the side build; not this test's concern.)
-            if (!Errors.Contains(entry) && !entry.Contains("set aside in the h8 side build")) Errors.Add(entry);
+            if (!Errors.Contains(entry)) Errors.Add(entry);
         }
 
         /// <summary>A 2x2x2 cube centred on its origin, in the shape store under the given id.</summary>
@@ -79,6 +78,8 @@ namespace Tests.LegacyEditor
             };
             mesh.uv = new Vector2[8];
             mesh.triangles = new[] { 0, 2, 1, 0, 3, 2, 4, 5, 6, 4, 6, 7, 0, 1, 5, 0, 5, 4, 3, 7, 6, 3, 6, 2, 0, 4, 7, 0, 7, 3, 1, 2, 6, 1, 6, 5 };
+            // Unwelded for flat faces, as the store does when it reads a mesh.
+            mesh.GenerateSplitMesh();
             mesh.isBaseDataLoaded = true;
             mesh.unlocked = true;
             MeshManager.Instance.AddMeshData(mesh);

@@ -2,6 +2,7 @@ using CyneRa.Legacy;
 using UnityEngine;
 using UnityEngine.XR.ARFoundation;
 using Xunit;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -12,7 +13,7 @@ namespace Tests.LegacyOther
         public void WithoutAnARDeviceARIsNotOffered()
         {
             ARSession.SetAvailability(ARSessionState.Unsupported);
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             EngineLoop.Frames(3);
 
             Assert.False(ARManager.Instance.isARSupported);
@@ -22,12 +23,12 @@ namespace Tests.LegacyOther
         public void TheDesignIsPlacedOnTheDetectedPlane()
         {
             ARSession.SetAvailability(ARSessionState.Ready);
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             EngineLoop.Frames(3);
             var ar = ARManager.Instance;
             Assert.True(ar.isARSupported);
-            LegacyOtherScenes.NewDesign();
-            LegacyOtherScenes.AddCube();
+            EditorScenes.NewDesign();
+            EditorScenes.AddCube();
 
             ar.SetAREnabled(true);
             EngineLoop.Frames(2);
@@ -46,7 +47,7 @@ namespace Tests.LegacyOther
 
             var canvas = ShapeManager.Instance.shapeCanvas.canvas;
             Assert.True(Vector3.Distance(new Vector3(0f, -1.5f, 2f), canvas.position) < 1e-3f, canvas.position.ToString());
-            Assert.True(wizard.isDesignPlaced, LegacyOtherScenes.Report());
+            Assert.True(wizard.isDesignPlaced, EditorScenes.Report());
             ARSession.SetAvailability(ARSessionState.Unsupported);
         }
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using CyneRa.Legacy;
 using UnityEngine;
 using Xunit;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -30,7 +31,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void ThePathIsLaidOutFromTheChallengesData()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             var manager = ChallengeManager.Instance;
             manager.challenges = PathData();
             manager.numCompleted = 2;
@@ -39,7 +40,7 @@ namespace Tests.LegacyOther
             EngineLoop.Frames(2);
 
             var cards = manager.path.pathCards;
-            Assert.True(cards.Count == 7, LegacyOtherScenes.Report());
+            Assert.True(cards.Count == 7, EditorScenes.Report());
             Assert.Equal("Step\nby step", cards[0].challenge.subtitle);
             Assert.IsType<PathRewardCard>(cards[6]);
             Assert.Equal("Bridge", ((PathChallengeCard)cards[5]).titleLabel.text);
@@ -57,7 +58,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void AnArabicHeaderStartsThePathFromTheRight()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             var manager = ChallengeManager.Instance;
             manager.headerLabel.text = "تحديات";
             manager.challenges = PathData().Take(3).ToList();

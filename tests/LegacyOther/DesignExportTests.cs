@@ -5,6 +5,7 @@ using CyneRa.Legacy;
 using CyneRa.Utilities;
 using UnityEngine;
 using Xunit;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -19,11 +20,11 @@ namespace Tests.LegacyOther
         /// <summary>A design of two cubes side by side, made in the editor.</summary>
         static DesignInfo TwoCubes()
         {
-            LegacyOtherScenes.OpenEditor();
-            var design = LegacyOtherScenes.NewDesign();
+            EditorScenes.Open();
+            var design = EditorScenes.NewDesign();
             design.title = "Twin cubes";
-            LegacyOtherScenes.AddCube(new Vector3(-10, 0, 0));
-            LegacyOtherScenes.AddCube(new Vector3(10, 0, 0));
+            EditorScenes.AddCube(new Vector3(-10, 0, 0));
+            EditorScenes.AddCube(new Vector3(10, 0, 0));
             Assert.Equal(2, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count);
             return design;
         }
@@ -42,7 +43,7 @@ namespace Tests.LegacyOther
             Crosstales.FB.FileBrowser.NextSelectedPath = path;
 
             ExportService().StartUserSTLExportProcess(design);
-            Assert.True(EngineLoop.RunUntil(() => File.Exists(path) && !STLExportService.IsExportingSTL, 300), LegacyOtherScenes.Report());
+            Assert.True(EngineLoop.RunUntil(() => File.Exists(path) && !STLExportService.IsExportingSTL, 300), EditorScenes.Report());
 
             var bytes = File.ReadAllBytes(path);
             File.Delete(path);
@@ -81,7 +82,7 @@ namespace Tests.LegacyOther
             ProductCreator.Instance.currentProduct = new ProductObject();
             ProductCreator.Instance.LoadDesign(saved.GetAnimationLength(), saved);
             var path = Path.Combine(MakerAssets.PATH_EXPORT, file);
-            Assert.True(EngineLoop.RunUntil(() => File.Exists(path), 600), LegacyOtherScenes.Report());
+            Assert.True(EngineLoop.RunUntil(() => File.Exists(path), 600), EditorScenes.Report());
             EngineLoop.Frames(5);
             return path;
         }

@@ -3,6 +3,7 @@ using CyneRa.Legacy;
 using DataModel;
 using UnityEngine;
 using Xunit;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -12,7 +13,7 @@ namespace Tests.LegacyOther
         /// <summary>A hero part in the shape store: a mesh of its slot, with its price and owner.</summary>
         static DataModelMesh Part(string uid, MeshType slot, int cost, int originalCost, int owner)
         {
-            var mesh = LegacyOtherScenes.Cube(uid);
+            var mesh = EditorScenes.Cube(uid);
             mesh.meshType = slot;
             mesh.cost = cost;
             mesh.originalCost = originalCost;
@@ -31,7 +32,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void TheLookIsPricedFromItsParts()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             var editor = HeroEditor.Instance;
             var me = SocialManager.Instance.m_nUserID;
             // Hair another maker sells for 10; eyes of the user's own, made for 3 and sold for 5; a free stock nose.
@@ -57,13 +58,13 @@ namespace Tests.LegacyOther
             editor.meshPriceInput.value = "50";
             editor.PlusPriceButtonPressed();
             Assert.Equal("50", editor.meshPriceInput.value);
-            Assert.True(string.IsNullOrEmpty(LegacyOtherScenes.Report()), LegacyOtherScenes.Report());
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
         [Fact]
         public void APartAndASkinColourGoOnTheUsersHero()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             var editor = HeroEditor.Instance;
             // The user's hero, as the gallery holds the user's own designs.
             var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero() };
@@ -75,7 +76,7 @@ namespace Tests.LegacyOther
 
             // The profile's hero button opens the hero in the editor; the hair tab lists the hair; a press on one wears it.
             UserSettings.Instance.OnShowHeroClicked();
-            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), LegacyOtherScenes.Report());
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), EditorScenes.Report());
             editor.SlotSelected("Hair");
             EngineLoop.Frames(5);
             var button = editor.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == "hair-1");
@@ -96,7 +97,7 @@ namespace Tests.LegacyOther
             ShapeManager.Instance.Undo();
             EngineLoop.Frames(5);
             Assert.Equal(Color.white, ReferenceManagerSplash.Instance.editorHero.skinColour);
-            Assert.True(string.IsNullOrEmpty(LegacyOtherScenes.Report()), LegacyOtherScenes.Report());
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
     }
 }

@@ -1,6 +1,7 @@
 using CyneRa.Legacy;
 using UnityEngine;
 using Xunit;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -10,7 +11,7 @@ namespace Tests.LegacyOther
         /// <summary>The home world shown, as the home screen shows it; the editor is closed.</summary>
         static IsoWorld ShowHomeWorld()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             ReferenceManagerSplash.Instance.editorShapesCamera.enabled = false;
             var world = IsoWorld.Instance;
             Assert.NotNull(world);
@@ -42,8 +43,8 @@ namespace Tests.LegacyOther
             var target = new Vector3(40f, 0.5f, -30f);
 
             ClickAt(world, target);
-            Assert.True(world.clickMarker.activeSelf, LegacyOtherScenes.Report());
-            Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(hero.position, target) < 1f, 600), hero.position + "\n" + LegacyOtherScenes.Report());
+            Assert.True(world.clickMarker.activeSelf, EditorScenes.Report());
+            Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(hero.position, target) < 1f, 600), hero.position + "\n" + EditorScenes.Report());
         }
 
         [Fact]
@@ -59,7 +60,7 @@ namespace Tests.LegacyOther
 
             Assert.Equal(DoorType.gallery, world.approachingLocation);
             Assert.Null(world.doorToEnter);
-            Assert.True(Vector3.Distance(world.hero.transform.position, door.entranceTransform.position) < 1f, world.hero.transform.position + "\n" + LegacyOtherScenes.Report());
+            Assert.True(Vector3.Distance(world.hero.transform.position, door.entranceTransform.position) < 1f, world.hero.transform.position + "\n" + EditorScenes.Report());
         }
     }
 }

@@ -6,6 +6,7 @@ using DataModel;
 using UnityEngine;
 using Xunit;
 using Event = CyneRa.Legacy.MiniGameKit.Event;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -50,7 +51,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void ASavedScriptRunsItsEventsCommandsInTheActiveGame()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             var kit = ActiveGameKit();
             var item = new GameObject("Lever").AddComponent<Script>();
 
@@ -75,7 +76,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void TheScriptIsSavedAsTheSameAtoms()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             var item = new GameObject("Lever").AddComponent<Script>();
             item.Deserialise(SavedScript());
 
@@ -87,7 +88,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void ACommandWithTheWrongParametersIsRefused()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             var kit = ActiveGameKit();
             var item = new GameObject("Lever").AddComponent<Script>();
             var touch = new Event(item, Script.OnTouch);
@@ -97,7 +98,7 @@ namespace Tests.LegacyOther
             item.TriggerEvent(Script.OnTouch);
 
             Assert.Equal(0, kit.GameScore);
-            Assert.Contains(LegacyOtherScenes.Errors, e => e.Contains("Wrong parameter type"));
+            Assert.Contains(EditorScenes.Errors, e => e.Contains("Wrong parameter type"));
         }
     }
 }

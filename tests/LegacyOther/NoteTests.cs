@@ -2,6 +2,7 @@ using System.Linq;
 using CyneRa.Legacy;
 using UnityEngine;
 using Xunit;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -11,10 +12,10 @@ namespace Tests.LegacyOther
         [Fact]
         public void ANoteIsAddedWithABubbleThatFollowsItAndKeepsItsText()
         {
-            LegacyOtherScenes.OpenEditor();
-            var design = LegacyOtherScenes.NewDesign();
-            LegacyOtherScenes.AddCube(new Vector3(10, 0, 0));
-            LegacyOtherScenes.Cube(AnnotationsManager.Instance.noteMeshUid);
+            EditorScenes.Open();
+            var design = EditorScenes.NewDesign();
+            EditorScenes.AddCube(new Vector3(10, 0, 0));
+            EditorScenes.Cube(AnnotationsManager.Instance.noteMeshUid);
 
             AnnotationsManager.Instance.AddAnnotation();
             EngineLoop.Frames(30);
@@ -35,7 +36,7 @@ namespace Tests.LegacyOther
             bubble.UpdateNoteText();
             Assert.Equal("Look at the wheels", note.dataModelShape.modelBase.text);
             Assert.Contains(design.shapeList, s => s.modelBase.text == "Look at the wheels");
-            Assert.True(string.IsNullOrEmpty(LegacyOtherScenes.Report()), LegacyOtherScenes.Report());
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
     }
 }

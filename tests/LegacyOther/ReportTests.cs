@@ -4,6 +4,7 @@ using CyneRa.Legacy;
 using DataModel;
 using UnityEngine;
 using Xunit;
+using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
@@ -66,7 +67,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void TheReportIsWrittenAsOneHtmlFile()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             LocalStudent();
             var report = ReportPanel();
             var folder = OutputFolder();
@@ -78,7 +79,7 @@ namespace Tests.LegacyOther
             report.TeacherPassword.value = Pin;
             Crosstales.FB.FileBrowser.NextSelectedPath = folder;
             report.GenerateReport();
-            Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(folder, "*.html").Length == 1 && File.ReadAllText(Directory.GetFiles(folder, "*.html")[0]).Contains("</html>"), 600), LegacyOtherScenes.Report());
+            Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(folder, "*.html").Length == 1 && File.ReadAllText(Directory.GetFiles(folder, "*.html")[0]).Contains("</html>"), 600), EditorScenes.Report());
 
             var file = Assert.Single(Directory.GetFiles(folder, "*.html"));
             Assert.Equal("report_Ada_Lovelace_pupil.html", Path.GetFileName(file));
@@ -95,7 +96,7 @@ namespace Tests.LegacyOther
         [Fact]
         public void AWrongTeacherPasswordWritesNothing()
         {
-            LegacyOtherScenes.OpenEditor();
+            EditorScenes.Open();
             LocalStudent();
             var report = ReportPanel();
             var folder = OutputFolder();

@@ -1,0 +1,118 @@
+using System;
+using System.Linq;
+using CyneRa.Legacy;
+using UnityEngine;
+using Xunit;
+using Tests.LegacyEditor;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J52: a saved design's steps play onto the replayer's canvas; in learn mode the learner's copy of a step is scored.</summary>
+    public class ReplayTests
+    {
+        /// <summary>A design of two cubes, saved on the device; a new session on it, the design selected in the gallery.</summary>
+        static Vector3[] SavedTwoCubes()
+        {
+            EditorScenes.Open();
+            var design = EditorScenes.NewDesign();
+            var places = new[] { EditorScenes.AddCube(), EditorScenes.AddCube(new Vector3(20, 0, 0)) }.Select(v => v.transform.localPosition).ToArray();
+            ShapeManager.Instance.SaveCanvas(false);
+            EngineLoop.Frames(30);
+
+            EditorScenes.Open(Application.persistentDataPath);
+            EditorScenes.Cube();
+            var stored = MakerAssets.Instance.GetCachedDesign(design.globalUID, DateTime.MinValue);
+            Assert.NotNull(stored);
+            DesignManager.Instance.selectedDesign = stored;
+            return places;
+        }
+
+        static int Shown(ShapeCanvas canvas) { return canvas.ShapesInCanvas.Count(s => s != null && s.activeInHierarchy && s.GetComponent<Renderer>().enabled); }
+
+        [Fact]
+        public void ASavedDesignReplaysOntoTheCanvas()
+        {
+            var places = SavedTwoCubes();
+            var replay = ReplayManager.Instance;
+
+            // The gallery's replay button: the replayer opens playing.
+            SelectedGalleryItem.Instance.OnReplay();
+            Assert.True(EngineLoop.RunUntil(() => replay.HasLoadedAndInitialized, 300), EditorScenes.Report());
+            // Rewound to the start index (0: the first step stands), the rest to play.
+            Assert.Equal(2, replay.TotalReplayerStep);
+            Assert.Equal(1, replay.CurrentStep);
+            Assert.Equal(1, Shown(replay.ReplayerShapeCanvas));
+            Assert.True(replay.IsPlaying);
+            Assert.True(EngineLoop.RunUntil(() => replay.CurrentStep == 2, 600), EditorScenes.Report());
+            EngineLoop.Frames(60);
+            Assert.Equal(2, Shown(replay.ReplayerShapeCanvas));
+            Assert.Equal(places.OrderBy(p => p.x), replay.ReplayerShapeCanvas.ShapesInCanvas.Select(s => s.transform.localPosition).OrderBy(p => p.x));
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
+
+        /// <summary>The learn page of the replayer's UI.</summary>
+        static ReplayLearnUIUnit Learn() { return ReplayManager.Instance.ReplayerUIManager.GetLearnUI(); }
+
+        /// <summary>The gallery's learn button, then the start page's start button: the learner is on the first step.</summary>
+        static ReplayManager StartLearning(bool timed = false)
+        {
+            SavedTwoCubes();
+            var replay = ReplayManager.Instance;
+            // A user whose lessons are timed; the first step's time set to one second.
+            SocialManager.Instance.proTrainingTimerOnForUser = timed;
+            if (timed) replay.learnStartTime = 1f;
+            SelectedGalleryItem.Instance.OnLearn();
+            ReplayerStartUIUnit start = null;
+            Assert.True(EngineLoop.RunUntil(() => (start = UnityEngine.Object.FindObjectOfType<ReplayerStartUIUnit>()) != null && start.anchorRoot.gameObject.activeInHierarchy, 300), EditorScenes.Report());
+            start.startButton.OnClick();
+            EngineLoop.Frames(5);
+            Assert.True(replay.LearnModeInProgress(), EditorScenes.Report());
+            Assert.Equal(1, replay.CurrentStep);
+            return replay;
+        }
+
+        [Fact]
+        public void InLearnModeTheLearnersRightStepIsScoredAndAWrongOneIsAMistake()
+        {
+            var replay = StartLearning();
+            var scores = replay.ReplayerScoreManager;
+
+            // The right shape: the step scores full marks; the feedback animation's end moves on to the next step.
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), "cube");
+            EngineLoop.Frames(10);
+            Assert.Equal(100f, scores.replayerMatchScoreDict[1].actionScore);
+            replay.FeedbackComplete();
+            EngineLoop.Frames(10);
+            Assert.Equal(2, replay.CurrentStep);
+
+            // A wrong shape for the next step: try again, nothing scored, the step stays.
+            EditorScenes.Cube("ball");
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), "ball");
+            EngineLoop.Frames(10);
+            Assert.True(Learn().tryAgainInfoPanel.activeSelf, EditorScenes.Report());
+            Assert.Single(scores.replayerMatchScoreDict);
+            Assert.Equal(2, replay.CurrentStep);
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
+
+        [Fact]
+        public void WhenTheLearnersTimeRunsOutALifeBuysMoreTime()
+        {
+            var replay = StartLearning(timed: true);
+            Assert.Equal(3, replay.lives);
+
+            EngineLoop.RunFor(1.5f);
+            Assert.True(replay.lastLearnResult.timeExpired, EditorScenes.Report());
+            Assert.False(replay.LearnModeInProgress());
+            var timeout = replay.ReplayerUIManager.GetFinishUI().timeoutUI;
+            Assert.True(timeout.rootPanel.activeSelf, EditorScenes.Report());
+
+            // The timeout panel's button spends a life: the lesson goes on at the same step.
+            timeout.UseLifeButtonClickListener();
+            Assert.True(EngineLoop.RunUntil(() => replay.lives == 2, 240), EditorScenes.Report());
+            Assert.True(replay.LearnModeInProgress(), EditorScenes.Report());
+            Assert.Equal(1, replay.CurrentStep);
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
+    }
+}
