@@ -35,7 +35,8 @@ namespace Tests.Sketch
             Player.Scenes.Register();
             SceneManager.LoadScene(Player.Scenes.Persistent);
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.LoginScene.Name), 900));
-            SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
+            // The login flow opens the home scene behind the login screen; loaded a second time, its managers would stand twice.
+            if (!EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 900)) SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60));
             // The legacy editor scene (mesh store, shape manager), which the login flow opens after the home scene.
             SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
