@@ -96,6 +96,10 @@ namespace Player
                 // The training lab's character stays still too.
                 TrySet(characters, "trainingLabCharacter", missionMaker);
                 SceneReferences.Fill(characters);
+                // The dialogue text types itself out, in the dialogue box (hidden until a character speaks).
+                var dialogueText = ((Component)Get(characters, "dialogueTextLabel")).gameObject;
+                dialogueText.transform.SetParent(((GameObject)Get(characters, "dialogueBox")).transform, false);
+                dialogueText.AddComponent<TypewriterEffect>();
             }
 
             SceneReferences.Fill(iso);

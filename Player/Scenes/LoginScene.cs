@@ -434,11 +434,17 @@ namespace Player
             var maze = gameMaker != null ? Add(Make("MazeMaker", gameMaker.transform), "CyneRa.Legacy.MazeMaker") : null;
             if (maze != null)
             {
+                // The ghost that races the player: a character with its animator, shown only while a saved run is raced.
+                var ghost = Make("Ghost", maze.transform, false);
+                ghost.AddComponent<Animator>();
+                TrySet(maze, "ghost", Add(ghost, "CyneRa.Legacy.MECharacter"));
                 SceneReferences.Fill(maze, 0);
                 // The maze's avatar carries its MazeAvatar (MakerGame.Awake takes it from there); it is shown only while a maze is played.
                 TrySet(maze, "mazeAvatar", Add((GameObject)Get(maze, "avatar"), "CyneRa.Legacy.MazeAvatar"));
                 TrySet(gameMaker, "games", new[] { maze });
             }
+            // The editor's control panel the games slide away while one is played: hidden until shown (as a slid-out panel rests).
+            if (gameMaker != null) TrySet(gameMaker, "editorControlPanel", Add(MakeUI("EditorControlPanel", gameMaker.transform, false), "CyneRa.Legacy.PanelSlider"));
 
             // The news modal the login reply opens: a scroll view with its grid and scroll bar, and the news row prefab.
             var newsType = Find("CyneRa.Legacy.NewsManager");
@@ -463,6 +469,21 @@ namespace Player
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : new string[0]);
+            // The microphone records only when a note asks it to.
+            TrySet((Component)Get(references, "micInput"), "shouldAutoRecord", false);
+            // The shape capture's two capture cameras lay their viewports out against the popups camera.
+            var capture = Find("CyneRa.Legacy.ShapeCapture") is Type captureType ? managers.GetComponentInChildren(captureType) : null;
+            foreach (var field in new[] { "blockerCaptureCamera", "shaperCaptureCamera" })
+                if (capture != null && Get(capture, field) is Camera captureCamera && captureCamera.GetComponent<UIViewport>() == null) captureCamera.gameObject.AddComponent<UIViewport>();
+            // The wheels' and trucks' colour pickers each edit their colours with a colour picker of their own, shown with its tab.
+            foreach (var field in new[] { "wheelsColorPicker", "trucksColorPicker" })
+            {
+                if (!(Get(references, field) is Component picker) || Get(picker, "colorPicker") != null) continue;
+                var colorPicker = Add(MakeUI("ColorPicker", picker.transform, false), "CyneRa.Legacy.ColorPicker");
+                TrySet(colorPicker, "materialColorPicker", picker);
+                SceneReferences.Fill(colorPicker, 0);
+                TrySet(picker, "colorPicker", colorPicker);
+            }
             // The objects made for the login manager's references belong to the login screen: they hide with it.
             var madeForLogin = new List<Transform>();
             foreach (Transform child in login.transform) madeForLogin.Add(child);

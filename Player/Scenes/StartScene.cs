@@ -95,7 +95,18 @@ namespace Player
             Add(Make("ChallengeManager", root.transform), "CyneRa.Legacy.ChallengeManager");
             Add(Make("Onboarding", root.transform), "CyneRa.Legacy.Onboarding");
             // The shape packs the home scene's shape panel lists (the login reply refreshes the user's categories).
-            Add(Make("ShapeExplorer", root.transform), "CyneRa.Legacy.ShapeExplorer");
+            var explorer = Add(Make("ShapeExplorer", root.transform), "CyneRa.Legacy.ShapeExplorer");
+            // Its blocks' own pack (the user's blocks), the category the blocks panel opens on.
+            var packType = explorer?.GetType().GetNestedType("ShapePackData");
+            if (packType != null)
+            {
+                var pack = Activator.CreateInstance(packType);
+                Set(pack, "packName", "My Blocks");
+                Set(pack, "packCategory", "_mine");
+                var packs = Array.CreateInstance(packType, 1);
+                packs.SetValue(pack, 0);
+                TrySet(explorer, "blockerInternalPackDatas", packs);
+            }
             // The teacher's local assessment of a challenge (its password and assessment panels).
             Add(Make("LocalAssessmentManager", root.transform), "CyneRa.Legacy.LocalAssessmentManager");
             // The hero editor and its panels: the home screen's hero panel edits the hero, and the offline login fills its
@@ -109,6 +120,19 @@ namespace Player
 
             // The audio listener that follows the hero (the planet module hides it with the home world while it is open).
             Add(Make("AudioListener", root.transform), "CyneRa.Legacy.AudioListenerTarget");
+
+            // The notes and presentation of a design viewed from the home screen: the view-design buttons call them.
+            Add(Make("AnnotationsManager", root.transform), "CyneRa.Legacy.AnnotationsManager");
+            foreach (var button in new[] { "viewDesignToggleNotesButton", "viewDesignPresentButton", "viewDesignStopButton", "viewDesignPresentNextButton", "viewDesignPresentPreviousButton" })
+                TrySet(references, button, EditorNotes.ThemedButton(button, root.transform, "default"));
+            // The shapes panel (its clear button found by name) and the blocks panel, whose no-results sprites keep their anchors.
+            var shapePanel = Add(MakeUI("ShapePanel", root.transform), "CyneRa.Legacy.ShapePanelManager");
+            if (shapePanel != null) MakeUI("ButtonClear", shapePanel.transform);
+            TrySet(references, "shapePanelManager", shapePanel);
+            var voxelPanel = Add(MakeUI("VoxelPanel", root.transform), "CyneRa.Legacy.VoxelPanelManager");
+            foreach (var sprite in new[] { "noResultSprite1", "noResultSprite2", "noResultSprite3" })
+                if (voxelPanel != null) TrySet(voxelPanel, sprite, MakeUI(sprite, voxelPanel.transform, false).AddComponent<UISprite>().gameObject);
+            TrySet(references, "voxelPanelManager", voxelPanel);
 
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time: none in the scene.)
