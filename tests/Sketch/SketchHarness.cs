@@ -38,6 +38,8 @@ namespace Tests.Sketch
             // The login flow opens the home scene behind the login screen; loaded a second time, its managers would stand twice.
             if (!EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 900)) SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60));
+            // The device folders of the signed-out user, as LoginManager sets them for a guest (the paths are static: not those of an earlier test).
+            CyneRa.Legacy.MakerAssets.Instance.SetPaths(true);
             // The legacy editor scene (mesh store, shape manager), which the login flow opens after the home scene.
             SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name), 60));
