@@ -155,15 +155,7 @@ namespace Tests.PlanetCamera
             return (Mathf.Atan2(-dir.x, -dir.z) * Mathf.Rad2Deg, Mathf.Asin(dir.y) * Mathf.Rad2Deg, offset.magnitude);
         }
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static T Set<T>(T target, string field, object value) { return Player.SceneBuilder.Set(target, field, value); }
 
         public static Touch Finger(int id, Vector2 position, Vector2 delta, TouchPhase phase)
         {

@@ -204,15 +204,7 @@ namespace Tests.Sketch
         }
 
         /// <summary>A serialized field of a component, as the scene file sets it.</summary>
-        public static T Field<T>(object owner, string name)
-        {
-            for (var t = owner.GetType(); t != null; t = t.BaseType)
-            {
-                var field = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (field != null) return (T)field.GetValue(owner);
-            }
-            throw new System.MissingMemberException(owner.GetType().Name, name);
-        }
+        public static T Field<T>(object owner, string name) { return (T)Player.SceneBuilder.Get(owner, name); }
 
         /// <summary>Types into an input field as the Player's "type" line does: selected, its text set, the edit ended.</summary>
         public static void TypeUI(TMPro.TMP_InputField field, string text)

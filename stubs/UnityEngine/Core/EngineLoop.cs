@@ -102,10 +102,9 @@ namespace UnityEngine
         {
             var result = new List<MonoBehaviour>();
             foreach (var root in SceneManagement.SceneManager.AllRoots())
-                if (root.activeSelf)
-                    foreach (var go in root.SelfAndDescendants(false))
-                        foreach (var c in go.ComponentList)
-                            if (c is MonoBehaviour mb && mb.enabled && Lifecycle.Has(mb, message)) result.Add(mb);
+                foreach (var go in root.SelfAndDescendants(false))
+                    foreach (var c in go.ComponentList)
+                        if (c is MonoBehaviour mb && mb.enabled && Lifecycle.Has(mb, message)) result.Add(mb);
             return result;
         }
 

@@ -87,20 +87,14 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             var found = new List<Object>();
-            // One walk in hierarchy order; without includeInactive an inactive or destroyed object's subtree is skipped (= activeInHierarchy).
-            var stack = new Stack<GameObject>();
-            var roots = SceneManagement.SceneManager.AllRoots().ToList();
-            for (int r = roots.Count - 1; r >= 0; r--) stack.Push(roots[r]);
-            while (stack.Count > 0)
-            {
-                var go = stack.Pop();
-                if (!includeInactive && (!go.activeSelf || go.m_Destroyed)) continue;
-                if (type.IsInstanceOfType(go)) found.Add(go);
-                foreach (var c in go.ComponentList)
-                    if (type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled)) found.Add(c);
-                var children = go.transform.Children;
-                for (int i = children.Count - 1; i >= 0; i--) stack.Push(children[i].gameObject);
-            }
+            // In hierarchy order; without includeInactive an inactive object's subtree is skipped.
+            foreach (var root in SceneManagement.SceneManager.AllRoots())
+                foreach (var go in root.SelfAndDescendants(includeInactive))
+                {
+                    if (type.IsInstanceOfType(go)) found.Add(go);
+                    foreach (var c in go.ComponentList)
+                        if (type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled)) found.Add(c);
+                }
             foreach (var so in ScriptableObject.Live)
                 if (type.IsInstanceOfType(so)) found.Add(so);
             return found.ToArray();
