@@ -14,16 +14,6 @@ namespace Tests.CyneRaScenes
     /// </summary>
     public class DesignDisplayTests
     {
-        /// <summary>The gateway's PreviewDesign answer: the design's shapes as the data model serializer saves them, and its details.</summary>
-        static string PreviewReply(DesignInfo design)
-        {
-            var data = Convert.ToBase64String(design.ShapesToByteArray());
-            return "{\"result\":1,\"Data\":\"" + data + "\",\"DesignUID\":\"" + design.globalUID + "\",\"Type\":\"1\",\"OtherData\":\"\",\"ParentUID\":\"\"," +
-                   "\"DisplayName\":\"" + design.title + "\",\"language_code\":\"en\",\"PictureUrl\":\"\",\"ThumbnailUrl\":\"\",\"bg_color\":\"70C1BE\"," +
-                   "\"OwnerUID\":\"42\",\"OwnerName\":\"maker42\",\"OwnerPictureUrl\":\"\",\"Likes\":\"0\",\"ViewCount\":\"0\",\"Comments\":\"0\",\"Description\":\"\"," +
-                   "\"CreationDate\":\"2024-03-01 10:00:00\",\"ModificationDate\":\"2024-03-02 10:00:00\",\"IsCustomisable\":\"t\",\"IsShared\":\"t\"}";
-        }
-
         /// <summary>The app booted and signed in (user 42, online), the gateway answering with the given function, and a copy of the machine at a place in the world.</summary>
         static DesignDisplayFSM Boot(TestServer server, Func<TestServer.Request, string> gateway)
         {
@@ -58,7 +48,8 @@ namespace Tests.CyneRaScenes
         public void ADesignIsFetchedBuiltFromItsShapesCombinedIntoOneLODObjectAndDisposed()
         {
             using var server = new TestServer();
-            var fsm = Boot(server, r => r.Method == "PreviewDesign" ? PreviewReply(Tower()) : "{\"result\":1}");
+            var tower = Tower();
+            var fsm = Boot(server, r => r.Method == "PreviewDesign" ? Tests.Planet.PlanetTestServer.PreviewReply(tower, tower.ShapesToByteArray()) : "{\"result\":1}");
             GameObject lod = null;
             bool sequenceDone = false, disposed = false, failed = false;
             fsm.OnStandaloneLODCreated += (caller, created) => lod = created;

@@ -13,16 +13,6 @@ namespace Tests.Planet
 {
     public class PlanetDesignTests
     {
-        /// <summary>The gateway's PreviewDesign answer for a design: its shapes (base64) and details, as the server lists them.</summary>
-        static string PreviewReply(DesignInfo design)
-        {
-            var data = Convert.ToBase64String(design.ShapesToByteArray());
-            return "{\"result\":1,\"Data\":\"" + data + "\",\"DesignUID\":\"" + design.globalUID + "\",\"Type\":\"1\",\"OtherData\":\"\",\"ParentUID\":\"\"," +
-                   "\"DisplayName\":\"" + design.title + "\",\"language_code\":\"en\",\"PictureUrl\":\"\",\"ThumbnailUrl\":\"\",\"bg_color\":\"70C1BE\"," +
-                   "\"OwnerUID\":\"42\",\"OwnerName\":\"maker42\",\"OwnerPictureUrl\":\"\",\"Likes\":\"0\",\"ViewCount\":\"0\",\"Comments\":\"0\",\"Description\":\"\"," +
-                   "\"CreationDate\":\"2024-03-01 10:00:00\",\"ModificationDate\":\"2024-03-02 10:00:00\",\"IsCustomisable\":\"t\",\"IsShared\":\"t\"}";
-        }
-
         // J70: the planet's list gives a design; its object loads it through the design display machine (preload by the
         // gateway's PreviewDesign, the shapes built on the canvas, mesh combine, standalone LOD) and displays it.
         [Fact]
@@ -31,7 +21,7 @@ namespace Tests.Planet
             DesignInfo design = null;
             using var server = PlanetSceneFixture.PlanetServer("[{\"planet_design_uid\":\"pd-1\",\"id\":\"1\",\"design_uid\":\"D-1\",\"user_id\":\"42\"," +
                                                                "\"created_at\":\"2024-03-01 10:00:00\",\"updated_at\":\"2024-03-02 10:00:00\",\"transform\":\"3,10,4_0,0,0,1_1,1,1\"}]");
-            server.Gateway = form => form["method"] == "PreviewDesign" ? PreviewReply(design) : "{\"result\":1}";
+            server.Gateway = form => form["method"] == "PreviewDesign" ? PlanetTestServer.PreviewReply(design, design.ShapesToByteArray()) : "{\"result\":1}";
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();
@@ -76,7 +66,7 @@ namespace Tests.Planet
         {
             DesignInfo design = null;
             using var server = PlanetSceneFixture.PlanetServer("[" + DesignEntry("pd-1", "1", "D-1", "3,10,4_0,0,0,1_1,1,1") + "]");
-            server.Gateway = form => form["method"] == "PreviewDesign" ? PreviewReply(design) : "{\"result\":1}";
+            server.Gateway = form => form["method"] == "PreviewDesign" ? PlanetTestServer.PreviewReply(design, design.ShapesToByteArray()) : "{\"result\":1}";
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();
@@ -124,7 +114,7 @@ namespace Tests.Planet
             DesignInfo design = null;
             using var server = PlanetSceneFixture.PlanetServer();
             server.Reply("/go/v1/planet_designs/update", "{\"result\":1,\"planet_design_id\":5}");
-            server.Gateway = form => form["method"] == "PreviewDesign" ? PreviewReply(design) : "{\"result\":1}";
+            server.Gateway = form => form["method"] == "PreviewDesign" ? PlanetTestServer.PreviewReply(design, design.ShapesToByteArray()) : "{\"result\":1}";
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();

@@ -15,15 +15,6 @@ namespace Tests.Planet
 {
     public class PlanetOutfitTests
     {
-        /// <summary>The gateway's PreviewDesign answer: the design's data (shapes, or the hero's parts) and its details.</summary>
-        static string PreviewReply(DesignInfo design, byte[] data)
-        {
-            return "{\"result\":1,\"Data\":\"" + Convert.ToBase64String(data) + "\",\"DesignUID\":\"" + design.globalUID + "\",\"Type\":\"" + (int)design.designType + "\"," +
-                   "\"OtherData\":\"\",\"ParentUID\":\"\",\"DisplayName\":\"" + design.title + "\",\"language_code\":\"en\",\"PictureUrl\":\"\",\"ThumbnailUrl\":\"\"," +
-                   "\"bg_color\":\"70C1BE\",\"OwnerUID\":\"42\",\"OwnerName\":\"maker42\",\"OwnerPictureUrl\":\"\",\"Likes\":\"0\",\"ViewCount\":\"0\",\"Comments\":\"0\"," +
-                   "\"Description\":\"\",\"CreationDate\":\"2024-03-01 10:00:00\",\"ModificationDate\":\"2024-03-02 10:00:00\",\"IsCustomisable\":\"t\",\"IsShared\":\"t\"}";
-        }
-
         static DataModelMesh PartMesh(string uid, MeshType type, string designUid = null)
         {
             return new DataModelMesh { uniqueID = uid, meshName = uid, meshType = type, designUid = designUid, isBaseDataLoaded = true, vertices = new Vector3[0], triangles = new int[0] };
@@ -41,7 +32,7 @@ namespace Tests.Planet
             DesignInfo hat = null;
             using var server = PlanetSceneFixture.PlanetServer();
             server.Gateway = form => form["method"] != "PreviewDesign" ? "{\"result\":1}"
-                : form["DesignUID"] == "H-1" ? PreviewReply(hero, hero.HeroDataToByteArray()) : PreviewReply(hat, hat.ShapesToByteArray());
+                : form["DesignUID"] == "H-1" ? PlanetTestServer.PreviewReply(hero, hero.HeroDataToByteArray()) : PlanetTestServer.PreviewReply(hat, hat.ShapesToByteArray());
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();

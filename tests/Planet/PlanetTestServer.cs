@@ -24,6 +24,15 @@ namespace Tests.Planet
         /// <summary>The gateway's answer to a posted form (its "method" field), or null for none.</summary>
         public Func<Dictionary<string, string>, string> Gateway = form => null;
 
+        /// <summary>The gateway's PreviewDesign answer for a design: its data (base64) and details, as the server lists them.</summary>
+        public static string PreviewReply(CyneRa.Legacy.DesignInfo design, byte[] data)
+        {
+            return "{\"result\":1,\"Data\":\"" + Convert.ToBase64String(data) + "\",\"DesignUID\":\"" + design.globalUID + "\",\"Type\":\"" + (int)design.designType + "\"," +
+                   "\"OtherData\":\"\",\"ParentUID\":\"\",\"DisplayName\":\"" + design.title + "\",\"language_code\":\"en\",\"PictureUrl\":\"\",\"ThumbnailUrl\":\"\"," +
+                   "\"bg_color\":\"70C1BE\",\"OwnerUID\":\"42\",\"OwnerName\":\"maker42\",\"OwnerPictureUrl\":\"\",\"Likes\":\"0\",\"ViewCount\":\"0\",\"Comments\":\"0\"," +
+                   "\"Description\":\"\",\"CreationDate\":\"2024-03-01 10:00:00\",\"ModificationDate\":\"2024-03-02 10:00:00\",\"IsCustomisable\":\"t\",\"IsShared\":\"t\"}";
+        }
+
         public PlanetTestServer()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
