@@ -13,6 +13,8 @@ namespace Player
     {
         public const float Quit = -1f;
 
+        static readonly System.Collections.Generic.Dictionary<KeyCode, float> s_HeldUntil = new System.Collections.Generic.Dictionary<KeyCode, float>();
+
         /// <summary>Runs one line; returns the seconds to wait before the next, or Quit.</summary>
         public static float Run(string line)
         {
@@ -37,9 +39,43 @@ namespace Player
                 case "show":
                     Console.Write(Show());
                     return 0f;
+                case "mouse":
+                    if (parts.Length > 2 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
+                        && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y))
+                        Input.SetMousePosition(new Vector3(x, y, 0f));
+                    else Console.WriteLine("[Player] mouse needs X Y: " + line);
+                    return 0f;
+                case "down":
+                case "up":
+                    Input.SetMouseButton(parts.Length > 1 && int.TryParse(parts[1], out var button) ? button : 0, parts[0] == "down");
+                    return 0f;
+                case "scroll":
+                    if (parts.Length > 1 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var delta)) Input.SetMouseScroll(new Vector2(0f, delta));
+                    return 0f;
+                case "hold":
+                    if (parts.Length > 2 && Enum.TryParse(parts[1], true, out KeyCode held) && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+                    {
+                        Input.SetKey(held, true);
+                        s_HeldUntil[held] = Time.time + seconds;
+                    }
+                    else Console.WriteLine("[Player] hold needs KEY SECONDS: " + line);
+                    return 0f;
+                case "file":
+                    Crosstales.FB.FileBrowser.NextSelectedPath = line.Trim().Substring(4).Trim();
+                    return 0f;
             }
             Console.WriteLine("[Player] unknown command: " + line);
             return 0f;
+        }
+
+        /// <summary>Before each frame: releases the keys held with "hold" whose time has passed.</summary>
+        public static void Tick()
+        {
+            foreach (var key in s_HeldUntil.Where(h => Time.time >= h.Value).Select(h => h.Key).ToList())
+            {
+                Input.SetKey(key, false);
+                s_HeldUntil.Remove(key);
+            }
         }
 
         /// <summary>The active object at a path of names from a scene root ("Canvas/Panel/Button").</summary>

@@ -11,16 +11,18 @@ namespace Player
 {
     /// <summary>
     /// The start: registers the scenes, loads the persistent scene and runs frames at 60 per second, reading
-    /// input lines on stdin: key NAME, click PATH, type PATH TEXT, wait SECONDS, show, quit.
-    /// With --frames N it runs N frames as fast as it can and then ends.
+    /// input lines on stdin (key, click, type, mouse, down, up, scroll, hold, file, wait, show, quit: see the README).
+    /// With --frames N it runs N frames as fast as it can and then ends; --scene NAME starts from that scene.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
             int maxFrames = -1;
+            string firstScene = Scenes.Persistent;
             for (int i = 0; i < args.Length - 1; i++)
                 if (args[i] == "--frames") maxFrames = int.Parse(args[i + 1]);
+                else if (args[i] == "--scene") firstScene = args[i + 1];
 
             var lines = new BlockingCollection<string>();
             var reader = new Thread(() =>
@@ -33,7 +35,7 @@ namespace Player
 
             Scenes.Register();
             Trace();
-            SceneManager.LoadScene(Scenes.Persistent);
+            SceneManager.LoadScene(firstScene);
 
             var clock = Stopwatch.StartNew();
             float waitUntil = 0f;
@@ -46,6 +48,7 @@ namespace Player
                     if (result == Commands.Quit) return 0;
                     if (result > 0) waitUntil = Time.time + result;
                 }
+                Commands.Tick();
                 EngineLoop.Frame();
                 if (!fast)
                 {
