@@ -80,6 +80,11 @@ namespace Player
                 Set(handler, "_currentActiveLoader", new List<Component>());
             }
 
+            // The event system of the app's first scene, which the UI of every later scene uses.
+            Make("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+            // The app-wide STL export service (the gallery, the export popup and the product creator call its Instance).
+            Add(Make("STLExportService"), "CyneRa.Utilities.STLExportService");
+
             var canvas = MakeUI("PersistentLoadingCanvas");
             canvas.AddComponent<Canvas>();
             var fill = MakeUI("ProgressFill", canvas.transform).AddComponent<UnityEngine.UI.Image>();
