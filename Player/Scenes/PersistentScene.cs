@@ -7,8 +7,8 @@ namespace Player
 {
     /// <summary>
     /// The persistent scene: the event service, the scene manager with its scene configs, the scene queue
-    /// (splash, then the login scene), the loading canvas, the device log, the sub-module loaders and the
-    /// expiry check (whose date is left as the scene has it: not set).
+    /// (splash, then the login scene), the loading canvas, the device log, the sub-module loaders, the patch updater's
+    /// launcher and the expiry check (whose date is left as the scene has it: not set).
     /// </summary>
     public static class PersistentScene
     {
@@ -59,6 +59,7 @@ namespace Player
             Set(Add(managers, "CyneRa.PersistentScene.PersistentSceneController"), "_sceneLoadingQueue", new List<ScriptableObject> { splash, login });
             Set(Add(managers, "CyneRa.PersistentScene.DeviceLogFileHandler"), "_allowedLogType", new[] { LogType.Error, LogType.Assert, LogType.Warning, LogType.Log, LogType.Exception });
             Add(managers, "CyneRa.PersistentScene.DateTimeLocker");
+            Add(managers, "CyneRa.Legacy.PatchUpdater.Launcher"); // the launcher's update check, on its own thread
             // The app-wide screen effects (fades between scenes and modules): the effect canvas and the fade prefabs.
             FadeEffects(Add(managers, "CyneRa.Common.CameraEffect.GlobalCameraEffectManager"));
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -13,8 +14,6 @@ namespace Tests.CustomLibraries
         readonly string _server = Path.Combine(Path.GetTempPath(), "update-server-" + Guid.NewGuid().ToString("N"));
         readonly string _work = Path.Combine(Path.GetTempPath(), "update-work-" + Guid.NewGuid().ToString("N"));
         readonly string _savedDirectory = Environment.CurrentDirectory;
-        readonly string _savedIndexRoot = UpdateServerSettings.IndexRoot;
-        readonly string _savedBuildsRoot = UpdateServerSettings.BuildsRoot;
 
         public PatchUpdaterTests()
         {
@@ -29,8 +28,8 @@ namespace Tests.CustomLibraries
         public void Dispose()
         {
             Environment.CurrentDirectory = _savedDirectory;
-            UpdateServerSettings.IndexRoot = _savedIndexRoot;
-            UpdateServerSettings.BuildsRoot = _savedBuildsRoot;
+            UpdateServerSettings.IndexRoot = null;
+            UpdateServerSettings.BuildsRoot = null;
             Directory.Delete(_server, true);
             Directory.Delete(_work, true);
         }
@@ -91,6 +90,39 @@ namespace Tests.CustomLibraries
             var version = new WindowsUpdate.Version("1.2.0.5", new VersionLib());
             Assert.False(version.DownloadRepair());
             Assert.False(File.Exists(Path.Combine(_work, "escape.txt")));
+        }
+    }
+
+    /// <summary>J36 from the start: the persistent scene's launcher runs the update check on its own thread.</summary>
+    public class UpdateCheckTests : IDisposable
+    {
+        readonly ConcurrentQueue<string> _log = new ConcurrentQueue<string>();
+
+        public UpdateCheckTests() { Application.logMessageReceivedThreaded += OnLog; }
+
+        public void Dispose() { Application.logMessageReceivedThreaded -= OnLog; CyneRa.Legacy.LocalServer.Address = null; }
+
+        void OnLog(string message, string trace, LogType type) { _log.Enqueue(message); }
+
+        void Boot()
+        {
+            _log.Clear();
+            EngineLoop.Reset();
+            Player.Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Persistent);
+            EngineLoop.Frames(2);
+        }
+
+        bool Logged(string text) { return System.Threading.SpinWait.SpinUntil(() => _log.Any(m => m.Contains(text)), 30000); }
+
+        [Fact]
+        public void OfflineTheCheckEndsAtTheMissingIndex()
+        {
+            CyneRa.Legacy.LocalServer.Address = null; // nothing answers there
+            Boot();
+            Assert.True(Logged("System.Net.WebException"));
+            System.Threading.Thread.Sleep(500); // an exception escaping the check's thread would end the test run here
+            Assert.DoesNotContain(_log, m => m.Contains("Server launcher is"));
         }
     }
 }

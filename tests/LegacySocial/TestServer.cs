@@ -57,6 +57,7 @@ namespace Tests.LegacySocial
                 try { context = _listener.GetContext(); }
                 catch { return; }
                 var request = new Request { Path = context.Request.Url.AbsolutePath, Query = context.Request.Url.Query };
+                if (request.Path.StartsWith("/versions/")) { context.Response.StatusCode = 404; context.Response.Close(); continue; } // no update root here
                 if (context.Request.HasEntityBody)
                 {
                     string body;

@@ -21,7 +21,7 @@ namespace WindowsUpdate {
         /// <summary>
         /// Rebuilds every list from the server index, where each line is "streamName&gt;infoFile".
         /// The first stream found becomes the default and selected one unless one is already set. A
-        /// failed index download is not caught here.
+        /// failed index download (offline) gives false.
         /// </summary>
         public bool GetServerVersions() {
             streams.Clear();
@@ -29,7 +29,12 @@ namespace WindowsUpdate {
             patches.Clear();
 
             string versionIndexUrl = UpdateServerSettings.IndexRoot + "index";
-            string versionsIndexChecksum = NetworkHelper.DownloadText(versionIndexUrl);
+            string versionsIndexChecksum;
+            try {
+                versionsIndexChecksum = NetworkHelper.DownloadText(versionIndexUrl);
+            } catch (Exception) {
+                return false;
+            }
 
             string[] lines = versionsIndexChecksum.Split(new char[]{'\n'});
 

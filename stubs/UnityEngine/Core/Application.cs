@@ -30,7 +30,9 @@ namespace UnityEngine
             set { s_PersistentDataPath = value; }
         }
 
-        public static string dataPath { get { return Dir("data"); } }
+        /// <summary>The data folder of the player's own install folder ("app"): the folder above the install (the launcher's,
+        /// where the patch updater looks for version folders) is then the player's and not the temp dir.</summary>
+        public static string dataPath { get { return Dir(Path.Combine("app", "data")); } }
         public static string streamingAssetsPath { get { return Dir("StreamingAssets"); } }
         public static string temporaryCachePath { get { return Dir("cache"); } }
 

@@ -13,8 +13,8 @@ namespace CyneRa.Legacy.PatchUpdater
 
     public class Updater
     {
-        public static string CdnServer = "http://127.0.0.1:8080";
-        public static string DashServer = "http://127.0.0.1:8080";
+        public static string CdnServer => LocalServer.Redirect("http://cdn.cynera.com");
+        public static string DashServer => LocalServer.Redirect("http://dash.cynera.com");
         WindowsUpdate.VersionLib versionLib = new WindowsUpdate.VersionLib();
         WindowsUpdate.Version us;
         WindowsUpdate.Stream onDisk;
@@ -541,7 +541,7 @@ namespace CyneRa.Legacy.PatchUpdater
         void Start()
         {
             bool autoUpdate = true;
-            var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\CyneRa\CyneRa");
+            var key = Microsoft.Win32.Registry.LocalMachine?.OpenSubKey(@"Software\CyneRa\CyneRa"); // no registry off Windows: no key
             if (key != null)
             {
                 var value = key.GetValue("AutoUpdate");
