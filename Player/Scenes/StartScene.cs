@@ -16,6 +16,36 @@ namespace Player
         public const string Name = "Maker3DStart";
 
 
+        /// <summary>The design tab's panel: the Shaper and Voxel buttons start a new design, the advanced-module button opens that module.</summary>
+        static GameObject FreeDesignPanel(Transform parent)
+        {
+            var go = MakeUI("FreeDesignPanel", parent, false);
+            var panel = Add(go, "CyneRa.Legacy.FreeDesignPanel");
+            if (panel == null) { go.SetActive(true); return go; }
+            var row = MakeUI("ModularButtons", go.transform);
+            TrySet(panel, "modularBtnLayoutGroup", row.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>());
+            TrySet(panel, "modularBtnRectTransform", row.GetComponent<RectTransform>());
+            foreach (var button in new[] { "ShaperButton", "VoxelButton" })
+            {
+                var click = new EventDelegate((MonoBehaviour)panel, "ModuleButtonPressed");
+                var b = MakeUI(button, row.transform);
+                click.parameters[0].value = b;
+                b.AddComponent<BoxCollider>();
+                b.AddComponent<UIButton>().onClick.Add(click);
+            }
+            var advanced = MakeUI("advancedModularUIBtn", row.transform);
+            advanced.AddComponent<BoxCollider>();
+            var advancedButton = advanced.AddComponent<UIButton>();
+            advancedButton.onClick.Add(new EventDelegate((MonoBehaviour)panel, "OnAdvanceModularBtnClicked"));
+            TrySet(panel, "advancedModularUIBtn", advancedButton);
+            TrySet(panel, "advancedModularBtnPanel", advanced.AddComponent<UIPanel>());
+            TrySet(panel, "_requirementText", MakeUI("RequirementText", advanced.transform).AddComponent<UILabel>());
+            foreach (var background in new[] { "backgroundMeshRenderer", "backgroundWallMeshRenderer" })
+                TrySet(panel, background, Make(background, go.transform).AddComponent<MeshRenderer>());
+            go.SetActive(true);
+            return go;
+        }
+
         public static void Build(Scene scene)
         {
             var root = Make("StartRoot");
@@ -25,7 +55,7 @@ namespace Player
             foreach (var shapeGrid in new[] { "shape3DInShapePanelGrid", "shape3DInVoxelGrid" })
                 TrySet(references, shapeGrid, MakeUI(shapeGrid, root.transform, false).AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
-            TrySet(references, "freeDesignPanel", MakeUI("FreeDesignPanel", root.transform));
+            TrySet(references, "freeDesignPanel", FreeDesignPanel(root.transform));
 
             var gallery = MakeUI("Gallery", root.transform);
             var grid = MakeUI("GalleryGrid", gallery.transform);
