@@ -141,7 +141,7 @@ namespace Player
             submit?.GetType().GetMethod("Invoke")?.Invoke(submit, new object[] { text });
         }
 
-        /// <summary>The active objects of the loaded scenes, with the text their labels hold.</summary>
+        /// <summary>The active objects of the loaded scenes, with the text their labels hold, and the labels one OnGUI pass draws.</summary>
         public static string Show()
         {
             var sb = new StringBuilder();
@@ -151,6 +151,8 @@ namespace Player
                 sb.AppendLine("scene " + scene.name);
                 foreach (var root in scene.GetRootGameObjects()) Show(root.transform, 1, sb);
             }
+            foreach (var label in EngineLoop.DrawGUI())
+                sb.AppendLine("gui").AppendLine("  " + label.TrimEnd().Replace(Environment.NewLine, Environment.NewLine + "  "));
             return sb.ToString();
         }
 

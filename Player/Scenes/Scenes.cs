@@ -19,6 +19,7 @@ namespace Player
             SceneManager.RegisterScene(MeshImporterScene.Name, MeshImporterScene.Build);
             StartScenePopups.Register();
             SceneManager.RegisterScene(PlanetCollabScene.Name, PlanetCollabScene.Build);
+            SceneManager.RegisterScene(FishNetScenes.DemoName, FishNetScenes.BuildDemo);
         }
     }
 }

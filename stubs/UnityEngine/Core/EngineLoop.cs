@@ -68,6 +68,14 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>One OnGUI pass, as when the screen is drawn; returns the text of the labels drawn.</summary>
+        public static List<string> DrawGUI()
+        {
+            GUI.s_Labels = new List<string>();
+            try { Send("OnGUI"); return GUI.s_Labels; }
+            finally { GUI.s_Labels = null; }
+        }
+
         static void Guard(Action a)
         {
             if (a == null) return;

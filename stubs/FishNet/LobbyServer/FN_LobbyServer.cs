@@ -1,7 +1,8 @@
 // Stand-in for the FishNet lobby server (FN_LobbyServer, a server program outside the source): listens on the lobby
 // port of this machine, answers the create-or-join room requests its lobby players' handlers pass on, and starts each
 // game room as an in-process server on the next free port (from the game server template); the game servers' own
-// scripts are the module's handlers on the room's player prefab.
+// scripts are the module's handlers on the room's player prefab. It uses the module's own types, so it is compiled into
+// the Player (Player.csproj), not the stand-ins' assembly; Player/Scenes/FishNetScenes.cs builds its objects.
 using System;
 using System.Collections.Generic;
 using Custom.PriorityEventService;
