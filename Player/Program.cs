@@ -35,6 +35,8 @@ namespace Player
 
             Scenes.Register();
             Trace();
+            // The servers the app reaches, started beside it on this machine (stand-ins); --offline starts none.
+            if (!args.Contains("--offline")) FishNetScenes.StartLobby();
             SceneManager.LoadScene(firstScene);
 
             var clock = Stopwatch.StartNew();

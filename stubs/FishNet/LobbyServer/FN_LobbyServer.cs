@@ -93,6 +93,7 @@ namespace CyneRa.FishNetModule.Server
         {
             GameObject serverObject = Instantiate(_gameServerTemplate);
             serverObject.name = $"GameServer_{request.gameServerInfo.serverName}";
+            DontDestroyOnLoad(serverObject); // a server of its own, not of the app's scenes
             serverObject.SetActive(true);
             NetworkManager server = serverObject.GetComponent<NetworkManager>();
 
