@@ -105,11 +105,11 @@ namespace Player
                 foreach (var h in handlers) h.OnPointerClick(data);
                 return;
             }
-            // NGUI: UICamera sends OnClick to the object under the pointer (a UIButton runs its onClick delegates).
-            if (go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null))
+            // NGUI: UICamera presses, releases and clicks the object under the pointer (a UIButton runs its onClick delegates).
+            if (go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null
+                                                         || c.GetType().GetMethod("OnPress", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null) != null))
             {
-                UICamera.hoveredObject = go;
-                try { UICamera.Notify(go, "OnClick", null); }
+                try { UICamera.Click(go); }
                 catch (Exception e) { Debug.LogException(e); } // as UICamera's event loop does: logged, the frame goes on
                 return;
             }

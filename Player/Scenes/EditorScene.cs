@@ -230,6 +230,20 @@ namespace Player
                                          "MCut_Dotnet.MCutController" })
                 AddOnce(root.transform, type);
 
+            // The shape drawer's cell, copied for each shape of the drawer: the shape's button (OnDragShape: a tap adds the
+            // shape to the canvas) with its icon.
+            var populateType = Find("CyneRa.Legacy.PopulateAssets");
+            var populate = populateType != null ? (Component)UnityEngine.Object.FindObjectOfType(populateType) : null;
+            if (populate != null && Get(populate, "shape3DInShapePanelPrefab") == null)
+            {
+                var cell = MakeUI("ShapeCell", held.transform);
+                cell.AddComponent<BoxCollider>();
+                var drag = Add(cell, "CyneRa.Legacy.OnDragShape");
+                TrySet(drag, "iconTexture", MakeUI("Icon", cell.transform).AddComponent<UITexture>());
+                SceneReferences.Fill(drag, 0);
+                TrySet(populate, "shape3DInShapePanelPrefab", cell);
+            }
+
             // The shape capture's cameras: the two capture cameras lay their viewports out against the popups camera; the
             // outline and shadow cameras follow whichever of them is active.
             var captureType = Find("CyneRa.Legacy.ShapeCapture");

@@ -186,7 +186,9 @@ namespace Player
                                          "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets",
                                          "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager", "CyneRa.Legacy.Colours", "CyneRa.Legacy.MaskedMakers", "CyneRa.Legacy.PauseManager",
                                          // The desktop input (keys, world clicks: the login screen guards them too) and what it asks each frame.
-                                         "CyneRa.Legacy.DesktopInputManager", "CyneRa.Legacy.GameMaker", "CyneRa.Legacy.MeshImporter", "CyneRa.Legacy.ShapeCapture" })
+                                         "CyneRa.Legacy.DesktopInputManager", "CyneRa.Legacy.GameMaker", "CyneRa.Legacy.MeshImporter", "CyneRa.Legacy.ShapeCapture",
+                                         // The notes' manager, whose note mesh the shipped meshes are checked against as MakerAssets loads them.
+                                         "CyneRa.Legacy.AnnotationsManager" })
                 Add(Make(type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");
             TrySet(social, "connectionTestURLs", new List<string>());

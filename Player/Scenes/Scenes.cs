@@ -10,6 +10,7 @@ namespace Player
         public static void Register()
         {
             ProjectSettings.Apply();
+            ShippedResources.Register();
             SceneManager.RegisterScene(Persistent, PersistentScene.Build);
             SceneManager.RegisterScene(SplashOnlyScene.Name, SplashOnlyScene.Build);
             SceneManager.RegisterScene(LoginScene.Name, LoginScene.Build);

@@ -52,8 +52,11 @@ namespace Player
             var references = Add(root, "CyneRa.Legacy.ReferenceManagerStart");
             // The home screen's NGUI root, and the grids of the shapes panel (shaper and blocker) its rows are laid out in.
             TrySet(references, "mainUiRoot", root.AddComponent<UIRoot>());
+            // (The shaper's grid is in the editor's sliding shapes panel, hidden until the editor slides it in.)
+            var slidePanel3D = Add(MakeUI("slidePanel3D", root.transform, false), "CyneRa.Legacy.PanelSlider");
+            TrySet(references, "slidePanel3D", slidePanel3D);
             foreach (var shapeGrid in new[] { "shape3DInShapePanelGrid", "shape3DInVoxelGrid" })
-                TrySet(references, shapeGrid, MakeUI(shapeGrid, root.transform, false).AddComponent<UIGrid>().gameObject);
+                TrySet(references, shapeGrid, MakeUI(shapeGrid, shapeGrid == "shape3DInShapePanelGrid" && slidePanel3D != null ? slidePanel3D.transform : root.transform, slidePanel3D != null && shapeGrid == "shape3DInShapePanelGrid").AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
             TrySet(references, "freeDesignPanel", FreeDesignPanel(root.transform));
 
@@ -151,8 +154,7 @@ namespace Player
             // The audio listener that follows the hero (the planet module hides it with the home world while it is open).
             Add(Make("AudioListener", root.transform), "CyneRa.Legacy.AudioListenerTarget");
 
-            // The notes and presentation of a design viewed from the home screen: the view-design buttons call them.
-            Add(Make("AnnotationsManager", root.transform), "CyneRa.Legacy.AnnotationsManager");
+            // The notes and presentation of a design viewed from the home screen (AnnotationsManager, in the login scene): the view-design buttons call them.
             foreach (var button in new[] { "viewDesignToggleNotesButton", "viewDesignPresentButton", "viewDesignStopButton", "viewDesignPresentNextButton", "viewDesignPresentPreviousButton" })
                 TrySet(references, button, EditorNotes.ThemedButton(button, root.transform, "default"));
             // The shapes panel (its clear button found by name) and the blocks panel, whose no-results sprites keep their anchors.

@@ -10,7 +10,7 @@ namespace Tests.LegacyEditor
 {
     /// <summary>
     /// Opens the app as the Player does up to the home scene, then the editor scene as LoginManager opens it after
-    /// sign-in; and the shape kinds the shape store holds (a unit cube, as a shape pack gives it).
+    /// sign-in; and a cube under an id of a test's own choosing, for the shape store.
     /// </summary>
     static class EditorScenes
     {
@@ -45,11 +45,13 @@ namespace Tests.LegacyEditor
             return ShapeManager.Instance.GetDesign();
         }
 
-        /// <summary>A cube picked from the drawer and dropped on the canvas at the given point; it is left selected.</summary>
+        /// <summary>The shipped basic cube (Player/Resources/DefaultAssets), 2x2x2 about its origin.</summary>
+        public const string ShippedCube = "b62bcad7-6f4b-4a87-a035-620fb84134bf";
+
+        /// <summary>The shipped cube picked from the drawer and dropped on the canvas at the given point; it is left selected.</summary>
         public static ViewShape AddCube(Vector3 at = default)
         {
-            if (MeshManager.Instance.GetMeshData("cube") == null) Cube();
-            var view = ShapeManager.Instance.AddAndSelectShape(at, "cube");
+            var view = ShapeManager.Instance.AddAndSelectShape(at, ShippedCube);
             EngineLoop.Frames(30);
             return view;
         }

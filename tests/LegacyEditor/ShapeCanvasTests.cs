@@ -24,7 +24,7 @@ namespace Tests.LegacyEditor
             Assert.Same(ShapeManager.Instance.shapeCanvas.canvas, view.transform.parent);
             Assert.Contains(view.gameObject, ShapeManager.Instance.shapeCanvas.ShapesInCanvas);
             Assert.Equal(new[] { view.gameObject }, ShapeManager.Instance.selectedShapes);
-            Assert.Equal("cube", view.dataModelShape.modelBase.meshUID);
+            Assert.Equal(EditorScenes.ShippedCube, view.dataModelShape.modelBase.meshUID);
             Assert.True(view.meshForDisplay.vertexCount >= 8, EditorScenes.Report());
         }
 

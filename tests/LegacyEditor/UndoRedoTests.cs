@@ -66,7 +66,7 @@ namespace Tests.LegacyEditor
             UndoThenSettle();
             var back = Only().GetComponent<ViewShape>();
             Assert.Equal(position, back.transform.position);
-            Assert.Equal("cube", back.dataModelShape.modelBase.meshUID);
+            Assert.Equal(EditorScenes.ShippedCube, back.dataModelShape.modelBase.meshUID);
             Assert.True(ShapeManager.Instance.shapeCanvas.redoStates.Count > 0);
         }
 

@@ -94,8 +94,8 @@ namespace Tests.LegacyOther
             var path = Generate(design, EnuProductType.Obj, Path.Combine(design.globalUID, design.globalUID + ".obj"));
 
             var lines = File.ReadAllLines(path);
-            // Each cube's 12 triangles, with a corner of their own each (the flat-faced split mesh).
-            Assert.Equal(72, lines.Count(l => l.StartsWith("v ")));
+            // Each cube's 12 triangles; each of its six flat faces has four corners of its own (the split mesh).
+            Assert.Equal(48, lines.Count(l => l.StartsWith("v ")));
             Assert.Equal(24, lines.Count(l => l.StartsWith("f ")));
         }
 

@@ -20,7 +20,6 @@ namespace Tests.LegacyOther
             EngineLoop.Frames(30);
 
             EditorScenes.Open(Application.persistentDataPath);
-            EditorScenes.Cube();
             var stored = MakerAssets.Instance.GetCachedDesign(design.globalUID, DateTime.MinValue);
             Assert.NotNull(stored);
             DesignManager.Instance.selectedDesign = stored;
@@ -78,7 +77,7 @@ namespace Tests.LegacyOther
             var scores = replay.ReplayerScoreManager;
 
             // The right shape: the step scores full marks; the feedback animation's end moves on to the next step.
-            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), "cube");
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), EditorScenes.ShippedCube);
             EngineLoop.Frames(10);
             Assert.Equal(100f, scores.replayerMatchScoreDict[1].actionScore);
             replay.FeedbackComplete();

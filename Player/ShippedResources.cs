@@ -1,0 +1,24 @@
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// What Unity packs from the project's Resources folders: each file under Player/Resources is loadable as a TextAsset
+    /// under its path without the extension (Resources/DefaultAssets/Meshes/ID.bytes is "DefaultAssets/Meshes/ID").
+    /// Shipped: the basic shapes of the shape drawer, the metadata and base data of a mesh in the code's own mesh format.
+    /// </summary>
+    public static class ShippedResources
+    {
+        public static void Register()
+        {
+            var root = Path.Combine(System.AppContext.BaseDirectory, "Resources");
+            if (!Directory.Exists(root)) return;
+            foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+            {
+                var path = Path.ChangeExtension(Path.GetRelativePath(root, file), null).Replace('\\', '/');
+                Resources.Register(path, new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) });
+            }
+        }
+    }
+}
