@@ -36,6 +36,8 @@ namespace Player
             Scenes.Register();
             Trace();
             // The servers the app reaches, started beside it on this machine (stand-ins); --offline starts none.
+            using var server = args.Contains("--offline") ? null : AppServer.Server.Start();
+            if (server != null) CyneRa.Legacy.LocalServer.Address = server.Address;
             if (!args.Contains("--offline")) FishNetScenes.StartLobby();
             SceneManager.LoadScene(firstScene);
 

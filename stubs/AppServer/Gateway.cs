@@ -1,0 +1,338 @@
+// Part of the stand-in for the app's servers (AppServer): the gateway's methods (gateway.php, "method" posted or in the
+// query), answered from the store in the shapes the app's reply handlers read (HandleSocialEvents, LoginManager,
+// NotificationsManager...). A method not here gets {"result":0,"msg":"Unknown method: ..."}.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace AppServer
+{
+    public sealed partial class Server
+    {
+        JsonObject Gateway(Request r)
+        {
+            var user = r.Int("user_id") > 0 ? Store.Account(r.Int("user_id")) : Store.Account(r["username"]);
+            switch (r.Method)
+            {
+                case "AppOpen":
+                case "Ping":
+                case "AppGetMECharacters":
+                    return Result(1);
+                case "GetShouldCensor":
+                    return new JsonObject { ["result"] = 1, ["censor"] = false };
+                case "LoginUser":
+                    return Login(r);
+                case "LogoutUser":
+                    if (user == null) return Error("User cannot be found");
+                    user.session = null;
+                    return Result(1);
+                case "CreateAccountWithUsername":
+                    return CreateAccount(r);
+                case "TestOfflineCredentials":
+                    {
+                        var account = Store.Account(r["username"]);
+                        if (account == null) return Error("User cannot be found");
+                        if (Md5(account.password) != r["password"]) return Error("Password incorrect");
+                        return new JsonObject { ["result"] = 1, ["startSync"] = r["startSync"] == "" ? "0" : r["startSync"] };
+                    }
+                case "DeleteAccount":
+                    if (user == null || user.password != r["inputPassword"]) return Error("Password incorrect");
+                    Store.users.Remove(user);
+                    Store.designs.RemoveAll(d => d.owner == user.id);
+                    return Result(1);
+                case "GetUserInfo":
+                    return UserInfo(user, Store.Account(r.Int("UserUID")));
+                case "SetUserInfo":
+                    if (user == null) return Error("User cannot be found");
+                    user.description = r["Description"];
+                    return Result(1);
+                case "UpdateWhoCanComment":
+                    if (user == null) return Error("User cannot be found");
+                    user.whoCanComment = r["who_can_comment"];
+                    return Result(1);
+                case "FollowUser":
+                case "UnfollowUser":
+                    {
+                        var other = Store.Account(r.Int(r.Method == "FollowUser" ? "toFollowId" : "toUnfollowId"));
+                        if (user == null || other == null) return Error("User cannot be found");
+                        if (r.Method == "UnfollowUser") user.follows.Remove(other.id);
+                        else if (user.follows.Add(other.id)) Store.Notify(other.id, "user_follow", user.name + " follows you");
+                        return new JsonObject { ["result"] = 1, ["UserUID"] = other.id.ToString() };
+                    }
+                case "GetMatchingLevels":
+                    return Search(r, user);
+                case "GetOwnedDesigns":
+                    {
+                        var owned = user == null ? new List<Design>() : Store.designs.Where(d => d.owner == user.id).ToList();
+                        if (owned.Count == 0) return new JsonObject { ["result"] = 0, ["no_designs"] = 1 };
+                        return new JsonObject { ["result"] = 1, ["designs"] = new JsonArray(owned.Select(d => (JsonNode)DesignEntry(d, user)).ToArray()) };
+                    }
+                case "PreviewDesign":
+                case "GetDesignData":
+                    {
+                        var design = Store.Design(r["DesignUID"]);
+                        if (design == null || !design.shared && design.owner != user?.id) return Error("Design not found");
+                        var reply = DesignEntry(design, user);
+                        reply["result"] = 1;
+                        reply[r.Method == "PreviewDesign" ? "Data" : "encode"] = design.data;
+                        reply["OtherData"] = design.otherData;
+                        reply["CameraData"] = design.cameraData;
+                        return reply;
+                    }
+                case "SaveDesign":
+                    return SaveDesign(r, user);
+                case "IncrementViewCount":
+                    {
+                        var design = Store.Design(r["DesignUID"]);
+                        if (design == null) return Error("Design not found");
+                        design.views++;
+                        return Result(1);
+                    }
+                case "LikeDesign":
+                case "UnlikeDesign":
+                    {
+                        var design = Store.Design(r["DesignUID"]);
+                        if (user == null || design == null) return Error("Design not found");
+                        if (r.Method == "UnlikeDesign") user.likes.Remove(design.uid);
+                        else if (user.likes.Add(design.uid) && design.owner != user.id) Store.Notify(design.owner, "design_like", user.name + " liked your design", design.uid);
+                        return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid, ["Likes"] = Store.Likes(design).ToString() };
+                    }
+                case "GetComments":
+                    return Comments(r["DesignUID"], user, null);
+                case "AddComment":
+                    {
+                        var design = Store.Design(r["DesignUID"]);
+                        if (user == null || design == null) return Error("Design not found");
+                        var comment = new Comment { id = Store.NextId(), user = user.id, design = design.uid, text = r["Text"], date = Store.Now(), parent = r.Int("parent_id") };
+                        Store.comments.Add(comment);
+                        if (design.owner != user.id) Store.Notify(design.owner, "design_comment", user.name + " commented on your design", design.uid);
+                        var reply = Comments(design.uid, user, comment);
+                        reply["addedID"] = comment.id.ToString();
+                        return reply;
+                    }
+                case "DeleteComment":
+                    return Result(Store.comments.RemoveAll(c => c.id == r.Int("comment_id") && c.user == user?.id) > 0 ? 1 : 0);
+                case "RateComment":
+                    {
+                        var comment = Store.comments.FirstOrDefault(c => c.id == r.Int("CommentUID"));
+                        if (user == null || comment == null) return Error("Comment not found");
+                        comment.rates[user.id] = r.Int("MyRate");
+                        return Result(1);
+                    }
+                case "CloseNewsForUser":
+                    if (user == null) return Error("User cannot be found");
+                    foreach (var id in r["idsToClose"].Split(',', StringSplitOptions.RemoveEmptyEntries)) user.closedNews.Add(int.Parse(id));
+                    return Result(1);
+                case "CheckGroupNotifications":
+                    {
+                        var unread = Store.notifications.Where(n => n.user == user?.id && !n.read).ToList();
+                        var reply = new JsonObject { ["result"] = 1, ["count"] = unread.Count.ToString() };
+                        if (unread.Count > 0) reply["Notifications"] = new JsonArray(unread.Select(n => (JsonNode)new JsonObject
+                        {
+                            ["id"] = n.id.ToString(), ["type_of"] = n.type, ["image_url"] = "", ["text"] = n.text, ["text_argument"] = "", ["design_uid"] = n.design,
+                            ["message"] = "", ["message_argument"] = "", ["message_argument_2"] = "", ["tokens"] = "0", ["is_localized"] = "f", ["created_at"] = n.created,
+                        }).ToArray());
+                        return reply;
+                    }
+                case "CloseInAppNotification":
+                    foreach (var n in Store.notifications.Where(n => n.id == r.Int("notification_id") && n.user == user?.id)) n.read = true;
+                    return Result(1);
+                case "IncrementTODOTask":
+                    {
+                        var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
+                        if (user == null || task == null) return Error("Task not found");
+                        user.taskProgress[task.id] = Math.Min(task.target, user.taskProgress.GetValueOrDefault(task.id) + Math.Max(1, r.Int("incrementBy")));
+                        return Result(1);
+                    }
+                case "CompleteTODOTask":
+                    {
+                        var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
+                        if (user == null || task == null || user.taskProgress.GetValueOrDefault(task.id) < task.target) return Error("Task not complete");
+                        if (user.tasksDone.Add(task.id)) user.points += task.points;
+                        return Result(1);
+                    }
+                case "ReportAbuse":
+                    Store.reports.Add(new Dictionary<string, string>(r.Form));
+                    return Result(1);
+            }
+            return Error(r.Method == null ? "you have to let us know which method you want to call" : "Unknown method: " + r.Method);
+        }
+
+        public static string Md5(string text)
+        {
+            return string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+
+        /// <summary>
+        /// LoginUser: the name and md5(token + md5(password)), or a student of a class with the class's password, or the
+        /// user id and md5(token + session) of an earlier login.
+        /// </summary>
+        JsonObject Login(Request r)
+        {
+            User account;
+            if (r["useToken"] == "1")
+            {
+                account = Store.Account(r.Int("user_id"));
+                if (account == null || account.session == null || Md5(r["token"] + account.session) != r["password"]) return Error("Session expired");
+                return Profile(account);
+            }
+            account = Store.Account(r["username"]);
+            if (account == null) return Error("User cannot be found");
+            var checkedAgainst = account;
+            if (r["groupUsername"] != "")
+            {
+                var group = Store.Account(r["groupUsername"]) as Class;
+                if (group == null || !group.students.Contains(account.id)) return Error("User cannot be found");
+                checkedAgainst = group;
+            }
+            if (Md5(r["token"] + Md5(checkedAgainst.password)) != r["password"]) return Error("Password incorrect");
+            account.session = Md5(Guid.NewGuid().ToString());
+            return Profile(account);
+        }
+
+        JsonObject CreateAccount(Request r)
+        {
+            string name = r["username"];
+            if (Store.Account(name) != null)
+            {
+                int n = 1;
+                while (Store.Account(name + n) != null) n++;
+                return new JsonObject { ["result"] = 0, ["msg"] = "Account with selected username already exists in the database", ["requested_username"] = name, ["suggested_username"] = name + n };
+            }
+            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"] };
+            Store.users.Add(user);
+            user.session = Md5(Guid.NewGuid().ToString());
+            return Profile(user);
+        }
+
+        /// <summary>The login reply: the account, its session, levels, policies, news and to-do tasks (and a class's students).</summary>
+        JsonObject Profile(User u)
+        {
+            var reply = new JsonObject
+            {
+                ["result"] = 1, ["UserName"] = u.name, ["UserUID"] = u.id.ToString(), ["SessionToken"] = u.session, ["Email"] = u.email, ["PictureUrl"] = "",
+                ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = "1", ["hasCreatedDesign"] = Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
+                ["finished_onboarding_tasks"] = "t", ["user_promised"] = 1, ["waiting_missions"] = "", ["accountType"] = "user", ["who_can_comment"] = u.whoCanComment,
+                ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
+                ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = "0", ["hasSeenUserChallenges"] = 1,
+                ["tutorialProgress"] = new JsonObject { ["total"] = "10", ["done"] = "0" }, ["latestVersion"] = "", ["tokens"] = u.tokens.ToString(),
+                ["level_info"] = new JsonObject
+                {
+                    ["tokens"] = u.tokens.ToString(), ["level"] = u.level.ToString(), ["current_points"] = u.points.ToString(), ["level_end"] = (u.level * 200).ToString(),
+                    ["points_required"] = ((u.level - 1) * 200).ToString(), ["title"] = u.levelName, ["medals"] = "0",
+                },
+                ["has_seen_level_up"] = "t", ["member_level"] = "0", ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
+                ["onboarding_step"] = null, ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",
+            };
+            var news = Store.news.Where(n => !u.closedNews.Contains(n.id)).ToList();
+            if (news.Count > 0)
+            {
+                var list = new JsonObject();
+                for (int i = 0; i < news.Count; i++)
+                    list[i.ToString()] = new JsonObject { ["id"] = news[i].id.ToString(), ["title"] = news[i].title, ["text_short"] = news[i].@short, ["text_long"] = news[i].@long, ["image_url"] = "", ["video_url"] = "", ["url"] = null };
+                reply["news"] = list;
+            }
+            if (Store.tasks.Count > 0)
+                reply["todo_tasks"] = new JsonArray(Store.tasks.Select(t => (JsonNode)new JsonObject
+                {
+                    ["todo_task_id"] = t.id.ToString(), ["title"] = t.title, ["objective"] = t.objective, ["points"] = t.points.ToString(), ["i_value"] = t.target.ToString(),
+                    ["s_value"] = null, ["progress"] = u.taskProgress.GetValueOrDefault(t.id).ToString(), ["cumulative"] = "f", ["parent_id"] = null,
+                    ["done"] = u.tasksDone.Contains(t.id) ? "t" : "f", ["icon_type"] = t.icon, ["time_remaining"] = "05:00:00",
+                }).ToArray());
+            if (u is Class group && group.students.Length > 0)
+                reply["UserInfos"] = new JsonArray(group.students.Select(Store.Account).Where(s => s != null).Select(s => (JsonNode)new JsonObject
+                {
+                    ["UserUID"] = s.id.ToString(), ["UserName"] = s.name, ["PictureUrl"] = "", ["Level"] = s.level.ToString(),
+                    ["NumDesigns"] = Store.designs.Count(d => d.owner == s.id).ToString(), ["CategoryName"] = group.category,
+                }).ToArray());
+            return reply;
+        }
+
+        JsonObject UserInfo(User me, User u)
+        {
+            if (u == null) return Error("User cannot be found");
+            var designs = Store.designs.Where(d => d.owner == u.id).ToList();
+            return new JsonObject
+            {
+                ["result"] = 1, ["UserUID"] = u.id.ToString(), ["UserName"] = u.name, ["Description"] = u.description, ["Location"] = "", ["AccountCreationDate"] = u.created,
+                ["Designs"] = designs.Count, ["Views"] = designs.Sum(d => d.views), ["Likes"] = designs.Sum(Store.Likes), ["Followers"] = Store.Followers(u).ToString(),
+                ["Comments"] = Store.comments.Count(c => c.user == u.id), ["IsFollowedByMe"] = me != null && me.follows.Contains(u.id) ? "1" : "0", ["Blocked"] = "f",
+                ["LevelName"] = u.levelName, ["LevelNum"] = u.level.ToString(), ["tokens"] = u.tokens.ToString(), ["mentions"] = 0, ["heroUID"] = "",
+            };
+        }
+
+        /// <summary>A design as the gateway lists it (HandleSocialEvents.ParseDesign's fields).</summary>
+        JsonObject DesignEntry(Design d, User me)
+        {
+            var owner = Store.Account(d.owner);
+            return new JsonObject
+            {
+                ["DesignUID"] = d.uid, ["DisplayName"] = d.title, ["OwnerUID"] = d.owner.ToString(), ["OwnerName"] = owner?.name ?? "", ["OwnerPictureUrl"] = "",
+                ["Type"] = d.type.ToString(), ["CreationDate"] = d.created, ["ModificationDate"] = d.modified, ["ParentUID"] = d.parent, ["PictureUrl"] = "", ["ThumbnailUrl"] = "",
+                ["Likes"] = Store.Likes(d).ToString(), ["ViewCount"] = d.views.ToString(), ["Comments"] = Store.comments.Count(c => c.design == d.uid).ToString(),
+                ["Description"] = d.description, ["language_code"] = "en", ["cost"] = "0", ["bg_color"] = d.bgColor, ["IsShared"] = d.shared ? "t" : "f",
+                ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",
+            };
+        }
+
+        /// <summary>GetMatchingLevels: the shared designs (and the user's own) whose title, description or owner holds every keyword, by type, owner and likes, sorted and paged.</summary>
+        JsonObject Search(Request r, User user)
+        {
+            var words = r["Keywords"].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            IEnumerable<Design> found = Store.designs.Where(d => d.shared || d.owner == user?.id).Where(d => words.All(w =>
+                (d.title + " " + d.description + " " + Store.Account(d.owner)?.name).Contains(w, StringComparison.OrdinalIgnoreCase)));
+            if (r.Form.ContainsKey("Type") && r.Int("Type") >= 0) found = found.Where(d => d.type == r.Int("Type"));
+            if (r.Form.ContainsKey("OwnerUID")) found = found.Where(d => d.owner == r.Int("OwnerUID"));
+            if (r["MyDesigns"] == "True") found = found.Where(d => d.owner == user?.id);
+            if (r["IsFavorited"] == "True") found = found.Where(d => user != null && user.likes.Contains(d.uid));
+            if (r["OrderBy"] == "staffpick") found = found.Where(d => d.featured);
+            Func<Design, IComparable> key = r["OrderBy"] == "views" ? d => d.views : r["OrderBy"] == "hot" ? d => Store.Likes(d) * 10 + d.views : d => d.modified;
+            found = r["ShowBy"] == "asc" ? found.OrderBy(key) : found.OrderByDescending(key);
+            int offset = Math.Max(0, r.Int("Offset")), limit = r.Int("Limit") > 0 ? r.Int("Limit") : 20;
+            return new JsonObject
+            {
+                ["result"] = 1, ["offset"] = offset, ["Date"] = Store.Now(),
+                ["designs"] = new JsonArray(found.Skip(offset).Take(limit).Select(d => (JsonNode)DesignEntry(d, user)).ToArray()),
+            };
+        }
+
+        /// <summary>SaveDesign: a new design is kept under the user, an existing one of theirs updated.</summary>
+        JsonObject SaveDesign(Request r, User user)
+        {
+            if (user == null) return Error("User cannot be found");
+            var design = Store.Design(r["DesignUID"]);
+            if (design != null && design.owner != user.id) return Error("Design belongs to another user");
+            if (design == null) Store.designs.Add(design = new Design { uid = r["DesignUID"], owner = user.id, created = Store.Now(), parent = r["ParentUID"] });
+            design.title = r["DisplayName"];
+            design.description = r["Description"];
+            design.bgColor = r["bgColor"];
+            design.type = r.Int("Type");
+            design.otherData = r["OtherData"];
+            design.shared = r["IsShared"] == "True";
+            design.customisable = r["IsCustomisable"] == "True";
+            if (r.Form.ContainsKey("Data")) design.data = r["Data"];
+            design.cameraData = r["CameraData"];
+            design.modified = Store.Now();
+            return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
+        }
+
+        /// <summary>A design's comments (or the one just added), oldest first.</summary>
+        JsonObject Comments(string designUid, User me, Comment only)
+        {
+            if (Store.Design(designUid) == null) return Error("Design not found");
+            var comments = only != null ? new List<Comment> { only } : Store.comments.Where(c => c.design == designUid).ToList();
+            var reply = new JsonObject { ["result"] = 1, ["DesignUID"] = designUid };
+            if (comments.Count > 0)
+                reply["comments"] = new JsonArray(comments.Select(c => (JsonNode)new JsonObject
+                {
+                    ["CommentUID"] = c.id.ToString(), ["UserUID"] = c.user.ToString(), ["UserName"] = Store.Account(c.user)?.name ?? "", ["PictureUrl"] = "", ["Text"] = c.text,
+                    ["Date"] = c.date, ["Likes"] = c.rates.Values.Count(v => v > 0).ToString(), ["Dislikes"] = c.rates.Values.Count(v => v < 0).ToString(),
+                    ["MyRate"] = (me != null ? c.rates.GetValueOrDefault(me.id) : 0).ToString(), ["language_code"] = "en", ["parent_id"] = c.parent.ToString(),
+                }).ToArray());
+            return reply;
+        }
+    }
+}

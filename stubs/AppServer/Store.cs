@@ -1,0 +1,127 @@
+// Part of the stand-in for the app's servers (AppServer): the in-memory store, seeded from AppServer.json beside it
+// (users with passwords, a class with its students, designs, a planet, the news and the to-do tasks). What the app
+// posts is kept here (sessions, likes, follows, comments, notifications, reports, planet placements, files) and
+// listed back from here; nothing is written to disk.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace AppServer
+{
+    public class User
+    {
+        public int id;
+        public string name, password, email = "", description = "", created = "2024-01-01 00:00:00", whoCanComment = "everyone", language = "en";
+        public int level = 1, points, tokens;
+        public string levelName = "Beginner";
+        // Kept at run time.
+        public string session;
+        public HashSet<int> follows = new HashSet<int>();
+        public HashSet<int> closedNews = new HashSet<int>();
+        public Dictionary<int, int> taskProgress = new Dictionary<int, int>();
+        public HashSet<int> tasksDone = new HashSet<int>();
+        public HashSet<string> likes = new HashSet<string>();
+    }
+
+    /// <summary>A class account: it logs in with its own name and password and lists its students, who then log in with the class's password.</summary>
+    public class Class : User
+    {
+        public string category = "";
+        public int[] students = new int[0];
+    }
+
+    public class Design
+    {
+        public string uid, title, description = "", otherData = "", parent = "", bgColor = "", created, modified;
+        public int owner, type = 1, views;
+        public bool shared = true, customisable = true, featured;
+        /// <summary>The design's data as the app's serializer writes it, base64.</summary>
+        public string data = "";
+        public string cameraData = "";
+    }
+
+    public class Comment
+    {
+        public int id, user;
+        public string design, text, date;
+        public int parent = -1;
+        public Dictionary<int, int> rates = new Dictionary<int, int>();
+    }
+
+    public class News { public int id; public string title, @short, @long; }
+
+    public class TodoTask { public int id, points, target = 1; public string title, objective, icon = ""; }
+
+    public class Notification { public int id, user; public string type, text, design = "", created; public bool read; }
+
+    public class PlanetDesign
+    {
+        public int id, user;
+        public string uid, design, transform, created, updated;
+        /// <summary>Each user's reactions: the slots (0 to 5) they turned on, "0,3".</summary>
+        public Dictionary<int, string> reactions = new Dictionary<int, string>();
+    }
+
+    public class Planet
+    {
+        public int id;
+        public string code, name, environment, lobbyAddress = "127.0.0.1", settingsChanged = "2024-01-01 00:00:00";
+        public int lobbyPort;
+        public Dictionary<string, string> settings = new Dictionary<string, string>();
+        public List<PlanetDesign> designs = new List<PlanetDesign>();
+    }
+
+    public class Store
+    {
+        public List<User> users = new List<User>();
+        public List<Class> classes = new List<Class>();
+        public List<Design> designs = new List<Design>();
+        public List<Planet> planets = new List<Planet>();
+        public List<News> news = new List<News>();
+        public List<TodoTask> tasks = new List<TodoTask>();
+        // Kept at run time.
+        public List<Comment> comments = new List<Comment>();
+        public List<Notification> notifications = new List<Notification>();
+        /// <summary>The abuse reports, as posted (type, AssetUID, message, email, user_id...).</summary>
+        public List<Dictionary<string, string>> reports = new List<Dictionary<string, string>>();
+        /// <summary>The files under the update and storage roots, by path ("assets/world/credits.png"): the folder "files" beside the data file, and what is put.</summary>
+        public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+        int _nextId = 1000;
+
+        public int NextId() { return ++_nextId; }
+
+        /// <summary>The seed beside this assembly (AppServer/AppServer.json and AppServer/files).</summary>
+        public static string DefaultDataFile => Path.Combine(AppContext.BaseDirectory, "AppServer", "AppServer.json");
+
+        public static Store Load(string dataFile = null)
+        {
+            dataFile = dataFile ?? DefaultDataFile;
+            var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(dataFile), new JsonSerializerOptions { IncludeFields = true });
+            string files = Path.Combine(Path.GetDirectoryName(dataFile), "files");
+            if (Directory.Exists(files))
+                foreach (var file in Directory.GetFiles(files, "*", SearchOption.AllDirectories))
+                    store.files[Path.GetRelativePath(files, file).Replace('\\', '/')] = File.ReadAllBytes(file);
+            return store;
+        }
+
+        /// <summary>A user or class account by name (any case).</summary>
+        public User Account(string name) { return users.Concat(classes).FirstOrDefault(u => string.Equals(u.name, name, StringComparison.OrdinalIgnoreCase)); }
+
+        public User Account(int id) { return users.Concat(classes).FirstOrDefault(u => u.id == id); }
+
+        public Design Design(string uid) { return designs.FirstOrDefault(d => d.uid == uid); }
+
+        public int Likes(Design d) { return users.Concat(classes).Count(u => u.likes.Contains(d.uid)); }
+
+        public int Followers(User u) { return users.Concat(classes).Count(f => f.follows.Contains(u.id)); }
+
+        public void Notify(int user, string type, string text, string design = "")
+        {
+            notifications.Add(new Notification { id = NextId(), user = user, type = type, text = text, design = design, created = Now() });
+        }
+
+        public static string Now() { return DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"); }
+    }
+}
