@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using CyneRa.Common;
 using CyneRa.Legacy;
-using Tests.LegacySocial;
 using UnityEngine;
 using Xunit;
 
@@ -10,14 +9,17 @@ namespace Tests.CyneRaScenes
 {
     /// <summary>
     /// J73: the design display machine as the outfit loader's parts hold it (Player.DesignDisplayMachine), in the app
-    /// booted as the Player boots it, signed in, with the gateway on this machine answering the design preview.
+    /// booted as the Player boots it, signed in, with the app server stand-in answering the design preview.
     /// </summary>
-    public class DesignDisplayTests
+    public class DesignDisplayTests : IDisposable
     {
-        /// <summary>The app booted and signed in (user 42, online), the gateway answering with the given function, and a copy of the machine at a place in the world.</summary>
-        static DesignDisplayFSM Boot(TestServer server, Func<TestServer.Request, string> gateway)
+        readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
+
+        public void Dispose() { Tests.LegacySocial.LegacyScenes.Stop(_server); }
+
+        /// <summary>The app booted and signed in (user 42, online) and a copy of the machine at a place in the world.</summary>
+        static DesignDisplayFSM Boot()
         {
-            server.Answer = gateway;
             Tests.Planet.PlanetSceneFixture.BootToHome();
             var social = SocialManager.Instance;
             social.m_bIsLoggedIn = true;
@@ -37,29 +39,21 @@ namespace Tests.CyneRaScenes
             return machine.GetComponent<DesignDisplayFSM>();
         }
 
-        static DesignInfo Tower()
-        {
-            var design = new DesignInfo { globalUID = "D-7", title = "Tower", designType = EnuDesignType.Shaper };
-            design.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
-            return design;
-        }
-
         [Fact]
         public void ADesignIsFetchedBuiltFromItsShapesCombinedIntoOneLODObjectAndDisposed()
         {
-            using var server = new TestServer();
-            var tower = Tower();
-            var fsm = Boot(server, r => r.Method == "PreviewDesign" ? Tests.Planet.PlanetTestServer.PreviewReply(tower, tower.ShapesToByteArray()) : "{\"result\":1}");
+            // The stand-in's design D-1, "Tower": one cube.
+            var fsm = Boot();
             GameObject lod = null;
             bool sequenceDone = false, disposed = false, failed = false;
             fsm.OnStandaloneLODCreated += (caller, created) => lod = created;
             fsm.OnDisposed += caller => disposed = true;
             fsm.OnThrowError += caller => failed = true;
 
-            fsm.LoadDesign("request-1", "D-7", new DesignDisplayFSMSettings { standaloneLOD = true, enableCollision = true, onSequenceCompleteAction = () => sequenceDone = true });
+            fsm.LoadDesign("request-1", "D-1", new DesignDisplayFSMSettings { standaloneLOD = true, enableCollision = true, onSequenceCompleteAction = () => sequenceDone = true });
             Assert.True(EngineLoop.RunUntil(() => sequenceDone || failed, 600), Tests.Planet.PlanetSceneFixture.Errors());
             Assert.False(failed);
-            Assert.Equal("D-7", server.Calls("PreviewDesign").Single().Form["DesignUID"]);
+            Assert.Equal("D-1", _server.Calls("PreviewDesign").Single().Form["DesignUID"]);
 
             // The shapes were built under the design root from the fetched data, then replaced by one combined mesh,
             // which the LOD state gave an object of its own where the machine stands, with a collider.
@@ -91,8 +85,7 @@ namespace Tests.CyneRaScenes
         [Fact]
         public void ARefusedPreviewOrAMissingDesignIdEndsTheRunInError()
         {
-            using var server = new TestServer();
-            var fsm = Boot(server, r => r.Method == "PreviewDesign" ? "{\"result\":0,\"msg\":\"Design not found\"}" : "{\"result\":1}");
+            var fsm = Boot();
             int errors = 0;
             GameObject lod = null;
             fsm.OnThrowError += caller => errors++;
@@ -100,11 +93,12 @@ namespace Tests.CyneRaScenes
 
             fsm.LoadDesign("request-1", "", new DesignDisplayFSMSettings());
             Assert.Equal(1, errors);
-            Assert.Empty(server.Calls("PreviewDesign"));
+            Assert.Empty(_server.Calls("PreviewDesign"));
 
+            // A design the server does not hold: it refuses the preview.
             fsm.LoadDesign("request-2", "D-404", new DesignDisplayFSMSettings { standaloneLOD = true });
             Assert.True(EngineLoop.RunUntil(() => errors == 2, 600));
-            Assert.Single(server.Calls("PreviewDesign"));
+            Assert.Single(_server.Calls("PreviewDesign"));
             Assert.Null(lod);
             Assert.Equal(DesignDisplayState_Idle.StateName, fsm.CurrentState.GetStateName);
         }

@@ -99,6 +99,20 @@ namespace Tests.LegacySocial
             return server.Calls(method).Last();
         }
 
+        /// <summary>The app server stand-in, freshly seeded, with the app's server address pointed at it.</summary>
+        public static AppServer.Server Serve()
+        {
+            var server = AppServer.Server.Start();
+            LocalServer.Address = server.Address;
+            return server;
+        }
+
+        public static void Stop(AppServer.Server server)
+        {
+            server.Dispose();
+            LocalServer.Address = null;
+        }
+
         public static void Cleanup()
         {
             foreach (var key in new[] { "Username", "PasswordHash", "Password", "AutoLogin", "UserID" }) PlayerPrefs.DeleteKey(key);
