@@ -171,17 +171,25 @@ namespace Player
             }
 
             // The module's popups, as Doozy's popup database holds them.
-            foreach (var (popupName, typeName) in new[] { ("SketchSurfaceSelectionPopup", "Sketch.UI.SketchSurfaceSelectionPopupUI"), ("SketchMessagePopup", "Sketch.UI.SketchMessagePopupUI") })
+            foreach (var (popupName, typeName) in new[] { ("SketchSurfaceSelectionPopup", "Sketch.UI.SketchSurfaceSelectionPopupUI"), ("SketchMessagePopup", "Sketch.UI.SketchMessagePopupUI"), ("SketchExitPopup", "Sketch.UI.SketchExitPopupUI") })
             {
                 var popup = Template(popupName, templates.transform, typeName);
-                // The message popup's texts are localised by key.
-                if (popupName == "SketchMessagePopup")
+                // The message and exit popups' texts are localised by key.
+                if (popupName != "SketchSurfaceSelectionPopup")
                     foreach (var field in new[] { "_headerText", "_messageText" })
                     {
                         var text = MakeUI(field.TrimStart('_'), popup.transform);
                         Set(popup.GetComponent(Find(typeName)), field, text.AddComponent<TMPro.TextMeshProUGUI>());
                         Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
                     }
+                // The exit popup's buttons, in the order its handler numbers them: stay, leave without saving, save and leave.
+                if (popupName == "SketchExitPopup")
+                {
+                    var buttons = new List<UnityEngine.UI.Button>();
+                    foreach (var button in new[] { "DontExitButton", "ExitWithoutSavingButton", "SaveAndExitButton" })
+                        buttons.Add(MakeUI(button, popup.transform).AddComponent<UnityEngine.UI.Button>());
+                    Set(popup.GetComponent(Find(typeName)), "_optionBtns", buttons);
+                }
                 Doozy.Engine.UI.UIPopup.RegisterPopup(popupName, popup);
             }
 
@@ -193,48 +201,101 @@ namespace Player
                 foreach (var t in branch.GetComponentsInChildren<Transform>(true))
                     t.gameObject.layer = sceneLayer;
 
-            // What the scene file gives every other serialized reference (engine and package objects, empty lists).
+            // What the scene file gives every other serialized reference (engine and package objects, empty lists); a localised
+            // label is a text with its localisation component.
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                foreach (var field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    if ((field.FieldType.Name == "LocalizedTextExtension" || field.FieldType.Name == "LocalisedTextExtension") && Get(component, field.Name) as Object == null)
+                    {
+                        var label = MakeUI(field.Name.TrimStart('_'), component.transform);
+                        label.AddComponent<TMPro.TextMeshProUGUI>();
+                        Set(component, field.Name, label.AddComponent(field.FieldType));
+                    }
                 SceneReferences.Fill(component);
+            }
         }
 
         /// <summary>
-        /// The 3D view's UI (the Doozy views are shown all the time; Doozy's graph that shows and hides them is not modelled): the left
-        /// toolbar with a button per tool and the tool panels it opens, the right toolbar (undo, redo, delete, the hierarchy panel), the
+        /// The module's UI (the Doozy views are shown all the time; Doozy's graph that shows and hides them is not modelled): the mode
+        /// switch and the exit, the 2D view's toolbars, the 3D view's left toolbar with a button per tool and the tool panels it opens,
+        /// the right toolbar (undo, redo, delete, visibility, zoom, the tutorial, the hierarchy panel), the
         /// hierarchy panel with its item template, and the context wheel spawner with the solid's wheel (clone, remove, sketch on its
         /// face, info), which the drawn objects' interactables open through the shared event notifier.
         /// </summary>
         static void BuildPanels(GameObject canvas, Transform templates)
         {
+            // The two views: the 3D (stereo) view, whose "sketch" button begins a sketch, and the 2D (sketch) view, whose
+            // "finish sketch" button ends it; the exit button leaves the module.
             var stereoView = MakeUI("StereoView", canvas.transform);
+            var sketchView = MakeUI("SketchView", canvas.transform);
+            foreach (var (parent, name, mode) in new[] { (stereoView, "SketchButton", "Sketch"), (sketchView, "FinishSketchButton", "Stereo") })
+            {
+                var switcher = Add(MakeUI(name, parent.transform), "Sketch.UI.AdvanceModule_ModeSwitcherUI");
+                if (switcher == null) continue;
+                Set(switcher, "_mode", System.Enum.Parse(Find("Sketch.Core.AdvanceModuleModeType"), mode));
+                Set(switcher, "_canInteractBtn", switcher.gameObject.AddComponent<UnityEngine.UI.Button>());
+            }
+            var exit = Add(MakeUI("ExitButton", canvas.transform), "Sketch.UI.AdvanceModule_ExitButtonUI");
+            if (exit != null) Set(exit, "_quitBtn", exit.gameObject.AddComponent<UnityEngine.UI.Button>());
+
+            // The 2D toolbars: the drawing tools (move points, line, spline, rectangle, circle, polygon, scale), each with its
+            // panel, and the right bar (undo, redo, delete, snap, zoom, tutorial).
+            var sketchLeft = Add(MakeUI("ToolBarLeft", sketchView.transform), "Sketch.UI.SketchView_ToolBarLeftUI");
+            if (sketchLeft != null)
+                foreach (var (tool, name, panelType) in new[]
+                {
+                    ("None", "Move", "Sketch.UI.SketchView_MoveToolPanelUI"), ("Line", "Line", "Sketch.UI.SketchView_LineToolPanelUI"),
+                    ("Spline", "Spline", "Sketch.UI.SketchView_SplinePanelUI"), ("Rectangle", "Rectangle", "Sketch.UI.SketchView_RectangleToolPanelUI"),
+                    ("Circle", "Circle", "Sketch.UI.SketchView_CircleToolPanelUI"), ("Polygon", "Polygon", "Sketch.UI.SketchView_PolygonToolPanelUI"),
+                    ("Scale", "Scale", "Sketch.UI.SketchView_ScaleToolPanelUI")
+                })
+                {
+                    var panel = ToolButton(sketchLeft, "SketchToolModeType." + tool, name, panelType);
+                    // The panel's title and message are localised texts.
+                    foreach (var field in new[] { "_messageTitle", "_message" })
+                    {
+                        var text = MakeUI(field.TrimStart('_'), panel.transform);
+                        Set(panel, field, text.AddComponent<TMPro.TextMeshProUGUI>());
+                        Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
+                    }
+                }
+            var sketchRight = Add(MakeUI("ToolBarRight", sketchView.transform), "Sketch.UI.SketchView_ToolBarRightUI");
+            if (sketchRight != null)
+                foreach (var key in new[] { "undo", "redo", "delete", "snap", "zoomin", "zoomout", "info" })
+                    ToolButton(sketchRight, key, key, null);
+
             var leftBar = Add(MakeUI("ToolBarLeft", stereoView.transform), "Sketch.UI.StereoView_ToolBarLeftUI");
             if (leftBar != null)
             {
-                var buttons = Dictionary(leftBar, "_toolBtnDictionary");
-                var panels = Dictionary(leftBar, "_toolPanelsDictionary");
                 foreach (var (tool, panelType) in new[]
                 {
                     ("Move3DShape", "Sketch.UI.StereoView_MoveToolPanelUI"), ("Rotate3DShape", "Sketch.UI.StereoView_RotateToolPanelUI"),
-                    ("Scale3DShape", "Sketch.UI.StereoView_ScaleToolPanelUI"), ("Extrude", null), ("Boolean3DShape", "Sketch.UI.StereoView_BooleanToolPanelUI"),
-                    ("Bevel", "Sketch.UI.StereoView_BevelToolPanelUI"), ("Change3DShapeColor", "Sketch.UI.StereoView_ColorToolPanelUI"),
-                    ("Group3DShape", "Sketch.UI.StereoView_GroupToolPanelUI"), ("Pattern3DShape", "Sketch.UI.StereoView_PatternUI")
+                    ("Scale3DShape", "Sketch.UI.StereoView_ScaleToolPanelUI"), ("Extrude", "Sketch.UI.StereoView_ExtrudeToolPanelUI"),
+                    ("Boolean3DShape", "Sketch.UI.StereoView_BooleanToolPanelUI"), ("Bevel", "Sketch.UI.StereoView_BevelToolPanelUI"),
+                    ("Change3DShapeColor", "Sketch.UI.StereoView_ColorToolPanelUI"), ("Group3DShape", "Sketch.UI.StereoView_GroupToolPanelUI"),
+                    ("Pattern3DShape", "Sketch.UI.StereoView_PatternUI"), ("AddPrimitiveSolid", "Sketch.UI.StereoView_AddSolidToolPanelUI"),
+                    ("AddText", "Sketch.UI.StereoView_AddTextToolPanelUI"), ("Magnet3DShape", "Sketch.UI.StereoView_MagnetToolPanelUI"),
+                    ("AlignmentTool", "Sketch.UI.StereoView_AlignmentToolPanelUI"), ("Clone", "Sketch.UI.StereoView_CloneToolPanelUI")
                 })
                 {
-                    string key = "SketchStateType." + tool;
-                    var button = MakeUI(tool + "Button", leftBar.transform);
-                    button.AddComponent<UnityEngine.UI.Button>();
-                    buttons[key] = button;
-                    if (panelType == null) continue;
-                    var panel = MakeUI(tool + "Panel", leftBar.transform, false);
-                    var panelComponent = Add(panel, panelType);
+                    // The clone panel's key names no tool: its button shows the panel, which works in the move state.
+                    var panelComponent = ToolButton(leftBar, tool == "Clone" ? tool : "SketchStateType." + tool, tool, panelType);
                     if (panelComponent == null) continue;
-                    panels[key] = panel;
+                    var panel = panelComponent.gameObject;
                     // The bevel panel shows and hides the rows its apply and change-shape buttons sit in.
                     if (tool == "Bevel")
                         foreach (var (row, field) in new[] { ("ApplyRow", "_applyButton"), ("ChangeShapeRow", "_changeShapeButton") })
                             Set(panelComponent, field, MakeUI(field.TrimStart('_'), MakeUI(row, panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
+                    // The colour picker takes a typed hex colour, as the picker's prefab wires its hex field.
+                    if (tool == "Change3DShapeColor")
+                    {
+                        var picker = MakeUI("ColorPicker", panel.transform).AddComponent<FlexibleColorPicker>();
+                        Set(panelComponent, "_localColorPicker", picker);
+                        MakeUI("HexInput", picker.transform).AddComponent<TMPro.TMP_InputField>().onEndEdit.AddListener(picker.SubmitColorAsHex);
+                    }
                     // A localised instruction label sits on a text of its own.
-                    if (tool == "Group3DShape")
+                    if (tool == "Group3DShape" || tool == "Magnet3DShape" || tool == "AlignmentTool")
                     {
                         var label = MakeUI("InstructionLabel", panel.transform);
                         label.AddComponent<TMPro.TextMeshProUGUI>();
@@ -249,7 +310,7 @@ namespace Player
             if (rightBar != null)
             {
                 var buttons = Dictionary(rightBar, "_toolBtnDictionary");
-                foreach (var key in new[] { "undo", "redo", "delete", "hierarchy" })
+                foreach (var key in new[] { "undo", "redo", "delete", "hierarchy", "visibility", "zoomin", "zoomout", "info" })
                 {
                     var button = MakeUI(key + "Button", rightBar.transform);
                     button.AddComponent<UnityEngine.UI.Button>();
@@ -311,6 +372,21 @@ namespace Player
                     Set(interactable, "_localEventNotifier", notifier);
                     if (interactable.GetType().Name == "SketchSolidInteractable") Set(interactable, "contextWheelData", solidWheel);
                 }
+        }
+
+        /// <summary>
+        /// A toolbar button "{name}Button" under the bar, entered in its button dictionary under the key, and the panel
+        /// "{name}Panel" it opens (hidden until then), entered in its panel dictionary; returns the panel's component.
+        /// </summary>
+        static Component ToolButton(Component bar, string key, string name, string panelType)
+        {
+            var button = MakeUI(name + "Button", bar.transform);
+            button.AddComponent<UnityEngine.UI.Button>();
+            Dictionary(bar, "_toolBtnDictionary")[key] = button;
+            if (panelType == null) return null;
+            var panel = MakeUI(name + "Panel", bar.transform, false);
+            Dictionary(bar, "_toolPanelsDictionary")[key] = panel;
+            return Add(panel, panelType);
         }
 
         /// <summary>A serialized dictionary field, made when the component leaves it unset.</summary>

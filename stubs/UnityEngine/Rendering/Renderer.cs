@@ -52,13 +52,14 @@ namespace UnityEngine
         public Material material
         {
             get { MakeOwnMaterials(); return m_Materials.Length > 0 ? m_Materials[0] : null; }
-            set { sharedMaterial = value; m_OwnMaterials = true; }
+            // A material set here is not yet the renderer's own: the next read copies it, as Unity does.
+            set { sharedMaterial = value; }
         }
 
         public Material[] materials
         {
             get { MakeOwnMaterials(); return (Material[])m_Materials.Clone(); }
-            set { sharedMaterials = value; m_OwnMaterials = true; }
+            set { sharedMaterials = value; }
         }
 
         /// <summary>The world-space box of what is drawn; subclasses give it from their mesh.</summary>
