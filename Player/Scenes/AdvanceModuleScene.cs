@@ -217,7 +217,7 @@ namespace Player
         }
 
         /// <summary>
-        /// The module's UI (the Doozy views are shown all the time; Doozy's graph that shows and hides them is not modelled): the mode
+        /// The module's UI: the 3D and 2D views, which Doozy's graph shows one at a time on the module's game events, the mode
         /// switch and the exit, the 2D view's toolbars, the 3D view's left toolbar with a button per tool and the tool panels it opens,
         /// the right toolbar (undo, redo, delete, visibility, zoom, the tutorial, the hierarchy panel), the
         /// hierarchy panel with its item template, and the context wheel spawner with the solid's wheel (clone, remove, sketch on its
@@ -227,8 +227,15 @@ namespace Player
         {
             // The two views: the 3D (stereo) view, whose "sketch" button begins a sketch, and the 2D (sketch) view, whose
             // "finish sketch" button ends it; the exit button leaves the module.
-            var stereoView = MakeUI("StereoView", canvas.transform);
-            var sketchView = MakeUI("SketchView", canvas.transform);
+            var stereoView = MakeUI("StereoView", canvas.transform, false);
+            var sketchView = MakeUI("SketchView", canvas.transform, false);
+            // Doozy's graph of the "SketchViews": the game event Show{View} shows that view and hides the other (the empty view hides both).
+            foreach (var viewName in new[] { "StereoView", "SketchView", "EmptyView" })
+            {
+                var listener = canvas.AddComponent<Doozy.Engine.GameEventListener>();
+                listener.GameEvent = "Show" + viewName;
+                listener.Event.AddListener(() => { foreach (var view in new[] { stereoView, sketchView }) view.SetActive(view.name == viewName); });
+            }
             foreach (var (parent, name, mode) in new[] { (stereoView, "SketchButton", "Sketch"), (sketchView, "FinishSketchButton", "Stereo") })
             {
                 var switcher = Add(MakeUI(name, parent.transform), "Sketch.UI.AdvanceModule_ModeSwitcherUI");

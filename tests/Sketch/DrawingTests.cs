@@ -14,7 +14,7 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.BeginSketchOnGroundPlane();
-            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Rectangle);
+            SketchHarness.Tool2D("Rectangle");
             SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
 
             var surface = DrawingManager.CurrentSketchSurface;
@@ -29,7 +29,7 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.BeginSketchOnGroundPlane();
-            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Line);
+            SketchHarness.Tool2D("Line");
             foreach (var p in new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(0, 0, 2), new Vector3(0, 0, 0) })
             {
                 SketchHarness.Click(p);
@@ -47,7 +47,7 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.BeginSketchOnGroundPlane();
-            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Circle);
+            SketchHarness.Tool2D("Circle");
             SketchHarness.Drag(new Vector3(1, 0, 1), new Vector3(2, 0, 1), new Vector3(3, 0, 1));
             var surface = DrawingManager.CurrentSketchSurface;
             var polygon = Assert.Single(surface.GeneratedClosedPolygonShapes.Values);

@@ -30,12 +30,12 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.BeginSketchOnGroundPlane();
-            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Rectangle);
+            SketchHarness.Tool2D("Rectangle");
             SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
             Assert.Equal((-2f, -1f, 2f, 1f), Outline());
 
             // The move tool: the corner is pressed and dragged.
-            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.None);
+            SketchHarness.Tool2D("Move");
             EngineLoop.Frames(2);
             SketchHarness.Drag(new Vector3(2, 0, 1), new Vector3(3, 0, 2));
             Assert.Equal((-2f, -1f, 3f, 2f), Outline());

@@ -24,17 +24,16 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.BeginSketchOnGroundPlane();
-            DrawingManager.Instance.SetSketchToolMode(SketchToolModeType.Rectangle);
+            SketchHarness.Tool2D("Rectangle");
             SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
-            DrawingManager.Instance.FinishSketch();
-            Assert.True(EngineLoop.RunUntil(() => SketchStateHandler.IsStereoState(DrawingManager.CurrentSketchState), 600), SketchHarness.Dump());
+            SketchHarness.FinishSketch();
 
-            DrawingManager.Instance.ToggleStereoViewToolMode(true, SketchStateType.Extrude);
+            SketchHarness.ToolButton(SketchStateType.Extrude);
             SketchHarness.Click(new Vector3(0, 0, 0));
             var extrude = (SketchDrawingState_HeightExtrude)DrawingManager.SketchStateHandler.CurrentState;
             Assert.NotNull(extrude.TargetSolidShape);
-            // What the extrude panel does when a height is typed: extrude by the difference.
-            extrude.TargetSolidShape.TryToExtrudeShape(2f - extrude.TargetSolidShape.ExtrudedHeight, true);
+            // The panel's height in millimetres: 20 mm, two sketch units.
+            SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/ExtrudePanel/_inputHeightField 20");
             EngineLoop.Frames(5);
 
             var solid = extrude.TargetSolidShape;
@@ -59,9 +58,9 @@ namespace Tests.Sketch
         public void TurningAToolOffGoesBackToMovingShapes()
         {
             SketchHarness.OpenNewSketch();
-            DrawingManager.Instance.ToggleStereoViewToolMode(true, SketchStateType.Extrude);
+            SketchHarness.ToolButton(SketchStateType.Extrude);
             Assert.Equal(SketchStateType.Extrude, DrawingManager.CurrentSketchState);
-            DrawingManager.Instance.ToggleStereoViewToolMode(false, SketchStateType.Extrude);
+            SketchHarness.ToolButton(SketchStateType.Extrude);
             Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
         }
 

@@ -6,28 +6,37 @@ using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J65: a sketch design saves and opens again with its surface sketch and its solids.</summary>
+    /// <summary>J61, J65: a sketch design saved with the shortcut opens again in the loader's three modes with its surface sketch and its solid.</summary>
     public class SaveTests
     {
+        static SolidShape Solid() { return Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>()); }
+
         [Fact]
-        public void ASavedSketchReopensWithItsSurfaceAndSolid()
+        public void ASavedSketchReopensInEachModeWithItsSurfaceAndSolid()
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
-            var (saved, changed) = DrawingManager.ManualSaveSketchDesign();
-            Assert.True(saved && changed, SketchHarness.Dump());
+            SketchHarness.Shortcut(KeyCode.S);
             var design = DrawingManager.SketchDesignDataHandler.LoadedDesign;
             Assert.Single(design.shapeList);
             Assert.NotEmpty(design.SketchSurfaceMeshes);
-
-            // The exit saves and closes; the design opens again from what was saved into it.
             SketchHarness.Close(true);
             Assert.False(DrawingManager.IsAdvanceModuleActive);
-            SketchHarness.Open(design);
 
-            var solid = Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>());
-            Assert.Equal(2f, ModellingTests.WorldBounds(solid).size.y, 2);
-            Assert.Equal(4f, ModellingTests.WorldBounds(solid).size.x, 2);
+            // The gallery's image button: the design loads out of sight and its picture is handed back.
+            var picture = Assert.IsType<Texture2D>(SketchHarness.Open(design, AdvanceModuleMode.SnapshotMode));
+            Assert.Equal(Screen.width, picture.width);
+            Assert.Equal(4f, ModellingTests.WorldBounds(Solid()).size.x, 2);
+            SketchHarness.Dispose(AdvanceModuleMode.SnapshotMode);
+            // The product creator's load in the background.
+            Assert.Equal(true, SketchHarness.Open(design, AdvanceModuleMode.LoadInBackground));
+            Assert.Equal(2f, ModellingTests.WorldBounds(Solid()).size.y, 2);
+            SketchHarness.Dispose(AdvanceModuleMode.LoadInBackground);
+
+            // The gallery's open button: the design opens for editing.
+            SketchHarness.Open(design);
+            Assert.True(DrawingManager.IsAdvanceModuleActive);
+            Assert.Equal(2f, ModellingTests.WorldBounds(Solid()).size.y, 2);
             var surface = DrawingManager.DefaultPlaneSurfaces[0];
             Assert.Equal(4, surface.SurfaceData.SurfaceConstraintGraph.NodePoints.Count);
         }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyneRa.Legacy;
+using Sketch.Components;
+using Sketch.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -8,8 +10,10 @@ using Xunit;
 namespace Tests.Sketch
 {
     /// <summary>
-    /// Boots the app as far as the home scene (persistent scene, splash/login scene, start scene), from where
-    /// the module is opened, and keeps the warnings and errors the frames log (one line each, deduplicated).
+    /// Boots the app as the Player does (persistent scene, splash, login scene), logs in offline with a typed name as the Player's
+    /// lines do (the login flow opens the home and editor scenes), and opens the module from the home screen's advanced-module
+    /// button; its buttons are clicked by their paths, as the Player's "click" lines give them. Keeps the warnings and errors the
+    /// frames log (one line each, deduplicated).
     /// </summary>
     static class SketchHarness
     {
@@ -25,6 +29,16 @@ namespace Tests.Sketch
 
         static bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
 
+        /// <summary>The module's canvas, the root of the paths its buttons are clicked by.</summary>
+        public const string Canvas = "AdvanceModule/AdvanceModuleCanvas/";
+
+        /// <summary>A line as the Player reads it on stdin (click, type, ...), then a frame.</summary>
+        public static void Line(string line)
+        {
+            Player.Commands.Run(line);
+            EngineLoop.Frame();
+        }
+
         public static void BootToHome()
         {
             EngineLoop.Reset();
@@ -34,15 +48,14 @@ namespace Tests.Sketch
             Application.logMessageReceived += OnLog;
             Player.Scenes.Register();
             SceneManager.LoadScene(Player.Scenes.Persistent);
-            Assert.True(EngineLoop.RunUntil(() => Loaded(Player.LoginScene.Name), 900));
-            // The login flow opens the home scene behind the login screen; loaded a second time, its managers would stand twice.
-            if (!EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 900)) SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
-            Assert.True(EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60));
-            // The device folders of the signed-out user, as LoginManager sets them for a guest (the paths are static: not those of an earlier test).
-            CyneRa.Legacy.MakerAssets.Instance.SetPaths(true);
-            // The legacy editor scene (mesh store, shape manager), which the login flow opens after the home scene.
-            SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
-            Assert.True(EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name), 60));
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000), Dump());
+            EngineLoop.Frames(30);
+            const string login = "Cameras/LoginScreenCamera/LoginUI/";
+            Line("click " + login + "LoginOptionsPanel/LoginButton");
+            Line("type " + login + "LoginUserPanel/UsernameInput sketcher");
+            Line("type " + login + "LoginUserPanel/PasswordInput sketch-pw");
+            Assert.True(EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name) && ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900), Dump());
+            EngineLoop.Frames(30);
             Log.Clear();
         }
 
@@ -61,7 +74,7 @@ namespace Tests.Sketch
         static void ResetStatics()
         {
             const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
-            var app = typeof(global::Sketch.Core.DrawingManager).Assembly;
+            var app = typeof(DrawingManager).Assembly;
             if (s_Statics == null)
             {
                 s_Statics = new List<(System.Reflection.FieldInfo, object)>();
@@ -84,69 +97,103 @@ namespace Tests.Sketch
 
         public static string Dump() { return string.Join("\n", Log); }
 
-        /// <summary>Opens the module on a new sketch as the modular page does (AdvanceModuleLoader, default mode) and waits until it is open.</summary>
+        /// <summary>Logs in and opens the module on a new sketch with the home screen's advanced-module button; waits until it is open.</summary>
         public static void OpenNewSketch()
         {
             BootToHome();
-            Open(null);
+            Line("click StartRoot/FreeDesignPanel/ModularButtons/advancedModularUIBtn");
+            WaitUntilOpen();
         }
 
-        /// <summary>Opens the module on a design (null: a new sketch) through AdvanceModuleLoader in its default mode.</summary>
-        public static void Open(DesignInfo design)
+        static void WaitUntilOpen()
+        {
+            Assert.True(EngineLoop.RunUntil(() => DrawingManager.IsAdvanceModuleActive && DrawingManager.CurrentSketchState == SketchStateType.Move3DShape, 900), Dump());
+        }
+
+        /// <summary>Opens the module on a design in a mode, as the gallery's open and image buttons and the product creator do; returns what the loader hands back.</summary>
+        public static object Open(DesignInfo design, AdvanceModuleMode mode = AdvanceModuleMode.Default)
         {
             bool opened = false;
+            object result = null;
             var config = new CyneRa.Common.AdvanceModuleConfig
             {
-                isEnable = true, entryType = global::Sketch.Core.SketchModularEntryType.FromModularPage,
-                moduleMode = global::Sketch.Core.AdvanceModuleMode.Default, targetDesign = design, postProcessAction = _ => opened = true
+                isEnable = true, entryType = SketchModularEntryType.FromExistingDesign,
+                moduleMode = mode, targetDesign = design, postProcessAction = r => { result = r; opened = true; }
             };
             CyneRa.Utilities.ME_EventService.TriggerEvent("ME_OnInitializingSubModule",
                 new Custom.PriorityEventService.CustomEventData(new CyneRa.Common.SubModuleConfigs(CyneRa.Common.AdvanceModuleLoader.StateName, config)));
             Assert.True(EngineLoop.RunUntil(() => opened, 900), Dump());
+            return result;
         }
 
-        /// <summary>Closes the module as its exit does (ME_OnDisposingSubmodule to AdvanceModuleLoader) and waits until the loader reports it disposed.</summary>
+        /// <summary>Leaves the module with its exit button: saves and leaves, or leaves without saving and confirms.</summary>
         public static void Close(bool allowSave)
+        {
+            UntilDisposed(() =>
+            {
+                Line("click " + Canvas + "ExitButton");
+                Line(allowSave ? "click SketchExitPopup/SaveAndExitButton" : "click SketchExitPopup/ExitWithoutSavingButton");
+                if (!allowSave) Line("click SketchMessagePopup/_YesBtn");
+            });
+        }
+
+        /// <summary>Disposes the module opened in a mode, as the gallery does once the picture is kept and the product creator once its work is done.</summary>
+        public static void Dispose(AdvanceModuleMode mode)
+        {
+            var config = new CyneRa.Common.AdvanceModuleConfig { moduleMode = mode };
+            UntilDisposed(() => CyneRa.Utilities.ME_EventService.TriggerEvent("ME_OnDisposingSubmodule",
+                new Custom.PriorityEventService.CustomEventData(new CyneRa.Common.SubModuleConfigs(CyneRa.Common.AdvanceModuleLoader.StateName, config))));
+        }
+
+        /// <summary>Runs the action and waits until the loader reports the module disposed (its scene unloaded and the scene manager ready to open it again).</summary>
+        static void UntilDisposed(System.Action action)
         {
             bool disposed = false;
             UnityEngine.Events.UnityAction<Custom.PriorityEventService.CustomEventData> onDisposed = d => disposed |= d?.CustomStringData == CyneRa.Common.AdvanceModuleLoader.StateName;
             CyneRa.Utilities.ME_EventService.AddListener("ME_OnSubModuleDisposed", onDisposed);
-            var config = new CyneRa.Common.AdvanceModuleConfig { moduleMode = global::Sketch.Core.AdvanceModuleMode.Default, allowSave = allowSave };
-            CyneRa.Utilities.ME_EventService.TriggerEvent("ME_OnDisposingSubmodule",
-                new Custom.PriorityEventService.CustomEventData(new CyneRa.Common.SubModuleConfigs(CyneRa.Common.AdvanceModuleLoader.StateName, config)));
+            action();
             try { Assert.True(EngineLoop.RunUntil(() => disposed, 900), Dump()); }
             finally { CyneRa.Utilities.ME_EventService.RemoveListener("ME_OnSubModuleDisposed", onDisposed); }
             Assert.False(Loaded(Player.AdvanceModuleScene.Name));
         }
 
-        /// <summary>Draws a rectangle on the ground plane, ends the sketch and extrudes the polygon to a height with the extrude tool.</summary>
-        public static global::Sketch.Components.SolidShape DrawAndExtrudeBox(Vector3 corner, Vector3 oppositeCorner, float height)
+        /// <summary>Draws a rectangle on the ground plane, finishes the sketch and extrudes the polygon to a height with the extrude tool and its panel.</summary>
+        public static SolidShape DrawAndExtrudeBox(Vector3 corner, Vector3 oppositeCorner, float height)
         {
             BeginSketchOnGroundPlane();
-            global::Sketch.Core.DrawingManager.Instance.SetSketchToolMode(global::Sketch.Core.SketchToolModeType.Rectangle);
+            Line("click " + Canvas + "SketchView/ToolBarLeft/RectangleButton");
             Drag(corner, (corner + oppositeCorner) / 2, oppositeCorner);
-            global::Sketch.Core.DrawingManager.Instance.FinishSketch();
-            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.SketchStateHandler.IsStereoState(global::Sketch.Core.DrawingManager.CurrentSketchState), 200, TransitionDeltaTime), Dump());
-            global::Sketch.Core.DrawingManager.Instance.ToggleStereoViewToolMode(true, global::Sketch.Core.SketchStateType.Extrude);
+            FinishSketch();
+            Line("click " + Canvas + "StereoView/ToolBarLeft/ExtrudeButton");
             Click((corner + oppositeCorner) / 2);
-            var extrude = (global::Sketch.Core.FSM.SketchDrawingState_HeightExtrude)global::Sketch.Core.DrawingManager.SketchStateHandler.CurrentState;
+            var extrude = (global::Sketch.Core.FSM.SketchDrawingState_HeightExtrude)DrawingManager.SketchStateHandler.CurrentState;
             Assert.NotNull(extrude.TargetSolidShape);
-            // What the extrude panel does when a height is typed: extrude by the difference.
-            extrude.TargetSolidShape.TryToExtrudeShape(height - extrude.TargetSolidShape.ExtrudedHeight, true);
+            // The panel's height, in millimetres (a sketch unit is a centimetre).
+            Line("type " + Canvas + "StereoView/ToolBarLeft/ExtrudePanel/_inputHeightField " + (height * 10).ToString(System.Globalization.CultureInfo.InvariantCulture));
             EngineLoop.Frames(5);
-            return extrude.TargetSolidShape;
+            var solid = extrude.TargetSolidShape;
+            // The tool is turned off again: the view goes back to moving shapes.
+            ToolButton(SketchStateType.Extrude);
+            return solid;
         }
 
         /// <summary>The sketch button, then the XZ plane in the plane-selection popup; waits for the 2D view.</summary>
         public static void BeginSketchOnGroundPlane()
         {
-            global::Sketch.Core.DrawingManager.Instance.BeginSketch();
-            var popup = Object.FindObjectOfType<global::Sketch.UI.SketchSurfaceSelectionPopupUI>();
-            Assert.NotNull(popup);
-            EngineLoop.Frame();
-            ((UnityEngine.UI.Button)typeof(global::Sketch.UI.SketchSurfaceSelectionPopupUI).GetField("_xzPlaneBtn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(popup)).onClick.Invoke();
-            Assert.True(EngineLoop.RunUntil(() => global::Sketch.Core.DrawingManager.CurrentSketchState == global::Sketch.Core.SketchStateType.Move2DPoint, 200, TransitionDeltaTime), Dump());
+            Line("click " + Canvas + "StereoView/SketchButton");
+            Line("click SketchSurfaceSelectionPopup/_xzPlaneBtn");
+            Assert.True(EngineLoop.RunUntil(() => DrawingManager.CurrentSketchState == SketchStateType.Move2DPoint, 200, TransitionDeltaTime), Dump());
         }
+
+        /// <summary>The finish-sketch button; waits for the 3D view.</summary>
+        public static void FinishSketch()
+        {
+            Line("click " + Canvas + "SketchView/FinishSketchButton");
+            Assert.True(EngineLoop.RunUntil(() => SketchStateHandler.IsStereoState(DrawingManager.CurrentSketchState), 200, TransitionDeltaTime), Dump());
+        }
+
+        /// <summary>A 2D drawing tool's button (Move, Line, Spline, Rectangle, Circle, Polygon, Scale).</summary>
+        public static void Tool2D(string name) { Line("click " + Canvas + "SketchView/ToolBarLeft/" + name + "Button"); }
 
         /// <summary>The screen point of a world point in the camera the module shows (the sketch camera in 2D, the stereo camera in 3D).</summary>
         static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
@@ -217,17 +264,17 @@ namespace Tests.Sketch
         }
 
         /// <summary>The left toolbar's button of a 3D tool (a second click turns the tool off).</summary>
-        public static void ToolButton(global::Sketch.Core.SketchStateType tool)
+        public static void ToolButton(SketchStateType tool)
         {
-            var bar = Object.FindObjectOfType<global::Sketch.UI.StereoView_ToolBarLeftUI>();
-            ClickUI(Field<IDictionary<string, GameObject>>(bar, "_toolBtnDictionary")["SketchStateType." + tool]);
+            Line("click " + Canvas + "StereoView/ToolBarLeft/" + tool + "Button");
+            EngineLoop.Frame();
         }
 
-        /// <summary>The right toolbar's button (undo, redo, delete, hierarchy).</summary>
+        /// <summary>The 3D right toolbar's button (undo, redo, delete, hierarchy, ...).</summary>
         public static void RightToolBarButton(string key)
         {
-            var bar = Object.FindObjectOfType<global::Sketch.UI.StereoView_ToolBarRightUI>();
-            ClickUI(Field<IDictionary<string, GameObject>>(bar, "_toolBtnDictionary")[key]);
+            Line("click " + Canvas + "StereoView/ToolBarRight/" + key + "Button");
+            EngineLoop.Frame();
         }
 
         /// <summary>A keyboard shortcut: the last key pressed while Control is held.</summary>
