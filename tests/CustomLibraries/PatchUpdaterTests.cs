@@ -116,8 +116,17 @@ namespace Tests.CustomLibraries
         bool Logged(string text) { return System.Threading.SpinWait.SpinUntil(() => _log.Any(m => m.Contains(text)), 30000); }
 
         [Fact]
-        public void OfflineTheCheckEndsAtTheMissingIndex()
+        public void TheCheckReadsTheServersVersionIndexAndOfflineEndsAtTheMissingIndex()
         {
+            using (var server = AppServer.Server.Start())
+            {
+                CyneRa.Legacy.LocalServer.Address = server.Address;
+                Boot();
+                Assert.True(Logged("in stream: Release"));
+                Assert.Contains(_log, m => m.Contains(" Version 1.0.0.0 is onDisk False"));
+                Assert.Contains(server.Requests, r => r.Path == "/versions/win/version_info/release");
+            }
+
             CyneRa.Legacy.LocalServer.Address = null; // nothing answers there
             Boot();
             Assert.True(Logged("System.Net.WebException"));

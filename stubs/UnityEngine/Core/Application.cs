@@ -30,9 +30,9 @@ namespace UnityEngine
             set { s_PersistentDataPath = value; }
         }
 
-        /// <summary>The data folder of the player's own install folder ("app"): the folder above the install (the launcher's,
-        /// where the patch updater looks for version folders) is then the player's and not the temp dir.</summary>
-        public static string dataPath { get { return Dir(Path.Combine("app", "data")); } }
+        /// <summary>The data folder of the player's install ("player"), which sits in the launcher's folder ("launcher", where
+        /// the patch updater looks for version folders) as an installed build does: no other folder is taken for either.</summary>
+        public static string dataPath { get { return Dir(Path.Combine("launcher", "player", "data")); } }
         public static string streamingAssetsPath { get { return Dir("StreamingAssets"); } }
         public static string temporaryCachePath { get { return Dir("cache"); } }
 
