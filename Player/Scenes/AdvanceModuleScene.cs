@@ -294,6 +294,20 @@ namespace Player
                     if (tool == "Bevel")
                         foreach (var (row, field) in new[] { ("ApplyRow", "_applyButton"), ("ChangeShapeRow", "_changeShapeButton") })
                             Set(panelComponent, field, MakeUI(field.TrimStart('_'), MakeUI(row, panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
+                    // The primitives' panel: a button per basic mesh the app ships (copied from the button template under the
+                    // panel's content), and the size a placed primitive starts with.
+                    if (tool == "AddPrimitiveSolid")
+                    {
+                        var offsets = (System.Collections.IDictionary)Get(panelComponent, "ShapeTransformOffsetDict");
+                        foreach (var meshId in new[] { "b62bcad7-6f4b-4a87-a035-620fb84134bf", "e4e8c0cc-c968-4de8-a9f2-12d50faaa365", "dceb7fdd-c735-4e9e-aaf9-676a7bb8700d",
+                                                       "d3efc4ab-6eba-4592-9fbe-4e89b629ebea", "c4527e3e-4e0e-4d6c-9ac8-a98b6aca00e4", "b9328dac-1a06-43ad-8511-f13d8e106d3e",
+                                                       "8e181106-ed89-4ce2-871b-1768b4884333", "8c295ab6-8b2f-47a6-8f83-24031e3e0f20", "6748fcf4-42dd-4a7f-a0a5-fc5845737bf9" })
+                            offsets[meshId] = new global::Sketch.UI.TransformSerializableDictionary.TransformOffset { Scale = 3f };
+                        var primitiveButton = Template("PrimitiveButton", templates, "Sketch.UI.StereoView_PrimitiveFakeDraggableItemUI");
+                        Set(primitiveButton.GetComponent(Find("Sketch.UI.StereoView_PrimitiveFakeDraggableItemUI")), "_localEventTrigger", primitiveButton.AddComponent<UnityEngine.EventSystems.EventTrigger>());
+                        Set(panelComponent, "_buttonPrefab", primitiveButton);
+                        Set(panelComponent, "_meshButtonScrollContent", MakeUI("Content", panel.transform));
+                    }
                     // The colour picker takes a typed hex colour, as the picker's prefab wires its hex field.
                     if (tool == "Change3DShapeColor")
                     {
