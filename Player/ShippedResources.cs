@@ -6,7 +6,8 @@ namespace Player
     /// <summary>
     /// What Unity packs from the project's Resources folders: each file under Player/Resources is loadable as a TextAsset
     /// under its path without the extension (Resources/DefaultAssets/Meshes/ID.bytes is "DefaultAssets/Meshes/ID").
-    /// Shipped: the basic shapes of the shape drawer, the metadata and base data of a mesh in the code's own mesh format.
+    /// Shipped: the basic shapes of the shape drawer, the metadata and base data of a mesh in the code's own mesh format;
+    /// and Smart Localization's languages: the list of cultures and the English texts of the keys the code looks up.
     /// </summary>
     public static class ShippedResources
     {

@@ -45,6 +45,29 @@ namespace Player
             }
         }
 
+        /// <summary>The tooltip: its box (a background with the localised text) fades in under a tweener root.</summary>
+        static void Tooltip(Transform canvas)
+        {
+            var go = MakeUI("Tooltip", canvas, false);
+            var root = MakeUI("TweenerRoot", go.transform, false);
+            var background = MakeUI("Background", root.transform);
+            var text = MakeUI("Text", background.transform);
+            var label = text.AddComponent<TMPro.TextMeshProUGUI>();
+            var localised = Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
+            var tweener = Add(go, "Custom.Tool.FadeMoveTweener");
+            TrySet(tweener, "tweenTarget", root);
+            TrySet(tweener, "tweenerType", System.Enum.Parse(Find("Custom.Tool.TweenerType"), "Fade"));
+            TrySet(tweener, "endFadeValue", 1f);
+            var tooltip = Add(go, "Custom.Tool.TooltipManager");
+            TrySet(tooltip, "_parentRootRectTransform", canvas);
+            TrySet(tooltip, "_tweenerRootRectTransform", root.transform);
+            TrySet(tooltip, "_backgroundRectTransform", background.transform);
+            TrySet(tooltip, "_tooltipText", label);
+            TrySet(tooltip, "_tweener", tweener);
+            TrySet(tooltip, "_localisedTextExtention", localised);
+            go.SetActive(true);
+        }
+
         public static void Build(Scene scene)
         {
             var splash = Config(SplashOnlyScene.Name, false, false);
@@ -83,6 +106,19 @@ namespace Player
 
             // The event system of the app's first scene, which the UI of every later scene uses.
             Make("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+            // The canvas Doozy's popups open on, with the tooltip box that follows the pointer (hidden until an item asks).
+            var popupCanvas = MakeUI("PopupCanvas");
+            popupCanvas.AddComponent<Canvas>();
+            popupCanvas.AddComponent<Doozy.Engine.UI.UICanvas>().CanvasName = "PopupCanvas";
+            Tooltip(popupCanvas.transform);
+            // The fonts for the languages whose letters the default fonts lack.
+            var fonts = Add(Make("FontManager"), "FontManager");
+            foreach (var font in new[] { "ArabicTMPFont", "ChineseTMPFont", "UkrainianBoldTMPFont" })
+            {
+                var asset = ScriptableObject.CreateInstance<TMPro.TMP_FontAsset>();
+                asset.name = font;
+                TrySet(fonts, font, asset);
+            }
             // The app-wide STL export service (the gallery, the export popup and the product creator call its Instance).
             Add(Make("STLExportService"), "CyneRa.Utilities.STLExportService");
 

@@ -24,6 +24,19 @@ namespace Player
             ("HomeToPlanetConfirmPopup", "CyneRa.UI.HomeToPlanetConfirmPopupUI", new[] { "_planetCodeInputField", "_yesButton", "_noButton" }),
             ("AppPausePopup", "CyneRa.UI.AppPausePopup", new[] { "text", "hand" }),
             ("AIDesignReviewPopup", "CyneRa.UI.AIDesignReviewPopup", new[] { "_bodyText", "_dateText", "_backButton", "_editButton", "_snapshotImage" }),
+            ("CompetitionRequireKeysPopup", "CyneRa.Maker3DStartScene.CompetitionRequireKeysPopup", new[] { "_bodyText", "_closeButton", "_tickButton" }),
+            ("CompetitionRequireVideoPopup", "CyneRa.Maker3DStartScene.CompetitionRequireVideoPopup", new[] { "_closeButton", "_tickButton" }),
+            ("CompetitionThankYouPopup", "CyneRa.Maker3DStartScene.CompetitionThankYouPopup", new[] { "_titleText", "_bodyText", "_closeButton", "_tickButton" }),
+            ("TeacherAndSchoolInformationPopup", "CyneRa.UI.TeacherAndSchoolInformationPopUp", new[] { "_teacherName", "_schoolName", "_schoolEmail", "_sendMessageButton", "_wrongInformationText" }),
+            ("ChallengeCourseAuthClassConfirmPopup", "CyneRa.UI.ChallengeCourseAuthClassConfirmPopup", new[] { "_authClassDropDown", "_yesButton", "_noButton" }),
+        };
+
+        /// <summary>The generic popups PopupGenerator fills: their labels (title, message) and buttons (confirm, cancel), localised by key.</summary>
+        static readonly (string name, int labels, int buttons)[] GenericPopups =
+        {
+            ("MessagePopup", 2, 1),
+            ("ToastPopup", 1, 0),
+            ("UniversalConfirmPopup", 2, 2),
         };
 
         /// <summary>The keys-to-success popup's pages: title and body of each.</summary>
@@ -47,13 +60,59 @@ namespace Player
                 if (name == "KeysToSuccessPopup") AddKeyPages(popup, prefab.transform);
                 UIPopup.RegisterPopup(name, prefab);
             }
+            foreach (var (name, labels, buttons) in GenericPopups)
+            {
+                var popup = Generic(holder.transform, name, labels, buttons);
+                popup.HideOnClickAnyButton = true;
+                UIPopup.RegisterPopup(name, popup.gameObject);
+            }
+
+            // The teacher trial offer: its "yes" opens the teacher and school form; its close button (the popup's one
+            // Doozy button) hides it.
+            var trial = Generic(holder.transform, "TeacherTrialPopup", 0, 1);
+            trial.HideOnClickAnyButton = true;
+            Set(Add(trial.gameObject, "CyneRa.UI.TeacherTrialPopUp"), "_yesButton", Widget(trial.transform, "_yesButton"));
+            UIPopup.RegisterPopup("TeacherTrialPopup", trial.gameObject);
+            // The video player popup: the video, its slider and time, and its buttons.
+            var video = MakeUI("UnityVideoPlayPopup", holder.transform);
+            var player = Add(video, "CyneRa.UI.UnityVideoPlayPopup");
+            if (player != null)
+            {
+                SceneReferences.Fill(player, 1);
+                UIPopup.RegisterPopup("UnityVideoPlayPopup", video);
+            }
+        }
+
+        /// <summary>A plain Doozy popup: its labels and buttons (each a button with its text) in the popup's content references.</summary>
+        static UIPopup Generic(Transform holder, string name, int labels, int buttons)
+        {
+            var go = MakeUI(name, holder);
+            var popup = go.AddComponent<UIPopup>();
+            for (int i = 0; i < labels; i++) popup.Data.Labels.Add(LocalisedLabel(go.transform, i == 0 && labels > 1 ? "Title" : "Message"));
+            for (int i = 0; i < buttons; i++)
+            {
+                var button = MakeUI(buttons == 1 ? "CloseButton" : i == 0 ? "ConfirmButton" : "CancelButton", go.transform);
+                button.AddComponent<Button>();
+                LocalisedLabel(button.transform, "Text");
+                popup.Data.Buttons.Add(button.AddComponent<Doozy.Engine.UI.UIButton>());
+            }
+            return popup;
+        }
+
+        static GameObject LocalisedLabel(Transform parent, string name)
+        {
+            var label = MakeUI(name, parent);
+            label.AddComponent<TextMeshProUGUI>();
+            Add(label, "SmartLocalization.Editor.LocalisedTextExtension");
+            return label;
         }
 
         static Component Widget(Transform parent, string field)
         {
             var child = MakeUI(field.TrimStart('_'), parent);
             if (field.EndsWith("Button")) return child.AddComponent<Button>();
-            if (field.EndsWith("InputField")) return child.AddComponent<TMP_InputField>();
+            if (field.EndsWith("InputField") || field == "_teacherName" || field == "_schoolName" || field == "_schoolEmail") return child.AddComponent<TMP_InputField>();
+            if (field.EndsWith("DropDown")) return child.AddComponent<TMP_Dropdown>();
             if (field.EndsWith("scrollRect")) return child.AddComponent<ScrollRect>();
             if (field == "hand") return child.AddComponent<MeshRenderer>();
             if (field.EndsWith("Image")) return child.AddComponent<RawImage>();

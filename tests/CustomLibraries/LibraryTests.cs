@@ -171,70 +171,44 @@ namespace Tests.CustomLibraries
             Assert.Equal(new MyVector2(-1, 0), cell.centreTop.pos);
         }
 
-        static void RegisterLanguages()
+        /// <summary>The persistent scene as the Player builds it: the shipped languages, the fonts, the popup canvas and the tooltip.</summary>
+        static void BootPersistentScene()
         {
-            Resources.Register("Localization/AvailableCultures", new TextAsset(
-                "<SmartCultureInfoCollection><cultureInfos>" +
-                "<SmartCultureInfo><languageCode>en</languageCode><englishName>English</englishName><nativeName>English</nativeName><isRightToLeft>false</isRightToLeft></SmartCultureInfo>" +
-                "<SmartCultureInfo><languageCode>ar</languageCode><englishName>Arabic</englishName><nativeName>العربية</nativeName><isRightToLeft>true</isRightToLeft></SmartCultureInfo>" +
-                "</cultureInfos></SmartCultureInfoCollection>"));
-            Resources.Register("Localization/Language.en", new TextAsset("<root><data name=\"Greeting\"><value>Hello</value></data><data name=\"Tip\"><value>Move the shape</value></data></root>"));
-            Resources.Register("Localization/Language.ar", new TextAsset("<root><data name=\"Greeting\"><value>مرحبا</value></data></root>"));
+            EngineLoop.Reset();
+            Player.Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => FontManager.instance != null, 60));
         }
 
         [Fact]
         public void LocalisedTextComesFromTheLanguageManagerAndIsFixedForArabic()
         {
-            EngineLoop.Reset();
-            RegisterLanguages();
-            new GameObject("Fonts").AddComponent<FontManager>();
+            BootPersistentScene();
+            // No Arabic texts ship; a translation of one key stands in for them.
+            Resources.Register("Localization/Language.ar-AE", new TextAsset("<root><data name=\"ButtonOk\"><value>حسنا</value></data></root>"));
             var go = MakeUI("Label", active: false);
             var label = go.AddComponent<TextMeshProUGUI>();
             var localised = go.AddComponent<LocalisedTextExtension>();
-            localised.initialKey = "Greeting";
+            localised.initialKey = "ButtonOk";
             go.SetActive(true);
             EngineLoop.Frame();
-            Assert.Equal("Hello", label.text);
+            Assert.Equal("OK", label.text);
 
             localised.LocalisedKey = "Missing";
             Assert.Equal("Missing", label.text);
-            localised.LocalisedKey = "Greeting";
+            localised.LocalisedKey = "ButtonOk";
 
-            LanguageManager.Instance.ChangeLanguage("ar");
+            LanguageManager.Instance.ChangeLanguage("ar-AE");
             Assert.True(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);
-            Assert.Equal("مرحبا", localised.arabicUnfixedText);
-            Assert.Equal(new string("مرحبا".Reverse().ToArray()), label.text);
+            Assert.Equal("حسنا", localised.arabicUnfixedText);
+            Assert.Equal(new string("حسنا".Reverse().ToArray()), label.text);
+            Assert.Same(FontManager.instance.ArabicTMPFont, label.font);
 
             LanguageManager.Instance.ChangeLanguage("fr");
-            Assert.Equal("ar", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
-            LanguageManager.Instance.ChangeLanguage("en");
-            Assert.Equal("Hello", label.text);
+            Assert.Equal("ar-AE", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+            LanguageManager.Instance.ChangeLanguage("en-US");
+            Assert.Equal("OK", label.text);
             Assert.False(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);
-        }
-
-        static GameObject Label(Transform parent, string name)
-        {
-            var go = MakeUI(name, parent);
-            go.AddComponent<TextMeshProUGUI>();
-            go.AddComponent<LocalisedTextExtension>();
-            return go;
-        }
-
-        /// <summary>A popup prefab as the popup database holds one: a title and a message label, and a confirm and a cancel button.</summary>
-        static void RegisterPopup(Transform templates, string name, int buttons)
-        {
-            var go = MakeUI(name, templates);
-            var popup = go.AddComponent<UIPopup>();
-            popup.Data.Labels.Add(Label(go.transform, "Title"));
-            popup.Data.Labels.Add(Label(go.transform, "Message"));
-            for (int i = 0; i < buttons; i++)
-            {
-                var button = MakeUI("Button" + i, go.transform);
-                button.AddComponent<Button>();
-                Label(button.transform, "Text");
-                popup.Data.Buttons.Add(button.AddComponent<Doozy.Engine.UI.UIButton>());
-            }
-            UIPopup.RegisterPopup(name, go);
         }
 
         static string Text(UIPopup popup, int label) => popup.Data.Labels[label].GetComponent<TextMeshProUGUI>().text;
@@ -242,14 +216,8 @@ namespace Tests.CustomLibraries
         [Fact]
         public void PopupsShowTheirTextOneAtATimeAndTheConfirmButtonRunsItsAction()
         {
-            EngineLoop.Reset();
-            RegisterLanguages();
-            var templates = Make("Templates", active: false).transform;
-            RegisterPopup(templates, "MessagePopup", 0);
-            RegisterPopup(templates, "ToastPopup", 0);
-            RegisterPopup(templates, "UniversalConfirmPopup", 2);
-            var canvas = MakeUI("PopupCanvas");
-            canvas.AddComponent<UICanvas>().CanvasName = "PopupCanvas";
+            BootPersistentScene();
+            var canvas = UICanvas.GetUICanvas("PopupCanvas");
 
             var message = PopupGenerator.QueuePopup("MessagePopup", "Saved", "Your design is saved");
             Assert.True(PopupGenerator.IsPopupDisplaying);
@@ -282,29 +250,14 @@ namespace Tests.CustomLibraries
         [Fact]
         public void TheTooltipShowsTheTextOfItsKeyAndHides()
         {
-            EngineLoop.Reset();
-            RegisterLanguages();
-            var parent = MakeUI("Canvas");
-            var go = MakeUI("Tooltip", parent.transform, active: false);
-            var tweenerRoot = MakeUI("TweenerRoot", go.transform);
-            var background = MakeUI("Background", tweenerRoot.transform);
-            var text = Label(background.transform, "Text");
-            var tweener = go.AddComponent<FadeMoveTweener>();
-            tweener.tweenTarget = tweenerRoot;
-            tweener.tweenerType = TweenerType.Fade;
-            tweener.endFadeValue = 1f;
-            var tooltip = go.AddComponent<TooltipManager>();
-            Set(tooltip, "_parentRootRectTransform", parent.transform);
-            Set(tooltip, "_tweenerRootRectTransform", tweenerRoot.transform);
-            Set(tooltip, "_backgroundRectTransform", background.transform);
-            Set(tooltip, "_tooltipText", text.GetComponent<TextMeshProUGUI>());
-            Set(tooltip, "_tweener", tweener);
-            Set(tooltip, "_localisedTextExtention", text.GetComponent<LocalisedTextExtension>());
-            go.SetActive(true);
+            BootPersistentScene();
             EngineLoop.Frame();
+            var tweenerRoot = (GameObject)Get(Get(TooltipManager.Instance, "_tweener"), "tweenTarget");
+            var text = (TextMeshProUGUI)Get(TooltipManager.Instance, "_tooltipText");
+            Assert.False(tweenerRoot.activeSelf);
 
-            TooltipManager.ShowToolTipStatic("Tip");
-            Assert.Equal("Move the shape", text.GetComponent<TextMeshProUGUI>().text);
+            TooltipManager.ShowToolTipStatic("PromptSelectShape");
+            Assert.Equal("Select a shape", text.text);
             Assert.True(tweenerRoot.activeSelf);
             EngineLoop.RunFor(0.2f);
             TooltipManager.HideToolTipStatic();

@@ -69,7 +69,7 @@ namespace Tests.CyneRaScenes
             Assert.Contains(mesh.tagDatas, t => t.text == "svg");
             Assert.Contains(mesh.tagDatas, t => t.text == "svg-color:FF0000FF");
             Assert.Contains(ShapeManager.Instance.selectedShapes, s => s.GetComponent<ViewShape>().dataModelMesh == mesh);
-            Assert.Equal("PopupTitle52", ShownPopupTitle());
+            Assert.Equal("Import complete", ShownPopupTitle());
         }
 
         [Fact]
@@ -90,7 +90,7 @@ namespace Tests.CyneRaScenes
             var data = Encoding.UTF8.GetBytes("<svg xmlns='http://www.w3.org/2000/svg'><image href='data:image/png;base64,AAAA'/></svg>");
             SvgImporterHelper.ImportSvg(ref data, "raster", null, false);
             Assert.Equal(before, MeshManager.Instance.Meshes.Count);
-            Assert.Equal("PopupTitle50", ShownPopupTitle());
+            Assert.Equal("File error", ShownPopupTitle());
         }
 
         [Fact]
@@ -102,7 +102,7 @@ namespace Tests.CyneRaScenes
             SvgImporterHelper.TryImportSvg(ref data, "drawing", null, false);
             EngineLoop.RunFor(6f);
             Assert.Equal(before, MeshManager.Instance.Meshes.Count);
-            Assert.Equal("ConnectionErrorTitle", ShownPopupTitle());
+            Assert.Equal("Connection error", ShownPopupTitle());
         }
     }
 }

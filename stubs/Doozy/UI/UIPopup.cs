@@ -1,4 +1,4 @@
-// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), shown and hidden at once; a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
+// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), shown and hidden at once (a click on any of its buttons hides it when HideOnClickAnyButton is set); a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,6 +15,7 @@ namespace Doozy.Engine.UI
         public UIPopupContentReferences Data = new UIPopupContentReferences();
         public UIContainer Container = new UIContainer();
         public bool HideOnClickOverlay;
+        public bool HideOnClickAnyButton;
         public bool DestroyAfterHide = true;
         public int QueueRank;
         public bool AddToPopupQueue;
@@ -73,6 +74,9 @@ namespace Doozy.Engine.UI
             gameObject.SetActive(true);
             IsVisible = true;
             VisiblePopups.Add(this);
+            if (HideOnClickAnyButton)
+                foreach (var button in Data.Buttons)
+                    if (button != null) button.Button.onClick.AddListener(() => Hide());
         }
 
         /// <summary>Hides after the delay in seconds (on the engine's frames).</summary>

@@ -390,8 +390,9 @@ namespace CyneRa.Legacy
             }
 
             // Slot 9 is marked as not fetched, so the next visit reloads that location's data in
-            // the new language. The length check guards against a shorter array.
-            bool[] loadsPerfomed = ChallengeManager.Instance.locationsFetchedThisSession;
+            // the new language. The length check guards against a shorter array; before the home
+            // scene (and its challenge manager) is loaded there is nothing fetched yet.
+            bool[] loadsPerfomed = ChallengeManager.Instance != null ? ChallengeManager.Instance.locationsFetchedThisSession : null;
             if (loadsPerfomed != null && loadsPerfomed.Length > 9)
             {
                 loadsPerfomed[9] = false;
