@@ -275,6 +275,10 @@ namespace Player
                 Resources.Register("masked_makers/" + maker, model);
             }
 
+            // The level-up stinger's 3D title, one per language (blank placeholders: the 3D text is art).
+            foreach (var language in new[] { "english", "chinese", "spanish" })
+                Resources.Register("3d_text/" + language, Make(language, prefabs.transform));
+
             // The class login screen: the class's students in a scrolled grid, one card each (the card's button picks the
             // student named on its label).
             var studentType = Find("CyneRa.Legacy.StudentDetails");
