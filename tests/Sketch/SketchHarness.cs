@@ -132,8 +132,8 @@ namespace Tests.Sketch
             UntilDisposed(() =>
             {
                 Line("click " + Canvas + "ExitButton");
-                Line(allowSave ? "click SketchExitPopup/SaveAndExitButton" : "click SketchExitPopup/ExitWithoutSavingButton");
-                if (!allowSave) Line("click SketchMessagePopup/_YesBtn");
+                Line(allowSave ? "click PopupCanvas/SketchExitPopup/SaveAndExitButton" : "click PopupCanvas/SketchExitPopup/ExitWithoutSavingButton");
+                if (!allowSave) Line("click PopupCanvas/SketchMessagePopup/_YesBtn");
             });
         }
 
@@ -181,7 +181,7 @@ namespace Tests.Sketch
         public static void BeginSketchOnGroundPlane()
         {
             Line("click " + Canvas + "StereoView/SketchButton");
-            Line("click SketchSurfaceSelectionPopup/_xzPlaneBtn");
+            Line("click PopupCanvas/SketchSurfaceSelectionPopup/_xzPlaneBtn");
             Assert.True(EngineLoop.RunUntil(() => DrawingManager.CurrentSketchState == SketchStateType.Move2DPoint, 200, TransitionDeltaTime), Dump());
         }
 
