@@ -153,7 +153,11 @@ namespace Player
             var loginCamera = MakeCamera("LoginScreenCamera", cameras.transform, true);
             var popupsCamera = MakeCamera("PopupsCamera", cameras.transform, true);
             var homeCamera = MakeCamera("Home3DSceneCamera", cameras.transform, false);
-            var shapesCamera = MakeCamera("EditorShapesCamera", cameras.transform, false);
+            // The editor's camera sits in the NGUI root of the editor (scaled 2/768 for a 768-high UI): the designs keep its
+            // position local to that root.
+            var shapesRig = Make("EditorUIRoot", cameras.transform);
+            shapesRig.transform.localScale = Vector3.one * (2f / 768f);
+            var shapesCamera = MakeCamera("EditorShapesCamera", shapesRig.transform, false);
 
             Add(popupsCamera.gameObject, "CyneRa.Legacy.CameraFader");
 

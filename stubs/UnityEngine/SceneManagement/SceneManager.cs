@@ -129,6 +129,8 @@ namespace UnityEngine.SceneManagement
             {
                 ScriptableObject.WakeWaiting();
                 foreach (var root in data.Roots.ToList()) Lifecycle.Activate(root);
+                // What the builder added to objects of the scenes already loaded wakes too, as Unity wakes a component on add.
+                foreach (var root in AllRoots()) Lifecycle.Activate(root);
             }
             Time.LevelLoadTime = Time.time;
             sceneLoaded?.Invoke(scene, mode);
