@@ -42,6 +42,7 @@ namespace Player
             if (characterType != null)
             {
                 missionMaker = Make("MissionMaker", root.transform, false).AddComponent(characterType);
+                HeroBody(missionMaker.transform);
                 SceneReferences.Fill(missionMaker, 0);
                 TrySet(iso, "missionMakerCharacter", missionMaker);
             }
@@ -103,6 +104,14 @@ namespace Player
             }
 
             SceneReferences.Fill(iso);
+        }
+
+        /// <summary>A character's body ("Base", as Hero.Clear restores it): a mesh with the costume material and the skin material.</summary>
+        internal static void HeroBody(Transform hero)
+        {
+            var body = Make("Base", hero);
+            body.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "HeroBody" };
+            body.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")) { name = "Costume" }, new Material(Shader.Find("Standard")) { name = "Skin" } };
         }
     }
 }

@@ -448,6 +448,7 @@ namespace Player
                 var ghost = Make("Ghost", maze.transform, false);
                 ghost.AddComponent<Animator>();
                 TrySet(maze, "ghost", Add(ghost, "CyneRa.Legacy.MECharacter"));
+                HomeHub.HeroBody(ghost.transform);
                 SceneReferences.Fill(maze, 0);
                 // The maze's avatar carries its MazeAvatar (MakerGame.Awake takes it from there); it is shown only while a maze is played.
                 TrySet(maze, "mazeAvatar", Add((GameObject)Get(maze, "avatar"), "CyneRa.Legacy.MazeAvatar"));

@@ -209,8 +209,8 @@ namespace CyneRa.Legacy
             loadingUids.Clear();
             RemoveAllLoadingIndicators();
             //restore base mesh
-            GetComponentInChildren<Renderer>().material.mainTexture = null;
-            var r = GetComponentInChildren<Renderer>();
+            GetComponentInChildren<Renderer>(true).material.mainTexture = null;
+            var r = GetComponentInChildren<Renderer>(true);
             r.name = "Base";
             var hp = r.gameObject.GetComponent<HeroPart>();
             if (hp == null)
