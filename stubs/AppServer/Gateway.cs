@@ -278,12 +278,14 @@ namespace AppServer
             };
         }
 
-        /// <summary>GetMatchingLevels: the shared designs (and the user's own) whose title, description or owner holds every keyword, by type, owner and likes, sorted and paged.</summary>
+        /// <summary>GetMatchingLevels: the shared designs (and the user's own) whose title, description or owner holds every keyword, by gallery, type, owner and likes, sorted and paged.</summary>
         JsonObject Search(Request r, User user)
         {
             var words = r["Keywords"].Split(' ', StringSplitOptions.RemoveEmptyEntries);
             IEnumerable<Design> found = Store.designs.Where(d => d.shared || d.owner == user?.id).Where(d => words.All(w =>
                 (d.title + " " + d.description + " " + Store.Account(d.owner)?.name).Contains(w, StringComparison.OrdinalIgnoreCase)));
+            // Avatars (hero designs) are listed in the hero gallery only.
+            found = found.Where(d => (d.type == 11 || d.type >= 100) == (r["HeroGallery"] == "1"));
             if (r.Form.ContainsKey("Type") && r.Int("Type") >= 0) found = found.Where(d => d.type == r.Int("Type"));
             if (r.Form.ContainsKey("OwnerUID")) found = found.Where(d => d.owner == r.Int("OwnerUID"));
             if (r["MyDesigns"] == "True") found = found.Where(d => d.owner == user?.id);

@@ -39,9 +39,8 @@ namespace AppServer
                 case "/go/v1/planets/allowed_designs":
                     {
                         if (planet == null) return Error("Planet not found");
-                        var own = Store.designs.Where(d => d.owner == user?.id).Select(d => (JsonNode)d.uid).ToArray();
                         var reply = Result(1);
-                        if (own.Length > 0) reply["designs"] = new JsonArray(own);
+                        if (planet.allowed.Count > 0) reply["designs"] = new JsonArray(planet.allowed.Select(d => (JsonNode)d).ToArray());
                         return reply;
                     }
                 case "/go/v1/planet_designs/update":

@@ -70,6 +70,8 @@ namespace AppServer
         public string code, name, environment, lobbyAddress = "127.0.0.1", settingsChanged = "2024-01-01 00:00:00";
         public int lobbyPort;
         public Dictionary<string, string> settings = new Dictionary<string, string>();
+        /// <summary>The designs the planet allows its players to place (none listed: any of their own).</summary>
+        public List<string> allowed = new List<string>();
         public List<PlanetDesign> designs = new List<PlanetDesign>();
     }
 

@@ -39,52 +39,15 @@ namespace Tests.LegacySocial
         }
 
         /// <summary>
-        /// The gateway's answer to a successful LoginUser, with the fields LoginManager's login reply reads (user, session,
-        /// levels, policies, news, to-do tasks...). <paramref name="server"/> is the test server, which also serves the assets.
+        /// Opens the app as the Player does with a saved user (of the app server stand-in's store) who logs in to it, and
+        /// waits until the login screen has given way to the home screen.
         /// </summary>
-        public static string LoginReply(string name, int uid, string server)
-        {
-            return "{\"result\":1,\"UserName\":\"" + name + "\",\"UserUID\":\"" + uid + "\",\"SessionToken\":\"session-" + uid + "\"," +
-                   "\"Email\":\"" + name + "@school.example\",\"PictureUrl\":\"\",\"asset_url\":\"" + server + "assets/\",\"sso_service\":null," +
-                   "\"curriculum\":\"1\",\"hasCreatedDesign\":1,\"finished_onboarding_tasks\":\"t\",\"user_promised\":1,\"waiting_missions\":\"\"," +
-                   "\"accountType\":\"user\",\"who_can_comment\":\"everyone\",\"language_code\":\"en\"," +
-                   "\"CanExportKeychain\":\"t\",\"CanExportDoodler\":\"f\",\"CanExportAvatar\":\"f\",\"CanExportBlocker\":\"f\"," +
-                   "\"SharingPolicy\":\"2\",\"ViewingPolicy\":\"2\",\"stl_limit\":\"5\",\"stl_download_count\":\"1\"," +
-                   "\"hasSeenUserChallenges\":1,\"tutorialProgress\":{\"total\":\"10\",\"done\":\"4\"},\"latestVersion\":\"\"," +
-                   "\"tokens\":\"12\",\"level_info\":{\"tokens\":\"12\",\"level\":\"3\",\"current_points\":\"250\",\"level_end\":\"400\",\"points_required\":\"200\",\"title\":\"Builder\",\"medals\":\"2\"}," +
-                   "\"has_seen_level_up\":\"t\",\"member_level\":\"0\",\"member_cutoff_date\":\"2021-04-25 00:00:00\",\"parent_pin\":null,\"polar_access_token\":null," +
-                   "\"onboarding_step\":null,\"Description\":\"I make rockets\",\"AccountCreationDate\":\"2023-09-01 08:00:00\",\"heroUID\":\"\",\"heroUpdatedAt\":\"\"," +
-                   "\"news\":{\"0\":{\"id\":\"7\",\"title\":\"Space week\",\"text_short\":\"Build a rocket\",\"text_long\":\"Build a rocket and share it\",\"image_url\":\"\",\"video_url\":\"\",\"url\":null}}," +
-                   "\"todo_tasks\":[{\"todo_task_id\":\"31\",\"title\":\"Like a design\",\"objective\":\"DesignLike\",\"points\":\"10\",\"i_value\":\"1\",\"s_value\":null,\"progress\":\"0\"," +
-                   "\"cumulative\":\"f\",\"parent_id\":null,\"done\":\"f\",\"icon_type\":\"Heart\",\"time_remaining\":\"05:00:00\"}]}";
-        }
-
-        public const string PasswordHash = "5f4dcc3b5aa765d61d8327deb882cf99";
-
-        /// <summary>The gateway's answers to the requests a logged-in start sends; any other method gets {"result":1}.</summary>
-        public static string Gateway(TestServer.Request r, string name, int uid, string server)
-        {
-            switch (r.Method)
-            {
-                case "LoginUser": return LoginReply(name, uid, server);
-                case "GetShouldCensor": return "{\"result\":1,\"censor\":false}";
-                case "GetOwnedDesigns": return "{\"result\":0,\"no_designs\":1}";
-                default: return "{\"result\":1}";
-            }
-        }
-
-        /// <summary>
-        /// Opens the app as the Player does with a saved user who logs in to the test server: the login reply is the
-        /// gateway's, and the test waits until the login screen has given way to the home screen. <paramref name="answer"/>
-        /// answers a request first (null: the gateway's answer).
-        /// </summary>
-        public static void LoginOnline(TestServer server, string name = "rocketmaker", int uid = 4242, Func<TestServer.Request, string> answer = null)
+        public static void LoginOnline(string name = "ada", string password = "ada-pw")
         {
             EngineLoop.Reset();
             PlayerPrefs.SetString("Username", name);
-            PlayerPrefs.SetString("PasswordHash", PasswordHash);
+            PlayerPrefs.SetString("PasswordHash", AppServer.Server.Md5(password));
             PlayerPrefs.SetInt("AutoLogin", 1);
-            server.Answer = r => answer?.Invoke(r) ?? Gateway(r, name, uid, server.Address);
             Player.Scenes.Register();
             SceneManager.LoadScene(Player.Scenes.Persistent);
             Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance != null && HandleSocialEvents.Instance.isLoggedIn && LoginManager.Instance.hasLoggedInThisSession
@@ -93,7 +56,7 @@ namespace Tests.LegacySocial
         }
 
         /// <summary>Runs frames until the server has had a request for the method.</summary>
-        public static TestServer.Request WaitForCall(TestServer server, string method, int frames = 600)
+        public static AppServer.Server.Request WaitForCall(AppServer.Server server, string method, int frames = 600)
         {
             Assert.True(EngineLoop.RunUntil(() => server.Calls(method).Any(), frames), "no " + method + " request");
             return server.Calls(method).Last();

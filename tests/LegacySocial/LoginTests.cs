@@ -7,14 +7,14 @@ using Xunit;
 
 namespace Tests.LegacySocial
 {
-    /// <summary>J46: the login screen, as the Player opens it (persistent scene, splash, login scene), against a test server.</summary>
+    /// <summary>J46: the login screen, as the Player opens it (persistent scene, splash, login scene), against the app server stand-in.</summary>
     public class LoginTests : IDisposable
     {
-        readonly TestServer _server = new TestServer();
+        readonly AppServer.Server _server = LegacyScenes.Serve();
 
         public void Dispose()
         {
-            _server.Dispose();
+            LegacyScenes.Stop(_server);
             LegacyScenes.Cleanup();
         }
 
@@ -27,7 +27,7 @@ namespace Tests.LegacySocial
         [Fact]
         public void TheSavedUserIsRestoredAndItsLoginFormSentOnceTheServerAnswers()
         {
-            const string hash = LegacyScenes.PasswordHash;
+            string hash = AppServer.Server.Md5("secret-pw");
             // The reset gives a fresh data folder: the saved user goes into the new one.
             EngineLoop.Reset();
             // A name no earlier run has left as a local (offline) user.
@@ -48,28 +48,27 @@ namespace Tests.LegacySocial
         [Fact]
         public void TheServersLoginReplyLogsTheUserInAndFillsTheirProfile()
         {
-            LegacyScenes.LoginOnline(_server, "rocketmaker", 4242);
+            LegacyScenes.LoginOnline("ada", "ada-pw");
 
             var social = SocialManager.Instance;
             Assert.True(SocialManager.IsLoggedIn);
-            Assert.Equal(4242, social.m_nUserID);
-            Assert.Equal("session-4242", social.m_sSessionToken);
-            Assert.Equal("rocketmaker@school.example", social.m_sEmail);
-            Assert.Equal(4242, PlayerPrefs.GetInt("UserID"));
-            Assert.Equal("rocketmaker", UserSettings.Instance.profileUsernameLabel.text);
+            Assert.Equal(501, social.m_nUserID);
+            Assert.Equal(_server.Store.Account("ada").session, social.m_sSessionToken);
+            Assert.Equal("ada@school.example", social.m_sEmail);
+            Assert.Equal(501, PlayerPrefs.GetInt("UserID"));
+            Assert.Equal("ada", UserSettings.Instance.profileUsernameLabel.text);
             Assert.Equal("3", UserSettings.Instance.profileSettingsLevelNumLabel.text);
             Assert.Equal("Builder", UserSettings.Instance.profileSettingsLevelNameLabel.text);
             Assert.True(social.worldAvailableForUser);
-            Assert.Contains("rocketmaker", LoginManager.Instance.usernameListStep1[LoginManager.Instance.visibleIdx].items);
+            Assert.Contains("ada", LoginManager.Instance.usernameListStep1[LoginManager.Instance.visibleIdx].items);
             // The home screen asks for the user's own designs once logged in.
             Assert.NotEmpty(_server.Calls("GetOwnedDesigns"));
         }
 
         [Fact]
-        public void TheLoginScreensButtonsSendTheTypedNameAndPassword()
+        public void TheLoginScreensButtonsSendTheTypedNameAndPasswordAndTheServerLogsTheStoredUserIn()
         {
             EngineLoop.Reset();
-            _server.Answer = r => LegacyScenes.Gateway(r, "typedmaker", 77, _server.Address);
             Boot();
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
             EngineLoop.Frames(30);
@@ -77,23 +76,26 @@ namespace Tests.LegacySocial
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
             Assert.True(LoginManager.Instance.loginUserPanel.activeSelf);
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput typedmaker");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput secret-pw");
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput alan");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput alan-pw");
 
             var form = LegacyScenes.WaitForCall(_server, "LoginUser").Form;
-            Assert.Equal("typedmaker", form["username"]);
-            Assert.Equal(SocialManager.Instance.GetMd5Hash(form["token"] + SocialManager.Instance.GetMd5Hash("secret-pw")), form["password"]);
+            Assert.Equal("alan", form["username"]);
+            Assert.Equal(SocialManager.Instance.GetMd5Hash(form["token"] + SocialManager.Instance.GetMd5Hash("alan-pw")), form["password"]);
             Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance.isLoggedIn, 600));
-            Assert.Equal(77, SocialManager.Instance.m_nUserID);
+            Assert.Equal(502, SocialManager.Instance.m_nUserID);
+            Assert.Equal("I build towers", UserSettings.Instance.descriptionInput.value);
         }
         [Fact]
         public void LoggingOutTellsTheServerForgetsTheSavedPasswordAndShowsTheLoginScreen()
         {
-            LegacyScenes.LoginOnline(_server);
+            LegacyScenes.LoginOnline();
 
             LoginManager.Instance.LogOut();
 
             LegacyScenes.WaitForCall(_server, "LogoutUser");
+            // The server ends the session.
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").session == null, 300));
             Assert.False(SocialManager.IsLoggedIn);
             Assert.Equal("", PlayerPrefs.GetString("PasswordHash"));
             Assert.Equal(0, PlayerPrefs.GetInt("AutoLogin"));
@@ -131,12 +133,7 @@ namespace Tests.LegacySocial
         public void AClassLoginListsItsStudentsAndThePickedOneIsLoggedIn()
         {
             EngineLoop.Reset();
-            // The class account's login reply lists its students; a student's login is answered as theirs.
-            const string students = "\"UserInfos\":[{\"UserUID\":\"501\",\"UserName\":\"ada\",\"PictureUrl\":\"\",\"Level\":\"2\",\"NumDesigns\":\"3\",\"CategoryName\":\"7B\"}," +
-                                    "{\"UserUID\":\"502\",\"UserName\":\"alan\",\"PictureUrl\":\"\",\"Level\":\"1\",\"NumDesigns\":\"0\",\"CategoryName\":\"7B\"}],";
-            _server.Answer = r => r.Method != "LoginUser" ? LegacyScenes.Gateway(r, "x", 1, _server.Address)
-                : r.Form["username"] == "class7b" ? "{" + students + LegacyScenes.LoginReply("class7b", 500, _server.Address).Substring(1)
-                : LegacyScenes.LoginReply(r.Form["username"], r.Form["username"] == "ada" ? 501 : 502, _server.Address);
+            // The class account's login lists its students (ada and alan); a student logs in with the class's password.
             Boot();
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
             EngineLoop.Frames(30);
@@ -161,18 +158,19 @@ namespace Tests.LegacySocial
         public void AWrongPasswordKeepsTheUserLoggedOut()
         {
             EngineLoop.Reset();
-            _server.Answer = r => r.Method == "LoginUser" ? "{\"result\":0,\"msg\":\"Password incorrect\"}" : LegacyScenes.Gateway(r, "x", 1, _server.Address);
             Boot();
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
             EngineLoop.Frames(30);
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput typedmaker");
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput ada");
             Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput wrong-pw");
             LegacyScenes.WaitForCall(_server, "LoginUser");
             EngineLoop.Frames(60);
 
+            // The server's "Password incorrect" shows the login panel's wrong-password mark.
+            Assert.True(LoginManager.Instance.loginPasswordError.activeSelf);
             Assert.False(SocialManager.IsLoggedIn);
             Assert.False(HandleSocialEvents.Instance.isLoggedIn);
             Assert.Equal(0, SocialManager.Instance.m_nUserID);

@@ -9,45 +9,54 @@ namespace Tests.LegacySocial
     /// <summary>J47: the query queue against a server that stops answering, and replies handed to HandleReplies.</summary>
     public class ServerRequestTests : IDisposable
     {
-        readonly TestServer _server = new TestServer();
-        readonly System.Collections.Generic.List<string> _log = new System.Collections.Generic.List<string>();
+        readonly AppServer.Server _server = LegacyScenes.Serve();
+        readonly System.Collections.Generic.List<(float Time, string Text)> _log = new System.Collections.Generic.List<(float, string)>();
 
         public ServerRequestTests() { Application.logMessageReceived += OnLog; }
 
-        void OnLog(string condition, string trace, LogType type) { lock (_log) _log.Add(condition); }
+        void OnLog(string condition, string trace, LogType type) { lock (_log) _log.Add((Time.time, condition)); }
 
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
-            _server.Dispose();
+            LegacyScenes.Stop(_server);
             LegacyScenes.Cleanup();
         }
 
         [Fact]
         public void ARequestWithNoAnswerIsRetriedWithLongerWaitsThenTakesTheOfflinePath()
         {
-            // Only the connection tests (GET) are answered: the app goes online, and every query hangs.
-            _server.Answer = r => r.Form.Count == 0 ? "{\"result\":1}" : null;
+            // The app goes online (the connection tests are answered); then its queries go to a port that takes the
+            // connection and never answers.
             LegacyScenes.BootToHome();
             Assert.True(SocialManager.IsConnectedToInternet);
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            SocialManager.Instance.m_sServiceUrl = "http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port + "/gateway.php";
 
-            // The characters request the login scene sends waits 20 s, then 40, 80 and 160 s: four attempts, then the
-            // reply that says the connection failed.
+            // The characters request waits 20 s, then 40, 80 and 160 s: four attempts, then the reply that says the
+            // connection failed.
             // (Frames and physics steps of two seconds, so the five minutes of waits pass in few frames; each frame leaves the
             // connection tests, which go on meanwhile, a moment of real time for their answer.)
+            SocialManager.Instance.AppGetMECharacters(SocialManager.Instance.gameObject);
             Time.maximumDeltaTime = Time.fixedDeltaTime = 2f;
             try
             {
                 for (int i = 0; i < 300 && SocialManager.IsConnectedToInternet; i++) { EngineLoop.Frame(2f); System.Threading.Thread.Sleep(20); }
                 Assert.False(SocialManager.IsConnectedToInternet);
             }
-            finally { Time.maximumDeltaTime = 1f / 3f; Time.fixedDeltaTime = 0.02f; }
+            finally { Time.maximumDeltaTime = 1f / 3f; Time.fixedDeltaTime = 0.02f; silent.Stop(); }
 
-            var attempts = _server.Calls("AppGetMECharacters").ToList();
-            Assert.Equal(4, attempts.Count);
-            Assert.False(attempts[0].Form.Keys.Any(k => k.StartsWith("connectionAttempt")));
-            for (int i = 1; i < 4; i++) Assert.Contains("connectionAttempt" + (i + 1), attempts[i].Form.Keys);
-            lock (_log) Assert.Contains(_log, l => l.Contains("HandleReply is setting offline state due to: connectionError"));
+            lock (_log)
+            {
+                var timeouts = _log.Where(l => l.Text.Contains("PerformQuery: Timeout for method AppGetMECharacters")).Select(l => l.Time).ToList();
+                Assert.Equal(4, timeouts.Count);
+                // Each attempt waits twice as long as the one before (to a frame of two seconds).
+                for (int i = 1; i < 4; i++) Assert.InRange(timeouts[i] - timeouts[i - 1], 20f * (1 << i), 20f * (1 << i) + 8f);
+                // The retries are sent again with their attempt number.
+                for (int i = 1; i < 4; i++) Assert.Contains(_log, l => l.Text.Contains("Retry " + i + " - ") && l.Text.Contains("PerformQuery: method AppGetMECharacters"));
+                Assert.Contains(_log, l => l.Text.Contains("HandleReply is setting offline state due to: connectionError"));
+            }
             Assert.All(LoginManager.Instance.offlineOverlays, o => Assert.True(o.activeSelf));
         }
 

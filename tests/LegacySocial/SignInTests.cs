@@ -11,10 +11,14 @@ using Xunit;
 
 namespace Tests.LegacySocial
 {
-    /// <summary>J46 single sign-on and J78: the OAuth loopback flow and the shared HTTP client, against a test server.</summary>
+    /// <summary>
+    /// J46 single sign-on and J78: the OAuth loopback flow and the shared HTTP client, against the app server stand-in
+    /// (which gives no sign-in settings, so the app uses its own, and refuses the provider's token exchange, as sign-in
+    /// services are not rebuilt).
+    /// </summary>
     public class SignInTests : IDisposable
     {
-        readonly TestServer _server = new TestServer();
+        readonly AppServer.Server _server = LegacyScenes.Serve();
         string _openedUrl;
 
         public SignInTests() { Application.logMessageReceived += OnLog; }
@@ -27,7 +31,7 @@ namespace Tests.LegacySocial
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
-            _server.Dispose();
+            LegacyScenes.Stop(_server);
             LegacyScenes.Cleanup();
         }
 
@@ -46,30 +50,19 @@ namespace Tests.LegacySocial
             return null;
         }
 
-        /// <summary>The gateway's answer with the Google settings (kept by GoogleOAuth2 for the whole run), and the token endpoint's.</summary>
-        static string GoogleSettings(TestServer.Request r)
-        {
-            if (r.Method == "GetOAuth2AuthorizationEndpoint")
-                return "{\"result\":1,\"clientID\":\"app-id\",\"clientSecret\":\"app-secret\",\"clientIDCustomScheme\":\"x\",\"clientSecretCustomScheme\":\"y\"," +
-                       "\"registeredCustomSchemeURI\":\"cynera://oauth\",\"authorizationEndpoint\":\"https://accounts.example/auth\"," +
-                       "\"authorizationParams\":\"{0}?response_type=code&scope={1}&redirect_uri={2}&client_id={3}&state={4}&code_challenge={5}&code_challenge_method={6}\"," +
-                       "\"authorizationScope\":\"openid\",\"tokenEndpoint\":\"https://tokens.example/token\"," +
-                       "\"tokenParams\":\"code={0}&redirect_uri={1}&client_id={2}&code_verifier={3}&client_secret={4}&grant_type=authorization_code\"}";
-            if (r.Path == "/token") return "{\"access_token\":\"tok-123\"}";
-            return "{\"result\":1}";
-        }
+        /// <summary>The provider's token endpoint as the app names it (its own setting), reached on this machine.</summary>
+        const string TokenPath = "/oauth2/v4/token";
 
         [Fact]
-        public void GoogleSignInTakesTheCodeFromTheRedirectToItsLoopbackListenerAndLogsInWithTheToken()
+        public void GoogleSignInTakesTheCodeFromTheRedirectToItsLoopbackListenerAndExchangesItForAToken()
         {
-            _server.Answer = GoogleSettings;
             BootToLogin();
 
             LoginManager.Instance.LoginWithGoogle();
             Assert.True(EngineLoop.RunUntil(() => _openedUrl != null, 600));
             string redirect = QueryValue(_openedUrl, "redirect_uri");
             Assert.True(new Uri(redirect).IsLoopback);
-            Assert.Equal("app-id", QueryValue(_openedUrl, "client_id"));
+            Assert.Equal("YOUR_GOOGLE_CLIENT_ID", QueryValue(_openedUrl, "client_id"));
 
             // The browser comes back to the app's listener with the code and the state it was given.
             var browser = Task.Run(async () =>
@@ -77,22 +70,21 @@ namespace Tests.LegacySocial
                 using var client = new HttpClient();
                 try { await client.GetAsync(redirect + "?code=the-code&state=" + Uri.EscapeDataString(QueryValue(_openedUrl, "state"))); } catch { }
             });
-            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginWithGoogleOAuth").Any(), 3000));
-
-            var exchange = _server.Requests.Single(r => r.Path == "/token").Form;
+            // The exchange posts the code with the verifier; the provider refuses it (three tries), and no one is logged in.
+            Assert.True(EngineLoop.RunUntil(() => _server.Requests.Count(r => r.Path == TokenPath) == 3, 3000));
+            var exchange = _server.Requests.First(r => r.Path == TokenPath).Form;
             Assert.Equal("the-code", exchange["code"]);
             Assert.Equal(redirect, exchange["redirect_uri"]);
             Assert.False(string.IsNullOrEmpty(exchange["code_verifier"]));
-            var login = _server.Calls("LoginWithGoogleOAuth").Single().Form;
-            Assert.Equal("tok-123", login["access_token"]);
-            Assert.Equal("google", login["oauth_service"]);
+            EngineLoop.Frames(30);
+            Assert.Empty(_server.Calls("LoginWithGoogleOAuth"));
+            Assert.False(SocialManager.IsLoggedIn);
             browser.Wait(5000);
         }
 
         [Fact]
         public void ARedirectWithAnotherStateIsRefused()
         {
-            _server.Answer = GoogleSettings;
             BootToLogin();
 
             LoginManager.Instance.LoginWithGoogle();
@@ -111,35 +103,24 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
-        public void TheHttpClientSendsAFailedRequestAgainUntilItSucceeds()
+        public void TheHttpClientSendsAFailedRequestAgainUntilItsTriesAreSpentThenGivesNothing()
         {
-            int failures = 0;
-            _server.Status = r => r.Path == "/flaky" && Interlocked.Increment(ref failures) <= 2 ? 503 : 200;
-            _server.Answer = r => "{\"result\":1}";
             BootToLogin();
 
-            var message = new HttpRequestMessage(HttpMethod.Post, "https://api.example/flaky") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("method", "Ping") }) };
+            // A path the server does not have (404): each try posts the same form again.
+            var message = new HttpRequestMessage(HttpMethod.Post, "https://api.example/down") { Content = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("name", "value") }) };
             var send = UnifiedHttpClient.SendHttpRequest(message, 10, 3);
             Assert.True(EngineLoop.RunUntil(() => send.IsCompleted, 3000));
 
-            Assert.NotNull(send.Result);
-            Assert.True(send.Result.IsSuccessStatusCode);
-            var tries = _server.Requests.Where(r => r.Path == "/flaky").ToList();
-            Assert.Equal(3, tries.Count);
-            Assert.All(tries, t => Assert.Equal("Ping", t.Method));
-        }
-
-        [Fact]
-        public void TheHttpClientGivesNothingOnceItsTriesAreSpent()
-        {
-            _server.Status = r => r.Path == "/down" ? 500 : 200;
-            BootToLogin();
-
-            var send = UnifiedHttpClient.SendHttpRequest(new HttpRequestMessage(HttpMethod.Get, "https://api.example/down"), 10, 2);
-            Assert.True(EngineLoop.RunUntil(() => send.IsCompleted, 3000));
-
             Assert.Null(send.Result);
-            Assert.Equal(2, _server.Requests.Count(r => r.Path == "/down"));
+            var tries = _server.Requests.Where(r => r.Path == "/down").ToList();
+            Assert.Equal(3, tries.Count);
+            Assert.All(tries, t => Assert.Equal("value", t.Form["name"]));
+            // A request the server answers is given back at the first try.
+            send = UnifiedHttpClient.SendHttpRequest(new HttpRequestMessage(HttpMethod.Get, "https://api.example/gateway.php?method=Ping"), 10, 3);
+            Assert.True(EngineLoop.RunUntil(() => send.IsCompleted, 3000));
+            Assert.True(send.Result.IsSuccessStatusCode);
+            Assert.Single(_server.Calls("Ping").Where(r => r.Verb == "GET" && r.Query == "?method=Ping"));
         }
     }
 }

@@ -18,16 +18,11 @@ namespace Tests.Planet
         [Fact]
         public void APlanetDesignLoadsThroughItsDisplayMachineAndStandsDisplayedWhereThePlanetPutsIt()
         {
-            DesignInfo design = null;
-            using var server = PlanetSceneFixture.PlanetServer("[{\"planet_design_uid\":\"pd-1\",\"id\":\"1\",\"design_uid\":\"D-1\",\"user_id\":\"42\"," +
-                                                               "\"created_at\":\"2024-03-01 10:00:00\",\"updated_at\":\"2024-03-02 10:00:00\",\"transform\":\"3,10,4_0,0,0,1_1,1,1\"}]");
-            server.Gateway = form => form["method"] == "PreviewDesign" ? PlanetTestServer.PreviewReply(design, design.ShapesToByteArray()) : "{\"result\":1}";
+            // The stand-in's planet holds alan's "Tower" (D-1, one cube) at (3, 10, 4).
+            using var server = PlanetSceneFixture.PlanetServer(keepDesigns: true);
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();
-            // A design its owner placed on the planet: one cube.
-            design = new DesignInfo { globalUID = "D-1", title = "Tower", designType = EnuDesignType.Shaper };
-            design.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
             // Its mesh is in the shape store, as a shape pack gives it.
             Tests.LegacyEditor.EditorScenes.Cube();
 
@@ -50,28 +45,20 @@ namespace Tests.Planet
             Assert.True(filter.sharedMesh != null && filter.sharedMesh.vertexCount >= 8);
             Assert.NotNull(runtime.GetComponentInChildren<Collider>());
             Assert.True(Vector3.Distance(new Vector3(3f, 10f, 4f), runtime.transform.position) < 1f, runtime.transform.position.ToString());
-            Assert.Contains("method=PreviewDesign", server.Requests);
+            Assert.Contains(server.Calls("PreviewDesign"), r => r["DesignUID"] == "D-1");
             // Its LOD mesh is kept on disk for the next visit.
             Assert.True(EngineLoop.RunUntil(() => CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.HasFoundLODMeshes("D-1", 0), 100, 0.1f));
         }
-
-        static string DesignEntry(string uid, string id, string design, string transform) =>
-            "{\"planet_design_uid\":\"" + uid + "\",\"id\":\"" + id + "\",\"design_uid\":\"" + design + "\",\"user_id\":\"42\"," +
-            "\"created_at\":\"2024-03-01 10:00:00\",\"updated_at\":\"2024-03-02 10:00:00\",\"transform\":\"" + transform + "\"}";
 
         // J70: another player's design change (its planet's call to the room) makes this planet pull the planet's design
         // list again: a design no longer listed is removed from the scene, a new one is loaded and displayed where listed.
         [Fact]
         public void AnotherPlayersDesignChangeSyncsTheListRemovingTheGoneDesignAndAddingTheNewOne()
         {
-            DesignInfo design = null;
-            using var server = PlanetSceneFixture.PlanetServer("[" + DesignEntry("pd-1", "1", "D-1", "3,10,4_0,0,0,1_1,1,1") + "]");
-            server.Gateway = form => form["method"] == "PreviewDesign" ? PlanetTestServer.PreviewReply(design, design.ShapesToByteArray()) : "{\"result\":1}";
+            using var server = PlanetSceneFixture.PlanetServer(keepDesigns: true);
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();
-            design = new DesignInfo { globalUID = "D-1", title = "Tower", designType = EnuDesignType.Shaper };
-            design.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
             Tests.LegacyEditor.EditorScenes.Cube();
             ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new SubModuleConfigs("PlanetCollabModuleLoader", null)));
             Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name), 300, 0.1f), PlanetSceneFixture.Errors());
@@ -87,9 +74,15 @@ namespace Tests.Planet
             Assert.True(EngineLoop.RunUntil(() => displayed.Contains("pd-1"), 300, 0.1f), PlanetSceneFixture.Errors());
             var first = UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single();
 
-            // The planet's list now holds another design instead; another player's planet tells the room so (its call, as
-            // the FishNet handler hands a planet call on: see PlanetRoomTests for the network leg).
-            server.Reply("/go/v1/planets/designs", "{\"result\":1,\"designs\":[" + DesignEntry("pd-2", "2", "D-1", "-6,10,2_0,0,0,1_1,1,1") + "]}");
+            // Another player moved the design elsewhere (the planet's list now holds another placement instead) and their
+            // planet tells the room so (its call, as the FishNet handler hands a planet call on: see PlanetRoomTests for the
+            // network leg).
+            lock (server.Store)
+            {
+                var planet = PlanetSceneFixture.Planet(server);
+                planet.designs.Clear();
+                planet.designs.Add(new AppServer.PlanetDesign { id = 2, uid = "pd-2", design = "D-1", user = 502, transform = "-6,10,2_0,0,0,1_1,1,1", created = "2024-03-05 10:00:00", updated = "2024-03-05 10:00:00" });
+            }
             Player.PlanetCollabScene.Last.External.NotifyEvent("PlanetCollab_RPC_OnPlayerUpdateDesign", ("", CyneRa.FishNetModule.Common.RPCTargetType.All_ExcludeSender, (global::FishNet.Connection.NetworkConnection)null));
             Assert.True(EngineLoop.RunUntil(() => added != null, 600, 0.1f), PlanetSceneFixture.Errors());
 
@@ -111,15 +104,10 @@ namespace Tests.Planet
         [Fact]
         public void ADesignPickedAfterTheBuildActionIsPlacedWhereTheGroundWasTappedAndAddedOnTheServer()
         {
-            DesignInfo design = null;
             using var server = PlanetSceneFixture.PlanetServer();
-            server.Reply("/go/v1/planet_designs/update", "{\"result\":1,\"planet_design_id\":5}");
-            server.Gateway = form => form["method"] == "PreviewDesign" ? PlanetTestServer.PreviewReply(design, design.ShapesToByteArray()) : "{\"result\":1}";
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();
-            design = new DesignInfo { globalUID = "D-9", title = "Tower", designType = EnuDesignType.Shaper };
-            design.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
             Tests.LegacyEditor.EditorScenes.Cube();
             var scene = PlanetSceneFixture.EnterFromHome();
             // (Frames of a tenth of a second: the planet's start waits on its views' fades and its servers.)
@@ -139,7 +127,8 @@ namespace Tests.Planet
                 scene.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_AddDesign" });
                 EngineLoop.Frame();
                 Assert.Equal("PlanetGameState_AddDesign", scene.GameState);
-                scene.External.NotifyEvent("PlanetCollab_OnAddDesignInfoData", new CustomEventData { CustomStringData = "D-9" });
+                // ada's own "Red rocket" (D-2).
+                scene.External.NotifyEvent("PlanetCollab_OnAddDesignInfoData", new CustomEventData { CustomStringData = "D-2" });
                 EngineLoop.Frame();
                 Assert.Equal("PlanetGameState_Play", scene.GameState);
 
@@ -147,9 +136,12 @@ namespace Tests.Planet
                 var (requestId, added) = ((string, bool))scene.Events.Single(e => e.Name == "PlanetCollab_UserAction_OnServerAddDesignComplete").Data;
                 Assert.True(added);
                 var placed = UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single();
-                Assert.Equal((requestId, "D-9", "5"), (placed.PlanetDesignInfo.planetDesignUID, placed.PlanetDesignInfo.designId, placed.PlanetDesignInfo.planetDesignId));
-                var post = server.Posts.Single(p => p.Path == "/go/v1/planet_designs/update").Form;
-                Assert.Equal(("D-9", requestId, ""), (post["design_uid"], post["planet_design_uid"], post["planet_design_id"]));
+                // The server keeps the placement under the id it gives it.
+                var kept = PlanetSceneFixture.Planet(server).designs.Single();
+                Assert.Equal((requestId, "D-2", 501), (kept.uid, kept.design, kept.user));
+                Assert.Equal((requestId, "D-2", kept.id.ToString()), (placed.PlanetDesignInfo.planetDesignUID, placed.PlanetDesignInfo.designId, placed.PlanetDesignInfo.planetDesignId));
+                var post = server.Requests.Single(r => r.Path == "/go/v1/planet_designs/update").Form;
+                Assert.Equal(("D-2", requestId, ""), (post["design_uid"], post["planet_design_uid"], post["planet_design_id"]));
                 var at = ((Vector3)mark).ToSerializeVec3().ToValueString();
                 Assert.StartsWith(at + "_", post["transform"]);
                 var call = ((string, CyneRa.FishNetModule.Common.RPCTargetType))scene.Events.Last(e => e.Name == "PlanetCollab_UserAction_SendCustomRPC").Data;

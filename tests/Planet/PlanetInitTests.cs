@@ -65,7 +65,7 @@ namespace Tests.Planet
             Assert.Equal(at.OrderBy(i => i), at);
             foreach (var pass in new[] { "PlanetCollab_UIPass", "PlanetCollab_NetworkPass", "PlanetCollab_EnvironmentPass", "PlanetCollab_PlayerSpawnPass" })
                 Assert.All(scene.Events.Where(e => e.Name == pass), e => Assert.Equal(true, e.Data));
-            Assert.Contains("/go/v1/planets/info?code=3_ME_CLASS1", server.Requests);
+            Assert.Contains(server.Requests, r => r.Path == "/go/v1/planets/info" && r.Query == "?code=3_ME_CLASS1");
 
             // The lobby is the one the summary names; the room is the planet code's.
             var lobby = (CyneRa.FishNetModule.Common.ServerInfo)scene.Events.First(e => e.Name == "PlanetCollab_TryConnectToFishNetLobby").Data;
@@ -84,7 +84,7 @@ namespace Tests.Planet
         public void WithNoLobbyInThePlanetSummaryTheInitJoinsTheFishNetModulesDefaultLobby()
         {
             using var server = PlanetSceneFixture.PlanetServer();
-            server.Reply("/go/v1/planets/info", "{\"result\":1,\"id\":7,\"code\":\"" + PlanetSceneFixture.PlanetCode + "\",\"environment\":\"" + PlanetEnvironmentTests.Key + "\"}");
+            PlanetSceneFixture.Planet(server).lobbyAddress = null;
             var scene = PlanetSceneFixture.LoadAndInit();
             Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetCollab_NetworkPass"), 1800));
 

@@ -29,15 +29,14 @@ namespace Tests.Planet
         {
             var hero = new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero };
             hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup> { new DataHeroPartSetup { meshUID = "m-hat" }, new DataHeroPartSetup { meshUID = "m-base" }, new DataHeroPartSetup { meshUID = "m-base2" } } };
-            DesignInfo hat = null;
             using var server = PlanetSceneFixture.PlanetServer();
-            server.Gateway = form => form["method"] != "PreviewDesign" ? "{\"result\":1}"
-                : form["DesignUID"] == "H-1" ? PlanetTestServer.PreviewReply(hero, hero.HeroDataToByteArray()) : PlanetTestServer.PreviewReply(hat, hat.ShapesToByteArray());
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
             PlanetSceneFixture.SignIn();
-            hat = new DesignInfo { globalUID = "D-2", title = "Hat", designType = EnuDesignType.Shaper };
-            hat.shapeList.Add(DataModelShape.CreateShape("cube", "", Vector3.zero, Vector3.one));
+            // ada's hero design is kept on the server (as saving it puts it there); the hat is her "Red rocket" (D-2, a cube).
+            lock (server.Store)
+                server.Store.designs.Add(new AppServer.Design { uid = "H-1", title = "Me", owner = 501, type = (int)EnuDesignType.Hero, created = "2024-03-01 10:00:00",
+                                                                modified = "2024-03-01 10:00:00", data = Convert.ToBase64String(hero.HeroDataToByteArray()) });
             Tests.LegacyEditor.EditorScenes.Cube();
             // The user's own hero design and the part meshes, as the account and the shape packs give them.
             DesignManager.Instance.ownedDesigns.Add("H-1", new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero });
@@ -55,7 +54,8 @@ namespace Tests.Planet
 
             Assert.Equal("H-1", loader.LastLoadedOutfitID);
             Assert.False(loader.gameObject.activeSelf);
-            Assert.Contains("method=PreviewDesign", server.Requests);
+            Assert.Contains(server.Calls("PreviewDesign"), r => r["DesignUID"] == "H-1");
+            Assert.Contains(server.Calls("PreviewDesign"), r => r["DesignUID"] == "D-2");
             // The hat's LOD object took the display machine's place on the head bone; the unused bones were cleared.
             var head = player.transform.Find("Model/Head");
             Assert.Equal(new[] { "LOD_D-2" }, head.Cast<Transform>().Select(t => t.name));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Custom.PriorityEventService;
 using UnityEngine;
@@ -86,8 +87,8 @@ namespace Tests.Planet
         }
 
         /// <summary>
-        /// The account as sign-in leaves it (user 42 online; its folders and the global blackboard set as the end of
-        /// sign-in sets them), and the planet the home's planet entry targets.
+        /// The account as sign-in leaves it (the app server stand-in's user ada online; her folders and the global
+        /// blackboard set as the end of sign-in sets them), and the planet the home's planet entry targets.
         /// </summary>
         public static void SignIn()
         {
@@ -95,8 +96,8 @@ namespace Tests.Planet
             social.m_bIsLoggedIn = true;
             social.m_bIsConnectedToInternet = true;
             social.offlineFromLogin = false;
-            social.m_nUserID = 42;
-            social.m_sUsername = "maker42";
+            social.m_nUserID = 501;
+            social.m_sUsername = "ada";
             CyneRa.Legacy.MakerAssets.Instance.SetPaths(false);
             NodeCanvas.Framework.GlobalBlackboard.Find("CyneRaBlackBoard").AddVariable("ME_TargetPlanetCode", PlanetCode);
         }
@@ -113,16 +114,20 @@ namespace Tests.Planet
             return fixture;
         }
 
-        /// <summary>The dashboard's answers for the planet: its summary (environment, lobby at the FishNet module's port), no designs.</summary>
-        public static PlanetTestServer PlanetServer(string designsJson = "[]")
+        /// <summary>
+        /// The app server stand-in, with its planet (lobby at the FishNet module's port) in the test environment and,
+        /// unless kept, none of its placed designs.
+        /// </summary>
+        public static AppServer.Server PlanetServer(bool keepDesigns = false)
         {
-            return new PlanetTestServer()
-                .Reply("/go/v1/planets/info", "{\"result\":1,\"id\":7,\"code\":\"" + PlanetCode + "\",\"display_name\":\"Class planet\",\"environment\":\"" +
-                       PlanetEnvironmentTests.Key + "\",\"multiplayer_address\":\"127.0.0.1\",\"multiplayer_port\":" + Tests.FishNet.FishNetWorld.LobbyPort + "," +
-                       "\"settings\":{\"System_MinimumAppVersion\":\"1.0.0\"},\"settings_changed_at\":\"2024-03-01 10:00:00\"}")
-                .Reply("/go/v1/planets/allowed_designs", "{\"result\":1,\"designs\":[]}")
-                .Reply("/go/v1/planets/designs", "{\"result\":1,\"designs\":" + designsJson + "}");
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            var planet = Planet(server);
+            planet.environment = PlanetEnvironmentTests.Key;
+            if (!keepDesigns) planet.designs.Clear();
+            return server;
         }
+
+        public static AppServer.Planet Planet(AppServer.Server server) => server.Store.planets.Single(p => p.code == PlanetCode);
 
         /// <summary>The planet environment in storage (a file:// folder the scene's builder reads) and its theme's content.</summary>
         public static void Environment()
@@ -164,7 +169,7 @@ namespace Tests.Planet
         {
             var board = new GameObject("CyneRaBlackBoard").AddComponent<NodeCanvas.Framework.GlobalBlackboard>();
             board.identifier = "CyneRaBlackBoard";
-            board.AddVariable("ME_UserID", 42);
+            board.AddVariable("ME_UserID", 501);
             board.AddVariable("ME_UserName", "Tester");
             board.AddVariable("ME_Legacy_UserLevel", 3);
             board.AddVariable("ME_IsLoggedIn", true);
