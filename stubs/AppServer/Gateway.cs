@@ -59,7 +59,7 @@ namespace AppServer
                         var other = Store.Account(r.Int(r.Method == "FollowUser" ? "toFollowId" : "toUnfollowId"));
                         if (user == null || other == null) return Error("User cannot be found");
                         if (r.Method == "UnfollowUser") user.follows.Remove(other.id);
-                        else if (user.follows.Add(other.id)) Store.Notify(other.id, "user_follow", user.name + " follows you");
+                        else if (user.follows.Add(other.id)) Store.Notify(other.id, "new_follower", user, "follows you");
                         return new JsonObject { ["result"] = 1, ["UserUID"] = other.id.ToString() };
                     }
                 case "GetMatchingLevels":
@@ -97,31 +97,64 @@ namespace AppServer
                         var design = Store.Design(r["DesignUID"]);
                         if (user == null || design == null) return Error("Design not found");
                         if (r.Method == "UnlikeDesign") user.likes.Remove(design.uid);
-                        else if (user.likes.Add(design.uid) && design.owner != user.id) Store.Notify(design.owner, "design_like", user.name + " liked your design", design.uid);
+                        else if (user.likes.Add(design.uid) && design.owner != user.id) Store.Notify(design.owner, "design_like", user, "liked your design", design.uid);
                         return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid, ["Likes"] = Store.Likes(design).ToString() };
                     }
                 case "GetComments":
-                    return Comments(r["DesignUID"], user, null);
+                    {
+                        var held = r["existing_ids"].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                        return Comments(r["DesignUID"], user, Store.comments.Where(c => c.design == r["DesignUID"] && !held.Contains(c.id.ToString())).Take(r.Int("Limit") > 0 ? r.Int("Limit") : 50));
+                    }
                 case "AddComment":
                     {
                         var design = Store.Design(r["DesignUID"]);
                         if (user == null || design == null) return Error("Design not found");
                         var comment = new Comment { id = Store.NextId(), user = user.id, design = design.uid, text = r["Text"], date = Store.Now(), parent = r.Int("parent_id") };
                         Store.comments.Add(comment);
-                        if (design.owner != user.id) Store.Notify(design.owner, "design_comment", user.name + " commented on your design", design.uid);
-                        var reply = Comments(design.uid, user, comment);
+                        if (design.owner != user.id) Store.Notify(design.owner, "design_comment", user, "commented on your design", design.uid, comment.id);
+                        var reply = Comments(design.uid, user, new[] { comment });
                         reply["addedID"] = comment.id.ToString();
                         return reply;
                     }
+                case "UpdateComment":
                 case "DeleteComment":
-                    return Result(Store.comments.RemoveAll(c => c.id == r.Int("comment_id") && c.user == user?.id) > 0 ? 1 : 0);
                 case "RateComment":
                     {
-                        var comment = Store.comments.FirstOrDefault(c => c.id == r.Int("CommentUID"));
-                        if (user == null || comment == null) return Error("Comment not found");
-                        comment.rates[user.id] = r.Int("MyRate");
-                        return Result(1);
+                        var comment = Store.comments.FirstOrDefault(c => c.id == r.Int(r.Method == "RateComment" ? "CommentUID" : "comment_id"));
+                        if (user == null || comment == null || r.Method != "RateComment" && comment.user != user.id) return Error("Comment not found");
+                        if (r.Method == "UpdateComment") comment.text = r["updated_text"];
+                        if (r.Method == "DeleteComment") Store.comments.Remove(comment);
+                        if (r.Method == "RateComment") comment.rates[user.id] = r.Int("MyRate");
+                        return new JsonObject
+                        {
+                            ["result"] = 1, ["comment_id"] = comment.id.ToString(), ["CommentUID"] = comment.id.ToString(), ["design_id"] = comment.design,
+                            ["design_uid"] = comment.design, ["DesignUID"] = comment.design, ["updated_text"] = comment.text,
+                        };
                     }
+                case "FavoriteDesign":
+                case "UnfavoriteDesign":
+                    {
+                        var design = Store.Design(r["DesignUID"]);
+                        if (user == null || design == null) return Error("Design not found");
+                        if (r.Method == "FavoriteDesign") user.favorites.Add(design.uid);
+                        else user.favorites.Remove(design.uid);
+                        return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
+                    }
+                case "ShareDesign":
+                case "DeleteLevel":
+                case "UpdateDesignDescription":
+                    {
+                        var design = Store.Design(r.Method == "UpdateDesignDescription" ? r["design_id"] : r["LevelUID"]);
+                        if (user == null || design == null || design.owner != user.id) return Error("Design not found");
+                        if (r.Method == "ShareDesign") design.shared = r["IsShared"] == "True";
+                        if (r.Method == "DeleteLevel") Store.designs.Remove(design);
+                        if (r.Method == "UpdateDesignDescription") design.description = r["description"];
+                        return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid, ["LevelUID"] = design.uid };
+                    }
+                case "ChangePassword":
+                    if (user == null || r["newPassword"] == "") return Error("Password not changed");
+                    user.password = r["newPassword"];
+                    return Result(1);
                 case "CloseNewsForUser":
                     if (user == null) return Error("User cannot be found");
                     foreach (var id in r["idsToClose"].Split(',', StringSplitOptions.RemoveEmptyEntries)) user.closedNews.Add(int.Parse(id));
@@ -140,6 +173,10 @@ namespace AppServer
                 case "CloseInAppNotification":
                     foreach (var n in Store.notifications.Where(n => n.id == r.Int("notification_id") && n.user == user?.id)) n.read = true;
                     return Result(1);
+                case "GetGroupNotifications":
+                    return NotificationGroups(r, user);
+                case "GetSelectedGroupNotificationInfo":
+                    return NotificationGroup(r, user);
                 case "IncrementTODOTask":
                     {
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
@@ -147,6 +184,16 @@ namespace AppServer
                         user.taskProgress[task.id] = Math.Min(task.target, user.taskProgress.GetValueOrDefault(task.id) + Math.Max(1, r.Int("incrementBy")));
                         return Result(1);
                     }
+                case "SyncUserTODOTask":
+                    {
+                        var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("taskId"));
+                        if (user == null || task == null) return Error("Task not found");
+                        user.taskProgress[task.id] = Math.Max(user.taskProgress.GetValueOrDefault(task.id), Math.Min(task.target, r.Int("progress")));
+                        return new JsonObject { ["result"] = 1, ["taskId"] = task.id.ToString() };
+                    }
+                case "RefreshTODOTasks":
+                    if (user == null) return Error("User cannot be found");
+                    return new JsonObject { ["result"] = 1, ["tasks"] = Tasks(user) };
                 case "CompleteTODOTask":
                     {
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
@@ -235,18 +282,63 @@ namespace AppServer
                     list[i.ToString()] = new JsonObject { ["id"] = news[i].id.ToString(), ["title"] = news[i].title, ["text_short"] = news[i].@short, ["text_long"] = news[i].@long, ["image_url"] = "", ["video_url"] = "", ["url"] = null };
                 reply["news"] = list;
             }
-            if (Store.tasks.Count > 0)
-                reply["todo_tasks"] = new JsonArray(Store.tasks.Select(t => (JsonNode)new JsonObject
-                {
-                    ["todo_task_id"] = t.id.ToString(), ["title"] = t.title, ["objective"] = t.objective, ["points"] = t.points.ToString(), ["i_value"] = t.target.ToString(),
-                    ["s_value"] = null, ["progress"] = u.taskProgress.GetValueOrDefault(t.id).ToString(), ["cumulative"] = "f", ["parent_id"] = null,
-                    ["done"] = u.tasksDone.Contains(t.id) ? "t" : "f", ["icon_type"] = t.icon, ["time_remaining"] = "05:00:00",
-                }).ToArray());
+            if (Store.tasks.Count > 0) reply["todo_tasks"] = Tasks(u);
             if (u is Class group && group.students.Length > 0)
                 reply["UserInfos"] = new JsonArray(group.students.Select(Store.Account).Where(s => s != null).Select(s => (JsonNode)new JsonObject
                 {
                     ["UserUID"] = s.id.ToString(), ["UserName"] = s.name, ["PictureUrl"] = "", ["Level"] = s.level.ToString(),
                     ["NumDesigns"] = Store.designs.Count(d => d.owner == s.id).ToString(), ["CategoryName"] = group.category,
+                }).ToArray());
+            return reply;
+        }
+
+        /// <summary>The to-do tasks with the user's progress.</summary>
+        JsonArray Tasks(User u)
+        {
+            return new JsonArray(Store.tasks.Select(t => (JsonNode)new JsonObject
+            {
+                ["todo_task_id"] = t.id.ToString(), ["title"] = t.title, ["objective"] = t.objective, ["points"] = t.points.ToString(), ["i_value"] = t.target.ToString(),
+                ["s_value"] = null, ["progress"] = u.taskProgress.GetValueOrDefault(t.id).ToString(), ["cumulative"] = "f", ["parent_id"] = null,
+                ["done"] = u.tasksDone.Contains(t.id) ? "t" : "f", ["icon_type"] = t.icon, ["time_remaining"] = "05:00:00",
+            }).ToArray());
+        }
+
+        /// <summary>GetGroupNotifications: the user's notifications grouped by kind and design (or follower), newest first, paged.</summary>
+        JsonObject NotificationGroups(Request r, User user)
+        {
+            var reply = new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["groupNum"] = r["groupNum"] };
+            var groups = Store.notifications.Where(n => n.user == user?.id).GroupBy(n => (n.type, n.design)).OrderByDescending(g => g.Max(n => n.created))
+                .Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).ToList();
+            if (groups.Count > 0)
+                reply["groupNotifications"] = new JsonArray(groups.Select(g => (JsonNode)new JsonObject
+                {
+                    ["id"] = g.First().id.ToString(), ["type_of"] = g.Key.type, ["group_num"] = r["groupNum"], ["target_id"] = g.Key.design == "" ? user.id.ToString() : g.Key.design,
+                    ["param1"] = Store.Account(g.Last().from)?.name ?? "", ["param2"] = Store.Design(g.Key.design)?.title ?? "", ["count"] = g.Count().ToString(), ["value"] = "0",
+                    ["points"] = null, ["tokens"] = null, ["read"] = g.All(n => n.read) ? "t" : "f", ["updated_at"] = g.Max(n => n.created),
+                }).ToArray());
+            return reply;
+        }
+
+        /// <summary>GetSelectedGroupNotificationInfo: each notification of one group (who liked, commented or followed), which are read from then on.</summary>
+        JsonObject NotificationGroup(Request r, User user)
+        {
+            string type = r["groupType"], target = r["targetId"];
+            var group = Store.notifications.Where(n => n.user == user?.id && n.type == type && (n.design == target || n.design == "" && target == user.id.ToString()))
+                .OrderByDescending(n => n.created).Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).ToList();
+            foreach (var n in group) n.read = true;
+            var reply = new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["groupType"] = type, ["targetId"] = target };
+            if (group.Count > 0)
+                reply["info"] = new JsonArray(group.Select(n =>
+                {
+                    var from = Store.Account(n.from);
+                    var comment = Store.comments.FirstOrDefault(c => c.id == n.comment);
+                    return (JsonNode)new JsonObject
+                    {
+                        ["id"] = (comment?.id ?? n.id).ToString(), ["user_id"] = n.from.ToString(), ["username"] = from?.name ?? "", ["picture_url"] = "", ["created_at"] = n.created,
+                        ["display_name"] = Store.Design(n.design)?.title ?? "", ["design_uid"] = n.design, ["text"] = comment?.text ?? n.text,
+                        ["parent_id"] = comment == null || comment.parent < 0 ? "0" : comment.parent.ToString(), ["rate"] = null,
+                        ["is_following"] = from != null && user.follows.Contains(from.id) ? "1" : null,
+                    };
                 }).ToArray());
             return reply;
         }
@@ -275,6 +367,7 @@ namespace AppServer
                 ["Likes"] = Store.Likes(d).ToString(), ["ViewCount"] = d.views.ToString(), ["Comments"] = Store.comments.Count(c => c.design == d.uid).ToString(),
                 ["Description"] = d.description, ["language_code"] = "en", ["cost"] = "0", ["bg_color"] = d.bgColor, ["IsShared"] = d.shared ? "t" : "f",
                 ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",
+                ["IsFavorited"] = me != null && me.favorites.Contains(d.uid) ? "1" : "0",
             };
         }
 
@@ -289,7 +382,7 @@ namespace AppServer
             if (r.Form.ContainsKey("Type") && r.Int("Type") >= 0) found = found.Where(d => d.type == r.Int("Type"));
             if (r.Form.ContainsKey("OwnerUID")) found = found.Where(d => d.owner == r.Int("OwnerUID"));
             if (r["MyDesigns"] == "True") found = found.Where(d => d.owner == user?.id);
-            if (r["IsFavorited"] == "True") found = found.Where(d => user != null && user.likes.Contains(d.uid));
+            if (r["IsFavorited"] == "True") found = found.Where(d => user != null && user.favorites.Contains(d.uid));
             if (r["OrderBy"] == "staffpick") found = found.Where(d => d.featured);
             Func<Design, IComparable> key = r["OrderBy"] == "views" ? d => d.views : r["OrderBy"] == "hot" ? d => Store.Likes(d) * 10 + d.views : d => d.modified;
             found = r["ShowBy"] == "asc" ? found.OrderBy(key) : found.OrderByDescending(key);
@@ -321,11 +414,11 @@ namespace AppServer
             return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
         }
 
-        /// <summary>A design's comments (or the one just added), oldest first.</summary>
-        JsonObject Comments(string designUid, User me, Comment only)
+        /// <summary>A design's comments as the gateway lists them.</summary>
+        JsonObject Comments(string designUid, User me, IEnumerable<Comment> list)
         {
             if (Store.Design(designUid) == null) return Error("Design not found");
-            var comments = only != null ? new List<Comment> { only } : Store.comments.Where(c => c.design == designUid).ToList();
+            var comments = list.ToList();
             var reply = new JsonObject { ["result"] = 1, ["DesignUID"] = designUid };
             if (comments.Count > 0)
                 reply["comments"] = new JsonArray(comments.Select(c => (JsonNode)new JsonObject

@@ -23,6 +23,7 @@ namespace AppServer
         public Dictionary<int, int> taskProgress = new Dictionary<int, int>();
         public HashSet<int> tasksDone = new HashSet<int>();
         public HashSet<string> likes = new HashSet<string>();
+        public HashSet<string> favorites = new HashSet<string>();
     }
 
     /// <summary>A class account: it logs in with its own name and password and lists its students, who then log in with the class's password.</summary>
@@ -54,7 +55,8 @@ namespace AppServer
 
     public class TodoTask { public int id, points, target = 1; public string title, objective, icon = ""; }
 
-    public class Notification { public int id, user; public string type, text, design = "", created; public bool read; }
+    /// <summary>What happened to a user's account or designs (a like, a comment, a new follower): by whom, on which design, which comment.</summary>
+    public class Notification { public int id, user, from, comment; public string type, text, design = "", created; public bool read; }
 
     public class PlanetDesign
     {
@@ -119,9 +121,9 @@ namespace AppServer
 
         public int Followers(User u) { return users.Concat(classes).Count(f => f.follows.Contains(u.id)); }
 
-        public void Notify(int user, string type, string text, string design = "")
+        public void Notify(int user, string type, User from, string text, string design = "", int comment = 0)
         {
-            notifications.Add(new Notification { id = NextId(), user = user, type = type, text = text, design = design, created = Now() });
+            notifications.Add(new Notification { id = NextId(), user = user, type = type, from = from.id, text = from.name + " " + text, design = design, comment = comment, created = Now() });
         }
 
         public static string Now() { return DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"); }
