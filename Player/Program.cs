@@ -37,7 +37,7 @@ namespace Player
             Trace();
             // The servers the app reaches, started beside it on this machine (stand-ins); --offline starts none.
             using var server = args.Contains("--offline") ? null : AppServer.Server.Start();
-            if (server != null) CyneRa.Legacy.LocalServer.Address = server.Address;
+            if (server != null) Console.WriteLine("[Player] app server stand-in at " + (CyneRa.Legacy.LocalServer.Address = server.Address));
             if (!args.Contains("--offline")) FishNetScenes.StartLobby();
             SceneManager.LoadScene(firstScene);
 

@@ -79,7 +79,7 @@ namespace AppServer
                         reply["result"] = 1;
                         reply[r.Method == "PreviewDesign" ? "Data" : "encode"] = design.data;
                         reply["OtherData"] = design.otherData;
-                        reply["CameraData"] = design.cameraData;
+                        if (design.cameraData != "") reply["CameraData"] = design.cameraData;
                         return reply;
                     }
                 case "SaveDesign":
