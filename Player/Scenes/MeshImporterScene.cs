@@ -1,20 +1,20 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Player.SceneBuilder;
 
 namespace Player
 {
     /// <summary>
-    /// The mesh import scene: the importer's state machine (idle, resync, screenshot, submit,
-    /// dispose states cloned at start), its event handler, and the popup with its five pages
-    /// (intro, user adjust, snapshot, description, submit), each with its header, message and
-    /// back/next buttons.
+    /// The mesh importer's popup, "MeshImporterSnapshotViewPopup" in Doozy's popup database, which the shape explorer shows once
+    /// an imported mesh is on the canvas: the popup with its five pages (intro, user adjust, snapshot, description, submit),
+    /// each with its header, message and back/next buttons, the importer's state machine (idle, resync, screenshot, submit,
+    /// dispose states cloned at start) and its event handler. The prefab is kept inactive across scene loads; each showing
+    /// is a copy, gone when the importer disposes it. (The project names a scene "Maker3D_MeshImporterScene"; nothing opens it.)
     /// </summary>
     public static class MeshImporterScene
     {
-        public const string Name = "Maker3D_MeshImporterScene";
+        public const string PopupName = "MeshImporterSnapshotViewPopup";
 
         static readonly string[] States =
         {
@@ -25,10 +25,14 @@ namespace Player
             "CyneRa.MeshImportScene.MeshImportState_Dispose",
         };
 
-        public static void Build(Scene scene)
+        public static void Register()
         {
+            var holder = Make("MeshImporterPopupPrefab", null, false);
+            Object.DontDestroyOnLoad(holder);
+            var popupObject = MakeUI(PopupName, holder.transform);
+
             // The state machine: candidates sit under an inactive root and are cloned under the runtime root.
-            var fsmObject = Make("MeshImporterFSM");
+            var fsmObject = Make("MeshImporterFSM", popupObject.transform);
             var candidates = Make("StateCandidates", fsmObject.transform, false);
             var runtimeRoot = Make("RuntimeStates", fsmObject.transform);
             var stateList = new List<Component>();
@@ -40,12 +44,9 @@ namespace Player
             var fsm = Add(fsmObject, "CyneRa.MeshImportScene.MeshImporterFSM");
             Set(fsm, "_stateCandidates", stateList);
             Set(fsm, "_runtimeStateRoot", runtimeRoot.transform);
-            Add(Make("MeshImporterEventHandler"), "CyneRa.MeshImportScene.MeshImporterEventHandler");
+            Add(Make("MeshImporterEventHandler", popupObject.transform), "CyneRa.MeshImportScene.MeshImporterEventHandler");
 
             // The popup and its pages.
-            var canvas = MakeUI("MeshImporterCanvas");
-            canvas.AddComponent<Canvas>();
-            var popupObject = MakeUI("MeshImporterViewPopup", canvas.transform);
             var pages = new List<Component>();
             pages.Add(Page(popupObject.transform, "Intro", "_headerText", "_messageText", "_backBtn", "_nextBtn"));
             pages.Add(Page(popupObject.transform, "UserAdjust", "_headerText", "_messageText", "_reSyncBtn", "_backBtn", "_nextBtn"));
@@ -70,6 +71,9 @@ namespace Player
             Set(popup, "_errorMessage", error);
             Set(popup, "_errorMessageConfirmBtn", errorConfirm);
             Set(popup, "_childPages", pages);
+            // What the prefab gives every other serialized field (the page shown so far is "", not null).
+            foreach (var component in popupObject.GetComponentsInChildren<MonoBehaviour>(true)) SceneReferences.Fill(component, 1, "CurrentImportState");
+            Doozy.Engine.UI.UIPopup.RegisterPopup(PopupName, popupObject);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Player
             SceneManager.RegisterScene(StartScene.Name, StartScene.Build);
             SceneManager.RegisterScene(EditorScene.Name, EditorScene.Build);
             SceneManager.RegisterScene(AdvanceModuleScene.Name, AdvanceModuleScene.Build);
-            SceneManager.RegisterScene(MeshImporterScene.Name, MeshImporterScene.Build);
+            MeshImporterScene.Register();
             StartScenePopups.Register();
             SceneManager.RegisterScene(PlanetCollabScene.Name, PlanetCollabScene.Build);
             SceneManager.RegisterScene(FishNetScenes.DemoName, FishNetScenes.BuildDemo);

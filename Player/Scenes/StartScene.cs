@@ -16,6 +16,26 @@ namespace Player
         public const string Name = "Maker3DStart";
 
 
+        /// <summary>
+        /// The shapes panel's import button, and the popup it shows (the Resources prefab "Prefabs/PopupShaperImport"): its
+        /// Design, STL and SVG buttons, which the popup manager wires, its close button and its overlay.
+        /// </summary>
+        static void ImportButton(Component shapePanel, Transform root)
+        {
+            var button = MakeUI("ButtonImport", shapePanel.transform);
+            button.AddComponent<BoxCollider>();
+            button.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)shapePanel, "OnImportButtonClicked"));
+            var popup = MakeUI("PopupShaperImport", MakeUI("PopupShaperImportPrefab", root, false).transform);
+            foreach (var option in new[] { "Button (Design)", "Button (STL)", "Button (SVG)", "Button (Close)" })
+            {
+                var optionButton = MakeUI(option, popup.transform);
+                optionButton.AddComponent<BoxCollider>();
+                optionButton.AddComponent<UIButton>();
+            }
+            MakeUI("overlay", popup.transform).AddComponent<UIWidget>();
+            Resources.Register("Prefabs/PopupShaperImport", popup);
+        }
+
         /// <summary>The design tab's panel: the Shaper and Voxel buttons start a new design, the advanced-module button opens that module.</summary>
         static GameObject FreeDesignPanel(Transform parent)
         {
@@ -160,6 +180,7 @@ namespace Player
             // The shapes panel (its clear button found by name) and the blocks panel, whose no-results sprites keep their anchors.
             var shapePanel = Add(MakeUI("ShapePanel", root.transform), "CyneRa.Legacy.ShapePanelManager");
             if (shapePanel != null) MakeUI("ButtonClear", shapePanel.transform);
+            if (shapePanel != null) ImportButton(shapePanel, root.transform);
             TrySet(references, "shapePanelManager", shapePanel);
             var voxelPanel = Add(MakeUI("VoxelPanel", root.transform), "CyneRa.Legacy.VoxelPanelManager");
             foreach (var sprite in new[] { "noResultSprite1", "noResultSprite2", "noResultSprite3" })

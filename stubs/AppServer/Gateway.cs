@@ -201,6 +201,14 @@ namespace AppServer
                         if (user.tasksDone.Add(task.id)) user.points += task.points;
                         return Result(1);
                     }
+                case "CheckSvgImportAllowed":
+                    {
+                        // Each allowed check counts one SVG import against the data file's limit (-1: no limit).
+                        if (user == null) return Error("User cannot be found");
+                        bool allowed = Store.svgImportLimit < 0 || user.svgImports < Store.svgImportLimit;
+                        if (allowed) user.svgImports++;
+                        return new JsonObject { ["result"] = 1, ["allowed"] = allowed ? 1 : 0, ["used"] = user.svgImports, ["limit"] = Store.svgImportLimit };
+                    }
                 case "ReportAbuse":
                     Store.reports.Add(new Dictionary<string, string>(r.Form));
                     return Result(1);

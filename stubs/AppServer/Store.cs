@@ -24,6 +24,7 @@ namespace AppServer
         public HashSet<int> tasksDone = new HashSet<int>();
         public HashSet<string> likes = new HashSet<string>();
         public HashSet<string> favorites = new HashSet<string>();
+        public int svgImports;
     }
 
     /// <summary>A class account: it logs in with its own name and password and lists its students, who then log in with the class's password.</summary>
@@ -85,6 +86,8 @@ namespace AppServer
         public List<Planet> planets = new List<Planet>();
         public List<News> news = new List<News>();
         public List<TodoTask> tasks = new List<TodoTask>();
+        /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
+        public int svgImportLimit = -1;
         // Kept at run time.
         public List<Comment> comments = new List<Comment>();
         public List<Notification> notifications = new List<Notification>();

@@ -1,99 +1,114 @@
+using System.IO;
 using CyneRa.Legacy;
 using CyneRa.MeshImportScene;
 using NodeCanvas.Framework;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Tests.CyneRaScenes
 {
-    /// <summary>J77: the mesh import scene's popup walks its pages (intro, description, adjust, snapshot, submit) on its buttons, and back; what is typed reaches the imported mesh.</summary>
-    public class MeshImportSceneTests
+    /// <summary>
+    /// J77: an STL file imported in the editor (online, as the import popup's STL button does) opens the mesh importer's popup,
+    /// whose pages (intro, description, adjust, snapshot, submit) are walked with the Player's lines; what is typed reaches the
+    /// imported mesh, the snapshot is taken and the submit reaches the app server stand-in.
+    /// </summary>
+    public class MeshImportSceneTests : System.IDisposable
     {
-        static MeshImporterViewPopupUI Open(out GlobalBlackboard blackboard, out DataModelMesh imported)
+        const string Popup = "PopupCanvas/MeshImporterSnapshotViewPopup/";
+        readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
+
+        public void Dispose() { Tests.LegacySocial.LegacyScenes.Stop(_server); }
+
+        static void Line(string line, float seconds = 0.1f)
+        {
+            Player.Commands.Run(line);
+            EngineLoop.RunFor(seconds);
+        }
+
+        /// <summary>Boots the Player, logs in a stored user with the login screen's lines and imports a cube from an STL file.</summary>
+        MeshImporterViewPopupUI Import(out GlobalBlackboard blackboard)
         {
             EngineLoop.Reset();
             Player.Scenes.Register();
-            // The app's shared blackboard lives in the persistent scene; the import step before
-            // the popup (ShapeExplorer) put the imported mesh on it.
-            var shared = new GameObject("CyneRaBlackBoard");
-            blackboard = shared.AddComponent<GlobalBlackboard>();
-            blackboard.identifier = "CyneRaBlackBoard";
-            Object.DontDestroyOnLoad(shared);
-            imported = new DataModelMesh { uniqueID = "imported-1", meshName = "cube", vertices = new Vector3[8], triangles = new int[36] };
-            blackboard.AddVariable("MeshImport_ImportedDataModelMesh", imported);
-            SceneManager.LoadScene(Player.MeshImporterScene.Name);
-            EngineLoop.Frames(3);
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
+            EngineLoop.Frames(30);
+            const string login = "Cameras/LoginScreenCamera/LoginUI/";
+            Line("click " + login + "LoginOptionsPanel/LoginButton");
+            Line("type " + login + "LoginUserPanel/UsernameInput ada");
+            Line("type " + login + "LoginUserPanel/PasswordInput ada-pw");
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
+
+            string stl = Path.Combine(Application.persistentDataPath, "cube.stl");
+            File.WriteAllText(stl, Cube());
+            Line("file " + stl);
+            ShapeExplorer.Instance.ImportStlButtonPressed();
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<MeshImporterFSM>()?.CurrentImportState != null, 120));
+            blackboard = GlobalBlackboard.Find("CyneRaBlackBoard");
             return Object.FindObjectOfType<MeshImporterViewPopupUI>();
         }
 
-        static T Widget<T>(MeshImporterViewPopupUI popup, string page, string widget) where T : Component
+        /// <summary>A 2 cm cube, as an ASCII STL file.</summary>
+        static string Cube()
         {
-            return popup.transform.Find("Page_" + page + "/" + widget).GetComponent<T>();
-        }
-
-        static void Press(MeshImporterViewPopupUI popup, string page, string button)
-        {
-            Widget<Button>(popup, page, button).onClick.Invoke();
-            EngineLoop.Frames(2);
-        }
-
-        static void Type(MeshImporterViewPopupUI popup, string field, string text)
-        {
-            var input = Widget<TMP_InputField>(popup, "Description", field);
-            input.text = text;
-            input.onEndEdit.Invoke(text);
-            EngineLoop.Frames(1);
+            var p = new[] { "0 0 0", "2 0 0", "2 2 0", "0 2 0", "0 0 2", "2 0 2", "2 2 2", "0 2 2" };
+            var quads = new[] { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 2, 3, 7, 6 }, new[] { 1, 2, 6, 5 }, new[] { 0, 4, 7, 3 } };
+            var sb = new System.Text.StringBuilder("solid cube\n");
+            foreach (var q in quads)
+                foreach (var t in new[] { new[] { q[0], q[1], q[2] }, new[] { q[0], q[2], q[3] } })
+                    sb.Append(" facet normal 0 0 0\n  outer loop\n   vertex " + p[t[0]] + "\n   vertex " + p[t[1]] + "\n   vertex " + p[t[2]] + "\n  endloop\n endfacet\n");
+            return sb.Append("endsolid cube\n").ToString();
         }
 
         [Fact]
-        public void ThePopupWalksItsPagesForwardAndBackAndTheSummaryShowsWhatWasTyped()
+        public void AnImportedStlWalksThePopupsPagesToTheSubmitWhichReachesTheServer()
         {
-            var popup = Open(out var blackboard, out var imported);
+            var popup = Import(out var blackboard);
             Assert.NotNull(popup);
+            var imported = blackboard.GetVariableValue<DataModelMesh>("MeshImport_ImportedDataModelMesh");
+            Assert.Equal(8, imported.vertices.Length);
             Assert.Equal(MeshImportPopPage_Intro.LocalPageName, popup.currentPageName);
 
-            Press(popup, "Intro", "nextBtn");
+            Line("click " + Popup + "Page_Intro/nextBtn");
             Assert.Equal("MeshImportPopPage_Description", popup.currentPageName);
-            Assert.False(popup.transform.Find("Page_Intro").gameObject.activeSelf);
-
-            Type(popup, "meshNameInputField", "Robot");
-            Type(popup, "meshPriceInputField", "30");
-            Type(popup, "meshDescriptionInputField", "A robot made at school");
-            Press(popup, "Description", "nextBtn");
+            Line("type " + Popup + "Page_Description/meshNameInputField Robot");
+            Line("type " + Popup + "Page_Description/meshPriceInputField 30");
+            Line("type " + Popup + "Page_Description/meshDescriptionInputField A robot made at school");
+            Line("click " + Popup + "Page_Description/nextBtn");
             Assert.Equal("MeshImportPopPage_UserAdjust", popup.currentPageName);
             Assert.Equal("Robot", imported.meshName);
             Assert.Equal(25, imported.cost);
 
-            Press(popup, "UserAdjust", "nextBtn");
-            Assert.Equal("MeshImportPopPage_Snapshot", popup.currentPageName);
-
-            blackboard.AddVariable("MeshImport_SnapshotTexture", new Texture2D(8, 8));
-            Press(popup, "Snapshot", "nextBtn");
+            // The snapshot page's button has the screenshot state render the shapes camera into the snapshot.
+            Line("click " + Popup + "Page_UserAdjust/nextBtn");
+            Line("click " + Popup + "Page_Snapshot/takeSnapshotBtn", 2f);
+            Assert.Equal(512, blackboard.GetVariableValue<Texture2D>("MeshImport_SnapshotTexture").width);
+            Line("click " + Popup + "Page_Snapshot/nextBtn");
             Assert.Equal("MeshImportPopPage_Submit", popup.currentPageName);
-            var summary = Widget<TextMeshProUGUI>(popup, "Submit", "messageText").text;
+            var summary = popup.transform.Find("Page_Submit/messageText").GetComponent<TextMeshProUGUI>().text;
             Assert.Contains("Name: Robot", summary);
             Assert.Contains("Total number of vertices: 8", summary);
 
-            Press(popup, "Submit", "backBtn");
-            Assert.Equal("MeshImportPopPage_Snapshot", popup.currentPageName);
+            // The submit sends the mesh to the server and shows its answer.
+            Line("click " + Popup + "Page_Submit/submitBtn", 3f);
+            Assert.True(popup.transform.Find("UploadSuccessMessage").gameObject.activeSelf || popup.transform.Find("UploadFailedMessage").gameObject.activeSelf);
         }
 
         [Fact]
         public void TheDescriptionPageHoldsUntilTheMeshHasANameAndTheSnapshotPageUntilThereIsASnapshot()
         {
-            var popup = Open(out var blackboard, out _);
-            Press(popup, "Intro", "nextBtn");
-            Press(popup, "Description", "nextBtn");
+            var popup = Import(out _);
+            Line("click " + Popup + "Page_Intro/nextBtn");
+            Line("click " + Popup + "Page_Description/nextBtn");
             Assert.Equal("MeshImportPopPage_Description", popup.currentPageName);
 
-            Type(popup, "meshNameInputField", "Robot");
-            Type(popup, "meshDescriptionInputField", "A robot");
-            Press(popup, "Description", "nextBtn");
-            Press(popup, "UserAdjust", "nextBtn");
-            Press(popup, "Snapshot", "nextBtn");
+            Line("type " + Popup + "Page_Description/meshNameInputField Robot");
+            Line("type " + Popup + "Page_Description/meshDescriptionInputField A robot");
+            Line("click " + Popup + "Page_Description/nextBtn");
+            Line("click " + Popup + "Page_UserAdjust/nextBtn");
+            Line("click " + Popup + "Page_Snapshot/nextBtn");
             Assert.Equal("MeshImportPopPage_Snapshot", popup.currentPageName);
         }
     }

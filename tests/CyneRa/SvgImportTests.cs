@@ -3,39 +3,48 @@ using System.Text;
 using CyneRa.Legacy;
 using CyneRa.SvgImporter;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.CyneRaScenes
 {
     /// <summary>
-    /// J75: an SVG file imports into shapes with the right outlines (SvgImporterHelper over the RageSvgIn,
-    /// Clipper2 and Poly2Tri stand-ins). The app is opened as the Player opens it, with the legacy editor.
+    /// J75: an SVG file imports into shapes with the right outlines (SvgImporterHelper over the RageSvgIn, Clipper2 and Poly2Tri
+    /// stand-ins). The app starts as the Player starts it: a user logs in with the login screen's lines and starts a Shaper
+    /// design from the home screen; the import goes through the shapes panel's import button and the file dialog.
     /// The numbers below were checked with the helper's geometry functions run over the stand-ins. With an MCutController
     /// in the scene the solid path stops at MCut's connectivity check (the native stand-in throws DllNotFoundException).
     /// </summary>
-    public class SvgImportTests
+    public class SvgImportTests : System.IDisposable
     {
-        static void OpenEditor()
+        AppServer.Server _server;
+
+        public void Dispose() { if (_server != null) Tests.LegacySocial.LegacyScenes.Stop(_server); }
+
+        static void Line(string line, float seconds = 0.1f)
         {
-            Tests.LegacyEditor.EditorScenes.Open();
-            Tests.LegacyEditor.EditorScenes.NewDesign();
-            // PopupManager's info popup, as its prefab holds it (the Player's login scene does not give it one yet).
-            var holder = new GameObject("PopupPrefabs");
-            holder.SetActive(false);
-            var prefab = new GameObject("PopupInfo");
-            prefab.transform.SetParent(holder.transform);
-            var popup = prefab.AddComponent<SimplePopup>();
-            popup.titleLabel = Child<UILabel>(prefab, "Title");
-            popup.messageLabel = Child<UILabel>(prefab, "Message");
-            popup.buttonCenter = Child<UIButtonSelectable>(prefab, "ButtonCenter");
-            PopupManager.Instance.popupInfoPrefab = prefab;
+            Player.Commands.Run(line);
+            EngineLoop.RunFor(seconds);
         }
 
-        static T Child<T>(GameObject parent, string name) where T : Component
+        /// <summary>Logs in (a stored user of the app server stand-in, or offline a new local user) and starts a Shaper design.</summary>
+        void OpenEditor(bool online = false)
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go.AddComponent<T>();
+            EngineLoop.Reset();
+            if (online) _server = Tests.LegacySocial.LegacyScenes.Serve();
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null
+                                                 && SocialManager.IsConnectedToInternet == online, 3000));
+            EngineLoop.Frames(30);
+            const string login = "Cameras/LoginScreenCamera/LoginUI/";
+            Line("click " + login + "LoginOptionsPanel/LoginButton");
+            Line("type " + login + "LoginUserPanel/UsernameInput " + (online ? "ada" : "svgmaker"));
+            Line("type " + login + "LoginUserPanel/PasswordInput " + (online ? "ada-pw" : "svg-pw"));
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
+            EngineLoop.RunFor(2f);
+            Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton", 3f);
+            Assert.True(ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null);
         }
 
         static string ShownPopupTitle()
@@ -57,8 +66,16 @@ namespace Tests.CyneRaScenes
         [Fact]
         public void TwoOverlappingSquaresOfOneColourImportAsOneSolidOfTheirUnion()
         {
-            OpenEditor();
-            var mesh = Import("<svg xmlns='http://www.w3.org/2000/svg'><rect x='0' y='0' width='10' height='10' fill='#f00'/><rect x='5' y='5' width='10' height='10' fill='#f00'/></svg>");
+            OpenEditor(true);
+            int before = MeshManager.Instance.Meshes.Count;
+            string file = System.IO.Path.Combine(Application.persistentDataPath, "squares.svg");
+            System.IO.File.WriteAllText(file, "<svg xmlns='http://www.w3.org/2000/svg'><rect x='0' y='0' width='10' height='10' fill='#f00'/><rect x='5' y='5' width='10' height='10' fill='#f00'/></svg>");
+            // The shapes panel's import button, the file the dialog answers, and the popup's SVG button; the server allows the import.
+            Line("click StartRoot/ShapePanel/ButtonImport");
+            Line("file " + file);
+            Line("click ReferenceManagerSplash/popupHighRoot/PopupShaperImport/Button (SVG)", 2f);
+            Assert.Equal(before + 1, MeshManager.Instance.Meshes.Count);
+            var mesh = MeshManager.Instance.Meshes.Values.Last();
 
             // The union outline has 8 corners: two caps of 8 points and 8 wall quads of 4 points.
             Assert.Equal(32, mesh.vertices.Length);
@@ -100,7 +117,7 @@ namespace Tests.CyneRaScenes
             int before = MeshManager.Instance.Meshes.Count;
             var data = Encoding.UTF8.GetBytes("<svg xmlns='http://www.w3.org/2000/svg'><rect width='10' height='10'/></svg>");
             SvgImporterHelper.TryImportSvg(ref data, "drawing", null, false);
-            EngineLoop.RunFor(6f);
+            EngineLoop.RunFor(1f);
             Assert.Equal(before, MeshManager.Instance.Meshes.Count);
             Assert.Equal("Connection error", ShownPopupTitle());
         }
