@@ -83,7 +83,7 @@ namespace Tests.CyneRaScenes
         }
 
         [Fact]
-        public void ARefusedPreviewOrAMissingDesignIdEndsTheRunInError()
+        public void ARefusedPreviewAMissingDesignIdOrNoServerEndsTheRunInError()
         {
             var fsm = Boot();
             int errors = 0;
@@ -99,6 +99,13 @@ namespace Tests.CyneRaScenes
             fsm.LoadDesign("request-2", "D-404", new DesignDisplayFSMSettings { standaloneLOD = true });
             Assert.True(EngineLoop.RunUntil(() => errors == 2, 600));
             Assert.Single(_server.Calls("PreviewDesign"));
+            Assert.Null(lod);
+            Assert.Equal(DesignDisplayState_Idle.StateName, fsm.CurrentState.GetStateName);
+
+            // Nothing answers any more: the refused connection ends the run in error too.
+            _server.Dispose();
+            fsm.LoadDesign("request-3", "D-2", new DesignDisplayFSMSettings { standaloneLOD = true });
+            Assert.True(EngineLoop.RunUntil(() => errors == 3, 600));
             Assert.Null(lod);
             Assert.Equal(DesignDisplayState_Idle.StateName, fsm.CurrentState.GetStateName);
         }
