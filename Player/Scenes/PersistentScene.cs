@@ -100,6 +100,7 @@ namespace Player
                     var loader = Add(Make(child, loaders.transform), typeName);
                     if (loader != null) dictionary[(string)loader.GetType().GetField("StateName").GetValue(null)] = loader;
                     if (loader != null && child == "PlanetCollabModuleLoader") Set(loader, "_globalBlackboard", globalBlackboard);
+                    if (loader != null && child == "PlanetCollabModuleLoader") Set(loader, "_homeToPlanetPortalTemplate", PlanetCollabScene.Portal(Make("PortalPrefab", loaders.transform, false).transform));
                 }
                 Set(handler, "_currentActiveLoader", new List<Component>());
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Custom.PriorityEventService;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,17 +15,44 @@ namespace Player
     /// (lobby and room server addresses come from the planet summary, or the FishNet module's default: this machine),
     /// the social query handler, the design manager, the player spawn manager with the player prefab, and the
     /// in-scene UI, fog, post-processing and audio handlers. Prefabs sit under an inactive "Prefabs" object.
-    /// The environment storage the builder downloads configs from is not rebuilt: it points at this machine
-    /// (EnvironmentStorageUrl, which the Player and tests may set, e.g. to a file:// folder).
+    /// The environment storage the builder downloads configs from is the app server's storage root (EnvironmentStorageUrl,
+    /// which tests may set, e.g. to a file:// folder); the theme it names is a blank placeholder.
     /// </summary>
     public static class PlanetCollabScene
     {
         public const string Name = "Maker3D_PlanetCollabScene";
 
-        /// <summary>Where the environment builder downloads "Config/{key}_Config.json" and "Data/{key}_Data.json".</summary>
-        public static string EnvironmentStorageUrl = "http://127.0.0.1:8080/planets/environments/";
-        /// <summary>The environment list the builder checks cached configs against.</summary>
-        public static string EnvironmentListUrl = "http://127.0.0.1:8080/planet_environments/list";
+        /// <summary>
+        /// Where the environment builder downloads "Config/{key}_Config.json" and "Data/{key}_Data.json" (unless set: the
+        /// storage root of the app's server, at the one server address).
+        /// </summary>
+        public static string EnvironmentStorageUrl;
+        /// <summary>The environment list the builder checks cached configs against (unless set: the app's server's).</summary>
+        public static string EnvironmentListUrl;
+
+        /// <summary>The theme the app server stand-in's planet environment names: its content is art, not here, so blank.</summary>
+        public const string PlaceholderTheme = "ClassPlanet";
+
+        /// <summary>Where the home world's portal to the planet stands (its trigger box is 20 wide, on the hub's ground).</summary>
+        public static readonly Vector3 PortalPosition = new Vector3(0f, 0f, 60f);
+
+        /// <summary>
+        /// The home-to-planet portal the planet's module loader shows on the home world (its "_homeToPlanetPortalTemplate",
+        /// kept inactive under the given holder): a portal object and, under it, the trigger box that asks to leave for the
+        /// planet when the hero walks in (a kinematic rigidbody, as a trigger that meets the hero's collider needs).
+        /// </summary>
+        public static GameObject Portal(Transform holder)
+        {
+            var portal = Make("HomeToPlanetPortal", holder);
+            portal.transform.localPosition = PortalPosition;
+            var trigger = Make("PortalTrigger", portal.transform);
+            var box = trigger.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(20f, 20f, 20f);
+            trigger.AddComponent<Rigidbody>().isKinematic = true;
+            Add(trigger, "CyneRa.Maker3DStartScene.HomeWorldToPlanetPortalTrigger");
+            return portal;
+        }
 
         /// <summary>The objects a test or the Player reaches after the scene is built.</summary>
         public sealed class Parts
@@ -37,6 +65,7 @@ namespace Player
             /// <summary>The down-scaled texture the scene camera renders into (taps are scaled to its size).</summary>
             public RenderTexture DownScale;
             public Doozy.Engine.UI.UIView LoadingView, TutorialView;
+            public List<Doozy.Engine.UI.UIView> Views;
         }
 
         /// <summary>The last built scene's parts.</summary>
@@ -78,76 +107,282 @@ namespace Player
             BuildUI(parts);
         }
 
+        /// <summary>The planet's views: Doozy view name, view UI, controller (each in CyneRa.PlanetCollabScene.UI).</summary>
+        static readonly (string view, string ui, string controller)[] ViewTypes =
+        {
+            ("LoadingView", "PlanetCollab_LoadingViewUI", "PlanetCollab_LoadingViewController"),
+            ("TutorialView", "PlanetCollab_TutorialViewUI", "PlanetCollab_TutorialViewController"),
+            ("PlayView", "PlanetCollab_PlayViewUI", "PlanetCollab_PlayViewUIController"),
+            ("EmoteView", "PlanetCollab_EmoteViewUI", null),
+            ("AddDesignGalleryView", "PlanetCollab_AddDesignGalleryViewUI", "PlanetCollab_AddDesignGalleryViewController"),
+            ("DesignInspectionView", "PlanetCollab_DesignInspectionViewUI", "PlanetCollab_DesignInspectionViewUIController"),
+            ("AddCommentView", "PlanetCollab_AddCommentViewUI", "PlanetCollab_AddCommentViewController"),
+            ("AddReactionView", "PlanetCollab_AddReactionViewUI", "PlanetCollab_AddReactionViewController"),
+            ("FeedbackView", "PlanetCollab_FeedbackViewUI", "PlanetCollab_FeedbackViewController"),
+            ("ViewDesignView", "PlanetCollab_ViewDesignViewUI", "PlanetCollab_ViewDesignViewUIController"),
+            ("TourModeView", "PlanetCollab_TourModeViewUI", "PlanetCollab_TourModeViewUIController"),
+            ("ModifyDesignView", "PlanetCollab_ModifyDesignViewUI", "PlanetCollab_ModifyDesignViewController"),
+            ("SettingsView", "PlanetCollab_SettingsViewUI", "PlanetCollab_SettingsViewUIController"),
+        };
+
+        /// <summary>The back buttons the views hold beside their own buttons (the gallery and feedback have their own kinds).</summary>
+        static readonly (string view, string type)[] BackButtons =
+        {
+            ("AddDesignGalleryView", "PlanetCollab_AddDesignGalleryViewBackButton"), ("FeedbackView", "PlanetCollab_FeedbackViewBackButton"),
+            ("AddCommentView", "PlanetCollab_UIBackButtonBase"), ("ViewDesignView", "PlanetCollab_UIBackButtonBase"),
+            ("SettingsView", "PlanetCollab_UIBackButtonBase"), ("TourModeView", "PlanetCollab_UIBackButtonBase"),
+        };
+
         /// <summary>
-        /// The views the planet's start and end go through (Doozy views, hidden until shown): the loading view and the
-        /// tutorial view, each a view UI and its controller sharing a local notifier; and the part of the Doozy graph the
-        /// game states' events drive: "ShowLoadingView" and "ShowTutorialView" show them, and the tutorial view, once
-        /// shown, runs its controller's LateInit.
+        /// The planet's views (Doozy views, hidden until shown), each a view UI and its controller sharing a local
+        /// notifier, with the widgets their prefabs hold; and the part of the Doozy graph the game states' events drive:
+        /// each "Show{View}" event shows that view and hides the others (a hidden view's object goes inactive). The
+        /// tutorial view, once shown, runs its controller's LateInit. Then the planet's popups, the context wheel the
+        /// play state spawns on a tap of the ground, and the cooldowns of its ping.
         /// </summary>
         static void BuildUI(Parts parts)
         {
             var canvas = MakeUI("PlanetCollabCanvas");
             canvas.AddComponent<Canvas>();
-            var loading = View(parts, canvas.transform, "LoadingView", "PlanetCollab_LoadingViewUI", "PlanetCollab_LoadingViewController");
-            var tutorial = View(parts, canvas.transform, "TutorialView", "PlanetCollab_TutorialViewUI", "PlanetCollab_TutorialViewController");
-            parts.LoadingView = loading;
-            parts.TutorialView = tutorial;
-            var tutorialController = tutorial.GetComponent(Find("CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewController"));
-            TrySet(tutorialController, "_externalDataBlackboard", parts.Board);
+            ((RectTransform)canvas.transform).sizeDelta = new Vector2(1920f, 1080f);
+            var templates = Make("ViewPrefabs", parts.Prefabs).transform;
+            var views = new List<Doozy.Engine.UI.UIView>();
+            foreach (var (name, ui, controller) in ViewTypes)
+            {
+                var view = View(parts, canvas.transform, templates, name, ui, controller);
+                views.Add(view);
+                var template = templates.Find(name + "UI");
+                foreach (var (at, type) in BackButtons)
+                    if (at == name) FillUI(parts, Add(template.gameObject, "CyneRa.PlanetCollabScene.UI." + type), null);
+                if (name == "EmoteView") EmoteView(template);
+                if (name == "AddDesignGalleryView") GalleryItem(parts, template);
+            }
+            parts.LoadingView = views[0];
+            parts.TutorialView = views[1];
+            parts.Views = views;
+            var tutorialController = views[1].GetComponent(Find("CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewController"));
             var lateInit = tutorialController?.GetType().GetMethod("LateInit");
-            if (lateInit != null) tutorial.ShowBehavior.OnFinished.Event.AddListener(() => lateInit.Invoke(tutorialController, null));
+            if (lateInit != null) views[1].ShowBehavior.OnFinished.Event.AddListener(() => lateInit.Invoke(tutorialController, null));
 
             var graph = Make("PlanetCollabUIGraph", canvas.transform);
-            foreach (var (gameEvent, view) in new[] { ("ShowLoadingView", loading), ("ShowTutorialView", tutorial) })
+            foreach (var view in views)
             {
+                var shown = view;
                 var listener = graph.AddComponent<Doozy.Engine.GameEventListener>();
-                listener.GameEvent = gameEvent;
-                listener.Event.AddListener(() => { if (view != null) view.Show(); });
+                listener.GameEvent = "Show" + shown.ViewName;
+                listener.Event.AddListener(() =>
+                {
+                    foreach (var other in views) if (other != shown && other.gameObject.activeSelf) other.Hide();
+                    shown.Show();
+                });
             }
+
+            Popups(parts);
+            ContextWheel(parts, canvas);
         }
 
-        static Doozy.Engine.UI.UIView View(Parts parts, Transform canvas, string name, string uiType, string controllerType)
+        /// <summary>
+        /// A view: the Doozy view, in the scene from its start, hidden at the start and inactive while hidden, with its
+        /// controller (awake from the start, listening to the planet) and the view spawner, which puts the view's own UI
+        /// (a prefab: the view UI and its widgets) under it the first time it shows. The two share a local notifier and
+        /// blackboard.
+        /// </summary>
+        static Doozy.Engine.UI.UIView View(Parts parts, Transform canvas, Transform templates, string name, string uiType, string controllerType)
         {
-            var go = MakeUI(name, canvas, false);
+            const string ns = "CyneRa.PlanetCollabScene.UI.";
+            var go = MakeUI(name, canvas);
             var view = go.AddComponent<Doozy.Engine.UI.UIView>();
             view.ViewCategory = "PlanetCollab";
             view.ViewName = name;
+            view.DisableGameObjectWhenHidden = true;
+            var atStart = typeof(Doozy.Engine.UI.UIView).GetField("BehaviorAtStart");
+            atStart.SetValue(view, Enum.Parse(atStart.FieldType, "Hide"));
             var local = ScriptableObject.CreateInstance<EventNotifier>();
-            foreach (var typeName in new[] { uiType, controllerType })
-            {
-                var component = Add(go, "CyneRa.PlanetCollabScene.UI." + typeName);
-                TrySet(component, "_externalEventNotifier", parts.External);
-                TrySet(component, "_localEventNotifier", local);
-                if (typeName == controllerType) TrySet(component, "_localDataBlackboard", ScriptableObject.CreateInstance<DataBlackboard>());
-                FillUI(component);
-            }
+            var localBoard = ScriptableObject.CreateInstance<DataBlackboard>();
+            if (controllerType != null) FillUI(parts, Add(go, ns + controllerType), local, localBoard);
+            var template = MakeUI(name + "UI", templates);
+            FillUI(parts, Add(template, ns + uiType), local, localBoard);
+            var spawner = Add(go, ns + "PlanetCollab_ViewSpawner");
+            TrySet(spawner, "_targetView", view);
+            TrySet(spawner, "_spawnRoot", go.transform);
+            TrySet(spawner, "_viewUITemplate", template);
             return view;
         }
 
         /// <summary>
-        /// What a view's prefab holds: each UI reference the component serializes and has not been given (images, canvas
-        /// groups, buttons, texts, its own sub-components) becomes a child object, and serialized lists start empty.
+        /// What a view's prefab holds: the planet's notifiers and blackboard where a field names them (external, UI or
+        /// popup notifier, external blackboard; a local notifier and blackboard shared by the view and its
+        /// controller), each UI reference and object the component serializes and has not been given (images,
+        /// canvas groups, buttons, texts, its own sub-components) as a child object, and serialized lists started empty.
         /// </summary>
-        static void FillUI(Component component)
+        static void FillUI(Parts parts, Component component, EventNotifier local, DataBlackboard localBoard = null)
         {
             if (component == null) return;
             const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
             for (var t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var field in t.GetFields(flags))
                 {
-                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
+                    // Runtime data the inspector only shows (read-only) is not part of the prefab.
+                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false) || field.IsDefined(typeof(Custom.Editor.InspectorReadOnly), false)) continue;
                     var type = field.FieldType;
-                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    var name = field.Name;
+                    if (type == typeof(EventNotifier) && field.GetValue(component) as UnityEngine.Object == null)
+                        field.SetValue(component, name.StartsWith("_local") ? local ?? ScriptableObject.CreateInstance<EventNotifier>() : name.Contains("UI") || name.Contains("popup") ? parts.UI : parts.External);
+                    else if (type == typeof(DataBlackboard) && field.GetValue(component) as UnityEngine.Object == null)
+                        field.SetValue(component, name.StartsWith("_local") ? localBoard ?? ScriptableObject.CreateInstance<DataBlackboard>() : parts.Board);
+                    else if (type == typeof(Camera)) field.SetValue(component, parts.Camera);
+                    else if (type == typeof(RenderTexture)) field.SetValue(component, parts.DownScale);
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                     {
                         if (field.GetValue(component) == null) field.SetValue(component, Activator.CreateInstance(type));
-                        continue;
                     }
-                    if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || field.GetValue(component) as UnityEngine.Object != null) continue;
-                    var child = MakeUI(field.Name.TrimStart('_'), component.transform);
-                    var value = type == typeof(RectTransform) || type == typeof(Transform) ? child.transform : child.AddComponent(type);
-                    field.SetValue(component, value);
-                    if (type.Namespace != null && type.Namespace.StartsWith("CyneRa")) FillUI(value);
+                    else if (type == typeof(GameObject) && field.GetValue(component) as GameObject == null) field.SetValue(component, MakeUI(name.TrimStart('_'), component.transform));
+                    else if (typeof(Component).IsAssignableFrom(type) && (!type.IsAbstract || type == typeof(TMPro.TMP_Text)) && field.GetValue(component) as UnityEngine.Object == null)
+                    {
+                        // A reference back to the view it sits in (a window's master view) is that view.
+                        Component parent = null;
+                        for (var up = component.transform.parent; up != null && parent == null; up = up.parent) parent = up.GetComponent(type);
+                        if (parent != null && type != typeof(RectTransform) && type != typeof(Transform)) { field.SetValue(component, parent); continue; }
+                        var child = MakeUI(name.TrimStart('_'), component.transform);
+                        var value = type == typeof(RectTransform) || type == typeof(Transform) ? child.transform : child.AddComponent(type == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : type);
+                        field.SetValue(component, value);
+                        if (type.Namespace != null && (type.Namespace.StartsWith("CyneRa") || type.Namespace.StartsWith("Custom")) && value != component) FillUI(parts, value, local, localBoard);
+                    }
                 }
+        }
+
+        /// <summary>
+        /// The emote view's two tabs (emotes, the default, and animations) with their contents, and the emote buttons: one
+        /// per dialog emote, each with its normal and cooldown images.
+        /// </summary>
+        static void EmoteView(Transform view)
+        {
+            var ui = view.GetComponent(Find("CyneRa.PlanetCollabScene.UI.PlanetCollab_EmoteViewUI"));
+            if (ui == null) return;
+            var emotes = (Component)Get(ui, "_emoteContentUI");
+            var animations = (Component)Get(ui, "_animationContentUI");
+            var tabs = (System.Collections.IDictionary)Get(ui, "_tabToContentDict");
+            foreach (var (tab, content) in new[] { ("EmoteTab", emotes), ("AnimationTab", animations) })
+            {
+                var button = MakeUI(tab, view.transform).AddComponent<UnityEngine.UI.Button>();
+                MakeUI("Shield", button.transform);
+                tabs[button] = content.gameObject;
+                if (tab == "EmoteTab") Set(ui, "_defaultDisplayTab", button);
+            }
+            var buttons = (System.Collections.IDictionary)Get(emotes, "_emoteButtonDict");
+            for (int i = 0; i < EmoteCount; i++)
+            {
+                var button = MakeUI("Emote" + i, emotes.transform).AddComponent<UnityEngine.UI.Button>();
+                var data = Add(button.gameObject, "CyneRa.PlanetCollabScene.UI.PlanetCollab_EmoteButtonData");
+                Set(data, "emoteType", i);
+                Set(data, "normalImage", MakeUI("Normal", button.transform).AddComponent<UnityEngine.UI.Image>());
+                Set(data, "cooldownImage", MakeUI("Cooldown", button.transform, false).AddComponent<UnityEngine.UI.Image>());
+                buttons[button] = data;
+            }
+        }
+
+        /// <summary>The dialog emotes a player can show over their head (the emote buttons and the dialog bubble's faces).</summary>
+        const int EmoteCount = 6;
+
+        /// <summary>
+        /// The gallery of the designs the player may place: its grid and the item prefab ("DesignScrollViewObjectFSM"), a
+        /// state machine (idle, preload, load, active, error) that shows one design: its name, thumbnail and the button
+        /// that places it.
+        /// </summary>
+        static void GalleryItem(Parts parts, Transform view)
+        {
+            var grid = MakeUI("DesignGrid", view.transform).AddComponent<SuperScrollView.LoopGridView>();
+            MakeUI("Content", grid.transform);
+            var holder = Make("GalleryItemPrefabs", parts.Prefabs).transform;
+            var item = MakeUI("DesignScrollViewObjectFSM", holder);
+            item.AddComponent<SuperScrollView.LoopGridViewItem>();
+            var states = new List<Component>();
+            foreach (var type in new[] { "Idle", "Preload", "Load", "Active", "Error" })
+                states.Add(Template(holder, "CyneRa.PlanetCollabScene.UI.DesignScrollViewObjectState_" + type));
+            var fsm = Add(item, "CyneRa.PlanetCollabScene.UI.DesignScrollViewObjectFSM");
+            Machine(fsm, null, states, states[0], states[4]);
+            var shown = MakeUI("DesignScrollViewObject", holder);
+            var design = Add(shown, "CyneRa.PlanetCollabScene.UI.DesignScrollViewObject");
+            FillUI(parts, design, null);
+            TrySet(design, "_deviceMemorySizeTable", Get(parts.DesignManager, "_deviceMemorySizeTable"));
+            TrySet(fsm, "_scrollViewObjectTemplate", shown);
+            TrySet(fsm, "_scrollViewObjectRoot", item.transform);
+            grid.ItemPrefabDataList.Add(new SuperScrollView.ItemPrefabConfData { mItemPrefab = item });
+        }
+
+        /// <summary>
+        /// The planet's popups, as Doozy's popup database holds them (each a popup and its widgets), shown by the popup
+        /// spawner on the UI notifier's events: leaving the planet (its yes button calls TriggerLeavePlanet, no closes
+        /// it), a message, deleting a design, a design's complexity, the lost connection, a comment added, and a newer
+        /// app version needed.
+        /// </summary>
+        static void Popups(Parts parts)
+        {
+            var spawner = Add(Make("PlanetCollabPopupSpawner"), "CyneRa.Common.EventNotifiedPopups.EventNotifiedPopupSpawner");
+            TrySet(spawner, "_uiEventNotifier", parts.UI);
+            var holder = Make("PlanetCollabPopups", parts.Prefabs).transform;
+            foreach (var type in new[] { "LeavePlanetPopup", "MessagePopup", "DeleteDesignPopup", "DesignComplexityPopup", "DisconnectedPopup", "FeedbackAddSuccessPopup", "RequireNewerAppVersionPopup" })
+            {
+                var prefab = MakeUI("PlanetCollab_" + type, holder);
+                var popup = prefab.AddComponent<Doozy.Engine.UI.UIPopup>();
+                var component = Add(prefab, "CyneRa.PlanetCollabScene.UI.PlanetCollab_" + type);
+                TrySet(component, "_targetPopup", popup);
+                FillUI(parts, component, null);
+                if (type == "LeavePlanetPopup")
+                {
+                    TrySet(component, "_externalEventNotifier", parts.External);
+                    MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");
+                    MakeUI("NoButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(popup, "Hide");
+                }
+                Doozy.Engine.UI.UIPopup.RegisterPopup(prefab.name, prefab);
+            }
+        }
+
+        /// <summary>
+        /// The context wheel the play state spawns where a tap meets the ground (on the notifier play and the spawner
+        /// share): the wheel prefab, its button prefab, and its data (build a design here, ping); the ping's cooldowns
+        /// tick in the cooldown handler's table.
+        /// </summary>
+        static void ContextWheel(Parts parts, GameObject canvas)
+        {
+            var notifier = ScriptableObject.CreateInstance<EventNotifier>();
+            var play = ((System.Collections.IList)Get(parts.GameFsm, "_stateTemplateDictionary")).Cast<Component>().FirstOrDefault(s => s.GetType().Name == "PlanetGameState_Play");
+            TrySet(play, "_contextWheelEventNotifier", notifier);
+            var spawner = Add(MakeUI("ContextWheelSpawner", canvas.transform), "CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelSpawner");
+            if (spawner == null) return;
+            Set(spawner, "_localEventNotifier", notifier);
+            Set(spawner, "_localBlackBoard", ScriptableObject.CreateInstance<DataBlackboard>());
+            Set(spawner, "trackingCanvas", canvas.GetComponent<Canvas>());
+            Set(spawner, "m_RectTransform", spawner.transform);
+            Set(spawner, "_trackingUICamera", parts.Camera);
+            Set(spawner, "_externalEventNotifier", parts.External);
+            Set(spawner, "_externalDataBlackboard", parts.Board);
+
+            var holder = Make("ContextWheelPrefabs", parts.Prefabs).transform;
+            var wheel = MakeUI("PlanetContextWheel", holder);
+            var core = Add(wheel, "CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelCore");
+            var root = MakeUI("Root", wheel.transform);
+            Set(core, "m_RectTransform", wheel.transform);
+            Set(core, "rootCanvasGroup", root.AddComponent<CanvasGroup>());
+            var fade = Add(root, "Custom.Tool.FadeMoveTweener");
+            Set(fade, "tweenTarget", root);
+            Set(core, "rootFadeTweener", fade);
+            Set(core, "_downScaleRenderTexture", parts.DownScale);
+            var button = MakeUI("WheelButton", holder);
+            var buttonBase = Add(button, "CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelButtonBase");
+            Set(buttonBase, "m_button", button.AddComponent<UnityEngine.UI.Button>());
+            FillUI(parts, buttonBase, null);
+            Set(core, "contextWheelButtonPrefab", button);
+            ((System.Collections.IDictionary)Get(spawner, "_contextWheelPrefabDictionary"))["Planet"] = wheel;
+
+            var cooldowns = SceneBuilder.Asset("Custom.CoolDownSystem.CustomCoolDownTableScriptable", "PlanetCoolDownTable");
+            var handler = Handler(parts, "PlanetCoolDownHandler", "Custom.CoolDownSystem.CustomCoolDownHandler");
+            TrySet(handler, "_cooldownTable", cooldowns);
+            var build = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelBuildAction", "PlanetBuildAction", ("actionName", "Build"), ("_externalEventNotifier", parts.External));
+            var ping = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelPingAction", "PlanetPingAction", ("actionName", "Ping"), ("_externalEventNotifier", parts.External), ("_cooldownTable", cooldowns));
+            var data = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelData", "PlanetContextWheelData",
+                ("type", "Planet"), ("contextWheelName", "Planet"), ("contextWheelActions", new List<ScriptableObject> { build, ping }));
+            TrySet(play, "_contextWheelData", data);
         }
 
         static Component Handler(Parts parts, string name, string typeName, Transform parent = null)
@@ -234,7 +469,6 @@ namespace Player
             if (play != null)
             {
                 TrySet(play, "planetSurfaceBuildMarkObject", Make("PlanetSurfaceBuildMark", parts.Prefabs));
-                TrySet(play, "_contextWheelEventNotifier", ScriptableObject.CreateInstance<EventNotifier>());
                 TrySet(play, "_detectionLayerMask", (LayerMask)(~0));
             }
             var modify = states.Find(s => s.GetType().Name == "PlanetGameState_ModifyDesign");
@@ -281,8 +515,11 @@ namespace Player
             TrySet(states["Init"], "_standardStateQueue", standard);
             TrySet(states["Init"], "_customStateQueue", custom);
             TrySet(states["Init"], "_editorStateQueue", standard);
-            TrySet(states["Init"], "_environmentStorageUrl", EnvironmentStorageUrl);
-            TrySet(states["Init"], "_environmentListUrl", EnvironmentListUrl);
+            TrySet(states["Init"], "_environmentStorageUrl", EnvironmentStorageUrl ?? CyneRa.Legacy.LocalServer.Address + "planets/environments/");
+            TrySet(states["Init"], "_environmentListUrl", EnvironmentListUrl ?? CyneRa.Legacy.LocalServer.Address + "planet_environments/list");
+            // The placeholder theme's content (its bundle, version 1.0.0): a blank terrain material and no decorations.
+            if (Resources.Load<Material>("PlanetThemes/" + PlaceholderTheme + "/1.0.0/TerrainMaterial") == null)
+                Resources.Register("PlanetThemes/" + PlaceholderTheme + "/1.0.0/TerrainMaterial", new Material(Shader.Find("Standard")) { name = "PlaceholderTerrain" });
 
             var drawer = Add(Make("DecorationDrawer", parts.Prefabs), ns + "PlanetEnvironment_DecorationDrawer");
             TrySet(drawer, "_externalEventNotifier", parts.External);
@@ -385,7 +622,7 @@ namespace Player
                                                      ("_textureQueryHandler", "PHP_TextureQueryHandler"), ("_fileQueryHandler", "FileQueryHandler") })
                 {
                     var queryHandler = Add(Make(type, social.transform), "CyneRa.Common.SocialEvents." + type);
-                    TrySet(queryHandler, "_externalEventNotifier", parts.External);
+                    if (queryHandler != null && HasField(queryHandler, "_externalEventNotifier")) Set(queryHandler, "_externalEventNotifier", parts.External);
                     TrySet(queryHandler, "_socialQueryHelper", queryHelper);
                     TrySet(social, field, queryHandler);
                 }
@@ -417,8 +654,6 @@ namespace Player
                 {
                     var plate = Make(typeName, parts.Prefabs);
                     var ui = Add(plate, "CyneRa.PlanetCollabScene.UI." + typeName);
-                    TrySet(ui, "_externalEventNotifier", parts.External);
-                    TrySet(ui, "_externalDataBlackboard", parts.Board);
                     if (typeName == "PlanetCollab_InScenePlayerNameUI")
                     {
                         foreach (var part in new[] { "level", "name" })
@@ -429,6 +664,10 @@ namespace Player
                             TrySet(ui, "_" + part + "TextShadow", Make("Shadow", parent.transform).AddComponent<TMPro.TextMeshPro>());
                         }
                     }
+                    FillUI(parts, ui, null);
+                    // The dialog bubble's face for each emote, shown over the player's head.
+                    if (typeName == "PlanetCollab_InSceneDialogBubbleUI")
+                        for (int i = 0; i < EmoteCount; i++) ((System.Collections.IDictionary)Get(ui, "_emoteDict"))[i] = Make("Emote" + i, plate.transform, false);
                     dictionary[Enum.Parse(uiType, key)] = plate;
                 }
             }
@@ -481,8 +720,9 @@ namespace Player
                 TrySet(fog, "_mainCam", parts.Camera);
                 TrySet(fog, "_atmosphere", fog.gameObject.AddComponent<SpaceGraphicsToolkit.SgtAtmosphere>());
                 var presets = new List<ScriptableObject>();
-                // The presets' values as the assets hold them: the fog sphere and how far the camera then sees.
-                foreach (var (preset, far) in new[] { ("FogPerformance", 150f), ("FogHigh", 300f) })
+                // The presets' values as the assets hold them, one per graphics level (0 to 4): the fog sphere and how far
+                // the camera then sees.
+                foreach (var (preset, far) in new[] { ("FogLowest", 100f), ("FogPerformance", 150f), ("FogBalanced", 200f), ("FogQuality", 250f), ("FogHigh", 300f) })
                     presets.Add(SceneBuilder.Asset("CyneRa.PlanetCollabScene.Fog.PlanetCollab_FogDataScriptableObject", preset,
                         ("fogColor", new Color(1f, 1f, 1f, 0.5f)), ("innerMeshRadius", 40f), ("outerMeshRadius", 60f), ("outerSoftness", 0.5f), ("cameraFarClipPlane", far)));
                 TrySet(fog, "fogPresets", presets);
@@ -578,6 +818,9 @@ namespace Player
             var model = Make("Model", player.transform);
             var animator = model.AddComponent<Animator>();
             var renderer = model.AddComponent<SkinnedMeshRenderer>();
+            // The avatar's body mesh (art not here): a blank one of the avatar's size, the scale designs are measured against.
+            renderer.sharedMesh = new Mesh { name = "AvatarBody", vertices = new[] { new Vector3(-0.5f, 0f, -0.5f), new Vector3(0.5f, 2f, 0.5f) } };
+            renderer.sharedMesh.RecalculateBounds();
             var controller = Add(player, ns + "PlanetPlayerController");
             TrySet(controller, "_localDataBlackBoard", ScriptableObject.CreateInstance<DataBlackboard>());
             TrySet(controller, "_externalEventNotifier", parts.External);

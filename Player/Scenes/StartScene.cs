@@ -171,8 +171,8 @@ namespace Player
             // The home world the hero walks, with its buildings and doors.
             HomeHub.Build(root.transform);
 
-            // The audio listener that follows the hero (the planet module hides it with the home world while it is open).
-            Add(Make("AudioListener", root.transform), "CyneRa.Legacy.AudioListenerTarget");
+            // The audio listener that follows the hero, a root of its own (the planet module finds it after hiding the home screen, and hides it while open).
+            Add(Make("AudioListener"), "CyneRa.Legacy.AudioListenerTarget");
 
             // The notes and presentation of a design viewed from the home screen (AnnotationsManager, in the login scene): the view-design buttons call them.
             foreach (var button in new[] { "viewDesignToggleNotesButton", "viewDesignPresentButton", "viewDesignStopButton", "viewDesignPresentNextButton", "viewDesignPresentPreviousButton" })

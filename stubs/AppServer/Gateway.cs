@@ -270,7 +270,7 @@ namespace AppServer
             {
                 ["result"] = 1, ["UserName"] = u.name, ["UserUID"] = u.id.ToString(), ["SessionToken"] = u.session, ["Email"] = u.email, ["PictureUrl"] = "",
                 ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = "1", ["hasCreatedDesign"] = Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
-                ["finished_onboarding_tasks"] = "t", ["user_promised"] = 1, ["waiting_missions"] = "", ["accountType"] = "user", ["who_can_comment"] = u.whoCanComment,
+                ["finished_onboarding_tasks"] = "t", ["user_promised"] = 1, ["waiting_missions"] = "", ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
                 ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
                 ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = "0", ["hasSeenUserChallenges"] = 1,
                 ["tutorialProgress"] = new JsonObject { ["total"] = "10", ["done"] = "0" }, ["latestVersion"] = "", ["tokens"] = u.tokens.ToString(),

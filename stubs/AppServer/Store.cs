@@ -14,6 +14,8 @@ namespace AppServer
     {
         public int id;
         public string name, password, email = "", description = "", created = "2024-01-01 00:00:00", whoCanComment = "everyone", language = "en";
+        /// <summary>"user", or "admin" for an account that manages the school's planets.</summary>
+        public string accountType = "user";
         public int level = 1, points, tokens;
         public string levelName = "Beginner";
         // Kept at run time.

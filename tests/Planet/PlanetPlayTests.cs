@@ -114,6 +114,11 @@ namespace Tests.Planet
             var highlight = design.GetComponent<HighlightPlus.HighlightEffect>();
             Assert.True(highlight != null && highlight.isSelected && highlight.highlighted);
             Assert.False(scene.Saw("PlanetCollab_AudioEvent_ContextWheelShow"));
+            // The selection opens the design's inspection, whose back button returns to play.
+            Assert.Equal("PlanetGameState_DesignInspect", scene.GameState);
+            Player.Commands.Click("PlanetCollabCanvas/DesignInspectionView/DesignInspectionViewUI(Clone)/backButton");
+            EngineLoop.Frames(2);
+            Assert.Equal("PlanetGameState_Play", scene.GameState);
 
             // The ground beside the player: a build mark stands where the tap's ray meets the terrain.
             Physics.Raycast(player.position - camera.transform.right * 3f + Vector3.up * 20f, Vector3.down, out var ground, 100f);

@@ -153,7 +153,7 @@ namespace Tests.Planet
         public void ContinueTutorial(float frameTime = 1f / 60f)
         {
             if (!EngineLoop.RunUntil(() => Parts.TutorialView.gameObject.activeInHierarchy, (int)(60f / frameTime), frameTime)) throw new TimeoutException(string.Join(", ", Events.ConvertAll(e => e.Name)));
-            var tutorial = Parts.TutorialView.GetComponent<CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewUI>();
+            var tutorial = Parts.TutorialView.GetComponentInChildren<CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewUI>();
             Get<UnityEngine.UI.Button>(tutorial, "_finishButton").onClick.Invoke();
             EngineLoop.Frames(2);
         }

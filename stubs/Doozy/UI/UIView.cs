@@ -1,4 +1,5 @@
-// Stand-in for Doozy.Engine.UI.UIView (Doozy UI): a named view (category/name) shown or hidden at once, raising its show/hide behaviours' start and finish actions.
+// Stand-in for Doozy.Engine.UI.UIView (Doozy UI): a named view (category/name) shown or hidden at once, raising its show/hide behaviours' start and finish actions;
+// at the scene's start it hides or shows as its start behaviour says, and a hidden view's object goes inactive when the view says so.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,6 +14,8 @@ namespace Doozy.Engine.UI
         public UIViewBehavior ShowBehavior = new UIViewBehavior();
         public UIViewBehavior HideBehavior = new UIViewBehavior();
         public UIContainer Container = new UIContainer();
+        public UIViewStartBehavior BehaviorAtStart = UIViewStartBehavior.DoNothing;
+        public bool DisableGameObjectWhenHidden;
 
         /// <summary>A view counts as visible while its object is active, until Hide.</summary>
         public bool IsVisible { get; private set; } = true;
@@ -20,6 +23,12 @@ namespace Doozy.Engine.UI
 
         protected virtual void Awake() { if (!s_Views.Contains(this)) s_Views.Add(this); }
         protected virtual void OnDestroy() { s_Views.Remove(this); }
+
+        protected virtual void Start()
+        {
+            if (BehaviorAtStart == UIViewStartBehavior.Hide) Hide(true);
+            else if (BehaviorAtStart == UIViewStartBehavior.PlayShowAnimation) Show();
+        }
 
         public void Show(bool instantAction = false)
         {
@@ -34,6 +43,7 @@ namespace Doozy.Engine.UI
             HideBehavior.OnStart.Event.Invoke();
             IsVisible = false;
             HideBehavior.OnFinished.Event.Invoke();
+            if (DisableGameObjectWhenHidden) gameObject.SetActive(false);
         }
 
         static IEnumerable<UIView> Views(string category, string name)

@@ -1,5 +1,5 @@
 // Part of the Unity engine stand-in: the player loop. The Player and the tests call Frame() to run one frame:
-// FixedUpdate, Start, Update, Invoke and coroutines, scene loads, LateUpdate, end of frame, pending destroys.
+// FixedUpdate and trigger messages, Start, Update, Invoke and coroutines, scene loads, LateUpdate, end of frame, pending destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,6 +50,7 @@ namespace UnityEngine
             {
                 Send("FixedUpdate");
                 OnFixedUpdate?.Invoke();
+                TriggerContacts.Step();
             }
             RunStarts();
             Send("Update");

@@ -83,11 +83,15 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) { return ComponentList.Where(type.IsInstanceOfType).ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(ComponentList.OfType<T>()); }
 
-        /// <summary>This object and those below it, parents before children, in hierarchy order.</summary>
+        /// <summary>
+        /// This object and those below it, parents before children, in hierarchy order. Without the inactive ones, the
+        /// search starts from this object's own state: a prefab (kept under an inactive holder) is searched as Unity
+        /// searches a prefab asset.
+        /// </summary>
         internal List<GameObject> SelfAndDescendants(bool includeInactive)
         {
             var result = new List<GameObject>();
-            if (!includeInactive && !activeInHierarchy) return result;
+            if (!includeInactive && (!m_ActiveSelf || m_Destroyed)) return result;
             var stack = new Stack<GameObject>();
             stack.Push(this);
             while (stack.Count > 0)

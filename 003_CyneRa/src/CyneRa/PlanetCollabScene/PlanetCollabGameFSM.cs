@@ -574,6 +574,18 @@ namespace CyneRa.PlanetCollabScene
             return true;
         }
 
+        public override void Enter(object dataObj)
+        {
+            if (!CollectionInfo(dataObj))
+            {
+                return;
+            }
+
+            base.Enter(dataObj);
+
+            Doozy.Engine.GameEventMessage.SendEvent("ShowDesignInspectionView");
+        }
+
         public override void Exit(object dataObj)
         {
             // The layer mask reset is sent before base.Exit drops the external listener, so it
