@@ -120,14 +120,18 @@ namespace Player
         public static void Type(string path, string text)
         {
             var go = FindPath(path);
-            // NGUI: the input is selected, its value typed (onChange) and submitted with Return (onSubmit).
+            // NGUI: the input is selected (UICamera's selected object), its value typed (onChange) and submitted with Return
+            // (onSubmit). An input whose selection handler takes the focus away again gets no keys.
             var input = go == null ? null : go.GetComponent<UIInput>();
             if (input != null)
             {
-                input.isSelected = true;
+                UICamera.selectedObject = go;
+                input.isSelected = UICamera.selectedObject == go;
+                if (!input.isSelected) { Console.WriteLine("[Player] " + path + " did not keep the focus"); return; }
                 input.value = text;
                 input.Submit();
                 input.isSelected = false;
+                if (UICamera.selectedObject == go) UICamera.selectedObject = null;
                 return;
             }
             var field = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetProperty("text") != null && c.GetType().GetMethod("ActivateInputField") != null);

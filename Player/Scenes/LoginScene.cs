@@ -130,8 +130,24 @@ namespace Player
                 TrySet(report, "reportEmailInputScreen", email);
                 foreach (var screen in new[] { "ReportMessageOnlyScreen", "ReportMessageIconScreen" })
                     TrySet(report, char.ToLower(screen[0]) + screen.Substring(1), Add(MakeUI(screen, report.transform, false), "CyneRa.Legacy." + screen));
+                // Its close button ends the report without sending it.
+                Button("CloseButton", report.transform, report, "CloseReportPopup");
                 foreach (var screen in report.GetComponentsInChildren<MonoBehaviour>(true)) SceneReferences.Fill(screen, 0);
                 TrySet(popups, "reportDesignPrefab", report.gameObject);
+            }
+
+            // The feedback popup the settings' "save log" button opens: the user's note, sent with the log ("send"), or not ("cancel").
+            var feedback = Prefab(held, "FeedbackPopup", "CyneRa.Legacy.TextInputPopup");
+            if (feedback != null)
+            {
+                var popupRoot = MakeUI("PopupRoot", feedback.transform);
+                TrySet(feedback, "popupRoot", popupRoot);
+                TrySet(feedback, "parentElement", popupRoot.transform);
+                TrySet(feedback, "textInput", MakeInput("TextInput", popupRoot.transform, null, null, null));
+                foreach (var (field, method) in new[] { ("buttonLeft", "OnLeftButtonClicked"), ("buttonRight", "OnRightButtonClicked") })
+                    TrySet(feedback, field, Button(field == "buttonLeft" ? "SendButton" : "CancelButton", popupRoot.transform, feedback, method, true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
+                SceneReferences.Fill(feedback, 0);
+                TrySet(popups, "popupFeedbackPrefab", feedback.gameObject);
             }
 
             var delete = Prefab(held, "PopupDeleteAccount", "CyneRa.Legacy.PopupDeleteAccount");
@@ -142,9 +158,52 @@ namespace Player
                 ok.AddComponent<UIButtonScale>();
                 TrySet(delete, "okButton", ok);
                 Button("NextButton", delete.transform, delete, "GoToPageTwo");
+                // Its cancel button closes it (the popup manager destroys the popup).
+                var cancel = Button("CancelButton", delete.transform, popups, "ClosePopup");
+                cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = delete.gameObject;
+                TrySet(delete, "cancelButton", cancel);
                 SceneReferences.Fill(delete, 0);
                 TrySet(settings, "popupDeleteAccountPrefab", delete.gameObject);
             }
+        }
+
+        /// <summary>The me tab's profile screen with its profile and settings pages, as UserSettings shows them.</summary>
+        static void ProfileScreen(Component settings, Transform parent)
+        {
+            var master = MakeUI("ProfileMasterPanel", parent, false);
+            TrySet(settings, "profileMasterPanel", master);
+            var selectable = Find("CyneRa.Legacy.UIButtonSelectable");
+            var pages = MakeUI("ProfileButtons", master.transform);
+            foreach (var (field, method) in new[] { ("buttonProfile", "OnShowProfileSettingsClicked"), ("buttonSettings", "OnShowSettingsClicked") })
+            {
+                var button = Button(char.ToUpper(field[0]) + field.Substring(1), pages.transform, settings, method, true, selectable);
+                MakeUI("Label", button.transform).AddComponent<UILabel>();
+                TrySet(settings, field, button.GetComponent<UIButton>());
+            }
+
+            var profile = MakeUI("ProfileSettings", master.transform, false);
+            TrySet(settings, "profileSettings", profile);
+            var description = MakeInput("DescriptionInput", profile.transform, null, null, null);
+            Add(description.gameObject, "CyneRa.Legacy.SL_NGUIInput");
+            TrySet(settings, "descriptionInput", description);
+            Button("DoneButton", profile.transform, settings, "OnHideProfileSettingsClicked");
+
+            // The screen's back button closes it; logging out closes it too (the log-out button clicks it).
+            var back = Button("BackButton", master.transform, settings, "HideMasterPanel");
+            var page = MakeUI("SettingsSettings", master.transform, false);
+            TrySet(settings, "settingsSettings", page);
+            var logout = Button("LogoutButton", page.transform, null, null, true, selectable);
+            var logoutClick = Add(logout, "CyneRa.Legacy.EventManager");
+            TrySet(logoutClick, "clicktype", Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), "LogOut"));
+            TrySet(logoutClick, "objectToUse", back);
+            TrySet(settings, "logoutButton", logout);
+            TrySet(settings, "buttonLogout", logout.GetComponent<UIButton>());
+            Button("DeleteAccountButton", page.transform, settings, "DeleteAccountButtonPopup");
+            Button("SaveLogButton", page.transform, settings, "ShowSaveLogPopup");
+            var languages = MakeUI("LanguageList", page.transform).AddComponent(Find("CyneRa.Legacy.UIPopupListEx"));
+            ((List<string>)Get(languages, "items")).AddRange(new[] { "English (UK)", "English (US)", "Chinese (Simplified) (中文)", "Chinese (Traditional) (中文)", "Japanese (日本人)", "Korean (한국인)", "Persian (ف)", "Ukrainian (українська)", "Spanish (Española)" });
+            ((List<EventDelegate>)Get(languages, "onChange")).Add(new EventDelegate((MonoBehaviour)settings, "OnLanguageOptionChanged"));
+            TrySet(settings, "languageList", languages);
         }
 
         public static void Build(Scene scene)
@@ -199,7 +258,22 @@ namespace Player
             var handler = Add(Make("HandleSocialEvents", managers.transform), "CyneRa.Legacy.HandleSocialEvents");
 
             // The home menu (tabs, top bar) is shown over both scenes; the connection test updates it before the home scene opens.
-            Add(MakeUI("HomeMenu", popupsCamera.transform), "CyneRa.Legacy.HomeMenu");
+            var homeMenu = Add(MakeUI("HomeMenu", popupsCamera.transform), "CyneRa.Legacy.HomeMenu");
+            // Its top bar (shown once logged in): the five tabs, each opening its screen.
+            if (homeMenu != null)
+            {
+                var topBar = MakeUI("TopBar", homeMenu.transform, false);
+                TrySet(homeMenu, "topBar", topBar);
+                foreach (var tab in new[] { "challengeTab", "galleryTab", "designTab", "myDesignsTab", "meTab" })
+                {
+                    var button = Button(char.ToUpper(tab[0]) + tab.Substring(1), topBar.transform, null, null, true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>();
+                    var open = new EventDelegate((MonoBehaviour)homeMenu, "OpenTab");
+                    open.parameters[0].value = button;
+                    button.onClick.Add(open);
+                    TrySet(button, "selectableButtonRoot", topBar.transform);
+                    TrySet(homeMenu, tab, button);
+                }
+            }
 
             var loginRoot = MakeUI("LoginUI", loginCamera.transform);
             // LoginManager itself stays active when the login screen hides: replies come to it after the login too (a sync's login).
@@ -279,6 +353,28 @@ namespace Player
                 Resources.Register("masked_makers/" + maker, model);
             }
 
+            // The members-only popup (what a user who is not a member sees where members-only features are): its opening
+            // panel, and its close button.
+            var membersOnlyType = Find("CyneRa.Legacy.PopupMembersOnly");
+            if (membersOnlyType != null)
+            {
+                var membersOnly = MakeUI("PopupMembersOnly", prefabs.transform);
+                var popup = membersOnly.AddComponent(membersOnlyType);
+                var panelType = membersOnlyType.GetNestedType("Panel");
+                var open = Activator.CreateInstance(panelType);
+                var panelObject = MakeUI("OpenPanel", membersOnly.transform, false);
+                Set(open, "panelType", Enum.Parse(membersOnlyType.GetNestedType("PanelType"), "Open"));
+                Set(open, "obj", panelObject);
+                Set(open, "titleLabel", MakeUI("Title", panelObject.transform).AddComponent<UILabel>());
+                Set(open, "messageLabel", MakeUI("Message", panelObject.transform).AddComponent<UILabel>());
+                var memberPanels = Array.CreateInstance(panelType, 1);
+                memberPanels.SetValue(open, 0);
+                TrySet(popup, "panels", memberPanels);
+                Button("CloseButton", membersOnly.transform, popup, "Close");
+                SceneReferences.Fill(popup, 0);
+                Resources.Register("Prefabs/PopupMembersOnly", membersOnly);
+            }
+
             // The level-up stinger's 3D title, one per language (blank placeholders: the 3D text is art).
             foreach (var language in new[] { "english", "chinese", "spanish" })
                 Resources.Register("3d_text/" + language, Make(language, prefabs.transform));
@@ -301,6 +397,12 @@ namespace Player
                 SceneReferences.Fill(student, 0);
                 TrySet(login, "studentDetailsPrefab", card);
             }
+
+            // The profile screen (the me tab opens it): its profile and settings pages. The profile page's description is
+            // saved when the page closes; the settings page logs out, deletes the account, sends the log and picks the language.
+            var userSettingsType = Find("CyneRa.Legacy.UserSettings");
+            var userSettings = userSettingsType != null ? managers.GetComponentInChildren(userSettingsType) : null;
+            if (userSettings != null) ProfileScreen(userSettings, popupsCamera.transform);
 
             // The profile's points bars: sliders with their fill sprite.
             var settingsType = Find("CyneRa.Legacy.UserSettings");

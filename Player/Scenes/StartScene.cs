@@ -66,6 +66,68 @@ namespace Player
             return go;
         }
 
+        /// <summary>The legacy screens' click handler on a button: what a click does is named by its click type.</summary>
+        static Component ClickEvent(GameObject go, string clickType, GameObject objectToUse = null)
+        {
+            var click = Add(go, "CyneRa.Legacy.EventManager");
+            TrySet(click, "clicktype", Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), clickType));
+            if (objectToUse != null) TrySet(click, "objectToUse", objectToUse);
+            return click;
+        }
+
+        static UIInput Input(string name, Transform parent)
+        {
+            var go = MakeUI(name, parent);
+            go.AddComponent<BoxCollider>();
+            var input = go.AddComponent<UIInput>();
+            input.label = MakeUI("Label", go.transform).AddComponent<UILabel>();
+            return input;
+        }
+
+        static GameObject Button(string name, Transform parent, Component target, string method, Type type = null)
+        {
+            var go = MakeUI(name, parent);
+            go.AddComponent<BoxCollider>();
+            var button = (UIButton)go.AddComponent(type ?? typeof(UIButton));
+            if (target != null) button.onClick.Add(new EventDelegate((MonoBehaviour)target, method));
+            return go;
+        }
+
+        /// <summary>
+        /// The selected design's screen: its author (whose name opens their profile), the like, report and back buttons,
+        /// the AI review button, and the comment field (Return sends the comment, with the names it mentions).
+        /// </summary>
+        static void SelectedScreen(Component selected, Transform screen)
+        {
+            var popupsType = Find("CyneRa.Legacy.PopupManager");
+            var popups = popupsType != null ? (Component)UnityEngine.Object.FindObjectOfType(popupsType) : null;
+            var author = MakeUI("AuthorButton", screen);
+            author.AddComponent<BoxCollider>();
+            ClickEvent(author, "ShowUserPopup", popups != null ? (GameObject)Get(popups, "userPopup") : null);
+            var selectable = Find("CyneRa.Legacy.UIButtonSelectable");
+            var like = Button("LikeButton", screen, null, null, selectable);
+            ClickEvent(like, "LikeOrUnlikeDesign");
+            TrySet(selected, "likeButton", like.GetComponent<UIButton>());
+            TrySet(selected, "likeButtonSprite", MakeUI("Icon", like.transform).AddComponent<UISprite>());
+            var report = Button("Button (ReportDesign)", screen, null, null, selectable);
+            ClickEvent(report, "ShowTextInputPopup");
+            TrySet(selected, "reportAbuseButton", report.GetComponent<UIButton>());
+            TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
+            var review = Add(Make("AIReviewButton", screen), "CyneRa.Maker3DStartScene.AIReviewButtonHolder");
+            if (review != null) Button("Button", review.transform, null, null, selectable);
+            var comment = Input("CommentInput", screen);
+            Add(comment.gameObject, "CyneRa.Legacy.SL_NGUIInput");
+            var suggestions = Add(comment.gameObject, "CyneRa.Legacy.SuggestionInput");
+            if (suggestions != null)
+            {
+                TrySet(suggestions, "suggestionPanel", Make("SuggestionPanel", comment.transform, false));
+                TrySet(suggestions, "suggestionGrid", MakeUI("SuggestionGrid", comment.transform).AddComponent<UIGrid>());
+                TrySet(suggestions, "suggestionButtonPrefab", Make("SuggestionButton", comment.transform, false));
+                comment.onSubmit.Add(new EventDelegate((MonoBehaviour)suggestions, "OnSubmit"));
+            }
+            TrySet(selected, "commentInput", comment);
+        }
+
         public static void Build(Scene scene)
         {
             var root = Make("StartRoot");
@@ -92,15 +154,40 @@ namespace Player
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
             TrySet(designs, "wrapContent", wrapContent);
             TrySet(designs, "gridPanel", grid);
-            TrySet(designs, "selectedGalleryItemRoot", Make("SelectedGalleryItem", gallery.transform, false));
+            // The selected design's screen, shown while a design chosen in the gallery is open.
+            var selectedScreen = Make("SelectedGalleryItem", gallery.transform, false);
+            TrySet(designs, "selectedGalleryItemRoot", selectedScreen);
             TrySet(designs, "ownedDesignsLoadingLabel", Make("OwnedDesignsLoading", gallery.transform, false));
+            // The panel that lists who a design was made from, hidden until shown; its author's name is a button.
+            var attribution = Add(MakeUI("GalleryAttributionPanel", gallery.transform, false), "CyneRa.Legacy.AttributionPanel");
+            if (attribution != null)
+            {
+                var attributionAuthor = MakeUI("AuthorLabel", attribution.transform);
+                attributionAuthor.AddComponent<BoxCollider>();
+                attributionAuthor.AddComponent<UIButton>();
+                TrySet(attribution, "authorLabel", attributionAuthor.AddComponent<UILabel>());
+                TrySet(designs, "galleryAttributionPanel", attribution);
+            }
+            // The gallery's tabs (all designs, my designs, another maker's designs): one stays selected, and a click changes the gallery.
+            var tabs = MakeUI("GalleryTabs", gallery.transform);
             foreach (var button in new[] { "buttonGallery", "buttonMyDesigns", "buttonOtherUsersDesigns" })
             {
-                var go = MakeUI(button, gallery.transform);
+                var go = MakeUI(button, tabs.transform);
+                go.AddComponent<BoxCollider>();
                 var selectable = Add(go, "CyneRa.Legacy.UIButtonSelectable");
+                TrySet(selectable, "keepOneSelected", true);
+                TrySet(selectable, "selectableButtonRoot", tabs.transform);
+                ClickEvent(go, "ChangeGallery");
                 TrySet(designs, button, selectable);
             }
-            Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
+            // The search field: Return searches the gallery for its words.
+            var search = Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
+            if (search != null)
+            {
+                var input = Input("SearchInput", search.transform);
+                input.onSubmit.Add(new EventDelegate((MonoBehaviour)search, "OnInputSubmit"));
+                TrySet(search, "searchInput", input);
+            }
             // The page of the design chosen in the gallery (its author, likes, comments), and the rows its comment list
             // copies: a comment and the divider that sums up its replies.
             var selected = Add(Make("SelectedGalleryItemPage", gallery.transform), "CyneRa.Legacy.SelectedGalleryItem");
@@ -130,22 +217,39 @@ namespace Player
                     ((UISprite)Get(summary, "dislikeOnSprite")).spriteName = "IconDislikeOutline";
                 }
                 TrySet(selected, "commentList", comments);
-                // The author's name opens their profile (the popup manager's user popup).
-                var popupsType = Find("CyneRa.Legacy.PopupManager");
-                var popups = popupsType != null ? (Component)UnityEngine.Object.FindObjectOfType(popupsType) : null;
-                var authorButton = Add(MakeUI("AuthorButton", selected.transform), "CyneRa.Legacy.EventManager");
-                if (authorButton != null && popups != null)
-                {
-                    authorButton.gameObject.AddComponent<BoxCollider>();
-                    TrySet(authorButton, "clicktype", Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), "ShowUserPopup"));
-                    TrySet(authorButton, "objectToUse", Get(popups, "userPopup"));
-                }
+                SelectedScreen(selected, selectedScreen.transform);
             }
+            // The home screen's popup buttons: keys to success, the competition's terms and video (their holders take NGUI's
+            // click), and the input kind (its button shows the current kind's icon).
+            var popupButtons = MakeUI("PopupButtons", root.transform);
+            foreach (var (name, holder) in new[] { ("KeysToSuccessButton", "KeysToSuccessButtonHolder"), ("TermsAndConditionsButton", "TermsAndConditionsButtonHolder"), ("WatchCompetitionVideoButton", "WatchCompetitionVideoButtonHolder") })
+            {
+                var go = MakeUI(name, popupButtons.transform);
+                go.AddComponent<BoxCollider>();
+                Add(go, "CyneRa.Maker3DStartScene." + holder);
+            }
+            var changeInput = MakeUI("ChangeInputButton", popupButtons.transform, false);
+            var changeInputHolder = Add(changeInput, "CyneRa.Maker3DStartScene.ChangeInputButtonHolder");
+            if (changeInputHolder != null)
+            {
+                changeInput.AddComponent<BoxCollider>();
+                var changeInputButton = changeInput.AddComponent<UIButton>();
+                changeInputButton.onClick.Add(new EventDelegate((MonoBehaviour)changeInputHolder, "ShowChangeInput"));
+                TrySet(changeInputHolder, "_button", changeInputButton);
+                TrySet(changeInputHolder, "_inputIcon", MakeUI("Icon", changeInput.transform).AddComponent<UISprite>());
+            }
+            changeInput.SetActive(true);
+
             // The browsers whose designs the gallery also looks up.
             Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
             Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
             // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene).
-            Add(Make("ChallengeManager", root.transform), "CyneRa.Legacy.ChallengeManager");
+            var challenges = Add(Make("ChallengeManager", root.transform), "CyneRa.Legacy.ChallengeManager");
+            // The challenge screen: its own NGUI camera, off until the challenge tab shows it.
+            var challengeScreen = Make("ChallengeScreen", root.transform, false);
+            challengeScreen.AddComponent<Camera>();
+            Add(challengeScreen, "UICamera");
+            TrySet(challenges, "rootObject", challengeScreen);
             Add(Make("Onboarding", root.transform), "CyneRa.Legacy.Onboarding");
             // The shape packs the home scene's shape panel lists (the login reply refreshes the user's categories).
             var explorer = Add(Make("ShapeExplorer", root.transform), "CyneRa.Legacy.ShapeExplorer");

@@ -279,7 +279,7 @@ namespace AppServer
                     ["tokens"] = u.tokens.ToString(), ["level"] = u.level.ToString(), ["current_points"] = u.points.ToString(), ["level_end"] = (u.level * 200).ToString(),
                     ["points_required"] = ((u.level - 1) * 200).ToString(), ["title"] = u.levelName, ["medals"] = "0",
                 },
-                ["has_seen_level_up"] = "t", ["member_level"] = "0", ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
+                ["has_seen_level_up"] = "t", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
                 ["onboarding_step"] = null, ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",
             };
             var news = Store.news.Where(n => !u.closedNews.Contains(n.id)).ToList();

@@ -16,7 +16,7 @@ namespace AppServer
         public string name, password, email = "", description = "", created = "2024-01-01 00:00:00", whoCanComment = "everyone", language = "en";
         /// <summary>"user", or "admin" for an account that manages the school's planets.</summary>
         public string accountType = "user";
-        public int level = 1, points, tokens;
+        public int level = 1, points, tokens, memberLevel;
         public string levelName = "Beginner";
         // Kept at run time.
         public string session;

@@ -93,7 +93,7 @@ namespace Tests.LegacySocial
         {
             LoginAndOpenADesign();
             DesignManager.Instance.ShowSelectedGalleryItem();
-            Player.Commands.Click(PathOf(SelectedGalleryItem.Instance.transform) + "/AuthorButton");
+            Player.Commands.Click("StartRoot/Gallery/SelectedGalleryItem/AuthorButton");
 
             var popup = PopupManager.Instance.currentUserPopup;
             Assert.NotNull(popup);
@@ -106,8 +106,6 @@ namespace Tests.LegacySocial
             Assert.Equal("1", popup.followerCountLabel.text);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Followers(_server.Store.Account(502)) == 1, 300));
         }
-
-        static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
         [Fact]
         public void TheLoginsNewsIsShownAndClosingItTellsTheServer()

@@ -101,6 +101,7 @@ namespace Tests.Sketch
         public static void OpenNewSketch()
         {
             BootToHome();
+            Line("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
             Line("click StartRoot/FreeDesignPanel/ModularButtons/advancedModularUIBtn");
             WaitUntilOpen();
         }

@@ -454,7 +454,7 @@ namespace CyneRa.Legacy {
 
         IEnumerator ParseOwnedDesigns(Dictionary<string, object>[] aDesigns) {
             _parsingOwnedDesigns = true;
-            if (_ownedDesignsThread != null) { _ownedDesignsThread.Abort(); }
+            if (_ownedDesignsThread != null && _ownedDesignsThread.IsAlive) { _ownedDesignsThread.Abort(); }
             _ownedDesignsThread = new Thread(() => { ProcessOwnedDesigns(aDesigns); });
             _ownedDesignsThread.Start();
 

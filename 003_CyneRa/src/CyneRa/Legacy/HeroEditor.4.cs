@@ -788,10 +788,10 @@ namespace CyneRa.Legacy {
 				}
 			}
 			RefreshUndoRedoClearButtons();
-			// A second body material is tinted with the skin colour as well.
-			if (editorHero.GetComponentInChildren<Renderer>().materials.Length > 1)
+			// A second body material is tinted with the skin colour as well (the body of a hidden hero too, as Hero.Clear finds it).
+			if (editorHero.GetComponentInChildren<Renderer>(true).materials.Length > 1)
 			{
-				editorHero.GetComponentInChildren<Renderer>().materials[1].color = selectedSkinColour;
+				editorHero.GetComponentInChildren<Renderer>(true).materials[1].color = selectedSkinColour;
 			}
 		}
 		/// <summary>
