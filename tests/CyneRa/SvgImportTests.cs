@@ -43,6 +43,7 @@ namespace Tests.CyneRaScenes
             Line("type " + login + "LoginUserPanel/PasswordInput " + (online ? "ada-pw" : "svg-pw"));
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
             EngineLoop.RunFor(2f);
+            Line("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab", 1f);
             Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton", 3f);
             Assert.True(ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null);
         }
