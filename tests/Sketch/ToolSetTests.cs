@@ -70,6 +70,23 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void ABooleanOfSolidsThatDoNotMeetTellsTheUserItFailedAndKeepsBoth()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.DrawAndExtrudeBox(new Vector3(-3, 0, -1), new Vector3(-1, 0, 1), 2f);
+            SketchHarness.DrawAndExtrudeBox(new Vector3(1, 0, -1), new Vector3(3, 0, 1), 2f);
+            // The cutting solid, confirmed, then the solid it cuts, confirmed.
+            SketchHarness.ToolButton(SketchStateType.Boolean3DShape);
+            var panel = Panel<StereoView_BooleanToolPanelUI>();
+            SketchHarness.Click(new Vector3(2, 2, 0));
+            Press(panel, "_confirmBtn");
+            SketchHarness.Click(new Vector3(-2, 2, 0));
+            Press(panel, "_confirmBtn");
+            Assert.True(EngineLoop.RunUntil(() => Doozy.Engine.UI.UIPopup.VisiblePopups.Any(p => p.PopupName == "SketchMessagePopup"), 300), SketchHarness.Dump());
+            Assert.Equal(2, Solids().Count(s => s.gameObject.activeInHierarchy));
+        }
+
+        [Fact]
         public void BevellingATopEdgeReplacesTheSolidWithABevelledOneAndUndoBringsItBack()
         {
             SketchHarness.OpenNewSketch();

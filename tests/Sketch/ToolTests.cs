@@ -82,6 +82,19 @@ namespace Tests.Sketch
             Assert.Equal(before, Solid().LocalSketchViewShape.GetColour());
         }
 
+        [Fact]
+        public void ThePrimitivesPanelsCubeIsPlacedWhereTheGroundIsClicked()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.ToolButton(SketchStateType.AddPrimitiveSolid);
+            // The panel's button of the basic cube the app ships, then a click on the ground in front.
+            SketchHarness.Line("click " + SketchHarness.Canvas + "StereoView/ToolBarLeft/AddPrimitiveSolidPanel/Content/Mesh_b62bcad7-6f4b-4a87-a035-620fb84134bf");
+            SketchHarness.Click(new Vector3(0, 0, 2));
+            var cube = Solid();
+            Assert.Equal("b62bcad7-6f4b-4a87-a035-620fb84134bf", cube.LocalSketchViewShape.dataModelMesh.uniqueID);
+            Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
+        }
+
         static SolidShape Solid() { return Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>()); }
 
         /// <summary>The 3D undo shortcut, and the time its tween takes to put the shape back.</summary>

@@ -1105,7 +1105,8 @@ namespace Sketch.Core {
                 }
             }
 
-            onComplete?.Invoke(createdShapes, MCutController.coroutineError);
+            // A failed cut reports an error even when MCut left none (no overlapping shapes, or MCut stopped without one).
+            onComplete?.Invoke(createdShapes, error && string.IsNullOrEmpty(MCutController.coroutineError) ? "Cut failed" : MCutController.coroutineError);
         }
 
         private void DeleteGivenShapesInternal(List<ViewShape> shapesToDelete) {
