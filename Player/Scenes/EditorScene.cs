@@ -36,6 +36,15 @@ namespace Player
             return component;
         }
 
+        /// <summary>A manipulation control (an icon by the selection, a button of the shape menu): the input manager's ray hits
+        /// its collider on the ManipulationControls layer, and it goes by that tag.</summary>
+        static void Control(GameObject go)
+        {
+            go.AddComponent<BoxCollider>().size = new Vector3(6f, 6f, 6f);
+            go.layer = LayerMask.NameToLayer("ManipulationControls");
+            go.tag = "ManipulationControls";
+        }
+
         public static void Build(Scene scene)
         {
             var root = Make("EditorRoot");
@@ -71,7 +80,7 @@ namespace Player
                 foreach (var kind in Enum.GetValues(uiType))
                 {
                     var icon = Make(kind.ToString(), icons.transform, false);
-                    icon.AddComponent<BoxCollider>();
+                    Control(icon);
                     Add(icon, "CyneRa.Legacy.UIButtonSelectable");
                     // The icon's picture; the size labels line up against it (and the move icon's label point).
                     MakeUI("Sprite", icon.transform).AddComponent<UISprite>();
@@ -90,12 +99,17 @@ namespace Player
             {
                 var menu = Make("MenuControl", shapes.transform).AddComponent(menuType);
                 var controlType = menuType.GetNestedType("Control");
-                var controls = Array.CreateInstance(controlType, 7);
+                // The menu opens by the menu icon; its buttons (named as the icons the input manager takes them for) stack beside it.
+                var menuIcon = ((IDictionary)Get(shapeManager, "cachedShapeUIs"))?[Enum.Parse(uiType, "MenuIcon")] as GameObject;
+                if (menuIcon != null) menu.transform.SetParent(menuIcon.transform, false);
+                var slots = new[] { "DeleteIcon", "MenuBooleanIcon", "SnappingIcon", "FlipIcon", "DuplicateIcon", "GroupIcon", "CaptureIcon" };
+                TrySet(menu, "stackPoints", Array.ConvertAll(slots, slot => new Vector3(-8f * (1 + Array.IndexOf(slots, slot)), 0f, 0f)));
+                var controls = Array.CreateInstance(controlType, slots.Length);
                 for (int i = 0; i < controls.Length; i++)
                 {
                     var control = Activator.CreateInstance(controlType);
-                    var button = Make("MenuButton" + i, menu.transform, false);
-                    button.AddComponent<BoxCollider>();
+                    var button = Make(slots[i], menu.transform, false);
+                    Control(button);
                     Add(button, "CyneRa.Legacy.UIButtonSelectable");
                     controlType.GetField("o").SetValue(control, button);
                     controlType.GetField("shaper").SetValue(control, true);
@@ -227,7 +241,9 @@ namespace Player
                                          "CyneRa.Legacy.SelectedGalleryItem", "CyneRa.Legacy.Onboarding", "CyneRa.Legacy.CompleteStepsHandler",
                                          "CyneRa.Legacy.SpecialModeUIController", "CyneRa.Legacy.ColourQuantizer", "CyneRa.Legacy.DesktopInputManager",
                                          "CyneRa.Legacy.LevelUpStinger", "CyneRa.Legacy.GenericEventHandler",
-                                         "MCut_Dotnet.MCutController" })
+                                         "MCut_Dotnet.MCutController",
+                                         // The gesture detector that hands the mouse's presses and drags to the desktop input manager.
+                                         "IT_Gesture" })
                 AddOnce(root.transform, type);
 
             // The shape drawer's cell, copied for each shape of the drawer: the shape's button (OnDragShape: a tap adds the

@@ -1,5 +1,6 @@
 // Stand-in for IT_Gesture (IT_Gesture input toolkit): the gesture events the code subscribes to. An IT_Gesture in the scene raises the mouse button events
-// from Input each frame, as the package's basic detector does; the other gestures are raised with the Fire* helpers (no gesture recogniser runs).
+// from Input each frame, as the package's basic detector does, and a one-finger drag of the left button (start, each step, end) as its drag
+// detector does; the other gestures are raised with the Fire* helpers (no other gesture recogniser runs).
 using System;
 using UnityEngine;
 
@@ -45,6 +46,8 @@ public class IT_Gesture : MonoBehaviour
     public static void FireTouchUp(Touch touch) { onTouchUpE?.Invoke(touch); }
 
     static IT_Gesture s_Detector;
+    Vector2 m_PressPos, m_LastPos;
+    bool m_Dragging;
 
     void OnEnable() { if (s_Detector == null) s_Detector = this; }
     void OnDisable() { if (s_Detector == this) s_Detector = null; }
@@ -54,9 +57,21 @@ public class IT_Gesture : MonoBehaviour
     {
         if (s_Detector != this) return;
         Vector2 pos = Input.mousePosition;
-        if (Input.GetMouseButtonDown(0)) onMouse1DownE?.Invoke(pos);
-        else if (Input.GetMouseButton(0)) onMouse1E?.Invoke(pos);
-        if (Input.GetMouseButtonUp(0)) onMouse1UpE?.Invoke(pos);
+        if (Input.GetMouseButtonDown(0)) { onMouse1DownE?.Invoke(pos); m_PressPos = m_LastPos = pos; m_Dragging = false; }
+        else if (Input.GetMouseButton(0))
+        {
+            onMouse1E?.Invoke(pos);
+            // A drag starts once the pointer is more than a few pixels from where it was pressed, then steps with each move.
+            if (!m_Dragging && (pos - m_PressPos).magnitude > 5f) { m_Dragging = true; onDraggingStartE?.Invoke(new DragInfo(m_PressPos, Vector2.zero, 0, 1, true)); }
+            if (m_Dragging && pos != m_LastPos) onDraggingE?.Invoke(new DragInfo(pos, pos - m_LastPos, 0, 1, true));
+            m_LastPos = pos;
+        }
+        if (Input.GetMouseButtonUp(0))
+        {
+            if (m_Dragging) onDraggingEndE?.Invoke(new DragInfo(pos, pos - m_LastPos, 0, 1, true));
+            m_Dragging = false;
+            onMouse1UpE?.Invoke(pos);
+        }
         if (Input.GetMouseButtonDown(1)) onMouse2DownE?.Invoke(pos);
         if (Input.GetMouseButtonUp(1)) onMouse2UpE?.Invoke(pos);
         if (Input.GetMouseButtonDown(2)) onMouse3DownE?.Invoke(pos);

@@ -1244,6 +1244,10 @@ namespace CyneRa.Legacy
                                 }
                             }
                         }
+                        else if (!precisionModeIsOpen && hitTransform && hitTransform.name == "ShearIcon")
+                        {
+                            ShapeManager.Instance.currentShapeAction = ShapeManager.ShapeActionType.Shear;
+                        }
                         else if (!precisionModeIsOpen && hitTransform && hitTransform.name == "ExtrudeIcon")
                         {
                             ShapeManager.Instance.currentShapeAction = ShapeManager.ShapeActionType.Extrude;
@@ -2292,8 +2296,8 @@ namespace CyneRa.Legacy
 
         /// <summary>
         /// Projects the current and previous screen points onto a plane suited to the current
-        /// action and returns false when either ray misses. Rotation and moving an unselected group
-        /// use a camera-facing plane through the press point. Other shape actions use the
+        /// action and returns false when either ray misses. Rotation, extruding and raising (along the
+        /// shape's depth) and moving an unselected group use a camera-facing plane through the press point. Other shape actions use the
         /// selection's plane, and camera actions use a plane through the origin.
         /// </summary>
         private bool CalculateWorldPoints(Vector2 position, Vector2 previousPosition, out Vector3 mouseCurrentPos, out Vector3 mousePreviousPos)
@@ -2311,6 +2315,8 @@ namespace CyneRa.Legacy
                 ShapeManager.Instance.currentShapeAction == ShapeManager.ShapeActionType.Rotate3Dy ||
                 ShapeManager.Instance.currentShapeAction == ShapeManager.ShapeActionType.Rotate3Dz ||
                 ShapeManager.Instance.currentShapeAction == ShapeManager.ShapeActionType.Rotate3Dfree ||
+                ShapeManager.Instance.currentShapeAction == ShapeManager.ShapeActionType.Extrude ||
+                ShapeManager.Instance.currentShapeAction == ShapeManager.ShapeActionType.Raise ||
                 ShapeManager.Instance.unselectedObjectsMoving.Count > 0)
             {
                 //Need to create a plane parallel to the mouse mouse in the shape editor for rotation around X,Y, and Z
@@ -2582,6 +2588,7 @@ namespace CyneRa.Legacy
                                 ShapeManager.Instance.HideManipulationIcons();
                                 if (DimensionsManager.Instance.IsDimensionsEnabled)
                                 {
+                                    DimensionsManager.Instance.InitDisplacementUI();
                                     if (DimensionsManager.Instance.InSceneUIDictionary[InSceneUIType.DisplacementX] != null)
                                     {
                                         DimensionsManager.Instance.InSceneUIDictionary[InSceneUIType.DisplacementX].gameObject.SetActive(true);

@@ -278,6 +278,8 @@ namespace CyneRa.Legacy
             { ShapeUIType.MoveRightIcon, new Vector2(1f, 0f) },
             { ShapeUIType.MoveUpIcon, new Vector2(0f, 1f) },
             { ShapeUIType.MoveDownIcon, new Vector2(0f, -1f) },
+            { ShapeUIType.ExtrudeIcon, new Vector2(-0.5f, -1.5f) },
+            { ShapeUIType.RaiseIcon, new Vector2(0.5f, -1.5f) },
         };
 
         GameObject CachedShapeUI(ShapeUIType type)

@@ -789,7 +789,7 @@ namespace CyneRa.Legacy
                 // another canvas.
                 for (Transform trans = hoveredObject.transform; trans != null; trans = trans.parent)
                 {
-                    if (trans.gameObject.GetComponent<DesignDisplay>() != null || (trans.gameObject.GetComponent<ShapeCanvas>() != null && trans.gameObject.GetComponent<ShapeCanvas>() != Instance.canvas))
+                    if (trans.gameObject.GetComponent<DesignDisplay>() != null || (trans.gameObject.GetComponent<ShapeCanvas>() != null && trans.gameObject.GetComponent<ShapeCanvas>() != Instance.shapeCanvas))
                     {
                         // selecting something that is part of other import display - do nothing
                         // or

@@ -106,7 +106,7 @@ namespace CyneRa.Legacy
                         // owner instead of twice.
                         for (Transform tr = shapeParentInSelected.transform; tr != null; tr = tr.parent)
                         {
-                            if (tr.gameObject.GetComponent<DesignDisplay>() != null || (tr.gameObject.GetComponent<ShapeCanvas>() != null && tr.gameObject.GetComponent<ShapeCanvas>() != Instance.canvas))
+                            if (tr.gameObject.GetComponent<DesignDisplay>() != null || (tr.gameObject.GetComponent<ShapeCanvas>() != null && tr.gameObject.GetComponent<ShapeCanvas>() != Instance.shapeCanvas))
                             {
                                 nextOne = true;
                             }
@@ -147,7 +147,7 @@ namespace CyneRa.Legacy
                         bool nextOne = false;
                         for (Transform tr = shapeParentInMoving.transform; tr != null; tr = tr.parent)
                         {
-                            if (tr.gameObject.GetComponent<DesignDisplay>() != null || (tr.gameObject.GetComponent<ShapeCanvas>() != null && tr.gameObject.GetComponent<ShapeCanvas>() != Instance.canvas))
+                            if (tr.gameObject.GetComponent<DesignDisplay>() != null || (tr.gameObject.GetComponent<ShapeCanvas>() != null && tr.gameObject.GetComponent<ShapeCanvas>() != Instance.shapeCanvas))
                             {
                                 nextOne = true;
                             }
