@@ -34,7 +34,7 @@ namespace Player
                     Click(parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : "");
                     return 0f;
                 case "type":
-                    if (parts.Length > 2) Type(parts[1], parts[2]);
+                    if (parts.Length > 1) Type(parts[1], parts.Length > 2 ? parts[2] : "");
                     return 0f;
                 case "show":
                     Console.Write(Show());

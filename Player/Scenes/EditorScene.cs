@@ -309,14 +309,50 @@ namespace Player
             TrySet(references, "productCreator", productCreator);
 
             AddOnce(root.transform, "CyneRa.Legacy.MeshManager");
-            AddOnce(root.transform, "CyneRa.Legacy.PrecisionToolUIManager");
+            var precision = AddOnce(root.transform, "CyneRa.Legacy.PrecisionToolUIManager");
+            // Its side panels (size, rotation, position), shown under its anchor: each with its X, Y and Z fields under the
+            // panel's own anchor, and a tab button each.
+            if (precision != null && Get(precision, "precisionSideUIDict") == null)
+            {
+                var anchor = MakeUI("PrecisionAnchor", precision.transform, false);
+                TrySet(precision, "anchorRoot", anchor);
+                var sides = (IDictionary)Activator.CreateInstance(Find("CyneRa.Legacy.PrecisionSideUIDictionary"));
+                var tabs = (IDictionary)Activator.CreateInstance(Find("CyneRa.Legacy.PrecisionTabButtonDictionary"));
+                TrySet(precision, "precisionSideUIDict", sides);
+                TrySet(precision, "tabButtonDict", tabs);
+                var kinds = Find("CyneRa.Legacy.PrecisionUIType");
+                foreach (var (kind, type) in new[] { ("Dimension", "CyneRa.Legacy.PreciseSizeUI"), ("Rotation", "CyneRa.Legacy.PreciseRotationUI"), ("Position", "CyneRa.Legacy.PrecisePositionUI") })
+                {
+                    var page = MakeUI(kind + "Panel", anchor.transform);
+                    var side = Add(page, type);
+                    var sideAnchor = MakeUI("AnchorRoot", page.transform, false);
+                    TrySet(side, "anchorRoot", sideAnchor);
+                    foreach (var field in new[] { "_inputX", "_inputY", "_inputZ" })
+                    {
+                        var input = MakeUI(field, sideAnchor.transform).AddComponent<UIInput>();
+                        input.label = MakeUI("Label", input.transform).AddComponent<UILabel>();
+                        input.gameObject.AddComponent<BoxCollider>();
+                        TrySet(side, field, input);
+                    }
+                    SceneReferences.Fill(side, 0);
+                    sides[Enum.Parse(kinds, kind)] = side;
+                    var tab = MakeUI(kind + "Tab", precision.transform);
+                    tab.AddComponent<BoxCollider>();
+                    tabs[Enum.Parse(kinds, kind)] = tab.AddComponent<UIButton>();
+                }
+            }
 
             // Prefabs and pictures the editor loads from Resources, under an inactive holder: the snapping tool and
             // the voxel editor's material swatches (lava, ice, grass, brick, stone, wood).
             var snapping = Make("SnappingToolController", held.transform);
             Add(snapping, "CyneRa.Legacy.SnappingToolController");
             Resources.Register("Prefabs/SnappingToolController", snapping);
-            Resources.Register("SnappingIndicator", Make("SnappingIndicator", held.transform));
+            // The snapping indicator: the marker the snapping tool puts where the shape will snap, with its visual.
+            var snapIndicator = Make("SnappingIndicator", held.transform);
+            var snapIndicatorComponent = Add(snapIndicator, "CyneRa.Legacy.SnapIndicator");
+            TrySet(snapIndicatorComponent, "visualRenderer", Make("Visual", snapIndicator.transform).AddComponent<MeshRenderer>());
+            SceneReferences.Fill(snapIndicatorComponent, 0);
+            Resources.Register("SnappingIndicator", snapIndicator);
             Resources.Register("Prefabs/SpecialModeUI", MakeUI("SpecialModeUI", held.transform));
             // The loading indicator the editor puts over the screen while it works (a dimmed background and a spinner),
             // for the popup manager to copy when its own prefab holder lacks one.

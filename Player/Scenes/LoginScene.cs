@@ -216,7 +216,7 @@ namespace Player
             // position local to that root.
             var shapesRig = Make("EditorUIRoot", cameras.transform);
             shapesRig.transform.localScale = Vector3.one * (2f / 768f);
-            var shapesCamera = MakeCamera("EditorShapesCamera", shapesRig.transform, false);
+            var shapesCamera = MakeCamera("ShapesCamera", shapesRig.transform, false);
 
             Add(popupsCamera.gameObject, "CyneRa.Legacy.CameraFader");
 

@@ -1472,8 +1472,8 @@ namespace CyneRa.Legacy
             }
             else
             {
-                pointsFill.GetComponentInChildren<UISprite>().color = new Color(.7529412f, .75686276f, .7647059f, .6666667f);
-                incomingPointsFill.GetComponentInChildren<UISprite>().color = new Color(.9019608f, .9019608f, .9019608f, .6666667f);
+                pointsFill.GetComponentInChildren<UISprite>(true).color = new Color(.7529412f, .75686276f, .7647059f, .6666667f);
+                incomingPointsFill.GetComponentInChildren<UISprite>(true).color = new Color(.9019608f, .9019608f, .9019608f, .6666667f);
                 SetConnectionState(SocialManager.Instance.connectionAvailable ? (int)ConnectionStates.ONLINE_UNSYNCD : (int)ConnectionStates.OFFLINE);
                 HomeMenu.Instance.meShieldObject.SetActive(false);
                 HomeMenu.Instance.meTab.additionalTweenTarget = null;
