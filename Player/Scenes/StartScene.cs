@@ -291,6 +291,33 @@ namespace Player
                 if (voxelPanel != null) TrySet(voxelPanel, sprite, MakeUI(sprite, voxelPanel.transform, false).AddComponent<UISprite>().gameObject);
             TrySet(references, "voxelPanelManager", voxelPanel);
 
+            // The editor's colour palette: a swatch per colour (its material holds the colour), a click sets the selection's colour.
+            if (references != null && designs != null)
+            {
+                var palette = MakeUI("Palette", root.transform);
+                var rings = MakeUI("PaletteHighlights", root.transform);
+                var swatches = new List<Component>();
+                var highlights = new List<UISprite>();
+                foreach (var (name, colour) in new[] { ("Red", Color.red), ("Yellow", Color.yellow), ("Green", Color.green), ("Blue", Color.blue), ("White", Color.white), ("Black", Color.black) })
+                {
+                    var swatch = MakeUI(name, palette.transform);
+                    swatch.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard")) { name = name, color = colour };
+                    swatch.AddComponent<BoxCollider>();
+                    var paletteColor = Add(swatch, "CyneRa.Legacy.PaletteColor");
+                    SceneReferences.Fill(paletteColor, 0);
+                    var click = new EventDelegate((MonoBehaviour)designs, "ChangeColour");
+                    click.parameters[0].value = paletteColor;
+                    swatch.AddComponent<UIButton>().onClick.Add(click);
+                    swatches.Add(paletteColor);
+                    // Its highlight ring, named as the swatch, whose sprite marks the current colour.
+                    var highlight = MakeUI(name, rings.transform).AddComponent<UISprite>();
+                    MakeUI("Ring", highlight.transform).AddComponent<UISprite>();
+                    highlights.Add(highlight);
+                }
+                TrySet(references, "paletteButtons", swatches);
+                TrySet(references, "paletteSelectHighlight", highlights);
+            }
+
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
