@@ -49,8 +49,9 @@ public class IT_Gesture : MonoBehaviour
     Vector2 m_PressPos, m_LastPos;
     bool m_Dragging;
 
-    void OnEnable() { if (s_Detector == null) s_Detector = this; }
-    void OnDisable() { if (s_Detector == this) s_Detector = null; }
+    // The detector enabled last raises the events (a scene opened over another brings its own); when it goes, another takes over.
+    void OnEnable() { s_Detector = this; }
+    void OnDisable() { if (s_Detector == this) s_Detector = System.Array.Find(FindObjectsOfType<IT_Gesture>(), g => g != this); }
 
     /// <summary>The basic detector: left, right and middle mouse buttons down, held and up, at the mouse position.</summary>
     void Update()
