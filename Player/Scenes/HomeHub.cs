@@ -29,6 +29,9 @@ namespace Player
             camera.transform.position = new Vector3(0f, 300f, 0f);
             camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
             TrySet(iso, "isoWorldCamera", camera);
+            // The view's size, once the world is unlocked and while onboarding keeps it locked.
+            TrySet(iso, "worldUnlockedIsoCameraSize", 110f);
+            TrySet(iso, "worldLockedIsoCameraSize", 110f);
 
             var ground = Make("Ground", root.transform);
             ground.tag = "Walkable";
@@ -104,6 +107,9 @@ namespace Player
             }
 
             SceneReferences.Fill(iso);
+
+            // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.
+            Make("Gesture", root.transform).AddComponent<IT_Gesture>();
         }
 
         /// <summary>A character's body ("Base", as Hero.Clear restores it): a mesh with the costume material and the skin material.</summary>

@@ -218,7 +218,16 @@ namespace Player
             shapesRig.transform.localScale = Vector3.one * (2f / 768f);
             var shapesCamera = MakeCamera("ShapesCamera", shapesRig.transform, false);
 
-            Add(popupsCamera.gameObject, "CyneRa.Legacy.CameraFader");
+            // The camera fader's black sprite fades in and out with its tween, which tells the fader when it is done.
+            var fader = Add(popupsCamera.gameObject, "CyneRa.Legacy.CameraFader");
+            var fade = MakeUI("fadeSprite", popupsCamera.transform, false).AddComponent<UISprite>();
+            fade.color = Color.black;
+            var fadeTween = fade.gameObject.AddComponent<TweenAlpha>();
+            fadeTween.from = 0f;
+            fadeTween.to = 1f;
+            fadeTween.enabled = false;
+            fadeTween.onFinished.Add(new EventDelegate((MonoBehaviour)fader, "FadeComplete"));
+            TrySet(fader, "fadeSprite", fade);
 
             var references = Add(Make("ReferenceManagerSplash"), "CyneRa.Legacy.ReferenceManagerSplash");
             TrySet(references, "loginScreenCamera", loginCamera);

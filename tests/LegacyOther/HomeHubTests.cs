@@ -17,9 +17,6 @@ namespace Tests.LegacyOther
             Assert.NotNull(world);
             world.ToggleVisibility(true);
             world.visible = true;
-            // The gesture detector that turns the mouse into the clicks the input manager handles. (The scenes built so
-            // far put it only in the advance module's scene; a second one in the home scene upsets that module's drags.)
-            if (Object.FindObjectOfType<IT_Gesture>() == null) new GameObject("Gesture").AddComponent<IT_Gesture>();
             EngineLoop.RunFor(1f);
             return world;
         }
@@ -51,16 +48,19 @@ namespace Tests.LegacyOther
         public void AClickOnADoorWalksTheHeroInThroughIt()
         {
             var world = ShowHomeWorld();
-            var door = GameObject.Find("Door_gallery").GetComponent<DoorEnterTrigger>();
+            var door = GameObject.Find("Door_academy").GetComponent<DoorEnterTrigger>();
 
             ClickAt(world, door.transform.position + Vector3.up * 5f);
             Assert.Same(door.entranceTransform, world.doorToEnter);
             Assert.Equal(door.entranceTransform.position, world.hero.GetComponent<UnityEngine.AI.NavMeshAgent>().destination);
             EngineLoop.RunFor(2.5f);
 
-            Assert.Equal(DoorType.gallery, world.approachingLocation);
+            Assert.Equal(DoorType.academy, world.approachingLocation);
             Assert.Null(world.doorToEnter);
-            Assert.True(Vector3.Distance(world.hero.transform.position, door.entranceTransform.position) < 1f, world.hero.transform.position + "\n" + EditorScenes.Report());
+            // The screen fades to black, the training lab's challenges open behind it, and the screen fades back in.
+            Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation != ChallengeManager.ChallengeLocation.navigationMap, 120), EditorScenes.Report());
+            Assert.Equal(DoorType.academy, world.heroLocation);
+            Assert.True(EngineLoop.RunUntil(() => !CameraFader.Instance.fadeSprite.gameObject.activeSelf, 120), EditorScenes.Report());
         }
     }
 }
