@@ -150,6 +150,20 @@ namespace Player
                 TrySet(popups, "popupFeedbackPrefab", feedback.gameObject);
             }
 
+            // The get-STL popup of a design in the gallery: the STL by e-mail ("email"), or made on this machine ("get").
+            var getStl = Prefab(held, "PopupGetStl", "CyneRa.Legacy.TextInputPopup");
+            if (getStl != null)
+            {
+                var popupRoot = MakeUI("PopupRoot", getStl.transform);
+                TrySet(getStl, "popupRoot", popupRoot);
+                TrySet(getStl, "parentElement", popupRoot.transform);
+                TrySet(getStl, "emailInput", MakeInput("EmailInput", popupRoot.transform, null, null, null));
+                foreach (var (field, method) in new[] { ("buttonLeft", "OnLeftButtonClicked"), ("buttonRight", "OnRightButtonClicked") })
+                    TrySet(getStl, field, Button(field == "buttonLeft" ? "EmailButton" : "GetButton", popupRoot.transform, getStl, method, true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
+                SceneReferences.Fill(getStl, 0);
+                TrySet(popups, "popupGetStlPrefab", getStl.gameObject);
+            }
+
             var delete = Prefab(held, "PopupDeleteAccount", "CyneRa.Legacy.PopupDeleteAccount");
             if (delete != null && settings != null)
             {

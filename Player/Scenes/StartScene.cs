@@ -94,7 +94,8 @@ namespace Player
         }
 
         /// <summary>
-        /// The selected design's screen: its author (whose name opens their profile), the like, report and back buttons,
+        /// The selected design's screen: its author (whose name opens their profile), the like, report, back, open, save-picture
+        /// and save-STL buttons,
         /// the AI review button, and the comment field (Return sends the comment, with the names it mentions).
         /// </summary>
         static void SelectedScreen(Component selected, Transform screen)
@@ -113,6 +114,9 @@ namespace Player
             ClickEvent(report, "ShowTextInputPopup");
             TrySet(selected, "reportAbuseButton", report.GetComponent<UIButton>());
             TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
+            // The design's open, save-picture and save-STL buttons.
+            foreach (var (name, method) in new[] { ("OpenButton", "OpenDesign"), ("SaveImageButton", "SaveShareButtonPressed"), ("SaveSTLButton", "SaveSTLButtonPressed") })
+                Button(name, screen, selected, method);
             var review = Add(Make("AIReviewButton", screen), "CyneRa.Maker3DStartScene.AIReviewButtonHolder");
             if (review != null) Button("Button", review.transform, null, null, selectable);
             var comment = Input("CommentInput", screen);

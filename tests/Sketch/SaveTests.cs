@@ -1,12 +1,14 @@
 using System.Linq;
 using Sketch.Components;
 using Sketch.Core;
+using CyneRa.Legacy;
+using CyneRa.Utilities;
 using UnityEngine;
 using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J61, J65: a sketch design saved with the shortcut opens again in the loader's three modes with its surface sketch and its solid.</summary>
+    /// <summary>J61, J65: a sketch design saved with the shortcut opens again in the loader's three modes (its picture, its STL export, editing) with its surface sketch and its solid.</summary>
     public class SaveTests
     {
         static SolidShape Solid() { return Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>()); }
@@ -28,10 +30,14 @@ namespace Tests.Sketch
             Assert.Equal(Screen.width, picture.width);
             Assert.Equal(4f, ModellingTests.WorldBounds(Solid()).size.x, 2);
             SketchHarness.Dispose(AdvanceModuleMode.SnapshotMode);
-            // The product creator's load in the background.
-            Assert.Equal(true, SketchHarness.Open(design, AdvanceModuleMode.LoadInBackground));
-            Assert.Equal(2f, ModellingTests.WorldBounds(Solid()).size.y, 2);
-            SketchHarness.Dispose(AdvanceModuleMode.LoadInBackground);
+            // The STL export the gallery's get-STL popup starts: the design loads in the background and its solid is written.
+            string stl = System.IO.Path.Combine(Application.persistentDataPath, "box.stl");
+            SketchHarness.Line("file " + stl);
+            DesignManager.Instance.selectedDesign = design;
+            STLExportService.Instance.StartUserSTLExportProcess(design);
+            Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(stl) && !UnityEngine.SceneManagement.SceneManager.GetSceneByName(Player.AdvanceModuleScene.Name).isLoaded, 900), SketchHarness.Dump());
+            Assert.Equal(12, System.BitConverter.ToInt32(System.IO.File.ReadAllBytes(stl), 80));
+            EngineLoop.Frames(30);
 
             // The gallery's open button: the design opens for editing.
             SketchHarness.Open(design);

@@ -37,7 +37,8 @@ namespace CyneRa.Legacy
 
 		public List<DataModelShape> dataShapes = new List<DataModelShape>();
 		public Dictionary<int, GameObject> ShapesDict = new Dictionary<int, GameObject>();
-		public List<GameObject> ShapesInCanvas = new List<GameObject>();
+		// The shapes of the canvas are those it keeps by id: a derived canvas (the sketch canvas) registers its shapes there only.
+		public List<GameObject> ShapesInCanvas => ShapesDict.Values.ToList();
 		public List<int> ShapeIDsCreatedByBoolean = new List<int>();
 
 		public ObservedDesignEditorStateList undoStates = new ObservedDesignEditorStateList();
@@ -271,10 +272,6 @@ namespace CyneRa.Legacy
 			{
 				ShapesDict.Add(dataShape.modelBase.shapeID, tempAddedShapeGameobject);
 			}
-			if (!ShapesInCanvas.Contains(tempAddedShapeGameobject))
-			{
-				ShapesInCanvas.Add(tempAddedShapeGameobject);
-			}
 			if (!dataShapes.Contains(dataShape))
 			{
 				dataShapes.Add(dataShape);
@@ -361,7 +358,6 @@ namespace CyneRa.Legacy
 					ShapesDict.Remove(key);
 				}
 			}
-			ShapesInCanvas.Remove(instanceRef);
 			Destroy(instanceRef);
 
 			if (isUpdateSave && editCanvasSaveInfo != null)
@@ -443,7 +439,6 @@ namespace CyneRa.Legacy
 			}
 
 			ShapesDict.Clear();
-			ShapesInCanvas.Clear();
 			ShapeIDsCreatedByBoolean.Clear();
 			_shapesToGenerateByRuntime.Clear();
 			dataShapes = new List<DataModelShape>();
