@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -86,10 +87,24 @@ namespace Player
                 foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
                 {
                     if (root.name != names[0] || !root.activeInHierarchy) continue;
-                    var t = names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)));
+                    var t = names.Length == 1 ? root.transform : names.Any(n => n.Contains('#')) ? Below(root.transform, names.Skip(1)) : root.transform.Find(string.Join("/", names.Skip(1)));
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
             return null;
+        }
+
+        /// <summary>The active object below a transform by names, where "Name#2" is the second child of that name (copies of one prefab share a name).</summary>
+        static Transform Below(Transform t, IEnumerable<string> names)
+        {
+            foreach (var segment in names)
+            {
+                int hash = segment.LastIndexOf('#');
+                bool nth = hash > 0 && int.TryParse(segment.Substring(hash + 1), out _);
+                string name = nth ? segment.Substring(0, hash) : segment;
+                t = t.Cast<Transform>().Where(c => c.name == name && c.gameObject.activeSelf).Skip(nth ? int.Parse(segment.Substring(hash + 1)) - 1 : 0).FirstOrDefault();
+                if (t == null) return null;
+            }
+            return t;
         }
 
         /// <summary>A pointer click on the object, handled by the nearest handler up its parents, as Unity's event system does.</summary>

@@ -44,6 +44,9 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
             switch (_nextStateSetting.cameraType)
             {
                 default:
+                    // Another camera (the external one of a design being modified) takes over: this
+                    // machine idles.
+                    _nextStateName = CameraIdleState.StateName;
                     break;
                 case CameraFSMSetting.CameraChooseType.OrbitalFollow:
 

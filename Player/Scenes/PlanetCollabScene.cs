@@ -156,6 +156,7 @@ namespace Player
                     if (at == name) FillUI(parts, Add(template.gameObject, "CyneRa.PlanetCollabScene.UI." + type), null);
                 if (name == "EmoteView") EmoteView(template);
                 if (name == "AddDesignGalleryView") GalleryItem(parts, template);
+                if (name == "FeedbackView") FeedbackItem(parts, template);
             }
             parts.LoadingView = views[0];
             parts.TutorialView = views[1];
@@ -246,6 +247,9 @@ namespace Player
                         var child = MakeUI(name.TrimStart('_'), component.transform);
                         var value = type == typeof(RectTransform) || type == typeof(Transform) ? child.transform : child.AddComponent(type == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : type);
                         field.SetValue(component, value);
+                        // A counter's label starts at zero and fits its number; a button or toggle shows an image.
+                        if (value is TMPro.TMP_Text counter && name.EndsWith("Count")) { counter.text = "0"; child.AddComponent<UnityEngine.UI.ContentSizeFitter>(); }
+                        if (value is UnityEngine.UI.Selectable selectable) selectable.targetGraphic = child.AddComponent<UnityEngine.UI.Image>();
                         if (type.Namespace != null && (type.Namespace.StartsWith("CyneRa") || type.Namespace.StartsWith("Custom")) && value != component) FillUI(parts, value, local, localBoard);
                     }
                 }
@@ -310,6 +314,17 @@ namespace Player
             grid.ItemPrefabDataList.Add(new SuperScrollView.ItemPrefabConfData { mItemPrefab = item });
         }
 
+        /// <summary>The feedback list's row prefab ("PlanetCollab_FeedbackObject"): a comment's author, text and picture.</summary>
+        static void FeedbackItem(Parts parts, Transform view)
+        {
+            var list = view.GetComponentInChildren<SuperScrollView.LoopListView2>(true);
+            if (list == null) return;
+            var row = MakeUI("PlanetCollab_FeedbackObject", Make("FeedbackRowPrefabs", parts.Prefabs).transform);
+            row.AddComponent<SuperScrollView.LoopListViewItem2>();
+            FillUI(parts, Add(row, "CyneRa.PlanetCollabScene.UI.PlanetCollab_FeedbackObject"), null);
+            list.ItemPrefabDataList.Add(new SuperScrollView.ItemPrefabConfData { mItemPrefab = row });
+        }
+
         /// <summary>
         /// The planet's popups, as Doozy's popup database holds them (each a popup and its widgets), shown by the popup
         /// spawner on the UI notifier's events: leaving the planet (its yes button calls TriggerLeavePlanet, no closes
@@ -326,14 +341,15 @@ namespace Player
                 var prefab = MakeUI("PlanetCollab_" + type, holder);
                 var popup = prefab.AddComponent<Doozy.Engine.UI.UIPopup>();
                 var component = Add(prefab, "CyneRa.PlanetCollabScene.UI.PlanetCollab_" + type);
-                TrySet(component, "_targetPopup", popup);
+                if (type == "DesignComplexityPopup") Set(component, "_targetPopup", popup);
                 FillUI(parts, component, null);
-                if (type == "LeavePlanetPopup")
-                {
-                    TrySet(component, "_externalEventNotifier", parts.External);
-                    MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");
-                    MakeUI("NoButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(popup, "Hide");
-                }
+                // Leaving asks yes or no (yes calls TriggerLeavePlanet); the others close with their own buttons or a close button.
+                if (type == "LeavePlanetPopup") MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");
+                MakeUI(type == "LeavePlanetPopup" ? "NoButton" : "CloseButton", prefab.transform).AddComponent<UnityEngine.UI.Button>();
+                // Any of its buttons closes it.
+                popup.HideOnClickAnyButton = true;
+                foreach (var button in prefab.GetComponentsInChildren<UnityEngine.UI.Button>(true))
+                    popup.Data.Buttons.Add(button.gameObject.AddComponent<Doozy.Engine.UI.UIButton>());
                 Doozy.Engine.UI.UIPopup.RegisterPopup(prefab.name, prefab);
             }
         }
@@ -363,9 +379,14 @@ namespace Player
             var core = Add(wheel, "CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelCore");
             var root = MakeUI("Root", wheel.transform);
             Set(core, "m_RectTransform", wheel.transform);
-            Set(core, "rootCanvasGroup", root.AddComponent<CanvasGroup>());
+            // The wheel fades in from nothing on showing and out again on hiding (then it is gone).
+            var group = root.AddComponent<CanvasGroup>();
+            group.alpha = 0f;
+            Set(core, "rootCanvasGroup", group);
             var fade = Add(root, "Custom.Tool.FadeMoveTweener");
             Set(fade, "tweenTarget", root);
+            Set(fade, "tweenerType", Enum.Parse(Find("Custom.Tool.TweenerType"), "Fade"));
+            Set(fade, "endFadeValue", 1f);
             Set(core, "rootFadeTweener", fade);
             Set(core, "_downScaleRenderTexture", parts.DownScale);
             var button = MakeUI("WheelButton", holder);
@@ -484,7 +505,8 @@ namespace Player
 
             var fsm = Add(Make("PlanetCollabGameFSM"), "CyneRa.PlanetCollabScene.PlanetCollabGameFSM");
             parts.GameFsm = fsm;
-            Machine(fsm, parts.External, states, init ?? (states.Count > 0 ? states[0] : null));
+            // A state that completes (a modified design saved) goes on to play; errors leave the planet.
+            Machine(fsm, parts.External, states, states.Find(s => s.GetType().Name == "PlanetGameState_Play"), states.Find(s => s.GetType().Name == "PlanetGameState_Exiting"));
             TrySet(fsm, "_uiEventNotifier", parts.UI);
             // The game states share the planet blackboard itself (not a copy): Play, Setting and AddDesign read the local
             // player controller the spawn manager puts there.
@@ -584,6 +606,7 @@ namespace Player
             TrySet(clientObject, "_localNetworkObject", networkObject);
             TrySet(clientObject, "_localNetworkTransform", networkTransform);
             TrySet(clientObject, "_externalEventNotifier", parts.FishNetClient);
+            TrySet(clientObject, "_debugVisualObject", Make("DebugVisual", networkObject.transform, false));
             TrySet(Add(networkObject.gameObject, common + "FN_ClientNetworkAnimator"), "_externalAnimator", animator);
 
             var roomPlayer = Make("RoomPlayer", parts.Prefabs).AddComponent<FishNet.Object.NetworkObject>();
@@ -711,6 +734,31 @@ namespace Player
                     templates["ParticleName_" + name] = SceneBuilder.Asset("CyneRa.PlanetCollabScene.PlanetParticleSystem.PlanetParticleEffect", name,
                         ("effectPrefab", effect), ("IsAutoDestory", true), ("AutoDestoryTime", 2f));
                 }
+            }
+            // The planet's sounds: one audio event per sound the handler plays (clips are art, not here: blank ones), each
+            // played by a copy of the audio player.
+            var audio = Handler(parts, "PlanetCollabAudioHandler", "CyneRa.PlanetCollabScene.AudioSystem.PlanetCollab_AudioHandler", handlers);
+            if (audio != null)
+            {
+                var playerPrefab = Make("PlanetCollabAudioPlayer", parts.Prefabs);
+                var audioPlayer = Add(playerPrefab, "CyneRa.PlanetCollabScene.AudioSystem.PlanetCollabAudioPlayer");
+                TrySet(audioPlayer, "_audioSource", playerPrefab.AddComponent<AudioSource>());
+                TrySet(audio, "_audioPlayerPrefab", audioPlayer);
+                TrySet(audio, "_audioMixer", new UnityEngine.Audio.AudioMixer { name = "PlanetMixer" });
+                var sounds = (System.Collections.IDictionary)Get(audio, "_audioEventDictionary");
+                foreach (var sound in new[] { "PlayerLand", "PlayerJump", "PlayerCrouch", "PlayerUnCrouch", "AddDesign", "RemoveDesign", "PlanetEnter", "DesignSpawning",
+                                              "DesignSpawned", "Ping", "ContextWheelShow", "UIClick", "UIConfirm", "UIBack", "UIShow" })
+                    sounds["PlanetCollab_Audio_" + sound] = SceneBuilder.Asset("CyneRa.PlanetCollabScene.AudioSystem.PlanetCollabAudioEvent", sound,
+                        ("audioClip", AudioClip.Create(sound, 8820, 1, 44100, false)), ("volumeBaseLevel", 1f), ("pitchBaseLevel", 1f));
+            }
+            // The game feel: a Feel player per feedback the handler plays (its effects are inert).
+            var feel = Handler(parts, "PlanetCollabGameFeelHandler", "CyneRa.PlanetCollabScene.GameFeelSystem.PlanetCollabGameFeelHandler", handlers);
+            if (feel != null)
+            {
+                var feedbacks = (System.Collections.IDictionary)Get(feel, "_feedbackCandidateDict");
+                foreach (var feedback in new[] { "OnPlayerLanded", "OnPlayerJumped", "OnPlayerCrouched", "OnPlayerInGhostMode", "OnPlayerAddDesign", "OnPlayerRemoveDesign",
+                                                 "OnPlayerMoveDesign", "OnPlayerRotateDesign", "OnPlayerScaleDesign" })
+                    feedbacks["PlanetCollab_MMF_" + feedback] = Make(feedback, feel.transform).AddComponent<MoreMountains.Feedbacks.MMF_Player>();
             }
             var postProcess = Handler(parts, "PlanetCollabPostProcess", "CyneRa.PlanetCollabScene.PlanetCollab_PostProcessEventHandler", handlers);
             if (postProcess != null) postProcess.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();

@@ -103,7 +103,10 @@ namespace AppServer
                 case "GetComments":
                     {
                         var held = r["existing_ids"].Split(',', StringSplitOptions.RemoveEmptyEntries);
-                        return Comments(r["DesignUID"], user, Store.comments.Where(c => c.design == r["DesignUID"] && !held.Contains(c.id.ToString())).Take(r.Int("Limit") > 0 ? r.Int("Limit") : 50));
+                        var found = Store.comments.Where(c => c.design == r["DesignUID"] && !held.Contains(c.id.ToString())).Take(r.Int("Limit") > 0 ? r.Int("Limit") : 50).ToList();
+                        // No (more) comments: result 0, as the planet's comment readers expect (a result of 1 carries "comments").
+                        if (found.Count == 0 && Store.Design(r["DesignUID"]) != null) return new JsonObject { ["result"] = 0, ["DesignUID"] = r["DesignUID"] };
+                        return Comments(r["DesignUID"], user, found);
                     }
                 case "AddComment":
                     {

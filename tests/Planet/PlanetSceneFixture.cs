@@ -116,14 +116,14 @@ namespace Tests.Planet
 
         /// <summary>
         /// The app server stand-in, with its planet (lobby at the FishNet module's port) in the test environment and,
-        /// unless kept, none of its placed designs.
+        /// unless kept, none of its placed or allowed designs.
         /// </summary>
         public static AppServer.Server PlanetServer(bool keepDesigns = false)
         {
             var server = Tests.LegacySocial.LegacyScenes.Serve();
             var planet = Planet(server);
             planet.environment = PlanetEnvironmentTests.Key;
-            if (!keepDesigns) planet.designs.Clear();
+            if (!keepDesigns) { planet.designs.Clear(); planet.allowed.Clear(); }
             return server;
         }
 

@@ -140,8 +140,9 @@ namespace CyneRa.PlanetCollabScene
 
         private void HandleRequest_AddComment(string eventName, object eventData)
         {
+            // The senders give the image dimensions as one (width, height) pair.
             var nullableTuple = eventData as
-                (string, string, string, string, int, int, string, int, int)?;
+                (string, string, string, string, int, int, string, (int, int))?;
             if (!nullableTuple.HasValue)
             {
                 Debug.LogError($"[PlanetCollabSocialHandler]: invalid inputs for event {eventName}");
@@ -150,7 +151,7 @@ namespace CyneRa.PlanetCollabScene
 
             var tuple = nullableTuple.Value;
             _phpQueryHandler.AddComment(tuple.Item1, tuple.Item2, tuple.Item3, tuple.Item4, tuple.Item5, 
-                tuple.Item6, tuple.Item7, tuple.Item8, tuple.Item9);
+                tuple.Item6, tuple.Item7, tuple.Item8.Item1, tuple.Item8.Item2);
         }
 
         private void HandleRequest_GetMeshFile(string eventName, object eventData)

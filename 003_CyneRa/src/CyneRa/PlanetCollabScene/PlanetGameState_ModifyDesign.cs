@@ -142,7 +142,7 @@ namespace CyneRa.PlanetCollabScene
             base.Enter(dataObj);
 
             // On failure the state stays entered with no gizmo, editor or subscription. Execute
-            // stops on the null _designReference, but Exit still touches _runTimeEditor.
+            // stops on the null _designReference, and Exit on the null _runTimeEditor.
             if (!CollectionInfo(dataObj))
             {
                 return;
@@ -229,10 +229,13 @@ namespace CyneRa.PlanetCollabScene
         {
             base.Exit(dataObj);
             
-            _runTimeEditor.Undo.Purge();
             // Unsubscribing here matters because the handler forces the selection back to this
-            // design.
-            _runTimeEditor.Selection.SelectionChanged -= OnSelectionChange;
+            // design. An entry without design data set up no editor.
+            if (_runTimeEditor != null)
+            {
+                _runTimeEditor.Undo.Purge();
+                _runTimeEditor.Selection.SelectionChanged -= OnSelectionChange;
+            }
             
             if (_cachedHandler != null)
             {
