@@ -63,6 +63,8 @@ namespace Player
                     return 0f;
                 case "file":
                     Crosstales.FB.FileBrowser.NextSelectedPath = line.Trim().Substring(4).Trim();
+                    // A picture given this way is also what the camera sees next (the QR scanner reads it).
+                    WebCamTexture.NextPicture = Crosstales.FB.FileBrowser.NextSelectedPath;
                     return 0f;
             }
             Console.WriteLine("[Player] unknown command: " + line);

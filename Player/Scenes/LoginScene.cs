@@ -54,7 +54,7 @@ namespace Player
 
         /// <summary>The popups the popup manager has open: none when the scene starts.</summary>
         static readonly string[] OpenPopups = { "currentTextPopup", "currentReportPopup", "currentPromisePopup", "currentMembersOnlyPopup", "currentUserPopup", "currentSyncUserPopup" };
-        static readonly string[] OpenLoginPopups = { "popupCreateStudent", "popupPasswordAsk" };
+        static readonly string[] OpenLoginPopups = { "popupCreateStudent", "popupPasswordAsk", "qrCodeController" };
 
         /// <summary>A popup prefab under the inactive holder: its panel and one component of the type.</summary>
         static Component Prefab(Transform holder, string name, string typeName)
@@ -326,6 +326,8 @@ namespace Player
                 Button("BackButton", layout, login, "BackToLoginOrNewPanel");
                 foreach (var service in new[] { "Google", "Microsoft", "Apple", "Clever" })
                     sso.Add(Button(service + "Button", layout, login, "LoginWith" + service));
+                // A login card's QR code, shown to the camera.
+                Button("QRButton", layout, login, "LoginWithQR");
             }
             TrySet(login, "existingUsernameInputStep1", names);
             TrySet(login, "passwordStep1Input", passwords);
@@ -333,8 +335,49 @@ namespace Player
             TrySet(login, "loginDummyButtonsC", dummies);
             TrySet(login, "loginButtons", sso);
             TrySet(login, "createNewButtonOnLogin", MakeUI("CreateNewButtonOnLogin", loginRoot.transform));
+            // The panel shown while the QR login's scanner scans, with its cancel button.
+            var qrPanel = MakeUI("QRPanel", loginRoot.transform, false);
+            Button("CancelButton", qrPanel.transform, login, "CancelQR");
+            TrySet(login, "qrUIPanel", qrPanel);
             TrySet(login, "offlineOverlays", new[] { MakeUI("OfflineOverlay", loginRoot.transform, false) });
-            TrySet(login, "languageSelectors", new List<Component>());
+            // The login screen's language selector: its button (the current language's flag and name) opens a button per
+            // other language in its grid (one grid and flag for each layout, large and small).
+            var selectorType = Find("CyneRa.Legacy.LanguageSelector");
+            var selector = selectorType != null ? MakeUI("LanguageSelector", panels[0].transform).AddComponent(selectorType) : null;
+            if (selector != null)
+            {
+                var languageType = Find("CyneRa.Legacy.Language");
+                var languages = Array.CreateInstance(languageType, 5);
+                int n = 0;
+                foreach (var (code, label) in new[] { ("en-US", "American English"), ("en-GB", "British English"), ("es", "Español"), ("zh-CHS", "中文"), ("ar-AE", "العربية") })
+                {
+                    var language = Activator.CreateInstance(languageType);
+                    Set(language, "languageCode", code); Set(language, "labelText", label);
+                    Set(language, "spriteColor", Color.white); Set(language, "labelColor", Color.white); Set(language, "fontSize", 20);
+                    languages.SetValue(language, n++);
+                }
+                TrySet(selector, "languages", languages);
+                var flags = new List<UISprite>(); var languageNames = new List<UILabel>(); var grids = new List<UIGrid>(); var buttons = new List<GameObject>();
+                var buttonPrefabs = MakeUI("LanguageButtonPrefabs", selector.transform, false);
+                foreach (var layout in new[] { "", "Small" })
+                {
+                    var flag = Button("FlagButton" + layout, selector.transform, selector, "PopupLanguages");
+                    flags.Add(flag.AddComponent<UISprite>());
+                    languageNames.Add(MakeUI("Label", flag.transform).AddComponent<UILabel>());
+                    grids.Add(MakeUI("LanguageGrid" + layout, selector.transform).AddComponent<UIGrid>());
+                    var languageButton = MakeUI("LanguageButton" + layout, buttonPrefabs.transform);
+                    languageButton.AddComponent<BoxCollider>();
+                    languageButton.AddComponent<UISprite>();
+                    languageButton.AddComponent<UIButton>();
+                    MakeUI("Label", languageButton.transform).AddComponent<UILabel>();
+                    buttons.Add(languageButton);
+                }
+                TrySet(selector, "selectedFlagSprite", flags);
+                TrySet(selector, "languageLabel", languageNames);
+                TrySet(selector, "languageButtonGrid", grids);
+                TrySet(selector, "languageButton", buttons);
+            }
+            TrySet(login, "languageSelectors", selector != null ? new List<Component> { selector } : new List<Component>());
             // The makers logo (a quad with its material) fades out, and the main panel with it, when the login screen
             // hides; both tweens wait, disabled, until then.
             var logo = Make("MakersLogo", loginRoot.transform);
@@ -365,6 +408,10 @@ namespace Player
 
             // Prefabs the code loads from Resources, under an inactive holder.
             var prefabs = Make("Prefabs", null, false);
+            // The QR scanner the QR login copies (the webcam's scanner).
+            var qrScanner = Make("QRScanner", prefabs.transform);
+            Make("Decoder", qrScanner.transform).AddComponent<QRCodeDecodeController>();
+            TrySet(login, "qrPefab", qrScanner);
             var staging = Make("StagingIndicator", prefabs.transform);
             Add(staging, "CyneRa.Legacy.StagingServerIndicatorUI");
             Resources.Register("Prefabs/StagingIndicator", staging);

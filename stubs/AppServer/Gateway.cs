@@ -31,6 +31,14 @@ namespace AppServer
                     return Result(1);
                 case "CreateAccountWithUsername":
                     return CreateAccount(r);
+                case "LoginWithQR":
+                    {
+                        // A class's login card: the class's name and its password as the login sends it (hashed); the class's
+                        // login then lists its students.
+                        var card = Store.classes.FirstOrDefault(c => c.qr != "" && c.qr == r["qrString"]);
+                        if (card == null) return Error("QR code not recognised");
+                        return new JsonObject { ["result"] = 1, ["username"] = card.name, ["password"] = Md5(card.password) };
+                    }
                 case "TestOfflineCredentials":
                     {
                         var account = Store.Account(r["username"]);

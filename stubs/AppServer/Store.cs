@@ -34,6 +34,8 @@ namespace AppServer
     {
         public string category = "";
         public int[] students = new int[0];
+        /// <summary>The text of the class's login card's QR code (the QR login logs the class in with it).</summary>
+        public string qr = "";
     }
 
     public class Design

@@ -1,4 +1,6 @@
-// Stand-in for QRCodeDecodeController (QR Code/Barcode Scanner asset): the webcam scanner; no camera here, so a scan never finishes; a still picture is decoded for real with ZXing.Net (the library the asset is built on).
+// Stand-in for QRCodeDecodeController (QR Code/Barcode Scanner asset): the webcam scanner. The camera is the picture the Player
+// points it at (WebCamTexture.NextPicture); while working, the scanner reads it and, when ZXing.Net (the library the asset is
+// built on) finds a QR code in it, ends the scan with its text. A still picture is decoded the same way.
 using UnityEngine;
 
 public class QRCodeDecodeController : MonoBehaviour
@@ -7,9 +9,20 @@ public class QRCodeDecodeController : MonoBehaviour
 
     public event QRScanFinished onQRScanFinished;
 
-    public void StartWork() { }
+    bool m_Stopped;
 
-    public void StopWork() { }
+    public void StartWork() { m_Stopped = false; }
+
+    public void StopWork() { m_Stopped = true; }
+
+    void Update()
+    {
+        if (m_Stopped) return;
+        var picture = WebCamTexture.TakePicture();
+        if (picture == null) return;
+        var text = DecodeByStaticPic(picture);
+        if (!string.IsNullOrEmpty(text)) onQRScanFinished?.Invoke(text);
+    }
 
     /// <summary>The text of the QR code in the picture, or empty when none is found.</summary>
     public static string DecodeByStaticPic(Texture2D tex)
