@@ -9,6 +9,7 @@ namespace Tests.CyneRaScenes
         [Fact]
         public void WithNoCameraDeviceTheCameraCountsAsUnavailableButChecked()
         {
+            UnityEngine.WebCamTexture.NextPicture = "";
             CameraPermission.isCameraAvailable = true;
             CameraPermission.hasCheckedCameraPermission = false;
             CameraPermission.RequestWindowsCameraPersmission();
