@@ -39,8 +39,9 @@ namespace Player
             var panel = start != null ? Get(start, "arPanel") as Component : null;
             if (panel != null)
             {
-                foreach (var button in new[] { "scanButton", "pauseButton", "editButton" })
-                    TrySet(panel, button, EditorNotes.ThemedButton(button, panel.transform, "default", "pause", "play", "disabled"));
+                // Each button with the looks the panel gives it: pause shows pause or play, edit shows edit or view.
+                foreach (var (button, themes) in new[] { ("scanButton", new[] { "default" }), ("pauseButton", new[] { "pause", "play" }), ("editButton", new[] { "edit", "view" }) })
+                    TrySet(panel, button, EditorNotes.ThemedButton(button, panel.transform, themes));
                 var toggleType = Find("CyneRa.Legacy.METoggle");
                 if (toggleType != null)
                 {
@@ -49,6 +50,27 @@ namespace Player
                     TrySet(panel, "activeToggle", toggle);
                 }
                 SceneReferences.Fill(panel, 1);
+                // Doozy's view of the AR panel: hidden until the game event ShowAR shows it, HideAR hides it.
+                panel.gameObject.SetActive(false);
+                foreach (var (name, show) in new[] { ("ShowAR", true), ("HideAR", false) })
+                {
+                    var listener = root.gameObject.AddComponent<Doozy.Engine.GameEventListener>();
+                    listener.GameEvent = name;
+                    listener.Event.AddListener(() => panel.gameObject.SetActive(show));
+                }
+            }
+
+            // The editor's tabs (tools, workspace, challenge, presentation, AR) switch its side panel.
+            var designs = Find("CyneRa.Legacy.DesignManager") is System.Type designsType ? (Component)Object.FindObjectOfType(designsType) : null;
+            var tabType = Find("CyneRa.Legacy.DesignManager+TabType");
+            foreach (var (field, tab) in new[] { ("toolsTabButton", "Tools"), ("workspaceTabButton", "Workspace"), ("challengeTabButton", "Challenge"),
+                                                 ("presentationTabButton", "Presentation"), ("arTabButton", "AR") })
+            {
+                if (start == null || designs == null || !(Get(start, field) is UIButton button) || button.onClick.Count > 0) continue;
+                var select = new EventDelegate((MonoBehaviour)designs, "SetVisibleTab");
+                select.parameters[0].value = System.Enum.Parse(tabType, tab);
+                select.parameters[1].value = true;
+                button.onClick.Add(select);
             }
 
             // The set-up popup: the disclaimer with its "don't show again" toggle, the banner that says what to do, next.

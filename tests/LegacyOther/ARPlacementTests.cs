@@ -15,8 +15,17 @@ namespace Tests.LegacyOther
             ARSession.SetAvailability(ARSessionState.Unsupported);
             EditorScenes.Open();
             EngineLoop.Frames(3);
-
             Assert.False(ARManager.Instance.isARSupported);
+            EditorScenes.NewDesign();
+
+            // The editor's AR tab shows the AR panel, which says AR isn't available here and offers no scan.
+            Player.Commands.Run("click StartRoot/arTabButton");
+            EngineLoop.Frames(2);
+            var panel = ReferenceManagerStart.Instance.arPanel;
+            Assert.True(panel.gameObject.activeInHierarchy, EditorScenes.Report());
+            Assert.True(panel.arFeaturesMessage.activeSelf);
+            Assert.False(panel.scanButton.gameObject.activeSelf);
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
         [Fact]

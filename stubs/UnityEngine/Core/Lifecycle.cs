@@ -99,6 +99,15 @@ namespace UnityEngine
             foreach (var child in go.transform.Children.ToList()) Activate(child.gameObject);
         }
 
+        /// <summary>After a scene build: what the builder hid or disabled in the scenes already loaded gets its OnDisable, as at once in Unity.</summary>
+        internal static void Settle(GameObject go)
+        {
+            if (!go.activeInHierarchy) { Deactivate(go); return; }
+            foreach (var mb in go.ComponentList.OfType<MonoBehaviour>().ToList())
+                if (!mb.enabled) Disable(mb);
+            foreach (var child in go.transform.Children.ToList()) Settle(child.gameObject);
+        }
+
         static void Deactivate(GameObject go)
         {
             foreach (var mb in go.ComponentList.OfType<MonoBehaviour>().ToList())

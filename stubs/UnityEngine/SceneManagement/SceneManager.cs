@@ -129,8 +129,8 @@ namespace UnityEngine.SceneManagement
             {
                 ScriptableObject.WakeWaiting();
                 foreach (var root in data.Roots.ToList()) Lifecycle.Activate(root);
-                // What the builder added to objects of the scenes already loaded wakes too, as Unity wakes a component on add.
-                foreach (var root in AllRoots()) Lifecycle.Activate(root);
+                // What the builder added to, hid or disabled in the scenes already loaded wakes or goes to sleep too, as at once in Unity.
+                foreach (var root in AllRoots()) { Lifecycle.Settle(root); Lifecycle.Activate(root); }
             }
             Time.LevelLoadTime = Time.time;
             sceneLoaded?.Invoke(scene, mode);
