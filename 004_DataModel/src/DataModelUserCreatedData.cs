@@ -401,7 +401,7 @@ namespace DataModel
         [ProtoEnum] DIFFERENCE = Subtract, [ProtoEnum] Difference = Subtract, [ProtoEnum] Empty = None,
         [ProtoEnum] Flat = 35, [ProtoEnum] INTERSECT = Intersect, [ProtoEnum] INTERSECTION = Intersect,
         [ProtoEnum] Intersection = Intersect, [ProtoEnum] MCUT_SUBTRACT_V2 = UsingMCut,
-        [ProtoEnum] MCUT_SUBTRACT_V3 = UsingMCutOrderedResults, [ProtoEnum] MCUT_SUBTRACT_V4 = UsingMCutImprovedV1, [ProtoEnum] NONE = None,
+        [ProtoEnum] MCUT_SUBTRACT_V3 = 56, [ProtoEnum] MCUT_SUBTRACT_V4 = 57, [ProtoEnum] NONE = None,
         [ProtoEnum] Null = None, [ProtoEnum] Round = 44, [ProtoEnum] SUBTRACT = Subtract,
         [ProtoEnum] SUBTRACTION = Subtract, [ProtoEnum] SubtractForMCut = Subtract,
         [ProtoEnum] SubtractHighestSolid = Subtract, [ProtoEnum] Subtraction = Subtract, [ProtoEnum] UNION = 50,

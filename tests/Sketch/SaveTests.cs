@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J61, J65: a sketch design saved with the shortcut opens again in the loader's three modes (its picture, its STL export, editing) with its surface sketch and its solid.</summary>
+    /// <summary>J61, J65: a sketch design, with a bevelled edge, saved with the shortcut opens again in the loader's three modes (its picture, its STL export, editing) with its surface sketch and its solid.</summary>
     public class SaveTests
     {
         static SolidShape Solid() { return Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>()); }
@@ -18,9 +18,18 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
+            // Its top front edge bevelled with the bevel tool's panel.
+            string bevel = SketchHarness.Canvas + "StereoView/ToolBarLeft/BevelPanel/";
+            SketchHarness.ToolButton(SketchStateType.Bevel);
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            SketchHarness.Click(new Vector3(0, 2, -1));
+            SketchHarness.Line("type " + bevel + "_amountInputField 0.5");
+            SketchHarness.Line("click " + bevel + "ApplyRow/applyButton");
+            Assert.True(EngineLoop.RunUntil(() => DrawingManager.CurrentSketchState == SketchStateType.Move3DShape, 600), SketchHarness.Dump());
+            int bevelledTriangles = Solid().AttachedMeshFilter.sharedMesh.triangles.Length / 3;
             SketchHarness.Shortcut(KeyCode.S);
             var design = DrawingManager.SketchDesignDataHandler.LoadedDesign;
-            Assert.Single(design.shapeList);
+            Assert.Equal(2, design.shapeList.Count);
             Assert.NotEmpty(design.SketchSurfaceMeshes);
             SketchHarness.Close(true);
             Assert.False(DrawingManager.IsAdvanceModuleActive);
@@ -36,13 +45,14 @@ namespace Tests.Sketch
             DesignManager.Instance.selectedDesign = design;
             STLExportService.Instance.StartUserSTLExportProcess(design);
             Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(stl) && !UnityEngine.SceneManagement.SceneManager.GetSceneByName(Player.AdvanceModuleScene.Name).isLoaded, 900), SketchHarness.Dump());
-            Assert.Equal(12, System.BitConverter.ToInt32(System.IO.File.ReadAllBytes(stl), 80));
+            Assert.Equal(bevelledTriangles, System.BitConverter.ToInt32(System.IO.File.ReadAllBytes(stl), 80));
             EngineLoop.Frames(30);
 
             // The gallery's open button: the design opens for editing.
             SketchHarness.Open(design);
             Assert.True(DrawingManager.IsAdvanceModuleActive);
             Assert.Equal(2f, ModellingTests.WorldBounds(Solid()).size.y, 2);
+            Assert.Equal(bevelledTriangles, Solid().AttachedMeshFilter.sharedMesh.triangles.Length / 3);
             var surface = DrawingManager.DefaultPlaneSurfaces[0];
             Assert.Equal(4, surface.SurfaceData.SurfaceConstraintGraph.NodePoints.Count);
         }
