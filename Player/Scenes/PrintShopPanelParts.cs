@@ -9,7 +9,7 @@ namespace Player
 {
     /// <summary>
     /// The widgets of the editor's print shop panel (PrintShopPanel), as its prefab holds them: one child per
-    /// serialized field, and on each of its theme buttons (MEButtonUGUI) the themes the panel switches between.
+    /// serialized field, and on each of its theme buttons (MEButtonUGUI) the themes the panel switches between; its check button runs the print check.
     /// </summary>
     public static class PrintShopPanelParts
     {
@@ -23,12 +23,16 @@ namespace Player
             {
                 if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
                 var child = MakeUI(field.Name, panel.transform);
-                if (field.FieldType == typeof(GameObject)) field.SetValue(panel, child);
+                // (The cut-off info button shows its "?" in a label.)
+                if (field.FieldType == typeof(GameObject)) { field.SetValue(panel, child); if (field.Name == "cutOffInfoButton") MakeUI("Label", child.transform).AddComponent<TextMeshProUGUI>(); }
                 else if (field.FieldType == typeof(TextMeshProUGUI)) field.SetValue(panel, child.AddComponent<TextMeshProUGUI>());
                 else if (field.FieldType == typeof(Image)) field.SetValue(panel, child.AddComponent<Image>());
                 else if (buttonType != null && field.FieldType == buttonType) field.SetValue(panel, ThemeButton(child, buttonType));
                 else UnityEngine.Object.Destroy(child);
             }
+            // The check button runs the print check.
+            if (Get(panel, "checkButton") is Component check)
+                check.GetComponent<Button>().onClick.AddListener(() => panel.GetType().GetMethod("OnCheckButtonPressed").Invoke(panel, null));
         }
 
         static Component ThemeButton(GameObject go, Type buttonType)

@@ -326,6 +326,19 @@ namespace Player
             // (The gallery's selection and current tab are set at run time: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery" } : new string[0]);
+            // The editor's undo and redo buttons undo and redo the design's last step.
+            if (references != null)
+                foreach (var (button, clickType) in new[] { ("undoButton", "Undo"), ("redoButton", "Redo") })
+                    ClickEvent(((Component)Get(references, button)).gameObject, clickType);
+            // The editor's tab buttons each show their tab (tools, workspace, AR, presentation, challenge, print shop).
+            if (references != null && designs != null)
+                foreach (var (button, tab) in new[] { ("toolsTabButton", "Tools"), ("workspaceTabButton", "Workspace"), ("arTabButton", "AR"),
+                                                      ("presentationTabButton", "Presentation"), ("challengeTabButton", "Challenge"), ("printShopTab", "PrintShop") })
+                {
+                    var show = new EventDelegate((MonoBehaviour)designs, "EditorTabButtonPressed");
+                    show.parameters[0].value = tab;
+                    ((UIButton)Get(references, button)).onClick.Add(show);
+                }
             // The home page camera draws the NGUI home page, the UI bars camera its top and bottom bars.
             if (references != null)
                 foreach (var camera in new[] { "homePageCamera", "uiBarsHomeScreenCamera" }) Add(((Component)Get(references, camera)).gameObject, "UICamera");

@@ -15,7 +15,6 @@ namespace Tests.CyneRaScenes
         static PrintCheckFSM OpenWithCubesAt(params Vector3[] positions)
         {
             Tests.LegacyEditor.EditorScenes.Open();
-            Player.PrintShopPanelParts.Fill(PrintCheckFSM.Instance.printPanel);
             Tests.LegacyEditor.EditorScenes.NewDesign();
             foreach (var position in positions) Tests.LegacyEditor.EditorScenes.AddCube(position);
             return PrintCheckFSM.Instance;
