@@ -255,6 +255,27 @@ namespace Player
                                          "IT_Gesture" })
                 AddOnce(root.transform, type);
 
+            // The 3D text: the font store with its font (DejaVu Sans, shipped in Resources/Fonts), the object TTF Text builds the
+            // text's mesh on, the new-text button and the text field, whose edits change the text shape.
+            var textPanelType = Find("CyneRa.Legacy.TextPanelState");
+            var textPanel = textPanelType != null ? (Component)UnityEngine.Object.FindObjectOfType(textPanelType) : null;
+            if (textPanel != null && TTFTextFontStore.Instance == null)
+            {
+                var store = Make("TTFTextFontStore", root.transform).AddComponent<TTFTextFontStore>();
+                store.embeddedFonts.Add(new TTFTextFontStoreFont { fontid = "DejaVu Sans", fontFile = Resources.Load<TextAsset>("Fonts/DejaVuSans") });
+                TrySet(textPanel, "fontName", "DejaVu Sans");
+                var text3d = Make("Text3d", held.transform);
+                text3d.AddComponent<MeshFilter>();
+                text3d.AddComponent<MeshRenderer>();
+                text3d.AddComponent<TTFText>();
+                TrySet(textPanel, "text3d", text3d);
+                var input = (UnityEngine.UI.InputField)MakeUI("TextInput", textPanel.transform).AddComponent(Find("CyneRa.Legacy.InputFieldME"));
+                input.onValueChanged.AddListener(_ => textPanelType.GetMethod("OnTextChanged").Invoke(textPanel, null));
+                TrySet(textPanel, "inputField", input);
+                var newText = MakeUI("NewTextButton", textPanel.transform).AddComponent<UnityEngine.UI.Button>();
+                newText.onClick.AddListener(() => textPanelType.GetMethod("StartWritingNewText").Invoke(textPanel, null));
+            }
+
             // The shape drawer's cell, copied for each shape of the drawer: the shape's button (OnDragShape: a tap adds the
             // shape to the canvas) with its icon.
             var populateType = Find("CyneRa.Legacy.PopulateAssets");
