@@ -436,6 +436,13 @@ namespace Player
             TrySet(modifyTerrain, "voxelObject", volume);
             TrySet(modifyTerrain, "wireframeVoxelObject", wireframe);
             TrySet(references, "voxelObject", volume.gameObject);
+            // The hitbox round the volume of a new blocker design (40 voxels a side, and the ground layer under it), on the shapes'
+            // layer: a click's ray enters the volume where it meets the hitbox.
+            var hitbox = Make("Hitbox", volume.transform).AddComponent<BoxCollider>();
+            hitbox.center = new Vector3(2f, 2f, 2.05f);
+            hitbox.size = new Vector3(4f, 4f, 4.1f);
+            hitbox.gameObject.layer = LayerMask.NameToLayer("Shapes");
+            TrySet(references, "hitboxCollider", hitbox);
 
             // The notes' world-space prefab and colours.
             EditorNotes.Build(held.transform);

@@ -319,6 +319,7 @@ namespace Player
                     highlights.Add(highlight);
                 }
                 TrySet(references, "paletteButtons", swatches);
+                TrySet(references, "currentColor", swatches[0].transform);
                 TrySet(references, "paletteSelectHighlight", highlights);
             }
 
