@@ -36,6 +36,36 @@ namespace Tests.LegacyEditor
         }
 
 
+        /// <summary>
+        /// As a user starts the editor from the Player's start, offline: a new local user logs in, opens the design tab and the
+        /// free design panel's Shaper button (its drawer then lists the shipped basic shapes).
+        /// </summary>
+        public static void SignInAndStartShaper()
+        {
+            EngineLoop.Reset();
+            // The gesture events are static: the input managers of earlier tests' scenes (destroyed, never unsubscribed) leave them.
+            foreach (var field in typeof(IT_Gesture).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                if (typeof(System.Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
+            Errors.Clear();
+            Application.logMessageReceived -= Collect;
+            Application.logMessageReceived += Collect;
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            EngineLoop.Frames(30);
+            const string login = "Cameras/LoginScreenCamera/LoginUI/";
+            foreach (var line in new[] { "click " + login + "LoginOptionsPanel/LoginButton", "type " + login + "LoginUserPanel/UsernameInput maker", "type " + login + "LoginUserPanel/PasswordInput maker-pw" })
+                Player.Commands.Run(line);
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
+            EngineLoop.RunFor(2f);
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
+            EngineLoop.RunFor(1f);
+            Player.Commands.Run("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 300), Report());
+            EngineLoop.Frames(30);
+            Errors.Clear();
+        }
+
         /// <summary>A new design of the given kind, opened as the home screen's "new design" button opens it.</summary>
         public static DesignInfo NewDesign(EnuDesignType type = EnuDesignType.Shaper)
         {

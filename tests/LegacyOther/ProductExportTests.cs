@@ -50,6 +50,8 @@ namespace Tests.LegacyOther
             Assert.Equal((uint)bytes.Length, System.BitConverter.ToUInt32(bytes, 8));
             var jsonLength = (int)System.BitConverter.ToUInt32(bytes, 12);
             var json = Encoding.UTF8.GetString(bytes, 20, jsonLength);
+            // The design's transform is a node whose children are its shapes.
+            Assert.Contains("\"name\":\"Design\",\"children\":[1,2]", json);
             Assert.Contains("\"name\":\"Red\"", json);
             Assert.Contains("\"name\":\"Blue\"", json);
             Assert.Contains("\"POSITION\"", json);

@@ -1,0 +1,151 @@
+using System.Linq;
+using CyneRa.Legacy;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.LegacyEditor
+{
+    /// <summary>
+    /// J38–J44, J74 through the Player's own input: the shipped shapes picked from the drawer, the manipulation icons pressed and
+    /// dragged with the mouse, the editor's buttons, fields and tabs clicked and typed into.
+    /// </summary>
+    public class EditorInputTests
+    {
+        static Vector3 ScreenOf(GameObject go) { return ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(go.transform.position); }
+
+        static GameObject Icon(ShapeUIType type) { return ShapeManager.Instance.cachedShapeUIs[type]; }
+
+        static void Drag(Vector3 from, Vector3 to)
+        {
+            Input.SetMousePosition(from);
+            EngineLoop.Frame();
+            Input.SetMouseButton(0, true);
+            EngineLoop.Frames(2);
+            for (int i = 1; i <= 8; i++) { Input.SetMousePosition(Vector3.Lerp(from, to, i / 8f)); EngineLoop.Frames(2); }
+            Input.SetMouseButton(0, false);
+            EngineLoop.Frames(10);
+        }
+
+        static void Tap(Vector3 at) { Drag(at, at); }
+
+        /// <summary>A new design with the shipped cube and, stacked on it, the shipped cylinder (selected), both from the drawer.</summary>
+        static ViewShape CubeAndCylinder()
+        {
+            EditorScenes.SignInAndStartShaper();
+            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+            EngineLoop.Frames(30);
+            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/001");
+            EngineLoop.Frames(30);
+            return ShapeManager.Instance.selectedShapes.Single().GetComponent<ViewShape>();
+        }
+
+        [Fact]
+        public void ShapesFromTheDrawerMoveWithTheMouseAndTheUndoButtonTakesTheMoveBack()
+        {
+            var cylinder = CubeAndCylinder();
+            Assert.Equal(new[] { "Cube", "Cylinder" }, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>().dataModelMesh.meshName));
+            var before = cylinder.transform.position;
+
+            var grip = ScreenOf(Icon(ShapeUIType.MoveIcon));
+            int steps = ShapeManager.Instance.shapeCanvas.undoStates.Count;
+            Drag(grip, grip + new Vector3(300, 0, 0));
+            Assert.True(cylinder.transform.position.x - before.x > 10f, EditorScenes.Report());
+            Assert.Equal(steps + 1, ShapeManager.Instance.shapeCanvas.undoStates.Count);
+
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(10);
+            Assert.Equal(before, cylinder.transform.position);
+            Player.Commands.Run("click StartRoot/redoButton");
+            EngineLoop.Frames(10);
+            Assert.True(cylinder.transform.position.x - before.x > 10f);
+        }
+
+        [Fact]
+        public void RaisingShearingAndExtrudingFollowTheMouse()
+        {
+            var cylinder = CubeAndCylinder();
+            var start = cylinder.transform.position;
+            var raise = ScreenOf(Icon(ShapeUIType.RaiseIcon));
+            Drag(raise, raise + new Vector3(0, -60, 0));
+            Assert.True(Mathf.Abs(cylinder.transform.position.z - start.z) > 2f, "raise: " + cylinder.transform.position + EditorScenes.Report());
+
+            var size = cylinder.GetWorldBounds().size;
+            var extrude = ScreenOf(Icon(ShapeUIType.ExtrudeIcon));
+            Drag(extrude, extrude + new Vector3(0, 60, 0));
+            Assert.NotEqual(size.z, cylinder.GetWorldBounds().size.z, 1);
+
+            size = cylinder.GetWorldBounds().size;
+            var shear = ScreenOf(Icon(ShapeUIType.ShearIcon));
+            Drag(shear, shear + new Vector3(-60, 0, 0));
+            Assert.NotEqual(size, cylinder.GetWorldBounds().size);
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
+        [Fact]
+        public void APreciseWidthTypedInTheSizePanelResizesAndAnEmptyOneChangesNothing()
+        {
+            var cylinder = CubeAndCylinder();
+            DimensionsManager.Instance.UsingImperialSystem = false;
+            Tap(ScreenOf(Icon(ShapeUIType.ScaleIcon)));
+            const string panel = "EditorRoot/PrecisionToolUIManager/PrecisionAnchor/DimensionPanel/AnchorRoot/";
+
+            Player.Commands.Run("type " + panel + "_inputX 60");
+            EngineLoop.Frames(5);
+            Assert.Equal(60f, cylinder.GetWorldBounds().size.x, 1);
+            int steps = ShapeManager.Instance.shapeCanvas.undoStates.Count;
+
+            Player.Commands.Run("type " + panel + "_inputY");
+            EngineLoop.Frames(5);
+            Assert.Equal(40f, cylinder.GetWorldBounds().size.y, 1);
+            Assert.Equal(steps, ShapeManager.Instance.shapeCanvas.undoStates.Count);
+        }
+
+        [Fact]
+        public void TheShapeMenuCopiesFlipsAndTurnsSnappingOn()
+        {
+            CubeAndCylinder();
+            Tap(ScreenOf(Icon(ShapeUIType.MenuIcon)));
+            EngineLoop.Frames(60);
+
+            Tap(ScreenOf(Icon(ShapeUIType.DuplicateIcon)));
+            Assert.Equal(3, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count);
+            var copy = ShapeManager.Instance.selectedShapes.Single();
+            Tap(ScreenOf(Icon(ShapeUIType.FlipIcon)));
+            Assert.Equal(-1f, copy.transform.localScale.x);
+            Tap(ScreenOf(Icon(ShapeUIType.SnappingIcon)));
+            Assert.True(ShapeManager.Instance.SnappingActive, EditorScenes.Report());
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
+        [Fact]
+        public void TypedTextBecomesAShapeBuiltFromTheFontsGlyphOutlines()
+        {
+            EditorScenes.SignInAndStartShaper();
+
+            Player.Commands.Run("click EditorRoot/TextPanelState/NewTextButton");
+            EngineLoop.Frames(30);
+            Player.Commands.Run("type EditorRoot/TextPanelState/TextInput Hi");
+            EngineLoop.Frames(30);
+
+            var text = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single().GetComponent<ViewShape>();
+            Assert.Equal("Hi", text.dataModelShape.modelBase.text);
+            var glyphs = TextPanelState.Instance.text3d.GetComponent<TTFText>().outlines;
+            Assert.Equal(2, glyphs.Length);
+            // The "H" is one closed boundary, the "i" two (its stem and its dot).
+            Assert.Equal(new[] { 1, 2 }, glyphs.Select(g => g.boundaries.Count));
+            Assert.True(text.meshForDisplay.vertexCount > 24, EditorScenes.Report());
+        }
+
+        [Fact]
+        public void ThePrintShopTabsCheckButtonScoresTheDesign()
+        {
+            CubeAndCylinder();
+            Player.Commands.Run("click StartRoot/printShopTab");
+            EngineLoop.Frames(5);
+            Player.Commands.Run("click EditorRoot/PrintCheckFSM/PrintShopPanel/checkButton");
+            Assert.True(EngineLoop.RunUntil(() => CyneRa.PrintCheck.PrintCheckFSM.Instance.CurrentPrintCheckState == CyneRa.PrintCheck.PrintCheckStateType.Complete, 900), EditorScenes.Report());
+            var score = Player.Commands.FindPath("EditorRoot/PrintCheckFSM/PrintShopPanel/printScoreText").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.False(string.IsNullOrEmpty(score.text));
+        }
+    }
+}
