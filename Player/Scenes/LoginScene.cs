@@ -214,10 +214,40 @@ namespace Player
             TrySet(settings, "buttonLogout", logout.GetComponent<UIButton>());
             Button("DeleteAccountButton", page.transform, settings, "DeleteAccountButtonPopup");
             Button("SaveLogButton", page.transform, settings, "ShowSaveLogPopup");
+            ReportPanel(page.transform);
             var languages = MakeUI("LanguageList", page.transform).AddComponent(Find("CyneRa.Legacy.UIPopupListEx"));
             ((List<string>)Get(languages, "items")).AddRange(new[] { "English (UK)", "English (US)", "Chinese (Simplified) (中文)", "Chinese (Traditional) (中文)", "Japanese (日本人)", "Korean (한국인)", "Persian (ف)", "Ukrainian (українська)", "Spanish (Española)" });
             ((List<EventDelegate>)Get(languages, "onChange")).Add(new EventDelegate((MonoBehaviour)settings, "OnLanguageOptionChanged"));
             TrySet(settings, "languageList", languages);
+        }
+
+        /// <summary>
+        /// The teacher's student report (offered in the UAE regions to a teacher with a password): its button (idle and loading
+        /// looks), the dialogue (student and content lists, the teacher's password, download and cancel) and the wrong-password panel.
+        /// </summary>
+        static void ReportPanel(Transform page)
+        {
+            var go = MakeUI("ReportGenerator", page, false);
+            var report = Add(go, "CyneRa.Legacy.ReportGenerator");
+            if (report == null) return;
+            var listType = Find("CyneRa.Legacy.UIPopupListEx");
+            var button = MakeUI("ExportReportButton", go.transform);
+            TrySet(report, "NotLoading", Button("NotLoading", button.transform, report, "ShowDialogue"));
+            TrySet(report, "Loading", MakeUI("Loading", button.transform, false));
+            var dialogue = MakeUI("DownloadDialoguePanel", go.transform, false);
+            TrySet(report, "DownloadDialoguePanel", dialogue);
+            TrySet(report, "StudentDropdown", MakeUI("StudentDropdown", dialogue.transform).AddComponent(listType));
+            var content = MakeUI("ContentDropdown", dialogue.transform).AddComponent(listType);
+            ((List<string>)Get(content, "items")).AddRange(new[] { "All designs", "Curriculum challenges" });
+            TrySet(report, "ContentDropdown", content);
+            TrySet(report, "TeacherPassword", MakeInput("TeacherPassword", dialogue.transform, null, null, null));
+            Button("DownloadButton", dialogue.transform, report, "GenerateReport");
+            Button("CancelButton", dialogue.transform, report, "ClearDialogue");
+            var error = MakeUI("DownloadErrorPanel", go.transform, false);
+            Button("OkButton", error.transform, report, "ClearError");
+            TrySet(report, "DownloadErrorPanel", error);
+            TrySet(report, "UIBlocker", MakeUI("UIBlocker", go.transform, false));
+            go.SetActive(true);
         }
 
         public static void Build(Scene scene)
@@ -274,7 +304,9 @@ namespace Player
                                          // The desktop input (keys, world clicks: the login screen guards them too) and what it asks each frame.
                                          "CyneRa.Legacy.DesktopInputManager", "CyneRa.Legacy.GameMaker", "CyneRa.Legacy.MeshImporter", "CyneRa.Legacy.ShapeCapture",
                                          // The notes' manager, whose note mesh the shipped meshes are checked against as MakerAssets loads them.
-                                         "CyneRa.Legacy.AnnotationsManager" })
+                                         "CyneRa.Legacy.AnnotationsManager",
+                                         // The teacher's password (the student report asks for it).
+                                         "CyneRa.Legacy.TeacherPasswordAccess" })
                 Add(Make(type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");
             TrySet(social, "connectionTestURLs", new List<string>());
@@ -334,6 +366,15 @@ namespace Player
             TrySet(login, "loginButtonsC", send);
             TrySet(login, "loginDummyButtonsC", dummies);
             TrySet(login, "loginButtons", sso);
+            // The UAE regions' sign-in button rows (the regions' own services are laid out from each row's first button).
+            var uaeRows = new List<GameObject>();
+            foreach (var panel in panels)
+            {
+                var row = MakeUI("LoginButtonsUAE", panel.transform, false);
+                MakeUI("FirstButton", row.transform);
+                uaeRows.Add(row);
+            }
+            TrySet(login, "loginButtonsUAE", uaeRows);
             TrySet(login, "createNewButtonOnLogin", MakeUI("CreateNewButtonOnLogin", loginRoot.transform));
             // The panel shown while the QR login's scanner scans, with its cancel button.
             var qrPanel = MakeUI("QRPanel", loginRoot.transform, false);
