@@ -312,6 +312,10 @@ namespace Player
             TrySet(social, "connectionTestURLs", new List<string>());
             var handler = Add(Make("HandleSocialEvents", managers.transform), "CyneRa.Legacy.HandleSocialEvents");
 
+            // Push messages (Firebase) and the router that queues the design an opened notification names for after the login.
+            var firebase = Add(Make("FirebaseManager", managers.transform), "CyneRa.Legacy.FirebaseManager");
+            var router = Add(firebase.gameObject, "CyneRa.Notifications.AndroidPushNotificationRouter");
+
             // The home menu (tabs, top bar) is shown over both scenes; the connection test updates it before the home scene opens.
             var homeMenu = Add(MakeUI("HomeMenu", popupsCamera.transform), "CyneRa.Legacy.HomeMenu");
             // Its top bar (shown once logged in): the five tabs, each opening its screen.
@@ -333,6 +337,8 @@ namespace Player
             var loginRoot = MakeUI("LoginUI", loginCamera.transform);
             // LoginManager itself stays active when the login screen hides: replies come to it after the login too (a sync's login).
             var login = Add(Make("LoginManager", managers.transform), "CyneRa.Legacy.LoginManager");
+            TrySet(router, "_firebaseManager", firebase);
+            TrySet(router, "_loginManager", login);
             var panels = new[] { MakeUI("LoginOptionsPanel", loginRoot.transform), MakeUI("LoginOptionsPanelSmall", loginRoot.transform, false) };
             TrySet(login, "loginOptionFirstPanels", panels);
             TrySet(login, "loginOrNewPanel", panels[0]);
@@ -682,6 +688,8 @@ namespace Player
                 var bar = MakeUI("NewsScrollBar", modal.transform).AddComponent<UIScrollBar>();
                 scroll.verticalScrollBar = bar;
                 TrySet(news, "newsModal", modal);
+                // Its close button (closing tells the server the news was seen).
+                Button("CloseButton", modal.transform, news, "CloseNewsModal");
                 TrySet(news, "newsItemGrid", MakeUI("Grid", view.transform).AddComponent<UIGrid>().gameObject);
                 TrySet(news, "newsScrollBar", bar.gameObject);
                 var item = Add(MakeUI("NewsItem", prefabs.transform), "CyneRa.Legacy.NewsItem");

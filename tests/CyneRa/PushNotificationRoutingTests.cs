@@ -8,24 +8,18 @@ using Xunit;
 namespace Tests.CyneRaScenes
 {
     /// <summary>
-    /// J80: a push notification the user opened with a design uid queues that design's load after login. DRAFT until FirebaseManager and LoginManager compile. FirebaseManager's own
+    /// J80: a push notification the user opened with a design uid queues that design's load after login. FirebaseManager's own
     /// OnMessageReceived is empty in this source (no Firebase here), so the test raises its
     /// OnPushNotificationMessageReceived event as the messaging service's handler would.
     /// </summary>
     public class PushNotificationRoutingTests
     {
+        /// <summary>The app as the Player starts it: the login scene holds the push messages' manager and the router.</summary>
         static (FirebaseManager firebase, LoginManager login) Setup()
         {
-            EngineLoop.Reset();
-            var go = new GameObject("Managers");
-            go.SetActive(false);
-            var firebase = go.AddComponent<FirebaseManager>();
-            var login = go.AddComponent<LoginManager>();
-            var router = go.AddComponent<AndroidPushNotificationRouter>();
-            Player.SceneBuilder.Set(router, "_firebaseManager", firebase);
-            Player.SceneBuilder.Set(router, "_loginManager", login);
-            go.SetActive(true);
-            return (firebase, login);
+            Tests.LegacySocial.LegacyScenes.BootToHome();
+            var router = Object.FindObjectOfType<AndroidPushNotificationRouter>();
+            return ((FirebaseManager)Player.SceneBuilder.Get(router, "_firebaseManager"), LoginManager.Instance);
         }
 
         static void Raise(FirebaseManager firebase, FirebaseMessage message)

@@ -15,15 +15,11 @@ namespace Tests.CyneRaScenes
     /// <summary>J79: the start scene's popups open from their buttons and events, work their pages and close, freeing the screen.</summary>
     public class StartScenePopupTests
     {
+        /// <summary>The app as the Player starts it, up to the home screen; the invisible blocker the popups hold while open.</summary>
         static GameObject Setup()
         {
-            EngineLoop.Reset();
-            Player.Scenes.Register();
-            var references = new GameObject("ReferenceManagerSplash").AddComponent<ReferenceManagerSplash>();
-            references.uiBlockerInvisible = new GameObject("UIBlockerInvisible");
-            references.uiBlockerInvisible.SetActive(false);
-            EngineLoop.Frames(1);
-            return references.uiBlockerInvisible;
+            Tests.LegacySocial.LegacyScenes.BootToHome();
+            return ReferenceManagerSplash.Instance.uiBlockerInvisible;
         }
 
         static void Press(UIPopup popup, string button)
@@ -38,7 +34,7 @@ namespace Tests.CyneRaScenes
         public void KeysToSuccessOpensOnItsButtonPagesThroughTheKeysAndClosesOnTheTick()
         {
             var blocker = Setup();
-            new GameObject("KeysToSuccessButton").AddComponent<KeysToSuccessButtonHolder>().ShowKeysToSuccessPopup();
+            Player.Commands.Click("StartRoot/PopupButtons/KeysToSuccessButton");
             EngineLoop.Frames(2);
 
             var popup = UIPopup.LastShownPopup;
@@ -64,7 +60,7 @@ namespace Tests.CyneRaScenes
         public void TheInputPopupAsksForTheMouseKindAndKeepsTheChoice()
         {
             var blocker = Setup();
-            new GameObject("ChangeInputButton").AddComponent<ChangeInputButtonHolder>().ShowChangeInput();
+            Player.Commands.Click("StartRoot/PopupButtons/ChangeInputButton");
             EngineLoop.Frames(2);
             var popup = UIPopup.LastShownPopup;
             Assert.IsType<ChangeInputPopup>(popup);
@@ -85,13 +81,12 @@ namespace Tests.CyneRaScenes
         public void TheTermsPopupShowsTheCompetitionsTermsAsANumberedListAndClosesOnItsButton()
         {
             var blocker = Setup();
-            var competition = new GameObject("Competition").AddComponent<Competition>();
-            competition.currentCompetitionDetails = new CompetitionDetails
+            Competition.Instance.currentCompetitionDetails = new CompetitionDetails
             {
                 termsAndConditions = "Terms and Conditions: 1. Entries must be your own work. 2. One entry a person. Full terms: https://example.org/terms",
                 termsUrl = "https://example.org/terms",
             };
-            new GameObject("TermsButton").AddComponent<TermsAndConditionsButtonHolder>().ShowTermsAndConditionsPopup();
+            Player.Commands.Click("StartRoot/PopupButtons/TermsAndConditionsButton");
             EngineLoop.Frames(2);
 
             var popup = UIPopup.LastShownPopup;
@@ -171,18 +166,14 @@ namespace Tests.CyneRaScenes
             Tests.Planet.PlanetSceneFixture.BootToHome();
             var snapshot = new Texture2D(4, 4);
             DesignManager.Instance.selectedDesign = new DesignInfo { globalUID = "D-1", title = "Tower", snapshotTexture = snapshot };
-            // The home's review button, as the start scene holds it: the holder and its (NGUI) button as first child.
-            var holder = new GameObject("AIReviewButton");
-            holder.SetActive(false);
-            var button = new GameObject("Button").AddComponent<UIButtonSelectable>();
-            button.transform.SetParent(holder.transform, false);
-            holder.AddComponent<AIReviewButtonHolder>();
-            holder.SetActive(true);
-            Assert.False(button.gameObject.activeSelf);
+            // The selected design's screen holds the review button, hidden until a review arrives.
+            DesignManager.Instance.selectedGalleryItemRoot.SetActive(true);
+            var button = DesignManager.Instance.selectedGalleryItemRoot.transform.Find("AIReviewButton/Button").gameObject;
+            Assert.False(button.activeSelf);
 
             CyneRa.Utilities.ME_EventService.TriggerEvent("ME_TriggerAIREviewButton", new CustomEventData { GenericData = ("Strong base, add a roof.", "2024-03-02 10:00") });
-            Assert.True(button.gameObject.activeSelf);
-            EventDelegate.Execute(button.onClick);
+            Assert.True(button.activeSelf);
+            Player.Commands.Click("StartRoot/Gallery/SelectedGalleryItem/AIReviewButton/Button");
             EngineLoop.Frames(2);
 
             var popup = UIPopup.LastShownPopup;
@@ -201,8 +192,7 @@ namespace Tests.CyneRaScenes
         public void TheCompetitionReminderCountsDownToTheEndAndItsTickLetsTheFinishGoOn()
         {
             var blocker = Setup();
-            var competition = new GameObject("Competition").AddComponent<Competition>();
-            competition.currentCompetitionDetails = new CompetitionDetails { end_time = System.DateTime.UtcNow.AddDays(3).AddHours(5).AddMinutes(30) };
+            Competition.Instance.currentCompetitionDetails = new CompetitionDetails { end_time = System.DateTime.UtcNow.AddDays(3).AddHours(5).AddMinutes(30) };
             bool finished = false;
             // As the finish panel opens it after the entry is submitted.
             Custom.Tool.PopupGenerator.ShowViewPopup("CompetitionReminderPopup", (System.Action)(() => finished = true));

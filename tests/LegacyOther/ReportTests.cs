@@ -34,28 +34,21 @@ namespace Tests.LegacyOther
             return root;
         }
 
-        /// <summary>The export is offered in the UAE regions to a teacher with a password.</summary>
+        /// <summary>
+        /// The export is offered in the UAE regions to a teacher with a password (an install's config gives both): the report
+        /// panel of the settings page, as the login scene holds it, shown with the page.
+        /// </summary>
         static ReportGenerator ReportPanel()
         {
             SocialManager.Instance.activeRegion = EnuRegion.UAE;
-            SocialManager.Instance.teacherPIN = SocialManager.Instance.GetMd5Hash(Pin).ToUpper();
-            new GameObject("TeacherPasswordAccess").AddComponent<TeacherPasswordAccess>();
-            var go = new GameObject("ReportGenerator");
-            go.SetActive(false);
-            var report = go.AddComponent<ReportGenerator>();
-            report.StudentDropdown = new GameObject("StudentDropdown").AddComponent<UIPopupListEx>();
-            report.ContentDropdown = new GameObject("ContentDropdown").AddComponent<UIPopupListEx>();
-            Player.SceneReferences.Fill(report);
-            // The export button (its idle and loading looks) sits in the teacher's settings, apart from the dialogue.
-            var button = new GameObject("ExportReportButton").transform;
-            report.NotLoading.transform.SetParent(button);
-            report.Loading.transform.SetParent(button);
-            report.ContentDropdown.AddItem("All designs");
-            report.ContentDropdown.AddItem("Curriculum challenges");
-            go.SetActive(true);
+            TeacherPasswordAccess.Instance.password = SocialManager.Instance.GetMd5Hash(Pin).ToUpper();
+            UserSettings.Instance.profileMasterPanel.SetActive(true);
+            UserSettings.Instance.settingsSettings.SetActive(true);
             EngineLoop.Frames(2);
-            return report;
+            return UserSettings.Instance.settingsSettings.GetComponentInChildren<ReportGenerator>();
         }
+
+        const string Panel = "Cameras/PopupsCamera/ProfileMasterPanel/SettingsSettings/ReportGenerator/";
 
         static string OutputFolder()
         {
@@ -73,12 +66,12 @@ namespace Tests.LegacyOther
             var folder = OutputFolder();
 
             Assert.True(report.NotLoading.transform.parent.gameObject.activeSelf);
-            report.ShowDialogue();
+            Player.Commands.Run("click " + Panel + "ExportReportButton/NotLoading");
             Assert.Contains("Ada Lovelace (pupil)", report.StudentDropdown.items);
             report.StudentDropdown.value = "Ada Lovelace (pupil)";
-            report.TeacherPassword.value = Pin;
-            Crosstales.FB.FileBrowser.NextSelectedPath = folder;
-            report.GenerateReport();
+            Player.Commands.Run("type " + Panel + "DownloadDialoguePanel/TeacherPassword " + Pin);
+            Player.Commands.Run("file " + folder);
+            Player.Commands.Run("click " + Panel + "DownloadDialoguePanel/DownloadButton");
             Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(folder, "*.html").Length == 1 && File.ReadAllText(Directory.GetFiles(folder, "*.html")[0]).Contains("</html>"), 600), EditorScenes.Report());
 
             var file = Assert.Single(Directory.GetFiles(folder, "*.html"));
@@ -101,15 +94,15 @@ namespace Tests.LegacyOther
             var report = ReportPanel();
             var folder = OutputFolder();
 
-            report.ShowDialogue();
-            report.TeacherPassword.value = "0000";
-            Crosstales.FB.FileBrowser.NextSelectedPath = folder;
-            report.GenerateReport();
+            Player.Commands.Run("click " + Panel + "ExportReportButton/NotLoading");
+            Player.Commands.Run("type " + Panel + "DownloadDialoguePanel/TeacherPassword 0000");
+            Player.Commands.Run("file " + folder);
+            Player.Commands.Run("click " + Panel + "DownloadDialoguePanel/DownloadButton");
             EngineLoop.Frames(30);
 
             Assert.True(report.DownloadErrorPanel.activeSelf);
             Assert.Empty(Directory.GetFiles(folder));
-            Crosstales.FB.FileBrowser.NextSelectedPath = "";
+            Player.Commands.Run("file");
             Directory.Delete(folder, true);
         }
     }

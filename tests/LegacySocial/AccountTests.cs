@@ -27,8 +27,11 @@ namespace Tests.LegacySocial
             // The login reply filled the profile.
             Assert.Equal("I make rockets", settings.descriptionInput.value);
 
-            settings.descriptionInput.value = "I make robots";
-            settings.SaveProfileSettings();
+            // The me tab's profile page: the description typed there is saved when the page closes.
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonProfile");
+            LegacyScenes.Line("type " + LegacyScenes.Profile + "ProfileSettings/DescriptionInput I make robots");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileSettings/DoneButton");
             var profile = LegacyScenes.WaitForCall(_server, "SetUserInfo").Form;
             Assert.Equal("I make robots", profile["Description"]);
             Assert.Equal("3", profile["option"]);
@@ -79,17 +82,20 @@ namespace Tests.LegacySocial
             LegacyScenes.LoginOnline();
             var settings = UserSettings.Instance;
 
-            settings.DeleteAccountButtonPopup();
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/DeleteAccountButton");
             var popup = settings.popupDeleteAccount;
-            popup.GoToPageTwo();
-            popup.passwordInput.value = "wrong-pw";
-            popup.DeleteAccount();
+            const string delete = LegacyScenes.Popups + "PopupDeleteAccount/";
+            LegacyScenes.Line("click " + delete + "NextButton");
+            LegacyScenes.Line("type " + delete + "PasswordInput wrong-pw");
+            LegacyScenes.Line("click " + delete + "OkButton");
             Assert.Equal("wrong-pw", LegacyScenes.WaitForCall(_server, "DeleteAccount").Form["inputPassword"]);
             Assert.True(EngineLoop.RunUntil(() => popup.passwordIncorrect.activeSelf, 300));
             Assert.True(SocialManager.IsLoggedIn);
 
-            popup.passwordInput.value = "ada-pw";
-            popup.DeleteAccount();
+            LegacyScenes.Line("type " + delete + "PasswordInput ada-pw");
+            LegacyScenes.Line("click " + delete + "OkButton");
             Assert.True(EngineLoop.RunUntil(() => popup.donePanel.activeSelf, 300));
             Assert.Null(_server.Store.Account("ada"));
             // The success screen stays a few seconds, then the local data goes and the user is logged out.
@@ -100,20 +106,20 @@ namespace Tests.LegacySocial
         public void ADesignIsReportedWithTheChosenReasonTheTextAndTheEmail()
         {
             LegacyScenes.LoginOnline();
-            var designs = DesignManager.Instance;
-            designs.ChangeGallery(designs.buttonGallery);
-            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Any(d => d != null && d.globalUID == "D-1"), 600));
+            LegacyScenes.OpenFromGallery("D-1");
 
-            var report = PopupManager.Instance.ShowReportPopup(EnuReportPopupType.ReportDesign, "D-1");
-            // "Other": the reporter writes what is wrong, then may leave an e-mail.
-            report.reportOptionsScreen.transform.Find("Option3").GetComponent<UIButton>().OnClick();
-            report.reportOptionsScreen.buttonNext.GetComponent<UIButton>().OnClick();
+            // The selected design's report button; "Other": the reporter writes what is wrong, then may leave an e-mail.
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "Button (ReportDesign)");
+            var report = PopupManager.Instance.currentReportPopup;
+            const string popup = LegacyScenes.Popups + "ReportDesignPopup/";
+            LegacyScenes.Line("click " + popup + "ReportOptionsScreen/Option3");
+            LegacyScenes.Line("click " + popup + "ReportOptionsScreen/ButtonNext");
             Assert.True(report.reportTextInputScreen.gameObject.activeSelf);
-            report.reportTextInputScreen.textInput.value = "It copies my design";
-            report.reportTextInputScreen.buttonNext.GetComponent<UIButton>().OnClick();
+            LegacyScenes.Line("type " + popup + "ReportTextInputScreen/TextInput It copies my design");
+            LegacyScenes.Line("click " + popup + "ReportTextInputScreen/ButtonNext");
             Assert.True(report.reportEmailInputScreen.gameObject.activeSelf);
-            report.reportEmailInputScreen.emailInput.value = "parent@home.org";
-            report.reportEmailInputScreen.OnOkButtonClick();
+            LegacyScenes.Line("type " + popup + "ReportEmailInputScreen/EmailInput parent@home.org");
+            LegacyScenes.Line("click " + popup + "ReportEmailInputScreen/ButtonOk");
 
             var form = LegacyScenes.WaitForCall(_server, "ReportAbuse").Form;
             Assert.Equal(((int)EnuReportPopupType.ReportDesign).ToString(), form["type"]);

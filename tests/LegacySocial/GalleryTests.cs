@@ -24,9 +24,9 @@ namespace Tests.LegacySocial
             var designs = DesignManager.Instance;
 
             // On the gallery of everyone's designs (the user's own designs are searched on the device): the stand-in's three.
-            designs.ChangeGallery(designs.buttonGallery);
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 3, 600));
-            GallerySearch.Instance.OnSubmit("rocket");
+            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
 
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r.Form["Keywords"] == "rocket"), 300));
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));

@@ -55,6 +55,30 @@ namespace Tests.LegacySocial
             EngineLoop.Frames(10);
         }
 
+        public const string LoginUI = "Cameras/LoginScreenCamera/LoginUI/";
+        public const string TopBar = "Cameras/PopupsCamera/HomeMenu/TopBar/";
+        public const string Profile = "Cameras/PopupsCamera/ProfileMasterPanel/";
+        public const string Selected = "StartRoot/Gallery/SelectedGalleryItem/";
+        public const string Popups = "ReferenceManagerSplash/popupHighRoot/";
+
+        /// <summary>A line as the Player reads it on stdin (click, type, file...), then a frame.</summary>
+        public static void Line(string line)
+        {
+            Player.Commands.Run(line);
+            EngineLoop.Frame();
+        }
+
+        /// <summary>The gallery tab, then the gallery's cell that shows the design: its click opens the selected design's screen.</summary>
+        public static DesignInfo OpenFromGallery(string uid)
+        {
+            Line("click " + TopBar + "GalleryTab");
+            BrowserItemClick cell = null;
+            Assert.True(EngineLoop.RunUntil(() => (cell = UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == uid && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
+            Line("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/" + cell.name);
+            Assert.True(DesignManager.Instance.selectedGalleryItemRoot.activeSelf);
+            return DesignManager.Instance.selectedDesign;
+        }
+
         /// <summary>Runs frames until the server has had a request for the method.</summary>
         public static AppServer.Server.Request WaitForCall(AppServer.Server server, string method, int frames = 600)
         {

@@ -86,12 +86,20 @@ namespace Tests.LegacySocial
             Assert.Equal(502, SocialManager.Instance.m_nUserID);
             Assert.Equal("I build towers", UserSettings.Instance.descriptionInput.value);
         }
+        /// <summary>The settings page's log-out button (the me tab, then settings).</summary>
+        static void LogOut()
+        {
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/LogoutButton");
+        }
+
         [Fact]
         public void LoggingOutTellsTheServerForgetsTheSavedPasswordAndShowsTheLoginScreen()
         {
             LegacyScenes.LoginOnline();
 
-            LoginManager.Instance.LogOut();
+            LogOut();
 
             LegacyScenes.WaitForCall(_server, "LogoutUser");
             // The server ends the session.
@@ -100,6 +108,17 @@ namespace Tests.LegacySocial
             Assert.Equal("", PlayerPrefs.GetString("PasswordHash"));
             Assert.Equal(0, PlayerPrefs.GetInt("AutoLogin"));
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
+
+            // Another user logs in with the login screen's lines and out again, in the same run.
+            EngineLoop.Frames(30);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput alan");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput alan-pw");
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == 502 && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 900));
+            EngineLoop.Frames(30);
+            LogOut();
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LogoutUser").Count() == 2 && _server.Store.Account("alan").session == null, 300));
+            Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn && ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
         }
 
         [Fact]

@@ -17,15 +17,12 @@ namespace Tests.LegacySocial
             LegacyScenes.Cleanup();
         }
 
-        /// <summary>Logs in as ada and selects another maker's design from the gallery: alan's "Tower" (D-1).</summary>
+        /// <summary>Logs in as ada and opens another maker's design from the gallery: alan's "Tower" (D-1).</summary>
         DesignInfo LoginAndOpenADesign()
         {
             LegacyScenes.LoginOnline();
-            var designs = DesignManager.Instance;
-            designs.ChangeGallery(designs.buttonGallery);
-            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Any(d => d != null && d.globalUID == "D-1"), 600));
-            var design = designs.searchedDesigns.First(d => d != null && d.globalUID == "D-1");
-            designs.selectedDesign = design;
+            var design = LegacyScenes.OpenFromGallery("D-1");
+            Assert.Equal("Tower", design.title);
             return design;
         }
 
@@ -36,7 +33,7 @@ namespace Tests.LegacySocial
             var task = TODOList.Instance.tasks.Single();
             Assert.Equal(TODOList.Objective.DesignLike, task.objective);
 
-            EventManager.LikeOrUnlikeDesign(design);
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "LikeButton");
 
             Assert.Equal("D-1", LegacyScenes.WaitForCall(_server, "LikeDesign").Form["DesignUID"]);
             Assert.True(design.isLikedByMe);
@@ -52,7 +49,7 @@ namespace Tests.LegacySocial
             var popup = TODOList.Instance.ui.currentTaskCompletePopup;
             Assert.NotNull(popup);
             Assert.Equal("Like a design", popup.taskLabel.text);
-            popup.CollectReward();
+            popup.getRewardButton.OnClick();
             Assert.Equal("31", LegacyScenes.WaitForCall(_server, "CompleteTODOTask").Form["TODOTaskId"]);
             Assert.True(EngineLoop.RunUntil(() => task.done, 300));
         }
@@ -66,15 +63,13 @@ namespace Tests.LegacySocial
                 _server.Store.comments.Add(new AppServer.Comment { id = 12, user = 501, design = "D-1", text = "Make it taller", date = "2024-03-03 10:00:00", rates = { [501] = 1, [502] = 1 } });
             }
             var design = LoginAndOpenADesign();
-
-            DesignManager.Instance.ShowSelectedGalleryItem();
             Assert.Equal("D-1", LegacyScenes.WaitForCall(_server, "GetComments").Form["DesignUID"]);
             Assert.True(EngineLoop.RunUntil(() => design.commentList.Count == 2, 300));
             // The batch is sorted by likes, most liked first.
             Assert.Equal(new[] { "Make it taller", "Cool fins" }, design.commentList.Select(c => c.text));
 
-            SelectedGalleryItem.Instance.commentInput.value = "Nice rocket";
-            SelectedGalleryItem.Instance.SubmitComment(null);
+            // ada is a member: the comment field keeps the focus, and Return sends what she typed.
+            LegacyScenes.Line("type " + LegacyScenes.Selected + "CommentInput Nice rocket");
             var form = LegacyScenes.WaitForCall(_server, "AddComment").Form;
             Assert.Equal("D-1", form["DesignUID"]);
             Assert.Equal("Nice rocket", form["Text"]);
@@ -92,8 +87,7 @@ namespace Tests.LegacySocial
         public void FollowingTheAuthorFromTheirProfileSendsTheFollow()
         {
             LoginAndOpenADesign();
-            DesignManager.Instance.ShowSelectedGalleryItem();
-            Player.Commands.Click("StartRoot/Gallery/SelectedGalleryItem/AuthorButton");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "AuthorButton");
 
             var popup = PopupManager.Instance.currentUserPopup;
             Assert.NotNull(popup);
@@ -101,7 +95,7 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => popup.descriptionLabel.text == "I build towers", 300));
             Assert.Equal("0", popup.followerCountLabel.text);
 
-            popup.followButton.OnClick();
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/FollowButton");
             Assert.Equal("502", LegacyScenes.WaitForCall(_server, "FollowUser").Form["toFollowId"]);
             Assert.Equal("1", popup.followerCountLabel.text);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Followers(_server.Store.Account(502)) == 1, 300));
@@ -117,7 +111,7 @@ namespace Tests.LegacySocial
             Assert.Equal("Space week", item.titleLabel.text);
             Assert.Equal("Build a rocket", item.messageLabel.text);
 
-            news.CloseNewsModal();
+            LegacyScenes.Line("click Cameras/PopupsCamera/NewsModal/CloseButton");
             Assert.False(news.newsModal.activeSelf);
             Assert.Equal("7", LegacyScenes.WaitForCall(_server, "CloseNewsForUser").Form["idsToClose"]);
             Assert.Contains(7, NotificationsManager.Instance.notificationIdsClosed);
