@@ -109,15 +109,15 @@ namespace Tests.LegacySocial
             Assert.Equal(0, PlayerPrefs.GetInt("AutoLogin"));
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
 
-            // Another user logs in with the login screen's lines and out again, in the same run.
+            // The user logs in again with the login screen's lines and out again, in the same run.
             EngineLoop.Frames(30);
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput alan");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput alan-pw");
-            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == 502 && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 900));
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput ada");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput ada-pw");
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == 501 && HomeMenu.Instance.meTab.gameObject.activeInHierarchy, 900));
             EngineLoop.Frames(30);
             LogOut();
-            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LogoutUser").Count() == 2 && _server.Store.Account("alan").session == null, 300));
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LogoutUser").Count() == 2 && _server.Store.Account("ada").session == null, 300));
             Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn && ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
         }
 
