@@ -116,7 +116,10 @@ namespace Player
             TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
             // The design's open, save-picture and save-STL buttons.
             foreach (var (name, method) in new[] { ("OpenButton", "OpenDesign"), ("SaveImageButton", "SaveShareButtonPressed"), ("SaveSTLButton", "SaveSTLButtonPressed") })
-                Button(name, screen, selected, method);
+            {
+                var button = Button(name, screen, selected, method);
+                if (name == "OpenButton") TrySet(selected, "editButton", button);
+            }
             var review = Add(Make("AIReviewButton", screen), "CyneRa.Maker3DStartScene.AIReviewButtonHolder");
             if (review != null) Button("Button", review.transform, null, null, selectable);
             var comment = Input("CommentInput", screen);

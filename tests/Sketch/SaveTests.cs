@@ -48,9 +48,14 @@ namespace Tests.Sketch
             Assert.Equal(bevelledTriangles, System.BitConverter.ToInt32(System.IO.File.ReadAllBytes(stl), 80));
             EngineLoop.Frames(30);
 
-            // The gallery's open button: the design opens for editing.
-            SketchHarness.Open(design);
-            Assert.True(DrawingManager.IsAdvanceModuleActive);
+            // The gallery's own designs, the design's card, and the open button of its page: the design opens for editing.
+            SketchHarness.Line("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
+            EngineLoop.RunFor(2f);
+            SketchHarness.Line("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            EngineLoop.RunFor(1f);
+            Assert.Same(design, DesignManager.Instance.selectedDesign);
+            SketchHarness.Line("click StartRoot/Gallery/SelectedGalleryItem/OpenButton");
+            Assert.True(EngineLoop.RunUntil(() => DrawingManager.IsAdvanceModuleActive && DrawingManager.CurrentSketchState == SketchStateType.Move3DShape, 900), SketchHarness.Dump());
             Assert.Equal(2f, ModellingTests.WorldBounds(Solid()).size.y, 2);
             Assert.Equal(bevelledTriangles, Solid().AttachedMeshFilter.sharedMesh.triangles.Length / 3);
             var surface = DrawingManager.DefaultPlaneSurfaces[0];

@@ -894,7 +894,7 @@ namespace CyneRa.Legacy
             editIconSprite.spriteName = selectedItemIsMine && selectedDesign.designType != EnuDesignType.HeroLook ? "MAK_Gallery Icons_Edit pencil" : "64px_Search-New";
             // Designs in the print queue cannot be edited. Among Hero-type designs only HeroLook
             // is editable, and only in the regular gallery.
-            editButton.SetActive(!selectedDesign.isInPrintQueue && (selectedDesign.designType < EnuDesignType.Hero || (DesignManager.Instance.galleryType == DesignManager.GalleryType.Regular && selectedDesign.designType == EnuDesignType.HeroLook)));
+            editButton.SetActive(!selectedDesign.isInPrintQueue && (selectedDesign.designType < EnuDesignType.Hero || selectedDesign.designType == EnuDesignType.Sketch || (DesignManager.Instance.galleryType == DesignManager.GalleryType.Regular && selectedDesign.designType == EnuDesignType.HeroLook)));
 
             // Author id 0 and the default user id are treated as the current user's own designs
             // for delete and version controls.
@@ -1854,8 +1854,8 @@ namespace CyneRa.Legacy
         public void OpenDesign()
         {
             var designInfo = DesignManager.Instance.selectedDesign;
-            // Hero designs never open from here. HeroLook opens only outside the Hero gallery.
-            if (designInfo.designType >= EnuDesignType.Hero &&
+            // Hero designs never open from here. HeroLook opens only outside the Hero gallery; a sketch opens in the advance module.
+            if (designInfo.designType >= EnuDesignType.Hero && designInfo.designType != EnuDesignType.Sketch &&
                 (designInfo.designType != EnuDesignType.HeroLook ||
                  DesignManager.Instance.galleryType == DesignManager.GalleryType.Hero))
                 return;
