@@ -284,6 +284,8 @@ namespace Player
             var heroObject = Make("EditorHero", references.transform);
             heroObject.tag = "Hero";
             heroObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 60f;
+            // Kinematic, as a walking character's body is: it meets the hub's triggers (the planet portal).
+            heroObject.AddComponent<Rigidbody>().isKinematic = true;
             heroObject.AddComponent<Animator>();
             var avatarMovement = Add(heroObject, "CyneRa.Legacy.AvatarMovement");
             var editorHero = Add(heroObject, "CyneRa.Legacy.Hero");

@@ -39,7 +39,7 @@ namespace Player
         /// <summary>
         /// The home-to-planet portal the planet's module loader shows on the home world (its "_homeToPlanetPortalTemplate",
         /// kept inactive under the given holder): a portal object and, under it, the trigger box that asks to leave for the
-        /// planet when the hero walks in (a kinematic rigidbody, as a trigger that meets the hero's collider needs).
+        /// planet when the hero (whose rigidbody makes it meet triggers) walks in.
         /// </summary>
         public static GameObject Portal(Transform holder)
         {
@@ -49,7 +49,6 @@ namespace Player
             var box = trigger.AddComponent<BoxCollider>();
             box.isTrigger = true;
             box.size = new Vector3(20f, 20f, 20f);
-            trigger.AddComponent<Rigidbody>().isKinematic = true;
             Add(trigger, "CyneRa.Maker3DStartScene.HomeWorldToPlanetPortalTrigger");
             return portal;
         }
@@ -94,7 +93,9 @@ namespace Player
             parts.Prefabs = prefabs.transform;
 
             // Camera, its state machine and the input manager (as the camera part of the scene holds them).
+            // The scene camera renders into the down-scaled texture (which the screen shows).
             parts.Camera = Make("PlanetSceneCamera").AddComponent<Camera>();
+            parts.Camera.targetTexture = parts.DownScale;
             parts.Camera.transform.position = new Vector3(0f, 10f, -10f);
             parts.Board.TryAddData("PlanetCollab_SceneCamera", parts.Camera);
             parts.Board.TryAddData("PlanetCollab_UICanvasCamera", parts.Camera);
@@ -305,6 +306,8 @@ namespace Player
                 states.Add(Template(holder, "CyneRa.PlanetCollabScene.UI.DesignScrollViewObjectState_" + type));
             var fsm = Add(item, "CyneRa.PlanetCollabScene.UI.DesignScrollViewObjectFSM");
             Machine(fsm, null, states, states[0], states[4]);
+            // Idle, then preload (its picture asked for), load (the picture in), active.
+            TrySet(fsm, "_candidateStateQueue", states.Take(4).ToList());
             var shown = MakeUI("DesignScrollViewObject", holder);
             var design = Add(shown, "CyneRa.PlanetCollabScene.UI.DesignScrollViewObject");
             FillUI(parts, design, null);
@@ -804,6 +807,16 @@ namespace Player
             var display = states.Find(s => s != null && s.GetType().Name.EndsWith("_Display"));
             TrySet(display, "_displayLayer", (LayerMask)1);
             TrySet(display, "_memorySizeTable", memoryTable);
+            // The sounds of a design being placed and of its appearing.
+            var audioEvents = Find("CyneRa.PlanetCollabScene.AudioSystem.AudioEvents");
+            foreach (var (state, field, sound) in new[] { ("_Display", "_designSpawnedEventEmitter", "DesignSpawned"), ("_RequestAdd", "_designRequestAddAudioEvent", "DesignSpawning") })
+            {
+                var at = states.Find(s => s != null && s.GetType().Name.EndsWith(state));
+                var emitter = at == null ? null : Add(at.gameObject, "CyneRa.PlanetCollabScene.AudioSystem.PlanetCollab_AudioEventEmitter");
+                TrySet(emitter, "_eventToFire", Enum.Parse(audioEvents, sound));
+                TrySet(emitter, "_externalEventNotifier", parts.External);
+                TrySet(at, field, emitter);
+            }
             return template;
         }
 

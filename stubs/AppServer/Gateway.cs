@@ -375,6 +375,9 @@ namespace AppServer
             };
         }
 
+        /// <summary>Where a design's thumbnail is kept ("thumbnails/{uid}.jpg" under the storage root), or none.</summary>
+        string Thumbnail(Design d) { return Store.files.ContainsKey("thumbnails/" + d.uid + ".jpg") ? Address + "thumbnails/" + d.uid + ".jpg" : ""; }
+
         /// <summary>A design as the gateway lists it (HandleSocialEvents.ParseDesign's fields).</summary>
         JsonObject DesignEntry(Design d, User me)
         {
@@ -382,7 +385,7 @@ namespace AppServer
             return new JsonObject
             {
                 ["DesignUID"] = d.uid, ["DisplayName"] = d.title, ["OwnerUID"] = d.owner.ToString(), ["OwnerName"] = owner?.name ?? "", ["OwnerPictureUrl"] = "",
-                ["Type"] = d.type.ToString(), ["CreationDate"] = d.created, ["ModificationDate"] = d.modified, ["ParentUID"] = d.parent, ["PictureUrl"] = "", ["ThumbnailUrl"] = "",
+                ["Type"] = d.type.ToString(), ["CreationDate"] = d.created, ["ModificationDate"] = d.modified, ["ParentUID"] = d.parent, ["PictureUrl"] = "", ["ThumbnailUrl"] = Thumbnail(d),
                 ["Likes"] = Store.Likes(d).ToString(), ["ViewCount"] = d.views.ToString(), ["Comments"] = Store.comments.Count(c => c.design == d.uid).ToString(),
                 ["Description"] = d.description, ["language_code"] = "en", ["cost"] = "0", ["bg_color"] = d.bgColor, ["IsShared"] = d.shared ? "t" : "f",
                 ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",

@@ -116,7 +116,7 @@ namespace Tests.Planet
 
         /// <summary>
         /// The app server stand-in, with its planet (lobby at the FishNet module's port) in the test environment and,
-        /// unless kept, none of its placed or allowed designs.
+        /// unless kept (then only alan's tower, pd-1), none of its placed or allowed designs.
         /// </summary>
         public static AppServer.Server PlanetServer(bool keepDesigns = false)
         {
@@ -124,6 +124,7 @@ namespace Tests.Planet
             var planet = Planet(server);
             planet.environment = PlanetEnvironmentTests.Key;
             if (!keepDesigns) { planet.designs.Clear(); planet.allowed.Clear(); }
+            else planet.designs.RemoveAll(d => d.uid != "pd-1");
             return server;
         }
 

@@ -21,11 +21,15 @@ namespace UnityEngine
         /// <summary>Normalized viewport rectangle on the screen.</summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
+        /// <summary>The viewport in pixels of what the camera renders to: its target texture when it has one, else the screen.</summary>
         public Rect pixelRect
         {
-            get { var r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); }
-            set => rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height);
+            get { var r = rect; float w = Width, h = Height; return new Rect(r.x * w, r.y * h, r.width * w, r.height * h); }
+            set => rect = new Rect(value.x / Width, value.y / Height, value.width / Width, value.height / Height);
         }
+
+        float Width => targetTexture != null ? targetTexture.width : Screen.width;
+        float Height => targetTexture != null ? targetTexture.height : Screen.height;
 
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
