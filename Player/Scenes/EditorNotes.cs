@@ -28,12 +28,34 @@ namespace Player
             input.textComponent = MakeUI("Text", input.transform).AddComponent<TMPro.TextMeshProUGUI>();
             TrySet(note, "noteInput", input);
             TrySet(note, "faceCameraButton", ThemedButton("FaceCameraButton", prefab.transform, "default", "faceCamera"));
-            TrySet(note, "editTextButton", ThemedButton("EditTextButton", prefab.transform, "default", "done"));
+            TrySet(note, "editTextButton", ThemedButton("EditTextButton", prefab.transform, "edit", "done"));
             TrySet(note, "backFaces", new GameObject[0]);
             TrySet(note, "editButtons", new GameObject[0]);
+            // The note's record and delete buttons.
+            foreach (var (field, name) in new[] { ("recAudioButton", "RecAudioButton"), ("deleteButton", "DeleteButton") })
+            {
+                var button = MakeUI(name, prefab.transform);
+                button.AddComponent<UnityEngine.UI.Button>();
+                TrySet(note, field, button);
+            }
             SceneReferences.Fill(note, 1);
+            // What the prefab's buttons and text field call (kept with each copy of the note): edit, record, face the
+            // camera, delete; typing shows the text on the note, the end of the edit keeps it in the design.
+            foreach (var (button, method) in new[] { ("editTextButton", "EditButtonPressed"), ("recAudioButton", "ToggleRecordingAudio"),
+                                                     ("faceCameraButton", "ToggleFaceCamera"), ("deleteButton", "DeleteNote") })
+            {
+                var target = Get(note, button);
+                var go = target is Component c ? c.gameObject : target as GameObject;
+                go?.GetComponent<UnityEngine.UI.Button>()?.onClick.AddPersistentListener(note, method);
+            }
+            input.onValueChanged.AddPersistentListener(note, "UpdateNoteLabel");
+            input.onEndEdit.AddPersistentListener(note, "UpdateNoteText");
 
             TrySet(notes, "uiWorldNotePrefab", prefab);
+            // A note's recording plays through the home scene camera's audio source.
+            var splash = Find("CyneRa.Legacy.ReferenceManagerSplash")?.GetField("Instance")?.GetValue(null) as Component;
+            var homeCamera = splash != null ? Get(splash, "home3DSceneCamera") as Camera : null;
+            if (homeCamera != null && homeCamera.GetComponent<AudioSource>() == null) homeCamera.gameObject.AddComponent<AudioSource>();
 
             // The home scene's presentation panel lists the notes (one row each) and presents them in turn.
             var startType = Find("CyneRa.Legacy.ReferenceManagerStart");
@@ -51,8 +73,23 @@ namespace Player
                 SceneReferences.Fill(rowNote, 1);
                 TrySet(panel, "uiNotePrefab", row);
                 TrySet(panel, "listParent", MakeUI("NotesList", panel.transform).transform);
-                foreach (var button in new[] { "addNoteButton", "presentButton", "stopButton", "presentNextButton", "presentPreviousButton" })
-                    TrySet(panel, button, ThemedButton(button, panel.transform, "default", "play", "pause", "disabled"));
+                // Its buttons: add a note (the notes' manager), present the notes in turn, stop, next and previous.
+                foreach (var (button, target, method) in new[] { ("addNoteButton", notes, "AddAnnotation"), ("presentButton", panel, "PresentDesign"),
+                                                                 ("stopButton", panel, "StopPresentationPressed"), ("presentNextButton", panel, "NextButtonPressed"),
+                                                                 ("presentPreviousButton", panel, "PreviousButtonPressed") })
+                {
+                    var themed = ThemedButton(button, panel.transform, "enabled", "disabled", "play", "pause");
+                    TrySet(panel, button, themed);
+                    themed?.GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(target, method);
+                }
+                // Doozy's view of the presentation panel: hidden until the game event ShowPresentation shows it.
+                panel.gameObject.SetActive(false);
+                foreach (var (name, show) in new[] { ("ShowPresentation", true), ("HidePresentation", false) })
+                {
+                    var listener = notes.gameObject.AddComponent<Doozy.Engine.GameEventListener>();
+                    listener.GameEvent = name;
+                    listener.Event.AddListener(() => panel.gameObject.SetActive(show));
+                }
             }
             TrySet(notes, "annotationColours", new[] { new Color(1f, 0.85f, 0.3f), new Color(1f, 0.55f, 0.7f), new Color(0.45f, 0.85f, 1f) });
         }

@@ -23,7 +23,10 @@ namespace Player
             var root = Make("IsoWorldRoot", hub.transform, false);
             TrySet(iso, "isoWorldRoot", root);
 
-            var camera = Make("IsoWorldCamera", hub.transform).AddComponent<Camera>();
+            // The iso camera looks down from above the point it follows (the camera target the hub's zooms move).
+            var cameraTarget = Make("IsoCameraTarget", hub.transform);
+            TrySet(iso, "cameraTarget", cameraTarget);
+            var camera = Make("IsoWorldCamera", cameraTarget.transform).AddComponent<Camera>();
             camera.orthographic = true;
             camera.orthographicSize = 110f;
             camera.transform.position = new Vector3(0f, 300f, 0f);
@@ -38,14 +41,25 @@ namespace Player
             ground.layer = layer;
             ground.AddComponent<BoxCollider>().size = new Vector3(400f, 1f, 400f);
 
-            // The mission maker who waves at the hero when missions wait (kept still here: no dialogue runs on the hub);
-            // the character doors lead to him.
+            // The mission maker, who talks with the hero (his dialogue ships with the app: Resources/dialogues); the character
+            // doors lead to him, and the hero stops at his engage point, in front of him.
             Component missionMaker = null;
             var characterType = Find("CyneRa.Legacy.MECharacter");
             if (characterType != null)
             {
-                missionMaker = Make("MissionMaker", root.transform, false).AddComponent(characterType);
+                var maker = Make("MissionMaker", root.transform);
+                maker.transform.position = new Vector3(0f, 0f, -40f);
+                maker.AddComponent<Animator>();
+                missionMaker = maker.AddComponent(characterType);
                 HeroBody(missionMaker.transform);
+                TrySet(missionMaker, "generatesDialogue", true);
+                TrySet(missionMaker, "dialogueFileName", "MissionMaker");
+                TrySet(missionMaker, "username", "Mission Maker");
+                // He is a maker of the app's own (a user id; none in the stand-in's store, so he keeps a plain look).
+                TrySet(missionMaker, "loadType", Enum.Parse(characterType.GetNestedType("LoadType"), "UserId"));
+                var engage = Make("PlayerEngage", maker.transform).transform;
+                engage.localPosition = new Vector3(0f, 0f, 20f);
+                TrySet(missionMaker, "playerEngageTransform", engage);
                 SceneReferences.Fill(missionMaker, 0);
                 TrySet(iso, "missionMakerCharacter", missionMaker);
             }
@@ -91,6 +105,9 @@ namespace Player
             var splash = Find("CyneRa.Legacy.ReferenceManagerSplash")?.GetField("Instance")?.GetValue(null) as Component;
             var hero = splash != null ? Get(splash, "editorHero") as Component : null;
             if (hero != null) hero.gameObject.tag = "Hero";
+            // It turns its head to the character it talks with.
+            if (hero != null && Find("CyneRa.Legacy.LookAt") is Type lookAtType && hero.GetComponent(lookAtType) == null)
+                TrySet(hero, "lookAt", hero.gameObject.AddComponent(lookAtType));
 
             // The character manager the hub's walk clicks disengage, unless the scenes already hold one.
             var charactersType = Find("CyneRa.Legacy.MECharacterManager");
@@ -104,6 +121,10 @@ namespace Player
                 var dialogueText = ((Component)Get(characters, "dialogueTextLabel")).gameObject;
                 dialogueText.transform.SetParent(((GameObject)Get(characters, "dialogueBox")).transform, false);
                 dialogueText.AddComponent<TypewriterEffect>();
+                // A press on the dialogue box goes on to the next line.
+                var box = (GameObject)Get(characters, "dialogueBox");
+                box.AddComponent<BoxCollider>();
+                box.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)characters, "DialogueBoxPressed"));
             }
 
             SceneReferences.Fill(iso);

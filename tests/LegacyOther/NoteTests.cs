@@ -6,36 +6,79 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J56: a note is pinned in a design: a note shape with a world-space bubble that follows it and keeps its text.</summary>
-    public class NoteTests
+    /// <summary>
+    /// J56: a note is pinned in a design from the presentation tab: a note shape with a world-space bubble that follows it,
+    /// keeps the typed text and records a voice clip (the microphone stand-in hears silence); the mission maker on the home
+    /// world talks with the hero.
+    /// </summary>
+    public class NoteTests : System.IDisposable
     {
+        AppServer.Server _server;
+
+        public void Dispose()
+        {
+            if (_server != null) Tests.LegacySocial.LegacyScenes.Stop(_server);
+            Tests.LegacySocial.LegacyScenes.Cleanup();
+        }
+
+        static void Click(string path) { Player.Commands.Run("click " + path); EngineLoop.Frames(2); }
+
         [Fact]
-        public void ANoteIsAddedWithABubbleThatFollowsItAndKeepsItsText()
+        public void ANoteAddedFromThePresentationTabKeepsItsTextAndARecording()
         {
             EditorScenes.Open();
             var design = EditorScenes.NewDesign();
             EditorScenes.AddCube(new Vector3(10, 0, 0));
-            EditorScenes.Cube(AnnotationsManager.Instance.noteMeshUid);
 
-            AnnotationsManager.Instance.AddAnnotation();
+            Click("StartRoot/presentationTabButton");
+            Click("StartRoot/presentationPanel/addNoteButton");
             EngineLoop.Frames(30);
 
             var note = AnnotationsManager.Instance.GetCurrentAnnotationViewShapes().Single();
-            Assert.NotNull(note.noteShape);
             var bubble = note.noteShape.uIWorldNote;
             Assert.Same(note, bubble.viewShape);
             Assert.Equal(SocialManager.Instance.m_sUsername, note.dataModelShape.modelBase.username);
             // The first note colour (kept as 8-bit colour in the design).
             Assert.Equal((Color32)AnnotationsManager.Instance.annotationColours[0], (Color32)note.GetColour());
-
             note.transform.position = new Vector3(5, 7, 9);
             bubble.UpdatePosition();
             Assert.Equal(new Vector3(5, 7, 9), bubble.transform.position);
 
-            bubble.SetNoteText("  Look at the wheels ");
-            bubble.UpdateNoteText();
+            const string path = "EditorRoot/ShapeManager/ShapesCanvas/UIWorldNote(Clone)/";
+            Click(path + "EditTextButton");
+            Player.Commands.Run("type " + path + "NoteInput   Look at the wheels ");
             Assert.Equal("Look at the wheels", note.dataModelShape.modelBase.text);
             Assert.Contains(design.shapeList, s => s.modelBase.text == "Look at the wheels");
+
+            Click(path + "RecAudioButton");
+            EngineLoop.RunFor(1f);
+            Click(path + "RecAudioButton");
+            Assert.NotNull(bubble.audioClip);
+            Assert.Same(bubble.audioClip, ReferenceManagerStart.Instance.presentationPanel.GetComponentsInChildren<UINote>().Single().audioClip);
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
+
+        [Fact]
+        public void TheMissionMakerTalksWithTheHeroLineByLine()
+        {
+            // A user logged in, on the home world (the login opens the challenge tab).
+            _server = Tests.LegacySocial.LegacyScenes.Serve();
+            Tests.LegacySocial.LegacyScenes.LoginOnline();
+            Click("Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
+            Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
+            EditorScenes.Errors.Clear();
+
+            // The mission hall's door leads the hero to the mission maker, who says his first line.
+            GameObject.Find("Door_userChallenges").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
+            var characters = MECharacterManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => characters.dialogueBox.activeSelf, 900), EditorScenes.Report());
+            EngineLoop.RunFor(3f);
+            var first = characters.dialogueTextLabel.text;
+            Assert.StartsWith("Hi ", first);
+
+            Click("StartRoot/IsoWorld/MECharacterManager/dialogueBox");
+            EngineLoop.RunFor(5f);
+            Assert.NotEqual(first, characters.dialogueTextLabel.text);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
     }

@@ -91,7 +91,8 @@ namespace Tests.LegacySocial
 
             var popup = PopupManager.Instance.currentUserPopup;
             Assert.NotNull(popup);
-            Assert.Equal("502", LegacyScenes.WaitForCall(_server, "GetUserInfo").Form["UserUID"]);
+            // (The home world's characters ask for their makers' profiles too.)
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetUserInfo").Any(c => c["UserUID"] == "502"), 600));
             Assert.True(EngineLoop.RunUntil(() => popup.descriptionLabel.text == "I build towers", 300));
             Assert.Equal("0", popup.followerCountLabel.text);
 

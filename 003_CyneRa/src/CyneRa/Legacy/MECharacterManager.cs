@@ -359,6 +359,9 @@ namespace CyneRa.Legacy
 	            _typewriter.Finish(); // fix for dotting running in the background
             }
 
+            // Set current node (before the typewriter restarts: its reset reports the end of the empty text at once)
+            _currentNode = node;
+
             string text = node.text;
 
             if (ArabicSupport.ArabicFixer.IsCurrentLanguageArabic)
@@ -392,9 +395,6 @@ namespace CyneRa.Legacy
             
             // Hide yes no buttons
             dialogueYesNoButtons.SetActive(false);
-            
-            // Set current node
-            _currentNode = node;
             
             // Add speech when typing. Remove spaces from username
             dialogueAudioReader.Reset();
