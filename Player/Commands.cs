@@ -40,6 +40,9 @@ namespace Player
                 case "show":
                     Console.Write(Show());
                     return 0f;
+                case "pick":
+                    if (parts.Length > 2) Pick(parts[1], parts[2]);
+                    return 0f;
                 case "mouse":
                     if (parts.Length > 2 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
                         && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y))
@@ -131,6 +134,29 @@ namespace Player
                 return;
             }
             Console.WriteLine("[Player] nothing at " + path + " takes a click");
+        }
+
+        /// <summary>Chooses an item of a drop-down list (NGUI popup list, UI or TextMesh Pro dropdown) by its text, as a user picking it.</summary>
+        public static void Pick(string path, string item)
+        {
+            var go = FindPath(path);
+            foreach (var list in go == null ? new Component[0] : go.GetComponents<Component>())
+            {
+                var type = list.GetType();
+                if (type.GetField("items")?.GetValue(list) is System.Collections.Generic.List<string> items && type.GetProperty("value")?.PropertyType == typeof(string))
+                {
+                    if (items.Contains(item)) { type.GetProperty("value").SetValue(list, item); return; }
+                }
+                else if (type.GetProperty("options")?.GetValue(list) is System.Collections.IList options && type.GetProperty("value")?.PropertyType == typeof(int))
+                {
+                    int index = options.Cast<object>().ToList().FindIndex(o => (string)o.GetType().GetField("text")?.GetValue(o) == item || (string)o.GetType().GetProperty("text")?.GetValue(o) == item);
+                    if (index >= 0) { type.GetProperty("value").SetValue(list, index); return; }
+                }
+                else continue;
+                Console.WriteLine("[Player] no item " + item + " in " + path);
+                return;
+            }
+            Console.WriteLine("[Player] no drop-down list at " + path);
         }
 
         /// <summary>Types text into an input field: it is selected, its text set, and the edit ended (onEndEdit, onSubmit).</summary>
