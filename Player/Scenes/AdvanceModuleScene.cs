@@ -155,7 +155,7 @@ namespace Player
                 Set(resources, "_touchPulse", Make("TouchPulse", root.transform, false));
                 Set(resources, "_pivotPoint", Make("PivotPointTemplate", templates.transform));
                 Set(resources, "_magnetIndicatorPrefab", Make("MagnetIndicatorTemplate", templates.transform));
-                Set(resources, "_alignmentBoundsGizmoPrefab", Make("AlignmentBoundsGizmoTemplate", templates.transform));
+                Set(resources, "_alignmentBoundsGizmoPrefab", Template("AlignmentBoundsGizmoTemplate", templates.transform, "Sketch.Tool.AlignmentTool.AlignmentBoundsGizmo"));
                 var arrow = Make("DraggableArrow", root.transform, false);
                 arrow.tag = "DraggableArrow";
                 var draggableArrow = Add(arrow, "Sketch.Components.UI.DraggableArrow");
@@ -307,6 +307,23 @@ namespace Player
                         Set(primitiveButton.GetComponent(Find("Sketch.UI.StereoView_PrimitiveFakeDraggableItemUI")), "_localEventTrigger", primitiveButton.AddComponent<UnityEngine.EventSystems.EventTrigger>());
                         Set(panelComponent, "_buttonPrefab", primitiveButton);
                         Set(panelComponent, "_meshButtonScrollContent", MakeUI("Content", panel.transform));
+                    }
+                    // The alignment panel's toggles: one per axis and side (min, centre, max), named "Align{Axis}{Mode}".
+                    if (tool == "AlignmentTool")
+                    {
+                        var bindingType = panelComponent.GetType().GetNestedType("AlignmentToggleBinding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+                        var bindings = System.Array.CreateInstance(bindingType, 9);
+                        int index = 0;
+                        foreach (var axis in new[] { "X", "Y", "Z" })
+                            foreach (var mode in new[] { "Min", "Center", "Max" })
+                            {
+                                var binding = System.Activator.CreateInstance(bindingType);
+                                Set(binding, "_toggle", MakeUI("Align" + axis + mode, panel.transform).AddComponent<UnityEngine.UI.Toggle>());
+                                Set(binding, "_axis", System.Enum.Parse(Find("Sketch.Tool.AlignmentTool.AlignmentAxis"), axis));
+                                Set(binding, "_mode", System.Enum.Parse(Find("Sketch.Tool.AlignmentTool.AlignmentMode"), mode));
+                                bindings.SetValue(binding, index++);
+                            }
+                        Set(panelComponent, "_alignmentToggles", bindings);
                     }
                     // The colour picker takes a typed hex colour, as the picker's prefab wires its hex field.
                     if (tool == "Change3DShapeColor")
