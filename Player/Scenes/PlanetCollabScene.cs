@@ -60,6 +60,8 @@ namespace Player
             public DataBlackboard Board;
             public Component GameFsm, EnvironmentFsm, FishNetHandler, DesignManager, SpawnManager, SocialHandler;
             public Camera Camera;
+            public Component CameraFsm, InputManager;
+            public ScriptableObject CameraInputReader;
             public Transform Prefabs;
             /// <summary>The down-scaled texture the scene camera renders into (taps are scaled to its size).</summary>
             public RenderTexture DownScale;
@@ -455,10 +457,13 @@ namespace Player
 
             var eventSystemPrefab = new GameObject("PlanetEventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             eventSystemPrefab.transform.SetParent(parts.Prefabs, false);
+            parts.CameraInputReader = reader;
             var input = Add(Make("PlanetInputManager"), "CyneRa.PlanetCollabScene.InputSystem.PlanetInputManager");
+            parts.InputManager = input;
             TrySet(input, "_eventSystemGameObject", eventSystemPrefab);
 
             var fsm = Add(Make("PlanetCameraFSM"), "CyneRa.PlanetCollabScene.PlanetCameraFSM");
+            parts.CameraFsm = fsm;
             Machine(fsm, parts.External, states, states[0]);
             TrySet(fsm, "_mainCamera", parts.Camera);
             TrySet(fsm, "_externalDataBlackboard", parts.Board);

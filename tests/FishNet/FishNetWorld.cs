@@ -23,7 +23,7 @@ namespace Tests.FishNet
         public FN_LobbyServer Lobby;
         readonly Transform m_Prefabs;
 
-        FishNetWorld()
+        internal FishNetWorld()
         {
             var holder = new GameObject("Prefabs");
             holder.SetActive(false);

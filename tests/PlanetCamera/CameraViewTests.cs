@@ -151,7 +151,7 @@ namespace Tests.PlanetCamera
             marker.AddComponent<SphereCollider>();
             s.ChangeCameraAndWait(ChooseType.TopDown);
 
-            Input.SetMousePosition(s.Camera.WorldToScreenPoint(marker.transform.position));
+            Input.SetMousePosition(s.ScreenPoint(marker.transform.position));
             Input.PressKey(KeyCode.Mouse0);
             EngineLoop.Frames(2);
             Input.PressKey(KeyCode.Mouse0);
@@ -171,7 +171,7 @@ namespace Tests.PlanetCamera
             s.ChangeCameraAndWait(ChooseType.TopDown);
             Vector3 before = s.Camera.transform.position;
 
-            Input.SetMousePosition(s.Camera.WorldToScreenPoint(new Vector3(6f, 0f, 0f))); // the ground only
+            Input.SetMousePosition(s.ScreenPoint(new Vector3(6f, 0f, 0f))); // the ground only
             Input.PressKey(KeyCode.Mouse0);
             EngineLoop.Frames(2);
             Input.PressKey(KeyCode.Mouse0);

@@ -14,15 +14,13 @@ using UnityEngine.SceneManagement;
 namespace Tests.PlanetCamera
 {
     /// <summary>
-    /// The camera part of the planet scene as PlanetCameraFSM's scene holds it: the camera, a follow
-    /// target above the ground, the state templates with their setting profiles and the input reader
-    /// asset, the notifiers and blackboards, and the PlanetInputManager that swaps in the extended
-    /// input module. The persistent scene's EventSystem is there before it loads.
+    /// The camera part of the planet scene as the Player builds it (its camera state machine with the state templates and
+    /// their setting profiles, the input reader asset, the notifiers and blackboard, the PlanetInputManager that swaps in
+    /// the extended input module), with what the camera follows and looks at standing in for the planet's player and
+    /// ground. The persistent scene's EventSystem is there before it loads.
     /// </summary>
     sealed class PlanetCameraScene
     {
-        const string SceneName = "PlanetCameraTestScene";
-
         public PlanetCameraFSM Fsm;
         public Camera Camera;
         public Transform Target;
@@ -46,68 +44,26 @@ namespace Tests.PlanetCamera
 
             var scene = new PlanetCameraScene();
             scene.PersistentEventSystem = new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule)).GetComponent<EventSystem>();
-            SceneManager.RegisterScene(SceneName, _ => scene.Build());
-            SceneManager.LoadScene(SceneName, LoadSceneMode.Additive);
-            EngineLoop.RunUntil(() => scene.Fsm != null && scene.Fsm.CurrentState != null, 10);
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.PlanetCollabScene.Name, LoadSceneMode.Additive);
+            EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Player.PlanetCollabScene.Name).isLoaded, 10);
+            var parts = Player.PlanetCollabScene.Last;
+            scene.Fsm = (PlanetCameraFSM)parts.CameraFsm;
+            scene.Camera = parts.Camera;
+            scene.Reader = (PlanetCameraInputReader)parts.CameraInputReader;
+            scene.External = parts.External;
+            scene.ExternalBoard = parts.Board;
+            scene.InputManager = (PlanetInputManager)parts.InputManager;
+            var ground = new GameObject("Ground");
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            scene.Target = new GameObject("CameraTarget").transform;
+            scene.Target.position = TargetPosition;
+            EngineLoop.RunUntil(() => scene.Fsm.CurrentState != null, 10);
             EngineLoop.Frames(2);
             scene.External.OnEventNotified += (name, data) => scene.Events.Add((name, data));
             scene.External.NotifyEvent(CameraFSMConstants.CameraFSMEvent_OnSensitivitySettingsChange, 0.3f);
             return scene;
-        }
-
-        void Build()
-        {
-            var ground = new GameObject("Ground");
-            ground.transform.position = new Vector3(0f, -0.5f, 0f);
-            ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
-
-            Target = new GameObject("CameraTarget").transform;
-            Target.position = TargetPosition;
-
-            Camera = new GameObject("PlanetSceneCamera").AddComponent<Camera>();
-            Camera.transform.position = new Vector3(0f, 10f, -10f);
-
-            Reader = ScriptableObject.CreateInstance<PlanetCameraInputReader>();
-            External = ScriptableObject.CreateInstance<EventNotifier>();
-            ExternalBoard = ScriptableObject.CreateInstance<DataBlackboard>();
-
-            // Prefabs: not in the scene until instantiated (active objects under an inactive holder).
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            var eventSystemPrefab = new GameObject("PlanetEventSystem", typeof(EventSystem));
-            eventSystemPrefab.transform.SetParent(prefabs.transform, false);
-            var idle = Template<CameraIdleState>(prefabs.transform);
-            var transition = Template<CameraTransitionState>(prefabs.transform);
-            var orbit = Template<CameraOrbitFollowState>(prefabs.transform);
-            Set(orbit, "_orbitSettingProfile", ScriptableObject.CreateInstance<CameraOrbitFollowStateSettingProfile>());
-            var topDown = Template<CameraTopDownState>(prefabs.transform);
-            Set(topDown, "_topDownSettingProfile", ScriptableObject.CreateInstance<CameraTopDownStateSettingProfile>());
-
-            InputManager = new GameObject("PlanetInputManager").AddComponent<PlanetInputManager>();
-            Set(InputManager, "_eventSystemGameObject", eventSystemPrefab);
-
-            Fsm = new GameObject("PlanetCameraFSM").AddComponent<PlanetCameraFSM>();
-            var runtimeRoot = new GameObject("RuntimeStates").transform;
-            runtimeRoot.SetParent(Fsm.transform, false);
-            Set(Fsm, "_mainCamera", Camera);
-            Set(Fsm, "_runtimeStateRoot", runtimeRoot);
-            Set(Fsm, "_stateTemplateDictionary", new List<CustomEventStateGeneric> { idle, transition, orbit, topDown });
-            Set(Fsm, "_defaultStateTemplate", idle);
-            Set(Fsm, "_localDataBlackBoardTemplate", ScriptableObject.CreateInstance<DataBlackboard>());
-            Set(Fsm, "_useClonedBlackBoardTemplate", true);
-            Set(Fsm, "_localEventNotifierTemplate", ScriptableObject.CreateInstance<EventNotifier>());
-            Set(Fsm, "_externalEventNotifier", External);
-            Set(Fsm, "_externalDataBlackboard", ExternalBoard);
-            Set(Fsm, "_downScaleRenderTexture", new RenderTexture(Screen.width, Screen.height, 24));
-        }
-
-        T Template<T>(Transform parent) where T : CameraBaseState
-        {
-            var state = new GameObject(typeof(T).Name).AddComponent<T>();
-            state.transform.SetParent(parent, false);
-            Set(state, "_mainCamera", Camera);
-            Set(state, "_inputsReader", Reader);
-            return state;
         }
 
         public string StateName => Fsm.CurrentState == null ? null : Fsm.CurrentState.GetStateName;
@@ -153,6 +109,13 @@ namespace Tests.PlanetCamera
             Vector3 offset = Camera.transform.position - pivot;
             Vector3 dir = offset.normalized;
             return (Mathf.Atan2(-dir.x, -dir.z) * Mathf.Rad2Deg, Mathf.Asin(dir.y) * Mathf.Rad2Deg, offset.magnitude);
+        }
+
+        /// <summary>Where on the screen a world point shows: the camera renders into its down-scaled texture, which fills the screen.</summary>
+        public Vector3 ScreenPoint(Vector3 world)
+        {
+            var p = Camera.WorldToScreenPoint(world);
+            return new Vector3(p.x * Screen.width / Camera.targetTexture.width, p.y * Screen.height / Camera.targetTexture.height, 0f);
         }
 
         public static T Set<T>(T target, string field, object value) { return Player.SceneBuilder.Set(target, field, value); }

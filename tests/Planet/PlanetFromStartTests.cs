@@ -1,0 +1,180 @@
+using System;
+using System.Linq;
+using CyneRa.FishNetModule.Common;
+using CyneRa.Legacy;
+using CyneRa.PlanetCollabScene;
+using CyneRa.PlanetCollabScene.ActionDrivenObject;
+using CyneRa.PlanetCollabScene.PlanetPlayerControlSystem;
+using Tests.FishNet;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Planet
+{
+    /// <summary>
+    /// The planet as a user reaches it from the program's start with the Player's lines: an admin logs in, walks the
+    /// hero into the home world's portal, confirms with the class planet's code, and uses the planet's controls, states
+    /// and views; a second client in the planet's room sees the player and the design added.
+    /// </summary>
+    public class PlanetFromStartTests
+    {
+        /// <summary>Runs the lines as the Player reads them on stdin (a wait lets that much game time pass, in frames of 1/20 s).</summary>
+        static void Lines(string lines)
+        {
+            foreach (var line in lines.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
+            {
+                float end = Time.time + Math.Max(Player.Commands.Run(line), 0f);
+                do { Player.Commands.Tick(); EngineLoop.Frame(0.05f); } while (Time.time < end);
+            }
+        }
+
+        static Player.PlanetCollabScene.Parts P => Player.PlanetCollabScene.Last;
+        static string State => ((Custom.Tool.CustomStateQueueGeneric)P.GameFsm).CurrentState?.GetStateName;
+        static string Views => string.Join(",", P.Views.Where(v => v.gameObject.activeSelf).Select(v => v.ViewName));
+        const string Canvas = "PlanetCollabCanvas/";
+
+        // J67, J68, J71, J72: from the start to the planet and back home, through each planet state's view and button.
+        [Fact]
+        public void AnAdminEntersThePlanetFromTheHomePortalUsesEachViewAndLeaves()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                EngineLoop.Reset();
+                // The environment storage is the app server's, as in the Player.
+                Player.PlanetCollabScene.EnvironmentStorageUrl = Player.PlanetCollabScene.EnvironmentListUrl = null;
+                Player.Scenes.Register();
+                Player.FishNetScenes.StartLobby();
+                SceneManager.LoadScene(Player.Scenes.Persistent);
+                Lines(@"wait 6
+                        click Cameras/LoginScreenCamera/LoginUI/LoginOptionsPanel/LoginButton
+                        type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/UsernameInput alan
+                        type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/PasswordInput alan-pw
+                        wait 10");
+                Assert.True(SocialManager.Instance.isAdmin);
+                // The hub's portal stands at the top of the screen: the hero walks into it, and its popup asks for the code.
+                Lines("mouse 960 834\ndown\nwait 0.1\nup\nwait 4");
+                Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "HomeToPlanetConfirmPopup");
+                Lines(@"type PopupCanvas/HomeToPlanetConfirmPopup/planetCodeInputField 3_ME_CLASS1
+                        click PopupCanvas/HomeToPlanetConfirmPopup/yesButton
+                        wait 30");
+                Assert.Equal("TutorialView", Views);
+                Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Count(d => d.CurrentState is PlanetDesignObject_Display));
+
+                // Another player in the planet's room.
+                var other = new FishNetWorld().AddClient("Other");
+                FishNetWorld.JoinRoom(other, "3_ME_CLASS1", 30);
+                Lines("click " + Canvas + "TutorialView/TutorialViewUI(Clone)/finishButton\nwait 3");
+                Assert.Equal(("PlanetGameState_Play", "PlayView"), (State, Views));
+                P.Board.TryGetData("PlanetCollab_LocalPlayerController", out var controller);
+                var player = ((PlanetPlayerController)controller).transform;
+                Assert.NotEmpty(other.Copies<FN_ClientNetworkObject>());
+
+                // ada's rocket (left of the player): its inspection, a reaction, a comment (an empty one is not sent), its view,
+                // and (an admin's right) moving it.
+                Lines("mouse 705 455\ndown\nwait 0.1\nup\nwait 2");
+                Assert.Equal(("PlanetGameState_DesignInspect", "DesignInspectionView"), (State, Views));
+                const string inspection = Canvas + "DesignInspectionView/DesignInspectionViewUI(Clone)/";
+                Lines($@"click {inspection}planetReactionButton
+                         wait 2
+                         click {Canvas}AddReactionView/AddReactionViewUI(Clone)/heartToggle
+                         click {Canvas}AddReactionView/AddReactionViewUI(Clone)/addReactionButton
+                         wait 2
+                         click PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup/disableButton
+                         wait 2
+                         click {inspection}planetFeedbackButton
+                         wait 2
+                         click {Canvas}FeedbackView/FeedbackViewUI(Clone)/addCommentButton
+                         wait 1
+                         type {Canvas}AddCommentView/AddCommentViewUI(Clone)/commentText
+                         click {Canvas}AddCommentView/AddCommentViewUI(Clone)/confirmButton
+                         wait 1");
+                Assert.Empty(server.Calls("AddComment"));
+                Lines($@"type {Canvas}AddCommentView/AddCommentViewUI(Clone)/commentText Nice rocket
+                         click {Canvas}AddCommentView/AddCommentViewUI(Clone)/confirmButton
+                         wait 2
+                         click PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup/disableButton
+                         wait 2");
+                Assert.Equal(("PlanetGameState_UserFeedback", "FeedbackView"), (State, Views));
+                Assert.Contains(server.Store.comments, c => c.design == "D-2" && c.text == "Nice rocket" && c.user == 502);
+                Assert.True(server.Store.planets.Single().designs.Single(d => d.uid == "pd-2").reactions.ContainsKey(502));
+                Lines($@"click {Canvas}FeedbackView/FeedbackViewUI(Clone)/backButton
+                         wait 2
+                         click {inspection}planetViewButton
+                         wait 3");
+                Assert.Equal(("PlanetGameState_ViewDesign", "ViewDesignView"), (State, Views));
+                Lines($@"click {Canvas}ViewDesignView/ViewDesignViewUI(Clone)/backButton
+                         wait 2
+                         click {inspection}planetEditDesignButton
+                         wait 3");
+                Assert.Equal(("PlanetGameState_ModifyDesign", "ModifyDesignView"), (State, Views));
+                Lines($"click {Canvas}ModifyDesignView/ModifyDesignViewUI(Clone)/saveExitButton\nwait 3");
+                Assert.Equal("PlanetGameState_Play", State);
+
+                // A tap on the ground, the wheel's build, and alan's tower from the gallery: placed there, kept by the server, and
+                // the other player is told.
+                Lines($@"mouse 700 80
+                         down
+                         wait 0.1
+                         up
+                         wait 2
+                         click {Canvas}ContextWheelSpawner/PlanetContextWheel(Clone)/Root/WheelButton(Clone)
+                         wait 3");
+                Assert.Equal(("PlanetGameState_AddDesign", "AddDesignGalleryView"), (State, Views));
+                Lines($"click {Canvas}AddDesignGalleryView/AddDesignGalleryViewUI(Clone)/DesignGrid/DesignScrollViewObjectFSM#2/DesignScrollViewObject(Clone)/mButton\nwait 8");
+                Assert.Equal("PlanetGameState_Play", State);
+                Assert.Equal(3, server.Store.planets.Single().designs.Count);
+                Assert.Contains(other.Calls(), c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_RPC_OnPlayerUpdateDesign");
+
+                // The ping: a second one within its cooldown is not sent.
+                Lines($@"mouse 1220 80
+                         down
+                         wait 0.1
+                         up
+                         wait 2
+                         click {Canvas}ContextWheelSpawner/PlanetContextWheel(Clone)/Root/WheelButton(Clone)#2
+                         wait 1");
+                int pings = other.Calls().Count(c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_RPC_OnOtherPlayerPinging");
+                Assert.Equal(1, pings);
+                Lines($@"mouse 1250 120
+                         down
+                         wait 0.1
+                         up
+                         wait 1
+                         click {Canvas}ContextWheelSpawner/PlanetContextWheel(Clone)/Root/WheelButton(Clone)#2
+                         wait 4");
+                Assert.Equal(1, other.Calls().Count(c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_RPC_OnOtherPlayerPinging"));
+
+                // Tour, settings and an emote, each from its button.
+                Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/tourModeButton\nwait 2");
+                Assert.Equal(("PlanetGameState_DesignTour", "TourModeView"), (State, Views));
+                Lines($"click {Canvas}TourModeView/TourModeViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/settingsButton\nwait 2");
+                Assert.Equal(("PlanetGameState_Setting", "SettingsView"), (State, Views));
+                Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/emoteButton\nwait 1\nclick {Canvas}EmoteView/EmoteViewUI(Clone)/emoteContentUI/Emote2\nwait 1");
+                Assert.Equal("EmoteView", Views);
+                Assert.Single(other.Calls(), c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_TryDisplayPlayerDialogEmote");
+                Lines("key T\nwait 1");
+                Assert.Equal("PlayView", Views);
+
+                // Walking (a held key), then the camera's orbit (a right drag) and zoom (the wheel).
+                var start = player.position;
+                Lines("hold W 1\nwait 1.5");
+                Assert.True(Vector3.Distance(start, player.position) > 3f, player.position.ToString());
+                var camera = P.Camera.transform;
+                var before = camera.position - player.position;
+                Lines("mouse 900 500\ndown 1\nwait 0.1\nmouse 1200 500\nwait 0.1\nup 1\nwait 1");
+                var orbited = camera.position - player.position;
+                Assert.True(Vector3.Angle(before, orbited) > 10f && Math.Abs(before.magnitude - orbited.magnitude) < 0.5f, before + " " + orbited);
+                Lines("scroll -5\nwait 1");
+                Assert.True((camera.position - player.position).magnitude > orbited.magnitude + 3f);
+
+                // Leaving asks first; yes takes the user home.
+                Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/leavePlanetButton\nwait 1\nclick PopupCanvas/PlanetCollab_LeavePlanetPopup/YesButton\nwait 6");
+                Assert.False(PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name));
+                Assert.True(IsoWorld.Instance.isoWorldRoot.activeInHierarchy);
+            }
+            finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
+        }
+    }
+}
