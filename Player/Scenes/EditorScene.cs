@@ -112,7 +112,9 @@ namespace Player
                     Control(button);
                     Add(button, "CyneRa.Legacy.UIButtonSelectable");
                     controlType.GetField("o").SetValue(control, button);
-                    controlType.GetField("shaper").SetValue(control, true);
+                    controlType.GetField("shaper").SetValue(control, slots[i] != "CaptureIcon");
+                    // The voxel editor's menu: delete, flip, duplicate and capture (their handlers have a voxel branch).
+                    controlType.GetField("blocker").SetValue(control, Array.IndexOf(new[] { "DeleteIcon", "FlipIcon", "DuplicateIcon", "CaptureIcon" }, slots[i]) >= 0);
                     controls.SetValue(control, i);
                 }
                 TrySet(menu, "controls", controls);
@@ -191,6 +193,24 @@ namespace Player
                 Camera camera = null;
                 try { camera = Get(holder, field) as Camera; } catch (MissingMemberException) { }
                 if (camera != null && camera.GetComponent<UICamera>() == null) camera.gameObject.AddComponent<UICamera>();
+            }
+
+            // The voxel editor's tool buttons (select, add, remove, paint and their box forms, face): one stays selected, and
+            // each click tells the start references which tool is on.
+            var blockerTools = new[] { "selectableCamera", "selectableAdd", "selectableBoxAdd", "selectableFace", "selectableFillPaint", "selectableSubtract",
+                                       "selectableBoxPaint", "selectablePaint", "selectableBoxSubtract" };
+            if (start != null && Get(start, "selectableAdd") is UIButton firstTool && !(Get(start, "allBlockerModeButtons") is Array modes && modes.Length == blockerTools.Length))
+            {
+                var tools = Array.ConvertAll(blockerTools, field => (UIButton)Get(start, field));
+                TrySet(start, "allBlockerModeButtons", tools);
+                foreach (var tool in tools)
+                {
+                    TrySet(tool, "selectableButtonRoot", firstTool.transform.parent);
+                    TrySet(tool, "keepOneSelected", true);
+                    var pick = new EventDelegate((MonoBehaviour)start, "SelectedBlockerMode");
+                    pick.parameters[0].value = tool;
+                    tool.onClick.Add(pick);
+                }
             }
 
             // The workspace panel's colour swatches (background and lighting): each button shows its colour and a
@@ -401,25 +421,37 @@ namespace Player
             foreach (var swatch in new[] { "lava", "ice", "grass", "red_brick", "grey_stone", "wood" })
                 Resources.Register("Items/" + swatch, new Texture2D(32, 32, TextureFormat.RGBA32, false) { name = swatch });
 
-            // The voxel editor: the world and its terrain tool on one object, editing a 32-cube volume; a second volume
-            // shows the wireframe of a selection being moved.
+            // The voxel editor: the world and its terrain tool on one object, editing a 40-cube volume; a second volume
+            // shows the wireframe of a selection being moved. A voxel is a millimetre of the design, as the shapes' units
+            // (the platform's size and the dimension labels count voxels as millimetres); the volume sits centred on the canvas.
             // (Under a parent of its own: AR places and scales the voxel world by moving that parent.)
             var worldObject = Make("World", Make("WorldParent", root.transform).transform);
             var modifyTerrain = Add(worldObject, "CyneRa.Legacy.ModifyTerrain");
             var world = Add(worldObject, "CyneRa.Legacy.World");
             TrySet(world, "modifyTerrain", modifyTerrain);
             var volume = Make("VoxelObject", worldObject.transform).AddComponent<PicaVoxel.Volume>();
-            volume.CreateNew(32, 32, 32);
             var wireframe = Make("WireframeVoxelObject", worldObject.transform).AddComponent<PicaVoxel.Volume>();
-            wireframe.CreateNew(32, 32, 32);
+            foreach (var v in new[] { volume, wireframe })
+            {
+                v.VoxelSize = 1f;
+                v.transform.localPosition = new Vector3(-20f, -20f, -20f);
+                v.CreateNew(40, 40, 40);
+            }
+            // The particles a removed block breaks into, and those of a remove that hits no block (the ground shattering).
+            var destroyParticles = Make("DestroyParticles", held.transform);
+            destroyParticles.AddComponent<ParticleSystem>();
+            TrySet(modifyTerrain, "destroyParticlePrefab", destroyParticles);
+            var missParticles = Make("SubtractMissParticles", held.transform);
+            Make("ShatteredGround", missParticles.transform).AddComponent<ParticleSystem>();
+            TrySet(modifyTerrain, "subtractMissParticlePrefab", missParticles);
             TrySet(modifyTerrain, "voxelObject", volume);
             TrySet(modifyTerrain, "wireframeVoxelObject", wireframe);
             TrySet(references, "voxelObject", volume.gameObject);
             // The hitbox round the volume of a new blocker design (40 voxels a side, and the ground layer under it), on the shapes'
             // layer: a click's ray enters the volume where it meets the hitbox.
             var hitbox = Make("Hitbox", volume.transform).AddComponent<BoxCollider>();
-            hitbox.center = new Vector3(2f, 2f, 2.05f);
-            hitbox.size = new Vector3(4f, 4f, 4.1f);
+            hitbox.center = new Vector3(20f, 20f, 20.5f);
+            hitbox.size = new Vector3(40f, 40f, 41f);
             hitbox.gameObject.layer = LayerMask.NameToLayer("Shapes");
             TrySet(references, "hitboxCollider", hitbox);
 

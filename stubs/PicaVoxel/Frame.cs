@@ -95,8 +95,9 @@ namespace PicaVoxel
         public void SetVoxelAtArrayPosition(int x, int y, int z, Voxel voxel)
         {
             if (Voxels == null || !InBounds(x, y, z)) return;
-            Voxels[Index(x, y, z)] = voxel;
+            // While a stroke is edited, it draws into the editing copy; the volume's voxels stay as they were until it is applied.
             if (isEditingVoxels && EditingVoxels != null) EditingVoxels[Index(x, y, z)] = voxel;
+            else Voxels[Index(x, y, z)] = voxel;
         }
 
         /// <summary>The world position of a voxel's centre.</summary>

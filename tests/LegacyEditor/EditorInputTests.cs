@@ -11,9 +11,9 @@ namespace Tests.LegacyEditor
     /// </summary>
     public class EditorInputTests
     {
-        static Vector3 ScreenOf(GameObject go) { return ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(go.transform.position); }
+        internal static Vector3 ScreenOf(GameObject go) { return ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(go.transform.position); }
 
-        static GameObject Icon(ShapeUIType type) { return ShapeManager.Instance.cachedShapeUIs[type]; }
+        internal static GameObject Icon(ShapeUIType type) { return ShapeManager.Instance.cachedShapeUIs[type]; }
 
         static void Drag(Vector3 from, Vector3 to)
         {
@@ -26,10 +26,10 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(10);
         }
 
-        static void Tap(Vector3 at) { Drag(at, at); }
+        internal static void Tap(Vector3 at) { Drag(at, at); }
 
         /// <summary>A new design with the shipped cube and, stacked on it, the shipped cylinder (selected), both from the drawer.</summary>
-        static ViewShape CubeAndCylinder()
+        internal static ViewShape CubeAndCylinder()
         {
             EditorScenes.SignInAndStartShaper();
             Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");

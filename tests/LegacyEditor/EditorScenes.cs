@@ -38,9 +38,9 @@ namespace Tests.LegacyEditor
 
         /// <summary>
         /// As a user starts the editor from the Player's start, offline: a new local user logs in, opens the design tab and the
-        /// free design panel's Shaper button (its drawer then lists the shipped basic shapes).
+        /// free design panel's Shaper button (its drawer then lists the shipped basic shapes), or the one given.
         /// </summary>
-        public static void SignInAndStartShaper()
+        public static void SignInAndStartShaper(string module = "ShaperButton")
         {
             EngineLoop.Reset();
             // The gesture events are static: the input managers of earlier tests' scenes (destroyed, never unsubscribed) leave them.
@@ -60,7 +60,7 @@ namespace Tests.LegacyEditor
             EngineLoop.RunFor(2f);
             Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
             EngineLoop.RunFor(1f);
-            Player.Commands.Run("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton");
+            Player.Commands.Run("click StartRoot/FreeDesignPanel/ModularButtons/" + module);
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 300), Report());
             EngineLoop.Frames(30);
             Errors.Clear();

@@ -39,18 +39,85 @@ namespace Tests.LegacyEditor
             Assert.Equal(2, Volume.GetCurrentFrame().GetNumActiveVoxels());
         }
 
-        [Fact]
-        public void TheRemoveToolEmptiesTheCellItIsUsedOn()
-        {
-            EditorScenes.Open();
-            EditorScenes.NewDesign(EnuDesignType.Voxel);
-            World.Instance.modifyTerrain.SelectColour(new Color32(0, 0, 255, 255), 0, 0);
-            World.Instance.modifyTerrain.AddBlockAtMousePosition(CellCentre(2, 2, 2));
-            Assert.True(Volume.GetVoxelAtArrayPosition(2, 2, 2).Value.Active);
+        static Vector3 ScreenOf(int x, int y, int z) { return ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(CellCentre(x, y, z)); }
 
-            ReferenceManagerStart.Instance.selectableSubtract.isSelected = true;
-            World.Instance.modifyTerrain.AddBlockAtMousePosition(CellCentre(2, 2, 2));
-            Assert.False(Volume.GetVoxelAtArrayPosition(2, 2, 2).Value.Active);
+        static void Tap(Vector3 at)
+        {
+            Input.SetMousePosition(at);
+            EngineLoop.Frame();
+            Input.SetMouseButton(0, true);
+            EngineLoop.Frames(10);
+            Input.SetMouseButton(0, false);
+            EngineLoop.Frames(10);
+        }
+
+        static string Cells()
+        {
+            var cells = new System.Collections.Generic.List<string>();
+            for (int z = 0; z < Volume.ZSize; z++)
+                for (int y = 0; y < Volume.YSize; y++)
+                    for (int x = 0; x < Volume.XSize; x++)
+                        if (Volume.GetVoxelAtArrayPosition(x, y, z).Value.Active) cells.Add(x + "," + y + "," + z);
+            return string.Join(" ", cells);
+        }
+
+        static void Tool(string field)
+        {
+            Player.Commands.Run("click StartRoot/" + field);
+            EngineLoop.Frames(5);
+        }
+
+        [Fact]
+        public void BlocksAddedAndRemovedWithTheMouseAreUndoneAndRedoneByTheButtons()
+        {
+            EditorScenes.SignInAndStartShaper("VoxelButton");
+            Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
+            // The add tool is on: a click on the floor puts a block on its bottom layer, a click on that block's side one beside it.
+            Tap(ScreenOf(20, 20, 39));
+            Tap(ScreenOf(21, 20, 39));
+            Assert.Equal("20,20,39 21,20,39", Cells());
+
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(5);
+            Assert.Equal("20,20,39", Cells());
+            Player.Commands.Run("click StartRoot/redoButton");
+            EngineLoop.Frames(5);
+            Assert.Equal("20,20,39 21,20,39", Cells());
+
+            Tool("selectableSubtract");
+            Assert.False(ReferenceManagerStart.Instance.selectableAdd.isSelected);
+            Tap(ScreenOf(20, 20, 39));
+            Assert.Equal("21,20,39", Cells());
+            // Ctrl+Z brings the removed block back.
+            Input.SetKey(KeyCode.LeftControl, true);
+            Input.PressKey(KeyCode.Z);
+            EngineLoop.Frames(3);
+            Input.SetKey(KeyCode.LeftControl, false);
+            Assert.Equal("20,20,39 21,20,39", Cells());
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
+        [Fact]
+        public void ASelectedShapeFlipsByTheMenuAndTheFlipIsUndone()
+        {
+            EditorScenes.SignInAndStartShaper("VoxelButton");
+            // An L of three blocks.
+            Tap(ScreenOf(20, 20, 39));
+            Tap(ScreenOf(21, 20, 39));
+            Tap(ScreenOf(21, 21, 39));
+            Tool("selectableCamera");
+            Tap(ScreenOf(21, 20, 39));
+            var camera = ReferenceManagerSplash.Instance.editorShapesCamera;
+            Tap(camera.WorldToScreenPoint(ShapeManager.Instance.cachedShapeUIs[ShapeUIType.MenuIcon].transform.position));
+            EngineLoop.Frames(60);
+            Tap(camera.WorldToScreenPoint(ShapeManager.Instance.cachedShapeUIs[ShapeUIType.FlipIcon].transform.position));
+            // Seen from the front, the L is mirrored left to right.
+            Assert.Equal("20,20,39 21,20,39 20,21,39", Cells());
+
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(5);
+            Assert.Equal("20,20,39 21,20,39 21,21,39", Cells());
+            Assert.Equal(string.Empty, EditorScenes.Report());
         }
     }
 }

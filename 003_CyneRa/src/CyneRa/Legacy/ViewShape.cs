@@ -287,6 +287,66 @@ namespace CyneRa.Legacy
 			{
 				dataModelShape.SetComponentsToMaterial(shapeRenderer.sharedMaterial, fTime);
 			}
+
+			// A shape tagged for a boolean, where MCut is not used, is cut with the shapes it overlaps by the CSG library.
+			if (!suppressCSG && dataModelShape.GetCSGType() != ModifierType.None && !dataModelShape.modelBase.wasMergedByBoolean
+				&& ShapeManager.Instance != null && !ShapeManager.Instance.ShouldUseMCut(ShapeManager.Instance.GetDesign()))
+			{
+				IEnumerator csg = PerformLegacyCSG();
+				while (csg.MoveNext())
+				{
+					yield return csg.Current;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The legacy boolean: the CSG library works on the collision objects, this shape's with those of the shapes it overlaps; its
+		/// result is the collision mesh, which the boolean's apply turns into a shape. A failure is shown to the user.
+		/// </summary>
+		IEnumerator PerformLegacyCSG()
+		{
+			List<GameObject> others = new List<GameObject>();
+			foreach (GameObject shape in ShapeManager.Instance.shapeCanvas.ShapesInCanvas)
+			{
+				ViewShape other = shape != null ? shape.GetComponent<ViewShape>() : null;
+				if (other == null || other == this || other.dataModelShape.modelBase.wasMergedByBoolean || other.dataModelShape.modelBase.isAnnotation || !AABBIntersects(gameObject, shape))
+				{
+					continue;
+				}
+				if (other.collisionObject == null)
+				{
+					other.CreateCollisionMesh();
+				}
+				others.Add(other.collisionObject);
+			}
+			if (others.Count == 0)
+			{
+				yield break;
+			}
+			if (collisionObject == null)
+			{
+				CreateCollisionMesh();
+			}
+			CsgUnityMaster.CSGObject csgObject = collisionObject.GetComponent<CsgUnityMaster.CSGObject>();
+			if (csgObject == null)
+			{
+				csgObject = collisionObject.AddComponent<CsgUnityMaster.CSGObject>();
+			}
+			bool failed = false;
+			CsgUnityMaster.CsgOperation.ECsgOperation operation = dataModelShape.GetCSGType() == ModifierType.DIFFERENCE ? CsgUnityMaster.CsgOperation.ECsgOperation.CsgOper_Subtraction : CsgUnityMaster.CsgOperation.ECsgOperation.CsgOper_Additive;
+			IEnumerator perform = csgObject.PerformCSG(operation, others.ToArray(), (progress, error) => { failed |= error; return true; }, false);
+			while (perform.MoveNext())
+			{
+				yield return perform.Current;
+			}
+			if (failed)
+			{
+				ShapeManager.Instance.ShowMessageAtTop(SmartLocalization.LanguageManager.Instance.GetTextValue("EditorScreenBooleanFail"), "");
+				yield break;
+			}
+			meshForCollision = collisionObject.GetComponent<MeshFilter>().sharedMesh;
+			appliedCSG = true;
 		}
 
 		void ApplyFlips()
