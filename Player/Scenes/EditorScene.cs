@@ -454,6 +454,8 @@ namespace Player
             hitbox.size = new Vector3(40f, 40f, 41f);
             hitbox.gameObject.layer = LayerMask.NameToLayer("Shapes");
             TrySet(references, "hitboxCollider", hitbox);
+            // Hidden until a voxel design opens (the design manager shows it then, and hides it again on leaving).
+            volume.gameObject.SetActive(false);
 
             // The notes' world-space prefab and colours.
             EditorNotes.Build(held.transform);
