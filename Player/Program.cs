@@ -36,6 +36,8 @@ namespace Player
             Scenes.Register();
             Trace();
             // The servers the app reaches, started beside it on this machine (stand-ins); --offline starts none.
+            // A development build (Unity's build option): the code's development-only parts (the editor's STL import) are on.
+            UnityEngine.Debug.isDebugBuild = args.Contains("--development");
             using var server = args.Contains("--offline") ? null : AppServer.Server.Start();
             if (server != null) Console.WriteLine("[Player] app server stand-in at " + (CyneRa.Legacy.LocalServer.Address = server.Address));
             if (!args.Contains("--offline")) FishNetScenes.StartLobby();

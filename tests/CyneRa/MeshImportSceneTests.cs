@@ -10,16 +10,21 @@ using Xunit;
 namespace Tests.CyneRaScenes
 {
     /// <summary>
-    /// J77: an STL file imported in the editor (online, as the import popup's STL button does) opens the mesh importer's popup,
-    /// whose pages (intro, description, adjust, snapshot, submit) are walked with the Player's lines; what is typed reaches the
-    /// imported mesh, the snapshot is taken and the submit reaches the app server stand-in.
+    /// J77: an STL file imported in the editor through the shapes panel's import popup (its STL button, offered to admins in a
+    /// development build) opens the mesh importer's popup, whose pages (intro, description, adjust, snapshot, submit) are walked
+    /// with the Player's lines; what is typed reaches the imported mesh, the snapshot is taken and the submit reaches the app
+    /// server stand-in.
     /// </summary>
     public class MeshImportSceneTests : System.IDisposable
     {
         const string Popup = "PopupCanvas/MeshImporterSnapshotViewPopup/";
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
 
-        public void Dispose() { Tests.LegacySocial.LegacyScenes.Stop(_server); }
+        public void Dispose()
+        {
+            Tests.LegacySocial.LegacyScenes.Stop(_server);
+            Debug.isDebugBuild = false;
+        }
 
         static void Line(string line, float seconds = 0.1f)
         {
@@ -27,24 +32,29 @@ namespace Tests.CyneRaScenes
             EngineLoop.RunFor(seconds);
         }
 
-        /// <summary>Boots the Player, logs in a stored user with the login screen's lines and imports a cube from an STL file.</summary>
+        /// <summary>Boots the Player as a development build, logs in the stored admin with the login screen's lines and imports a cube from an STL file.</summary>
         MeshImporterViewPopupUI Import(out GlobalBlackboard blackboard)
         {
             EngineLoop.Reset();
+            Debug.isDebugBuild = true;
             Player.Scenes.Register();
             SceneManager.LoadScene(Player.Scenes.Persistent);
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
             EngineLoop.Frames(30);
             const string login = "Cameras/LoginScreenCamera/LoginUI/";
             Line("click " + login + "LoginOptionsPanel/LoginButton");
-            Line("type " + login + "LoginUserPanel/UsernameInput ada");
-            Line("type " + login + "LoginUserPanel/PasswordInput ada-pw");
+            Line("type " + login + "LoginUserPanel/UsernameInput alan");
+            Line("type " + login + "LoginUserPanel/PasswordInput alan-pw");
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
+            EngineLoop.RunFor(2f);
 
             string stl = Path.Combine(Application.persistentDataPath, "cube.stl");
             File.WriteAllText(stl, Cube());
+            Line("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab", 1f);
+            Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton", 3f);
+            Line("click StartRoot/ShapePanel/ButtonImport");
             Line("file " + stl);
-            ShapeExplorer.Instance.ImportStlButtonPressed();
+            Line("click ReferenceManagerSplash/popupHighRoot/PopupShaperImport/Button (STL)");
             Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<MeshImporterFSM>()?.CurrentImportState != null, 120));
             blackboard = GlobalBlackboard.Find("CyneRaBlackBoard");
             return Object.FindObjectOfType<MeshImporterViewPopupUI>();
