@@ -24,7 +24,17 @@ namespace Player
             var skins = MakeUI("SkinButtons", hero.transform).transform;
             // Six skin tones, each swatch's sprite in its colour.
             var tones = new[] { new Color(1f, 0.87f, 0.77f), new Color(0.94f, 0.76f, 0.62f), new Color(0.8f, 0.6f, 0.45f), new Color(0.63f, 0.44f, 0.3f), new Color(0.45f, 0.3f, 0.2f), new Color(0.3f, 0.2f, 0.13f) };
-            for (int i = 0; i < 6; i++) MakeUI("Skin" + i, MakeUI("SkinButton" + i, skins).transform).AddComponent<UISprite>().color = tones[i];
+            // A press on one puts its colour on the hero's skin.
+            for (int i = 0; i < 6; i++)
+            {
+                var swatch = MakeUI("SkinButton" + i, skins);
+                var sprite = MakeUI("Skin" + i, swatch.transform).AddComponent<UISprite>();
+                sprite.color = tones[i];
+                swatch.AddComponent<BoxCollider>();
+                var select = new EventDelegate((MonoBehaviour)hero, "SetSkinColourButtonPressed");
+                select.parameters[0].value = sprite;
+                Add(swatch, "CyneRa.Legacy.UIButtonSelectable").GetComponent<UIButton>().onClick.Add(select);
+            }
             TrySet(hero, "skinButtonParent", skins);
             TrySet(hero, "hairColours", new[] { new Color(0.2f, 0.12f, 0.05f), new Color(0.9f, 0.75f, 0.4f), new Color(0.6f, 0.2f, 0.1f), Color.black, new Color(0.8f, 0.8f, 0.8f) });
 
@@ -34,9 +44,13 @@ namespace Player
                 var presets = Array.CreateInstance(presetType, 5);
                 for (int i = 0; i < 5; i++)
                 {
-                    var preset = MakeUI("ColourPreset" + i, hero.transform).AddComponent(presetType);
-                    // Each preset is a button (ColourPreset enables and disables it).
-                    preset.gameObject.AddComponent<UIButton>();
+                    // (Named "Preset (n)": the editor reads the preset's number from its name.)
+                    var preset = MakeUI("Preset (" + i + ")", hero.transform).AddComponent(presetType);
+                    // Each preset is a button (ColourPreset enables and disables it); a press puts its colours on the open slot's part.
+                    var apply = new EventDelegate((MonoBehaviour)hero, "SetColourPreset");
+                    apply.parameters[0].value = preset.gameObject;
+                    preset.gameObject.AddComponent<BoxCollider>();
+                    preset.gameObject.AddComponent<UIButton>().onClick.Add(apply);
                     TrySet(preset, "sprites", new[] { MakeUI("Top", preset.transform).AddComponent<UISprite>(), MakeUI("Bottom", preset.transform).AddComponent<UISprite>() });
                     SceneReferences.Fill(preset, 1);
                     presets.SetValue(preset, i);
@@ -79,6 +93,37 @@ namespace Player
             price.label = MakeUI("Label", price.transform).AddComponent<UILabel>();
             price.value = "0";
             TrySet(hero, "meshPriceInput", price);
+            // The price's buttons: one more, one less, and the table of what the look's parts cost.
+            foreach (var (name, method) in new[] { ("PlusPriceButton", "PlusPriceButtonPressed"), ("MinusPriceButton", "MinusPriceButtonPressed"), ("PriceDetailButton", "ShowMinimumPriceDetailPanel") })
+            {
+                var button = MakeUI(name, hero.transform);
+                button.AddComponent<BoxCollider>();
+                button.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)hero, method));
+            }
+
+            // The slot tabs, one per hero slot in slot order (the editor counts a tab's slot from its place): a press opens
+            // the slot's parts (or the skin colours, or the saved looks).
+            var tabs = MakeUI("SlotTabs", hero.transform).transform;
+            var slots = new[] { "Hair", "Eye", "Nose", "Mouth", "Ear", "Beard", "Head", "Costume", "Back", "RightHand", "Base", "Aura", "Pose", "Skin", "LeftHand", "Look" };
+            var tabButtons = new System.Collections.Generic.List<Component>();
+            foreach (var slot in slots)
+            {
+                var tab = MakeUI(slot + "Tab", tabs);
+                tab.AddComponent<BoxCollider>();
+                var button = Add(tab, "CyneRa.Legacy.UIButtonSelectable");
+                var open = new EventDelegate((MonoBehaviour)hero, "SlotSelected");
+                open.parameters[0].value = slot;
+                ((UIButton)button).onClick.Add(open);
+                TrySet(button, "selectableButtonRoot", tabs);
+                tabButtons.Add(button);
+            }
+            TrySet(hero, "slotTabButtons", tabButtons);
+            TrySet(hero, "tabButtonParent", tabs);
+
+            // The profile's hero button opens the user's hero in the editor.
+            var settings = Find("CyneRa.Legacy.UserSettings") is Type settingsType ? (Component)UnityEngine.Object.FindObjectOfType(settingsType) : null;
+            if (settings != null && Get(settings, "buttonHero") is UIButton heroButton && heroButton.onClick.Count == 0)
+                heroButton.onClick.Add(new EventDelegate((MonoBehaviour)settings, "OnShowHeroClicked"));
         }
     }
 }

@@ -82,6 +82,9 @@ namespace AppServer
         public List<PlanetDesign> designs = new List<PlanetDesign>();
     }
 
+    /// <summary>A hero part a maker made from one of their designs: its slot (a mesh type), the design, its price and maker.</summary>
+    public class HeroMesh { public string uid, name, design = ""; public int type, cost, originalCost, owner = -1; public bool initial = true; }
+
     public class Store
     {
         public List<User> users = new List<User>();
@@ -90,6 +93,7 @@ namespace AppServer
         public List<Planet> planets = new List<Planet>();
         public List<News> news = new List<News>();
         public List<TodoTask> tasks = new List<TodoTask>();
+        public List<HeroMesh> heroMeshes = new List<HeroMesh>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
         // Kept at run time.

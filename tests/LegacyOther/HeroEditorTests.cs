@@ -75,16 +75,15 @@ namespace Tests.LegacyOther
             MeshManager.Instance.initialHeroMeshUids.Add(hair.uniqueID);
 
             // The profile's hero button opens the hero in the editor; the hair tab lists the hair; a press on one wears it.
-            UserSettings.Instance.OnShowHeroClicked();
+            Player.Commands.Run("click SocialManagers/UserSettings/buttonHero");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), EditorScenes.Report());
-            editor.SlotSelected("Hair");
+            Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
             EngineLoop.Frames(5);
             var button = editor.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == "hair-1");
-            button.GetComponent<UIButton>().OnClick();
+            Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/" + button.name);
             // A skin swatch pressed.
-            var swatch = editor.skinButtonParent.GetChild(2).GetComponentInChildren<UISprite>();
-            var skin = swatch.color;
-            editor.SetSkinColourButtonPressed(swatch);
+            var skin = editor.skinButtonParent.GetChild(2).GetComponentInChildren<UISprite>().color;
+            Player.Commands.Run("click StartRoot/HeroEditor/SkinButtons/SkinButton2");
 
             var part = Assert.Single(hero.heroData.parts);
             Assert.Equal("hair-1", part.meshUID);
