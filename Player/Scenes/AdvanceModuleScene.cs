@@ -212,7 +212,8 @@ namespace Player
                         label.AddComponent<TMPro.TextMeshProUGUI>();
                         Set(component, field.Name, label.AddComponent(field.FieldType));
                     }
-                SceneReferences.Fill(component);
+                // (The canvas's text object stays unset: the text tool makes it from the home references' one.)
+                SceneReferences.Fill(component, 1, "Text3d");
             }
         }
 

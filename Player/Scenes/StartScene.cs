@@ -148,6 +148,12 @@ namespace Player
                 TrySet(references, shapeGrid, MakeUI(shapeGrid, shapeGrid == "shape3DInShapePanelGrid" && slidePanel3D != null ? slidePanel3D.transform : root.transform, slidePanel3D != null && shapeGrid == "shape3DInShapePanelGrid").AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
             TrySet(references, "freeDesignPanel", FreeDesignPanel(root.transform));
+            // The object TTF Text builds a text's mesh on (the advance module's text tool copies it).
+            var text3d = Make("Text3d", root.transform);
+            text3d.AddComponent<MeshFilter>();
+            text3d.AddComponent<MeshRenderer>();
+            text3d.AddComponent<TTFText>();
+            TrySet(references, "text3d", text3d);
 
             var gallery = MakeUI("Gallery", root.transform);
             var grid = MakeUI("GalleryGrid", gallery.transform);

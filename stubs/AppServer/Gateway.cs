@@ -238,6 +238,56 @@ namespace AppServer
                 case "ReportAbuse":
                     Store.reports.Add(new Dictionary<string, string>(r.Form));
                     return Result(1);
+                case "AddMesh":
+                    {
+                        // A maker's mesh, kept under its id (one another maker keeps is refused), with the icons sent beside it.
+                        var mesh = Store.Mesh(r["MeshUID"]);
+                        if (user == null || r["MeshUID"] == "" || r["Data"] == "") return Error("Mesh not added");
+                        if (mesh != null && mesh.owner != user.id) return Error("Mesh belongs to another user");
+                        if (mesh == null) Store.meshes.Add(mesh = new StoredMesh { uid = r["MeshUID"], owner = user.id });
+                        mesh.name = r["DisplayName"];
+                        mesh.description = r["Description"];
+                        mesh.tags = r["Tags"];
+                        mesh.data = r["Data"];
+                        mesh.type = r.Int("MeshType");
+                        mesh.cost = Math.Max(0, r.Int("cost"));
+                        mesh.isPublic = r["IsPublic"] == "True";
+                        mesh.modified = Store.Now();
+                        PutMeshIcons(mesh, r["ImageData"], r["LargeImageData"]);
+                        return new JsonObject { ["result"] = 1, ["MeshUID"] = mesh.uid };
+                    }
+                case "EditMeshIcons":
+                case "AddCCMesh":
+                    {
+                        // New icons (and data) of one's own mesh; or the mesh put in the creators' store.
+                        var mesh = Store.Mesh(r.Method == "AddCCMesh" ? r["meshUID"] : r["mesh_id"]);
+                        if (user == null || mesh == null || mesh.owner != user.id) return Error("Mesh not found");
+                        string data = r.Method == "AddCCMesh" ? r["Data"] : r["mesh_data"];
+                        if (data != "") mesh.data = data;
+                        if (r.Method == "AddCCMesh") mesh.creatorStore = true;
+                        else PutMeshIcons(mesh, r["image_data"], r["large_image_data"]);
+                        mesh.modified = Store.Now();
+                        return new JsonObject { ["result"] = 1, ["MeshUID"] = mesh.uid, ["path"] = "meshes/" + mesh.uid };
+                    }
+                case "GetMatchingMeshes":
+                    {
+                        // The public meshes (and the user's own) whose name, description or tags hold every keyword, of the type asked (-1: any), paged.
+                        var words = r["Keywords"].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        var found = Store.meshes.Where(m => (m.isPublic || m.owner == user?.id) && (r.Int("Type") < 0 || m.type == r.Int("Type"))
+                            && words.All(w => (m.name + " " + m.description + " " + m.tags).Contains(w, StringComparison.OrdinalIgnoreCase)))
+                            .Skip(Math.Max(0, r.Int("Offset"))).Take(r.Int("Limit") > 0 ? r.Int("Limit") : 100);
+                        return new JsonObject { ["result"] = 1, ["searchTerms"] = r["Keywords"], ["meshes"] = new JsonArray(found.Select(m => (JsonNode)MeshEntry(m)).ToArray()) };
+                    }
+                case "GetMeshData":
+                    {
+                        var mesh = Store.Mesh(r["MeshUID"]);
+                        if (mesh == null || !mesh.isPublic && mesh.owner != user?.id) return Error("Mesh not found");
+                        var reply = MeshEntry(mesh);
+                        reply["result"] = 1;
+                        reply["encode"] = mesh.data;
+                        mesh.uses++;
+                        return reply;
+                    }
             }
             return Error(r.Method == null ? "you have to let us know which method you want to call" : "Unknown method: " + r.Method);
         }
@@ -449,6 +499,26 @@ namespace AppServer
             design.cameraData = r["CameraData"];
             design.modified = Store.Now();
             return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
+        }
+
+        /// <summary>The icons of a mesh (PNG, base64 as posted), kept where its entry's picture urls point.</summary>
+        void PutMeshIcons(StoredMesh mesh, string small, string large)
+        {
+            if (small != "") Store.files["meshes/" + mesh.uid + ".png"] = Convert.FromBase64String(small);
+            if (large != "") Store.files["meshes/" + mesh.uid + "_large.png"] = Convert.FromBase64String(large);
+        }
+
+        /// <summary>A mesh as the gateway lists it (HandleSocialEvents' mesh rows).</summary>
+        JsonObject MeshEntry(StoredMesh m)
+        {
+            string icon = "meshes/" + m.uid;
+            return new JsonObject
+            {
+                ["MeshUID"] = m.uid, ["DisplayName"] = m.name, ["description"] = m.description, ["type"] = m.type.ToString(), ["OwnerUID"] = m.owner.ToString(),
+                ["OwnerName"] = Store.Account(m.owner)?.name ?? "", ["IsPublic"] = m.isPublic ? "t" : "f", ["UseCount"] = m.uses.ToString(), ["source_link"] = "",
+                ["cost"] = m.cost.ToString(), ["unlocked"] = "t", ["category"] = "", ["ModificationDate"] = m.modified,
+                ["picture_url"] = Store.files.ContainsKey(icon + ".png") ? Address + icon + ".png" : "", ["large_picture_url"] = Store.files.ContainsKey(icon + "_large.png") ? Address + icon + "_large.png" : "",
+            };
         }
 
         /// <summary>A design's comments as the gateway lists them.</summary>

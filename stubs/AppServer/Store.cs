@@ -1,6 +1,6 @@
 // Part of the stand-in for the app's servers (AppServer): the in-memory store, seeded from AppServer.json beside it
 // (users with passwords, a class with its students, designs, a planet, the news and the to-do tasks). What the app
-// posts is kept here (sessions, likes, follows, comments, notifications, reports, planet placements, files) and
+// posts is kept here (sessions, likes, follows, comments, notifications, reports, planet placements, meshes, files) and
 // listed back from here; nothing is written to disk.
 using System;
 using System.Collections.Generic;
@@ -85,6 +85,12 @@ namespace AppServer
     /// <summary>A hero part a maker made from one of their designs: its slot (a mesh type), the design, its price and maker.</summary>
     public class HeroMesh { public string uid, name, design = ""; public int type, cost, originalCost, owner = -1; public bool initial = true; }
 
+    /// <summary>
+    /// A mesh a maker uploaded (AddMesh): its data as the app's serializer writes it (base64), kept under its id; its icons are the
+    /// files "meshes/{uid}.png" and "meshes/{uid}_large.png"; creatorStore once it is put in the creators' store (AddCCMesh).
+    /// </summary>
+    public class StoredMesh { public string uid, name, description = "", tags = "", data = "", modified; public int type, cost, owner, uses; public bool isPublic, creatorStore; }
+
     public class Store
     {
         public List<User> users = new List<User>();
@@ -94,6 +100,7 @@ namespace AppServer
         public List<News> news = new List<News>();
         public List<TodoTask> tasks = new List<TodoTask>();
         public List<HeroMesh> heroMeshes = new List<HeroMesh>();
+        public List<StoredMesh> meshes = new List<StoredMesh>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
         // Kept at run time.
@@ -127,6 +134,8 @@ namespace AppServer
         public User Account(int id) { return users.Concat(classes).FirstOrDefault(u => u.id == id); }
 
         public Design Design(string uid) { return designs.FirstOrDefault(d => d.uid == uid); }
+
+        public StoredMesh Mesh(string uid) { return meshes.FirstOrDefault(m => m.uid == uid); }
 
         public int Likes(Design d) { return users.Concat(classes).Count(u => u.likes.Contains(d.uid)); }
 

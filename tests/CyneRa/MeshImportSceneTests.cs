@@ -12,7 +12,7 @@ namespace Tests.CyneRaScenes
     /// <summary>
     /// J77: an STL file imported in the editor through the shapes panel's import popup (its STL button, offered to admins in a
     /// development build) opens the mesh importer's popup, whose pages (intro, description, adjust, snapshot, submit) are walked
-    /// with the Player's lines; what is typed reaches the imported mesh, the snapshot is taken and the submit reaches the app
+    /// with the Player's lines; what is typed reaches the imported mesh, the snapshot is taken and the submit uploads it to the app
     /// server stand-in.
     /// </summary>
     public class MeshImportSceneTests : System.IDisposable
@@ -101,9 +101,10 @@ namespace Tests.CyneRaScenes
             Assert.Contains("Name: Robot", summary);
             Assert.Contains("Total number of vertices: 8", summary);
 
-            // The submit sends the mesh to the server and shows its answer.
+            // The submit uploads the mesh, its icons and puts it in the creators' store; the server lists it back to a search.
             Line("click " + Popup + "Page_Submit/submitBtn", 3f);
-            Assert.True(popup.transform.Find("UploadSuccessMessage").gameObject.activeSelf || popup.transform.Find("UploadFailedMessage").gameObject.activeSelf);
+            Assert.True(popup.transform.Find("UploadSuccessMessage").gameObject.activeSelf);
+            Assert.Contains(_server.Store.meshes, m => m.uid == imported.uniqueID && m.name == "Robot" && m.creatorStore && _server.Store.files.ContainsKey("meshes/" + m.uid + ".png"));
         }
 
         [Fact]

@@ -101,6 +101,19 @@ namespace Tests.CyneRaScenes
         }
 
         [Fact]
+        public void PiecesOfTwoColoursImportAsASolidEachThatStaysOnTheCanvas()
+        {
+            OpenEditor();
+            var data = Encoding.UTF8.GetBytes("<svg xmlns='http://www.w3.org/2000/svg'><rect width='10' height='10' fill='#f00'/><circle cx='30' cy='5' r='5' fill='#00f'/></svg>");
+            SvgImporterHelper.ImportSvg(ref data, "drawing", null, false);
+            EngineLoop.Frames(2);
+            // One shape a piece, each with the editor's depth (a flat one would be deleted as it is selected).
+            var shapes = Object.FindObjectsOfType<ViewShape>();
+            Assert.Equal(2, shapes.Length);
+            Assert.All(shapes, s => Assert.True(s.dataModelMesh.vertices.Max(v => v.z) - s.dataModelMesh.vertices.Min(v => v.z) > 0.01f));
+        }
+
+        [Fact]
         public void AFileThatIsNotSvgOrEmbedsAnImageIsRefusedWithAPopup()
         {
             OpenEditor();

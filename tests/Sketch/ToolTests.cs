@@ -95,6 +95,29 @@ namespace Tests.Sketch
             Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
         }
 
+        [Fact]
+        public void TheTextToolPlacesTheTypedTextAsASolidOfItsGlyphsWhichTypingThenChanges()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.ToolButton(SketchStateType.AddText);
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/AddTextPanel/";
+            SketchHarness.Line("type " + panel + "_textInputField Hi");
+            EngineLoop.RunFor(0.5f);
+            SketchHarness.Line("click " + panel + "_placeTextBtn");
+            var text = Solid();
+            var model = text.LocalSketchViewShape.dataModelShape.modelBase;
+            Assert.True(model.isText);
+            Assert.Equal("Hi", model.text);
+            float width = text.GetComponent<MeshRenderer>().bounds.size.x;
+            Assert.True(width > 1f);
+
+            // The placed text stays selected in the panel: what is typed next changes its glyphs.
+            SketchHarness.Line("type " + panel + "_textInputField Hello");
+            EngineLoop.RunFor(0.5f);
+            Assert.Equal("Hello", Solid().LocalSketchViewShape.dataModelShape.modelBase.text);
+            Assert.True(Solid().GetComponent<MeshRenderer>().bounds.size.x > width * 1.5f);
+        }
+
         static SolidShape Solid() { return Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>()); }
 
         /// <summary>The 3D undo shortcut, and the time its tween takes to put the shape back.</summary>

@@ -278,6 +278,8 @@ namespace CyneRa.SvgImporter
 				// Only splines with a visible fill or stroke take part. Fully transparent pieces
 				// are dropped before choosing a path.
 				RageSpline[] source = Array.FindAll(gameObject.GetComponentsInChildren<RageSpline>(), IsSvgSplineRenderable);
+				// Each piece kept as a spline is a solid of the editor's depth, as MeshManager extrudes drawn splines (a flat one is deleted).
+				foreach (RageSpline spline in source) { spline.SetExtrustionDepth(MeshManager.Instance.extrudeDepth); if (!rageSvgIn.SkipMeshRefresh) spline.RefreshMesh(); }
 				string importUID = SocialManager.Instance.GenerateGUID();
 				if (source.Length != 0)
 				{
