@@ -12,7 +12,7 @@ namespace Tests.Planet
     public class PlanetEnvironmentTests
     {
         internal const string Key = "TestPlanet";
-        const string Theme = "TestTheme";
+        const string Theme = Player.PlanetCollabScene.PlaceholderTheme;
 
         internal static string Config(string bundleVersion) =>
             "{ \"addressableKey\": \"" + Theme + "\", \"bundleVersionNumbers\": [\"" + bundleVersion + "\"], \"customTerrainData\": false," +
@@ -22,11 +22,13 @@ namespace Tests.Planet
             " \"fogTransforms\": [ { \"position\": { \"x\": 0, \"y\": 8, \"z\": 0 }, \"rotation\": { \"x\": 0, \"y\": 45, \"z\": 0 }, \"scale\": { \"x\": 2, \"y\": 2, \"z\": 2 } } ]," +
             " \"bloom\": true, \"bloomIntensityEnabled\": true, \"bloomIntensity\": 3 }";
 
-        /// <summary>The theme's content as its bundle holds it: the terrain material and one rock decoration.</summary>
-        internal static void RegisterTheme()
+        /// <summary>
+        /// A rock decoration in the theme's bundle. The Player's placeholder theme (art is not here) holds a blank terrain
+        /// material and no decorations, so the decoration the scatter is checked with is the test's own.
+        /// </summary>
+        static void RegisterTheme()
         {
             string path = "PlanetThemes/" + Theme + "/1.0.0";
-            Resources.Register(path + "/TerrainMaterial", new Material(Shader.Find("Standard")) { name = "Terrain" });
             var holder = new GameObject("ThemeBundle");
             holder.SetActive(false);
             var rock = new GameObject("Rock");
@@ -40,22 +42,12 @@ namespace Tests.Planet
             Resources.Register(path + "/Prefabs/Rock", rock);
         }
 
-        /// <summary>What the design manager publishes for the builder: the device memory table.</summary>
-        static void PublishMemoryTable(DataBlackboard board)
-        {
-            var table = ScriptableObject.CreateInstance<MemorySizeToIntSerializableDictionaryScriptable>();
-            table.MemorySizeToIntSerializableDictionary = new MemorySizeToIntSerializableDictionary();
-            table.isDebugMode = true;
-            board.TryAddData("PlanetCollab_DeviceMemoryTable", table);
-        }
-
         [Fact]
         public void TheEnvironmentBuilderDownloadsTheConfigAndGeneratesTheTerrainChunksDecorationsFogAndWeather()
         {
             var scene = PlanetSceneFixture.Load();
             scene.WriteEnvironmentConfig(Key, Config("1.0.0"));
             RegisterTheme();
-            PublishMemoryTable(scene.Board);
 
             scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "v1.2.0" });
             Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_OnComplete"), 600));
@@ -104,8 +96,6 @@ namespace Tests.Planet
         {
             var scene = PlanetSceneFixture.Load();
             scene.WriteEnvironmentConfig(Key, Config("9.0.0"));
-            RegisterTheme();
-            PublishMemoryTable(scene.Board);
 
             scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "1.2.0" });
             Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_BuildingFailed"), 300));
@@ -117,7 +107,6 @@ namespace Tests.Planet
         public void WithNoEnvironmentStorageAnsweringTheBuilderStopsBeforeShapingTheTerrain()
         {
             var scene = PlanetSceneFixture.Load();
-            PublishMemoryTable(scene.Board);
 
             scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = "Missing", GenericData = "1.2.0" });
             EngineLoop.Frames(120);

@@ -19,7 +19,6 @@ namespace Tests.Planet
             FishNetWorld world = null;
             var scene = PlanetSceneFixture.Load(() => world = FishNetWorld.Start());
             scene.WriteEnvironmentConfig(PlanetEnvironmentTests.Key, PlanetEnvironmentTests.Config("1.0.0"));
-            PlanetEnvironmentTests.RegisterTheme();
             PlanetCollabEventService.TriggerEvent("PlanetCollab_OnInit", new CustomEventData("CustomData"));
             scene.ContinueTutorial();
             Assert.Equal("PlanetGameState_Play", scene.GameState);

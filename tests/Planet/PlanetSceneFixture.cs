@@ -23,29 +23,49 @@ namespace Tests.Planet
         public EventNotifier External => Parts.External;
         public DataBlackboard Board => Parts.Board;
 
-        /// <summary>Resets the engine, runs the setup (e.g. the FishNet module's lobby server coming up), then loads the scene.</summary>
+        /// <summary>
+        /// Resets the engine, runs the setup (e.g. the FishNet module's lobby server coming up), loads the Player's first
+        /// scene (the persistent scene: the app's event system, which the planet's input manager swaps for its own, and its
+        /// blackboard, which sign-in fills) and what it opens (splash, then login), then the planet scene as the module
+        /// loader opens it (through the persistent scene's manager: additive, made the active scene).
+        /// </summary>
         public static PlanetSceneFixture Load(Action setup = null)
         {
-            EngineLoop.Reset();
-            setup?.Invoke();
+            Persistent(setup);
             var fixture = new PlanetSceneFixture();
-            string root = Path.Combine(Path.GetTempPath(), "planet-tests-" + Guid.NewGuid().ToString("N"));
-            Application.persistentDataPath = Path.Combine(root, "data");
-            Directory.CreateDirectory(Application.persistentDataPath);
-            fixture.Storage = Path.Combine(root, "storage");
+            fixture.Storage = Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "storage");
             Directory.CreateDirectory(Path.Combine(fixture.Storage, "Config"));
             Player.PlanetCollabScene.EnvironmentStorageUrl = new Uri(fixture.Storage + "/").AbsoluteUri;
-
-            // The persistent scene's event system, which the planet's input manager swaps for its own.
-            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
-            fixture.Global = SignedInBlackboard();
-            Player.Scenes.Register();
-            SceneManager.LoadScene(Player.PlanetCollabScene.Name, LoadSceneMode.Additive);
-            EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Player.PlanetCollabScene.Name).isLoaded, 10);
+            fixture.Global = NodeCanvas.Framework.GlobalBlackboard.Find("CyneRaBlackBoard");
+            SignedIn(fixture.Global);
+            CyneRa.Utilities.ME_EventService.TriggerEvent("ME_TryOpenScene", new CustomEventData(new CyneRa.Common.SceneChangeConfig(Player.PlanetCollabScene.Name, LoadSceneMode.Additive, false, true)));
+            if (!EngineLoop.RunUntil(() => Loaded(Player.PlanetCollabScene.Name), 60)) throw new TimeoutException("planet scene");
             EngineLoop.Frames(2);
             fixture.Parts = Player.PlanetCollabScene.Last;
             fixture.External.OnEventNotified += (name, data) => fixture.Events.Add((name, data));
             return fixture;
+        }
+
+        /// <summary>
+        /// The engine reset, the setup run (what runs beside the app, e.g. the FishNet module's servers, outlives the app's
+        /// own scene loads), a fresh data folder, the Player's scenes registered and its first scene (the persistent scene)
+        /// loaded as far as the login scene it opens.
+        /// </summary>
+        internal static void Persistent(Action setup = null)
+        {
+            EngineLoop.Reset();
+            if (setup != null)
+            {
+                setup();
+                foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects()) UnityEngine.Object.DontDestroyOnLoad(root);
+            }
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "planet-tests-" + Guid.NewGuid().ToString("N"), "data");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            Application.logMessageReceived -= OnLog;
+            Application.logMessageReceived += OnLog;
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            if (!EngineLoop.RunUntil(() => Loaded(Player.LoginScene.Name), 900)) throw new TimeoutException("login scene");
         }
 
         public bool Saw(string eventName) => Events.Exists(e => e.Name == eventName);
@@ -65,20 +85,7 @@ namespace Tests.Planet
         /// <summary>The app as far as the home world (persistent, login, home and legacy editor scenes), from where the planet is entered.</summary>
         public static void BootToHome(Action setup = null)
         {
-            EngineLoop.Reset();
-            if (setup != null)
-            {
-                // What runs beside the app (the FishNet module's servers) outlives the app's own scene loads.
-                setup();
-                foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects()) UnityEngine.Object.DontDestroyOnLoad(root);
-            }
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "planet-tests-" + Guid.NewGuid().ToString("N"), "data");
-            Directory.CreateDirectory(Application.persistentDataPath);
-            Application.logMessageReceived -= OnLog;
-            Application.logMessageReceived += OnLog;
-            Player.Scenes.Register();
-            SceneManager.LoadScene(Player.Scenes.Persistent);
-            if (!EngineLoop.RunUntil(() => Loaded(Player.LoginScene.Name), 900)) throw new TimeoutException("login scene");
+            Persistent(setup);
             SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
             if (!EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60)) throw new TimeoutException("home scene");
             SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
@@ -130,14 +137,13 @@ namespace Tests.Planet
 
         public static AppServer.Planet Planet(AppServer.Server server) => server.Store.planets.Single(p => p.code == PlanetCode);
 
-        /// <summary>The planet environment in storage (a file:// folder the scene's builder reads) and its theme's content.</summary>
+        /// <summary>The planet environment in storage (a file:// folder the scene's builder reads), in the Player's placeholder theme.</summary>
         public static void Environment()
         {
             string storage = Path.Combine(Path.GetTempPath(), "planet-tests-" + Guid.NewGuid().ToString("N"), "storage");
             Directory.CreateDirectory(Path.Combine(storage, "Config"));
             Player.PlanetCollabScene.EnvironmentStorageUrl = new Uri(storage + "/").AbsoluteUri;
             File.WriteAllText(Path.Combine(storage, "Config", PlanetEnvironmentTests.Key + "_Config.json"), PlanetEnvironmentTests.Config("1.0.0"));
-            PlanetEnvironmentTests.RegisterTheme();
         }
 
         /// <summary>The planet scene with the FishNet servers up and the environment in storage, started as the module loader starts it.</summary>
@@ -145,7 +151,6 @@ namespace Tests.Planet
         {
             var scene = Load(() => Tests.FishNet.FishNetWorld.Start());
             scene.WriteEnvironmentConfig(PlanetEnvironmentTests.Key, PlanetEnvironmentTests.Config("1.0.0"));
-            PlanetEnvironmentTests.RegisterTheme();
             CyneRa.PlanetCollabScene.PlanetCollabEventService.TriggerEvent("PlanetCollab_OnInit", new CustomEventData("CustomData"));
             return scene;
         }
@@ -165,11 +170,9 @@ namespace Tests.Planet
 
         public NodeCanvas.Framework.GlobalBlackboard Global;
 
-        /// <summary>The persistent scene's "CyneRaBlackBoard" as the home scene leaves it for a signed-in user (MakerAssets).</summary>
-        static NodeCanvas.Framework.GlobalBlackboard SignedInBlackboard()
+        /// <summary>The persistent scene's "CyneRaBlackBoard" as the home scene (MakerAssets) leaves it once a user has signed in.</summary>
+        static void SignedIn(NodeCanvas.Framework.GlobalBlackboard board)
         {
-            var board = new GameObject("CyneRaBlackBoard").AddComponent<NodeCanvas.Framework.GlobalBlackboard>();
-            board.identifier = "CyneRaBlackBoard";
             board.AddVariable("ME_UserID", 501);
             board.AddVariable("ME_UserName", "Tester");
             board.AddVariable("ME_Legacy_UserLevel", 3);
@@ -183,7 +186,6 @@ namespace Tests.Planet
             board.AddVariable("ME_ServerUrl", CyneRa.Legacy.LocalServer.Address);
             board.AddVariable("ME_PlayerOwnedDesigns", new CyneRa.Legacy.OrderedDict<string, CyneRa.Legacy.DesignInfo>());
             board.AddVariable("ME_TargetPlanetCode", "3_ME_CLASS1");
-            return board;
         }
 
         public void WriteEnvironmentConfig(string key, string json)

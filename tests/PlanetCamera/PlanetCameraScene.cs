@@ -17,7 +17,7 @@ namespace Tests.PlanetCamera
     /// The camera part of the planet scene as the Player builds it (its camera state machine with the state templates and
     /// their setting profiles, the input reader asset, the notifiers and blackboard, the PlanetInputManager that swaps in
     /// the extended input module), with what the camera follows and looks at standing in for the planet's player and
-    /// ground. The persistent scene's EventSystem is there before it loads.
+    /// ground. The Player's persistent scene (its EventSystem) is loaded before it.
     /// </summary>
     sealed class PlanetCameraScene
     {
@@ -36,18 +36,15 @@ namespace Tests.PlanetCamera
         /// <summary>Loads the scene, runs its first frames and sends the settings screen's sensitivity (0.3, which the FSM makes 0.1).</summary>
         public static PlanetCameraScene Load(RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
         {
-            EngineLoop.Reset();
-            Application.platform = platform;
-            Screen.width = 1920; Screen.height = 1080; Screen.dpi = 160f;
-            TrackpadGestureInput.SetTrackpadModeSelected(false);
-            PlanetInputProxy.Init();
-
             var scene = new PlanetCameraScene();
-            scene.PersistentEventSystem = new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule)).GetComponent<EventSystem>();
-            Player.Scenes.Register();
-            SceneManager.LoadScene(Player.PlanetCollabScene.Name, LoadSceneMode.Additive);
-            EngineLoop.RunUntil(() => SceneManager.GetSceneByName(Player.PlanetCollabScene.Name).isLoaded, 10);
-            var parts = Player.PlanetCollabScene.Last;
+            var parts = Tests.Planet.PlanetSceneFixture.Load(() =>
+            {
+                Application.platform = platform;
+                Screen.width = 1920; Screen.height = 1080; Screen.dpi = 160f;
+                TrackpadGestureInput.SetTrackpadModeSelected(false);
+                PlanetInputProxy.Init();
+            }).Parts;
+            scene.PersistentEventSystem = SceneManager.GetSceneByName(Player.Scenes.Persistent).GetRootGameObjects().Single(g => g.name == "EventSystem").GetComponent<EventSystem>();
             scene.Fsm = (PlanetCameraFSM)parts.CameraFsm;
             scene.Camera = parts.Camera;
             scene.Reader = (PlanetCameraInputReader)parts.CameraInputReader;
