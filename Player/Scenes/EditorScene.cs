@@ -155,6 +155,31 @@ namespace Player
                     TrySet(shapeEditor, "meshCreator", meshCreator);
                     // The drawer's own buttons (undo, redo and the rest) are the editor scene's.
                     SceneReferences.Fill(shapeEditor, 1);
+                    // Its undo and redo buttons: enabled or disabled by the drawing's history, a click undoing or redoing a step.
+                    var stateType = Find("CyneRa.Legacy.MEButton")?.GetNestedType("ButtonState");
+                    foreach (var (field, undo) in new[] { ("undoButton", true), ("redoButton", false) })
+                    {
+                        if (stateType == null || !(Get(shapeEditor, field) is Component stateButton)) continue;
+                        var states = Array.CreateInstance(stateType, 2);
+                        foreach (var (i, id) in new[] { (0, "enabled"), (1, "disabled") })
+                        {
+                            var state = Activator.CreateInstance(stateType);
+                            stateType.GetField("id").SetValue(state, id);
+                            stateType.GetField("backgroundColour").SetValue(state, Color.white);
+                            stateType.GetField("clickable").SetValue(state, id == "enabled");
+                            stateType.GetField("enable").SetValue(state, new GameObject[0]);
+                            stateType.GetField("disable").SetValue(state, new GameObject[0]);
+                            states.SetValue(state, i);
+                        }
+                        TrySet(stateButton, "myStates", states);
+                        var go = stateButton.gameObject;
+                        TrySet(stateButton, "collider", go.GetComponent<BoxCollider>() ?? go.AddComponent<BoxCollider>());
+                        var button = go.GetComponent<UIButton>() ?? go.AddComponent<UIButton>();
+                        TrySet(stateButton, "button", button);
+                        var click = new EventDelegate((MonoBehaviour)shapeEditor, "UndoRedo");
+                        click.parameters[0].value = undo;
+                        button.onClick.Add(click);
+                    }
                 }
             }
 
@@ -212,6 +237,12 @@ namespace Player
                     tool.onClick.Add(pick);
                 }
             }
+
+            // The shape drawer's draw button (its own selection toggles on a click) starts or ends a drawing.
+            var shapePanelType = Find("CyneRa.Legacy.ShapePanelManager");
+            var shapePanel = shapePanelType != null ? (Component)UnityEngine.Object.FindObjectOfType(shapePanelType) : null;
+            if (shapePanel != null && Get(shapePanel, "drawButton") is UIButton drawButton && drawButton.onClick.Count == 0)
+                drawButton.onClick.Add(new EventDelegate((MonoBehaviour)shapePanel, "OnDrawButtonClicked"));
 
             // The workspace panel's colour swatches (background and lighting): each button shows its colour and a
             // selection mark.
@@ -319,9 +350,34 @@ namespace Player
                 if (capture == null) continue;
                 var captureCamera = Get(capture, field) as Camera;
                 if (captureCamera == null) TrySet(capture, field, captureCamera = Make(field, capture.transform).AddComponent<Camera>());
-                if (field.EndsWith("CaptureCamera")) { if (captureCamera.GetComponent<UIViewport>() == null) captureCamera.gameObject.AddComponent<UIViewport>(); }
+                if (field.EndsWith("CaptureCamera"))
+                {
+                    if (captureCamera.GetComponent<UIViewport>() == null) captureCamera.gameObject.AddComponent<UIViewport>();
+                    // Each orbits the captured shape, framing it by its size.
+                    if (orbitType != null && captureCamera.GetComponent(orbitType) == null)
+                    {
+                        var captureOrbit = captureCamera.gameObject.AddComponent(orbitType);
+                        TrySet(captureOrbit, "_camera", captureCamera);
+                        TrySet(captureOrbit, "target", Make(field + "Target", capture.transform).transform);
+                    }
+                }
                 else if (captureCamera.GetComponent(Find("CyneRa.Legacy.FollowObject")) == null) Add(captureCamera.gameObject, "CyneRa.Legacy.FollowObject");
+                // The shadow's picture is blurred.
+                if (field == "shadowCamera" && captureCamera.GetComponent<UnityStandardAssets.ImageEffects.Blur>() == null) captureCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
             }
+
+            // The capture panel's next button (the shape is kept with its title, description and price) and its cancel button.
+            if (capture != null && Get(capture, "rootPanel") is GameObject capturePanel && capturePanel.transform.Find("NextButton") == null)
+                foreach (var (name, method) in new[] { ("NextButton", "OnNextButtonPressed"), ("CancelButton", "Cancel") })
+                {
+                    var captureButton = MakeUI(name, capturePanel.transform);
+                    captureButton.AddComponent<BoxCollider>();
+                    var click = new EventDelegate((MonoBehaviour)capture, method);
+                    if (click.parameters != null && click.parameters.Length > 0) click.parameters[0].value = false;
+                    captureButton.AddComponent<UIButton>().onClick.Add(click);
+                }
+            // The capture's own volume, where a voxel shape is taken for its picture (and cleared after each capture), holds its frame.
+            if (capture != null && Get(capture, "volume") is PicaVoxel.Volume captureVolume && captureVolume.GetCurrentFrame() == null) captureVolume.CreateNew(40, 40, 40);
 
             // The labels the dimensions manager puts by the selection: its width, height and turn, the step-move and
             // scale arrows, and the distance to the shape below.

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using CyneRa.Legacy;
 using UnityEngine;
@@ -5,7 +6,7 @@ using Xunit;
 
 namespace Tests.LegacyEditor
 {
-    /// <summary>J44: a shape drawn freehand in the shape drawer becomes its outline and, done, a mesh.</summary>
+    /// <summary>J44: a shape drawn freehand in the shape drawer becomes its outline, a mesh, and, captured, a shape of the drawer.</summary>
     public class CustomShapeTests
     {
         [Fact]
@@ -22,12 +23,13 @@ namespace Tests.LegacyEditor
         }
 
         /// <summary>
-        /// Done drawing: the filled outline becomes a mesh, which goes on to the capture step before the drawer keeps it. The one-piece check asks the MCut
-        /// library, which is missing (its controller never started), so the mesh goes through the editor's own
-        /// fallback, geometry3Sharp's largest connected piece.
+        /// Done drawing: the filled outline becomes a mesh, which goes on to the capture step. The one-piece check asks the MCut
+        /// library, which is missing (its controller never started), so the mesh goes through the editor's own fallback,
+        /// geometry3Sharp's largest connected piece. The capture's next button keeps it in the drawer under the title typed
+        /// and puts it on the canvas.
         /// </summary>
         [Fact]
-        public void TheDrawnOutlineBecomesAMeshInTheShapeStore()
+        public void TheDrawnOutlineIsCapturedIntoTheDrawerAndOntoTheCanvas()
         {
             DrawCircle();
             // In draw-only mode letting go of the stroke is "done": the drawer saves the shape.
@@ -38,35 +40,38 @@ namespace Tests.LegacyEditor
             Assert.True(mesh != null, EditorScenes.Report());
             Assert.True(mesh.vertices.Length > 20 && mesh.triangles.Length > 20 * 3, mesh.vertices.Length + " " + mesh.triangles.Length);
             Assert.All(mesh.triangles, i => Assert.InRange(i, 0, mesh.vertices.Length - 1));
-            Assert.True(mesh.isInDrawer);
-            // The new shape has gone on to the capture step, where it gets its picture and price.
             Assert.True(ShapeCapture.Instance.rootPanel.activeSelf);
+
+            Player.Commands.Run("type SocialManagers/ShapeCapture/titleInput Moon");
+            Player.Commands.Run("click SocialManagers/ShapeCapture/rootPanel/NextButton");
+            EngineLoop.Frames(30);
+            Assert.False(ShapeCapture.Instance.rootPanel.activeSelf, EditorScenes.Report());
+            Assert.Equal("Moon", MeshManager.Instance.GetMeshData(mesh.uniqueID).meshName);
+            Assert.True(File.Exists(MakerAssets.PATH_MESHES + mesh.uniqueID + ".msh") && File.Exists(MakerAssets.PATH_MESHES + mesh.uniqueID + ".png"));
+            Assert.Equal(mesh.uniqueID, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single().GetComponent<ViewShape>().dataModelMesh.uniqueID);
+            Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
+        /// <summary>A stroke round a circle on the screen with the drawer's draw button on: press, drag round to just short of the start, release.</summary>
         static void DrawCircle()
         {
-            EditorScenes.Open();
-            EditorScenes.NewDesign();
-            ShapePanelManager.Instance.drawButton.ChangeSelection(true);
-            ShapeEditor.Instance.CreateOrEditShape(true);
+            EditorScenes.SignInAndStartShaper();
+            Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
             EngineLoop.Frames(2);
             Assert.True(ShapeEditor.Instance.drawShape);
 
-            // A stroke round a circle on the screen: press, drag round to just short of the start, release.
-            var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
-            var input = DesktopInputManager.Instance;
-            var previous = centre + new Vector2(100, 0);
-            input.OnMouse1Down(previous, 0);
-            EngineLoop.Frames(1);
+            var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+            Input.SetMousePosition(centre + new Vector3(100, 0));
+            EngineLoop.Frame();
+            Input.SetMouseButton(0, true);
+            EngineLoop.Frames(2);
             for (int i = 1; i < 24; i++)
             {
                 var angle = i * Mathf.PI * 2f / 24f;
-                var point = centre + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * 100f;
-                input.OnDrag(point, point - previous);
-                previous = point;
-                EngineLoop.Frames(1);
+                Input.SetMousePosition(centre + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 100f);
+                EngineLoop.Frames(2);
             }
-            input.OnMouse1Up(previous, 0);
+            Input.SetMouseButton(0, false);
         }
     }
 }

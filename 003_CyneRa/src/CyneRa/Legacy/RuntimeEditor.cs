@@ -1036,6 +1036,8 @@ namespace CyneRa.Legacy
             {
                 thisMesh.isInDrawer = true;
                 thisMesh.uniqueID = SocialManager.Instance.GenerateGUID();
+                thisMesh.attachmentPoints = new Vector3[] { };
+                thisMesh.attachmentRotations = new Vector3[] { };
             }
 
             thisMesh.vertices = new Vector3[rageWhat.rageMeshVerts.Length];
