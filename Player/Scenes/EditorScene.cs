@@ -238,6 +238,17 @@ namespace Player
                 }
             }
 
+            // The back button the editor shows (the login manager's, on the popups camera over every screen, the login screen's
+            // and the editor's): it closes what is open, or leaves the editor, saving the design.
+            var loginManagerType = Find("CyneRa.Legacy.LoginManager");
+            var loginManager = loginManagerType != null ? (Component)UnityEngine.Object.FindObjectOfType(loginManagerType) : null;
+            if (loginManager != null && Get(loginManager, "backButton") is GameObject back && back.GetComponent<UIButton>() == null)
+            {
+                if (splash != null && Get(splash, "popupsCamera") is Camera popupsCamera) back.transform.SetParent(popupsCamera.transform, false);
+                if (back.GetComponent<Collider>() == null) back.AddComponent<BoxCollider>();
+                back.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)loginManager, "OnBackButtonClicked"));
+            }
+
             // The shape drawer's draw button (its own selection toggles on a click) starts or ends a drawing.
             var shapePanelType = Find("CyneRa.Legacy.ShapePanelManager");
             var shapePanel = shapePanelType != null ? (Component)UnityEngine.Object.FindObjectOfType(shapePanelType) : null;

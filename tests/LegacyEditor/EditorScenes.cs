@@ -42,7 +42,20 @@ namespace Tests.LegacyEditor
         /// </summary>
         public static void SignInAndStartShaper(string module = "ShaperButton")
         {
+            SignIn();
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
+            EngineLoop.RunFor(1f);
+            Player.Commands.Run("click StartRoot/FreeDesignPanel/ModularButtons/" + module);
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 300), Report());
+            EngineLoop.Frames(30);
+            Errors.Clear();
+        }
+
+        /// <summary>The Player's offline sign-in of a new local user; with a data folder, on the same device as an earlier session.</summary>
+        public static void SignIn(string persistentDataPath = null)
+        {
             EngineLoop.Reset();
+            if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
             // The gesture events are static: the input managers of earlier tests' scenes (destroyed, never unsubscribed) leave them.
             foreach (var field in typeof(IT_Gesture).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
                 if (typeof(System.Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
@@ -58,12 +71,6 @@ namespace Tests.LegacyEditor
                 Player.Commands.Run(line);
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
             EngineLoop.RunFor(2f);
-            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
-            EngineLoop.RunFor(1f);
-            Player.Commands.Run("click StartRoot/FreeDesignPanel/ModularButtons/" + module);
-            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 300), Report());
-            EngineLoop.Frames(30);
-            Errors.Clear();
         }
 
         /// <summary>A new design of the given kind, opened as the home screen's "new design" button opens it.</summary>

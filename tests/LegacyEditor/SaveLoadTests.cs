@@ -10,34 +10,38 @@ namespace Tests.LegacyEditor
     /// <summary>J42: a legacy design saved on the device and opened again in the editor, shapes, places, colours and history kept.</summary>
     public class SaveLoadTests
     {
+        /// <summary>
+        /// From the Player's start: two shapes from the drawer, one coloured red; the editor's back button leaves the editor and saves
+        /// the design on the device. In a new session on the same device, the user's designs list it, and its page's open button
+        /// opens it in the editor with the same shapes where they were.
+        /// </summary>
         [Fact]
-        public void ASavedDesignOpensAgainWithItsShapesWhereTheyWere()
+        public void ADesignSavedOnLeavingTheEditorOpensAgainInANewSessionWithItsShapesWhereTheyWere()
         {
-            EditorScenes.Open();
-            var design = EditorScenes.NewDesign();
-            var red = EditorScenes.AddCube(new Vector3(20, 0, 0));
-            ShapeManager.Instance.SetMaker3DColor(Color.red, new GameObject("Red").AddComponent<PaletteColor>());
-            var plain = EditorScenes.AddCube();
-            var places = new[] { red.transform.localPosition, plain.transform.localPosition };
-
-            ShapeManager.Instance.SaveCanvas(false);
-            EngineLoop.Frames(30);
-            var file = MakerAssets.PATH_DESIGNS + design.globalUID + ".psv";
-            Assert.True(File.Exists(file), "no " + file + "\n" + EditorScenes.Report());
-
-            // A new session on the same device: the design comes from its files and opens in the editor.
-            EditorScenes.Open(Application.persistentDataPath);
-            EditorScenes.Cube();
-            var stored = MakerAssets.Instance.GetCachedDesign(design.globalUID, DateTime.MinValue);
-            Assert.NotNull(stored);
-            Assert.Equal(2, stored.shapeList.Count);
-            DesignManager.Instance.selectedDesign = stored;
-            DesignManager.Instance.StartGoToEditor("Edit", new GameObject("Button (Edit)"));
-            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 300), EditorScenes.Report());
-
+            var cylinder = EditorInputTests.CubeAndCylinder();
+            Player.Commands.Run("click StartRoot/Palette/Red");
+            EngineLoop.Frames(5);
+            var design = ShapeManager.Instance.GetDesign();
             var shapes = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
-            Assert.Equal(places.OrderBy(p => p.x), shapes.Select(s => s.transform.localPosition).OrderBy(p => p.x));
-            Assert.Contains(shapes, s => s.GetColour() == Color.red);
+            var places = shapes.Select(s => (s.dataModelMesh.meshName, s.transform.localPosition)).OrderBy(p => p.meshName).ToList();
+            Assert.Equal(Color.red, cylinder.GetColour());
+
+            Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+            Assert.True(File.Exists(MakerAssets.PATH_DESIGNS + design.globalUID + ".psv"), EditorScenes.Report());
+
+            EditorScenes.SignIn(Application.persistentDataPath);
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
+            EngineLoop.RunFor(2f);
+            Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            EngineLoop.RunFor(1f);
+            Assert.Equal(design.globalUID, DesignManager.Instance.selectedDesign.globalUID);
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/OpenButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 600), EditorScenes.Report());
+
+            var opened = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
+            Assert.Equal(places, opened.Select(s => (s.dataModelMesh.meshName, s.transform.localPosition)).OrderBy(p => p.meshName));
+            Assert.Equal(Color.red, opened.Single(s => s.dataModelMesh.meshName == "Cylinder").GetColour());
             Assert.Equal(design.globalUID, ShapeManager.Instance.GetDesign().globalUID);
         }
 

@@ -19,7 +19,8 @@ namespace CyneRa.Legacy
             None,
             FadeToBlack,
             FadeBackIn,
-            Null
+            // The back button checks for no fade under this name.
+            Null = None
         };
 
         public enum DesignLoadReason{
