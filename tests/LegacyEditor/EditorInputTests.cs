@@ -118,6 +118,31 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
+        public void TheMenusGroupTakesInTheShapeTappedNextAndApplyGroupsThemUntilUndone()
+        {
+            var cylinder = CubeAndCylinder();
+            var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.First().GetComponent<ViewShape>();
+            Tap(ScreenOf(Icon(ShapeUIType.MenuIcon)));
+            EngineLoop.Frames(60);
+            Tap(ScreenOf(Icon(ShapeUIType.GroupIcon)));
+            EngineLoop.Frames(30);
+            Assert.True(ShapeManager.Instance.groupingActive);
+            // The cube's front face, below the cylinder stacked on it.
+            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, 15)));
+            Assert.Equal(2, ShapeManager.Instance.selectedShapes.Count);
+            Player.Commands.Run("click EditorRoot/SpecialModeUI/PanelRoot/GroupingPage/_applyBtn");
+            EngineLoop.Frames(30);
+
+            Assert.False(ShapeManager.Instance.groupingActive);
+            Assert.NotEqual(string.Empty, cube.dataModelShape.modelBase.groupUID);
+            Assert.Equal(cube.dataModelShape.modelBase.groupUID, cylinder.dataModelShape.modelBase.groupUID);
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(10);
+            Assert.Equal((string.Empty, string.Empty), (cube.dataModelShape.modelBase.groupUID, cylinder.dataModelShape.modelBase.groupUID));
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
+        [Fact]
         public void TypedTextBecomesAShapeBuiltFromTheFontsGlyphOutlines()
         {
             EditorScenes.SignInAndStartShaper();
