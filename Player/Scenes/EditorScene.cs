@@ -421,6 +421,27 @@ namespace Player
             // Its collider (CameraOrbit turns it off for heroes; no art here, so no mesh to hit).
             inner.gameObject.AddComponent<MeshCollider>();
             TrySet(references, "baseInnerRenderer", inner);
+            // The slab under the platform the print check cuts the design against (a trigger: shapes reaching into it are marked).
+            var platformHandler = Add(Make("PlatformCut", platformRoot.transform), "CyneRa.PrintCheck.EditorPlatformHandler");
+            if (platformHandler != null)
+            {
+                var slab = Make("PlatformCutBase", platformHandler.transform);
+                var box = new Mesh { name = "PlatformCutBase" };
+                var corners = new Vector3[8];
+                for (int i = 0; i < 8; i++) corners[i] = new Vector3((i & 1) == 0 ? -150f : 150f, (i & 2) == 0 ? -150f : 150f, (i & 4) == 0 ? 0f : 10f);
+                box.vertices = corners;
+                box.triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+                slab.AddComponent<MeshFilter>().sharedMesh = box;
+                slab.AddComponent<MeshRenderer>();
+                var slabCollider = slab.AddComponent<BoxCollider>();
+                slabCollider.center = new Vector3(0f, 0f, 5f);
+                slabCollider.size = new Vector3(300f, 300f, 10f);
+                slabCollider.isTrigger = true;
+                var trigger = Add(slab, "CyneRa.PrintCheck.PlatformCutBaseTrigger");
+                TrySet(trigger, "owner", platformHandler);
+                TrySet(trigger, "m_MeshFilter", slab.GetComponent<MeshFilter>());
+                TrySet(platformHandler, "PlatformCutBaseTrigger", trigger);
+            }
             // The product creator sits on the shapes' canvas: it fills the canvas under itself and exports the canvas's shapes.
             var productCreator = Add(canvas, "CyneRa.Legacy.ProductCreator");
             TrySet(references, "productCreator", productCreator);

@@ -8,7 +8,8 @@ namespace Tests.CyneRaScenes
     /// <summary>
     /// J74: the print check runs its states on the design in the editor (prepare, union, floating shapes, thickness)
     /// and gives its score. MCut's native library is not here: shapes that overlap are grouped but not merged, and
-    /// the print-platform cut check (MCut's in/out query) does not run; the check still completes.
+    /// the print-platform cut check's in/out query does not run (its bounds test against the platform's cut slab does);
+    /// the check still completes. A group reaching down to the platform stands on it; one that does not floats.
     /// </summary>
     public class PrintCheckTests
     {
@@ -28,9 +29,11 @@ namespace Tests.CyneRaScenes
         }
 
         [Fact]
-        public void AShapeStandingApartIsFoundFloatingAndCostsTheScore()
+        public void AShapeRaisedOffThePlatformIsFoundFloatingAndCostsTheScore()
         {
             var check = OpenWithCubesAt(Vector3.zero, new Vector3(300, 0, 0));
+            // Raised (up is -z, the platform's top at z 0): its bottom 80 above the platform.
+            ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>().Move(new Vector3(300, 0, -100), ShapeManager.Instance.CurrentTime);
             Run(check);
             Assert.Equal(1, check.GetCurrentFloatingShapeCount());
             Assert.Equal(100 - check.floatingShapeScoreReduction, check.GetCurrentPrintScore());
