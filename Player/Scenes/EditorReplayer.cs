@@ -42,7 +42,19 @@ namespace Player
             Page("StartUI", "CyneRa.Legacy.ReplayerStartUIUnit");
             // The learn page's buttons, each with the states the page switches it between. (The author's character is
             // made when the design has comments.)
-            var learn = Page("LearnUI", "CyneRa.Legacy.ReplayLearnUIUnit", "authorCharacter", "nextButton", "commentNextButton", "previousButton", "skipButton", "learnBoxAnimator");
+            var learn = Page("LearnUI", "CyneRa.Legacy.ReplayLearnUIUnit", "authorCharacter", "nextButton", "commentNextButton", "previousButton", "skipButton", "learnBoxAnimator", "feedbackAnim", "tryAgainAnim");
+            // The feedback and try-again animations: each plays "show", whose events (sent to the receiver beside the
+            // animator) show the step's score, move on to the next step or take the learner back a step.
+            TrySet(learn, "feedbackAnim", ClipAnimator(learn, "FeedbackAnim", ("FeedbackOn", 0.25f), ("FeedbackFinished", 1.5f)));
+            TrySet(learn, "tryAgainAnim", ClipAnimator(learn, "TryAgainAnim", ("TryAgainGoBack", 0.5f), ("TryAgainAnimFinished", 1.5f)));
+            if (learn != null) SceneReferences.Fill(learn, 1, "authorCharacter", "nextButton", "commentNextButton", "previousButton", "skipButton", "learnBoxAnimator");
+            // The try-again panel (shown at a first mistake) closes on its button, which lets the learner go back a step.
+            if (learn != null && Get(learn, "tryAgainInfoPanel") is GameObject tryAgain)
+            {
+                var close = MakeUI("CloseButton", tryAgain.transform);
+                close.AddComponent<BoxCollider>();
+                close.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)learn, "CloseTryAgainInfoPanel"));
+            }
             if (learn != null)
             {
                 // The step's box: a sprite, with the border and background sprites it resizes by name.
@@ -100,6 +112,41 @@ namespace Player
             var highlightType = Find("CyneRa.Legacy.HighlightManager");
             if (highlightType != null && UnityEngine.Object.FindObjectOfType(highlightType) == null)
                 Make("HighlightManager", root).AddComponent(highlightType);
+            // What a step points at carries a highlight of the name the replay asks for: the undo button, and the move,
+            // scale and rotate icons round the selection (in the 3D view).
+            var references = Find("CyneRa.Legacy.ReferenceManagerStart") is Type startType ? (Component)UnityEngine.Object.FindObjectOfType(startType) : null;
+            var shapes = Find("CyneRa.Legacy.ShapeManager") is Type shapesType ? (Component)UnityEngine.Object.FindObjectOfType(shapesType) : null;
+            var icons = shapes != null ? Get(shapes, "cachedShapeUIs") as IDictionary : null;
+            var targets = new List<(string, GameObject, bool)> { ("Undo", (references != null ? Get(references, "undoButton") as Component : null)?.gameObject, false) };
+            foreach (var (name, icon) in new[] { ("Move", "MoveIcon"), ("Scale", "ScaleIcon"), ("Rotate", "RotateIcon") })
+                foreach (DictionaryEntry entry in icons ?? new Hashtable())
+                    if (entry.Key.ToString() == icon) targets.Add((name, entry.Value as GameObject, true));
+            foreach (var (name, target, in3d) in targets)
+            {
+                if (target == null) continue;
+                var highlight = Add(target, "CyneRa.Legacy.Highlightable");
+                TrySet(highlight, "name", name);
+                TrySet(highlight, "highlightTrans", target.transform);
+                TrySet(highlight, "size", 1f);
+                TrySet(highlight, "in3d", in3d);
+            }
+
+            // The selected design's page in the gallery: its replay button plays the design's steps, its learn button starts the lesson.
+            var selectedType = Find("CyneRa.Legacy.SelectedGalleryItem");
+            var selected = selectedType != null ? (Component)UnityEngine.Object.FindObjectOfType(selectedType) : null;
+            var galleryType = Find("CyneRa.Legacy.DesignManager");
+            var screen = galleryType != null ? Get(UnityEngine.Object.FindObjectOfType(galleryType), "selectedGalleryItemRoot") as GameObject : null;
+            if (selected != null && screen != null && Get(selected, "replayButton") is GameObject replay && replay.GetComponent<UIButton>() == null)
+            {
+                // (On the selected design's screen, always shown: a shield covers it when the design has no steps to replay.)
+                replay.transform.SetParent(screen.transform, false);
+                replay.SetActive(true);
+                replay.AddComponent<BoxCollider>();
+                replay.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)selected, "OnReplay"));
+                var learnButton = MakeUI("LearnButton", replay.transform.parent);
+                learnButton.AddComponent<BoxCollider>();
+                learnButton.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)selected, "OnLearn"));
+            }
 
             var explorerType = Find("CyneRa.Legacy.ShapeExplorer");
             var explorer = explorerType != null ? (Component)UnityEngine.Object.FindObjectOfType(explorerType) : null;
@@ -132,10 +179,21 @@ namespace Player
                 TrySet(populate, "shape3DInShapePanelPrefab", cell);
             }
             // The drawer's grid lays its shapes out four a line.
-            var referencesType = Find("CyneRa.Legacy.ReferenceManagerStart");
-            var references = referencesType != null ? (Component)UnityEngine.Object.FindObjectOfType(referencesType) : null;
             if (references != null && Get(references, "shape3DInShapePanelGrid") is GameObject drawer && drawer.GetComponent<UIGrid>() is UIGrid cells && cells.maxPerLine == 0)
                 cells.maxPerLine = 4;
+        }
+
+        /// <summary>An animator whose "show" state plays a clip with the given events (at their times; the last one at its end).</summary>
+        static Animator ClipAnimator(Component page, string name, params (string function, float time)[] events)
+        {
+            if (page == null) return null;
+            var go = MakeUI(name, page.transform);
+            var clip = new AnimationClip { name = "show", length = events.Max(e => e.time) };
+            foreach (var (function, time) in events) clip.AddEvent(new AnimationEvent { functionName = function, time = time });
+            var animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = new RuntimeAnimatorController { name = name, animationClips = new[] { clip } };
+            Add(go, "CyneRa.Legacy.AnimationEventReceiver");
+            return animator;
         }
 
         /// <summary>A button with named states (MEButton): its background, label and collider, each state plain.</summary>

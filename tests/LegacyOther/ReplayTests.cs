@@ -34,8 +34,9 @@ namespace Tests.LegacyOther
             var places = SavedTwoCubes();
             var replay = ReplayManager.Instance;
 
-            // The gallery's replay button: the replayer opens playing.
-            SelectedGalleryItem.Instance.OnReplay();
+            // The selected design's replay button: the replayer opens playing.
+            DesignManager.Instance.ShowSelectedGalleryItem();
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/replayButton");
             Assert.True(EngineLoop.RunUntil(() => replay.HasLoadedAndInitialized, 300), EditorScenes.Report());
             // Rewound to the start index (0: the first step stands), the rest to play.
             Assert.Equal(2, replay.TotalReplayerStep);
@@ -60,10 +61,11 @@ namespace Tests.LegacyOther
             // A user whose lessons are timed; the first step's time set to one second.
             SocialManager.Instance.proTrainingTimerOnForUser = timed;
             if (timed) replay.learnStartTime = 1f;
-            SelectedGalleryItem.Instance.OnLearn();
+            DesignManager.Instance.ShowSelectedGalleryItem();
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/LearnButton");
             ReplayerStartUIUnit start = null;
             Assert.True(EngineLoop.RunUntil(() => (start = UnityEngine.Object.FindObjectOfType<ReplayerStartUIUnit>()) != null && start.anchorRoot.gameObject.activeInHierarchy, 300), EditorScenes.Report());
-            start.startButton.OnClick();
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/StartUI/startButton");
             EngineLoop.Frames(5);
             Assert.True(replay.LearnModeInProgress(), EditorScenes.Report());
             Assert.Equal(1, replay.CurrentStep);
@@ -80,9 +82,8 @@ namespace Tests.LegacyOther
             ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), EditorScenes.ShippedCube);
             EngineLoop.Frames(10);
             Assert.Equal(100f, scores.replayerMatchScoreDict[1].actionScore);
-            replay.FeedbackComplete();
-            EngineLoop.Frames(10);
-            Assert.Equal(2, replay.CurrentStep);
+            Assert.True(EngineLoop.RunUntil(() => replay.CurrentStep == 2, 240), EditorScenes.Report());
+            EngineLoop.RunFor(1f);
 
             // A wrong shape for the next step: try again, nothing scored, the step stays.
             EditorScenes.Cube("ball");
@@ -91,6 +92,15 @@ namespace Tests.LegacyOther
             Assert.True(Learn().tryAgainInfoPanel.activeSelf, EditorScenes.Report());
             Assert.Single(scores.replayerMatchScoreDict);
             Assert.Equal(2, replay.CurrentStep);
+
+            // The try-again panel's button takes the wrong shape back; the right one ends the lesson with its score and reveal.
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/tryAgainInfoPanel/CloseButton");
+            EngineLoop.RunFor(2f);
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(20, 0, 0), EditorScenes.ShippedCube);
+            Assert.True(EngineLoop.RunUntil(() => !replay.LearnModeInProgress(), 600), EditorScenes.Report());
+            Assert.Equal(2, scores.replayerMatchScoreDict.Count);
+            EngineLoop.RunFor(3f);
+            Assert.True(replay.ReplayerUIManager.GetFinishUI().completeUI.gameObject.activeInHierarchy, EditorScenes.Report());
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 

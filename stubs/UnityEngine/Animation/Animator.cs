@@ -1,6 +1,9 @@
-// Stand-in for UnityEngine.Animator (Unity engine): plays nothing; keeps the parameter values set (by name hash) so they
-// can be read back, and counts the triggers set.
+// Stand-in for UnityEngine.Animator (Unity engine): moves nothing; keeps the parameter values set (by name hash) so they
+// can be read back, and counts the triggers set. A state played runs its controller's clip of that name on the game's
+// time, sending the clip's animation events to the animator's object as its time passes them (those at its end as it
+// ends).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -33,7 +36,42 @@ namespace UnityEngine
             s_Animators.RemoveAll(a => a == null);
             foreach (var animator in s_Animators.ToArray())
                 if (animator != null && animator.enabled && animator.gameObject.activeInHierarchy)
-                    animator.gameObject.SendMessage("OnAnimatorMove", SendMessageOptions.DontRequireReceiver);
+                {
+                    animator.Advance(Time.deltaTime * animator.speed);
+                    if (animator != null) animator.gameObject.SendMessage("OnAnimatorMove", SendMessageOptions.DontRequireReceiver);
+                }
+        }
+
+        AnimationClip m_Clip;
+        float m_Time;
+        int m_Fired;
+
+        /// <summary>Runs the playing clip on: the events its time has reached are sent; past its end it stops.</summary>
+        void Advance(float deltaTime)
+        {
+            if (m_Clip == null) return;
+            m_Time += deltaTime;
+            var clip = m_Clip;
+            var due = clip.EventsByTime.Skip(m_Fired).TakeWhile(e => e.time <= m_Time).ToList();
+            m_Fired += due.Count;
+            if (m_Time >= clip.length) m_Clip = null;
+            foreach (var e in due)
+            {
+                object argument = e.stringParameter ?? (object)e.objectReferenceParameter;
+                if (argument != null) gameObject.SendMessage(e.functionName, argument, SendMessageOptions.DontRequireReceiver);
+                else gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+                if (this == null || !gameObject.activeInHierarchy) return;
+            }
+        }
+
+        /// <summary>Starts the controller's clip of the state's name (a state with no clip plays nothing).</summary>
+        void StartClip(string stateName, float normalizedTime)
+        {
+            var clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c != null && c.name == stateName);
+            if (clip == null) return;
+            m_Clip = clip;
+            m_Time = float.IsInfinity(normalizedTime) || float.IsNaN(normalizedTime) ? 0f : normalizedTime * clip.length;
+            m_Fired = clip.EventsByTime.Count(e => e.time < m_Time);
         }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -60,9 +98,9 @@ namespace UnityEngine
 
         public void SetTrigger(int id) { m_Triggers[id] = (m_Triggers.TryGetValue(id, out int count) ? count : 0) + 1; }
 
-        /// <summary>Nothing plays: starting or blending to a state does nothing.</summary>
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { }
+        /// <summary>Starting or blending to a state runs its clip (its events only: nothing moves).</summary>
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { StartClip(stateName, normalizedTime); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { StartClip(stateName, normalizedTimeOffset); }
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f) { }
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f) { }
 
