@@ -21,7 +21,9 @@ namespace Tests.Planet
             // The stand-in's planet holds alan's "Tower" (D-1, one cube) at (3, 10, 4).
             using var server = PlanetSceneFixture.PlanetServer(keepDesigns: true);
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
-            PlanetSceneFixture.Environment();
+            // Its environment is the server's own, as in the Player (a second visit checks the kept config against the server's list).
+            PlanetSceneFixture.Planet(server).environment = "ClassPlanet";
+            Player.PlanetCollabScene.EnvironmentStorageUrl = Player.PlanetCollabScene.EnvironmentListUrl = null;
             PlanetSceneFixture.SignIn();
             // Its mesh is in the shape store, as a shape pack gives it.
             Tests.LegacyEditor.EditorScenes.Cube();
@@ -48,6 +50,21 @@ namespace Tests.Planet
             Assert.Contains(server.Calls("PreviewDesign"), r => r["DesignUID"] == "D-1");
             // Its LOD mesh is kept on disk for the next visit.
             Assert.True(EngineLoop.RunUntil(() => CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.HasFoundLODMeshes("D-1", 0), 100, 0.1f));
+
+            // The next visit (the user leaves as the leave popup's yes does, and enters again) displays it from that cache:
+            // the kept mesh is not made anew.
+            string cached = CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.GetMergedMeshLODPath("D-1", 0);
+            var written = System.IO.File.GetLastWriteTimeUtc(cached);
+            Player.PlanetCollabScene.Last.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_Exiting" });
+            // (Its loader clears the planet's code and its loading flag once the scene is gone.)
+            var global = NodeCanvas.Framework.GlobalBlackboard.Find("CyneRaBlackBoard");
+            Assert.True(EngineLoop.RunUntil(() => !PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name) && !global.GetVariableValue<bool>("ME_PlanetModuleLoadingStatus"), 300, 0.1f), PlanetSceneFixture.Errors());
+            PlanetSceneFixture.SignIn();
+            displayed = null;
+            PlanetSceneFixture.EnterFromHome().External.OnEventNotified += (name, data) => { if (name == "Event_OnPlanetObjectDisplayed") displayed = data as string; };
+            Assert.True(EngineLoop.RunUntil(() => displayed != null, 300, 0.1f), PlanetSceneFixture.Errors());
+            Assert.Equal(written, System.IO.File.GetLastWriteTimeUtc(cached));
+            Assert.NotNull(UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single().GetComponentInChildren<DesignDisplayLOD_Runtime>().GetComponentInChildren<MeshFilter>().sharedMesh);
         }
 
         // J70: another player's design change (its planet's call to the room) makes this planet pull the planet's design
