@@ -297,7 +297,7 @@ namespace DataModel
         [ProtoEnum] COSTUME = 107, [ProtoEnum] COSTUME_ANIMAL = 110, [ProtoEnum] COSTUME_BACK = 108,
         [ProtoEnum] COSTUME_HAND = 109, [ProtoEnum] COSTUME_HEAD = 106,
         [ProtoEnum] COSTUME_SHIELD = 114, [ProtoEnum] Capture = 139, [ProtoEnum] Classic = 140,
-        [ProtoEnum] Costume = 141, [ProtoEnum] CostumeSelect = 142, [ProtoEnum] Decal = 143,
+        [ProtoEnum] Costume = 141, [ProtoEnum] CostumeSelect = COSTUME, [ProtoEnum] Decal = 143,
         [ProtoEnum] DesignEffect = 145,
         [ProtoEnum] DominantHand = 146, [ProtoEnum] Drawn = 0 /* a drawn (SVG) shape is a spline: the drawer deletes it only as meshType 0 */, [ProtoEnum] Ear = 148,
         [ProtoEnum] Environment = 149, [ProtoEnum] EnvironmentStage = 150, [ProtoEnum] Eye = 151,

@@ -20,6 +20,9 @@ namespace Player
             var finish = MakeUI("HeroFinishPanel", hero.transform);
             MakeUI("FinishButton", finish.transform).AddComponent<UIButton>();
             TrySet(hero, "heroFinishPanel", finish);
+            // The costume materials: the regular one (in the skin colour) and the one a custom costume's texture goes on.
+            foreach (var field in new[] { "regularCostumeMat", "customCostumeMat" })
+                TrySet(hero, field, new Material(Shader.Find("Standard")) { name = field });
 
             var skins = MakeUI("SkinButtons", hero.transform).transform;
             // Six skin tones, each swatch's sprite in its colour.

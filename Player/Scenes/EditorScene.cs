@@ -533,6 +533,8 @@ namespace Player
             Make("ShatteredGround", missParticles.transform).AddComponent<ParticleSystem>();
             TrySet(modifyTerrain, "subtractMissParticlePrefab", missParticles);
             TrySet(modifyTerrain, "voxelObject", volume);
+            // The block size icon's size for each of the five block sizes.
+            TrySet(modifyTerrain, "blockSizeIconSizes", new[] { new Vector2(20f, 20f), new Vector2(28f, 28f), new Vector2(36f, 36f), new Vector2(44f, 44f), new Vector2(52f, 52f) });
             TrySet(modifyTerrain, "wireframeVoxelObject", wireframe);
             TrySet(references, "voxelObject", volume.gameObject);
             // The hitbox round the volume of a new blocker design (40 voxels a side, and the ground layer under it), on the shapes'

@@ -91,6 +91,10 @@ namespace Player
                 TrySet(trigger, "entranceTransform", entrance);
                 TrySet(trigger, "targetZoomTransform", building.transform);
                 TrySet(trigger, "meCharacter", missionMaker);
+                // The game door opens the game browser on the maze (the game maker's first game).
+                if (kind.ToString() == "game" && Find("CyneRa.Legacy.GameMaker") is Type gameMakerType && UnityEngine.Object.FindObjectOfType(gameMakerType) is Component gameMaker
+                    && Get(gameMaker, "games") is Array games && games.Length > 0)
+                    TrySet(trigger, "game", games.GetValue(0));
             }
             TrySet(iso, "buildings", buildings);
             TrySet(iso, "buildingComponentsToDisable", toDisable);

@@ -674,9 +674,45 @@ namespace Player
                 ghost.AddComponent<Animator>();
                 TrySet(maze, "ghost", Add(ghost, "CyneRa.Legacy.MECharacter"));
                 HomeHub.HeroBody(ghost.transform);
+                // The maze's avatar: a hero (the user's hero is put on it) with its animator and its MazeAvatar (MakerGame.Awake
+                // takes it from there); it is shown only while a maze is played.
+                var avatar = Make("avatar", maze.transform, false);
+                avatar.AddComponent<Animator>();
+                HomeHub.HeroBody(avatar.transform);
+                Add(avatar, "CyneRa.Legacy.Hero");
+                TrySet(maze, "avatar", avatar);
+                // The maze's item buttons (start, finish, the blocks and the jumps), each with its icon; the home references hold them too.
+                var itemButtons = Make("ItemButtons", maze.transform);
+                foreach (var item in new[] { "StartPoint", "EndPoint", "IceBlock", "LavaBlock", "GrassBlock", "BrickBlock", "StoneBlock", "WoodBlock", "SingleJump", "InfiniteJump", "ZombieBlock", "PortalBlock" })
+                {
+                    var button = MakeUI("add" + item + "Button", itemButtons.transform);
+                    MakeUI("Icon", button.transform).AddComponent<UISprite>();
+                    button.AddComponent<BoxCollider>();
+                    TrySet(Add(button, "CyneRa.Legacy.UIButtonSelectable"), "selectableButtonRoot", itemButtons.transform);
+                }
+                TrySet(maze, "itemButtonParent", itemButtons.transform);
+                // Its kind (the browser's maze challenges, the user's unfinished maze) and its name.
+                TrySet(maze, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "maze"));
+                TrySet(maze, "name", "MazeMaker");
+                // The items a maze shows (each with its model, which turns): start, finish, zombie, jumps (at their item numbers), portal.
+                var itemPrefabs = new GameObject[8];
+                var itemPrefabHolder = Make("ItemPrefabs", maze.transform, false);
+                foreach (var (index, item) in new[] { (0, "StartMarker"), (1, "EndMarker"), (2, "Ice"), (3, "Lava"), (4, "Zombie"), (5, "SingleJump"), (6, "InfiniteJump"), (7, "Portal") })
+                {
+                    itemPrefabs[index] = Make(item, itemPrefabHolder.transform);
+                    Make("Model", itemPrefabs[index].transform);
+                }
+                Add(itemPrefabs[7], "CyneRa.Legacy.Portal");
+                TrySet(maze, "itemPrefabs", itemPrefabs);
+                // The on-screen joystick the avatar also reads: its knob and background.
+                var joystick = Add(MakeUI("MazeJoystick", maze.transform), "CyneRa.Maker3DStartScene.Refactor_MazeJoystick");
+                foreach (var part in new[] { "_knobCanvasGroup", "_backgroundCanvasGroup" })
+                    TrySet(joystick, part, MakeUI(part, joystick.transform).AddComponent<CanvasGroup>());
+                TrySet(joystick, "_rectTransform", joystick.GetComponent<RectTransform>());
                 SceneReferences.Fill(maze, 0);
-                // The maze's avatar carries its MazeAvatar (MakerGame.Awake takes it from there); it is shown only while a maze is played.
-                TrySet(maze, "mazeAvatar", Add((GameObject)Get(maze, "avatar"), "CyneRa.Legacy.MazeAvatar"));
+                var mazeAvatar = Add(avatar, "CyneRa.Legacy.MazeAvatar");
+                TrySet(mazeAvatar, "_planetTouchJoyStick", joystick);
+                TrySet(maze, "mazeAvatar", mazeAvatar);
                 TrySet(gameMaker, "games", new[] { maze });
             }
             // The editor's control panel the games slide away while one is played: hidden until shown (as a slid-out panel rests).

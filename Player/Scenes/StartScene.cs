@@ -147,6 +147,20 @@ namespace Player
             foreach (var shapeGrid in new[] { "shape3DInShapePanelGrid", "shape3DInVoxelGrid" })
                 TrySet(references, shapeGrid, MakeUI(shapeGrid, shapeGrid == "shape3DInShapePanelGrid" && slidePanel3D != null ? slidePanel3D.transform : root.transform, slidePanel3D != null && shapeGrid == "shape3DInShapePanelGrid").AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
+            // The editor's tabs, with the game's play button (the game maker plays the game being made), and the button back to
+            // making it while it is played.
+            var tabButtons = Make("tabButtonParent", root.transform, false);
+            TrySet(references, "tabButtonParent", tabButtons);
+            if (Find("CyneRa.Legacy.GameMaker") is Type gameMakerType && UnityEngine.Object.FindObjectOfType(gameMakerType) is Component gameMaker)
+            {
+                Button("PlayButton", tabButtons.transform, gameMaker, "Play");
+                var backToEdit = Button("gameBackToEditButton", root.transform, gameMaker, "KeepMakingPressed");
+                backToEdit.SetActive(false);
+                TrySet(references, "gameBackToEditButton", backToEdit);
+            }
+            // The maze's item buttons (the game maker's maze holds them).
+            if (Find("CyneRa.Legacy.MazeMaker") is Type mazeType && UnityEngine.Object.FindObjectOfType(mazeType) is Component maze && Get(maze, "itemButtonParent") is Transform itemButtons)
+                foreach (Transform button in itemButtons) TrySet(references, button.name, button.GetComponent<UIButton>());
             TrySet(references, "freeDesignPanel", FreeDesignPanel(root.transform));
             // The object TTF Text builds a text's mesh on (the advance module's text tool copies it).
             var text3d = Make("Text3d", root.transform);
@@ -254,7 +268,18 @@ namespace Player
             changeInput.SetActive(true);
 
             // The browsers whose designs the gallery also looks up.
-            Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
+            var gameBrowser = Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
+            // The game browser's title screen (its create button opens the templates) and the template page (making one's own
+            // starts a new maze in the editor).
+            if (gameBrowser != null)
+            {
+                var titleScreen = Make("titleScreenPanel", gameBrowser.transform, false);
+                Button("CreateButton", titleScreen.transform, gameBrowser, "CreateGameButtonPressed");
+                TrySet(gameBrowser, "titleScreenPanel", titleScreen);
+                var templates = Make("templatePanel", gameBrowser.transform, false);
+                Button("MakeYourOwnButton", templates.transform, gameBrowser, "SelectTemplate");
+                TrySet(gameBrowser, "templatePanel", templates);
+            }
             Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
             // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene).
             var challenges = Add(Make("ChallengeManager", root.transform), "CyneRa.Legacy.ChallengeManager");

@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using CyneRa.Legacy;
+using DataModel;
+using UnityEngine;
+using Xunit;
+using Tests.LegacyEditor;
+
+namespace Tests.LegacyOther
+{
+    /// <summary>J54: a maze from the home world's game door: made in the editor with its start and finish, played, and made again.</summary>
+    public class MazeTests : IDisposable
+    {
+        readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
+
+        readonly System.Collections.Generic.List<string> _errors = new System.Collections.Generic.List<string>();
+
+        void Collect(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error) _errors.Add(condition + "\n" + stackTrace);
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= Collect;
+            Tests.LegacySocial.LegacyScenes.Stop(_server);
+            Tests.LegacySocial.LegacyScenes.Cleanup();
+        }
+
+        /// <summary>Runs the lines as the Player reads them on stdin (a wait lets that much game time pass).</summary>
+        static void Lines(string lines)
+        {
+            foreach (var line in lines.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
+            {
+                float end = Time.time + Math.Max(Player.Commands.Run(line), 0f);
+                do { Player.Commands.Tick(); EngineLoop.Frame(0.05f); } while (Time.time < end);
+            }
+        }
+
+        /// <summary>A click where the camera shows the point.</summary>
+        static void ClickAt(Camera camera, Vector3 point)
+        {
+            var screen = camera.WorldToScreenPoint(point);
+            Lines($"mouse {screen.x:0} {screen.y:0}\ndown\nwait 0.2\nup\nwait 0.2");
+        }
+
+        [Fact]
+        public void AMazeMadeBehindTheGameDoorIsPlayed()
+        {
+            Tests.LegacySocial.LegacyScenes.LoginOnline();
+            Lines("click Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
+            Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
+            Application.logMessageReceived += Collect;
+
+            // The hero walks in through the game door: the game browser opens on the maze, at its title screen.
+            ClickAt(IsoWorld.Instance.isoWorldCamera, GameObject.Find("Door_game").transform.position);
+            Lines("wait 5");
+            var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
+            Assert.True(GameBrowser.Instance.titleScreenPanel.activeSelf, string.Join("\n", _errors));
+            Lines("click StartRoot/GameBrowser/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/templatePanel/MakeYourOwnButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
+            Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
+
+            // Without a start it can't be played: the hint says so.
+            Lines("click StartRoot/tabButtonParent/PlayButton");
+            Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
+            Assert.True(maze.needStartHint.activeSelf);
+
+            // The start and the finish put on the floor with their buttons.
+            var volume = World.Instance.modifyTerrain.voxelObject;
+            var camera = ReferenceManagerSplash.Instance.editorShapesCamera;
+            const string items = "click SocialManagers/GameMaker/MazeMaker/ItemButtons/";
+            Lines(items + "addStartPointButton");
+            ClickAt(camera, volume.GetVoxelWorldPosition(10, 20, 39));
+            Lines(items + "addEndPointButton");
+            ClickAt(camera, volume.GetVoxelWorldPosition(30, 20, 39));
+            Assert.Equal(new[] { (ItemType.StartPoint, 10f), (ItemType.EndPoint, 30f) },
+                ShapeManager.Instance.GetDesign().gameData.items.Select(i => (i.itemType, i.itemPosition.x)));
+
+            // Played: the avatar stands on the start, the keys move it; the back button goes back to making it.
+            Lines("click StartRoot/tabButtonParent/PlayButton\nwait 1");
+            Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
+            Assert.True(maze.avatar.activeInHierarchy);
+            var start = maze.avatar.transform.position;
+            Assert.Equal(volume.GetVoxelWorldPosition(10, 20, 39).x, start.x, 3);
+            Lines("hold D 1\nwait 1.5");
+            Assert.NotEqual(start, maze.avatar.transform.position);
+            Lines("click StartRoot/gameBackToEditButton");
+            Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
+            Assert.False(maze.avatar.activeSelf);
+            Assert.Empty(_errors);
+        }
+    }
+}
