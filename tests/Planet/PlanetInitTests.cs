@@ -11,10 +11,14 @@ namespace Tests.Planet
 {
     public class PlanetInitTests
     {
+        // A class code the planet server does not know (a typo in the portal's popup): the server refuses the planet's summary.
         [Fact]
-        public void WithNoPlanetServerAnsweringTheInitStopsAtTheDataGateAndTheLoadingViewLeavesThePlanet()
+        public void AWrongClassCodeStopsTheInitAtTheDataGateAndTheLoadingViewShowsItsCrossAndLeavesThePlanet()
         {
+            using var server = PlanetSceneFixture.PlanetServer();
             var scene = PlanetSceneFixture.Load();
+            // As the portal popup's yes sets it.
+            scene.Global.AddVariable("ME_TargetPlanetCode", "3_ME_CLAS1");
             SubModuleConfigs disposing = null;
             UnityAction<CustomEventData> onDisposing = data => disposing = data?.GenericData as SubModuleConfigs;
             ME_EventService.AddListener("ME_OnDisposingSubmodule", onDisposing);
@@ -24,8 +28,9 @@ namespace Tests.Planet
                 PlanetCollabEventService.TriggerEvent("PlanetCollab_OnInit", new CustomEventData("CustomData"));
                 Assert.True(EngineLoop.RunUntil(() => disposing != null, 1800));
 
-                // UI gate, then the summary request, which the (absent) server fails: the data gate reports a failed pass
-                // and nothing after it runs.
+                // UI gate, then the summary request, which the server refuses: the data gate reports a failed pass and
+                // nothing after it runs.
+                Assert.Contains(server.Requests, r => r.Path == "/go/v1/planets/info" && r["code"] == "3_ME_CLAS1");
                 Assert.True(scene.IndexOf("PlanetCollab_UIPass") >= 0);
                 Assert.True(scene.IndexOf("PlanetCollab_UIPass") < scene.IndexOf("PlanetCollab_Request_GetPlanetSummaryInfo"));
                 var pass = scene.Events.First(e => e.Name == "PlanetCollab_NetworkPass");
@@ -35,8 +40,10 @@ namespace Tests.Planet
                 Assert.False(scene.Saw("PlanetCollab_TryConnectToFishNetLobby"));
                 Assert.False(scene.Saw("PlanetEnvironmentFSM_INIT"));
 
-                // The loading view turns the failure into the exit state, which clears the planet's data and asks for the
+                // The loading view marks its network check with a red cross, and turns the failure into the exit state, which clears the planet's data and asks for the
                 // module to be disposed.
+                var loading = scene.Parts.LoadingView.GetComponentInChildren<CyneRa.PlanetCollabScene.UI.PlanetCollab_LoadingViewUI>(true);
+                Assert.Equal(Color.red, PlanetSceneFixture.Get<UnityEngine.UI.Image>(loading, "_networkToggle").color);
                 Assert.Equal("PlanetGameState_Exiting", scene.GameState);
                 Assert.Equal("PlanetCollabModuleLoader", disposing.subModuleName);
                 Assert.False(scene.Board.TryGetData("PlanetCollab_ME_UserId", out _));

@@ -45,5 +45,17 @@ namespace Tests.Planet
                 ME_EventService.RemoveListener("ME_OnSubModuleDisposed", onDisposed);
             }
         }
+
+        // Offline (nothing answers) a new local user signs in and the home world shows, but no portal to the planet: the
+        // planet's loader shows it to admins and teachers only, which only the server's login makes a user.
+        [Fact]
+        public void OfflineTheHomeWorldShowsNoPortalToThePlanet()
+        {
+            LocalServer.Address = null;
+            Tests.LegacyEditor.EditorScenes.SignIn();
+            Assert.False(SocialManager.Instance.m_bIsConnectedToInternet);
+            Assert.True(IsoWorld.Instance.isoWorldRoot.activeInHierarchy);
+            Assert.Empty(Object.FindObjectsOfType<CyneRa.Maker3DStartScene.HomeWorldToPlanetPortalTrigger>());
+        }
     }
 }
