@@ -145,6 +145,15 @@ namespace Tests.Planet
                          click {Canvas}ContextWheelSpawner/PlanetContextWheel(Clone)/Root/WheelButton(Clone)#2
                          wait 4");
                 Assert.Equal(1, other.Calls().Count(c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_RPC_OnOtherPlayerPinging"));
+                // Its cooldown (3 s) has run out: the next one is sent.
+                Lines($@"mouse 1220 80
+                         down
+                         wait 0.1
+                         up
+                         wait 2
+                         click {Canvas}ContextWheelSpawner/PlanetContextWheel(Clone)/Root/WheelButton(Clone)#2
+                         wait 1");
+                Assert.Equal(2, other.Calls().Count(c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_RPC_OnOtherPlayerPinging"));
 
                 // Tour, settings and an emote, each from its button.
                 Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/tourModeButton\nwait 2");
