@@ -11,7 +11,7 @@ namespace Tests.LegacyEditor
     public class SaveLoadTests
     {
         /// <summary>
-        /// From the Player's start: two shapes from the drawer, one coloured red; the editor's back button leaves the editor and saves
+        /// From the Player's start: two shapes from the drawer, one coloured red, and a text; the editor's back button leaves the editor and saves
         /// the design on the device. In a new session on the same device, the user's designs list it, and its page's open button
         /// opens it in the editor with the same shapes where they were.
         /// </summary>
@@ -21,6 +21,11 @@ namespace Tests.LegacyEditor
             var cylinder = EditorInputTests.CubeAndCylinder();
             Player.Commands.Run("click StartRoot/Palette/Red");
             EngineLoop.Frames(5);
+            // Typed 3D text, whose mesh is not stored but built again from the text.
+            Player.Commands.Run("click EditorRoot/TextPanelState/NewTextButton");
+            EngineLoop.Frames(30);
+            Player.Commands.Run("type EditorRoot/TextPanelState/TextInput Hi");
+            EngineLoop.Frames(30);
             var design = ShapeManager.Instance.GetDesign();
             var shapes = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
             var places = shapes.Select(s => (s.dataModelMesh.meshName, s.transform.localPosition)).OrderBy(p => p.meshName).ToList();
@@ -37,11 +42,12 @@ namespace Tests.LegacyEditor
             EngineLoop.RunFor(1f);
             Assert.Equal(design.globalUID, DesignManager.Instance.selectedDesign.globalUID);
             Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/OpenButton");
-            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 600), EditorScenes.Report());
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 3, 600), EditorScenes.Report());
 
             var opened = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
             Assert.Equal(places, opened.Select(s => (s.dataModelMesh.meshName, s.transform.localPosition)).OrderBy(p => p.meshName));
             Assert.Equal(Color.red, opened.Single(s => s.dataModelMesh.meshName == "Cylinder").GetColour());
+            Assert.True(opened.Single(s => s.dataModelShape.modelBase.text == "Hi").meshForDisplay.vertexCount > 24);
             Assert.Equal(design.globalUID, ShapeManager.Instance.GetDesign().globalUID);
         }
 

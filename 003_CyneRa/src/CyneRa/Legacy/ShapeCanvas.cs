@@ -295,6 +295,11 @@ namespace CyneRa.Legacy
 				targetDataModelShape.modelBase.shapeID = NextShapeId();
 			}
 
+			if (targetDataModelShape.modelBase.isText && MeshManager.Instance.GetMeshData(targetDataModelShape.modelBase.meshUID) == null)
+			{
+				CyneRa.Common.CanvasRuntimeShapeHelper.Recreate3DTextMesh(targetDataModelShape, CyneRa.Common.CanvasRuntimeShapeHelper.GetValidTextObject(this));
+			}
+
 			if (MeshManager.Instance.GetMeshData(targetDataModelShape.modelBase.meshUID) == null)
 			{
 				Debug.LogWarning("ShapeCanvas: mesh " + targetDataModelShape.modelBase.meshUID + " of shape " + targetDataModelShape.modelBase.shapeID + " is not loaded");
@@ -613,7 +618,8 @@ namespace CyneRa.Legacy
 			}
 
 			DataModelMesh meshData = MeshManager.Instance.GetMeshData(dataShape.modelBase.meshUID);
-			bool generated = dataShape.modelBase.createdByShapes != null && dataShape.modelBase.createdByShapes.Count > 0;
+			// A text shape's mesh is not stored: it is built again from its text when the shape is added.
+			bool generated = dataShape.modelBase.isText || dataShape.modelBase.createdByShapes != null && dataShape.modelBase.createdByShapes.Count > 0;
 			if (meshData == null && !generated)
 			{
 				missingMeshes.Add(dataShape.modelBase.meshUID);
