@@ -58,12 +58,31 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("click StartRoot/redoButton");
             EngineLoop.Frames(10);
             Assert.True(cylinder.transform.position.x - before.x > 10f);
+
+            // The right arrow key moves the selection by the editor's arrow step, and undo takes that back too.
+            var dragged = cylinder.transform.position;
+            Player.Commands.Run("key RightArrow");
+            EngineLoop.Frames(10);
+            Assert.Equal(dragged.x + ShapeManager.Instance.shapeArrowMoveAmount, cylinder.transform.position.x, 2);
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(10);
+            Assert.Equal(dragged, cylinder.transform.position);
+            Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
         [Fact]
-        public void RaisingShearingAndExtrudingFollowTheMouse()
+        public void RotatingScalingRaisingShearingAndExtrudingFollowTheMouse()
         {
             var cylinder = CubeAndCylinder();
+            var rotate = ScreenOf(Icon(ShapeUIType.RotateIcon));
+            Drag(rotate, rotate + new Vector3(0, -100, 0));
+            Assert.True(Quaternion.Angle(Quaternion.identity, cylinder.transform.rotation) > 10f, "rotate: " + cylinder.transform.rotation.eulerAngles);
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(10);
+            var scale = ScreenOf(Icon(ShapeUIType.ScaleIcon));
+            Drag(scale, scale + new Vector3(60, -60, 0));
+            Assert.NotEqual(40f, cylinder.GetWorldBounds().size.x, 1);
+
             var start = cylinder.transform.position;
             var raise = ScreenOf(Icon(ShapeUIType.RaiseIcon));
             Drag(raise, raise + new Vector3(0, -60, 0));
@@ -114,6 +133,10 @@ namespace Tests.LegacyEditor
             Assert.Equal(-1f, copy.transform.localScale.x);
             Tap(ScreenOf(Icon(ShapeUIType.SnappingIcon)));
             Assert.True(ShapeManager.Instance.SnappingActive, EditorScenes.Report());
+            // A tap on the cube's front face snaps the copy onto it, facing out of it.
+            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, 15)));
+            Assert.False(ShapeManager.Instance.SnappingActive);
+            Assert.Equal(-20f, copy.transform.position.y, 1);
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
