@@ -4,6 +4,7 @@ using DataModel;
 using UnityEngine;
 using Xunit;
 using Tests.LegacyEditor;
+using Tests.LegacySocial;
 
 namespace Tests.LegacyOther
 {
@@ -98,5 +99,51 @@ namespace Tests.LegacyOther
             Assert.Equal(Color.white, ReferenceManagerSplash.Instance.editorHero.skinColour);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
+            /// <summary>
+        /// A stored user opens the hero from the profile's hero button, leaves the editor, logs out and in again: the hero
+        /// opens again with its hair slot's parts (the hero editor's slot names are its slots 100-116).
+        /// </summary>
+        [Fact]
+        public void AfterALogoutTheSameUsersHeroOpensAgain()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                errors.Clear();
+                LegacyScenes.LoginOnline("alan", "alan-pw");
+                Application.logMessageReceived += Collect;
+                for (int login = 0; login < 2; login++)
+                {
+                    if (login == 1)
+                    {
+                        foreach (var line in new[] { "click " + LegacyScenes.TopBar + "MeTab", "click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings",
+                                                     "click " + LegacyScenes.Profile + "SettingsSettings/LogoutButton" })
+                            LegacyScenes.Line(line);
+                        Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn && ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
+                        EngineLoop.Frames(30);
+                        LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+                        LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput alan");
+                        LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput alan-pw");
+                        Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && HomeMenu.Instance.meTab.gameObject.activeInHierarchy, 900));
+                        EngineLoop.Frames(30);
+                    }
+                    Player.Commands.Run("click SocialManagers/UserSettings/buttonHero");
+                    Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300), string.Join("\n", errors));
+                    Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 2, 300), string.Join("\n", errors));
+                    Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+                    Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 300));
+                    EngineLoop.Frames(30);
+                }
+                Assert.DoesNotContain(errors, e => e.Contains("KeyNotFound") || e.Contains("IndexOutOfRange"));
+            }
+            finally
+            {
+                Application.logMessageReceived -= Collect;
+                LegacyScenes.Stop(server);
+            }
+        }
+
+        static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+        static void Collect(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) errors.Add(condition); }
     }
 }
