@@ -45,9 +45,14 @@ namespace Player
                 var toggleType = Find("CyneRa.Legacy.METoggle");
                 if (toggleType != null)
                 {
-                    var toggle = MakeUI("ActiveToggle", panel.transform).AddComponent(toggleType);
+                    var toggle = Get(panel, "activeToggle") as Component ?? MakeUI("ActiveToggle", panel.transform).AddComponent(toggleType);
                     TrySet(toggle, "colourImage", MakeUI("Colour", toggle.transform).AddComponent<UnityEngine.UI.Image>());
                     TrySet(panel, "activeToggle", toggle);
+                    // Switching it turns AR on or off (without AR, the webcam).
+                    var toggled = panel.GetType().GetMethod("ActiveStateToggled");
+                    var onToggled = Get(toggle, "onToggled") as UnityEngine.UI.Toggle.ToggleEvent ?? new UnityEngine.UI.Toggle.ToggleEvent();
+                    TrySet(toggle, "onToggled", onToggled);
+                    onToggled.AddListener(_ => toggled.Invoke(panel, null));
                 }
                 SceneReferences.Fill(panel, 1);
                 // Doozy's view of the AR panel: hidden until the game event ShowAR shows it, HideAR hides it.

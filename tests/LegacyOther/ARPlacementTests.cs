@@ -6,7 +6,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J60: AR placement: with AR at hand the set-up wizard waits for a plane, and a tap places the design on it.</summary>
+    /// <summary>J60: AR placement: without AR the panel says so and its switch asks for the webcam; with AR at hand the set-up wizard waits for a plane, and a tap places the design on it.</summary>
     public class ARPlacementTests
     {
         [Fact]
@@ -25,6 +25,12 @@ namespace Tests.LegacyOther
             Assert.True(panel.gameObject.activeInHierarchy, EditorScenes.Report());
             Assert.True(panel.arFeaturesMessage.activeSelf);
             Assert.False(panel.scanButton.gameObject.activeSelf);
+            // Its switch asks for the webcam instead, which isn't there either (no picture given): a popup says so.
+            WebCamTexture.NextPicture = "";
+            Player.Commands.Run("click StartRoot/arPanel/activeToggle");
+            EngineLoop.Frames(3);
+            Assert.False(ARManager.Instance.isWebcamOn);
+            Assert.Equal("No camera", GameObject.Find("PopupInfo").transform.Find("titleLabel").GetComponent<UILabel>().text);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
