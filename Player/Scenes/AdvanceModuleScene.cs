@@ -309,9 +309,22 @@ namespace Player
                         Set(panelComponent, "_buttonPrefab", primitiveButton);
                         Set(panelComponent, "_meshButtonScrollContent", MakeUI("Content", panel.transform));
                     }
-                    // The alignment panel's toggles: one per axis and side (min, centre, max), named "Align{Axis}{Mode}".
+                    // The alignment panel's toggles: one per axis and side (min, centre, max), named "Align{Axis}{Mode}", one on at a
+                    // time; with the reference toggles (last selected, selection bounds), the offset fields and the confirm and cancel
+                    // buttons they make the step shown once a shape is selected.
                     if (tool == "AlignmentTool")
                     {
+                        var stepTwo = MakeUI("StepTwo", panel.transform);
+                        Set(panelComponent, "_stepTwoSections", stepTwo);
+                        var group = stepTwo.AddComponent<UnityEngine.UI.ToggleGroup>();
+                        group.allowSwitchOff = true;
+                        foreach (var field in new[] { "_toggleLastSelected", "_toggleSelectionBounds" })
+                            Set(panelComponent, field, MakeUI(field.Substring(7) + "Toggle", stepTwo.transform).AddComponent<UnityEngine.UI.Toggle>());
+                        ((UnityEngine.UI.Toggle)Get(panelComponent, "_toggleLastSelected")).SetIsOnWithoutNotify(true);
+                        foreach (var axis in new[] { "X", "Y", "Z" })
+                            Set(panelComponent, "_offset" + axis + "Field", MakeUI("Offset" + axis, stepTwo.transform).AddComponent<TMPro.TMP_InputField>());
+                        foreach (var button in new[] { "Confirm", "Cancel" })
+                            Set(panelComponent, "_" + button.ToLowerInvariant() + "Button", MakeUI(button + "Button", stepTwo.transform).AddComponent<UnityEngine.UI.Button>());
                         var bindingType = panelComponent.GetType().GetNestedType("AlignmentToggleBinding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
                         var bindings = System.Array.CreateInstance(bindingType, 9);
                         int index = 0;
@@ -319,7 +332,9 @@ namespace Player
                             foreach (var mode in new[] { "Min", "Center", "Max" })
                             {
                                 var binding = System.Activator.CreateInstance(bindingType);
-                                Set(binding, "_toggle", MakeUI("Align" + axis + mode, panel.transform).AddComponent<UnityEngine.UI.Toggle>());
+                                var toggle = MakeUI("Align" + axis + mode, stepTwo.transform).AddComponent<UnityEngine.UI.Toggle>();
+                                toggle.group = group;
+                                Set(binding, "_toggle", toggle);
                                 Set(binding, "_axis", System.Enum.Parse(Find("Sketch.Tool.AlignmentTool.AlignmentAxis"), axis));
                                 Set(binding, "_mode", System.Enum.Parse(Find("Sketch.Tool.AlignmentTool.AlignmentMode"), mode));
                                 bindings.SetValue(binding, index++);

@@ -70,6 +70,29 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void AligningTwoSolidsMovesTheFirstToTheSideOfTheLastSelectedAndUndoPutsItBack()
+        {
+            SketchHarness.OpenNewSketch();
+            var a = SketchHarness.DrawAndExtrudeBox(new Vector3(-3, 0, -1), new Vector3(-1, 0, 1), 2f);
+            SketchHarness.DrawAndExtrudeBox(new Vector3(1, 0, 0), new Vector3(3, 0, 2), 1f);
+            SketchHarness.ToolButton(SketchStateType.AlignmentTool);
+            SketchHarness.Click(new Vector3(-2, 2, 0));
+            SketchHarness.Click(new Vector3(2, 1, 1));
+            // The panel's X row is the world's Z axis (its canvas is turned); an empty offset stays naught.
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/AlignmentToolPanel/StepTwo/";
+            SketchHarness.Line("click " + panel + "AlignXMin");
+            SketchHarness.Line("type " + panel + "OffsetX");
+            Assert.Equal("0.00", GameObject.Find(panel + "OffsetX").GetComponent<TMPro.TMP_InputField>().text);
+            SketchHarness.Line("click " + panel + "ConfirmButton");
+
+            Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
+            Assert.Equal(1f, ModellingTests.WorldBounds(a).center.z, 2);
+            Assert.Equal(-2f, ModellingTests.WorldBounds(a).center.x, 2);
+            Undo();
+            Assert.Equal(0f, ModellingTests.WorldBounds(Solids().OrderBy(s => ModellingTests.WorldBounds(s).center.x).First()).center.z, 2);
+        }
+
+        [Fact]
         public void ABooleanOfSolidsThatDoNotMeetTellsTheUserItFailedAndKeepsBoth()
         {
             SketchHarness.OpenNewSketch();

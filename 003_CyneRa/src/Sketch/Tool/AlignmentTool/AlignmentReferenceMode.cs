@@ -4,7 +4,8 @@ namespace Sketch.Tool.AlignmentTool
     {
         SelectionBounds,
         LastSelected,
-        LastSelectedShape,
-        TargetReference
+        // The panel's last-selected toggle, the gizmo's colour and the state's reference unit name one mode.
+        LastSelectedShape = LastSelected,
+        TargetReference = LastSelected
     }
 }
