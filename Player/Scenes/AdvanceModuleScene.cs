@@ -164,7 +164,18 @@ namespace Player
                 Set(draggableArrow, "arrow", arrowRenderer);
                 Set(resources, "_draggableArrow", draggableArrow);
                 Set(resources, "_extrudeArrow", Add(Make("ExtrudeArrow", root.transform, false), "Sketch.Components.UI.LinefyArrow"));
-                Set(resources, "_sketch2DRulerService", Add(Make("Sketch2DRuler", root.transform), "Sketch.Core.Sketch2DRulerService"));
+                var ruler2D = Add(Make("Sketch2DRuler", root.transform), "Sketch.Core.Sketch2DRulerService");
+                Set(resources, "_sketch2DRulerService", ruler2D);
+                // The 2D ruler's width and height lines, and the 3D ruler's lines: a scaled solid's width, height and depth, a moved
+                // one's distances along the axes, a turned one's angle.
+                Set(ruler2D, "_widthLine", RulerLine("WidthLine", ruler2D.transform, "X: {0:F2}"));
+                Set(ruler2D, "_heightLine", RulerLine("HeightLine", ruler2D.transform, "Y: {0:F2}"));
+                var ruler3D = Add(Make("RulerTool", root.transform), "Sketch.Core.SketchRulerToolService");
+                var names3D = new[] { "Width", "Height", "Depth", "MovementX", "MovementY", "MovementZ", "Rotation" };
+                var lines3D = System.Array.CreateInstance(Find("Sketch.Core.SketchRulerDimensionLine"), names3D.Length);
+                for (int i = 0; i < names3D.Length; i++)
+                    lines3D.SetValue(RulerLine(names3D[i] + "Line", ruler3D.transform), i);
+                Set(ruler3D, "_dimensionLines", lines3D);
                 foreach (var material in new[] { "_polyDefaultShapeMaterial", "_polyInactiveShapeMaterial", "_solidDefaultShapeMaterial", "_transparentDefaultShapeMaterial",
                                                  "_solidInactiveShapeMaterial", "_bevelEdgeHoverMaterial", "_bevelEdgeSeeThroughMaterial" })
                     Set(resources, material, new Material(Shader.Find("Standard")) { name = material.TrimStart('_') });
@@ -341,6 +352,20 @@ namespace Player
                             }
                         Set(panelComponent, "_alignmentToggles", bindings);
                     }
+                    // The magnet panel's second step: the snap point toggles (a chosen point, the face centre), the join depth
+                    // field and the cancel button's row.
+                    if (tool == "Magnet3DShape")
+                    {
+                        var snap = MakeUI("SnapPointSection", panel.transform);
+                        Set(panelComponent, "_snapPointSection", snap);
+                        foreach (var field in new[] { "_chooseToggle", "_faceCenterToggle" })
+                            Set(panelComponent, field, MakeUI(field.Substring(1, 1).ToUpperInvariant() + field.Substring(2), snap.transform).AddComponent<UnityEngine.UI.Toggle>());
+                        var depth = MakeUI("JoinDepthSection", panel.transform);
+                        Set(panelComponent, "_joinDepthSection", depth);
+                        Set(panelComponent, "_joinDepthInput", MakeUI("JoinDepthInput", depth.transform).AddComponent<TMPro.TMP_InputField>());
+                        Set(panelComponent, "_joinDepthUnitLabel", MakeUI("JoinDepthUnit", depth.transform).AddComponent<TMPro.TextMeshProUGUI>());
+                        Set(panelComponent, "_cancelBtn", MakeUI("CancelButton", MakeUI("CancelRow", panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
+                    }
                     // The colour picker takes a typed hex colour, as the picker's prefab wires its hex field.
                     if (tool == "Change3DShapeColor")
                     {
@@ -503,6 +528,21 @@ namespace Player
             Set(surface, "_edgeRoot", Make("Edges", surfaceObject.transform).transform);
             Set(surface, "_staticConstraintSpawnRoot", Make("Constraints", surfaceObject.transform).transform);
             return surface;
+        }
+
+        /// <summary>A ruler's dimension line: its guide, centre and tick lines and its label.</summary>
+        static Component RulerLine(string name, Transform parent, string format = null)
+        {
+            var go = Make(name, parent);
+            var line = Add(go, "Sketch.Core.SketchRulerDimensionLine");
+            if (format != null) Set(line, "_labelFormat", format);
+            foreach (var field in new[] { "_startGuideLine", "_endGuideLine", "_centerStartLine", "_centerEndLine" })
+                Set(line, field, Make(field.TrimStart('_'), go.transform).AddComponent<Shapes.Line>());
+            var ticks = new Shapes.Line[12];
+            for (int i = 0; i < ticks.Length; i++) ticks[i] = Make("Tick" + i, go.transform).AddComponent<Shapes.Line>();
+            Set(line, "_tickSegments", ticks);
+            Set(line, "_labelText", Make("Label", go.transform).AddComponent<TMPro.TextMeshPro>());
+            return line;
         }
 
         static GameObject MakeControlPoint(Transform parent)

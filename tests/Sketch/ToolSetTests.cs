@@ -93,6 +93,28 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void TheMagnetSetsTheFirstSolidOnTheFaceTappedNextAndUndoPutsItBack()
+        {
+            SketchHarness.OpenNewSketch();
+            var a = SketchHarness.DrawAndExtrudeBox(new Vector3(-3, 0, -1), new Vector3(-1, 0, 1), 2f);
+            SketchHarness.DrawAndExtrudeBox(new Vector3(1, 0, -1), new Vector3(3, 0, 1), 1f);
+            SketchHarness.ToolButton(SketchStateType.Magnet3DShape);
+            // The solid to move (joined at its bottom face's centre), then the other's top; an empty join depth is naught.
+            SketchHarness.Click(new Vector3(-2, 2, 0));
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/Magnet3DShapePanel/";
+            SketchHarness.Line("type " + panel + "JoinDepthSection/JoinDepthInput");
+            Assert.Equal("0.00", GameObject.Find(panel + "JoinDepthSection/JoinDepthInput").GetComponent<TMPro.TMP_InputField>().text);
+            SketchHarness.Click(new Vector3(2, 1, 0));
+            EngineLoop.RunFor(1f, SketchHarness.TransitionDeltaTime);
+
+            var bounds = ModellingTests.WorldBounds(a);
+            Assert.Equal(2f, bounds.center.x, 2);
+            Assert.Equal(1f, bounds.min.y, 2);
+            Undo();
+            Assert.Equal(-2f, ModellingTests.WorldBounds(Solids().OrderBy(s => ModellingTests.WorldBounds(s).center.x).First()).center.x, 2);
+        }
+
+        [Fact]
         public void ABooleanOfSolidsThatDoNotMeetTellsTheUserItFailedAndKeepsBoth()
         {
             SketchHarness.OpenNewSketch();

@@ -63,6 +63,16 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void TheRulerShowsTheSizeOfTheSolidBeingScaled()
+        {
+            Box();
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            SketchHarness.ToolButton(SketchStateType.Scale3DShape);
+            string Label(string line) => GameObject.Find("AdvanceModule/RulerTool/" + line + "Line/Label")?.GetComponent<TMPro.TMP_Text>().text;
+            Assert.Equal(("40.00<sub>mm</sub>", "20.00<sub>mm</sub>", "20.00<sub>mm</sub>"), (Label("Width"), Label("Height"), Label("Depth")));
+        }
+
+        [Fact]
         public void TheColourToolRecoloursThePickedSolidAndUndoPutsTheColourBack()
         {
             var solid = Box();

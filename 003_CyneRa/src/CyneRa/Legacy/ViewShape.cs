@@ -508,10 +508,14 @@ namespace CyneRa.Legacy
 			}
 		}
 
+		// The rotation is shown at once; the shape stays where it stands, which its caller may have moved ahead of its data (the
+		// magnet moves the transform, then the data by the difference).
 		public void SetSnapRotation(Quaternion rotation, float fTime = 0f)
 		{
+			Vector3 position = transform.position;
 			dataModelShape.SetSnapRotation(rotation, fTime);
 			EvaluateShape(fTime);
+			transform.position = position;
 		}
 
 		#endregion
