@@ -45,6 +45,28 @@ namespace Player
             Resources.Register("Prefabs/PathStatusDot", dot);
         }
 
+        /// <summary>
+        /// The choose-your-path page's list (ChallengeManager.challengePathScroller): its wrap content holds the path cards, which
+        /// its search fills (as many as it asks the server for); a press on one opens that path.
+        /// </summary>
+        public static void BuildPathList(Component manager)
+        {
+            var cardType = Find("CyneRa.Legacy.ChallengePathCard");
+            var scroller = manager != null && cardType != null ? Get(manager, "challengePathScroller") as Component : null;
+            var wrap = scroller != null ? Get(scroller, "wrapContent") as Component : null;
+            if (wrap == null || wrap.transform.childCount > 0) return;
+            for (int i = 0; i < 4; i++)
+            {
+                var card = MakeUI("PathCard" + i, wrap.transform);
+                card.AddComponent<BoxCollider>();
+                card.AddComponent<UIButton>();
+                var component = card.AddComponent(cardType);
+                SceneReferences.Fill(component, 1);
+                // The title scrolls when it is too long for the card.
+                Add(((Component)Get(component, "titleLabel")).gameObject, "CyneRa.Legacy.LabelScroller");
+            }
+        }
+
         /// <summary>A card with its three links to the next card, each a row of three dots.</summary>
         static GameObject Card(Transform held, string name, string typeName)
         {

@@ -85,6 +85,45 @@ namespace AppServer
                         else if (user.follows.Add(other.id)) Store.Notify(other.id, "new_follower", user, "follows you");
                         return new JsonObject { ["result"] = 1, ["UserUID"] = other.id.ToString() };
                     }
+                case "GetChallengePathsForUser":
+                    {
+                        // The paths (courses), a page from the offset; "is_complete" once the user has completed each of its challenges.
+                        var rows = Store.challengePaths.Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).Select(p => (JsonNode)new JsonObject
+                        {
+                            ["id"] = p.id.ToString(), ["title"] = p.title, ["short_description"] = p.description, ["image_file_name"] = p.image,
+                            ["is_complete"] = user != null && p.challenges.All(c => Progress(user, c.id)?.status == "complete") ? "t" : "f",
+                        }).ToArray();
+                        return new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["paths"] = new JsonArray(rows) };
+                    }
+                case "GetPathChallenges":
+                    {
+                        // The path's challenges in order, each with the user's progress on it (no row: nulls).
+                        var path = Store.challengePaths.FirstOrDefault(p => p.id == r.Int("selectedCourseId"));
+                        if (path == null) return Error("Course not found");
+                        var rows = path.challenges.Select(c =>
+                        {
+                            var progress = user != null ? Progress(user, c.id) : null;
+                            return (JsonNode)new JsonObject
+                            {
+                                ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
+                                ["module"] = c.module.ToString(), ["status"] = progress?.status, ["user_design_uid"] = progress?.design, ["uc_created_at"] = progress?.created,
+                                ["uc_updated_at"] = progress?.updated, ["is_complete"] = progress?.status == "complete" ? "t" : "f",
+                            };
+                        }).ToArray();
+                        return new JsonObject { ["result"] = 1, ["curriculum"] = path.id.ToString(), ["language"] = r["language"] == "" ? "en" : r["language"], ["title"] = path.title, ["challenges"] = new JsonArray(rows) };
+                    }
+                case "UpdateUserChallenge":
+                case "SyncUserChallenge":
+                    {
+                        // The user's progress on a challenge, kept (the design and the status the app sends).
+                        if (user == null) return Error("User cannot be found");
+                        var progress = Progress(user, r.Int("challengeId"));
+                        if (progress == null) Store.userChallenges.Add(progress = new UserChallenge { user = user.id, challenge = r.Int("challengeId"), created = Store.Now() });
+                        progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
+                        progress.status = r["status"];
+                        progress.updated = Store.Now();
+                        return Result(1);
+                    }
                 case "GetMatchingLevels":
                     return Search(r, user);
                 case "GetOwnedDesigns":
@@ -338,6 +377,9 @@ namespace AppServer
             user.session = Md5(Guid.NewGuid().ToString());
             return Profile(user);
         }
+
+        /// <summary>A user's progress on a challenge, if any.</summary>
+        UserChallenge Progress(User u, int challenge) { return Store.userChallenges.FirstOrDefault(c => c.user == u.id && c.challenge == challenge); }
 
         /// <summary>The login reply: the account, its session, levels, policies, news and to-do tasks (and a class's students).</summary>
         JsonObject Profile(User u)

@@ -91,6 +91,14 @@ namespace AppServer
     /// </summary>
     public class StoredMesh { public string uid, name, description = "", tags = "", data = "", modified; public int type, cost, owner, uses; public bool isPublic, creatorStore; }
 
+    /// <summary>A challenge path (a course): its challenges in order.</summary>
+    public class ChallengePath { public int id; public string title, description = "", image = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
+
+    public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = ""; }
+
+    /// <summary>A user's progress on a challenge (its design and status), as the app posts it.</summary>
+    public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00"; }
+
     public class Store
     {
         public List<User> users = new List<User>();
@@ -101,6 +109,8 @@ namespace AppServer
         public List<TodoTask> tasks = new List<TodoTask>();
         public List<HeroMesh> heroMeshes = new List<HeroMesh>();
         public List<StoredMesh> meshes = new List<StoredMesh>();
+        public List<ChallengePath> challengePaths = new List<ChallengePath>();
+        public List<UserChallenge> userChallenges = new List<UserChallenge>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
         // Kept at run time.

@@ -4,6 +4,7 @@ using CyneRa.Legacy;
 using UnityEngine;
 using Xunit;
 using Tests.LegacyEditor;
+using Tests.LegacySocial;
 
 namespace Tests.LegacyOther
 {
@@ -66,6 +67,40 @@ namespace Tests.LegacyOther
             manager.FillChallenges();
 
             Assert.Equal(new[] { 640f, 320f, 0f }, manager.path.pathCards.Select(c => c.transform.localPosition.x));
+        }
+            /// <summary>
+        /// A stored user at the home world goes through the curriculum door, picks the first path the server lists, and the
+        /// path is laid out from the server's challenges: each card draws its own link, complete up to the user's progress.
+        /// </summary>
+        [Fact]
+        public void ThePathFromTheCurriculumDoorShowsTheUsersProgress()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                EngineLoop.RunFor(5f);
+                // The curriculum door, left of the hub's middle.
+                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                var scroller = ChallengeManager.Instance.challengePathScroller;
+                Assert.True(EngineLoop.RunUntil(() => scroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
+                LegacyScenes.Line("click StartRoot/ChallengeManager/challengePathScroller/wrapContent/PathCard0");
+                var cards = ChallengeManager.Instance.path.pathCards;
+                Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
+                Assert.Equal("1", LegacyScenes.WaitForCall(server, "GetPathChallenges").Form["selectedCourseId"]);
+
+                // Ada has done the first two: the links out of them are complete, the third card is hers to do, the rest locked.
+                Assert.Equal(2, ChallengeManager.Instance.numCompleted);
+                Assert.Equal(new[] { true, true, false, false, false }, cards.Select(c => c.IsNextUnlocked));
+                Assert.Equal(new[] { false, false, false, true, true }, cards.Select(c => c.transform.Find("LockedPanel").gameObject.activeSelf));
+                // Each card's own link is the one shown (right, right, down, left).
+                Assert.Equal(new[] { "PathRight", "PathRight", "PathDown", "PathLeft" }, cards.Take(4).Select(c => c.nextPath.Value.root.name));
+                Assert.All(cards.Take(4), c => Assert.True(c.nextPath.Value.root.activeSelf && c.nextPath.Value.root.transform.parent == c.transform));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
         }
     }
 }

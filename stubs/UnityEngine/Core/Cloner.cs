@@ -150,7 +150,14 @@ namespace UnityEngine
                 case Delegate _: return value;
             }
             var type = value.GetType();
-            if (type.IsValueType) return value;
+            if (type.IsValueType)
+            {
+                // A serializable struct of the scripts' own: its references into the copied hierarchy point to the copies too
+                // (the value is a boxed copy of its own).
+                if (type.IsPrimitive || type.IsEnum || type.Assembly == s_Engine || !type.IsSerializable || type.Assembly.GetName().Name.StartsWith("System")) return value;
+                CopyChain(value, value, map);
+                return value;
+            }
             if (map.TryGetValue(value, out var seen)) return seen;
             if (value is Array array)
             {
