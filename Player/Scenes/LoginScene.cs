@@ -95,6 +95,8 @@ namespace Player
                 var follow = Button("FollowButton", user.transform, null, null, true, Find("CyneRa.Legacy.UIButtonSelectable"));
                 ((List<EventDelegate>)Get(follow.GetComponent<UIButton>(), "onClickWhenSelecting")).Add(new EventDelegate((MonoBehaviour)user, "FollowUserButtonPressed"));
                 TrySet(user, "followButton", follow.GetComponent<UIButton>());
+                // Its close button closes it.
+                Button("CloseButton", user.transform, user, "ClosePopup");
                 SceneReferences.Fill(user, 0);
                 TrySet(popups, "userPopup", user.gameObject);
             }

@@ -100,6 +100,9 @@ namespace Tests.LegacySocial
             Assert.Equal("502", LegacyScenes.WaitForCall(_server, "FollowUser").Form["toFollowId"]);
             Assert.Equal("1", popup.followerCountLabel.text);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Followers(_server.Store.Account(502)) == 1, 300));
+            // Its close button closes it.
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/CloseButton");
+            Assert.True(popup == null);
         }
 
         [Fact]
