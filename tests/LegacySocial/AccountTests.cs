@@ -102,6 +102,36 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn, 600));
         }
 
+        // J5: with no server, the settings' save-log button tells where the device's log file is, which holds the device's
+        // details and the session's log.
+        [Fact]
+        public void WithNoServerTheSaveLogButtonShowsTheDeviceLogFile()
+        {
+            EngineLoop.Reset();
+            LocalServer.Address = null;
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            EngineLoop.Frames(30);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput offlinemaker");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput secret-pw");
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 600));
+            EngineLoop.Frames(30);
+
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/SaveLogButton");
+            var message = Player.Commands.FindPath(LegacyScenes.Popups + "PopupInfo/messageLabel").GetComponent<UILabel>().text;
+            var path = System.Text.RegularExpressions.Regex.Match(message, @"^Save log file success\. \((.+)\)$").Groups[1].Value;
+            Assert.StartsWith(Application.persistentDataPath, path);
+            EngineLoop.Frames(120);
+            using var reader = new System.IO.StreamReader(new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite));
+            var log = reader.ReadToEnd();
+            Assert.Contains("[Basic Info]: deviceModel", log);
+            Assert.Contains("save log file success", log);
+        }
+
         [Fact]
         public void ADesignIsReportedWithTheChosenReasonTheTextAndTheEmail()
         {
