@@ -187,18 +187,23 @@ namespace DataModel
         [ProtoEnum] NumberGateImmediate = 23,
         [ProtoEnum] NumberGateEnd = 24,
         [ProtoEnum] TriggerSR = 25,
+        // The game kit's and the maze's names for the items above (the game kit places its start as 0, its zombie as 4, its
+        // single jump as 5; both index their item models by these numbers).
+        [ProtoEnum] Start = StartPoint, [ProtoEnum] End = EndPoint, [ProtoEnum] ZombieBlock = Zombie, [ProtoEnum] SingleUseJump = SingleJump,
+        [ProtoEnum] GameKitButton = Button, [ProtoEnum] GameKitBillboard = Billboard, [ProtoEnum] GameKitAvatar = Person,
+        [ProtoEnum] CheckPoint = Checkpoint, [ProtoEnum] GameKitDesignDisplay = DesignDisplay, [ProtoEnum] GameKitCameraPosition = CameraPosition,
+        [ProtoEnum] GameKitCameraTargetPosition = CameraTarget, [ProtoEnum] GameKitQuiz = Quiz, [ProtoEnum] GameKitTimer = Timer,
+        [ProtoEnum] PortalBlock = Portal,
         // Names the 003 code uses that the serializer does not map: saving one throws.
         [ProtoEnum] CameraLook = 26, [ProtoEnum] CameraMovement = 27, [ProtoEnum] Character = 28,
-        [ProtoEnum] CheckPoint = 29, [ProtoEnum] ContextSensitive = 30, [ProtoEnum] Design = 31,
-        [ProtoEnum] End = 32, [ProtoEnum] EndMarker = 33, [ProtoEnum] GameKitAvatar = 34,
-        [ProtoEnum] GameKitBillboard = 35, [ProtoEnum] GameKitButton = 36,
-        [ProtoEnum] GameKitCameraPosition = 37, [ProtoEnum] GameKitCameraTargetPosition = 38,
-        [ProtoEnum] GameKitDesignDisplay = 39, [ProtoEnum] GameKitObject = 40,
-        [ProtoEnum] GameKitQuiz = 41, [ProtoEnum] GameKitTimer = 42, [ProtoEnum] JumpRefill = 43,
-        [ProtoEnum] LevelLink = 44, [ProtoEnum] PET_HOUSE = 45, [ProtoEnum] PortalBlock = 46,
+        [ProtoEnum] ContextSensitive = 30, [ProtoEnum] Design = 31,
+        [ProtoEnum] EndMarker = 33,
+        [ProtoEnum] GameKitObject = 40,
+        [ProtoEnum] JumpRefill = 43,
+        [ProtoEnum] LevelLink = 44, [ProtoEnum] PET_HOUSE = 45,
         [ProtoEnum] Quizzes = 47, [ProtoEnum] SW_TOWER = 48, [ProtoEnum] SW_TREE = 49,
-        [ProtoEnum] SW_WALL = 50, [ProtoEnum] SingleUseJump = 51, [ProtoEnum] SpawnJump = 52,
-        [ProtoEnum] Start = 53, [ProtoEnum] StartMarker = 54, [ProtoEnum] ZombieBlock = 55,
+        [ProtoEnum] SW_WALL = 50, [ProtoEnum] SpawnJump = 52,
+        [ProtoEnum] StartMarker = 54,
         [ProtoEnum] custom = 56,
     }
 

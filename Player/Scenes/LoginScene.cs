@@ -665,7 +665,7 @@ namespace Player
                 TrySet(notifications, "messageScroller", groups);
             }
 
-            // The games the game maker offers, the maze first.
+            // The games the game maker offers: the maze, then the game kit.
             var gameMakerType = Find("CyneRa.Legacy.GameMaker");
             var gameMaker = gameMakerType != null ? managers.GetComponentInChildren(gameMakerType) : null;
             var maze = gameMaker != null ? Add(Make("MazeMaker", gameMaker.transform), "CyneRa.Legacy.MazeMaker") : null;
@@ -715,7 +715,40 @@ namespace Player
                 var mazeAvatar = Add(avatar, "CyneRa.Legacy.MazeAvatar");
                 TrySet(mazeAvatar, "_planetTouchJoyStick", joystick);
                 TrySet(maze, "mazeAvatar", mazeAvatar);
-                TrySet(gameMaker, "games", new[] { maze });
+
+                // The game kit (the game maker's second and third games: the planet's and the editor's), whose items run their
+                // scripts: its avatar (as the maze's), its item models at their item numbers, each with its model, and the
+                // commands the scripts name.
+                var kit = Add(Make("GameKit", gameMaker.transform), "CyneRa.Legacy.GameKit");
+                var kitAvatar = Make("avatar", kit.transform, false);
+                kitAvatar.AddComponent<Animator>();
+                HomeHub.HeroBody(kitAvatar.transform);
+                Add(kitAvatar, "CyneRa.Legacy.Hero");
+                TrySet(kit, "avatar", kitAvatar);
+                TrySet(kit, "itemButtonParent", Make("ItemButtons", kit.transform).transform);
+                var kitPrefabHolder = Make("ItemPrefabs", kit.transform, false);
+                var itemType = Find("DataModel.ItemType");
+                var kitPrefabs = new GameObject[24];
+                for (int i = 0; i < kitPrefabs.Length; i++)
+                {
+                    kitPrefabs[i] = Make(Enum.GetName(itemType, i), kitPrefabHolder.transform);
+                    Make("model", kitPrefabs[i].transform);
+                }
+                TrySet(kit, "itemPrefabs", kitPrefabs);
+                var commands = (System.Collections.IDictionary)Activator.CreateInstance(Find("CyneRa.Legacy.CommandDictionary"));
+                foreach (var (command, type) in new[] { ("Add Points", "AddScore"), ("Say", "CommandSay"), ("Say On Press", "CommandSayOnPress"), ("Win Game", "WinGame"),
+                                                        ("Lose Game", "LoseGame"), ("Hide", "CommandHide"), ("Reveal", "CommandReveal"), ("Move", "CommandMove"),
+                                                        ("Move Camera", "CommandMoveCamera"), ("Play Animation", "CommandPlayAnimation"), ("Load Design", "LoadDesign"),
+                                                        ("Display Image", "DisplayImage"), ("Display Design", "CommandDisplayDesign"), ("Destroy Colour", "DestroyColour") })
+                    commands[command] = ScriptableObject.CreateInstance(Find("CyneRa.Legacy.MiniGameKit." + type));
+                TrySet(kit, "commandDictionary", commands);
+                TrySet(kit, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "gameKit"));
+                TrySet(kit, "name", "GameKit");
+                SceneReferences.Fill(kit, 0);
+                var kitMazeAvatar = Add(kitAvatar, "CyneRa.Legacy.MazeAvatar");
+                TrySet(kitMazeAvatar, "_planetTouchJoyStick", joystick);
+                TrySet(kit, "mazeAvatar", kitMazeAvatar);
+                TrySet(gameMaker, "games", new[] { maze, kit, kit });
             }
             // The editor's control panel the games slide away while one is played: hidden until shown (as a slid-out panel rests).
             if (gameMaker != null) TrySet(gameMaker, "editorControlPanel", Add(MakeUI("EditorControlPanel", gameMaker.transform, false), "CyneRa.Legacy.PanelSlider"));

@@ -114,11 +114,12 @@ namespace Player
             ClickEvent(report, "ShowTextInputPopup");
             TrySet(selected, "reportAbuseButton", report.GetComponent<UIButton>());
             TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
-            // The design's open, save-picture and save-STL buttons.
-            foreach (var (name, method) in new[] { ("OpenButton", "OpenDesign"), ("SaveImageButton", "SaveShareButtonPressed"), ("SaveSTLButton", "SaveSTLButtonPressed") })
+            // The design's open, save-picture and save-STL buttons (the design manager goes on editing once the design's data has
+            // come, by the open button's name).
+            foreach (var (name, method) in new[] { ("Button (Edit)", "OpenDesign"), ("SaveImageButton", "SaveShareButtonPressed"), ("SaveSTLButton", "SaveSTLButtonPressed") })
             {
                 var button = Button(name, screen, selected, method);
-                if (name == "OpenButton") TrySet(selected, "editButton", button);
+                if (name == "Button (Edit)") TrySet(selected, "editButton", button);
             }
             var review = Add(Make("AIReviewButton", screen), "CyneRa.Maker3DStartScene.AIReviewButtonHolder");
             if (review != null) Button("Button", review.transform, null, null, selectable);

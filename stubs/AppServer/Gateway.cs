@@ -489,7 +489,7 @@ namespace AppServer
         JsonObject DesignEntry(Design d, User me)
         {
             var owner = Store.Account(d.owner);
-            return new JsonObject
+            var entry = new JsonObject
             {
                 ["DesignUID"] = d.uid, ["DisplayName"] = d.title, ["OwnerUID"] = d.owner.ToString(), ["OwnerName"] = owner?.name ?? "", ["OwnerPictureUrl"] = "",
                 ["Type"] = d.type.ToString(), ["CreationDate"] = d.created, ["ModificationDate"] = d.modified, ["ParentUID"] = d.parent, ["PictureUrl"] = "", ["ThumbnailUrl"] = Thumbnail(d),
@@ -498,6 +498,13 @@ namespace AppServer
                 ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",
                 ["IsFavorited"] = me != null && me.favorites.Contains(d.uid) ? "1" : "0",
             };
+            if (d.challengeId > 0)
+            {
+                entry["challenge_id"] = d.challengeId.ToString();
+                entry["challenge_type"] = d.challengeType.ToString();
+                entry["challenge_title"] = d.challengeTitle;
+            }
+            return entry;
         }
 
         /// <summary>GetMatchingLevels: the shared designs (and the user's own) whose title, description or owner holds every keyword, by gallery, type, owner and likes, sorted and paged.</summary>

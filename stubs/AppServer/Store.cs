@@ -46,6 +46,9 @@ namespace AppServer
         /// <summary>The design's data as the app's serializer writes it, base64.</summary>
         public string data = "";
         public string cameraData = "";
+        /// <summary>The challenge the design was made for (none: 0), its kind and title.</summary>
+        public int challengeId, challengeType;
+        public string challengeTitle = "";
     }
 
     public class Comment

@@ -41,7 +41,7 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
             EngineLoop.RunFor(1f);
             Assert.Equal(design.globalUID, DesignManager.Instance.selectedDesign.globalUID);
-            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/OpenButton");
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 3, 600), EditorScenes.Report());
 
             var opened = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();

@@ -10,9 +10,41 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54: a game-kit item's saved script (its atoms) is read back and runs its events' commands in the active game.</summary>
+    /// <summary>
+    /// J54: a game kit game opened from the gallery plays its items' scripts; a game-kit item's saved script (its atoms) is read
+    /// back and runs its events' commands in the active game.
+    /// </summary>
     public class MiniGameKitTests
     {
+        [Fact]
+        public void AGameKitGameFromTheGalleryRunsItsScriptWhenPlayed()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                // ada's game (the server's D-4): a start and a button whose script, on load, adds 5 points and wins.
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Assert.Equal(10, Tests.LegacySocial.LegacyScenes.OpenFromGallery("D-4").challengeType);
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 900));
+                var kit = Assert.IsType<GameKit>(GameMaker.Instance.ActiveGame);
+                Assert.Equal(2, ShapeManager.Instance.GetDesign().gameData.items.Count);
+
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/tabButtonParent/PlayButton");
+                EngineLoop.RunFor(2f);
+                Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
+                Assert.Equal(5, kit.GameScore);
+                Assert.True(kit.endGamePanel.activeSelf);
+                Assert.Equal("You win!", kit.endGameHeaderLabel.text);
+                Assert.Equal("5", kit.endGameScoreLabel.text);
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
+        }
+
         static DataModelGameKitAtom A(DataModelGameKitDataType type, string str = null, int i = 0, float f = 0)
         {
             return new DataModelGameKitAtom { type = type, str = str, i = i, f = f };
@@ -33,17 +65,10 @@ namespace Tests.LegacyOther
             };
         }
 
-        /// <summary>The game kit as the editor scene holds it, with the command assets its dictionary names.</summary>
+        /// <summary>The game kit the scenes hold (the game maker's second game), made the active game.</summary>
         static GameKit ActiveGameKit()
         {
-            var go = new GameObject("GameKit");
-            go.SetActive(false);
-            var kit = go.AddComponent<GameKit>();
-            kit.itemButtonParent = new GameObject("ItemButtons").transform;
-            kit.avatar = new GameObject("Avatar");
-            kit.commandDictionary = new CommandDictionary();
-            kit.commandDictionary["Add Points"] = ScriptableObject.CreateInstance<AddScore>();
-            go.SetActive(true);
+            var kit = Assert.IsType<GameKit>(GameMaker.Instance.games[1]);
             GameMaker.Instance.ActiveGame = kit;
             return kit;
         }

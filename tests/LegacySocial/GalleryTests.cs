@@ -23,9 +23,9 @@ namespace Tests.LegacySocial
             LegacyScenes.LoginOnline();
             var designs = DesignManager.Instance;
 
-            // On the gallery of everyone's designs (the user's own designs are searched on the device): the stand-in's three.
+            // On the gallery of everyone's designs (the user's own designs are searched on the device): the stand-in's four.
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
-            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 3, 600));
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
             LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
 
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r.Form["Keywords"] == "rocket"), 300));

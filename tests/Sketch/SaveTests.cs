@@ -54,7 +54,7 @@ namespace Tests.Sketch
             SketchHarness.Line("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
             EngineLoop.RunFor(1f);
             Assert.Same(design, DesignManager.Instance.selectedDesign);
-            SketchHarness.Line("click StartRoot/Gallery/SelectedGalleryItem/OpenButton");
+            SketchHarness.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
             Assert.True(EngineLoop.RunUntil(() => DrawingManager.IsAdvanceModuleActive && DrawingManager.CurrentSketchState == SketchStateType.Move3DShape, 900), SketchHarness.Dump());
             Assert.Equal(2f, ModellingTests.WorldBounds(Solid()).size.y, 2);
             Assert.Equal(bevelledTriangles, Solid().AttachedMeshFilter.sharedMesh.triangles.Length / 3);
