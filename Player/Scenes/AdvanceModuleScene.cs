@@ -57,10 +57,10 @@ namespace Player
             }
             var visualDimensions = Manager("Sketch.Core.VisualDimensionsManager");
             if (visualDimensions != null)
-                Set(visualDimensions, "_visualLineEditableDimensionsPrefab", Template("VisualLineEditableDimensions", templates.transform, "Sketch.Components.VisualLineEditableDimensions"));
+                Set(visualDimensions, "_visualLineEditableDimensionsPrefab", DimensionTemplate(templates.transform, "Sketch.Components.VisualLineEditableDimensions"));
             var graphDimensions = Manager("Sketch.Core.GraphDimensionManager");
             if (graphDimensions != null)
-                Set(graphDimensions, "_visualLineConstraintPrefab", Template("VisualLineConstraint", templates.transform, "Sketch.Components.VisualLineConstraint"));
+                Set(graphDimensions, "_visualLineConstraintPrefab", DimensionTemplate(templates.transform, "Sketch.Components.VisualLineConstraint"));
 
             // Cameras: the 2D sketch camera and the 3D (stereo) camera, each with a physics raycaster, and the UI canvas camera.
             var cameras = Make("Cameras", root.transform);
@@ -424,18 +424,22 @@ namespace Player
                 Set(spawner, "_localEventNotifier", notifier);
                 Set(spawner, "_localBlackBoard", Asset("Custom.PriorityEventService.DataBlackboard", "SketchContextWheelBlackboard"));
                 Set(spawner, "trackingCanvas", canvas.GetComponent<Canvas>());
-                var wheel = MakeUI("SolidContextWheel", templates);
-                var wheelComponent = Add(wheel, "Sketch.UI.ContextWheel.SketchSolidContextWheel");
-                var wheelRoot = MakeUI("Root", wheel.transform);
-                Set(wheelComponent, "m_RectTransform", wheel.GetComponent<RectTransform>());
-                Set(wheelComponent, "rootCanvasGroup", wheelRoot.AddComponent<CanvasGroup>());
-                var fade = Add(wheelRoot, "Custom.Tool.FadeMoveTweener");
-                Set(fade, "tweenTarget", wheelRoot);
-                Set(wheelComponent, "rootFadeTweener", fade);
                 var wheelButton = Template("ContextWheelButton", templates, "Sketch.UI.SketchContextWheelButton");
                 Set(wheelButton.GetComponent(Find("Sketch.UI.SketchContextWheelButton")), "m_button", wheelButton.AddComponent<UnityEngine.UI.Button>());
-                Set(wheelComponent, "contextWheelButtonPrefab", wheelButton);
-                Dictionary(spawner, "_contextWheelPrefabDictionary")["Solid"] = wheel;
+                // The solid's wheel and a control point's (its constraint, tangent and delete actions).
+                foreach (var kind in new[] { "Solid", "CPoint" })
+                {
+                    var wheel = MakeUI(kind + "ContextWheel", templates);
+                    var wheelComponent = Add(wheel, "Sketch.UI.ContextWheel.Sketch" + kind + "ContextWheel");
+                    var wheelRoot = MakeUI("Root", wheel.transform);
+                    Set(wheelComponent, "m_RectTransform", wheel.GetComponent<RectTransform>());
+                    Set(wheelComponent, "rootCanvasGroup", wheelRoot.AddComponent<CanvasGroup>());
+                    var fade = Add(wheelRoot, "Custom.Tool.FadeMoveTweener");
+                    Set(fade, "tweenTarget", wheelRoot);
+                    Set(wheelComponent, "rootFadeTweener", fade);
+                    Set(wheelComponent, "contextWheelButtonPrefab", wheelButton);
+                    Dictionary(spawner, "_contextWheelPrefabDictionary")[kind] = wheel;
+                }
             }
             // The solid's wheel: its data and one action asset per entry.
             var actionType = Find("Sketch.Data.ContextWheel.SolidContextWheelActionType");
@@ -444,12 +448,21 @@ namespace Player
                 foreach (var action in new[] { "Clone", "RemoveSolid", "SketchSurface", "ShowInfo" })
                     actions.Add(Asset("Sketch.Data.ContextWheel.SketchSolidContextWheelAction", action, ("actionName", action), ("actionType", System.Enum.Parse(actionType, action))));
             var solidWheel = Asset("Custom.ContextWheel.GenericContextWeelData", "SolidContextWheelData", ("type", "Solid"), ("contextWheelName", "Solid"), ("contextWheelActions", actions));
+            var pointActions = new List<ScriptableObject>
+            {
+                Asset("Sketch.Data.ContextWheel.SketchCPointConstraintAction", "AddConstraint", ("actionName", "AddConstraint"),
+                      ("actionType", global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.AddConstraint)),
+                Asset("Sketch.Data.ContextWheel.SketchCPointSetTangentAction", "SetTangent", ("actionName", "SetTangent"), ("tangentType", UnityEngine.Splines.TangentMode.AutoSmooth)),
+                Asset("Sketch.Data.ContextWheel.SketchCPointDeleteAction", "Delete", ("actionName", "Delete"))
+            };
+            var pointWheel = Asset("Sketch.Data.ContextWheel.SketchCPointContextWheelData", "CPointContextWheelData", ("type", "CPoint"), ("contextWheelName", "CPoint"), ("contextWheelActions", pointActions));
             var interactableType = Find("Custom.ContextWheel.GenericContextWheelInteractable");
             if (interactableType != null)
                 foreach (var interactable in templates.GetComponentsInChildren(interactableType, true))
                 {
                     Set(interactable, "_localEventNotifier", notifier);
                     if (interactable.GetType().Name == "SketchSolidInteractable") Set(interactable, "contextWheelData", solidWheel);
+                    if (interactable.GetType().Name == "SketchCPointInteractable") Set(interactable, "contextWheelData", pointWheel);
                 }
         }
 
@@ -530,6 +543,48 @@ namespace Player
             return surface;
         }
 
+        /// <summary>
+        /// A dimension: the editable one shown beside a hovered edge (and an extruded height), or a constraint's between two points.
+        /// Its offset, centre and arrow lines, the bordered label (with a collider whose press edits the value), and the in-scene
+        /// canvas's input field the value is typed in.
+        /// </summary>
+        static GameObject DimensionTemplate(Transform parent, string typeName)
+        {
+            var go = Make(typeName.Substring(typeName.LastIndexOf('.') + 1), parent);
+            var dimension = Add(go, typeName);
+            // The two kinds name some parts differently, and each has parts the other lacks.
+            void Part(string field, object value)
+            {
+                if (dimension.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null) Set(dimension, field, value);
+            }
+            foreach (var field in new[] { "_startOffsetLine", "_endOffsetLine", "_centerSingleLine", "_centerStartLine", "_centerEndLine" })
+            {
+                var line = Make(field.TrimStart('_'), go.transform);
+                Part(field, line.AddComponent<Shapes.Line>());
+                Part(field + "Collider", line.AddComponent<BoxCollider>());
+            }
+            foreach (var field in new[] { "_centerStartTriangle", "_centerEndTriangle" })
+                Part(field, Make(field.TrimStart('_'), go.transform).AddComponent<Shapes.Triangle>());
+            var border = Make("LabelBorders", go.transform);
+            Part("_labelBorders", border.AddComponent<Shapes.Rectangle>());
+            // The collider covers the label's border (a rectangle in its own XY plane, 1.5 by 0.7).
+            border.AddComponent<BoxCollider>().size = new Vector3(1.5f, 0.7f, 0.01f);
+            Part("_interactableColliderListener", border.AddComponent<Custom.Tool.ColliderListener>());
+            var text = MakeUI("Label", go.transform);
+            Part("_sceneTextMesh", text.AddComponent<TMPro.TextMeshPro>());
+            Part("_sceneTextRectTransform", text.GetComponent<RectTransform>());
+            var canvas = MakeUI("InSceneCanvas", go.transform);
+            Part("_inSceneCanvas", canvas.AddComponent<Canvas>());
+            // A constraint's value field is its label (shown, typed in once edited); an edge dimension's appears while editing.
+            var input = MakeUI("ValueInput", canvas.transform, typeName.EndsWith("Constraint"));
+            Part("_sceneInputField", input.AddComponent<TMPro.TMP_InputField>());
+            Part("_sceneInputFieldRectTransform", input.GetComponent<RectTransform>());
+            Part("_sceneInputFieldRT", input.GetComponent<RectTransform>());
+            Part("_sceneInputFieldBorder", input.AddComponent<UnityEngine.UI.Image>());
+            Part("_editConstraintIcon", Make("EditConstraintIcon", go.transform, false));
+            return go;
+        }
+
         /// <summary>A ruler's dimension line: its guide, centre and tick lines and its label.</summary>
         static Component RulerLine(string name, Transform parent, string format = null)
         {
@@ -565,6 +620,8 @@ namespace Player
                     Set(interactable, "parentCPoint", cpoint);
                     Set(interactable, "attachedMeshCollider", sphere);
                     Set(interactable, "_visualMeshRenderer", renderer);
+                    // The point's own interactable is the one its wheel's actions select.
+                    Set(cpoint, "_visualInteractable", interactable);
                 }
             }
             return go;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J63: moving a point reshapes its polygon, and the 2D undo/redo shortcuts replay the records.</summary>
+    /// <summary>J63: moving a point reshapes its polygon, and the 2D undo/redo shortcuts replay the records; an edge shows its length; a constraint keeps two corners' distance.</summary>
     public class EditingTests
     {
         static (float, float, float, float) Outline()
@@ -45,6 +45,47 @@ namespace Tests.Sketch
             Assert.Equal((-2f, -1f, 2f, 1f), Outline());
             Shortcut(KeyCode.Y);
             Assert.Equal((-2f, -1f, 3f, 2f), Outline());
+        }
+
+        [Fact]
+        public void ACornersWheelConstrainsItsDistanceToTheNextCornerClicked()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+            SketchHarness.Tool2D("Move");
+            EngineLoop.Frames(2);
+            SketchHarness.RightClick(new Vector3(-2, 0, -1));
+            var wheel = Object.FindObjectOfType<global::Sketch.UI.ContextWheel.SketchCPointContextWheel>();
+            Assert.True(wheel != null && EngineLoop.RunUntil(() => wheel.HasInitialized, 120), SketchHarness.Dump());
+            SketchHarness.ClickUI(SketchHarness.Field<UnityEngine.UI.Button>(wheel.SpawnedContextButtons[0], "m_button").gameObject);
+            Assert.Equal(SketchStateType.AddNodeConstraint, DrawingManager.CurrentSketchState);
+
+            // The other corner, then a click where the dimension is to stand.
+            SketchHarness.Click(new Vector3(2, 0, -1));
+            SketchHarness.Click(new Vector3(0, 0, -2));
+            EngineLoop.Frames(5);
+            var constraint = Object.FindObjectOfType<global::Sketch.Components.VisualLineConstraint>();
+            Assert.True(constraint != null, SketchHarness.Dump());
+            Assert.Equal(global::Sketch.Components.VisualConstraintState.Confirmed, constraint.CurrentState);
+            Assert.Equal(4f, constraint.ConstraintValue, 2);
+            Assert.Equal(SketchStateType.Move2DPoint, DrawingManager.CurrentSketchState);
+        }
+
+        [Fact]
+        public void TheEdgeUnderThePointerShowsItsLength()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+            SketchHarness.Tool2D("Move");
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(0, 0, -1)));
+            EngineLoop.Frames(3);
+            var label = Object.FindObjectOfType<global::Sketch.Components.VisualLineEditableDimensions>()?.transform.Find("Label");
+            Assert.True(label != null && label.gameObject.activeInHierarchy, SketchHarness.Dump());
+            Assert.Equal("40.00<sub>mm</sub>", label.GetComponent<TMPro.TMP_Text>().text);
         }
     }
 }

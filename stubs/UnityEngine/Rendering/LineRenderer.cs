@@ -43,18 +43,20 @@ namespace UnityEngine
             return n;
         }
 
-        /// <summary>A strip two vertices wide per point (offset across the line in its plane with the camera-less up).</summary>
+        /// <summary>A strip two vertices wide per point, facing the camera given (else facing up).</summary>
         public void BakeMesh(Mesh mesh, bool useTransform = false) { BakeMesh(mesh, null, useTransform); }
 
         public void BakeMesh(Mesh mesh, Camera camera, bool useTransform = false)
         {
             var verts = new List<Vector3>();
             var tris = new List<int>();
+            Vector3 view = camera != null ? -camera.transform.forward : Vector3.up;
             for (int i = 0; i < m_Positions.Count; i++)
             {
                 Vector3 dir = (i + 1 < m_Positions.Count ? m_Positions[i + 1] - m_Positions[i] : m_Positions[i] - m_Positions[Mathf.Max(0, i - 1)]).normalized;
-                Vector3 side = Vector3.Cross(dir, Vector3.up);
-                if (side.sqrMagnitude < 1e-8f) side = Vector3.Cross(dir, Vector3.forward);
+                // Across the line, wound so the strip's front faces the viewer (a collider made of it is hit from there).
+                Vector3 side = Vector3.Cross(view, dir);
+                if (side.sqrMagnitude < 1e-8f) side = Vector3.Cross(Vector3.forward, dir);
                 float width = Mathf.Lerp(startWidth, endWidth, m_Positions.Count > 1 ? (float)i / (m_Positions.Count - 1) : 0f) * widthMultiplier;
                 side = side.normalized * (width * 0.5f);
                 verts.Add(m_Positions[i] - side);
