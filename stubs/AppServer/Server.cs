@@ -38,8 +38,18 @@ namespace AppServer
         /// <summary>The requests served so far, in order (the server's access log).</summary>
         public IReadOnlyList<Request> Requests { get { lock (_log) return _log.ToList(); } }
 
-        /// <summary>Starts on the port (0: a free one) with the store from the data file (null: AppServer.json beside this assembly).</summary>
-        public static Server Start(int port = 0, string dataFile = null) { return new Server(port, Store.Load(dataFile)); }
+        /// <summary>
+        /// Starts on the port (0: a free one) with the store from the data file (null: AppServer.json beside this assembly). The
+        /// environment variable CYNERA_SERVER_DATA names a file the store is kept in between starts: read when it exists, written
+        /// after each call.
+        /// </summary>
+        public static Server Start(int port = 0, string dataFile = null)
+        {
+            string kept = Environment.GetEnvironmentVariable("CYNERA_SERVER_DATA");
+            var store = Store.Load(dataFile ?? (!string.IsNullOrEmpty(kept) && File.Exists(kept) ? kept : null));
+            store.SavePath = string.IsNullOrEmpty(kept) ? null : kept;
+            return new Server(port, store);
+        }
 
         Server(int port, Store store)
         {
@@ -85,6 +95,7 @@ namespace AppServer
                     if (request.Path.StartsWith("/go/v1/")) reply = Planet(request);
                     else if (request.Method != null || request.Path.EndsWith("/gateway.php")) reply = Gateway(request);
                     else if (request.Verb == "PUT") { Store.files[request.Path.TrimStart('/')] = request.Body; reply = Result(1); }
+                    if (reply != null) Store.Save();
                     if (reply != null) body = Encoding.UTF8.GetBytes(reply.ToJsonString(JsonOptions));
                     else if (Store.files.TryGetValue(Uri.UnescapeDataString(request.Path.TrimStart('/')), out body)) type = "application/octet-stream";
                     else { status = 404; body = Encoding.UTF8.GetBytes(Error("Not found: " + request.Path).ToJsonString()); }

@@ -123,9 +123,17 @@ namespace AppServer
         public List<Dictionary<string, string>> reports = new List<Dictionary<string, string>>();
         /// <summary>The files under the update and storage roots, by path ("assets/world/credits.png"): the folder "files" beside the data file, and what is put.</summary>
         public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
-        int _nextId = 1000;
+        public int nextId = 1000;
 
-        public int NextId() { return ++_nextId; }
+        public int NextId() { return ++nextId; }
+
+        /// <summary>The file the store is written to after each call that can change it, as a server keeps its data between starts (none: kept in memory only).</summary>
+        [System.Text.Json.Serialization.JsonIgnore] public string SavePath { get; set; }
+
+        public void Save()
+        {
+            if (SavePath != null) File.WriteAllText(SavePath, JsonSerializer.Serialize(this, new JsonSerializerOptions { IncludeFields = true }));
+        }
 
         /// <summary>The seed beside this assembly (AppServer/AppServer.json and AppServer/files).</summary>
         public static string DefaultDataFile => Path.Combine(AppContext.BaseDirectory, "AppServer", "AppServer.json");
