@@ -208,6 +208,16 @@ namespace Player
                 ClickEvent(go, "ChangeGallery");
                 TrySet(designs, button, selectable);
             }
+            // The gallery's staff-picks switch, which a search for a maker's designs turns back to the normal gallery; it
+            // follows the gallery's visibility (the gallery is its theatre) and shows or hides the tabs.
+            var tabBrowser = Add(Make("GalleryTabBrowser", gallery.transform, false), "CyneRa.Legacy.GalleryTabBrowser");
+            if (tabBrowser != null)
+            {
+                TrySet(tabBrowser, "_galleryTheatre", Add(gallery, "CyneRa.Legacy.GalleryTheatre"));
+                TrySet(tabBrowser, "_galleryButtonsPanel", tabs.transform);
+                SceneReferences.Fill(tabBrowser, 1);
+                tabBrowser.gameObject.SetActive(true);
+            }
             // The search field: Return searches the gallery for its words.
             var search = Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
             if (search != null)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.LegacySocial
 {
-    /// <summary>J48: the gallery's search, as a user logged in to the app server stand-in types it.</summary>
+    /// <summary>J48: the gallery's search and tabs, as a user logged in to the app server stand-in types it.</summary>
     public class GalleryTests : IDisposable
     {
         readonly AppServer.Server _server = LegacyScenes.Serve();
@@ -35,6 +35,26 @@ namespace Tests.LegacySocial
             Assert.Equal(new[] { "ada", "alan" }, designs.searchedDesigns.Where(d => d != null).Select(d => d.authorName));
             // The gallery's first cell shows the first design found.
             Assert.True(EngineLoop.RunUntil(() => designs.GetBrowserItemByIndex(0).designInfo?.globalUID == "D-2", 300));
+        }
+
+        [Fact]
+        public void TheSelectedDesignsAuthorLineListsTheMakersDesignsAndTheGalleryTabGoesBack()
+        {
+            LegacyScenes.LoginOnline();
+            var designs = DesignManager.Instance;
+            LegacyScenes.OpenFromGallery("D-1");
+
+            // The author line: the other maker's tab, with alan's two designs.
+            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItemPage/BaseAuthorLabel");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r["OwnerUID"] == "502"), 300));
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));
+            Assert.All(designs.searchedDesigns.Where(d => d != null), d => Assert.Equal("alan", d.authorName));
+            Assert.True(designs.isOtherUserDesigns);
+
+            // The gallery's tab: everyone's designs again.
+            LegacyScenes.Line("click StartRoot/Gallery/GalleryTabs/buttonGallery");
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 3, 600));
+            Assert.False(designs.isOtherUserDesigns);
         }
     }
 }
