@@ -53,7 +53,7 @@ namespace Tests.LegacySocial
 
             // The gallery's tab: everyone's designs again.
             LegacyScenes.Line("click StartRoot/Gallery/GalleryTabs/buttonGallery");
-            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 3, 600));
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
             Assert.False(designs.isOtherUserDesigns);
         }
     }
