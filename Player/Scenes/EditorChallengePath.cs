@@ -61,10 +61,19 @@ namespace Player
                 card.AddComponent<BoxCollider>();
                 card.AddComponent<UIButton>();
                 var component = card.AddComponent(cardType);
+                // Its play button shows the path as started or finished.
+                TrySet(component, "playButton", EditorReplayer.StateButton(component, "playButton", "play", "finish"));
                 SceneReferences.Fill(component, 1);
                 // The title scrolls when it is too long for the card.
                 Add(((Component)Get(component, "titleLabel")).gameObject, "CyneRa.Legacy.LabelScroller");
             }
+        }
+
+        /// <summary>The competition zone's terms label, a link when the terms hold one (its collider takes the press).</summary>
+        public static void BuildCompetitionZone(Component references)
+        {
+            if (references != null && Get(references, "competitionTermsLabel") is UILabel terms && terms.GetComponent<BoxCollider>() == null)
+                terms.gameObject.AddComponent<BoxCollider>();
         }
 
         /// <summary>A card with its three links to the next card, each a row of three dots.</summary>

@@ -197,7 +197,7 @@ namespace Player
         }
 
         /// <summary>A button with named states (MEButton): its background, label and collider, each state plain.</summary>
-        static Component StateButton(Component page, string name, params string[] states)
+        internal static Component StateButton(Component page, string name, params string[] states)
         {
             var buttonType = Find("CyneRa.Legacy.MEButton");
             var stateType = buttonType?.GetNestedType("ButtonState");

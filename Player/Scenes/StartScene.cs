@@ -373,6 +373,7 @@ namespace Player
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery" } : new string[0]);
             EditorChallengePath.BuildPathList(challenges);
+            EditorChallengePath.BuildCompetitionZone(references);
             // The editor's undo and redo buttons undo and redo the design's last step.
             if (references != null)
                 foreach (var (button, clickType) in new[] { ("undoButton", "Undo"), ("redoButton", "Redo") })

@@ -124,6 +124,33 @@ namespace AppServer
                         progress.updated = Store.Now();
                         return Result(1);
                     }
+                case "SubmitDesignToCompetition":
+                    {
+                        // The user's entry: a new one, another design in place of the last, or the same design's description updated.
+                        if (user == null) return Error("User cannot be found");
+                        var competition = Store.competitions.FirstOrDefault(c => c.id == r.Int("competition_id"));
+                        if (competition == null) return Error("Competition not found");
+                        var entry = competition.entries.FirstOrDefault(e => e.user == user.id);
+                        if (entry != null && entry.design == r["design_id"])
+                        {
+                            entry.description = r["description"];
+                            return new JsonObject { ["result"] = 1, ["updated"] = "t", ["design_id"] = entry.design, ["description"] = entry.description };
+                        }
+                        if (entry == null) competition.entries.Add(entry = new CompetitionEntry { id = Store.NextId(), user = user.id });
+                        entry.design = r["design_id"];
+                        entry.description = r["description"];
+                        entry.ageGroup = r["age_group"];
+                        return new JsonObject { ["result"] = 1, ["submission_id"] = entry.id.ToString(), ["design_id"] = entry.design, ["description"] = entry.description };
+                    }
+                case "FetchCompetitionEntryDescription":
+                    {
+                        var entry = Store.competitions.FirstOrDefault(c => c.id == r.Int("competition_id"))?.entries.FirstOrDefault(e => e.design == r["design_id"]);
+                        if (entry == null) return Error("Entry not found");
+                        return new JsonObject { ["result"] = 1, ["design_id"] = entry.design, ["description"] = entry.description };
+                    }
+                case "GetDesignCompetitionStatus":
+                    if (!Store.competitions.Any(c => c.entries.Any(e => e.design == r["design_id"]))) return Error("Design is no competition entry");
+                    return new JsonObject { ["result"] = 1, ["design_id"] = r["design_id"], ["status"] = "entry" };
                 case "GetMatchingLevels":
                     return Search(r, user);
                 case "GetOwnedDesigns":
@@ -409,6 +436,23 @@ namespace AppServer
                 reply["news"] = list;
             }
             if (Store.tasks.Count > 0) reply["todo_tasks"] = Tasks(u);
+            // The competition still running, with the user's entry in it.
+            var competition = Store.competitions.LastOrDefault(c => string.CompareOrdinal(c.end, Store.Now()) > 0);
+            if (competition != null)
+            {
+                var valid = new JsonObject
+                {
+                    ["Competition"] = new JsonArray(new JsonObject
+                    {
+                        ["id"] = competition.id.ToString(), ["module"] = competition.module.ToString(), ["title"] = competition.title, ["description"] = competition.description,
+                        ["email_title"] = competition.title, ["email_subject"] = competition.title, ["email_subject_extended"] = competition.description, ["email_prize"] = competition.prize,
+                        ["terms_and_conditions"] = competition.terms, ["language"] = competition.language, ["url"] = null, ["end_time"] = competition.end,
+                    }),
+                };
+                var entry = competition.entries.FirstOrDefault(e => e.user == u.id);
+                if (entry != null) valid["CurrentUserSubmission"] = new JsonArray(new JsonObject { ["id"] = entry.id.ToString(), ["design_id"] = entry.design, ["description"] = entry.description });
+                reply["ValidCompetition"] = valid;
+            }
             if (u is Class group && group.students.Length > 0)
                 reply["UserInfos"] = new JsonArray(group.students.Select(Store.Account).Where(s => s != null).Select(s => (JsonNode)new JsonObject
                 {
@@ -518,6 +562,7 @@ namespace AppServer
             if (r.Form.ContainsKey("Type") && r.Int("Type") >= 0) found = found.Where(d => d.type == r.Int("Type"));
             if (r.Form.ContainsKey("OwnerUID")) found = found.Where(d => d.owner == r.Int("OwnerUID"));
             if (r["MyDesigns"] == "True") found = found.Where(d => d.owner == user?.id);
+            if (r.Form.ContainsKey("competitionId")) found = found.Where(d => Store.competitions.Any(c => c.id == r.Int("competitionId") && c.entries.Any(e => e.design == d.uid)));
             if (r["IsFavorited"] == "True") found = found.Where(d => user != null && user.favorites.Contains(d.uid));
             if (r["OrderBy"] == "staffpick") found = found.Where(d => d.featured);
             Func<Design, IComparable> key = r["OrderBy"] == "views" ? d => d.views : r["OrderBy"] == "hot" ? d => Store.Likes(d) * 10 + d.views : d => d.modified;

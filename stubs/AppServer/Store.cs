@@ -102,6 +102,11 @@ namespace AppServer
     /// <summary>A user's progress on a challenge (its design and status), as the app posts it.</summary>
     public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00"; }
 
+    /// <summary>A design competition (one still running is sent at login) and its entries, one a user.</summary>
+    public class DesignCompetition { public int id, module = 1; public string title, description = "", prize = "", terms = "", end, language = "en"; public List<CompetitionEntry> entries = new List<CompetitionEntry>(); }
+
+    public class CompetitionEntry { public int id, user; public string design, description = "", ageGroup = ""; }
+
     public class Store
     {
         public List<User> users = new List<User>();
@@ -114,6 +119,7 @@ namespace AppServer
         public List<StoredMesh> meshes = new List<StoredMesh>();
         public List<ChallengePath> challengePaths = new List<ChallengePath>();
         public List<UserChallenge> userChallenges = new List<UserChallenge>();
+        public List<DesignCompetition> competitions = new List<DesignCompetition>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
         // Kept at run time.

@@ -102,5 +102,43 @@ namespace Tests.LegacyOther
                 LegacyScenes.Stop(server);
             }
         }
+            /// <summary>
+        /// The competition running at login is the one the stadium door opens; once the keys to success are seen, the zone's
+        /// entry button starts a new design, which the server keeps as the user's entry.
+        /// </summary>
+        [Fact]
+        public void TheStadiumDoorOpensTheRunningCompetitionAndANewDesignIsTheUsersEntry()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                EngineLoop.RunFor(5f);
+                var competition = Competition.Instance.currentCompetitionDetails;
+                Assert.Equal("Moon homes", competition.title);
+                Assert.Null(competition.userSubmission);
+                // The stadium door, up and left of the hub's middle.
+                foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
+                Assert.Equal("Entries close at the end of June.", ReferenceManagerStart.Instance.competitionTermsLabel.text);
+
+                // The entry button asks for the keys to success first; seen, it starts the entry.
+                foreach (var line in new[] { "click StartRoot/currentEntryButton", "click PopupCanvas/CompetitionRequireKeysPopup/closeButton",
+                                             "click StartRoot/PopupButtons/KeysToSuccessButton", "click PopupCanvas/KeysToSuccessPopup/closeButton", "click StartRoot/currentEntryButton" })
+                {
+                    LegacyScenes.Line(line);
+                    EngineLoop.RunFor(1f);
+                }
+                var form = LegacyScenes.WaitForCall(server, "SubmitDesignToCompetition").Form;
+                Assert.Equal("31", form["competition_id"]);
+                Assert.True(EngineLoop.RunUntil(() => competition.userSubmission != null, 600));
+                Assert.Equal(ShapeManager.Instance.GetDesign().globalUID, competition.userSubmission.design_id);
+                Assert.Equal(form["design_id"], server.Store.competitions[0].entries.Single(e => e.user == 501).design);
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
     }
 }
