@@ -562,6 +562,8 @@ namespace Player
             foreach (var holder in new[] { root, held })
                 foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component);
+            // The old planet and its generator.
+            OldPlanet.Build(root.transform, held.transform);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Tests.LegacyOther
     // (Inside the namespace, so that it wins over the Tests.Planet namespace.)
     using Planet = CyneRa.Legacy.OldPlanet.Planet;
 
-    /// <summary>J54: an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
+    /// <summary>J54: a new old planet is made from the challenge browser's button; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
     public class OldPlanetTests
     {
         static GlobalPlanetSettings Settings()
@@ -104,6 +104,34 @@ namespace Tests.LegacyOther
             var restored = second.GetDataModelInPlacePopulations();
             Assert.Equal(placed.Select(p => p.prefabIndex), restored.Select(p => p.prefabIndex));
             Assert.Equal(placed.Select(p => p.itemPosition.x), restored.Select(p => p.itemPosition.x));
+        }
+
+        [Fact]
+        public void ANewPlanetIsMadeFromTheChallengeBrowsersButton()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/ChallengeBrowser/CreatePlanetButton");
+                Assert.True(EngineLoop.RunUntil(() => PlanetManager.Instance.generatedPlanet != null && PlanetManager.Instance.generatedPlanet.HasGenerated()
+                                                      && PlanetManager.Instance.generatedPlanet.name == "ada's Planet", 600));
+
+                // The planet game makes a planet design: the planet is shown, generated from the default data, and kept in the design.
+                Assert.IsType<CyneRa.Legacy.PlanetMaker>(CyneRa.Legacy.GameMaker.Instance.ActiveGame);
+                var design = CyneRa.Legacy.ShapeManager.Instance.GetDesign();
+                Assert.Equal(CyneRa.Legacy.EnuDesignType.Planet, design.designType);
+                Assert.True(PlanetManager.Instance.planetRoot.activeInHierarchy);
+                var planet = PlanetManager.Instance.generatedPlanet;
+                Assert.Equal(design.globalUID, planet.designUid);
+                Assert.StartsWith("MEv1", design.otherData);
+                Assert.Equal("ada's Planet", PlanetManager.Instance.planetNameInput.text);
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
         }
 
         [Fact]
