@@ -426,8 +426,8 @@ namespace Player
                 Set(spawner, "trackingCanvas", canvas.GetComponent<Canvas>());
                 var wheelButton = Template("ContextWheelButton", templates, "Sketch.UI.SketchContextWheelButton");
                 Set(wheelButton.GetComponent(Find("Sketch.UI.SketchContextWheelButton")), "m_button", wheelButton.AddComponent<UnityEngine.UI.Button>());
-                // The solid's wheel and a control point's (its constraint, tangent and delete actions).
-                foreach (var kind in new[] { "Solid", "CPoint" })
+                // The solid's wheel, a control point's (its constraint, tangent and delete actions) and a constraint's (edit, remove).
+                foreach (var kind in new[] { "Solid", "CPoint", "Constraint" })
                 {
                     var wheel = MakeUI(kind + "ContextWheel", templates);
                     var wheelComponent = Add(wheel, "Sketch.UI.ContextWheel.Sketch" + kind + "ContextWheel");
@@ -456,6 +456,10 @@ namespace Player
                 Asset("Sketch.Data.ContextWheel.SketchCPointDeleteAction", "Delete", ("actionName", "Delete"))
             };
             var pointWheel = Asset("Sketch.Data.ContextWheel.SketchCPointContextWheelData", "CPointContextWheelData", ("type", "CPoint"), ("contextWheelName", "CPoint"), ("contextWheelActions", pointActions));
+            var constraintActions = new List<ScriptableObject>();
+            foreach (var action in new[] { global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.EditConstraint, global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.RemoveConstraint })
+                constraintActions.Add(Asset("Sketch.Data.ContextWheel.SketchVisualConstraintAction", action.ToString(), ("actionName", action.ToString()), ("actionType", action)));
+            var constraintWheel = Asset("Sketch.Data.ContextWheel.SketchVisualConstraintContextWheelData", "VisualConstraintContextWheelData", ("type", "Constraint"), ("contextWheelName", "Constraint"), ("contextWheelActions", constraintActions));
             var interactableType = Find("Custom.ContextWheel.GenericContextWheelInteractable");
             if (interactableType != null)
                 foreach (var interactable in templates.GetComponentsInChildren(interactableType, true))
@@ -463,6 +467,7 @@ namespace Player
                     Set(interactable, "_localEventNotifier", notifier);
                     if (interactable.GetType().Name == "SketchSolidInteractable") Set(interactable, "contextWheelData", solidWheel);
                     if (interactable.GetType().Name == "SketchCPointInteractable") Set(interactable, "contextWheelData", pointWheel);
+                    if (interactable.GetType().Name == "SketchConstraintInteractable") Set(interactable, "contextWheelData", constraintWheel);
                 }
         }
 
@@ -570,6 +575,9 @@ namespace Player
             // The collider covers the label's border (a rectangle in its own XY plane, 1.5 by 0.7).
             border.AddComponent<BoxCollider>().size = new Vector3(1.5f, 0.7f, 0.01f);
             Part("_interactableColliderListener", border.AddComponent<Custom.Tool.ColliderListener>());
+            // A click on a constraint's label opens its wheel.
+            if (typeName.EndsWith("Constraint"))
+                Set(Add(border, "Sketch.UI.ContextWheel.SketchConstraintInteractable"), "parentVisualConstraint", dimension);
             var text = MakeUI("Label", go.transform);
             Part("_sceneTextMesh", text.AddComponent<TMPro.TextMeshPro>());
             Part("_sceneTextRectTransform", text.GetComponent<RectTransform>());

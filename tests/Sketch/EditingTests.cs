@@ -71,6 +71,26 @@ namespace Tests.Sketch
             Assert.Equal(global::Sketch.Components.VisualConstraintState.Confirmed, constraint.CurrentState);
             Assert.Equal(4f, constraint.ConstraintValue, 2);
             Assert.Equal(SketchStateType.Move2DPoint, DrawingManager.CurrentSketchState);
+
+            // The label's wheel edits the value: an empty one changes nothing, 50 mm moves a corner.
+            const string dimension = "AdvanceModule/SketchRoot/Surfaces/DefaultPlane_XZ/Constraints/VisualLineConstraint(Clone)/";
+            void Edit(string value, int presses = 1)
+            {
+                for (int i = 0; i < presses; i++) SketchHarness.Line("click " + dimension + "LabelBorders");
+                global::Sketch.UI.ContextWheel.SketchConstraintContextWheel constraintWheel = null;
+                Assert.True(EngineLoop.RunUntil(() => (constraintWheel = Object.FindObjectsOfType<global::Sketch.UI.ContextWheel.SketchConstraintContextWheel>().FirstOrDefault(w => w.HasInitialized)) != null, 120), SketchHarness.Dump());
+                SketchHarness.ClickUI(SketchHarness.Field<UnityEngine.UI.Button>(constraintWheel.SpawnedContextButtons[0], "m_button").gameObject);
+                Assert.Equal(global::Sketch.Components.VisualConstraintState.Editing, constraint.CurrentState);
+                SketchHarness.Line("type " + dimension + "InSceneCanvas/ValueInput " + value);
+                // The wheel flies out before the next one opens.
+                EngineLoop.RunFor(1f);
+            }
+            Edit("");
+            Assert.Equal(4f, constraint.ConstraintValue, 2);
+            // A press where the last wheel was opened toggles it off (the spawner's toggle), so the label is pressed twice.
+            Edit("50", 2);
+            Assert.Equal(global::Sketch.Components.VisualConstraintState.Confirmed, constraint.CurrentState);
+            Assert.Equal(5f, constraint.ConstraintValue, 2);
         }
 
         [Fact]
