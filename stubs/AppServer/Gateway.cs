@@ -108,6 +108,7 @@ namespace AppServer
                                 ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
                                 ["module"] = c.module.ToString(), ["status"] = progress?.status, ["user_design_uid"] = progress?.design, ["uc_created_at"] = progress?.created,
                                 ["uc_updated_at"] = progress?.updated, ["is_complete"] = progress?.status == "complete" ? "t" : "f",
+                                ["assessment_result"] = string.IsNullOrEmpty(progress?.assessment) ? null : progress.assessment, ["assessment_feedback"] = progress?.feedback,
                             };
                         }).ToArray();
                         return new JsonObject { ["result"] = 1, ["curriculum"] = path.id.ToString(), ["language"] = r["language"] == "" ? "en" : r["language"], ["title"] = path.title, ["challenges"] = new JsonArray(rows) };
@@ -122,7 +123,9 @@ namespace AppServer
                         progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
                         progress.status = r["status"];
                         progress.updated = Store.Now();
-                        return Result(1);
+                        // A teacher's assessment of it (the local assessment), as sent.
+                        if (r.Form.ContainsKey("assessmentResult")) { progress.assessment = r["assessmentResult"]; progress.feedback = r["assessmentComment"]; }
+                        return new JsonObject { ["result"] = 1, ["challengeId"] = progress.challenge.ToString(), ["designUid"] = progress.design };
                     }
                 case "SubmitDesignToCompetition":
                     {

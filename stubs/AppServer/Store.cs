@@ -99,8 +99,8 @@ namespace AppServer
 
     public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = ""; }
 
-    /// <summary>A user's progress on a challenge (its design and status), as the app posts it.</summary>
-    public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00"; }
+    /// <summary>A user's progress on a challenge (its design, status and a teacher's assessment), as the app posts it.</summary>
+    public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00", assessment = "", feedback = ""; }
 
     /// <summary>A design competition (one still running is sent at login) and its entries, one a user.</summary>
     public class DesignCompetition { public int id, module = 1; public string title, description = "", prize = "", terms = "", end, language = "en"; public List<CompetitionEntry> entries = new List<CompetitionEntry>(); }

@@ -96,6 +96,13 @@ namespace Tests.LegacyOther
                 // Each card's own link is the one shown (right, right, down, left).
                 Assert.Equal(new[] { "PathRight", "PathRight", "PathDown", "PathLeft" }, cards.Take(4).Select(c => c.nextPath.Value.root.name));
                 Assert.All(cards.Take(4), c => Assert.True(c.nextPath.Value.root.activeSelf && c.nextPath.Value.root.transform.parent == c.transform));
+
+                // The third, done on the device and not yet sent, goes to the server with the next sync, and the copy counts as sent.
+                var third = cards[2].challenge.id;
+                new UserChallenge { userId = 501, challengeId = third, designUID = "D-2", status = "complete", createdAt = System.DateTime.Now, updatedAt = System.DateTime.Now }.Save();
+                HandleSocialEvents.Instance.SyncLocalToServerUserChallenges();
+                Assert.True(EngineLoop.RunUntil(() => MakerAssets.Instance.GetLocalUserChallenge(501, third, "D-2").isSynced, 300));
+                Assert.Equal("complete", server.Store.userChallenges.Single(c => c.user == 501 && c.challenge == third).status);
             }
             finally
             {
