@@ -208,6 +208,8 @@ namespace Player
                 ClickEvent(go, "ChangeGallery");
                 TrySet(designs, button, selectable);
             }
+            // Another maker's designs are reached from a design's author line alone (nothing in the code shows that tab).
+            tabs.transform.Find("buttonOtherUsersDesigns").gameObject.SetActive(false);
             // The gallery's staff-picks switch, which a search for a maker's designs turns back to the normal gallery; it
             // follows the gallery's visibility (the gallery is its theatre) and shows or hides the tabs.
             var tabBrowser = Add(Make("GalleryTabBrowser", gallery.transform, false), "CyneRa.Legacy.GalleryTabBrowser");
