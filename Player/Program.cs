@@ -23,6 +23,7 @@ namespace Player
             for (int i = 0; i < args.Length - 1; i++)
                 if (args[i] == "--frames") maxFrames = int.Parse(args[i + 1]);
                 else if (args[i] == "--scene") firstScene = args[i + 1];
+                else if (args[i] == "--generator") LoginScene.Generator = args[i + 1];
 
             var lines = new BlockingCollection<string>();
             var reader = new Thread(() =>

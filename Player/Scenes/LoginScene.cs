@@ -15,6 +15,8 @@ namespace Player
     public static class LoginScene
     {
         public const string Name = "M3DSplashAnim";
+        /// <summary>The generator build's product type (the Player's --generator), or null for the app.</summary>
+        public static string Generator;
 
 
         static Camera MakeCamera(string name, Transform parent, bool withUICamera)
@@ -318,6 +320,13 @@ namespace Player
                 Add(Make(type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");
             TrySet(social, "connectionTestURLs", new List<string>());
+            // A generator build's scene: the image maker, of that product type, taking designs from the gateway's queue.
+            if (Generator != null)
+            {
+                TrySet(social, "isImageMaker", true);
+                TrySet(social, "productCreatorType", Enum.Parse(Find("CyneRa.Legacy.EnuProductType"), Generator, true));
+                TrySet(social, "usePhpQueue", true);
+            }
             var handler = Add(Make("HandleSocialEvents", managers.transform), "CyneRa.Legacy.HandleSocialEvents");
 
             // Push messages (Firebase) and the router that queues the design an opened notification names for after the login.

@@ -176,6 +176,26 @@ namespace AppServer
                     }
                 case "SaveDesign":
                     return SaveDesign(r, user);
+                case "GetDesignToGenerateNonAzure":
+                    {
+                        // The generator's queue of a product type: the designs with no such product since their last save, the
+                        // offset-th counting round; the message id names the type and the design.
+                        var waiting = Store.designs.Where(d => d.data != "" && !d.products.ContainsKey(r["type_of"])).ToList();
+                        if (waiting.Count == 0) return Result(0);
+                        var next = waiting[Math.Max(r.Int("offset"), 0) % waiting.Count];
+                        return new JsonObject { ["result"] = 1, ["design_uid"] = next.uid, ["message_id"] = r["type_of"] + ":" + next.uid };
+                    }
+                case "SetDesignSTL":
+                case "SetDesignGlb":
+                case "SetDesignObj":
+                    {
+                        // The generator's product for a queue message: kept on the design, which leaves that queue.
+                        var message = r["MessageID"].Split(':', 2);
+                        var design = message.Length == 2 ? Store.Design(message[1]) : null;
+                        if (design == null) return Error("Message not found");
+                        design.products[message[0]] = r.Method == "SetDesignSTL" ? r["STLData"] : r["data"];
+                        return new JsonObject { ["result"] = 1, ["MessageID"] = r["MessageID"], ["PopReceipt"] = r["PopReceipt"] };
+                    }
                 case "IncrementViewCount":
                     {
                         var design = Store.Design(r["DesignUID"]);
@@ -595,6 +615,7 @@ namespace AppServer
             if (r.Form.ContainsKey("Data")) design.data = r["Data"];
             design.cameraData = r["CameraData"];
             design.modified = Store.Now();
+            design.products.Clear();
             return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
         }
 

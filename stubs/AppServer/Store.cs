@@ -49,6 +49,8 @@ namespace AppServer
         /// <summary>The challenge the design was made for (none: 0), its kind and title.</summary>
         public int challengeId, challengeType;
         public string challengeTitle = "";
+        /// <summary>The products the generator made of it since its last save (type of "stl", "glb", "obj": the file as uploaded, base64).</summary>
+        public Dictionary<string, string> products = new Dictionary<string, string>();
     }
 
     public class Comment

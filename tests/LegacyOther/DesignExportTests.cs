@@ -68,23 +68,30 @@ namespace Tests.LegacyOther
             Assert.False(STLExportService.IsExportingSTL);
         }
 
-        /// <summary>The generator loads the saved design onto its canvas and writes the product of the kind asked for.</summary>
+        /// <summary>
+        /// The generator build, started as the Player starts it (--generator): it takes the design, saved on the app server, from
+        /// the server's queue of that product type, writes the product where the code writes it and uploads it.
+        /// </summary>
         static string Generate(DesignInfo design, EnuProductType kind, string file)
         {
-            // The generator runs as the image maker, with its own folders.
-            SocialManager.Instance.isImageMaker = true;
-            MakerAssets.Instance.SetPaths();
-            SocialManager.Instance.productCreatorType = kind;
-            LoginManager.Instance.hasLoggedInThisSession = true;
-            var saved = new DesignInfo();
-            saved.Deserialize(design.Serialize());
-            saved.isDataLoaded = true;
-            ProductCreator.Instance.currentProduct = new ProductObject();
-            ProductCreator.Instance.LoadDesign(saved.GetAnimationLength(), saved);
-            var path = Path.Combine(MakerAssets.PATH_EXPORT, file);
-            Assert.True(EngineLoop.RunUntil(() => File.Exists(path), 600), EditorScenes.Report());
-            EngineLoop.Frames(5);
-            return path;
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                server.Store.designs.Clear();
+                var saved = new AppServer.Design { uid = design.globalUID, title = design.title, owner = 501, created = "2024-03-01 10:00:00", modified = "2024-03-01 10:00:00", data = System.Convert.ToBase64String(design.ShapesToByteArray()) };
+                server.Store.designs.Add(saved);
+                EngineLoop.Reset();
+                Player.LoginScene.Generator = kind.ToString();
+                Player.Scenes.Register();
+                UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Persistent);
+                Assert.True(EngineLoop.RunUntil(() => saved.products.Count > 0, 1200), EditorScenes.Report());
+                return Path.Combine(MakerAssets.PATH_EXPORT, file);
+            }
+            finally
+            {
+                Player.LoginScene.Generator = null;
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+            }
         }
 
         [Fact]

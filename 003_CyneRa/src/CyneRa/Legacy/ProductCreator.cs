@@ -331,7 +331,7 @@ namespace CyneRa.Legacy
 			}
 			else if (SocialManager.Instance.usePhpQueue)
 			{
-				yield return StartCoroutine(SocialManager.Instance.GetDesignToGenerateNonAzure(queueOffset++, HandleSocialEvents.Instance.gameObject, SocialManager.Instance.productCreatorType == EnuProductType.Glb ? "glb" : "stl"));
+				yield return StartCoroutine(SocialManager.Instance.GetDesignToGenerateNonAzure(queueOffset++, HandleSocialEvents.Instance.gameObject, SocialManager.Instance.productCreatorType == EnuProductType.Glb ? "glb" : SocialManager.Instance.productCreatorType == EnuProductType.Obj ? "obj" : "stl"));
 				yield return null;
 				yield break;
 			}
