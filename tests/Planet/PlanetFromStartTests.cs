@@ -47,12 +47,14 @@ namespace Tests.Planet
                 Player.Scenes.Register();
                 Player.FishNetScenes.StartLobby();
                 SceneManager.LoadScene(Player.Scenes.Persistent);
-                Lines(@"wait 6
-                        click Cameras/LoginScreenCamera/LoginUI/LoginOptionsPanel/LoginButton
+                Lines("wait 6");
+                // The start's connection test has its answer (the Player's waits pass in real time; these frames run ahead of it).
+                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return SocialManager.Instance.m_bIsConnectedToInternet; }, 20000));
+                Lines(@"click Cameras/LoginScreenCamera/LoginUI/LoginOptionsPanel/LoginButton
                         type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/UsernameInput alan
                         type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/PasswordInput alan-pw
                         wait 10");
-                Assert.True(SocialManager.Instance.isAdmin);
+                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return SocialManager.Instance.isAdmin && IsoWorld.Instance != null && IsoWorld.Instance.isoWorldRoot.activeInHierarchy; }, 20000));
                 // The hub's portal stands at the top of the screen: the hero walks into it, and its popup asks for the code.
                 Lines("mouse 960 834\ndown\nwait 0.1\nup\nwait 4");
                 Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "HomeToPlanetConfirmPopup");
@@ -181,7 +183,7 @@ namespace Tests.Planet
                 // Leaving asks first; yes takes the user home.
                 Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/leavePlanetButton\nwait 1\nclick PopupCanvas/PlanetCollab_LeavePlanetPopup/YesButton\nwait 6");
                 Assert.False(PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name));
-                Assert.True(IsoWorld.Instance.isoWorldRoot.activeInHierarchy);
+                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return IsoWorld.Instance.isoWorldRoot.activeInHierarchy; }, 20000));
             }
             finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
         }
