@@ -29,6 +29,9 @@ namespace Tests.Planet
             }
         }
 
+        /// <summary>Frames until the server's real-time answer has come (the frames run ahead of it).</summary>
+        static bool Answered(Func<bool> condition) => EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return condition(); }, 20000);
+
         static Player.PlanetCollabScene.Parts P => Player.PlanetCollabScene.Last;
         static string State => ((Custom.Tool.CustomStateQueueGeneric)P.GameFsm).CurrentState?.GetStateName;
         static string Views => string.Join(",", P.Views.Where(v => v.gameObject.activeSelf).Select(v => v.ViewName));
@@ -49,12 +52,12 @@ namespace Tests.Planet
                 SceneManager.LoadScene(Player.Scenes.Persistent);
                 Lines("wait 6");
                 // The start's connection test has its answer (the Player's waits pass in real time; these frames run ahead of it).
-                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return SocialManager.Instance.m_bIsConnectedToInternet; }, 20000));
+                Assert.True(Answered(() => SocialManager.Instance.m_bIsConnectedToInternet));
                 Lines(@"click Cameras/LoginScreenCamera/LoginUI/LoginOptionsPanel/LoginButton
                         type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/UsernameInput alan
                         type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/PasswordInput alan-pw
                         wait 10");
-                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return SocialManager.Instance.isAdmin && IsoWorld.Instance != null && IsoWorld.Instance.isoWorldRoot.activeInHierarchy; }, 20000));
+                Assert.True(Answered(() => SocialManager.Instance.isAdmin && IsoWorld.Instance != null && IsoWorld.Instance.isoWorldRoot.activeInHierarchy));
                 // The hub's portal stands at the top of the screen: the hero walks into it, and its popup asks for the code.
                 Lines("mouse 960 834\ndown\nwait 0.1\nup\nwait 4");
                 Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "HomeToPlanetConfirmPopup");
@@ -183,7 +186,7 @@ namespace Tests.Planet
                 // Leaving asks first; yes takes the user home.
                 Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/leavePlanetButton\nwait 1\nclick PopupCanvas/PlanetCollab_LeavePlanetPopup/YesButton\nwait 6");
                 Assert.False(PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name));
-                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return IsoWorld.Instance.isoWorldRoot.activeInHierarchy; }, 20000));
+                Assert.True(Answered(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy));
             }
             finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
         }
