@@ -388,7 +388,11 @@ namespace Player
                     captureButton.AddComponent<UIButton>().onClick.Add(click);
                 }
             // The capture's own volume, where a voxel shape is taken for its picture (and cleared after each capture), holds its frame.
-            if (capture != null && Get(capture, "volume") is PicaVoxel.Volume captureVolume && captureVolume.GetCurrentFrame() == null) captureVolume.CreateNew(40, 40, 40);
+            if (capture != null && Get(capture, "volume") is PicaVoxel.Volume captureVolume && captureVolume.GetCurrentFrame() == null)
+            {
+                captureVolume.Material = new Material(Shader.Find("Standard")) { name = "PicaVoxel" };
+                captureVolume.CreateNew(40, 40, 40);
+            }
 
             // The labels the dimensions manager puts by the selection: its width, height and turn, the step-move and
             // scale arrows, and the distance to the shape below.
@@ -517,11 +521,12 @@ namespace Player
             var modifyTerrain = Add(worldObject, "CyneRa.Legacy.ModifyTerrain");
             var world = Add(worldObject, "CyneRa.Legacy.World");
             TrySet(world, "modifyTerrain", modifyTerrain);
-            var volume = Make("VoxelObject", worldObject.transform).AddComponent<PicaVoxel.Volume>();
+            var volume = Make("PicaVoxel Volume", worldObject.transform).AddComponent<PicaVoxel.Volume>();
             var wireframe = Make("WireframeVoxelObject", worldObject.transform).AddComponent<PicaVoxel.Volume>();
             foreach (var v in new[] { volume, wireframe })
             {
                 v.VoxelSize = 1f;
+                v.Material = new Material(Shader.Find("Standard")) { name = "PicaVoxel" };
                 v.transform.localPosition = new Vector3(-20f, -20f, -20f);
                 v.CreateNew(40, 40, 40);
             }

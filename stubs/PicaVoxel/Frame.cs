@@ -1,4 +1,5 @@
-// Stand-in for PicaVoxel.Frame (PicaVoxel): one frame of a voxel volume, a dense array of voxels indexed x + XSize*(y + YSize*z); chunk meshes are not built.
+// Stand-in for PicaVoxel.Frame (PicaVoxel): one frame of a voxel volume, a dense array of voxels indexed x + XSize*(y + YSize*z), and its
+// chunks (the child "Chunks", a block of the volume's chunk size each) whose meshes are built when the frame updates them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +22,7 @@ namespace PicaVoxel
         public Volume ParentVolume;
 
         Chunk[,,] chunks;
+        PicaVoxelPoint chunkSize = new PicaVoxelPoint(16, 16, 16);
 
         public Chunk[,,] GetChunks { get { return chunks; } }
 
@@ -41,7 +43,8 @@ namespace PicaVoxel
             }
             EditingVoxels = null;
             isEditingVoxels = false;
-            chunks = new Chunk[0, 0, 0];
+            DestroyChunks();
+            UpdateAllChunks();
         }
 
         public void ClearData()
@@ -90,7 +93,42 @@ namespace PicaVoxel
             return n;
         }
 
-        public void DestroyChunks() { chunks = new Chunk[0, 0, 0]; }
+        public void DestroyChunks()
+        {
+            var old = gameObject != null ? transform.Find("Chunks") : null;
+            if (old != null) DestroyImmediate(old.gameObject);
+            chunks = new Chunk[0, 0, 0];
+        }
+
+        /// <summary>The chunk objects for the frame's size, made anew when the size has changed or they were destroyed.</summary>
+        void MakeChunks()
+        {
+            if (gameObject == null) return;
+            if (ParentVolume != null) chunkSize = new PicaVoxelPoint(ParentVolume.XChunkSize, ParentVolume.YChunkSize, ParentVolume.ZChunkSize);
+            int cx = chunkSize.X, cy = chunkSize.Y, cz = chunkSize.Z;
+            int nx = (XSize + cx - 1) / cx, ny = (YSize + cy - 1) / cy, nz = (ZSize + cz - 1) / cz;
+            if (chunks != null && chunks.GetLength(0) == nx && chunks.GetLength(1) == ny && chunks.GetLength(2) == nz && transform.Find("Chunks") != null) return;
+            DestroyChunks();
+            var parent = new GameObject("Chunks");
+            parent.transform.SetParent(transform, false);
+            chunks = new Chunk[nx, ny, nz];
+            for (int z = 0; z < nz; z++)
+                for (int y = 0; y < ny; y++)
+                    for (int x = 0; x < nx; x++)
+                    {
+                        var go = new GameObject("Chunk (" + x + "," + y + "," + z + ")");
+                        go.transform.SetParent(parent.transform, false);
+                        if (ParentVolume != null) go.layer = ParentVolume.ChunkLayer;
+                        go.AddComponent<MeshFilter>();
+                        go.AddComponent<MeshRenderer>().sharedMaterial = ParentVolume != null ? ParentVolume.Material : null;
+                        var chunk = go.AddComponent<Chunk>();
+                        chunk.ParentFrame = this;
+                        chunk.Offset = new PicaVoxelPoint(x * cx, y * cy, z * cz);
+                        chunk.XSize = Math.Min(cx, XSize - x * cx); chunk.YSize = Math.Min(cy, YSize - y * cy); chunk.ZSize = Math.Min(cz, ZSize - z * cz);
+                        chunk.IsDirty = true;
+                        chunks[x, y, z] = chunk;
+                    }
+        }
 
         public void SetVoxelAtArrayPosition(int x, int y, int z, Voxel voxel)
         {
@@ -98,6 +136,7 @@ namespace PicaVoxel
             // While a stroke is edited, it draws into the editing copy; the volume's voxels stay as they were until it is applied.
             if (isEditingVoxels && EditingVoxels != null) EditingVoxels[Index(x, y, z)] = voxel;
             else Voxels[Index(x, y, z)] = voxel;
+            SetChunkAtVoxelPositionDirty(x, y, z);
         }
 
         /// <summary>The world position of a voxel's centre.</summary>
@@ -191,10 +230,32 @@ namespace PicaVoxel
             if (any) { min = lo; max = hi; }
         }
 
-        public void SetChunkAtVoxelPositionDirty(int x, int y, int z) { }
-        public void SetChunkAtVoxelPositionDirty(int x, int y, int z, bool immediate) { }
-        public void UpdateChunks(bool immediate) { }
-        public void UpdateAllChunks() { }
+        /// <summary>Marks the chunk holding the voxel, and those holding its six neighbours (their faces toward it), for the next update.</summary>
+        public void SetChunkAtVoxelPositionDirty(int x, int y, int z) { SetChunkAtVoxelPositionDirty(x, y, z, false); }
+
+        public void SetChunkAtVoxelPositionDirty(int x, int y, int z, bool immediate)
+        {
+            if (chunks == null) return;
+            foreach (var (dx, dy, dz) in new[] { (0, 0, 0), (1, 0, 0), (-1, 0, 0), (0, 1, 0), (0, -1, 0), (0, 0, 1), (0, 0, -1) })
+            {
+                int cx = (x + dx) / chunkSize.X, cy = (y + dy) / chunkSize.Y, cz = (z + dz) / chunkSize.Z;
+                if (!InBounds(x + dx, y + dy, z + dz) || cx >= chunks.GetLength(0) || cy >= chunks.GetLength(1) || cz >= chunks.GetLength(2)) continue;
+                if (chunks[cx, cy, cz] != null) chunks[cx, cy, cz].IsDirty = true;
+            }
+        }
+
+        /// <summary>Rebuilds the meshes of the chunks marked dirty.</summary>
+        public void UpdateChunks(bool immediate)
+        {
+            MakeChunks();
+            if (chunks != null) foreach (var chunk in chunks) if (chunk != null && chunk.IsDirty) chunk.GenerateMesh();
+        }
+
+        public void UpdateAllChunks()
+        {
+            MakeChunks();
+            if (chunks != null) foreach (var chunk in chunks) if (chunk != null) chunk.GenerateMesh();
+        }
         public void GenerateMeshColliders() { }
 
         /// <summary>Writes the frame into bserializedVoxels: the three sizes, then the gzip of one byte a voxel.</summary>

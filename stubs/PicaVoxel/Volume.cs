@@ -1,4 +1,4 @@
-// Stand-in for PicaVoxel.Volume (PicaVoxel, with the project's palette and save format): a voxel volume of frames with a shared palette; edits go to the current frame; meshes are not built.
+// Stand-in for PicaVoxel.Volume (PicaVoxel, with the project's palette and save format): a voxel volume of frames with a shared palette; edits go to the current frame, whose chunk meshes the updates build.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +41,6 @@ namespace PicaVoxel
         public void AddFrame(int index)
         {
             GameObject frameObject = FramePrefab != null ? Instantiate(FramePrefab) : new GameObject("Frame");
-            frameObject.name = "Frame";
             frameObject.transform.SetParent(transform, false);
             var frame = frameObject.GetComponent<Frame>() ?? frameObject.AddComponent<Frame>();
             frame.ParentVolume = this;
@@ -49,6 +48,7 @@ namespace PicaVoxel
             frame.GenerateNewFrame(true);
             Frames.Insert(Mathf.Clamp(index, 0, Frames.Count), frame);
             CurrentFrame = Frames.IndexOf(frame);
+            for (int i = 0; i < Frames.Count; i++) Frames[i].name = "Frame " + (i + 1);
         }
 
         /// <summary>Empties the volume at a new size, keeping one frame.</summary>
@@ -157,8 +157,8 @@ namespace PicaVoxel
             return true;
         }
 
-        public void UpdateChunks(bool immediate) { }
-        public void UpdateAllChunks() { }
+        public void UpdateChunks(bool immediate) { GetCurrentFrame()?.UpdateChunks(immediate); }
+        public void UpdateAllChunks() { foreach (var frame in Frames) frame.UpdateAllChunks(); }
 
         /// <summary>The volume as saved: three size bytes, then the gzip of one byte a voxel.</summary>
         public byte[] SaveForSerialize()
@@ -190,6 +190,7 @@ namespace PicaVoxel
                 while (read < count && (n = gz.Read(buffer, read, count - read)) > 0) read += n;
                 for (int i = 0; i < count; i++) frame.Voxels[i].data = buffer[i];
             }
+            frame.UpdateAllChunks();
             return count;
         }
     }

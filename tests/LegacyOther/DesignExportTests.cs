@@ -78,7 +78,7 @@ namespace Tests.LegacyOther
             try
             {
                 server.Store.designs.Clear();
-                var saved = new AppServer.Design { uid = design.globalUID, title = design.title, owner = 501, created = "2024-03-01 10:00:00", modified = "2024-03-01 10:00:00", data = System.Convert.ToBase64String(design.ShapesToByteArray()) };
+                var saved = new AppServer.Design { uid = design.globalUID, title = design.title, type = (int)design.designType, otherData = design.otherData, owner = 501, created = "2024-03-01 10:00:00", modified = "2024-03-01 10:00:00", data = System.Convert.ToBase64String(design.ShapesToByteArray()) };
                 server.Store.designs.Add(saved);
                 EngineLoop.Reset();
                 Player.LoginScene.Generator = kind.ToString();
@@ -116,6 +116,25 @@ namespace Tests.LegacyOther
             Assert.Equal("glTF", Encoding.ASCII.GetString(bytes, 0, 4));
             var json = Encoding.UTF8.GetString(bytes, 20, (int)System.BitConverter.ToUInt32(bytes, 12));
             Assert.Equal(2, json.Split("\"POSITION\"").Length - 1);
+        }
+
+        [Theory]
+        [InlineData(EnuProductType.Obj)]
+        [InlineData(EnuProductType.STLFile)]
+        public void TheGeneratorWritesAVoxelDesignsBlocks(EnuProductType kind)
+        {
+            EditorScenes.Open();
+            var design = EditorScenes.NewDesign(EnuDesignType.Voxel);
+            var terrain = World.Instance.modifyTerrain;
+            terrain.SelectColour(new Color32(255, 0, 0, 255), 0, 0);
+            terrain.AddBlockAtMousePosition(terrain.voxelObject.GetVoxelWorldPosition(3, 4, 5));
+            terrain.AddBlockAtMousePosition(terrain.voxelObject.GetVoxelWorldPosition(4, 4, 5));
+            terrain.PrepareForSave();
+            var folder = Generate(design, kind, design.globalUID);
+
+            // Two blocks side by side show ten sides, two triangles each.
+            if (kind == EnuProductType.Obj) Assert.Equal(20, File.ReadAllLines(Path.Combine(folder, design.globalUID + ".obj")).Count(l => l.StartsWith("f ")));
+            else Assert.Equal(20u, System.BitConverter.ToUInt32(File.ReadAllBytes(Assert.Single(Directory.GetFiles(folder, "*.stl"))), 80));
         }
     }
 }

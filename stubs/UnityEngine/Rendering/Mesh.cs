@@ -165,9 +165,9 @@ namespace UnityEngine
         public void SetTangents(Vector4[] inTangents) { SetChannel(ref m_Tangents, inTangents, "tangents"); }
         public void GetTangents(List<Vector4> tangents) { tangents.Clear(); tangents.AddRange(m_Tangents); }
 
-        public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
+        public void SetColors(List<Color> inColors) { colors = inColors?.ToArray(); }
         public void SetColors(Color[] inColors) { colors = inColors; }
-        public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
+        public void SetColors(List<Color32> inColors) { colors32 = inColors?.ToArray(); }
         public void SetColors(Color32[] inColors) { colors32 = inColors; }
         public void GetColors(List<Color> colors) { colors.Clear(); colors.AddRange(m_Colors); }
         public void GetColors(List<Color32> colors) { colors.Clear(); colors.AddRange(colors32); }
