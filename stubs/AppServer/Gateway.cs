@@ -166,7 +166,10 @@ namespace AppServer
                 case "GetDesignData":
                     {
                         var design = Store.Design(r["DesignUID"]);
-                        if (design == null || !design.shared && design.owner != user?.id) return Error("Design not found");
+                        // The generator sees any design a queue handed it (the queue message its request names).
+                        var message = r["MessageID"].Split(':', 2);
+                        var queued = design != null && message.Length == 2 && message[1] == design.uid && design.taken.ContainsKey(message[0]);
+                        if (design == null || !design.shared && design.owner != user?.id && !queued) return Error("Design not found");
                         var reply = DesignEntry(design, user);
                         reply["result"] = 1;
                         reply[r.Method == "PreviewDesign" ? "Data" : "encode"] = design.data;
@@ -179,10 +182,13 @@ namespace AppServer
                 case "GetDesignToGenerateNonAzure":
                     {
                         // The generator's queue of a product type: the designs with no such product since their last save, the
-                        // offset-th counting round; the message id names the type and the design.
-                        var waiting = Store.designs.Where(d => d.data != "" && !d.products.ContainsKey(r["type_of"])).ToList();
+                        // offset-th counting round; the message id names the type and the design. A design taken stays hidden for
+                        // the queue's visibility timeout (ten minutes), so one whose product failed comes back after it.
+                        var waiting = Store.designs.Where(d => d.data != "" && !d.products.ContainsKey(r["type_of"])
+                            && !(d.taken.TryGetValue(r["type_of"], out var taken) && DateTime.UtcNow - taken < TimeSpan.FromMinutes(10))).ToList();
                         if (waiting.Count == 0) return Result(0);
                         var next = waiting[Math.Max(r.Int("offset"), 0) % waiting.Count];
+                        next.taken[r["type_of"]] = DateTime.UtcNow;
                         return new JsonObject { ["result"] = 1, ["design_uid"] = next.uid, ["message_id"] = r["type_of"] + ":" + next.uid };
                     }
                 case "SetDesignSTL":
@@ -616,6 +622,7 @@ namespace AppServer
             design.cameraData = r["CameraData"];
             design.modified = Store.Now();
             design.products.Clear();
+            design.taken.Clear();
             return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
         }
 

@@ -51,6 +51,8 @@ namespace AppServer
         public string challengeTitle = "";
         /// <summary>The products the generator made of it since its last save (type of "stl", "glb", "obj": the file as uploaded, base64).</summary>
         public Dictionary<string, string> products = new Dictionary<string, string>();
+        /// <summary>When the generator last took it from the queue of a product type (until its last save).</summary>
+        public Dictionary<string, DateTime> taken = new Dictionary<string, DateTime>();
     }
 
     public class Comment
