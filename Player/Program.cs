@@ -24,6 +24,12 @@ namespace Player
                 if (args[i] == "--frames") maxFrames = int.Parse(args[i + 1]);
                 else if (args[i] == "--scene") firstScene = args[i + 1];
                 else if (args[i] == "--generator") LoginScene.Generator = args[i + 1];
+            // A generator build's scene holds one of the product types; the Player refuses any other name.
+            if (LoginScene.Generator != null && !Enum.GetNames(typeof(CyneRa.Legacy.EnuProductType)).Contains(LoginScene.Generator, StringComparer.OrdinalIgnoreCase))
+            {
+                Console.Error.WriteLine("[Player] --generator " + LoginScene.Generator + ": no such product type (" + string.Join(", ", Enum.GetNames(typeof(CyneRa.Legacy.EnuProductType))) + ")");
+                return 2;
+            }
 
             var lines = new BlockingCollection<string>();
             var reader = new Thread(() =>
