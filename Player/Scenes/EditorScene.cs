@@ -515,7 +515,9 @@ namespace Player
 
             // The voxel editor: the world and its terrain tool on one object, editing a 40-cube volume; a second volume
             // shows the wireframe of a selection being moved. A voxel is a millimetre of the design, as the shapes' units
-            // (the platform's size and the dimension labels count voxels as millimetres); the volume sits centred on the canvas.
+            // (the platform's size and the dimension labels count voxels as millimetres); the volume sits centred on the canvas in x and y,
+            // its bottom layer on the ground (z = 0; the code's z points down, a voxel's world point is its array point less half the
+            // width and depth and the whole height, as the maze avatar and the game kits place and collide by).
             // (Under a parent of its own: AR places and scales the voxel world by moving that parent.)
             var worldObject = Make("World", Make("WorldParent", root.transform).transform);
             var modifyTerrain = Add(worldObject, "CyneRa.Legacy.ModifyTerrain");
@@ -527,7 +529,7 @@ namespace Player
             {
                 v.VoxelSize = 1f;
                 v.Material = new Material(Shader.Find("Standard")) { name = "PicaVoxel" };
-                v.transform.localPosition = new Vector3(-20f, -20f, -20f);
+                v.transform.localPosition = new Vector3(-20f, -20f, -40f);
                 v.CreateNew(40, 40, 40);
             }
             // The particles a removed block breaks into, and those of a remove that hits no block (the ground shattering).

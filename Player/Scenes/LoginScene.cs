@@ -66,6 +66,15 @@ namespace Player
             return Add(go, typeName);
         }
 
+        /// <summary>A game avatar's body the game's triggers touch (a kinematic rigidbody): the listener that hands them to its MazeAvatar.</summary>
+        static Component AvatarBody(GameObject avatar)
+        {
+            avatar.AddComponent<Rigidbody>().isKinematic = true;
+            var body = Make("Body", avatar.transform);
+            body.AddComponent<BoxCollider>();
+            return Add(body, "Custom.Tool.ColliderListener");
+        }
+
         /// <summary>A paged list (InfiniteScroll) with its scroll view and wrap content, its other widgets made for it.</summary>
         static Component Scroller(Transform parent, string name, Type type)
         {
@@ -714,6 +723,10 @@ namespace Player
                     Make("Model", itemPrefabs[index].transform);
                 }
                 Add(itemPrefabs[7], "CyneRa.Legacy.Portal");
+                // The finish and the jumps are triggers the avatar runs into; a jump is picked up (one more jump, or endless jumps).
+                foreach (var index in new[] { 1, 5, 6 }) itemPrefabs[index].AddComponent<BoxCollider>().isTrigger = true;
+                foreach (var (index, pickup) in new[] { (5, "JumpRefill"), (6, "InfiniteJump") })
+                    TrySet(Add(itemPrefabs[index], "CyneRa.Legacy.ItemPickup"), "itemType", Enum.Parse(Find("DataModel.ItemType"), pickup));
                 TrySet(maze, "itemPrefabs", itemPrefabs);
                 // The on-screen joystick the avatar also reads: its knob and background.
                 var joystick = Add(MakeUI("MazeJoystick", maze.transform), "CyneRa.Maker3DStartScene.Refactor_MazeJoystick");
@@ -721,8 +734,13 @@ namespace Player
                     TrySet(joystick, part, MakeUI(part, joystick.transform).AddComponent<CanvasGroup>());
                 TrySet(joystick, "_rectTransform", joystick.GetComponent<RectTransform>());
                 SceneReferences.Fill(maze, 0);
+                // The finish panel's button back to making the maze.
+                var keepMaking = (GameObject)Get(maze, "keepMakingButton");
+                keepMaking.AddComponent<BoxCollider>();
+                keepMaking.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));
                 var mazeAvatar = Add(avatar, "CyneRa.Legacy.MazeAvatar");
                 TrySet(mazeAvatar, "_planetTouchJoyStick", joystick);
+                TrySet(mazeAvatar, "m_colliderListener", AvatarBody(avatar));
                 TrySet(maze, "mazeAvatar", mazeAvatar);
 
                 // The game kit (the game maker's second and third games: the planet's and the editor's), whose items run their
@@ -756,6 +774,7 @@ namespace Player
                 SceneReferences.Fill(kit, 0);
                 var kitMazeAvatar = Add(kitAvatar, "CyneRa.Legacy.MazeAvatar");
                 TrySet(kitMazeAvatar, "_planetTouchJoyStick", joystick);
+                TrySet(kitMazeAvatar, "m_colliderListener", AvatarBody(kitAvatar));
                 TrySet(kit, "mazeAvatar", kitMazeAvatar);
                 TrySet(gameMaker, "games", new[] { maze, kit, kit });
             }

@@ -44,7 +44,8 @@ namespace PicaVoxel
         }
 
         /// <summary>The box moved by an offset.</summary>
-        public static PicaVoxelBox operator +(PicaVoxelBox box, PicaVoxelPoint offset) { return new PicaVoxelBox(box.BottomLeftFront + offset, box.TopRightBack + offset); }
+        /// <summary>The box grown to hold the point (the project widens a stroke's changed extents so).</summary>
+        public static PicaVoxelBox operator +(PicaVoxelBox box, PicaVoxelPoint point) { var grown = new PicaVoxelBox(box); grown.Encapsulate(point); return grown; }
         public static PicaVoxelBox operator -(PicaVoxelBox box, PicaVoxelPoint offset) { return new PicaVoxelBox(box.BottomLeftFront - offset, box.TopRightBack - offset); }
 
         public override string ToString() { return BottomLeftFront + " - " + TopRightBack; }

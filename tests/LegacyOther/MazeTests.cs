@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54: a maze from the home world's game door: made in the editor with its start and finish, played, and made again.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), and made again.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -66,26 +66,31 @@ namespace Tests.LegacyOther
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
             Assert.True(maze.needStartHint.activeSelf);
 
-            // The start and the finish put on the floor with their buttons.
+            // The start, a jump and the finish put side by side on the floor with their buttons (each on a block of its own).
             var volume = World.Instance.modifyTerrain.voxelObject;
             var camera = ReferenceManagerSplash.Instance.editorShapesCamera;
             const string items = "click SocialManagers/GameMaker/MazeMaker/ItemButtons/";
-            Lines(items + "addStartPointButton");
-            ClickAt(camera, volume.GetVoxelWorldPosition(10, 20, 39));
-            Lines(items + "addEndPointButton");
-            ClickAt(camera, volume.GetVoxelWorldPosition(30, 20, 39));
-            Assert.Equal(new[] { (ItemType.StartPoint, 10f), (ItemType.EndPoint, 30f) },
+            foreach (var (button, x) in new[] { ("addStartPointButton", 10), ("addSingleJumpButton", 11), ("addEndPointButton", 12) })
+            {
+                Lines(items + button);
+                ClickAt(camera, volume.GetVoxelWorldPosition(x, 20, 39) + Vector3.forward * 0.5f);
+            }
+            Assert.Equal(new[] { (ItemType.StartPoint, 10f), (ItemType.SingleJump, 11f), (ItemType.EndPoint, 12f) },
                 ShapeManager.Instance.GetDesign().gameData.items.Select(i => (i.itemType, i.itemPosition.x)));
 
-            // Played: the avatar stands on the start, the keys move it; the back button goes back to making it.
+            // Played: the avatar stands on the start; the keys walk it over the jump, which it picks up, to the finish.
             Lines("click StartRoot/tabButtonParent/PlayButton\nwait 1");
             Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
             Assert.True(maze.avatar.activeInHierarchy);
             var start = maze.avatar.transform.position;
             Assert.Equal(volume.GetVoxelWorldPosition(10, 20, 39).x, start.x, 3);
-            Lines("hold D 1\nwait 1.5");
-            Assert.NotEqual(start, maze.avatar.transform.position);
-            Lines("click StartRoot/gameBackToEditButton");
+            Lines("hold W 0.3\nwait 1");
+            Assert.Equal(1, maze.mazeAvatar.jumps);
+            Assert.Equal("1", maze.jumpCountLabel.text);
+            // At the finish the end panel shows the time; its button goes back to making the maze.
+            Assert.True(maze.endGameUiPanel.activeSelf);
+            Assert.Equal("Your time", maze.endGameHeaderLabel.text);
+            Lines("click SocialManagers/GameMaker/MazeMaker/keepMakingButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
             Assert.False(maze.avatar.activeSelf);
             Assert.Empty(_errors);
