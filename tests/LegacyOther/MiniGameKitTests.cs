@@ -16,6 +16,13 @@ namespace Tests.LegacyOther
     /// </summary>
     public class MiniGameKitTests
     {
+        readonly List<string> _exceptions = new List<string>();
+
+        void Collect(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception) _exceptions.Add(condition + "\n" + stackTrace);
+        }
+
         [Fact]
         public void AGameKitGameFromTheGalleryRunsItsScriptWhenPlayed()
         {
@@ -24,6 +31,7 @@ namespace Tests.LegacyOther
             {
                 // ada's game (the server's D-4): a start and a button whose script, on load, adds 5 points and wins.
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Application.logMessageReceived += Collect;
                 Assert.Equal(10, Tests.LegacySocial.LegacyScenes.OpenFromGallery("D-4").challengeType);
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 900));
@@ -37,9 +45,11 @@ namespace Tests.LegacyOther
                 Assert.True(kit.endGamePanel.activeSelf);
                 Assert.Equal("You win!", kit.endGameHeaderLabel.text);
                 Assert.Equal("5", kit.endGameScoreLabel.text);
+                Assert.Empty(_exceptions);
             }
             finally
             {
+                Application.logMessageReceived -= Collect;
                 Tests.LegacySocial.LegacyScenes.Stop(server);
                 Tests.LegacySocial.LegacyScenes.Cleanup();
             }

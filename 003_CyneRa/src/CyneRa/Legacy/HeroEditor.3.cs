@@ -536,7 +536,7 @@ namespace CyneRa.Legacy
             string name = "";
             // In the editor the shared editor material is cleared. Elsewhere the renderer's own
             // material instance is cleared.
-            Material material = isInEditor ? _heroMat : heroToUse.GetComponentInChildren<Renderer>().material;
+            Material material = isInEditor ? _heroMat : heroToUse.GetComponentInChildren<Renderer>(true).material;
 
             if (isEditorHero)
             {
@@ -572,8 +572,8 @@ namespace CyneRa.Legacy
             }
             
             material.mainTexture = null;
-            SwitchToRegularCostumeMaterial(heroToUse, heroToUse.GetComponentInChildren<Renderer>());
-            Renderer costumeRenderer = heroToUse.GetComponentInChildren<Renderer>();
+            SwitchToRegularCostumeMaterial(heroToUse, heroToUse.GetComponentInChildren<Renderer>(true));
+            Renderer costumeRenderer = heroToUse.GetComponentInChildren<Renderer>(true);
             // The renamed "Base" is what WearingPartInSelectedSlot compares against to detect a
             // cleared costume.
             costumeRenderer.name = "Base";
