@@ -40,8 +40,14 @@ namespace Player
             if (panel != null)
             {
                 // Each button with the looks the panel gives it: pause shows pause or play, edit shows edit or view.
-                foreach (var (button, themes) in new[] { ("scanButton", new[] { "default" }), ("pauseButton", new[] { "pause", "play" }), ("editButton", new[] { "edit", "view" }) })
-                    TrySet(panel, button, EditorNotes.ThemedButton(button, panel.transform, themes));
+                // A press on each runs the panel's handler (scan, pause, edit).
+                foreach (var (button, themes, method) in new[] { ("scanButton", new[] { "default" }, "ScanButtonPressed"), ("pauseButton", new[] { "pause", "play" }, "PauseButtonPressed"),
+                                                                 ("editButton", new[] { "edit", "view" }, "EditButtonPressed") })
+                {
+                    var themed = EditorNotes.ThemedButton(button, panel.transform, themes);
+                    TrySet(panel, button, themed);
+                    themed?.GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(panel, method);
+                }
                 var toggleType = Find("CyneRa.Legacy.METoggle");
                 if (toggleType != null)
                 {
