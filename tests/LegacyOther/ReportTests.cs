@@ -73,6 +73,8 @@ namespace Tests.LegacyOther
             Player.Commands.Run("file " + folder);
             Player.Commands.Run("click " + Panel + "DownloadDialoguePanel/DownloadButton");
             Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(folder, "*.html").Length == 1 && File.ReadAllText(Directory.GetFiles(folder, "*.html")[0]).Contains("</html>"), 600), EditorScenes.Report());
+            // Once the folder is shown, the button is no longer loading.
+            Assert.True(EngineLoop.RunUntil(() => report.NotLoading.activeSelf, 60), EditorScenes.Report());
 
             var file = Assert.Single(Directory.GetFiles(folder, "*.html"));
             Assert.Equal("report_Ada_Lovelace_pupil.html", Path.GetFileName(file));
