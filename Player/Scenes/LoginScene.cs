@@ -27,33 +27,6 @@ namespace Player
             return camera;
         }
 
-        /// <summary>An NGUI button (with the collider NGUI clicks on) whose click runs the target's method, as the scene wires it.</summary>
-        static GameObject Button(string name, Transform parent, Component target, string method, bool active = true, Type type = null)
-        {
-            var go = MakeUI(name, parent, active);
-            go.AddComponent<BoxCollider>();
-            var button = (UIButton)go.AddComponent(type ?? typeof(UIButton));
-            if (target != null) button.onClick.Add(new EventDelegate((MonoBehaviour)target, method));
-            return go;
-        }
-
-        /// <summary>An NGUI input with its label; its edits and Return run the target's methods.</summary>
-        static UIInput MakeInput(string name, Transform parent, Component target, string onChange, string onSubmit)
-        {
-            var go = MakeUI(name, parent);
-            go.AddComponent<BoxCollider>();
-            var input = go.AddComponent<UIInput>();
-            input.label = MakeUI("Label", go.transform).AddComponent<UILabel>();
-            if (target != null && onChange != null)
-            {
-                var change = new EventDelegate((MonoBehaviour)target, onChange);
-                if (change.parameters.Length > 0) { change.parameters[0].obj = input; change.parameters[0].field = "value"; }
-                input.onChange.Add(change);
-            }
-            if (target != null && onSubmit != null) input.onSubmit.Add(new EventDelegate((MonoBehaviour)target, onSubmit));
-            return input;
-        }
-
         /// <summary>The popups the popup manager has open: none when the scene starts.</summary>
         static readonly string[] OpenPopups = { "currentTextPopup", "currentReportPopup", "currentPromisePopup", "currentMembersOnlyPopup", "currentUserPopup", "currentSyncUserPopup" };
         static readonly string[] OpenLoginPopups = { "popupCreateStudent", "popupPasswordAsk", "qrCodeController" };

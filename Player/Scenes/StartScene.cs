@@ -75,24 +75,6 @@ namespace Player
             return click;
         }
 
-        static UIInput Input(string name, Transform parent)
-        {
-            var go = MakeUI(name, parent);
-            go.AddComponent<BoxCollider>();
-            var input = go.AddComponent<UIInput>();
-            input.label = MakeUI("Label", go.transform).AddComponent<UILabel>();
-            return input;
-        }
-
-        static GameObject Button(string name, Transform parent, Component target, string method, Type type = null)
-        {
-            var go = MakeUI(name, parent);
-            go.AddComponent<BoxCollider>();
-            var button = (UIButton)go.AddComponent(type ?? typeof(UIButton));
-            if (target != null) button.onClick.Add(new EventDelegate((MonoBehaviour)target, method));
-            return go;
-        }
-
         /// <summary>
         /// The selected design's screen: its author (whose name opens their profile), the like, report, back, open, save-picture
         /// and save-STL buttons,
@@ -106,11 +88,11 @@ namespace Player
             author.AddComponent<BoxCollider>();
             ClickEvent(author, "ShowUserPopup", popups != null ? (GameObject)Get(popups, "userPopup") : null);
             var selectable = Find("CyneRa.Legacy.UIButtonSelectable");
-            var like = Button("LikeButton", screen, null, null, selectable);
+            var like = Button("LikeButton", screen, null, null, type: selectable);
             ClickEvent(like, "LikeOrUnlikeDesign");
             TrySet(selected, "likeButton", like.GetComponent<UIButton>());
             TrySet(selected, "likeButtonSprite", MakeUI("Icon", like.transform).AddComponent<UISprite>());
-            var report = Button("Button (ReportDesign)", screen, null, null, selectable);
+            var report = Button("Button (ReportDesign)", screen, null, null, type: selectable);
             ClickEvent(report, "ShowTextInputPopup");
             TrySet(selected, "reportAbuseButton", report.GetComponent<UIButton>());
             TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
@@ -122,8 +104,8 @@ namespace Player
                 if (name == "Button (Edit)") TrySet(selected, "editButton", button);
             }
             var review = Add(Make("AIReviewButton", screen), "CyneRa.Maker3DStartScene.AIReviewButtonHolder");
-            if (review != null) Button("Button", review.transform, null, null, selectable);
-            var comment = Input("CommentInput", screen);
+            if (review != null) Button("Button", review.transform, null, null, type: selectable);
+            var comment = MakeInput("CommentInput", screen, null, null, null);
             Add(comment.gameObject, "CyneRa.Legacy.SL_NGUIInput");
             var suggestions = Add(comment.gameObject, "CyneRa.Legacy.SuggestionInput");
             if (suggestions != null)
@@ -224,7 +206,7 @@ namespace Player
             var search = Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
             if (search != null)
             {
-                var input = Input("SearchInput", search.transform);
+                var input = MakeInput("SearchInput", search.transform, null, null, null);
                 input.onSubmit.Add(new EventDelegate((MonoBehaviour)search, "OnInputSubmit"));
                 TrySet(search, "searchInput", input);
             }
