@@ -154,39 +154,31 @@ namespace PicaVoxel
             return new PicaVoxelPoint(Mathf.FloorToInt(local.x / VoxelSize), Mathf.FloorToInt(local.y / VoxelSize), Mathf.FloorToInt(local.z / VoxelSize));
         }
 
+        /// <summary>The step to the neighbour on the named side.</summary>
+        static PicaVoxelPoint Step(string direction)
+        {
+            switch (direction)
+            {
+                case "right": return new PicaVoxelPoint(1, 0, 0);
+                case "left": return new PicaVoxelPoint(-1, 0, 0);
+                case "up": return new PicaVoxelPoint(0, 1, 0);
+                case "down": return new PicaVoxelPoint(0, -1, 0);
+                case "forward": return new PicaVoxelPoint(0, 0, 1);
+                default: return new PicaVoxelPoint(0, 0, -1);
+            }
+        }
+
         /// <summary>Whether a filled voxel lies next to the one at worldPosition, on the named side.</summary>
         public bool IsVoxelInDirectionOfWorldPosition(Vector3 worldPosition, string direction, Vector3 normal)
         {
-            var p = GetVoxelArrayPosition(worldPosition);
-            PicaVoxelPoint step;
-            switch (direction)
-            {
-                case "right": step = new PicaVoxelPoint(1, 0, 0); break;
-                case "left": step = new PicaVoxelPoint(-1, 0, 0); break;
-                case "up": step = new PicaVoxelPoint(0, 1, 0); break;
-                case "down": step = new PicaVoxelPoint(0, -1, 0); break;
-                case "forward": step = new PicaVoxelPoint(0, 0, 1); break;
-                default: step = new PicaVoxelPoint(0, 0, -1); break;
-            }
-            var v = GetVoxelAtArrayPosition(p + step);
+            var v = GetVoxelAtArrayPosition(GetVoxelArrayPosition(worldPosition) + Step(direction));
             return v.HasValue && v.Value.Active;
         }
 
         /// <summary>Whether the voxel next to the one at worldPosition, on the named side, is inside the frame and empty.</summary>
         public bool IsEmptyVoxelInDirectionOfWorldPosition(Vector3 worldPosition, string direction, Vector3 normal = default(Vector3))
         {
-            var p = GetVoxelArrayPosition(worldPosition);
-            PicaVoxelPoint step;
-            switch (direction)
-            {
-                case "right": step = new PicaVoxelPoint(1, 0, 0); break;
-                case "left": step = new PicaVoxelPoint(-1, 0, 0); break;
-                case "up": step = new PicaVoxelPoint(0, 1, 0); break;
-                case "down": step = new PicaVoxelPoint(0, -1, 0); break;
-                case "forward": step = new PicaVoxelPoint(0, 0, 1); break;
-                default: step = new PicaVoxelPoint(0, 0, -1); break;
-            }
-            var v = GetVoxelAtArrayPosition(p + step);
+            var v = GetVoxelAtArrayPosition(GetVoxelArrayPosition(worldPosition) + Step(direction));
             return v.HasValue && !v.Value.Active;
         }
 

@@ -8,17 +8,7 @@ namespace PicaVoxel
         /// <summary>Copies the voxels of srcBox in src into dstBox in dst (same box size), clipped to both arrays.</summary>
         public static void CopyVoxelsInBox(ref Voxel[] src, ref Voxel[] dst, PicaVoxelBox srcBox, PicaVoxelBox dstBox, PicaVoxelPoint srcSize, PicaVoxelPoint dstSize)
         {
-            var size = srcBox.GetSize();
-            for (int z = 0; z < size.Z; z++)
-                for (int y = 0; y < size.Y; y++)
-                    for (int x = 0; x < size.X; x++)
-                    {
-                        int sx = srcBox.BottomLeftFront.X + x, sy = srcBox.BottomLeftFront.Y + y, sz = srcBox.BottomLeftFront.Z + z;
-                        int dx = dstBox.BottomLeftFront.X + x, dy = dstBox.BottomLeftFront.Y + y, dz = dstBox.BottomLeftFront.Z + z;
-                        if (sx < 0 || sy < 0 || sz < 0 || sx >= srcSize.X || sy >= srcSize.Y || sz >= srcSize.Z) continue;
-                        if (dx < 0 || dy < 0 || dz < 0 || dx >= dstSize.X || dy >= dstSize.Y || dz >= dstSize.Z) continue;
-                        dst[Index(dstSize, dx, dy, dz)] = src[Index(srcSize, sx, sy, sz)];
-                    }
+            CopyVoxelsInBox(ref src, ref dst, srcBox, dstBox, srcSize, dstSize, false);
         }
 
         /// <summary>Copies a whole array into another of the same size (clipped to both).</summary>
