@@ -133,6 +133,12 @@ namespace Player
                 catch (Exception e) { Debug.LogException(e); } // as UICamera's event loop does: logged, the frame goes on
                 return;
             }
+            // A collider's own mouse handler, which Unity sends to the object whose collider is under the pressed pointer.
+            if (go.GetComponent<Collider>() != null && go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null))
+            {
+                go.SendMessage("OnMouseDown");
+                return;
+            }
             Console.WriteLine("[Player] nothing at " + path + " takes a click");
         }
 

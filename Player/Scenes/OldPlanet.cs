@@ -22,11 +22,17 @@ namespace Player
             TrySet(manager, "planetRoot", planetRoot);
             var planets = Make("Planets", planetRoot.transform).transform;
             TrySet(manager, "planetParent", planets);
-            TrySet(manager, "cam", Make("PlanetCamera", planetRoot.transform).AddComponent<Camera>());
             TrySet(manager, "camFocus", Make("CamFocus", planetRoot.transform).transform);
+            // The ground the code casts its rays against (the planets' layer: the generator's, the mission control's).
+            TrySet(manager, "groundMask", (LayerMask)(1 << GroundLayer));
 
             // The hero on the planet: its body, the animator and the rigid body its movement drives, kept on the planet by gravity.
             var hero = Make("PlanetHero", planetRoot.transform);
+            // The planet's camera follows the hero from above and behind, looking down at it.
+            var camera = Make("PlanetCamera", hero.transform).AddComponent<Camera>();
+            camera.transform.localPosition = new Vector3(0f, 15f, -10f);
+            camera.transform.localRotation = Quaternion.LookRotation(new Vector3(0f, -15f, 10f), Vector3.up);
+            TrySet(manager, "cam", camera);
             hero.AddComponent<Animator>();
             var body = hero.AddComponent<Rigidbody>();
             HomeHub.HeroBody(hero.transform);
@@ -38,6 +44,8 @@ namespace Player
             TrySet(movement, "gravityBody", gravity);
             TrySet(movement, "anim", hero.GetComponent<Animator>());
             TrySet(movement, "body", body);
+            TrySet(movement, "cam", camera);
+            TrySet(movement, "groundMask", (LayerMask)(1 << GroundLayer));
             TrySet(manager, "avatarMovement", movement);
 
             // The planet game the game maker plays while a planet is made.
@@ -46,18 +54,30 @@ namespace Player
             // Its avatar is the planet's hero.
             TrySet(maker, "avatar", hero);
             TrySet(manager, "planetMaker", maker);
+            // The planet's name field: an edit saves the planet under its new name.
+            var nameInput = MakeUI("PlanetNameInput", planetRoot.transform).AddComponent<TMPro.TMP_InputField>();
+            var rename = maker.GetType().GetMethod("UpdatePlanetName");
+            nameInput.onEndEdit.AddListener(_ => rename.Invoke(maker, new object[] { nameInput }));
+            TrySet(manager, "planetNameInput", nameInput);
 
             var generator = Add(Make("PlanetGenerator", manager.transform), "CyneRa.Legacy.OldPlanet.PlanetGenerator");
+            generator.gameObject.layer = GroundLayer;
             TrySet(generator, "planetParent", planets);
             var prefab = Make("Planet", Make("PlanetPrefab", held, false).transform);
-            Add(prefab, "CyneRa.Legacy.OldPlanet.Planet");
+            // The planet prefab pulls what walks on it (its gravity attractor) and finds saved planets' assets in the settings.
+            var planet = Add(prefab, "CyneRa.Legacy.OldPlanet.Planet");
+            TrySet(planet, "gravityAttractor", Add(prefab, "CyneRa.Legacy.OldPlanet.GravityAttractor"));
+            var settings = Settings();
+            TrySet(planet, "settings", settings);
             TrySet(generator, "planetPrefab", prefab);
             TrySet(generator, "defaultPlanetData", ScriptableObject.CreateInstance(Find("CyneRa.Legacy.OldPlanet.PlanetData")));
             TrySet(generator, "defaultGenerationData", ScriptableObject.CreateInstance(Find("CyneRa.Legacy.OldPlanet.GenerationData")));
-            TrySet(generator, "settings", Settings());
+            TrySet(generator, "settings", settings);
             TrySet(generator, "backdropCamera", Make("BackdropCamera", planetRoot.transform).AddComponent<Camera>());
             TrySet(generator, "starBackdrop", Make("StarBackdrop", planetRoot.transform).AddComponent<SpaceGraphicsToolkit.SgtBackdrop>());
             TrySet(generator, "viewer", hero);
+
+            PlayKit(manager, planetRoot.transform, held);
 
             // Every other reference gets a plain object of its own (the planet game's avatar has no maze avatar; the mission
             // control is the one placed on the planet).
@@ -85,6 +105,100 @@ namespace Player
                 create.parameters[0].value = true;
                 button.AddComponent<UIButton>().onClick.Add(create);
             }
+        }
+
+        /// <summary>The planets' ground layer (a user layer no code names).</summary>
+        const int GroundLayer = 27;
+
+        /// <summary>
+        /// The planet's edit button (the play kit), the add-item popup it opens at a pointed ground point (a character, a
+        /// design, a mission control), the player's rocket and the mission control placed on the planet: its landing pad, the
+        /// starmap with its rings, its button that shows near the hero and the selected planet's panel (go, back).
+        /// </summary>
+        static void PlayKit(Component manager, Transform planetRoot, Transform held)
+        {
+            var editRoot = MakeUI("EditButtonRoot", planetRoot);
+            TrySet(manager, "editButtonRoot", editRoot.transform);
+            var edit = Add(MakeUI("PlanetEditButton", editRoot.transform), "CyneRa.Legacy.OldPlanet.PlanetEditButton");
+            TrySet(edit, "backgroundColours", new[] { Color.green, Color.white });
+            TrySet(edit, "stripeColours", new[] { Color.white, Color.green });
+            var icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            TrySet(edit, "iconImages", new[] { icon, icon });
+            SceneReferences.Fill(edit, 1);
+            edit.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(manager, "PlayKitButtonPressed");
+            TrySet(manager, "planetEditButton", edit);
+
+            // The add-item popup: its background and submenu grow, one tail points at the ground point.
+            var addItem = Add(MakeUI("UIAddItem", planetRoot, false), "CyneRa.Legacy.OldPlanet.UIAddItem");
+            var rect = addItem.GetComponent<RectTransform>();
+            rect.sizeDelta = new Vector2(300f, 200f);
+            TrySet(addItem, "widget", rect);
+            foreach (var (field, height) in new[] { ("backgroundHeight", 200f), ("tailHeight", 40f), ("sizeUpDuration", 0.2f), ("sizeDownDuration", 0.2f), ("yOffset", 120f) })
+                TrySet(addItem, field, height);
+            Component Resizer(string name, Transform parent)
+            {
+                var resizer = Add(MakeUI(name, parent), "CyneRa.Legacy.OldPlanet.RectTransformResize");
+                TrySet(resizer, "rectTransform", resizer.GetComponent<RectTransform>());
+                return resizer;
+            }
+            foreach (var tail in new[] { "topTail", "bottomTail", "backgroundResizer" }) TrySet(addItem, tail, Resizer(tail, addItem.transform));
+            var subMenu = Resizer("SubMenu", addItem.transform);
+            TrySet(addItem, "subMenuResizer", subMenu);
+            var select = addItem.GetType().GetMethod("SelectItem");
+            foreach (var (item, parent) in new[] { ("Character", addItem.transform), ("Build", addItem.transform), ("MissionControl", addItem.transform),
+                                                    ("NewDesign", subMenu.transform), ("ChooseDesign", subMenu.transform) })
+                MakeUI(item + "Button", parent).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() => select.Invoke(addItem, new object[] { item }));
+            TrySet(manager, "uiAddItem", addItem);
+
+            // The player's rocket, which lands on the mission control and flies between planets.
+            var rocket = Add(Make("PlayerRocket", planetRoot), "CyneRa.Legacy.Rocketship");
+            TrySet(rocket, "launchParticle", Make("LaunchParticle", rocket.transform).AddComponent<ParticleSystem>());
+            TrySet(rocket, "warpParticle", Make("WarpParticle", rocket.transform).AddComponent<ParticleSystem>());
+            TrySet(rocket, "launchVelocityCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            TrySet(manager, "playerRocket", rocket);
+
+            // The mission control: its rocket pad, its world canvas with the starmap button (facing the planet's camera) and the
+            // starmap (named as the code looks for it), whose rings hold the planets and whose canvas shows the selected one.
+            var prefab = Make("MissionControl", Make("MissionControlPrefab", held, false).transform);
+            prefab.layer = GroundLayer;
+            var missionControl = Add(prefab, "CyneRa.Legacy.OldPlanet.MissionControl");
+            var pad = Make("RocketLandingPoint", prefab.transform);
+            pad.transform.localPosition = new Vector3(3f, 0f, 0f);
+            TrySet(missionControl, "rocketLandingPoint", pad.transform);
+            var canvas = Make("WorldCanvas", prefab.transform).AddComponent<Canvas>();
+            TrySet(missionControl, "worldCanvas", canvas);
+            var buttonParent = MakeUI("StarmapButtonParent", canvas.transform, false);
+            Add(buttonParent, "CyneRa.Legacy.OldPlanet.FaceCamera");
+            TrySet(missionControl, "starmapButtonParent", buttonParent.transform);
+            var starmap = Add(Make("Starmap", prefab.transform), "CyneRa.Legacy.OldPlanet.Starmap");
+            starmap.gameObject.layer = GroundLayer;
+            starmap.transform.localPosition = new Vector3(0f, 2f, 0f);
+            TrySet(missionControl, "starmap", starmap);
+            TrySet(missionControl, "starmapTransform", starmap.transform);
+            MakeUI("StarmapButton", buttonParent.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(starmap, "Focus");
+            TrySet(starmap, "mapCenter", Make("MapCenter", starmap.transform).transform);
+            TrySet(starmap, "activeParticle", Make("ActiveParticle", starmap.transform, false).AddComponent<ParticleSystem>());
+            TrySet(starmap, "planetScale", 0.1f);
+            foreach (var (ring, radius) in new[] { ("innerRing", 3f), ("outerRing", 5f), ("youAreHereRing", 0.5f) })
+            {
+                var disc = Make(ring, starmap.transform).AddComponent<Shapes.Disc>();
+                disc.Radius = radius;
+                disc.enabled = false;
+                TrySet(starmap, ring, disc);
+            }
+            var planetCanvas = Make("SelectedPlanetCanvas", starmap.transform).AddComponent<Canvas>();
+            TrySet(starmap, "selectedPlanetCanvas", planetCanvas);
+            var back = MakeUI("BackButton", planetCanvas.transform);
+            back.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(starmap, "BackFromStarmap");
+            var selected = MakeUI("SelectedPlanet", planetCanvas.transform, false);
+            TrySet(starmap, "selectedPlanetUI", selected);
+            TrySet(starmap, "selectedPlanetTitleText", MakeUI("Title", selected.transform).AddComponent<TMPro.TextMeshProUGUI>());
+            MakeUI("GoButton", selected.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(starmap, "GoToPlanet");
+            MakeUI("BackButton", selected.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(starmap, "DeselectPlanet");
+            var selectedParent = Make("SelectedPlanetParent", starmap.transform);
+            selectedParent.transform.localPosition = new Vector3(0f, 1f, 0f);
+            TrySet(starmap, "selectedPlanetParent", selectedParent.transform);
+            TrySet(manager, "missionControlPrefab", prefab);
         }
 
         /// <summary>The planet settings: one kind of ground (seven layers from sea blue to snow), of sea, of population (trees), and the stars.</summary>

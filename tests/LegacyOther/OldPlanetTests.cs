@@ -9,7 +9,7 @@ namespace Tests.LegacyOther
     // (Inside the namespace, so that it wins over the Tests.Planet namespace.)
     using Planet = CyneRa.Legacy.OldPlanet.Planet;
 
-    /// <summary>J54: a new old planet is made from the challenge browser's button; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
+    /// <summary>J54: a new old planet is made from the challenge browser's button, a mission control placed on it and the rocket flown from its starmap; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
     public class OldPlanetTests
     {
         static GlobalPlanetSettings Settings()
@@ -107,25 +107,56 @@ namespace Tests.LegacyOther
         }
 
         [Fact]
-        public void ANewPlanetIsMadeFromTheChallengeBrowsersButton()
+        public void ANewPlanetIsMadeFromTheChallengeBrowsersButtonAndTheRocketFliesToItFromTheStarmap()
         {
             var server = Tests.LegacySocial.LegacyScenes.Serve();
             try
             {
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/ChallengeBrowser/CreatePlanetButton");
-                Assert.True(EngineLoop.RunUntil(() => PlanetManager.Instance.generatedPlanet != null && PlanetManager.Instance.generatedPlanet.HasGenerated()
-                                                      && PlanetManager.Instance.generatedPlanet.name == "ada's Planet", 600));
+                var manager = PlanetManager.Instance;
+                Assert.True(EngineLoop.RunUntil(() => manager.generatedPlanet != null && manager.generatedPlanet.HasGenerated()
+                                                      && manager.generatedPlanet.name == "ada's Planet", 600));
 
                 // The planet game makes a planet design: the planet is shown, generated from the default data, and kept in the design.
                 Assert.IsType<CyneRa.Legacy.PlanetMaker>(CyneRa.Legacy.GameMaker.Instance.ActiveGame);
                 var design = CyneRa.Legacy.ShapeManager.Instance.GetDesign();
                 Assert.Equal(CyneRa.Legacy.EnuDesignType.Planet, design.designType);
-                Assert.True(PlanetManager.Instance.planetRoot.activeInHierarchy);
-                var planet = PlanetManager.Instance.generatedPlanet;
-                Assert.Equal(design.globalUID, planet.designUid);
+                Assert.True(manager.planetRoot.activeInHierarchy);
+                Assert.Equal(design.globalUID, manager.generatedPlanet.designUid);
                 Assert.StartsWith("MEv1", design.otherData);
-                Assert.Equal("ada's Planet", PlanetManager.Instance.planetNameInput.text);
+
+                // The play kit: a right click on the ground under the hero opens the add-item popup there, which places a mission
+                // control with the player's rocket on its pad.
+                const string root = "EditorRoot/PlanetManager/PlanetRoot/";
+                EngineLoop.Frames(60);
+                foreach (var line in new[] { "click " + root + "EditButtonRoot/PlanetEditButton", "mouse 960 540", "down 1", "up 1" })
+                    Tests.LegacySocial.LegacyScenes.Line(line);
+                EngineLoop.Frames(30);
+                Assert.True(manager.uiAddItem.gameObject.activeSelf);
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "UIAddItem/MissionControlButton");
+                var missionControl = manager.currentMissionControl;
+                Assert.Same(missionControl.rocketLandingPoint, manager.playerRocket.transform.parent);
+
+                // Back to playing, the planet renamed; near the hero the mission control shows its starmap button: the starmap
+                // shows the home planet and the user's, which flies the rocket there.
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "EditButtonRoot/PlanetEditButton");
+                Tests.LegacySocial.LegacyScenes.Line("type " + root + "PlanetNameInput Nova");
+                const string starmap = root + "Planets/ada's Planet/MissionControl(Clone)/Starmap/";
+                foreach (var line in new[] { "click " + root + "Planets/ada's Planet/MissionControl(Clone)/WorldCanvas/StarmapButtonParent/StarmapButton",
+                                             "click " + starmap + "Nova", "click " + starmap + "SelectedPlanetCanvas/SelectedPlanet/GoButton" })
+                {
+                    EngineLoop.Frames(60);
+                    Tests.LegacySocial.LegacyScenes.Line(line);
+                }
+                Assert.Equal(PlanetManager.PlanetState.Travelling, manager.planetState);
+                Assert.True(EngineLoop.RunUntil(() => manager.planetState == PlanetManager.PlanetState.Playing, 900));
+
+                // Landed on the planet loaded again: its saved mission control holds the rocket and the hero walks beside it.
+                Assert.Equal("Nova", manager.generatedPlanet.name);
+                Assert.NotSame(missionControl, manager.currentMissionControl);
+                Assert.Same(manager.currentMissionControl.rocketLandingPoint, manager.playerRocket.transform.parent);
+                Assert.True(manager.avatar.gameObject.activeSelf);
             }
             finally
             {

@@ -15,10 +15,14 @@ namespace CyneRa.Legacy.OldPlanet
         {
             rocketUpTransform.SetPositionAndRotation(PlanetManager.Instance.currentMissionControl.rocketLandingPoint.position, PlanetManager.Instance.currentMissionControl.rocketLandingPoint.rotation);
             PlanetManager.Instance.playerRocket.StartLaunch();
+            // The loading view goes live once the rocket has taken off and flown its launch.
+            var rocket = PlanetManager.Instance.playerRocket;
+            Invoke(nameof(LoadingCameraLive), rocket.timeToFireThrusters + rocket.timeToLaunch + rocket.launchDuration);
         }
 
         public void LoadingCameraLive()
         {
+            PrepareNextPlanet();
         }
 
         private void PrepareNextPlanet()
