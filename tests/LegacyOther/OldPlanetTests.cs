@@ -130,7 +130,7 @@ namespace Tests.LegacyOther
                 // control with the player's rocket on its pad.
                 const string root = "EditorRoot/PlanetManager/PlanetRoot/";
                 EngineLoop.Frames(60);
-                foreach (var line in new[] { "click " + root + "EditButtonRoot/PlanetEditButton", "mouse 960 540", "down 1", "up 1" })
+                foreach (var line in new[] { "click " + root + "EditButtonRoot/PlanetEditButton", $"mouse {Screen.width / 2} {Screen.height / 2}", "down 1", "up 1" })
                     Tests.LegacySocial.LegacyScenes.Line(line);
                 EngineLoop.Frames(30);
                 Assert.True(manager.uiAddItem.gameObject.activeSelf);

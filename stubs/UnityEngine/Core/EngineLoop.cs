@@ -265,6 +265,8 @@ namespace UnityEngine
             Input.Reset();
             Application.Reset();
             Resources.Reset();
+            // The window's size at a new start (a generator build sets its own).
+            Screen.width = 1920; Screen.height = 1080;
         }
     }
 }
