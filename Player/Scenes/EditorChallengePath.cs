@@ -76,6 +76,52 @@ namespace Player
                 terms.gameObject.AddComponent<BoxCollider>();
         }
 
+        /// <summary>
+        /// The teacher's local assessment of a challenge waiting for it (LocalAssessmentManager): the editor's mark button opens
+        /// its PIN panel, whose button checks the PIN and opens the assessment panel (the challenge's title, reward, brief and
+        /// curriculum, the result and curriculum lists, the feedback field); its button records the assessment.
+        /// </summary>
+        public static void BuildLocalAssessment(Component references)
+        {
+            var managerType = Find("CyneRa.Legacy.LocalAssessmentManager");
+            var manager = managerType != null ? (MonoBehaviour)UnityEngine.Object.FindObjectOfType(managerType) : null;
+            if (manager == null || !(Get(manager, "PasswordPanel") is GameObject pin) || !(Get(manager, "LocalAssessmentPanel") is GameObject panel)) return;
+            void Button(Transform parent, string name, MonoBehaviour target, string method)
+            {
+                var go = MakeUI(name, parent);
+                go.AddComponent<BoxCollider>();
+                go.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+            }
+            ((Component)Get(manager, "PasswordField")).transform.SetParent(pin.transform, false);
+            Button(pin.transform, "SubmitButton", manager, "SubmitPassword");
+            Button(pin.transform, "CancelButton", manager, "Cancel");
+            foreach (var field in new[] { "ChallengeTitle", "TokensText", "DesignBriefText", "CurriculumText" })
+            {
+                var text = (GameObject)Get(manager, field);
+                text.transform.SetParent(panel.transform, false);
+                text.AddComponent<UILabel>();
+                text.SetActive(true);
+            }
+            foreach (var (field, method) in new[] { ("ResultDropdown", "SetCurrentSelection"), ("CurriculumDropdown", "SetCurrentCurriculum") })
+            {
+                var list = (Component)Get(manager, field);
+                list.transform.SetParent(panel.transform, false);
+                ((System.Collections.Generic.List<EventDelegate>)Get(list, "onChange")).Add(new EventDelegate(manager, method));
+            }
+            foreach (var field in new[] { "resultLabel", "feedbackInput", "suggestionWidget", "NormalFeedbackSuggestions", "UAEHopeMarsSuggestions", "UAEMissionBadgeSuggestions" })
+                (Get(manager, field) is GameObject go ? go.transform : ((Component)Get(manager, field)).transform).SetParent(panel.transform, false);
+            // The suggestions under the result: one a result, the list showing the one for the result chosen.
+            foreach (Transform suggestion in (Transform[])Get(manager, "suggestionButtons"))
+                suggestion.SetParent(((GameObject)Get(manager, "NormalFeedbackSuggestions")).transform, false);
+            Button(panel.transform, "SubmitButton", manager, "SubmitAssessment");
+            Button(panel.transform, "CancelButton", manager, "Cancel");
+            if (references != null && Get(references, "challengeMarkButton") is GameObject mark)
+            {
+                mark.AddComponent<BoxCollider>();
+                mark.AddComponent<UIButton>().onClick.Add(new EventDelegate(manager, "ShowAssessmentPanel"));
+            }
+        }
+
         /// <summary>A card with its three links to the next card, each a row of three dots.</summary>
         static GameObject Card(Transform held, string name, string typeName)
         {
@@ -106,6 +152,14 @@ namespace Player
             MakeUI("LockedSprite", locked.transform).AddComponent<UISprite>();
             TrySet(component, "lockedPanel", locked);
             SceneReferences.Fill(component, 1);
+            // A press on the card's picture plays the challenge (as its start button does), on its gallery button shows the challenge's designs.
+            foreach (var (field, method) in new[] { ("iconButton", "TexturePressed"), ("galleryButton", "GalleryButtonPressed") })
+                if (component.GetType().GetMethod(method) != null && Get(component, field) is UnityEngine.Object button)
+                {
+                    var go = button is Component c ? c.gameObject : (GameObject)button;
+                    if (go.GetComponent<BoxCollider>() == null) go.AddComponent<BoxCollider>();
+                    (go.GetComponent<UIButton>() ?? go.AddComponent<UIButton>()).onClick.Add(new EventDelegate((MonoBehaviour)component, method));
+                }
             // The status icon spins while the challenge waits for its assessment.
             try { if (Get(component, "statusIcon") is UISprite icon && icon.GetComponent<TweenRotation>() == null) icon.gameObject.AddComponent<TweenRotation>(); }
             catch (MissingMemberException) { }

@@ -153,7 +153,9 @@ namespace Player
                 if (shapeEditor != null)
                 {
                     TrySet(shapeEditor, "meshCreator", meshCreator);
-                    // The drawer's own buttons (undo, redo and the rest) are the editor scene's.
+                    // The drawer's own buttons (undo, redo and the rest) are the editor scene's: its undo and redo
+                    // buttons its own (not another screen's).
+                    foreach (var field in new[] { "undoButton", "redoButton" }) TrySet(shapeEditor, field, EditorReplayer.StateButton(shapeEditor, field));
                     SceneReferences.Fill(shapeEditor, 1);
                     // Its undo and redo buttons: enabled or disabled by the drawing's history, a click undoing or redoing a step.
                     var stateType = Find("CyneRa.Legacy.MEButton")?.GetNestedType("ButtonState");

@@ -643,6 +643,10 @@ namespace Player
                     kinds.SetValue(entry, k++);
                 }
                 TrySet(notifications, "notificationTypes", kinds);
+                // The in-app notification banner, which opens and closes with its scale tween.
+                var banner = MakeUI("inAppNotificationObject", notifications.transform, false);
+                banner.AddComponent<TweenScale>();
+                TrySet(notifications, "inAppNotificationObject", banner);
             }
 
             // The notifications screen: the list of notification groups and the list of the chosen group's messages.

@@ -276,8 +276,9 @@ namespace Player
                 TrySet(gameBrowser, "templatePanel", templates);
             }
             Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
-            // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene).
-            var challenges = Add(Make("ChallengeManager", root.transform), "CyneRa.Legacy.ChallengeManager");
+            // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene). (Named as
+            // the design loader knows it: a challenge's design comes back to it to be edited.)
+            var challenges = Add(Make("challenge_manager", root.transform), "CyneRa.Legacy.ChallengeManager");
             // The challenge screen: its own NGUI camera, off until the challenge tab shows it.
             var challengeScreen = Make("ChallengeScreen", root.transform, false);
             challengeScreen.AddComponent<Camera>();
@@ -358,6 +359,7 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery" } : new string[0]);
             EditorChallengePath.BuildPathList(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
+            EditorChallengePath.BuildLocalAssessment(references);
             // The editor's undo and redo buttons undo and redo the design's last step.
             if (references != null)
                 foreach (var (button, clickType) in new[] { ("undoButton", "Undo"), ("redoButton", "Redo") })

@@ -42,9 +42,9 @@ public class EventDelegate
         public Type type { get { return mValue != null ? mValue.GetType() : obj != null ? obj.GetType() : typeof(void); } }
     }
 
-    MonoBehaviour mTarget;
-    string mMethodName;
-    Parameter[] mParameters;
+    [SerializeField] MonoBehaviour mTarget;
+    [SerializeField] string mMethodName;
+    [SerializeField] Parameter[] mParameters;
     Callback mCachedCallback;
     public bool oneShot = false;
 

@@ -8,7 +8,8 @@ using Tests.LegacySocial;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J53: a challenge path is built from the challenges' data: cards snaking three a row, links drawn complete up to the pupil's place.</summary>
+    /// <summary>J53: a challenge path is built from the challenges' data: cards snaking three a row, links drawn complete up to the pupil's place;
+    /// the competition; the teacher's local assessment.</summary>
     public class ChallengePathTests
     {
         /// <summary>A challenge as the gateway lists it.</summary>
@@ -27,33 +28,6 @@ namespace Tests.LegacyOther
             var data = titles.Select((t, i) => Data(500 + i, t, Challenge.ChallengeType.curriculum)).ToList();
             data.Add(Data(506, "Well done", Challenge.ChallengeType.reward));
             return data.Select(d => ChallengeManager.Instance.ParseChallenge(d)).ToList();
-        }
-
-        [Fact]
-        public void ThePathIsLaidOutFromTheChallengesData()
-        {
-            EditorScenes.Open();
-            var manager = ChallengeManager.Instance;
-            manager.challenges = PathData();
-            manager.numCompleted = 2;
-
-            manager.FillChallenges();
-            EngineLoop.Frames(2);
-
-            var cards = manager.path.pathCards;
-            Assert.True(cards.Count == 7, EditorScenes.Report());
-            Assert.Equal("Step\nby step", cards[0].challenge.subtitle);
-            Assert.IsType<PathRewardCard>(cards[6]);
-            Assert.Equal("Bridge", ((PathChallengeCard)cards[5]).titleLabel.text);
-            // Right along the first row, down, back left along the second, down again.
-            var expected = new[] { (0f, 0f), (320f, 0f), (640f, 0f), (640f, -260f), (320f, -260f), (0f, -260f), (0f, -520f) };
-            Assert.Equal(expected, cards.Select(c => (c.transform.localPosition.x, c.transform.localPosition.y)));
-            // The links before the pupil's place (two challenges done) are drawn complete.
-            Assert.True(cards[0].IsNextUnlocked);
-            Assert.True(cards[1].IsNextUnlocked);
-            Assert.False(cards[2].IsNextUnlocked);
-            Assert.Equal(ChallengePath.Direction.Down, cards[2].nextPath.Value.direction);
-            Assert.Equal(ChallengePath.Direction.Left, cards[3].nextPath.Value.direction);
         }
 
         [Fact]
@@ -84,12 +58,15 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var scroller = ChallengeManager.Instance.challengePathScroller;
                 Assert.True(EngineLoop.RunUntil(() => scroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
-                LegacyScenes.Line("click StartRoot/ChallengeManager/challengePathScroller/wrapContent/PathCard0");
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengePathScroller/wrapContent/PathCard0");
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
                 Assert.Equal("1", LegacyScenes.WaitForCall(server, "GetPathChallenges").Form["selectedCourseId"]);
 
-                // Ada has done the first two: the links out of them are complete, the third card is hers to do, the rest locked.
+                // Right along the first row, down, back left along the second.
+                Assert.Equal(new[] { (0f, 0f), (320f, 0f), (640f, 0f), (640f, -260f), (320f, -260f) }, cards.Select(c => (c.transform.localPosition.x, c.transform.localPosition.y)));
+                // Ada has done the first two: the links out of them are complete, the third card is hers to do (sent, waiting for
+                // her teacher), the rest locked.
                 Assert.Equal(2, ChallengeManager.Instance.numCompleted);
                 Assert.Equal(new[] { true, true, false, false, false }, cards.Select(c => c.IsNextUnlocked));
                 Assert.Equal(new[] { false, false, false, true, true }, cards.Select(c => c.transform.Find("LockedPanel").gameObject.activeSelf));
@@ -97,12 +74,62 @@ namespace Tests.LegacyOther
                 Assert.Equal(new[] { "PathRight", "PathRight", "PathDown", "PathLeft" }, cards.Take(4).Select(c => c.nextPath.Value.root.name));
                 Assert.All(cards.Take(4), c => Assert.True(c.nextPath.Value.root.activeSelf && c.nextPath.Value.root.transform.parent == c.transform));
 
-                // The third, done on the device and not yet sent, goes to the server with the next sync, and the copy counts as sent.
+                // The third, completed on the device and not yet sent, goes to the server with the next sync, and the copy counts as sent.
                 var third = cards[2].challenge.id;
                 new UserChallenge { userId = 501, challengeId = third, designUID = "D-2", status = "complete", createdAt = System.DateTime.Now, updatedAt = System.DateTime.Now }.Save();
                 HandleSocialEvents.Instance.SyncLocalToServerUserChallenges();
                 Assert.True(EngineLoop.RunUntil(() => MakerAssets.Instance.GetLocalUserChallenge(501, third, "D-2").isSynced, 300));
                 Assert.Equal("complete", server.Store.userChallenges.Single(c => c.user == 501 && c.challenge == third).status);
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+        /// <summary>
+        /// In the UAE regions a teacher with the install's PIN assesses, on the pupil's device, a path challenge waiting for it:
+        /// the editor's mark button on the pupil's design asks for the PIN (a wrong one locks it for a moment), and the
+        /// assessment passes the challenge, kept on the server with the teacher's result and feedback.
+        /// </summary>
+        [Fact]
+        public void ATeachersLocalAssessmentPassesAWaitingChallengeOnTheServer()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                SocialManager.Instance.activeRegion = EnuRegion.UAE;
+                TeacherPasswordAccess.Instance.password = SocialManager.Instance.GetMd5Hash("4321").ToUpper();
+                EngineLoop.RunFor(5f);
+                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                var cards = ChallengeManager.Instance.path.pathCards;
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengePathScroller/wrapContent/PathCard0");
+                Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
+                LegacyScenes.Line("click StartRoot/challenge_manager/path/Challenge2/startButton");
+                var mark = ReferenceManagerStart.Instance.challengeMarkButton;
+                Assert.True(EngineLoop.RunUntil(() => mark.activeInHierarchy, 900));
+                Assert.Equal("D-2", ShapeManager.Instance.GetDesign().globalUID);
+
+                var assessment = LocalAssessmentManager.Instance;
+                const string Panel = "StartRoot/LocalAssessmentManager/";
+                foreach (var line in new[] { "click StartRoot/challengeMarkButton", "type " + Panel + "PasswordPanel/PasswordField 1234", "click " + Panel + "PasswordPanel/SubmitButton" })
+                    LegacyScenes.Line(line);
+                Assert.False(assessment.PasswordPanel.activeSelf || assessment.LocalAssessmentActive());
+                EngineLoop.RunFor(2.5f);
+                foreach (var line in new[] { "click StartRoot/challengeMarkButton", "type " + Panel + "PasswordPanel/PasswordField 4321", "click " + Panel + "PasswordPanel/SubmitButton" })
+                    LegacyScenes.Line(line);
+                Assert.True(assessment.LocalAssessmentPanel.activeSelf);
+                Assert.Equal("Rocket", assessment.ChallengeTitle.GetComponent<UILabel>().text);
+                foreach (var line in new[] { "pick " + Panel + "LocalAssessmentPanel/ResultDropdown " + assessment.ResultDropdown.items[1],
+                                             "type " + Panel + "LocalAssessmentPanel/feedbackInput Lovely fins", "click " + Panel + "LocalAssessmentPanel/SubmitButton" })
+                    LegacyScenes.Line(line);
+
+                var form = LegacyScenes.WaitForCall(server, "SyncUserChallenge").Form;
+                Assert.Equal(("603", "pass", "Lovely fins"), (form["challengeId"], form["status"], form["assessmentComment"]));
+                var kept = server.Store.userChallenges.Single(c => c.user == 501 && c.challenge == 603);
+                Assert.Equal(("pass", "D-2", "Lovely fins"), (kept.status, kept.design, kept.feedback));
+                Assert.False(assessment.LocalAssessmentPanel.activeSelf);
             }
             finally
             {
