@@ -199,6 +199,31 @@ namespace Player
             selectedParent.transform.localPosition = new Vector3(0f, 1f, 0f);
             TrySet(starmap, "selectedPlanetParent", selectedParent.transform);
             TrySet(manager, "missionControlPrefab", prefab);
+
+            // A character to place: a hero body with its animator, its talk button (facing the camera) on its button canvas,
+            // walking the planet as the hero does, on its own.
+            var character = Make("Character", Make("CharacterPrefab", held, false).transform);
+            character.AddComponent<Animator>();
+            var characterBody = character.AddComponent<Rigidbody>();
+            HomeHub.HeroBody(character.transform);
+            var meCharacter = Add(character, "CyneRa.Legacy.MECharacter");
+            var buttonCanvas = Make("ButtonCanvas", character.transform).AddComponent<Canvas>();
+            TrySet(meCharacter, "buttonCanvas", buttonCanvas);
+            var talk = MakeUI("TalkButtonParent", buttonCanvas.transform, false);
+            Add(talk, "CyneRa.Legacy.OldPlanet.FaceCamera");
+            TrySet(meCharacter, "talkButtonParent", talk.transform);
+            TrySet(meCharacter, "talkButton", MakeUI("TalkButton", talk.transform).AddComponent<UnityEngine.UI.Button>());
+            SceneReferences.Fill(meCharacter, 0);
+            var characterGravity = Add(character, "CyneRa.Legacy.OldPlanet.GravityBody");
+            TrySet(characterGravity, "body", characterBody);
+            var walk = Add(character, "CyneRa.Legacy.OldPlanet.PlanetMovement");
+            TrySet(walk, "isNPC", true);
+            TrySet(walk, "gravityBody", characterGravity);
+            TrySet(walk, "anim", character.GetComponent<Animator>());
+            TrySet(walk, "body", characterBody);
+            TrySet(walk, "groundMask", (LayerMask)(1 << GroundLayer));
+            SceneReferences.Fill(walk, 0);
+            TrySet(manager, "characterPrefab", character);
         }
 
         /// <summary>The planet settings: one kind of ground (seven layers from sea blue to snow), of sea, of population (trees), and the stars.</summary>

@@ -9,7 +9,7 @@ namespace Tests.LegacyOther
     // (Inside the namespace, so that it wins over the Tests.Planet namespace.)
     using Planet = CyneRa.Legacy.OldPlanet.Planet;
 
-    /// <summary>J54: a new old planet is made from the challenge browser's button, a mission control placed on it and the rocket flown from its starmap; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
+    /// <summary>J54: a new old planet is made from the challenge browser's button, a mission control placed on it and the rocket flown from its starmap, a new design built on it; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
     public class OldPlanetTests
     {
         static GlobalPlanetSettings Settings()
@@ -157,6 +157,21 @@ namespace Tests.LegacyOther
                 Assert.NotSame(missionControl, manager.currentMissionControl);
                 Assert.Same(manager.currentMissionControl.rocketLandingPoint, manager.playerRocket.transform.parent);
                 Assert.True(manager.avatar.gameObject.activeSelf);
+
+                // The popup's new design: a design display on the ground, whose new design the shape editor opens; back saves it
+                // and returns to the planet, the display kept.
+                foreach (var line in new[] { "click " + root + "EditButtonRoot/PlanetEditButton", $"mouse {Screen.width / 2} {Screen.height / 2}", "down 1", "up 1" })
+                    Tests.LegacySocial.LegacyScenes.Line(line);
+                EngineLoop.Frames(30);
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "UIAddItem/BuildButton");
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "UIAddItem/SubMenu/NewDesignButton");
+                Assert.True(EngineLoop.RunUntil(() => CyneRa.Legacy.ShapeManager.Instance.GetDesign().designType == CyneRa.Legacy.EnuDesignType.Shaper, 120));
+                Assert.Equal(PlanetManager.PlanetState.Designing, manager.planetState);
+                Tests.LegacySocial.LegacyScenes.Line("click Cameras/PopupsCamera/" + CyneRa.Legacy.LoginManager.Instance.backButton.name);
+                Assert.True(EngineLoop.RunUntil(() => manager.planetState == PlanetManager.PlanetState.Editing, 120));
+                Assert.Equal(CyneRa.Legacy.EnuDesignType.Planet, CyneRa.Legacy.ShapeManager.Instance.GetDesign().designType);
+                Assert.Contains(manager.planetMaker.placedItems, item => item.itemData.itemType == ItemType.DesignDisplay);
+                Assert.True(manager.cam.gameObject.activeInHierarchy);
             }
             finally
             {
