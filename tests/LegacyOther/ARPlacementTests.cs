@@ -6,7 +6,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J60: AR placement: without AR the panel says so and its switch asks for the webcam; with AR at hand the set-up wizard waits for a plane, and a tap places the design on it.</summary>
+    /// <summary>J60: AR placement: without AR the panel says so and its switch turns the webcam on and off (a popup when there is none); with AR at hand the set-up wizard waits for a plane, and a tap places the design on it.</summary>
     public class ARPlacementTests
     {
         [Fact]
@@ -31,6 +31,17 @@ namespace Tests.LegacyOther
             EngineLoop.Frames(3);
             Assert.False(ARManager.Instance.isWebcamOn);
             Assert.Equal("No camera", GameObject.Find("PopupInfo").transform.Find("titleLabel").GetComponent<UILabel>().text);
+            // With a camera the switch shows its feed behind the design (the QR scanner's camera), and turns it off again.
+            var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ar-feed-" + System.Guid.NewGuid().ToString("N") + ".png");
+            System.IO.File.WriteAllBytes(picture, new Texture2D(4, 4).EncodeToPNG());
+            Player.Commands.Run("file " + picture);
+            Player.Commands.Run("click StartRoot/arPanel/activeToggle");
+            EngineLoop.Frames(3);
+            Assert.True(ARManager.Instance.isWebcamOn);
+            Player.Commands.Run("click StartRoot/arPanel/activeToggle");
+            EngineLoop.Frames(3);
+            Assert.False(ARManager.Instance.isWebcamOn);
+            System.IO.File.Delete(picture);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
