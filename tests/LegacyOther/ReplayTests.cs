@@ -93,14 +93,22 @@ namespace Tests.LegacyOther
             Assert.Single(scores.replayerMatchScoreDict);
             Assert.Equal(2, replay.CurrentStep);
 
-            // The try-again panel's button takes the wrong shape back; the right one ends the lesson with its score and reveal.
+            // The try-again panel's button takes the wrong shape back; the undo button then asked for takes the learner back a
+            // step (the replay with it); the right shapes end the lesson with its score and reveal.
             Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/tryAgainInfoPanel/CloseButton");
             EngineLoop.RunFor(2f);
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.RunFor(1f);
+            Assert.Equal(1, replay.CurrentStep);
+            Assert.Empty(replay.shapeLinks);
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), EditorScenes.ShippedCube);
+            Assert.True(EngineLoop.RunUntil(() => replay.CurrentStep == 2, 240), EditorScenes.Report());
+            EngineLoop.RunFor(1f);
             ShapeManager.Instance.AddAndSelectShape(new Vector3(20, 0, 0), EditorScenes.ShippedCube);
             Assert.True(EngineLoop.RunUntil(() => !replay.LearnModeInProgress(), 600), EditorScenes.Report());
             Assert.Equal(2, scores.replayerMatchScoreDict.Count);
             EngineLoop.RunFor(3f);
-            Assert.True(replay.ReplayerUIManager.GetFinishUI().completeUI.gameObject.activeInHierarchy, EditorScenes.Report());
+            Assert.True(replay.ReplayerUIManager.GetFinishUI().completeUI.rootPanel.activeSelf, EditorScenes.Report());
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 

@@ -1106,6 +1106,8 @@ namespace CyneRa.Legacy
 			}
 			undoStates.Remove(tempUndoStep);
 			RaiseDesignModified();
+			// In a lesson, a learner's undo of a matched step takes the replay back with it (and drops the links it leaves stale).
+			if (ReplayManager.Instance != null && ReplayManager.Instance.LearnModeInProgress()) (action as ShaperReplayAction)?.PostValidateUndoActionForReplayer();
 
 			return tempUndoStep;
 		}
