@@ -293,7 +293,7 @@ namespace DataModel
         [ProtoEnum] MARK_L3_RIGHT = 116, [ProtoEnum] SemiCone = 116, [ProtoEnum] TableLeg = 116,
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero editor's
-        // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/Sound names are its slots 100-116 (it indexes its tabs by value - 100);
+        // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
         // its slot loops run from HeroHair to Sound, or from armLeft up to background.
         [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 112, [ProtoEnum] AVATAR_BASE = 120,
         [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
@@ -341,7 +341,7 @@ namespace DataModel
         [ProtoEnum] costume = 239, [ProtoEnum] cpet1 = 240, [ProtoEnum] eyes = 241,
         [ProtoEnum] generated = Sketch, [ProtoEnum] glasses1 = 243, [ProtoEnum] hair = 244,
         [ProtoEnum] hat2 = 245, [ProtoEnum] head = 246, [ProtoEnum] headTexture = 247,
-        [ProtoEnum] leftHand = 248, [ProtoEnum] mtCostume = 249, [ProtoEnum] mtHand = 250,
+        [ProtoEnum] leftHand = 248, [ProtoEnum] mtCostume = COSTUME, [ProtoEnum] mtHand = COSTUME_HAND,
         [ProtoEnum] randomizedHairColor = 251, [ProtoEnum] rightHand = 252, [ProtoEnum] shape = Spline,
         [ProtoEnum] shapes = 254, [ProtoEnum] svg = Spline,
     }

@@ -19,19 +19,15 @@ namespace AppServer
             {
                 case "AppOpen":
                 case "Ping":
-                case "AppGetMECharacters":
                     return Result(1);
+                case "AppGetMECharacters":
+                    return Characters();
                 case "GetInitialHeroMeshUids":
                     return new JsonObject { ["result"] = 1, ["uids"] = new JsonArray(Store.heroMeshes.Where(m => m.initial).Select(m => (JsonNode)new JsonObject { ["uid"] = m.uid }).ToArray()) };
                 case "GetHeroSlotMeshes":
                     {
                         // The slot's parts as mesh rows (no rows: no meshesFound, as for an empty slot).
-                        var slot = Store.heroMeshes.Where(m => m.type == r.Int("meshType")).Select(m => (JsonNode)new JsonObject
-                        {
-                            ["MeshUID"] = m.uid, ["DisplayName"] = m.name, ["description"] = "", ["type"] = m.type.ToString(), ["OwnerUID"] = m.owner.ToString(),
-                            ["IsPublic"] = "t", ["UseCount"] = "0", ["source_link"] = "", ["unlocked"] = "t", ["design_uid"] = m.design, ["cost"] = m.cost.ToString(),
-                            ["original_cost"] = m.originalCost.ToString(), ["ModificationDate"] = "2024-01-01 00:00:00",
-                        }).ToArray();
+                        var slot = Store.heroMeshes.Where(m => m.type == r.Int("meshType")).Select(m => (JsonNode)HeroMeshRow(m)).ToArray();
                         var reply = new JsonObject { ["result"] = 1, ["meshType"] = r["meshType"] };
                         if (slot.Length > 0) reply["meshesFound"] = new JsonObject { ["meshes"] = new JsonArray(slot) };
                         return reply;

@@ -92,6 +92,9 @@ namespace AppServer
     /// <summary>A hero part a maker made from one of their designs: its slot (a mesh type), the design, its price and maker.</summary>
     public class HeroMesh { public string uid, name, design = ""; public int type, cost, originalCost, owner = -1; public bool initial = true; }
 
+    /// <summary>A character of the app's own (its scenes show it by its user id): its name, its hero design, the hero meshes it wears and when its look last changed.</summary>
+    public class Character { public int id; public string name, hero, updated; public List<string> parts = new List<string>(); }
+
     /// <summary>
     /// A mesh a maker uploaded (AddMesh): its data as the app's serializer writes it (base64), kept under its id; its icons are the
     /// files "meshes/{uid}.png" and "meshes/{uid}_large.png"; creatorStore once it is put in the creators' store (AddCCMesh).
@@ -120,6 +123,7 @@ namespace AppServer
         public List<News> news = new List<News>();
         public List<TodoTask> tasks = new List<TodoTask>();
         public List<HeroMesh> heroMeshes = new List<HeroMesh>();
+        public List<Character> characters = new List<Character>();
         public List<StoredMesh> meshes = new List<StoredMesh>();
         public List<ChallengePath> challengePaths = new List<ChallengePath>();
         public List<UserChallenge> userChallenges = new List<UserChallenge>();

@@ -100,8 +100,9 @@ namespace Tests.LegacyOther
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
             /// <summary>
-        /// A stored user opens the hero from the profile's hero button, leaves the editor, logs out and in again: the hero
-        /// opens again with its hair slot's parts (the hero editor's slot names are its slots 100-116).
+        /// A stored user opens the hero from the profile's hero button, puts on a costume and sees it priced, leaves the editor,
+        /// logs out and in again: the hero opens again with its hair slot's parts (the hero editor's slot names are its slots
+        /// 100-116).
         /// </summary>
         [Fact]
         public void AfterALogoutTheSameUsersHeroOpensAgain()
@@ -125,16 +126,31 @@ namespace Tests.LegacyOther
                         LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput alan");
                         LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput alan-pw");
                         Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && HomeMenu.Instance.meTab.gameObject.activeInHierarchy, 900));
+                        // (The saved hero's costume has loaded.)
+                        Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.loadingParts.Count == 0, 300), string.Join("\n", errors));
                         EngineLoop.Frames(30);
                     }
                     Player.Commands.Run("click SocialManagers/UserSettings/buttonHero");
                     Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300), string.Join("\n", errors));
                     Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 2, 300), string.Join("\n", errors));
+                    if (login == 0)
+                    {
+                        // A costume of the server's with its own texture (a custom costume) goes on, and the price table counts it.
+                        Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/CostumeTab");
+                        Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.COSTUME]?.Count == 1, 300));
+                        EngineLoop.Frames(5);
+                        Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/PartButton1");
+                        Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.displayedParts[7] != null, 300), string.Join("\n", errors));
+                        Player.Commands.Run("click StartRoot/HeroEditor/PriceDetailButton");
+                        Assert.StartsWith("Costume", HeroEditor.Instance.minimumPriceDetailPartsLabel.text);
+                        Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
+                    }
                     Player.Commands.Run("click Cameras/PopupsCamera/backButton");
                     Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 300));
                     EngineLoop.Frames(30);
                 }
-                Assert.DoesNotContain(errors, e => e.Contains("KeyNotFound") || e.Contains("IndexOutOfRange"));
+                // (The second login loads the saved hero while the login screen hides the editor hero.)
+                Assert.DoesNotContain(errors, e => e.Contains("KeyNotFound") || e.Contains("IndexOutOfRange") || e.Contains("NullReference"));
             }
             finally
             {

@@ -543,7 +543,7 @@ namespace CyneRa.Legacy
                 bool texture = false;
                 // A costume only counts as worn if some material has a texture. Otherwise the
                 // previous value reported for undo is "clear".
-                foreach (Material mat in heroToUse.GetComponentInChildren<Renderer>().materials)
+                foreach (Material mat in heroToUse.GetComponentInChildren<Renderer>(true).materials)
                 {
                     if(mat.mainTexture != null)
                     {
@@ -552,7 +552,7 @@ namespace CyneRa.Legacy
                 }
                 if (texture)
                 {
-                    name = heroToUse.GetComponentInChildren<Renderer>().gameObject.name;
+                    name = heroToUse.GetComponentInChildren<Renderer>(true).gameObject.name;
                     if (isInEditor)
                     {
                         RemoveFromDataModel(MeshType.CostumeSelect);

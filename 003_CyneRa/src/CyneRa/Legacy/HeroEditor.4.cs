@@ -24,15 +24,15 @@ namespace CyneRa.Legacy {
 			var result = string.Empty;
 			// In the editor the editor hero shares _heroMat and its own renderer; any other hero
 			// is dressed through its first child renderer.
-			var material = (!isInEditor || !isEditorHero) ? heroToUse.GetComponentInChildren<Renderer>().material : _heroMat;
-			var renderer = (!isInEditor || !isEditorHero) ? heroToUse.GetComponentInChildren<Renderer>() : ReferenceManagerSplash.Instance.editorHero.GetComponentInChildren<Renderer>();
+			var material = (!isInEditor || !isEditorHero) ? heroToUse.GetComponentInChildren<Renderer>(true).material : _heroMat;
+			var renderer = (!isInEditor || !isEditorHero) ? heroToUse.GetComponentInChildren<Renderer>(true) : ReferenceManagerSplash.Instance.editorHero.GetComponentInChildren<Renderer>(true);
 			if (isEditorHero)
 			{
 				// A main texture, or more than one material, is taken to mean a costume is already
 				// on, so it is torn down before the new one goes on.
-				if (material.mainTexture != null || heroToUse.GetComponentInChildren<Renderer>().materials.Length > 1)
+				if (material.mainTexture != null || heroToUse.GetComponentInChildren<Renderer>(true).materials.Length > 1)
 				{
-					result = heroToUse.GetComponentInChildren<Renderer>().gameObject.name;
+					result = heroToUse.GetComponentInChildren<Renderer>(true).gameObject.name;
 					// Index 7 of displayedParts holds the costume's design display;
 					// OnCostumeLoaded reads the same index.
 					var num = 7;
@@ -568,7 +568,7 @@ namespace CyneRa.Legacy {
 			}
 			if (meshType == MeshType.COSTUME)
 			{
-				return heroToUse.GetComponentInChildren<Renderer>().transform;
+				return heroToUse.GetComponentInChildren<Renderer>(true).transform;
 			}
 			if (meshType == MeshType.COSTUME_HEAD)
 			{
@@ -600,7 +600,7 @@ namespace CyneRa.Legacy {
 			}
 			if (meshType == MeshType.BG)
 			{
-				return heroToUse.GetComponentInChildren<Renderer>().transform;
+				return heroToUse.GetComponentInChildren<Renderer>(true).transform;
 			}
 			return null;
 		}

@@ -213,7 +213,7 @@ namespace CyneRa.Legacy
                         string partFileName = data.meshType == DataModel.MeshType.mtHand ? "hand" : data.meshType.ToString().Substring(4).ToLower();
                         HeroEditor.Instance.loadingParts.Remove(partFileName + data.uniqueID);
 
-                        hero.GetComponentInChildren<Renderer>().material.mainTexture = tex;
+                        hero.GetComponentInChildren<Renderer>(true).material.mainTexture = tex;
 
                         hero.PartLoaded(data.uniqueID);
 

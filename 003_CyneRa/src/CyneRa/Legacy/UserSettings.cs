@@ -2070,6 +2070,9 @@ namespace CyneRa.Legacy
                     }
                     else
                     {
+                        // The reply saves the design, which reads the editor's ShapeManager: wait for the editor scene, as a new hero does below.
+                        while (ShapeManager.Instance == null)
+                            yield return null;
                         yield return StartCoroutine(SocialManager.Instance.PreviewDesign(heroDesign.globalUID, DateTime.MaxValue, HandleSocialEvents.Instance.gameObject));
 
                         // Waits for PreviewDesign's reply to fill heroData. If it never arrives,
