@@ -65,6 +65,9 @@ namespace Tests.LegacyOther
             Lines("click StartRoot/tabButtonParent/PlayButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
             Assert.True(maze.needStartHint.activeSelf);
+            // The server's answers to the new maze's saving come first (in real time, as the Player's waits let them).
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return clock.ElapsedMilliseconds > 1500; }, 100000);
 
             // The start, a jump and the finish put side by side on the floor with their buttons (each on a block of its own).
             var volume = World.Instance.modifyTerrain.voxelObject;
