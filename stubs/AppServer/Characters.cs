@@ -60,7 +60,10 @@ namespace AppServer
                     ["MECharacterDataUrl"] = path,
                 });
             }
-            return new JsonObject { ["result"] = 1, ["me_characters"] = rows };
+            // (No characters: no list, as the app reads a list as rows.)
+            var reply = new JsonObject { ["result"] = 1 };
+            if (rows.Count > 0) reply["me_characters"] = rows;
+            return reply;
         }
     }
 }
