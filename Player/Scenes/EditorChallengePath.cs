@@ -86,15 +86,9 @@ namespace Player
             var managerType = Find("CyneRa.Legacy.LocalAssessmentManager");
             var manager = managerType != null ? (MonoBehaviour)UnityEngine.Object.FindObjectOfType(managerType) : null;
             if (manager == null || !(Get(manager, "PasswordPanel") is GameObject pin) || !(Get(manager, "LocalAssessmentPanel") is GameObject panel)) return;
-            void Button(Transform parent, string name, MonoBehaviour target, string method)
-            {
-                var go = MakeUI(name, parent);
-                go.AddComponent<BoxCollider>();
-                go.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
-            }
             ((Component)Get(manager, "PasswordField")).transform.SetParent(pin.transform, false);
-            Button(pin.transform, "SubmitButton", manager, "SubmitPassword");
-            Button(pin.transform, "CancelButton", manager, "Cancel");
+            Button("SubmitButton", pin.transform, manager, "SubmitPassword");
+            Button("CancelButton", pin.transform, manager, "Cancel");
             foreach (var field in new[] { "ChallengeTitle", "TokensText", "DesignBriefText", "CurriculumText" })
             {
                 var text = (GameObject)Get(manager, field);
@@ -113,8 +107,8 @@ namespace Player
             // The suggestions under the result: one a result, the list showing the one for the result chosen.
             foreach (Transform suggestion in (Transform[])Get(manager, "suggestionButtons"))
                 suggestion.SetParent(((GameObject)Get(manager, "NormalFeedbackSuggestions")).transform, false);
-            Button(panel.transform, "SubmitButton", manager, "SubmitAssessment");
-            Button(panel.transform, "CancelButton", manager, "Cancel");
+            Button("SubmitButton", panel.transform, manager, "SubmitAssessment");
+            Button("CancelButton", panel.transform, manager, "Cancel");
             if (references != null && Get(references, "challengeMarkButton") is GameObject mark)
             {
                 mark.AddComponent<BoxCollider>();
