@@ -126,21 +126,24 @@ namespace Player
                 return;
             }
             // NGUI: UICamera presses, releases and clicks the object under the pointer (a UIButton runs its onClick delegates).
-            if (go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null
-                                                         || c.GetType().GetMethod("OnPress", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null) != null))
+            if (Handles(go, "OnClick") || Handles(go, "OnPress", typeof(bool)))
             {
                 try { UICamera.Click(go); }
                 catch (Exception e) { Debug.LogException(e); } // as UICamera's event loop does: logged, the frame goes on
                 return;
             }
             // A collider's own mouse handler, which Unity sends to the object whose collider is under the pressed pointer.
-            if (go.GetComponent<Collider>() != null && go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null))
+            if (go.GetComponent<Collider>() != null && Handles(go, "OnMouseDown"))
             {
                 go.SendMessage("OnMouseDown");
                 return;
             }
             Console.WriteLine("[Player] nothing at " + path + " takes a click");
         }
+
+        /// <summary>Whether a script on the object has the message method, public or not, as SendMessage finds it.</summary>
+        static bool Handles(GameObject go, string message, params System.Type[] parameters) =>
+            go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, parameters, null) != null);
 
         /// <summary>Chooses an item of a drop-down list (NGUI popup list, UI or TextMesh Pro dropdown) by its text, as a user picking it.</summary>
         public static void Pick(string path, string item)
