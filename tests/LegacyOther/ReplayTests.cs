@@ -101,6 +101,11 @@ namespace Tests.LegacyOther
             EngineLoop.RunFor(1f);
             Assert.Equal(1, replay.CurrentStep);
             Assert.Empty(replay.shapeLinks);
+            // Its redo counts as the learner's step again; with no shape selected it matches nothing, and the lesson takes it back.
+            Player.Commands.Run("click StartRoot/redoButton");
+            EngineLoop.RunFor(3f);
+            Assert.Equal(0, Shown(ShapeManager.Instance.shapeCanvas));
+            Assert.Equal(1, replay.CurrentStep);
             ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), EditorScenes.ShippedCube);
             Assert.True(EngineLoop.RunUntil(() => replay.CurrentStep == 2, 240), EditorScenes.Report());
             EngineLoop.RunFor(1f);

@@ -1147,6 +1147,8 @@ namespace CyneRa.Legacy
 			}
 			redoStates.Remove(tempRedoStep);
 			RaiseDesignModified();
+			// In a lesson, a learner's redo counts as the step made again (the replayer's own redos do not).
+			if (ReplayManager.Instance != null && ReplayManager.Instance.LearnModeInProgress() && this != ReplayManager.Instance.ReplayerShapeCanvas) (action as ShaperReplayAction)?.PostValidateRedoActionForReplayer();
 
 			return tempRedoStep;
 		}
