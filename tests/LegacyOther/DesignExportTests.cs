@@ -118,6 +118,17 @@ namespace Tests.LegacyOther
             Assert.Equal(2, json.Split("\"POSITION\"").Length - 1);
         }
 
+        [Fact]
+        public void AnEmptyDesignGetsTheShippedWarningProduct()
+        {
+            EditorScenes.Open();
+            var design = EditorScenes.NewDesign();
+            var zip = Generate(design, EnuProductType.Obj, "EmptyDesignWarning.zip");
+
+            // The warning's OBJ folder, shipped in the streaming assets, zipped and uploaded in place of the design's.
+            Assert.Contains("EmptyDesignWarning.obj", new ICSharpCode.SharpZipLib.Zip.ZipFile(zip).Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name));
+        }
+
         [Theory]
         [InlineData(EnuProductType.Obj)]
         [InlineData(EnuProductType.STLFile)]

@@ -255,6 +255,7 @@ namespace UnityEngine
                 var roots = SceneManagement.SceneManager.AllRoots().ToList();
                 var assets = ScriptableObject.Live.ToList();
                 if (roots.Count == 0 && assets.Count == 0) break;
+                Lifecycle.DisableAll(roots);
                 foreach (var root in roots) root.DestroyNow();
                 foreach (var so in assets) so.DestroyNow();
             }

@@ -146,6 +146,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The scenes' end (a start again): every behaviour under the roots has its OnDisable before any is destroyed, as in Unity.</summary>
+        internal static void DisableAll(IEnumerable<GameObject> roots)
+        {
+            var all = new List<GameObject>();
+            foreach (var root in roots) Collect(root, all);
+            foreach (var g in all)
+                foreach (var mb in g.ComponentList.OfType<MonoBehaviour>().ToList()) Disable(mb);
+        }
+
         static void Collect(GameObject go, List<GameObject> all)
         {
             all.Add(go);
