@@ -104,9 +104,33 @@ namespace Player
             }
             foreach (var field in new[] { "resultLabel", "feedbackInput", "suggestionWidget", "NormalFeedbackSuggestions", "UAEHopeMarsSuggestions", "UAEMissionBadgeSuggestions" })
                 (Get(manager, field) is GameObject go ? go.transform : ((Component)Get(manager, field)).transform).SetParent(panel.transform, false);
-            // The suggestions under the result: one a result, the list showing the one for the result chosen.
+            // The suggestions under the result: one a result, the list showing the one for the result chosen; a press puts its
+            // label's text in the feedback field (the texts are the scene file's, not in the build: the labels stay blank).
             foreach (Transform suggestion in (Transform[])Get(manager, "suggestionButtons"))
+            {
                 suggestion.SetParent(((GameObject)Get(manager, "NormalFeedbackSuggestions")).transform, false);
+                suggestion.gameObject.AddComponent<BoxCollider>();
+                var fill = new EventDelegate(manager, "FillFromSuggestion");
+                fill.parameters[0].value = MakeUI("Label", suggestion).AddComponent<UILabel>();
+                suggestion.gameObject.AddComponent<UIButton>().onClick.Add(fill);
+            }
+            // The two UAE challenges' lists: a criterion (blank, as above) with its pass and fail buttons, each adding the
+            // criterion and its button's word to the feedback.
+            foreach (var field in new[] { "UAEHopeMarsSuggestions", "UAEMissionBadgeSuggestions" })
+            {
+                var list = ((GameObject)Get(manager, field)).transform;
+                var criterion = MakeUI("Suggestion", list).AddComponent<UILabel>();
+                foreach (var verdict in new[] { "Pass", "Fail" })
+                {
+                    var button = Button(verdict + "Button", list, null, null);
+                    var word = MakeUI("Label", button.transform).AddComponent<UILabel>();
+                    word.text = verdict;
+                    var add = new EventDelegate(manager, "AddFromSuggestion");
+                    add.parameters[0].value = criterion;
+                    add.parameters[1].value = word;
+                    button.GetComponent<UIButton>().onClick.Add(add);
+                }
+            }
             Button("SubmitButton", panel.transform, manager, "SubmitAssessment");
             Button("CancelButton", panel.transform, manager, "Cancel");
             if (references != null && Get(references, "challengeMarkButton") is GameObject mark)

@@ -121,8 +121,12 @@ namespace Tests.LegacyOther
                     LegacyScenes.Line(line);
                 Assert.True(assessment.LocalAssessmentPanel.activeSelf);
                 Assert.Equal("Rocket", assessment.ChallengeTitle.GetComponent<UILabel>().text);
+                // The result's suggestion (the one shown for it) puts its text in the feedback field.
                 foreach (var line in new[] { "pick " + Panel + "LocalAssessmentPanel/ResultDropdown " + assessment.ResultDropdown.items[1],
-                                             "type " + Panel + "LocalAssessmentPanel/feedbackInput Lovely fins", "click " + Panel + "LocalAssessmentPanel/SubmitButton" })
+                                             "type " + Panel + "LocalAssessmentPanel/feedbackInput Nice", "click " + Panel + "LocalAssessmentPanel/NormalFeedbackSuggestions/suggestionButtons1" })
+                    LegacyScenes.Line(line);
+                Assert.Equal(assessment.suggestionButtons[1].GetComponentInChildren<UILabel>().text, assessment.feedbackInput.value);
+                foreach (var line in new[] { "type " + Panel + "LocalAssessmentPanel/feedbackInput Lovely fins", "click " + Panel + "LocalAssessmentPanel/SubmitButton" })
                     LegacyScenes.Line(line);
 
                 var form = LegacyScenes.WaitForCall(server, "SyncUserChallenge").Form;
