@@ -55,8 +55,9 @@ namespace Player
                 TrySet(missionMaker, "generatesDialogue", true);
                 TrySet(missionMaker, "dialogueFileName", "MissionMaker");
                 TrySet(missionMaker, "username", "Mission Maker");
-                // He is a maker of the app's own (a user id; none in the stand-in's store, so he keeps a plain look).
+                // He is a character of the app's own, by his user id (the server's characters give his look, from the character cache).
                 TrySet(missionMaker, "loadType", Enum.Parse(characterType.GetNestedType("LoadType"), "UserId"));
+                TrySet(missionMaker, "userId", 600);
                 var engage = Make("PlayerEngage", maker.transform).transform;
                 engage.localPosition = new Vector3(0f, 0f, 20f);
                 TrySet(missionMaker, "playerEngageTransform", engage);

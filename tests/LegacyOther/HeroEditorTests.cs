@@ -112,6 +112,8 @@ namespace Tests.LegacyOther
             {
                 errors.Clear();
                 LegacyScenes.LoginOnline("alan", "alan-pw");
+                // The server's characters are cached at login (GetHeroDesignCache): the mission maker's hero design, its two parts.
+                Assert.True(EngineLoop.RunUntil(() => MakerAssets.Instance.GetCachedDesign("MM-1", System.DateTime.MinValue)?.heroData.parts.Count == 2, 300));
                 Application.logMessageReceived += Collect;
                 for (int login = 0; login < 2; login++)
                 {
