@@ -134,9 +134,17 @@ namespace Tests.LegacyOther
                     }
                     Player.Commands.Run("click SocialManagers/UserSettings/buttonHero");
                     Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300), string.Join("\n", errors));
-                    Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 2, 300), string.Join("\n", errors));
+                    Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 3, 300), string.Join("\n", errors));
                     if (login == 0)
                     {
+                        // The app's own hair (no maker's) goes on and takes a hair colour preset.
+                        Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
+                        EngineLoop.Frames(5);
+                        var plain = HeroEditor.Instance.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == PlainHair);
+                        Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/" + plain.name);
+                        Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.GetPartInSlot(MeshType.HeroHair)?.meshUid == PlainHair && HeroEditor.Instance.loadingParts.Count == 0, 300), string.Join("\n", errors));
+                        Player.Commands.Run("click StartRoot/HeroEditor/Preset (2)");
+                        Assert.Equal(HeroEditor.Instance.hairColours[2], ReferenceManagerSplash.Instance.editorHero.hairColour);
                         // A costume of the server's with its own texture (a custom costume) goes on, and the price table counts it.
                         Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/CostumeTab");
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.COSTUME]?.Count == 1, 300));
@@ -144,7 +152,7 @@ namespace Tests.LegacyOther
                         Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/PartButton1");
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.displayedParts[7] != null, 300), string.Join("\n", errors));
                         Player.Commands.Run("click StartRoot/HeroEditor/PriceDetailButton");
-                        Assert.StartsWith("Costume", HeroEditor.Instance.minimumPriceDetailPartsLabel.text);
+                        Assert.StartsWith("Hair\nCostume", HeroEditor.Instance.minimumPriceDetailPartsLabel.text);
                         Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
                     }
                     Player.Commands.Run("click Cameras/PopupsCamera/backButton");
@@ -161,6 +169,7 @@ namespace Tests.LegacyOther
             }
         }
 
+        const string PlainHair = "5b2e7f40-0c1d-4e3a-9b8c-7d6e5f4a3b21";
         static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
         static void Collect(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) errors.Add(condition); }
     }
