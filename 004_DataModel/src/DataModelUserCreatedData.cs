@@ -194,8 +194,11 @@ namespace DataModel
         [ProtoEnum] CheckPoint = Checkpoint, [ProtoEnum] GameKitDesignDisplay = DesignDisplay, [ProtoEnum] GameKitCameraPosition = CameraPosition,
         [ProtoEnum] GameKitCameraTargetPosition = CameraTarget, [ProtoEnum] GameKitQuiz = Quiz, [ProtoEnum] GameKitTimer = Timer,
         [ProtoEnum] PortalBlock = Portal,
+        // The old planet's names: its character is the person (its planet game places the person as 17 and finds its first
+        // avatar by it); a design chosen for it is placed as a design display (with its uid, then its on-load event run).
+        [ProtoEnum] Character = Person, [ProtoEnum] custom = DesignDisplay,
         // Names the 003 code uses that the serializer does not map: saving one throws.
-        [ProtoEnum] CameraLook = 26, [ProtoEnum] CameraMovement = 27, [ProtoEnum] Character = 28,
+        [ProtoEnum] CameraLook = 26, [ProtoEnum] CameraMovement = 27,
         [ProtoEnum] ContextSensitive = 30, [ProtoEnum] Design = 31,
         [ProtoEnum] EndMarker = 33,
         [ProtoEnum] GameKitObject = 40,
@@ -204,7 +207,6 @@ namespace DataModel
         [ProtoEnum] Quizzes = 47, [ProtoEnum] SW_TOWER = 48, [ProtoEnum] SW_TREE = 49,
         [ProtoEnum] SW_WALL = 50, [ProtoEnum] SpawnJump = 52,
         [ProtoEnum] StartMarker = 54,
-        [ProtoEnum] custom = 56,
     }
 
 

@@ -46,6 +46,8 @@ namespace Player
             TrySet(movement, "body", body);
             TrySet(movement, "cam", camera);
             TrySet(movement, "groundMask", (LayerMask)(1 << GroundLayer));
+            // It walks around the planets' parent (the characters take it on waking).
+            TrySet(movement, "planetTransform", planets);
             TrySet(manager, "avatarMovement", movement);
 
             // The planet game the game maker plays while a planet is made.
@@ -54,6 +56,11 @@ namespace Player
             // Its avatar is the planet's hero.
             TrySet(maker, "avatar", hero);
             TrySet(manager, "planetMaker", maker);
+            // The commands its items' scripts name: a design display's design, a character's words and animation.
+            var commands = (System.Collections.IDictionary)Activator.CreateInstance(Find("CyneRa.Legacy.CommandDictionary"));
+            foreach (var (command, type) in new[] { ("Display Design", "CommandDisplayDesign"), ("Say On Press", "CommandSayOnPress"), ("Play Animation", "CommandPlayAnimation") })
+                commands[command] = ScriptableObject.CreateInstance(Find("CyneRa.Legacy.MiniGameKit." + type));
+            TrySet(maker, "commandDictionary", commands);
             // The planet's name field: an edit saves the planet under its new name.
             var nameInput = MakeUI("PlanetNameInput", planetRoot.transform).AddComponent<TMPro.TMP_InputField>();
             var rename = maker.GetType().GetMethod("UpdatePlanetName");
@@ -150,6 +157,59 @@ namespace Player
                 MakeUI(item + "Button", parent).AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() => select.Invoke(addItem, new object[] { item }));
             TrySet(manager, "uiAddItem", addItem);
 
+            // The selected item's panel: its header's icon for each kind of item placed (a title, two circle colours) and the
+            // state buttons (a title, a description, a colour bar) it lists under their parent.
+            var playPanel = Add(MakeUI("PlayPanel", planetRoot), "CyneRa.Legacy.OldPlanet.PlayPanel");
+            var iconType = playPanel.GetType().GetNestedType("SelectedIconType");
+            var icons = new System.Collections.Generic.List<object>();
+            foreach (var (kind, title) in new[] { (DataModel.ItemType.Character, "Character"), (DataModel.ItemType.DesignDisplay, "Design"), (DataModel.ItemType.MissionControl, "Mission Control") })
+            {
+                var entry = Activator.CreateInstance(iconType);
+                Set(entry, "itemType", kind);
+                Set(entry, "title", title);
+                Set(entry, "circleColours", new[] { Color.white, Color.green });
+                Set(entry, "iconImage", icon);
+                icons.Add(entry);
+            }
+            TrySet(playPanel, "selectedIconTypes", icons);
+            TrySet(playPanel, "stateParent", MakeUI("States", playPanel.transform).AddComponent<UnityEngine.UI.GridLayoutGroup>());
+            var state = Add(MakeUI("StateButton", MakeUI("StatePrefab", held, false).transform), "CyneRa.Legacy.OldPlanet.StateButton");
+            state.gameObject.AddComponent<UnityEngine.UI.Button>();
+            TrySet(state, "titleText", MakeUI("Title", state.transform).AddComponent<TMPro.TextMeshProUGUI>());
+            TrySet(state, "descriptionText", MakeUI("Description", state.transform).AddComponent<TMPro.TextMeshProUGUI>());
+            TrySet(state, "titleBar", MakeUI("TitleBar", state.transform).AddComponent<UnityEngine.UI.Image>());
+            TrySet(playPanel, "statePrefab", state.gameObject);
+            SceneReferences.Fill(playPanel, 1);
+            TrySet(manager, "playPanel", playPanel);
+            // The selected item's buttons: back to the planet.
+            var selectedButtons = MakeUI("SelectedItemButtons", planetRoot, false);
+            MakeUI("BackButton", selectedButtons.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(manager, "DeselectItemObject");
+            TrySet(manager, "selectedItemButtonRoot", selectedButtons);
+
+            // The design browser its choose-design opens (the design manager loads it from the resources): a search field, a
+            // close button and the scroll panel, whose list (its wrap content) has eight rows, each a design's title and picture.
+            var browser = MakeUI("DesignBrowser", Make("DesignBrowserPrefab", held, false).transform);
+            var scrollPanel = MakeUI("scrollPanel", browser.transform);
+            scrollPanel.AddComponent<UIPanel>();
+            var list = MakeUI("List", scrollPanel.transform);
+            var wrap = list.AddComponent<UIWrapContent>();
+            for (int i = 0; i < 8; i++)
+            {
+                var row = Add(Button("Design" + i, list.transform, null, null), "CyneRa.Legacy.DesignScrollItemDisplay");
+                TrySet(row, "titleLabel", MakeUI("Title", row.transform).AddComponent<UILabel>());
+                TrySet(row, "snapshotTexture", MakeUI("Snapshot", row.transform).AddComponent<UITexture>());
+                TrySet(row, "loadingIndicator", MakeUI("Loading", row.transform, false));
+            }
+            var designs = Add(list, "CyneRa.Legacy.InfiniteScrollDesigns");
+            TrySet(designs, "wrapContent", wrap);
+            TrySet(designs, "scrollView", scrollPanel.AddComponent<UIScrollView>());
+            TrySet(designs, "searchInput", MakeInput("SearchInput", browser.transform, designs, null, "SearchSubmit"));
+            TrySet(designs, "searchClearButton", Button("SearchClearButton", browser.transform, null, null).GetComponent<UIButton>());
+            TrySet(designs, "root", browser);
+            foreach (var field in new[] { "loadingIndicator", "noResultsObject", "offlineIndicator" }) TrySet(designs, field, MakeUI(field, browser.transform, false));
+            Button("CloseButton", browser.transform, designs, "Close");
+            Resources.Register("Prefabs/DesignBrowser", browser);
+
             // The player's rocket, which lands on the mission control and flies between planets.
             var rocket = Add(Make("PlayerRocket", planetRoot), "CyneRa.Legacy.Rocketship");
             TrySet(rocket, "launchParticle", Make("LaunchParticle", rocket.transform).AddComponent<ParticleSystem>());
@@ -162,8 +222,11 @@ namespace Player
             var prefab = Make("MissionControl", Make("MissionControlPrefab", held, false).transform);
             prefab.layer = GroundLayer;
             var missionControl = Add(prefab, "CyneRa.Legacy.OldPlanet.MissionControl");
+            // The rocket's pad faces down into the ground (the rocket launches along its back and comes down along it); the hero
+            // steps out 10 units along its -up, beside the starmap.
             var pad = Make("RocketLandingPoint", prefab.transform);
-            pad.transform.localPosition = new Vector3(3f, 0f, 0f);
+            pad.transform.localPosition = new Vector3(4f, 0f, 0f);
+            pad.transform.localRotation = Quaternion.LookRotation(Vector3.down, Vector3.right);
             TrySet(missionControl, "rocketLandingPoint", pad.transform);
             var canvas = Make("WorldCanvas", prefab.transform).AddComponent<Canvas>();
             TrySet(missionControl, "worldCanvas", canvas);

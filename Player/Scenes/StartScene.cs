@@ -164,6 +164,8 @@ namespace Player
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
             TrySet(designs, "wrapContent", wrapContent);
             TrySet(designs, "gridPanel", grid);
+            // The shipped designs the gallery leaves out: the old planet's home planet.
+            TrySet(designs, "excludeDefaultUids", new[] { "8a1c7700-d7ae-11eb-b8bc-0242ac130003" });
             // The selected design's screen, shown while a design chosen in the gallery is open.
             var selectedScreen = Make("SelectedGalleryItem", gallery.transform, false);
             TrySet(designs, "selectedGalleryItemRoot", selectedScreen);
@@ -354,9 +356,9 @@ namespace Player
             }
 
             // Every other reference the scene file sets gets a plain object of its own.
-            // (The gallery's selection and current tab are set at run time: none in the scene.)
+            // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery" } : new string[0]);
+                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" } : new string[0]);
             EditorChallengePath.BuildPathList(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);

@@ -35,12 +35,14 @@ public class UIWrapContent : MonoBehaviour
             if (hideInactive && !t.gameObject.activeInHierarchy) continue;
             mChildren.Add(t);
         }
-        ResetChildPositions(true, false);
+        ResetChildPositions(false, true);
     }
 
-    public void ResetChildPositions() { ResetChildPositions(true, false); }
+    public void ResetChildPositions() { ResetChildPositions(false, true); }
 
-    public virtual void ResetChildPositions(bool initialise, bool keepPositions)
+    // The project's form hands its flags on to each cell: a reset for a new gallery (changingGallery) lets the
+    // handlers clear the cells and ask for nothing.
+    public virtual void ResetChildPositions(bool changingGallery, bool down)
     {
         if (mChildren.Count != transform.childCount)
         {
@@ -51,21 +53,18 @@ public class UIWrapContent : MonoBehaviour
         for (int i = 0; i < mChildren.Count; ++i)
         {
             var t = mChildren[i];
-            if (!keepPositions)
-            {
-                float y = customSizes && i < itemPositions.Count ? itemPositions[i] : -(i / cols) * itemSize;
-                t.localPosition = new Vector3((i % cols) * itemSize, y, 0f);
-            }
-            if (initialise) UpdateItem(t, i);
+            float y = customSizes && i < itemPositions.Count ? itemPositions[i] : -(i / cols) * itemSize;
+            t.localPosition = new Vector3((i % cols) * itemSize, y, 0f);
+            UpdateItem(t, i, changingGallery, down);
         }
     }
 
-    protected virtual void UpdateItem(Transform item, int index)
+    protected virtual void UpdateItem(Transform item, int index, bool changingGallery, bool down)
     {
         if (onInitializeItem == null) return;
         int realIndex = startIdx + index;
         if (minIndex == maxIndex || (minIndex <= realIndex && realIndex <= maxIndex))
-            onInitializeItem(item.gameObject, index, realIndex, false, true);
+            onInitializeItem(item.gameObject, index, realIndex, changingGallery, down);
     }
 
     public int GetActiveChildCount()

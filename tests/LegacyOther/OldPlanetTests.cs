@@ -9,7 +9,7 @@ namespace Tests.LegacyOther
     // (Inside the namespace, so that it wins over the Tests.Planet namespace.)
     using Planet = CyneRa.Legacy.OldPlanet.Planet;
 
-    /// <summary>J54: a new old planet is made from the challenge browser's button, a mission control placed on it and the rocket flown from its starmap, a new design built on it; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
+    /// <summary>J54: a new old planet is made from the challenge browser's button, a mission control placed on it and the rocket flown from its starmap (to it and home), a new design built there, a character and a chosen design placed; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
     public class OldPlanetTests
     {
         static GlobalPlanetSettings Settings()
@@ -158,6 +158,19 @@ namespace Tests.LegacyOther
                 Assert.Same(manager.currentMissionControl.rocketLandingPoint, manager.playerRocket.transform.parent);
                 Assert.True(manager.avatar.gameObject.activeSelf);
 
+                // The starmap's home planet has its design: the rocket lands on its mission control.
+                const string nova = root + "Planets/Nova/MissionControl(Clone)/";
+                foreach (var line in new[] { "click " + nova + "WorldCanvas/StarmapButtonParent/StarmapButton", "click " + nova + "Starmap/Home",
+                                             "click " + nova + "Starmap/SelectedPlanetCanvas/SelectedPlanet/GoButton" })
+                {
+                    EngineLoop.Frames(60);
+                    Tests.LegacySocial.LegacyScenes.Line(line);
+                }
+                Assert.True(EngineLoop.RunUntil(() => manager.planetState == PlanetManager.PlanetState.Playing, 900));
+                Assert.Equal("Home", manager.generatedPlanet.name);
+                Assert.Same(manager.currentMissionControl.rocketLandingPoint, manager.playerRocket.transform.parent);
+                EngineLoop.Frames(60);
+
                 // The popup's new design: a design display on the ground, whose new design the shape editor opens; back saves it
                 // and returns to the planet, the display kept.
                 foreach (var line in new[] { "click " + root + "EditButtonRoot/PlanetEditButton", $"mouse {Screen.width / 2} {Screen.height / 2}", "down 1", "up 1" })
@@ -172,6 +185,17 @@ namespace Tests.LegacyOther
                 Assert.Equal(CyneRa.Legacy.EnuDesignType.Planet, CyneRa.Legacy.ShapeManager.Instance.GetDesign().designType);
                 Assert.Contains(manager.planetMaker.placedItems, item => item.itemData.itemType == ItemType.DesignDisplay);
                 Assert.True(manager.cam.gameObject.activeInHierarchy);
+
+                // A character and a design chosen in the design browser: the planet's design is saved with them.
+                foreach (var line in new[] { "down 1", "up 1", "click " + root + "UIAddItem/CharacterButton", "down 1", "up 1", "click " + root + "UIAddItem/BuildButton",
+                                             "click " + root + "UIAddItem/SubMenu/ChooseDesignButton", "click ReferenceManagerSplash/popupHighRoot/DesignBrowser(Clone)/scrollPanel/List/Design0" })
+                {
+                    Tests.LegacySocial.LegacyScenes.Line(line);
+                    EngineLoop.Frames(30);
+                }
+                var saved = new CyneRa.Legacy.DesignInfo();
+                Assert.True(saved.Deserialize(CyneRa.Legacy.ShapeManager.Instance.GetDesign().Serialize()));
+                Assert.Equal(new[] { ItemType.MissionControl, ItemType.DesignDisplay, ItemType.Character, ItemType.DesignDisplay }, saved.gameData.items.Select(item => item.itemType));
             }
             finally
             {
