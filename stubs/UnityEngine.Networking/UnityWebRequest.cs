@@ -78,8 +78,8 @@ namespace UnityEngine.Networking
             WebTransport.Send(method, url, headers, uploadHandler?.data, timeout, m_Cancel.Token).ContinueWith(t =>
             {
                 var reply = t.Result;
-                downloadHandler?.Receive(reply.bytes);
-                m_Reply = reply;
+                try { downloadHandler?.Receive(reply.bytes); m_Reply = reply; }
+                finally { System.Threading.Interlocked.Decrement(ref WebTransport.InFlight); }
             });
             return m_Operation;
         }

@@ -21,7 +21,7 @@ namespace UnityEngine
         {
             this.url = url;
             var method = postData != null ? "POST" : "GET";
-            WebTransport.Send(method, url, headers, postData, 0, m_Cancel.Token).ContinueWith(t => m_Reply = t.Result);
+            WebTransport.Send(method, url, headers, postData, 0, m_Cancel.Token).ContinueWith(t => { m_Reply = t.Result; System.Threading.Interlocked.Decrement(ref WebTransport.InFlight); });
         }
 
         public string url { get; }

@@ -32,9 +32,13 @@ namespace UnityEngine.Networking
             return IPAddress.TryParse(uri.Host.Trim('[', ']'), out var ip) && IPAddress.IsLoopback(ip);
         }
 
-        /// <summary>Sends the request on a worker; the task ends with the reply (never throws).</summary>
+        /// <summary>The requests sent whose reply the caller has not yet taken (EngineLoop.Frame keeps pace with them).</summary>
+        internal static int InFlight;
+
+        /// <summary>Sends the request on a worker; the task ends with the reply (never throws). The caller counts it down from InFlight once it holds the reply.</summary>
         internal static Task<Reply> Send(string method, string url, Dictionary<string, string> headers, byte[] body, int timeoutSeconds, CancellationToken cancel)
         {
+            Interlocked.Increment(ref InFlight);
             return Task.Run(async () =>
             {
                 var reply = new Reply();

@@ -44,6 +44,10 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime = DefaultDeltaTime)
         {
+            // Web requests (UnityWebRequest, WWW) are answered in real time: while one is out, a frame waits for it up to the frame's
+            // length, so game time runs no faster than real time then, as with the engine's frames (a frame longer than 1/20 s is a
+            // test's leap over a long wait, and waits no more than that).
+            if (Networking.WebTransport.InFlight > 0) System.Threading.SpinWait.SpinUntil(() => Networking.WebTransport.InFlight == 0, (int)(Math.Min(deltaTime, 0.05f) * 1000));
             UnitySynchronizationContext.Install();
             int fixedSteps = Time.Advance(deltaTime);
             for (int i = 0; i < fixedSteps; i++)
