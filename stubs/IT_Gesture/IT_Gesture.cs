@@ -27,6 +27,12 @@ public class IT_Gesture : MonoBehaviour
     public static event Action<Vector2> onTouchPosE;
     public static event Action<Touch> onTouchUpE;
 
+    // A new start of the player starts with no handlers (a reset of the engine stand-in drops those of the objects it destroyed).
+    static IT_Gesture()
+    {
+        EngineLoop.OnReset += () => { foreach (var f in typeof(IT_Gesture).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)) if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null); };
+    }
+
     public static void FireDraggingStart(DragInfo info) { if (info.fingerCount > 1) onMFDraggingStartE?.Invoke(info); else onDraggingStartE?.Invoke(info); }
     public static void FireDragging(DragInfo info) { if (info.fingerCount > 1) onMFDraggingE?.Invoke(info); else onDraggingE?.Invoke(info); }
     public static void FireDraggingEnd(DragInfo info) { if (info.fingerCount > 1) onMFDraggingEndE?.Invoke(info); else onDraggingEndE?.Invoke(info); }

@@ -20,6 +20,8 @@ namespace Cysharp.Threading.Tasks
             EngineLoop.OnUpdate += () => Run(update, true);
             EngineLoop.OnLateUpdate += () => Run(lateUpdate, false);
             EngineLoop.OnFixedUpdate += () => Run(fixedUpdate, false);
+            // A new start of the player has no waits left from before.
+            EngineLoop.OnReset += () => { lock (gate) { update.Clear(); lateUpdate.Clear(); fixedUpdate.Clear(); mainThreadQueue.Clear(); } };
         }
 
         /// <summary>The thread that runs the frames (the first one to touch UniTask, until a frame runs).</summary>

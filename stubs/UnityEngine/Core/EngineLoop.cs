@@ -20,6 +20,9 @@ namespace UnityEngine
         /// <summary>Hooks for the timing packages' stand-ins, run in the matching phase of each frame.</summary>
         public static event Action OnUpdate, OnLateUpdate, OnEndOfFrame, OnFixedUpdate;
 
+        /// <summary>Hooks for the packages' stand-ins that keep state of their own: Reset() drops it, as a new start of the player does.</summary>
+        public static event Action OnReset;
+
         public const float DefaultDeltaTime = 1f / 60f;
 
         public static void Frames(int count, float deltaTime = DefaultDeltaTime) { for (int i = 0; i < count; i++) Frame(deltaTime); }
@@ -266,6 +269,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             s_Coroutines.Clear(); s_Invokes.Clear(); s_Destroys.Clear(); s_StartQueue.Clear(); s_Operations.Clear();
             UnitySynchronizationContext.Clear();
+            OnReset?.Invoke();
             Time.Reset();
             Input.Reset();
             Application.Reset();
