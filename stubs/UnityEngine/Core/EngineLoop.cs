@@ -183,7 +183,12 @@ namespace UnityEngine
             }
         }
 
-        static void Finish(Coroutine co) { co.m_Done = true; s_Coroutines.Remove(co); }
+        static void Finish(Coroutine co)
+        {
+            co.m_Done = true; s_Coroutines.Remove(co);
+            // A coroutine waiting on this one goes on at once, in the same frame, as in Unity.
+            foreach (var waiter in s_Coroutines.Where(w => w.m_Waiting == co).ToList()) if (!waiter.m_Done) Step(waiter);
+        }
 
         static bool Ready(Coroutine co, bool endOfFrame)
         {
