@@ -48,6 +48,9 @@ namespace Player
             TrySet(learn, "feedbackAnim", ClipAnimator(learn, "FeedbackAnim", ("FeedbackOn", 0.25f), ("FeedbackFinished", 1.5f)));
             TrySet(learn, "tryAgainAnim", ClipAnimator(learn, "TryAgainAnim", ("TryAgainGoBack", 0.5f), ("TryAgainAnimFinished", 1.5f)));
             if (learn != null) SceneReferences.Fill(learn, 1, "authorCharacter", "nextButton", "commentNextButton", "previousButton", "skipButton", "learnBoxAnimator");
+            // The step timer is on the page's HUD widget, which the page hides when it closes: the lesson's end stops its count.
+            if (learn != null && Get(learn, "timerDisplay") is Component timer && Get(learn, "hubUIWidget") is Component hud)
+                timer.transform.SetParent(hud.transform, false);
             // The try-again panel (shown at a first mistake) closes on its button, which lets the learner go back a step.
             if (learn != null && Get(learn, "tryAgainInfoPanel") is GameObject tryAgain)
             {
