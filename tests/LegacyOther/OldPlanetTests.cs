@@ -183,7 +183,7 @@ namespace Tests.LegacyOther
                 Tests.LegacySocial.LegacyScenes.Line("click Cameras/PopupsCamera/" + CyneRa.Legacy.LoginManager.Instance.backButton.name);
                 Assert.True(EngineLoop.RunUntil(() => manager.planetState == PlanetManager.PlanetState.Editing, 120));
                 Assert.Equal(CyneRa.Legacy.EnuDesignType.Planet, CyneRa.Legacy.ShapeManager.Instance.GetDesign().designType);
-                Assert.Contains(manager.planetMaker.placedItems, item => item.itemData.itemType == ItemType.DesignDisplay);
+                Assert.Equal(new[] { ItemType.MissionControl, ItemType.DesignDisplay }, manager.planetMaker.placedItems.Select(item => item.itemData.itemType));
                 Assert.True(manager.cam.gameObject.activeInHierarchy);
 
                 // A character and a design chosen in the design browser: the planet's design is saved with them.

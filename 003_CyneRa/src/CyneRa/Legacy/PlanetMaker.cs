@@ -603,7 +603,6 @@ namespace CyneRa.Legacy
 		currentDesign = previousDesigns[previousDesigns.Count - 1];
 		previousDesigns.RemoveAt(previousDesigns.Count - 1);
 		ShapeManager.Instance.shapeCanvas.editCanvasSaveInfo = currentDesign;
-		CreateItems(currentDesign.gameData.items);
 		Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
 		Script[] array2 = array;
 		foreach (Script script in array2)
