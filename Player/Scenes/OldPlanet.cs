@@ -33,19 +33,10 @@ namespace Player
             camera.transform.localPosition = new Vector3(0f, 15f, -10f);
             camera.transform.localRotation = Quaternion.LookRotation(new Vector3(0f, -15f, 10f), Vector3.up);
             TrySet(manager, "cam", camera);
-            hero.AddComponent<Animator>();
-            var body = hero.AddComponent<Rigidbody>();
-            HomeHub.HeroBody(hero.transform);
+            var movement = Walker(hero);
             var heroPart = Add(hero, "CyneRa.Legacy.Hero");
             TrySet(manager, "avatar", heroPart);
-            var gravity = Add(hero, "CyneRa.Legacy.OldPlanet.GravityBody");
-            TrySet(gravity, "body", body);
-            var movement = Add(hero, "CyneRa.Legacy.OldPlanet.PlanetMovement");
-            TrySet(movement, "gravityBody", gravity);
-            TrySet(movement, "anim", hero.GetComponent<Animator>());
-            TrySet(movement, "body", body);
             TrySet(movement, "cam", camera);
-            TrySet(movement, "groundMask", (LayerMask)(1 << GroundLayer));
             // It walks around the planets' parent (the characters take it on waking).
             TrySet(movement, "planetTransform", planets);
             TrySet(manager, "avatarMovement", movement);
@@ -90,7 +81,7 @@ namespace Player
             // control is the one placed on the planet).
             SceneReferences.Fill(manager, 1, "currentMissionControl");
             SceneReferences.Fill(maker, 1, "mazeAvatar");
-            foreach (var component in new[] { generator, movement, gravity })
+            foreach (var component in new[] { generator, movement, (Component)Get(movement, "gravityBody") })
                 SceneReferences.Fill(component, 1);
             SceneReferences.Fill(heroPart, 1, "avatarMovement");
 
@@ -122,6 +113,22 @@ namespace Player
         /// design, a mission control), the player's rocket and the mission control placed on the planet: its landing pad, the
         /// starmap with its rings, its button that shows near the hero and the selected planet's panel (go, back).
         /// </summary>
+        /// <summary>A body that walks a planet: a hero body with its animator and the rigid body its movement drives, kept on the planet by gravity.</summary>
+        static Component Walker(GameObject go)
+        {
+            var anim = go.AddComponent<Animator>();
+            var body = go.AddComponent<Rigidbody>();
+            HomeHub.HeroBody(go.transform);
+            var gravity = Add(go, "CyneRa.Legacy.OldPlanet.GravityBody");
+            TrySet(gravity, "body", body);
+            var movement = Add(go, "CyneRa.Legacy.OldPlanet.PlanetMovement");
+            TrySet(movement, "gravityBody", gravity);
+            TrySet(movement, "anim", anim);
+            TrySet(movement, "body", body);
+            TrySet(movement, "groundMask", (LayerMask)(1 << GroundLayer));
+            return movement;
+        }
+
         static void PlayKit(Component manager, Transform planetRoot, Transform held)
         {
             var editRoot = MakeUI("EditButtonRoot", planetRoot);
@@ -266,9 +273,7 @@ namespace Player
             // A character to place: a hero body with its animator, its talk button (facing the camera) on its button canvas,
             // walking the planet as the hero does, on its own.
             var character = Make("Character", Make("CharacterPrefab", held, false).transform);
-            character.AddComponent<Animator>();
-            var characterBody = character.AddComponent<Rigidbody>();
-            HomeHub.HeroBody(character.transform);
+            var walk = Walker(character);
             var meCharacter = Add(character, "CyneRa.Legacy.MECharacter");
             var buttonCanvas = Make("ButtonCanvas", character.transform).AddComponent<Canvas>();
             TrySet(meCharacter, "buttonCanvas", buttonCanvas);
@@ -277,14 +282,7 @@ namespace Player
             TrySet(meCharacter, "talkButtonParent", talk.transform);
             TrySet(meCharacter, "talkButton", MakeUI("TalkButton", talk.transform).AddComponent<UnityEngine.UI.Button>());
             SceneReferences.Fill(meCharacter, 0);
-            var characterGravity = Add(character, "CyneRa.Legacy.OldPlanet.GravityBody");
-            TrySet(characterGravity, "body", characterBody);
-            var walk = Add(character, "CyneRa.Legacy.OldPlanet.PlanetMovement");
             TrySet(walk, "isNPC", true);
-            TrySet(walk, "gravityBody", characterGravity);
-            TrySet(walk, "anim", character.GetComponent<Animator>());
-            TrySet(walk, "body", characterBody);
-            TrySet(walk, "groundMask", (LayerMask)(1 << GroundLayer));
             SceneReferences.Fill(walk, 0);
             TrySet(manager, "characterPrefab", character);
         }
