@@ -38,7 +38,7 @@ namespace Player
                     if (parts.Length > 1) Type(parts[1], parts.Length > 2 ? parts[2] : "");
                     return 0f;
                 case "show":
-                    Console.Write(Show());
+                    Console.Write(parts.Length > 1 ? ShowTransform(string.Join(" ", parts.Skip(1))) : Show());
                     return 0f;
                 case "pick":
                     if (parts.Length > 2) Pick(parts[1], parts[2]);
@@ -211,6 +211,17 @@ namespace Player
                 sb.AppendLine("gui").AppendLine("  " + label.TrimEnd().Replace(Environment.NewLine, Environment.NewLine + "  "));
             return sb.ToString();
         }
+
+        /// <summary>The world position, rotation (Euler angles) and scale of the active object at a path.</summary>
+        public static string ShowTransform(string path)
+        {
+            var go = FindPath(path);
+            if (go == null) return "[Player] nothing active at " + path + Environment.NewLine;
+            var t = go.transform;
+            return path + " position " + Format(t.position) + " rotation " + Format(t.eulerAngles) + " scale " + Format(t.lossyScale) + Environment.NewLine;
+        }
+
+        static string Format(Vector3 v) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", v.x, v.y, v.z);
 
         static void Show(Transform t, int depth, StringBuilder sb)
         {
