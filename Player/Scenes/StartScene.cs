@@ -181,7 +181,9 @@ namespace Player
                 TrySet(designs, "galleryAttributionPanel", attribution);
             }
             // The gallery's tabs (all designs, my designs, another maker's designs): one stays selected, and a click changes the gallery.
+            // The design manager's my-designs button is the top bar's tab (its Start takes it): the gallery's own tab stands for it.
             var tabs = MakeUI("GalleryTabs", gallery.transform);
+            var myDesignsTab = Find("CyneRa.Legacy.HomeMenu") is Type homeMenuType && UnityEngine.Object.FindObjectOfType(homeMenuType) is Component homeMenu ? (Component)Get(homeMenu, "myDesignsTab") : null;
             foreach (var button in new[] { "buttonGallery", "buttonMyDesigns", "buttonOtherUsersDesigns" })
             {
                 var go = MakeUI(button, tabs.transform);
@@ -189,7 +191,7 @@ namespace Player
                 var selectable = Add(go, "CyneRa.Legacy.UIButtonSelectable");
                 TrySet(selectable, "keepOneSelected", true);
                 TrySet(selectable, "selectableButtonRoot", tabs.transform);
-                ClickEvent(go, "ChangeGallery");
+                ClickEvent(go, "ChangeGallery", button == "buttonMyDesigns" ? myDesignsTab?.gameObject : null);
                 TrySet(designs, button, selectable);
             }
             // Another maker's designs are reached from a design's author line alone (nothing in the code shows that tab).

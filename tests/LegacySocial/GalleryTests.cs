@@ -56,5 +56,23 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
             Assert.False(designs.isOtherUserDesigns);
         }
+
+        [Fact]
+        public void TheGallerysOwnMyDesignsTabListsTheUsersDesignsAlone()
+        {
+            LegacyScenes.LoginOnline();
+            var designs = DesignManager.Instance;
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
+
+            var adas = designs.searchedDesigns.Where(d => d != null && d.authorName == "ada").Select(d => d.globalUID).OrderBy(u => u).ToArray();
+            Assert.Equal(2, adas.Length);
+
+            // The gallery panel's own my-designs tab stands for the top bar's: ada's two designs, and no one else's.
+            LegacyScenes.Line("click StartRoot/Gallery/GalleryTabs/buttonMyDesigns");
+            string[] Shown() => UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().Where(c => c.transform.parent.name == "GalleryWrapContent" && c.gameObject.activeInHierarchy && c.designInfo != null)
+                                                         .Select(c => c.designInfo.globalUID).OrderBy(u => u).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Shown().SequenceEqual(adas), 600), string.Join(",", Shown()));
+        }
     }
 }
