@@ -295,7 +295,7 @@ namespace DataModel
         [ProtoEnum] MARK_L3_RIGHT = 116, [ProtoEnum] SemiCone = 116, [ProtoEnum] TableLeg = 116,
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero editor's
-        // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
+        // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/_22_skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
         // its slot loops run from HeroHair to Sound, or from armLeft up to background.
         [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 112, [ProtoEnum] AVATAR_BASE = 120,
         [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
@@ -338,7 +338,7 @@ namespace DataModel
         [ProtoEnum] Text = 224, [ProtoEnum] ThreeD = 225, [ProtoEnum] UNDEFINED = 226,
         [ProtoEnum] UNKNOWN = 227, [ProtoEnum] User = Polygon, [ProtoEnum] VOICE = 116,
         [ProtoEnum] VOXEL = Voxel, [ProtoEnum] VoxelModel = 231, [ProtoEnum] Woman3DModel = 232,
-        [ProtoEnum] _01_body = 233, [ProtoEnum] _22_skin = 234, [ProtoEnum] armLeft = HeroHair,
+        [ProtoEnum] _01_body = 233, [ProtoEnum] _22_skin = HeroSkin, [ProtoEnum] armLeft = HeroHair,
         [ProtoEnum] background = MeshTypeMax, [ProtoEnum] blend7 = 237, [ProtoEnum] bodyShape = 238,
         [ProtoEnum] costume = 239, [ProtoEnum] cpet1 = 240, [ProtoEnum] eyes = 241,
         [ProtoEnum] generated = Sketch, [ProtoEnum] glasses1 = 243, [ProtoEnum] hair = 244,

@@ -18,7 +18,7 @@ namespace Player
 
             // (Active: HeroEditor.Awake takes its button with GetComponentInChildren, which skips inactive objects.)
             var finish = MakeUI("HeroFinishPanel", hero.transform);
-            MakeUI("FinishButton", finish.transform).AddComponent<UIButton>();
+            Button("FinishButton", finish.transform, hero, "FinishButtonPressed");
             TrySet(hero, "heroFinishPanel", finish);
             // The costume materials: the regular one (in the skin colour) and the one a custom costume's texture goes on.
             foreach (var field in new[] { "regularCostumeMat", "customCostumeMat" })

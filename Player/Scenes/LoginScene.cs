@@ -188,6 +188,8 @@ namespace Player
             TrySet(settings, "descriptionInput", description);
             Button("DoneButton", profile.transform, settings, "OnHideProfileSettingsClicked");
 
+            // A local user's sync button, shown while a server answers and the user is not yet on it, opens the sync popup.
+            TrySet(settings, "profileSyncButton", Button("SyncButton", master.transform, settings, "SyncButtonPressed", false));
             // The screen's back button closes it; logging out closes it too (the log-out button clicks it).
             var back = Button("BackButton", master.transform, settings, "HideMasterPanel");
             var page = MakeUI("SettingsSettings", master.transform, false);
@@ -238,6 +240,48 @@ namespace Player
             TrySet(report, "DownloadErrorPanel", error);
             TrySet(report, "UIBlocker", MakeUI("UIBlocker", go.transform, false));
             go.SetActive(true);
+        }
+
+        /// <summary>
+        /// The new user's panels (large layout, and the small one for small screens): "let's create" starts the new user's
+        /// hero ("next"), which the hero editor's finish button ends on the username panel, where the name typed is sent
+        /// ("next", refused there when too short); the welcome panel's "next" then goes on into the app.
+        /// </summary>
+        static void NewAccountPanels(Component login, Transform loginRoot)
+        {
+            var letsCreate = MakeUI("LetsCreatePanel", loginRoot, false);
+            var username = MakeUI("UsernamePanel", loginRoot, false);
+            var welcome = MakeUI("WelcomeUserPanel", loginRoot, false);
+            TrySet(login, "letsCreatePanel", letsCreate);
+            TrySet(login, "usernamePanel", username);
+            TrySet(login, "welcomeUserPanel", welcome);
+            var start = new List<GameObject>(); var names = new List<UIInput>(); var submit = new List<GameObject>(); var headers = new List<UILabel>(); var subHeaders = new List<UILabel>();
+            var questions = new List<GameObject>(); var loading = new List<GameObject>(); var welcomeNames = new List<UILabel>(); var welcomeNext = new List<UIButton>();
+            foreach (var small in new[] { false, true })
+            {
+                var layouts = new[] { letsCreate.transform, username.transform, welcome.transform };
+                if (small) for (int i = 0; i < layouts.Length; i++) layouts[i] = MakeUI("Small", layouts[i], false).transform;
+                start.Add(Button("NextButton", layouts[0], login, "StartMakeHeroButtonPressed"));
+                Button("BackButton", layouts[0], login, "BackToLoginOrNewPanel");
+                headers.Add(MakeUI("HeaderLabel", layouts[1]).AddComponent<UILabel>());
+                subHeaders.Add(MakeUI("SubHeaderLabel", layouts[1]).AddComponent<UILabel>());
+                questions.Add(MakeUI("QuestionSprite", layouts[1], false));
+                names.Add(MakeInput("NameInput", layouts[1], login, "NewUsernameInputUpdated", null));
+                submit.Add(Button("NextButton", layouts[1], login, "SubmitNewUsername"));
+                loading.Add(MakeUI("LoadingIndicator", layouts[1], false));
+                Button("BackButton", layouts[1], login, "BackToMakingHeroPressed");
+                welcomeNames.Add(MakeUI("UsernameLabel", layouts[2]).AddComponent<UILabel>());
+                welcomeNext.Add(Button("NextButton", layouts[2], login, "WelcomeNextButtonPressed").GetComponent<UIButton>());
+            }
+            TrySet(login, "letsCreateNextButton", start);
+            TrySet(login, "newUsernameInput", names);
+            TrySet(login, "newUsernameNextButton", submit);
+            TrySet(login, "usernameHeaderLabel", headers);
+            TrySet(login, "usernameSubHeaderLabel", subHeaders);
+            TrySet(login, "usernameQuestionSprite", questions);
+            TrySet(login, "newUserLoadingIndicator", loading);
+            TrySet(login, "welcomeUsernameLabel", welcomeNames);
+            TrySet(login, "welcomeUserNextButton", welcomeNext);
         }
 
         public static void Build(Scene scene)
@@ -341,7 +385,7 @@ namespace Player
             var panels = new[] { MakeUI("LoginOptionsPanel", loginRoot.transform), MakeUI("LoginOptionsPanelSmall", loginRoot.transform, false) };
             TrySet(login, "loginOptionFirstPanels", panels);
             TrySet(login, "loginOrNewPanel", panels[0]);
-            TrySet(login, "usernamePanel", MakeUI("UsernamePanel", loginRoot.transform, false));
+            NewAccountPanels(login, loginRoot.transform);
             TrySet(login, "loginUserPanel", MakeUI("LoginUserPanel", loginRoot.transform, false));
             TrySet(login, "moreOptionsButton", MakeUI("MoreOptionsButton", loginRoot.transform, false));
             TrySet(login, "createNewButton", new[] { Button("CreateNewButton", panels[0].transform, login, "CreateNewButtonPressed"), Button("CreateNewButtonSmall", panels[1].transform, login, "CreateNewButtonPressed") });
@@ -618,10 +662,32 @@ namespace Player
             }
 
             if (popups != null) AccountPopups(popups, settings, prefabs.transform);
-            // The popup that syncs a local (offline) user to an account on the server.
+            // The popup that syncs a local (offline) user to an account on the server. Its pages: "have you an account?" (yes:
+            // its name and password are sent; no: the local user's name becomes an account), another name when that one is
+            // taken, and the done page; its cancel and OK buttons close it.
             var sync = popups != null ? Prefab(prefabs.transform, "PopupSyncUser", "CyneRa.Legacy.PopupSyncUser") : null;
             if (sync != null)
             {
+                var have = MakeUI("DoYouHaveAccountPanel", sync.transform, false);
+                Button("YesButton", have.transform, sync, "HaveAccountButtonPressed");
+                Button("NoButton", have.transform, sync, "DontHaveAccountButtonPressed");
+                var account = MakeUI("LoginToUserPanel", sync.transform, false);
+                TrySet(sync, "usernameInput", MakeInput("UsernameInput", account.transform, null, null, null));
+                TrySet(sync, "passwordInput", MakeInput("PasswordInput", account.transform, null, null, null));
+                Button("SubmitButton", account.transform, sync, "SubmitSyncCredentials");
+                Button("BackButton", account.transform, sync, "BackFromLoginToUserPressed");
+                var taken = MakeUI("NameTakenPanel", sync.transform, false);
+                TrySet(sync, "nameTakenInput", MakeInput("NameInput", taken.transform, null, null, null));
+                Button("SubmitButton", taken.transform, sync, "SubmitNewUsername");
+                var done = MakeUI("SuccessPanel", sync.transform, false);
+                foreach (var (panel, field) in new[] { (have, "doYouHaveAccountPanel"), (account, "loginToUserPanel"), (taken, "nameTakenPanel"), (done, "successPanel") })
+                    TrySet(sync, field, panel);
+                foreach (var (parent, name) in new[] { (sync.transform, "CancelButton"), (done.transform, "OkButton") })
+                {
+                    var close = Button(name, parent, popups, "ClosePopup");
+                    close.GetComponent<UIButton>().onClick[0].parameters[0].value = sync.gameObject;
+                    if (name == "CancelButton") TrySet(sync, "cancelButton", close);
+                }
                 SceneReferences.Fill(sync, 0);
                 TrySet(popups, "syncUserPopup", sync.gameObject);
             }

@@ -288,6 +288,8 @@ namespace Player
             challengeScreen.AddComponent<Camera>();
             Add(challengeScreen, "UICamera");
             TrySet(challenges, "rootObject", challengeScreen);
+            // The checkpoint a new account passes (its password).
+            StartCheckpoint.Build(challenges);
             Add(Make("Onboarding", root.transform), "CyneRa.Legacy.Onboarding");
             // The shape packs the home scene's shape panel lists (the login reply refreshes the user's categories).
             var explorer = Add(Make("ShapeExplorer", root.transform), "CyneRa.Legacy.ShapeExplorer");

@@ -418,6 +418,7 @@ namespace AppServer
         JsonObject CreateAccount(Request r)
         {
             string name = r["username"];
+            if (name.Trim() == "") return Error("Username is empty");
             if (Store.Account(name) != null)
             {
                 int n = 1;

@@ -116,7 +116,7 @@ public class iTween : MonoBehaviour
         {
             var value = m_Args[vectorKey];
             if (value is Transform t) v = vectorKey == "rotation" ? t.eulerAngles : vectorKey == "scale" ? t.localScale : t.position;
-            else v = (Vector3)value;
+            else v = value is Vector2 flat ? (Vector3)flat : (Vector3)value;
         }
         if (m_Args.Contains("x")) v.x = Convert.ToSingle(m_Args["x"]);
         if (m_Args.Contains("y")) v.y = Convert.ToSingle(m_Args["y"]);

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.LegacySocial
 {
     /// <summary>J50: the account screens of a user logged in to the app server stand-in (settings and profile, deleting the
-    /// account, reporting abuse), and creating an account from the login screen.</summary>
+    /// account, reporting abuse), and creating an account from the login screen and syncing a local user to an account.</summary>
     public class AccountTests : IDisposable
     {
         AppServer.Server _server = LegacyScenes.Serve();
@@ -177,23 +177,57 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
-        public void ANewAccountsNameIsSentAndATakenNameGetsTheServersSuggestion()
+        public void ANewUserMakesAnAccountWithANameOfTheirOwnLogsOutAndLogsInWithIt()
         {
             EngineLoop.Reset();
             Player.Scenes.Register();
             SceneManager.LoadScene(Player.Scenes.Persistent);
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet && ReferenceManagerStart.Instance != null, 3000));
-
             var login = LoginManager.Instance;
-            login.OpenUsernamePanel();
-            var name = login.newUsernameInput[login.visibleIdx];
-            // A name the server holds already.
-            name.value = "alan";
-            login.SubmitNewUsername();
+            const string username = LegacyScenes.LoginUI + "UsernamePanel/";
 
+            // "Create new", then "next": the new user's hero opens in the editor; its finish button leads on to the name.
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+            Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
+
+            // No name is refused there; a name the server holds already comes back with its suggestion.
+            LegacyScenes.Line("type " + username + "NameInput");
+            LegacyScenes.Line("click " + username + "NextButton");
+            Assert.Equal("Use letters and numbers only.", login.usernameSubHeaderLabel[login.visibleIdx].text);
+            LegacyScenes.Line("type " + username + "NameInput alan");
+            LegacyScenes.Line("click " + username + "NextButton");
             Assert.Equal("alan", LegacyScenes.WaitForCall(_server, "CreateAccountWithUsername").Form["username"]);
-            Assert.True(EngineLoop.RunUntil(() => name.value == "alan1", 300));
+            Assert.True(EngineLoop.RunUntil(() => login.newUsernameInput[login.visibleIdx].value == "alan1", 300));
             Assert.False(SocialManager.IsLoggedIn);
+
+            // A free name makes the account; the checkpoint's password is sent to it, and the welcome's next goes on into the app.
+            LegacyScenes.Line("type " + username + "NameInput grace");
+            LegacyScenes.Line("click " + username + "NextButton");
+            Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.checkpointDoYouUse.activeInHierarchy, 600));
+            Assert.NotNull(_server.Store.Account("grace"));
+            const string checkpoint = "StartRoot/challenge_manager/Checkpoint/";
+            LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
+            LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput grace-pw");
+            LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput2 grace-pw");
+            LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SubmitButton");
+            Assert.True(EngineLoop.RunUntil(() => login.welcomeUserNextButton[login.visibleIdx].gameObject.activeInHierarchy, 600));
+            Assert.Equal("grace-pw", _server.Store.Account("grace").password);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "WelcomeUserPanel/NextButton");
+            Assert.True(EngineLoop.RunUntil(() => HomeMenu.Instance.topBar.activeInHierarchy && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
+
+            // Logged out from the settings, the new user logs in again with the name and password.
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/LogoutButton");
+            Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn && login.loginOrNewPanel.activeInHierarchy, 600));
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput grace");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput grace-pw");
+            Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance.isLoggedIn && SocialManager.Instance.m_nUserID == _server.Store.Account("grace").id
+                                                 && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
         }
 
         [Fact]
@@ -217,7 +251,9 @@ namespace Tests.LegacySocial
             // checks the local user's name and password, logs in with them and moves the local user's data to the account.
             _server = AppServer.Server.Start(port);
             Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.connectionAvailable, 3000));
-            UserSettings.Instance.SyncButtonPressed();
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSyncButton.activeInHierarchy, 600));
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SyncButton");
 
             var check = LegacyScenes.WaitForCall(_server, "TestOfflineCredentials").Form;
             Assert.Equal("alan", check["username"]);
