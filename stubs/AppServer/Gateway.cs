@@ -272,6 +272,11 @@ namespace AppServer
                     if (user == null || r["newPassword"] == "") return Error("Password not changed");
                     user.password = r["newPassword"];
                     return Result(1);
+                case "GenerateStorageToken":
+                    // The storage root's address for the design pictures (the account's blob host, which the app reaches on this
+                    // machine): its "assets" folder is the asset root, where the gallery reads the pictures back.
+                    if (user == null) return Error("User cannot be found");
+                    return new JsonObject { ["result"] = 1, ["name"] = "storage", ["container"] = "assets", ["sas"] = "sig=" + Md5(Guid.NewGuid().ToString()), ["expiryMins"] = 60 };
                 case "CloseNewsForUser":
                     if (user == null) return Error("User cannot be found");
                     foreach (var id in r["idsToClose"].Split(',', StringSplitOptions.RemoveEmptyEntries)) user.closedNews.Add(int.Parse(id));

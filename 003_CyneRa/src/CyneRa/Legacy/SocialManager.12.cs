@@ -379,6 +379,7 @@ namespace CyneRa.Legacy {
             {
                 Url = Url.Replace("blob.core.windows.net", "blob.core.chinacloudapi.cn");
             }
+            Url = LocalServer.Redirect(Url); // the storage host is reached on this machine
             Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
             requestHeaders.Add("x-ms-version", "2017-04-17");
             // The "R" format gives the RFC 1123 date string that the x-ms-date header expects,
