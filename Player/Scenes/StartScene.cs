@@ -130,13 +130,12 @@ namespace Player
             foreach (var shapeGrid in new[] { "shape3DInShapePanelGrid", "shape3DInVoxelGrid" })
                 TrySet(references, shapeGrid, MakeUI(shapeGrid, shapeGrid == "shape3DInShapePanelGrid" && slidePanel3D != null ? slidePanel3D.transform : root.transform, slidePanel3D != null && shapeGrid == "shape3DInShapePanelGrid").AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
-            // The editor's tabs, with the game's play button (the game maker plays the game being made), and the button back to
-            // making it while it is played.
+            // The editor's tabs, and the button back to making the game being played (the game maker's).
             var tabButtons = Make("tabButtonParent", root.transform, false);
             TrySet(references, "tabButtonParent", tabButtons);
-            if (Find("CyneRa.Legacy.GameMaker") is Type gameMakerType && UnityEngine.Object.FindObjectOfType(gameMakerType) is Component gameMaker)
+            var gameMaker = Find("CyneRa.Legacy.GameMaker") is Type gameMakerType ? UnityEngine.Object.FindObjectOfType(gameMakerType) as Component : null;
+            if (gameMaker != null)
             {
-                Button("PlayButton", tabButtons.transform, gameMaker, "Play");
                 var backToEdit = Button("gameBackToEditButton", root.transform, gameMaker, "KeepMakingPressed");
                 backToEdit.SetActive(false);
                 TrySet(references, "gameBackToEditButton", backToEdit);
@@ -330,6 +329,8 @@ namespace Player
             foreach (var sprite in new[] { "noResultSprite1", "noResultSprite2", "noResultSprite3" })
                 if (voxelPanel != null) TrySet(voxelPanel, sprite, MakeUI(sprite, voxelPanel.transform, false).AddComponent<UISprite>().gameObject);
             TrySet(references, "voxelPanelManager", voxelPanel);
+            // The game's play button is in the blocks panel's game part, which the panel shows while a game is made (SwitchVoxelPanel).
+            if (voxelPanel != null && gameMaker != null) TrySet(voxelPanel, "enableForGame", new[] { Button("PlayButton", voxelPanel.transform, gameMaker, "Play", false) });
 
             // The editor's colour palette: a swatch per colour (its material holds the colour), a click sets the selection's colour.
             if (references != null && designs != null)

@@ -62,7 +62,7 @@ namespace Tests.LegacyOther
             Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
 
             // Without a start it can't be played: the hint says so.
-            Lines("click StartRoot/tabButtonParent/PlayButton");
+            Lines("click StartRoot/VoxelPanel/PlayButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
             Assert.True(maze.needStartHint.activeSelf);
             // The server's answers to the new maze's saving come first (in real time, as the Player's waits let them).
@@ -82,7 +82,7 @@ namespace Tests.LegacyOther
                 ShapeManager.Instance.GetDesign().gameData.items.Select(i => (i.itemType, i.itemPosition.x)));
 
             // Played: the avatar stands on the start; the keys walk it over the jump, which it picks up, to the finish.
-            Lines("click StartRoot/tabButtonParent/PlayButton\nwait 1");
+            Lines("click StartRoot/VoxelPanel/PlayButton\nwait 1");
             Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
             Assert.True(maze.avatar.activeInHierarchy);
             var start = maze.avatar.transform.position;

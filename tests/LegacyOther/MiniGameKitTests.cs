@@ -38,7 +38,7 @@ namespace Tests.LegacyOther
                 var kit = Assert.IsType<GameKit>(GameMaker.Instance.ActiveGame);
                 Assert.Equal(2, ShapeManager.Instance.GetDesign().gameData.items.Count);
 
-                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/tabButtonParent/PlayButton");
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/VoxelPanel/PlayButton");
                 EngineLoop.RunFor(2f);
                 Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
                 Assert.Equal(5, kit.GameScore);
@@ -53,6 +53,20 @@ namespace Tests.LegacyOther
                 Tests.LegacySocial.LegacyScenes.Stop(server);
                 Tests.LegacySocial.LegacyScenes.Cleanup();
             }
+        }
+
+        /// <summary>The play button is the game's, in the blocks panel's game part: an ordinary design shows the tabs without it.</summary>
+        [Fact]
+        public void AnOrdinaryDesignOffersNoPlayButton()
+        {
+            EditorScenes.SignInAndStartShaper();
+            Assert.True(ReferenceManagerStart.Instance.tabButtonParent.activeInHierarchy);
+            Assert.False(ReferenceManagerStart.Instance.voxelPanelManager.transform.Find("PlayButton").gameObject.activeInHierarchy);
+
+            Player.Commands.Run("click StartRoot/VoxelPanel/PlayButton");
+            EngineLoop.Frames(5);
+            Assert.Equal(GameState.Inactive, GameMaker.Instance.gameState);
+            Assert.Empty(EditorScenes.Errors);
         }
 
         static DataModelGameKitAtom A(DataModelGameKitDataType type, string str = null, int i = 0, float f = 0)
