@@ -296,7 +296,8 @@ namespace DataModel
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero editor's
         // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/_22_skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
-        // its slot loops run from HeroHair to Sound, or from armLeft up to background.
+        // its slot loops run from HeroHair to Sound, or from armLeft up to background; the product export's part loop runs from 100 to
+        // HeadAccessoryB, the last slot with a part parent (the aura, 111: the pose and skin after it have none).
         [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 112, [ProtoEnum] AVATAR_BASE = 120,
         [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
         [ProtoEnum] Background = 124, [ProtoEnum] Base = 125, [ProtoEnum] Basic = 126,
@@ -314,7 +315,7 @@ namespace DataModel
         [ProtoEnum] Generic = 157, [ProtoEnum] Hair = 158, [ProtoEnum] HairFront = HeroHair,
         [ProtoEnum] HairRear = HeroHair, [ProtoEnum] HandAccessoryL = 161, [ProtoEnum] HandAccessoryR = 162,
         [ProtoEnum] HandLeft = 163, [ProtoEnum] HandRight = 164, [ProtoEnum] Hat = 165,
-        [ProtoEnum] Head = 166, [ProtoEnum] HeadAccessoryB = 167, [ProtoEnum] Helmet = 168,
+        [ProtoEnum] Head = 166, [ProtoEnum] HeadAccessoryB = SHADER, [ProtoEnum] Helmet = 168,
         [ProtoEnum] HeroBody = 169, [ProtoEnum] HeroFace = 170, [ProtoEnum] HeroHandExtended = 171,
         [ProtoEnum] Heroes = 172, [ProtoEnum] Hole = 173, [ProtoEnum] HumanPoster = 174,
         [ProtoEnum] Imported = Polygon, [ProtoEnum] LeftArms = 176, [ProtoEnum] LeftHand = 177,

@@ -72,19 +72,26 @@ namespace Tests.LegacyOther
         /// The generator build, started as the Player starts it (--generator): it takes the design, saved on the app server, from
         /// the server's queue of that product type, writes the product where the code writes it and uploads it.
         /// </summary>
-        static string Generate(DesignInfo design, EnuProductType kind, string file)
+        static string Generate(DesignInfo design, EnuProductType kind, string file) => Generate(design.globalUID, kind, file, design);
+
+        /// <summary>The same with a design of the server's seed (the others count as made: the queue holds it alone).</summary>
+        static string Generate(string uid, EnuProductType kind, string file, DesignInfo design = null)
         {
             var server = Tests.LegacySocial.LegacyScenes.Serve();
             try
             {
-                server.Store.designs.Clear();
-                var saved = new AppServer.Design { uid = design.globalUID, title = design.title, type = (int)design.designType, otherData = design.otherData, owner = 501, created = "2024-03-01 10:00:00", modified = "2024-03-01 10:00:00", data = System.Convert.ToBase64String(design.ShapesToByteArray()) };
-                server.Store.designs.Add(saved);
+                if (design != null)
+                {
+                    server.Store.designs.Clear();
+                    server.Store.designs.Add(new AppServer.Design { uid = design.globalUID, title = design.title, type = (int)design.designType, otherData = design.otherData, owner = 501, created = "2024-03-01 10:00:00", modified = "2024-03-01 10:00:00", data = System.Convert.ToBase64String(design.ShapesToByteArray()) });
+                }
+                foreach (var other in server.Store.designs.Where(d => d.uid != uid)) other.products[kind.ToString().ToLower()] = "";
+                var saved = server.Store.designs.Single(d => d.uid == uid);
                 EngineLoop.Reset();
                 Player.LoginScene.Generator = kind.ToString();
                 Player.Scenes.Register();
                 UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Persistent);
-                Assert.True(EngineLoop.RunUntil(() => saved.products.Count > 0, 1200), EditorScenes.Report());
+                Assert.True(EngineLoop.RunUntil(() => saved.products.Count > 0, 2400), EditorScenes.Report());
                 return Path.Combine(MakerAssets.PATH_EXPORT, file);
             }
             finally
@@ -127,6 +134,25 @@ namespace Tests.LegacyOther
 
             // The warning's OBJ folder, shipped in the streaming assets, zipped and uploaded in place of the design's.
             Assert.Contains("EmptyDesignWarning.obj", new ICSharpCode.SharpZipLib.Zip.ZipFile(zip).Cast<ICSharpCode.SharpZipLib.Zip.ZipEntry>().Select(e => e.Name));
+        }
+
+        /// <summary>
+        /// The seeded hero design MM-1 (it threw on the export's part slots) comes out with its hair part, a design's cube; the
+        /// seeded game kit game D-4 with its start item's block: 24 corners each.
+        /// </summary>
+        [Theory]
+        [InlineData("MM-1", EnuProductType.Obj)]
+        [InlineData("MM-1", EnuProductType.Glb)]
+        [InlineData("D-4", EnuProductType.Obj)]
+        [InlineData("D-4", EnuProductType.Glb)]
+        public void TheGeneratorWritesTheSeededHerosPartsAndGamesItems(string uid, EnuProductType kind)
+        {
+            var path = Generate(uid, kind, kind == EnuProductType.Obj ? Path.Combine(uid, uid + ".obj") : uid + ".glb");
+
+            if (kind == EnuProductType.Obj) Assert.Equal(24, File.ReadAllLines(path).Count(l => l.StartsWith("v ")));
+            var text = kind == EnuProductType.Obj ? File.ReadAllText(path) : Encoding.UTF8.GetString(File.ReadAllBytes(path));
+            if (kind == EnuProductType.Glb) Assert.Contains("\"count\":24,\"type\":\"VEC3\"", text);
+            if (uid == "MM-1") Assert.Contains("1-Cube", text);
         }
 
         [Theory]

@@ -509,7 +509,9 @@ namespace CyneRa.Legacy
 			}
 			else if ((target.designType == EnuDesignType.Hero && SocialManager.Instance.isImageMaker) || target.designType == EnuDesignType.HeroLook)
 			{
-				HeroEditor.Instance.ResetHero();
+				// The image maker's user hero is the design being loaded (GetUserHero), and it writes no hero data: the reset
+				// leaves the parts about to be loaded.
+				HeroEditor.Instance.ResetHero(true, !SocialManager.Instance.isImageMaker);
 				if (target.heroData != null)
 				{
 					HeroEditor.Instance.LoadHeroFromData(target.heroData);
