@@ -40,6 +40,13 @@ namespace Player
                 case "show":
                     Console.Write(parts.Length > 1 ? ShowTransform(string.Join(" ", parts.Skip(1))) : Show());
                     return 0f;
+                case "gui":
+                    // One OnGUI pass, which clicks the button drawn with that text (the FishNet demo's debug console).
+                    GUI.Press = line.Trim().Substring(3).Trim();
+                    EngineLoop.DrawGUI();
+                    if (GUI.Press != null) Console.WriteLine("[Player] no OnGUI button " + GUI.Press);
+                    GUI.Press = null;
+                    return 0f;
                 case "pick":
                     if (parts.Length > 2) Pick(parts[1], parts[2]);
                     return 0f;
@@ -207,8 +214,9 @@ namespace Player
                 sb.AppendLine("scene " + scene.name);
                 foreach (var root in scene.GetRootGameObjects()) Show(root.transform, 1, sb);
             }
-            foreach (var label in EngineLoop.DrawGUI())
-                sb.AppendLine("gui").AppendLine("  " + label.TrimEnd().Replace(Environment.NewLine, Environment.NewLine + "  "));
+            var drawn = EngineLoop.DrawGUI();
+            if (drawn.Count > 0) sb.AppendLine("gui");
+            foreach (var label in drawn) sb.AppendLine("  " + label.TrimEnd().Replace(Environment.NewLine, Environment.NewLine + "  "));
             return sb.ToString();
         }
 

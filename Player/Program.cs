@@ -45,9 +45,15 @@ namespace Player
             // The servers the app reaches, started beside it on this machine (stand-ins); --offline starts none.
             // A development build (Unity's build option): the code's development-only parts (the editor's STL import) are on.
             UnityEngine.Debug.isDebugBuild = args.Contains("--development");
-            using var server = args.Contains("--offline") ? null : AppServer.Server.Start();
+            // A second user's Player (CYNERA_SERVER_ADDRESS names the first one's app server) starts none: its FishNet clients
+            // reach the first one's lobby (on its port) and rooms; the Player's own servers serve other processes too.
+            bool joined = !args.Contains("--offline") && Environment.GetEnvironmentVariable("CYNERA_SERVER_ADDRESS") != null;
+            using var server = args.Contains("--offline") || joined ? null : AppServer.Server.Start();
             if (server != null) Console.WriteLine("[Player] app server stand-in at " + (CyneRa.Legacy.LocalServer.Address = server.Address));
-            if (!args.Contains("--offline")) FishNetScenes.StartLobby();
+            FishNet.Transporting.LoopbackNetwork.JoinOtherProcesses = joined;
+            if (joined) Console.WriteLine("[Player] joined to the servers of another Player: app server at " + CyneRa.Legacy.LocalServer.Address + ", FishNet lobby on port " + FishNetScenes.LobbyPort);
+            FishNet.Transporting.LoopbackNetwork.ServeOtherProcesses = server != null;
+            if (server != null) FishNetScenes.StartLobby();
             SceneManager.LoadScene(firstScene);
 
             var clock = Stopwatch.StartNew();

@@ -28,7 +28,8 @@ namespace Player
     public static class FishNetScenes
     {
         public const string DemoName = "FN_ClientDemo";
-        public const ushort LobbyPort = 7770;
+        /// <summary>The lobby's port (of the lobby the Player starts, and the one a second user's Player joins): 7770, or CYNERA_LOBBY_PORT.</summary>
+        public static ushort LobbyPort = ushort.TryParse(System.Environment.GetEnvironmentVariable("CYNERA_LOBBY_PORT"), out ushort port) ? port : (ushort)7770;
         public const string DemoRoom = "FN_DemoRoom";
 
         /// <summary>A client's objects, as a test or the Player reaches them.</summary>
@@ -108,6 +109,8 @@ namespace Player
             var inputs = host.AddComponent<FN_ClientDebug_Inputs>();
             Set(inputs, "_client", client.Fsm);
             Set(inputs, "_externalBlackBoard", client.Board);
+            // Its custom call goes to the first player of the room's list (once two have sent their info).
+            Set(inputs, "_rpcTargetType", RPCTargetType.TargetOnly_RunRemotely);
             host.SetActive(true);
         }
 
@@ -172,7 +175,8 @@ namespace Player
             Set(clientObject, "_localNetworkTransform", networkTransform);
             Set(clientObject, "_externalEventNotifier", external);
             Set(clientObject, "_debugVisualObject", Make("DebugVisual", networkObject.transform, false));
-            Set(networkObject.gameObject.AddComponent<FN_ClientNetworkAnimator>(), "_externalAnimator", animator);
+            var networkAnimator = Set(networkObject.gameObject.AddComponent<FN_ClientNetworkAnimator>(), "_externalAnimator", animator);
+            Set(networkAnimator, "_isDebugMode", true); // the demo's copies of others' objects log the changes they get
 
             var roomPlayer = Make("RoomPlayer", holder).AddComponent<NetworkObject>();
             var data = roomPlayer.gameObject.AddComponent<FN_ClientRequestRPC_GameRoomDataHandler>();

@@ -701,6 +701,13 @@ namespace Player
                         for (int i = 0; i < EmoteCount; i++) ((System.Collections.IDictionary)Get(ui, "_emoteDict"))[i] = Make("Emote" + i, plate.transform, false);
                     dictionary[Enum.Parse(uiType, key)] = plate;
                 }
+                // The busy bubble over another player who has a view open (the player's shared network state).
+                var busy = Make("PlanetCollab_InSceneBusyIndicatorUI", parts.Prefabs);
+                FillUI(parts, Add(busy, "CyneRa.PlanetCollabScene.UI.PlanetCollab_InSceneBusyIndicatorUI"), null);
+                var busyTable = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.PlanetCollabBusyIndicatorUIDictionaryScriptable", "PlanetCollabBusyIndicatorUIDictionaryScriptable",
+                    ("planetCollabBusyIndicatorUIDictionary", Activator.CreateInstance(Find("CyneRa.PlanetCollabScene.UI.PlanetCollabBusyIndicatorUIDictionary"))));
+                ((System.Collections.IDictionary)Get(busyTable, "planetCollabBusyIndicatorUIDictionary"))[Enum.Parse(Find("CyneRa.PlanetCollabScene.UI.PlanetCollabBusyIndicatorUIType"), "PlayerBusyIndicatorDotBubble")] = busy;
+                TrySet(inScene, "_busyIndicatorUIDictionaryScriptable", busyTable);
             }
 
             // Hover and selection of designs and players (Play turns select-on-click on).

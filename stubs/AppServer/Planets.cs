@@ -33,7 +33,7 @@ namespace AppServer
                         ["designs"] = new JsonArray(planet.designs.Select(d => (JsonNode)new JsonObject
                         {
                             ["planet_design_uid"] = d.uid, ["id"] = d.id.ToString(), ["design_uid"] = d.design, ["user_id"] = d.user.ToString(), ["created_at"] = d.created,
-                            ["updated_at"] = d.updated, ["transform"] = d.transform, ["reactions"] = Reactions(d, null),
+                            ["updated_at"] = d.updated, ["transform"] = d.transform, ["reactions"] = Reactions(d, null), ["reactions_changed"] = d.reactionsChanged,
                         }).ToArray()),
                     };
                 case "/go/v1/planets/allowed_designs":
@@ -66,6 +66,7 @@ namespace AppServer
                 case "/go/v1/planet_design_reactions/update":
                     if (placed == null || user == null) return Error("Planet design not found");
                     placed.reactions[user.id] = r["reactions"];
+                    placed.reactionsChanged = Store.Now();
                     return Result(1);
             }
             return null;

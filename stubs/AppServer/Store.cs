@@ -73,7 +73,7 @@ namespace AppServer
     public class PlanetDesign
     {
         public int id, user;
-        public string uid, design, transform, created, updated;
+        public string uid, design, transform, created, updated, reactionsChanged;
         /// <summary>Each user's reactions: the slots (0 to 5) they turned on, "0,3".</summary>
         public Dictionary<int, string> reactions = new Dictionary<int, string>();
     }

@@ -1,4 +1,9 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using CyneRa.FishNetModule.Common;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -49,6 +54,92 @@ namespace Tests.FishNet
             // What the console draws on screen: its last lines.
             string drawn = string.Join("\n", EngineLoop.DrawGUI());
             Assert.Contains("from owner " + demoId() + " spawned", drawn);
+        }
+    
+
+        // J19 between processes: the lobby serves other processes too (as the Player's does, here on free ports), and a
+        // second user's Player (the demo scene, joined with CYNERA_SERVER_ADDRESS) joins its room over a socket: its
+        // object moves on this side, its debug console's custom call reaches this client, and when it quits its object goes.
+        [Fact]
+        public void ADemoPlayerOfAnotherProcessJoinsTheRoomAndLeavesWhenItQuits()
+        {
+            ushort saved = Player.FishNetScenes.LobbyPort;
+            Process other = null;
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            string Log() => string.Join("\n", log.TakeLast(60));
+            try
+            {
+                global::FishNet.Transporting.LoopbackNetwork.ServeOtherProcesses = true;
+                Player.FishNetScenes.LobbyPort = FreePort();
+                EngineLoop.Reset();
+                var world = new FishNetWorld { Lobby = Player.FishNetScenes.StartLobby() };
+                FishNetWorld.Set(world.Lobby, "_firstGameServerPort", FreePort());
+                EngineLoop.Frames(2);
+                var watcher = world.AddClient("W");
+                watcher.Fsm.SetLobbyAddress("localhost", Player.FishNetScenes.LobbyPort, global::FishNet.Transporting.IPAddressType.IPv4);
+                FishNetWorld.JoinRoom(watcher, Player.FishNetScenes.DemoRoom);
+
+                var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Player.dll")}\" --scene {Player.FishNetScenes.DemoName}")
+                    { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+                start.Environment["CYNERA_SERVER_ADDRESS"] = CyneRa.Legacy.LocalServer.DefaultAddress;
+                start.Environment["CYNERA_LOBBY_PORT"] = Player.FishNetScenes.LobbyPort.ToString();
+                start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "dev", "persistent");
+                other = Process.Start(start);
+                other.OutputDataReceived += (_, e) => log.Enqueue(e.Data);
+                other.ErrorDataReceived += (_, e) => log.Enqueue(e.Data);
+                other.BeginOutputReadLine();
+                other.BeginErrorReadLine();
+
+                FN_ClientNetworkObject seen = null;
+                Assert.True(RealTime(() => (seen = watcher.Copies<FN_ClientNetworkObject>().FirstOrDefault(c => c.OwnerId != watcher.Id)) != null, 90), Log());
+                int otherId = seen.OwnerId;
+                Vector3 first = seen.transform.position;
+                Assert.True(RealTime(() => seen.transform.position != first, 20), Log());
+
+                // Both send their info (each room player's list holds what was sent once it was there), then its call goes to the
+                // first player listed.
+                watcher.Fsm.AddOrUpdatePlayerInfo("W");
+                RealTime(() => false, 1);
+                other.StandardInput.WriteLine("gui UpdatePlayerInfo");
+                other.StandardInput.WriteLine("wait 1");
+                other.StandardInput.WriteLine("gui CustomCall");
+                other.StandardInput.Flush();
+                Assert.True(RealTime(() => watcher.Calls().Contains(("Test", RPCTargetType.TargetOnly_RunRemotely, otherId)), 20), Log());
+
+                other.StandardInput.WriteLine("quit");
+                other.StandardInput.Flush();
+                Assert.True(RealTime(() => seen == null, 30), Log());
+                Assert.True(other.WaitForExit(10000));
+            }
+            finally
+            {
+                if (other != null && !other.HasExited) other.Kill(true);
+                global::FishNet.Transporting.LoopbackNetwork.ServeOtherProcesses = false;
+                Player.FishNetScenes.LobbyPort = saved;
+                EngineLoop.Reset();
+            }
+        }
+
+        /// <summary>Frames, each after a short sleep, until the condition holds or that many seconds of real time have passed.</summary>
+        static bool RealTime(Func<bool> condition, int seconds)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) return false;
+                System.Threading.Thread.Sleep(5);
+                EngineLoop.Frame();
+            }
+            return true;
+        }
+
+        static ushort FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ushort port = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Tests.FishNet
     /// </summary>
     sealed class FishNetWorld
     {
-        public const ushort LobbyPort = Player.FishNetScenes.LobbyPort;
+        public static ushort LobbyPort => Player.FishNetScenes.LobbyPort;
 
         public FN_LobbyServer Lobby;
         readonly Transform m_Prefabs;

@@ -1,11 +1,16 @@
 // Stand-in for FishNet.Transporting.Transport (FishNet, asset store): the base of the transports. Here every transport
-// is the in-process loopback (LoopbackNetwork): a server listens on its port on this machine; a client connects to the
-// port it is given, at this machine whatever address it is given; connection states and received data are raised as
+// is the loopback (LoopbackNetwork): a server listens on its port on this machine (for other processes too, on a socket,
+// with ServeOtherProcesses; when another program holds the port, it says so and serves this process alone); a client
+// connects to the port it is given, at this machine whatever address it is given (to another process's server with
+// JoinOtherProcesses, when none of this process listens there); connection states and received data are raised as
 // FishNet raises them to the client (Starting, then Started or, when nothing listens there, Stopping and Stopped); the
 // server side is told to its ServerManager.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using FishNet.Managing;
 using UnityEngine;
 
@@ -26,6 +31,11 @@ namespace FishNet.Transporting
         [NonSerialized] internal int m_ClientId = -1;
         /// <summary>Server side: the connected client transports by id.</summary>
         [NonSerialized] readonly Dictionary<int, Transport> m_Remotes = new Dictionary<int, Transport>();
+        /// <summary>Server side: the connected clients of other processes by id, and the socket they connect to.</summary>
+        [NonSerialized] readonly Dictionary<int, SocketLink> m_Links = new Dictionary<int, SocketLink>();
+        [NonSerialized] TcpListener m_Listener;
+        /// <summary>Client side: the link to another process's server it is connected to.</summary>
+        [NonSerialized] SocketLink m_Link;
         [NonSerialized] int m_NextClientId;
         [NonSerialized] NetworkManager m_NetworkManager;
 
@@ -51,6 +61,7 @@ namespace FishNet.Transporting
                     SetServerState(LocalConnectionState.Stopped);
                     return false;
                 }
+                if (LoopbackNetwork.ServeOtherProcesses) Serve();
                 SetServerState(LocalConnectionState.Started);
                 return true;
             }
@@ -62,6 +73,7 @@ namespace FishNet.Transporting
             {
                 if (this == null || m_ClientState != LocalConnectionState.Starting) return;
                 Transport server = LoopbackNetwork.Find(port);
+                if (server == null && LoopbackNetwork.JoinOtherProcesses && Join(port)) return;
                 if (server == null || server.m_ServerState != LocalConnectionState.Started)
                 {
                     Debug.LogWarning($"Connection to {m_ClientAddress}:{port} was refused: no server listens on that port on this machine.");
@@ -81,6 +93,9 @@ namespace FishNet.Transporting
                 if (m_ServerState == LocalConnectionState.Stopped || m_ServerState == LocalConnectionState.Stopping) return false;
                 SetServerState(LocalConnectionState.Stopping);
                 foreach (int id in m_Remotes.Keys.ToList()) Kick(id);
+                foreach (int id in m_Links.Keys.ToList()) DropLink(id, m_Links[id]);
+                m_Listener?.Stop();
+                m_Listener = null;
                 LoopbackNetwork.Unlisten(_port, this);
                 SetServerState(LocalConnectionState.Stopped);
                 return true;
@@ -91,6 +106,8 @@ namespace FishNet.Transporting
             LoopbackNetwork.Post(() =>
             {
                 if (this == null || m_ClientState != LocalConnectionState.Stopping) return;
+                m_Link?.Close();
+                m_Link = null;
                 Transport server = m_Server;
                 int id = m_ClientId;
                 m_Server = null;
@@ -104,6 +121,8 @@ namespace FishNet.Transporting
         protected virtual void OnDestroy()
         {
             if (m_ServerState != LocalConnectionState.Stopped) StopConnection(true);
+            m_Link?.Close();
+            m_Link = null;
             Transport server = m_Server;
             int id = m_ClientId;
             m_Server = null;
@@ -146,8 +165,103 @@ namespace FishNet.Transporting
             });
         }
 
+        /// <summary>Listens on the port for the clients of other processes; a client that connects gets its id, then is told to the ServerManager.</summary>
+        void Serve()
+        {
+            try
+            {
+                m_Listener = new TcpListener(IPAddress.Loopback, _port);
+                m_Listener.Start();
+            }
+            catch (SocketException)
+            {
+                m_Listener = null;
+                Debug.LogWarning($"Port {_port} of this machine is taken by another program: this server serves the clients of this process only.");
+                return;
+            }
+            LoopbackNetwork.Hook();
+            TcpListener listener = m_Listener;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient client = listener.AcceptTcpClient();
+                        LoopbackNetwork.Arrive(() => AcceptLink(listener, client));
+                    }
+                }
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
+            }) { IsBackground = true, Name = "FishNet stand-in listener" }.Start();
+        }
+
+        void AcceptLink(TcpListener listener, TcpClient client)
+        {
+            if (this == null || !ReferenceEquals(m_Listener, listener))
+            {
+                client.Close();
+                return;
+            }
+            int id = m_NextClientId++;
+            SocketLink link = null;
+            link = new SocketLink(client, packet =>
+            {
+                if (this != null && m_Links.TryGetValue(id, out SocketLink known) && ReferenceEquals(known, link)) Manager.ServerManager.HandlePacket(id, packet);
+            }, () => { if (this != null) DropLink(id, link); });
+            m_Links[id] = link;
+            link.Send(new LoopbackPacket { Kind = LoopbackPacket.Kinds.Accepted, OwnerId = id });
+            RaiseRemote(RemoteConnectionState.Started, id);
+        }
+
+        void DropLink(int id, SocketLink link)
+        {
+            if (!m_Links.TryGetValue(id, out SocketLink known) || !ReferenceEquals(known, link)) return;
+            m_Links.Remove(id);
+            link.Close();
+            RaiseRemote(RemoteConnectionState.Stopped, id);
+        }
+
+        /// <summary>Connects to the server another process has listening on the port, if any; it is started when the server accepts it.</summary>
+        bool Join(ushort port)
+        {
+            var client = new TcpClient();
+            try { client.Connect(IPAddress.Loopback, port); }
+            catch (SocketException)
+            {
+                client.Dispose();
+                return false;
+            }
+            SocketLink link = null;
+            link = new SocketLink(client, packet =>
+            {
+                if (this == null || !ReferenceEquals(m_Link, link)) return;
+                if (packet.Kind == LoopbackPacket.Kinds.Accepted)
+                {
+                    m_ClientId = packet.OwnerId;
+                    SetClientState(LocalConnectionState.Started);
+                    return;
+                }
+                Manager.ClientManager.HandlePacket(packet);
+                LoopbackNetwork.Raise(OnClientReceivedData, new ClientReceivedDataArgs(packet.Data, 0));
+            }, () =>
+            {
+                if (this == null || !ReferenceEquals(m_Link, link)) return;
+                m_Link = null;
+                m_ClientId = -1;
+                SetClientState(LocalConnectionState.Stopping);
+                SetClientState(LocalConnectionState.Stopped);
+            });
+            m_Link = link;
+            return true;
+        }
+
         internal void SendToServer(LoopbackPacket packet)
         {
+            if (m_Link != null)
+            {
+                if (m_ClientState == LocalConnectionState.Started) m_Link.Send(packet);
+                return;
+            }
             Transport server = m_Server;
             int id = m_ClientId;
             if (server == null || m_ClientState != LocalConnectionState.Started) return;
@@ -160,6 +274,11 @@ namespace FishNet.Transporting
 
         internal void SendToClient(int id, LoopbackPacket packet)
         {
+            if (m_Links.TryGetValue(id, out SocketLink link))
+            {
+                link.Send(packet);
+                return;
+            }
             if (!m_Remotes.TryGetValue(id, out Transport client)) return;
             LoopbackNetwork.Post(() =>
             {

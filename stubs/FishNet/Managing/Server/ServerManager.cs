@@ -73,6 +73,8 @@ namespace FishNet.Managing.Server
             }
 
             int objectId = m_NextObjectId++;
+            // The server's copy is the server's, not the app's: a scene the app unloads in this process keeps it.
+            if (nob.transform.parent == null) DontDestroyOnLoad(nob.gameObject);
             nob.Initialize(Manager, objectId, ownerConnection ?? NetworkConnection.Empty, true);
             m_Spawned[objectId] = nob;
             if (!nob.gameObject.activeSelf) nob.gameObject.SetActive(true);
