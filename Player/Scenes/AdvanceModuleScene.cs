@@ -182,25 +182,40 @@ namespace Player
             }
 
             // The module's popups, as Doozy's popup database holds them.
-            foreach (var (popupName, typeName) in new[] { ("SketchSurfaceSelectionPopup", "Sketch.UI.SketchSurfaceSelectionPopupUI"), ("SketchMessagePopup", "Sketch.UI.SketchMessagePopupUI"), ("SketchExitPopup", "Sketch.UI.SketchExitPopupUI") })
+            foreach (var (popupName, typeName) in new[] { ("SketchSurfaceSelectionPopup", "Sketch.UI.SketchSurfaceSelectionPopupUI"), ("SketchMessagePopup", "Sketch.UI.SketchMessagePopupUI"),
+                                                         ("SketchExitPopup", "Sketch.UI.SketchExitPopupUI"), ("SketchBeginnerGuidePopup", "Sketch.UI.SketchBeginnerGuidePopupUI") })
             {
                 var popup = Template(popupName, templates.transform, typeName);
-                // The message and exit popups' texts are localised by key.
-                if (popupName != "SketchSurfaceSelectionPopup")
-                    foreach (var field in new[] { "_headerText", "_messageText" })
-                    {
-                        var text = MakeUI(field.TrimStart('_'), popup.transform);
-                        Set(popup.GetComponent(Find(typeName)), field, text.AddComponent<TMPro.TextMeshProUGUI>());
-                        Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
-                    }
-                // The exit popup's buttons, in the order its handler numbers them: stay, leave without saving, save and leave.
+                // The message, exit and guide popups' texts are localised: the exit popup's and the guide's by their keys, the
+                // message popup's set by the code that opens it.
+                var keys = popupName == "SketchExitPopup" ? new[] { ("_headerText", "SketchExitPopupTitle"), ("_messageText", "SketchExitPopupMessage") }
+                         : popupName == "SketchMessagePopup" ? new[] { ("_headerText", (string)null), ("_messageText", null) }
+                         : popupName == "SketchBeginnerGuidePopup" ? new[] { ("_messageText", "SketchBeginnerGuideMessage") } : new (string, string)[0];
+                foreach (var (field, key) in keys)
+                {
+                    var text = MakeUI(field.TrimStart('_'), popup.transform);
+                    Set(popup.GetComponent(Find(typeName)), field, text.AddComponent<TMPro.TextMeshProUGUI>());
+                    var localised = Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
+                    if (key != null) Set(localised, "initialKey", key);
+                    else Set(localised, "ignoreKeyChanges", true);
+                }
+                // The exit popup's buttons, in the order its handler numbers them: stay, leave without saving, save and leave; and
+                // the keys of the confirmation it asks before leaving without saving.
                 if (popupName == "SketchExitPopup")
                 {
                     var buttons = new List<UnityEngine.UI.Button>();
                     foreach (var button in new[] { "DontExitButton", "ExitWithoutSavingButton", "SaveAndExitButton" })
                         buttons.Add(MakeUI(button, popup.transform).AddComponent<UnityEngine.UI.Button>());
                     Set(popup.GetComponent(Find(typeName)), "_optionBtns", buttons);
+                    Set(popup.GetComponent(Find(typeName)), "_confirmTitleLocaliseKey", "DialogTitle10");
+                    Set(popup.GetComponent(Find(typeName)), "_reallyQuitLocaliseKey", "SketchExitWithoutSavingMessage");
                 }
+                // The message popup's answers, each in a holder of its own, which the popup shows or hides: OK, or Yes and No.
+                if (popupName == "SketchMessagePopup")
+                    foreach (var (holder, field) in new[] { ("OKButton", "_OKBtn"), ("YesButton", "_YesBtn"), ("NoButton", "_NoBtn") })
+                        Set(popup.GetComponent(Find(typeName)), field, MakeUI(field, MakeUI(holder, popup.transform).transform).AddComponent<UnityEngine.UI.Button>());
+                // The beginner guide closes on a click beside its message.
+                if (popupName == "SketchBeginnerGuidePopup") popup.GetComponent<Doozy.Engine.UI.UIPopup>().HideOnClickOverlay = true;
                 Doozy.Engine.UI.UIPopup.RegisterPopup(popupName, popup);
             }
 
@@ -271,12 +286,12 @@ namespace Player
                 })
                 {
                     var panel = ToolButton(sketchLeft, "SketchToolModeType." + tool, name, panelType);
-                    // The panel's title and message are localised texts.
+                    // The panel's title and message are localised texts, which the panel sets itself.
                     foreach (var field in new[] { "_messageTitle", "_message" })
                     {
                         var text = MakeUI(field.TrimStart('_'), panel.transform);
                         Set(panel, field, text.AddComponent<TMPro.TextMeshProUGUI>());
-                        Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
+                        Set(Add(text, "SmartLocalization.Editor.LocalisedTextExtension"), "ignoreKeyChanges", true);
                     }
                 }
             var sketchRight = Add(MakeUI("ToolBarRight", sketchView.transform), "Sketch.UI.SketchView_ToolBarRightUI");

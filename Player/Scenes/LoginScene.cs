@@ -431,18 +431,20 @@ namespace Player
             TrySet(login, "qrUIPanel", qrPanel);
             TrySet(login, "offlineOverlays", new[] { MakeUI("OfflineOverlay", loginRoot.transform, false) });
             // The login screen's language selector: its button (the current language's flag and name) opens a button per
-            // other language in its grid (one grid and flag for each layout, large and small).
+            // other language in its grid (one grid and flag for each layout, large and small). It offers the languages the
+            // app ships (the language manager's list), each by its own name.
             var selectorType = Find("CyneRa.Legacy.LanguageSelector");
             var selector = selectorType != null ? MakeUI("LanguageSelector", panels[0].transform).AddComponent(selectorType) : null;
             if (selector != null)
             {
                 var languageType = Find("CyneRa.Legacy.Language");
-                var languages = Array.CreateInstance(languageType, 5);
+                var cultures = SmartLocalization.LanguageManager.Instance.GetAvailableLanguages.cultureInfos;
+                var languages = Array.CreateInstance(languageType, cultures.Count);
                 int n = 0;
-                foreach (var (code, label) in new[] { ("en-US", "American English"), ("en-GB", "British English"), ("es", "Español"), ("zh-CHS", "中文"), ("ar-AE", "العربية") })
+                foreach (var culture in cultures)
                 {
                     var language = Activator.CreateInstance(languageType);
-                    Set(language, "languageCode", code); Set(language, "labelText", label);
+                    Set(language, "languageCode", culture.languageCode); Set(language, "labelText", culture.nativeName);
                     Set(language, "spriteColor", Color.white); Set(language, "labelColor", Color.white); Set(language, "fontSize", 20);
                     languages.SetValue(language, n++);
                 }

@@ -160,6 +160,10 @@ namespace Player
                 if (name == "EmoteView") EmoteView(template);
                 if (name == "AddDesignGalleryView") GalleryItem(parts, template);
                 if (name == "FeedbackView") FeedbackItem(parts, template);
+                // The settings' "more" tab writes the version, the planet's name and its code into its texts' localised formats.
+                if (name == "SettingsView")
+                    foreach (var (text, key) in new[] { ("versionText", "PlanetCollab_Settings_Version"), ("planetNameText", "PlanetCollab_Settings_PlanetName"), ("planetCodeText", "PlanetCollab_Settings_PlanetCode") })
+                        Set(Add(template.Find(text).gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", key);
             }
             parts.LoadingView = views[0];
             parts.TutorialView = views[1];

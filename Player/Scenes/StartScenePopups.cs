@@ -31,12 +31,15 @@ namespace Player
             ("ChallengeCourseAuthClassConfirmPopup", "CyneRa.UI.ChallengeCourseAuthClassConfirmPopup", new[] { "_authClassDropDown", "_yesButton", "_noButton" }),
         };
 
-        /// <summary>The generic popups PopupGenerator fills: their labels (title, message) and buttons (confirm, cancel), localised by key.</summary>
+        /// <summary>The generic popups PopupGenerator fills: their labels (title, message) and buttons (confirm, cancel), localised by key;
+        /// the module's toast, and the loading icon shown while a module loads or works.</summary>
         static readonly (string name, int labels, int buttons)[] GenericPopups =
         {
             ("MessagePopup", 2, 1),
             ("ToastPopup", 1, 0),
             ("UniversalConfirmPopup", 2, 2),
+            ("SketchToastPopup", 1, 0),
+            ("LoadingIconPopup", 0, 0),
         };
 
         /// <summary>The keys-to-success popup's pages: title and body of each.</summary>
@@ -58,12 +61,17 @@ namespace Player
                 if (popup == null) continue;
                 foreach (var widget in widgets) Set(popup, widget, Widget(prefab.transform, widget));
                 if (name == "KeysToSuccessPopup") AddKeyPages(popup, prefab.transform);
+                // The judge popup's text, localised by its key (its link opens the keys to success).
+                if (name == "CompetitionRequireKeysPopup") Set(Add(prefab.transform.Find("bodyText").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "CompetitionRequireKeysBody");
                 UIPopup.RegisterPopup(name, prefab);
             }
             foreach (var (name, labels, buttons) in GenericPopups)
             {
                 var popup = Generic(holder.transform, name, labels, buttons);
                 popup.HideOnClickAnyButton = true;
+                // A toast hides itself after a moment.
+                popup.AutoHideAfterShow = name.EndsWith("ToastPopup");
+                popup.AutoHideAfterShowDelay = 3f;
                 UIPopup.RegisterPopup(name, popup.gameObject);
             }
 

@@ -73,10 +73,13 @@ namespace SmartLocalization
             return key != null && m_Texts.TryGetValue(key, out var value) ? value : null;
         }
 
-        /// <summary>The app's overload (a flag and the label the text goes to): the stand-in gives the plain text, as GetTextValue(key).</summary>
-        public string GetTextValue(string key, bool flag, UILabel label = null)
+        /// <summary>The app's overload (whether to fix Arabic, and the label the text goes to): with the flag, Arabic text comes
+        /// fixed for display (right to left), as its callers put it on labels as it is and ask for it without the flag where they
+        /// keep the unfixed text or fix it themselves.</summary>
+        public string GetTextValue(string key, bool fixArabic, UILabel label = null)
         {
-            return GetTextValue(key);
+            var text = GetTextValue(key);
+            return fixArabic && ArabicSupport.ArabicFixer.IsCurrentLanguageArabic ? ArabicSupport.ArabicFixer.Fix(text) : text;
         }
 
         public bool HasKey(string key) { return key != null && m_Texts.ContainsKey(key); }

@@ -184,8 +184,6 @@ namespace Tests.CustomLibraries
         public void LocalisedTextComesFromTheLanguageManagerAndIsFixedForArabic()
         {
             BootPersistentScene();
-            // No Arabic texts ship; a translation of one key stands in for them.
-            Resources.Register("Localization/Language.ar-AE", new TextAsset("<root><data name=\"ButtonOk\"><value>حسنا</value></data></root>"));
             var go = MakeUI("Label", active: false);
             var label = go.AddComponent<TextMeshProUGUI>();
             var localised = go.AddComponent<LocalisedTextExtension>();
@@ -200,8 +198,8 @@ namespace Tests.CustomLibraries
 
             LanguageManager.Instance.ChangeLanguage("ar-AE");
             Assert.True(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);
-            Assert.Equal("حسنا", localised.arabicUnfixedText);
-            Assert.Equal(new string("حسنا".Reverse().ToArray()), label.text);
+            Assert.Equal("موافق", localised.arabicUnfixedText);
+            Assert.Equal(new string("موافق".Reverse().ToArray()), label.text);
             Assert.Same(FontManager.instance.ArabicTMPFont, label.font);
 
             LanguageManager.Instance.ChangeLanguage("fr");

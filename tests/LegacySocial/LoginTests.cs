@@ -195,5 +195,49 @@ namespace Tests.LegacySocial
             Assert.Equal(0, SocialManager.Instance.m_nUserID);
             Assert.Empty(_server.Calls("GetOwnedDesigns"));
         }
+
+        /// <summary>Chooses a language with the login screen's language selector: its flag button, then that language's button.</summary>
+        static void ChooseLanguage(string code)
+        {
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LanguageSelector/FlagButton");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LanguageSelector/LanguageGrid/" + code);
+        }
+
+        /// <summary>The tooltip's text for a key (a localised text of the app's own, formatted for the language).</summary>
+        static string Tooltip(string key)
+        {
+            Custom.Tool.TooltipManager.ShowToolTipStatic(key);
+            return ((TMPro.TextMeshProUGUI)Player.SceneBuilder.Get(Custom.Tool.TooltipManager.Instance, "_tooltipText")).text;
+        }
+
+        // J37: the login screen's language selector switches the app's language; the login keeps it.
+        [Fact]
+        public void ArabicChosenOnTheLoginScreenStaysThroughTheLoginAndEnglishComesBackWhenChosen()
+        {
+            EngineLoop.Reset();
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
+            EngineLoop.Frames(30);
+
+            ChooseLanguage("ar-AE");
+            // The selector's button names the language in its own letters, right to left.
+            Assert.Equal(new string("العربية".Reverse().ToArray()), LoginManager.Instance.languageSelectors[0].languageLabel[0].text);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput ada");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput ada-pw");
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && HomeMenu.Instance.meTab.gameObject.activeInHierarchy, 900));
+            // Her profile's language ("en") is none the app offers: the chosen one stays, and the labels are Arabic.
+            Assert.Equal("ar-AE", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+            Assert.Equal("ربط", UserSettings.Instance.linkOAuthServiceButtonLabel.text);
+            Assert.Equal(new string("حدد شكلًا".Reverse().ToArray()), Tooltip("PromptSelectShape"));
+
+            LogOut();
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
+            EngineLoop.Frames(30);
+            ChooseLanguage("en-GB");
+            Assert.Equal("English (UK)", LoginManager.Instance.languageSelectors[0].languageLabel[0].text);
+            Assert.Equal("No e-mail", UserSettings.Instance.emailLabel.text);
+            Assert.Equal("Select a shape", Tooltip("PromptSelectShape"));
+        }
     }
 }

@@ -187,6 +187,8 @@ namespace Tests.Planet
                 Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/leavePlanetButton\nwait 1\nclick PopupCanvas/PlanetCollab_LeavePlanetPopup/YesButton\nwait 6");
                 Assert.False(PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name));
                 Assert.True(Answered(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy));
+                // The planet's language setting (English UK unless chosen) picked its language from the language manager's list.
+                Assert.Equal("en-GB", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
             }
             finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
         }

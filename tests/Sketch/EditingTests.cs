@@ -76,6 +76,8 @@ namespace Tests.Sketch
             const string dimension = "AdvanceModule/SketchRoot/Surfaces/DefaultPlane_XZ/Constraints/VisualLineConstraint(Clone)/";
             void Edit(string value, int presses = 1)
             {
+                // While a popup shows (the constraint tool's toast), the sketch's objects take no clicks: the user waits for it to go.
+                Assert.True(EngineLoop.RunUntil(() => !Custom.Tool.PopupGenerator.IsPopupDisplaying, 600), SketchHarness.Dump());
                 for (int i = 0; i < presses; i++) SketchHarness.Line("click " + dimension + "LabelBorders");
                 global::Sketch.UI.ContextWheel.SketchConstraintContextWheel constraintWheel = null;
                 Assert.True(EngineLoop.RunUntil(() => (constraintWheel = Object.FindObjectsOfType<global::Sketch.UI.ContextWheel.SketchConstraintContextWheel>().FirstOrDefault(w => w.HasInitialized)) != null, 120), SketchHarness.Dump());

@@ -104,6 +104,10 @@ namespace Tests.Sketch
             Line("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
             Line("click StartRoot/FreeDesignPanel/ModularButtons/advancedModularUIBtn");
             WaitUntilOpen();
+            // A new sketch opens with the beginner's guide, which a click beside its message closes.
+            Assert.True(EngineLoop.RunUntil(() => Doozy.Engine.UI.UIPopup.VisiblePopups.Any(p => p.PopupName == "SketchBeginnerGuidePopup"), 300), Dump());
+            Line("click PopupCanvas/SketchBeginnerGuidePopup");
+            Assert.False(Custom.Tool.PopupGenerator.IsPopupDisplaying, Dump());
         }
 
         static void WaitUntilOpen()
@@ -134,7 +138,7 @@ namespace Tests.Sketch
             {
                 Line("click " + Canvas + "ExitButton");
                 Line(allowSave ? "click PopupCanvas/SketchExitPopup/SaveAndExitButton" : "click PopupCanvas/SketchExitPopup/ExitWithoutSavingButton");
-                if (!allowSave) Line("click PopupCanvas/SketchMessagePopup/_YesBtn");
+                if (!allowSave) Line("click PopupCanvas/SketchMessagePopup/YesButton/_YesBtn");
             });
         }
 

@@ -1,10 +1,11 @@
-// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), shown and hidden at once (a click on any of its buttons hides it when HideOnClickAnyButton is set); a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
+// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), shown and hidden at once (a click on any of its buttons hides it when HideOnClickAnyButton is set, a click on the popup outside its buttons, its overlay, when HideOnClickOverlay is set, and it hides itself after a delay when AutoHideAfterShow is set); a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Doozy.Engine.UI
 {
-    public class UIPopup : MonoBehaviour
+    public class UIPopup : MonoBehaviour, IPointerClickHandler
     {
         static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
 
@@ -17,6 +18,8 @@ namespace Doozy.Engine.UI
         public bool HideOnClickOverlay;
         public bool HideOnClickAnyButton;
         public bool DestroyAfterHide = true;
+        public bool AutoHideAfterShow;
+        public float AutoHideAfterShowDelay;
         public int QueueRank;
         public bool AddToPopupQueue;
 
@@ -77,6 +80,13 @@ namespace Doozy.Engine.UI
             if (HideOnClickAnyButton)
                 foreach (var button in Data.Buttons)
                     if (button != null) button.Button.onClick.AddListener(() => Hide());
+            if (AutoHideAfterShow) Hide(AutoHideAfterShowDelay);
+        }
+
+        /// <summary>A click that reaches the popup itself (none of its buttons took it): on the overlay behind its content.</summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (HideOnClickOverlay) Hide();
         }
 
         /// <summary>Hides after the delay in seconds (on the engine's frames).</summary>

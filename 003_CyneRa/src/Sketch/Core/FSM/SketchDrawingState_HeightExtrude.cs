@@ -167,7 +167,7 @@ namespace Sketch.Core.FSM {
             // These are localisation keys, not display text; they must match entries in the
             // language files exactly.
             string title = "LabelInfo";
-            string body = "PopoupLabelExtrudeDistance";
+            string body = "PopupLabelExtrudeDistance";
 
             // shape can be extruded but failed to create mesh
             if(shape.IsExtrudedShape == false) {
