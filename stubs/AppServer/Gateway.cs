@@ -68,6 +68,10 @@ namespace AppServer
                     if (user == null) return Error("User cannot be found");
                     user.description = r["Description"];
                     return Result(1);
+                case "SetLanguage":
+                    if (user == null) return Error("User cannot be found");
+                    user.language = r["language_code"];
+                    return Result(1);
                 case "UpdateWhoCanComment":
                     if (user == null) return Error("User cannot be found");
                     user.whoCanComment = r["who_can_comment"];
