@@ -220,13 +220,15 @@ namespace Player
             return sb.ToString();
         }
 
-        /// <summary>The world position, rotation (Euler angles) and scale of the active object at a path.</summary>
+        /// <summary>The world position, rotation (Euler angles) and scale of the active object at a path; its mesh's triangles, size and centre.</summary>
         public static string ShowTransform(string path)
         {
             var go = FindPath(path);
             if (go == null) return "[Player] nothing active at " + path + Environment.NewLine;
             var t = go.transform;
-            return path + " position " + Format(t.position) + " rotation " + Format(t.eulerAngles) + " scale " + Format(t.lossyScale) + Environment.NewLine;
+            var mesh = go.GetComponent<MeshFilter>()?.sharedMesh;
+            return path + " position " + Format(t.position) + " rotation " + Format(t.eulerAngles) + " scale " + Format(t.lossyScale)
+                   + (mesh != null ? " mesh " + mesh.triangles.Length / 3 + " triangles, size " + Format(mesh.bounds.size) + " about " + Format(t.TransformPoint(mesh.bounds.center)) : "") + Environment.NewLine;
         }
 
         static string Format(Vector3 v) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", v.x, v.y, v.z);

@@ -403,7 +403,7 @@ namespace DataModel
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws.
         [ProtoEnum] Add = 14, [ProtoEnum] Addition = Intersect, [ProtoEnum] AllShapes = 16,
         [ProtoEnum] Boolean = Intersect, [ProtoEnum] BooleanHider = 18, [ProtoEnum] BooleanIntersect = Intersect,
-        [ProtoEnum] BooleanResult = 20, [ProtoEnum] BooleanSubtract = Subtract, [ProtoEnum] CSG = UsingMCut,
+        [ProtoEnum] BooleanResult = UsingMCut, [ProtoEnum] BooleanSubtract = Subtract, [ProtoEnum] CSG = UsingMCut,
         [ProtoEnum] CSGNone = None, [ProtoEnum] CSGSubtract = Subtract, [ProtoEnum] CSG_CGAL = UsingCGAL,
         [ProtoEnum] CSG_INTERSECT = Intersect, [ProtoEnum] CSG_SUBTRACT = Subtract, [ProtoEnum] CSG_UNION = 28,
         [ProtoEnum] Carve = 29, [ProtoEnum] Chamfer = 30, [ProtoEnum] Cutter = 31,

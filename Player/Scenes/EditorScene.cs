@@ -286,6 +286,12 @@ namespace Player
                 var pageKind = Find("CyneRa.Legacy.SpecialModeUIType");
                 foreach (var (kind, page) in new[] { ("Grouping", "CyneRa.Legacy.GroupingSidePanelUI"), ("Boolean", "CyneRa.Legacy.BooleanSidePanelUI"), ("ImportDesign", "CyneRa.Legacy.SpecialModeUIBase") })
                     pages[Enum.Parse(pageKind, kind)] = Add(MakeUI(kind + "Page", panelRoot.transform, false), page);
+                // The boolean page's mode switch (an NGUI toggle) is on a UI toggle too, which the page turns off while a boolean
+                // runs; a click on it switches the NGUI toggle.
+                var booleanPage = (Component)pages[Enum.Parse(pageKind, "Boolean")];
+                SceneReferences.Fill(booleanPage, 0);
+                var modeToggle = (UIToggle)Get(booleanPage, "_modeToggle");
+                modeToggle.gameObject.AddComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(on => modeToggle.value = on);
                 TrySet(controller, "specialModeUIDict", pages);
             }
 
@@ -318,6 +324,8 @@ namespace Player
                                          // The gesture detector that hands the mouse's presses and drags to the desktop input manager.
                                          "IT_Gesture" })
                 AddOnce(root.transform, type);
+            // The thread jobs MCut's booleans run as: a root object, which it keeps across scenes.
+            AddOnce(null, "Custom.Tool.CustomThreadJobSystem");
 
             // The 3D text: the font store with its font (DejaVu Sans, shipped in Resources/Fonts), the object TTF Text builds the
             // text's mesh on, the new-text button and the text field, whose edits change the text shape.

@@ -1,5 +1,6 @@
-// Stand-in for BooleanRT (Boolean RT runtime CSG asset): ExecuteNow puts the result into obj1's mesh. Union joins obj2's
-// mesh into obj1's (exact for solids that do not overlap; overlapping parts are kept, not cut away). Other kinds leave obj1 as it is.
+// Stand-in for BooleanRT (Boolean RT runtime CSG asset): ExecuteNow performs its type (union, intersection, subtraction of
+// obj2 from obj1) on the two objects' meshes with the shared mesh boolean (stubs/MeshBoolean), in world space, and puts
+// the result into obj1's mesh filter as a new mesh in obj1's space.
 using UnityEngine;
 
 public class BooleanRT : MonoBehaviour
@@ -10,16 +11,35 @@ public class BooleanRT : MonoBehaviour
 
     public void ExecuteNow()
     {
-        if (obj1 == null || obj2 == null || type != BooleanRTLib.BooleanType.Union) return;
+        if (obj1 == null || obj2 == null) return;
         var f1 = obj1.GetComponent<MeshFilter>();
         var f2 = obj2.GetComponent<MeshFilter>();
         if (f1 == null || f2 == null || f1.sharedMesh == null || f2.sharedMesh == null) return;
-        var result = new Mesh();
-        result.CombineMeshes(new[]
+        var operation = type == BooleanRTLib.BooleanType.Union ? MeshBoolean.Operation.Union
+            : type == BooleanRTLib.BooleanType.Intersection ? MeshBoolean.Operation.Intersection : MeshBoolean.Operation.Difference;
+        // In obj1's space: obj2's mesh brought there.
+        var result = MeshBoolean.Perform(Flat(f1.sharedMesh, Matrix4x4.identity), Flat(f2.sharedMesh, obj1.worldToLocalMatrix * obj2.localToWorldMatrix), operation);
+        var vertices = new Vector3[result.VertexCount];
+        for (int i = 0; i < vertices.Length; i++)
+            vertices[i] = new Vector3((float)result.Positions[3 * i], (float)result.Positions[3 * i + 1], (float)result.Positions[3 * i + 2]);
+        var mesh = new Mesh();
+        mesh.indexFormat = vertices.Length > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
+        mesh.vertices = vertices;
+        mesh.triangles = result.Triangles;
+        mesh.RecalculateNormals();
+        mesh.RecalculateBounds();
+        f1.sharedMesh = mesh;
+    }
+
+    static MeshBoolean.Mesh Flat(Mesh mesh, Matrix4x4 matrix)
+    {
+        var vertices = mesh.vertices;
+        var positions = new double[vertices.Length * 3];
+        for (int i = 0; i < vertices.Length; i++)
         {
-            new CombineInstance { mesh = f1.sharedMesh, transform = Matrix4x4.identity },
-            new CombineInstance { mesh = f2.sharedMesh, transform = obj1.worldToLocalMatrix * obj2.localToWorldMatrix }
-        });
-        f1.sharedMesh = result;
+            var v = matrix.MultiplyPoint3x4(vertices[i]);
+            positions[3 * i] = v.x; positions[3 * i + 1] = v.y; positions[3 * i + 2] = v.z;
+        }
+        return new MeshBoolean.Mesh { Positions = positions, Triangles = mesh.triangles };
     }
 }

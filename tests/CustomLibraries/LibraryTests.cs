@@ -104,33 +104,6 @@ namespace Tests.CustomLibraries
             Assert.False(MCut_Dotnet.MeshReduceHelper.GetSimplifiedMesh(null, source.triangles, out _, out _));
         }
 
-        static GameObject Cube(string name, Vector3 position)
-        {
-            var go = new GameObject(name);
-            go.transform.position = position;
-            var unit = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            go.AddComponent<MeshFilter>().sharedMesh = unit.GetComponent<MeshFilter>().sharedMesh;
-            Object.DestroyImmediate(unit);
-            return go;
-        }
-
-        [Fact]
-        public void AMeshBooleanJobReportsTheMissingNativeLibraryAndGivesNoMesh()
-        {
-            EngineLoop.Reset();
-            var system = new GameObject("Jobs").AddComponent<CustomThreadJobSystem>();
-            var job = new MCutJob();
-            job.Initialize(Cube("Source", Vector3.zero), Cube("Cut", new Vector3(0.5f, 0, 0)), McutOperationType.Subtraction, McutVersionType.Original);
-            Assert.Contains("f ", job.SrcObjStr);
-            JobState state = JobState.None;
-            system.QueueJob(job, (s, j) => state = s);
-            Assert.True(Wait(() => state != JobState.None));
-            Assert.Equal(JobState.Completed, state);
-            Assert.Contains("MCut_Wrapper_Dotnet", MCutJob.ErrorMsg);
-            Assert.Empty(MCutJob.MCutResult);
-            Assert.Equal(McutOperationType.ANotB, McutOperationType.Subtraction);
-        }
-
         [Fact]
         public void TheConvexHullOfAPointCloudInAPlaneIsItsCorners()
         {

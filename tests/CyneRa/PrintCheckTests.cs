@@ -1,3 +1,4 @@
+using System.Linq;
 using CyneRa.Legacy;
 using CyneRa.PrintCheck;
 using UnityEngine;
@@ -7,9 +8,8 @@ namespace Tests.CyneRaScenes
 {
     /// <summary>
     /// J74: the print check runs its states on the design in the editor (prepare, union, floating shapes, thickness)
-    /// and gives its score. MCut's native library is not here: shapes that overlap are grouped but not merged, and
-    /// the print-platform cut check's in/out query does not run (its bounds test against the platform's cut slab does);
-    /// the check still completes. A group reaching down to the platform stands on it; one that does not floats.
+    /// and gives its score: shapes that overlap are joined into one by MCut's union. A group reaching down to the
+    /// platform stands on it; one that does not floats.
     /// </summary>
     public class PrintCheckTests
     {
@@ -44,6 +44,8 @@ namespace Tests.CyneRaScenes
         {
             var check = OpenWithCubesAt(Vector3.zero, new Vector3(10, 0, 0));
             Run(check);
+            // One solid of the two 40-unit cubes, 10 apart: 40 x 40 x 50.
+            Assert.InRange(check.CurrentPrintCheckUnionResult.UnionedGroupInfos.Values.Single().UnionedShapeVolume, 79900f, 80100f);
             Assert.Equal(0, check.GetCurrentFloatingShapeCount());
             Assert.Equal(100, check.GetCurrentPrintScore());
         }

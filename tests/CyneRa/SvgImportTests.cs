@@ -12,8 +12,7 @@ namespace Tests.CyneRaScenes
     /// J75: an SVG file imports into shapes with the right outlines (SvgImporterHelper over the RageSvgIn, Clipper2 and Poly2Tri
     /// stand-ins). The app starts as the Player starts it: a user logs in with the login screen's lines and starts a Shaper
     /// design from the home screen; the import goes through the shapes panel's import button and the file dialog.
-    /// The numbers below were checked with the helper's geometry functions run over the stand-ins. With an MCutController
-    /// in the scene the solid path stops at MCut's connectivity check (the native stand-in throws DllNotFoundException).
+    /// The numbers below were checked with the helper's geometry functions run over the stand-ins.
     /// </summary>
     public class SvgImportTests : System.IDisposable
     {

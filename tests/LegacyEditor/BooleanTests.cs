@@ -8,28 +8,63 @@ using static Tests.LegacyEditor.EditorInputTests;
 namespace Tests.LegacyEditor
 {
     /// <summary>
-    /// J40: the boolean of overlapping shapes. The MCut library's controller cannot start (its native library answers
-    /// as missing), so the editor takes its legacy CSG path, whose library is not here either: the user is told the shapes
-    /// could not be combined.
+    /// J40: the boolean of overlapping shapes. A new design is older than MCut's designs, so the editor takes its legacy CSG path:
+    /// the selected shape is cut with the shapes it overlaps by the CSG library, and the boolean's apply makes the result a shape.
     /// </summary>
     public class BooleanTests
     {
-        [Fact]
-        public void TheMenusBooleanTellsTheUserTheShapesCouldNotBeCombinedAndCancelTakesItOff()
+        static void EnterBooleanMode()
         {
-            var cylinder = CubeAndCylinder();
-            var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.First().GetComponent<ViewShape>();
-            var places = new[] { cube.transform.position, cylinder.transform.position };
             Tap(ScreenOf(Icon(ShapeUIType.MenuIcon)));
             EngineLoop.Frames(60);
             Tap(ScreenOf(Icon(ShapeUIType.MenuBooleanIcon)));
             EngineLoop.Frames(30);
+        }
 
-            Assert.False(MCut_Dotnet.MCutController.HasInitialized);
-            // The boolean mode starts as a subtraction, the selected shape the cutter; the cut fails and says so.
+        [Fact]
+        public void TheCylinderCutsThenIntersectsTheCubeAndUndoBringsBothBack()
+        {
+            var cylinder = CubeAndCylinder();
+            var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.First().GetComponent<ViewShape>();
+            int cylinderTriangles = cylinder.meshForDisplay.triangles.Length / 3;
+            EnterBooleanMode();
+
+            // The boolean mode starts as a subtraction, the selected cylinder the cutter: the cube with the cylinder's end taken out.
             Assert.Equal(ModifierType.Subtract, ShapeManager.Instance.booleanMode);
-            Assert.Equal(new[] { ModifierType.Subtract }, cylinder.dataModelShape.modelBase.modifiers);
-            Assert.Empty(cube.dataModelShape.modelBase.modifiers);
+            Assert.True(cylinder.appliedCSG, EditorScenes.Report());
+            Assert.Equal(40f, cylinder.meshForCollision.bounds.size.z, 1);
+            Assert.NotEqual(cylinderTriangles, cylinder.meshForCollision.triangles.Length / 3);
+            // The mode's switch (a click, then the pointer's release) makes it the part of the cube inside the cylinder.
+            Player.Commands.Run("click EditorRoot/SpecialModeUI/PanelRoot/BooleanPage/_modeToggle");
+            Tap(new Vector3(Screen.width - 20, 50));
+            Assert.Equal(ModifierType.Intersect, ShapeManager.Instance.booleanMode);
+            Assert.Equal(20.1f, cylinder.meshForCollision.bounds.size.z, 1);
+
+            Player.Commands.Run("click EditorRoot/SpecialModeUI/PanelRoot/BooleanPage/_applyBtn");
+            EngineLoop.Frames(30);
+            var result = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).Single(s => s != cube && s != cylinder);
+            Assert.Equal(new[] { cylinder.dataModelShape.modelBase.shapeID, cube.dataModelShape.modelBase.shapeID }, result.dataModelShape.modelBase.createdByShapes.OrderByDescending(id => id));
+            Assert.Equal(20.1f, result.meshForDisplay.bounds.size.z, 1);
+            Assert.False(cube.GetComponent<Renderer>().enabled || cylinder.GetComponent<Renderer>().enabled);
+
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(30);
+            var shapes = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
+            Assert.Equal(new[] { "Cube", "Cylinder" }, shapes.Select(s => s.dataModelMesh.meshName));
+            Assert.All(shapes, s => Assert.True(s.GetComponent<Renderer>().enabled));
+            Assert.Equal(cylinderTriangles, shapes[1].meshForDisplay.triangles.Length / 3);
+        }
+
+        [Fact]
+        public void ABooleanOfAShapeThatOverlapsNoneTellsTheUserAndCancelTakesItOff()
+        {
+            EditorScenes.SignInAndStartShaper();
+            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/001");
+            EngineLoop.Frames(30);
+            var cylinder = ShapeManager.Instance.selectedShapes.Single().GetComponent<ViewShape>();
+            EnterBooleanMode();
+
+            Assert.Equal(ModifierType.Subtract, ShapeManager.Instance.booleanMode);
             Assert.True(ShapeManager.Instance.messagePanel.activeSelf);
             Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("EditorScreenBooleanFail"), ShapeManager.Instance.messageLabel.text);
             Assert.False(cylinder.appliedCSG);
@@ -38,8 +73,7 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(30);
             Assert.Equal(ModifierType.None, ShapeManager.Instance.booleanMode);
             Assert.Empty(cylinder.dataModelShape.modelBase.modifiers);
-            Assert.Equal(places, new[] { cube.transform.position, cylinder.transform.position });
-            Assert.True(cube.GetComponent<Renderer>().enabled && cylinder.GetComponent<Renderer>().enabled);
+            Assert.True(cylinder.GetComponent<Renderer>().enabled);
         }
     }
 }

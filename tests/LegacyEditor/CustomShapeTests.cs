@@ -23,10 +23,8 @@ namespace Tests.LegacyEditor
         }
 
         /// <summary>
-        /// Done drawing: the filled outline becomes a mesh, which goes on to the capture step. The one-piece check asks the MCut
-        /// library, which is missing (its controller never started), so the mesh goes through the editor's own fallback,
-        /// geometry3Sharp's largest connected piece. The capture's next button keeps it in the drawer under the title typed
-        /// and puts it on the canvas.
+        /// Done drawing: the filled outline becomes a mesh, which goes on to the capture step (the MCut library's one-piece check
+        /// finds it one piece). The capture's next button keeps it in the drawer under the title typed and puts it on the canvas.
         /// </summary>
         [Fact]
         public void TheDrawnOutlineIsCapturedIntoTheDrawerAndOntoTheCanvas()
@@ -35,7 +33,6 @@ namespace Tests.LegacyEditor
             // In draw-only mode letting go of the stroke is "done": the drawer saves the shape.
             EngineLoop.Frames(10);
 
-            Assert.False(MCut_Dotnet.MCutController.HasInitialized);
             var mesh = ShapeCapture.Instance.CurrentMesh;
             Assert.True(mesh != null, EditorScenes.Report());
             Assert.True(mesh.vertices.Length > 20 && mesh.triangles.Length > 20 * 3, mesh.vertices.Length + " " + mesh.triangles.Length);

@@ -132,6 +132,45 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void ABoxMinusASmallerBoxThroughItIsASolidWithAHoleWhichUndoAndRedoTakeBackAndRedo()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -2), new Vector3(2, 0, 2), 2f);
+            // The smaller box, drawn beside it and moved into its middle with the move panel's X (in millimetres).
+            SketchHarness.DrawAndExtrudeBox(new Vector3(4, 0, -1), new Vector3(6, 0, 1), 3f);
+            SketchHarness.Click(new Vector3(5, 3, 0));
+            SketchHarness.ToolButton(SketchStateType.Move3DShape);
+            SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/Move3DShapePanel/_inputXField 0");
+            SketchHarness.ToolButton(SketchStateType.Boolean3DShape);
+            var panel = Panel<StereoView_BooleanToolPanelUI>();
+            SketchHarness.Click(new Vector3(0, 3, 0));
+            Press(panel, "_confirmBtn");
+            SketchHarness.Click(new Vector3(1.5f, 2, 0));
+            Press(panel, "_confirmBtn");
+
+            Assert.True(EngineLoop.RunUntil(() => Solids().Count(s => s.gameObject.activeInHierarchy) == 1, 600), SketchHarness.Dump());
+            var result = Solids().Single(s => s.gameObject.activeInHierarchy);
+            var bounds = ModellingTests.WorldBounds(result);
+            Assert.Equal(4f, bounds.size.x, 2);
+            Assert.Equal(2f, bounds.size.y, 2);
+            Assert.Equal(4f, bounds.size.z, 2);
+            // The hole: its walls stand at x = ±1, and the solid holds 4 x 2 x 4 less 2 x 2 x 2.
+            var mesh = result.AttachedMeshFilter.sharedMesh;
+            var vertices = mesh.vertices.Select(v => result.transform.TransformPoint(v)).ToArray();
+            Assert.Contains(vertices, v => Mathf.Abs(v.x + 1) < 0.01f && Mathf.Abs(v.z) <= 1.01f);
+            var t = mesh.triangles;
+            float volume = 0;
+            for (int i = 0; i < t.Length; i += 3) volume += Vector3.Dot(vertices[t[i]], Vector3.Cross(vertices[t[i + 1]], vertices[t[i + 2]])) / 6;
+            Assert.Equal(24f, Mathf.Abs(volume), 2);
+
+            Undo();
+            Assert.Equal(2, Solids().Count(s => s.gameObject.activeInHierarchy));
+            SketchHarness.Shortcut(KeyCode.Y);
+            EngineLoop.RunFor(1f, SketchHarness.TransitionDeltaTime);
+            Assert.Equal(mesh.triangles.Length, Solids().Single(s => s.gameObject.activeInHierarchy).AttachedMeshFilter.sharedMesh.triangles.Length);
+        }
+
+        [Fact]
         public void BevellingATopEdgeReplacesTheSolidWithABevelledOneAndUndoBringsItBack()
         {
             SketchHarness.OpenNewSketch();

@@ -289,7 +289,7 @@ namespace CyneRa.Legacy
 			}
 
 			// A shape tagged for a boolean, where MCut is not used, is cut with the shapes it overlaps by the CSG library.
-			if (!suppressCSG && dataModelShape.GetCSGType() != ModifierType.None && !dataModelShape.modelBase.wasMergedByBoolean
+			if (!suppressCSG && LegacyCSGType() != ModifierType.None && !dataModelShape.modelBase.wasMergedByBoolean
 				&& ShapeManager.Instance != null && !ShapeManager.Instance.ShouldUseMCut(ShapeManager.Instance.GetDesign()))
 			{
 				IEnumerator csg = PerformLegacyCSG();
@@ -306,6 +306,12 @@ namespace CyneRa.Legacy
 		/// </summary>
 		IEnumerator PerformLegacyCSG()
 		{
+			// The library cuts the collision mesh itself: a new cut starts from the shape's own mesh again.
+			if (appliedCSG)
+			{
+				OnMeshChanged();
+				yield break;
+			}
 			List<GameObject> others = new List<GameObject>();
 			foreach (GameObject shape in ShapeManager.Instance.shapeCanvas.ShapesInCanvas)
 			{
@@ -320,8 +326,10 @@ namespace CyneRa.Legacy
 				}
 				others.Add(other.collisionObject);
 			}
+			// A shape that overlaps none is not cut: the user is told, as of a failed cut.
 			if (others.Count == 0)
 			{
+				ShapeManager.Instance.ShowMessageAtTop(SmartLocalization.LanguageManager.Instance.GetTextValue("EditorScreenBooleanFail"), "");
 				yield break;
 			}
 			if (collisionObject == null)
@@ -334,7 +342,8 @@ namespace CyneRa.Legacy
 				csgObject = collisionObject.AddComponent<CsgUnityMaster.CSGObject>();
 			}
 			bool failed = false;
-			CsgUnityMaster.CsgOperation.ECsgOperation operation = dataModelShape.GetCSGType() == ModifierType.DIFFERENCE ? CsgUnityMaster.CsgOperation.ECsgOperation.CsgOper_Subtraction : CsgUnityMaster.CsgOperation.ECsgOperation.CsgOper_Additive;
+			ModifierType type = LegacyCSGType();
+			CsgUnityMaster.CsgOperation.ECsgOperation operation = type == ModifierType.DIFFERENCE ? CsgUnityMaster.CsgOperation.ECsgOperation.CsgOper_Subtraction : CsgUnityMaster.CsgOperation.ECsgOperation.CsgOper_Intersection;
 			IEnumerator perform = csgObject.PerformCSG(operation, others.ToArray(), (progress, error) => { failed |= error; return true; }, false);
 			while (perform.MoveNext())
 			{
@@ -347,6 +356,28 @@ namespace CyneRa.Legacy
 			}
 			meshForCollision = collisionObject.GetComponent<MeshFilter>().sharedMesh;
 			appliedCSG = true;
+			// The shapes it was cut with go into the boolean's result when it is applied.
+			foreach (GameObject other in others)
+			{
+				other.GetComponentInParent<ViewShape>().mergedByCSG = type;
+			}
+		}
+
+		/// <summary>
+		/// The boolean the shape is tagged for: the last of its subtract and intersect modifiers (the boolean mode's switch adds
+		/// one each time).
+		/// </summary>
+		ModifierType LegacyCSGType()
+		{
+			List<ModifierType> modifiers = dataModelShape.modelBase.modifiers;
+			for (int i = modifiers.Count - 1; i >= 0; i--)
+			{
+				if (modifiers[i] == ModifierType.Subtract || modifiers[i] == ModifierType.Intersect)
+				{
+					return modifiers[i];
+				}
+			}
+			return ModifierType.None;
 		}
 
 		void ApplyFlips()
