@@ -122,9 +122,9 @@ public class RageSpline : MonoBehaviour, IRageSpline
         {
             for (int i = 0; i < vertexCount; i++) result.Add(mSpline.GetPoint((float)i / vertexCount));
         }
-        // Consecutive duplicates would make zero-length edges.
-        for (int i = result.Count - 1; i > 0 && result.Count > 3; i--)
-            if ((result[i] - result[i - 1]).sqrMagnitude < 1e-12f) result.RemoveAt(i);
+        // Consecutive duplicates would make zero-length edges (the outline is closed: its last point and its first are consecutive too).
+        for (int i = result.Count - 1; i >= 0 && result.Count > 3; i--)
+            if ((result[i] - result[(i + 1) % result.Count]).sqrMagnitude < 1e-12f) result.RemoveAt(i);
         return result;
     }
 

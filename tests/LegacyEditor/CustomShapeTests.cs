@@ -49,8 +49,20 @@ namespace Tests.LegacyEditor
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
-        /// <summary>A stroke round a circle on the screen with the drawer's draw button on: press, drag round to just short of the start, release.</summary>
-        static void DrawCircle()
+        /// <summary>A stroke that ends on its first point (its outline closed by the user) is captured as well.</summary>
+        [Fact]
+        public void AStrokeEndingOnItsStartIsCaptured()
+        {
+            DrawCircle(true);
+            EngineLoop.Frames(10);
+
+            Assert.True(ShapeCapture.Instance.rootPanel.activeSelf, EditorScenes.Report());
+            Assert.True(ShapeCapture.Instance.CurrentMesh.triangles.Length > 20 * 3);
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
+        /// <summary>A stroke round a circle on the screen with the drawer's draw button on: press, drag round to just short of the start (or onto it), release.</summary>
+        static void DrawCircle(bool closed = false)
         {
             EditorScenes.SignInAndStartShaper();
             Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
@@ -66,6 +78,11 @@ namespace Tests.LegacyEditor
             {
                 var angle = i * Mathf.PI * 2f / 24f;
                 Input.SetMousePosition(centre + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 100f);
+                EngineLoop.Frames(2);
+            }
+            if (closed)
+            {
+                Input.SetMousePosition(centre + new Vector3(100, 0));
                 EngineLoop.Frames(2);
             }
             Input.SetMouseButton(0, false);
