@@ -15,7 +15,7 @@ namespace Tests.LegacyEditor
 
         internal static GameObject Icon(ShapeUIType type) { return ShapeManager.Instance.cachedShapeUIs[type]; }
 
-        static void Drag(Vector3 from, Vector3 to)
+        internal static void Drag(Vector3 from, Vector3 to)
         {
             Input.SetMousePosition(from);
             EngineLoop.Frame();
@@ -97,6 +97,30 @@ namespace Tests.LegacyEditor
             var shear = ScreenOf(Icon(ShapeUIType.ShearIcon));
             Drag(shear, shear + new Vector3(-60, 0, 0));
             Assert.NotEqual(size, cylinder.GetWorldBounds().size);
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
+        [Fact]
+        public void TheRotateIconsHandlesAndTypedAngleTurnTheShapeAndUndoTakesEachBack()
+        {
+            var cylinder = CubeAndCylinder();
+            Tap(ScreenOf(Icon(ShapeUIType.RotateIcon)));
+            Assert.True(ShapeManager.Instance.IsRotationHandlesOn, EditorScenes.Report());
+            // The z ring's grip, dragged a quarter turn round the selection's centre.
+            var grip = ScreenOf(Player.Commands.FindPath("EditorRoot/ShapeManager/RotationHandle/rotate_z"));
+            var centre = ScreenOf(cylinder.gameObject);
+            Drag(grip, centre + Quaternion.Euler(0, 0, 90) * (grip - centre));
+            Assert.True(Quaternion.Angle(Quaternion.identity, cylinder.transform.rotation) >= 15f, "handle: " + cylinder.transform.rotation.eulerAngles);
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(10);
+            Assert.Equal(Quaternion.identity, cylinder.transform.rotation);
+
+            Player.Commands.Run("type EditorRoot/PrecisionToolUIManager/PrecisionAnchor/RotationPanel/AnchorRoot/_inputZ 45");
+            EngineLoop.Frames(5);
+            Assert.Equal(45f, cylinder.transform.eulerAngles.z, 1);
+            Player.Commands.Run("click StartRoot/undoButton");
+            EngineLoop.Frames(10);
+            Assert.Equal(Quaternion.identity, cylinder.transform.rotation);
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 

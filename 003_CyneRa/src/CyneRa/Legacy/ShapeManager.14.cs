@@ -338,6 +338,13 @@ namespace CyneRa.Legacy
                     icon.SetActive(true);
                 }
             }
+            // The rotation handles, while on, stand at the selection's centre, turned as its axes.
+            if (cachedRotationHAndlerGO != null && IsRotationHandlesOn)
+            {
+                cachedRotationHAndlerGO.transform.position = space != null ? space.TransformPoint(bounds.center) : bounds.center;
+                cachedRotationHAndlerGO.transform.rotation = space != null ? space.rotation : Quaternion.identity;
+                cachedRotationHAndlerGO.SetActive(true);
+            }
         }
 
         /// <summary>
