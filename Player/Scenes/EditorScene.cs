@@ -55,6 +55,8 @@ namespace Player
             var shapes = Make("ShapeManager", root.transform);
             var shapeManager = Add(shapes, "CyneRa.Legacy.ShapeManager");
             var canvas = Make("ShapesCanvas", shapes.transform);
+            // On the shapes' layer, which the shapes built on it take and a tap casts against.
+            canvas.layer = LayerMask.NameToLayer("Shapes");
             var shapeCanvas = Add(canvas, "CyneRa.Legacy.ShapeCanvas");
             TrySet(shapeCanvas, "canvas", canvas.transform);
             TrySet(shapeManager, "canvas", canvas.transform);

@@ -124,6 +124,32 @@ namespace Tests.LegacyEditor
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
+        /// <summary>Shapes built again by redo stand on the shapes' layer, as those from the drawer: a tap selects one, and snapping takes another onto it.</summary>
+        [Fact]
+        public void ShapesRedoneAreSelectedByATapAndSnappedTo()
+        {
+            CubeAndCylinder();
+            foreach (var line in new[] { "undoButton", "undoButton", "redoButton", "redoButton" })
+            {
+                Player.Commands.Run("click StartRoot/" + line);
+                EngineLoop.Frames(10);
+            }
+            var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single(s => s.GetComponent<ViewShape>().dataModelMesh.meshName == "Cube");
+            var cylinder = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single(s => s != cube);
+            Tap(new Vector3(300, 300));
+            Assert.Empty(ShapeManager.Instance.selectedShapes);
+            Tap(ScreenOf(cylinder) + new Vector3(0, 30));
+            Assert.Equal(new[] { cylinder }, ShapeManager.Instance.selectedShapes);
+
+            Tap(ScreenOf(Icon(ShapeUIType.MenuIcon)));
+            EngineLoop.Frames(60);
+            Tap(ScreenOf(Icon(ShapeUIType.SnappingIcon)));
+            // The cube's front face.
+            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(10, -20, 10)));
+            Assert.Equal(-20f, cylinder.transform.position.y, 1);
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
         [Fact]
         public void APreciseWidthTypedInTheSizePanelResizesAndAnEmptyOneChangesNothing()
         {

@@ -49,6 +49,10 @@ namespace Tests.LegacyEditor
             Assert.Equal(Color.red, opened.Single(s => s.dataModelMesh.meshName == "Cylinder").GetColour());
             Assert.True(opened.Single(s => s.dataModelShape.modelBase.text == "Hi").meshForDisplay.vertexCount > 24);
             Assert.Equal(design.globalUID, ShapeManager.Instance.GetDesign().globalUID);
+            // A tap selects a shape opened so.
+            var reopened = opened.Single(s => s.dataModelMesh.meshName == "Cylinder").gameObject;
+            EditorInputTests.Tap(EditorInputTests.ScreenOf(reopened) + new Vector3(0, 30));
+            Assert.Equal(new[] { reopened }, ShapeManager.Instance.selectedShapes);
         }
 
         [Fact]
