@@ -55,6 +55,19 @@ namespace Tests.LegacyEditor
             Assert.Equal(new[] { reopened }, ShapeManager.Instance.selectedShapes);
         }
 
+        /// <summary>Opening the editor starts the design's autosaves: while the user goes on editing, the design is written to the device.</summary>
+        [Fact]
+        public void TheDesignIsAutosavedWhileEditing()
+        {
+            EditorInputTests.CubeAndCylinder();
+            var file = MakerAssets.PATH_DESIGNS + ShapeManager.Instance.GetDesign().globalUID + ".psv";
+            Assert.False(File.Exists(file));
+
+            EngineLoop.RunFor(31f);
+            Assert.True(File.Exists(file), EditorScenes.Report());
+            Assert.Equal(2, MakerAssets.Instance.GetCachedDesign(ShapeManager.Instance.GetDesign().globalUID, DateTime.MinValue).shapeList.Count);
+        }
+
         [Fact]
         public void TheHistoryIsSavedWithTheDesignAndUndoesAfterOpening()
         {

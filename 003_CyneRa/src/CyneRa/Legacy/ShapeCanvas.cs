@@ -860,7 +860,8 @@ namespace CyneRa.Legacy
 				yield break;
 			}
 
-			yield return StartCoroutine(FillCanvas(parentObject, createCollision, editCanvasSaveInfo, 0f, false));
+			// Into the editor, the shape manager fills it (and starts the design's autosaves), as it does once missing meshes are in.
+			yield return StartCoroutine(goToEditor && ShapeManager.Instance != null ? ShapeManager.Instance.FillCanvas(parentObject, createCollision, editCanvasSaveInfo) : FillCanvas(parentObject, createCollision, editCanvasSaveInfo, 0f, false));
 
 			if (goToEditor && DesignManager.Instance != null)
 			{
