@@ -559,8 +559,13 @@ namespace Player
             TrySet(world, "modifyTerrain", modifyTerrain);
             var volume = Make("PicaVoxel Volume", worldObject.transform).AddComponent<PicaVoxel.Volume>();
             var wireframe = Make("WireframeVoxelObject", worldObject.transform).AddComponent<PicaVoxel.Volume>();
+            // The package's frame prefab, which the volumes copy for a frame (and the editor for a duplicated or captured shape).
+            var framePrefab = Make("PicaVoxelFrame", held.transform);
+            framePrefab.AddComponent<PicaVoxel.Frame>();
+            TrySet(shapeManager, "picaVoxelFramePrefab", framePrefab);
             foreach (var v in new[] { volume, wireframe })
             {
+                v.FramePrefab = framePrefab;
                 v.VoxelSize = 1f;
                 v.Material = new Material(Shader.Find("Standard")) { name = "PicaVoxel" };
                 v.transform.localPosition = new Vector3(-20f, -20f, -40f);

@@ -119,5 +119,35 @@ namespace Tests.LegacyEditor
             Assert.Equal("20,20,39 21,20,39 21,21,39", Cells());
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
+
+        /// <summary>A selection smaller than the icons keeps them apart: its rotate icon turns it, the menu's flip and duplicate flip and copy it.</summary>
+        [Fact]
+        public void ASmallSelectionIsTurnedFlippedAndCopiedByItsIcons()
+        {
+            EditorScenes.SignInAndStartShaper("VoxelButton");
+            Tap(ScreenOf(20, 20, 39));
+            Tap(ScreenOf(21, 20, 39));
+            Tap(ScreenOf(21, 21, 39));
+            Tool("selectableCamera");
+            Tap(ScreenOf(21, 20, 39));
+            var camera = ReferenceManagerSplash.Instance.editorShapesCamera;
+            System.Func<ShapeUIType, Vector3> icon = type => camera.WorldToScreenPoint(ShapeManager.Instance.cachedShapeUIs[type].transform.position);
+
+            var rotate = icon(ShapeUIType.RotateIcon);
+            var centre = camera.WorldToScreenPoint(CellCentre(21, 20, 39));
+            EditorInputTests.Drag(rotate, centre + Quaternion.Euler(0, 0, 90) * (rotate - centre));
+            Assert.Equal("21,20,39 20,21,39 21,21,39", Cells());
+            Tap(icon(ShapeUIType.MenuIcon));
+            EngineLoop.Frames(60);
+            Tap(icon(ShapeUIType.FlipIcon));
+            Assert.Equal("20,20,39 20,21,39 21,21,39", Cells());
+            Tap(icon(ShapeUIType.DuplicateIcon));
+            EngineLoop.Frames(10);
+            // The copy stands beside it, selected.
+            Assert.Equal(6, Cells().Split(' ').Length);
+            Assert.Contains("20,20,39 20,21,39", Cells());
+            Assert.Equal(3, World.Instance.modifyTerrain._selectedPoints.Count);
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
     }
 }

@@ -282,6 +282,9 @@ namespace CyneRa.Legacy
             { ShapeUIType.RaiseIcon, new Vector2(0.5f, -1.5f) },
         };
 
+        /// <summary>The least distance, in the box's units, from its centre to an icon on its side.</summary>
+        const float MinimumIconReach = 12f;
+
         GameObject CachedShapeUI(ShapeUIType type)
         {
             GameObject icon;
@@ -324,6 +327,8 @@ namespace CyneRa.Legacy
         {
             Vector3 right = selectionControlsRightNormalised == Vector3.zero ? Vector3.right : selectionControlsRightNormalised;
             Vector3 up = selectionControlsUpNormalised == Vector3.zero ? Vector3.up : selectionControlsUpNormalised;
+            // A box smaller than the icons (a voxel or two) still has them apart, and off the selection.
+            Vector3 extents = Vector3.Max(bounds.extents, Vector3.one * MinimumIconReach);
             foreach (KeyValuePair<ShapeUIType, Vector2> place in ControlIconPlaces)
             {
                 GameObject icon = CachedShapeUI(place.Key);
@@ -331,7 +336,7 @@ namespace CyneRa.Legacy
                 {
                     continue;
                 }
-                Vector3 local = bounds.center + Vector3.Scale(bounds.extents, place.Value.x * right + place.Value.y * up);
+                Vector3 local = bounds.center + Vector3.Scale(extents, place.Value.x * right + place.Value.y * up);
                 icon.transform.position = space != null ? space.TransformPoint(local) : local;
                 if (!icon.activeSelf)
                 {
