@@ -175,7 +175,7 @@ namespace Player
             Console.WriteLine("[Player] no drop-down list at " + path);
         }
 
-        /// <summary>Types text into an input field: it is selected, its text set, and the edit ended (onEndEdit, onSubmit).</summary>
+        /// <summary>Types text into an input field: it is selected, its text set, and the edit ended (onEndEdit, onSubmit); or a number into a slider.</summary>
         public static void Type(string path, string text)
         {
             var go = FindPath(path);
@@ -191,6 +191,14 @@ namespace Player
                 input.Submit();
                 input.isSelected = false;
                 if (UICamera.selectedObject == go) UICamera.selectedObject = null;
+                return;
+            }
+            // A slider: its handle moved to the value typed (its change event raised).
+            var slider = go == null ? null : go.GetComponent<UnityEngine.UI.Slider>();
+            if (slider != null)
+            {
+                if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)) slider.value = value;
+                else Console.WriteLine("[Player] a slider takes a number: " + path);
                 return;
             }
             var field = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetProperty("text") != null && c.GetType().GetMethod("ActivateInputField") != null);

@@ -6,23 +6,33 @@ using static Player.SceneBuilder;
 namespace Player
 {
     /// <summary>
-    /// The design display machine prefab (CyneRa.Common.DesignDisplayFSM), as the outfit loader's part templates hold it:
-    /// idle, then the queue preload (the design from the gateway), mesh combine and LOD, and dispose. Without an LOD
+    /// The design display machine prefab (CyneRa.Common.DesignDisplayFSM), as the outfit loader's part templates and the
+    /// planet's designs hold it: idle, then the queue preload (the design from the gateway), mesh combine and LOD (the
+    /// common states, or the planet's own kinds of them, which take the device memory table), and dispose. Without an LOD
     /// template the LOD state gives the combined mesh an object of its own. The parent is an inactive holder, as prefabs
     /// are not live objects; the states' templates stand beside the machine there.
     /// </summary>
     public static class DesignDisplayMachine
     {
-        public static GameObject Template(Transform parent, Camera camera = null, GameObject standaloneLODTemplate = null)
+        const string Common = "CyneRa.Common.";
+
+        public static GameObject Template(Transform parent, Camera camera = null, GameObject standaloneLODTemplate = null, ScriptableObject memoryTable = null,
+                                          string preloadType = Common + "DesignDisplayState_Preload", string combineType = Common + "DesignDisplayState_EasyMeshCombiner",
+                                          string lodType = Common + "DesignDisplayState_MantisLOD")
         {
             var template = Make("DesignDisplayFSM", parent);
             var holder = Make("DesignDisplayStateTemplates", parent).transform;
-            var idle = State(holder, "CyneRa.Common.DesignDisplayState_Idle");
-            var preload = State(holder, "CyneRa.Common.DesignDisplayState_Preload");
-            var combine = State(holder, "CyneRa.Common.DesignDisplayState_EasyMeshCombiner");
-            var lod = State(holder, "CyneRa.Common.DesignDisplayState_MantisLOD");
+            var idle = State(holder, Common + "DesignDisplayState_Idle");
+            var preload = State(holder, preloadType);
+            var combine = State(holder, combineType);
+            var lod = State(holder, lodType);
             TrySet(lod, "_standaloneLODTemplate", standaloneLODTemplate);
-            var dispose = State(holder, "CyneRa.Common.DesignDisplayState_Dispose");
+            var dispose = State(holder, Common + "DesignDisplayState_Dispose");
+            foreach (var state in new[] { combine, lod })
+            {
+                try { if (memoryTable != null && state != null) Set(state, "_deviceMemorySizeTable", memoryTable); }
+                catch (System.MissingMemberException) { } // (the common states have none)
+            }
 
             var fsm = Add(template, "CyneRa.Common.DesignDisplayFSM");
             if (fsm == null) return template;

@@ -139,9 +139,8 @@ namespace Player
         /// <summary>
         /// The planet's views (Doozy views, hidden until shown), each a view UI and its controller sharing a local
         /// notifier, with the widgets their prefabs hold; and the part of the Doozy graph the game states' events drive:
-        /// each "Show{View}" event shows that view and hides the others (a hidden view's object goes inactive). The
-        /// tutorial view, once shown, runs its controller's LateInit. Then the planet's popups, the context wheel the
-        /// play state spawns on a tap of the ground, and the cooldowns of its ping.
+        /// each "Show{View}" event shows that view and hides the others (a hidden view's object goes inactive). Then the
+        /// planet's popups, the context wheel the play state spawns on a tap of the ground, and the cooldowns of its ping.
         /// </summary>
         static void BuildUI(Parts parts)
         {
@@ -160,17 +159,34 @@ namespace Player
                 if (name == "EmoteView") EmoteView(template);
                 if (name == "AddDesignGalleryView") GalleryItem(parts, template);
                 if (name == "FeedbackView") FeedbackItem(parts, template);
-                // The settings' "more" tab writes the version, the planet's name and its code into its texts' localised formats.
+                // The settings' "more" tab writes the version, the planet's name and its code into its texts' localised formats;
+                // its sliders (camera sensitivity, volumes) run from 0 to 100, as the settings store them.
                 if (name == "SettingsView")
+                {
                     foreach (var (text, key) in new[] { ("versionText", "PlanetCollab_Settings_Version"), ("planetNameText", "PlanetCollab_Settings_PlanetName"), ("planetCodeText", "PlanetCollab_Settings_PlanetCode") })
                         Set(Add(template.Find(text).gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", key);
+                    foreach (var slider in template.GetComponentsInChildren<UnityEngine.UI.Slider>(true)) slider.maxValue = 100f;
+                }
+                // The tour's arrows step to the next and the previous design.
+                if (name == "TourModeView")
+                {
+                    var tour = template.GetComponent(Find("CyneRa.PlanetCollabScene.UI." + ui));
+                    foreach (var (button, method) in new[] { ("rightNavButton", "RightNavigation"), ("leftNavButton", "LeftNavigation") })
+                        ((UnityEngine.UI.Button)Get(tour, button)).onClick.AddPersistentListener(tour, method);
+                }
             }
             parts.LoadingView = views[0];
             parts.TutorialView = views[1];
             parts.Views = views;
-            var tutorialController = views[1].GetComponent(Find("CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewController"));
-            var lateInit = tutorialController?.GetType().GetMethod("LateInit");
-            if (lateInit != null) views[1].ShowBehavior.OnFinished.Event.AddListener(() => lateInit.Invoke(tutorialController, null));
+            // Views that set themselves up once shown (their UI is there by then): the tutorial, and the view-design and tour
+            // screens, which fill their panels with the design's title and author.
+            foreach (var (view, method) in new[] { ("TutorialView", "LateInit"), ("ViewDesignView", "SetUpView"), ("TourModeView", "SetUpView") })
+            {
+                var shown = views.First(v => v.ViewName == view);
+                var controller = shown.GetComponent(Find("CyneRa.PlanetCollabScene.UI." + ViewTypes.First(t => t.view == view).controller));
+                var setUp = controller?.GetType().GetMethod(method);
+                if (setUp != null) shown.ShowBehavior.OnFinished.Event.AddListener(() => setUp.Invoke(controller, null));
+            }
 
             var graph = Make("PlanetCollabUIGraph", canvas.transform);
             foreach (var view in views)
@@ -551,9 +567,17 @@ namespace Player
             TrySet(states["Init"], "_editorStateQueue", standard);
             TrySet(states["Init"], "_environmentStorageUrl", EnvironmentStorageUrl ?? CyneRa.Legacy.LocalServer.Address + "planets/environments/");
             TrySet(states["Init"], "_environmentListUrl", EnvironmentListUrl ?? CyneRa.Legacy.LocalServer.Address + "planet_environments/list");
-            // The placeholder theme's content (its bundle, version 1.0.0): a blank terrain material and no decorations.
+            // The placeholder theme's content (its bundle, version 1.0.0): a blank terrain material and a blank rock, which the
+            // decoration scatters over the terrain as objects of their own (one point in five).
             if (Resources.Load<Material>("PlanetThemes/" + PlaceholderTheme + "/1.0.0/TerrainMaterial") == null)
                 Resources.Register("PlanetThemes/" + PlaceholderTheme + "/1.0.0/TerrainMaterial", new Material(Shader.Find("Standard")) { name = "PlaceholderTerrain" });
+            var rock = Make("Rock", parts.Prefabs);
+            rock.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "Rock" };
+            rock.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Rock" };
+            var decorator = Add(rock, ns + "PlanetEnvironment_Decorator");
+            foreach (var (field, value) in new (string, object)[] { ("customData", new object[0]), ("massDensity", 20f), ("slopeAngleMax", 90f), ("isInstanced", false) })
+                TrySet(decorator, field, value);
+            Resources.Register("PlanetThemes/" + PlaceholderTheme + "/1.0.0/Prefabs/Rock", rock);
 
             var drawer = Add(Make("DecorationDrawer", parts.Prefabs), ns + "PlanetEnvironment_DecorationDrawer");
             TrySet(drawer, "_externalEventNotifier", parts.External);
@@ -837,23 +861,13 @@ namespace Player
         }
 
         /// <summary>
-        /// The design display machine each design object copies: idle, then preload (the planet's, which also checks the
-        /// local LOD cache), mesh combine and the standalone LOD (the planet's LOD runtime on a mesh of its own), and dispose.
+        /// The design display machine each design object copies (Player.DesignDisplayMachine): the planet's preload (which also
+        /// checks the local LOD cache) and mesh combine, and the standalone LOD (the planet's LOD runtime on a mesh of its own).
         /// The outfit loader's machine (outfit): the common preload and mesh combine, and the planet's outfit LOD.
         /// </summary>
         static GameObject DesignDisplayTemplate(Parts parts, ScriptableObject memoryTable, bool outfit = false)
         {
             const string ns = "CyneRa.PlanetCollabScene.ActionDrivenObject.";
-            var template = Make("DesignDisplayFSM", parts.Prefabs);
-            var holder = Make("DesignDisplayStateTemplates", parts.Prefabs).transform;
-            var idle = Template(holder, "CyneRa.Common.DesignDisplayState_Idle");
-            var preload = Template(holder, outfit ? "CyneRa.Common.DesignDisplayState_Preload" : ns + "PlanetDesignDisplayState_Preload");
-            var combine = Template(holder, outfit ? "CyneRa.Common.DesignDisplayState_EasyMeshCombiner" : ns + "PlanetDesignDisplayState_EasyMeshCombiner");
-            if (!outfit) TrySet(combine, "_deviceMemorySizeTable", memoryTable);
-            var lod = Template(holder, ns + (outfit ? "PlanetOutfitDesignDisplayMantis_LOD" : "PlanetDesignDisplayState_MantisLod"));
-            TrySet(lod, "_deviceMemorySizeTable", memoryTable);
-            var dispose = Template(holder, "CyneRa.Common.DesignDisplayState_Dispose");
-
             var lodObject = Make(outfit ? "PlanetOutfitLOD" : "PlanetDesignLOD", parts.Prefabs);
             var filter = lodObject.AddComponent<MeshFilter>();
             var renderer = lodObject.AddComponent<MeshRenderer>();
@@ -875,13 +889,9 @@ namespace Player
                 }
                 Set(runtime, "_lodLevelSettings", levels);
             }
-            TrySet(lod, "_standaloneLODTemplate", lodObject);
-
-            var fsm = Add(template, "CyneRa.Common.DesignDisplayFSM");
-            Machine(fsm, null, new List<Component> { idle, preload, combine, lod, dispose }, idle);
-            TrySet(fsm, "_candidateStateQueue", new List<Component> { preload, combine, lod });
-            TrySet(fsm, "_targetCamera", parts.Camera);
-            return template;
+            if (outfit) return DesignDisplayMachine.Template(parts.Prefabs, parts.Camera, lodObject, memoryTable, lodType: ns + "PlanetOutfitDesignDisplayMantis_LOD");
+            return DesignDisplayMachine.Template(parts.Prefabs, parts.Camera, lodObject, memoryTable,
+                ns + "PlanetDesignDisplayState_Preload", ns + "PlanetDesignDisplayState_EasyMeshCombiner", ns + "PlanetDesignDisplayState_MantisLod");
         }
 
         /// <summary>The player character: ECM2 character with the planet controller, input, animation and outfit loader.</summary>

@@ -22,32 +22,11 @@ namespace Tests.Planet
             " \"fogTransforms\": [ { \"position\": { \"x\": 0, \"y\": 8, \"z\": 0 }, \"rotation\": { \"x\": 0, \"y\": 45, \"z\": 0 }, \"scale\": { \"x\": 2, \"y\": 2, \"z\": 2 } } ]," +
             " \"bloom\": true, \"bloomIntensityEnabled\": true, \"bloomIntensity\": 3 }";
 
-        /// <summary>
-        /// A rock decoration in the theme's bundle. The Player's placeholder theme (art is not here) holds a blank terrain
-        /// material and no decorations, so the decoration the scatter is checked with is the test's own.
-        /// </summary>
-        static void RegisterTheme()
-        {
-            string path = "PlanetThemes/" + Theme + "/1.0.0";
-            var holder = new GameObject("ThemeBundle");
-            holder.SetActive(false);
-            var rock = new GameObject("Rock");
-            rock.transform.SetParent(holder.transform, false);
-            rock.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
-            rock.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            var decorator = rock.AddComponent<PlanetEnvironment_Decorator>();
-            decorator.customData = new System.Collections.Generic.List<CustomTransformData>();
-            decorator.massDensity = 100f;
-            decorator.slopeAngleMax = 90f;
-            Resources.Register(path + "/Prefabs/Rock", rock);
-        }
-
         [Fact]
         public void TheEnvironmentBuilderDownloadsTheConfigAndGeneratesTheTerrainChunksDecorationsFogAndWeather()
         {
             var scene = PlanetSceneFixture.Load();
             scene.WriteEnvironmentConfig(Key, Config("1.0.0"));
-            RegisterTheme();
 
             scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "v1.2.0" });
             Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_OnComplete"), 600));
@@ -85,10 +64,11 @@ namespace Tests.Planet
             Assert.Equal(UnityEngine.Rendering.AmbientMode.Flat, RenderSettings.ambientMode);
             Assert.True(scene.Saw("PlanetCollab_PostProcessing_ProfileChange"));
 
-            // The rock decoration was scattered over the terrain by ray casts.
+            // The theme's rock decoration was scattered over the terrain by ray casts: objects standing on the ground.
             var drawer = Object.FindObjectsOfType<PlanetEnvironment_DecorationDrawer>().Single(d => d.name.StartsWith("Rock"));
-            var batches = PlanetSceneFixture.Get<System.Collections.Generic.List<System.Collections.Generic.List<Matrix4x4>>>(drawer, "_matrices");
-            Assert.True(batches.Sum(b => b.Count) > 0);
+            var rocks = PlanetSceneFixture.Get<System.Collections.Generic.List<GameObject>>(drawer, "_spawnedDecorations");
+            Assert.NotEmpty(rocks);
+            Assert.All(rocks, r => Assert.True(Physics.Raycast(r.transform.position + Vector3.up, Vector3.down, out var hit, 1.01f) && hit.collider.name.StartsWith("Chunk: "), r.transform.position.ToString()));
         }
 
         [Fact]

@@ -36,6 +36,7 @@ namespace Tests.Planet
         static string State => ((Custom.Tool.CustomStateQueueGeneric)P.GameFsm).CurrentState?.GetStateName;
         static string Views => string.Join(",", P.Views.Where(v => v.gameObject.activeSelf).Select(v => v.ViewName));
         const string Canvas = "PlanetCollabCanvas/";
+        static string Text(Component ui, string field) => ((TMPro.TMP_Text)Player.SceneBuilder.Get(ui, field)).text;
 
         // J67, J68, J71, J72: from the start to the planet and back home, through each planet state's view and button.
         [Fact]
@@ -109,6 +110,9 @@ namespace Tests.Planet
                          click {inspection}planetViewButton
                          wait 3");
                 Assert.Equal(("PlanetGameState_ViewDesign", "ViewDesignView"), (State, Views));
+                // The view-design screen shows the design's title and author.
+                var viewDesign = UnityEngine.Object.FindObjectOfType<CyneRa.PlanetCollabScene.UI.PlanetCollab_ViewDesignViewUI>();
+                Assert.Equal(("Red rocket", "ada"), (Text(viewDesign, "_designTitle"), Text(viewDesign, "_authorTitle")));
                 Lines($@"click {Canvas}ViewDesignView/ViewDesignViewUI(Clone)/backButton
                          wait 2
                          click {inspection}planetEditDesignButton
@@ -163,8 +167,15 @@ namespace Tests.Planet
                 // Tour, settings and an emote, each from its button.
                 Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/tourModeButton\nwait 2");
                 Assert.Equal(("PlanetGameState_DesignTour", "TourModeView"), (State, Views));
+                // Its first panel names the first design at once.
+                var tour = UnityEngine.Object.FindObjectOfType<CyneRa.PlanetCollabScene.UI.PlanetCollab_TourModeViewDesignPanel>();
+                Assert.Contains(Text(tour, "_designName"), new[] { "Tower", "Red rocket" });
                 Lines($"click {Canvas}TourModeView/TourModeViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/settingsButton\nwait 2");
                 Assert.Equal(("PlanetGameState_Setting", "SettingsView"), (State, Views));
+                // The camera sensitivity slider (0 to 100): the camera takes a third of its share.
+                Lines($"type {Canvas}SettingsView/SettingsViewUI(Clone)/cameraSensitivitySlider 90\nwait 1");
+                ((Custom.PriorityEventService.DataBlackboard)Player.SceneBuilder.Get(P.CameraFsm, "_localDataBlackBoard")).TryGetData(CyneRa.PlanetCollabScene.CameraSystem.CameraFSMConstants.CameraFSM_Sensitivity, out var sensitivity);
+                Assert.InRange(((Vector2)sensitivity).x, 0.299f, 0.301f);
                 Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/emoteButton\nwait 1\nclick {Canvas}EmoteView/EmoteViewUI(Clone)/emoteContentUI/Emote2\nwait 1");
                 Assert.Equal("EmoteView", Views);
                 Assert.Single(other.Calls(), c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_TryDisplayPlayerDialogEmote");

@@ -159,6 +159,7 @@ namespace Tests.Planet
         public void ContinueTutorial(float frameTime = 1f / 60f)
         {
             if (!EngineLoop.RunUntil(() => Parts.TutorialView.gameObject.activeInHierarchy, (int)(60f / frameTime), frameTime)) throw new TimeoutException(string.Join(", ", Events.ConvertAll(e => e.Name)));
+            EngineLoop.Frames(2); // (the view's show ends, and its controller sets it up, a frame on)
             var tutorial = Parts.TutorialView.GetComponentInChildren<CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewUI>();
             Get<UnityEngine.UI.Button>(tutorial, "_finishButton").onClick.Invoke();
             EngineLoop.Frames(2);

@@ -1,4 +1,5 @@
-// Stand-in for Doozy.Engine.UI.UIView (Doozy UI): a named view (category/name) shown or hidden at once, raising its show/hide behaviours' start and finish actions;
+// Stand-in for Doozy.Engine.UI.UIView (Doozy UI): a named view (category/name) shown or hidden at once, raising its show/hide behaviours' start and finish actions
+// (a show's finish a frame later, unless instant);
 // at the scene's start it hides or shows as its start behaviour says, and a hidden view's object goes inactive when the view says so.
 using System.Collections.Generic;
 using UnityEngine;
@@ -35,7 +36,15 @@ namespace Doozy.Engine.UI
             gameObject.SetActive(true);
             ShowBehavior.OnStart.Event.Invoke();
             IsVisible = true;
-            ShowBehavior.OnFinished.Event.Invoke();
+            if (instantAction || !isActiveAndEnabled) ShowBehavior.OnFinished.Event.Invoke();
+            else StartCoroutine(FinishShowing());
+        }
+
+        /// <summary>The show's end, a frame on (as its animation's end comes; the view's scripts have started by then).</summary>
+        System.Collections.IEnumerator FinishShowing()
+        {
+            yield return null;
+            if (IsVisible) ShowBehavior.OnFinished.Event.Invoke();
         }
 
         public void Hide(bool instantAction = false)
