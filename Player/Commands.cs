@@ -135,6 +135,9 @@ namespace Player
             // NGUI: UICamera presses, releases and clicks the object under the pointer (a UIButton runs its onClick delegates).
             if (Handles(go, "OnClick") || Handles(go, "OnPress", typeof(bool)))
             {
+                // A camera whose UICamera is off sends its widgets no events.
+                var camera = go.GetComponentInParent<UICamera>(true);
+                if (camera != null && !camera.enabled) { Console.WriteLine("[Player] nothing at " + path + " takes a click: its camera's events are off"); return; }
                 try { UICamera.Click(go); }
                 catch (Exception e) { Debug.LogException(e); } // as UICamera's event loop does: logged, the frame goes on
                 return;

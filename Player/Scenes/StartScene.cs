@@ -367,10 +367,19 @@ namespace Player
             EditorChallengePath.BuildPathList(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);
-            // The editor's undo and redo buttons undo and redo the design's last step.
+            // The editor's undo and redo buttons undo and redo the design's last step. They are on the editor's UI bars, drawn by
+            // the bars camera, whose events are on only while a design is open (EventManager.EnableEditorCameras): off at start.
             if (references != null)
+            {
+                var bars = ((Component)Get(references, "uiBarsEditorScreenCamera")).gameObject;
+                ((Behaviour)Add(bars, "UICamera")).enabled = false;
                 foreach (var (button, clickType) in new[] { ("undoButton", "Undo"), ("redoButton", "Redo") })
-                    ClickEvent(((Component)Get(references, button)).gameObject, clickType);
+                {
+                    var go = ((Component)Get(references, button)).gameObject;
+                    go.transform.SetParent(bars.transform, false);
+                    ClickEvent(go, clickType);
+                }
+            }
             // The editor's tab buttons each show their tab (tools, workspace, AR, presentation, challenge, print shop).
             if (references != null && designs != null)
                 foreach (var (button, tab) in new[] { ("toolsTabButton", "Tools"), ("workspaceTabButton", "Workspace"), ("arTabButton", "AR"),

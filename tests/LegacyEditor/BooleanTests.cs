@@ -47,7 +47,7 @@ namespace Tests.LegacyEditor
             Assert.Equal(20.1f, result.meshForDisplay.bounds.size.z, 1);
             Assert.False(cube.GetComponent<Renderer>().enabled || cylinder.GetComponent<Renderer>().enabled);
 
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(30);
             var shapes = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
             Assert.Equal(new[] { "Cube", "Cylinder" }, shapes.Select(s => s.dataModelMesh.meshName));

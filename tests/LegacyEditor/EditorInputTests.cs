@@ -40,6 +40,19 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
+        public void TheUndoButtonTakesNoClickWithNoDesignOpen()
+        {
+            EditorScenes.SignIn();
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
+            EngineLoop.RunFor(1f);
+            EditorScenes.Errors.Clear();
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
+            EngineLoop.Frames(10);
+            Assert.Null(ShapeManager.Instance.GetDesign());
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
+        [Fact]
         public void ShapesFromTheDrawerMoveWithTheMouseAndTheUndoButtonTakesTheMoveBack()
         {
             var cylinder = CubeAndCylinder();
@@ -52,10 +65,10 @@ namespace Tests.LegacyEditor
             Assert.True(cylinder.transform.position.x - before.x > 10f, EditorScenes.Report());
             Assert.Equal(steps + 1, ShapeManager.Instance.shapeCanvas.undoStates.Count);
 
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             Assert.Equal(before, cylinder.transform.position);
-            Player.Commands.Run("click StartRoot/redoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/redoButton");
             EngineLoop.Frames(10);
             Assert.True(cylinder.transform.position.x - before.x > 10f);
 
@@ -64,7 +77,7 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("key RightArrow");
             EngineLoop.Frames(10);
             Assert.Equal(dragged.x + ShapeManager.Instance.shapeArrowMoveAmount, cylinder.transform.position.x, 2);
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             Assert.Equal(dragged, cylinder.transform.position);
             Assert.Equal(string.Empty, EditorScenes.Report());
@@ -77,7 +90,7 @@ namespace Tests.LegacyEditor
             var rotate = ScreenOf(Icon(ShapeUIType.RotateIcon));
             Drag(rotate, rotate + new Vector3(0, -100, 0));
             Assert.True(Quaternion.Angle(Quaternion.identity, cylinder.transform.rotation) > 10f, "rotate: " + cylinder.transform.rotation.eulerAngles);
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             var scale = ScreenOf(Icon(ShapeUIType.ScaleIcon));
             Drag(scale, scale + new Vector3(60, -60, 0));
@@ -111,14 +124,14 @@ namespace Tests.LegacyEditor
             var centre = ScreenOf(cylinder.gameObject);
             Drag(grip, centre + Quaternion.Euler(0, 0, 90) * (grip - centre));
             Assert.True(Quaternion.Angle(Quaternion.identity, cylinder.transform.rotation) >= 15f, "handle: " + cylinder.transform.rotation.eulerAngles);
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             Assert.Equal(Quaternion.identity, cylinder.transform.rotation);
 
             Player.Commands.Run("type EditorRoot/PrecisionToolUIManager/PrecisionAnchor/RotationPanel/AnchorRoot/_inputZ 45");
             EngineLoop.Frames(5);
             Assert.Equal(45f, cylinder.transform.eulerAngles.z, 1);
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             Assert.Equal(Quaternion.identity, cylinder.transform.rotation);
             Assert.Equal(string.Empty, EditorScenes.Report());
@@ -131,7 +144,7 @@ namespace Tests.LegacyEditor
             CubeAndCylinder();
             foreach (var line in new[] { "undoButton", "undoButton", "redoButton", "redoButton" })
             {
-                Player.Commands.Run("click StartRoot/" + line);
+                Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/" + line);
                 EngineLoop.Frames(10);
             }
             var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single(s => s.GetComponent<ViewShape>().dataModelMesh.meshName == "Cube");
@@ -209,7 +222,7 @@ namespace Tests.LegacyEditor
             Assert.False(ShapeManager.Instance.groupingActive);
             Assert.NotEqual(string.Empty, cube.dataModelShape.modelBase.groupUID);
             Assert.Equal(cube.dataModelShape.modelBase.groupUID, cylinder.dataModelShape.modelBase.groupUID);
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             Assert.Equal((string.Empty, string.Empty), (cube.dataModelShape.modelBase.groupUID, cylinder.dataModelShape.modelBase.groupUID));
             Assert.Equal(string.Empty, EditorScenes.Report());

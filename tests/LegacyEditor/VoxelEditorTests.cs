@@ -77,10 +77,10 @@ namespace Tests.LegacyEditor
             Tap(ScreenOf(21, 20, 39));
             Assert.Equal("20,20,39 21,20,39", Cells());
 
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(5);
             Assert.Equal("20,20,39", Cells());
-            Player.Commands.Run("click StartRoot/redoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/redoButton");
             EngineLoop.Frames(5);
             Assert.Equal("20,20,39 21,20,39", Cells());
 
@@ -114,7 +114,7 @@ namespace Tests.LegacyEditor
             // Seen from the front, the L is mirrored left to right.
             Assert.Equal("20,20,39 21,20,39 20,21,39", Cells());
 
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(5);
             Assert.Equal("20,20,39 21,20,39 21,21,39", Cells());
             Assert.Equal(string.Empty, EditorScenes.Report());

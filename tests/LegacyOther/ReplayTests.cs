@@ -97,12 +97,12 @@ namespace Tests.LegacyOther
             // step (the replay with it); the right shapes end the lesson with its score and reveal.
             Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/tryAgainInfoPanel/CloseButton");
             EngineLoop.RunFor(2f);
-            Player.Commands.Run("click StartRoot/undoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.RunFor(1f);
             Assert.Equal(1, replay.CurrentStep);
             Assert.Empty(replay.shapeLinks);
             // Its redo counts as the learner's step again; with no shape selected it matches nothing, and the lesson takes it back.
-            Player.Commands.Run("click StartRoot/redoButton");
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/redoButton");
             EngineLoop.RunFor(3f);
             Assert.Equal(0, Shown(ShapeManager.Instance.shapeCanvas));
             Assert.Equal(1, replay.CurrentStep);
