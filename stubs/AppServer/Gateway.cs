@@ -338,6 +338,10 @@ namespace AppServer
                 case "ReportAbuse":
                     Store.reports.Add(new Dictionary<string, string>(r.Form));
                     return Result(1);
+                case "EmailUserQuestion":
+                    // A question, feedback or log sent to the makers' support (the log base64 in output_log), kept as posted.
+                    Store.questions.Add(new Dictionary<string, string>(r.Form));
+                    return Result(1);
                 case "AddMesh":
                     {
                         // A maker's mesh, kept under its id (one another maker keeps is refused), with the icons sent beside it.

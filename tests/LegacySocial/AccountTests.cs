@@ -132,6 +132,25 @@ namespace Tests.LegacySocial
             Assert.Contains("save log file success", log);
         }
 
+        // J5 online: the save-log button's feedback popup sends the user's note with the session's log (the player's Player.log),
+        // which the server keeps.
+        [Fact]
+        public void OnlineTheSaveLogButtonSendsTheNoteWithTheSessionsLog()
+        {
+            LegacyScenes.LoginOnline();
+            Debug.Log("a line of this session");
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/SaveLogButton");
+            LegacyScenes.Line("type " + LegacyScenes.Popups + "FeedbackPopup/PopupRoot/TextInput The planet button did nothing");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "FeedbackPopup/PopupRoot/SendButton");
+
+            var sent = LegacyScenes.WaitForCall(_server, "EmailUserQuestion").Form;
+            Assert.Equal("The planet button did nothing", sent["question"]);
+            Assert.Contains("a line of this session", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(sent["output_log"])));
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.questions.Any(q => q["question"] == "The planet button did nothing"), 300));
+        }
+
         [Fact]
         public void ADesignIsReportedWithTheChosenReasonTheTextAndTheEmail()
         {

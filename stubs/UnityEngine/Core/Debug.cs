@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.Debug (Unity engine): the console log goes to stdout and to Application.logMessageReceived; drawing is inert.
+// Stand-in for UnityEngine.Debug (Unity engine): the console log goes to stdout, to the player's log file (Player.log in the
+// persistent data folder) and to Application.logMessageReceived; drawing is inert.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -11,8 +13,30 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             string trace = type == LogType.Error || type == LogType.Exception ? Environment.StackTrace : "";
-            Console.Out.WriteLine(type == LogType.Log ? text : "[" + type + "] " + text);
+            string line = type == LogType.Log ? text : "[" + type + "] " + text;
+            Console.Out.WriteLine(line);
+            WriteFile(line);
             Application.RaiseLog(text, trace, type);
+        }
+
+        static readonly object s_FileLock = new object();
+        static StreamWriter s_File;
+        static string s_FilePath;
+
+        /// <summary>The session's log in Player.log, begun afresh in each persistent data folder (each start), as the player writes it.</summary>
+        static void WriteFile(string line)
+        {
+            lock (s_FileLock)
+            {
+                string path = Path.Combine(Application.persistentDataPath, "Player.log");
+                if (path != s_FilePath)
+                {
+                    s_File?.Dispose();
+                    s_File = new StreamWriter(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete)) { AutoFlush = true };
+                    s_FilePath = path;
+                }
+                s_File.WriteLine(line);
+            }
         }
 
         public static void Log(object message) { Write(LogType.Log, message); }
