@@ -471,7 +471,7 @@ namespace AppServer
             {
                 var list = new JsonObject();
                 for (int i = 0; i < news.Count; i++)
-                    list[i.ToString()] = new JsonObject { ["id"] = news[i].id.ToString(), ["title"] = news[i].title, ["text_short"] = news[i].@short, ["text_long"] = news[i].@long, ["image_url"] = "", ["video_url"] = "", ["url"] = null };
+                    list[i.ToString()] = new JsonObject { ["id"] = news[i].id.ToString(), ["title"] = news[i].title, ["text_short"] = news[i].@short, ["text_long"] = news[i].@long, ["image_url"] = "", ["video_url"] = news[i].video == "" ? "" : Address + news[i].video, ["url"] = null };
                 reply["news"] = list;
             }
             if (Store.tasks.Count > 0) reply["todo_tasks"] = Tasks(u);
@@ -485,7 +485,7 @@ namespace AppServer
                     {
                         ["id"] = competition.id.ToString(), ["module"] = competition.module.ToString(), ["title"] = competition.title, ["description"] = competition.description,
                         ["email_title"] = competition.title, ["email_subject"] = competition.title, ["email_subject_extended"] = competition.description, ["email_prize"] = competition.prize,
-                        ["terms_and_conditions"] = competition.terms, ["language"] = competition.language, ["url"] = null, ["end_time"] = competition.end,
+                        ["terms_and_conditions"] = competition.terms, ["language"] = competition.language, ["url"] = competition.video == "" ? null : Address + competition.video, ["end_time"] = competition.end,
                     }),
                 };
                 var entry = competition.entries.FirstOrDefault(e => e.user == u.id);

@@ -63,7 +63,8 @@ namespace AppServer
         public Dictionary<int, int> rates = new Dictionary<int, int>();
     }
 
-    public class News { public int id; public string title, @short, @long; }
+    /// <summary>A news item; its video (a path under the storage root) plays in the app's video popup.</summary>
+    public class News { public int id; public string title, @short, @long, video = ""; }
 
     public class TodoTask { public int id, points, target = 1; public string title, objective, icon = ""; }
 
@@ -109,8 +110,8 @@ namespace AppServer
     /// <summary>A user's progress on a challenge (its design, status and a teacher's assessment), as the app posts it.</summary>
     public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00", assessment = "", feedback = ""; }
 
-    /// <summary>A design competition (one still running is sent at login) and its entries, one a user.</summary>
-    public class DesignCompetition { public int id, module = 1; public string title, description = "", prize = "", terms = "", end, language = "en"; public List<CompetitionEntry> entries = new List<CompetitionEntry>(); }
+    /// <summary>A design competition (one still running is sent at login) and its entries, one a user; its video (a path under the storage root), which a user sees before entering.</summary>
+    public class DesignCompetition { public int id, module = 1; public string title, description = "", prize = "", terms = "", end, language = "en", video = ""; public List<CompetitionEntry> entries = new List<CompetitionEntry>(); }
 
     public class CompetitionEntry { public int id, user; public string design, description = "", ageGroup = ""; }
 

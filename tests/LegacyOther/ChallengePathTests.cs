@@ -160,9 +160,19 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
                 Assert.Equal("Entries close at the end of June.", ReferenceManagerStart.Instance.competitionTermsLabel.text);
 
-                // The entry button asks for the keys to success first; seen, it starts the entry.
+                // The entry button asks for the keys to success first, then for the competition's video, which plays in the video
+                // popup; both seen, it starts the entry.
                 foreach (var line in new[] { "click StartRoot/currentEntryButton", "click PopupCanvas/CompetitionRequireKeysPopup/closeButton",
-                                             "click StartRoot/PopupButtons/KeysToSuccessButton", "click PopupCanvas/KeysToSuccessPopup/closeButton", "click StartRoot/currentEntryButton" })
+                                             "click StartRoot/PopupButtons/KeysToSuccessButton", "click PopupCanvas/KeysToSuccessPopup/closeButton",
+                                             "click StartRoot/currentEntryButton", "click PopupCanvas/CompetitionRequireVideoPopup/closeButton",
+                                             "click StartRoot/PopupButtons/WatchCompetitionVideoButton" })
+                {
+                    LegacyScenes.Line(line);
+                    EngineLoop.RunFor(1f);
+                }
+                var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
+                Assert.Equal(server.Address + "assets/video/moon_homes.mp4", video.StreamVideoURL);
+                foreach (var line in new[] { "click PopupCanvas/UnityVideoPlayPopup/backButton", "click StartRoot/currentEntryButton" })
                 {
                     LegacyScenes.Line(line);
                     EngineLoop.RunFor(1f);
