@@ -61,11 +61,12 @@ namespace Player
             bool fast = maxFrames >= 0;
             while (!Application.QuitRequested && (maxFrames < 0 || Time.frameCount < maxFrames))
             {
-                while (Time.time >= waitUntil && lines.TryTake(out var line))
+                // Waits count the player's own time, which runs on while the app stops its game time (timeScale 0, a pause).
+                while (Time.unscaledTime >= waitUntil && lines.TryTake(out var line))
                 {
                     var result = Commands.Run(line);
                     if (result == Commands.Quit) return 0;
-                    if (result > 0) waitUntil = Time.time + result;
+                    if (result > 0) waitUntil = Time.unscaledTime + result;
                 }
                 Commands.Tick();
                 EngineLoop.Frame();

@@ -705,17 +705,17 @@ namespace Player
             var kindType = Find("CyneRa.Legacy.NotificationType");
             if (notifications != null && kindType != null)
             {
-                var kinds = Array.CreateInstance(kindType, 4);
+                var kinds = Array.CreateInstance(kindType, 5);
                 int k = 0;
-                foreach (var (kind, icon) in new[] { ("design_like", "IconHeart"), ("design_comment", "IconComment"), ("new_follower", "IconFollow"), ("level_up", "IconLevel") })
+                foreach (var (kind, icon) in new[] { ("design_like", "IconHeart"), ("design_comment", "IconComment"), ("new_follower", "IconFollow"), ("level_up", "IconLevel"), ("direct_message", "IconMessage") })
                 {
                     var entry = Activator.CreateInstance(kindType);
                     Set(entry, "typeName", kind); Set(entry, "iconName", icon);
                     kinds.SetValue(entry, k++);
                 }
                 TrySet(notifications, "notificationTypes", kinds);
-                // The in-app notification banner, which opens and closes with its scale tween.
-                var banner = MakeUI("inAppNotificationObject", notifications.transform, false);
+                // The in-app notification banner, which opens and closes with its scale tween; a click on it opens what it tells of.
+                var banner = Button("inAppNotificationObject", notifications.transform, notifications, "OnInAppNotificationClicked", false);
                 banner.AddComponent<TweenScale>();
                 TrySet(notifications, "inAppNotificationObject", banner);
             }

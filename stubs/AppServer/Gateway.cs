@@ -292,9 +292,20 @@ namespace AppServer
                         if (unread.Count > 0) reply["Notifications"] = new JsonArray(unread.Select(n => (JsonNode)new JsonObject
                         {
                             ["id"] = n.id.ToString(), ["type_of"] = n.type, ["image_url"] = "", ["text"] = n.text, ["text_argument"] = "", ["design_uid"] = n.design,
-                            ["message"] = "", ["message_argument"] = "", ["message_argument_2"] = "", ["tokens"] = "0", ["is_localized"] = "f", ["created_at"] = n.created,
+                            ["message"] = n.message, ["message_argument"] = "", ["message_argument_2"] = "", ["tokens"] = "0", ["is_localized"] = "f", ["created_at"] = n.created,
+                            ["name"] = n.name,
                         }).ToArray());
                         return reply;
+                    }
+                case "SuperPauseWaitForChange":
+                    {
+                        // The pause the user's teacher started (their last super_pause notification, "start" for its seconds from when it
+                        // was sent, or "stop"): paused while it runs, with the seconds left; answered at once.
+                        if (user == null) return Error("User cannot be found");
+                        var pause = Store.notifications.LastOrDefault(n => n.user == user.id && n.type == "super_pause");
+                        double left = pause != null && pause.text == "start" && DateTime.TryParse(pause.created, out var sent) && int.TryParse(pause.message, out var seconds)
+                            ? (sent.AddSeconds(seconds) - DateTime.UtcNow).TotalSeconds : 0;
+                        return new JsonObject { ["result"] = 1, ["paused"] = left >= 1 ? "t" : "f", ["time"] = ((int)Math.Max(left, 0)).ToString() };
                     }
                 case "CloseInAppNotification":
                     foreach (var n in Store.notifications.Where(n => n.id == r.Int("notification_id") && n.user == user?.id)) n.read = true;

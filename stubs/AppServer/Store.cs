@@ -68,8 +68,12 @@ namespace AppServer
 
     public class TodoTask { public int id, points, target = 1; public string title, objective, icon = ""; }
 
-    /// <summary>What happened to a user's account or designs (a like, a comment, a new follower): by whom, on which design, which comment.</summary>
-    public class Notification { public int id, user, from, comment; public string type, text, design = "", created; public bool read; }
+    /// <summary>
+    /// What happened to a user's account or designs (a like, a comment, a new follower): by whom, on which design, which comment;
+    /// or a message to the user (its name says which, e.g. a teacher trial prompt), or a teacher's pause ("super_pause": text
+    /// "start" and its seconds as the message, from when it was sent).
+    /// </summary>
+    public class Notification { public int id, user, from, comment; public string type, text, design = "", created, name = "", message = ""; public bool read; }
 
     public class PlanetDesign
     {
@@ -163,6 +167,8 @@ namespace AppServer
             if (Directory.Exists(files))
                 foreach (var file in Directory.GetFiles(files, "*", SearchOption.AllDirectories))
                     store.files[Path.GetRelativePath(files, file).Replace('\\', '/')] = File.ReadAllBytes(file);
+            // A seeded notification with no date is sent as the server starts.
+            foreach (var n in store.notifications) n.created ??= Now();
             return store;
         }
 

@@ -122,6 +122,27 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").closedNews.Contains(7), 300));
         }
 
+        // A teacher's pause (the seed's, for hedy): the notification poll starts the listening for it, and the app stops with its popup.
+        [Fact]
+        public void ATeachersPauseStopsTheAppWithItsPopup()
+        {
+            LegacyScenes.LoginOnline("hedy", "hedy-pw");
+            Assert.True(EngineLoop.RunUntil(() => PauseManager.Instance.IsPaused, 600));
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "AppPausePopup");
+        }
+
+        // The makers' message asking a teacher-like user (alan, who manages the school's planets) whether they teach: its banner opens the teacher trial offer.
+        [Fact]
+        public void TheTeacherPromptsBannerOpensTheTeacherTrialOffer()
+        {
+            LegacyScenes.LoginOnline("alan", "alan-pw");
+            var notifications = NotificationsManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => notifications.inAppNotificationObject.activeSelf && notifications.currentlyDisplayedInAppNotification?.name == "IsTeacherPrompt1", 600));
+            LegacyScenes.Line("click SocialManagers/NotificationsManager/inAppNotificationObject");
+            Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "TeacherTrialPopup");
+        }
+
         [Fact]
         public void TheNotificationPollCountsTheUnreadAndQueuesTheNewOnes()
         {

@@ -539,7 +539,7 @@ namespace CyneRa.Legacy
         pForm.AddField("is_paused", isPaused ? 1 : 0);
         pForm.AddField("method", "SuperPauseWaitForChange");
         
-        string killserver = "https://dash.portal.example/";
+        string killserver = LocalServer.Redirect("https://dash.portal.example/"); // the server is reached on this machine
         
         // Create a query.
         PauseManager.Instance.listenerCoroutine = PerformQuery(killserver+"super_pause", pForm, "SuperPauseWaitForChange", pReceiver, timeout, retries);
