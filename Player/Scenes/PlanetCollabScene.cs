@@ -346,7 +346,10 @@ namespace Player
             if (list == null) return;
             var row = MakeUI("PlanetCollab_FeedbackObject", Make("FeedbackRowPrefabs", parts.Prefabs).transform);
             row.AddComponent<SuperScrollView.LoopListViewItem2>();
-            FillUI(parts, Add(row, "CyneRa.PlanetCollabScene.UI.PlanetCollab_FeedbackObject"), null);
+            var fill = Add(row, "CyneRa.PlanetCollabScene.UI.PlanetCollab_FeedbackObject");
+            FillUI(parts, fill, null);
+            // The comment's text grows to fit it (the row is sized to the text).
+            if (fill != null) ((Component)Get(fill, "feedbackTextField")).gameObject.AddComponent<UnityEngine.UI.ContentSizeFitter>();
             list.ItemPrefabDataList.Add(new SuperScrollView.ItemPrefabConfData { mItemPrefab = row });
         }
 
@@ -904,10 +907,12 @@ namespace Player
             player.AddComponent<ECM2.CharacterMovement>();
             var model = Make("Model", player.transform);
             var animator = model.AddComponent<Animator>();
-            var renderer = model.AddComponent<SkinnedMeshRenderer>();
-            // The avatar's body mesh (art not here): a blank one of the avatar's size, the scale designs are measured against.
+            // The avatar's body mesh (art not here), on a child of the model beside its part bones: a blank one of the avatar's
+            // size, the scale designs are measured against, with its material (the outfit's costume goes on it).
+            var renderer = Make("Body", model.transform).AddComponent<SkinnedMeshRenderer>();
             renderer.sharedMesh = new Mesh { name = "AvatarBody", vertices = new[] { new Vector3(-0.5f, 0f, -0.5f), new Vector3(0.5f, 2f, 0.5f) } };
             renderer.sharedMesh.RecalculateBounds();
+            renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = "AvatarBody" };
             var controller = Add(player, ns + "PlanetPlayerController");
             TrySet(controller, "_localDataBlackBoard", ScriptableObject.CreateInstance<DataBlackboard>());
             TrySet(controller, "_externalEventNotifier", parts.External);

@@ -393,6 +393,15 @@ namespace AppServer
                             .Skip(Math.Max(0, r.Int("Offset"))).Take(r.Int("Limit") > 0 ? r.Int("Limit") : 100);
                         return new JsonObject { ["result"] = 1, ["searchTerms"] = r["Keywords"], ["meshes"] = new JsonArray(found.Select(m => (JsonNode)MeshEntry(m)).ToArray()) };
                     }
+                case "GetBasicMeshInfo":
+                    {
+                        // The rows of the meshes asked for (hero parts and makers' meshes) that the store holds.
+                        var ids = r["meshIds"].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                        var rows = Store.heroMeshes.Where(m => ids.Contains(m.uid)).Select(m => (JsonNode)HeroMeshRow(m))
+                            .Concat(Store.meshes.Where(m => ids.Contains(m.uid) && (m.isPublic || m.owner == user?.id)).Select(m => (JsonNode)MeshEntry(m))).ToArray();
+                        if (rows.Length == 0) return Error("Meshes not found");
+                        return new JsonObject { ["result"] = 1, ["meshes"] = new JsonArray(rows) };
+                    }
                 case "GetMeshData":
                     {
                         var mesh = Store.Mesh(r["MeshUID"]);
@@ -576,6 +585,9 @@ namespace AppServer
             };
         }
 
+        /// <summary>Where a user's profile picture is kept, or none.</summary>
+        string Picture(User u) { return u == null || u.picture == "" ? "" : Address + u.picture; }
+
         /// <summary>Where a design's thumbnail is kept ("thumbnails/{uid}.jpg" under the storage root), or none.</summary>
         string Thumbnail(Design d) { return Store.files.ContainsKey("thumbnails/" + d.uid + ".jpg") ? Address + "thumbnails/" + d.uid + ".jpg" : ""; }
 
@@ -676,7 +688,7 @@ namespace AppServer
             if (comments.Count > 0)
                 reply["comments"] = new JsonArray(comments.Select(c => (JsonNode)new JsonObject
                 {
-                    ["CommentUID"] = c.id.ToString(), ["UserUID"] = c.user.ToString(), ["UserName"] = Store.Account(c.user)?.name ?? "", ["PictureUrl"] = "", ["Text"] = c.text,
+                    ["CommentUID"] = c.id.ToString(), ["UserUID"] = c.user.ToString(), ["UserName"] = Store.Account(c.user)?.name ?? "", ["PictureUrl"] = Picture(Store.Account(c.user)), ["Text"] = c.text,
                     ["Date"] = c.date, ["Likes"] = c.rates.Values.Count(v => v > 0).ToString(), ["Dislikes"] = c.rates.Values.Count(v => v < 0).ToString(),
                     ["MyRate"] = (me != null ? c.rates.GetValueOrDefault(me.id) : 0).ToString(), ["language_code"] = "en", ["parent_id"] = c.parent.ToString(),
                 }).ToArray());

@@ -18,6 +18,8 @@ namespace AppServer
         public string accountType = "user";
         public int level = 1, points, tokens, memberLevel;
         public string levelName = "Beginner";
+        /// <summary>The user's profile picture, a path under the storage root (none: "").</summary>
+        public string picture = "";
         // Kept at run time.
         public string session;
         public HashSet<int> follows = new HashSet<int>();

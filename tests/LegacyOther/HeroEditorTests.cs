@@ -76,7 +76,7 @@ namespace Tests.LegacyOther
             MeshManager.Instance.initialHeroMeshUids.Add(hair.uniqueID);
 
             // The profile's hero button opens the hero in the editor; the hair tab lists the hair; a press on one wears it.
-            Player.Commands.Run("click SocialManagers/UserSettings/buttonHero");
+            Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), EditorScenes.Report());
             Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
             EngineLoop.Frames(5);
@@ -111,6 +111,8 @@ namespace Tests.LegacyOther
             try
             {
                 errors.Clear();
+                // alan has no hero yet (the seed's is taken out): his first login gives him one to make.
+                lock (server.Store) server.Store.designs.RemoveAll(d => d.uid == "HD-2");
                 LegacyScenes.LoginOnline("alan", "alan-pw");
                 // The server's characters are cached at login (GetHeroDesignCache): the mission maker's hero design, its two parts.
                 Assert.True(EngineLoop.RunUntil(() => MakerAssets.Instance.GetCachedDesign("MM-1", System.DateTime.MinValue)?.heroData.parts.Count == 2, 300));
@@ -132,7 +134,7 @@ namespace Tests.LegacyOther
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.loadingParts.Count == 0, 300), string.Join("\n", errors));
                         EngineLoop.Frames(30);
                     }
-                    Player.Commands.Run("click SocialManagers/UserSettings/buttonHero");
+                    Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
                     Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300), string.Join("\n", errors));
                     Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 3, 300), string.Join("\n", errors));
                     if (login == 0)

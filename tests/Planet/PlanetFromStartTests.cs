@@ -43,6 +43,10 @@ namespace Tests.Planet
         public void AnAdminEntersThePlanetFromTheHomePortalUsesEachViewAndLeaves()
         {
             var server = Tests.LegacySocial.LegacyScenes.Serve();
+            // Two comments of ada's on her rocket, whose rows both take her picture.
+            lock (server.Store)
+                foreach (var (id, text) in new[] { (71, "First try"), (72, "Now with fins") })
+                    server.Store.comments.Add(new AppServer.Comment { id = id, user = 501, design = "D-2", text = text, date = "2024-03-0" + (id - 66) + " 10:00:00" });
             try
             {
                 EngineLoop.Reset();
@@ -75,6 +79,9 @@ namespace Tests.Planet
                 Assert.Equal(("PlanetGameState_Play", "PlayView"), (State, Views));
                 P.Board.TryGetData("PlanetCollab_LocalPlayerController", out var controller);
                 var player = ((PlanetPlayerController)controller).transform;
+                // alan's look (his hero design) is on his avatar: his hair, a design of his, on its bone.
+                Assert.True(Answered(() => player.GetComponentInChildren<PlanetCollabOutfitLoaderFSM>(true).LastLoadedOutfitID == "HD-2"));
+                Assert.NotNull(player.Find("Model/Hair/LOD_D-1"));
                 Assert.NotEmpty(other.Copies<FN_ClientNetworkObject>());
 
                 // ada's rocket (left of the player): its inspection, a reaction, a comment (an empty one is not sent), its view,
@@ -90,8 +97,12 @@ namespace Tests.Planet
                          click PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup/disableButton
                          wait 2
                          click {inspection}planetFeedbackButton
-                         wait 2
-                         click {Canvas}FeedbackView/FeedbackViewUI(Clone)/addCommentButton
+                         wait 2");
+                // Each comment's row shows its author and text once the author's picture has come (ada's two rows both).
+                Func<string[], bool> rows = expected => UnityEngine.Object.FindObjectsOfType<CyneRa.PlanetCollabScene.UI.PlanetCollab_FeedbackObject>()
+                    .Select(r => r.usernameTextField.text + ": " + r.feedbackTextField.text).OrderBy(r => r).SequenceEqual(expected.OrderBy(r => r));
+                Assert.True(Answered(() => rows(new[] { "ada: Now with fins", "ada: First try" })));
+                Lines($@"click {Canvas}FeedbackView/FeedbackViewUI(Clone)/addCommentButton
                          wait 1
                          type {Canvas}AddCommentView/AddCommentViewUI(Clone)/commentText
                          click {Canvas}AddCommentView/AddCommentViewUI(Clone)/confirmButton
@@ -103,6 +114,7 @@ namespace Tests.Planet
                          click PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup/disableButton
                          wait 2");
                 Assert.Equal(("PlanetGameState_UserFeedback", "FeedbackView"), (State, Views));
+                Assert.True(Answered(() => rows(new[] { "alan: Nice rocket", "ada: Now with fins", "ada: First try" })));
                 Assert.Contains(server.Store.comments, c => c.design == "D-2" && c.text == "Nice rocket" && c.user == 502);
                 Assert.True(server.Store.planets.Single().designs.Single(d => d.uid == "pd-2").reactions.ContainsKey(502));
                 Lines($@"click {Canvas}FeedbackView/FeedbackViewUI(Clone)/backButton

@@ -225,14 +225,12 @@ namespace CyneRa.Common.SocialEvents
 
 			if (isComment)
 			{
-				// A comment picture URL fetched less than 5 seconds ago is skipped. Example: a
-				// fetch at Time.time 10 blocks the same URL until 15.
-				if (_fetchingPictureUrls.ContainsKey(sPictureUrl))
+				// While a comment picture URL is being fetched (for up to 5 seconds), another request
+				// for it waits, then takes the picture from the cache. Example: a fetch at Time.time
+				// 10 holds the same URL's requests until it ends, or until 15.
+				while (_fetchingPictureUrls.ContainsKey(sPictureUrl) && _fetchingPictureUrls[sPictureUrl] > Time.time) // This avoids too frequent comment pic downloads
 				{
-					if (_fetchingPictureUrls[sPictureUrl] > Time.time) // This avoids too frequent comment pic downloads
-					{
-						yield break;
-					}
+					yield return Timing.WaitForOneFrame;
 				}
 			}
 
