@@ -104,10 +104,12 @@ namespace Tests.CustomLibraries
 
         void OnLog(string message, string trace, LogType type) { _log.Enqueue(message); }
 
-        void Boot()
+        /// <summary>Starts the player (on the given device: a later start of the same install).</summary>
+        void Boot(string device = null)
         {
             _log.Clear();
             EngineLoop.Reset();
+            if (device != null) Application.persistentDataPath = device;
             Player.Scenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Persistent);
             EngineLoop.Frames(2);
@@ -116,15 +118,33 @@ namespace Tests.CustomLibraries
         bool Logged(string text) { return System.Threading.SpinWait.SpinUntil(() => _log.Any(m => m.Contains(text)), 30000); }
 
         [Fact]
-        public void TheCheckReadsTheServersVersionIndexAndOfflineEndsAtTheMissingIndex()
+        public void AStartTakesTheNewLauncherAndCopiesTheInstallForTheNewerVersionWhoseFilesTheNextStartDownloadsAndChecks()
         {
             using (var server = AppServer.Server.Start())
             {
                 CyneRa.Legacy.LocalServer.Address = server.Address;
                 Boot();
-                Assert.True(Logged("in stream: Release"));
-                Assert.Contains(_log, m => m.Contains(" Version 1.0.0.0 is onDisk False"));
-                Assert.Contains(server.Requests, r => r.Path == "/versions/win/version_info/release");
+                string device = Application.persistentDataPath, root = Path.GetDirectoryName(Path.GetDirectoryName(Application.dataPath));
+                // The check ends with the oldest version, after the launcher, the checksums and the newer version's folder.
+                Assert.True(Logged("Delete version 1.0.0.0?"));
+                Assert.Equal(server.Store.files["versions/win/clauncher.exe"], File.ReadAllBytes(Path.Combine(root, "CyneRa3D.exe")));
+                Assert.True(File.Exists(Path.Combine(root, "1.0.0.0", "good")));
+                Assert.Contains(_log, m => m.Contains("We got an update: 1.0.0.0 -> 1.1.0.0"));
+                // The stand-in applies no patch archive: the newer version's folder is the install's copy.
+                Assert.True(Directory.Exists(Path.Combine(root, "1.1.0.0")));
+                Assert.False(File.Exists(Path.Combine(root, "1.1.0.0", "CyneRa3D.exe")));
+
+                Boot(device);
+                Assert.True(Logged("Delete version 1.0.0.0?"));
+                Assert.Contains(_log, m => m.Contains(@"File ..\1.1.0.0\data/version.txt is missing"));
+                foreach (var file in new[] { "CyneRa3D.exe", "data/version.txt" })
+                {
+                    Assert.Contains(server.Requests, r => r.Path == "/versions/win/builds/1.1.0.0/" + file);
+                    Assert.Equal(server.Store.files["versions/win/builds/1.1.0.0/" + file], File.ReadAllBytes(Path.Combine(root, "1.1.0.0", file)));
+                }
+                // Its checksums held: the version is marked good and is the one the updater stays at.
+                Assert.True(File.Exists(Path.Combine(root, "1.1.0.0", "good")));
+                Assert.Contains(_log, m => m.Contains("We are at latest version"));
             }
 
             CyneRa.Legacy.LocalServer.Address = null; // nothing answers there

@@ -30,9 +30,10 @@ namespace UnityEngine
             set { s_PersistentDataPath = value; }
         }
 
-        /// <summary>The data folder of the player's install ("player"), which sits in the launcher's folder ("launcher", where
-        /// the patch updater looks for version folders) as an installed build does: no other folder is taken for either.</summary>
-        public static string dataPath { get { return Dir(Path.Combine("launcher", "player", "data")); } }
+        /// <summary>The data folder of the player's install, which sits in the launcher's folder ("launcher", where the patch
+        /// updater looks for version folders) under its four-part version name (the app's version, build 0), as the launcher
+        /// installs each version: no other folder is taken for either.</summary>
+        public static string dataPath { get { return Dir(Path.Combine("launcher", version + ".0", "data")); } }
         public static string streamingAssetsPath { get { return Dir("StreamingAssets"); } }
         public static string temporaryCachePath { get { return Dir("cache"); } }
 
@@ -87,11 +88,11 @@ namespace UnityEngine
             logMessageReceivedThreaded?.Invoke(condition, trace, type);
         }
 
-        /// <summary>Each start over (tests) gets a fresh persistent data folder, as a fresh install would.</summary>
+        /// <summary>Each start over (tests) is a fresh install: its own persistent data folder, launcher and streaming assets.</summary>
         internal static void Reset()
         {
             QuitRequested = false;
-            s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "UnityPlayer", "run-" + Guid.NewGuid().ToString("N"));
+            s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "UnityPlayer", "run-" + Guid.NewGuid().ToString("N"), "persistent");
         }
     }
 }
