@@ -79,7 +79,10 @@ namespace Player
             // Doozy button) hides it.
             var trial = Generic(holder.transform, "TeacherTrialPopup", 0, 1);
             trial.HideOnClickAnyButton = true;
-            Set(Add(trial.gameObject, "CyneRa.UI.TeacherTrialPopUp"), "_yesButton", Widget(trial.transform, "_yesButton"));
+            var yes = Widget(trial.transform, "_yesButton");
+            Set(Add(trial.gameObject, "CyneRa.UI.TeacherTrialPopUp"), "_yesButton", yes);
+            Set(LocalisedLabel(yes.transform, "Text").GetComponent("LocalisedTextExtension"), "initialKey", "ButtonYes");
+            Set(trial.transform.Find("CloseButton/Text").GetComponent("LocalisedTextExtension"), "initialKey", "ButtonNo");
             UIPopup.RegisterPopup("TeacherTrialPopup", trial.gameObject);
             // The video player popup: the video, its slider and time, and its buttons.
             var video = MakeUI("UnityVideoPlayPopup", holder.transform);
