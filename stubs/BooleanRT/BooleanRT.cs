@@ -18,7 +18,7 @@ public class BooleanRT : MonoBehaviour
         var operation = type == BooleanRTLib.BooleanType.Union ? MeshBoolean.Operation.Union
             : type == BooleanRTLib.BooleanType.Intersection ? MeshBoolean.Operation.Intersection : MeshBoolean.Operation.Difference;
         // In obj1's space: obj2's mesh brought there.
-        var result = MeshBoolean.Perform(Flat(f1.sharedMesh, Matrix4x4.identity), Flat(f2.sharedMesh, obj1.worldToLocalMatrix * obj2.localToWorldMatrix), operation);
+        var result = MeshBoolean.Perform(MeshBoolean.Mesh.Of(f1.sharedMesh, Matrix4x4.identity), MeshBoolean.Mesh.Of(f2.sharedMesh, obj1.worldToLocalMatrix * obj2.localToWorldMatrix), operation);
         var vertices = new Vector3[result.VertexCount];
         for (int i = 0; i < vertices.Length; i++)
             vertices[i] = new Vector3((float)result.Positions[3 * i], (float)result.Positions[3 * i + 1], (float)result.Positions[3 * i + 2]);
@@ -29,17 +29,5 @@ public class BooleanRT : MonoBehaviour
         mesh.RecalculateNormals();
         mesh.RecalculateBounds();
         f1.sharedMesh = mesh;
-    }
-
-    static MeshBoolean.Mesh Flat(Mesh mesh, Matrix4x4 matrix)
-    {
-        var vertices = mesh.vertices;
-        var positions = new double[vertices.Length * 3];
-        for (int i = 0; i < vertices.Length; i++)
-        {
-            var v = matrix.MultiplyPoint3x4(vertices[i]);
-            positions[3 * i] = v.x; positions[3 * i + 1] = v.y; positions[3 * i + 2] = v.z;
-        }
-        return new MeshBoolean.Mesh { Positions = positions, Triangles = mesh.triangles };
     }
 }

@@ -16,13 +16,13 @@ namespace CsgUnityMaster
             MeshBoolean.Mesh result = null;
             try
             {
-                var own = ToWorld(filter.sharedMesh, transform.localToWorldMatrix);
+                var own = MeshBoolean.Mesh.Of(filter.sharedMesh, transform.localToWorldMatrix);
                 MeshBoolean.Mesh joined = null;
                 foreach (var other in others ?? new GameObject[0])
                 {
                     var otherFilter = other != null && other != gameObject ? other.GetComponent<MeshFilter>() : null;
                     if (otherFilter == null || otherFilter.sharedMesh == null) continue;
-                    var mesh = ToWorld(otherFilter.sharedMesh, other.transform.localToWorldMatrix);
+                    var mesh = MeshBoolean.Mesh.Of(otherFilter.sharedMesh, other.transform.localToWorldMatrix);
                     joined = joined == null ? mesh : MeshBoolean.Perform(joined, mesh, MeshBoolean.Operation.Union);
                 }
                 if (joined == null) result = operation == CsgOperation.ECsgOperation.CsgOper_Subtraction ? new MeshBoolean.Mesh { Positions = new double[0], Triangles = new int[0] } : own;
@@ -39,7 +39,7 @@ namespace CsgUnityMaster
             if (progress != null && !progress(1f, false)) yield break;
 
             var target = filter.sharedMesh;
-            bool inward = MeshBoolean.Volume(ToWorld(target, Matrix4x4.identity)) < 0;
+            bool inward = MeshBoolean.Volume(MeshBoolean.Mesh.Of(target, Matrix4x4.identity)) < 0;
             var toLocal = transform.worldToLocalMatrix;
             int count = result.VertexCount;
             var vertices = new Vector3[count];
@@ -64,16 +64,6 @@ namespace CsgUnityMaster
             if (deleteSlaves)
                 foreach (var other in others ?? new GameObject[0])
                     if (other != null && other != gameObject) Destroy(other);
-        }
-
-        static MeshBoolean.Mesh ToWorld(Mesh mesh, Matrix4x4 matrix)
-        {
-            var vertices = mesh.vertices;
-            for (int i = 0; i < vertices.Length; i++) vertices[i] = matrix.MultiplyPoint3x4(vertices[i]);
-            var uv = mesh.uv;
-            var uvs = new double[vertices.Length * 2];
-            for (int i = 0; i < uv.Length && i < vertices.Length; i++) { uvs[2 * i] = uv[i].x; uvs[2 * i + 1] = uv[i].y; }
-            return new MeshBoolean.Mesh { Positions = Flat(vertices), Uvs = uvs, Triangles = mesh.triangles };
         }
 
         static double[] Flat(Vector3[] vertices)

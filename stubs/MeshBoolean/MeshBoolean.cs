@@ -1,7 +1,7 @@
 // The mesh boolean the boolean stand-ins share (stubs/MCut_Dotnet, stubs/CsgUnityMaster, stubs/BooleanRT), in place of the
 // native and asset-store libraries that can't be had: union, difference and intersection of closed triangle meshes, by
 // BSP trees of their polygons split by planes; the relation of two meshes (crossing, one inside the other, apart) and the
-// connected pieces of a mesh.
+// connected pieces of a mesh; an engine mesh taken in as such a mesh.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -19,6 +19,22 @@ public static class MeshBoolean
         public double[] Uvs;
         public int[] Triangles;
         public int VertexCount { get { return Positions.Length / 3; } }
+
+        /// <summary>An engine mesh's triangles and texture coordinates, its vertices brought through the matrix.</summary>
+        public static Mesh Of(UnityEngine.Mesh mesh, UnityEngine.Matrix4x4 matrix)
+        {
+            var vertices = mesh.vertices;
+            var uv = mesh.uv;
+            var positions = new double[vertices.Length * 3];
+            var uvs = new double[vertices.Length * 2];
+            for (int i = 0; i < vertices.Length; i++)
+            {
+                var v = matrix.MultiplyPoint3x4(vertices[i]);
+                positions[3 * i] = v.x; positions[3 * i + 1] = v.y; positions[3 * i + 2] = v.z;
+                if (i < uv.Length) { uvs[2 * i] = uv[i].x; uvs[2 * i + 1] = uv[i].y; }
+            }
+            return new Mesh { Positions = positions, Uvs = uvs, Triangles = mesh.triangles };
+        }
     }
 
     struct Vertex
