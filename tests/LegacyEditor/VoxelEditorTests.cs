@@ -67,6 +67,19 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(5);
         }
 
+        /// <summary>A new voxel design with an L of three blocks, selected by a tap of the select tool.</summary>
+        static void SelectAnL()
+        {
+            EditorScenes.SignInAndStartShaper("VoxelButton");
+            Tap(ScreenOf(20, 20, 39));
+            Tap(ScreenOf(21, 20, 39));
+            Tap(ScreenOf(21, 21, 39));
+            Tool("selectableCamera");
+            Tap(ScreenOf(21, 20, 39));
+        }
+
+        static Vector3 IconOnScreen(ShapeUIType type) { return EditorInputTests.ScreenOf(EditorInputTests.Icon(type)); }
+
         [Fact]
         public void BlocksAddedAndRemovedWithTheMouseAreUndoneAndRedoneByTheButtons()
         {
@@ -100,17 +113,10 @@ namespace Tests.LegacyEditor
         [Fact]
         public void ASelectedShapeFlipsByTheMenuAndTheFlipIsUndone()
         {
-            EditorScenes.SignInAndStartShaper("VoxelButton");
-            // An L of three blocks.
-            Tap(ScreenOf(20, 20, 39));
-            Tap(ScreenOf(21, 20, 39));
-            Tap(ScreenOf(21, 21, 39));
-            Tool("selectableCamera");
-            Tap(ScreenOf(21, 20, 39));
-            var camera = ReferenceManagerSplash.Instance.editorShapesCamera;
-            Tap(camera.WorldToScreenPoint(ShapeManager.Instance.cachedShapeUIs[ShapeUIType.MenuIcon].transform.position));
+            SelectAnL();
+            Tap(IconOnScreen(ShapeUIType.MenuIcon));
             EngineLoop.Frames(60);
-            Tap(camera.WorldToScreenPoint(ShapeManager.Instance.cachedShapeUIs[ShapeUIType.FlipIcon].transform.position));
+            Tap(IconOnScreen(ShapeUIType.FlipIcon));
             // Seen from the front, the L is mirrored left to right.
             Assert.Equal("20,20,39 21,20,39 20,21,39", Cells());
 
@@ -124,24 +130,17 @@ namespace Tests.LegacyEditor
         [Fact]
         public void ASmallSelectionIsTurnedFlippedAndCopiedByItsIcons()
         {
-            EditorScenes.SignInAndStartShaper("VoxelButton");
-            Tap(ScreenOf(20, 20, 39));
-            Tap(ScreenOf(21, 20, 39));
-            Tap(ScreenOf(21, 21, 39));
-            Tool("selectableCamera");
-            Tap(ScreenOf(21, 20, 39));
-            var camera = ReferenceManagerSplash.Instance.editorShapesCamera;
-            System.Func<ShapeUIType, Vector3> icon = type => camera.WorldToScreenPoint(ShapeManager.Instance.cachedShapeUIs[type].transform.position);
+            SelectAnL();
 
-            var rotate = icon(ShapeUIType.RotateIcon);
-            var centre = camera.WorldToScreenPoint(CellCentre(21, 20, 39));
+            var rotate = IconOnScreen(ShapeUIType.RotateIcon);
+            var centre = ScreenOf(21, 20, 39);
             EditorInputTests.Drag(rotate, centre + Quaternion.Euler(0, 0, 90) * (rotate - centre));
             Assert.Equal("21,20,39 20,21,39 21,21,39", Cells());
-            Tap(icon(ShapeUIType.MenuIcon));
+            Tap(IconOnScreen(ShapeUIType.MenuIcon));
             EngineLoop.Frames(60);
-            Tap(icon(ShapeUIType.FlipIcon));
+            Tap(IconOnScreen(ShapeUIType.FlipIcon));
             Assert.Equal("20,20,39 20,21,39 21,21,39", Cells());
-            Tap(icon(ShapeUIType.DuplicateIcon));
+            Tap(IconOnScreen(ShapeUIType.DuplicateIcon));
             EngineLoop.Frames(10);
             // The copy stands beside it, selected.
             Assert.Equal(6, Cells().Split(' ').Length);
