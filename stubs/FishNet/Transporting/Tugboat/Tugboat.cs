@@ -1,5 +1,6 @@
 // Stand-in for FishNet.Transporting.Tugboat.Tugboat (FishNet, asset store): FishNet's UDP transport; here the
-// in-process loopback of Transport (no sockets: servers and clients of this process, at this machine's address).
+// loopback of Transport (servers and clients of this process in memory, and of other processes on this machine over
+// loopback sockets, at this machine's address).
 namespace FishNet.Transporting.Tugboat
 {
     public class Tugboat : Transport
