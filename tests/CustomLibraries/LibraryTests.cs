@@ -8,7 +8,6 @@ using Habrador_Computational_Geometry;
 using Habrador_Computational_Geometry.Marching_Squares;
 using ImageExtrudeWrapper;
 using MantisLODNativeRuntime;
-using MCut_Dotnet;
 using SmartLocalization;
 using SmartLocalization.Editor;
 using TMPro;
