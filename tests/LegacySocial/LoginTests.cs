@@ -24,6 +24,15 @@ namespace Tests.LegacySocial
             SceneManager.LoadScene(Player.Scenes.Persistent);
         }
 
+        /// <summary>A fresh start, on to the login screen once the server answers.</summary>
+        static void BootToLoginScreen()
+        {
+            EngineLoop.Reset();
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
+            EngineLoop.Frames(30);
+        }
+
         [Fact]
         public void TheSavedUserIsRestoredAndItsLoginFormSentOnceTheServerAnswers()
         {
@@ -68,10 +77,7 @@ namespace Tests.LegacySocial
         [Fact]
         public void TheLoginScreensButtonsSendTheTypedNameAndPasswordAndTheServerLogsTheStoredUserIn()
         {
-            EngineLoop.Reset();
-            Boot();
-            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
-            EngineLoop.Frames(30);
+            BootToLoginScreen();
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
@@ -151,11 +157,8 @@ namespace Tests.LegacySocial
         [Fact]
         public void AClassLoginListsItsStudentsAndThePickedOneIsLoggedIn()
         {
-            EngineLoop.Reset();
             // The class account's login lists its students (ada and alan); a student logs in with the class's password.
-            Boot();
-            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
-            EngineLoop.Frames(30);
+            BootToLoginScreen();
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
@@ -176,10 +179,7 @@ namespace Tests.LegacySocial
         [Fact]
         public void AWrongPasswordKeepsTheUserLoggedOut()
         {
-            EngineLoop.Reset();
-            Boot();
-            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
-            EngineLoop.Frames(30);
+            BootToLoginScreen();
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
@@ -214,10 +214,7 @@ namespace Tests.LegacySocial
         [Fact]
         public void ArabicChosenOnTheLoginScreenStaysThroughTheLoginAndEnglishComesBackWhenChosen()
         {
-            EngineLoop.Reset();
-            Boot();
-            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet, 3000));
-            EngineLoop.Frames(30);
+            BootToLoginScreen();
 
             ChooseLanguage("ar-AE");
             // The selector's button names the language in its own letters, right to left.
