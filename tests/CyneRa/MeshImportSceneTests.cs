@@ -100,6 +100,7 @@ namespace Tests.CyneRaScenes
             var summary = popup.transform.Find("Page_Submit/messageText").GetComponent<TextMeshProUGUI>().text;
             Assert.Contains("Name: Robot", summary);
             Assert.Contains("Total number of vertices: 8", summary);
+            Assert.Contains("Total number of triangles: 12\n", summary);
 
             // The submit uploads the mesh, its icons and puts it in the creators' store; the server lists it back to a search.
             Line("click " + Popup + "Page_Submit/submitBtn", 3f);

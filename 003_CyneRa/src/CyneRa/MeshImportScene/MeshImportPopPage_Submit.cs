@@ -71,9 +71,7 @@ namespace CyneRa.MeshImportScene
             messageHolder += ("Description: " + importedDataModelMesh.localisedDescription + "\n");
             messageHolder += $"Cost: {importedDataModelMesh.cost}\n";
             messageHolder += $"Total number of vertices: {importedDataModelMesh.vertices.Length}\n";
-            // This is the index array length, so it is three times the triangle count: 12 entries
-            // for 4 triangles.
-            messageHolder += $"Total number of triangles: {importedDataModelMesh.triangles.Length}\n";
+            messageHolder += $"Total number of triangles: {importedDataModelMesh.triangles.Length / 3}\n";
             messageHolder += $"Mesh type: {importedDataModelMesh.meshType}\n";
             messageHolder += $"Default scale: {importedDataModelMesh.initialScale}\n";
                 
