@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.CyneRaScenes
 {
-    /// <summary>J76: a design's shapes export to a binary STL file (world space, Z up).</summary>
+    /// <summary>J76: a design's shapes export to a binary STL file (world space, Z up: the editor's up is Unity's -z).</summary>
     public class STLExportTests
     {
         static Mesh Cube()
@@ -39,7 +39,7 @@ namespace Tests.CyneRaScenes
         {
             EngineLoop.Reset();
             var a = Shape("ShapeA", Vector3.zero);
-            var b = Shape("ShapeB", new Vector3(5, 2, 0));
+            var b = Shape("ShapeB", new Vector3(5, 0, -3));
             var path = Path.Combine(Path.GetTempPath(), "cynera-export-" + System.Guid.NewGuid().ToString("N") + ".stl");
 
             STL.ExportBinary(new[] { a, b }, path);
@@ -49,7 +49,7 @@ namespace Tests.CyneRaScenes
             Assert.Equal(24u, count);
             Assert.Equal(84 + 24 * 50, bytes.Length);
 
-            // The second shape's corners are moved to its place; Unity's y becomes the file's z.
+            // The second shape's corners are moved to its place; Unity's -z becomes the file's z.
             float maxX = float.MinValue, maxZ = float.MinValue;
             for (int t = 0; t < count; t++)
                 for (int k = 0; k < 3; k++)
@@ -70,13 +70,13 @@ namespace Tests.CyneRaScenes
             STL.ExportBinary(new[] { Shape("Cube", Vector3.zero) }, path);
             var bytes = File.ReadAllBytes(path);
 
-            // Every facet's normal points away from the cube's centre (0.5, 0.5, 0.5).
+            // Every facet's normal points away from the cube's centre, (0.5, 0.5, -0.5) in the file.
             for (int t = 0; t < 12; t++)
             {
                 int o = 84 + t * 50;
                 var n = new Vector3(System.BitConverter.ToSingle(bytes, o), System.BitConverter.ToSingle(bytes, o + 4), System.BitConverter.ToSingle(bytes, o + 8));
                 var p = new Vector3(System.BitConverter.ToSingle(bytes, o + 12), System.BitConverter.ToSingle(bytes, o + 16), System.BitConverter.ToSingle(bytes, o + 20));
-                Assert.True(Vector3.Dot(n, p - new Vector3(0.5f, 0.5f, 0.5f)) > 0f, "facet " + t);
+                Assert.True(Vector3.Dot(n, p - new Vector3(0.5f, 0.5f, -0.5f)) > 0f, "facet " + t);
             }
         }
 

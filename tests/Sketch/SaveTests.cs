@@ -45,7 +45,12 @@ namespace Tests.Sketch
             DesignManager.Instance.selectedDesign = design;
             STLExportService.Instance.StartUserSTLExportProcess(design);
             Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(stl) && !UnityEngine.SceneManagement.SceneManager.GetSceneByName(Player.AdvanceModuleScene.Name).isLoaded, 900), SketchHarness.Dump());
-            Assert.Equal(bevelledTriangles, System.BitConverter.ToInt32(System.IO.File.ReadAllBytes(stl), 80));
+            var bytes = System.IO.File.ReadAllBytes(stl);
+            Assert.Equal(bevelledTriangles, System.BitConverter.ToInt32(bytes, 80));
+            // The box stands on the file's +Z (Z up), its height from 0 to 2.
+            var zs = Enumerable.Range(0, bevelledTriangles * 3).Select(i => System.BitConverter.ToSingle(bytes, 84 + i / 3 * 50 + 12 + i % 3 * 12 + 8)).ToList();
+            Assert.Equal(0f, zs.Min(), 1);
+            Assert.Equal(2f, zs.Max(), 1);
             EngineLoop.Frames(30);
 
             // The gallery's own designs, the design's card, and the open button of its page: the design opens for editing.

@@ -9,8 +9,8 @@ namespace CyneRa
     /// <summary>
     /// Binary STL writing: an 80-byte header, the triangle count, then per triangle its normal,
     /// three corners and a zero attribute. Files written for export are in world space turned
-    /// Z-up (Unity's y and z swapped, winding reversed to keep faces outward); the in-memory
-    /// stream keeps the coordinates as given.
+    /// Z-up from the editor's frame, whose up is Unity's -z (z negated, winding reversed to keep
+    /// faces outward); the in-memory stream keeps the coordinates as given.
     /// </summary>
     public static class STL
     {
@@ -53,7 +53,7 @@ namespace CyneRa
         }
 
         /// <summary>
-        /// Reads a binary or ASCII STL into meshes (Z-up turned back to Unity's Y-up, so a file
+        /// Reads a binary or ASCII STL into meshes (Z-up turned back to the editor's frame, so a file
         /// this class wrote reads back as it was), each triangle with its own three vertices and
         /// at most 65535 vertices a mesh. Data that holds no triangle gives no mesh.
         /// </summary>
@@ -146,7 +146,7 @@ namespace CyneRa
             }
         }
 
-        private static Vector3 ToZUp(Vector3 v) => new Vector3(v.x, v.z, v.y);
+        private static Vector3 ToZUp(Vector3 v) => new Vector3(v.x, v.y, -v.z);
 
         private static void WriteFile(List<(Vector3, Vector3, Vector3)> triangles, string path)
         {
