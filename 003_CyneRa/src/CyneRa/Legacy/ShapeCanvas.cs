@@ -998,6 +998,11 @@ namespace CyneRa.Legacy
 					return new ShaperAction_NewType(state, this, animate);
 				case UndoRedoType.NewDrawnShape:
 					return new ShaperAction_NewDrawnShape(state, this, animate);
+				case UndoRedoType.Move:
+				case UndoRedoType.DeselectShapes:
+					// Moves (arrow keys, drags, attaching, adjustments) and selections record the shapes as they were before
+					// them, none when nothing was selected: undoing puts those snapshots back.
+					return new ShaperAction_Move(state, this, animate);
 				case UndoRedoType.Copy:
 					return new ShaperAction_Copy(state, this, animate);
 				case UndoRedoType.DeleteType:
@@ -1046,9 +1051,8 @@ namespace CyneRa.Legacy
 				case UndoRedoType.ReplaySplit:
 					return new ReplayerAction_ReplaySplit(state, this, animate);
 				default:
-					// Every other step records the shapes as they were before it (moves,
-					// attaching, text and note edits, adjustments), so undoing it puts the
-					// snapshots back.
+					// Any other step that records the shapes as they were before it is undone
+					// by putting the snapshots back.
 					if (state.shapeStatesList != null && state.shapeStatesList.Count > 0)
 					{
 						return new ShaperAction_Move(state, this, animate);
