@@ -63,6 +63,8 @@ namespace Player
                 if (name == "KeysToSuccessPopup") AddKeyPages(popup, prefab.transform);
                 // The judge popup's text, localised by its key (its link opens the keys to success).
                 if (name == "CompetitionRequireKeysPopup") Set(Add(prefab.transform.Find("bodyText").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "CompetitionRequireKeysBody");
+                // The pause popup's text, localised by its key.
+                if (name == "AppPausePopup") Set(Add(prefab.transform.Find("text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "AppPausePopupText");
                 UIPopup.RegisterPopup(name, prefab);
             }
             foreach (var (name, labels, buttons) in GenericPopups)
@@ -83,6 +85,8 @@ namespace Player
             Set(Add(trial.gameObject, "CyneRa.UI.TeacherTrialPopUp"), "_yesButton", yes);
             Set(LocalisedLabel(yes.transform, "Text").GetComponent("LocalisedTextExtension"), "initialKey", "ButtonYes");
             Set(trial.transform.Find("CloseButton/Text").GetComponent("LocalisedTextExtension"), "initialKey", "ButtonNo");
+            // Its question, localised by its key.
+            Set(LocalisedLabel(trial.transform, "Message").GetComponent("LocalisedTextExtension"), "initialKey", "TeacherTrialPopupMessage");
             UIPopup.RegisterPopup("TeacherTrialPopup", trial.gameObject);
             // The video player popup: the video, its slider and time, and its buttons.
             var video = MakeUI("UnityVideoPlayPopup", holder.transform);
