@@ -166,6 +166,8 @@ namespace Player
                     foreach (var (text, key) in new[] { ("versionText", "PlanetCollab_Settings_Version"), ("planetNameText", "PlanetCollab_Settings_PlanetName"), ("planetCodeText", "PlanetCollab_Settings_PlanetCode") })
                         Set(Add(template.Find(text).gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", key);
                     foreach (var slider in template.GetComponentsInChildren<UnityEngine.UI.Slider>(true)) slider.maxValue = 100f;
+                    // Its language list, in the order the settings count the languages (LanguageSelection).
+                    template.Find("languageSelectorDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Arabic", "Chinese (Traditional)", "Chinese (Simplified)", "English (UK)", "English (US)", "Spanish", "Ukrainian" });
                 }
                 // The tour's arrows step to the next and the previous design.
                 if (name == "TourModeView")

@@ -24,7 +24,7 @@ namespace TMPro
 
         [SerializeField] int m_Value;
 
-        public List<OptionData> options = new List<OptionData>();
+        public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
         public TMP_Text captionText { get; set; }
 

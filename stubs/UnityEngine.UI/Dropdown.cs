@@ -19,7 +19,7 @@ namespace UnityEngine.UI
 
         [SerializeField] int m_Value;
 
-        public List<OptionData> options = new List<OptionData>();
+        public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
 
         public int value

@@ -188,6 +188,11 @@ namespace Tests.Planet
                 Lines($"type {Canvas}SettingsView/SettingsViewUI(Clone)/cameraSensitivitySlider 90\nwait 1");
                 ((Custom.PriorityEventService.DataBlackboard)Player.SceneBuilder.Get(P.CameraFsm, "_localDataBlackBoard")).TryGetData(CyneRa.PlanetCollabScene.CameraSystem.CameraFSMConstants.CameraFSM_Sensitivity, out var sensitivity);
                 Assert.InRange(((Vector2)sensitivity).x, 0.299f, 0.301f);
+                // The language list: the planet's setting (English UK unless chosen, taken from the language manager's list) switches
+                // to the language chosen.
+                Assert.Equal("en-GB", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+                Lines($"pick {Canvas}SettingsView/SettingsViewUI(Clone)/languageSelectorDropdown English (US)\nwait 1");
+                Assert.Equal("en-US", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
                 Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/emoteButton\nwait 1\nclick {Canvas}EmoteView/EmoteViewUI(Clone)/emoteContentUI/Emote2\nwait 1");
                 Assert.Equal("EmoteView", Views);
                 Assert.Single(other.Calls(), c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_TryDisplayPlayerDialogEmote");
@@ -210,8 +215,8 @@ namespace Tests.Planet
                 Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/leavePlanetButton\nwait 1\nclick PopupCanvas/PlanetCollab_LeavePlanetPopup/YesButton\nwait 6");
                 Assert.False(PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name));
                 Assert.True(Answered(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy));
-                // The planet's language setting (English UK unless chosen) picked its language from the language manager's list.
-                Assert.Equal("en-GB", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+                // The language chosen on the planet stays.
+                Assert.Equal("en-US", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
             }
             finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
         }
