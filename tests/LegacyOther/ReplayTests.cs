@@ -93,8 +93,8 @@ namespace Tests.LegacyOther
             Assert.Single(scores.replayerMatchScoreDict);
             Assert.Equal(2, replay.CurrentStep);
 
-            // The try-again panel's button takes the wrong shape back; the undo button then asked for takes the learner back a
-            // step (the replay with it); the right shapes end the lesson with its score and reveal.
+            // The try-again panel's button takes the wrong shape back; the undo button then takes the learner back a step (the
+            // replay with it); the right shapes end the lesson with its score and reveal.
             Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/tryAgainInfoPanel/CloseButton");
             EngineLoop.RunFor(2f);
             Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
@@ -112,6 +112,43 @@ namespace Tests.LegacyOther
             ShapeManager.Instance.AddAndSelectShape(new Vector3(20, 0, 0), EditorScenes.ShippedCube);
             Assert.True(EngineLoop.RunUntil(() => !replay.LearnModeInProgress(), 600), EditorScenes.Report());
             Assert.Equal(2, scores.replayerMatchScoreDict.Count);
+            EngineLoop.RunFor(3f);
+            Assert.True(replay.ReplayerUIManager.GetFinishUI().completeUI.rootPanel.activeSelf, EditorScenes.Report());
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
+
+        [Fact]
+        public void AWrongFirstShapeIsTakenBackAndTheLessonGoesOnToItsScore()
+        {
+            var replay = StartLearning();
+            var learn = Learn();
+
+            // A wrong shape on the first step: the try-again panel's button takes it back, and the step's own prompt is back.
+            EditorScenes.Cube("ball");
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), "ball");
+            EngineLoop.Frames(10);
+            Assert.True(learn.tryAgainInfoPanel.activeSelf, EditorScenes.Report());
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/tryAgainInfoPanel/CloseButton");
+            EngineLoop.RunFor(2f);
+            // Arrow keys with nothing selected, each a move of nothing that the lesson takes back; then the undo button.
+            foreach (var line in new[] { "key LeftArrow", "key LeftArrow", "click StartRoot/uiBarsEditorScreenCamera/undoButton" })
+            {
+                Player.Commands.Run(line);
+                EngineLoop.RunFor(2f);
+            }
+            Assert.Equal(1, replay.CurrentStep);
+            Assert.Equal(0, Shown(ShapeManager.Instance.shapeCanvas));
+            Assert.Empty(ShapeManager.Instance.shapeCanvas.undoStates);
+            Assert.Empty(replay.shapeLinks);
+            Assert.NotEqual(SmartLocalization.LanguageManager.Instance.GetTextValue("PromptUndo"), learn.descriptionLabel.text);
+
+            // The right shapes: both taken, the lesson ends on its score.
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), EditorScenes.ShippedCube);
+            Assert.True(EngineLoop.RunUntil(() => replay.CurrentStep == 2, 240), EditorScenes.Report());
+            EngineLoop.RunFor(1f);
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(20, 0, 0), EditorScenes.ShippedCube);
+            Assert.True(EngineLoop.RunUntil(() => !replay.LearnModeInProgress(), 600), EditorScenes.Report());
+            Assert.Equal(2, replay.ReplayerScoreManager.replayerMatchScoreDict.Count);
             EngineLoop.RunFor(3f);
             Assert.True(replay.ReplayerUIManager.GetFinishUI().completeUI.rootPanel.activeSelf, EditorScenes.Report());
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());

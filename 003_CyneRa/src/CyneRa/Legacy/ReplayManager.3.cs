@@ -286,6 +286,9 @@ namespace CyneRa.Legacy
             {
                 ShapeManager.Instance.Undo();
             }
+            // The links of the shapes undone that matched no author's shape (a wrong shape's) go with them: left, they ask
+            // for an undo there is nothing left for on the first step, and one that undoes a right step on a later one.
+            RemoveAllDeletedShapeLinks();
 
             var rai = ParseEditorState(CurrentReplayerState);
             this.ReplayerUIManager.UpdateDescriptionLabel(rai);
