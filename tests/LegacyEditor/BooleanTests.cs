@@ -45,6 +45,8 @@ namespace Tests.LegacyEditor
             var result = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).Single(s => s != cube && s != cylinder);
             Assert.Equal(new[] { cylinder.dataModelShape.modelBase.shapeID, cube.dataModelShape.modelBase.shapeID }, result.dataModelShape.modelBase.createdByShapes.OrderByDescending(id => id));
             Assert.Equal(20.1f, result.meshForDisplay.bounds.size.z, 1);
+            // Where the two overlapped (the result is not dropped to the ground as a new shape from the drawer is).
+            Assert.Equal(cylinder.collisionObject.transform.TransformPoint(cylinder.meshForCollision.bounds.center), result.transform.TransformPoint(result.meshForDisplay.bounds.center));
             Assert.False(cube.GetComponent<Renderer>().enabled || cylinder.GetComponent<Renderer>().enabled);
 
             Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");

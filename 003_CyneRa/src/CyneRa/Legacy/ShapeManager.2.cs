@@ -728,7 +728,7 @@ namespace CyneRa.Legacy
                 var dataMesh = LegacyCSGBooleanHelper.CreateMeshFromBoolean(csgMaster, styleMaster, sourcesIds, meshUID);
                 var localPosition = shapeCanvas.canvas.worldToLocalMatrix.MultiplyPoint(styleMaster.transform.position);
 
-                AddAndSelectShape(localPosition, dataMesh.uniqueID, true, false);
+                AddAndSelectShape(localPosition, dataMesh.uniqueID, true, false, true);
                 if (DesignManager.Instance.designLoadReason == DesignManager.DesignLoadReason.matchReplay)
                 {
                     if (selectedShapes.Count > 0)
