@@ -667,7 +667,7 @@ namespace Player
             if (popups != null) AccountPopups(popups, settings, prefabs.transform);
             // The popup that syncs a local (offline) user to an account on the server. Its pages: "have you an account?" (yes:
             // its name and password are sent; no: the local user's name becomes an account), another name when that one is
-            // taken, and the done page; its cancel and OK buttons close it.
+            // taken, which hero to keep when both users have one, and the done page; its cancel and OK buttons close it.
             var sync = popups != null ? Prefab(prefabs.transform, "PopupSyncUser", "CyneRa.Legacy.PopupSyncUser") : null;
             if (sync != null)
             {
@@ -682,8 +682,11 @@ namespace Player
                 var taken = MakeUI("NameTakenPanel", sync.transform, false);
                 TrySet(sync, "nameTakenInput", MakeInput("NameInput", taken.transform, null, null, null));
                 Button("SubmitButton", taken.transform, sync, "SubmitNewUsername");
+                var heroes = MakeUI("MultiHeroPanel", sync.transform, false);
+                foreach (var (name, method) in new[] { ("LeftHeroButton", "ChoseLeftHero"), ("RightHeroButton", "ChoseRightHero"), ("DoneButton", "HeroChoiceComplete") })
+                    Button(name, heroes.transform, sync, method);
                 var done = MakeUI("SuccessPanel", sync.transform, false);
-                foreach (var (panel, field) in new[] { (have, "doYouHaveAccountPanel"), (account, "loginToUserPanel"), (taken, "nameTakenPanel"), (done, "successPanel") })
+                foreach (var (panel, field) in new[] { (have, "doYouHaveAccountPanel"), (account, "loginToUserPanel"), (taken, "nameTakenPanel"), (heroes, "multiHeroPanel"), (done, "successPanel") })
                     TrySet(sync, field, panel);
                 foreach (var (parent, name) in new[] { (sync.transform, "CancelButton"), (done.transform, "OkButton") })
                 {

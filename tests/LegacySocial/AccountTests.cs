@@ -282,6 +282,13 @@ namespace Tests.LegacySocial
             var users = MakerAssets.Instance.GetLocalUsers();
             Assert.Contains(users, u => u.username == "alan" && u.id == 502);
             Assert.DoesNotContain(users, u => u.id == -1);
+            // Both have a hero: the one kept is chosen (the other deleted), and the done page tells the name.
+            var popup = UnityEngine.Object.FindObjectOfType<PopupSyncUser>();
+            Assert.True(EngineLoop.RunUntil(() => popup.multiHeroPanel.activeInHierarchy, 600));
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/MultiHeroPanel/RightHeroButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/MultiHeroPanel/DoneButton");
+            Assert.True(popup.successPanel.activeInHierarchy);
+            Assert.Equal("Your user name is now alan.", popup.successLabel.text);
         }
 
         [Fact]
