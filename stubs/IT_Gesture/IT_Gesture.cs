@@ -1,6 +1,7 @@
 // Stand-in for IT_Gesture (IT_Gesture input toolkit): the gesture events the code subscribes to. An IT_Gesture in the scene raises the mouse button events
-// from Input each frame, as the package's basic detector does, and a one-finger drag of the left button (start, each step, end) as its drag
-// detector does; the other gestures are raised with the Fire* helpers (no other gesture recogniser runs).
+// from Input each frame, as the package's basic detector does, and a one-finger drag of each mouse button (start, each step, end; its index
+// the button: 0 left, 1 right, 2 middle) as its drag detector does; the other gestures are raised with the Fire* helpers (no other gesture
+// recogniser runs).
 using System;
 using UnityEngine;
 
@@ -52,8 +53,8 @@ public class IT_Gesture : MonoBehaviour
     public static void FireTouchUp(Touch touch) { onTouchUpE?.Invoke(touch); }
 
     static IT_Gesture s_Detector;
-    Vector2 m_PressPos, m_LastPos;
-    bool m_Dragging;
+    readonly Vector2[] m_PressPos = new Vector2[3], m_LastPos = new Vector2[3];
+    readonly bool[] m_Dragging = new bool[3];
 
     // The detector enabled last raises the events (a scene opened over another brings its own); when it goes, another takes over.
     void OnEnable() { s_Detector = this; }
@@ -64,21 +65,21 @@ public class IT_Gesture : MonoBehaviour
     {
         if (s_Detector != this) return;
         Vector2 pos = Input.mousePosition;
-        if (Input.GetMouseButtonDown(0)) { onMouse1DownE?.Invoke(pos); m_PressPos = m_LastPos = pos; m_Dragging = false; }
-        else if (Input.GetMouseButton(0))
+        if (Input.GetMouseButtonDown(0)) onMouse1DownE?.Invoke(pos);
+        else if (Input.GetMouseButton(0)) onMouse1E?.Invoke(pos);
+        for (int b = 0; b < 3; b++)
         {
-            onMouse1E?.Invoke(pos);
-            // A drag starts once the pointer is more than a few pixels from where it was pressed, then steps with each move.
-            if (!m_Dragging && (pos - m_PressPos).magnitude > 5f) { m_Dragging = true; onDraggingStartE?.Invoke(new DragInfo(m_PressPos, Vector2.zero, 0, 1, true)); }
-            if (m_Dragging && pos != m_LastPos) onDraggingE?.Invoke(new DragInfo(pos, pos - m_LastPos, 0, 1, true));
-            m_LastPos = pos;
+            if (Input.GetMouseButtonDown(b)) { m_PressPos[b] = m_LastPos[b] = pos; m_Dragging[b] = false; }
+            else if (Input.GetMouseButton(b))
+            {
+                // A drag starts once the pointer is more than a few pixels from where it was pressed, then steps with each move.
+                if (!m_Dragging[b] && (pos - m_PressPos[b]).magnitude > 5f) { m_Dragging[b] = true; onDraggingStartE?.Invoke(new DragInfo(m_PressPos[b], Vector2.zero, b, 1, true)); }
+                if (m_Dragging[b] && pos != m_LastPos[b]) onDraggingE?.Invoke(new DragInfo(pos, pos - m_LastPos[b], b, 1, true));
+                m_LastPos[b] = pos;
+            }
+            if (Input.GetMouseButtonUp(b) && m_Dragging[b]) { m_Dragging[b] = false; onDraggingEndE?.Invoke(new DragInfo(pos, pos - m_LastPos[b], b, 1, true)); }
         }
-        if (Input.GetMouseButtonUp(0))
-        {
-            if (m_Dragging) onDraggingEndE?.Invoke(new DragInfo(pos, pos - m_LastPos, 0, 1, true));
-            m_Dragging = false;
-            onMouse1UpE?.Invoke(pos);
-        }
+        if (Input.GetMouseButtonUp(0)) onMouse1UpE?.Invoke(pos);
         if (Input.GetMouseButtonDown(1)) onMouse2DownE?.Invoke(pos);
         if (Input.GetMouseButtonUp(1)) onMouse2UpE?.Invoke(pos);
         if (Input.GetMouseButtonDown(2)) onMouse3DownE?.Invoke(pos);
