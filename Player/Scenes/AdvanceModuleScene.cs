@@ -89,8 +89,17 @@ namespace Player
                 var viewCube = Add(Make("ViewCube", cameras.transform), "Sketch.Tool.SketchViewCubeManager");
                 if (viewCube != null)
                 {
+                    // The cube and its camera stand apart from the drawing: the camera takes the stereo camera's place about the cube
+                    // (its orbit target, read from the orbit state) and draws it over the drawing in the screen's top-right corner,
+                    // where its raycaster lets a press reach the cube.
+                    viewCube.transform.position = new Vector3(0f, -1000f, 0f);
                     var cube = Make("ViewCubeVisual", viewCube.transform);
                     cube.AddComponent<BoxCollider>();
+                    var cubeCamera = Make("ViewCubeCamera", viewCube.transform).AddComponent<Camera>();
+                    cubeCamera.fieldOfView = 10f;
+                    cubeCamera.depth = 1f;
+                    Add(cubeCamera.gameObject, "UnityEngine.EventSystems.PhysicsRaycaster");
+                    Set(viewCube, "_viewCubeVisualCamera", cubeCamera);
                     Set(viewCube, "_colliderListener", Add(cube, "Custom.Tool.ColliderListener"));
                     Set(viewCube, "_viewCubeFollowCamera", stereoCamera);
                     Set(viewCube, "_viewCubeVisualRoot", cube.transform);
@@ -238,8 +247,9 @@ namespace Player
                         label.AddComponent<TMPro.TextMeshProUGUI>();
                         Set(component, field.Name, label.AddComponent(field.FieldType));
                     }
-                // (The canvas's text object stays unset: the text tool makes it from the home references' one.)
-                SceneReferences.Fill(component, 1, "Text3d");
+                // (The canvas's text object and the view cube's orbit target stay unset: the text tool makes it from the home
+                // references' one, the view cube reads the orbit state's.)
+                SceneReferences.Fill(component, 1, "Text3d", "_orbitTargetTransform");
             }
         }
 

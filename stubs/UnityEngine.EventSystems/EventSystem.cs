@@ -54,7 +54,12 @@ namespace UnityEngine.EventSystems
             raycastResults.Clear();
             foreach (var raycaster in FindObjectsOfType<BaseRaycaster>().Where(r => r.isActiveAndEnabled))
                 raycaster.Raycast(eventData, raycastResults);
-            raycastResults.Sort((a, b) => a.distance.CompareTo(b.distance));
+            // As Unity's: between two cameras' raycasters, the results of the one drawn last (the higher depth) first; else the nearest.
+            raycastResults.Sort((a, b) =>
+            {
+                Camera ca = a.module != null ? a.module.eventCamera : null, cb = b.module != null ? b.module.eventCamera : null;
+                return ca != null && cb != null && ca.depth != cb.depth ? cb.depth.CompareTo(ca.depth) : a.distance.CompareTo(b.distance);
+            });
         }
 
         public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }

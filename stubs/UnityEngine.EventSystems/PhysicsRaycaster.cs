@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems.PhysicsRaycaster (Unity UI): reports the 3D colliders under a pointer, nearest first, from its camera.
+// Stand-in for UnityEngine.EventSystems.PhysicsRaycaster (Unity UI): reports the 3D colliders under a pointer in its camera's viewport, nearest first.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,7 +13,7 @@ namespace UnityEngine.EventSystems
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             var cam = eventCamera;
-            if (cam == null) return;
+            if (cam == null || !cam.pixelRect.Contains(eventData.position)) return;
             var ray = cam.ScreenPointToRay(eventData.position);
             int index = resultAppendList.Count;
             foreach (var hit in Physics.RaycastAll(ray, Mathf.Infinity, eventMask).OrderBy(h => h.distance))

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J28: the module's cameras move by the mouse (orbit, pan, the sketch's top-down view).</summary>
+    /// <summary>J28: the module's cameras move by the mouse (orbit, pan, the sketch's top-down view) and by the view cube.</summary>
     public class CameraTests
     {
         /// <summary>A drag of a mouse button (1 right, 2 middle) between two screen points, with the Player's lines.</summary>
@@ -41,6 +41,19 @@ namespace Tests.Sketch
             before = sketch.position;
             Drag(1, new Vector2(900, 500), new Vector2(1100, 500));
             Assert.True(sketch.position.x < before.x - 1f, "the top-down camera stayed at " + sketch.position);
+        }
+
+        [Fact]
+        public void AClickOnTheViewCubesTopFaceTurnsTheCameraToLookDown()
+        {
+            SketchHarness.OpenNewSketch();
+            var cube = SketchCameraManager.Instance.ViewCubeManager;
+            var top = SketchHarness.Field<Camera>(cube, "_viewCubeVisualCamera").WorldToScreenPoint(SketchHarness.Field<Transform>(cube, "_viewCubeVisualRoot").position + new Vector3(0f, 0.5f, 0f));
+            SketchHarness.Line("mouse " + top.x + " " + top.y);
+            SketchHarness.Line("down");
+            SketchHarness.Line("up");
+            EngineLoop.RunFor(1f);
+            Assert.True(Vector3.Dot(SketchCameraManager.Instance.StereoCamera.transform.forward, Vector3.down) > 0.99f, SketchHarness.Dump());
         }
     }
 }

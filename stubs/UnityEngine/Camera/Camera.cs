@@ -21,10 +21,15 @@ namespace UnityEngine
         /// <summary>Normalized viewport rectangle on the screen.</summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-        /// <summary>The viewport in pixels of what the camera renders to: its target texture when it has one, else the screen.</summary>
+        /// <summary>The viewport in pixels of what the camera renders to (its target texture when it has one, else the screen), the part of the rect on it.</summary>
         public Rect pixelRect
         {
-            get { var r = rect; float w = Width, h = Height; return new Rect(r.x * w, r.y * h, r.width * w, r.height * h); }
+            get
+            {
+                var r = rect;
+                float w = Width, h = Height, x = Mathf.Clamp01(r.xMin), y = Mathf.Clamp01(r.yMin);
+                return new Rect(x * w, y * h, (Mathf.Clamp01(r.xMax) - x) * w, (Mathf.Clamp01(r.yMax) - y) * h);
+            }
             set => rect = new Rect(value.x / Width, value.y / Height, value.width / Width, value.height / Height);
         }
 
