@@ -126,6 +126,14 @@ namespace Tests.Sketch
             EngineLoop.RunFor(0.5f);
             Assert.Equal("Hello", Solid().LocalSketchViewShape.dataModelShape.modelBase.text);
             Assert.True(Solid().GetComponent<MeshRenderer>().bounds.size.x > width * 1.5f);
+
+            // Undo puts the placed text back, redo the typed one (the panel recorded the edit as a mesh replacement, which the
+            // module's undo does not take).
+            Undo();
+            Assert.Equal("Hi", Solid().LocalSketchViewShape.dataModelShape.modelBase.text);
+            SketchHarness.Shortcut(KeyCode.Y);
+            EngineLoop.RunFor(1f, SketchHarness.TransitionDeltaTime);
+            Assert.Equal("Hello", Solid().LocalSketchViewShape.dataModelShape.modelBase.text);
         }
 
         static SolidShape Solid() { return Assert.Single(DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>()); }

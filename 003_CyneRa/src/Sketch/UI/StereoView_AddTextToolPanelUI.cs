@@ -532,7 +532,7 @@ public class StereoView_AddTextToolPanelUI : MonoBehaviour
         if (!_undoRecordedForCurrentShape)
         {
             List<GameObject> objectsToUndo = new List<GameObject> { viewShape.gameObject };
-            DrawingManager.SketchDesignDataHandler.RecordUndoAction(objectsToUndo, UndoRedoType.ReplaceMesh);
+            DrawingManager.SketchDesignDataHandler.RecordUndoAction(objectsToUndo, UndoRedoType.TextChange);
             _undoRecordedForCurrentShape = true;
         }
 
