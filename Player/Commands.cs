@@ -231,7 +231,7 @@ namespace Player
             return sb.ToString();
         }
 
-        /// <summary>The world position, rotation (Euler angles) and scale of the active object at a path; its mesh's triangles, size and centre.</summary>
+        /// <summary>The world position, rotation (Euler angles) and scale of the active object at a path; its mesh's triangles, size and centre; its UI graphic's colour.</summary>
         public static string ShowTransform(string path)
         {
             var go = FindPath(path);
@@ -239,10 +239,13 @@ namespace Player
             var t = go.transform;
             var mesh = go.GetComponent<MeshFilter>()?.sharedMesh;
             return path + " position " + Format(t.position) + " rotation " + Format(t.eulerAngles) + " scale " + Format(t.lossyScale)
-                   + (mesh != null ? " mesh " + mesh.triangles.Length / 3 + " triangles, size " + Format(mesh.bounds.size) + " about " + Format(t.TransformPoint(mesh.bounds.center)) : "") + Environment.NewLine;
+                   + (mesh != null ? " mesh " + mesh.triangles.Length / 3 + " triangles, size " + Format(mesh.bounds.size) + " about " + Format(t.TransformPoint(mesh.bounds.center)) : "")
+                   + (go.GetComponent<UnityEngine.UI.Graphic>() is UnityEngine.UI.Graphic graphic ? " colour " + Format((Vector4)graphic.color) : "") + Environment.NewLine;
         }
 
         static string Format(Vector3 v) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", v.x, v.y, v.z);
+
+        static string Format(Vector4 v) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", v.x, v.y, v.z, v.w);
 
         static void Show(Transform t, int depth, StringBuilder sb)
         {

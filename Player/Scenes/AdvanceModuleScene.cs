@@ -287,15 +287,15 @@ namespace Player
             // panel, and the right bar (undo, redo, delete, snap, zoom, tutorial).
             var sketchLeft = Add(MakeUI("ToolBarLeft", sketchView.transform), "Sketch.UI.SketchView_ToolBarLeftUI");
             if (sketchLeft != null)
-                foreach (var (tool, name, panelType) in new[]
+                foreach (var (group, tool, name, panelType) in new[]
                 {
-                    ("None", "Move", "Sketch.UI.SketchView_MoveToolPanelUI"), ("Line", "Line", "Sketch.UI.SketchView_LineToolPanelUI"),
-                    ("Spline", "Spline", "Sketch.UI.SketchView_SplinePanelUI"), ("Rectangle", "Rectangle", "Sketch.UI.SketchView_RectangleToolPanelUI"),
-                    ("Circle", "Circle", "Sketch.UI.SketchView_CircleToolPanelUI"), ("Polygon", "Polygon", "Sketch.UI.SketchView_PolygonToolPanelUI"),
-                    ("Scale", "Scale", "Sketch.UI.SketchView_ScaleToolPanelUI")
+                    ("Draw", "Line", "Line", "Sketch.UI.SketchView_LineToolPanelUI"), ("Draw", "Spline", "Spline", "Sketch.UI.SketchView_SplinePanelUI"),
+                    ("Draw", "Rectangle", "Rectangle", "Sketch.UI.SketchView_RectangleToolPanelUI"), ("Draw", "Circle", "Circle", "Sketch.UI.SketchView_CircleToolPanelUI"),
+                    ("Draw", "Polygon", "Polygon", "Sketch.UI.SketchView_PolygonToolPanelUI"),
+                    ("Edit", "None", "Move", "Sketch.UI.SketchView_MoveToolPanelUI"), ("Edit", "Scale", "Scale", "Sketch.UI.SketchView_ScaleToolPanelUI")
                 })
                 {
-                    var panel = ToolButton(sketchLeft, "SketchToolModeType." + tool, name, panelType);
+                    var panel = ToolButton(sketchLeft, group, "SketchToolModeType." + tool, name, panelType);
                     // The panel's title and message are localised texts, which the panel sets itself.
                     foreach (var field in new[] { "_messageTitle", "_message" })
                     {
@@ -307,24 +307,25 @@ namespace Player
             var sketchRight = Add(MakeUI("ToolBarRight", sketchView.transform), "Sketch.UI.SketchView_ToolBarRightUI");
             if (sketchRight != null)
                 foreach (var key in new[] { "undo", "redo", "delete", "snap", "zoomin", "zoomout", "info" })
-                    ToolButton(sketchRight, key, key, null);
+                    ToolButton(sketchRight, key == "zoomin" || key == "zoomout" || key == "info" ? "View" : "Edit", key, key, null);
 
             var leftBar = Add(MakeUI("ToolBarLeft", stereoView.transform), "Sketch.UI.StereoView_ToolBarLeftUI");
             if (leftBar != null)
             {
-                foreach (var (tool, panelType) in new[]
+                foreach (var (groupName, tool, panelType) in new[]
                 {
-                    ("Move3DShape", "Sketch.UI.StereoView_MoveToolPanelUI"), ("Rotate3DShape", "Sketch.UI.StereoView_RotateToolPanelUI"),
-                    ("Scale3DShape", "Sketch.UI.StereoView_ScaleToolPanelUI"), ("Extrude", "Sketch.UI.StereoView_ExtrudeToolPanelUI"),
-                    ("Boolean3DShape", "Sketch.UI.StereoView_BooleanToolPanelUI"), ("Bevel", "Sketch.UI.StereoView_BevelToolPanelUI"),
-                    ("Change3DShapeColor", "Sketch.UI.StereoView_ColorToolPanelUI"), ("Group3DShape", "Sketch.UI.StereoView_GroupToolPanelUI"),
-                    ("Pattern3DShape", "Sketch.UI.StereoView_PatternUI"), ("AddPrimitiveSolid", "Sketch.UI.StereoView_AddSolidToolPanelUI"),
-                    ("AddText", "Sketch.UI.StereoView_AddTextToolPanelUI"), ("Magnet3DShape", "Sketch.UI.StereoView_MagnetToolPanelUI"),
-                    ("AlignmentTool", "Sketch.UI.StereoView_AlignmentToolPanelUI"), ("Clone", "Sketch.UI.StereoView_CloneToolPanelUI")
+                    ("Transform", "Move3DShape", "Sketch.UI.StereoView_MoveToolPanelUI"), ("Transform", "Rotate3DShape", "Sketch.UI.StereoView_RotateToolPanelUI"),
+                    ("Transform", "Scale3DShape", "Sketch.UI.StereoView_ScaleToolPanelUI"), ("Transform", "Clone", "Sketch.UI.StereoView_CloneToolPanelUI"),
+                    ("Create", "Extrude", "Sketch.UI.StereoView_ExtrudeToolPanelUI"), ("Create", "AddPrimitiveSolid", "Sketch.UI.StereoView_AddSolidToolPanelUI"),
+                    ("Create", "AddText", "Sketch.UI.StereoView_AddTextToolPanelUI"),
+                    ("Modify", "Boolean3DShape", "Sketch.UI.StereoView_BooleanToolPanelUI"), ("Modify", "Bevel", "Sketch.UI.StereoView_BevelToolPanelUI"),
+                    ("Modify", "Group3DShape", "Sketch.UI.StereoView_GroupToolPanelUI"), ("Modify", "Pattern3DShape", "Sketch.UI.StereoView_PatternUI"),
+                    ("Modify", "Change3DShapeColor", "Sketch.UI.StereoView_ColorToolPanelUI"),
+                    ("Arrange", "Magnet3DShape", "Sketch.UI.StereoView_MagnetToolPanelUI"), ("Arrange", "AlignmentTool", "Sketch.UI.StereoView_AlignmentToolPanelUI")
                 })
                 {
                     // The clone panel's key names no tool: its button shows the panel, which works in the move state.
-                    var panelComponent = ToolButton(leftBar, tool == "Clone" ? tool : "SketchStateType." + tool, tool, panelType);
+                    var panelComponent = ToolButton(leftBar, groupName, tool == "Clone" ? tool : "SketchStateType." + tool, tool, panelType);
                     if (panelComponent == null) continue;
                     var panel = panelComponent.gameObject;
                     // The bevel panel shows and hides the rows its apply and change-shape buttons sit in.
@@ -398,6 +399,13 @@ namespace Player
                         Set(panelComponent, "_localColorPicker", picker);
                         MakeUI("HexInput", picker.transform).AddComponent<TMPro.TMP_InputField>().onEndEdit.AddListener(picker.SubmitColorAsHex);
                     }
+                    // The panels' choice toggles carry their colour visuals, which recolour a toggle's background and label from its isOn.
+                    foreach (var (toggle, visual) in new[] { ("_localCoordinateToggle", "_localCoordinateVisual"), ("_worldCoordinateToggle", "_worldCoordinateVisual"),
+                                                             ("_uniformScaleToggle", "_uniformScaleVisual"), ("_axisScaleToggle", "_axisScaleVisual"), ("_customScaleToggle", "_customScaleVisual"),
+                                                             ("_chooseToggle", "_chooseToggleVisual"), ("_faceCenterToggle", "_faceCenterToggleVisual"),
+                                                             ("_toggleLastSelected", "_lastSelectedReferenceVisual"), ("_toggleSelectionBounds", "_selectionBoundsReferenceVisual") })
+                        if (panelComponent.GetType().GetField(visual, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
+                            ColorToggle(panelComponent, toggle, visual);
                     // A localised instruction label sits on a text of its own.
                     if (tool == "Group3DShape" || tool == "Magnet3DShape" || tool == "AlignmentTool")
                     {
@@ -413,13 +421,8 @@ namespace Player
             var hierarchy = Add(hierarchyPanel, "Sketch.UI.Hierarchy.SketchHierarchyPanel");
             if (rightBar != null)
             {
-                var buttons = Dictionary(rightBar, "_toolBtnDictionary");
                 foreach (var key in new[] { "undo", "redo", "delete", "hierarchy", "visibility", "zoomin", "zoomout", "info" })
-                {
-                    var button = MakeUI(key + "Button", rightBar.transform);
-                    button.AddComponent<UnityEngine.UI.Button>();
-                    buttons[key] = button;
-                }
+                    ToolButton(rightBar, key == "undo" || key == "redo" || key == "delete" ? "Edit" : "View", key, key, null);
                 Dictionary(rightBar, "_toolPanelsDictionary")["hierarchy"] = hierarchyPanel;
             }
             if (hierarchy != null)
@@ -497,18 +500,62 @@ namespace Player
         }
 
         /// <summary>
-        /// A toolbar button "{name}Button" under the bar, entered in its button dictionary under the key, and the panel
-        /// "{name}Panel" it opens (hidden until then), entered in its panel dictionary; returns the panel's component.
+        /// A toolbar button "{name}Button", an item of the bar's group "{group}Group" (under its "Items"), entered in the bar's
+        /// button dictionary under the key, and the panel "{name}Panel" it opens (hidden until then) under the bar, entered in
+        /// its panel dictionary; returns the panel's component.
         /// </summary>
-        static Component ToolButton(Component bar, string key, string name, string panelType)
+        static Component ToolButton(Component bar, string group, string key, string name, string panelType)
         {
-            var button = MakeUI(name + "Button", bar.transform);
-            button.AddComponent<UnityEngine.UI.Button>();
+            var expandable = ExpandableGroup(bar, group);
+            var button = MakeUI(name + "Button", expandable.expandedContentRoot);
+            var item = button.AddComponent<Custom.ExpendableButton.CustomExpendableButtonItem>();
+            item.button = button.AddComponent<UnityEngine.UI.Button>();
+            item.canvasGroup = button.GetComponent<CanvasGroup>();
+            // The mark of the tool in use, which the bar shows on its button.
+            item.highlight = MakeUI("Highlight", button.transform, false);
+            expandable.subButtons.Add(item);
             Dictionary(bar, "_toolBtnDictionary")[key] = button;
             if (panelType == null) return null;
             var panel = MakeUI(name + "Panel", bar.transform, false);
             Dictionary(bar, "_toolPanelsDictionary")[key] = panel;
             return Add(panel, panelType);
+        }
+
+        /// <summary>
+        /// A group of a toolbar's buttons, which a click on its icon expands (the bar closes its other groups) and its hide button
+        /// closes: the icon (the root button), the items' panel (hidden while closed) with the hide button; the bar lists it among
+        /// its expandables. Made on the first button of the group.
+        /// </summary>
+        static Custom.ExpendableButton.CustomExpendableButton ExpandableGroup(Component bar, string name)
+        {
+            var existing = bar.transform.Find(name + "Group");
+            if (existing != null) return existing.GetComponent<Custom.ExpendableButton.CustomExpendableButton>();
+            var group = MakeUI(name + "Group", bar.transform);
+            var expandable = group.AddComponent<Custom.ExpendableButton.CustomExpendableButton>();
+            var icon = MakeUI("Icon", group.transform);
+            expandable.rootButton = icon.AddComponent<UnityEngine.UI.Button>();
+            expandable.iconCanvasGroup = icon.AddComponent<CanvasGroup>();
+            var items = MakeUI("Items", group.transform);
+            items.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+            expandable.expandedContentRoot = (RectTransform)items.transform;
+            expandable.expandedContentCanvasGroup = items.AddComponent<CanvasGroup>();
+            expandable.expandedContentLayoutElement = items.AddComponent<UnityEngine.UI.LayoutElement>();
+            expandable.hideButton = MakeUI("HideButton", items.transform).AddComponent<UnityEngine.UI.Button>();
+            ((List<Custom.ExpendableButton.CustomExpendableButton>)Get(bar, "_expendableBtns")).Add(expandable);
+            return expandable;
+        }
+
+        /// <summary>A panel's toggle (made when the panel has none yet) with its colour visual on it: the toggle's background and label.</summary>
+        static void ColorToggle(Component panel, string toggleField, string visualField)
+        {
+            var toggle = (UnityEngine.UI.Toggle)Get(panel, toggleField);
+            if (toggle == null)
+                Set(panel, toggleField, toggle = MakeUI(toggleField.Substring(1, 1).ToUpperInvariant() + toggleField.Substring(2), panel.transform).AddComponent<UnityEngine.UI.Toggle>());
+            var visual = Add(toggle.gameObject, "Custom.ColorToggleVisual.ColorToggleVisual");
+            Set(visual, "_toggle", toggle);
+            Set(visual, "_background", toggle.gameObject.AddComponent<UnityEngine.UI.Image>());
+            Set(visual, "_label", MakeUI("Label", toggle.transform).AddComponent<TMPro.TextMeshProUGUI>());
+            Set(panel, visualField, visual);
         }
 
         /// <summary>A serialized dictionary field, made when the component leaves it unset.</summary>

@@ -9,7 +9,11 @@ using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid opens its context wheel.</summary>
+    /// <summary>
+    /// J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid opens its context wheel.
+    /// J27: a toolbar's group expands on its icon and closes on its hide button or when another group expands. J11: the move
+    /// panel's coordinate toggles take their colours from which one is on.
+    /// </summary>
     public class PanelTests
     {
         [Fact]
@@ -58,6 +62,36 @@ namespace Tests.Sketch
             Assert.True(EngineLoop.RunUntil(() => wheel.HasInitialized, 120));
             SketchHarness.ClickUI(SketchHarness.Field<Button>(wheel.SpawnedContextButtons[0], "m_button").gameObject);
             Assert.Equal(2, DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>().Length);
+        }
+
+        [Fact]
+        public void AToolbarGroupExpandsOnItsIconAndClosesOnItsHideButtonOrWhenAnotherOpens()
+        {
+            SketchHarness.OpenNewSketch();
+            const string bar = SketchHarness.Canvas + "StereoView/ToolBarLeft/";
+            SketchHarness.Line("click " + bar + "CreateGroup/Icon");
+            EngineLoop.RunFor(0.5f);
+            Assert.NotNull(Player.Commands.FindPath(bar + "CreateGroup/Items/ExtrudeButton"));
+            SketchHarness.Line("click " + bar + "TransformGroup/Icon");
+            EngineLoop.RunFor(0.5f);
+            Assert.Null(Player.Commands.FindPath(bar + "CreateGroup/Items"));
+            SketchHarness.Line("click " + bar + "TransformGroup/Items/HideButton");
+            EngineLoop.RunFor(0.5f);
+            Assert.Null(Player.Commands.FindPath(bar + "TransformGroup/Items"));
+        }
+
+        [Fact]
+        public void SwitchingTheMovePanelToWorldCoordinatesRecoloursBothToggles()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.ToolButton(SketchStateType.Move3DShape);
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/Move3DShapePanel/";
+            Color Background(string toggle) { return Player.Commands.FindPath(panel + toggle).GetComponent<Image>().color; }
+            Assert.Equal(Color.white, Background("LocalCoordinateToggle"));
+            Assert.NotEqual(Color.white, Background("WorldCoordinateToggle"));
+            SketchHarness.Line("click " + panel + "WorldCoordinateToggle");
+            Assert.Equal(Color.white, Background("WorldCoordinateToggle"));
+            Assert.NotEqual(Color.white, Background("LocalCoordinateToggle"));
         }
     }
 }

@@ -166,10 +166,10 @@ namespace Tests.Sketch
         public static SolidShape DrawAndExtrudeBox(Vector3 corner, Vector3 oppositeCorner, float height)
         {
             BeginSketchOnGroundPlane();
-            Line("click " + Canvas + "SketchView/ToolBarLeft/RectangleButton");
+            Tool2D("Rectangle");
             Drag(corner, (corner + oppositeCorner) / 2, oppositeCorner);
             FinishSketch();
-            Line("click " + Canvas + "StereoView/ToolBarLeft/ExtrudeButton");
+            ToolButton(SketchStateType.Extrude);
             Click((corner + oppositeCorner) / 2);
             var extrude = (global::Sketch.Core.FSM.SketchDrawingState_HeightExtrude)DrawingManager.SketchStateHandler.CurrentState;
             Assert.NotNull(extrude.TargetSolidShape);
@@ -198,7 +198,7 @@ namespace Tests.Sketch
         }
 
         /// <summary>A 2D drawing tool's button (Move, Line, Spline, Rectangle, Circle, Polygon, Scale).</summary>
-        public static void Tool2D(string name) { Line("click " + Canvas + "SketchView/ToolBarLeft/" + name + "Button"); }
+        public static void Tool2D(string name) { BarButton("SketchView/ToolBarLeft", name + "Button"); }
 
         /// <summary>The screen point of a world point in the camera the module shows (the sketch camera in 2D, the stereo camera in 3D).</summary>
         static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
@@ -271,15 +271,27 @@ namespace Tests.Sketch
         /// <summary>The left toolbar's button of a 3D tool (a second click turns the tool off).</summary>
         public static void ToolButton(SketchStateType tool)
         {
-            Line("click " + Canvas + "StereoView/ToolBarLeft/" + tool + "Button");
+            BarButton("StereoView/ToolBarLeft", tool + "Button");
             EngineLoop.Frame();
         }
 
         /// <summary>The 3D right toolbar's button (undo, redo, delete, hierarchy, ...).</summary>
         public static void RightToolBarButton(string key)
         {
-            Line("click " + Canvas + "StereoView/ToolBarRight/" + key + "Button");
+            BarButton("StereoView/ToolBarRight", key + "Button");
             EngineLoop.Frame();
+        }
+
+        /// <summary>A toolbar's button, in its group's items: the group's icon first while the group is closed, as a user opens it.</summary>
+        static void BarButton(string bar, string name)
+        {
+            var group = Player.Commands.FindPath(Canvas + bar).GetComponentsInChildren<Transform>(true).First(t => t.name == name).parent.parent;
+            if (!group.GetComponent<Custom.ExpendableButton.CustomExpendableButton>().IsExpanded)
+            {
+                Line("click " + Canvas + bar + "/" + group.name + "/Icon");
+                EngineLoop.RunFor(0.5f);
+            }
+            Line("click " + Canvas + bar + "/" + group.name + "/Items/" + name);
         }
 
         /// <summary>A keyboard shortcut: the last key pressed while Control is held.</summary>
