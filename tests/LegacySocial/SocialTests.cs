@@ -129,7 +129,8 @@ namespace Tests.LegacySocial
             LegacyScenes.LoginOnline("hedy", "hedy-pw");
             Assert.True(EngineLoop.RunUntil(() => PauseManager.Instance.IsPaused, 600));
             Assert.Equal(0f, Time.timeScale);
-            Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "AppPausePopup");
+            var pause = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "AppPausePopup");
+            Assert.Equal("Your teacher has paused the app.", ((CyneRa.UI.AppPausePopup)pause).text.text);
         }
 
         // The makers' message asking a teacher-like user (alan, who manages the school's planets) whether they teach: its banner opens the teacher trial offer.
@@ -140,7 +141,8 @@ namespace Tests.LegacySocial
             var notifications = NotificationsManager.Instance;
             Assert.True(EngineLoop.RunUntil(() => notifications.inAppNotificationObject.activeSelf && notifications.currentlyDisplayedInAppNotification?.name == "IsTeacherPrompt1", 600));
             LegacyScenes.Line("click SocialManagers/NotificationsManager/inAppNotificationObject");
-            Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "TeacherTrialPopup");
+            var offer = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "TeacherTrialPopup");
+            Assert.StartsWith("Are you a teacher?", offer.transform.Find("Message").GetComponent<TMPro.TextMeshProUGUI>().text);
         }
 
         [Fact]
