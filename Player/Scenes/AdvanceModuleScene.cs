@@ -474,19 +474,19 @@ namespace Player
             var actions = new List<ScriptableObject>();
             if (actionType != null)
                 foreach (var action in new[] { "Clone", "RemoveSolid", "SketchSurface", "ShowInfo" })
-                    actions.Add(Asset("Sketch.Data.ContextWheel.SketchSolidContextWheelAction", action, ("actionName", action), ("actionType", System.Enum.Parse(actionType, action))));
+                    actions.Add(Asset("Sketch.Data.ContextWheel.SketchSolidContextWheelAction", action, ("actionName", "ContextWheel" + action), ("actionType", System.Enum.Parse(actionType, action))));
             var solidWheel = Asset("Custom.ContextWheel.GenericContextWeelData", "SolidContextWheelData", ("type", "Solid"), ("contextWheelName", "Solid"), ("contextWheelActions", actions));
             var pointActions = new List<ScriptableObject>
             {
-                Asset("Sketch.Data.ContextWheel.SketchCPointConstraintAction", "AddConstraint", ("actionName", "AddConstraint"),
+                Asset("Sketch.Data.ContextWheel.SketchCPointConstraintAction", "AddConstraint", ("actionName", "ContextWheelAddConstraint"),
                       ("actionType", global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.AddConstraint)),
-                Asset("Sketch.Data.ContextWheel.SketchCPointSetTangentAction", "SetTangent", ("actionName", "SetTangent"), ("tangentType", UnityEngine.Splines.TangentMode.AutoSmooth)),
-                Asset("Sketch.Data.ContextWheel.SketchCPointDeleteAction", "Delete", ("actionName", "Delete"))
+                Asset("Sketch.Data.ContextWheel.SketchCPointSetTangentAction", "SetTangent", ("actionName", "ContextWheelSetTangent"), ("tangentType", UnityEngine.Splines.TangentMode.AutoSmooth)),
+                Asset("Sketch.Data.ContextWheel.SketchCPointDeleteAction", "Delete", ("actionName", "ContextWheelDelete"))
             };
             var pointWheel = Asset("Sketch.Data.ContextWheel.SketchCPointContextWheelData", "CPointContextWheelData", ("type", "CPoint"), ("contextWheelName", "CPoint"), ("contextWheelActions", pointActions));
             var constraintActions = new List<ScriptableObject>();
             foreach (var action in new[] { global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.EditConstraint, global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.RemoveConstraint })
-                constraintActions.Add(Asset("Sketch.Data.ContextWheel.SketchVisualConstraintAction", action.ToString(), ("actionName", action.ToString()), ("actionType", action)));
+                constraintActions.Add(Asset("Sketch.Data.ContextWheel.SketchVisualConstraintAction", action.ToString(), ("actionName", "ContextWheel" + action), ("actionType", action)));
             var constraintWheel = Asset("Sketch.Data.ContextWheel.SketchVisualConstraintContextWheelData", "VisualConstraintContextWheelData", ("type", "Constraint"), ("contextWheelName", "Constraint"), ("contextWheelActions", constraintActions));
             var interactableType = Find("Custom.ContextWheel.GenericContextWheelInteractable");
             if (interactableType != null)

@@ -429,8 +429,8 @@ namespace Player
             var cooldowns = SceneBuilder.Asset("Custom.CoolDownSystem.CustomCoolDownTableScriptable", "PlanetCoolDownTable");
             var handler = Handler(parts, "PlanetCoolDownHandler", "Custom.CoolDownSystem.CustomCoolDownHandler");
             TrySet(handler, "_cooldownTable", cooldowns);
-            var build = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelBuildAction", "PlanetBuildAction", ("actionName", "Build"), ("_externalEventNotifier", parts.External));
-            var ping = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelPingAction", "PlanetPingAction", ("actionName", "Ping"), ("_externalEventNotifier", parts.External), ("_cooldownTable", cooldowns));
+            var build = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelBuildAction", "PlanetBuildAction", ("actionName", "ContextWheelBuild"), ("_externalEventNotifier", parts.External));
+            var ping = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelPingAction", "PlanetPingAction", ("actionName", "ContextWheelPing"), ("_externalEventNotifier", parts.External), ("_cooldownTable", cooldowns));
             var data = SceneBuilder.Asset("CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelData", "PlanetContextWheelData",
                 ("type", "Planet"), ("contextWheelName", "Planet"), ("contextWheelActions", new List<ScriptableObject> { build, ping }));
             TrySet(play, "_contextWheelData", data);

@@ -57,6 +57,7 @@ namespace Tests.Sketch
             Assert.NotNull(wheel);
             var actions = wheel.SpawnedContextButtons.Select(b => ((global::Sketch.Data.ContextWheel.SketchSolidContextWheelAction)b.LocalContextWheelAction).actionType.ToString()).ToArray();
             Assert.Equal(new[] { "Clone", "RemoveSolid", "SketchSurface", "ShowInfo" }, actions);
+            Assert.Equal("Clone", wheel.SpawnedContextButtons[0].textMesh.text);
 
             // The buttons take clicks once the wheel has flown in.
             Assert.True(EngineLoop.RunUntil(() => wheel.HasInitialized, 120));
