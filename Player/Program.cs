@@ -50,6 +50,8 @@ namespace Player
             bool joined = !args.Contains("--offline") && Environment.GetEnvironmentVariable("CYNERA_SERVER_ADDRESS") != null;
             using var server = args.Contains("--offline") || joined ? null : AppServer.Server.Start();
             if (server != null) Console.WriteLine("[Player] app server stand-in at " + (CyneRa.Legacy.LocalServer.Address = server.Address));
+            // Its planets name the lobby this Player starts (CYNERA_LOBBY_PORT).
+            if (server != null) server.Store.planets.ForEach(p => p.lobbyPort = FishNetScenes.LobbyPort);
             FishNet.Transporting.LoopbackNetwork.JoinOtherProcesses = joined;
             if (joined) Console.WriteLine("[Player] joined to the servers of another Player: app server at " + CyneRa.Legacy.LocalServer.Address + ", FishNet lobby on port " + FishNetScenes.LobbyPort);
             FishNet.Transporting.LoopbackNetwork.ServeOtherProcesses = server != null;
