@@ -8,7 +8,7 @@ namespace Tests.LegacyOther
 {
     /// <summary>
     /// J56: a note is pinned in a design from the presentation tab: a note shape with a world-space bubble that follows it,
-    /// keeps the typed text and records a voice clip (the microphone stand-in hears silence); the mission maker on the home
+    /// keeps the typed text and records a voice clip (the microphone stand-in hears a quiet room); the mission maker on the home
     /// world talks with the hero.
     /// </summary>
     public class NoteTests : System.IDisposable
@@ -55,6 +55,56 @@ namespace Tests.LegacyOther
             Click(path + "RecAudioButton");
             Assert.NotNull(bubble.audioClip);
             Assert.Same(bubble.audioClip, ReferenceManagerStart.Instance.presentationPanel.GetComponentsInChildren<UINote>().Single().audioClip);
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
+
+        /// <summary>
+        /// A note recorded for two seconds and saved with its design (the editor's back button) is written under the device
+        /// folder, trimmed to what was recorded; in a new session on the device the reopened design's note has its bubble
+        /// and its recording, and the presentation shows it.
+        /// </summary>
+        [Fact]
+        public void ANoteRecordedAndSavedOpensAgainWithItsRecordingAndPresents()
+        {
+            EditorScenes.SignInAndStartShaper();
+            Click("StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+            Click("StartRoot/presentationTabButton");
+            Click("StartRoot/presentationPanel/addNoteButton");
+            EngineLoop.Frames(30);
+            const string path = "EditorRoot/ShapeManager/ShapesCanvas/UIWorldNote(Clone)/";
+            Click(path + "EditTextButton");
+            Player.Commands.Run("type " + path + "NoteInput Look here");
+            Click(path + "RecAudioButton");
+            EngineLoop.RunFor(2f);
+            Click(path + "RecAudioButton");
+            var design = ShapeManager.Instance.GetDesign().globalUID;
+            Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+            var file = System.IO.Path.Combine(Application.persistentDataPath, "AudioFiles", design.Substring(0, 3), design, "2.wav");
+            var saved = new Wav(file);
+            Assert.InRange(saved.SampleCount / (float)saved.Frequency, 1.9f, 2.2f);
+
+            // The recording is loaded for school users (AnnotationsManager.GetAudioClip): this one is, as a school's
+            // licensed account is told at login.
+            EditorScenes.SignIn(Application.persistentDataPath);
+            EditorScenes.Errors.Clear();
+            UserSettings.Instance.SetProductKeyId(1);
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
+            EngineLoop.RunFor(2f);
+            Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            EngineLoop.RunFor(1f);
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 600), EditorScenes.Report());
+            EngineLoop.Frames(10);
+            var bubble = AnnotationsManager.Instance.GetCurrentAnnotationViewShapes().Single().noteShape.uIWorldNote;
+            Assert.Equal(saved.SampleCount, bubble.audioClip.samples);
+
+            Click("StartRoot/presentationTabButton");
+            Click("StartRoot/presentationPanel/presentButton");
+            EngineLoop.RunFor(1f);
+            Assert.True(AnnotationsManager.Instance.isPresenting);
+            Assert.True(bubble.gameObject.activeInHierarchy);
+            Assert.Equal("Look here", bubble.noteLabel.text);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 

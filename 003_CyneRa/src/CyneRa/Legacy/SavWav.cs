@@ -7,8 +7,9 @@ namespace CyneRa.Legacy
     /// <summary>A recorded clip as the bytes of a WAV file (16-bit PCM), for a note's voice upload.</summary>
     public static class SavWav
     {
-        /// <summary>Writes the clip as a WAV file at the path (".wav" added when missing); trim is
-        /// accepted as the callers pass it, the whole clip is written.</summary>
+        /// <summary>Writes the clip as a WAV file at the path under the device folder (persistentDataPath; ".wav"
+        /// added when missing); with trim, the silent samples at either end (the unrecorded rest of a recording's
+        /// buffer) are left out.</summary>
         public static bool Save(string filepath, AudioClip clip, bool trim = false)
         {
             if (clip == null || string.IsNullOrEmpty(filepath))
@@ -19,16 +20,26 @@ namespace CyneRa.Legacy
             {
                 filepath += ".wav";
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filepath)));
-            File.WriteAllBytes(filepath, GetWav(clip, out _));
+            filepath = Path.Combine(Application.persistentDataPath, filepath);
+            Directory.CreateDirectory(Path.GetDirectoryName(filepath));
+            File.WriteAllBytes(filepath, GetWav(clip, out _, trim));
             return true;
         }
 
         /// <summary>The clip's samples as a WAV file, and its sampling frequency.</summary>
-        public static byte[] GetWav(AudioClip clip, out uint frequency)
+        public static byte[] GetWav(AudioClip clip, out uint frequency, bool trim = false)
         {
             var samples = new float[clip.samples * clip.channels];
             clip.GetData(samples, 0);
+            if (trim)
+            {
+                int start = 0, end = samples.Length;
+                while (start < end && samples[start] == 0f) start++;
+                while (end > start && samples[end - 1] == 0f) end--;
+                start -= start % clip.channels;
+                end += (clip.channels - end % clip.channels) % clip.channels;
+                samples = samples[start..end];
+            }
             using (var stream = new MemoryStream())
             using (var writer = new BinaryWriter(stream))
             {

@@ -311,6 +311,11 @@ namespace CyneRa.Legacy
 			}
 
 			GameObject shape = AddShapeWithDataShape(targetDataModelShape, parentObject, fillingCanvas, createCollision, currentTime, hidden);
+			// A note's shape gets its world note (hidden while the notes are) and its recording, as a new note gets them.
+			if (targetDataModelShape.modelBase.isAnnotation && AnnotationsManager.Instance != null)
+			{
+				AnnotationsManager.Instance.ConfigureViewShape(shape, !AnnotationsManager.Instance.notesVisible, shape.GetComponent<ViewShape>().GetColour());
+			}
 			if (!fillingCanvas && editCanvasSaveInfo != null)
 			{
 				editCanvasSaveInfo.lastChange = DateTime.Now.Ticks;

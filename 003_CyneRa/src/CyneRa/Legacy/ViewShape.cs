@@ -56,7 +56,21 @@ namespace CyneRa.Legacy
 
 		public Material[] currentMaterials = new Material[0];
 
-		public bool Selected { get; set; }
+		/// <summary>Whether the shape is selected; a note's bubble opens as its shape is selected and closes as it is deselected.</summary>
+		public bool Selected
+		{
+			get { return _selected; }
+			set
+			{
+				if (value != _selected && noteShape != null && noteShape.uIWorldNote != null)
+				{
+					if (value) noteShape.ShowNote();
+					else noteShape.HideNote();
+				}
+				_selected = value;
+			}
+		}
+		bool _selected;
 
 		protected Transform _transform;
 		protected bool shouldCreateCollision = true;
