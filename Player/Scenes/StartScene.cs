@@ -360,6 +360,7 @@ namespace Player
                 TrySet(references, "paletteSelectHighlight", highlights);
             }
 
+            EditorFinish.Build(references, designs);
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))

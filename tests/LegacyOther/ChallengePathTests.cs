@@ -142,7 +142,7 @@ namespace Tests.LegacyOther
         }
             /// <summary>
         /// The competition running at login is the one the stadium door opens; once the keys to success are seen, the zone's
-        /// entry button starts a new design, which the server keeps as the user's entry.
+        /// entry button starts a new design, which the server keeps as the user's entry; the editor's Finish enters it.
         /// </summary>
         [Fact]
         public void TheStadiumDoorOpensTheRunningCompetitionAndANewDesignIsTheUsersEntry()
@@ -182,6 +182,27 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => competition.userSubmission != null, 600));
                 Assert.Equal(ShapeManager.Instance.GetDesign().globalUID, competition.userSubmission.design_id);
                 Assert.Equal(form["design_id"], server.Store.competitions[0].entries.Single(e => e.user == 501).design);
+
+                // J79: with a shape made, the editor's Finish button opens the competition's finish panel; its enter button
+                // asks for what is missing (the stored address is not one the app takes), then sends the entry and shows the
+                // reminder, whose tick shows the thank-you.
+                const string panel = "StartRoot/Gallery/CompetitionFinishPanel/rootPanel/";
+                foreach (var line in new[] { "click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton",
+                                             "type " + panel + "titleInput Moon base", "type " + panel + "descriptionInput A dome on the moon",
+                                             "pick " + panel + "ageRangePopup 9-12", "click " + panel + "agreementToggle", "click " + panel + "EnterButton" })
+                {
+                    LegacyScenes.Line(line);
+                    EngineLoop.RunFor(1f);
+                }
+                Assert.False(Doozy.Engine.UI.UIPopup.AnyPopupVisible);
+                LegacyScenes.Line("type " + panel + "emailInput ada@school.org");
+                LegacyScenes.Line("click " + panel + "EnterButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.competitions[0].entries.Single(e => e.user == 501).description == "A dome on the moon", 600));
+                EngineLoop.RunFor(1f);
+                Assert.Equal("CompetitionReminderPopup", Doozy.Engine.UI.UIPopup.LastShownPopup.PopupName);
+                LegacyScenes.Line("click PopupCanvas/CompetitionReminderPopup/tickButton");
+                EngineLoop.RunFor(1f);
+                Assert.Equal("CompetitionThankYouPopup", Doozy.Engine.UI.UIPopup.LastShownPopup.PopupName);
             }
             finally
             {

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using UnityEngine;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The editor's Finish buttons and the finish panels DesignManager.CompleteDesignButtonPressed opens (the competition's
+    /// for a competition entry): the design's title and description, the entry's email, age group and agreement, and the
+    /// enter button.
+    /// </summary>
+    public static class EditorFinish
+    {
+        /// <summary>The shapes and blocks panels' Finish buttons, whose sprite and label the home references colour and name
+        /// (Finish, or Enter for the user's competition entry), and the two finish panels. Before the references are filled.</summary>
+        public static void Build(Component references, Component designs)
+        {
+            if (references == null || designs == null) return;
+            var sprites = new List<UISprite>();
+            var labels = new List<UILabel>();
+            foreach (var field in new[] { "shapePanelManager", "voxelPanelManager" })
+            {
+                if (!(Get(references, field) is Component panel)) continue;
+                var button = Button("FinishButton", panel.transform, designs, "CompleteDesignButtonPressed");
+                button.GetComponent<UIButton>().onClick[0].parameters[0].value = false;
+                sprites.Add(button.AddComponent<UISprite>());
+                labels.Add(MakeUI("Label", button.transform).AddComponent<UILabel>());
+                TrySet(panel, "finishButton", button);
+            }
+            TrySet(references, "finishSprites", sprites);
+            TrySet(references, "finishLabels", labels);
+            Panel(designs, "regularFinishPanel", "RegularFinishPanel", "regular");
+            Panel(designs, "competitionFinishPanel", "CompetitionFinishPanel", "competition");
+        }
+
+        /// <summary>A finish panel of its own kind; its fields are under its root panel, which shows when it opens.</summary>
+        static void Panel(Component designs, string member, string name, string kind)
+        {
+            var panelType = Find("CyneRa.Legacy.FinishPanel");
+            if (panelType == null) return;
+            var panel = MakeUI(name, designs.transform).AddComponent(panelType);
+            TrySet(panel, "panelType", System.Enum.Parse(Find("CyneRa.Legacy.PanelType"), kind));
+            var root = MakeUI("rootPanel", panel.transform, false);
+            TrySet(panel, "rootPanel", root);
+            foreach (var field in new[] { "titleInput", "descriptionInput", "emailInput" })
+                TrySet(panel, field, MakeInput(field, root.transform, null, null, null));
+            // The age groups to choose from (the scene's list; the prompt to choose one is set when the panel opens).
+            var ages = MakeUI("ageRangePopup", root.transform).AddComponent<UIPopupList>();
+            foreach (var age in new[] { "5-8", "9-12", "13-16", "17+" }) ages.AddItem(age);
+            TrySet(panel, "ageRangePopup", ages);
+            var agree = MakeUI("agreementToggle", root.transform);
+            agree.AddComponent<BoxCollider>();
+            TrySet(panel, "agreementToggle", agree.AddComponent<UIToggle>());
+            // The author's picture on the polaroid: its material takes the hero's picture.
+            var author = MakeUI("authorRenderer", root.transform).AddComponent<MeshRenderer>();
+            author.sharedMaterial = new Material(Shader.Find("Standard"));
+            TrySet(panel, "authorRenderer", author);
+            // The fields' captions, whose colour flashes when the entry lacks what they ask for.
+            foreach (var field in new[] { "missingTitleError", "missingDescriptionError", "missingEmailError", "ageGroupError", "notAgreedError" })
+            {
+                var caption = MakeUI(field, root.transform);
+                caption.AddComponent<UILabel>();
+                caption.AddComponent<TweenColor>();
+                TrySet(panel, field, caption);
+            }
+            Button("EnterButton", root.transform, panel, "FinishButtonPressed");
+            var cancel = Button("cancelButton", root.transform, designs, "CancelCompleteDesign");
+            cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = true;
+            TrySet(panel, "cancelButton", cancel);
+            SceneReferences.Fill(panel, 1);
+            TrySet(designs, member, panel);
+        }
+    }
+}
