@@ -361,6 +361,13 @@ namespace Player
             }
 
             EditorFinish.Build(references, designs);
+            // The snapshot's flash, hidden until a picture is taken: its renderer's material colour fades in and out.
+            if (references != null)
+            {
+                var flash = Make("flashObject", references.transform, false);
+                flash.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+                TrySet(references, "flashObject", flash);
+            }
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))

@@ -55,6 +55,29 @@ namespace Tests.LegacyEditor
             Assert.Equal(new[] { reopened }, ShapeManager.Instance.selectedShapes);
         }
 
+        /// <summary>J80: the design page's Save Image writes the design's picture where the file dialog says, each time it is pressed.</summary>
+        [Fact]
+        public void TheDesignPagesSaveImageWritesThePicture()
+        {
+            EditorInputTests.CubeAndCylinder();
+            Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
+            EngineLoop.RunFor(2f);
+            Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            EngineLoop.RunFor(1f);
+            EditorScenes.Errors.Clear();
+            foreach (var name in new[] { "first.jpg", "second.jpg" })
+            {
+                var picture = Path.Combine(Application.persistentDataPath, name);
+                Player.Commands.Run("file " + picture);
+                Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/SaveImageButton");
+                Assert.True(EngineLoop.RunUntil(() => File.Exists(picture), 600), EditorScenes.Report());
+                EngineLoop.RunFor(2f);
+            }
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
         /// <summary>Opening the editor starts the design's autosaves: while the user goes on editing, the design is written to the device.</summary>
         [Fact]
         public void TheDesignIsAutosavedWhileEditing()
