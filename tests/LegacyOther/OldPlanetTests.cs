@@ -126,10 +126,11 @@ namespace Tests.LegacyOther
                 Assert.Equal(design.globalUID, manager.generatedPlanet.designUid);
                 Assert.StartsWith("MEv1", design.otherData);
 
-                // The play kit: a right click on the ground under the hero opens the add-item popup there, which places a mission
-                // control with the player's rocket on its pad.
+                // The play kit, once the planet game has placed the hero on the planet and faded the screen back in: a right click
+                // on the ground under the hero opens the add-item popup there, which places a mission control with the player's
+                // rocket on its pad.
                 const string root = "EditorRoot/PlanetManager/PlanetRoot/";
-                EngineLoop.Frames(60);
+                Assert.True(EngineLoop.RunUntil(() => !CyneRa.Legacy.CameraFader.Instance.fadeSprite.gameObject.activeSelf, 600));
                 foreach (var line in new[] { "click " + root + "EditButtonRoot/PlanetEditButton", $"mouse {Screen.width / 2} {Screen.height / 2}", "down 1", "up 1" })
                     Tests.LegacySocial.LegacyScenes.Line(line);
                 EngineLoop.Frames(30);
