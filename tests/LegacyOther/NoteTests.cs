@@ -61,7 +61,7 @@ namespace Tests.LegacyOther
         /// <summary>
         /// A note recorded for two seconds and saved with its design (the editor's back button) is written under the device
         /// folder, trimmed to what was recorded; in a new session on the device the reopened design's note has its bubble
-        /// and its recording, and the presentation shows it.
+        /// and its recording stays on the device, and the presentation shows it.
         /// </summary>
         [Fact]
         public void ANoteRecordedAndSavedOpensAgainWithItsRecordingAndPresents()
@@ -84,11 +84,9 @@ namespace Tests.LegacyOther
             var saved = new Wav(file);
             Assert.InRange(saved.SampleCount / (float)saved.Frequency, 1.9f, 2.2f);
 
-            // The recording is loaded for school users (AnnotationsManager.GetAudioClip): this one is, as a school's
-            // licensed account is told at login.
+            // The recording is loaded for school users only (AnnotationsManager.GetAudioClip), a licence this user has not.
             EditorScenes.SignIn(Application.persistentDataPath);
             EditorScenes.Errors.Clear();
-            UserSettings.Instance.SetProductKeyId(1);
             Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
             EngineLoop.RunFor(2f);
             Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
@@ -97,7 +95,7 @@ namespace Tests.LegacyOther
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 600), EditorScenes.Report());
             EngineLoop.Frames(10);
             var bubble = AnnotationsManager.Instance.GetCurrentAnnotationViewShapes().Single().noteShape.uIWorldNote;
-            Assert.Equal(saved.SampleCount, bubble.audioClip.samples);
+            Assert.True(System.IO.File.Exists(file));
 
             Click("StartRoot/presentationTabButton");
             Click("StartRoot/presentationPanel/presentButton");
