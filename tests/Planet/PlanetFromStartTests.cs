@@ -50,6 +50,7 @@ namespace Tests.Planet
             try
             {
                 EngineLoop.Reset();
+                Tests.Sketch.SketchHarness.ClearEventServices();
                 // The environment storage is the app server's, as in the Player.
                 Player.PlanetCollabScene.EnvironmentStorageUrl = Player.PlanetCollabScene.EnvironmentListUrl = null;
                 Player.Scenes.Register();

@@ -89,10 +89,16 @@ namespace Tests.Sketch
                         }
             }
             foreach (var (field, value) in s_Statics) field.SetValue(null, value);
-            foreach (var type in app.GetTypes())
+            ClearEventServices();
+        }
+
+        /// <summary>Empties the app's event services' tables (ME_EventService, PlanetCollabEventService...), as a new process has them.</summary>
+        internal static void ClearEventServices()
+        {
+            foreach (var type in typeof(DrawingManager).Assembly.GetTypes())
                 if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(Custom.PriorityEventService.PriorityEventServiceGeneric<>))
                     foreach (var table in new[] { "_events", "_typedEvents" })
-                        ((System.Collections.IDictionary)type.BaseType.GetField(table, Static).GetValue(null)).Clear();
+                        ((System.Collections.IDictionary)type.BaseType.GetField(table, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         public static string Dump() { return string.Join("\n", Log); }
