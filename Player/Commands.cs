@@ -91,7 +91,7 @@ namespace Player
             }
         }
 
-        /// <summary>The active object at a path of names from a scene root ("Canvas/Panel/Button").</summary>
+        /// <summary>The active object at a path of names from a scene root ("Canvas/Panel/Button"), none under a canvas that is off (drawn and clicked nowhere).</summary>
         public static GameObject FindPath(string path)
         {
             var names = path.Trim('/').Split('/');
@@ -100,7 +100,7 @@ namespace Player
                 {
                     if (root.name != names[0] || !root.activeInHierarchy) continue;
                     var t = names.Length == 1 ? root.transform : names.Any(n => n.Contains('#')) ? Below(root.transform, names.Skip(1)) : root.transform.Find(string.Join("/", names.Skip(1)));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                    if (t != null && t.gameObject.activeInHierarchy && t.GetComponentsInParent<Canvas>(true).All(c => c.enabled)) return t.gameObject;
                 }
             return null;
         }
@@ -215,7 +215,7 @@ namespace Player
             submit?.GetType().GetMethod("Invoke")?.Invoke(submit, new object[] { text });
         }
 
-        /// <summary>The active objects of the loaded scenes, with the text their labels hold, and the labels one OnGUI pass draws.</summary>
+        /// <summary>The active objects of the loaded scenes (none under a canvas that is off), with the text their labels hold, and the labels one OnGUI pass draws.</summary>
         public static string Show()
         {
             var sb = new StringBuilder();
@@ -249,7 +249,7 @@ namespace Player
 
         static void Show(Transform t, int depth, StringBuilder sb)
         {
-            if (!t.gameObject.activeSelf) return;
+            if (!t.gameObject.activeSelf || t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled) return;
             sb.Append(new string(' ', depth * 2)).Append(t.name);
             foreach (var c in t.GetComponents<Component>())
             {

@@ -72,6 +72,10 @@ namespace Tests.Planet
                         wait 30");
                 Assert.Equal("TutorialView", Views);
                 Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Count(d => d.CurrentState is PlanetDesignObject_Display));
+                // alan's hair (a design, with its own collider on the hero's body) met the portal too: the second code popup, hidden
+                // in the queue until then, shows now; its No lets the queue go on (the leave popup waits behind it).
+                Assert.Single(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "HomeToPlanetConfirmPopup");
+                Lines("click PopupCanvas/HomeToPlanetConfirmPopup/noButton");
 
                 // Another player in the planet's room.
                 var other = new FishNetWorld().AddClient("Other");

@@ -26,6 +26,8 @@ namespace Tests.Sketch
             SketchHarness.Line("type " + bevel + "_amountInputField 0.5");
             SketchHarness.Line("click " + bevel + "ApplyRow/applyButton");
             Assert.True(EngineLoop.RunUntil(() => DrawingManager.CurrentSketchState == SketchStateType.Move3DShape, 600), SketchHarness.Dump());
+            // The bevel's beta warning is read and closed (the popups queued after it wait until then).
+            SketchHarness.Line("click PopupCanvas/SketchMessagePopup/OKButton/_OKBtn");
             int bevelledTriangles = Solid().AttachedMeshFilter.sharedMesh.triangles.Length / 3;
             SketchHarness.Shortcut(KeyCode.S);
             var design = DrawingManager.SketchDesignDataHandler.LoadedDesign;

@@ -143,6 +143,8 @@ namespace Tests.Sketch
             UntilDisposed(() =>
             {
                 Line("click " + Canvas + "ExitButton");
+                // The exit popup waits in the popup queue while a toast (the save's) still shows.
+                Assert.True(EngineLoop.RunUntil(() => Custom.Tool.PopupGenerator.IsPopupOpened("SketchExitPopup"), 300), Dump());
                 Line(allowSave ? "click PopupCanvas/SketchExitPopup/SaveAndExitButton" : "click PopupCanvas/SketchExitPopup/ExitWithoutSavingButton");
                 if (!allowSave) Line("click PopupCanvas/SketchMessagePopup/YesButton/_YesBtn");
             });

@@ -1,4 +1,4 @@
-// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), shown and hidden at once (a click on any of its buttons hides it when HideOnClickAnyButton is set, a click on the popup outside its buttons, its overlay, when HideOnClickOverlay is set, and it hides itself after a delay when AutoHideAfterShow is set); a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
+// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), awake but hidden (their canvas off: not drawn, no clicks) until shown, shown and hidden at once (a click on any of its buttons hides it when HideOnClickAnyButton is set, a click on the popup outside its buttons, its overlay, when HideOnClickOverlay is set, and it hides itself after a delay when AutoHideAfterShow is set); a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -34,7 +34,8 @@ namespace Doozy.Engine.UI
         /// <summary>Stand-in only: what Doozy's popup database holds, the prefab of a popup name.</summary>
         public static void RegisterPopup(string popupName, GameObject prefab) { s_Prefabs[popupName] = prefab; }
 
-        /// <summary>A new, not yet shown instance of the named popup (under the "PopupCanvas" canvas when there is one), or null for an unknown name.</summary>
+        /// <summary>A new, not yet shown instance of the named popup (under the "PopupCanvas" canvas when there is one), or null for an unknown name;
+        /// it is active (awake) and its own canvas is off until Show.</summary>
         public static UIPopup GetPopup(string popupName)
         {
             if (string.IsNullOrEmpty(popupName) || !s_Prefabs.TryGetValue(popupName, out var prefab) || prefab == null)
@@ -48,6 +49,7 @@ namespace Doozy.Engine.UI
             var popup = go.GetComponent<UIPopup>();
             if (popup == null) { Destroy(go); return null; }
             popup.PopupName = popupName;
+            (go.GetComponent<Canvas>() ?? go.AddComponent<Canvas>()).enabled = false;
             return popup;
         }
 
@@ -75,6 +77,7 @@ namespace Doozy.Engine.UI
         {
             if (IsVisible) return;
             gameObject.SetActive(true);
+            GetComponent<Canvas>().enabled = true;
             IsVisible = true;
             VisiblePopups.Add(this);
             if (HideOnClickAnyButton)
