@@ -50,7 +50,6 @@ namespace Tests.Planet
             try
             {
                 EngineLoop.Reset();
-                Tests.Sketch.SketchHarness.ClearEventServices();
                 // The environment storage is the app server's, as in the Player.
                 Player.PlanetCollabScene.EnvironmentStorageUrl = Player.PlanetCollabScene.EnvironmentListUrl = null;
                 Player.Scenes.Register();

@@ -54,10 +54,6 @@ namespace Tests.Planet
         internal static void Persistent(Action setup = null)
         {
             EngineLoop.Reset();
-            // The app's event services start empty, as in a new process: a test that ended while the planet's unload was still on
-            // its way left the module loader's unload listener there, which ran first at a later exit and threw, so the live loader
-            // never gave the home world back.
-            Tests.Sketch.SketchHarness.ClearEventServices();
             if (setup != null)
             {
                 setup();

@@ -68,8 +68,8 @@ namespace Tests.Sketch
         /// and one that throws stops the event, so the module's loader never heard its scene load and every test opening the module
         /// failed after its 900 frames, depending on which tests the suite ran before. Static events of the module kept handlers of
         /// destroyed wheels, and flags (tangent mode, gizmo handle mode, interactables allowed) kept what the last test left. The
-        /// flags and counters get the values seen at the first boot, static events and object references are emptied, and the event
-        /// services' tables are cleared.
+        /// flags and counters get the values seen at the first boot, static events and object references are emptied (the event
+        /// services' tables are cleared by the reset itself: ClearEventServicesOnReset).
         /// </summary>
         static void ResetStatics()
         {
@@ -89,11 +89,14 @@ namespace Tests.Sketch
                         }
             }
             foreach (var (field, value) in s_Statics) field.SetValue(null, value);
-            ClearEventServices();
         }
 
-        /// <summary>Empties the app's event services' tables (ME_EventService, PlanetCollabEventService...), as a new process has them.</summary>
-        internal static void ClearEventServices()
+        /// <summary>Each EngineLoop.Reset, in every area's tests, also empties the app's event services' tables (ME_EventService,
+        /// PlanetCollabEventService...), as a new process has them.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void ClearEventServicesOnReset() { EngineLoop.OnReset += ClearEventServices; }
+
+        static void ClearEventServices()
         {
             foreach (var type in typeof(DrawingManager).Assembly.GetTypes())
                 if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(Custom.PriorityEventService.PriorityEventServiceGeneric<>))
