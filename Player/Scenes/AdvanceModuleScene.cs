@@ -263,15 +263,27 @@ namespace Player
         static void BuildPanels(GameObject canvas, Transform templates)
         {
             // The two views: the 3D (stereo) view, whose "sketch" button begins a sketch, and the 2D (sketch) view, whose
-            // "finish sketch" button ends it; the exit button leaves the module.
-            var stereoView = MakeUI("StereoView", canvas.transform, false);
-            var sketchView = MakeUI("SketchView", canvas.transform, false);
+            // "finish sketch" button ends it; the exit button leaves the module. Doozy views of the "SketchViews", in the scene from
+            // its start (their scripts awake), hidden at the start and inactive while hidden.
+            var views = new List<Doozy.Engine.UI.UIView>();
+            foreach (var viewName in new[] { "StereoView", "SketchView" })
+            {
+                var view = MakeUI(viewName, canvas.transform).AddComponent<Doozy.Engine.UI.UIView>();
+                view.ViewCategory = "SketchViews";
+                view.ViewName = viewName;
+                var atStart = typeof(Doozy.Engine.UI.UIView).GetField("BehaviorAtStart");
+                atStart.SetValue(view, System.Enum.Parse(atStart.FieldType, "Hide"));
+                view.DisableGameObjectWhenHidden = true;
+                views.Add(view);
+            }
+            var stereoView = views[0].gameObject;
+            var sketchView = views[1].gameObject;
             // Doozy's graph of the "SketchViews": the game event Show{View} shows that view and hides the other (the empty view hides both).
             foreach (var viewName in new[] { "StereoView", "SketchView", "EmptyView" })
             {
                 var listener = canvas.AddComponent<Doozy.Engine.GameEventListener>();
                 listener.GameEvent = "Show" + viewName;
-                listener.Event.AddListener(() => { foreach (var view in new[] { stereoView, sketchView }) view.SetActive(view.name == viewName); });
+                listener.Event.AddListener(() => { foreach (var view in views) if (view.ViewName == viewName) view.Show(); else view.Hide(); });
             }
             foreach (var (parent, name, mode) in new[] { (stereoView, "SketchButton", "Sketch"), (sketchView, "FinishSketchButton", "Stereo") })
             {
