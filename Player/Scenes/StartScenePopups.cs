@@ -63,6 +63,10 @@ namespace Player
                 if (name == "KeysToSuccessPopup") AddKeyPages(popup, prefab.transform);
                 // The judge popup's text, localised by its key (its link opens the keys to success).
                 if (name == "CompetitionRequireKeysPopup") Set(Add(prefab.transform.Find("bodyText").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "CompetitionRequireKeysBody");
+                // The entry's reminder and thank-you: title and body, localised by their keys (CompetitionReminderTitle …).
+                if (name == "CompetitionReminderPopup" || name == "CompetitionThankYouPopup")
+                    foreach (var text in new[] { "Title", "Body" })
+                        Set(Add(prefab.transform.Find(text.ToLower() + "Text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", name.Replace("Popup", text));
                 // The pause popup's text, localised by its key.
                 if (name == "AppPausePopup") Set(Add(prefab.transform.Find("text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "AppPausePopupText");
                 UIPopup.RegisterPopup(name, prefab);

@@ -200,6 +200,7 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => server.Store.competitions[0].entries.Single(e => e.user == 501).description == "A dome on the moon", 600));
                 EngineLoop.RunFor(1f);
                 Assert.Equal("CompetitionReminderPopup", Doozy.Engine.UI.UIPopup.LastShownPopup.PopupName);
+                Assert.Equal("You can update your entry until the competition ends.", Doozy.Engine.UI.UIPopup.LastShownPopup.transform.Find("bodyText").GetComponent<TMPro.TextMeshProUGUI>().text);
                 LegacyScenes.Line("click PopupCanvas/CompetitionReminderPopup/tickButton");
                 EngineLoop.RunFor(1f);
                 Assert.Equal("CompetitionThankYouPopup", Doozy.Engine.UI.UIPopup.LastShownPopup.PopupName);
