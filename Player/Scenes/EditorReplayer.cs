@@ -98,6 +98,8 @@ namespace Player
                         TrySet(unit, "lifeDollParticles", particles);
                     }
                     SceneReferences.Fill(unit, 1);
+                    // The score bars count up to the accuracy (of 100) and the mistake score (of 50).
+                    if (field == "completeUI") { Set(Get(unit, "accuracyBar"), "maxValue", 100); Set(Get(unit, "timeBar"), "maxValue", 50); }
                     TrySet(finish, field, unit);
                 }
             }
