@@ -76,6 +76,7 @@ namespace Player
             Set(server, "_rpcEventNotifier", lobbyRpc);
             Set(server, "_gameServerTemplate", template);
             Set(server, "_lobbyPort", LobbyPort);
+            Set(server, "_firstGameServerPort", (ushort)(LobbyPort + 7));
             Object.DontDestroyOnLoad(lobby);
             lobby.SetActive(true);
             return server;
