@@ -459,11 +459,14 @@ namespace Player
             // Its collider (CameraOrbit turns it off for heroes; no art here, so no mesh to hit).
             inner.gameObject.AddComponent<MeshCollider>();
             TrySet(references, "baseInnerRenderer", inner);
-            // The slab under the platform the print check cuts the design against (a trigger: shapes reaching into it are marked).
+            // The slab under the platform the print check cuts the design against (a trigger: shapes reaching into it are marked),
+            // its top just under the platform's surface (z 0; up is -z), within the check's connectivity offset (0.1): a shape
+            // standing on the platform is grounded without reaching into it.
             var platformHandler = Add(Make("PlatformCut", platformRoot.transform), "CyneRa.PrintCheck.EditorPlatformHandler");
             if (platformHandler != null)
             {
                 var slab = Make("PlatformCutBase", platformHandler.transform);
+                slab.transform.localPosition = new Vector3(0f, 0f, 0.05f);
                 var box = new Mesh { name = "PlatformCutBase" };
                 var corners = new Vector3[8];
                 for (int i = 0; i < 8; i++) corners[i] = new Vector3((i & 1) == 0 ? -150f : 150f, (i & 2) == 0 ? -150f : 150f, (i & 4) == 0 ? 0f : 10f);

@@ -32,7 +32,7 @@ namespace Tests.CyneRaScenes
         public void AShapeRaisedOffThePlatformIsFoundFloatingAndCostsTheScore()
         {
             var check = OpenWithCubesAt(Vector3.zero, new Vector3(300, 0, 0));
-            // Raised (up is -z, the platform's top at z 0): its bottom 80 above the platform.
+            // Raised (up is -z, the platform's top at z 0): its bottom 100 above the platform.
             ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>().Move(new Vector3(300, 0, -100), ShapeManager.Instance.CurrentTime);
             Run(check);
             Assert.Equal(1, check.GetCurrentFloatingShapeCount());

@@ -26,6 +26,8 @@ namespace Tests.LegacyEditor
         {
             var cylinder = CubeAndCylinder();
             var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.First().GetComponent<ViewShape>();
+            // Lowered 20 into the cube it stands on.
+            cylinder.Move(new Vector3(0, 0, 20), ShapeManager.Instance.CurrentTime);
             int cylinderTriangles = cylinder.meshForDisplay.triangles.Length / 3;
             EnterBooleanMode();
 

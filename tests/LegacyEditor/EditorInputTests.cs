@@ -28,7 +28,10 @@ namespace Tests.LegacyEditor
 
         internal static void Tap(Vector3 at) { Drag(at, at); }
 
-        /// <summary>A new design with the shipped cube and, stacked on it, the shipped cylinder (selected), both from the drawer.</summary>
+        /// <summary>
+        /// A new design with the shipped cube and, stacked on it, the shipped cylinder (selected), both from the drawer; the
+        /// wheel zooms out until the stack's icons are in view.
+        /// </summary>
         internal static ViewShape CubeAndCylinder()
         {
             EditorScenes.SignInAndStartShaper();
@@ -36,6 +39,8 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(30);
             Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/001");
             EngineLoop.Frames(30);
+            Player.Commands.Run("scroll -2");
+            EngineLoop.Frames(60);
             return ShapeManager.Instance.selectedShapes.Single().GetComponent<ViewShape>();
         }
 
@@ -158,7 +163,7 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(60);
             Tap(ScreenOf(Icon(ShapeUIType.SnappingIcon)));
             // The cube's front face.
-            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(10, -20, 10)));
+            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(10, -20, -10)));
             Assert.Equal(-20f, cylinder.transform.position.y, 1);
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
@@ -197,7 +202,7 @@ namespace Tests.LegacyEditor
             Tap(ScreenOf(Icon(ShapeUIType.SnappingIcon)));
             Assert.True(ShapeManager.Instance.SnappingActive, EditorScenes.Report());
             // A tap on the cube's front face snaps the copy onto it, facing out of it.
-            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, 15)));
+            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, -15)));
             Assert.False(ShapeManager.Instance.SnappingActive);
             Assert.Equal(-20f, copy.transform.position.y, 1);
             Assert.Equal(string.Empty, EditorScenes.Report());
@@ -214,7 +219,7 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(30);
             Assert.True(ShapeManager.Instance.groupingActive);
             // The cube's front face, below the cylinder stacked on it.
-            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, 15)));
+            Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, -15)));
             Assert.Equal(2, ShapeManager.Instance.selectedShapes.Count);
             Player.Commands.Run("click EditorRoot/SpecialModeUI/PanelRoot/GroupingPage/_applyBtn");
             EngineLoop.Frames(30);
@@ -250,13 +255,19 @@ namespace Tests.LegacyEditor
         [Fact]
         public void ThePrintShopTabsCheckButtonScoresTheDesign()
         {
-            CubeAndCylinder();
+            var cylinder = CubeAndCylinder();
+            // The cube stands on the platform (its base at z 0, up being -z), the cylinder on the cube (0.1 into it).
+            var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.First().GetComponent<ViewShape>();
+            Assert.Equal(0f, cube.GetWorldBounds().max.z, 2);
+            Assert.InRange(cylinder.GetWorldBounds().max.z - cube.GetWorldBounds().min.z, 0.09f, 0.11f);
             Player.Commands.Run("click StartRoot/printShopTab");
             EngineLoop.Frames(5);
             Player.Commands.Run("click EditorRoot/PrintCheckFSM/PrintShopPanel/checkButton");
             Assert.True(EngineLoop.RunUntil(() => CyneRa.PrintCheck.PrintCheckFSM.Instance.CurrentPrintCheckState == CyneRa.PrintCheck.PrintCheckStateType.Complete, 900), EditorScenes.Report());
             var score = Player.Commands.FindPath("EditorRoot/PrintCheckFSM/PrintShopPanel/printScoreText").GetComponent<TMPro.TextMeshProUGUI>();
             Assert.False(string.IsNullOrEmpty(score.text));
+            // Nothing reaches below the platform.
+            Assert.Equal(CyneRa.PrintCheck.PlatformCutState.NoOverlap, CyneRa.PrintCheck.PrintCheckFSM.Instance.LastResult.platformCutStatus);
         }
     }
 }

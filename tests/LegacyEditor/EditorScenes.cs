@@ -82,7 +82,7 @@ namespace Tests.LegacyEditor
             return ShapeManager.Instance.GetDesign();
         }
 
-        /// <summary>The shipped basic cube (Player/Resources/DefaultAssets), 2x2x2 about its origin.</summary>
+        /// <summary>The shipped basic cube (Player/Resources/DefaultAssets), 2x2x2, its base (+z; up is -z) on its origin.</summary>
         public const string ShippedCube = "b62bcad7-6f4b-4a87-a035-620fb84134bf";
 
         /// <summary>The shipped cube picked from the drawer and dropped on the canvas at the given point; it is left selected.</summary>
