@@ -260,6 +260,10 @@ namespace Tests.LegacyEditor
             var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.First().GetComponent<ViewShape>();
             Assert.Equal(0f, cube.GetWorldBounds().max.z, 2);
             Assert.InRange(cylinder.GetWorldBounds().max.z - cube.GetWorldBounds().min.z, 0.09f, 0.11f);
+            // Upright: the cylinder's top is its round face, 40 across both ways.
+            var top = cylinder.meshForDisplay.vertices.Select(v => cylinder.transform.TransformPoint(v)).Where(v => v.z < cylinder.GetWorldBounds().min.z + 0.01f).ToList();
+            Assert.Equal(40f, top.Max(v => v.x) - top.Min(v => v.x), 0);
+            Assert.Equal(40f, top.Max(v => v.y) - top.Min(v => v.y), 0);
             Player.Commands.Run("click StartRoot/printShopTab");
             EngineLoop.Frames(5);
             Player.Commands.Run("click EditorRoot/PrintCheckFSM/PrintShopPanel/checkButton");
