@@ -345,14 +345,22 @@ namespace Player
                         foreach (var (row, field) in new[] { ("ApplyRow", "_applyButton"), ("ChangeShapeRow", "_changeShapeButton") })
                             Set(panelComponent, field, MakeUI(field.TrimStart('_'), MakeUI(row, panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
                     // The primitives' panel: a button per basic mesh the app ships (copied from the button template under the
-                    // panel's content), and the size a placed primitive starts with.
+                    // panel's content), and the size, turn and tap position a placed primitive starts with. The meshes stand with
+                    // their base on their origin, up being -z (the editor's); turned 90 degrees about x they stand up the module's
+                    // +y, on its ground plane where a drag puts their origin. A tap puts the origin at the stored position, then
+                    // turns the shape about its bounds' centre, which moves the origin half the shape's height down and back in z:
+                    // the stored position is raised and set forward by as much, so a tapped primitive stands on the ground at the origin.
                     if (tool == "AddPrimitiveSolid")
                     {
                         var offsets = (System.Collections.IDictionary)Get(panelComponent, "ShapeTransformOffsetDict");
                         foreach (var meshId in new[] { "b62bcad7-6f4b-4a87-a035-620fb84134bf", "e4e8c0cc-c968-4de8-a9f2-12d50faaa365", "dceb7fdd-c735-4e9e-aaf9-676a7bb8700d",
                                                        "d3efc4ab-6eba-4592-9fbe-4e89b629ebea", "c4527e3e-4e0e-4d6c-9ac8-a98b6aca00e4", "b9328dac-1a06-43ad-8511-f13d8e106d3e",
                                                        "8e181106-ed89-4ce2-871b-1768b4884333", "8c295ab6-8b2f-47a6-8f83-24031e3e0f20", "6748fcf4-42dd-4a7f-a0a5-fc5845737bf9" })
-                            offsets[meshId] = new global::Sketch.UI.TransformSerializableDictionary.TransformOffset { Scale = 3f };
+                        {
+                            // Half the placed height: 2 units high at scale 3 (the torus 0.6).
+                            float half = meshId == "8c295ab6-8b2f-47a6-8f83-24031e3e0f20" ? 0.9f : 3f;
+                            offsets[meshId] = new global::Sketch.UI.TransformSerializableDictionary.TransformOffset { Position = new Vector3(0f, half, half), Rotation = new Vector3(90f, 0f, 0f), Scale = 3f };
+                        }
                         var primitiveButton = Template("PrimitiveButton", templates, "Sketch.UI.StereoView_PrimitiveFakeDraggableItemUI");
                         Set(primitiveButton.GetComponent(Find("Sketch.UI.StereoView_PrimitiveFakeDraggableItemUI")), "_localEventTrigger", primitiveButton.AddComponent<UnityEngine.EventSystems.EventTrigger>());
                         Set(panelComponent, "_buttonPrefab", primitiveButton);

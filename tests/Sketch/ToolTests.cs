@@ -93,15 +93,21 @@ namespace Tests.Sketch
         }
 
         [Fact]
-        public void ThePrimitivesPanelsCubeIsPlacedWhereTheGroundIsClicked()
+        public void ThePrimitivesPanelsCubeStandsOnTheGroundWhereItIsDragged()
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.ToolButton(SketchStateType.AddPrimitiveSolid);
-            // The panel's button of the basic cube the app ships, then a click on the ground in front.
+            // The panel's button of the basic cube the app ships, then a drag over the ground in front.
             SketchHarness.Line("click " + SketchHarness.Canvas + "StereoView/ToolBarLeft/AddPrimitiveSolidPanel/Content/Mesh_b62bcad7-6f4b-4a87-a035-620fb84134bf");
-            SketchHarness.Click(new Vector3(0, 0, 2));
+            SketchHarness.Drag(new Vector3(0, 0, 2), new Vector3(3, 0, 2));
             var cube = Solid();
             Assert.Equal("b62bcad7-6f4b-4a87-a035-620fb84134bf", cube.LocalSketchViewShape.dataModelMesh.uniqueID);
+            // Upright (+y up) on the ground, 6 high, about the point the drag ended at.
+            var bounds = cube.GetComponent<MeshRenderer>().bounds;
+            Assert.Equal(0f, bounds.min.y, 1);
+            Assert.Equal(6f, bounds.size.y, 1);
+            Assert.Equal(3f, bounds.center.x, 1);
+            Assert.Equal(2f, bounds.center.z, 1);
             Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
         }
 
