@@ -68,11 +68,12 @@ namespace UnityEngine
                 if (det < 1e-12f) continue;
                 float inv = 1f / det;
                 Vector3 s = o - a;
+                // A hair's tolerance on the edges, so a ray through the edge two triangles share meets one of them (rounding could miss both).
                 float u = Vector3.Dot(s, p) * inv;
-                if (u < 0f || u > 1f) continue;
+                if (u < -1e-5f || u > 1f + 1e-5f) continue;
                 Vector3 q = Vector3.Cross(s, e1);
                 float v = Vector3.Dot(d, q) * inv;
-                if (v < 0f || u + v > 1f) continue;
+                if (v < -1e-5f || u + v > 1f + 1e-5f) continue;
                 float dist = Vector3.Dot(e2, q) * inv;
                 if (dist < 0f || dist > best) continue;
                 best = dist; bestTri = t / 3; bestU = u; bestV = v;
