@@ -38,8 +38,8 @@ namespace Tests.Planet
                 server.Store.designs.Add(new AppServer.Design { uid = "H-1", title = "Me", owner = 501, type = (int)EnuDesignType.Hero, created = "2024-03-01 10:00:00",
                                                                 modified = "2024-03-01 10:00:00", data = Convert.ToBase64String(hero.HeroDataToByteArray()) });
             Tests.LegacyEditor.EditorScenes.Cube();
-            // The user's own hero design and the part meshes, as the account and the shape packs give them.
-            DesignManager.Instance.ownedDesigns.Add("H-1", new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero });
+            // The user's own hero design (with its parts, as the login's hero load leaves it) and the part meshes, as the account and the shape packs give them.
+            DesignManager.Instance.ownedDesigns.Add("H-1", hero);
             MeshManager.Instance.AddMeshData(PartMesh("m-hat", MeshType.HeroHead, "D-2"));
             MeshManager.Instance.AddMeshData(PartMesh("m-base", MeshType.Base));
             MeshManager.Instance.AddMeshData(PartMesh("m-base2", MeshType.Base));

@@ -86,8 +86,8 @@ namespace Tests.Planet
         public static void BootToHome(Action setup = null)
         {
             Persistent(setup);
-            SceneManager.LoadSceneAsync(Player.StartScene.Name, LoadSceneMode.Additive);
-            if (!EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 60)) throw new TimeoutException("home scene");
+            // The app opens the home scene itself once its connection test has its answer.
+            if (!EngineLoop.RunUntil(() => Loaded(Player.StartScene.Name), 900)) throw new TimeoutException("home scene");
             SceneManager.LoadSceneAsync(Player.EditorScene.Name, LoadSceneMode.Additive);
             if (!EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name), 60)) throw new TimeoutException("editor scene");
             lock (s_Errors) s_Errors.Clear();
