@@ -80,9 +80,11 @@ namespace Tests.Planet
             var room = (CreateOrJoinRoomRequest)scene.Events.First(e => e.Name == "PlanetCollab_TryCreateOrJoinGameRoom").Data;
             Assert.Equal("3_ME_CLASS1", room.roomName);
 
-            // The loading view plays out, the tutorial shows, and the user's "continue" starts play.
-            scene.ContinueTutorial();
+            // The loading view plays out, the tutorial shows, and the user's "continue", pressed while it is still showing, starts
+            // play and marks the tutorial done for this user.
+            scene.ContinueTutorial(whileShowing: true);
             Assert.Equal("PlanetGameState_Play", scene.GameState);
+            Assert.True(scene.Board.TryGetData("PlanetCollab_ME_UserId", out var userId) && PlayerPrefs.HasKey("PlanetCollab_TutorialFirstPass" + userId));
             Assert.Equal(true, scene.Events.Last(e => e.Name == "PlanetCollab_OnPlanetInitComplete").Data);
             Assert.True(scene.Board.TryGetData("PlanetCollab_LocalPlayerController", out var player));
             Assert.NotNull(player);

@@ -155,11 +155,12 @@ namespace Tests.Planet
             return scene;
         }
 
-        /// <summary>Waits for the tutorial view the end of loading shows and presses its "continue", as a first-time user does.</summary>
-        public void ContinueTutorial(float frameTime = 1f / 60f)
+        /// <summary>Waits for the tutorial view the end of loading shows and presses its "continue", as a first-time user does
+        /// (whileShowing: in the frame the view appears, before its show ends).</summary>
+        public void ContinueTutorial(float frameTime = 1f / 60f, bool whileShowing = false)
         {
             if (!EngineLoop.RunUntil(() => Parts.TutorialView.gameObject.activeInHierarchy, (int)(60f / frameTime), frameTime)) throw new TimeoutException(string.Join(", ", Events.ConvertAll(e => e.Name)));
-            EngineLoop.Frames(2); // (the view's show ends, and its controller sets it up, a frame on)
+            if (!whileShowing) EngineLoop.Frames(2); // (the view's show ends, and its controller sets it up, a frame on)
             var tutorial = Parts.TutorialView.GetComponentInChildren<CyneRa.PlanetCollabScene.UI.PlanetCollab_TutorialViewUI>();
             Get<UnityEngine.UI.Button>(tutorial, "_finishButton").onClick.Invoke();
             EngineLoop.Frames(2);

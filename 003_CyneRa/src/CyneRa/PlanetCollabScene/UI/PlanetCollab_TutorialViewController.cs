@@ -72,6 +72,9 @@ namespace CyneRa.PlanetCollabScene.UI
             switch (eventName)
             {
                 case "PlanetCollab_TutorialView_Continue":
+                    // A press while the view is still showing comes before LateInit has built the key.
+                    if (passKey == null && _externalDataBlackboard.TryGetData("PlanetCollab_ME_UserId", out var userId))
+                        passKey = "PlanetCollab_TutorialFirstPass" + (int)userId;
                     // Any stored value marks the tutorial as done; only HasKey is checked.
                     PlayerPrefs.SetInt(passKey,1);
                     _externalEventNotifier.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData
