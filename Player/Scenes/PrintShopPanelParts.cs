@@ -30,6 +30,12 @@ namespace Player
                 else if (buttonType != null && field.FieldType == buttonType) field.SetValue(panel, ThemeButton(child, buttonType));
                 else UnityEngine.Object.Destroy(child);
             }
+            // Each result panel holds its text, signs and buttons (shown and hidden with it), the unchecked object its waiting and failed panels.
+            foreach (var (holder, parts) in new[] { ("uncheckedObject", "uncheckedWaitingPanel uncheckedFailedPanel"), ("thinAreasPanel", "thinAreasText thinAreasWarning"),
+                ("cutOffPanel", "cutOffText cutOffInfoButton cutOffWarning"), ("floatingShapesPanel", "floatingShapesText floatingShapesCross floatingShapesTick findFloatingShapeButton deleteAllButton"),
+                ("unsupportedShapesPanel", "unsupportedShapesText unsupportedShapesCross unsupportedShapesTick findUnsupportedShapeButton deleteAllUnsupportedButton") })
+                foreach (var part in parts.Split(' '))
+                    panel.transform.Find(part)?.SetParent(panel.transform.Find(holder), false);
             // The check button runs the print check.
             if (Get(panel, "checkButton") is Component check)
                 check.GetComponent<Button>().onClick.AddListener(() => panel.GetType().GetMethod("OnCheckButtonPressed").Invoke(panel, null));

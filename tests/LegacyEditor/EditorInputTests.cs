@@ -272,6 +272,8 @@ namespace Tests.LegacyEditor
             Assert.False(string.IsNullOrEmpty(score.text));
             // Nothing reaches below the platform.
             Assert.Equal(CyneRa.PrintCheck.PlatformCutState.NoOverlap, CyneRa.PrintCheck.PrintCheckFSM.Instance.LastResult.platformCutStatus);
+            // so the cut-off warning's text stays hidden with its panel.
+            Assert.False(((Component)Player.SceneBuilder.Get(score.transform.parent.GetComponent<CyneRa.PrintCheck.PrintShopPanel>(), "cutOffText")).gameObject.activeInHierarchy);
         }
     }
 }
