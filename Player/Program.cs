@@ -67,7 +67,8 @@ namespace Player
                 while (Time.unscaledTime >= waitUntil && lines.TryTake(out var line))
                 {
                     var result = Commands.Run(line);
-                    if (result == Commands.Quit) return 0;
+                    // As closing the window: the app's quit runs; one it holds (uploads) ends when the app quits itself.
+                    if (result == Commands.Quit) { Application.Quit(); if (Application.QuitRequested) return 0; }
                     if (result > 0) waitUntil = Time.unscaledTime + result;
                 }
                 Commands.Tick();

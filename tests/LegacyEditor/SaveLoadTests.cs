@@ -91,6 +91,20 @@ namespace Tests.LegacyEditor
             Assert.Equal(2, MakerAssets.Instance.GetCachedDesign(ShapeManager.Instance.GetDesign().globalUID, DateTime.MinValue).shapeList.Count);
         }
 
+        /// <summary>Quitting the app (the Player's quit line, as closing its window) writes the open design's unsaved edits to the device.</summary>
+        [Fact]
+        public void TheOpenDesignIsSavedWhenTheAppQuits()
+        {
+            EditorInputTests.CubeAndCylinder();
+            var file = MakerAssets.PATH_DESIGNS + ShapeManager.Instance.GetDesign().globalUID + ".psv";
+            Assert.False(File.Exists(file));
+
+            Application.Quit();
+            Assert.True(EngineLoop.RunUntil(() => Application.QuitRequested, 300), EditorScenes.Report());
+            Assert.True(File.Exists(file), EditorScenes.Report());
+            Assert.Equal(2, MakerAssets.Instance.GetCachedDesign(ShapeManager.Instance.GetDesign().globalUID, DateTime.MinValue).shapeList.Count);
+        }
+
         [Fact]
         public void TheHistoryIsSavedWithTheDesignAndUndoesAfterOpening()
         {
