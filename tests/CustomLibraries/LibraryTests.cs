@@ -166,18 +166,19 @@ namespace Tests.CustomLibraries
 
             localised.LocalisedKey = "Missing";
             Assert.Equal("Missing", label.text);
-            localised.LocalisedKey = "ButtonOk";
+            localised.LocalisedKey = "MaskedMakerInvalidQr";
 
+            // Right to left, the Latin word in it still reading left to right.
             LanguageManager.Instance.ChangeLanguage("ar-AE");
             Assert.True(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);
-            Assert.Equal("موافق", localised.arabicUnfixedText);
-            Assert.Equal(new string("موافق".Reverse().ToArray()), label.text);
+            Assert.Equal("رمز QR هذا ليس رمز تسجيل دخول.", localised.arabicUnfixedText);
+            Assert.Equal(".لوخد ليجست زمر سيل اذه QR زمر", label.text);
             Assert.Same(FontManager.instance.ArabicTMPFont, label.font);
 
             LanguageManager.Instance.ChangeLanguage("fr");
             Assert.Equal("ar-AE", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
             LanguageManager.Instance.ChangeLanguage("en-US");
-            Assert.Equal("OK", label.text);
+            Assert.Equal("That QR code is not a login code.", label.text);
             Assert.False(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);
         }
 
