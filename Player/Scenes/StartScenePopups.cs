@@ -69,6 +69,12 @@ namespace Player
                         Set(Add(prefab.transform.Find(text.ToLower() + "Text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", name.Replace("Popup", text));
                 // The pause popup's text, localised by its key.
                 if (name == "AppPausePopup") Set(Add(prefab.transform.Find("text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "AppPausePopupText");
+                // The trial form's send button: its background and its text, which the sending recolours and rewrites.
+                if (name == "TeacherAndSchoolInformationPopup")
+                {
+                    prefab.transform.Find("sendMessageButton").gameObject.AddComponent<Image>();
+                    MakeUI("Text", prefab.transform.Find("sendMessageButton")).AddComponent<TextMeshProUGUI>();
+                }
                 UIPopup.RegisterPopup(name, prefab);
             }
             foreach (var (name, labels, buttons) in GenericPopups)

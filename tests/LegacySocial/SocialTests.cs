@@ -143,6 +143,14 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click SocialManagers/NotificationsManager/inAppNotificationObject");
             var offer = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "TeacherTrialPopup");
             Assert.StartsWith("Are you a teacher?", offer.transform.Find("Message").GetComponent<TMPro.TextMeshProUGUI>().text);
+            // Its yes opens the teacher and school form; sent, the form's button says how it went (the trial service is not on this machine).
+            LegacyScenes.Line("click PopupCanvas/TeacherTrialPopup/yesButton");
+            const string form = "PopupCanvas/TeacherAndSchoolInformationPopup/";
+            LegacyScenes.Line("type " + form + "teacherName Alan T");
+            LegacyScenes.Line("type " + form + "schoolName Hilltop School");
+            LegacyScenes.Line("click " + form + "sendMessageButton");
+            var sent = Player.Commands.FindPath(form + "sendMessageButton/Text").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.True(EngineLoop.RunUntil(() => sent.text == "Fail to create trial, please try again", 600), sent.text);
         }
 
         [Fact]
