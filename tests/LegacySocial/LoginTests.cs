@@ -210,6 +210,23 @@ namespace Tests.LegacySocial
             return ((TMPro.TextMeshProUGUI)Player.SceneBuilder.Get(Custom.Tool.TooltipManager.Instance, "_tooltipText")).text;
         }
 
+        // J37: the settings page's language list switches the language; the version line still names no newer version, as the server gave none.
+        [Fact]
+        public void TheSettingsLanguageListSwitchesTheLanguageAndLeavesTheVersionLinePlain()
+        {
+            LegacyScenes.LoginOnline("ada", "ada-pw");
+            const string master = "Cameras/PopupsCamera/ProfileMasterPanel/";
+            LegacyScenes.Line("click Cameras/PopupsCamera/HomeMenu/TopBar/MeTab");
+            LegacyScenes.Line("click " + master + "ProfileButtons/ButtonSettings");
+            EngineLoop.RunFor(1f);
+            Assert.Equal("v1.0.0.0000", UserSettings.Instance.versionLabel.text);
+
+            LegacyScenes.Line("pick " + master + "SettingsSettings/LanguageList Spanish (Española)");
+            Assert.Equal("es", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+            Assert.Equal("Miembro verificado", UserSettings.Instance.memberStatusLabel.text);
+            Assert.Equal("v1.0.0.0000", UserSettings.Instance.versionLabel.text);
+        }
+
         // J37: the login screen's language selector switches the app's language; the login keeps it.
         [Fact]
         public void ArabicChosenOnTheLoginScreenStaysThroughTheLoginAndEnglishComesBackWhenChosen()

@@ -2640,7 +2640,7 @@ namespace CyneRa.Legacy
                 SocialManager.Instance.GetUserLevelTitle(lm.CurrentlyLoadedCulture.languageCode, HandleSocialEvents.Instance.gameObject);
             }
             UpdateMemberStatus();
-            UpdateVersionLabel();
+            UpdateAppVersionInfo(SocialManager.Instance.latestVersion);
         }
 
         public void SetProductKeyId(int productKeyId)
