@@ -423,6 +423,8 @@ namespace Player
             var buttonBase = Add(button, "CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelButtonBase");
             Set(buttonBase, "m_button", button.AddComponent<UnityEngine.UI.Button>());
             FillUI(parts, buttonBase, null);
+            // Its label is localised by the key of the action it shows (given when the wheel opens).
+            Set(Add(((Component)Get(buttonBase, "textMesh")).gameObject, "CyneRa.Common.LocalizedTextExtension"), "_isRuntimeAssignLocalisedKey", true);
             Set(core, "contextWheelButtonPrefab", button);
             ((System.Collections.IDictionary)Get(spawner, "_contextWheelPrefabDictionary"))["Planet"] = wheel;
 

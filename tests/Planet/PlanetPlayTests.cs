@@ -127,6 +127,9 @@ namespace Tests.Planet
             Assert.StartsWith("Chunk: ", expected.collider.name);
             var mark = (Transform)scene.Events.Single(e => e.Name == "PlanetCollab_AudioEvent_ContextWheelShow").Data;
             Assert.True(Vector3.Distance(expected.point, mark.position) < 0.01f);
+            // The wheel that opens there names its actions.
+            Assert.Equal(new[] { "Build", "Ping" }, Object.FindObjectsOfType<CyneRa.PlanetCollabScene.UI.ContextWheel.PlanetContextWheelButtonBase>()
+                .Where(b => b.gameObject.activeInHierarchy).Select(b => b.textMesh.text).OrderBy(t => t));
             Assert.True(scene.Board.TryGetData("PlanetCollab_AddLastMousePosition", out var last));
             Assert.Equal(mark.position, (Vector3)last);
             Assert.Single(scene.Events, e => e.Name == "PlanetCollab_OnToggleObject");
