@@ -478,10 +478,11 @@ namespace AppServer
                 ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
                 ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = "0", ["hasSeenUserChallenges"] = 1,
                 ["tutorialProgress"] = new JsonObject { ["total"] = "10", ["done"] = "0" }, ["latestVersion"] = "", ["tokens"] = u.tokens.ToString(),
+                // Level n holds the points from (n - 1) * 200 up to n * 200; points_required is the points the level spans.
                 ["level_info"] = new JsonObject
                 {
                     ["tokens"] = u.tokens.ToString(), ["level"] = u.level.ToString(), ["current_points"] = u.points.ToString(), ["level_end"] = (u.level * 200).ToString(),
-                    ["points_required"] = ((u.level - 1) * 200).ToString(), ["title"] = u.levelName, ["medals"] = "0",
+                    ["points_required"] = "200", ["title"] = u.levelName, ["medals"] = "0",
                 },
                 ["has_seen_level_up"] = "t", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
                 ["onboarding_step"] = null, ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",

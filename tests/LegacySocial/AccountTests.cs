@@ -26,6 +26,8 @@ namespace Tests.LegacySocial
             var settings = UserSettings.Instance;
             // The login reply filled the profile.
             Assert.Equal("I make rockets", settings.descriptionInput.value);
+            // Her points within her level (level 3: 400 to 600 points).
+            Assert.Equal("50/200", settings.profileSettingsPointsLabel.text);
 
             // The me tab's profile page: the description typed there is saved when the page closes.
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
