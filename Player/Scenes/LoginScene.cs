@@ -201,6 +201,8 @@ namespace Player
             TrySet(settings, "logoutButton", logout);
             TrySet(settings, "buttonLogout", logout.GetComponent<UIButton>());
             Button("DeleteAccountButton", page.transform, settings, "DeleteAccountButtonPopup");
+            // The change-password button stands in a row of its own, which the UAE regions hide.
+            TrySet(settings, "addChangePasswordButton", MakeUI("AddChangePasswordButton", MakeUI("ChangePasswordRow", page.transform).transform));
             Button("SaveLogButton", page.transform, settings, "ShowSaveLogPopup");
             ReportPanel(page.transform);
             var languages = MakeUI("LanguageList", page.transform).AddComponent(Find("CyneRa.Legacy.UIPopupListEx"));

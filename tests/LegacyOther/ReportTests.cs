@@ -107,5 +107,30 @@ namespace Tests.LegacyOther
             Player.Commands.Run("file");
             Directory.Delete(folder, true);
         }
+
+        /// <summary>
+        /// In the UAE regions the settings page, opened from the me tab, offers the report and hides the change-password row;
+        /// the settings' own object stays on (the next log-in's and the quit's coroutines run on it).
+        /// </summary>
+        [Fact]
+        public void TheUAESettingsPageOffersTheReportAndKeepsTheSettingsOn()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                SocialManager.Instance.activeRegion = EnuRegion.UAE;
+                Tests.LegacySocial.LegacyScenes.Line("click Cameras/PopupsCamera/HomeMenu/TopBar/MeTab");
+                Tests.LegacySocial.LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonSettings");
+                Assert.True(UserSettings.Instance.downloadReport.activeInHierarchy);
+                Assert.False(UserSettings.Instance.addChangePasswordButton.activeInHierarchy);
+                Assert.True(UserSettings.Instance.gameObject.activeInHierarchy);
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
+        }
     }
 }
