@@ -50,6 +50,27 @@ namespace Tests.LegacyOther
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
+        /// <summary>
+        /// A lesson after the design's replay starts clean: the try-again animation the replay's end starts on its page, hidden
+        /// at once, is reset with it (as Unity resets an animator whose object goes inactive), so it rewinds nothing in the lesson.
+        /// </summary>
+        [Fact]
+        public void ALessonAfterTheDesignsReplayStartsWithNoRewindLeftFromTheReplay()
+        {
+            SavedTwoCubes();
+            DesignManager.Instance.ShowSelectedGalleryItem();
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/replayButton");
+            Assert.True(EngineLoop.RunUntil(() => ReplayManager.Instance.HasLoadedAndInitialized, 300), EditorScenes.Report());
+            Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+            EngineLoop.RunFor(2f);
+
+            DesignManager.Instance.ShowSelectedGalleryItem();
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/LearnButton");
+            EngineLoop.RunFor(3f);
+            Assert.True(UnityEngine.Object.FindObjectOfType<ReplayerStartUIUnit>().anchorRoot.gameObject.activeInHierarchy, EditorScenes.Report());
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
         /// <summary>The learn page of the replayer's UI.</summary>
         static ReplayLearnUIUnit Learn() { return ReplayManager.Instance.ReplayerUIManager.GetLearnUI(); }
 

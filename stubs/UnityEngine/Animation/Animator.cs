@@ -40,6 +40,8 @@ namespace UnityEngine
                     animator.Advance(Time.deltaTime * animator.speed);
                     if (animator != null) animator.gameObject.SendMessage("OnAnimatorMove", SendMessageOptions.DontRequireReceiver);
                 }
+                // One disabled or on an object made inactive is reset, as Unity resets it: what it played does not go on when it is back.
+                else if (animator != null) animator.m_Clip = null;
         }
 
         AnimationClip m_Clip;
