@@ -168,6 +168,19 @@ namespace Player
                     foreach (var slider in template.GetComponentsInChildren<UnityEngine.UI.Slider>(true)) slider.maxValue = 100f;
                     // Its language list, in the order the settings count the languages (LanguageSelection).
                     template.Find("languageSelectorDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Arabic", "Chinese (Traditional)", "Chinese (Simplified)", "English (UK)", "English (US)", "Spanish", "Ukrainian" });
+                    // Each tab's widgets sit in its content, shown only while its tab is chosen (the general tab at first, the
+                    // others under their inactive overlays); the view shows the platform's control help itself; the player
+                    // list's row is a prefab.
+                    foreach (var (content, widgets) in new[] { ("generalTabContent", "playerNameSelector playerLevelSelector cameraSensitivitySlider graphicsSelector languageSelectorDropdown"),
+                        ("audioTabContent", "masterVolumeSlider backgroundVolumeSlider sfxVolumeSlider"), ("controlsTabContent", "pcControls mobileControls"),
+                        ("playerListTabContent", "playerListParent"), ("moreTabContent", "versionText planetNameText planetCodeText") })
+                    {
+                        foreach (var widget in widgets.Split(' ')) template.Find(widget).SetParent(template.Find(content), false);
+                        template.Find(content).gameObject.SetActive(content == "generalTabContent");
+                    }
+                    foreach (var hidden in new[] { "generalTabInactiveOverlay", "controlsTabContent/pcControls", "controlsTabContent/mobileControls" })
+                        template.Find(hidden).gameObject.SetActive(false);
+                    template.Find("playerSlotPrefab").SetParent(parts.Prefabs, false);
                 }
                 // The tour's arrows step to the next and the previous design.
                 if (name == "TourModeView")

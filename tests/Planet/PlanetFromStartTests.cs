@@ -189,14 +189,19 @@ namespace Tests.Planet
                 Lines($"click {Canvas}TourModeView/TourModeViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/settingsButton\nwait 2");
                 Assert.Equal(("PlanetGameState_Setting", "SettingsView"), (State, Views));
                 // The camera sensitivity slider (0 to 100): the camera takes a third of its share.
-                Lines($"type {Canvas}SettingsView/SettingsViewUI(Clone)/cameraSensitivitySlider 90\nwait 1");
+                Lines($"type {Canvas}SettingsView/SettingsViewUI(Clone)/generalTabContent/cameraSensitivitySlider 90\nwait 1");
                 ((Custom.PriorityEventService.DataBlackboard)Player.SceneBuilder.Get(P.CameraFsm, "_localDataBlackBoard")).TryGetData(CyneRa.PlanetCollabScene.CameraSystem.CameraFSMConstants.CameraFSM_Sensitivity, out var sensitivity);
                 Assert.InRange(((Vector2)sensitivity).x, 0.299f, 0.301f);
                 // The language list: the planet's setting (English UK unless chosen, taken from the language manager's list) switches
                 // to the language chosen.
                 Assert.Equal("en-GB", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
-                Lines($"pick {Canvas}SettingsView/SettingsViewUI(Clone)/languageSelectorDropdown English (US)\nwait 1");
+                Lines($"pick {Canvas}SettingsView/SettingsViewUI(Clone)/generalTabContent/languageSelectorDropdown English (US)\nwait 1");
                 Assert.Equal("en-US", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+                // Each tab shows its own content only; the "more" tab writes the version as it opens.
+                var settings = GameObject.Find(Canvas + "SettingsView/SettingsViewUI(Clone)").transform;
+                Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/moreTabButton\nwait 1");
+                Assert.Equal("moreTabContent", string.Join(",", new[] { "general", "audio", "controls", "playerList", "more" }.Select(t => settings.Find(t + "TabContent")).Where(c => c.gameObject.activeSelf).Select(c => c.name)));
+                Assert.Equal("Version 1.0.0", settings.Find("moreTabContent/versionText").GetComponent<TMPro.TMP_Text>().text);
                 Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/emoteButton\nwait 1\nclick {Canvas}EmoteView/EmoteViewUI(Clone)/emoteContentUI/Emote2\nwait 1");
                 Assert.Equal("EmoteView", Views);
                 Assert.Single(other.Calls(), c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_TryDisplayPlayerDialogEmote");
