@@ -132,6 +132,11 @@ namespace Player
                 box.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)characters, "DialogueBoxPressed"));
             }
 
+            // The daily challenge's countdown: its three labels in one widget, which the notice board moves for right-to-left languages.
+            var countdown = Make("DailyCountdown", hub.transform).AddComponent<UIWidget>();
+            foreach (var field in new[] { "dailyCounterHours", "dailyCounterMinutes", "dailyCounterSeconds" })
+                TrySet(iso, field, Make(field, countdown.transform).AddComponent<UILabel>());
+
             SceneReferences.Fill(iso);
 
             // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.

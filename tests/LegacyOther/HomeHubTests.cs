@@ -57,5 +57,27 @@ namespace Tests.LegacyOther
                 LegacyScenes.Cleanup();
             }
         }
+
+        /// <summary>The daily challenge's door: the hero walks in and the notice board names the day's challenge and counts down to midnight.</summary>
+        [Fact]
+        public void TheDailyDoorShowsTheNoticeBoard()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
+                var world = IsoWorld.Instance;
+                Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
+                GameObject.Find("Door_daily").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
+                Assert.True(EngineLoop.RunUntil(() => world.dailyScreenTitle.text == MakerAssets.Instance.GetDailyChallenge().title, 900), world.dailyScreenTitle.text);
+                Assert.True(EngineLoop.RunUntil(() => world.dailyCounterHours.text != "", 300));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+                LegacyScenes.Cleanup();
+            }
+        }
     }
 }
