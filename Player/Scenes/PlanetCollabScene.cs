@@ -168,6 +168,15 @@ namespace Player
                     foreach (var slider in template.GetComponentsInChildren<UnityEngine.UI.Slider>(true)) slider.maxValue = 100f;
                     // Its language list, in the order the settings count the languages (LanguageSelection).
                     template.Find("languageSelectorDropdown").GetComponent<TMPro.TMP_Dropdown>().AddOptions(new List<string> { "Arabic", "Chinese (Traditional)", "Chinese (Simplified)", "English (UK)", "English (US)", "Spanish", "Ukrainian" });
+                    // Its selectors step through language keys (off and on; the graphics levels from the lowest), which their
+                    // labels localise as they are chosen.
+                    foreach (var (selector, keys) in new[] { ("playerNameSelector", "Label_OFF Label_ON"), ("playerLevelSelector", "Label_OFF Label_ON"),
+                        ("graphicsSelector", "GraphicsOption_Potato GraphicsOption_Low GraphicsOption_Medium GraphicsOption_High GraphicsOption_Ultra") })
+                    {
+                        var chooser = template.Find(selector).GetComponent(Find("CyneRa.PlanetCollabScene.UI.PlanetCollab_SettingSelector"));
+                        ((List<string>)Get(chooser, "_displayList")).AddRange(keys.Split(' ').Select(k => "PlanetCollab_SettingView_" + k));
+                        Set(Add(((Component)Get(chooser, "_displayText")).gameObject, "CyneRa.Common.LocalizedTextExtension"), "_isRuntimeAssignLocalisedKey", true);
+                    }
                     // Each tab's widgets sit in its content, shown only while its tab is chosen (the general tab at first, the
                     // others under their inactive overlays); the view shows the platform's control help itself; the player
                     // list's row is a prefab.

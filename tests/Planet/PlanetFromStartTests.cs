@@ -197,8 +197,11 @@ namespace Tests.Planet
                 Assert.Equal("en-GB", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
                 Lines($"pick {Canvas}SettingsView/SettingsViewUI(Clone)/generalTabContent/languageSelectorDropdown English (US)\nwait 1");
                 Assert.Equal("en-US", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
-                // Each tab shows its own content only; the "more" tab writes the version as it opens.
+                // The graphics selector names the level it steps to.
                 var settings = GameObject.Find(Canvas + "SettingsView/SettingsViewUI(Clone)").transform;
+                Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/generalTabContent/graphicsSelector/leftNavButton\nwait 1");
+                Assert.Equal(new[] { "Potato", "Low", "Medium", "High", "Ultra" }[PlayerPrefs.GetInt("PlanetCollab_PlayerPref_QualityLevel")], settings.Find("generalTabContent/graphicsSelector/displayText").GetComponent<TMPro.TMP_Text>().text);
+                // Each tab shows its own content only; the "more" tab writes the version as it opens.
                 Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/moreTabButton\nwait 1");
                 Assert.Equal("moreTabContent", string.Join(",", new[] { "general", "audio", "controls", "playerList", "more" }.Select(t => settings.Find(t + "TabContent")).Where(c => c.gameObject.activeSelf).Select(c => c.name)));
                 Assert.Equal("Version 1.0.0", settings.Find("moreTabContent/versionText").GetComponent<TMPro.TMP_Text>().text);
