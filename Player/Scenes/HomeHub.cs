@@ -138,6 +138,10 @@ namespace Player
                 TrySet(iso, field, Make(field, countdown.transform).AddComponent<UILabel>());
 
             SceneReferences.Fill(iso);
+            // The notice board's button starts the daily challenge.
+            var daily = (GameObject)Get(iso, "dailyIconButton");
+            daily.AddComponent<BoxCollider>();
+            daily.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)iso, "StartDailyChallengePressed"));
 
             // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.
             Make("Gesture", root.transform).AddComponent<IT_Gesture>();

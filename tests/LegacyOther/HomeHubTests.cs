@@ -58,9 +58,9 @@ namespace Tests.LegacyOther
             }
         }
 
-        /// <summary>The daily challenge's door: the hero walks in and the notice board names the day's challenge and counts down to midnight.</summary>
+        /// <summary>The daily challenge's door: the hero walks in, the notice board names the day's challenge and counts down to midnight, and its button starts the challenge.</summary>
         [Fact]
-        public void TheDailyDoorShowsTheNoticeBoard()
+        public void TheDailyDoorShowsTheNoticeBoardWhoseButtonStartsTheChallenge()
         {
             var server = LegacyScenes.Serve();
             try
@@ -72,6 +72,9 @@ namespace Tests.LegacyOther
                 GameObject.Find("Door_daily").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
                 Assert.True(EngineLoop.RunUntil(() => world.dailyScreenTitle.text == MakerAssets.Instance.GetDailyChallenge().title, 900), world.dailyScreenTitle.text);
                 Assert.True(EngineLoop.RunUntil(() => world.dailyCounterHours.text != "", 300));
+                LegacyScenes.Line("click StartRoot/IsoWorld/dailyIconButton");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600));
+                Assert.False(world.isoWorldRoot.activeInHierarchy);
             }
             finally
             {
