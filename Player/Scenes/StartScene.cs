@@ -345,6 +345,12 @@ namespace Player
                     swatch.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard")) { name = name, color = colour };
                     swatch.AddComponent<BoxCollider>();
                     var paletteColor = Add(swatch, "CyneRa.Legacy.PaletteColor");
+                    // Its edit icon, shown while it is the current colour, dark on a light colour and light on a dark one.
+                    var editIcon = MakeUI("EditIcon", swatch.transform, false).AddComponent<UISprite>();
+                    TrySet(paletteColor, "selectedObjects", new[] { editIcon.gameObject });
+                    var threshold = Add(swatch, "CyneRa.Legacy.SetColourByThreshold");
+                    TrySet(threshold, "source", swatch.GetComponent<MeshRenderer>());
+                    TrySet(threshold, "target", editIcon);
                     SceneReferences.Fill(paletteColor, 0);
                     var click = new EventDelegate((MonoBehaviour)designs, "ChangeColour");
                     click.parameters[0].value = paletteColor;
@@ -358,6 +364,32 @@ namespace Player
                 TrySet(references, "paletteButtons", swatches);
                 TrySet(references, "currentColor", swatches[0].transform);
                 TrySet(references, "paletteSelectHighlight", highlights);
+                // The custom colour picker, the main one (by its tag): a press or drag on its colour map (a plain generated one: hue
+                // across, value up) picks the colour there for the selection and the current swatch; Return in its hex field sets
+                // the colour typed.
+                var pickerObject = MakeUI("colorPicker", root.transform);
+                pickerObject.tag = "ColorPicker";
+                pickerObject.AddComponent<BoxCollider>().size = new Vector3(256, 256, 1);
+                var map = new Texture2D(64, 64) { name = "ColorSelector" };
+                for (int y = 0; y < map.height; y++)
+                    for (int x = 0; x < map.width; x++) map.SetPixel(x, y, Color.HSVToRGB(x / (float)map.width, 1f, y / (map.height - 1f)));
+                map.Apply();
+                var mapTexture = pickerObject.AddComponent<UITexture>();
+                mapTexture.mainTexture = map;
+                var picker = Add(pickerObject, "CyneRa.Legacy.ColorPicker");
+                TrySet(picker, "uiTex", mapTexture);
+                TrySet(picker, "mainPicker", picker);
+                var hex = MakeInput("HexInput", pickerObject.transform, null, null, null);
+                var setCode = new EventDelegate((MonoBehaviour)picker, "SetColorCode");
+                setCode.parameters[0].obj = hex;
+                setCode.parameters[0].field = "value";
+                hex.onSubmit.Add(setCode);
+                TrySet(picker, "hexInput", hex);
+                TrySet(references, "colorPicker", picker);
+                // The sphere beside it that shows the colour chosen.
+                var sphere = Make("ColourSphere", pickerObject.transform).AddComponent<MeshRenderer>();
+                sphere.material = new Material(Shader.Find("Standard"));
+                TrySet(designs, "sphereRenderer", sphere);
             }
 
             EditorFinish.Build(references, designs);

@@ -80,6 +80,44 @@ namespace Tests.LegacyEditor
             Assert.Equal(0.5f, view.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime).x, 2);
         }
 
+        /// <summary>
+        /// ada's design from the server (D-2), opened from the gallery with no history: a tap selects its shape, a press on the colour
+        /// picker's map colours it, Return in the picker's hex field sets the colour typed (an empty field changes nothing), undo
+        /// takes it back.
+        /// </summary>
+        [Fact]
+        public void TheColourPickerAndItsHexFieldColourAShapeOfADesignWithNoHistory()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Tests.LegacySocial.LegacyScenes.OpenFromGallery("D-2");
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
+                ViewShape shape = null;
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && (shape = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.FirstOrDefault()?.GetComponent<ViewShape>()) != null, 900));
+                EngineLoop.Frames(10);
+                Assert.Empty(ShapeManager.Instance.shapeCanvas.undoStates);
+                var before = shape.GetColour();
+                EditorInputTests.Tap(EditorInputTests.ScreenOf(shape.gameObject));
+                Assert.Equal(new[] { shape.gameObject }, ShapeManager.Instance.selectedShapes);
+
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/colorPicker");
+                Assert.NotEqual(before, shape.GetColour());
+                Assert.True(Vector4.Distance(ReferenceManagerStart.Instance.colorPicker.activeColor, shape.GetColour()) < 0.01f);
+                Tests.LegacySocial.LegacyScenes.Line("type StartRoot/colorPicker/HexInput #00FF00");
+                Tests.LegacySocial.LegacyScenes.Line("type StartRoot/colorPicker/HexInput");
+                Assert.Equal(Color.green, shape.GetColour());
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/uiBarsEditorScreenCamera/undoButton");
+                Assert.Equal(before, shape.GetColour());
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
+        }
+
         [Fact]
         public void HiddenShapesShowAgainAndLockedShapesStayLocked()
         {

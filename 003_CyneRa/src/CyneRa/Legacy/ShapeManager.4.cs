@@ -828,9 +828,8 @@ namespace CyneRa.Legacy
 
 			// With ignoreColourChange set, a new state is skipped when the last undo state is a
 			// colour change on the same set of shape IDs, so repeated colour edits collapse into
-			// one undo step. This reads the last state without a count check, so undoStates must
-			// not be empty on that path.
-			if(!ignoreColourChange || shapeCanvas.undoStates[shapeCanvas.undoStates.Count - 1].actionType != UndoRedoType.ColourChanged ||
+			// one undo step. An empty history (a design opened with none) takes the new state.
+			if(!ignoreColourChange || shapeCanvas.undoStates.Count == 0 || shapeCanvas.undoStates[shapeCanvas.undoStates.Count - 1].actionType != UndoRedoType.ColourChanged ||
 				!IdListsMatch(relatedShapeIDs, shapeCanvas.undoStates[shapeCanvas.undoStates.Count - 1].relatedShapeIDList))
             {
 				shapeCanvas.undoStates.Add(undoState);
