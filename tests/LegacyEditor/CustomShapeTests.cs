@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CyneRa.Legacy;
@@ -61,8 +62,34 @@ namespace Tests.LegacyEditor
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
+        /// <summary>
+        /// A straight stroke makes a flat shape: the capture's next button keeps it in the drawer and closes, and the canvas,
+        /// which deletes a shape of no size as it is selected, is left without it.
+        /// </summary>
+        [Fact]
+        public void AStraightStrokeIsCapturedWithNoShapeLeftOnTheCanvas()
+        {
+            Draw(Enumerable.Range(0, 15).Select(i => new Vector3(i * 20 - 140, 0)));
+            EngineLoop.Frames(10);
+            Assert.True(ShapeCapture.Instance.rootPanel.activeSelf, EditorScenes.Report());
+
+            Player.Commands.Run("click SocialManagers/ShapeCapture/rootPanel/NextButton");
+            EngineLoop.Frames(30);
+            Assert.False(ShapeCapture.Instance.rootPanel.activeSelf, EditorScenes.Report());
+            Assert.Empty(ShapeManager.Instance.shapeCanvas.ShapesInCanvas);
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
         /// <summary>A stroke round a circle on the screen with the drawer's draw button on: press, drag round to just short of the start (or onto it), release.</summary>
         static void DrawCircle(bool closed = false)
+        {
+            var points = Enumerable.Range(0, 24).Select(i => new Vector3(Mathf.Cos(i * Mathf.PI / 12f), Mathf.Sin(i * Mathf.PI / 12f)) * 100f).ToList();
+            if (closed) points.Add(points[0]);
+            Draw(points);
+        }
+
+        /// <summary>A stroke through the given points (from the screen's centre) with the drawer's draw button on: press, drag, release.</summary>
+        static void Draw(IEnumerable<Vector3> points)
         {
             EditorScenes.SignInAndStartShaper();
             Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
@@ -70,19 +97,16 @@ namespace Tests.LegacyEditor
             Assert.True(ShapeEditor.Instance.drawShape);
 
             var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
-            Input.SetMousePosition(centre + new Vector3(100, 0));
-            EngineLoop.Frame();
-            Input.SetMouseButton(0, true);
-            EngineLoop.Frames(2);
-            for (int i = 1; i < 24; i++)
+            bool first = true;
+            foreach (var point in points)
             {
-                var angle = i * Mathf.PI * 2f / 24f;
-                Input.SetMousePosition(centre + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * 100f);
-                EngineLoop.Frames(2);
-            }
-            if (closed)
-            {
-                Input.SetMousePosition(centre + new Vector3(100, 0));
+                Input.SetMousePosition(centre + point);
+                if (first)
+                {
+                    EngineLoop.Frame();
+                    Input.SetMouseButton(0, true);
+                    first = false;
+                }
                 EngineLoop.Frames(2);
             }
             Input.SetMouseButton(0, false);

@@ -364,10 +364,11 @@ namespace CyneRa.Legacy
 						vector2 = new Vector2(vector2.x / vector2.y, 1f);
 					}
 					vector2 *= ShapeManager.Instance.globalShapeScalingFactor;
-					ViewShape component2 = ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>();
-					// This check keeps a flat or zero-sized shape from dividing by zero.
+					// This check keeps a flat or zero-sized shape from dividing by zero; such a shape (a straight
+					// stroke) is no longer selected either, as selecting it deletes it for its zero size.
 					if (vector2.x != 0f && vector2.y != 0f && shapeBounds.size.x != 0f && shapeBounds.size.y != 0f)
 					{
+						ViewShape component2 = ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>();
 						Vector3 scaling = new Vector3(shapeBounds.size.x / vector2.x, shapeBounds.size.y / vector2.y, 1f);
 						component2.Move(shapeBounds.center, ShapeManager.Instance.CurrentTime);
 						component2.Scale(shapeBounds.center, scaling, true, ShapeManager.Instance.CurrentTime);
