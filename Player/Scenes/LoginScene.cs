@@ -174,7 +174,7 @@ namespace Player
             TrySet(settings, "profileMasterPanel", master);
             var selectable = Find("CyneRa.Legacy.UIButtonSelectable");
             var pages = MakeUI("ProfileButtons", master.transform);
-            foreach (var (field, method) in new[] { ("buttonProfile", "OnShowProfileSettingsClicked"), ("buttonSettings", "OnShowSettingsClicked") })
+            foreach (var (field, method) in new[] { ("buttonProfile", "OnShowProfileSettingsClicked"), ("buttonSettings", "OnShowSettingsClicked"), ("buttonMessages", "OnShowMessagesClicked") })
             {
                 var button = Button(char.ToUpper(field[0]) + field.Substring(1), pages.transform, settings, method, true, selectable);
                 MakeUI("Label", button.transform).AddComponent<UILabel>();
@@ -733,8 +733,54 @@ namespace Player
             {
                 var screen = MakeUI("MessagesScreen", popupsCamera.transform, false);
                 var groups = Scroller(screen.transform, "MessageScroller", messagesType);
-                TrySet(groups, "selectedMessageScroll", Scroller(screen.transform, "SelectedMessageScroller", selectedMessagesType));
+                var chosen = Scroller(screen.transform, "SelectedMessageScroller", selectedMessagesType);
+                TrySet(groups, "selectedMessageScroll", chosen);
                 TrySet(notifications, "messageScroller", groups);
+                // Their rows: a group's row selects it (its messages fill the other list).
+                for (int i = 0; i < 6; i++)
+                {
+                    var row = Button("Row" + i, ((Component)Get(groups, "wrapContent")).transform, null, null);
+                    var display = Add(row, "CyneRa.Legacy.NotificationDisplay");
+                    row.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)display, "Select"));
+                    SceneReferences.Fill(display, 0);
+                    // A message's row: its like and dislike hearts show their state in their sprite's name (outline or solid).
+                    var message = Add(MakeUI("Row" + i, ((Component)Get(chosen, "wrapContent")).transform), "CyneRa.Legacy.SelectedNotificationDisplay");
+                    SceneReferences.Fill(message, 0);
+                    foreach (var heart in new[] { "likeSprite", "dislikeSprite" }) ((UISprite)Get(message, heart)).spriteName = heart + "Outline";
+                }
+                // The message groups as the server numbers them (the code's names for them, GetGroupFromName, and a replies group,
+                // which the filter leaves out), with the code's icons in its order (GetIconNameForGroup) on placeholder colours.
+                var metaType = Find("CyneRa.Legacy.NotificationGroupMetaInfo");
+                var groupNames = new[] { "CyneRa", "Teacher", "News", "Likes", "Comments", "Mentions", "Invites", "Sales", "Followers", "Replies" };
+                var groupIcons = new[] { "edit", "school", "heart", "chat", "heart", "mention", "invite", "dollar" };
+                var metas = Array.CreateInstance(metaType, groupNames.Length);
+                for (int i = 0; i < groupNames.Length; i++)
+                {
+                    var meta = Activator.CreateInstance(metaType);
+                    Set(meta, "name", groupNames[i]); Set(meta, "iconName", "notification_" + (i < groupIcons.Length ? groupIcons[i] : "heart"));
+                    Set(meta, "iconSize", new Vector2(64, 64)); Set(meta, "backgroundColour", Color.white);
+                    metas.SetValue(meta, i);
+                }
+                TrySet(notifications, "notificationGroupMetaInfos", metas);
+                // The screen is the profile's messages page; the profile's filter button picks a group (the popup's buttons are made from the groups).
+                if (settings != null)
+                {
+                    TrySet(settings, "messagesPanel", screen);
+                    var filter = MakeUI("MessagesFilterButton", ((GameObject)Get(settings, "profileMasterPanel")).transform);
+                    filter.AddComponent<BoxCollider>();
+                    var popup = Add(filter, "CyneRa.Legacy.ButtonPopup");
+                    TrySet(popup, "isMessagesPopup", true);
+                    TrySet(popup, "popupPanel", MakeUI("FilterPanel", screen.transform, false));
+                    TrySet(popup, "buttonGrid", MakeUI("FilterGrid", screen.transform));
+                    var choice = Button("FilterChoice", prefabs.transform, null, null);
+                    foreach (var part in new[] { "icon", "inner" }) MakeUI(part, choice.transform).AddComponent<UISprite>();
+                    MakeUI("label", choice.transform).AddComponent<UILabel>();
+                    TrySet(popup, "popupButtonPrefab", choice);
+                    TrySet(popup, "selectedSprite", MakeUI("SelectedIcon", filter.transform).AddComponent<UISprite>());
+                    TrySet(popup, "selectedBackground", MakeUI("SelectedBackground", filter.transform).AddComponent<UISprite>());
+                    TrySet(popup, "selectedLabel", MakeUI("SelectedLabel", filter.transform).AddComponent<UILabel>());
+                    TrySet(settings, "buttonMessagesPopup", popup);
+                }
             }
 
             // The games the game maker offers: the maze, then the game kit.

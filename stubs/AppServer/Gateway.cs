@@ -533,21 +533,25 @@ namespace AppServer
             }).ToArray());
         }
 
-        /// <summary>GetGroupNotifications: the user's notifications grouped by kind and design (or follower), newest first, paged.</summary>
+        /// <summary>GetGroupNotifications: the user's notifications (of the message group asked for, or all: -1) grouped by kind and design (or follower), newest first, paged.</summary>
         JsonObject NotificationGroups(Request r, User user)
         {
             var reply = new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["groupNum"] = r["groupNum"] };
-            var groups = Store.notifications.Where(n => n.user == user?.id).GroupBy(n => (n.type, n.design)).OrderByDescending(g => g.Max(n => n.created))
+            int groupNum = r.Int("groupNum");
+            var groups = Store.notifications.Where(n => n.user == user?.id && (groupNum < 0 || GroupOf(n.type) == groupNum)).GroupBy(n => (n.type, n.design)).OrderByDescending(g => g.Max(n => n.created))
                 .Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).ToList();
             if (groups.Count > 0)
                 reply["groupNotifications"] = new JsonArray(groups.Select(g => (JsonNode)new JsonObject
                 {
-                    ["id"] = g.First().id.ToString(), ["type_of"] = g.Key.type, ["group_num"] = r["groupNum"], ["target_id"] = g.Key.design == "" ? user.id.ToString() : g.Key.design,
+                    ["id"] = g.First().id.ToString(), ["type_of"] = g.Key.type, ["group_num"] = GroupOf(g.Key.type).ToString(), ["target_id"] = g.Key.design == "" ? user.id.ToString() : g.Key.design,
                     ["param1"] = Store.Account(g.Last().from)?.name ?? "", ["param2"] = Store.Design(g.Key.design)?.title ?? "", ["count"] = g.Count().ToString(), ["value"] = "0",
                     ["points"] = null, ["tokens"] = null, ["read"] = g.All(n => n.read) ? "t" : "f", ["updated_at"] = g.Max(n => n.created),
                 }).ToArray());
             return reply;
         }
+
+        /// <summary>The message group a kind of notification is listed under, as the app numbers them (CyneRa, Teacher, News, Likes, Comments, ... Followers).</summary>
+        static int GroupOf(string type) => type switch { "design_like" => 3, "design_comment" => 4, "new_follower" => 8, "super_pause" => 1, _ => 0 };
 
         /// <summary>GetSelectedGroupNotificationInfo: each notification of one group (who liked, commented or followed), which are read from then on.</summary>
         JsonObject NotificationGroup(Request r, User user)

@@ -171,5 +171,28 @@ namespace Tests.LegacySocial
             Assert.Contains(kept, n => n.id == 81 && n.type == "design_like" && n.target_uid == "D-2");
             Assert.DoesNotContain(kept, n => n.id == 82);
         }
+
+        [Fact]
+        public void TheProfilesMessagesButtonListsTheGroupsAndARowOpensItsMessages()
+        {
+            // ada liked alan's design, then followed him (newer than the makers' message the seed holds for him).
+            lock (_server.Store)
+            {
+                _server.Store.notifications.Add(new AppServer.Notification { id = 83, user = 502, from = 501, type = "design_like", text = "ada liked your design", design = "D-1", created = "2024-03-11 09:00:00" });
+                _server.Store.notifications.Add(new AppServer.Notification { id = 84, user = 502, from = 501, type = "new_follower", text = "ada follows you", created = "2024-03-12 09:00:00" });
+            }
+            LegacyScenes.LoginOnline("alan", "alan-pw");
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonMessages");
+            var rows = NotificationsManager.Instance.messageScroller.wrapContent.GetComponentsInChildren<NotificationDisplay>(true);
+            Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
+            // Newest first, each with its group's icon (the code's order: the follow's group has none of its own).
+            Assert.Equal(("ada follows you", "notification_heart"), (rows[0].textLabel.text, rows[0].iconSprite.spriteName));
+            Assert.Equal(("ada liked Tower", "notification_chat"), (rows[1].textLabel.text, rows[1].iconSprite.spriteName));
+
+            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row1");
+            var message = NotificationsManager.Instance.messageScroller.selectedMessageScroll.wrapContent.GetComponentInChildren<SelectedNotificationDisplay>(true);
+            Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.StartsWith("ada liked Tower"), 600), message.textLabel.text);
+        }
     }
 }
