@@ -204,6 +204,14 @@ namespace Player
                 else Console.WriteLine("[Player] a slider takes a number: " + path);
                 return;
             }
+            // An NGUI slider: its value set (0 to 1), which runs its onChange with UIProgressBar.current set to it.
+            var nguiSlider = go == null ? null : go.GetComponent<UISlider>();
+            if (nguiSlider != null)
+            {
+                if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)) nguiSlider.value = value;
+                else Console.WriteLine("[Player] a slider takes a number: " + path);
+                return;
+            }
             var field = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetProperty("text") != null && c.GetType().GetMethod("ActivateInputField") != null);
             if (field == null) { Console.WriteLine("[Player] no input field at " + path); return; }
             var type = field.GetType();

@@ -386,6 +386,15 @@ namespace Player
                 hex.onSubmit.Add(setCode);
                 TrySet(picker, "hexInput", hex);
                 TrySet(references, "colorPicker", picker);
+                // Its material sliders (NGUI's): moving one sets the metallic, smoothness or normal strength of the current colour
+                // and the selected shapes; they start at the current colour's.
+                foreach (var (name, method, value) in new[] { ("sliderMetallic", "OnMetallicChange", "metallic"), ("sliderSmoothness", "OnSmoothnessChange", "smoothness"), ("sliderNormalStrength", "OnNormalStrengthChange", "normalStrength") })
+                {
+                    var slider = MakeUI(name, pickerObject.transform).AddComponent<UISlider>();
+                    slider.Set((float)Get(swatches[0], value), false);
+                    slider.onChange.Add(new EventDelegate((MonoBehaviour)picker, method));
+                    TrySet(references, name, slider);
+                }
                 // The sphere beside it that shows the colour chosen.
                 var sphere = Make("ColourSphere", pickerObject.transform).AddComponent<MeshRenderer>();
                 sphere.material = new Material(Shader.Find("Standard"));

@@ -118,6 +118,41 @@ namespace Tests.LegacyEditor
             }
         }
 
+        /// <summary>
+        /// From the Player's start: the colour picker's metallic and smoothness sliders set the selected one of two shapes (a slider
+        /// given no number changes nothing), one undo takes the moves back, and a move after it stays on that shape once the design
+        /// is saved and opened again in a new session.
+        /// </summary>
+        [Fact]
+        public void TheMaterialSlidersSetTheSelectedShapeAndItsSavedDesignKeepsThem()
+        {
+            var cylinder = EditorInputTests.CubeAndCylinder();
+            var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single(s => s != cylinder.gameObject).GetComponent<ViewShape>();
+            var before = cube.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime);
+            foreach (var line in new[] { "sliderMetallic 0.9", "sliderSmoothness 0.2", "sliderSmoothness" })
+                Player.Commands.Run("type StartRoot/colorPicker/" + line);
+            Assert.Equal(new Vector3(0.9f, 0.2f, before.z), cylinder.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime));
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
+            EngineLoop.Frames(5);
+            Assert.Equal(before, cylinder.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime));
+            Player.Commands.Run("type StartRoot/colorPicker/sliderMetallic 0.6");
+            var design = ShapeManager.Instance.GetDesign();
+            Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+
+            EditorScenes.SignIn(Application.persistentDataPath);
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
+            EngineLoop.RunFor(2f);
+            Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            EngineLoop.RunFor(1f);
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 600), EditorScenes.Report());
+            Assert.Equal(design.globalUID, ShapeManager.Instance.GetDesign().globalUID);
+            var opened = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToDictionary(s => s.dataModelMesh.meshName, s => s.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime));
+            Assert.Equal(new Vector3(0.6f, before.y, before.z), opened["Cylinder"]);
+            Assert.Equal(before, opened["Cube"]);
+        }
+
         [Fact]
         public void HiddenShapesShowAgainAndLockedShapesStayLocked()
         {
