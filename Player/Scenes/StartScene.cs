@@ -369,7 +369,7 @@ namespace Player
                 // the colour typed.
                 var pickerObject = MakeUI("colorPicker", root.transform);
                 pickerObject.tag = "ColorPicker";
-                pickerObject.AddComponent<BoxCollider>().size = new Vector3(256, 256, 1);
+                pickerObject.AddComponent<BoxCollider>();
                 var map = new Texture2D(64, 64) { name = "ColorSelector" };
                 for (int y = 0; y < map.height; y++)
                     for (int x = 0; x < map.width; x++) map.SetPixel(x, y, Color.HSVToRGB(x / (float)map.width, 1f, y / (map.height - 1f)));
