@@ -109,6 +109,7 @@ namespace AppServer
             try
             {
                 context.Response.StatusCode = status;
+                context.Response.KeepAlive = false; // HttpListener resets a kept connection after 15 s idle, which a client's pool may still reuse
                 context.Response.ContentType = type;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
