@@ -73,6 +73,20 @@ namespace Tests.LegacyEditor
             EngineLoop.RunFor(2f);
         }
 
+        /// <summary>Signs in again on the same device and opens the first of My Designs in the editor, as a user reopens a saved design.</summary>
+        public static void ReopenFirstDesign(int shapes)
+        {
+            SignIn(Application.persistentDataPath);
+            // The errors the start logs are not the reopened design's.
+            Errors.Clear();
+            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
+            EngineLoop.RunFor(2f);
+            Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            EngineLoop.RunFor(1f);
+            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == shapes, 600), Report());
+        }
+
         /// <summary>A new design of the given kind, opened as the home screen's "new design" button opens it.</summary>
         public static DesignInfo NewDesign(EnuDesignType type = EnuDesignType.Shaper)
         {

@@ -140,13 +140,7 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("click Cameras/PopupsCamera/backButton");
             Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
 
-            EditorScenes.SignIn(Application.persistentDataPath);
-            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
-            EngineLoop.RunFor(2f);
-            Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
-            EngineLoop.RunFor(1f);
-            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
-            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 600), EditorScenes.Report());
+            EditorScenes.ReopenFirstDesign(2);
             Assert.Equal(design.globalUID, ShapeManager.Instance.GetDesign().globalUID);
             var opened = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToDictionary(s => s.dataModelMesh.meshName, s => s.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime));
             Assert.Equal(new Vector3(0.6f, before.y, before.z), opened["Cylinder"]);

@@ -85,14 +85,7 @@ namespace Tests.LegacyOther
             Assert.InRange(saved.SampleCount / (float)saved.Frequency, 1.9f, 2.2f);
 
             // The recording is loaded for school users only (AnnotationsManager.GetAudioClip), a licence this user has not.
-            EditorScenes.SignIn(Application.persistentDataPath);
-            EditorScenes.Errors.Clear();
-            Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
-            EngineLoop.RunFor(2f);
-            Player.Commands.Run("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/GalleryItem0");
-            EngineLoop.RunFor(1f);
-            Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
-            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == 2, 600), EditorScenes.Report());
+            EditorScenes.ReopenFirstDesign(2);
             EngineLoop.Frames(10);
             var bubble = AnnotationsManager.Instance.GetCurrentAnnotationViewShapes().Single().noteShape.uIWorldNote;
             Assert.True(System.IO.File.Exists(file));
