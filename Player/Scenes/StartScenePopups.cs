@@ -67,6 +67,12 @@ namespace Player
                 if (name == "CompetitionReminderPopup" || name == "CompetitionThankYouPopup")
                     foreach (var text in new[] { "Title", "Body" })
                         Set(Add(prefab.transform.Find(text.ToLower() + "Text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", name.Replace("Popup", text));
+                // The review's back and edit buttons close it (the popup's Doozy buttons).
+                if (name == "AIDesignReviewPopup")
+                {
+                    ((UIPopup)popup).HideOnClickAnyButton = true;
+                    foreach (var button in new[] { "backButton", "editButton" }) ((UIPopup)popup).Data.Buttons.Add(prefab.transform.Find(button).gameObject.AddComponent<Doozy.Engine.UI.UIButton>());
+                }
                 // The pause popup's text, localised by its key.
                 if (name == "AppPausePopup") Set(Add(prefab.transform.Find("text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "AppPausePopupText");
                 // The trial form's send button: its background and its text, which the sending recolours and rewrites.

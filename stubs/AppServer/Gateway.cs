@@ -223,8 +223,11 @@ namespace AppServer
                         var held = r["existing_ids"].Split(',', StringSplitOptions.RemoveEmptyEntries);
                         var found = Store.comments.Where(c => c.design == r["DesignUID"] && !held.Contains(c.id.ToString())).Take(r.Int("Limit") > 0 ? r.Int("Limit") : 50).ToList();
                         // No (more) comments: result 0, as the planet's comment readers expect (a result of 1 carries "comments").
-                        if (found.Count == 0 && Store.Design(r["DesignUID"]) != null) return new JsonObject { ["result"] = 0, ["DesignUID"] = r["DesignUID"] };
-                        return Comments(r["DesignUID"], user, found);
+                        var design = Store.Design(r["DesignUID"]);
+                        var reply = found.Count == 0 && design != null ? new JsonObject { ["result"] = 0, ["DesignUID"] = r["DesignUID"] } : Comments(r["DesignUID"], user, found);
+                        // The design's AI review goes with its comments, either way.
+                        if (design != null && design.review != "") reply["DesignReview"] = new JsonArray(new JsonObject { ["body"] = design.review, ["created_at"] = design.reviewed });
+                        return reply;
                     }
                 case "AddComment":
                     {

@@ -51,6 +51,8 @@ namespace AppServer
         /// <summary>The challenge the design was made for (none: 0), its kind and title.</summary>
         public int challengeId, challengeType;
         public string challengeTitle = "";
+        /// <summary>The design's AI review (none: "") and when it was made, sent with its comments.</summary>
+        public string review = "", reviewed = "";
         /// <summary>The products the generator made of it since its last save (type of "stl", "glb", "obj": the file as uploaded, base64).</summary>
         public Dictionary<string, string> products = new Dictionary<string, string>();
         /// <summary>When the generator last took it from the queue of a product type (until its last save).</summary>

@@ -158,32 +158,40 @@ namespace Tests.CyneRaScenes
             }
         }
 
-        // J79: the AI review of the selected design arrives (its event), the review button shows, and its click opens the
-        // review popup with the review's date, text and the design's snapshot; "back" frees the screen.
+        // J79: alan opens his "Moon rocket" from My Designs; the reply to its comments brings the design's AI review (the stand-in's
+        // seed), the review button shows, and its click opens the review popup with the review's time (to the second), its text and
+        // the design's snapshot; "back" frees the screen.
         [Fact]
-        public void AnAIReviewShowsItsButtonWhoseClickOpensTheReviewWithTheDesignsSnapshot()
+        public void AnAIReviewOfTheMakersDesignShowsItsButtonWhoseClickOpensTheReview()
         {
-            Tests.Planet.PlanetSceneFixture.BootToHome();
-            var snapshot = new Texture2D(4, 4);
-            DesignManager.Instance.selectedDesign = new DesignInfo { globalUID = "D-1", title = "Tower", snapshotTexture = snapshot };
-            // The selected design's screen holds the review button, hidden until a review arrives.
-            DesignManager.Instance.selectedGalleryItemRoot.SetActive(true);
-            var button = DesignManager.Instance.selectedGalleryItemRoot.transform.Find("AIReviewButton/Button").gameObject;
-            Assert.False(button.activeSelf);
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                Tests.LegacySocial.LegacyScenes.LoginOnline("alan", "alan-pw");
+                Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
+                BrowserItemClick cell = null;
+                Assert.True(EngineLoop.RunUntil(() => (cell = Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == "D-3" && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
+                Player.Commands.Click("StartRoot/Gallery/GalleryGrid/GalleryWrapContent/" + cell.name);
+                var button = DesignManager.Instance.selectedGalleryItemRoot.transform.Find("AIReviewButton/Button").gameObject;
+                Assert.True(EngineLoop.RunUntil(() => button.activeSelf, 600));
 
-            CyneRa.Utilities.ME_EventService.TriggerEvent("ME_TriggerAIREviewButton", new CustomEventData { GenericData = ("Strong base, add a roof.", "2024-03-02 10:00") });
-            Assert.True(button.activeSelf);
-            Player.Commands.Click("StartRoot/Gallery/SelectedGalleryItem/AIReviewButton/Button");
-            EngineLoop.Frames(2);
-
-            var popup = UIPopup.LastShownPopup;
-            Assert.IsType<AIDesignReviewPopup>(popup);
-            Assert.Equal("2024-03-02 10:00", Text(popup, "dateText"));
-            Assert.Equal("Strong base, add a roof.", Text(popup, "bodyText"));
-            Assert.Same(snapshot, popup.transform.Find("snapshotImage").GetComponent<RawImage>().texture);
-            Assert.True(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
-            Press(popup, "backButton");
-            Assert.False(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
+                Player.Commands.Click("StartRoot/Gallery/SelectedGalleryItem/AIReviewButton/Button");
+                EngineLoop.Frames(2);
+                var popup = UIPopup.LastShownPopup;
+                Assert.IsType<AIDesignReviewPopup>(popup);
+                Assert.Equal("2024-03-06 10:05:00", Text(popup, "dateText"));
+                Assert.StartsWith("A clear rocket shape.", Text(popup, "bodyText"));
+                Assert.Same(DesignManager.Instance.selectedDesign.snapshotTexture, popup.transform.Find("snapshotImage").GetComponent<RawImage>().texture);
+                Assert.True(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
+                Press(popup, "backButton");
+                Assert.False(UIPopup.AnyPopupVisible);
+                Assert.False(ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
         }
 
         // J79: after a competition entry the reminder shows how long the competition still runs (days, hours, minutes to
