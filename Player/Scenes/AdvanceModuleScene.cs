@@ -481,9 +481,14 @@ namespace Player
                     var wheelComponent = Add(wheel, "Sketch.UI.ContextWheel.Sketch" + kind + "ContextWheel");
                     var wheelRoot = MakeUI("Root", wheel.transform);
                     Set(wheelComponent, "m_RectTransform", wheel.GetComponent<RectTransform>());
-                    Set(wheelComponent, "rootCanvasGroup", wheelRoot.AddComponent<CanvasGroup>());
+                    // It fades in from nothing on showing and out again on hiding (then it is gone).
+                    var group = wheelRoot.AddComponent<CanvasGroup>();
+                    group.alpha = 0f;
+                    Set(wheelComponent, "rootCanvasGroup", group);
                     var fade = Add(wheelRoot, "Custom.Tool.FadeMoveTweener");
                     Set(fade, "tweenTarget", wheelRoot);
+                    Set(fade, "tweenerType", global::Custom.Tool.TweenerType.Fade);
+                    Set(fade, "endFadeValue", 1f);
                     Set(wheelComponent, "rootFadeTweener", fade);
                     Set(wheelComponent, "contextWheelButtonPrefab", wheelButton);
                     Dictionary(spawner, "_contextWheelPrefabDictionary")[kind] = wheel;

@@ -61,6 +61,8 @@ namespace Tests.Sketch
             Assert.True(wheel != null && EngineLoop.RunUntil(() => wheel.HasInitialized, 120), SketchHarness.Dump());
             SketchHarness.ClickUI(SketchHarness.Field<UnityEngine.UI.Button>(wheel.SpawnedContextButtons[0], "m_button").gameObject);
             Assert.Equal(SketchStateType.AddNodeConstraint, DrawingManager.CurrentSketchState);
+            // Its action done, the wheel fades out and is gone.
+            Assert.True(EngineLoop.RunUntil(() => wheel == null, 120), SketchHarness.Dump());
 
             // The other corner, then a click where the dimension is to stand.
             SketchHarness.Click(new Vector3(2, 0, -1));
@@ -84,8 +86,9 @@ namespace Tests.Sketch
                 SketchHarness.ClickUI(SketchHarness.Field<UnityEngine.UI.Button>(constraintWheel.SpawnedContextButtons[0], "m_button").gameObject);
                 Assert.Equal(global::Sketch.Components.VisualConstraintState.Editing, constraint.CurrentState);
                 SketchHarness.Line("type " + dimension + "InSceneCanvas/ValueInput " + value);
-                // The wheel flies out before the next one opens.
+                // The wheel flies out and is gone before the next one opens.
                 EngineLoop.RunFor(1f);
+                Assert.Empty(Object.FindObjectsOfType<global::Sketch.UI.ContextWheel.SketchConstraintContextWheel>());
             }
             Edit("");
             Assert.Equal(4f, constraint.ConstraintValue, 2);

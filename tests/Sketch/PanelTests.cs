@@ -63,6 +63,7 @@ namespace Tests.Sketch
             Assert.True(EngineLoop.RunUntil(() => wheel.HasInitialized, 120));
             SketchHarness.ClickUI(SketchHarness.Field<Button>(wheel.SpawnedContextButtons[0], "m_button").gameObject);
             Assert.Equal(2, DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>().Length);
+            Assert.True(EngineLoop.RunUntil(() => wheel == null, 120), SketchHarness.Dump());
         }
 
         [Fact]
