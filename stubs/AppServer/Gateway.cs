@@ -541,20 +541,21 @@ namespace AppServer
         {
             var reply = new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["groupNum"] = r["groupNum"] };
             int groupNum = r.Int("groupNum");
-            var groups = Store.notifications.Where(n => n.user == user?.id && (groupNum < 0 || GroupOf(n.type) == groupNum)).GroupBy(n => (n.type, n.design)).OrderByDescending(g => g.Max(n => n.created))
+            var groups = Store.notifications.Where(n => n.user == user?.id && GroupOf(n.type) >= 0 && (groupNum < 0 || GroupOf(n.type) == groupNum)).GroupBy(n => (n.type, n.design)).OrderByDescending(g => g.Max(n => n.created))
                 .Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).ToList();
             if (groups.Count > 0)
                 reply["groupNotifications"] = new JsonArray(groups.Select(g => (JsonNode)new JsonObject
                 {
                     ["id"] = g.First().id.ToString(), ["type_of"] = g.Key.type, ["group_num"] = GroupOf(g.Key.type).ToString(), ["target_id"] = g.Key.design == "" ? user.id.ToString() : g.Key.design,
-                    ["param1"] = Store.Account(g.Last().from)?.name ?? "", ["param2"] = Store.Design(g.Key.design)?.title ?? "", ["count"] = g.Count().ToString(), ["value"] = "0",
+                    ["param1"] = Store.Account(g.Last().from)?.name ?? "", ["param2"] = Store.Design(g.Key.design)?.title ?? "", ["count"] = g.Select(n => n.from).Distinct().Count().ToString(), ["value"] = "0",
                     ["points"] = null, ["tokens"] = null, ["read"] = g.All(n => n.read) ? "t" : "f", ["updated_at"] = g.Max(n => n.created),
                 }).ToArray());
             return reply;
         }
 
-        /// <summary>The message group a kind of notification is listed under, as the app numbers them (CyneRa, Teacher, News, Likes, Comments, ... Followers).</summary>
-        static int GroupOf(string type) => type switch { "design_like" => 3, "design_comment" => 4, "new_follower" => 8, "super_pause" => 1, _ => 0 };
+        /// <summary>The message group a kind of notification is listed under, as the app numbers them (CyneRa, Teacher, News, Likes, Comments, ... Followers);
+        /// -1 for the kinds that come as a banner or a command alone (the makers' message, the teacher's pause), which no group lists.</summary>
+        static int GroupOf(string type) => type switch { "design_like" => 3, "design_comment" => 4, "new_follower" => 8, _ => -1 };
 
         /// <summary>GetSelectedGroupNotificationInfo: each notification of one group (who liked, commented or followed), which are read from then on.</summary>
         JsonObject NotificationGroup(Request r, User user)

@@ -175,11 +175,12 @@ namespace Tests.LegacySocial
         [Fact]
         public void TheProfilesMessagesButtonListsTheGroupsAndARowOpensItsMessages()
         {
-            // ada commented twice on alan's design, liked it, then followed him (newer than the makers' message the seed holds for him).
+            // ada commented twice on alan's design and hedy once, ada liked it, then followed him (newer than the makers' message the seed holds for him).
             lock (_server.Store)
             {
                 _server.Store.notifications.Add(new AppServer.Notification { id = 85, user = 502, from = 501, type = "design_comment", text = "ada commented on your design", design = "D-1", created = "2024-03-10 11:00:00" });
                 _server.Store.notifications.Add(new AppServer.Notification { id = 86, user = 502, from = 501, type = "design_comment", text = "ada commented on your design", design = "D-1", created = "2024-03-10 12:00:00" });
+                _server.Store.notifications.Add(new AppServer.Notification { id = 87, user = 502, from = 503, type = "design_comment", text = "hedy commented on your design", design = "D-1", created = "2024-03-10 12:30:00" });
                 _server.Store.notifications.Add(new AppServer.Notification { id = 83, user = 502, from = 501, type = "design_like", text = "ada liked your design", design = "D-1", created = "2024-03-11 09:00:00" });
                 _server.Store.notifications.Add(new AppServer.Notification { id = 84, user = 502, from = 501, type = "new_follower", text = "ada follows you", created = "2024-03-12 09:00:00" });
             }
@@ -191,7 +192,9 @@ namespace Tests.LegacySocial
             // Newest first, each with its group's icon (the code's order: the follow's group has none of its own).
             Assert.Equal(("ada follows you", "notification_heart"), (rows[0].textLabel.text, rows[0].iconSprite.spriteName));
             Assert.Equal(("ada liked Tower", "notification_chat"), (rows[1].textLabel.text, rows[1].iconSprite.spriteName));
-            Assert.Equal("ada and 1 other person commented on Tower", rows[2].textLabel.text);
+            // Three comments by two people; the makers' message is no group (it comes as a banner).
+            Assert.Equal("hedy and 1 other person commented on Tower", rows[2].textLabel.text);
+            Assert.True(EngineLoop.RunUntil(() => !rows[3].gameObject.activeSelf, 60));
 
             LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row1");
             var message = NotificationsManager.Instance.messageScroller.selectedMessageScroll.wrapContent.GetComponentInChildren<SelectedNotificationDisplay>(true);
