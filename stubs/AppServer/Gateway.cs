@@ -129,20 +129,17 @@ namespace AppServer
                     }
                 case "SubmitDesignToCompetition":
                     {
-                        // The user's entry: a new one, another design in place of the last, or the same design's description updated.
+                        // The user's entry: a new one, another design in place of the last, or the same design's entry updated (each keeps what is posted).
                         if (user == null) return Error("User cannot be found");
                         var competition = Store.competitions.FirstOrDefault(c => c.id == r.Int("competition_id"));
                         if (competition == null) return Error("Competition not found");
                         var entry = competition.entries.FirstOrDefault(e => e.user == user.id);
-                        if (entry != null && entry.design == r["design_id"])
-                        {
-                            entry.description = r["description"];
-                            return new JsonObject { ["result"] = 1, ["updated"] = "t", ["design_id"] = entry.design, ["description"] = entry.description };
-                        }
+                        bool updated = entry != null && entry.design == r["design_id"];
                         if (entry == null) competition.entries.Add(entry = new CompetitionEntry { id = Store.NextId(), user = user.id });
                         entry.design = r["design_id"];
                         entry.description = r["description"];
                         entry.ageGroup = r["age_group"];
+                        if (updated) return new JsonObject { ["result"] = 1, ["updated"] = "t", ["design_id"] = entry.design, ["description"] = entry.description };
                         return new JsonObject { ["result"] = 1, ["submission_id"] = entry.id.ToString(), ["design_id"] = entry.design, ["description"] = entry.description };
                     }
                 case "FetchCompetitionEntryDescription":

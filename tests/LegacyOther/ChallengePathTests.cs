@@ -198,6 +198,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("type " + panel + "emailInput ada@school.org");
                 LegacyScenes.Line("click " + panel + "EnterButton");
                 Assert.True(EngineLoop.RunUntil(() => server.Store.competitions[0].entries.Single(e => e.user == 501).description == "A dome on the moon", 600));
+                Assert.Equal("9-12", server.Store.competitions[0].entries.Single(e => e.user == 501).ageGroup);
                 EngineLoop.RunFor(1f);
                 Assert.Equal("CompetitionReminderPopup", Doozy.Engine.UI.UIPopup.LastShownPopup.PopupName);
                 Assert.Equal("You can update your entry until the competition ends.", Doozy.Engine.UI.UIPopup.LastShownPopup.transform.Find("bodyText").GetComponent<TMPro.TextMeshProUGUI>().text);
