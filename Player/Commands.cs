@@ -196,12 +196,15 @@ namespace Player
                 if (UICamera.selectedObject == go) UICamera.selectedObject = null;
                 return;
             }
-            // A slider: its handle moved to the value typed (its change event raised).
+            // A slider: its handle pressed, moved to the value typed (its change event raised) and released.
             var slider = go == null ? null : go.GetComponent<UnityEngine.UI.Slider>();
             if (slider != null)
             {
-                if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)) slider.value = value;
-                else Console.WriteLine("[Player] a slider takes a number: " + path);
+                if (!float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)) { Console.WriteLine("[Player] a slider takes a number: " + path); return; }
+                var pointer = new PointerEventData(EventSystem.current);
+                slider.OnPointerDown(pointer);
+                slider.value = value;
+                slider.OnPointerUp(pointer);
                 return;
             }
             // An NGUI slider: its value set (0 to 1), which runs its onChange with UIProgressBar.current set to it.

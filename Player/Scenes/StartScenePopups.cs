@@ -110,6 +110,9 @@ namespace Player
             if (player != null)
             {
                 SceneReferences.Fill(player, 1);
+                // Its slider seeks its video; as it shows, it starts the video it was given (its show action: PlayVideoDelay, no delay).
+                Set((Component)Get(player, "videoSlider"), "parentPopupControl", player);
+                ((UIPopup)player).ShowBehavior.OnFinished.Event.AddPersistentListener(player, "PlayVideoDelay");
                 UIPopup.RegisterPopup("UnityVideoPlayPopup", video);
             }
         }

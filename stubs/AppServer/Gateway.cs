@@ -349,6 +349,10 @@ namespace AppServer
                 case "ReportAbuse":
                     Store.reports.Add(new Dictionary<string, string>(r.Form));
                     return Result(1);
+                case "UserPlayedVideo":
+                    // How long a user watched a video (its type, id and seconds), kept as posted.
+                    Store.videosPlayed.Add(new Dictionary<string, string>(r.Form));
+                    return Result(1);
                 case "EmailUserQuestion":
                     // A question, feedback or log sent to the makers' support (the log base64 in output_log), kept as posted.
                     Store.questions.Add(new Dictionary<string, string>(r.Form));

@@ -1,6 +1,6 @@
 // Part of the stand-in for the app's servers (AppServer): the in-memory store, seeded from AppServer.json beside it
 // (users with passwords, a class with its students, designs, a planet, the news and the to-do tasks). What the app
-// posts is kept here (sessions, likes, follows, comments, notifications, reports, questions to support, planet placements, meshes, files) and
+// posts is kept here (sessions, likes, follows, comments, notifications, reports, questions to support, videos played, planet placements, meshes, files) and
 // listed back from here; nothing is written to disk.
 using System;
 using System.Collections.Generic;
@@ -146,6 +146,8 @@ namespace AppServer
         public List<Dictionary<string, string>> reports = new List<Dictionary<string, string>>();
         /// <summary>What users sent to support (EmailUserQuestion: question, device_info, output_log...), as posted.</summary>
         public List<Dictionary<string, string>> questions = new List<Dictionary<string, string>>();
+        /// <summary>The videos users played (UserPlayedVideo: videoType, videoID, watchedSeconds, user_id...), as posted.</summary>
+        public List<Dictionary<string, string>> videosPlayed = new List<Dictionary<string, string>>();
         /// <summary>The files under the update and storage roots, by path ("assets/world/credits.png"): the folder "files" beside the data file, and what is put.</summary>
         public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         public int nextId = 1000;

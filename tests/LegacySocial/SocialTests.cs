@@ -106,7 +106,7 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
-        public void TheLoginsNewsIsShownAndClosingItTellsTheServer()
+        public void TheLoginsNewsIsShownItsVideoPlaysAndClosingItTellsTheServer()
         {
             LegacyScenes.LoginOnline();
             var news = NewsManager.Instance;
@@ -114,6 +114,32 @@ namespace Tests.LegacySocial
             var item = news.newsItemGrid.GetComponentsInChildren<NewsItem>(true).Single();
             Assert.Equal("Space week", item.titleLabel.text);
             Assert.Equal("Build a rocket", item.messageLabel.text);
+
+            // J79: its video (5 s) plays in the video popup as it shows: stop and play, a seek by the slider, the end (the replay
+            // cover), replay; closing it posts how long it was watched.
+            const string popup = "PopupCanvas/UnityVideoPlayPopup/";
+            LegacyScenes.Line("click Cameras/PopupsCamera/NewsModal/Scroll View/Grid/NewsItem");
+            var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
+            Assert.True(EngineLoop.RunUntil(() => video.HasInit, 300));
+            Assert.False(video.loadingIndicator.activeSelf);
+            EngineLoop.RunFor(1.5f);
+            LegacyScenes.Line("click " + popup + "stopOrPlayButton");
+            Assert.False(video.IsPlaying);
+            Assert.Equal("00:01/00:05", video.videoProgressText.text);
+            LegacyScenes.Line("click " + popup + "stopOrPlayButton");
+            LegacyScenes.Line("type " + popup + "videoSlider 0.6");
+            Assert.Equal(3.0, video.unityVideoPlayer.time, 1);
+            EngineLoop.RunFor(2.5f);
+            Assert.True(video.HasFinishedPlaying && video.replayCover.activeSelf);
+            Assert.Equal("00:05/00:05", video.videoProgressText.text);
+            LegacyScenes.Line("click " + popup + "replayButton");
+            Assert.True(video.IsPlaying && !video.replayCover.activeSelf);
+            // Watched to its last frame: 4 whole seconds.
+            Assert.Equal(4, video.WatchedSeconds);
+            LegacyScenes.Line("click " + popup + "backButton");
+            Assert.False(Doozy.Engine.UI.UIPopup.AnyPopupVisible);
+            Assert.Equal("4", LegacyScenes.WaitForCall(_server, "UserPlayedVideo").Form["watchedSeconds"]);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.videosPlayed.Count == 1, 300));
 
             LegacyScenes.Line("click Cameras/PopupsCamera/NewsModal/CloseButton");
             Assert.False(news.newsModal.activeSelf);
