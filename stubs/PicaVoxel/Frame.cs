@@ -241,12 +241,29 @@ namespace PicaVoxel
         {
             MakeChunks();
             if (chunks != null) foreach (var chunk in chunks) if (chunk != null && chunk.IsDirty) chunk.GenerateMesh();
+            CountPaletteUse();
         }
 
         public void UpdateAllChunks()
         {
             MakeChunks();
             if (chunks != null) foreach (var chunk in chunks) if (chunk != null) chunk.GenerateMesh();
+            CountPaletteUse();
+        }
+
+        // The palette slots each frame's voxels use, as it was last updated.
+        static readonly Dictionary<Frame, int[]> paletteUse = new Dictionary<Frame, int[]>();
+
+        /// <summary>Sets the palette's ref counts to the voxels of the frames that are left using each slot.</summary>
+        void CountPaletteUse()
+        {
+            var use = new int[256];
+            if (Voxels != null) foreach (var v in Voxels) use[v.data]++;
+            paletteUse[this] = use;
+            foreach (var gone in new List<Frame>(paletteUse.Keys)) if (gone == null) paletteUse.Remove(gone);
+            Array.Clear(Volume.PaletteRefCount, 0, Volume.PaletteRefCount.Length);
+            foreach (var counts in paletteUse.Values)
+                for (int i = 1; i < counts.Length; i++) Volume.PaletteRefCount[i] += counts[i];
         }
         public void GenerateMeshColliders() { }
 
