@@ -36,18 +36,18 @@ namespace PicaVoxel
                     }
         }
 
-        /// <summary>An empty box of boxSize in the volume, nearest the middle of the floor (y = 0); null when none fits.</summary>
+        /// <summary>An empty box of boxSize in the volume, nearest the middle of the floor (the last z layer: the volume's up is -z); null when none fits.</summary>
         public static PicaVoxelBox GetCentralEmptyBox(ref Voxel[] voxels, PicaVoxelPoint volumeSize, PicaVoxelPoint boxSize)
         {
             if (boxSize.X > volumeSize.X || boxSize.Y > volumeSize.Y || boxSize.Z > volumeSize.Z) return null;
-            int cx = (volumeSize.X - boxSize.X) / 2, cz = (volumeSize.Z - boxSize.Z) / 2;
+            int cx = (volumeSize.X - boxSize.X) / 2, cy = (volumeSize.Y - boxSize.Y) / 2;
             PicaVoxelBox best = null;
             int bestDistance = int.MaxValue;
-            for (int y = 0; y + boxSize.Y <= volumeSize.Y && best == null; y++)
-                for (int z = 0; z + boxSize.Z <= volumeSize.Z; z++)
+            for (int z = volumeSize.Z - boxSize.Z; z >= 0 && best == null; z--)
+                for (int y = 0; y + boxSize.Y <= volumeSize.Y; y++)
                     for (int x = 0; x + boxSize.X <= volumeSize.X; x++)
                     {
-                        int distance = System.Math.Abs(x - cx) + System.Math.Abs(z - cz);
+                        int distance = System.Math.Abs(x - cx) + System.Math.Abs(y - cy);
                         if (distance >= bestDistance || !IsEmpty(voxels, volumeSize, x, y, z, boxSize)) continue;
                         bestDistance = distance;
                         best = new PicaVoxelBox(new PicaVoxelPoint(x, y, z), new PicaVoxelPoint(x + boxSize.X - 1, y + boxSize.Y - 1, z + boxSize.Z - 1));

@@ -147,8 +147,9 @@ namespace Tests.LegacyEditor
             Assert.Equal("20,20,39 20,21,39 21,21,39", Cells());
             Tap(IconOnScreen(ShapeUIType.DuplicateIcon));
             EngineLoop.Frames(10);
-            // The copy stands beside it, selected.
+            // The copy stands beside it on the floor (the bottom layer), selected.
             Assert.Equal(6, Cells().Split(' ').Length);
+            Assert.All(Cells().Split(' '), cell => Assert.EndsWith(",39", cell));
             Assert.Contains("20,20,39 20,21,39", Cells());
             Assert.Equal(3, World.Instance.modifyTerrain._selectedPoints.Count);
             Assert.Equal(string.Empty, EditorScenes.Report());
