@@ -1,4 +1,4 @@
-// Stand-in for RageCurve (RageSpline): a closed cubic Bezier curve through its points; GetPoint samples it by t in [0,1).
+// Stand-in for RageCurve (RageSpline): a cubic Bezier curve through its points, closed unless marked open (an SVG path left open); GetPoint samples it by t in [0,1) (an open one in [0,1], from its first point to its last).
 using System;
 using UnityEngine;
 
@@ -6,6 +6,7 @@ using UnityEngine;
 public class RageCurve
 {
     public RageSplinePoint[] points = new RageSplinePoint[0];
+    public bool open;
 
     public RageCurve() { }
 
@@ -34,21 +35,21 @@ public class RageCurve
 
     public RageCurve Clone()
     {
-        var c = new RageCurve();
+        var c = new RageCurve { open = open };
         c.points = new RageSplinePoint[points.Length];
         for (int i = 0; i < points.Length; i++) c.points[i] = points[i].Clone();
         return c;
     }
 
-    /// <summary>The point at t along the closed curve: segment i runs from point i to point i+1.</summary>
+    /// <summary>The point at t along the curve: segment i runs from point i to point i+1 (a closed curve's last one back to point 0).</summary>
     public Vector3 GetPoint(float t)
     {
         int n = points.Length;
         if (n == 0) return Vector3.zero;
         if (n == 1) return points[0].point;
-        t = Mathf.Repeat(t, 1f);
-        float f = t * n;
-        int i = Mathf.Min((int)f, n - 1);
+        int segments = open ? n - 1 : n;
+        float f = (open ? Mathf.Clamp01(t) : Mathf.Repeat(t, 1f)) * segments;
+        int i = Mathf.Min((int)f, segments - 1);
         return GetSegmentPoint(i, f - i);
     }
 

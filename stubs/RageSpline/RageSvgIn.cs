@@ -208,11 +208,13 @@ public class RageSvgIn : MonoBehaviour
         piece.transform.localPosition = new Vector3(0f, 0f, -PieceZStep * m_PieceCount);
         m_PieceCount++;
         var spline = piece.AddComponent<RageSpline>();
-        spline.spline = new RageCurve { points = points };
+        bool filled = TryPaint(style.fill, style.fillOpacity * style.opacity, out Color fill1, out Color fill2, out bool gradient);
+        // An open path stays open, unless it is filled (its fill closes it).
+        spline.spline = new RageCurve { points = points, open = !sub.closed && !filled };
         spline.styleLocalVertexCount = true;
         spline.SetVertexCount(curved ? points.Length * Mathf.Clamp(8, Mathf.Max(1, MinVertexDensity), Mathf.Max(1, MaxVertexDensity)) : points.Length);
 
-        if (TryPaint(style.fill, style.fillOpacity * style.opacity, out Color fill1, out Color fill2, out bool gradient))
+        if (filled)
         {
             spline.SetFill(gradient ? RageSpline.Fill.Gradient : RageSpline.Fill.Solid);
             spline.SetFillColor1(fill1);

@@ -100,6 +100,16 @@ namespace Tests.CyneRaScenes
         }
 
         [Fact]
+        public void AnOpenStrokedPathImportsAsItsStrokesRibbon()
+        {
+            OpenEditor();
+            var mesh = Import("<svg xmlns='http://www.w3.org/2000/svg'><path fill='none' stroke='#0a0' stroke-width='2' d='M0 0 H20 V20'/></svg>");
+            // One outline and no hole: wall quads of 4 vertices a point and caps of two triangles fewer than its points (a ring
+            // closed back to the start would have as many triangles as points).
+            Assert.Equal(mesh.vertices.Length - 4, mesh.triangles.Length / 3);
+        }
+
+        [Fact]
         public void PiecesOfTwoColoursImportAsASolidEachThatStaysOnTheCanvas()
         {
             OpenEditor();
