@@ -133,6 +133,9 @@ namespace Player
                 foreach (var (field, method) in new[] { ("buttonLeft", "OnLeftButtonClicked"), ("buttonRight", "OnRightButtonClicked") })
                     TrySet(feedback, field, Button(field == "buttonLeft" ? "SendButton" : "CancelButton", popupRoot.transform, feedback, method, true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
                 SceneReferences.Fill(feedback, 0);
+                // Its title and message, localised by their keys.
+                foreach (var (field, key) in new[] { ("titleLabel", "PopupTitleSendLog"), ("messageLabel", "PopupMessageSendLog") })
+                    TrySet(Add(((Component)Get(feedback, field)).gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
                 TrySet(popups, "popupFeedbackPrefab", feedback.gameObject);
             }
 

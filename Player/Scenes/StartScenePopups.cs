@@ -75,11 +75,11 @@ namespace Player
                 }
                 // The pause popup's text, localised by its key.
                 if (name == "AppPausePopup") Set(Add(prefab.transform.Find("text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "AppPausePopupText");
-                // The trial form's send button: its background and its text, which the sending recolours and rewrites.
+                // The trial form's send button: its background and its caption (localised by its key), which the sending recolours and rewrites.
                 if (name == "TeacherAndSchoolInformationPopup")
                 {
                     prefab.transform.Find("sendMessageButton").gameObject.AddComponent<Image>();
-                    MakeUI("Text", prefab.transform.Find("sendMessageButton")).AddComponent<TextMeshProUGUI>();
+                    Set(LocalisedLabel(prefab.transform.Find("sendMessageButton"), "Text").GetComponent("LocalisedTextExtension"), "initialKey", "ButtonSend");
                 }
                 UIPopup.RegisterPopup(name, prefab);
             }

@@ -144,6 +144,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/SaveLogButton");
+            // Its title and message, in the user's language.
+            Assert.Equal(("Send the log file", "Tell us what happened. Your note is sent with the app's log file."),
+                         (PopupManager.Instance.currentTextPopup.titleLabel.text, PopupManager.Instance.currentTextPopup.messageLabel.text));
             LegacyScenes.Line("type " + LegacyScenes.Popups + "FeedbackPopup/PopupRoot/TextInput The planet button did nothing");
             LegacyScenes.Line("click " + LegacyScenes.Popups + "FeedbackPopup/PopupRoot/SendButton");
 

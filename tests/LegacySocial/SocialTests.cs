@@ -172,10 +172,11 @@ namespace Tests.LegacySocial
             // Its yes opens the teacher and school form; sent, the form's button says how it went (the trial service is not on this machine).
             LegacyScenes.Line("click PopupCanvas/TeacherTrialPopup/yesButton");
             const string form = "PopupCanvas/TeacherAndSchoolInformationPopup/";
+            var sent = Player.Commands.FindPath(form + "sendMessageButton/Text").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("Send", sent.text);
             LegacyScenes.Line("type " + form + "teacherName Alan T");
             LegacyScenes.Line("type " + form + "schoolName Hilltop School");
             LegacyScenes.Line("click " + form + "sendMessageButton");
-            var sent = Player.Commands.FindPath(form + "sendMessageButton/Text").GetComponent<TMPro.TextMeshProUGUI>();
             Assert.True(EngineLoop.RunUntil(() => sent.text == "Fail to create trial, please try again", 600), sent.text);
         }
 
