@@ -30,6 +30,9 @@ namespace Player
         public const string DemoName = "FN_ClientDemo";
         /// <summary>The lobby's port (of the lobby the Player starts, and the one a second user's Player joins): 7770, or CYNERA_LOBBY_PORT.</summary>
         public static ushort LobbyPort = ushort.TryParse(System.Environment.GetEnvironmentVariable("CYNERA_LOBBY_PORT"), out ushort port) ? port : (ushort)7770;
+
+        /// <summary>That lobby on this machine: where a client goes when it is given none.</summary>
+        public static ServerInfo Lobby => new ServerInfo { serverName = "LobbyServer", serverAddress = FN_CommonConstantUtils.FN_ServerAddressKey_LocalHost, serverPort = LobbyPort };
         public const string DemoRoom = "FN_DemoRoom";
 
         /// <summary>A client's objects, as a test or the Player reaches them.</summary>
@@ -98,7 +101,7 @@ namespace Player
             demo.Spawner = host.AddComponent<FN_AutoClientSpawner>();
             Set(demo.Spawner, "_localClient", client.Fsm);
             Set(demo.Spawner, "_externalEventNotifier", client.External);
-            Set(demo.Spawner, "_targeLobbyInfo", new ServerInfo { serverName = "LobbyServer", serverAddress = FN_CommonConstantUtils.FN_ServerAddressKey_LocalHost, serverPort = LobbyPort });
+            Set(demo.Spawner, "_targeLobbyInfo", Lobby);
             Set(demo.Spawner, "_defaultRoomName", DemoRoom);
             demo.Mover = host.AddComponent<FN_AutoClient>();
             Set(demo.Mover, "_externalEventNotifier", client.External);
@@ -143,6 +146,7 @@ namespace Player
             Set(client.Fsm, "_networkManager", client.Network);
             Set(client.Fsm, "_rpcEventNotifier", client.Rpc);
             Set(client.Fsm, "_customContentEventNotifier", client.Custom);
+            Set(client.Fsm, "_lobbyServerInfo", Lobby);
             Set(client.Fsm, "_externalEventNotifier", client.External);
             Set(client.Fsm, "_localEventNotifierTemplate", ScriptableObject.CreateInstance<EventNotifier>());
             Set(client.Fsm, "_localDataBlackBoardTemplate", ScriptableObject.CreateInstance<DataBlackboard>());

@@ -653,6 +653,7 @@ namespace Player
             TrySet(handler, "_networkManager", manager);
             TrySet(handler, "_rpcEventNotifier", rpc);
             TrySet(handler, "_customContentEventNotifier", parts.FishNetClient);
+            TrySet(handler, "_lobbyServerInfo", FishNetScenes.Lobby);
             TrySet(handler, "_planetCollabBlackBoard", parts.Board);
             go.SetActive(true);
         }

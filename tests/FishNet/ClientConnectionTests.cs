@@ -26,7 +26,7 @@ namespace Tests.FishNet
                 client.Data(FN_ClientConstants.FN_ClientEvent_OnConnectionStateChanged).ToArray());
             Assert.Single(client.Data(FN_ClientConstants.FN_ClientEvent_OnLobbyServerConnected));
             var reply = (GameServerRequest)client.Data(FN_ClientConstants.FN_ClientEvent_OnRecevieRoomRequestReply).Single();
-            Assert.Equal(("room-1", "lobby.invalid", (ushort)7777), (reply.gameServerInfo.serverName, reply.gameServerInfo.serverAddress, reply.gameServerInfo.serverPort));
+            Assert.Equal(("room-1", "lobby.invalid", (ushort)(FishNetWorld.LobbyPort + 7)), (reply.gameServerInfo.serverName, reply.gameServerInfo.serverAddress, reply.gameServerInfo.serverPort));
             var joined = (ServerInfo)client.Data(FN_ClientConstants.FN_ClientEvent_OnGameRoomJoined).Single();
             Assert.Equal("room-1", joined.serverName);
             Assert.Equal(FN_ClientState_Idle.StateName, client.Fsm.CurrentState.GetStateName);

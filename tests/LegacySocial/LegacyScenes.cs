@@ -91,6 +91,8 @@ namespace Tests.LegacySocial
         {
             var server = AppServer.Server.Start();
             LocalServer.Address = server.Address;
+            // Its planets name the lobby the tests start (CYNERA_LOBBY_PORT), as the Player's do.
+            server.Store.planets.ForEach(p => p.lobbyPort = Player.FishNetScenes.LobbyPort);
             return server;
         }
 

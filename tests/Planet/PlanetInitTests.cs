@@ -76,7 +76,7 @@ namespace Tests.Planet
 
             // The lobby is the one the summary names; the room is the planet code's.
             var lobby = (CyneRa.FishNetModule.Common.ServerInfo)scene.Events.First(e => e.Name == "PlanetCollab_TryConnectToFishNetLobby").Data;
-            Assert.Equal(("127.0.0.1", (ushort)7770), (lobby.serverAddress, lobby.serverPort));
+            Assert.Equal(("127.0.0.1", Tests.FishNet.FishNetWorld.LobbyPort), (lobby.serverAddress, lobby.serverPort));
             var room = (CreateOrJoinRoomRequest)scene.Events.First(e => e.Name == "PlanetCollab_TryCreateOrJoinGameRoom").Data;
             Assert.Equal("3_ME_CLASS1", room.roomName);
 
