@@ -931,7 +931,8 @@ namespace Player
             var player = Make("PlanetPlayer", parts.Prefabs);
             player.AddComponent<Rigidbody>();
             player.AddComponent<CapsuleCollider>();
-            player.AddComponent<ECM2.CharacterMovement>();
+            // It stands on the terrain's chunks (the 3DScene layer).
+            player.AddComponent<ECM2.CharacterMovement>().collisionLayers = LayerMask.GetMask("3DScene");
             var model = Make("Model", player.transform);
             var animator = model.AddComponent<Animator>();
             // The avatar's body mesh (art not here), on a child of the model beside its part bones: a blank one of the avatar's

@@ -1,4 +1,4 @@
-// Stand-in for ECM2.Character (Easy Character Movement 2): a kinematic character moved each frame by its movement direction times maxWalkSpeed; jumping rises with jumpImpulse under gravity and lands back at the height it left; crouch, pause and the rotation modes are kept and their events raised. No ground or wall collision.
+// Stand-in for ECM2.Character (Easy Character Movement 2): a kinematic character moved each frame by its movement direction times maxWalkSpeed; it stands on the colliders below it (of its movement's collision layers, its own and those the movement's filter rejects aside): walking keeps it on that ground, up or down a step, a step higher than that stops it, and with no ground under it it falls under gravity times gravityScale until it lands; jumping rises with jumpImpulse; crouch, pause and the rotation modes are kept and their events raised. No wall collision.
 using System;
 using UnityEngine;
 
@@ -33,7 +33,6 @@ namespace ECM2
 
         Vector3 m_MovementDirection;
         Vector3 m_Velocity;
-        float m_GroundHeight;
         bool m_Crouched;
         bool m_PauseMovement;
 
@@ -73,7 +72,7 @@ namespace ECM2
                     m_Velocity = horizontal;
                     break;
                 case MovementMode.Falling:
-                    m_Velocity = new Vector3(horizontal.x, m_Velocity.y + Physics.gravity.y * gravityScale * deltaTime, horizontal.z);
+                    m_Velocity = new Vector3(horizontal.x, m_Velocity.y + gravity.y * gravityScale * deltaTime, horizontal.z);
                     break;
                 case MovementMode.Flying:
                 case MovementMode.Swimming:
@@ -84,16 +83,42 @@ namespace ECM2
                     break;
             }
 
+            Vector3 start = transform.position;
             transform.position += m_Velocity * deltaTime;
 
-            if (_movementMode == MovementMode.Falling && m_Velocity.y <= 0f && transform.position.y <= m_GroundHeight)
+            if (_movementMode == MovementMode.Walking)
             {
-                Vector3 landingVelocity = m_Velocity;
-                transform.position = new Vector3(transform.position.x, m_GroundHeight, transform.position.z);
-                m_Velocity.y = 0f;
-                _movementMode = MovementMode.Walking;
-                Landed?.Invoke(landingVelocity);
+                // Walking keeps to the ground within a step of the feet; a higher one stops the move, and none at all starts a fall.
+                bool found = FindGround(transform.position + Vector3.up * Height, Height + StepOffset, out float ground);
+                if (found && ground > transform.position.y + StepOffset) transform.position = start;
+                else if (found) transform.position = new Vector3(transform.position.x, ground, transform.position.z);
+                else _movementMode = MovementMode.Falling;
             }
+            else if (_movementMode == MovementMode.Falling && m_Velocity.y <= 0f)
+            {
+                float top = start.y + StepOffset;
+                if (FindGround(new Vector3(transform.position.x, top, transform.position.z), top - transform.position.y, out float ground))
+                {
+                    Vector3 landingVelocity = m_Velocity;
+                    transform.position = new Vector3(transform.position.x, ground, transform.position.z);
+                    m_Velocity.y = 0f;
+                    _movementMode = MovementMode.Walking;
+                    Landed?.Invoke(landingVelocity);
+                }
+            }
+        }
+
+        /// <summary>The character's height and the highest step it walks up or down.</summary>
+        const float Height = 2f, StepOffset = 0.5f;
+
+        /// <summary>The height of the highest ground a ray down from origin meets within distance: the colliders the character collides with.</summary>
+        bool FindGround(Vector3 origin, float distance, out float height)
+        {
+            height = float.NegativeInfinity;
+            var filter = characterMovement.colliderFilterCallback;
+            foreach (var hit in Physics.RaycastAll(origin, Vector3.down, distance, characterMovement.collisionLayers, QueryTriggerInteraction.Ignore))
+                if (!hit.collider.transform.IsChildOf(transform) && (filter == null || !filter(hit.collider)) && hit.point.y > height) height = hit.point.y;
+            return !float.IsNegativeInfinity(height);
         }
 
         public void SetMovementDirection(Vector3 movementDirection) { m_MovementDirection = Vector3.ClampMagnitude(movementDirection, 1f); }
@@ -119,7 +144,6 @@ namespace ECM2
         public void Jump()
         {
             if (!IsGrounded() || (isPaused && m_PauseMovement)) return;
-            m_GroundHeight = transform.position.y;
             m_Velocity.y = jumpImpulse;
             _movementMode = MovementMode.Falling;
             Jumped?.Invoke();

@@ -18,7 +18,7 @@ namespace Tests.Planet
         [Fact]
         public void APlanetDesignLoadsThroughItsDisplayMachineAndStandsDisplayedWhereThePlanetPutsIt()
         {
-            // The stand-in's planet holds alan's "Tower" (D-1, one cube) at (3, 10, 4).
+            // The stand-in's planet holds alan's "Tower" (D-1, one cube) at (3, 2, 4), on the ground.
             using var server = PlanetSceneFixture.PlanetServer(keepDesigns: true);
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             // Its environment is the server's own, as in the Player (a second visit checks the kept config against the server's list).
@@ -46,7 +46,7 @@ namespace Tests.Planet
             var filter = runtime.GetComponentInChildren<MeshFilter>();
             Assert.True(filter.sharedMesh != null && filter.sharedMesh.vertexCount >= 8);
             Assert.NotNull(runtime.GetComponentInChildren<Collider>());
-            Assert.True(Vector3.Distance(new Vector3(3f, 10f, 4f), runtime.transform.position) < 1f, runtime.transform.position.ToString());
+            Assert.True(Vector3.Distance(new Vector3(3f, 2f, 4f), runtime.transform.position) < 1f, runtime.transform.position.ToString());
             Assert.Contains(server.Calls("PreviewDesign"), r => r["DesignUID"] == "D-1");
             // Its LOD mesh is kept on disk for the next visit.
             Assert.True(EngineLoop.RunUntil(() => CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.HasFoundLODMeshes("D-1", 0), 100, 0.1f));
@@ -110,7 +110,7 @@ namespace Tests.Planet
             GameObject burst = null;
             Assert.True(EngineLoop.RunUntil(() => (burst = UnityEngine.Object.FindObjectsOfType<CyneRa.PlanetCollabScene.PlanetParticleSystem.PlanetParticleUnit>()
                 .Select(p => p.gameObject).FirstOrDefault(p => p.name == "Particle_DisposingDesign(Clone)")) != null, 300, 0.1f));
-            Assert.True(Vector3.Distance(new Vector3(3f, 10f, 4f), burst.transform.position) < 1f, burst.transform.position.ToString());
+            Assert.True(Vector3.Distance(new Vector3(3f, 2f, 4f), burst.transform.position) < 1f, burst.transform.position.ToString());
             Assert.True(EngineLoop.RunUntil(() => first == null && burst == null, 300, 0.1f));
             Assert.Equal("pd-2", UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single().PlanetDesignInfo.planetDesignUID);
         }

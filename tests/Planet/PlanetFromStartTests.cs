@@ -90,7 +90,7 @@ namespace Tests.Planet
 
                 // ada's rocket (left of the player): its inspection, a reaction, a comment (an empty one is not sent), its view,
                 // and (an admin's right) moving it.
-                Lines("mouse 705 455\ndown\nwait 0.1\nup\nwait 2");
+                Lines("mouse 629 791\ndown\nwait 0.1\nup\nwait 2");
                 Assert.Equal(("PlanetGameState_DesignInspect", "DesignInspectionView"), (State, Views));
                 const string inspection = Canvas + "DesignInspectionView/DesignInspectionViewUI(Clone)/";
                 Lines($@"click {inspection}planetReactionButton
@@ -215,9 +215,12 @@ namespace Tests.Planet
                 var start = player.position;
                 Lines("hold W 1\nwait 1.5");
                 Assert.True(Vector3.Distance(start, player.position) > 3f, player.position.ToString());
+                // The hero landed on the terrain (its chunks' colliders) and walked up its slope on it.
+                Assert.True(Physics.Raycast(player.position + Vector3.up * 5f, Vector3.down, out var ground, 10f, LayerMask.GetMask("3DScene"))
+                    && Math.Abs(ground.point.y - player.position.y) < 0.01f && player.position.y > start.y + 1f, start + " " + player.position);
                 var camera = P.Camera.transform;
                 var before = camera.position - player.position;
-                Lines("mouse 900 500\ndown 1\nwait 0.1\nmouse 1200 500\nwait 0.1\nup 1\nwait 1");
+                Lines("mouse 900 500\ndown 1\nwait 0.1\nmouse 800 500\nwait 0.1\nup 1\nwait 1");
                 var orbited = camera.position - player.position;
                 Assert.True(Vector3.Angle(before, orbited) > 10f && Math.Abs(before.magnitude - orbited.magnitude) < 0.5f, before + " " + orbited);
                 Lines("scroll -5\nwait 1");
