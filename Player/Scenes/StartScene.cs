@@ -118,6 +118,8 @@ namespace Player
             TrySet(selected, "commentInput", comment);
         }
 
+        static readonly Vector3 GalleryAt = new Vector3(0f, -100000f, 0f);
+
         public static void Build(Scene scene)
         {
             var root = Make("StartRoot");
@@ -153,12 +155,27 @@ namespace Player
 
             var gallery = MakeUI("Gallery", root.transform);
             var grid = MakeUI("GalleryGrid", gallery.transform);
-            grid.AddComponent<UIPanel>();
-            grid.AddComponent<UIScrollView>().verticalScrollBar = MakeUI("GalleryScrollBar", gallery.transform).AddComponent<UIScrollBar>();
+            // The gallery scrolls down its rows in a view a row high (4 cells of 100); its cells, on the UI layer the home page camera
+            // sees, hand the wheel turned over them to it. It stands far below the scenes' worlds, whose cameras and casts its
+            // colliders would meet.
+            grid.transform.localPosition = GalleryAt;
+            var gridPanel = grid.AddComponent<UIPanel>();
+            gridPanel.clipping = UIDrawCall.Clipping.SoftClip;
+            gridPanel.baseClipRegion = new Vector4(150f, 0f, 400f, 100f);
+            var gridView = grid.AddComponent<UIScrollView>();
+            gridView.movement = UIScrollView.Movement.Vertical;
+            gridView.verticalScrollBar = MakeUI("GalleryScrollBar", gallery.transform).AddComponent<UIScrollBar>();
             var wrap = MakeUI("GalleryWrapContent", grid.transform);
             var wrapContent = wrap.AddComponent<UIWrapContent>();
             wrapContent.columnCount = 4;
-            for (int i = 0; i < 8; i++) Add(MakeUI("GalleryItem" + i, wrap.transform), "CyneRa.Legacy.BrowserItemClick");
+            for (int i = 0; i < 8; i++)
+            {
+                var cell = MakeUI("GalleryItem" + i, wrap.transform);
+                cell.layer = LayerMask.NameToLayer("UI");
+                cell.AddComponent<BoxCollider>().size = new Vector3(wrapContent.itemSize, wrapContent.itemSize, 1f);
+                cell.AddComponent<UIDragScrollView>();
+                Add(cell, "CyneRa.Legacy.BrowserItemClick");
+            }
 
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
             TrySet(designs, "wrapContent", wrapContent);
@@ -438,9 +455,18 @@ namespace Player
                     show.parameters[0].value = tab;
                     ((UIButton)Get(references, button)).onClick.Add(show);
                 }
-            // The home page camera draws the NGUI home page, the UI bars camera its top and bottom bars.
+            // The home page camera draws the NGUI home page, the UI bars camera its top and bottom bars. The home page camera looks at
+            // the UI layer a pixel a unit, the gallery's first row across the middle of the screen (its second cell in the centre).
             if (references != null)
+            {
                 foreach (var camera in new[] { "homePageCamera", "uiBarsHomeScreenCamera" }) Add(((Component)Get(references, camera)).gameObject, "UICamera");
+                var homePage = (Camera)Get(references, "homePageCamera");
+                homePage.orthographic = true;
+                homePage.orthographicSize = Screen.height * 0.5f;
+                homePage.depth = 1f;
+                homePage.cullingMask = 1 << LayerMask.NameToLayer("UI");
+                homePage.transform.localPosition = GalleryAt + new Vector3(100f, 0f, -100f);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for NGUI's UICamera (NGUI): the UI event source; Notify sends an event message (OnClick, OnPress...) to an object, as UICamera does for the object under the pointer.
+// Stand-in for NGUI's UICamera (NGUI): the UI event source; Notify sends an event message (OnClick, OnPress...) to an object, as UICamera does for the object under the pointer;
+// a turn of the mouse wheel goes to the object under the pointer (OnScroll), the collider the deepest camera with events on sees there.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -70,6 +71,26 @@ public class UICamera : MonoBehaviour
     public float touchDragThreshold = 40f;
 
     public Camera cachedCamera { get { return GetComponent<Camera>(); } }
+
+    static int s_LastFrame = -1;
+
+    void Update()
+    {
+        // One event camera a frame hands out the wheel.
+        if (s_LastFrame == Time.frameCount) return;
+        s_LastFrame = Time.frameCount;
+        float wheel = Input.GetAxis("Mouse ScrollWheel");
+        if (wheel == 0f || ignoreInput) return;
+        GameObject under = null;
+        float depth = float.MinValue;
+        foreach (var ui in FindObjectsOfType<UICamera>())
+        {
+            var cam = ui.cachedCamera;
+            if (!ui.enabled || cam == null || !cam.enabled || cam.depth <= depth) continue;
+            if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit, cam.farClipPlane, cam.cullingMask & ui.eventReceiverMask)) { under = hit.collider.gameObject; depth = cam.depth; }
+        }
+        if (under != null) Notify(under, "OnScroll", wheel);
+    }
 
     public static bool isDragging { get { return currentTouch != null && currentTouch.dragStarted; } }
 

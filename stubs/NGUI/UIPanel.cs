@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIPanel (NGUI): keeps depth, alpha and clipping values (nothing is drawn).
+// Stand-in for NGUI's UIPanel (NGUI): keeps depth, alpha and clipping values (nothing is drawn); a move of its clip offset is told to onClipMove (a wrap content's listener).
 using UnityEngine;
 
 public class UIPanel : UIRect
@@ -9,6 +9,9 @@ public class UIPanel : UIRect
     [SerializeField] Vector2 mClipOffset = Vector2.zero;
     [SerializeField] UIDrawCall.Clipping mClipping = UIDrawCall.Clipping.None;
 
+    public delegate void OnClippingMoved(UIPanel panel);
+
+    public OnClippingMoved onClipMove;
     public int sortingOrder = 0;
     public int startingRenderQueue = 3000;
     public bool widgetsAreStatic = false;
@@ -16,7 +19,7 @@ public class UIPanel : UIRect
     public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
     public int depth { get { return mDepth; } set { mDepth = value; } }
     public UIDrawCall.Clipping clipping { get { return mClipping; } set { mClipping = value; } }
-    public Vector2 clipOffset { get { return mClipOffset; } set { mClipOffset = value; } }
+    public Vector2 clipOffset { get { return mClipOffset; } set { if (mClipOffset == value) return; mClipOffset = value; onClipMove?.Invoke(this); } }
     public Vector4 baseClipRegion { get { return mClipRange; } set { mClipRange = value; } }
 
     public Vector4 finalClipRegion

@@ -1,4 +1,5 @@
-// Stand-in for NGUI's UIScrollView (NGUI): a scrolled panel; keeps its scroll state, moves its content on request (no dragging physics).
+// Stand-in for NGUI's UIScrollView (NGUI): a scrolled panel; keeps its scroll state, moves its content on request and with the wheel
+// (no dragging physics: the content moves at once, and stops at its start, where its clip offset was 0).
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -65,7 +66,15 @@ public class UIScrollView : MonoBehaviour
     public bool RestrictWithinBounds(bool instant) { return false; }
     public bool RestrictWithinBounds(bool instant, bool horizontal, bool vertical) { return false; }
 
-    public virtual void SetDragAmount(float x, float y, bool updateScrollbars) { }
+    /// <summary>Places the content at that share (0 start, 1 end) of the span by which it is larger than the view, on each axis it moves along.</summary>
+    public virtual void SetDragAmount(float x, float y, bool updateScrollbars)
+    {
+        if (panel == null) return;
+        Vector3 size = bounds.size;
+        Vector2 view = panel.GetViewSize(), offset = panel.clipOffset;
+        Vector2 target = new Vector2(canMoveHorizontally ? x * Mathf.Max(0f, size.x - view.x) : offset.x, canMoveVertically ? -y * Mathf.Max(0f, size.y - view.y) : offset.y);
+        MoveRelative(offset - target);
+    }
 
     public void ResetPosition()
     {
@@ -98,5 +107,14 @@ public class UIScrollView : MonoBehaviour
     public void DisableScroll() { enabled = false; }
     public void Press(bool pressed) { }
     public void Drag() { }
-    public void Scroll(float delta) { }
+    /// <summary>The wheel turned over the content: a turn of 1 (ten notches) moves it by scrollWheelFactor times 1000 pixels along its
+    /// movement, a turn down bringing the later content in; it stops at its start.</summary>
+    public void Scroll(float delta)
+    {
+        if (!enabled || !gameObject.activeInHierarchy || scrollWheelFactor == 0f) return;
+        float d = delta * scrollWheelFactor * 1000f;
+        Vector3 relative = new Vector3(canMoveHorizontally ? d : 0f, canMoveVertically ? -d : 0f, 0f);
+        if (panel != null) { relative.x = Mathf.Min(relative.x, panel.clipOffset.x); relative.y = Mathf.Max(relative.y, panel.clipOffset.y); }
+        MoveRelative(relative);
+    }
 }

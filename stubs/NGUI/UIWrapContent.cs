@@ -1,4 +1,5 @@
 // Stand-in for NGUI's UIWrapContent (NGUI, with the project's paging fields): a pool of child cells laid out at itemSize steps; each laid-out cell is handed to onInitializeItem.
+// As its panel's clip moves (a scroll), a row of cells that falls more than half the pool behind the view is placed again on its far side, and handed on with its new index.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -23,8 +24,14 @@ public class UIWrapContent : MonoBehaviour
     public Vector2 minContent = Vector2.zero;
 
     protected List<Transform> mChildren = new List<Transform>();
+    UIPanel mPanel;
 
-    protected virtual void Start() { SortBasedOnScrollMovement(); }
+    protected virtual void Start()
+    {
+        SortBasedOnScrollMovement();
+        mPanel = GetComponentInParent<UIPanel>();
+        if (mPanel != null) mPanel.onClipMove += panel => WrapContent();
+    }
 
     public virtual void SortBasedOnScrollMovement()
     {
@@ -82,5 +89,27 @@ public class UIWrapContent : MonoBehaviour
         return Mathf.Abs(itemPositions[itemPositions.Count - 1]) + (itemHeights.Count > 0 ? itemHeights[itemHeights.Count - 1] : 0f);
     }
 
-    public void WrapContent() { }
+    /// <summary>Each cell more than half the pool's height above the view's centre goes below the pool (down: the list moves on), each one as
+    /// far below goes above, as long as its new index (row by row, columnCount a row) stays within minIndex..maxIndex (unless they are equal).</summary>
+    public void WrapContent()
+    {
+        if (mPanel == null || mChildren.Count == 0) return;
+        int cols = Mathf.Max(1, columnCount);
+        float extent = (mChildren.Count + cols - 1) / cols * itemSize, half = extent * 0.5f;
+        var corners = mPanel.worldCorners;
+        float centre = transform.InverseTransformPoint((corners[0] + corners[2]) * 0.5f).y;
+        for (int i = 0; i < mChildren.Count; ++i)
+        {
+            var t = mChildren[i];
+            bool down = t.localPosition.y - centre > half;
+            while (down ? t.localPosition.y - centre > half : t.localPosition.y - centre < -half)
+            {
+                var next = t.localPosition + new Vector3(0f, down ? -extent : extent, 0f);
+                int realIndex = Mathf.RoundToInt(-next.y / itemSize) * cols + Mathf.RoundToInt(next.x / itemSize);
+                if (minIndex != maxIndex && (realIndex < minIndex || realIndex > maxIndex)) break;
+                t.localPosition = next;
+                onInitializeItem?.Invoke(t.gameObject, i, realIndex, false, down);
+            }
+        }
+    }
 }

@@ -38,6 +38,30 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void TheWheelOverTheGalleryScrollsItsRowsOnAndThePageAfterTheFirstIsAskedFor()
+        {
+            lock (_server.Store)
+                for (int i = 0; i < 40; i++)
+                    _server.Store.designs.Add(new AppServer.Design { uid = "X-" + i, title = "Extra " + i, owner = 502, views = 1, created = "2024-03-01 10:00:00", modified = "2024-03-02 10:00:00" });
+            LegacyScenes.LoginOnline();
+            var designs = DesignManager.Instance;
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 30, 600));
+
+            // The wheel over the gallery's first row (across the middle of the screen) brings its later rows in, a row of cells at a time;
+            // past the first page's 30 designs the next page is asked for, and the last rows' cells show the last designs.
+            LegacyScenes.Line("mouse 960 540");
+            for (int i = 0; i < 8; i++)
+            {
+                LegacyScenes.Line("scroll -5");
+                EngineLoop.RunFor(0.5f);
+            }
+            Assert.True(_server.Calls("GetMatchingLevels").Any(r => r.Int("Offset") > 0));
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 44, 600));
+            Assert.True(EngineLoop.RunUntil(() => Enumerable.Range(36, 8).All(i => designs.GetBrowserItemByIndex(i)?.designInfo == designs.searchedDesigns[i]), 600));
+        }
+
+        [Fact]
         public void TheSelectedDesignsAuthorLineListsTheMakersDesignsAndTheGalleryTabGoesBack()
         {
             LegacyScenes.LoginOnline();
