@@ -296,7 +296,7 @@ namespace DataModel
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero editor's
         // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/_22_skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
-        // its slot loops run from HeroHair to Sound, or from armLeft up to background; the product export's part loop runs from 100 to
+        // its slot loops run from HeroHair to Sound, or from armLeft (bodyShape) up to background (blend7); the product export's part loop runs from 100 to
         // HeadAccessoryB, the last slot with a part parent (the aura, 111: the pose and skin after it have none).
         [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 112, [ProtoEnum] AVATAR_BASE = 120,
         [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
@@ -340,7 +340,7 @@ namespace DataModel
         [ProtoEnum] UNKNOWN = 227, [ProtoEnum] User = Polygon, [ProtoEnum] VOICE = 116,
         [ProtoEnum] VOXEL = Voxel, [ProtoEnum] VoxelModel = 231, [ProtoEnum] Woman3DModel = 232,
         [ProtoEnum] _01_body = 233, [ProtoEnum] _22_skin = HeroSkin, [ProtoEnum] armLeft = HeroHair,
-        [ProtoEnum] background = MeshTypeMax, [ProtoEnum] blend7 = 237, [ProtoEnum] bodyShape = 238,
+        [ProtoEnum] background = MeshTypeMax, [ProtoEnum] blend7 = MeshTypeMax, [ProtoEnum] bodyShape = HeroHair,
         [ProtoEnum] costume = 239, [ProtoEnum] cpet1 = 240, [ProtoEnum] eyes = 241,
         [ProtoEnum] generated = Sketch, [ProtoEnum] glasses1 = 243, [ProtoEnum] hair = 244,
         [ProtoEnum] hat2 = 245, [ProtoEnum] head = 246, [ProtoEnum] headTexture = 247,

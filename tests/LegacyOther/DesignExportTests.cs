@@ -137,8 +137,8 @@ namespace Tests.LegacyOther
         }
 
         /// <summary>
-        /// The seeded hero design MM-1 (it threw on the export's part slots) comes out with its hair part, a design's cube; the
-        /// seeded game kit game D-4 with its start item's block: 24 corners each.
+        /// The seeded hero design MM-1 (it threw on the export's part slots) comes out with its hair part, a design's cube, which the
+        /// generator's wait for the part displays sees displayed; the seeded game kit game D-4 with its start item's block: 24 corners each.
         /// </summary>
         [Theory]
         [InlineData("MM-1", EnuProductType.Obj)]
@@ -147,12 +147,19 @@ namespace Tests.LegacyOther
         [InlineData("D-4", EnuProductType.Glb)]
         public void TheGeneratorWritesTheSeededHerosPartsAndGamesItems(string uid, EnuProductType kind)
         {
+            // The hero's part displays as the generator's wait for them ends.
+            string displays = "";
+            Application.LogCallback waited = (message, trace, type) => { if (message.StartsWith("Waiting for design displays")) displays = string.Join(" ", ReferenceManagerSplash.Instance.editorHero.GetComponentsInChildren<DesignDisplay>(true).Select(d => d.name + " " + d.state)); };
+            Application.logMessageReceived += waited;
             var path = Generate(uid, kind, kind == EnuProductType.Obj ? Path.Combine(uid, uid + ".obj") : uid + ".glb");
+            Application.logMessageReceived -= waited;
 
             if (kind == EnuProductType.Obj) Assert.Equal(24, File.ReadAllLines(path).Count(l => l.StartsWith("v ")));
             var text = kind == EnuProductType.Obj ? File.ReadAllText(path) : Encoding.UTF8.GetString(File.ReadAllBytes(path));
             if (kind == EnuProductType.Glb) Assert.Contains("\"count\":24,\"type\":\"VEC3\"", text);
             if (uid == "MM-1") Assert.Contains("1-Cube", text);
+            // The wait held until the hair part's design was displayed.
+            if (uid == "MM-1") Assert.Contains("8a5e9c22-1b3f-4d7a-8e2c-6f4a0b1d3e22 Ready", displays);
         }
 
         [Theory]
