@@ -104,16 +104,18 @@ namespace Player
             // Its question, localised by its key.
             Set(LocalisedLabel(trial.transform, "Message").GetComponent("LocalisedTextExtension"), "initialKey", "TeacherTrialPopupMessage");
             UIPopup.RegisterPopup("TeacherTrialPopup", trial.gameObject);
-            // The video player popup: the video, its slider and time, and its buttons.
-            var video = MakeUI("UnityVideoPlayPopup", holder.transform);
-            var player = Add(video, "CyneRa.UI.UnityVideoPlayPopup");
-            if (player != null)
+            // The video player popups: the video, its slider and time, and its buttons; the advance module's tutorial one also
+            // its title and text.
+            foreach (var (name, type) in new[] { ("UnityVideoPlayPopup", "CyneRa.UI.UnityVideoPlayPopup"), ("SketchUnityVideoPopup", "Sketch.UI.SketchUnityVideoPlayPopup") })
             {
+                var video = MakeUI(name, holder.transform);
+                var player = Add(video, type);
+                if (player == null) continue;
                 SceneReferences.Fill(player, 1);
                 // Its slider seeks its video; as it shows, it starts the video it was given (its show action: PlayVideoDelay, no delay).
                 Set((Component)Get(player, "videoSlider"), "parentPopupControl", player);
                 ((UIPopup)player).ShowBehavior.OnFinished.Event.AddPersistentListener(player, "PlayVideoDelay");
-                UIPopup.RegisterPopup("UnityVideoPlayPopup", video);
+                UIPopup.RegisterPopup(name, video);
             }
         }
 

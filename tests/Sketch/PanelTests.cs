@@ -10,7 +10,8 @@ using Xunit;
 namespace Tests.Sketch
 {
     /// <summary>
-    /// J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid opens its context wheel.
+    /// J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid opens its context wheel; a
+    /// tool's first use shows its tutorial video.
     /// J27: a toolbar's group expands on its icon and closes on its hide button or when another group expands. J11: the move
     /// panel's coordinate toggles take their colours from which one is on.
     /// </summary>
@@ -64,6 +65,35 @@ namespace Tests.Sketch
             SketchHarness.ClickUI(SketchHarness.Field<Button>(wheel.SpawnedContextButtons[0], "m_button").gameObject);
             Assert.Equal(2, DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>().Length);
             Assert.True(EngineLoop.RunUntil(() => wheel == null, 120), SketchHarness.Dump());
+        }
+
+        [Fact]
+        public void AToolsFirstUseShowsItsTutorialVideoWhichItsBackButtonCloses()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            // The tutorials' host (the app server stand-in) answers: the user is back online.
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                const string draw = SketchHarness.Canvas + "SketchView/ToolBarLeft/DrawGroup/";
+                SketchHarness.Line("click " + draw + "Icon");
+                EngineLoop.RunFor(0.5f);
+                SketchHarness.Line("click " + draw + "Items/RectangleButton");
+                var popup = Doozy.Engine.UI.UIPopup.VisiblePopups.OfType<global::Sketch.UI.SketchUnityVideoPlayPopup>().SingleOrDefault();
+                Assert.True(popup != null, SketchHarness.Dump());
+                Assert.Equal("Advanced module tutorials", popup.titleText.text);
+                Assert.True(EngineLoop.RunUntil(() => popup.IsPlaying, 120), SketchHarness.Dump());
+                SketchHarness.Line("click PopupCanvas/SketchUnityVideoPopup/backButton");
+                Assert.False(Custom.Tool.PopupGenerator.IsPopupDisplaying);
+
+                // Once a user: the tool's next use shows none.
+                SketchHarness.Tool2D("Move");
+                SketchHarness.Tool2D("Rectangle");
+                Assert.Equal(SketchStateType.DragRectangleShape, DrawingManager.CurrentSketchState);
+                Assert.False(Custom.Tool.PopupGenerator.IsPopupDisplaying);
+            }
+            finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
         }
 
         [Fact]

@@ -311,7 +311,7 @@ namespace CyneRa.UI
             }
 
             InitPlayDelayTime = delayTime;
-            unityVideoPlayer.url = StreamVideoURL;
+            unityVideoPlayer.url = LocalServer.Redirect(StreamVideoURL); // the video's host is reached on this machine
             // Removed then added so repeated calls keep a single handler.
             unityVideoPlayer.prepareCompleted -= VideoPrepareCompleted;
             unityVideoPlayer.prepareCompleted += VideoPrepareCompleted;
