@@ -78,6 +78,7 @@ namespace Player
             Set(server, "_lobbyNetworkManager", manager);
             Set(server, "_rpcEventNotifier", lobbyRpc);
             Set(server, "_gameServerTemplate", template);
+            Set(server, "_roomDataPrefab", list.GetObject(true, 3));
             Set(server, "_lobbyPort", LobbyPort);
             Set(server, "_firstGameServerPort", (ushort)(LobbyPort + 7));
             Object.DontDestroyOnLoad(lobby);
@@ -166,7 +167,7 @@ namespace Player
             return state;
         }
 
-        /// <summary>One side's copies of the network prefabs, wired to its notifiers (a server's lobby player to the lobby's).</summary>
+        /// <summary>One side's copies of the network prefabs (lobby player, room player, network object, room data), wired to its notifiers (a server's lobby player to the lobby's).</summary>
         static PrefabObjects NetworkPrefabs(Transform holder, EventNotifier rpc, EventNotifier custom, EventNotifier external, DataBlackboard board, EventNotifier lobbyRpc = null)
         {
             var lobbyPlayer = Make("LobbyPlayer", holder).AddComponent<NetworkObject>();
@@ -184,10 +185,6 @@ namespace Player
             Set(networkAnimator, "_isDebugMode", true); // the demo's copies of others' objects log the changes they get
 
             var roomPlayer = Make("RoomPlayer", holder).AddComponent<NetworkObject>();
-            var data = roomPlayer.gameObject.AddComponent<FN_ClientRequestRPC_GameRoomDataHandler>();
-            Set(data, "_rpcEventNotifier", rpc);
-            Set(data, "_externalEventnotifier", custom);
-            Set(data, "_externalDataBlackboard", board);
             var calls = roomPlayer.gameObject.AddComponent<FN_ClientRequestRPC_CustomCallHandler>();
             Set(calls, "_rpcEventNotifier", rpc);
             Set(calls, "_externalEventnotifier", custom);
@@ -199,6 +196,13 @@ namespace Player
             list.AddObject(lobbyPlayer);
             list.AddObject(roomPlayer);
             list.AddObject(networkObject);
+            // The room's player list and shared data: one object for the whole room, which its server spawns as it starts.
+            var roomData = Make("RoomData", holder).AddComponent<NetworkObject>();
+            var data = roomData.gameObject.AddComponent<FN_ClientRequestRPC_GameRoomDataHandler>();
+            Set(data, "_rpcEventNotifier", rpc);
+            Set(data, "_externalEventnotifier", custom);
+            Set(data, "_externalDataBlackboard", board);
+            list.AddObject(roomData);
             return list;
         }
     }

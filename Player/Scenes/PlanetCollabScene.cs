@@ -658,7 +658,7 @@ namespace Player
             go.SetActive(true);
         }
 
-        /// <summary>The client's network prefabs, in the order the FishNet module's servers list theirs: lobby player, room player, network object.</summary>
+        /// <summary>The client's network prefabs, in the order the FishNet module's servers list theirs: lobby player, room player, network object, room data.</summary>
         static FishNet.Managing.Object.PrefabObjects FishNetPrefabs(Parts parts, EventNotifier rpc)
         {
             const string common = "CyneRa.FishNetModule.Common.";
@@ -676,10 +676,6 @@ namespace Player
             TrySet(Add(networkObject.gameObject, common + "FN_ClientNetworkAnimator"), "_externalAnimator", animator);
 
             var roomPlayer = Make("RoomPlayer", parts.Prefabs).AddComponent<FishNet.Object.NetworkObject>();
-            var data = Add(roomPlayer.gameObject, common + "FN_ClientRequestRPC_GameRoomDataHandler");
-            TrySet(data, "_rpcEventNotifier", rpc);
-            TrySet(data, "_externalEventnotifier", parts.FishNetClient);
-            TrySet(data, "_externalDataBlackboard", parts.Board);
             var calls = Add(roomPlayer.gameObject, common + "FN_ClientRequestRPC_CustomCallHandler");
             TrySet(calls, "_rpcEventNotifier", rpc);
             TrySet(calls, "_externalEventnotifier", parts.FishNetClient);
@@ -691,6 +687,12 @@ namespace Player
             list.AddObject(lobbyPlayer);
             list.AddObject(roomPlayer);
             list.AddObject(networkObject);
+            var roomData = Make("RoomData", parts.Prefabs).AddComponent<FishNet.Object.NetworkObject>();
+            var data = Add(roomData.gameObject, common + "FN_ClientRequestRPC_GameRoomDataHandler");
+            TrySet(data, "_rpcEventNotifier", rpc);
+            TrySet(data, "_externalEventnotifier", parts.FishNetClient);
+            TrySet(data, "_externalDataBlackboard", parts.Board);
+            list.AddObject(roomData);
             return list;
         }
 

@@ -43,12 +43,14 @@ namespace Tests.FishNet
             shared = (SyncDictionary<int, FN_SharedDataBucket>)bob.Data(FN_RPCConstantUtils.FN_ClientEvent_OnNetworkBlackboardDataChanged).Last();
             Assert.Empty(shared[alice.Id].keys);
 
-            // Bob's info reaches Alice; when Bob leaves, the server drops him from the room's player lists.
-            int bobId = bob.Id;
+            // Bob's info joins Alice's in the room's one list, which both see; when Bob leaves, the server drops him from it.
             bob.Fsm.AddOrUpdatePlayerInfo("Bob");
             EngineLoop.Frames(5);
-            Assert.Contains(alice.Data(FN_RPCConstantUtils.FN_ClientEvent_OnNetworkPlayerListChanged).Cast<SyncDictionary<int, GameRoomPlayerInfo>>(),
-                list => list.ContainsKey(bobId) && list[bobId].playerInfo == "Bob");
+            foreach (var client in new[] { alice, bob })
+            {
+                var list = (SyncDictionary<int, GameRoomPlayerInfo>)client.Data(FN_RPCConstantUtils.FN_ClientEvent_OnNetworkPlayerListChanged).Last();
+                Assert.Equal(new[] { "Alice", "Bob" }, list.Keys.Select(id => list[id].playerInfo).OrderBy(n => n));
+            }
             bob.Fsm.DisconnectFromServer();
             EngineLoop.Frames(10);
             var handler = alice.Copies<FN_ClientRequestRPC_GameRoomDataHandler>().Single();

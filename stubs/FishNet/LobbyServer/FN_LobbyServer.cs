@@ -1,7 +1,8 @@
 // Stand-in for the FishNet lobby server (FN_LobbyServer, a server program outside the source): listens on the lobby
 // port of this machine, answers the create-or-join room requests its lobby players' handlers pass on, and starts each
 // game room as an in-process server on the next free port (from the game server template); the game servers' own
-// scripts are the module's handlers on the room's player prefab. It uses the module's own types, so it is compiled into
+// scripts are the module's handlers on the room's player prefab and on the room's data object (its player list and
+// shared data), which each room spawns once as it starts. It uses the module's own types, so it is compiled into
 // the Player (Player.csproj), not the stand-ins' assembly; Player/Scenes/FishNetScenes.cs builds its objects.
 using System;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using Custom.PriorityEventService;
 using CyneRa.FishNetModule.Common;
 using FishNet.Connection;
 using FishNet.Managing;
+using FishNet.Object;
 using FishNet.Transporting;
 using UnityEngine;
 
@@ -25,6 +27,8 @@ namespace CyneRa.FishNetModule.Server
         [SerializeField] private EventNotifier _rpcEventNotifier;
         [Tooltip("A prefab (outside the running scene) with a NetworkManager, transport and PlayerSpawner, copied for each game room.")]
         [SerializeField] private GameObject _gameServerTemplate;
+        [Tooltip("The room's data object (FN_ClientRequestRPC_GameRoomDataHandler), one for all of a room's players.")]
+        [SerializeField] private NetworkObject _roomDataPrefab;
 
         [Header("Settings")]
         [SerializeField] private ushort _lobbyPort = 7770;
@@ -103,6 +107,7 @@ namespace CyneRa.FishNetModule.Server
                 Destroy(serverObject);
                 return (null, null);
             }
+            server.ServerManager.Spawn(Instantiate(_roomDataPrefab));
 
             var overview = new GameServerOverview
             {
