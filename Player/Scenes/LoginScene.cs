@@ -212,6 +212,9 @@ namespace Player
             ((List<string>)Get(languages, "items")).AddRange(new[] { "English (UK)", "English (US)", "Chinese (Simplified) (中文)", "Chinese (Traditional) (中文)", "Japanese (日本人)", "Korean (한국인)", "Persian (ف)", "Ukrainian (українська)", "Spanish (Española)" });
             ((List<EventDelegate>)Get(languages, "onChange")).Add(new EventDelegate((MonoBehaviour)settings, "OnLanguageOptionChanged"));
             TrySet(settings, "languageList", languages);
+            // The updater's installing indicator and the button that opens the version it installed, both hidden until then.
+            TrySet(settings, "appInstallingLoadingIndicator", MakeUI("AppInstallingLoadingIndicator", page.transform, false));
+            TrySet(settings, "openNewVersionButton", Button("OpenNewVersionButton", page.transform, settings, "OnOpenNewVersionButtonPressed", false));
             // The version line, which becomes clickable (its collider on) when a newer version is out.
             var version = MakeUI("VersionLabel", page.transform).AddComponent<UILabel>();
             version.gameObject.AddComponent<BoxCollider>();
