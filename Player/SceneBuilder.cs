@@ -58,6 +58,18 @@ namespace Player
             return go;
         }
 
+        /// <summary>An NGUI camera of 2D widgets as NGUI sets one up: orthographic, the screen's height two units (its UI root scales
+        /// pixels to that), the widgets between its clip planes; it draws the layer named.</summary>
+        public static Camera UIView(Camera camera, string layer)
+        {
+            camera.orthographic = true;
+            camera.orthographicSize = 1f;
+            camera.nearClipPlane = -10f;
+            camera.farClipPlane = 10f;
+            camera.cullingMask = LayerMask.GetMask(layer);
+            return camera;
+        }
+
         /// <summary>An NGUI input with its label; its edits and Return run the target's methods.</summary>
         public static UIInput MakeInput(string name, Transform parent, Component target, string onChange, string onSubmit)
         {

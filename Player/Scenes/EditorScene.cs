@@ -234,16 +234,22 @@ namespace Player
             }
 
             // The NGUI cameras the editor turns on and off with their event handling (the shapes camera, the
-            // manipulation controls, the side bars) carry a UICamera.
+            // manipulation controls, the side bars) carry a UICamera. Those the code casts against draw its layer; the UI bars' and
+            // the other UI camera are NGUI's 2D cameras (the shapes and their controls are seen in perspective).
             var startType = Find("CyneRa.Legacy.ReferenceManagerStart");
             var start = startType?.GetField("Instance")?.GetValue(null) as Component;
-            foreach (var (holder, field) in new[] { (splash, "editorShapesCamera"), (splash, "manipulationControlsCamera"), (start, "uiBarsEditorScreenCamera"),
-                                                    (start, "otherUICamera"), (start, "uiBarsHomeScreenCamera"), (start, "FoldOutCategoryCamera"), (start, "homePageCamera") })
+            foreach (var (holder, field, layer) in new[] { (splash, "editorShapesCamera", "Shapes"), (splash, "manipulationControlsCamera", "ManipulationControls"),
+                                                           (start, "uiBarsEditorScreenCamera", "UIBars"), (start, "otherUICamera", "UILayer"), (start, "uiBarsHomeScreenCamera", "UIBars"),
+                                                           (start, "FoldOutCategoryCamera", null), (start, "homePageCamera", null) })
             {
                 if (holder == null) continue;
                 Camera camera = null;
                 try { camera = Get(holder, field) as Camera; } catch (MissingMemberException) { }
-                if (camera != null && camera.GetComponent<UICamera>() == null) camera.gameObject.AddComponent<UICamera>();
+                if (camera == null) continue;
+                if (camera.GetComponent<UICamera>() == null) camera.gameObject.AddComponent<UICamera>();
+                if (layer == null) continue;
+                if (holder == start) UIView(camera, layer);
+                else camera.cullingMask = LayerMask.GetMask(layer);
             }
 
             // The voxel editor's tool buttons (select, add, remove, paint and their box forms, face): one stays selected, and

@@ -296,7 +296,7 @@ namespace Player
         {
             var cameras = Make("Cameras");
             var loginCamera = MakeCamera("LoginScreenCamera", cameras.transform, true);
-            var popupsCamera = MakeCamera("PopupsCamera", cameras.transform, true);
+            var popupsCamera = UIView(MakeCamera("PopupsCamera", cameras.transform, true), "Popups");
             var homeCamera = MakeCamera("Home3DSceneCamera", cameras.transform, false);
             // The editor's camera sits in the NGUI root of the editor (scaled 2/768 for a 768-high UI): the designs keep its
             // position local to that root.

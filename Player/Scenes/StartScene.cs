@@ -383,9 +383,12 @@ namespace Player
                 TrySet(references, "paletteSelectHighlight", highlights);
                 // The custom colour picker, the main one (by its tag): a press or drag on its colour map (a plain generated one: hue
                 // across, value up) picks the colour there for the selection and the current swatch; Return in its hex field sets
-                // the colour typed.
+                // the colour typed. It is drawn by the other UI camera, on its layer, at the right of the screen below its middle.
                 var pickerObject = MakeUI("colorPicker", root.transform);
                 pickerObject.tag = "ColorPicker";
+                pickerObject.layer = LayerMask.NameToLayer("UILayer");
+                pickerObject.transform.localPosition = new Vector3(1.4f, -0.5f, 0f);
+                pickerObject.transform.localScale = new Vector3(0.5f, 0.5f, 1f);
                 pickerObject.AddComponent<BoxCollider>();
                 var map = new Texture2D(64, 64) { name = "ColorSelector" };
                 for (int y = 0; y < map.height; y++)

@@ -82,8 +82,8 @@ namespace Tests.LegacyEditor
 
         /// <summary>
         /// ada's design from the server (D-2), opened from the gallery with no history: a tap selects its shape, a press on the colour
-        /// picker's map colours it, Return in the picker's hex field sets the colour typed (an empty field changes nothing), undo
-        /// takes it back.
+        /// picker's map colours it with the map's colour under the pointer (two far-apart presses, two colours), Return in the picker's
+        /// hex field sets the colour typed (an empty field changes nothing), undo takes it back.
         /// </summary>
         [Fact]
         public void TheColourPickerAndItsHexFieldColourAShapeOfADesignWithNoHistory()
@@ -102,9 +102,16 @@ namespace Tests.LegacyEditor
                 EditorInputTests.Tap(EditorInputTests.ScreenOf(shape.gameObject));
                 Assert.Equal(new[] { shape.gameObject }, ShapeManager.Instance.selectedShapes);
 
-                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/colorPicker");
-                Assert.NotEqual(before, shape.GetColour());
-                Assert.True(Vector4.Distance(ReferenceManagerStart.Instance.colorPicker.activeColor, shape.GetColour()) < 0.01f);
+                var picker = ReferenceManagerStart.Instance.colorPicker;
+                var bounds = picker.GetComponent<Collider>().bounds;
+                foreach (var at in new[] { 0.1f, 0.9f })
+                {
+                    var point = ReferenceManagerStart.Instance.otherUICamera.WorldToScreenPoint(Vector3.Lerp(bounds.min, bounds.max, at));
+                    Tests.LegacySocial.LegacyScenes.Line("mouse " + (int)point.x + " " + (int)point.y);
+                    Tests.LegacySocial.LegacyScenes.Line("click StartRoot/colorPicker");
+                    var mapped = (int)(at * 63);
+                    Assert.True(Vector4.Distance(((Texture2D)picker.uiTex.mainTexture).GetPixel(mapped, mapped), shape.GetColour()) < 0.01f);
+                }
                 Tests.LegacySocial.LegacyScenes.Line("type StartRoot/colorPicker/HexInput #00FF00");
                 Tests.LegacySocial.LegacyScenes.Line("type StartRoot/colorPicker/HexInput");
                 Assert.Equal(Color.green, shape.GetColour());
