@@ -138,9 +138,11 @@ public class RageSpline : MonoBehaviour, IRageSpline
             return;
         }
 
-        // Counter-clockwise seen down -Z so the front face (z = 0) looks towards the viewer.
+        // Counter-clockwise seen down -Z so the front face looks towards the viewer. An extrusion stands half its depth either
+        // side of the outline's plane (the drawer draws on the middle of the shape it extrudes).
         if (SignedArea(outlinePoints) < 0) outlinePoints.Reverse();
         var front = Triangulate(outlinePoints);
+        float near = -0.5f * mExtrudeDepth, far = 0.5f * mExtrudeDepth;
 
         int n = outlinePoints.Count;
         var verts = new List<Vector3>();
@@ -148,7 +150,7 @@ public class RageSpline : MonoBehaviour, IRageSpline
         var welded = new List<int>();
 
         // Front face.
-        foreach (var p in outlinePoints) verts.Add(new Vector3(p.x, p.y, 0f));
+        foreach (var p in outlinePoints) verts.Add(new Vector3(p.x, p.y, near));
         for (int i = 0; i < front.Count; i += 3) { tris.Add(front[i]); tris.Add(front[i + 2]); tris.Add(front[i + 1]); }
         welded.AddRange(tris);
 
@@ -156,7 +158,7 @@ public class RageSpline : MonoBehaviour, IRageSpline
         {
             // Back face, wound the other way.
             int back = verts.Count;
-            foreach (var p in outlinePoints) verts.Add(new Vector3(p.x, p.y, mExtrudeDepth));
+            foreach (var p in outlinePoints) verts.Add(new Vector3(p.x, p.y, far));
             for (int i = 0; i < front.Count; i += 3)
             {
                 tris.Add(back + front[i]); tris.Add(back + front[i + 1]); tris.Add(back + front[i + 2]);
@@ -167,10 +169,10 @@ public class RageSpline : MonoBehaviour, IRageSpline
             {
                 int j = (i + 1) % n;
                 int s = verts.Count;
-                verts.Add(new Vector3(outlinePoints[i].x, outlinePoints[i].y, 0f));
-                verts.Add(new Vector3(outlinePoints[j].x, outlinePoints[j].y, 0f));
-                verts.Add(new Vector3(outlinePoints[j].x, outlinePoints[j].y, mExtrudeDepth));
-                verts.Add(new Vector3(outlinePoints[i].x, outlinePoints[i].y, mExtrudeDepth));
+                verts.Add(new Vector3(outlinePoints[i].x, outlinePoints[i].y, near));
+                verts.Add(new Vector3(outlinePoints[j].x, outlinePoints[j].y, near));
+                verts.Add(new Vector3(outlinePoints[j].x, outlinePoints[j].y, far));
+                verts.Add(new Vector3(outlinePoints[i].x, outlinePoints[i].y, far));
                 tris.Add(s); tris.Add(s + 1); tris.Add(s + 2);
                 tris.Add(s); tris.Add(s + 2); tris.Add(s + 3);
                 welded.Add(i); welded.Add(j); welded.Add(n + j);

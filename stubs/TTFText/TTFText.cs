@@ -1,6 +1,7 @@
 // Stand-in for TTFText (TTF Text asset): 3D text built from a TrueType font. RebuildMesh reads the glyph outlines of the text from the
 // font the font store holds under FontId (through SixLabors.Fonts), keeps them as outlines (one per glyph, its closed boundaries), and
-// builds the mesh: each glyph's face (filled, its holes left open) on the front and back, and its sides extruded ExtrusionDepth deep.
+// builds the mesh: each glyph's face (filled, its holes left open) on the front and back, and its sides extruded ExtrusionDepth deep,
+// the back on z 0 and the front towards the viewer (-z): the text stands on its origin, as the editor sets a shape down.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -36,6 +37,7 @@ public class TTFText : MonoBehaviour
         var vertices = new List<Vector3>();
         var triangles = new List<int>();
         foreach (var glyph in glyphs) Extrude(glyph, ExtrusionDepth, vertices, triangles);
+        for (int i = 0; i < vertices.Count; i++) vertices[i] += Vector3.back * ExtrusionDepth;
         mesh.vertices = vertices.ToArray();
         mesh.uv = new Vector2[vertices.Count];
         mesh.triangles = triangles.ToArray();

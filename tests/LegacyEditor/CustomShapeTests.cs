@@ -25,7 +25,8 @@ namespace Tests.LegacyEditor
 
         /// <summary>
         /// Done drawing: the filled outline becomes a mesh, which goes on to the capture step (the MCut library's one-piece check
-        /// finds it one piece). The capture's next button keeps it in the drawer under the title typed and puts it on the canvas.
+        /// finds it one piece). The capture's next button keeps it in the drawer under the title typed and puts it on the canvas,
+        /// standing on the platform.
         /// </summary>
         [Fact]
         public void TheDrawnOutlineIsCapturedIntoTheDrawerAndOntoTheCanvas()
@@ -46,7 +47,10 @@ namespace Tests.LegacyEditor
             Assert.False(ShapeCapture.Instance.rootPanel.activeSelf, EditorScenes.Report());
             Assert.Equal("Moon", MeshManager.Instance.GetMeshData(mesh.uniqueID).meshName);
             Assert.True(File.Exists(MakerAssets.PATH_MESHES + mesh.uniqueID + ".msh") && File.Exists(MakerAssets.PATH_MESHES + mesh.uniqueID + ".png"));
-            Assert.Equal(mesh.uniqueID, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single().GetComponent<ViewShape>().dataModelMesh.uniqueID);
+            var drawn = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single().GetComponent<ViewShape>();
+            Assert.Equal(mesh.uniqueID, drawn.dataModelMesh.uniqueID);
+            // Its base on the platform (z 0; up is -z): none of it below.
+            Assert.Equal(0f, drawn.GetWorldBounds().max.z, 2);
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 

@@ -250,6 +250,9 @@ namespace Tests.LegacyEditor
             // The "H" is one closed boundary, the "i" two (its stem and its dot).
             Assert.Equal(new[] { 1, 2 }, glyphs.Select(g => g.boundaries.Count));
             Assert.True(text.meshForDisplay.vertexCount > 24, EditorScenes.Report());
+            // It stands on the platform (z 0; up is -z), its depth above it.
+            Assert.Equal(0f, text.GetWorldBounds().max.z, 2);
+            Assert.Equal(-5f, text.GetWorldBounds().min.z, 2);
         }
 
         [Fact]

@@ -349,7 +349,7 @@ namespace CyneRa.Legacy
 							component.enabled = flag;
 						}
 					}
-					ShapeManager.Instance.AddAndSelectShape(vector, CurrentMesh.uniqueID, true, false, false);
+					ShapeManager.Instance.AddAndSelectShape(vector, CurrentMesh.uniqueID, true, false, false, animate: false);
 					Bounds shapeBounds = ShapeEditor.Instance.shapeBounds;
 					Vector2 vector2 = shapeBounds.size;
 					// The longer side is set to 1 and the other keeps the ratio. For example, a
