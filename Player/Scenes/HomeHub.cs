@@ -119,8 +119,15 @@ namespace Player
             if (charactersType != null && UnityEngine.Object.FindObjectOfType(charactersType) == null)
             {
                 var characters = Make("MECharacterManager", hub.transform).AddComponent(charactersType);
-                // The training lab's character stays still too.
-                TrySet(characters, "trainingLabCharacter", missionMaker);
+                // The training lab's own character (BrickBot), hidden until a room of the lab moves him to its stand (the
+                // mission maker stays in the hub). His parts are set as the scene holds them: hidden, he has not woken.
+                var bot = Make("BrickBot", root.transform, false);
+                var trainer = bot.AddComponent(characterType);
+                HeroBody(bot.transform);
+                TrySet(trainer, "anim", bot.AddComponent<Animator>());
+                TrySet(trainer, "navMeshAgent", bot.AddComponent<UnityEngine.AI.NavMeshAgent>());
+                TrySet(trainer, "avatarMovement", Add(bot, "CyneRa.Legacy.AvatarMovement"));
+                TrySet(characters, "trainingLabCharacter", trainer);
                 SceneReferences.Fill(characters);
                 // The dialogue text types itself out, in the dialogue box (hidden until a character speaks).
                 var dialogueText = ((Component)Get(characters, "dialogueTextLabel")).gameObject;
@@ -145,6 +152,37 @@ namespace Player
 
             // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.
             Make("Gesture", root.transform).AddComponent<IT_Gesture>();
+        }
+
+        /// <summary>
+        /// The training lab's choice room (ChallengeManager.choicePanel, seen by its choiceCamera): a door to each room, in the
+        /// order choiceDoors and Door.doorType count them (0 the video room, 1 the basic challenges, 2 the advanced ones), which
+        /// opens, zooms in and leads into its room when clicked; the world button of the lab and of each room (the challenge
+        /// map holds the basic ones), from a room back to the lab and from the lab back to the hub.
+        /// </summary>
+        public static void BuildTrainingLab(Component challenges)
+        {
+            var doorType = Find("CyneRa.Legacy.Door");
+            if (challenges == null || doorType == null) return;
+            var room = ((GameObject)Get(challenges, "choicePanel")).transform;
+            var camera = (Camera)Get(challenges, "choiceCamera");
+            var names = new[] { "VideoRoomDoor", "BasicChallengesDoor", "AdvancedChallengesDoor" };
+            var doors = new Component[names.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                var go = Make(names[i], room);
+                go.transform.position = camera.transform.position + new Vector3((i - 1) * 10f, 0f, 30f);
+                go.AddComponent<BoxCollider>().size = new Vector3(6f, 10f, 1f);
+                doors[i] = go.AddComponent(doorType);
+                TrySet(doors[i], "anim", go.AddComponent<Animator>());
+                TrySet(doors[i], "doorType", i);
+                TrySet(doors[i], "cam", camera);
+                TrySet(doors[i], "zoomTransform", go.transform);
+                TrySet(doors[i], "zoomTime", 0.5f);
+            }
+            TrySet(challenges, "choiceDoors", doors);
+            foreach (var panel in new[] { "choicePanel", "challengeMap", "videoPanel", "advancedPanel" })
+                Button("WorldButton", ((GameObject)Get(challenges, panel)).transform, challenges, "WorldButtonPressed");
         }
 
         /// <summary>A character's body ("Base", as Hero.Clear restores it): a mesh with the costume material and the skin material.</summary>

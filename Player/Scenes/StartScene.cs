@@ -434,6 +434,7 @@ namespace Player
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" } : new string[0]);
             EditorChallengePath.BuildPathList(challenges);
+            HomeHub.BuildTrainingLab(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);
             // The editor's undo and redo buttons undo and redo the design's last step. They are on the editor's UI bars, drawn by

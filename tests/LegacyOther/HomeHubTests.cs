@@ -5,7 +5,7 @@ using Tests.LegacySocial;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J55: on the home world a click on the ground walks the hero there; a click on a door walks it to the entrance and in.</summary>
+    /// <summary>J55: on the home world a click on the ground walks the hero there; a click on a door walks it to the entrance and in (the training lab: its rooms and back, J53).</summary>
     public class HomeHubTests
     {
         /// <summary>A click (press and release) where the iso camera sees the given point of the ground, as the Player's lines make it.</summary>
@@ -50,6 +50,24 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation != ChallengeManager.ChallengeLocation.navigationMap, 120));
                 Assert.Equal(DoorType.academy, world.heroLocation);
                 Assert.True(EngineLoop.RunUntil(() => !CameraFader.Instance.fadeSprite.gameObject.activeSelf, 120));
+
+                // ada (level 3) is in the lab's choice room: each door opens its room, whose world button leads back to the lab,
+                // and the lab's own leads back to the hub, where the mission maker still stands.
+                var lab = ChallengeManager.Instance;
+                Assert.Equal(ChallengeManager.ChallengeLocation.choice, lab.currentLocation);
+                foreach (var (doorName, room, panel) in new[] { ("VideoRoomDoor", ChallengeManager.ChallengeLocation.videoRoom, "videoPanel"),
+                                                                ("BasicChallengesDoor", ChallengeManager.ChallengeLocation.firstChallenges, "challengeMap"),
+                                                                ("AdvancedChallengesDoor", ChallengeManager.ChallengeLocation.advancedChallenges, "advancedPanel") })
+                {
+                    LegacyScenes.Line("click StartRoot/challenge_manager/choicePanel/" + doorName);
+                    Assert.True(EngineLoop.RunUntil(() => lab.currentLocation == room, 120), doorName);
+                    LegacyScenes.Line("click StartRoot/challenge_manager/" + panel + "/WorldButton");
+                    Assert.Equal(ChallengeManager.ChallengeLocation.choice, lab.currentLocation);
+                }
+                LegacyScenes.Line("click StartRoot/challenge_manager/choicePanel/WorldButton");
+                Assert.Equal(ChallengeManager.ChallengeLocation.navigationMap, lab.currentLocation);
+                Assert.True(world.isoWorldRoot.activeInHierarchy);
+                Assert.True(world.missionMakerCharacter.transform.IsChildOf(world.isoWorldRoot.transform));
             }
             finally
             {
