@@ -98,6 +98,19 @@ namespace Player
                         TrySet(unit, "lifeDollParticles", particles);
                     }
                     SceneReferences.Fill(unit, 1);
+                    // The time-out panel's buttons, in the panel under the scaler that grows them in: continue spends a life,
+                    // retry starts the lesson again, exit leaves it.
+                    if (field == "timeoutUI")
+                    {
+                        var scaler = (Transform)Get(unit, "buttonScaler");
+                        scaler.SetParent(((GameObject)Get(unit, "rootPanel")).transform, false);
+                        foreach (var (button, method) in new[] { ("continueButton", "UseLifeButtonClickListener"), ("restartButton", "OnRetryButtonClickListener"), ("quitButton", "OnExitButtonClickListener") })
+                        {
+                            var ui = (UIButton)Get(unit, button);
+                            ui.transform.SetParent(scaler, false);
+                            ui.onClick.Add(new EventDelegate((MonoBehaviour)unit, method));
+                        }
+                    }
                     // The score bars count up to the accuracy (of 100) and the mistake score (of 50).
                     if (field == "completeUI") { Set(Get(unit, "accuracyBar"), "maxValue", 100); Set(Get(unit, "timeBar"), "maxValue", 50); }
                     TrySet(finish, field, unit);

@@ -176,7 +176,7 @@ namespace Tests.LegacyOther
         }
 
         [Fact]
-        public void WhenTheLearnersTimeRunsOutALifeBuysMoreTime()
+        public void WhenTheLearnersTimeRunsOutTheTimeoutPageSpendsALifeStartsAgainOrLeaves()
         {
             var replay = StartLearning(timed: true);
             Assert.Equal(3, replay.lives);
@@ -187,12 +187,32 @@ namespace Tests.LegacyOther
             var timeout = replay.ReplayerUIManager.GetFinishUI().timeoutUI;
             Assert.True(timeout.rootPanel.activeSelf, EditorScenes.Report());
 
-            // The timeout panel's button spends a life: the lesson goes on at the same step.
-            timeout.UseLifeButtonClickListener();
+            // The timeout page's continue button spends a life: the lesson goes on at the same step.
+            const string buttons = "click StartRoot/DesignReplayerUI(Clone)/Root/timeoutUI/rootPanel/buttonScaler/";
+            Player.Commands.Run(buttons + "continueButton");
             Assert.True(EngineLoop.RunUntil(() => replay.lives == 2, 240), EditorScenes.Report());
             Assert.True(replay.LearnModeInProgress(), EditorScenes.Report());
             Assert.Equal(1, replay.CurrentStep);
+
+            // Out of time again: its retry button goes back to the start page with every life, whose start button begins
+            // the lesson at its first step.
+            Assert.True(EngineLoop.RunUntil(() => timeout.rootPanel.activeSelf, 600), EditorScenes.Report());
+            Player.Commands.Run(buttons + "restartButton");
+            EngineLoop.RunFor(1f);
+            Assert.Equal(3, replay.lives);
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/StartUI/startButton");
+            EngineLoop.Frames(5);
+            Assert.True(replay.LearnModeInProgress(), EditorScenes.Report());
+            Assert.Equal(1, replay.CurrentStep);
+
+            // And once more: its exit button, shown once the page has played in, leaves the lesson and the editor.
+            Assert.True(EngineLoop.RunUntil(() => timeout.rootPanel.activeSelf, 600), EditorScenes.Report());
+            Assert.True(EngineLoop.RunUntil(() => timeout.quitButton.gameObject.activeSelf, 600), EditorScenes.Report());
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+            Player.Commands.Run(buttons + "quitButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+            Assert.False(timeout.rootPanel.activeSelf);
+            Assert.Equal(DesignManager.DesignLoadReason.normal, DesignManager.Instance.designLoadReason);
         }
     }
 }

@@ -265,6 +265,10 @@ namespace CyneRa.Legacy
             {
                 NextStep(false);
             }
+            // As after the design's load, no step is current and the lesson waits for its start, which rewinds the steps
+            // (the last step's shapes leave the canvas) and begins at the first.
+            CurrentReplayerState = null;
+            HasLoadedAndInitialized = false;
 
             ShowAllShapes();
 
