@@ -878,6 +878,11 @@ namespace Player
                 TrySet(kit, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "gameKit"));
                 TrySet(kit, "name", "GameKit");
                 SceneReferences.Fill(kit, 0);
+                // The end panel's make button, back to making the game.
+                var make = (GameObject)Get(kit, "endGameMakeButton");
+                make.transform.SetParent(((GameObject)Get(kit, "endGamePanel")).transform, false);
+                make.AddComponent<BoxCollider>();
+                make.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));
                 var kitMazeAvatar = Add(kitAvatar, "CyneRa.Legacy.MazeAvatar");
                 TrySet(kitMazeAvatar, "_planetTouchJoyStick", joystick);
                 TrySet(kitMazeAvatar, "m_colliderListener", AvatarBody(kitAvatar));

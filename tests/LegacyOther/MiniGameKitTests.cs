@@ -11,8 +11,8 @@ using Tests.LegacyEditor;
 namespace Tests.LegacyOther
 {
     /// <summary>
-    /// J54: a game kit game opened from the gallery plays its items' scripts; a game-kit item's saved script (its atoms) is read
-    /// back and runs its events' commands in the active game.
+    /// J54: a game kit game opened from the gallery plays its items' scripts (its end panel leads back to making it); a game-kit
+    /// item's saved script (its atoms) is read back and runs its events' commands in the active game.
     /// </summary>
     public class MiniGameKitTests
     {
@@ -45,6 +45,11 @@ namespace Tests.LegacyOther
                 Assert.True(kit.endGamePanel.activeSelf);
                 Assert.Equal("You win!", kit.endGameHeaderLabel.text);
                 Assert.Equal("5", kit.endGameScoreLabel.text);
+
+                // The end panel's make button takes ada, whose game it is, back to making it.
+                Tests.LegacySocial.LegacyScenes.Line("click SocialManagers/GameMaker/GameKit/endGamePanel/endGameMakeButton");
+                Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
+                Assert.False(kit.endGamePanel.activeSelf);
                 Assert.Empty(_exceptions);
             }
             finally
