@@ -234,6 +234,15 @@ namespace Tests.LegacySocial
             Assert.NotNull(_server.Store.Account("grace"));
             const string checkpoint = "StartRoot/challenge_manager/Checkpoint/";
             LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
+            // A password shorter than four letters, or the user's own name, is refused with its message.
+            var error = ChallengeManager.Instance.checkpointPasswordErrorMsg[login.visibleIdx];
+            foreach (var (password, message) in new[] { ("abc", "Your password is too short."), ("Grace", "Your password can't be your user name.") })
+            {
+                LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput " + password);
+                LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SubmitButton");
+                Assert.True(error.activeInHierarchy);
+                Assert.Equal(message, error.GetComponentInChildren<UILabel>().text);
+            }
             LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput grace-pw");
             LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput2 grace-pw");
             LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SubmitButton");

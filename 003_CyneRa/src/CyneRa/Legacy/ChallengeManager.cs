@@ -3874,7 +3874,7 @@ namespace CyneRa.Legacy
             if (checkpointPasswordInput[LoginManager.Instance.visibleIdx].value == string.Empty || checkpointPasswordInput[LoginManager.Instance.visibleIdx].value.Length < 4)
             {
                 string errText = LanguageManager.Instance.GetTextValue("ErrorPasswordTooShort");
-                checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].GetComponentInChildren<UILabel>().text = errText;
+                checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].GetComponentInChildren<UILabel>(true).text = errText;
                 checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].SetActive(true);
 
             }
@@ -3883,12 +3883,12 @@ namespace CyneRa.Legacy
                 string errText = LanguageManager.Instance.GetTextValue("PasswordSameAsUsernameMsg");
                 if (ArabicFixer.IsCurrentLanguageArabic)
                 {
-                    UILabel label = checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].GetComponentInChildren<UILabel>();
+                    UILabel label = checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].GetComponentInChildren<UILabel>(true);
                     errText = ArabicFixer.GetCorrectMultiLineText(errText, label.width, label.font,
                         label.ArabicFontSize);
                 }
 
-                checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].GetComponentInChildren<UILabel>().text = errText;
+                checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].GetComponentInChildren<UILabel>(true).text = errText;
                 checkpointPasswordErrorMsg[LoginManager.Instance.visibleIdx].SetActive(true);
                 return;
             }
