@@ -41,10 +41,14 @@ namespace Player
                     Console.Write(parts.Length > 1 ? ShowTransform(string.Join(" ", parts.Skip(1))) : Show());
                     return 0f;
                 case "gui":
-                    // One OnGUI pass, which clicks the button drawn with that text (the FishNet demo's debug console).
-                    GUI.Press = line.Trim().Substring(3).Trim();
+                    // One OnGUI pass, which clicks the button drawn with that text, or types the rest of the line into the text
+                    // field drawn as "{its text}" (the FishNet demo's debug console).
+                    var named = line.Trim().Substring(3).Trim();
+                    int field = named.StartsWith("{") ? (named + " ").IndexOf("} ") + 1 : 0;
+                    GUI.Press = field > 0 ? named.Substring(0, field) : named;
+                    GUI.Typed = field > 0 ? named.Substring(field).Trim() : null;
                     EngineLoop.DrawGUI();
-                    if (GUI.Press != null) Console.WriteLine("[Player] no OnGUI button " + GUI.Press);
+                    if (GUI.Press != null) Console.WriteLine("[Player] no OnGUI " + (field > 0 ? "text field " : "button ") + GUI.Press);
                     GUI.Press = null;
                     return 0f;
                 case "pick":
@@ -95,12 +99,14 @@ namespace Player
         public static GameObject FindPath(string path)
         {
             var names = path.Trim('/').Split('/');
+            string rootName = Nth(names[0], out int nth);
             for (int i = 0; i < SceneManager.sceneCount; i++)
                 foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
                 {
-                    if (root.name != names[0] || !root.activeInHierarchy) continue;
+                    if (root.name != rootName || !root.activeInHierarchy || --nth > 0) continue;
                     var t = names.Length == 1 ? root.transform : names.Any(n => n.Contains('#')) ? Below(root.transform, names.Skip(1)) : root.transform.Find(string.Join("/", names.Skip(1)));
                     if (t != null && t.gameObject.activeInHierarchy && t.GetComponentsInParent<Canvas>(true).All(c => c.enabled)) return t.gameObject;
+                    if (rootName != names[0]) return null; // "Name#2" is that root alone
                 }
             return null;
         }
@@ -110,13 +116,20 @@ namespace Player
         {
             foreach (var segment in names)
             {
-                int hash = segment.LastIndexOf('#');
-                bool nth = hash > 0 && int.TryParse(segment.Substring(hash + 1), out _);
-                string name = nth ? segment.Substring(0, hash) : segment;
-                t = t.Cast<Transform>().Where(c => c.name == name && c.gameObject.activeSelf).Skip(nth ? int.Parse(segment.Substring(hash + 1)) - 1 : 0).FirstOrDefault();
+                string name = Nth(segment, out int nth);
+                t = t.Cast<Transform>().Where(c => c.name == name && c.gameObject.activeSelf).Skip(nth - 1).FirstOrDefault();
                 if (t == null) return null;
             }
             return t;
+        }
+
+        /// <summary>The name of a path's segment, and which of the objects of that name it means ("Name#2": the second; else the first).</summary>
+        static string Nth(string segment, out int nth)
+        {
+            int hash = segment.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(segment.Substring(hash + 1), out nth)) return segment.Substring(0, hash);
+            nth = 1;
+            return segment;
         }
 
         /// <summary>A pointer click on the object, handled by the nearest handler up its parents, as Unity's event system does.</summary>

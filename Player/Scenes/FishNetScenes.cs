@@ -114,6 +114,7 @@ namespace Player
             var inputs = host.AddComponent<FN_ClientDebug_Inputs>();
             Set(inputs, "_client", client.Fsm);
             Set(inputs, "_externalBlackBoard", client.Board);
+            Set(inputs, "_serverPortText", LobbyPort.ToString()); // its port field holds the lobby's, as the address field this machine
             // Its custom call goes to the first player of the room's list (once two have sent their info).
             Set(inputs, "_rpcTargetType", RPCTargetType.TargetOnly_RunRemotely);
             host.SetActive(true);

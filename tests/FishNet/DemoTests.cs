@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using CyneRa.FishNetModule.Client;
 using CyneRa.FishNetModule.Common;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -42,6 +43,10 @@ namespace Tests.FishNet
             var seen = watcher.Copies<FN_ClientNetworkObject>().Single();
             Assert.Equal(demoId(), seen.OwnerId);
             Assert.Equal(moved.transform.position, seen.transform.position);
+            // The two copies stand at the scene root under one name: the Player's paths tell them apart.
+            Assert.Equal(new[] { moved.gameObject, seen.gameObject }.OrderBy(g => g.GetInstanceID()),
+                new[] { Player.Commands.FindPath("NetworkObject(Clone)"), Player.Commands.FindPath("NetworkObject(Clone)#2") }.OrderBy(g => g.GetInstanceID()));
+            Assert.Null(Player.Commands.FindPath("NetworkObject(Clone)#3"));
 
             var logs = (System.Collections.Generic.List<string>)FishNetWorld.Get(demo.Console, "_debugConsoleLogs");
             Assert.Contains(logs, l => l.EndsWith("connected to LobbyServer"));
@@ -55,7 +60,43 @@ namespace Tests.FishNet
             string drawn = string.Join("\n", EngineLoop.DrawGUI());
             Assert.Contains("from owner " + demoId() + " spawned", drawn);
         }
-    
+
+        // J16 from the demo's console, as the Player's lines drive it: back in the lobby, an emptied room name is refused by the
+        // lobby; a room typed in is given, but its server is gone before the client gets there (its Player quit), and the
+        // join times out.
+        [Fact]
+        public void TheConsoleTypesTheRoomNameAndShowsTheLobbysRefusalAndTheRoomTimeout()
+        {
+            var world = FishNetWorld.Start();
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.FishNetScenes.DemoName, LoadSceneMode.Additive);
+            EngineLoop.Frames(2);
+            var demo = Player.FishNetScenes.Last;
+            var logs = (System.Collections.Generic.List<string>)FishNetWorld.Get(demo.Console, "_debugConsoleLogs");
+            bool Logged(string text) => logs.Any(l => l.EndsWith(text));
+            Assert.True(EngineLoop.RunUntil(() => Logged("joined room " + Player.FishNetScenes.DemoRoom), 1500));
+            void BackToTheLobby()
+            {
+                Assert.True(EngineLoop.RunUntil(() => demo.Client.Fsm.ConnectionStatus == ConnectionStatusType.None, 300));
+                EngineLoop.RunFor(2f);
+                Player.Commands.Run("gui Connect Server");
+                Assert.True(EngineLoop.RunUntil(() => demo.Client.Fsm.ConnectionStatus == ConnectionStatusType.Lobby, 300));
+                EngineLoop.RunFor(1f);
+            }
+
+            Player.Commands.Run("gui Disconnect");
+            BackToTheLobby();
+            Player.Commands.Run("gui {Test}");
+            Player.Commands.Run("gui Request Room");
+            Assert.True(EngineLoop.RunUntil(() => Logged("failed to join room, error code = " + FN_ErrorCodes.ErrorCode_InvalidName), 300));
+
+            BackToTheLobby();
+            Player.Commands.Run("gui {} Room 2");
+            Player.Commands.Run("gui Request Room");
+            Assert.True(EngineLoop.RunUntil(() => Logged("received reply to join Room 2 with address localhost"), 300));
+            world.Lobby.GetGameServer("Room 2").ServerManager.StopConnection(true);
+            Assert.True(EngineLoop.RunUntil(() => Logged("failed to join room, error code = " + FN_ErrorCodes.ErrorCode_TimeOut), 900));
+        }
 
         // J19 between processes: the lobby serves other processes too (as the Player's does, here on free ports), and a
         // second user's Player (the demo scene, joined with CYNERA_SERVER_ADDRESS) joins its room over a socket: its

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.GUI (Unity engine, immediate-mode GUI): the engine stand-in sends OnGUI only when the screen
 // is looked at (EngineLoop.DrawGUI, the Player's `show` and `gui` lines), which keeps the text of the labels and
-// buttons drawn (a button's as "[text]"); nothing else is drawn; a button is clicked in the pass after the Player's
-// `gui` line names it (Press), a text field returns its text unchanged.
+// buttons drawn (a button's as "[text]", a text field's as "{text}"); nothing else is drawn; a button is clicked, or a
+// text field typed into (its text replaced by Typed), in the pass after the Player's `gui` line names it (Press).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,8 +11,11 @@ namespace UnityEngine
         /// <summary>The labels drawn in the current OnGUI pass (null outside one).</summary>
         internal static List<string> s_Labels;
 
-        /// <summary>The text of the button the next OnGUI pass clicks (the first drawn with it), until one is.</summary>
+        /// <summary>The text of the button the next OnGUI pass clicks (the first drawn with it), or "{text}" of the text field it types into, until one is.</summary>
         public static string Press;
+
+        /// <summary>The text typed into the text field named by Press.</summary>
+        public static string Typed;
 
         public static GUISkin skin { get; set; }
 
@@ -20,15 +23,17 @@ namespace UnityEngine
 
         public static void DrawTexture(Rect position, Texture image) { }
 
-        public static bool Button(Rect position, string text)
+        public static bool Button(Rect position, string text) { return s_Labels != null && Drawn("[" + text + "]", text); }
+
+        public static string TextField(Rect position, string text) { return s_Labels != null && Drawn("{" + text + "}", "{" + text + "}") ? Typed : text; }
+
+        /// <summary>Keeps a button or text field as drawn; whether it is the one Press names (which is then done).</summary>
+        static bool Drawn(string drawn, string name)
         {
-            if (s_Labels == null) return false;
-            s_Labels.Add("[" + text + "]");
-            if (Press == null || text != Press) return false;
+            s_Labels.Add(drawn);
+            if (Press != name) return false;
             Press = null;
             return true;
         }
-
-        public static string TextField(Rect position, string text) { return text; }
     }
 }
