@@ -83,6 +83,8 @@ namespace Player
             Set(Add(managers, "CyneRa.PersistentScene.DeviceLogFileHandler"), "_allowedLogType", new[] { LogType.Error, LogType.Assert, LogType.Warning, LogType.Log, LogType.Exception });
             Add(managers, "CyneRa.PersistentScene.DateTimeLocker");
             Add(managers, "CyneRa.Legacy.PatchUpdater.Launcher"); // the launcher's update check, on its own thread
+            // The patcher's settings: its patch archives beside the builds on the app's update server.
+            MHLab.PATCH.PatchApplier.RemoteUrl = CyneRa.Legacy.PatchUpdater.Updater.CdnServer + "/versions/win/patches/";
             // The app-wide screen effects (fades between scenes and modules): the effect canvas and the fade prefabs.
             FadeEffects(Add(managers, "CyneRa.Common.CameraEffect.GlobalCameraEffectManager"));
 

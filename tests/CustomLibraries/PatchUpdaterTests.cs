@@ -118,31 +118,32 @@ namespace Tests.CustomLibraries
         bool Logged(string text) { return System.Threading.SpinWait.SpinUntil(() => _log.Any(m => m.Contains(text)), 30000); }
 
         [Fact]
-        public void AStartTakesTheNewLauncherAndCopiesTheInstallForTheNewerVersionWhoseFilesTheNextStartDownloadsAndChecks()
+        public void AStartTakesTheNewLauncherAndInstallsTheNewerVersionFromItsPatchWhichTheNextStartChecksAndRepairs()
         {
             using (var server = AppServer.Server.Start())
             {
                 CyneRa.Legacy.LocalServer.Address = server.Address;
                 Boot();
                 string device = Application.persistentDataPath, root = Path.GetDirectoryName(Path.GetDirectoryName(Application.dataPath));
-                // The check ends with the oldest version, after the launcher, the checksums and the newer version's folder.
+                // The check ends with the oldest version, after the launcher, the checksums and the newer version's install.
                 Assert.True(Logged("Delete version 1.0.0.0?"));
                 Assert.Equal(server.Store.files["versions/win/clauncher.exe"], File.ReadAllBytes(Path.Combine(root, "CyneRa3D.exe")));
                 Assert.True(File.Exists(Path.Combine(root, "1.0.0.0", "good")));
                 Assert.Contains(_log, m => m.Contains("We got an update: 1.0.0.0 -> 1.1.0.0"));
-                // The stand-in applies no patch archive: the newer version's folder is the install's copy.
-                Assert.True(Directory.Exists(Path.Combine(root, "1.1.0.0")));
-                Assert.False(File.Exists(Path.Combine(root, "1.1.0.0", "CyneRa3D.exe")));
+                // The install's copy, patched with the archive of the changed files: its checksums hold.
+                Assert.Contains(server.Requests, r => r.Path == "/versions/win/patches/1.0.0.0_1.1.0.0.zip");
+                Assert.DoesNotContain(server.Requests, r => r.Path.StartsWith("/versions/win/builds/1.1.0.0/"));
+                foreach (var file in new[] { "CyneRa3D.exe", "data/version.txt" })
+                    Assert.Equal(server.Store.files["versions/win/builds/1.1.0.0/" + file], File.ReadAllBytes(Path.Combine(root, "1.1.0.0", file)));
+                Assert.True(File.Exists(Path.Combine(root, "1.1.0.0", "good")));
 
+                File.WriteAllText(Path.Combine(root, "1.1.0.0", "data", "version.txt"), "damaged");
                 Boot(device);
                 Assert.True(Logged("Delete version 1.0.0.0?"));
-                Assert.Contains(_log, m => m.Contains(@"File ..\1.1.0.0\data/version.txt is missing"));
-                foreach (var file in new[] { "CyneRa3D.exe", "data/version.txt" })
-                {
-                    Assert.Contains(server.Requests, r => r.Path == "/versions/win/builds/1.1.0.0/" + file);
-                    Assert.Equal(server.Store.files["versions/win/builds/1.1.0.0/" + file], File.ReadAllBytes(Path.Combine(root, "1.1.0.0", file)));
-                }
-                // Its checksums held: the version is marked good and is the one the updater stays at.
+                Assert.Contains(_log, m => m.Contains("Bad: data/version.txt"));
+                Assert.Contains(server.Requests, r => r.Path == "/versions/win/builds/1.1.0.0/data/version.txt");
+                Assert.Equal(server.Store.files["versions/win/builds/1.1.0.0/data/version.txt"], File.ReadAllBytes(Path.Combine(root, "1.1.0.0", "data", "version.txt")));
+                // Its checksums held again: the version is marked good and is the one the updater stays at.
                 Assert.True(File.Exists(Path.Combine(root, "1.1.0.0", "good")));
                 Assert.Contains(_log, m => m.Contains("We are at latest version"));
             }
