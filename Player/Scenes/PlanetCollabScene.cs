@@ -191,6 +191,14 @@ namespace Player
                         template.Find(hidden).gameObject.SetActive(false);
                     template.Find("playerSlotPrefab").SetParent(parts.Prefabs, false);
                 }
+                // The inspection's five buttons each hold their caption, a label localising its language key.
+                if (name == "DesignInspectionView")
+                    foreach (var (button, label, key) in new[] { ("planetFeedbackButton", "planetFeedbackButtonText", "Feedback"), ("planetReactionButton", "planetReactionButtonText", "Reaction"),
+                        ("planetViewButton", "planetViewButtonText", "View"), ("planetEditDesignButton", "planetEditButtonText", "Edit"), ("planetDeleteDesignButton", "planetDeleteButtonText", "Delete") })
+                    {
+                        template.Find(label).SetParent(template.Find(button), false);
+                        Set(Add(template.Find(button + "/" + label).gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", "PlanetCollab_DesignInspection_" + key);
+                    }
                 // The tour's arrows step to the next and the previous design.
                 if (name == "TourModeView")
                 {

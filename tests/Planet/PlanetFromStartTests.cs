@@ -93,6 +93,9 @@ namespace Tests.Planet
                 Lines("mouse 629 791\ndown\nwait 0.1\nup\nwait 2");
                 Assert.Equal(("PlanetGameState_DesignInspect", "DesignInspectionView"), (State, Views));
                 const string inspection = Canvas + "DesignInspectionView/DesignInspectionViewUI(Clone)/";
+                // Its buttons carry their captions.
+                Assert.Equal(new[] { "Comments", "React", "View", "Edit" }, new[] { "planetFeedbackButton", "planetReactionButton", "planetViewButton", "planetEditDesignButton" }
+                    .Select(button => GameObject.Find(inspection + button).GetComponentInChildren<TMPro.TMP_Text>().text));
                 Lines($@"click {inspection}planetReactionButton
                          wait 2
                          click {Canvas}AddReactionView/AddReactionViewUI(Clone)/heartToggle
