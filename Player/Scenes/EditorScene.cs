@@ -124,14 +124,14 @@ namespace Player
             }
 
             // The rotation handles the rotate icon turns on (RotationHandler; the scene holds the shape manager's copy, hidden): a grip on
-            // each axis's ring, 30 mm out from the selection's centre, and a free one, on the layer the shape manager casts against while
-            // they are on.
+            // each axis's ring, 30 mm out from the selection's centre, and a free one (each clear of the others in the default view), on
+            // the layer the shape manager casts against while they are on.
             var rotationHandle = Make("RotationHandle", shapes.transform, false);
             var rotationHandler = Add(rotationHandle, "CyneRa.Legacy.RotationHandler");
             if (rotationHandler != null)
             {
                 var axes = (IDictionary)Activator.CreateInstance(Find("CyneRa.Legacy.RotationHandleDictionary"));
-                foreach (var (axis, at) in new[] { ("X", new Vector3(0f, 26f, -15f)), ("Y", new Vector3(26f, 0f, -15f)), ("Z", new Vector3(26f, 15f, 0f)), ("Free", new Vector3(-26f, -15f, -15f)) })
+                foreach (var (axis, at) in new[] { ("X", new Vector3(0f, 26f, -15f)), ("Y", new Vector3(26f, 0f, -15f)), ("Z", new Vector3(26f, -15f, 0f)), ("Free", new Vector3(-26f, -15f, -15f)) })
                 {
                     var grip = Make("rotate_" + axis.ToLowerInvariant(), rotationHandle.transform);
                     grip.transform.localPosition = at;

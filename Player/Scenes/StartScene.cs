@@ -428,6 +428,11 @@ namespace Player
                 var flash = Make("flashObject", references.transform, false);
                 flash.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
                 TrySet(references, "flashObject", flash);
+                // The message at the top of the editor (the shape manager's): its label and sprite in its panel, which hides 3 s after it shows.
+                var messagePanel = Make("messagePanel", references.transform, false);
+                TrySet(references, "messagePanel", messagePanel);
+                TrySet(references, "messageLabel", MakeUI("messageLabel", messagePanel.transform).AddComponent<UILabel>());
+                TrySet(references, "messageSprite", MakeUI("messageSprite", messagePanel.transform).AddComponent<UISprite>());
             }
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)

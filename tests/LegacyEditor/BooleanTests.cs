@@ -72,6 +72,9 @@ namespace Tests.LegacyEditor
             Assert.True(ShapeManager.Instance.messagePanel.activeSelf);
             Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("EditorScreenBooleanFail"), ShapeManager.Instance.messageLabel.text);
             Assert.False(cylinder.appliedCSG);
+            // 3 s on, the message is gone.
+            EngineLoop.RunFor(3.1f);
+            Assert.False(ShapeManager.Instance.messageLabel.gameObject.activeInHierarchy);
 
             Player.Commands.Run("click EditorRoot/SpecialModeUI/PanelRoot/BooleanPage/_cancelBtn");
             EngineLoop.Frames(30);

@@ -121,14 +121,21 @@ namespace Tests.LegacyEditor
         [Fact]
         public void TheRotateIconsHandlesAndTypedAngleTurnTheShapeAndUndoTakesEachBack()
         {
-            var cylinder = CubeAndCylinder();
+            // The shipped cylinder in the editor's default view.
+            EditorScenes.SignInAndStartShaper();
+            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/001");
+            EngineLoop.Frames(30);
+            var cylinder = ShapeManager.Instance.selectedShapes.Single().GetComponent<ViewShape>();
             Tap(ScreenOf(Icon(ShapeUIType.RotateIcon)));
             Assert.True(ShapeManager.Instance.IsRotationHandlesOn, EditorScenes.Report());
-            // The z ring's grip, dragged a quarter turn round the selection's centre.
-            var grip = ScreenOf(Player.Commands.FindPath("EditorRoot/ShapeManager/RotationHandle/rotate_z"));
+            // The z ring's grip, pressed near its +x side (it is 6 across) and dragged a quarter turn round the selection's centre.
+            var zGrip = Player.Commands.FindPath("EditorRoot/ShapeManager/RotationHandle/rotate_z").transform;
+            var grip = ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(zGrip.position + 2.5f * zGrip.right);
             var centre = ScreenOf(cylinder.gameObject);
             Drag(grip, centre + Quaternion.Euler(0, 0, 90) * (grip - centre));
             Assert.True(Quaternion.Angle(Quaternion.identity, cylinder.transform.rotation) >= 15f, "handle: " + cylinder.transform.rotation.eulerAngles);
+            // About z: its own z axis stays upright.
+            Assert.True(Vector3.Angle(Vector3.forward, cylinder.transform.forward) < 1f, "handle: " + cylinder.transform.rotation.eulerAngles);
             Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             Assert.Equal(Quaternion.identity, cylinder.transform.rotation);
