@@ -657,6 +657,8 @@ namespace Player
                     TrySet(popup, field, button.GetComponent<UIButton>());
                 }
                 SceneReferences.Fill(popup, 0);
+                // Its check box (a shown, unticked one holds the yes button) is hidden until a popup asks for it.
+                ((Component)Get(popup, "toggle")).gameObject.SetActive(false);
                 TrySet(popups, "popupInfoPrefab", info);
             }
 

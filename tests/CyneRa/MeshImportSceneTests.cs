@@ -13,7 +13,7 @@ namespace Tests.CyneRaScenes
     /// J77: an STL file imported in the editor through the shapes panel's import popup (its STL button, offered to admins in a
     /// development build) opens the mesh importer's popup, whose pages (intro, description, adjust, snapshot, submit) are walked
     /// with the Player's lines; what is typed reaches the imported mesh, the snapshot is taken and the submit uploads it to the app
-    /// server stand-in.
+    /// server stand-in; a quit then waits for the mesh and ends on the user's yes.
     /// </summary>
     public class MeshImportSceneTests : System.IDisposable
     {
@@ -102,10 +102,21 @@ namespace Tests.CyneRaScenes
             Assert.Contains("Total number of vertices: 8", summary);
             Assert.Contains("Total number of triangles: 12\n", summary);
 
-            // The submit uploads the mesh, its icons and puts it in the creators' store; the server lists it back to a search.
+            // The submit (after the editor's autosave at 15 s) uploads the mesh, its icons and puts it in the creators' store; the
+            // server lists it back to a search.
+            EngineLoop.RunFor(15f);
             Line("click " + Popup + "Page_Submit/submitBtn", 3f);
             Assert.True(popup.transform.Find("UploadSuccessMessage").gameObject.activeSelf);
             Assert.Contains(_server.Store.meshes, m => m.uid == imported.uniqueID && m.name == "Robot" && m.creatorStore && _server.Store.files.ContainsKey("meshes/" + m.uid + ".png"));
+
+            // The importer's own upload leaves the mesh marked as not on the server (a design's save uploads it again), so quitting
+            // with the design unchanged since the autosave waits for it and asks whether to exit now; yes ends the app.
+            Application.Quit();
+            EngineLoop.RunFor(2f);
+            Assert.False(Application.QuitRequested);
+            Assert.Equal("Waiting For Upload", GameObject.Find("PopupYesNo").GetComponent<SimplePopup>().titleLabel.text);
+            Line("click ReferenceManagerSplash/popupHighRoot/PopupYesNo/buttonLeft");
+            Assert.True(Application.QuitRequested);
         }
 
         [Fact]
