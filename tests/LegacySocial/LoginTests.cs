@@ -177,15 +177,22 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
-        public void AWrongPasswordKeepsTheUserLoggedOut()
+        public void AnUnknownNameOrAWrongPasswordKeepsTheUserLoggedOut()
         {
             BootToLoginScreen();
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            // A name the server doesn't know: the popup says there is no such user.
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput nobody");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput wrong-pw");
+            var popups = ReferenceManagerSplash.Instance.popupHighRoot;
+            Assert.True(EngineLoop.RunUntil(() => popups.Find("PopupInfo") != null, 600));
+            Assert.Equal("There is no user with that name.", popups.Find("PopupInfo").GetComponent<SimplePopup>().messageLabel.text);
+
             Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput ada");
             Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput wrong-pw");
-            LegacyScenes.WaitForCall(_server, "LoginUser");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 2, 600));
             EngineLoop.Frames(60);
 
             // The server's "Password incorrect" shows the login panel's wrong-password mark.
