@@ -686,7 +686,9 @@ namespace Player
                 Button("NoButton", have.transform, sync, "DontHaveAccountButtonPressed");
                 var account = MakeUI("LoginToUserPanel", sync.transform, false);
                 TrySet(sync, "usernameInput", MakeInput("UsernameInput", account.transform, null, null, null));
-                TrySet(sync, "passwordInput", MakeInput("PasswordInput", account.transform, null, null, null));
+                var syncPassword = MakeInput("PasswordInput", account.transform, null, null, null);
+                syncPassword.inputType = UIInput.InputType.Password;
+                TrySet(sync, "passwordInput", syncPassword);
                 Button("SubmitButton", account.transform, sync, "SubmitSyncCredentials");
                 Button("BackButton", account.transform, sync, "BackFromLoginToUserPressed");
                 var taken = MakeUI("NameTakenPanel", sync.transform, false);

@@ -263,11 +263,11 @@ namespace Tests.LegacySocial
                                                  && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
         }
 
-        [Fact]
-        public void ALocalUserMadeOfflineIsSyncedToTheirAccountOnceTheServerAnswers()
+        /// <summary>With the server down at first (nothing answers on its port), the name typed on the login screen becomes a
+        /// local user; once the server is back and the connection tests pass, the profile's sync button opens the sync popup.</summary>
+        void LogInOfflineAndSync(string name, string password)
         {
             EngineLoop.Reset();
-            // The server is down at first (nothing answers on its port): the name typed on the login screen becomes a local user.
             int port = new Uri(_server.Address).Port;
             _server.Dispose();
             Player.Scenes.Register();
@@ -276,18 +276,23 @@ namespace Tests.LegacySocial
             EngineLoop.Frames(30);
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput alan");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput alan-pw");
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput " + name);
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput " + password);
             Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == -1, 600));
 
-            // The server is back: once the connection tests pass, the profile's sync button opens the sync popup, which
-            // checks the local user's name and password, logs in with them and moves the local user's data to the account.
             _server = AppServer.Server.Start(port);
             Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.connectionAvailable, 3000));
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSyncButton.activeInHierarchy, 600));
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SyncButton");
+        }
 
+        [Fact]
+        public void ALocalUserMadeOfflineIsSyncedToTheirAccountOnceTheServerAnswers()
+        {
+            // The sync popup checks the local user's name and password, logs in with them and moves the local user's data
+            // to the account.
+            LogInOfflineAndSync("alan", "alan-pw");
             var check = LegacyScenes.WaitForCall(_server, "TestOfflineCredentials").Form;
             Assert.Equal("alan", check["username"]);
             Assert.Equal(SocialManager.Instance.GetMd5Hash("alan-pw"), check["password"]);
@@ -303,6 +308,23 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/MultiHeroPanel/DoneButton");
             Assert.True(popup.successPanel.activeInHierarchy);
             Assert.Equal("Your user name is now alan.", popup.successLabel.text);
+        }
+
+        [Fact]
+        public void ALocalUserTheServerDoesNotKnowIsSyncedToTheAccountTypedInThePopup()
+        {
+            LogInOfflineAndSync("maker", "maker-pw");
+            var popup = UnityEngine.Object.FindObjectOfType<PopupSyncUser>();
+            Assert.True(EngineLoop.RunUntil(() => popup.doYouHaveAccountPanel.activeInHierarchy, 600));
+            const string account = LegacyScenes.Popups + "PopupSyncUser/LoginToUserPanel/";
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/DoYouHaveAccountPanel/YesButton");
+            LegacyScenes.Line("type " + account + "UsernameInput ada");
+            LegacyScenes.Line("type " + account + "PasswordInput ada-pw");
+            // The password typed shows as stars.
+            Assert.Equal("******", popup.passwordInput.label.text);
+            LegacyScenes.Line("click " + account + "SubmitButton");
+            Assert.Equal("ada", LegacyScenes.WaitForCall(_server, "LoginUser").Form["username"]);
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.m_nUserID == 501 && HandleSocialEvents.Instance.isLoggedIn, 600));
         }
 
         [Fact]
