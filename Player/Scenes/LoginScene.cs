@@ -882,11 +882,13 @@ namespace Player
                 TrySet(kit, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "gameKit"));
                 TrySet(kit, "name", "GameKit");
                 SceneReferences.Fill(kit, 0);
-                // The end panel's make button, back to making the game.
+                // The end panel's make button, back to making the game, and its play-again button, which starts the game over.
+                var endPanel = ((GameObject)Get(kit, "endGamePanel")).transform;
                 var make = (GameObject)Get(kit, "endGameMakeButton");
-                make.transform.SetParent(((GameObject)Get(kit, "endGamePanel")).transform, false);
+                make.transform.SetParent(endPanel, false);
                 make.AddComponent<BoxCollider>();
                 make.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));
+                Button("playAgainButton", endPanel, kit, "RestartGame");
                 var kitMazeAvatar = Add(kitAvatar, "CyneRa.Legacy.MazeAvatar");
                 TrySet(kitMazeAvatar, "_planetTouchJoyStick", joystick);
                 TrySet(kitMazeAvatar, "m_colliderListener", AvatarBody(kitAvatar));

@@ -11,8 +11,8 @@ using Tests.LegacyEditor;
 namespace Tests.LegacyOther
 {
     /// <summary>
-    /// J54: a game kit game opened from the gallery plays its items' scripts (its end panel leads back to making it); a game-kit
-    /// item's saved script (its atoms) is read back and runs its events' commands in the active game.
+    /// J54: a game kit game opened from the gallery plays its items' scripts (its end panel leads back to making it, or plays it
+    /// again); a game-kit item's saved script (its atoms) is read back and runs its events' commands in the active game.
     /// </summary>
     public class MiniGameKitTests
     {
@@ -50,6 +50,15 @@ namespace Tests.LegacyOther
                 Tests.LegacySocial.LegacyScenes.Line("click SocialManagers/GameMaker/GameKit/endGamePanel/endGameMakeButton");
                 Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
                 Assert.False(kit.endGamePanel.activeSelf);
+
+                // Won again, its play-again button starts the game over: the panel gone, no points yet.
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/VoxelPanel/PlayButton");
+                EngineLoop.RunFor(2f);
+                Assert.True(kit.endGamePanel.activeSelf);
+                Tests.LegacySocial.LegacyScenes.Line("click SocialManagers/GameMaker/GameKit/endGamePanel/playAgainButton");
+                Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
+                Assert.False(kit.endGamePanel.activeSelf);
+                Assert.Equal(0, kit.GameScore);
                 Assert.Empty(_exceptions);
             }
             finally
