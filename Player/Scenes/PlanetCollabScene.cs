@@ -728,9 +728,16 @@ namespace Player
             }
 
             // Designs: the manager loads each design into a copy of the design object template.
+            // Its device memory table: the tier a device's memory (SystemInfo.systemMemorySize) scores, each tier taking a device with
+            // more megabytes than its value (the tiers at or below 4 GB keep designs unsimplified and load them one or two at a time).
             var memoryTable = SceneBuilder.Asset("CyneRa.PlanetCollabScene.DataCaching.MemorySizeToIntSerializableDictionaryScriptable", "DeviceMemoryTable");
-            var tableType = Find("CyneRa.Common.MemorySizeToIntSerializableDictionary");
-            if (memoryTable != null && tableType != null) Set(memoryTable, "MemorySizeToIntSerializableDictionary", Activator.CreateInstance(tableType));
+            Set(memoryTable, "MemorySizeToIntSerializableDictionary", new CyneRa.Common.MemorySizeToIntSerializableDictionary
+            {
+                [CyneRa.Common.DeviceMemorySizeType.BelowOrEqual_1GB] = 0, [CyneRa.Common.DeviceMemorySizeType.BelowOrEqual_2GB] = 1024,
+                [CyneRa.Common.DeviceMemorySizeType.BelowOrEqual_4GB] = 2048, [CyneRa.Common.DeviceMemorySizeType.BelowOrEqual_6GB] = 4096,
+                [CyneRa.Common.DeviceMemorySizeType.BelowOrEqual_8GB] = 6144, [CyneRa.Common.DeviceMemorySizeType.BelowOrEqual_16GB] = 8192,
+                [CyneRa.Common.DeviceMemorySizeType.Above_16GB] = 16384,
+            });
             var designManager = Handler(parts, "PlanetCollabDesignManager", "CyneRa.PlanetCollabScene.PlanetCollabDesignManager", handlers);
             parts.DesignManager = designManager;
             TrySet(designManager, "_deviceMemorySizeTable", memoryTable);

@@ -117,8 +117,9 @@ namespace Tests.LegacyEditor
             if (!Errors.Contains(entry)) Errors.Add(entry);
         }
 
-        /// <summary>A 2x2x2 cube centred on its origin, in the shape store under the given id.</summary>
-        public static DataModelMesh Cube(string id = "cube")
+        /// <summary>A 2x2x2 cube centred on its origin, in the shape store under the given id; with divisions, each face is a grid of
+        /// that many squares a side (12 x divisions² triangles).</summary>
+        public static DataModelMesh Cube(string id = "cube", int divisions = 1)
         {
             var mesh = new DataModelMesh();
             mesh.uniqueID = id;
@@ -129,8 +130,29 @@ namespace Tests.LegacyEditor
                 new Vector3(-1, -1, -1), new Vector3(1, -1, -1), new Vector3(1, 1, -1), new Vector3(-1, 1, -1),
                 new Vector3(-1, -1, 1), new Vector3(1, -1, 1), new Vector3(1, 1, 1), new Vector3(-1, 1, 1),
             };
-            mesh.uv = new Vector2[8];
             mesh.triangles = new[] { 0, 2, 1, 0, 3, 2, 4, 5, 6, 4, 6, 7, 0, 1, 5, 0, 5, 4, 3, 7, 6, 3, 6, 2, 0, 4, 7, 0, 7, 3, 1, 2, 6, 1, 6, 5 };
+            if (divisions > 1)
+            {
+                var vertices = new List<Vector3>();
+                var triangles = new List<int>();
+                foreach (var n in new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back })
+                {
+                    // Across the face (u, v with u x v = n, outward as the cube's own faces turn).
+                    Vector3 u = new Vector3(n.y, n.z, n.x), v = Vector3.Cross(n, u);
+                    int start = vertices.Count, row = divisions + 1;
+                    for (int i = 0; i <= divisions; i++)
+                        for (int j = 0; j <= divisions; j++) vertices.Add(n + u * (2f * i / divisions - 1f) + v * (2f * j / divisions - 1f));
+                    for (int i = 0; i < divisions; i++)
+                        for (int j = 0; j < divisions; j++)
+                        {
+                            int a = start + i * row + j;
+                            triangles.AddRange(new[] { a, a + row, a + row + 1, a, a + row + 1, a + 1 });
+                        }
+                }
+                mesh.vertices = vertices.ToArray();
+                mesh.triangles = triangles.ToArray();
+            }
+            mesh.uv = new Vector2[mesh.vertices.Length];
             // Unwelded for flat faces, as the store does when it reads a mesh.
             mesh.GenerateSplitMesh();
             mesh.isBaseDataLoaded = true;

@@ -25,8 +25,8 @@ namespace Tests.Planet
             PlanetSceneFixture.Planet(server).environment = "ClassPlanet";
             Player.PlanetCollabScene.EnvironmentStorageUrl = Player.PlanetCollabScene.EnvironmentListUrl = null;
             PlanetSceneFixture.SignIn();
-            // Its mesh is in the shape store, as a shape pack gives it.
-            Tests.LegacyEditor.EditorScenes.Cube();
+            // Its cube's mesh is in the shape store, as a shape pack gives it: here a large one (10,800 triangles).
+            Tests.LegacyEditor.EditorScenes.Cube("b62bcad7-6f4b-4a87-a035-620fb84134bf", 30);
 
             ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new SubModuleConfigs("PlanetCollabModuleLoader", null)));
             // (Frames of a tenth of a second: the planet's start waits on its views' fades and its servers, not on frame counts.)
@@ -34,7 +34,8 @@ namespace Tests.Planet
             // The design object the planet's list spawns reports on the planet's notifier once it is displayed.
             string displayed = null;
             Player.PlanetCollabScene.Last.External.OnEventNotified += (name, data) => { if (name == "Event_OnPlanetObjectDisplayed") displayed = data as string; };
-            Assert.True(EngineLoop.RunUntil(() => displayed != null, 300, 0.1f), PlanetSceneFixture.Errors());
+            // (Its mesh is reduced and its levels made off the main thread, in real time.)
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(5); return displayed != null; }, 3000, 0.1f), PlanetSceneFixture.Errors());
             Assert.Equal("pd-1", displayed);
             var placed = UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single();
             Assert.IsType<PlanetDesignObject_Display>(placed.CurrentState);
@@ -48,12 +49,16 @@ namespace Tests.Planet
             Assert.NotNull(runtime.GetComponentInChildren<Collider>());
             Assert.True(Vector3.Distance(new Vector3(3f, 2f, 4f), runtime.transform.position) < 1f, runtime.transform.position.ToString());
             Assert.Contains(server.Calls("PreviewDesign"), r => r["DesignUID"] == "D-1");
-            // Its LOD mesh is kept on disk for the next visit.
-            Assert.True(EngineLoop.RunUntil(() => CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.HasFoundLODMeshes("D-1", 0), 100, 0.1f));
+            // J34, J73: on this device's memory (8 GB, above the low-memory tiers) the large design is simplified to its three
+            // levels, each with fewer triangles than the one before, kept on disk for the next visit.
+            Func<int, string> level = at => CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.GetMergedMeshLODPath("D-1", at);
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(5); return System.IO.File.Exists(level(2)); }, 1000, 0.1f));
+            var sizes = Enumerable.Range(0, 3).Select(at => new System.IO.FileInfo(level(at)).Length).ToArray();
+            Assert.True(sizes[0] > sizes[1] && sizes[1] > sizes[2], string.Join(", ", sizes));
 
             // The next visit (the user leaves as the leave popup's yes does, and enters again) displays it from that cache:
             // the kept mesh is not made anew.
-            string cached = CyneRa.PlanetCollabScene.DataCaching.PlanetCollabDataCachingHelper.GetMergedMeshLODPath("D-1", 0);
+            string cached = level(0);
             var written = System.IO.File.GetLastWriteTimeUtc(cached);
             Player.PlanetCollabScene.Last.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_Exiting" });
             // (Its loader clears the planet's code and its loading flag once the scene is gone.)
