@@ -1,5 +1,6 @@
 // Stand-in for NGUI's UICamera (NGUI): the UI event source; Notify sends an event message (OnClick, OnPress...) to an object, as UICamera does for the object under the pointer;
-// a turn of the mouse wheel goes to the object under the pointer (OnScroll), the collider the deepest camera with events on sees there.
+// a turn of the mouse wheel goes to the object under the pointer (OnScroll), the collider the deepest camera with events on sees there, and so does
+// a press of the left button (OnPress), the drag that follows it (OnDrag) and its release (OnPress).
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -73,23 +74,61 @@ public class UICamera : MonoBehaviour
     public Camera cachedCamera { get { return GetComponent<Camera>(); } }
 
     static int s_LastFrame = -1;
+    static MouseOrTouch s_Mouse;
 
     void Update()
     {
-        // One event camera a frame hands out the wheel.
+        // One event camera a frame hands out the wheel and the left button.
         if (s_LastFrame == Time.frameCount) return;
         s_LastFrame = Time.frameCount;
         float wheel = Input.GetAxis("Mouse ScrollWheel");
-        if (wheel == 0f || ignoreInput) return;
-        GameObject under = null;
-        float depth = float.MinValue;
-        foreach (var ui in FindObjectsOfType<UICamera>())
+        bool pressed = Input.GetMouseButtonDown(0);
+        if ((wheel != 0f || pressed) && !ignoreInput)
         {
-            var cam = ui.cachedCamera;
-            if (!ui.enabled || cam == null || !cam.enabled || cam.depth <= depth) continue;
-            if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit, cam.farClipPlane, cam.cullingMask & ui.eventReceiverMask)) { under = hit.collider.gameObject; depth = cam.depth; }
+            Camera under = null;
+            GameObject go = null;
+            foreach (var ui in FindObjectsOfType<UICamera>())
+            {
+                var cam = ui.cachedCamera;
+                if (!ui.enabled || cam == null || !cam.enabled || (under != null && cam.depth <= under.depth)) continue;
+                if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit, cam.farClipPlane, cam.cullingMask & ui.eventReceiverMask)) { under = cam; go = hit.collider.gameObject; }
+            }
+            if (wheel != 0f && go != null) Notify(go, "OnScroll", wheel);
+            if (pressed && go != null) s_Mouse = new MouseOrTouch { pos = Input.mousePosition, lastPos = Input.mousePosition, pressedCam = under, pressed = go, dragged = go };
         }
-        if (under != null) Notify(under, "OnScroll", wheel);
+        if (s_Mouse != null) ProcessMouse();
+    }
+
+    /// <summary>The left button's press on the object under the pointer: OnPress(true) to it, OnDrag with each move once the pointer has
+    /// gone past the drag threshold, and OnPress(false) at release.</summary>
+    void ProcessMouse()
+    {
+        var touch = s_Mouse;
+        currentTouch = touch;
+        currentTouchID = -1;
+        currentCamera = touch.pressedCam;
+        touch.pos = Input.mousePosition;
+        touch.delta = touch.pos - touch.lastPos;
+        touch.lastPos = touch.pos;
+        if (touch.touchBegan)
+        {
+            touch.touchBegan = false;
+            Notify(touch.pressed, "OnPress", true);
+        }
+        else if (touch.delta != Vector2.zero)
+        {
+            touch.totalDelta += touch.delta;
+            touch.dragStarted |= touch.totalDelta.magnitude > mouseDragThreshold;
+            if (touch.dragStarted) Notify(touch.dragged, "OnDrag", touch.delta);
+        }
+        if (!Input.GetMouseButton(0))
+        {
+            Notify(touch.pressed, "OnPress", false);
+            s_Mouse = null;
+        }
+        currentTouch = null;
+        currentTouchID = -100;
+        currentCamera = null;
     }
 
     public static bool isDragging { get { return currentTouch != null && currentTouch.dragStarted; } }

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIScrollView (NGUI): a scrolled panel; keeps its scroll state, moves its content on request and with the wheel
+// Stand-in for NGUI's UIScrollView (NGUI): a scrolled panel; keeps its scroll state, moves its content on request, with the wheel and with a drag
 // (no dragging physics: the content moves at once, and stops at its start, where its clip offset was 0).
 using UnityEngine;
 
@@ -36,6 +36,9 @@ public class UIScrollView : MonoBehaviour
 
     UIPanel mPanel;
     Bounds mBounds;
+    bool mPressed;
+    Plane mPlane;
+    Vector3 mLastPos;
     bool mCalculatedBounds;
 
     public UIPanel panel { get { if (mPanel == null) mPanel = GetComponent<UIPanel>(); return mPanel; } }
@@ -105,15 +108,40 @@ public class UIScrollView : MonoBehaviour
 
     public void PositionAtEnd() { InvalidateBounds(); SetDragAmount(1f, 1f, false); }
     public void DisableScroll() { enabled = false; }
-    public void Press(bool pressed) { }
-    public void Drag() { }
+    /// <summary>A press on the content (a UIDragScrollView's): the plane it lies in, where a drag's pointer is followed.</summary>
+    public void Press(bool pressed)
+    {
+        mPressed = pressed && enabled && gameObject.activeInHierarchy && UICamera.currentCamera != null;
+        if (!mPressed) return;
+        var ray = UICamera.currentCamera.ScreenPointToRay(UICamera.currentTouch.pos);
+        mPlane = new Plane(transform.rotation * Vector3.back, transform.position);
+        mPressed = mPlane.Raycast(ray, out float distance);
+        mLastPos = ray.GetPoint(distance);
+    }
+
+    /// <summary>The pointer dragged while pressed: the content follows it in its plane along its movement; it stops at its start.</summary>
+    public void Drag()
+    {
+        if (!mPressed || !enabled || !gameObject.activeInHierarchy) return;
+        var ray = UICamera.currentCamera.ScreenPointToRay(UICamera.currentTouch.pos);
+        if (!mPlane.Raycast(ray, out float distance)) return;
+        Vector3 pos = ray.GetPoint(distance), offset = transform.InverseTransformDirection(pos - mLastPos);
+        mLastPos = pos;
+        MoveWithin(new Vector3(canMoveHorizontally ? offset.x : 0f, canMoveVertically ? offset.y : 0f, 0f));
+    }
+
     /// <summary>The wheel turned over the content: a turn of 1 (ten notches) moves it by scrollWheelFactor times 1000 pixels along its
     /// movement, a turn down bringing the later content in; it stops at its start.</summary>
     public void Scroll(float delta)
     {
         if (!enabled || !gameObject.activeInHierarchy || scrollWheelFactor == 0f) return;
         float d = delta * scrollWheelFactor * 1000f;
-        Vector3 relative = new Vector3(canMoveHorizontally ? d : 0f, canMoveVertically ? -d : 0f, 0f);
+        MoveWithin(new Vector3(canMoveHorizontally ? d : 0f, canMoveVertically ? -d : 0f, 0f));
+    }
+
+    /// <summary>Moves the content, no further back than its start.</summary>
+    void MoveWithin(Vector3 relative)
+    {
         if (panel != null) { relative.x = Mathf.Min(relative.x, panel.clipOffset.x); relative.y = Mathf.Max(relative.y, panel.clipOffset.y); }
         MoveRelative(relative);
     }

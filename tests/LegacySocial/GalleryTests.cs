@@ -38,7 +38,7 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
-        public void TheWheelOverTheGalleryScrollsItsRowsOnAndThePageAfterTheFirstIsAskedFor()
+        public void ADragOrTheWheelOverTheGalleryScrollsItsRowsOnAndThePageAfterTheFirstIsAskedFor()
         {
             lock (_server.Store)
                 for (int i = 0; i < 40; i++)
@@ -48,17 +48,26 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 30, 600));
 
-            // The wheel over the gallery's first row (across the middle of the screen) brings its later rows in, a row of cells at a time;
-            // past the first page's 30 designs the next page is asked for, and the last rows' cells show the last designs.
+            // Dragged up from its first row (across the middle of the screen), the gallery follows the pointer and brings its later rows in,
+            // a row of cells at a time; past the first page's 30 designs the next page is asked for, and the last rows' cells show the last designs.
+            for (int i = 0; i < 2; i++)
+                foreach (var line in new[] { "mouse 960 540", "down", "mouse 960 700", "mouse 960 1000", "up" })
+                {
+                    LegacyScenes.Line(line);
+                    EngineLoop.RunFor(0.1f);
+                }
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r.Int("Offset") > 0), 600));
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 44, 600));
+            Assert.True(EngineLoop.RunUntil(() => Enumerable.Range(36, 8).All(i => designs.GetBrowserItemByIndex(i)?.designInfo == designs.searchedDesigns[i]), 600));
+
+            // The wheel turned up over it brings the first rows back.
             LegacyScenes.Line("mouse 960 540");
             for (int i = 0; i < 8; i++)
             {
-                LegacyScenes.Line("scroll -5");
+                LegacyScenes.Line("scroll 5");
                 EngineLoop.RunFor(0.5f);
             }
-            Assert.True(_server.Calls("GetMatchingLevels").Any(r => r.Int("Offset") > 0));
-            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 44, 600));
-            Assert.True(EngineLoop.RunUntil(() => Enumerable.Range(36, 8).All(i => designs.GetBrowserItemByIndex(i)?.designInfo == designs.searchedDesigns[i]), 600));
+            Assert.True(EngineLoop.RunUntil(() => Enumerable.Range(0, 8).All(i => designs.GetBrowserItemByIndex(i)?.designInfo == designs.searchedDesigns[i]), 600));
         }
 
         [Fact]
