@@ -1,7 +1,10 @@
 // Part of the stand-in for Unity's web requests (UnityEngine.Networking, WWW): the transport under WWW and UnityWebRequest.
 // A real HTTP client (System.Net.Http) for addresses on this machine (loopback) and file:// reads; any other host answers
-// as an offline machine does ("Cannot resolve destination host"), so no outside server is ever called.
+// as an offline machine does ("Cannot resolve destination host"), so no outside server is ever called. It takes the machine's
+// proxy (HttpClient.DefaultProxy: http_proxy, https_proxy and no_proxy here) as Unity's web requests do; one not on this
+// machine can't be resolved, and one that can't be reached answers a proxy error.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -14,6 +17,7 @@ namespace UnityEngine.Networking
     internal static class WebTransport
     {
         static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
+        static readonly ConcurrentDictionary<Uri, HttpClient> s_ProxyClients = new ConcurrentDictionary<Uri, HttpClient>();
 
         internal sealed class Reply
         {
@@ -42,6 +46,7 @@ namespace UnityEngine.Networking
             return Task.Run(async () =>
             {
                 var reply = new Reply();
+                Uri proxy = null;
                 try
                 {
                     if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) { reply.error = "Malformed URL"; reply.connectionError = true; return reply; }
@@ -52,6 +57,9 @@ namespace UnityEngine.Networking
                         return reply;
                     }
                     if (!IsLocal(uri)) { reply.error = "Cannot resolve destination host"; reply.connectionError = true; return reply; }
+                    proxy = HttpClient.DefaultProxy.IsBypassed(uri) ? null : HttpClient.DefaultProxy.GetProxy(uri);
+                    if (proxy != null && !IsLocal(proxy)) { reply.error = "Cannot resolve proxy"; reply.connectionError = true; return reply; }
+                    var client = proxy == null ? s_Client : s_ProxyClients.GetOrAdd(proxy, address => new HttpClient(new HttpClientHandler { Proxy = new WebProxy(address), AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan });
 
                     var message = new HttpRequestMessage(new HttpMethod(method), uri);
                     if (body != null && method != "GET" && method != "HEAD") message.Content = new ByteArrayContent(body);
@@ -62,7 +70,7 @@ namespace UnityEngine.Networking
 
                     using var timeout = timeoutSeconds > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeoutSeconds)) : new CancellationTokenSource();
                     using var linked = CancellationTokenSource.CreateLinkedTokenSource(timeout.Token, cancel);
-                    using var response = await s_Client.SendAsync(message, linked.Token);
+                    using var response = await client.SendAsync(message, linked.Token);
                     reply.status = (long)response.StatusCode;
                     foreach (var h in response.Headers) reply.headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
                     foreach (var h in response.Content.Headers) reply.headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
@@ -79,7 +87,9 @@ namespace UnityEngine.Networking
                 }
                 catch (Exception e)
                 {
-                    reply.error = "Cannot connect to destination host"; reply.connectionError = true;
+                    // Through a proxy every connection is made to the proxy, so one that can't be made is the proxy's.
+                    bool proxyFailed = proxy != null && e is HttpRequestException { HttpRequestError: HttpRequestError.NameResolutionError or HttpRequestError.ConnectionError or HttpRequestError.ProxyTunnelError };
+                    reply.error = proxyFailed ? "Cannot connect to proxy" : "Cannot connect to destination host"; reply.connectionError = true;
                     if (e.InnerException != null) reply.error += " (" + e.GetBaseException().Message + ")";
                 }
                 return reply;

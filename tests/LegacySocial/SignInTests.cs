@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using CyneRa.Legacy;
@@ -121,6 +124,53 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => send.IsCompleted, 3000));
             Assert.True(send.Result.IsSuccessStatusCode);
             Assert.Single(_server.Calls("Ping").Where(r => r.Verb == "GET" && r.Query == "?method=Ping"));
+        }
+
+        [Fact]
+        public void BehindAProxyThatCannotBeResolvedWwwsTestSwitchesToTheHttpClientWhichGoesThroughTheInstallsProxy()
+        {
+            // The install's proxy, on this machine: it passes each connection on to the app server and counts them.
+            var relay = new TcpListener(IPAddress.Loopback, 0);
+            relay.Start();
+            int relayed = 0;
+            var serverPort = new Uri(_server.Address).Port;
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var client = await relay.AcceptTcpClientAsync();
+                    Interlocked.Increment(ref relayed);
+                    var server = new TcpClient();
+                    await server.ConnectAsync(IPAddress.Loopback, serverPort);
+                    _ = client.GetStream().CopyToAsync(server.GetStream());
+                    _ = server.GetStream().CopyToAsync(client.GetStream());
+                }
+            });
+            string config = null;
+            var machineProxy = HttpClient.DefaultProxy;
+            try
+            {
+                HttpClient.DefaultProxy = new WebProxy("http://nowhere.invalid:3128");
+                EngineLoop.Reset();
+                config = Path.Combine(Application.streamingAssetsPath, "Webpipeconfig.txt");
+                File.WriteAllText(config, "127.0.0.1:" + ((IPEndPoint)relay.LocalEndpoint).Port);
+                Player.Scenes.Register();
+                SceneManager.LoadScene(Player.Scenes.Persistent);
+
+                Assert.True(EngineLoop.RunUntil(() => SocialManager.wasSwitchedFromWWW, 600));
+                Assert.True(SocialManager.usingUnifiedHttpClient);
+                // The next connection test goes through the install's proxy, and the app is online again.
+                Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.m_bIsConnectedToInternet, 6000));
+                Assert.NotEmpty(_server.Calls("Ping"));
+                Assert.True(relayed > 0);
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = machineProxy;
+                File.Delete(config);
+                relay.Stop();
+                SocialManager.usingUnifiedHttpClient = SocialManager.wasSwitchedFromWWW = false;
+            }
         }
     }
 }
