@@ -139,6 +139,19 @@ namespace Player
             return value;
         }
 
+        /// <summary>
+        /// The palette (Colours) under that object, if it holds one: each of its colours named as one of the app's brand
+        /// colours (MEColors: lime, sunny, warm red, …) takes that colour.
+        /// </summary>
+        public static void Palette(GameObject holder)
+        {
+            var colours = holder.GetComponentInChildren(Find("CyneRa.Legacy.Colours"), true);
+            if (colours == null) return;
+            foreach (var field in colours.GetType().GetFields())
+                if (field.FieldType == typeof(Color) && Enum.TryParse(field.Name, true, out CyneRa.Settings.MEColors.EnuMEColors colour))
+                    field.SetValue(colours, CyneRa.Settings.MEColors.GetColor(colour));
+        }
+
         /// <summary>A ScriptableObject asset with its field values.</summary>
         public static ScriptableObject Asset(string typeName, string name, params (string member, object value)[] values)
         {

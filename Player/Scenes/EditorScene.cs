@@ -354,6 +354,8 @@ namespace Player
                                          // The gesture detector that hands the mouse's presses and drags to the desktop input manager.
                                          "IT_Gesture" })
                 AddOnce(root.transform, type);
+            // The palette, if it is this scene's, with its colours.
+            Palette(root);
             // The thread jobs MCut's booleans run as: a root object, which it keeps across scenes.
             AddOnce(null, "Custom.Tool.CustomThreadJobSystem");
 

@@ -353,6 +353,8 @@ namespace Player
                                          "CyneRa.Legacy.TeacherPasswordAccess" })
                 // (The user settings' object is "User Settings", the name the design loader knows it by when a design it asked for comes.)
                 Add(Make(type == "CyneRa.Legacy.UserSettings" ? "User Settings" : type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
+            // The palette's colours.
+            Palette(managers);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");
             TrySet(social, "connectionTestURLs", new List<string>());
             // A generator build's scene: the image maker, of that product type, taking designs from the gateway's queue.

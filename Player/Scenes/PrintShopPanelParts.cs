@@ -9,7 +9,7 @@ namespace Player
 {
     /// <summary>
     /// The widgets of the editor's print shop panel (PrintShopPanel), as its prefab holds them: one child per
-    /// serialized field, and on each of its theme buttons (MEButtonUGUI) the themes the panel switches between; its check button runs the print check.
+    /// serialized field, and on each of its theme buttons (MEButtonUGUI) the themes the panel switches between; each of its buttons but the request button runs its method.
     /// </summary>
     public static class PrintShopPanelParts
     {
@@ -36,9 +36,15 @@ namespace Player
                 ("unsupportedShapesPanel", "unsupportedShapesText unsupportedShapesCross unsupportedShapesTick findUnsupportedShapeButton deleteAllUnsupportedButton") })
                 foreach (var part in parts.Split(' '))
                     panel.transform.Find(part)?.SetParent(panel.transform.Find(holder), false);
-            // The check button runs the print check.
-            if (Get(panel, "checkButton") is Component check)
-                check.GetComponent<Button>().onClick.AddListener(() => panel.GetType().GetMethod("OnCheckButtonPressed").Invoke(panel, null));
+            // Each button runs its method: the check, the floating and unsupported shapes' find and delete all, the cut-off info
+            // (the request button, shown to school users only, is left as it was).
+            foreach (var (button, method) in new[] { ("checkButton", "OnCheckButtonPressed"), ("findFloatingShapeButton", "OnFindButtonPressed"),
+                ("deleteAllButton", "OnDeleteAllButtonPressed"), ("findUnsupportedShapeButton", "OnFindUnsupportedShapeButtonPressed"),
+                ("deleteAllUnsupportedButton", "OnDeleteAllUnsupportedButtonPressed"), ("cutOffInfoButton", "OnCutOffInfoButtonPressed") })
+            {
+                var go = Get(panel, button) is Component component ? component.gameObject : Get(panel, button) as GameObject;
+                if (go != null) (go.GetComponent<Button>() ?? go.AddComponent<Button>()).onClick.AddListener(() => panel.GetType().GetMethod(method).Invoke(panel, null));
+            }
         }
 
         static Component ThemeButton(GameObject go, Type buttonType)

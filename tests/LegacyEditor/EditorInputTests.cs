@@ -263,7 +263,7 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
-        public void ThePrintShopTabsCheckButtonScoresTheDesign()
+        public void ThePrintShopTabsCheckButtonScoresTheDesignAndItsButtonsFindAndDeleteTheFloatingShape()
         {
             var cylinder = CubeAndCylinder();
             // The cube stands on the platform (its base at z 0, up being -z), the cylinder on the cube (0.1 into it).
@@ -274,16 +274,38 @@ namespace Tests.LegacyEditor
             var top = cylinder.meshForDisplay.vertices.Select(v => cylinder.transform.TransformPoint(v)).Where(v => v.z < cylinder.GetWorldBounds().min.z + 0.01f).ToList();
             Assert.Equal(40f, top.Max(v => v.x) - top.Min(v => v.x), 0);
             Assert.Equal(40f, top.Max(v => v.y) - top.Min(v => v.y), 0);
+            // Raised clear of the cube, it floats.
+            var raise = ScreenOf(Icon(ShapeUIType.RaiseIcon));
+            Drag(raise, raise + new Vector3(0, 60, 0));
             Player.Commands.Run("click StartRoot/printShopTab");
             EngineLoop.Frames(5);
             Player.Commands.Run("click EditorRoot/PrintCheckFSM/PrintShopPanel/checkButton");
             Assert.True(EngineLoop.RunUntil(() => CyneRa.PrintCheck.PrintCheckFSM.Instance.CurrentPrintCheckState == CyneRa.PrintCheck.PrintCheckStateType.Complete, 900), EditorScenes.Report());
-            var score = Player.Commands.FindPath("EditorRoot/PrintCheckFSM/PrintShopPanel/printScoreText").GetComponent<TMPro.TextMeshProUGUI>();
-            Assert.False(string.IsNullOrEmpty(score.text));
+            const string panel = "EditorRoot/PrintCheckFSM/PrintShopPanel/";
+            var score = Player.Commands.FindPath(panel + "printScoreText").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("1 shape is floating", Player.Commands.FindPath(panel + "floatingShapesPanel/floatingShapesText").GetComponent<TMPro.TextMeshProUGUI>().text);
+            // Each floating shape costs points: the yellow band, in the palette's sunny.
+            Assert.Equal("Check before printing", score.text);
+            Assert.Equal(CyneRa.Settings.MEColors.GetColor(CyneRa.Settings.MEColors.EnuMEColors.Sunny), score.color);
             // Nothing reaches below the platform.
             Assert.Equal(CyneRa.PrintCheck.PlatformCutState.NoOverlap, CyneRa.PrintCheck.PrintCheckFSM.Instance.LastResult.platformCutStatus);
             // so the cut-off warning's text stays hidden with its panel.
             Assert.False(((Component)Player.SceneBuilder.Get(score.transform.parent.GetComponent<CyneRa.PrintCheck.PrintShopPanel>(), "cutOffText")).gameObject.activeInHierarchy);
+
+            // Find turns the camera to the cylinder, its centre in the middle of the screen.
+            Player.Commands.Run("click " + panel + "floatingShapesPanel/findFloatingShapeButton");
+            EngineLoop.RunFor(2f);
+            var centre = ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(cylinder.GetWorldBounds().center);
+            Assert.Equal(Screen.width / 2f, centre.x, 0);
+            Assert.Equal(Screen.height / 2f, centre.y, 0);
+            // Delete all removes it: ready to print, in the palette's lime; undo brings it back.
+            Player.Commands.Run("click " + panel + "floatingShapesPanel/deleteAllButton");
+            EngineLoop.Frames(30);
+            Assert.Single(ShapeManager.Instance.shapeCanvas.ShapesInCanvas);
+            Assert.Equal(CyneRa.Settings.MEColors.GetColor(CyneRa.Settings.MEColors.EnuMEColors.Lime), score.color);
+            Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
+            EngineLoop.Frames(30);
+            Assert.Equal(2, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count);
         }
     }
 }
