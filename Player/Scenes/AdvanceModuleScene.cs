@@ -118,6 +118,10 @@ namespace Player
                 Set(uiManager, "_masterCanvas", ui.AddComponent<Canvas>());
                 Set(uiManager, "_masterCanvasCam", uiCamera);
             }
+            // The canvas's raycaster, which finds its UI under the pointer for the event system (a tool button's tooltip shows on
+            // hover), and the module's own tooltip manager (a manager after the first, here the persistent scene's, removes itself).
+            ui.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+            PersistentScene.Tooltip(ui.transform, "Sketch.Core.SketchTooltipManager");
 
             // Scene roots the drawing manager parents generated objects under.
             var parentRoot = Make("SketchRoot", root.transform);
@@ -533,8 +537,15 @@ namespace Player
         {
             var expandable = ExpandableGroup(bar, group);
             var button = MakeUI(name + "Button", expandable.expandedContentRoot);
+            // Its place: the bar's open group lists its buttons down the screen's left edge (the right bar's down its right edge), and
+            // its image takes the pointer; its tooltip names the tool.
+            var place = (RectTransform)button.transform;
+            place.anchoredPosition = new Vector2(bar.GetType().Name.EndsWith("RightUI") ? Screen.width - 40f : 40f, 900f - 60f * expandable.subButtons.Count);
+            place.sizeDelta = new Vector2(56f, 56f);
             var item = button.AddComponent<Custom.ExpendableButton.CustomExpendableButtonItem>();
             item.button = button.AddComponent<UnityEngine.UI.Button>();
+            item.button.targetGraphic = button.AddComponent<UnityEngine.UI.Image>();
+            Set(Add(button, "Custom.Tool.TooltipItem"), "_toolTipLocalisationKey", "SketchTooltip" + char.ToUpperInvariant(name[0]) + name.Substring(1));
             item.canvasGroup = button.GetComponent<CanvasGroup>();
             // The mark of the tool in use, which the bar shows on its button.
             item.highlight = MakeUI("Highlight", button.transform, false);

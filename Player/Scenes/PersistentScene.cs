@@ -45,20 +45,21 @@ namespace Player
             }
         }
 
-        /// <summary>The tooltip: its box (a background with the localised text) fades in under a tweener root.</summary>
-        static void Tooltip(Transform canvas)
+        /// <summary>The tooltip (or a scene's own kind of it): its box (a background with the localised text, which takes no raycasts) fades in under a tweener root.</summary>
+        internal static void Tooltip(Transform canvas, string typeName = "Custom.Tool.TooltipManager")
         {
             var go = MakeUI("Tooltip", canvas, false);
             var root = MakeUI("TweenerRoot", go.transform, false);
             var background = MakeUI("Background", root.transform);
             var text = MakeUI("Text", background.transform);
             var label = text.AddComponent<TMPro.TextMeshProUGUI>();
+            label.raycastTarget = false;
             var localised = Add(text, "SmartLocalization.Editor.LocalisedTextExtension");
             var tweener = Add(go, "Custom.Tool.FadeMoveTweener");
             TrySet(tweener, "tweenTarget", root);
             TrySet(tweener, "tweenerType", System.Enum.Parse(Find("Custom.Tool.TweenerType"), "Fade"));
             TrySet(tweener, "endFadeValue", 1f);
-            var tooltip = Add(go, "Custom.Tool.TooltipManager");
+            var tooltip = Add(go, typeName);
             TrySet(tooltip, "_parentRootRectTransform", canvas);
             TrySet(tooltip, "_tweenerRootRectTransform", root.transform);
             TrySet(tooltip, "_backgroundRectTransform", background.transform);

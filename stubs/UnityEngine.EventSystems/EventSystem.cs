@@ -54,11 +54,12 @@ namespace UnityEngine.EventSystems
             raycastResults.Clear();
             foreach (var raycaster in FindObjectsOfType<BaseRaycaster>().Where(r => r.isActiveAndEnabled))
                 raycaster.Raycast(eventData, raycastResults);
-            // As Unity's: between two cameras' raycasters, the results of the one drawn last (the higher depth) first; else the nearest.
+            // As Unity's: between two cameras' raycasters, the results of the one drawn last (the higher depth) first; else the nearest
+            // (an overlay canvas's graphics, at no distance, before the scene's colliders), then in the order the raycasters gave them.
             raycastResults.Sort((a, b) =>
             {
                 Camera ca = a.module != null ? a.module.eventCamera : null, cb = b.module != null ? b.module.eventCamera : null;
-                return ca != null && cb != null && ca.depth != cb.depth ? cb.depth.CompareTo(ca.depth) : a.distance.CompareTo(b.distance);
+                return ca != null && cb != null && ca.depth != cb.depth ? cb.depth.CompareTo(ca.depth) : a.distance != b.distance ? a.distance.CompareTo(b.distance) : a.index.CompareTo(b.index);
             });
         }
 

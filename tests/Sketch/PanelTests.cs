@@ -112,6 +112,29 @@ namespace Tests.Sketch
             Assert.Null(Player.Commands.FindPath(bar + "TransformGroup/Items"));
         }
 
+        // J31: a tool button's tooltip names its tool once the pointer rests on it, and hides when the pointer leaves or clicks.
+        [Fact]
+        public void AToolButtonsTooltipShowsOnHoverAndHidesOnLeavingOrAClick()
+        {
+            SketchHarness.OpenNewSketch();
+            const string rotate = SketchHarness.Canvas + "StereoView/ToolBarLeft/TransformGroup/Items/Rotate3DShapeButton";
+            SketchHarness.Line("click " + SketchHarness.Canvas + "StereoView/ToolBarLeft/TransformGroup/Icon");
+            EngineLoop.RunFor(0.5f);
+            var at = Player.Commands.FindPath(rotate).transform.position;
+            var box = (GameObject)SketchHarness.Field<object>(SketchHarness.Field<object>(Custom.Tool.TooltipManager.Instance, "_tweener"), "tweenTarget");
+            SketchHarness.Line("mouse " + (int)at.x + " " + (int)at.y);
+            Assert.False(box.activeSelf);
+            EngineLoop.RunFor(0.2f);
+            Assert.True(box.activeSelf);
+            Assert.Equal("Rotate", SketchHarness.Field<TMPro.TextMeshProUGUI>(Custom.Tool.TooltipManager.Instance, "_tooltipText").text);
+            SketchHarness.Line("mouse 500 500");
+            Assert.False(box.activeSelf);
+            SketchHarness.Line("mouse " + (int)at.x + " " + (int)at.y);
+            EngineLoop.RunFor(0.2f);
+            SketchHarness.Line("click " + rotate);
+            Assert.False(box.activeSelf);
+        }
+
         [Fact]
         public void SwitchingTheMovePanelToWorldCoordinatesRecoloursBothToggles()
         {
