@@ -319,6 +319,7 @@ namespace AppServer
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
                         if (user == null || task == null) return Error("Task not found");
                         user.taskProgress[task.id] = Math.Min(task.target, user.taskProgress.GetValueOrDefault(task.id) + Math.Max(1, r.Int("incrementBy")));
+                        user.taskUpdated[task.id] = Store.Now();
                         return Result(1);
                     }
                 case "SyncUserTODOTask":
@@ -326,6 +327,8 @@ namespace AppServer
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("taskId"));
                         if (user == null || task == null) return Error("Task not found");
                         user.taskProgress[task.id] = Math.Max(user.taskProgress.GetValueOrDefault(task.id), Math.Min(task.target, r.Int("progress")));
+                        if (r["done"] == "True") user.tasksDone.Add(task.id);
+                        user.taskUpdated[task.id] = Store.Now();
                         return new JsonObject { ["result"] = 1, ["taskId"] = task.id.ToString() };
                     }
                 case "RefreshTODOTasks":
@@ -336,8 +339,14 @@ namespace AppServer
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
                         if (user == null || task == null || user.taskProgress.GetValueOrDefault(task.id) < task.target) return Error("Task not complete");
                         if (user.tasksDone.Add(task.id)) user.points += task.points;
+                        user.taskUpdated[task.id] = Store.Now();
                         return Result(1);
                     }
+                case "CompleteOnboardingTasks":
+                    // The user's onboarding is kept finished; the daily tasks follow.
+                    if (user == null) return Error("User cannot be found");
+                    user.finishedOnboarding = true;
+                    return new JsonObject { ["result"] = 1, ["todo_tasks"] = Tasks(user) };
                 case "CheckSvgImportAllowed":
                     {
                         // Each allowed check counts one SVG import against the data file's limit (-1: no limit).
@@ -462,7 +471,7 @@ namespace AppServer
                 while (Store.Account(name + n) != null) n++;
                 return new JsonObject { ["result"] = 0, ["msg"] = "Account with selected username already exists in the database", ["requested_username"] = name, ["suggested_username"] = name + n };
             }
-            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"] };
+            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"], finishedOnboarding = false };
             Store.users.Add(user);
             user.session = Md5(Guid.NewGuid().ToString());
             return Profile(user);
@@ -478,7 +487,7 @@ namespace AppServer
             {
                 ["result"] = 1, ["UserName"] = u.name, ["UserUID"] = u.id.ToString(), ["SessionToken"] = u.session, ["Email"] = u.email, ["PictureUrl"] = "",
                 ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = "1", ["hasCreatedDesign"] = Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
-                ["finished_onboarding_tasks"] = "t", ["user_promised"] = 1, ["waiting_missions"] = "", ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
+                ["finished_onboarding_tasks"] = u.finishedOnboarding ? "t" : "f", ["user_promised"] = 1, ["waiting_missions"] = "", ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
                 ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
                 ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = "0", ["hasSeenUserChallenges"] = 1,
                 ["tutorialProgress"] = new JsonObject { ["total"] = "10", ["done"] = "0" }, ["latestVersion"] = "", ["tokens"] = u.tokens.ToString(),
@@ -499,7 +508,12 @@ namespace AppServer
                     list[i.ToString()] = new JsonObject { ["id"] = news[i].id.ToString(), ["title"] = news[i].title, ["text_short"] = news[i].@short, ["text_long"] = news[i].@long, ["image_url"] = "", ["video_url"] = news[i].video == "" ? "" : Address + news[i].video, ["url"] = null };
                 reply["news"] = list;
             }
-            if (Store.tasks.Count > 0) reply["todo_tasks"] = Tasks(u);
+            // Once onboarding is finished the daily tasks; before, the user's progress on the onboarding tasks (those with any).
+            var progress = Store.tasks.Where(t => t.onboarding && u.taskUpdated.ContainsKey(t.id)).Select(t => (JsonNode)new JsonObject
+            {
+                ["todo_task_id"] = t.id.ToString(), ["progress"] = u.taskProgress.GetValueOrDefault(t.id).ToString(), ["done"] = u.tasksDone.Contains(t.id) ? "t" : "f", ["updated_at"] = u.taskUpdated[t.id],
+            }).ToArray();
+            if (u.finishedOnboarding ? Store.tasks.Any(t => !t.onboarding) : progress.Length > 0) reply["todo_tasks"] = u.finishedOnboarding ? Tasks(u) : new JsonArray(progress);
             // The competition still running, with the user's entry in it.
             var competition = Store.competitions.LastOrDefault(c => string.CompareOrdinal(c.end, Store.Now()) > 0);
             if (competition != null)
@@ -526,10 +540,10 @@ namespace AppServer
             return reply;
         }
 
-        /// <summary>The to-do tasks with the user's progress.</summary>
+        /// <summary>The daily to-do tasks with the user's progress.</summary>
         JsonArray Tasks(User u)
         {
-            return new JsonArray(Store.tasks.Select(t => (JsonNode)new JsonObject
+            return new JsonArray(Store.tasks.Where(t => !t.onboarding).Select(t => (JsonNode)new JsonObject
             {
                 ["todo_task_id"] = t.id.ToString(), ["title"] = t.title, ["objective"] = t.objective, ["points"] = t.points.ToString(), ["i_value"] = t.target.ToString(),
                 ["s_value"] = null, ["progress"] = u.taskProgress.GetValueOrDefault(t.id).ToString(), ["cumulative"] = "f", ["parent_id"] = null,

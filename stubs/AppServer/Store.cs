@@ -26,6 +26,9 @@ namespace AppServer
         public HashSet<int> closedNews = new HashSet<int>();
         public Dictionary<int, int> taskProgress = new Dictionary<int, int>();
         public HashSet<int> tasksDone = new HashSet<int>();
+        /// <summary>Whether the user has finished the onboarding (training) tasks: a seeded user has, one made in the app has not; and when the user's progress on each task last changed.</summary>
+        public bool finishedOnboarding = true;
+        public Dictionary<int, string> taskUpdated = new Dictionary<int, string>();
         public HashSet<string> likes = new HashSet<string>();
         public HashSet<string> favorites = new HashSet<string>();
         public int svgImports;
@@ -70,7 +73,8 @@ namespace AppServer
     /// <summary>A news item; its video (a path under the storage root) plays in the app's video popup.</summary>
     public class News { public int id; public string title, @short, @long, video = ""; }
 
-    public class TodoTask { public int id, points, target = 1; public string title, objective, icon = ""; }
+    /// <summary>A to-do task: a daily one, or one of the onboarding tasks the app ships (the user's progress on those is sent while they are not finished).</summary>
+    public class TodoTask { public int id, points, target = 1; public string title, objective, icon = ""; public bool onboarding; }
 
     /// <summary>
     /// What happened to a user's account or designs (a like, a comment, a new follower): by whom, on which design, which comment;

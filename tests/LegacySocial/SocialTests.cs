@@ -53,6 +53,37 @@ namespace Tests.LegacySocial
             Assert.Equal("31", LegacyScenes.WaitForCall(_server, "CompleteTODOTask").Form["TODOTaskId"]);
             Assert.True(EngineLoop.RunUntil(() => task.done, 300));
         }
+        /// <summary>A user who has not finished onboarding (as one made in the app) gets the shipped training tasks; a like, a follow and the
+        /// basic training (the path's reward card calls DidBasicTraining) each bring their popup and reward, and the last brings the daily tasks.</summary>
+        [Fact]
+        public void ANewUsersTrainingTasksAreCompletedAndTheDailyTasksFollow()
+        {
+            lock (_server.Store) _server.Store.users.Add(new AppServer.User { id = 510, name = "grace", password = "grace-pw", finishedOnboarding = false });
+            LegacyScenes.LoginOnline("grace", "grace-pw");
+            var todo = TODOList.Instance;
+            Assert.Equal("Training tasks", todo.ui.headerLabel.text);
+            Assert.Equal(new[] { "Finish Basic Training", "Follow a maker", "Like a design" }, todo.onboardingTasks.Select(t => t.title).OrderBy(t => t));
+            void Collect(string title)
+            {
+                Assert.True(EngineLoop.RunUntil(() => todo.ui.currentTaskCompletePopup != null && todo.ui.currentTaskCompletePopup.taskLabel.text == title, 300));
+                todo.ui.currentTaskCompletePopup.getRewardButton.OnClick();
+                Assert.True(EngineLoop.RunUntil(() => todo.onboardingTasks.Single(t => t.title == title).done && todo.ui.currentTaskCompletePopup == null, 300));
+            }
+            LegacyScenes.OpenFromGallery("D-1");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "LikeButton");
+            Collect("Like a design");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "AuthorButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/FollowButton");
+            Collect("Follow a maker");
+            Assert.Equal(20, _server.Store.Account("grace").points);
+            todo.DidBasicTraining();
+            Collect("Finish Basic Training");
+
+            LegacyScenes.WaitForCall(_server, "CompleteOnboardingTasks");
+            Assert.True(EngineLoop.RunUntil(() => todo.ui.headerLabel.text == "Daily tasks", 300));
+            Assert.Equal("Like a design", todo.tasks.Single().title);
+            Assert.True(_server.Store.Account("grace").finishedOnboarding);
+        }
         [Fact]
         public void TheOpenedDesignsCommentsAreListedAndANewCommentIsSent()
         {
