@@ -296,10 +296,11 @@ namespace DataModel
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero editor's
         // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/_22_skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
-        // its slot loops run from HeroHair to Sound, or from armLeft (bodyShape) up to background (blend7); the product export's part loop runs from 100 to
-        // HeadAccessoryB, the last slot with a part parent (the aura, 111: the pose and skin after it have none).
+        // its slot loops run from HeroHair to Sound, or from armLeft (bodyShape) up to background (blend7, BG: the body renderer, as the costume, past the slots); the
+        // product export's part loops run from 100 to HeadAccessoryB, the last slot with a part parent (the aura, 111: the pose and skin after it have none), or to
+        // HumanPoster, the last slot (the left hand, 114, among them).
         [ProtoEnum] ALL = 118, [ProtoEnum] ANIMATION = 112, [ProtoEnum] AVATAR_BASE = 120,
-        [ProtoEnum] BG = 121, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
+        [ProtoEnum] BG = background, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
         [ProtoEnum] Background = 124, [ProtoEnum] Base = 125, [ProtoEnum] Basic = 126,
         [ProtoEnum] BasicHeroFace = 127, [ProtoEnum] BasicHeroHead = 128, [ProtoEnum] Beard = 129,
         [ProtoEnum] Blank2 = 130, [ProtoEnum] Blocks = 131, [ProtoEnum] Body = HeroCostume,
@@ -317,7 +318,7 @@ namespace DataModel
         [ProtoEnum] HandLeft = 163, [ProtoEnum] HandRight = 164, [ProtoEnum] Hat = 165,
         [ProtoEnum] Head = 166, [ProtoEnum] HeadAccessoryB = SHADER, [ProtoEnum] Helmet = 168,
         [ProtoEnum] HeroBody = 169, [ProtoEnum] HeroFace = 170, [ProtoEnum] HeroHandExtended = 171,
-        [ProtoEnum] Heroes = 172, [ProtoEnum] Hole = 173, [ProtoEnum] HumanPoster = 174,
+        [ProtoEnum] Heroes = 172, [ProtoEnum] Hole = 173, [ProtoEnum] HumanPoster = HeroSound,
         [ProtoEnum] Imported = Polygon, [ProtoEnum] LeftArms = 176, [ProtoEnum] LeftHand = 177,
         [ProtoEnum] LeftHandShape = 178, [ProtoEnum] LeftHandSign = 179, [ProtoEnum] Look = HeroLook,
         [ProtoEnum] LookSelect = 181, [ProtoEnum] MakerBrick = 182, [ProtoEnum] Man3DModel = 183,

@@ -74,8 +74,8 @@ namespace Tests.LegacyOther
         /// </summary>
         static string Generate(DesignInfo design, EnuProductType kind, string file) => Generate(design.globalUID, kind, file, design);
 
-        /// <summary>The same with a design of the server's seed (the others count as made: the queue holds it alone).</summary>
-        static string Generate(string uid, EnuProductType kind, string file, DesignInfo design = null)
+        /// <summary>The same with a design of the server's seed (the others count as made: the queue holds it alone, or with the one given).</summary>
+        static string Generate(string uid, EnuProductType kind, string file, DesignInfo design = null, string alsoQueued = null)
         {
             var server = Tests.LegacySocial.LegacyScenes.Serve();
             try
@@ -85,13 +85,13 @@ namespace Tests.LegacyOther
                     server.Store.designs.Clear();
                     server.Store.designs.Add(new AppServer.Design { uid = design.globalUID, title = design.title, type = (int)design.designType, otherData = design.otherData, owner = 501, created = "2024-03-01 10:00:00", modified = "2024-03-01 10:00:00", data = System.Convert.ToBase64String(design.ShapesToByteArray()) });
                 }
-                foreach (var other in server.Store.designs.Where(d => d.uid != uid)) other.products[kind.ToString().ToLower()] = "";
+                foreach (var other in server.Store.designs.Where(d => d.uid != uid && d.uid != alsoQueued)) other.products[kind.ToString().ToLower()] = "";
                 var saved = server.Store.designs.Single(d => d.uid == uid);
                 EngineLoop.Reset();
                 Player.LoginScene.Generator = kind.ToString();
                 Player.Scenes.Register();
                 UnityEngine.SceneManagement.SceneManager.LoadScene(Player.Scenes.Persistent);
-                Assert.True(EngineLoop.RunUntil(() => saved.products.Count > 0, 2400), EditorScenes.Report());
+                Assert.True(EngineLoop.RunUntil(() => saved.products.Count > 0 && (alsoQueued == null || server.Store.Design(alsoQueued).products.Count > 0), 2400), EditorScenes.Report());
                 return Path.Combine(MakerAssets.PATH_EXPORT, file);
             }
             finally
@@ -160,6 +160,18 @@ namespace Tests.LegacyOther
             if (uid == "MM-1") Assert.Contains("1-Cube", text);
             // The wait held until the hair part's design was displayed.
             if (uid == "MM-1") Assert.Contains("8a5e9c22-1b3f-4d7a-8e2c-6f4a0b1d3e22 Ready", displays);
+        }
+
+        /// <summary>
+        /// Ada's and alan's full heroes HD-1 and HD-2 wear the same costume design (2-Cube, which the second of them shows, its design
+        /// then at hand): the export's part loop ends at the last slot, before BG, which also hangs on the body, so it is written once.
+        /// </summary>
+        [Fact]
+        public void AFullHerosCostumeIsWrittenOnce()
+        {
+            var path = Generate("HD-1", EnuProductType.Obj, Path.Combine("HD-1", "HD-1.obj"), alsoQueued: "HD-2");
+
+            Assert.Equal(1, new[] { path, path.Replace("HD-1", "HD-2") }.Sum(obj => File.ReadAllLines(obj).Count(l => l == "o 2-Cube")));
         }
 
         [Theory]
