@@ -31,6 +31,9 @@ namespace Player
                 return 2;
             }
 
+            // As Unity's player: an exception that escapes a worker thread (an async void request's) is logged and the player goes on.
+            System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(exception => { UnityEngine.Debug.LogException(exception); return true; });
+
             var lines = new BlockingCollection<string>();
             var reader = new Thread(() =>
             {
