@@ -884,10 +884,12 @@ namespace Player
                 TrySet(kit, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "gameKit"));
                 TrySet(kit, "name", "GameKit");
                 SceneReferences.Fill(kit, 0);
-                // The end panel's make button, back to making the game, and its play-again button, which starts the game over.
+                // The end panel holds its header, score and confetti, its make button, back to making the game, and its play-again
+                // button, which starts the game over.
                 var endPanel = ((GameObject)Get(kit, "endGamePanel")).transform;
+                foreach (var part in new[] { "endGameHeaderLabel", "endGameScoreLabel", "confettiParticle", "endGameMakeButton" })
+                    kit.transform.Find(part).SetParent(endPanel, false);
                 var make = (GameObject)Get(kit, "endGameMakeButton");
-                make.transform.SetParent(endPanel, false);
                 make.AddComponent<BoxCollider>();
                 make.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));
                 Button("playAgainButton", endPanel, kit, "RestartGame");

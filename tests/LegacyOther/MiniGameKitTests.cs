@@ -46,10 +46,11 @@ namespace Tests.LegacyOther
                 Assert.Equal("You win!", kit.endGameHeaderLabel.text);
                 Assert.Equal("5", kit.endGameScoreLabel.text);
 
-                // The end panel's make button takes ada, whose game it is, back to making it.
+                // The end panel's make button takes ada, whose game it is, back to making it: the panel's header, score and confetti go with it.
                 Tests.LegacySocial.LegacyScenes.Line("click SocialManagers/GameMaker/GameKit/endGamePanel/endGameMakeButton");
                 Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
                 Assert.False(kit.endGamePanel.activeSelf);
+                Assert.False(kit.endGameHeaderLabel.isVisible || kit.endGameScoreLabel.isVisible || kit.confettiParticle.activeInHierarchy);
 
                 // Won again, its play-again button starts the game over: the panel gone, no points yet.
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/VoxelPanel/PlayButton");
