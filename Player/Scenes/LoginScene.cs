@@ -846,7 +846,10 @@ namespace Player
                     TrySet(joystick, part, MakeUI(part, joystick.transform).AddComponent<CanvasGroup>());
                 TrySet(joystick, "_rectTransform", joystick.GetComponent<RectTransform>());
                 SceneReferences.Fill(maze, 0);
-                // The finish panel's button back to making the maze.
+                // The finish panel holds its header, time, best time and confetti, and its button back to making the maze.
+                var endUi = ((GameObject)Get(maze, "endGameUiPanel")).transform;
+                foreach (var part in new[] { "endGameHeaderLabel", "endGameTimerLabel", "endGamePreviousLabel", "confettiParticle", "keepMakingButton" })
+                    maze.transform.Find(part).SetParent(endUi, false);
                 var keepMaking = (GameObject)Get(maze, "keepMakingButton");
                 keepMaking.AddComponent<BoxCollider>();
                 keepMaking.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));

@@ -90,11 +90,12 @@ namespace Tests.LegacyOther
             Lines("hold W 0.3\nwait 1");
             Assert.Equal(1, maze.mazeAvatar.jumps);
             Assert.Equal("1", maze.jumpCountLabel.text);
-            // At the finish the end panel shows the time; its button goes back to making the maze.
+            // At the finish the end panel shows the time; its button goes back to making the maze, and the panel with its labels goes.
             Assert.True(maze.endGameUiPanel.activeSelf);
             Assert.Equal("Your time", maze.endGameHeaderLabel.text);
-            Lines("click SocialManagers/GameMaker/MazeMaker/keepMakingButton");
+            Lines("click SocialManagers/GameMaker/MazeMaker/endGameUiPanel/keepMakingButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
+            Assert.False(maze.endGameHeaderLabel.isVisible || maze.endGameTimerLabel.isVisible || maze.keepMakingButton.activeInHierarchy);
             Assert.False(maze.avatar.activeSelf);
             Assert.Empty(_errors);
         }
