@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UIScrollView (NGUI): a scrolled panel; keeps its scroll state, moves its content on request, with the wheel and with a drag
-// (no dragging physics: the content moves at once, and stops at its start, where its clip offset was 0).
+// (no dragging physics: the content moves at once, and stops at its start, where its clip offset was 0, and at its end, where its widgets end).
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -119,7 +119,7 @@ public class UIScrollView : MonoBehaviour
         mLastPos = ray.GetPoint(distance);
     }
 
-    /// <summary>The pointer dragged while pressed: the content follows it in its plane along its movement; it stops at its start.</summary>
+    /// <summary>The pointer dragged while pressed: the content follows it in its plane along its movement; it stops at its start and at its end.</summary>
     public void Drag()
     {
         if (!mPressed || !enabled || !gameObject.activeInHierarchy) return;
@@ -131,7 +131,7 @@ public class UIScrollView : MonoBehaviour
     }
 
     /// <summary>The wheel turned over the content: a turn of 1 (ten notches) moves it by scrollWheelFactor times 1000 pixels along its
-    /// movement, a turn down bringing the later content in; it stops at its start.</summary>
+    /// movement, a turn down bringing the later content in; it stops at its start and at its end.</summary>
     public void Scroll(float delta)
     {
         if (!enabled || !gameObject.activeInHierarchy || scrollWheelFactor == 0f) return;
@@ -139,10 +139,18 @@ public class UIScrollView : MonoBehaviour
         MoveWithin(new Vector3(canMoveHorizontally ? d : 0f, canMoveVertically ? -d : 0f, 0f));
     }
 
-    /// <summary>Moves the content, no further back than its start.</summary>
+    /// <summary>Moves the content, no further back than its start nor on past its end: once moved (a wrap content's cells placed for
+    /// the view), it goes back by as much as the view reaches past its widgets' far side, still no further back than its start.</summary>
     void MoveWithin(Vector3 relative)
     {
         if (panel != null) { relative.x = Mathf.Min(relative.x, panel.clipOffset.x); relative.y = Mathf.Max(relative.y, panel.clipOffset.y); }
         MoveRelative(relative);
+        if (panel == null) return;
+        InvalidateBounds();
+        if (bounds.size == Vector3.zero) return;
+        Vector4 clip = panel.finalClipRegion;
+        float pastRight = canMoveHorizontally ? Mathf.Max(0f, clip.x + clip.z * 0.5f - bounds.max.x) : 0f;
+        float pastBottom = canMoveVertically ? Mathf.Max(0f, bounds.min.y - (clip.y - clip.w * 0.5f)) : 0f;
+        if (pastRight > 0f || pastBottom > 0f) MoveRelative(new Vector3(Mathf.Min(pastRight, panel.clipOffset.x), Mathf.Max(-pastBottom, panel.clipOffset.y), 0f));
     }
 }

@@ -71,6 +71,31 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void ADragPastTheGallerysLastRowStopsThere()
+        {
+            lock (_server.Store)
+                for (int i = 0; i < 27; i++)
+                    _server.Store.designs.Add(new AppServer.Design { uid = "X-" + i, title = "Extra " + i, owner = 502, views = 1, created = "2024-03-01 10:00:00", modified = "2024-03-02 10:00:00" });
+            LegacyScenes.LoginOnline();
+            var designs = DesignManager.Instance;
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 30, 600));
+
+            // Dragged up a row at a time to its eighth row, whose page of 3 designs is the last, and on: the view stays over that row.
+            LegacyScenes.Line("mouse 960 540");
+            LegacyScenes.Line("down");
+            for (int row = 1; row <= 10; row++)
+            {
+                LegacyScenes.Line("mouse 960 " + (540 + row * 100));
+                EngineLoop.RunFor(0.1f);
+                if (row == 7) Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 31, 600));
+            }
+            LegacyScenes.Line("up");
+            Assert.Equal(-700f, designs.gridPanel.GetComponent<UIPanel>().clipOffset.y);
+            Assert.Equal(designs.searchedDesigns[30], designs.GetBrowserItemByIndex(30).designInfo);
+        }
+
+        [Fact]
         public void TheSelectedDesignsAuthorLineListsTheMakersDesignsAndTheGalleryTabGoesBack()
         {
             LegacyScenes.LoginOnline();
