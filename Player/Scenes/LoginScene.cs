@@ -709,6 +709,8 @@ namespace Player
                     if (name == "CancelButton") TrySet(sync, "cancelButton", close);
                 }
                 SceneReferences.Fill(sync, 0);
+                // The teacher's password, which the server asks for on the enter-password page, is typed hidden as the account's is.
+                ((UIInput)Get(sync, "enterPasswordInput")).inputType = UIInput.InputType.Password;
                 TrySet(popups, "syncUserPopup", sync.gameObject);
             }
             // Choosing who may comment tells the server.

@@ -320,8 +320,10 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/DoYouHaveAccountPanel/YesButton");
             LegacyScenes.Line("type " + account + "UsernameInput ada");
             LegacyScenes.Line("type " + account + "PasswordInput ada-pw");
-            // The password typed shows as stars.
+            // The password typed shows as stars, as the teacher's password does on the enter-password page.
             Assert.Equal("******", popup.passwordInput.label.text);
+            LegacyScenes.Line("type " + LegacyScenes.Popups + "PopupSyncUser/enterPasswordInput teach");
+            Assert.Equal("*****", popup.enterPasswordInput.label.text);
             LegacyScenes.Line("click " + account + "SubmitButton");
             Assert.Equal("ada", LegacyScenes.WaitForCall(_server, "LoginUser").Form["username"]);
             Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.m_nUserID == 501 && HandleSocialEvents.Instance.isLoggedIn, 600));
