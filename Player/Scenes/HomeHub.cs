@@ -183,6 +183,39 @@ namespace Player
             TrySet(challenges, "choiceDoors", doors);
             foreach (var panel in new[] { "choicePanel", "challengeMap", "videoPanel", "advancedPanel" })
                 Button("WorldButton", ((GameObject)Get(challenges, panel)).transform, challenges, "WorldButtonPressed");
+
+            // Each room's own list of its kind of challenge, which its search fills (as many as it has cells): the video room's
+            // videos, a click on one plays it; the advanced room's lessons, a click on one replays its design in the editor.
+            var challengeType = Find("CyneRa.Legacy.Challenge").GetNestedType("ChallengeType");
+            foreach (var (panel, field, kind, cellType) in new[] { ("videoPanel", "videoScroller", "video", "CyneRa.Legacy.VideoBrowseObject"),
+                                                                   ("advancedPanel", "advancedScroller", "advanced", "CyneRa.Legacy.TutorialBrowseObject") })
+            {
+                var scroller = LoginScene.Scroller(((GameObject)Get(challenges, panel)).transform, "Challenges", Find("CyneRa.Legacy.InfiniteScrollChallenges"));
+                TrySet(scroller, "challengeType", Enum.Parse(challengeType, kind));
+                for (int i = 0; i < 4; i++)
+                {
+                    var cell = MakeUI("Challenge" + i, ((Component)Get(scroller, "wrapContent")).transform);
+                    cell.AddComponent<BoxCollider>();
+                    SceneReferences.Fill(Add(cell, cellType), 0);
+                }
+                TrySet(challenges, field, scroller);
+            }
+            // The advanced room's tags, a button each (in the lab's tag colours) that shows the lessons of that tag, in the tags' flow.
+            var tags = (Component)Get(challenges, "advancedTagsFlow");
+            var tag = MakeUI("TagButton", Make("Prefabs", tags.transform, false).transform);
+            tag.AddComponent<BoxCollider>();
+            SceneReferences.Fill(Add(tag, "CyneRa.Legacy.TagButton"), 0);
+            TrySet(tags, "tagPrefab", tag);
+            TrySet(tags, "parentObject", tags.gameObject);
+            TrySet(tags, "AddTagButton", null);
+            // Its more button, a tag button of its own at the end of the first row when the tags take more than one, shows them all
+            // (and closes them again).
+            var more = EditorReplayer.StateButton(tags, "MoreButton", "more", "close");
+            TrySet(Add(more.gameObject, "CyneRa.Legacy.TagButton"), "moreButton", true);
+            ((UIButton)Get(more, "button")).onClick.Add(new EventDelegate((MonoBehaviour)challenges, "MorePressed"));
+            TrySet(tags, "moreButton", more);
+            TrySet(tags, "viewMoreButton", more.gameObject);
+            TrySet(challenges, "advancedTagColours", new[] { new Color(0.86f, 0.59f, 0.88f), new Color(0.5f, 0.84f, 0.83f), new Color(0.99f, 0.75f, 0.22f) });
         }
 
         /// <summary>A character's body ("Base", as Hero.Clear restores it): a mesh with the costume material and the skin material.</summary>

@@ -49,7 +49,7 @@ namespace Player
         }
 
         /// <summary>A paged list (InfiniteScroll) with its scroll view and wrap content, its other widgets made for it.</summary>
-        static Component Scroller(Transform parent, string name, Type type)
+        internal static Component Scroller(Transform parent, string name, Type type)
         {
             var go = MakeUI(name, parent);
             var scroller = go.AddComponent(type);

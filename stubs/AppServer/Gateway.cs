@@ -127,6 +127,12 @@ namespace AppServer
                         if (r.Form.ContainsKey("assessmentResult")) { progress.assessment = r["assessmentResult"]; progress.feedback = r["assessmentComment"]; }
                         return new JsonObject { ["result"] = 1, ["challengeId"] = progress.challenge.ToString(), ["designUid"] = progress.design };
                     }
+                case "GetUserChallengeInfo":
+                    return UserChallengeInfo(r, user);
+                case "SearchCustomChallenges":
+                    return SearchChallenges(r, user);
+                case "GetAdvancedChallengeTags":
+                    return AdvancedChallengeTags();
                 case "SubmitDesignToCompetition":
                     {
                         // The user's entry: a new one, another design in place of the last, or the same design's entry updated (each keeps what is posted).

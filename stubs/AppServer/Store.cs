@@ -119,6 +119,13 @@ namespace AppServer
 
     public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = ""; }
 
+    /// <summary>
+    /// A challenge kept beyond the paths': the training lab's basic ones (as the app ships them), its video room's (a video, a path
+    /// under the storage root, whose length the description gives) and its advanced room's (a lesson that replays a design, with its
+    /// tags); each made by a user and run so many times.
+    /// </summary>
+    public class CustomChallenge : PathChallenge { public int author = -1, runs; public string video = "", design = "", created = "2024-01-01 00:00:00"; public List<string> tags = new List<string>(); }
+
     /// <summary>A user's progress on a challenge (its design, status and a teacher's assessment), as the app posts it.</summary>
     public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00", assessment = "", feedback = ""; }
 
@@ -139,6 +146,7 @@ namespace AppServer
         public List<Character> characters = new List<Character>();
         public List<StoredMesh> meshes = new List<StoredMesh>();
         public List<ChallengePath> challengePaths = new List<ChallengePath>();
+        public List<CustomChallenge> challenges = new List<CustomChallenge>();
         public List<UserChallenge> userChallenges = new List<UserChallenge>();
         public List<DesignCompetition> competitions = new List<DesignCompetition>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>

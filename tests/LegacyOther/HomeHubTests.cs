@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using CyneRa.Legacy;
 using UnityEngine;
 using Xunit;
@@ -52,16 +54,42 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => !CameraFader.Instance.fadeSprite.gameObject.activeSelf, 120));
 
                 // ada (level 3) is in the lab's choice room: each door opens its room, whose world button leads back to the lab,
-                // and the lab's own leads back to the hub, where the mission maker still stands.
+                // and the lab's own leads back to the hub, where the mission maker still stands. The rooms hold the server's
+                // challenges: the basic cards with ada's progress (the first done, the second hers to do, the third locked), the
+                // videos (the first plays in the video popup) and the lessons (a tag shows its own alone).
                 var lab = ChallengeManager.Instance;
                 Assert.Equal(ChallengeManager.ChallengeLocation.choice, lab.currentLocation);
-                foreach (var (doorName, room, panel) in new[] { ("VideoRoomDoor", ChallengeManager.ChallengeLocation.videoRoom, "videoPanel"),
-                                                                ("BasicChallengesDoor", ChallengeManager.ChallengeLocation.firstChallenges, "challengeMap"),
-                                                                ("AdvancedChallengesDoor", ChallengeManager.ChallengeLocation.advancedChallenges, "advancedPanel") })
+                const string rooms = "StartRoot/challenge_manager/";
+                Func<Component, string[]> titles = list => list.GetComponentsInChildren<UILabel>().Where(l => l.name == "titleLabel").Select(l => l.text).ToArray();
+                foreach (var (doorName, room, panel, inside) in new (string, ChallengeManager.ChallengeLocation, string, Action)[] {
+                    ("VideoRoomDoor", ChallengeManager.ChallengeLocation.videoRoom, "videoPanel", () =>
+                    {
+                        Assert.True(EngineLoop.RunUntil(() => titles(lab.videoScroller).SequenceEqual(new[] { "Extrude a shape", "Draw a shape" }), 300));
+                        LegacyScenes.Line("click " + rooms + "videoPanel/Challenges/WrapContent/Challenge0");
+                        var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
+                        Assert.Equal(server.Address + "assets/videos/advanced/530_ExtrudeToolTutorial.mp4", video.StreamVideoURL);
+                        Assert.True(EngineLoop.RunUntil(() => video.IsPlaying, 300));
+                        LegacyScenes.Line("click PopupCanvas/UnityVideoPlayPopup/backButton");
+                    }),
+                    ("BasicChallengesDoor", ChallengeManager.ChallengeLocation.firstChallenges, "challengeMap", () =>
+                    {
+                        Assert.True(EngineLoop.RunUntil(() => titles(lab.path).SequenceEqual(new[] { "First shape", "Stack it", "Colour it" }), 300));
+                        var cards = lab.path.GetComponentsInChildren<PathChallengeCard>();
+                        Assert.Equal("MAK_Finish Buttons_Finish Flag", cards[0].statusIcon.spriteName);
+                        Assert.Equal(new[] { false, false, true }, cards.Select(c => c.lockedPanel.activeSelf));
+                    }),
+                    ("AdvancedChallengesDoor", ChallengeManager.ChallengeLocation.advancedChallenges, "advancedPanel", () =>
+                    {
+                        Assert.True(EngineLoop.RunUntil(() => titles(lab.advancedScroller).SequenceEqual(new[] { "Tower", "Red rocket" }), 300));
+                        Assert.True(EngineLoop.RunUntil(() => lab.advancedTagsFlow.tagList.Count == 3, 300));
+                        LegacyScenes.Line("click " + rooms + "advancedTagsFlow/FlowRow#2/TagButton(Clone)");
+                        Assert.True(EngineLoop.RunUntil(() => titles(lab.advancedScroller).SequenceEqual(new[] { "Red rocket" }), 300));
+                    }) })
                 {
-                    LegacyScenes.Line("click StartRoot/challenge_manager/choicePanel/" + doorName);
+                    LegacyScenes.Line("click " + rooms + "choicePanel/" + doorName);
                     Assert.True(EngineLoop.RunUntil(() => lab.currentLocation == room, 120), doorName);
-                    LegacyScenes.Line("click StartRoot/challenge_manager/" + panel + "/WorldButton");
+                    inside();
+                    LegacyScenes.Line("click " + rooms + panel + "/WorldButton");
                     Assert.Equal(ChallengeManager.ChallengeLocation.choice, lab.currentLocation);
                 }
                 LegacyScenes.Line("click StartRoot/challenge_manager/choicePanel/WorldButton");

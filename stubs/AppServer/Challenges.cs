@@ -1,0 +1,62 @@
+// Part of the stand-in for the app's servers (AppServer): the challenges kept beyond the paths' (the training lab's rooms): the
+// user's progress on those of a kind (GetUserChallengeInfo), a search of them (SearchCustomChallenges) and the advanced ones' tags
+// (GetAdvancedChallengeTags), in the shapes HandleSocialEvents reads.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace AppServer
+{
+    public sealed partial class Server
+    {
+        /// <summary>GetUserChallengeInfo: the user's progress on each challenge of the kind asked for (the kept ones and the paths').</summary>
+        JsonObject UserChallengeInfo(Request r, User user)
+        {
+            if (user == null) return Error("User cannot be found");
+            int type = r.Int("challengeType");
+            var ids = Store.challengePaths.SelectMany(p => p.challenges).Concat(Store.challenges).Where(c => c.type == type).Select(c => c.id).ToHashSet();
+            var rows = Store.userChallenges.Where(p => p.user == user.id && ids.Contains(p.challenge)).Select(p => (JsonNode)new JsonObject
+            {
+                ["challenges_id"] = p.challenge.ToString(), ["design_uid"] = p.design, ["status"] = p.status, ["best_time_ms"] = null,
+                ["created_at"] = p.created, ["updated_at"] = p.updated,
+            }).ToArray();
+            var reply = new JsonObject { ["result"] = 1, ["challengeType"] = type.ToString() };
+            // (No progress: no list, as the app reads a list as rows.)
+            if (rows.Length > 0) reply["userChallenges"] = new JsonArray(rows);
+            return reply;
+        }
+
+        /// <summary>
+        /// SearchCustomChallenges: the kept challenges of the kind asked for whose title or description holds every keyword, by
+        /// author (or the user's own: scope "mine") and tag, the most run first ("hot") or else the newest, paged.
+        /// </summary>
+        JsonObject SearchChallenges(Request r, User user)
+        {
+            int type = r.Int("challengeType");
+            var words = r["keywords"].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var found = Store.challenges.Where(c => c.type == type && words.All(w => (c.title + " " + c.description).Contains(w, StringComparison.OrdinalIgnoreCase)));
+            if (r.Form.ContainsKey("authorId")) found = found.Where(c => c.author == r.Int("authorId"));
+            if (r["scope"] == "mine") found = found.Where(c => c.author == user?.id);
+            if (r["tag"] != "") found = found.Where(c => c.tags.Contains(r["tag"]));
+            found = r["sort"] == "hot" ? found.OrderByDescending(c => c.runs) : found.OrderByDescending(c => c.created);
+            int offset = Math.Max(0, r.Int("offset")), limit = r.Int("limit") > 0 ? r.Int("limit") : 20;
+            var rows = found.Skip(offset).Take(limit).Select(c => (JsonNode)new JsonObject
+            {
+                ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
+                ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["runs"] = c.runs.ToString(),
+                ["design_uid"] = c.design == "" ? null : c.design, ["url"] = c.video == "" ? null : Address + c.video, ["created_at"] = c.created,
+            }).ToArray();
+            var reply = new JsonObject { ["result"] = 1, ["challengeType"] = type.ToString(), ["offset"] = offset.ToString() };
+            if (rows.Length > 0) reply["challenges"] = new JsonArray(rows);
+            return reply;
+        }
+
+        /// <summary>GetAdvancedChallengeTags: the tags of the kept advanced challenges (none: a failed reply, as the app reads a reply's tags as rows).</summary>
+        JsonObject AdvancedChallengeTags()
+        {
+            var tags = Store.challenges.Where(c => c.type == 12).SelectMany(c => c.tags).Distinct().Select(t => (JsonNode)new JsonObject { ["tag_text"] = t }).ToArray();
+            if (tags.Length == 0) return Error("No tags");
+            return new JsonObject { ["result"] = 1, ["tags"] = new JsonArray(tags) };
+        }
+    }
+}
