@@ -1,5 +1,6 @@
 // Stand-in for NGUI's UIScrollView (NGUI): a scrolled panel; keeps its scroll state, moves its content on request, with the wheel and with a drag
-// (no dragging physics: the content moves at once, and stops at its start, where its clip offset was 0, and at its end, where its widgets end).
+// (no dragging physics: the content moves at once, and stops at its start, where its clip offset was 0, and at its end, where its widgets end); its scroll bars
+// place it and follow it.
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -61,21 +62,49 @@ public class UIScrollView : MonoBehaviour
     protected virtual void OnEnable() { list.Add(this); }
     protected virtual void OnDisable() { list.Remove(this); }
 
+    // Its own scroll bars place the content as they are moved (as their values are set).
+    protected virtual void Start()
+    {
+        if (horizontalScrollBar != null) EventDelegate.Add(horizontalScrollBar.onChange, OnScrollBar);
+        if (verticalScrollBar != null) EventDelegate.Add(verticalScrollBar.onChange, OnScrollBar);
+    }
+
+    void OnScrollBar() { SetDragAmount(horizontalScrollBar != null ? horizontalScrollBar.value : 0f, verticalScrollBar != null ? verticalScrollBar.value : 0f, false); }
+
     public void InvalidateBounds() { mCalculatedBounds = false; }
     public void DisableSpring() { }
     public void StopSpring() { }
-    public void UpdateScrollbars() { }
-    public virtual void UpdateScrollbars(bool recalculateBounds) { if (recalculateBounds) InvalidateBounds(); }
+    public void UpdateScrollbars() { UpdateScrollbars(true); }
+
+    /// <summary>Sets its scroll bars to the content's place (the share SetDragAmount takes; 0 where it has no span), their change not placing it again.</summary>
+    public virtual void UpdateScrollbars(bool recalculateBounds)
+    {
+        if (recalculateBounds) InvalidateBounds();
+        if (panel == null) return;
+        Vector2 s = span;
+        if (horizontalScrollBar != null) horizontalScrollBar.Set(s.x > 0f ? panel.clipOffset.x / s.x : 0f, false);
+        if (verticalScrollBar != null) verticalScrollBar.Set(s.y > 0f ? -panel.clipOffset.y / s.y : 0f, false);
+    }
     public bool RestrictWithinBounds(bool instant) { return false; }
     public bool RestrictWithinBounds(bool instant, bool horizontal, bool vertical) { return false; }
 
-    /// <summary>Places the content at that share (0 start, 1 end) of the span by which it is larger than the view, on each axis it moves along.</summary>
+    /// <summary>The span from the view at its start to the far side of its widgets (right, down).</summary>
+    Vector2 span
+    {
+        get
+        {
+            Vector4 clip = panel.finalClipRegion;
+            Vector2 offset = panel.clipOffset;
+            return new Vector2(Mathf.Max(0f, bounds.max.x - (clip.x + clip.z * 0.5f - offset.x)), Mathf.Max(0f, clip.y - clip.w * 0.5f - offset.y - bounds.min.y));
+        }
+    }
+
+    /// <summary>Places the content at that share (0 start, 1 end) of the span from the view at its start to the far side of its widgets, on each axis it moves along.</summary>
     public virtual void SetDragAmount(float x, float y, bool updateScrollbars)
     {
         if (panel == null) return;
-        Vector3 size = bounds.size;
-        Vector2 view = panel.GetViewSize(), offset = panel.clipOffset;
-        Vector2 target = new Vector2(canMoveHorizontally ? x * Mathf.Max(0f, size.x - view.x) : offset.x, canMoveVertically ? -y * Mathf.Max(0f, size.y - view.y) : offset.y);
+        Vector2 s = span, offset = panel.clipOffset;
+        Vector2 target = new Vector2(canMoveHorizontally ? x * s.x : offset.x, canMoveVertically ? -y * s.y : offset.y);
         MoveRelative(offset - target);
     }
 
@@ -97,6 +126,7 @@ public class UIScrollView : MonoBehaviour
     {
         transform.localPosition += relative;
         if (panel != null) { var co = panel.clipOffset; co.x -= relative.x; co.y -= relative.y; panel.clipOffset = co; }
+        UpdateScrollbars(true);
     }
 
     public void MoveAbsolute(Vector3 absolute)

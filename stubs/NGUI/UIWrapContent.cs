@@ -89,8 +89,11 @@ public class UIWrapContent : MonoBehaviour
         return Mathf.Abs(itemPositions[itemPositions.Count - 1]) + (itemHeights.Count > 0 ? itemHeights[itemHeights.Count - 1] : 0f);
     }
 
+    bool InRange(int realIndex) { return minIndex == maxIndex || (minIndex <= realIndex && realIndex <= maxIndex); }
+
     /// <summary>Each cell more than half the pool's height above the view's centre goes below the pool (down: the list moves on), each one as
-    /// far below goes above, as long as its new index (row by row, columnCount a row) stays within minIndex..maxIndex (unless they are equal).</summary>
+    /// far below goes above, as long as its new index (row by row, columnCount a row) stays within minIndex..maxIndex (unless they are equal);
+    /// one whose place by the view is within them passes the indices out of them on its way (from past the end, back to the last rows).</summary>
     public void WrapContent()
     {
         if (mPanel == null || mChildren.Count == 0) return;
@@ -102,13 +105,16 @@ public class UIWrapContent : MonoBehaviour
         {
             var t = mChildren[i];
             bool down = t.localPosition.y - centre > half;
+            Vector3 step = new Vector3(0f, down ? -extent : extent, 0f), last = t.localPosition;
+            while (down ? last.y - centre > half : last.y - centre < -half) last += step;
+            bool lands = InRange(Mathf.RoundToInt(-last.y / itemSize) * cols + Mathf.RoundToInt(last.x / itemSize));
             while (down ? t.localPosition.y - centre > half : t.localPosition.y - centre < -half)
             {
-                var next = t.localPosition + new Vector3(0f, down ? -extent : extent, 0f);
+                var next = t.localPosition + step;
                 int realIndex = Mathf.RoundToInt(-next.y / itemSize) * cols + Mathf.RoundToInt(next.x / itemSize);
-                if (minIndex != maxIndex && (realIndex < minIndex || realIndex > maxIndex)) break;
+                if (!InRange(realIndex) && !lands) break;
                 t.localPosition = next;
-                onInitializeItem?.Invoke(t.gameObject, i, realIndex, false, down);
+                if (InRange(realIndex)) onInitializeItem?.Invoke(t.gameObject, i, realIndex, false, down);
             }
         }
     }

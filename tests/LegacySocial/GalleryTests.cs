@@ -38,7 +38,7 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
-        public void ADragOrTheWheelOverTheGalleryScrollsItsRowsOnAndThePageAfterTheFirstIsAskedFor()
+        public void ADragOrTheWheelOverTheGalleryScrollsItsRowsOnToItsEndAndBack()
         {
             lock (_server.Store)
                 for (int i = 0; i < 40; i++)
@@ -59,6 +59,17 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r.Int("Offset") > 0), 600));
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 44, 600));
             Assert.True(EngineLoop.RunUntil(() => Enumerable.Range(36, 8).All(i => designs.GetBrowserItemByIndex(i)?.designInfo == designs.searchedDesigns[i]), 600));
+
+            // Dragged on past them: the empty page asked for as the 60th cell comes in ends the gallery, whose scroll bar takes the view
+            // back over its last row, and the cells past it are hidden.
+            for (int i = 0; i < 2; i++)
+                foreach (var line in new[] { "mouse 960 540", "down", "mouse 960 1000", "up" })
+                {
+                    LegacyScenes.Line(line);
+                    EngineLoop.RunFor(0.1f);
+                }
+            Assert.True(EngineLoop.RunUntil(() => designs.wrapContent.GetComponentsInChildren<BrowserItemClick>().Select(c => c.designInfo).SequenceEqual(designs.searchedDesigns.Skip(40)), 600));
+            Assert.Equal(-1000f, designs.gridPanel.GetComponent<UIPanel>().clipOffset.y, 1);
 
             // The wheel turned up over it brings the first rows back.
             LegacyScenes.Line("mouse 960 540");
