@@ -55,6 +55,8 @@ namespace Player
             var scroller = manager != null && cardType != null ? Get(manager, "challengePathScroller") as Component : null;
             var wrap = scroller != null ? Get(scroller, "wrapContent") as Component : null;
             if (wrap == null || wrap.transform.childCount > 0) return;
+            // It is on that page, which its location shows (ChallengeManager.ConfigureChallengeTab), not on the home world.
+            if (Get(manager, "choosePathPanel") is GameObject page) scroller.transform.SetParent(page.transform, false);
             for (int i = 0; i < 4; i++)
             {
                 var card = MakeUI("PathCard" + i, wrap.transform);

@@ -58,7 +58,7 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var scroller = ChallengeManager.Instance.challengePathScroller;
                 Assert.True(EngineLoop.RunUntil(() => scroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengePathScroller/wrapContent/PathCard0");
+                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
                 Assert.Equal("1", LegacyScenes.WaitForCall(server, "GetPathChallenges").Form["selectedCourseId"]);
@@ -104,7 +104,7 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengePathScroller/wrapContent/PathCard0");
+                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
                 LegacyScenes.Line("click StartRoot/challenge_manager/path/Challenge2/startButton");
                 var mark = ReferenceManagerStart.Instance.challengeMarkButton;
