@@ -515,11 +515,11 @@ namespace AppServer
                 reply["news"] = list;
             }
             // Once onboarding is finished the daily tasks; before, the user's progress on the onboarding tasks (those with any).
-            var progress = Store.tasks.Where(t => t.onboarding && u.taskUpdated.ContainsKey(t.id)).Select(t => (JsonNode)new JsonObject
+            var tasks = u.finishedOnboarding ? Tasks(u) : new JsonArray(Store.tasks.Where(t => t.onboarding && u.taskUpdated.ContainsKey(t.id)).Select(t => (JsonNode)new JsonObject
             {
                 ["todo_task_id"] = t.id.ToString(), ["progress"] = u.taskProgress.GetValueOrDefault(t.id).ToString(), ["done"] = u.tasksDone.Contains(t.id) ? "t" : "f", ["updated_at"] = u.taskUpdated[t.id],
-            }).ToArray();
-            if (u.finishedOnboarding ? Store.tasks.Any(t => !t.onboarding) : progress.Length > 0) reply["todo_tasks"] = u.finishedOnboarding ? Tasks(u) : new JsonArray(progress);
+            }).ToArray());
+            if (tasks.Count > 0) reply["todo_tasks"] = tasks;
             // The competition still running, with the user's entry in it.
             var competition = Store.competitions.LastOrDefault(c => string.CompareOrdinal(c.end, Store.Now()) > 0);
             if (competition != null)
