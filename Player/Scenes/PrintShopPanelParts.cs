@@ -42,7 +42,8 @@ namespace Player
                 ("deleteAllButton", "OnDeleteAllButtonPressed"), ("findUnsupportedShapeButton", "OnFindUnsupportedShapeButtonPressed"),
                 ("deleteAllUnsupportedButton", "OnDeleteAllUnsupportedButtonPressed"), ("cutOffInfoButton", "OnCutOffInfoButtonPressed") })
             {
-                var go = Get(panel, button) is Component component ? component.gameObject : Get(panel, button) as GameObject;
+                var field = Get(panel, button);
+                var go = field is Component component ? component.gameObject : field as GameObject;
                 if (go != null) (go.GetComponent<Button>() ?? go.AddComponent<Button>()).onClick.AddListener(() => panel.GetType().GetMethod(method).Invoke(panel, null));
             }
         }
