@@ -37,16 +37,23 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => designs.GetBrowserItemByIndex(0).designInfo?.globalUID == "D-2", 300));
         }
 
-        [Fact]
-        public void ADragOrTheWheelOverTheGalleryScrollsItsRowsOnToItsEndAndBack()
+        /// <summary>The gallery of everyone's designs, with that many more in the stand-in's data, open with its first page of 30.</summary>
+        DesignManager GalleryWithMoreDesigns(int count)
         {
             lock (_server.Store)
-                for (int i = 0; i < 40; i++)
+                for (int i = 0; i < count; i++)
                     _server.Store.designs.Add(new AppServer.Design { uid = "X-" + i, title = "Extra " + i, owner = 502, views = 1, created = "2024-03-01 10:00:00", modified = "2024-03-02 10:00:00" });
             LegacyScenes.LoginOnline();
             var designs = DesignManager.Instance;
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 30, 600));
+            return designs;
+        }
+
+        [Fact]
+        public void ADragOrTheWheelOverTheGalleryScrollsItsRowsOnToItsEndAndBack()
+        {
+            var designs = GalleryWithMoreDesigns(40);
 
             // Dragged up from its first row (across the middle of the screen), the gallery follows the pointer and brings its later rows in,
             // a row of cells at a time; past the first page's 30 designs the next page is asked for, and the last rows' cells show the last designs.
@@ -84,13 +91,7 @@ namespace Tests.LegacySocial
         [Fact]
         public void ADragPastTheGallerysLastRowStopsThere()
         {
-            lock (_server.Store)
-                for (int i = 0; i < 27; i++)
-                    _server.Store.designs.Add(new AppServer.Design { uid = "X-" + i, title = "Extra " + i, owner = 502, views = 1, created = "2024-03-01 10:00:00", modified = "2024-03-02 10:00:00" });
-            LegacyScenes.LoginOnline();
-            var designs = DesignManager.Instance;
-            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
-            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 30, 600));
+            var designs = GalleryWithMoreDesigns(27);
 
             // Dragged up a row at a time to its eighth row, whose page of 3 designs is the last, and on: the view stays over that row.
             LegacyScenes.Line("mouse 960 540");
