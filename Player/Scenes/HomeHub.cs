@@ -137,6 +137,11 @@ namespace Player
                 var box = (GameObject)Get(characters, "dialogueBox");
                 box.AddComponent<BoxCollider>();
                 box.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)characters, "DialogueBoxPressed"));
+                // A question's yes and no answers, in the box, shown once its text has typed out.
+                var yesNo = ((GameObject)Get(characters, "dialogueYesNoButtons")).transform;
+                yesNo.SetParent(box.transform, false);
+                Button("YesButton", yesNo, characters, "SpeechPositivePressed");
+                Button("NoButton", yesNo, characters, "SpeechNegativePressed");
             }
 
             // The daily challenge's countdown: its three labels in one widget, which the notice board moves for right-to-left languages.

@@ -117,9 +117,33 @@ namespace Tests.LegacyOther
             var first = characters.dialogueTextLabel.text;
             Assert.StartsWith("Hi ", first);
 
-            Click("StartRoot/IsoWorld/MECharacterManager/dialogueBox");
+            // His question: a press on the box waits for an answer; yes goes on to what a mission is, and on to his last line.
+            const string box = "StartRoot/IsoWorld/MECharacterManager/dialogueBox";
+            Click(box);
             EngineLoop.RunFor(5f);
-            Assert.NotEqual(first, characters.dialogueTextLabel.text);
+            Assert.Equal("Shall I tell you what a mission is?", characters.dialogueTextLabel.text);
+            Assert.True(characters.dialogueYesNoButtons.activeInHierarchy);
+            Click(box);
+            EngineLoop.RunFor(2f);
+            Assert.Equal("Shall I tell you what a mission is?", characters.dialogueTextLabel.text);
+            Click(box + "/dialogueYesNoButtons/YesButton");
+            EngineLoop.RunFor(5f);
+            Assert.StartsWith("A mission is", characters.dialogueTextLabel.text);
+            Assert.False(characters.dialogueYesNoButtons.activeSelf);
+
+            // Met again, no skips it.
+            Click(box);
+            EngineLoop.RunFor(3f);
+            Click(box);
+            EngineLoop.RunFor(3f);
+            GameObject.Find("Door_userChallenges").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
+            Assert.True(EngineLoop.RunUntil(() => characters.dialogueTextLabel.text.StartsWith("Hi "), 900), characters.dialogueTextLabel.text);
+            EngineLoop.RunFor(3f);
+            Click(box);
+            EngineLoop.RunFor(5f);
+            Click(box + "/dialogueYesNoButtons/NoButton");
+            EngineLoop.RunFor(5f);
+            Assert.Equal("Come back when you want a new mission.", characters.dialogueTextLabel.text);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
     }
