@@ -852,6 +852,11 @@ namespace Player
                 var endUi = ((GameObject)Get(maze, "endGameUiPanel")).transform;
                 foreach (var part in new[] { "endGameHeaderLabel", "endGameTimerLabel", "endGamePreviousLabel", "confettiParticle", "keepMakingButton" })
                     maze.transform.Find(part).SetParent(endUi, false);
+                // The jump button holds its icon, count and space prompt; the title card its name and author.
+                foreach (var (panel, parts) in new[] { ("jumpButton", new[] { "jumpIconTexture", "jumpCountCircle", "jumpCountLabel", "jumpCountInfinite", "jumpSpacePrompt" }),
+                                                       ("titlePanel", new[] { "titleNameLabel", "titleAuthorLabel" }) })
+                    foreach (var part in parts) maze.transform.Find(part).SetParent(((GameObject)Get(maze, panel)).transform, false);
+                ((GameObject)Get(maze, "jumpCountCircle")).SetActive(true);
                 var keepMaking = (GameObject)Get(maze, "keepMakingButton");
                 keepMaking.AddComponent<BoxCollider>();
                 keepMaking.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));
@@ -894,6 +899,11 @@ namespace Player
                 var endPanel = ((GameObject)Get(kit, "endGamePanel")).transform;
                 foreach (var part in new[] { "endGameHeaderLabel", "endGameScoreLabel", "confettiParticle", "endGameMakeButton" })
                     kit.transform.Find(part).SetParent(endPanel, false);
+                // The jump button holds its icon, count and space prompt; the title card its name and author.
+                foreach (var (panel, parts) in new[] { ("jumpButton", new[] { "jumpIconTexture", "jumpCountCircle", "jumpCountLabel", "jumpCountInfinite", "jumpSpacePrompt" }),
+                                                       ("titlePanel", new[] { "titleNameLabel", "titleAuthorLabel" }) })
+                    foreach (var part in parts) kit.transform.Find(part).SetParent(((GameObject)Get(kit, panel)).transform, false);
+                ((GameObject)Get(kit, "jumpCountCircle")).SetActive(true);
                 var make = (GameObject)Get(kit, "endGameMakeButton");
                 make.AddComponent<BoxCollider>();
                 make.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));

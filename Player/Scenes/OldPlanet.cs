@@ -81,6 +81,9 @@ namespace Player
             // control is the one placed on the planet).
             SceneReferences.Fill(manager, 1, "currentMissionControl");
             SceneReferences.Fill(maker, 1, "mazeAvatar");
+            // Its jump button holds its icon and count; its title card the game's name and author.
+            foreach (var (panel, parts) in new[] { ("jumpButton", new[] { "jumpIconTexture", "jumpCountLabel" }), ("titlePanel", new[] { "titleNameLabel", "titleAuthorLabel" }) })
+                foreach (var part in parts) maker.transform.Find(part).SetParent(((GameObject)Get(maker, panel)).transform, false);
             foreach (var component in new[] { generator, movement, (Component)Get(movement, "gravityBody") })
                 SceneReferences.Fill(component, 1);
             SceneReferences.Fill(heroPart, 1, "avatarMovement");

@@ -96,6 +96,8 @@ namespace Tests.LegacyOther
             Lines("click SocialManagers/GameMaker/MazeMaker/endGameUiPanel/keepMakingButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
             Assert.False(maze.endGameHeaderLabel.isVisible || maze.endGameTimerLabel.isVisible || maze.keepMakingButton.activeInHierarchy);
+            // The jump button is gone with its count and space prompt, and the title card with its name.
+            Assert.False(maze.jumpCountLabel.isVisible || maze.jumpSpacePrompt.activeInHierarchy || maze.titleNameLabel.isVisible);
             Assert.False(maze.avatar.activeSelf);
             Assert.Empty(_errors);
         }
