@@ -342,6 +342,8 @@ namespace Player
 
             var managers = Make("SocialManagers");
             Add(managers, "CyneRa.Legacy.PerfManager");
+            // Its sound events (the settings' sound toggle mutes and unmutes through them).
+            managers.AddComponent<DarkTonic.MasterAudio.EventSounds>();
             foreach (var type in new[] { "CyneRa.Legacy.AnalyticsManager", "CyneRa.Legacy.PopupManager", "CyneRa.Legacy.NotificationsManager",
                                          "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets",
                                          "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager", "CyneRa.Legacy.Colours", "CyneRa.Legacy.MaskedMakers", "CyneRa.Legacy.PauseManager",
@@ -937,6 +939,9 @@ namespace Player
                 SceneReferences.Fill(item, 0);
                 TrySet(news, "newsItemPrefab", item.gameObject);
             }
+
+            // The account and social screens' own controls.
+            AccountControls.Build(settings, popups, notifications, prefabs.transform);
 
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })

@@ -85,6 +85,15 @@ namespace AppServer
                         else if (user.follows.Add(other.id)) Store.Notify(other.id, "new_follower", user, "follows you");
                         return new JsonObject { ["result"] = 1, ["UserUID"] = other.id.ToString() };
                     }
+                case "BlockUser":
+                case "UnblockUser":
+                    {
+                        // A maker the user blocks (their profile then shows them blocked), or unblocks.
+                        var other = Store.Account(r.Int(r.Method == "BlockUser" ? "blockUserId" : "blockedUserId"));
+                        if (user == null || other == null) return Error("User cannot be found");
+                        if (r.Method == "BlockUser") user.blocks.Add(other.id); else user.blocks.Remove(other.id);
+                        return Result(1);
+                    }
                 case "GetChallengePathsForUser":
                     {
                         // The paths (courses), a page from the offset; "is_complete" once the user has completed each of its challenges.
@@ -610,7 +619,7 @@ namespace AppServer
             {
                 ["result"] = 1, ["UserUID"] = u.id.ToString(), ["UserName"] = u.name, ["Description"] = u.description, ["Location"] = "", ["AccountCreationDate"] = u.created,
                 ["Designs"] = designs.Count, ["Views"] = designs.Sum(d => d.views), ["Likes"] = designs.Sum(Store.Likes), ["Followers"] = Store.Followers(u).ToString(),
-                ["Comments"] = Store.comments.Count(c => c.user == u.id), ["IsFollowedByMe"] = me != null && me.follows.Contains(u.id) ? "1" : "0", ["Blocked"] = "f",
+                ["Comments"] = Store.comments.Count(c => c.user == u.id), ["IsFollowedByMe"] = me != null && me.follows.Contains(u.id) ? "1" : "0", ["Blocked"] = me != null && me.blocks.Contains(u.id) ? "t" : "f",
                 ["LevelName"] = u.levelName, ["LevelNum"] = u.level.ToString(), ["tokens"] = u.tokens.ToString(), ["mentions"] = 0, ["heroUID"] = "",
             };
         }

@@ -23,6 +23,7 @@ namespace AppServer
         // Kept at run time.
         public string session;
         public HashSet<int> follows = new HashSet<int>();
+        public HashSet<int> blocks = new HashSet<int>();
         public HashSet<int> closedNews = new HashSet<int>();
         public Dictionary<int, int> taskProgress = new Dictionary<int, int>();
         public HashSet<int> tasksDone = new HashSet<int>();

@@ -49,6 +49,39 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void TheSettingsPagesTogglesListsAndQuestionBoxDoTheirWork()
+        {
+            LegacyScenes.LoginOnline();
+            string page = LegacyScenes.Profile + "SettingsSettings/";
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            // Sound off, tooltips on, imperial measurements, blocker lines on, tips off, the low quality level.
+            foreach (var toggle in new[] { "SoundToggle", "TooltipsToggle", "MeasurementSystemToggle", "BlockerGridToggle", "ShowTipButtonsCheckbox", "QualityToggle" })
+                LegacyScenes.Line("click " + page + toggle);
+            Assert.Equal(0, PlayerPrefs.GetInt("Sound", 1));
+            Assert.Equal(1, PlayerPrefs.GetInt("Tooltips", 0));
+            Assert.Equal(1, PlayerPrefs.GetInt("imperialMeasurements", 0));
+            Assert.Equal(1, PlayerPrefs.GetInt("ShowBlockerLines", 0));
+            Assert.Equal(0, PlayerPrefs.GetInt("ShowTips_501", 1));
+            Assert.Equal(3, PlayerPrefs.GetInt("QualityLevel", 0));
+            // An empty question is not sent; a question is, and shows in the box.
+            LegacyScenes.Line("type " + page + "QuestionSettings/QuestionInput");
+            LegacyScenes.Line("click " + page + "QuestionSettings/AskButton");
+            LegacyScenes.Line("type " + page + "QuestionSettings/QuestionInput How do I print?");
+            LegacyScenes.Line("click " + page + "QuestionSettings/AskButton");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("EmailUserQuestion").Any(c => c["question"] == "How do I print?"), 300));
+            Assert.DoesNotContain(_server.Calls("EmailUserQuestion"), c => c["question"] == "");
+            Assert.Equal("How do I print?", UserSettings.Instance.askAQuestionGridTransform.GetComponentInChildren<ChatBubble>().msgLabel.text);
+            // The sign-in service to link, chosen from its list, is refused (no such service here): the button stays.
+            LegacyScenes.Line("pick " + page + "LinkOAuthServicePanel/LinkOAuthServicePopupList Google");
+            Assert.Equal("Google", UserSettings.Instance.linkOAuthService.text);
+            Assert.True(UserSettings.Instance.linkOAuthServiceButton.isEnabled);
+            LegacyScenes.Line("click " + page + "LinkOAuthServicePanel/LinkOAuthServiceButton");
+            EngineLoop.Frames(60);
+            Assert.Equal("none", SocialManager.Instance.userLinkedOAuthService);
+        }
+
+        [Fact]
         public void ARefusedProfileChangeShowsTheServersMessageInAnInfoPopup()
         {
             LegacyScenes.LoginOnline();

@@ -131,6 +131,20 @@ namespace Tests.LegacySocial
             Assert.Equal("502", LegacyScenes.WaitForCall(_server, "FollowUser").Form["toFollowId"]);
             Assert.Equal("1", popup.followerCountLabel.text);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Followers(_server.Store.Account(502)) == 1, 300));
+            // Clicked again, it unfollows.
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/FollowButton");
+            Assert.Equal("502", LegacyScenes.WaitForCall(_server, "UnfollowUser").Form["toUnfollowId"]);
+            Assert.Equal("0", popup.followerCountLabel.text);
+            // The more menu's block button blocks alan, and clicked again unblocks him.
+            var ada = _server.Store.Account("ada");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/MoreButton");
+            EngineLoop.Frames(30);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/MoreButton/BlockUserButton");
+            Assert.True(EngineLoop.RunUntil(() => ada.blocks.Contains(502), 300));
+            Assert.False(popup.blockedButton.gameObject.activeSelf);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/MoreButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/MoreButton/BlockUserButton");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("UnblockUser").Any() && !ada.blocks.Contains(502), 300));
             // Its close button closes it.
             LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/CloseButton");
             Assert.True(popup == null);

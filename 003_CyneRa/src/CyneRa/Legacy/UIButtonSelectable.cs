@@ -6,7 +6,8 @@ namespace CyneRa.Legacy
 	/// <summary>
 	/// An NGUI button that stays selected once clicked. Buttons under the same selectableButtonRoot
 	/// form a group: selecting one deselects the others. A click on a selected button with
-	/// keepOneSelected does not deselect it. onClickWhenSelecting runs when a click selects it.
+	/// keepOneSelected does not deselect it. onClickWhenSelecting runs when a click selects it, onClickWhenDeselecting when
+	/// a click deselects it.
 	/// </summary>
 	public class UIButtonSelectable : UIButton
 	{
@@ -22,6 +23,7 @@ namespace CyneRa.Legacy
 		public Color selectedColor = Color.white;
 		public Color unselectedColor = new Color(0.6f, 0.6f, 0.6f, 1f);
 		public List<EventDelegate> onClickWhenSelecting = new List<EventDelegate>();
+		public List<EventDelegate> onClickWhenDeselecting = new List<EventDelegate>();
 		// A second widget tinted along with the button (UserSettings sets it on the me tab).
 		public GameObject additionalTweenTarget;
 
@@ -63,6 +65,8 @@ namespace CyneRa.Legacy
 
 			if (isSelected && !wasSelected)
 				EventDelegate.Execute(onClickWhenSelecting);
+			else if (!isSelected && wasSelected)
+				EventDelegate.Execute(onClickWhenDeselecting);
 		}
 
 		public void ChangeSelection(bool selected = false)

@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using UnityEngine;
+using static Player.SceneBuilder;
+
+namespace Player
+{
+    /// <summary>
+    /// The account and social screens' own controls, in the panels where the code shows them, each wired to the method the
+    /// code names: the settings page's toggles, lists and buttons (and the profile page's hero button), another maker's
+    /// profile popup's more menu (report, block), the in-app notification's close button and the messages' follow, reply
+    /// and go buttons (with the reply popup).
+    /// </summary>
+    public static class AccountControls
+    {
+        static UIToggle Toggle(string name, Transform parent, Component target, string method)
+        {
+            var toggle = MakeUI(name, parent).AddComponent<UIToggle>();
+            toggle.gameObject.AddComponent<BoxCollider>();
+            toggle.onChange.Add(new EventDelegate((MonoBehaviour)target, method));
+            return toggle;
+        }
+
+        public static void Build(Component settings, Component popups, Component notifications, Transform prefabs)
+        {
+            if (settings != null) SettingsPage(settings);
+            if (popups != null) UserPopupMenu(popups);
+            if (popups != null) CreditsPopup(popups, prefabs);
+            if (notifications != null) Messages(notifications, popups, prefabs);
+        }
+
+        /// <summary>
+        /// The settings page: the metric, tooltips, sound, quality, blocker lines and tips toggles; the release stream list; the
+        /// member, class code and school subscription buttons; the sign-in service to link (its list shows its choice on the
+        /// label the link button reads); the Polar panels (connect, unlink); the credits button beside the page buttons; the
+        /// question box (its table of bubbles); and the profile page's hero button.
+        /// </summary>
+        static void SettingsPage(Component settings)
+        {
+            var master = ((GameObject)Get(settings, "profileMasterPanel")).transform;
+            var page = ((GameObject)Get(settings, "settingsSettings")).transform;
+            foreach (var (field, method) in new[] { ("measurementSystemToggle", "OnMeasurementsToggled"), ("tooltipsToggle", "OnTooltipsToggled"), ("soundToggle", "OnSoundToggled"),
+                                                    ("qualityToggle", "OnQualityToggleToggled"), ("blockerGridToggle", "OnBlockerLinesToggled"), ("showTipButtonsCheckbox", "OnShowTipsCheckboxChanged") })
+                TrySet(settings, field, Toggle(char.ToUpper(field[0]) + field.Substring(1), page, settings, method));
+            // The metric toggle starts on: the code turns it off only for imperial measurements (DimensionsManager).
+            ((UIToggle)Get(settings, "measurementSystemToggle")).startsActive = true;
+            var streams = (Component)MakeUI("StreamSelectionPopup", page).AddComponent(Find("CyneRa.Legacy.UIPopupListEx"));
+            ((List<EventDelegate>)Get(streams, "onChange")).Add(new EventDelegate((MonoBehaviour)settings, "OnReleaseStreamOptionChanged"));
+            TrySet(settings, "StreamSelectionPopup", streams);
+            Button("MemberJoinButton", page, settings, "MemberJoinButtonPressed");
+            TrySet(settings, "addClassCodeButton", Button("AddClassCodeButton", page, settings, "AddClassCodeButtonPressed").GetComponent<UIButton>());
+            Button("SchoolSubscriptionButton", page, settings, "SchoolSubscriptionButtonPressed");
+
+            var link = MakeUI("LinkOAuthServicePanel", page);
+            TrySet(settings, "linkOAuthServicePanel", link);
+            var list = (GameObject)Get(settings, "linkOAuthServicePopupList");
+            list.transform.SetParent(link.transform, false);
+            var shown = MakeUI("Label", list.transform).AddComponent<UILabel>();
+            TrySet(list.GetComponent(Find("CyneRa.Legacy.UIPopupListEx")), "textLabel", shown);
+            ((List<EventDelegate>)Get(list.GetComponent(Find("CyneRa.Legacy.UIPopupListEx")), "onChange")).Add(new EventDelegate((MonoBehaviour)settings, "OnLinkWithOAuth2ServicesChange"));
+            TrySet(settings, "linkOAuthService", shown);
+            var linkButton = Button("LinkOAuthServiceButton", link.transform, settings, "OnLinkOAuthServiceButtonPressed", true, Find("CyneRa.Legacy.UIButtonSelectable"));
+            TrySet(linkButton.GetComponent<UIButton>(), "isSelectable", false);
+            TrySet(linkButton.GetComponent<UIButton>(), "selectableButtonRoot", link.transform);
+            TrySet(settings, "linkOAuthServiceButton", linkButton.GetComponent<UIButton>());
+            TrySet(settings, "linkOAuthServiceButtonLabel", MakeUI("Label", linkButton.transform).AddComponent<UILabel>());
+            TrySet(settings, "linkOAuthServiceButtonBorder", MakeUI("Border", linkButton.transform).AddComponent<UISprite>());
+            TrySet(settings, "linkOAuthServiceButtonBackground", MakeUI("Background", linkButton.transform).AddComponent<UISprite>());
+
+            foreach (var (field, button, method) in new[] { ("polarUnlinkedPanel", "ConnectToPolarButton", "ConnectToPolarButtonPressed"), ("polarLinkedPanel", "UnlinkPolarButton", "UnlinkPolarButtonPressed") })
+            {
+                var panel = MakeUI(char.ToUpper(field[0]) + field.Substring(1), page, false);
+                Button(button, panel.transform, settings, method);
+                TrySet(settings, field, panel);
+            }
+            var credits = Button("ButtonCredits", master.Find("ProfileButtons"), settings, "OnShowCreditsClicked", true, Find("CyneRa.Legacy.UIButtonSelectable"));
+            TrySet(settings, "buttonCredits", credits.GetComponent<UIButton>());
+            TrySet(credits.GetComponent<UIButton>(), "selectableButtonRoot", master.Find("ProfileButtons"));
+
+            // The question box: what is asked is sent to the makers' support and shows as a bubble (a chat bubble prefab
+            // with its label) in the table, where the answers come too.
+            var questions = MakeUI("QuestionSettings", page);
+            TrySet(settings, "questionSettings", questions);
+            TrySet(settings, "questionInput", MakeInput("QuestionInput", questions.transform, null, null, null));
+            Button("AskButton", questions.transform, settings, "OnAskButtonPressed");
+            var table = MakeUI("QuestionTable", questions.transform).AddComponent<UITable>();
+            TrySet(settings, "askAQuestionGridTransform", table.transform);
+            var held = MakeUI("QuestionBubblePrefabs", questions.transform, false);
+            foreach (var field in new[] { "questionBubblePrefab", "answerBubblePrefab" })
+            {
+                var bubble = Add(MakeUI(char.ToUpper(field[0]) + field.Substring(1, field.Length - 7), held.transform), "CyneRa.Legacy.ChatBubble");
+                TrySet(bubble, "msgLabel", MakeUI("Label", bubble.transform).AddComponent<UILabel>());
+                TrySet(settings, field, bubble.gameObject);
+            }
+
+            // The profile page's hero: a click shows the user's hero.
+            Button("DisplayHeroButton", ((GameObject)Get(settings, "profileSettings")).transform, settings, "DisplayHeroClicked");
+        }
+
+        /// <summary>
+        /// The credits popup the settings' credits button opens: an info popup (its OK button closes it) whose credits page
+        /// shows the picture the settings cached from the app's asset root, or its default page when there is none.
+        /// </summary>
+        static void CreditsPopup(Component popups, Transform prefabs)
+        {
+            var go = MakeUI("PopupCredits", prefabs);
+            go.AddComponent<UIPanel>();
+            var popup = Add(go, "CyneRa.Legacy.SimplePopup");
+            foreach (var (field, method) in new[] { ("buttonCenter", "OnCenterButtonClicked"), ("buttonLeft", "OnLeftButtonClicked"), ("buttonRight", "OnRightButtonClicked") })
+                TrySet(popup, field, Button(field, go.transform, popup, method, true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
+            SceneReferences.Fill(popup, 0);
+            ((Component)Get(popup, "toggle")).gameObject.SetActive(false);
+            var page = Add(go, "CyneRa.Legacy.LegacyCreditsPageHandler");
+            TrySet(page, "_rootDefaultPopup", MakeUI("DefaultCredits", go.transform, false));
+            var runtime = MakeUI("CreditPage", go.transform, false);
+            TrySet(page, "_rootRuntimeCreditPage", runtime);
+            TrySet(page, "_runtimeCreditsUITexture", MakeUI("CreditPageTexture", runtime.transform).AddComponent<UITexture>());
+            TrySet(popups, "popupCreditsPrefab", go);
+        }
+
+        /// <summary>
+        /// Another maker's profile popup: its follow button unfollows when clicked again (followed), and its more button opens
+        /// a menu with the report button and the block button (blocked once selected, unblocked when clicked again).
+        /// </summary>
+        static void UserPopupMenu(Component popups)
+        {
+            var user = ((GameObject)Get(popups, "userPopup"))?.GetComponent(Find("CyneRa.Legacy.UserPopup"));
+            if (user == null) return;
+            var follow = (UIButton)Get(user, "followButton");
+            ((List<EventDelegate>)Get(follow, "onClickWhenDeselecting")).Add(new EventDelegate((MonoBehaviour)user, "UnfollowUserButtonPressed"));
+            var more = Button("MoreButton", user.transform, null, null);
+            var menu = more.AddComponent(Find("CyneRa.Legacy.MEButtonPopout"));
+            more.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)menu, "Toggle"));
+            var report = Button("ReportUserButton", more.transform, user, "ReportUserButtonPressed", false);
+            var block = Button("BlockUserButton", more.transform, null, null, false, Find("CyneRa.Legacy.UIButtonSelectable"));
+            ((List<EventDelegate>)Get(block.GetComponent<UIButton>(), "onClickWhenSelecting")).Add(new EventDelegate((MonoBehaviour)user, "BlockUserPressed"));
+            ((List<EventDelegate>)Get(block.GetComponent<UIButton>(), "onClickWhenDeselecting")).Add(new EventDelegate((MonoBehaviour)user, "UnblockUserPressed"));
+            TrySet(menu, "buttons", new[] { report, block });
+            TrySet(user, "moreButton", menu);
+            TrySet(user, "blockedButton", block.GetComponent<UIButton>());
+        }
+
+        /// <summary>
+        /// The in-app notification's close button; each message row's follow button, its go button (what the message tells
+        /// of) and its reply button (among its comment buttons), which opens the reply popup (its text and its send and
+        /// cancel buttons).
+        /// </summary>
+        static void Messages(Component notifications, Component popups, Transform prefabs)
+        {
+            var banner = (GameObject)Get(notifications, "inAppNotificationObject");
+            if (banner != null) Button("CloseButton", banner.transform, notifications, "CloseNotificationButtonPressed");
+            var rowType = Find("CyneRa.Legacy.SelectedNotificationDisplay");
+            var scroller = (Component)Get(notifications, "messageScroller");
+            if (scroller == null) return;
+            foreach (var row in scroller.transform.parent.GetComponentsInChildren(rowType, true))
+            {
+                foreach (var (field, method) in new[] { ("followButton", "FollowButtonPressed"), ("goButton", "NotificationClicked") })
+                {
+                    var go = (GameObject)Get(row, field);
+                    go.AddComponent<BoxCollider>();
+                    go.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)row, method));
+                }
+                Button("ReplyButton", ((GameObject)Get(row, "commentButtons")).transform, row, "ReplyButtonPressed");
+            }
+            if (popups == null) return;
+            var reply = Add(MakeUI("CommentReplyPopup", prefabs), "CyneRa.Legacy.TextInputPopup");
+            reply.gameObject.AddComponent<UIPanel>();
+            var root = MakeUI("PopupRoot", reply.transform);
+            TrySet(reply, "popupRoot", root);
+            TrySet(reply, "parentElement", root.transform);
+            TrySet(reply, "textInput", MakeInput("TextInput", root.transform, null, null, null));
+            foreach (var (field, name, method) in new[] { ("buttonLeft", "SendButton", "OnLeftButtonClicked"), ("buttonRight", "CancelButton", "OnRightButtonClicked") })
+                TrySet(reply, field, Button(name, root.transform, reply, method, true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
+            SceneReferences.Fill(reply, 0);
+            TrySet(popups, "popupCommentReplyPrefab", reply.gameObject);
+        }
+    }
+}
