@@ -30,10 +30,12 @@ namespace Player
                 else if (buttonType != null && field.FieldType == buttonType) field.SetValue(panel, ThemeButton(child, buttonType));
                 else UnityEngine.Object.Destroy(child);
             }
-            // Each result panel holds its text, signs and buttons (shown and hidden with it), the unchecked object its waiting and failed panels.
+            // Each result panel holds its text, signs and buttons (shown and hidden with it), the unchecked object its waiting and failed
+            // panels, the checked object the score, its needle and the result panels, the request button its text.
             foreach (var (holder, parts) in new[] { ("uncheckedObject", "uncheckedWaitingPanel uncheckedFailedPanel"), ("thinAreasPanel", "thinAreasText thinAreasWarning"),
                 ("cutOffPanel", "cutOffText cutOffInfoButton cutOffWarning"), ("floatingShapesPanel", "floatingShapesText floatingShapesCross floatingShapesTick findFloatingShapeButton deleteAllButton"),
-                ("unsupportedShapesPanel", "unsupportedShapesText unsupportedShapesCross unsupportedShapesTick findUnsupportedShapeButton deleteAllUnsupportedButton") })
+                ("unsupportedShapesPanel", "unsupportedShapesText unsupportedShapesCross unsupportedShapesTick findUnsupportedShapeButton deleteAllUnsupportedButton"),
+                ("isCheckedObject", "printScoreText printScoreNeedle thinAreasPanel cutOffPanel floatingShapesPanel unsupportedShapesPanel"), ("requestButton", "requestButtonText") })
                 foreach (var part in parts.Split(' '))
                     panel.transform.Find(part)?.SetParent(panel.transform.Find(holder), false);
             // Each button runs its method: the check, the floating and unsupported shapes' find and delete all, the cut-off info

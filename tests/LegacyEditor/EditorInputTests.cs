@@ -282,30 +282,31 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("click EditorRoot/PrintCheckFSM/PrintShopPanel/checkButton");
             Assert.True(EngineLoop.RunUntil(() => CyneRa.PrintCheck.PrintCheckFSM.Instance.CurrentPrintCheckState == CyneRa.PrintCheck.PrintCheckStateType.Complete, 900), EditorScenes.Report());
             const string panel = "EditorRoot/PrintCheckFSM/PrintShopPanel/";
-            var score = Player.Commands.FindPath(panel + "printScoreText").GetComponent<TMPro.TextMeshProUGUI>();
-            Assert.Equal("1 shape is floating", Player.Commands.FindPath(panel + "floatingShapesPanel/floatingShapesText").GetComponent<TMPro.TextMeshProUGUI>().text);
+            var score = Player.Commands.FindPath(panel + "isCheckedObject/printScoreText").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("1 shape is floating", Player.Commands.FindPath(panel + "isCheckedObject/floatingShapesPanel/floatingShapesText").GetComponent<TMPro.TextMeshProUGUI>().text);
             // Each floating shape costs points: the yellow band, in the palette's sunny.
             Assert.Equal("Check before printing", score.text);
             Assert.Equal(CyneRa.Settings.MEColors.GetColor(CyneRa.Settings.MEColors.EnuMEColors.Sunny), score.color);
             // Nothing reaches below the platform.
             Assert.Equal(CyneRa.PrintCheck.PlatformCutState.NoOverlap, CyneRa.PrintCheck.PrintCheckFSM.Instance.LastResult.platformCutStatus);
             // so the cut-off warning's text stays hidden with its panel.
-            Assert.False(((Component)Player.SceneBuilder.Get(score.transform.parent.GetComponent<CyneRa.PrintCheck.PrintShopPanel>(), "cutOffText")).gameObject.activeInHierarchy);
+            Assert.False(((Component)Player.SceneBuilder.Get(score.GetComponentInParent<CyneRa.PrintCheck.PrintShopPanel>(), "cutOffText")).gameObject.activeInHierarchy);
 
             // Find turns the camera to the cylinder, its centre in the middle of the screen.
-            Player.Commands.Run("click " + panel + "floatingShapesPanel/findFloatingShapeButton");
+            Player.Commands.Run("click " + panel + "isCheckedObject/floatingShapesPanel/findFloatingShapeButton");
             EngineLoop.RunFor(2f);
             var centre = ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(cylinder.GetWorldBounds().center);
             Assert.Equal(Screen.width / 2f, centre.x, 0);
             Assert.Equal(Screen.height / 2f, centre.y, 0);
-            // Delete all removes it: ready to print, in the palette's lime; undo brings it back.
-            Player.Commands.Run("click " + panel + "floatingShapesPanel/deleteAllButton");
+            // Delete all removes it: ready to print, in the palette's lime; undo brings it back, and the result goes until the next check.
+            Player.Commands.Run("click " + panel + "isCheckedObject/floatingShapesPanel/deleteAllButton");
             EngineLoop.Frames(30);
             Assert.Single(ShapeManager.Instance.shapeCanvas.ShapesInCanvas);
             Assert.Equal(CyneRa.Settings.MEColors.GetColor(CyneRa.Settings.MEColors.EnuMEColors.Lime), score.color);
             Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(30);
             Assert.Equal(2, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count);
+            Assert.False(score.gameObject.activeInHierarchy);
         }
     }
 }
