@@ -71,6 +71,36 @@ namespace Player
             }
         }
 
+        /// <summary>
+        /// The path page's start-here button (it plays the path's first challenge), and the gallery a challenge finished online
+        /// opens (ChallengeManager.ShowChallengeGallery): its title, four polaroids of the challenge's designs, which slide to their
+        /// places, and its continue and show-me-more buttons (the latter shows all the challenge's designs in the gallery).
+        /// </summary>
+        public static void BuildPathPage(Component manager)
+        {
+            if (manager == null || !(Get(manager, "challengeMap") is GameObject map) || !(Get(manager, "galleryRootObject") is GameObject gallery)) return;
+            Button("StartHereButton", map.transform, manager, "StartHereButtonPressed");
+            ((Component)Get(manager, "galleryTitleLabel")).transform.SetParent(gallery.transform, false);
+            var polaroids = new System.Collections.Generic.List<Component>();
+            var places = new System.Collections.Generic.List<Transform>();
+            for (int i = 0; i < 4; i++)
+            {
+                var polaroid = Add(MakeUI("Polaroid" + i, gallery.transform), "CyneRa.Legacy.BrowserItemClick");
+                polaroid.gameObject.AddComponent<BoxCollider>();
+                TrySet(polaroid, "isPolaroid", true);
+                SceneReferences.Fill(polaroid, 1);
+                polaroids.Add(polaroid);
+                var place = MakeUI("PolaroidPlace" + i, gallery.transform).transform;
+                place.localPosition = new Vector3((i - 1.5f) * 220f, 0f, 0f);
+                place.localEulerAngles = new Vector3(0f, 0f, i % 2 == 0 ? 5f : -5f);
+                places.Add(place);
+            }
+            TrySet(manager, "challengePolaroids", polaroids);
+            TrySet(manager, "polaroidTargetTransforms", places);
+            Button("ContinueButton", gallery.transform, manager, "ContinueOnPolaroidsPressed");
+            Button("ShowMeMoreButton", gallery.transform, manager, "ShowMeMorePressed");
+        }
+
         /// <summary>The competition zone's terms label, a link when the terms hold one (its collider takes the press).</summary>
         public static void BuildCompetitionZone(Component references)
         {
@@ -180,6 +210,9 @@ namespace Player
                     if (go.GetComponent<BoxCollider>() == null) go.AddComponent<BoxCollider>();
                     (go.GetComponent<UIButton>() ?? go.AddComponent<UIButton>()).onClick.Add(new EventDelegate((MonoBehaviour)component, method));
                 }
+            // Its watch-video button, among its buttons, plays the challenge's video.
+            if (component.GetType().GetMethod("WatchVideoButtonPressed") != null && Get(component, "buttonsPanel") is GameObject buttons)
+                Button("WatchVideoButton", buttons.transform, component, "WatchVideoButtonPressed");
             // The status icon spins while the challenge waits for its assessment.
             try { if (Get(component, "statusIcon") is UISprite icon && icon.GetComponent<TweenRotation>() == null) icon.gameObject.AddComponent<TweenRotation>(); }
             catch (MissingMemberException) { }

@@ -439,6 +439,7 @@ namespace Player
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" } : new string[0]);
             EditorChallengePath.BuildPathList(challenges);
+            EditorChallengePath.BuildPathPage(challenges);
             HomeHub.BuildTrainingLab(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);

@@ -115,7 +115,7 @@ namespace AppServer
                             return (JsonNode)new JsonObject
                             {
                                 ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
-                                ["module"] = c.module.ToString(), ["status"] = progress?.status, ["user_design_uid"] = progress?.design, ["uc_created_at"] = progress?.created,
+                                ["module"] = c.module.ToString(), ["url"] = c.video == "" ? null : Address + c.video, ["status"] = progress?.status, ["user_design_uid"] = progress?.design, ["uc_created_at"] = progress?.created,
                                 ["uc_updated_at"] = progress?.updated, ["is_complete"] = progress?.status == "complete" ? "t" : "f",
                                 ["assessment_result"] = string.IsNullOrEmpty(progress?.assessment) ? null : progress.assessment, ["assessment_feedback"] = progress?.feedback,
                             };
@@ -656,8 +656,12 @@ namespace AppServer
         JsonObject Search(Request r, User user)
         {
             var words = r["Keywords"].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // "_challenge<id>": the designs made for that challenge (those a user's progress on it names).
+            var challenge = words.FirstOrDefault(w => w.StartsWith("_challenge"));
+            words = words.Where(w => w != challenge).ToArray();
             IEnumerable<Design> found = Store.designs.Where(d => d.shared || d.owner == user?.id).Where(d => words.All(w =>
                 (d.title + " " + d.description + " " + Store.Account(d.owner)?.name).Contains(w, StringComparison.OrdinalIgnoreCase)));
+            if (challenge != null) found = found.Where(d => Store.userChallenges.Any(c => "_challenge" + c.challenge == challenge && c.design == d.uid));
             // Avatars (hero designs) are listed in the hero gallery only.
             found = found.Where(d => (d.type == 11 || d.type >= 100) == (r["HeroGallery"] == "1"));
             if (r.Form.ContainsKey("Type") && r.Int("Type") >= 0) found = found.Where(d => d.type == r.Int("Type"));

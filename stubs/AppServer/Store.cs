@@ -118,14 +118,15 @@ namespace AppServer
     /// <summary>A challenge path (a course): its challenges in order.</summary>
     public class ChallengePath { public int id; public string title, description = "", image = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
 
-    public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = ""; }
+    /// <summary>A challenge of a path; its video (a path under the storage root, or none), which its card's watch-video button plays.</summary>
+    public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = "", video = ""; }
 
     /// <summary>
     /// A challenge kept beyond the paths': the training lab's basic ones (as the app ships them), its video room's (a video, a path
     /// under the storage root, whose length the description gives) and its advanced room's (a lesson that replays a design, with its
     /// tags); each made by a user and run so many times.
     /// </summary>
-    public class CustomChallenge : PathChallenge { public int author = -1, runs; public string video = "", design = "", created = "2024-01-01 00:00:00"; public List<string> tags = new List<string>(); }
+    public class CustomChallenge : PathChallenge { public int author = -1, runs; public string design = "", created = "2024-01-01 00:00:00"; public List<string> tags = new List<string>(); }
 
     /// <summary>A user's progress on a challenge (its design, status and a teacher's assessment), as the app posts it.</summary>
     public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00", assessment = "", feedback = ""; }

@@ -87,6 +87,56 @@ namespace Tests.LegacyOther
             }
         }
         /// <summary>
+        /// On the path's page a card's watch-video button plays its challenge's video, and start-here plays the first challenge;
+        /// finished online, its gallery shows the challenge's designs, and show-me-more lists them in the home gallery.
+        /// </summary>
+        [Fact]
+        public void APathChallengeFinishedShowsItsDesignsAndShowMeMoreListsThem()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                EngineLoop.RunFor(5f);
+                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                var manager = ChallengeManager.Instance;
+                Assert.True(EngineLoop.RunUntil(() => manager.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
+                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
+                Assert.True(EngineLoop.RunUntil(() => manager.path.pathCards.Count == 5, 600));
+
+                // The cup has no video: its button plays nothing; the chair's plays its video.
+                LegacyScenes.Line("click StartRoot/challenge_manager/path/Challenge0/buttonsPanel/WatchVideoButton");
+                EngineLoop.RunFor(1f);
+                Assert.DoesNotContain(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "UnityVideoPlayPopup");
+                LegacyScenes.Line("click StartRoot/challenge_manager/path/Challenge1/buttonsPanel/WatchVideoButton");
+                var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
+                Assert.Equal(server.Address + "assets/videos/advanced/530_ExtrudeToolTutorial.mp4", video.StreamVideoURL);
+                LegacyScenes.Line("click PopupCanvas/UnityVideoPlayPopup/backButton");
+
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/StartHereButton");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 900));
+                Assert.Equal("Cup", manager.activeChallenge.title);
+                const string panel = "StartRoot/Gallery/RegularFinishPanel/rootPanel/";
+                foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "type " + panel + "descriptionInput A cup of tea", "click " + panel + "EnterButton" })
+                {
+                    LegacyScenes.Line(line);
+                    EngineLoop.RunFor(1f);
+                }
+                Assert.True(EngineLoop.RunUntil(() => manager.challengePolaroids[0].designInfo?.globalUID == "D-2", 600), Tests.LegacyEditor.EditorScenes.Report());
+                Assert.Equal("Cup", manager.galleryTitleLabel.text);
+                Assert.Equal("D-2", manager.challengePolaroids[0].designInfo.globalUID);
+                Assert.False(manager.challengePolaroids[1].gameObject.activeSelf);
+
+                LegacyScenes.Line("click StartRoot/challenge_manager/galleryRootObject/ShowMeMoreButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Count(c => c.Form["Keywords"] == "_challenge601") == 2, 600));
+                Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled && DesignManager.Instance.galleryRoot.activeInHierarchy, 600));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+        /// <summary>
         /// In the UAE regions a teacher with the install's PIN assesses, on the pupil's device, a path challenge waiting for it:
         /// the editor's mark button on the pupil's design asks for the PIN (a wrong one locks it for a moment), and the
         /// assessment passes the challenge, kept on the server with the teacher's result and feedback.

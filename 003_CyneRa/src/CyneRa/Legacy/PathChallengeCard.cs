@@ -277,7 +277,7 @@ namespace CyneRa.Legacy
 
             // Same location colours as the locked path dots, at alpha 200/255.
             Color dotColour = (ChallengeManager.Instance.currentLocation == ChallengeManager.ChallengeLocation.basicChallenges ? new Color(117f / 255f, 199f / 255f, 195f / 255f, 200f / 255f) : (ChallengeManager.Instance.currentLocation == ChallengeManager.ChallengeLocation.curriculumChallenges ? new Color(255f / 255f, 228f / 255f, 171f / 255f, 200f / 255f) : new Color(218f / 255f, 158f / 255f, 221f / 255f, 200f / 255f)));
-            lockedPanel.GetComponentInChildren<UISprite>().color = dotColour;
+            lockedPanel.GetComponentInChildren<UISprite>(true).color = dotColour;
         }
 
         public override void SetHighlightedState(bool highlight)
