@@ -123,10 +123,53 @@ namespace Player
             TrySet(hero, "slotTabButtons", tabButtons);
             TrySet(hero, "tabButtonParent", tabs);
 
+            // The looks tab's panel: its button saves the look the hero wears, in the look's save panel.
+            var looks = MakeUI("LookPanel", hero.transform, false);
+            Button("SaveLookButton", looks.transform, hero, "SaveThisLookPressed");
+            TrySet(hero, "lookPanel", looks);
+            HeroLookSavePanel(hero.transform);
+
             // The profile's hero button opens the user's hero in the editor.
             var settings = Find("CyneRa.Legacy.UserSettings") is Type settingsType ? (Component)UnityEngine.Object.FindObjectOfType(settingsType) : null;
             if (settings != null && Get(settings, "buttonHero") is UIButton heroButton && heroButton.onClick.Count == 0)
                 heroButton.onClick.Add(new EventDelegate((MonoBehaviour)settings, "OnShowHeroClicked"));
+        }
+
+        /// <summary>
+        /// The look's save panel, which the hero editor loads from Resources and adds beside its title panel
+        /// (HeroEditor.HeroLookSavePanelUI): the look's name, its total price and the table of what its parts cost, the not
+        /// for sale and set price choices (each with the mark of the one chosen), next and close.
+        /// </summary>
+        static void HeroLookSavePanel(Transform hero)
+        {
+            var panelType = Find("CyneRa.Legacy.HeroLookSavePanelUI");
+            if (panelType == null) return;
+            var prefabs = Make("Prefabs", hero, false);
+            var save = MakeUI("HeroLookSavePanel", prefabs.transform);
+            var ui = save.AddComponent(panelType);
+            var root = MakeUI("PanelRoot", save.transform, false);
+            TrySet(ui, "_panelRoot", root);
+            TrySet(ui, "designNameInput", MakeInput("DesignNameInput", root.transform, null, null, null));
+            TrySet(ui, "notForSaleSelected", MakeUI("Selected", Button("NotForSaleButton", root.transform, ui, "OnNotForSaleListener").transform, false));
+            TrySet(ui, "forSaleSelected", MakeUI("Selected", Button("SetPriceButton", root.transform, ui, "OnSetPriceListener").transform, false));
+            TrySet(ui, "_totalPriceLabel", MakeUI("TotalPriceLabel", root.transform).AddComponent<UILabel>());
+            // (The panel sets what the next, close and detail buttons do.)
+            foreach (var (field, name) in new[] { ("_detailBtn", "DetailButton"), ("_nextBtn", "NextButton"), ("_closeBtn", "CloseButton") })
+                TrySet(ui, field, Button(name, root.transform, null, null).GetComponent<UIButton>());
+            var detail = MakeUI("DetailPanel", root.transform, false);
+            var table = Add(detail, "CyneRa.Legacy.HeroLookDetailPanelUI");
+            TrySet(table, "_priceGrid", MakeUI("PriceGrid", detail.transform).AddComponent<UIGrid>());
+            TrySet(table, "_titleTotalPrice", MakeUI("TitleTotalPrice", detail.transform).AddComponent<UILabel>());
+            TrySet(table, "_background", MakeUI("Background", detail.transform).AddComponent<UISprite>());
+            // A row of the table: the part's name, the user's price and the other makers' price.
+            var row = MakeUI("PartPriceRow", prefabs.transform);
+            var item = Add(row, "CyneRa.Legacy.HeroLookPartPriceItem");
+            foreach (var label in new[] { "_nameLabel", "_myPriceLabel", "_otherPriceLabel" })
+                TrySet(item, label, MakeUI(label.TrimStart('_'), row.transform).AddComponent<UILabel>());
+            TrySet(table, "_partPricePrefab", row);
+            TrySet(ui, "_detailPanel", table);
+            TrySet(ui, "_closeDetailBtns", new[] { Button("CloseDetailButton", detail.transform, null, null).GetComponent<UIButton>() });
+            Resources.Register("Prefabs/HeroLookSavePanel", save);
         }
     }
 }

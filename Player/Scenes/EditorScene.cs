@@ -464,6 +464,7 @@ namespace Player
                 TrySet(references, platform, go);
             }
             var inner = Make("BaseInner", platformRoot.transform).AddComponent<MeshRenderer>();
+            inner.sharedMaterial = new Material(Shader.Find("Standard")) { name = "BaseInner" };
             // Its collider (CameraOrbit turns it off for heroes; no art here, so no mesh to hit).
             inner.gameObject.AddComponent<MeshCollider>();
             TrySet(references, "baseInnerRenderer", inner);

@@ -383,9 +383,10 @@ namespace AppServer
                     return Result(1);
                 case "AddMesh":
                     {
-                        // A maker's mesh, kept under its id (one another maker keeps is refused), with the icons sent beside it.
+                        // A maker's mesh, kept under its id (one another maker keeps is refused), with the icons sent beside it; a
+                        // hero's saved look (MeshType 115) names its design and has no data of its own.
                         var mesh = Store.Mesh(r["MeshUID"]);
-                        if (user == null || r["MeshUID"] == "" || r["Data"] == "") return Error("Mesh not added");
+                        if (user == null || r["MeshUID"] == "" || (r["Data"] == "" && r.Int("MeshType") != 115)) return Error("Mesh not added");
                         if (mesh != null && mesh.owner != user.id) return Error("Mesh belongs to another user");
                         if (mesh == null) Store.meshes.Add(mesh = new StoredMesh { uid = r["MeshUID"], owner = user.id });
                         mesh.name = r["DisplayName"];

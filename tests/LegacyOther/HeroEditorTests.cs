@@ -99,6 +99,41 @@ namespace Tests.LegacyOther
             Assert.Equal(Color.white, ReferenceManagerSplash.Instance.editorHero.skinColour);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
+
+        /// <summary>
+        /// The looks tab's save button opens the look's save panel (a prefab from Resources): the look's total, the table of what its
+        /// parts cost; saved not for sale under its name, it is a look design of the user's.
+        /// </summary>
+        [Fact]
+        public void TheLooksTabSavesTheLookTheHeroWears()
+        {
+            EditorScenes.Open();
+            var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero { parts = new System.Collections.Generic.List<DataHeroPartSetup>() } };
+            DesignManager.Instance.ownedDesigns.Add(hero.globalUID, hero);
+            Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), EditorScenes.Report());
+            // Hair another maker sells for 10, eyes of the user's own for 5.
+            Wear(Part("hair-1", MeshType.HeroHair, 10, 10, 77));
+            Wear(Part("eye-1", MeshType.HeroEye, 5, 3, SocialManager.Instance.m_nUserID));
+
+            const string Panel = "StartRoot/HeroEditor/HeroLookSavePanel/PanelRoot/";
+            foreach (var line in new[] { "click StartRoot/HeroEditor/SlotTabs/LookTab", "click StartRoot/HeroEditor/LookPanel/SaveLookButton", "click " + Panel + "DetailButton" })
+                Player.Commands.Run(line);
+            // (Its buttons are its own from its first frame.)
+            EngineLoop.Frames(1);
+            var panel = HeroEditor.Instance.HeroLookSavePanelUI;
+            Assert.Equal("15", panel.transform.Find("PanelRoot/TotalPriceLabel").GetComponent<UILabel>().text);
+            Assert.Equal(new[] { "-", "5", "-", "5" }, panel.GetComponentsInChildren<HeroLookPartPriceItem>().Select(row => row.transform.Find("myPriceLabel").GetComponent<UILabel>().text));
+            Assert.True(panel.transform.Find("PanelRoot/SetPriceButton/Selected").gameObject.activeSelf);
+            foreach (var line in new[] { "click " + Panel + "DetailPanel/CloseDetailButton", "click " + Panel + "NotForSaleButton", "type " + Panel + "DesignNameInput Space look", "click " + Panel + "NextButton" })
+                Player.Commands.Run(line);
+            EngineLoop.Frames(30);
+
+            Assert.False(panel.transform.Find("PanelRoot").gameObject.activeSelf);
+            var look = Assert.Single(MeshManager.Instance.Meshes.Values, m => m.meshType == MeshType.Look);
+            Assert.Equal(("Space look", -1, SocialManager.Instance.m_nUserID), (look.meshName, look.cost, look.ownerID));
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
             /// <summary>
         /// A stored user opens the hero from the profile's hero button, puts on a costume and sees it priced, leaves the editor,
         /// logs out and in again: the hero opens again with its hair slot's parts (the hero editor's slot names are its slots
