@@ -140,14 +140,21 @@ namespace Player
         }
 
         /// <summary>
-        /// The in-app notification's close button; each message row's follow button, its go button (what the message tells
+        /// The in-app notification's close button (and its icon and text in it); each message row's follow button, its go button (what the message tells
         /// of) and its reply button (among its comment buttons), which opens the reply popup (its text and its send and
         /// cancel buttons).
         /// </summary>
         static void Messages(Component notifications, Component popups, Transform prefabs)
         {
             var banner = (GameObject)Get(notifications, "inAppNotificationObject");
-            if (banner != null) Button("CloseButton", banner.transform, notifications, "CloseNotificationButtonPressed");
+            if (banner != null)
+            {
+                Button("CloseButton", banner.transform, notifications, "CloseNotificationButtonPressed");
+                // Its icon and text, which close with it.
+                TrySet(notifications, "inAppNotificationIconBackground", MakeUI("inAppNotificationIconBackground", banner.transform).AddComponent<UISprite>());
+                TrySet(notifications, "inAppNotificationIcon", MakeUI("inAppNotificationIcon", banner.transform).AddComponent<UISprite>());
+                TrySet(notifications, "inAppNotificationLabel", MakeUI("inAppNotificationLabel", banner.transform).AddComponent<UILabel>());
+            }
             var rowType = Find("CyneRa.Legacy.SelectedNotificationDisplay");
             var scroller = (Component)Get(notifications, "messageScroller");
             if (scroller == null) return;

@@ -251,6 +251,9 @@ namespace Player
                     SceneReferences.Fill(row, 0);
                     TrySet(comments, field, row != null ? row.gameObject : null);
                 }
+                // A comment's edit button: the comment typed next replaces its text.
+                var commentRow = (GameObject)Get(comments, "commentPrefab");
+                if (commentRow != null) Button("EditButton", commentRow.transform, commentRow.GetComponent(Find("CyneRa.Legacy.Comment")), "EditCommentPressed");
                 // The divider's like and dislike icons, whose outline sprites turn solid for the user's own rating.
                 var summary = ((GameObject)Get(comments, "discussionDividerPrefab"))?.GetComponent(Find("CyneRa.Legacy.CommentSummary"));
                 if (summary != null)

@@ -113,6 +113,12 @@ namespace Tests.LegacySocial
             var rows = SelectedGalleryItem.Instance.commentList.commentList.Select(c => c.commentLabel.text).ToList();
             Assert.Contains("Nice rocket", rows);
             Assert.Contains("Cool fins", rows);
+            // Her own comment's edit button: the comment she sends next replaces its text.
+            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItemPage/CommentList/CommentTable/12/EditButton");
+            LegacyScenes.Line("type " + LegacyScenes.Selected + "CommentInput Make it much taller");
+            var update = LegacyScenes.WaitForCall(_server, "UpdateComment").Form;
+            Assert.Equal(("12", "Make it much taller"), (update["comment_id"], update["updated_text"]));
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Single(c => c.id == 12).text == "Make it much taller", 300));
         }
         [Fact]
         public void FollowingTheAuthorFromTheirProfileSendsTheFollow()
@@ -242,6 +248,11 @@ namespace Tests.LegacySocial
             var kept = notifications.inAppNotifications.Concat(notifications.queuedNotifications).ToList();
             Assert.Contains(kept, n => n.id == 81 && n.type == "design_like" && n.target_uid == "D-2");
             Assert.DoesNotContain(kept, n => n.id == 82);
+            // Its banner's close button closes it, which the server keeps.
+            Assert.True(EngineLoop.RunUntil(() => notifications.inAppNotificationObject.activeSelf && notifications.currentlyDisplayedInAppNotification?.id == 81, 600));
+            LegacyScenes.Line("click SocialManagers/NotificationsManager/inAppNotificationObject/CloseButton");
+            Assert.Equal("81", LegacyScenes.WaitForCall(_server, "CloseInAppNotification").Form["notification_id"]);
+            Assert.True(EngineLoop.RunUntil(() => !notifications.inAppNotificationObject.activeSelf, 300));
         }
 
         [Fact]
@@ -271,6 +282,22 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row1");
             var message = NotificationsManager.Instance.messageScroller.selectedMessageScroll.wrapContent.GetComponentInChildren<SelectedNotificationDisplay>(true);
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.StartsWith("ada liked Tower"), 600), message.textLabel.text);
+
+            // The follower's message: its follow button follows ada back.
+            const string selected = "Cameras/PopupsCamera/MessagesScreen/SelectedMessageScroller/WrapContent/";
+            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row0");
+            Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.StartsWith("ada started following you") && message.followButton.activeSelf, 600), message.textLabel.text);
+            LegacyScenes.Line("click " + selected + message.name + "/followButton");
+            Assert.Equal("501", LegacyScenes.WaitForCall(_server, "FollowUser").Form["toFollowId"]);
+            // A comment's message: its reply button opens the reply popup, whose text is sent as a reply to that comment.
+            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row2");
+            Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("commented") && message.commentButtons.activeSelf, 600), message.textLabel.text);
+            LegacyScenes.Line("click " + selected + message.name + "/commentButtons/ReplyButton");
+            LegacyScenes.Line("type " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/TextInput Thanks!");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/SendButton");
+            var reply = LegacyScenes.WaitForCall(_server, "AddComment").Form;
+            Assert.Equal(("D-1", "Thanks!"), (reply["DesignUID"], reply["Text"]));
+            Assert.NotEqual("0", reply["replyToId"]);
         }
     }
 }
