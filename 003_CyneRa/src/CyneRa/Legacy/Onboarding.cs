@@ -23,16 +23,20 @@ namespace CyneRa.Legacy
             UnlockShape,
             ThreeDisplayShapeInInventory,
             none = -1,
-            // Values the callers use that were missing:
-            Game,
-            Intro,
-            Loading,
-            Medal,
-            Miranda,
-            NewUserWorldIntro,
-            OpenWorldIntro,
-            TrainingLabIntro,
-            Workshop
+            // Names the callers use that were missing, each given the step above that its gate means (the numbers above are
+            // the ones the server keeps): the new user's intro, on the whole hub with the hero out of sight and clicks held
+            // until its dialogue ends it (Intro, Loading, OpenWorldIntro, NewUserWorldIntro); the training lab while waiting
+            // for level 3 (Game, TrainingLabIntro); the curriculum door alone while waiting for the practice challenge
+            // (Workshop, Medal); the guide met at the intros' places until the world intro (Miranda).
+            Game = WaitingForLevel3,
+            Intro = NewUserIntro,
+            Loading = NewUserIntro,
+            Medal = WaitingForCurriculum,
+            Miranda = UnlockWorldIntro,
+            NewUserWorldIntro = NewUserIntro,
+            OpenWorldIntro = NewUserIntro,
+            TrainingLabIntro = WaitingForLevel3,
+            Workshop = WaitingForCurriculum
         }
         
         [Serializable]
@@ -98,10 +102,13 @@ namespace CyneRa.Legacy
         }
 
         public void SetCharacterId (int id) {
+            MECharacterManager.Instance.trainingLabCharacter.userId = id;
         }
         public void SetPracticeChallengeId (int id) {
+            practiceChallengeId = id;
         }
         public void SetDefaultPracticeChallenge () {
+            dummyCurriculumChallenge = MakerAssets.Instance.GetDefaultPracticeChallenge();
         }
 
         public void SetUserAndCharacterPlaces () {
