@@ -126,7 +126,17 @@ namespace Player
                 HeroBody(bot.transform);
                 TrySet(trainer, "anim", bot.AddComponent<Animator>());
                 TrySet(trainer, "navMeshAgent", bot.AddComponent<UnityEngine.AI.NavMeshAgent>());
+                bot.GetComponent<UnityEngine.AI.NavMeshAgent>().speed = 60f;
                 TrySet(trainer, "avatarMovement", Add(bot, "CyneRa.Legacy.AvatarMovement"));
+                // He guides a new account's onboarding: a character of the app's own, by the user id the login gives him
+                // (his look from the character cache), speaking his dialogue (Resources/dialogues) to the hero at his engage point.
+                TrySet(trainer, "guide", true);
+                TrySet(trainer, "username", "BrickBot");
+                TrySet(trainer, "dialogueFileName", "BrickBot");
+                TrySet(trainer, "loadType", Enum.Parse(characterType.GetNestedType("LoadType"), "UserId"));
+                var botEngage = Make("PlayerEngage", bot.transform).transform;
+                botEngage.localPosition = new Vector3(0f, 0f, 20f);
+                TrySet(trainer, "playerEngageTransform", botEngage);
                 TrySet(characters, "trainingLabCharacter", trainer);
                 SceneReferences.Fill(characters);
                 // The dialogue text types itself out, in the dialogue box (hidden until a character speaks).
@@ -157,6 +167,60 @@ namespace Player
 
             // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.
             Make("Gesture", root.transform).AddComponent<IT_Gesture>();
+            BuildOnboarding(root.transform, buildings);
+        }
+
+        /// <summary>
+        /// The guided onboarding's intros on the hub (Onboarding.locationIntroductions), one a phase, each at its building: the new
+        /// user's and the advanced tutorials' at the training lab, the curriculum's at its building, the world's at the home. In each
+        /// the hero walks from the hub's middle and BrickBot from the building's entrance to their places before it, the camera
+        /// moves to them and closes in, and BrickBot speaks (the phase's dialogue). The buildings an unlock punches and their
+        /// particles, by door.
+        /// </summary>
+        static void BuildOnboarding(Transform root, GameObject[] buildings)
+        {
+            var onboardingType = Find("CyneRa.Legacy.Onboarding");
+            var onboarding = onboardingType != null ? UnityEngine.Object.FindObjectOfType(onboardingType) as Component : null;
+            var trainer = Find("CyneRa.Legacy.MECharacterManager") is Type managerType && UnityEngine.Object.FindObjectOfType(managerType) is Component manager ? Get(manager, "trainingLabCharacter") : null;
+            if (onboarding == null || trainer == null) return;
+            var introType = onboardingType.GetNestedType("LocationIntro");
+            var stageType = introType.GetNestedType("Stage");
+            var doorType = Find("CyneRa.Legacy.DoorType");
+            var places = new[] { ("NewUserIntro", "academy"), ("CurriculumIntro", "curriculum"), ("UnlockWorldIntro", "home"), ("AdvancedTutorialIntro", "academy") };
+            var intros = Array.CreateInstance(introType, places.Length);
+            for (int i = 0; i < places.Length; i++)
+            {
+                var (phase, door) = places[i];
+                var building = buildings[(int)Enum.Parse(doorType, door)].transform.position;
+                Transform Place(string name, float along)
+                {
+                    var place = Make(phase + name, root).transform;
+                    place.position = building * along;
+                    place.rotation = Quaternion.LookRotation(building.normalized * (name.StartsWith("Character") ? -1f : 1f));
+                    return place;
+                }
+                var intro = Activator.CreateInstance(introType);
+                Set(intro, "phase", Enum.Parse(onboardingType.GetNestedType("Phase"), phase));
+                Set(intro, "character", trainer);
+                Set(intro, "playerStartTransform", Place("PlayerStart", 0.1f));
+                Set(intro, "playerEndTransform", Place("PlayerEnd", 0.45f));
+                Set(intro, "characterStartTrans", Place("CharacterStart", 0.8f));
+                Set(intro, "characterEndTrans", Place("CharacterEnd", 0.6f));
+                Set(intro, "cameraZoomTrans", Place("CameraZoom", 0.52f));
+                Set(intro, "cameraZoomSize", 50f);
+                var stages = (System.Collections.IList)Get(intro, "stages");
+                foreach (var stage in new[] { "EnterPlayer", "EnterCharacter", "TweenCamera", "StartDialogue" })
+                {
+                    // The hero sets off once the hub is shown (a second on); the dialogue goes on when it ends (its last line pressed).
+                    var next = stage == "StartDialogue" ? "None" : "OnComplete";
+                    stages.Add(Set(Set(Set(Activator.CreateInstance(stageType), "stageEnum", Enum.Parse(introType.GetNestedType("StageEnum"), stage)), "nextEnum", Enum.Parse(stageType.GetNestedType("NextEnum"), next)),
+                                   "startDelay", stage == "EnterPlayer" ? 1f : 0f));
+                }
+                intros.SetValue(intro, i);
+            }
+            TrySet(onboarding, "locationIntroductions", intros);
+            TrySet(onboarding, "buildingMeshesToScaleOnUnlock", Array.ConvertAll(buildings, b => b.transform));
+            TrySet(onboarding, "buildingUnlockParticles", Array.ConvertAll(buildings, b => Make("UnlockParticles", b.transform).AddComponent<ParticleSystem>()));
         }
 
         /// <summary>

@@ -338,6 +338,7 @@ namespace Player
             body.AddComponent<BoxCollider>();
             TrySet(editorHero, "baseModelTransform", body.transform);
             TrySet(editorHero, "avatarMovement", avatarMovement);
+            TrySet(editorHero, "navMeshAgent", heroObject.GetComponent<UnityEngine.AI.NavMeshAgent>());
             TrySet(references, "editorHero", editorHero);
 
             var managers = Make("SocialManagers");
@@ -640,6 +641,14 @@ namespace Player
                 }
                 TrySet(ui, "iconInfos", icons);
                 SceneReferences.Fill(ui, 0, "currentTaskCompletePopup", "currentNewTaskPopup");
+                // The new tasks' popup lists each as a task row, growing up to its largest height; its button closes it.
+                var newTasks = ((GameObject)Get(ui, "popupNewTaskPrefab"))?.GetComponent(Find("CyneRa.Legacy.PopupTODONew"));
+                if (newTasks != null)
+                {
+                    TrySet(newTasks, "taskPrefab", Get(ui, "taskDisplayPrefab"));
+                    TrySet(newTasks, "maxBackgroundHeight", 500f);
+                    Button("CloseButton", newTasks.transform, newTasks, "Close");
+                }
                 // The completed task's popup: its button collects the reward.
                 var complete = ((GameObject)Get(ui, "taskCompletePopupPrefab"))?.GetComponent(Find("CyneRa.Legacy.PopupTODOComplete"));
                 if (complete != null) ((UIButton)Get(complete, "getRewardButton")).onClick.Add(new EventDelegate((MonoBehaviour)complete, "CollectReward"));

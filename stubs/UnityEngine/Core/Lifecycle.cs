@@ -81,6 +81,8 @@ namespace UnityEngine
 
         internal static void EnabledChanged(Behaviour b)
         {
+            // A navigation agent enabled again stands where its object is now (its path dropped), as Unity places it on enabling.
+            if (b is AI.NavMeshAgent agent && agent.enabled) agent.Warp(agent.transform.position);
             if (Suspended > 0 || !(b is MonoBehaviour mb) || !mb.m_Awoken || !mb.gameObject.activeInHierarchy) return;
             if (mb.enabled) { if (!mb.m_EnableCalled) Enable(mb); }
             else Disable(mb);
