@@ -1,6 +1,6 @@
 // Part of the stand-in for the app's servers (AppServer): the challenges kept beyond the paths' (the training lab's rooms): the
-// user's progress on those of a kind (GetUserChallengeInfo), a search of them (SearchCustomChallenges) and the advanced ones' tags
-// (GetAdvancedChallengeTags), in the shapes HandleSocialEvents reads.
+// user's progress on those of a kind (GetUserChallengeInfo), a search of them (SearchCustomChallenges), one by its id
+// (GetCustomChallenge) and the advanced ones' tags (GetAdvancedChallengeTags), in the shapes HandleSocialEvents reads.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -49,6 +49,18 @@ namespace AppServer
             var reply = new JsonObject { ["result"] = 1, ["challengeType"] = type.ToString(), ["offset"] = offset.ToString() };
             if (rows.Length > 0) reply["challenges"] = new JsonArray(rows);
             return reply;
+        }
+
+        /// <summary>GetCustomChallenge: a kept challenge by its id (none: a failed reply naming the id).</summary>
+        JsonObject CustomChallenge(Request r)
+        {
+            var c = Store.challenges.FirstOrDefault(c => c.id == r.Int("challengeId"));
+            if (c == null) return new JsonObject { ["result"] = 0, ["msg"] = "Challenge not found", ["challengeId"] = r.Int("challengeId").ToString() };
+            return new JsonObject { ["result"] = 1, ["challenge"] = new JsonArray(new JsonObject
+            {
+                ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
+                ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["design_uid"] = c.design == "" ? null : c.design,
+            }) };
         }
 
         /// <summary>GetAdvancedChallengeTags: the tags of the kept advanced challenges (none: a failed reply, as the app reads a reply's tags as rows).</summary>

@@ -357,6 +357,12 @@ namespace AppServer
                         user.taskUpdated[task.id] = Store.Now();
                         return Result(1);
                     }
+                case "SetOnboardingStep":
+                    if (user == null) return Error("User cannot be found");
+                    user.onboardingStep = r.Int("step");
+                    return Result(1);
+                case "GetCustomChallenge":
+                    return CustomChallenge(r);
                 case "CompleteOnboardingTasks":
                     // The user's onboarding is kept finished; the daily tasks follow.
                     if (user == null) return Error("User cannot be found");
@@ -487,7 +493,7 @@ namespace AppServer
                 while (Store.Account(name + n) != null) n++;
                 return new JsonObject { ["result"] = 0, ["msg"] = "Account with selected username already exists in the database", ["requested_username"] = name, ["suggested_username"] = name + n };
             }
-            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"], finishedOnboarding = false };
+            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"], finishedOnboarding = false, onboardingStep = 0 };
             Store.users.Add(user);
             user.session = Md5(Guid.NewGuid().ToString());
             return Profile(user);
@@ -514,8 +520,10 @@ namespace AppServer
                     ["points_required"] = "200", ["title"] = u.levelName, ["medals"] = "0",
                 },
                 ["has_seen_level_up"] = "t", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
-                ["onboarding_step"] = null, ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",
+                ["onboarding_step"] = u.onboardingStep?.ToString(), ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",
             };
+            if (u.onboardingStep != null)
+                reply["Onboarding"] = new JsonObject { ["Active"] = "t", ["CharacterId"] = Store.onboardingCharacter.ToString(), ["PracticeChallengeId"] = Store.practiceChallenge.ToString() };
             var news = Store.news.Where(n => !u.closedNews.Contains(n.id)).ToList();
             if (news.Count > 0)
             {

@@ -29,6 +29,8 @@ namespace AppServer
         public HashSet<int> tasksDone = new HashSet<int>();
         /// <summary>Whether the user has finished the onboarding (training) tasks: a seeded user has, one made in the app has not; and when the user's progress on each task last changed.</summary>
         public bool finishedOnboarding = true;
+        /// <summary>The step of the guided onboarding on the home hub the user is at (none: no onboarding, as a seeded user; one made in the app starts at 0).</summary>
+        public int? onboardingStep;
         public Dictionary<int, string> taskUpdated = new Dictionary<int, string>();
         public HashSet<string> likes = new HashSet<string>();
         public HashSet<string> favorites = new HashSet<string>();
@@ -151,6 +153,8 @@ namespace AppServer
         public List<CustomChallenge> challenges = new List<CustomChallenge>();
         public List<UserChallenge> userChallenges = new List<UserChallenge>();
         public List<DesignCompetition> competitions = new List<DesignCompetition>();
+        /// <summary>The guide (a character's id) and the practice challenge (a kept challenge's id) of a new account's onboarding.</summary>
+        public int onboardingCharacter, practiceChallenge;
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
         // Kept at run time.

@@ -548,7 +548,7 @@ namespace CyneRa.Legacy
 			MasterAudio.StopAllOfSound("WelcomeLoop");
 			if (SocialManager.Instance.m_bIsConnectedToInternet)
 			{
-				StartCoroutine(HideLoginScreen());
+				StartCoroutine(HideLoginScreen(newUser: true));
 			}
 			else
 			{
