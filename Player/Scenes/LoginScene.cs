@@ -203,7 +203,7 @@ namespace Player
             TrySet(logoutClick, "objectToUse", back);
             TrySet(settings, "logoutButton", logout);
             TrySet(settings, "buttonLogout", logout.GetComponent<UIButton>());
-            Button("DeleteAccountButton", page.transform, settings, "DeleteAccountButtonPopup");
+            TrySet(settings, "deleteAccountButton", Button("DeleteAccountButton", page.transform, settings, "DeleteAccountButtonPopup"));
             // The change-password button stands in a row of its own, which the UAE regions hide.
             TrySet(settings, "addChangePasswordButton", MakeUI("AddChangePasswordButton", MakeUI("ChangePasswordRow", page.transform).transform));
             Button("SaveLogButton", page.transform, settings, "ShowSaveLogPopup");
@@ -720,6 +720,14 @@ namespace Player
                     if (name == "CancelButton") TrySet(sync, "cancelButton", close);
                 }
                 SceneReferences.Fill(sync, 0);
+                // Each page holds its own labels, input and signs (the login page its error with its label, the enter-password page the
+                // teacher's e-mail and password, the hero choice its heroes' places and borders).
+                foreach (var (panel, parts) in new[] { ("loadingPanel", "syncLabel"), ("successPanel", "successLabel"), ("loginErrorObject", "loginErrorLabel"), ("loginToUserPanel", "loginErrorObject"),
+                    ("nameTakenPanel", "nameTakenHeaderLabel nameTakenLabel nameTakenLoading nameTakenError"), ("enterPasswordPanel", "enterPasswordEmailLabel enterPasswordInput enterPasswordLoadingIndicator enterPasswordError") })
+                    foreach (var part in parts.Split(' '))
+                        (Get(sync, part) is GameObject go ? go.transform : ((Component)Get(sync, part)).transform).SetParent(((GameObject)Get(sync, panel)).transform, false);
+                foreach (var list in new[] { "heroParents", "heroSelectBorders" })
+                    foreach (var part in (Array)Get(sync, list)) ((Component)part).transform.SetParent(heroes.transform, false);
                 // The teacher's password, which the server asks for on the enter-password page, is typed hidden as the account's is.
                 ((UIInput)Get(sync, "enterPasswordInput")).inputType = UIInput.InputType.Password;
                 TrySet(popups, "syncUserPopup", sync.gameObject);
@@ -980,6 +988,16 @@ namespace Player
                 (Camera)Get(references, "designBoundsCamera"), (Camera)Get(references, "manipulationControlsCamera") });
             // The profile's connection label is localised by key.
             if (settings != null) Add(((Component)Get(settings, "profileConnectionSubStatusLabel")).gameObject, "CyneRa.Legacy.SL_NGUILabel");
+            // The profile screen holds its online and offline panels (the offline one the connection status) and indicator, its
+            // profile page the points, level, medal and token counts and points fills; the settings page the user's email,
+            // member status, join date, name, class and password heading.
+            if (settings != null)
+                foreach (var (panel, parts) in new[] { ("profileOfflinePanel", "profileConnectionStatusLabel profileConnectionSubStatusLabel"),
+                    ("profileMasterPanel", "profileOnlinePanel profileOfflinePanel profileConnectionIndicatorSprite"),
+                    ("profileSettings", "profileSettingsPointsLabel profileSettingsLevelNameLabel profileSettingsLevelNumLabel profileSettingsMedalCount profileSettingsTokenCountLabel profilePointsFill profilePanelPointsSlider"),
+                    ("settingsSettings", "emailLabel emailHeaderLabel memberStatusLabel memberEditButton memberJoinButton joinDateLabel settingUsernameLabel classNameLabel passwordHeadingLabel") })
+                    foreach (var part in parts.Split(' '))
+                        (Get(settings, part) is GameObject go ? go.transform : ((Component)Get(settings, part)).transform).SetParent(((GameObject)Get(settings, panel)).transform, false);
         }
     }
 }

@@ -26,8 +26,9 @@ namespace Tests.LegacySocial
             var settings = UserSettings.Instance;
             // The login reply filled the profile.
             Assert.Equal("I make rockets", settings.descriptionInput.value);
-            // Her points within her level (level 3: 400 to 600 points).
+            // Her points within her level (level 3: 400 to 600 points), on the profile page, which is not open yet.
             Assert.Equal("50/200", settings.profileSettingsPointsLabel.text);
+            Assert.False(settings.profileSettingsPointsLabel.isVisible);
 
             // The me tab's profile page: the description typed there is saved when the page closes.
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
@@ -35,6 +36,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("type " + LegacyScenes.Profile + "ProfileSettings/DescriptionInput I make robots");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileSettings/DoneButton");
             var profile = LegacyScenes.WaitForCall(_server, "SetUserInfo").Form;
+            Assert.False(settings.profileSettingsLevelNameLabel.isVisible || settings.profileSettingsTokenCountLabel.isVisible);
             Assert.Equal("I make robots", profile["Description"]);
             Assert.Equal("3", profile["option"]);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").description == "I make robots", 300));
@@ -79,6 +81,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + page + "LinkOAuthServicePanel/LinkOAuthServiceButton");
             EngineLoop.Frames(60);
             Assert.Equal("none", SocialManager.Instance.userLinkedOAuthService);
+            // Closed, the page takes her e-mail, member status and the delete button with it.
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "BackButton");
+            Assert.False(UserSettings.Instance.emailLabel.isVisible || UserSettings.Instance.memberStatusLabel.isVisible || UserSettings.Instance.deleteAccountButton.activeInHierarchy);
         }
 
         [Fact]
@@ -341,6 +346,8 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/MultiHeroPanel/DoneButton");
             Assert.True(popup.successPanel.activeInHierarchy);
             Assert.Equal("Your user name is now alan.", popup.successLabel.text);
+            // Online and synced: the profile no longer reads offline.
+            Assert.False(UserSettings.Instance.profileConnectionStatusLabel.isVisible);
         }
 
         [Fact]
@@ -353,10 +360,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/DoYouHaveAccountPanel/YesButton");
             LegacyScenes.Line("type " + account + "UsernameInput ada");
             LegacyScenes.Line("type " + account + "PasswordInput ada-pw");
-            // The password typed shows as stars, as the teacher's password does on the enter-password page.
+            // The password typed shows as stars; the teacher's enter-password page, with its e-mail and password, is not shown.
             Assert.Equal("******", popup.passwordInput.label.text);
-            LegacyScenes.Line("type " + LegacyScenes.Popups + "PopupSyncUser/enterPasswordInput teach");
-            Assert.Equal("*****", popup.enterPasswordInput.label.text);
+            Assert.False(popup.enterPasswordInput.gameObject.activeInHierarchy || popup.enterPasswordEmailLabel.gameObject.activeInHierarchy);
             LegacyScenes.Line("click " + account + "SubmitButton");
             Assert.Equal("ada", LegacyScenes.WaitForCall(_server, "LoginUser").Form["username"]);
             Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.m_nUserID == 501 && HandleSocialEvents.Instance.isLoggedIn, 600));
