@@ -66,6 +66,10 @@ namespace Player
                 // Its play button shows the path as started or finished.
                 TrySet(component, "playButton", EditorReplayer.StateButton(component, "playButton", "play", "finish"));
                 SceneReferences.Fill(component, 1);
+                // Its lock over a path the user may not take: a press tells why (and offers a free trial).
+                var locked = (GameObject)Get(component, "LockedPanel");
+                locked.AddComponent<BoxCollider>();
+                locked.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)component, "OnLockedChallengeClicked"));
                 // The title scrolls when it is too long for the card.
                 Add(((Component)Get(component, "titleLabel")).gameObject, "CyneRa.Legacy.LabelScroller");
             }

@@ -97,12 +97,16 @@ namespace AppServer
                 case "GetChallengePathsForUser":
                     {
                         // The paths (courses), a page from the offset; "is_complete" once the user has completed each of its challenges.
-                        var rows = Store.challengePaths.Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).Select(p => (JsonNode)new JsonObject
+                        // Those for a higher member level than the user's come apart, locked, with the first page.
+                        Func<ChallengePath, JsonNode> row = p => new JsonObject
                         {
                             ["id"] = p.id.ToString(), ["title"] = p.title, ["short_description"] = p.description, ["image_file_name"] = p.image,
                             ["is_complete"] = user != null && p.challenges.All(c => Progress(user, c.id)?.status == "complete") ? "t" : "f",
-                        }).ToArray();
-                        return new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["paths"] = new JsonArray(rows) };
+                        };
+                        var open = Store.challengePaths.Where(p => p.memberLevel <= (user?.memberLevel ?? 0)).ToList();
+                        var rows = open.Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).Select(row).ToArray();
+                        var locked = r.Int("offset") > 0 ? new JsonNode[0] : Store.challengePaths.Except(open).Select(row).ToArray();
+                        return new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["paths"] = new JsonArray(rows), ["locked_paths"] = new JsonArray(locked) };
                     }
                 case "GetPathChallenges":
                     {

@@ -117,8 +117,8 @@ namespace AppServer
     /// </summary>
     public class StoredMesh { public string uid, name, description = "", tags = "", data = "", modified; public int type, cost, owner, uses; public bool isPublic, creatorStore; }
 
-    /// <summary>A challenge path (a course): its challenges in order.</summary>
-    public class ChallengePath { public int id; public string title, description = "", image = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
+    /// <summary>A challenge path (a course): its challenges in order; a user of a lower member level sees it locked.</summary>
+    public class ChallengePath { public int id, memberLevel; public string title, description = "", image = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
 
     /// <summary>A challenge of a path; its video (a path under the storage root, or none), which its card's watch-video button plays.</summary>
     public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = "", video = ""; }

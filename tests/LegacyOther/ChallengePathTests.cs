@@ -58,6 +58,12 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var scroller = ChallengeManager.Instance.challengePathScroller;
                 Assert.True(EngineLoop.RunUntil(() => scroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
+                // The path for a higher member level comes after it, locked: its lock tells ada so and offers a free trial.
+                var mars = scroller.wrapContent.transform.GetChild(1).GetComponent<ChallengePathCard>();
+                Assert.Equal("Mars makers", mars.titleLabel.text);
+                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard1/LockedPanel");
+                var popup = ReferenceManagerSplash.Instance.popupHighRoot.GetComponentsInChildren<SimplePopup>().Single();
+                Assert.Equal("Would you like to start a free trial of this course?", popup.messageLabel.text);
                 LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
