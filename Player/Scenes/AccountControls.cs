@@ -25,6 +25,7 @@ namespace Player
             if (settings != null) SettingsPage(settings);
             if (popups != null) UserPopupMenu(popups);
             if (popups != null) CreditsPopup(popups, prefabs);
+            MembersOnlyPanels(prefabs.Find("PopupMembersOnly"));
             if (notifications != null) Messages(notifications, popups, prefabs);
         }
 
@@ -115,6 +116,47 @@ namespace Player
             TrySet(page, "_rootRuntimeCreditPage", runtime);
             TrySet(page, "_runtimeCreditsUITexture", MakeUI("CreditPageTexture", runtime.transform).AddComponent<UITexture>());
             TrySet(popups, "popupCreditsPrefab", go);
+        }
+
+        /// <summary>
+        /// The members-only popup's other panels, beside its opening one, each with its title and message and a next button:
+        /// the member's e-mail (edit: next to a new e-mail, or clear it: the warning, whose next takes it back and whose back
+        /// returns), the e-mail to send (its input and spinner, why an e-mail, back), sent (the help for an e-mail that did
+        /// not come, send again), the age question (13 or older, under 13) and coming soon.
+        /// </summary>
+        static void MembersOnlyPanels(Transform membersOnly)
+        {
+            var popup = membersOnly?.GetComponent(Find("CyneRa.Legacy.PopupMembersOnly"));
+            if (popup == null) return;
+            var panelType = popup.GetType().GetNestedType("Panel");
+            var panels = new List<object>();
+            foreach (var panel in (System.Collections.IEnumerable)Get(popup, "panels")) panels.Add(panel);
+            var buttons = new Dictionary<string, (string name, string method)[]>
+            {
+                ["Edit"] = new[] { ("ClearEmailButton", "ClearEmailButtonPressed") },
+                ["WarningRevoke"] = new[] { ("BackButton", "BackButtonPressed") },
+                ["EnterEmail"] = new[] { ("BackButton", "BackButtonPressed"), ("WhyEmailButton", "WhyEmailPressed") },
+                ["Sent"] = new[] { ("DidNotReceiveEmailButton", "DidNotReceiveEmailPressed"), ("ResendButton", "ResendEmail") },
+                ["Age"] = new[] { ("OlderButton", "Is13YearsOrOlder"), ("YoungerButton", "IsUnder13YearsOld") },
+                ["ComingSoon"] = new (string, string)[0],
+            };
+            foreach (var pair in buttons)
+            {
+                var go = MakeUI(pair.Key + "Panel", membersOnly, false);
+                var panel = System.Activator.CreateInstance(panelType);
+                Set(panel, "panelType", System.Enum.Parse(popup.GetType().GetNestedType("PanelType"), pair.Key));
+                Set(panel, "obj", go);
+                Set(panel, "titleLabel", MakeUI("Title", go.transform).AddComponent<UILabel>());
+                Set(panel, "messageLabel", MakeUI("Message", go.transform).AddComponent<UILabel>());
+                if (pair.Key == "EnterEmail") Set(panel, "input", MakeInput("EmailInput", go.transform, null, null, null));
+                Set(panel, "loading", MakeUI("Loading", go.transform, false));
+                if (pair.Key != "Age" && pair.Key != "ComingSoon") Button("NextButton", go.transform, popup, "NextButtonPressed");
+                foreach (var (name, method) in pair.Value) Button(name, go.transform, popup, method);
+                panels.Add(panel);
+            }
+            var array = System.Array.CreateInstance(panelType, panels.Count);
+            for (int i = 0; i < panels.Count; i++) array.SetValue(panels[i], i);
+            TrySet(popup, "panels", array);
         }
 
         /// <summary>

@@ -85,6 +85,11 @@ namespace AppServer
                         else if (user.follows.Add(other.id)) Store.Notify(other.id, "new_follower", user, "follows you");
                         return new JsonObject { ["result"] = 1, ["UserUID"] = other.id.ToString() };
                     }
+                case "SendMemberEmail":
+                    // The e-mail a maker gives for membership (empty: taken back), kept on the account.
+                    if (user == null) return Error("User cannot be found");
+                    user.email = r["Email"];
+                    return new JsonObject { ["result"] = 1, ["email"] = user.email };
                 case "BlockUser":
                 case "UnblockUser":
                     {

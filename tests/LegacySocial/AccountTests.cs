@@ -87,6 +87,30 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void TheMembersEmailIsChangedFromTheMembersOnlyPopup()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/MemberJoinButton");
+            const string popup = LegacyScenes.Popups + "popupPromisePrefab/";
+            // Her e-mail; clearing it asks first, and back returns.
+            Assert.Equal("ada@school.example", Player.Commands.FindPath(popup + "EditPanel/Message").GetComponent<UILabel>().text);
+            LegacyScenes.Line("click " + popup + "EditPanel/ClearEmailButton");
+            LegacyScenes.Line("click " + popup + "WarningRevokePanel/BackButton");
+            // A new e-mail: one that is no address is refused, then one is sent and kept.
+            LegacyScenes.Line("click " + popup + "EditPanel/NextButton");
+            LegacyScenes.Line("type " + popup + "EnterEmailPanel/EmailInput nope");
+            LegacyScenes.Line("click " + popup + "EnterEmailPanel/NextButton");
+            Assert.Empty(_server.Calls("SendMemberEmail"));
+            LegacyScenes.Line("type " + popup + "EnterEmailPanel/EmailInput ada@makers.org");
+            LegacyScenes.Line("click " + popup + "EnterEmailPanel/NextButton");
+            Assert.Equal("ada@makers.org", LegacyScenes.WaitForCall(_server, "SendMemberEmail").Form["Email"]);
+            Assert.True(EngineLoop.RunUntil(() => Player.Commands.FindPath(popup + "SentPanel") != null, 300));
+            Assert.Equal("ada@makers.org", _server.Store.Account("ada").email);
+        }
+
+        [Fact]
         public void ARefusedProfileChangeShowsTheServersMessageInAnInfoPopup()
         {
             LegacyScenes.LoginOnline();
