@@ -592,6 +592,25 @@ namespace Player
                 slider.foregroundWidget = MakeUI("Foreground", slider.transform).AddComponent<UISprite>();
                 TrySet(settings, bar, slider);
             }
+            // The star a reward's points fly as (a particle system with its trail), along a star path to the points bar, where
+            // it bursts; the larger award's extra sparkle.
+            if (settings != null)
+            {
+                GameObject Star(string name, Transform parent)
+                {
+                    var star = Make(name, parent);
+                    star.AddComponent<ParticleSystem>();
+                    Make("Trail", star.transform).AddComponent<ParticleSystem>();
+                    return star;
+                }
+                TrySet(settings, "pointsStarPrefab", Star("PointsStar", prefabs.transform));
+                TrySet(settings, "expandedPointsStarPrefab", Star("ExpandedPointsStar", prefabs.transform));
+                TrySet(settings, "starPointsExplosionParticle", Star("StarPointsExplosion", managers.transform).GetComponent<ParticleSystem>());
+                var starPath = Make("StarPath", managers.transform).AddComponent<iTweenPath>();
+                starPath.pathName = "StarPath";
+                starPath.nodes.AddRange(new[] { new Vector3(0f, -0.5f, 0f), new Vector3(-0.6f, 0.2f, 0f), new Vector3(-1.2f, 0.9f, 0f) });
+                TrySet(settings, "starPaths", new[] { starPath });
+            }
 
             // The settings' drop-down lists, each with its own items: the single sign-on service to link (with the
             // arrow it hides once linked) and who may comment.

@@ -362,7 +362,7 @@ namespace AppServer
                     {
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
                         if (user == null || task == null || user.taskProgress.GetValueOrDefault(task.id) < task.target) return Error("Task not complete");
-                        if (user.tasksDone.Add(task.id)) user.points += task.points;
+                        if (user.tasksDone.Add(task.id)) AddPoints(user, task.points);
                         user.taskUpdated[task.id] = Store.Now();
                         return Result(1);
                     }
@@ -446,6 +446,90 @@ namespace AppServer
                         if (rows.Length == 0) return Error("Meshes not found");
                         return new JsonObject { ["result"] = 1, ["meshes"] = new JsonArray(rows) };
                     }
+                case "AwardPoints":
+                case "AddUserCompletionByName":
+                    return Completion(r, user);
+                case "GetUserLevelTitle":
+                    return UserLevelTitle(r, user);
+                case "AwardTokens":
+                case "RemoveTokensFromTeacherGroup":
+                    return Tokens(r, user);
+                case "UserHasSeenLevelUp":
+                    if (user == null) return Error("User cannot be found");
+                    user.seenLevelUp = true;
+                    return Result(1);
+                case "SetUserCurriculum":
+                    if (user == null) return Error("User cannot be found");
+                    user.curriculum = r.Int("curriculum");
+                    return new JsonObject { ["result"] = 1, ["curriculum"] = user.curriculum.ToString() };
+                case "HitFunnelEvent":
+                case "EmailCrashReport":
+                case "EmailExceptionDetails":
+                    // Analytics and crash reports: taken and kept as posted.
+                    Store.events.Add(new Dictionary<string, string>(r.Form));
+                    return Result(1);
+                case "GetOAuth2AuthorizationEndpoint":
+                case "UpdateUserLinkedOAuthService":
+                case "UnlinkFromOAuth2Service":
+                    // Sign-in services are not rebuilt: refused, as their endpoints are.
+                    return Error("Single sign-on is not available");
+                case "MarkGroupNotificationAsRead":
+                    {
+                        // The group the notification heads (its kind and design, or follower) is read from then on.
+                        var first = Store.notifications.FirstOrDefault(n => n.id == r.Int("groupNotificationId") && n.user == user?.id);
+                        if (first == null) return Error("Notification not found");
+                        foreach (var n in Store.notifications.Where(n => n.user == first.user && n.type == first.type && n.design == first.design)) n.read = true;
+                        return new JsonObject { ["result"] = 1, ["groupNotificationId"] = first.id.ToString() };
+                    }
+                case "SetDesignImageUrls":
+                    {
+                        // Where one's design's pictures were put (under the asset root), listed with the design from then on.
+                        var design = Store.Design(r["DesignUID"]);
+                        if (user == null || design == null || design.owner != user.id) return Error("Design not found");
+                        design.picture = r["PictureUrl"];
+                        design.thumbnail = r["ThumbnailUrl"];
+                        return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
+                    }
+                case "AddUserChallenge":
+                    {
+                        // A challenge a user made (a custom one, a game, an advanced lesson...) from a design, kept with the others of its kind.
+                        if (user == null || r["title"].Trim() == "") return Error("Challenge not added");
+                        var challenge = new CustomChallenge
+                        {
+                            id = Store.NextId(), type = r.Int("challengeType"), module = r.Int("module"), title = r["title"], description = r["description"], author = user.id,
+                            design = r["templateDesignUID"], created = Store.Now(), tags = r["tags"].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList(),
+                        };
+                        Store.challenges.Add(challenge);
+                        return new JsonObject { ["result"] = 1, ["challengeId"] = challenge.id.ToString(), ["challengeType"] = challenge.type.ToString(), ["templateUid"] = challenge.design };
+                    }
+                case "WatchedVideo":
+                    {
+                        // A video challenge played once more (its runs order the lab's "hot" list).
+                        var challenge = Store.challenges.FirstOrDefault(c => c.id == r.Int("challengeId"));
+                        if (challenge == null) return Error("Challenge not found");
+                        challenge.runs++;
+                        return Result(1);
+                    }
+                case "MakeMeshesPublic":
+                    {
+                        // Those of the meshes named that are the user's are public from then on; the reply names them.
+                        var ids = r["MeshIDs"].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                        var mine = Store.meshes.Where(m => ids.Contains(m.uid) && m.owner == user?.id).ToList();
+                        if (mine.Count == 0) return Error("Meshes not found");
+                        mine.ForEach(m => m.isPublic = true);
+                        return new JsonObject { ["result"] = 1, ["MeshIDs"] = string.Join(",", mine.Select(m => m.uid)) };
+                    }
+                case "GetQueuePriority":
+                    // The generator's queue of its product type: the stand-in keeps one (no low-priority queue).
+                    return new JsonObject { ["result"] = 1, ["queue"] = r["type_of"] };
+                case "GetUpdatedDialogue":
+                    {
+                        // The server's copy of a character's dialogue in the language asked, when it changed after the app's copy.
+                        string language = r["languageCode"] == "" ? "en" : r["languageCode"];
+                        var dialogue = Store.dialogues.FirstOrDefault(d => d.name == r["dialogueFileName"] && d.language == language);
+                        if (dialogue == null || string.CompareOrdinal(dialogue.updated, r["modifiedUTC"]) <= 0) return Error("Dialogue is up to date");
+                        return new JsonObject { ["result"] = 1, ["text"] = dialogue.text, ["languageCode"] = language, ["dialogueFileName"] = dialogue.name };
+                    }
                 case "GetMeshData":
                     {
                         var mesh = Store.Mesh(r["MeshUID"]);
@@ -502,7 +586,7 @@ namespace AppServer
                 while (Store.Account(name + n) != null) n++;
                 return new JsonObject { ["result"] = 0, ["msg"] = "Account with selected username already exists in the database", ["requested_username"] = name, ["suggested_username"] = name + n };
             }
-            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"], finishedOnboarding = false, onboardingStep = 0 };
+            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"], finishedOnboarding = false, onboardingStep = 0, seenLevelUp = false };
             Store.users.Add(user);
             user.session = Md5(Guid.NewGuid().ToString());
             return Profile(user);
@@ -517,7 +601,7 @@ namespace AppServer
             var reply = new JsonObject
             {
                 ["result"] = 1, ["UserName"] = u.name, ["UserUID"] = u.id.ToString(), ["SessionToken"] = u.session, ["Email"] = u.email, ["PictureUrl"] = "",
-                ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = "1", ["hasCreatedDesign"] = Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
+                ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = u.curriculum.ToString(), ["hasCreatedDesign"] = Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
                 ["finished_onboarding_tasks"] = u.finishedOnboarding ? "t" : "f", ["user_promised"] = 1, ["waiting_missions"] = "", ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
                 ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
                 ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = "0", ["hasSeenUserChallenges"] = 1,
@@ -528,7 +612,7 @@ namespace AppServer
                     ["tokens"] = u.tokens.ToString(), ["level"] = u.level.ToString(), ["current_points"] = u.points.ToString(), ["level_end"] = (u.level * 200).ToString(),
                     ["points_required"] = "200", ["title"] = u.levelName, ["medals"] = "0",
                 },
-                ["has_seen_level_up"] = "t", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
+                ["has_seen_level_up"] = u.seenLevelUp ? "t" : "f", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
                 ["onboarding_step"] = u.onboardingStep?.ToString(), ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",
             };
             if (u.onboardingStep != null)
@@ -605,13 +689,12 @@ namespace AppServer
         /// -1 for the kinds that come as a banner or a command alone (the makers' message, the teacher's pause), which no group lists.</summary>
         static int GroupOf(string type) => type switch { "design_like" => 3, "design_comment" => 4, "new_follower" => 8, _ => -1 };
 
-        /// <summary>GetSelectedGroupNotificationInfo: each notification of one group (who liked, commented or followed), which are read from then on.</summary>
+        /// <summary>GetSelectedGroupNotificationInfo: each notification of one group (who liked, commented or followed).</summary>
         JsonObject NotificationGroup(Request r, User user)
         {
             string type = r["groupType"], target = r["targetId"];
             var group = Store.notifications.Where(n => n.user == user?.id && n.type == type && (n.design == target || n.design == "" && target == user.id.ToString()))
                 .OrderByDescending(n => n.created).Skip(Math.Max(0, r.Int("offset"))).Take(r.Int("limit") > 0 ? r.Int("limit") : 20).ToList();
-            foreach (var n in group) n.read = true;
             var reply = new JsonObject { ["result"] = 1, ["startIdx"] = Math.Max(0, r.Int("offset")).ToString(), ["groupType"] = type, ["targetId"] = target };
             if (group.Count > 0)
                 reply["info"] = new JsonArray(group.Select(n =>
@@ -655,7 +738,7 @@ namespace AppServer
             var entry = new JsonObject
             {
                 ["DesignUID"] = d.uid, ["DisplayName"] = d.title, ["OwnerUID"] = d.owner.ToString(), ["OwnerName"] = owner?.name ?? "", ["OwnerPictureUrl"] = "",
-                ["Type"] = d.type.ToString(), ["CreationDate"] = d.created, ["ModificationDate"] = d.modified, ["ParentUID"] = d.parent, ["PictureUrl"] = "", ["ThumbnailUrl"] = Thumbnail(d),
+                ["Type"] = d.type.ToString(), ["CreationDate"] = d.created, ["ModificationDate"] = d.modified, ["ParentUID"] = d.parent, ["PictureUrl"] = d.picture, ["ThumbnailUrl"] = d.thumbnail != "" ? d.thumbnail : Thumbnail(d),
                 ["Likes"] = Store.Likes(d).ToString(), ["ViewCount"] = d.views.ToString(), ["Comments"] = Store.comments.Count(c => c.design == d.uid).ToString(),
                 ["Description"] = d.description, ["language_code"] = "en", ["cost"] = "0", ["bg_color"] = d.bgColor, ["IsShared"] = d.shared ? "t" : "f",
                 ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",

@@ -35,6 +35,11 @@ namespace AppServer
         public HashSet<string> likes = new HashSet<string>();
         public HashSet<string> favorites = new HashSet<string>();
         public int svgImports;
+        /// <summary>The completions the app reported (by name, how many times), the designs named with them ("name:uid"), whether the user has seen their last level-up, and the curriculum chosen.</summary>
+        public Dictionary<string, int> completions = new Dictionary<string, int>();
+        public HashSet<string> completedDesigns = new HashSet<string>();
+        public bool seenLevelUp = true;
+        public int curriculum = 1;
     }
 
     /// <summary>A class account: it logs in with its own name and password and lists its students, who then log in with the class's password.</summary>
@@ -49,6 +54,8 @@ namespace AppServer
     public class Design
     {
         public string uid, title, description = "", otherData = "", parent = "", bgColor = "", created, modified;
+        /// <summary>Where the design's picture and thumbnail are kept under the asset root, as the app sent them (SetDesignImageUrls; none: "").</summary>
+        public string picture = "", thumbnail = "";
         public int owner, type = 1, views;
         public bool shared = true, customisable = true, featured;
         /// <summary>The design's data as the app's serializer writes it, base64.</summary>
@@ -117,6 +124,9 @@ namespace AppServer
     /// </summary>
     public class StoredMesh { public string uid, name, description = "", tags = "", data = "", modified; public int type, cost, owner, uses; public bool isPublic, creatorStore; }
 
+    /// <summary>A character's dialogue as the server holds it (its file name, "MissionMaker_600": the character's dialogue and user id), in one language, and when it last changed.</summary>
+    public class CharacterDialogue { public string name, language = "en", text = "", updated = "2024-01-01 00:00:00.000"; }
+
     /// <summary>A challenge path (a course): its challenges in order; a user of a lower member level sees it locked.</summary>
     public class ChallengePath { public int id, memberLevel; public string title, description = "", image = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
 
@@ -155,8 +165,12 @@ namespace AppServer
         public List<DesignCompetition> competitions = new List<DesignCompetition>();
         /// <summary>The guide (a character's id) and the practice challenge (a kept challenge's id) of a new account's onboarding.</summary>
         public int onboardingCharacter, practiceChallenge;
+        public List<CharacterDialogue> dialogues = new List<CharacterDialogue>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
+        /// <summary>The points each completion earns the first time (AwardPoints, AddUserCompletionByName), and the levels' titles by language.</summary>
+        public Dictionary<string, int> completionPoints = new Dictionary<string, int>();
+        public Dictionary<string, List<string>> levelTitles = new Dictionary<string, List<string>>();
         // Kept at run time.
         public List<Comment> comments = new List<Comment>();
         public List<Notification> notifications = new List<Notification>();
@@ -166,6 +180,8 @@ namespace AppServer
         public List<Dictionary<string, string>> questions = new List<Dictionary<string, string>>();
         /// <summary>The videos users played (UserPlayedVideo: videoType, videoID, watchedSeconds, user_id...), as posted.</summary>
         public List<Dictionary<string, string>> videosPlayed = new List<Dictionary<string, string>>();
+        /// <summary>What the app sends for analytics and crash reports (HitFunnelEvent, EmailCrashReport, EmailExceptionDetails...), as posted.</summary>
+        public List<Dictionary<string, string>> events = new List<Dictionary<string, string>>();
         /// <summary>The files under the update and storage roots, by path ("assets/world/credits.png"): the folder "files" beside the data file, and what is put.</summary>
         public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         public int nextId = 1000;

@@ -17,6 +17,27 @@ namespace Tests.LegacySocial
             LegacyScenes.Cleanup();
         }
 
+        // A design made and left in the editor is saved online with its pictures: put under the asset root and their places kept on the design, which lists them.
+        [Fact]
+        public void ASavedDesignsPicturesAreKeptWithIt()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "DesignTab");
+            EngineLoop.RunFor(1f);
+            LegacyScenes.Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 300));
+            string uid = ShapeManager.Instance.GetDesign().globalUID;
+            LegacyScenes.Line("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+            EngineLoop.Frames(30);
+            LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
+
+            var form = LegacyScenes.WaitForCall(_server, "SetDesignImageUrls", 1200).Form;
+            Assert.Equal(uid, form["DesignUID"]);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Design(uid)?.thumbnail == form["ThumbnailUrl"], 300));
+            Assert.Equal("img/design/thumbnail/" + uid.Substring(0, 3) + "/" + uid + ".jpg", form["ThumbnailUrl"]);
+            Assert.True(_server.Store.files.ContainsKey("assets/" + form["ThumbnailUrl"]) && _server.Store.files.ContainsKey("assets/" + form["PictureUrl"]));
+        }
+
         [Fact]
         public void ASearchSendsTheWordsAndListsTheStoredDesignsThatHoldThem()
         {

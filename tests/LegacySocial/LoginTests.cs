@@ -232,6 +232,9 @@ namespace Tests.LegacySocial
             Assert.Equal("es", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
             Assert.Equal("Miembro verificado", UserSettings.Instance.memberStatusLabel.text);
             Assert.Equal("v1.0.0.0000", UserSettings.Instance.versionLabel.text);
+            // Her level's title in Spanish, from the server.
+            Assert.Equal("es", LegacyScenes.WaitForCall(_server, "GetUserLevelTitle").Form["languageCode"]);
+            Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSettingsLevelNameLabel.text == "Constructor", 300));
         }
 
         // J37: the login screen's language selector switches the app's language; the login keeps it.

@@ -298,6 +298,31 @@ namespace Tests.LegacySocial
             var reply = LegacyScenes.WaitForCall(_server, "AddComment").Form;
             Assert.Equal(("D-1", "Thanks!"), (reply["DesignUID"], reply["Text"]));
             Assert.NotEqual("0", reply["replyToId"]);
+
+            // The groups opened are marked read on the server: read still when alan logs in again.
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("MarkGroupNotificationAsRead").Any(c => c["groupNotificationId"] == "83"), 600));
+            LegacyScenes.LoginOnline("alan", "alan-pw");
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonMessages");
+            rows = NotificationsManager.Instance.messageScroller.wrapContent.GetComponentsInChildren<NotificationDisplay>(true);
+            Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
+            Assert.All(rows.Take(3), r => Assert.True(r.groupNotification.read));
+        }
+
+        // A reward's points (the gallery search's, once) are kept: the profile's bar fills with them, and they are hers on the next login.
+        [Fact]
+        public void ARewardsPointsAreTheUsersOnTheNextLogin()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
+            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
+            Assert.Equal("search_gallery", LegacyScenes.WaitForCall(_server, "AwardPoints").Form["completionName"]);
+            // 450 points and 10 more: level 3 (400 to 600), the star flown to the bar.
+            Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSettingsPointsLabel.text == "60/200", 600), UserSettings.Instance.profileSettingsPointsLabel.text);
+            Assert.Equal(460, _server.Store.Account("ada").points);
+
+            LegacyScenes.LoginOnline();
+            Assert.Equal("60/200", UserSettings.Instance.profileSettingsPointsLabel.text);
         }
     }
 }
