@@ -20,8 +20,10 @@ namespace Player
             return toggle;
         }
 
-        public static void Build(Component settings, Component popups, Component notifications, Transform prefabs)
+        public static void Build(Component login, Component settings, Component popups, Component notifications, Transform prefabs)
         {
+            if (login != null) LoginScreen(login);
+            if (popups != null) PopupButtons(popups, prefabs);
             if (settings != null) SettingsPage(settings);
             if (popups != null) UserPopupMenu(popups);
             if (popups != null) CreditsPopup(popups, prefabs);
@@ -95,6 +97,53 @@ namespace Player
 
             // The profile page's hero: a click shows the user's hero.
             Button("DisplayHeroButton", ((GameObject)Get(settings, "profileSettings")).transform, settings, "DisplayHeroClicked");
+        }
+
+        /// <summary>
+        /// The login screen: choosing a saved user from the user list puts the name in the login's name field, and beside
+        /// the Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account).
+        /// </summary>
+        static void LoginScreen(Component login)
+        {
+            foreach (var list in (System.Collections.IEnumerable)Get(login, "usernameListStep1"))
+                ((List<EventDelegate>)Get(list, "onChange")).Add(new EventDelegate((MonoBehaviour)login, "OnUsernameDropdownOptionChanged"));
+            foreach (var google in (System.Collections.IEnumerable)Get(login, "loginButtons"))
+                if (((GameObject)google).name == "GoogleButton")
+                    Button("GoogleLogoutButton", ((GameObject)google).transform.parent, login, "GoogleAccountsLogoutButtonPressed");
+        }
+
+        /// <summary>
+        /// The sync popup's teacher page (its password submitted, or another account) and UAE page (the UAE sign-in); the
+        /// info popup's body, which opens the link a popup carries; the abuse report's options' icons and colours and its
+        /// e-mail page's more-info button (the privacy policy).
+        /// </summary>
+        static void PopupButtons(Component popups, Transform prefabs)
+        {
+            var sync = ((GameObject)Get(popups, "syncUserPopup"))?.GetComponent(Find("CyneRa.Legacy.PopupSyncUser"));
+            if (sync != null)
+            {
+                var page = ((GameObject)Get(sync, "enterPasswordPanel")).transform;
+                Button("SubmitButton", page, sync, "EnterPasswordSubmit");
+                ((UIInput)Get(sync, "enterPasswordInput")).onSubmit.Add(new EventDelegate((MonoBehaviour)sync, "EnterPasswordSubmit"));
+                Button("DifferentAccountButton", page, sync, "EnterPasswordUseDifferentAccountPressed");
+                Button("UAEMOEButton", ((GameObject)Get(sync, "loginToUAEPanel")).transform, sync, "LoginWithUAEMOEPressed");
+            }
+            var info = ((GameObject)Get(popups, "popupInfoPrefab"))?.GetComponent(Find("CyneRa.Legacy.SimplePopup"));
+            if (info != null) Button("Body", info.transform, info, "OnPopupClicked");
+            // The report's options each show their icon on their colour (a user's report sets both).
+            foreach (var options in prefabs.GetComponentsInChildren(Find("CyneRa.Legacy.ReportOptionsScreen"), true))
+            {
+                var icons = new UISprite[3]; var colours = new UISprite[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    var option = options.transform.Find("Option" + (i + 1));
+                    colours[i] = option.gameObject.AddComponent<UISprite>();
+                    icons[i] = MakeUI("Icon", option).AddComponent<UISprite>();
+                }
+                TrySet(options, "optionsIcon", icons);
+                TrySet(options, "optionsColor", colours);
+            }
+            foreach (var email in prefabs.GetComponentsInChildren(Find("CyneRa.Legacy.ReportEmailInputScreen"), true)) Button("MoreInfoButton", email.transform, email, "OnMoreInfoButtonClick");
         }
 
         /// <summary>

@@ -977,7 +977,7 @@ namespace Player
             }
 
             // The account and social screens' own controls.
-            AccountControls.Build(settings, popups, notifications, prefabs.transform);
+            AccountControls.Build(login, settings, popups, notifications, prefabs.transform);
 
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })

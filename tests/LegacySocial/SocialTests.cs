@@ -154,6 +154,13 @@ namespace Tests.LegacySocial
             // Its close button closes it.
             LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/CloseButton");
             Assert.True(popup == null);
+            // Opened again, the more menu's report button closes it and opens the report on alan, its reasons with their icons.
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "AuthorButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/MoreButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/MoreButton/ReportUserButton");
+            Assert.True(PopupManager.Instance.currentUserPopup == null);
+            var report = PopupManager.Instance.currentReportPopup;
+            Assert.Equal("Herojis_Swearing", report.reportOptionsScreen.optionsIcon[0].spriteName);
         }
 
         [Fact]
