@@ -71,6 +71,8 @@ namespace Player
             TrySet(learn, "commentNextButton", StateButton(learn, "CommentNextButton", "next", "done", "disabled"));
             TrySet(learn, "previousButton", StateButton(learn, "PreviousButton", "previous", "disabled"));
             TrySet(learn, "skipButton", StateButton(learn, "SkipButton", "skip", "disabled"));
+            // Its delete-step button takes the step shown out of the replay (kept when an admin's replay ends).
+            if (learn != null) Button("DeleteStepButton", learn.transform, learn, "OnDeleteCurrentStepClicked");
             var replay = Page("ReplayUI", "CyneRa.Legacy.ReplayUIUnit", "playPauseButton", "spinButton");
             TrySet(replay, "playPauseButton", StateButton(replay, "PlayPauseButton", "play", "pause"));
             TrySet(replay, "spinButton", StateButton(replay, "SpinButton", "play", "pause"));
@@ -110,6 +112,13 @@ namespace Player
                             ui.transform.SetParent(scaler, false);
                             ui.onClick.Add(new EventDelegate((MonoBehaviour)unit, method));
                         }
+                    }
+                    // The complete panel's help button, in the panel, tells how the score is made.
+                    if (field == "completeUI")
+                    {
+                        var help = (UIButton)Get(unit, "helpButton");
+                        help.transform.SetParent(((GameObject)Get(unit, "rootPanel")).transform, false);
+                        help.onClick.Add(new EventDelegate((MonoBehaviour)unit, "OnHelpButtonClicked"));
                     }
                     // The score bars count up to the accuracy (of 100) and the mistake score (of 50).
                     if (field == "completeUI") { Set(Get(unit, "accuracyBar"), "maxValue", 100); Set(Get(unit, "timeBar"), "maxValue", 50); }

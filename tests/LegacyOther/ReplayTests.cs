@@ -135,7 +135,25 @@ namespace Tests.LegacyOther
             Assert.Equal(2, scores.replayerMatchScoreDict.Count);
             EngineLoop.RunFor(3f);
             Assert.True(replay.ReplayerUIManager.GetFinishUI().completeUI.rootPanel.activeSelf, EditorScenes.Report());
+            // Its help button tells how the score is made.
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/completeUI/rootPanel/helpButton");
+            var help = ReferenceManagerSplash.Instance.popupHighRoot.GetComponentsInChildren<SimplePopup>().Single();
+            Assert.Equal(SmartLocalization.LanguageManager.Instance.GetTextValue("ProTrainingScoreDescription"), help.messageLabel.text);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+        }
+
+        /// <summary>The learn page's delete-step button takes the step reached out of the replay (and steps back from the one before it).</summary>
+        [Fact]
+        public void TheDeleteStepButtonTakesTheStepOutOfTheReplay()
+        {
+            var replay = StartLearning();
+            ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), EditorScenes.ShippedCube);
+            Assert.True(EngineLoop.RunUntil(() => replay.CurrentStep == 2, 240), EditorScenes.Report());
+            var steps = replay.ReplayerShapeCanvas.undoStates.Count;
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/DeleteStepButton");
+            EngineLoop.Frames(10);
+            Assert.Equal((0, steps - 2), (replay.CurrentStep, replay.ReplayerShapeCanvas.undoStates.Count));
+            Assert.True(replay.alteredSteps);
         }
 
         [Fact]
