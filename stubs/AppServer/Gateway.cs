@@ -462,10 +462,23 @@ namespace AppServer
                     if (user == null) return Error("User cannot be found");
                     user.curriculum = r.Int("curriculum");
                     return new JsonObject { ["result"] = 1, ["curriculum"] = user.curriculum.ToString() };
+                case "UserCreatedFirstDesign":
+                case "UserPromised":
+                case "UpdateWaitingMissions":
+                case "IncrementStlDownloads":
+                    // What the login reply sends back: the first design made, the promise, the shared challenges still waiting, the STL downloads.
+                    if (user == null) return Error("User cannot be found");
+                    if (r.Method == "UserCreatedFirstDesign") user.createdFirstDesign = true;
+                    if (r.Method == "UserPromised") user.promised = true;
+                    if (r.Method == "UpdateWaitingMissions") user.waitingMissions = r["waiting_missions"];
+                    if (r.Method == "IncrementStlDownloads") user.stlDownloads++;
+                    return Result(1);
+                case "AddToUserMetricTally":
+                case "UserEditingDesign":
                 case "HitFunnelEvent":
                 case "EmailCrashReport":
                 case "EmailExceptionDetails":
-                    // Analytics and crash reports: taken and kept as posted.
+                    // Analytics (the user's metrics, a design edited) and crash reports: taken and kept as posted.
                     Store.events.Add(new Dictionary<string, string>(r.Form));
                     return Result(1);
                 case "GetOAuth2AuthorizationEndpoint":
@@ -601,10 +614,10 @@ namespace AppServer
             var reply = new JsonObject
             {
                 ["result"] = 1, ["UserName"] = u.name, ["UserUID"] = u.id.ToString(), ["SessionToken"] = u.session, ["Email"] = u.email, ["PictureUrl"] = "",
-                ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = u.curriculum.ToString(), ["hasCreatedDesign"] = Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
-                ["finished_onboarding_tasks"] = u.finishedOnboarding ? "t" : "f", ["user_promised"] = 1, ["waiting_missions"] = "", ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
+                ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = u.curriculum.ToString(), ["hasCreatedDesign"] = u.createdFirstDesign || Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
+                ["finished_onboarding_tasks"] = u.finishedOnboarding ? "t" : "f", ["user_promised"] = u.promised ? 1 : 0, ["waiting_missions"] = u.waitingMissions, ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
                 ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
-                ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = "0", ["hasSeenUserChallenges"] = 1,
+                ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = u.stlDownloads.ToString(), ["hasSeenUserChallenges"] = 1,
                 ["tutorialProgress"] = new JsonObject { ["total"] = "10", ["done"] = "0" }, ["latestVersion"] = "", ["tokens"] = u.tokens.ToString(),
                 // Level n holds the points from (n - 1) * 200 up to n * 200; points_required is the points the level spans.
                 ["level_info"] = new JsonObject

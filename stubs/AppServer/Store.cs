@@ -40,6 +40,10 @@ namespace AppServer
         public HashSet<string> completedDesigns = new HashSet<string>();
         public bool seenLevelUp = true;
         public int curriculum = 1;
+        /// <summary>Whether the user has made a design, has promised (the app's promise popup), the challenges shared with them still waiting (ids, "12,15") and their STL downloads.</summary>
+        public bool createdFirstDesign, promised = true;
+        public string waitingMissions = "";
+        public int stlDownloads;
     }
 
     /// <summary>A class account: it logs in with its own name and password and lists its students, who then log in with the class's password.</summary>

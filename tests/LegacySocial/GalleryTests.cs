@@ -17,11 +17,13 @@ namespace Tests.LegacySocial
             LegacyScenes.Cleanup();
         }
 
-        // A design made and left in the editor is saved online with its pictures: put under the asset root and their places kept on the design, which lists them.
+        // A user's first design, made and left in the editor, is saved online with its pictures: put under the asset root and their places
+        // kept on the design, which lists them; the server keeps that the user has made one.
         [Fact]
-        public void ASavedDesignsPicturesAreKeptWithIt()
+        public void AFirstSavedDesignsPicturesAreKeptWithIt()
         {
-            LegacyScenes.LoginOnline();
+            lock (_server.Store) _server.Store.users.Add(new AppServer.User { id = 510, name = "grace", password = "grace-pw" });
+            LegacyScenes.LoginOnline("grace", "grace-pw");
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "DesignTab");
             EngineLoop.RunFor(1f);
             LegacyScenes.Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton");
@@ -36,6 +38,8 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Design(uid)?.thumbnail == form["ThumbnailUrl"], 300));
             Assert.Equal("img/design/thumbnail/" + uid.Substring(0, 3) + "/" + uid + ".jpg", form["ThumbnailUrl"]);
             Assert.True(_server.Store.files.ContainsKey("assets/" + form["ThumbnailUrl"]) && _server.Store.files.ContainsKey("assets/" + form["PictureUrl"]));
+            LegacyScenes.WaitForCall(_server, "UserCreatedFirstDesign");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("grace").createdFirstDesign, 300));
         }
 
         [Fact]
