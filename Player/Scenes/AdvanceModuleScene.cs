@@ -344,10 +344,16 @@ namespace Player
                     var panelComponent = ToolButton(leftBar, groupName, tool == "Clone" ? tool : "SketchStateType." + tool, tool, panelType);
                     if (panelComponent == null) continue;
                     var panel = panelComponent.gameObject;
-                    // The bevel panel shows and hides the rows its apply and change-shape buttons sit in.
+                    // The bevel panel shows and hides the rows its apply and change-shape buttons sit in, and the edge selection's
+                    // badge with its edge count.
                     if (tool == "Bevel")
+                    {
                         foreach (var (row, field) in new[] { ("ApplyRow", "_applyButton"), ("ChangeShapeRow", "_changeShapeButton") })
                             Set(panelComponent, field, MakeUI(field.TrimStart('_'), MakeUI(row, panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
+                        var edges = MakeUI("EdgeSelectionRoot", panel.transform);
+                        Set(panelComponent, "_edgeSelectionRoot", edges);
+                        Set(panelComponent, "_edgeCountText", MakeUI("EdgeCountText", edges.transform).AddComponent<TMPro.TextMeshProUGUI>());
+                    }
                     // The primitives' panel: a button per basic mesh the app ships (copied from the button template under the
                     // panel's content), and the size, turn and tap position a placed primitive starts with. The meshes stand with
                     // their base on their origin, up being -z (the editor's); turned 90 degrees about x they stand up the module's

@@ -139,9 +139,10 @@ namespace Player
                 TrySet(trainer, "playerEngageTransform", botEngage);
                 TrySet(characters, "trainingLabCharacter", trainer);
                 SceneReferences.Fill(characters);
-                // The dialogue text types itself out, in the dialogue box (hidden until a character speaks).
+                // The dialogue text types itself out, in the dialogue box (hidden until a character speaks) under the speaker's name.
                 var dialogueText = ((Component)Get(characters, "dialogueTextLabel")).gameObject;
                 dialogueText.transform.SetParent(((GameObject)Get(characters, "dialogueBox")).transform, false);
+                ((Component)Get(characters, "dialogueUsernameText")).transform.SetParent(dialogueText.transform.parent, false);
                 dialogueText.AddComponent<TypewriterEffect>();
                 // A press on the dialogue box goes on to the next line.
                 var box = (GameObject)Get(characters, "dialogueBox");

@@ -569,6 +569,10 @@ namespace Player
                 students.AddComponent<UIScrollView>();
                 TrySet(login, "massLoginScreen", mass);
                 TrySet(login, "studentsGrid", MakeUI("StudentsGrid", students.transform).AddComponent<UIGrid>());
+                // Over it the class's student count, and its name (or, for more than one class, the list of them).
+                TrySet(login, "numStudentsLabel", MakeUI("NumStudentsLabel", mass.transform).AddComponent<UILabel>());
+                TrySet(login, "classNameLabel", MakeUI("ClassNameLabel", mass.transform).AddComponent<UILabel>());
+                TrySet(login, "classesPopup", MakeUI("ClassesPopup", mass.transform).AddComponent(Find("CyneRa.Legacy.UIPopupListEx")));
                 var card = MakeUI("StudentDetails", prefabs.transform);
                 var student = card.AddComponent(studentType);
                 Button("Button", card.transform, null, null);

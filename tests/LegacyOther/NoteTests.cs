@@ -144,6 +144,11 @@ namespace Tests.LegacyOther
             Click(box + "/dialogueYesNoButtons/NoButton");
             EngineLoop.RunFor(5f);
             Assert.Equal("Come back when you want a new mission.", characters.dialogueTextLabel.text);
+            Assert.Equal("Mission Maker", characters.dialogueUsernameText.text);
+            // A press on his last line closes the box, his name with it.
+            Click(box);
+            EngineLoop.RunFor(2f);
+            Assert.False(characters.dialogueBox.activeSelf || characters.dialogueUsernameText.isVisible);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
     }

@@ -161,12 +161,16 @@ namespace Tests.LegacySocial
             BootToLoginScreen();
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
+            // The class screen's student count and class name are not on the login screen.
+            Assert.False(LoginManager.Instance.numStudentsLabel.isVisible || LoginManager.Instance.classNameLabel.isVisible);
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
             Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput class7b");
             Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput class-pw");
             var grid = LoginManager.Instance.studentsGrid;
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance.massLoginScreen.activeSelf && grid.transform.childCount == 2, 600));
             Assert.False(HandleSocialEvents.Instance.isLoggedIn);
+            Assert.Equal("2", LoginManager.Instance.numStudentsLabel.text);
+            Assert.True(LoginManager.Instance.classNameLabel.isVisible);
 
             Player.Commands.Run("click " + root + "MassLoginScreen/StudentsScrollView/StudentsGrid/ada/Button");
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 2, 600));

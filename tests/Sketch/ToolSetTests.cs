@@ -178,7 +178,8 @@ namespace Tests.Sketch
             int boxVertices = box.AttachedMeshFilter.sharedMesh.vertexCount;
             SketchHarness.ToolButton(SketchStateType.Bevel);
             var panel = Panel<StereoView_BevelToolPanelUI>();
-            // The solid, then its top front edge.
+            // No edge count until a solid is chosen; the solid, then its top front edge.
+            Assert.False(SketchHarness.Field<TMPro.TextMeshProUGUI>(panel, "_edgeCountText").gameObject.activeInHierarchy);
             SketchHarness.Click(new Vector3(0, 2, 0));
             Assert.Same(box, ((global::Sketch.Core.FSM.SketchDrawingState_Bevel)DrawingManager.SketchStateHandler.CurrentState).SelectedShape);
             SketchHarness.Click(new Vector3(0, 2, -1));
