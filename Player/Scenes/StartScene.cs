@@ -116,6 +116,29 @@ namespace Player
                 comment.onSubmit.Add(new EventDelegate((MonoBehaviour)suggestions, "OnSubmit"));
             }
             TrySet(selected, "commentInput", comment);
+            // The owner's delete button, the print slot of a design in the print queue, the record-video button, and the titles of the
+            // challenge or competition a design was made for (each searches the gallery for its designs): UpdateInfo shows those that apply.
+            foreach (var (field, method) in new[] { ("deleteButton", "DeleteButtonPressed"), ("printSlotButton", "IsInPrintQueueButtonPressed") })
+                TrySet(selected, field, Button(field, screen, selected, method, false));
+            Button("RecordVideoButton", screen, selected, "RecordVideoButtonPressed");
+            foreach (var (info, title, method) in new[] { ("challengeInfo", "challengeTitle", "ChallengeTitlePressed"), ("competitionInfo", "competitionTitle", "CompetitionTitlePressed") })
+            {
+                var panel = MakeUI(info, screen, false);
+                TrySet(selected, info, panel);
+                TrySet(selected, title, Button(title, panel.transform, selected, method).AddComponent<UILabel>());
+            }
+            // The price (a token) on another maker's design opens the buy panel, whose yes buys it (the tokens go, the copy is the user's,
+            // its picture flies to the my-designs tab); where the user can't buy it, a cross stands in for the yes.
+            TrySet(selected, "costButton", Button("costButton", screen, selected, "TokenPressed", false));
+            var buy = MakeUI("buyDesignPanel", screen, false);
+            TrySet(selected, "buyDesignPanel", buy);
+            foreach (var label in new[] { "buyDesignLabel", "buyDesignCostLabel" }) TrySet(selected, label, MakeUI(label, buy.transform).AddComponent<UILabel>());
+            TrySet(selected, "buyDesignYesButton", Button("buyDesignYesButton", buy.transform, selected, "PurchaseDesignFromGallery"));
+            TrySet(selected, "buyDesignCloseButton", Button("buyDesignCloseButton", buy.transform, null, null));
+            TrySet(selected, "buyDesignCross", MakeUI("buyDesignCross", buy.transform, false));
+            var highlight = MakeUI("myDesignsHighlight", screen, false);
+            highlight.AddComponent<Animator>();
+            TrySet(selected, "myDesignsHighlight", highlight);
         }
 
         static readonly Vector3 GalleryAt = new Vector3(0f, -100000f, 0f);
@@ -174,7 +197,8 @@ namespace Player
                 cell.layer = LayerMask.NameToLayer("UI");
                 cell.AddComponent<BoxCollider>().size = new Vector3(wrapContent.itemSize, wrapContent.itemSize, 1f);
                 cell.AddComponent<UIDragScrollView>();
-                Add(cell, "CyneRa.Legacy.BrowserItemClick");
+                // Its ribbon, whose sprite names a competition entry's place.
+                TrySet(Add(cell, "CyneRa.Legacy.BrowserItemClick"), "winnerRibbonObject", MakeUI("winnerRibbonObject", cell.transform, false).AddComponent<UISprite>().gameObject);
             }
 
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
@@ -222,10 +246,11 @@ namespace Player
                 SceneReferences.Fill(tabBrowser, 1);
                 tabBrowser.gameObject.SetActive(true);
             }
-            // The search field: Return searches the gallery for its words.
+            // The search field: Return, or its search button, searches the gallery for its words.
             var search = Add(Make("GallerySearch", gallery.transform), "CyneRa.Legacy.GallerySearch");
             if (search != null)
             {
+                Button("SearchButton", search.transform, search, "SearchButtonPressed");
                 var input = MakeInput("SearchInput", search.transform, null, null, null);
                 input.onSubmit.Add(new EventDelegate((MonoBehaviour)search, "OnInputSubmit"));
                 TrySet(search, "searchInput", input);

@@ -200,6 +200,19 @@ namespace AppServer
                     }
                 case "SaveDesign":
                     return SaveDesign(r, user);
+                case "PurchaseDesign":
+                    {
+                        // The design's price comes off the buyer's tokens; the buyer gets a copy of it under the new uid (not
+                        // with ignoreCopy: the app saves its own copy there).
+                        var design = Store.Design(r["originalUID"]);
+                        if (user == null || design == null) return Error("Design not found");
+                        if (design.cost > user.tokens) return Error("Not enough tokens");
+                        user.tokens -= Math.Max(0, design.cost);
+                        if (r["ignoreCopy"] != "1")
+                            Store.designs.Add(new Design { uid = r["newUid"], title = design.title, description = design.description, owner = user.id, parent = design.uid, type = design.type,
+                                                           data = design.data, otherData = design.otherData, cameraData = design.cameraData, shared = false, created = Store.Now(), modified = Store.Now() });
+                        return new JsonObject { ["result"] = 1, ["newUID"] = r["newUid"], ["originalUID"] = design.uid };
+                    }
                 case "GetDesignToGenerateNonAzure":
                     {
                         // The generator's queue of a product type: the designs with no such product since their last save, the
@@ -753,7 +766,7 @@ namespace AppServer
                 ["DesignUID"] = d.uid, ["DisplayName"] = d.title, ["OwnerUID"] = d.owner.ToString(), ["OwnerName"] = owner?.name ?? "", ["OwnerPictureUrl"] = "",
                 ["Type"] = d.type.ToString(), ["CreationDate"] = d.created, ["ModificationDate"] = d.modified, ["ParentUID"] = d.parent, ["PictureUrl"] = d.picture, ["ThumbnailUrl"] = d.thumbnail != "" ? d.thumbnail : Thumbnail(d),
                 ["Likes"] = Store.Likes(d).ToString(), ["ViewCount"] = d.views.ToString(), ["Comments"] = Store.comments.Count(c => c.design == d.uid).ToString(),
-                ["Description"] = d.description, ["language_code"] = "en", ["cost"] = "0", ["bg_color"] = d.bgColor, ["IsShared"] = d.shared ? "t" : "f",
+                ["Description"] = d.description, ["language_code"] = "en", ["cost"] = d.cost.ToString(), ["bg_color"] = d.bgColor, ["IsShared"] = d.shared ? "t" : "f",
                 ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",
                 ["IsFavorited"] = me != null && me.favorites.Contains(d.uid) ? "1" : "0",
             };
@@ -762,6 +775,12 @@ namespace AppServer
                 entry["challenge_id"] = d.challengeId.ToString();
                 entry["challenge_type"] = d.challengeType.ToString();
                 entry["challenge_title"] = d.challengeTitle;
+            }
+            var competition = Store.competitions.FirstOrDefault(c => c.entries.Any(e => e.design == d.uid));
+            if (competition != null)
+            {
+                entry["competition_id"] = competition.id.ToString();
+                entry["competition_title"] = competition.title;
             }
             return entry;
         }
@@ -773,7 +792,9 @@ namespace AppServer
             // "_challenge<id>": the designs made for that challenge (those a user's progress on it names).
             var challenge = words.FirstOrDefault(w => w.StartsWith("_challenge"));
             words = words.Where(w => w != challenge).ToArray();
+            // "_cid<id>": the designs entered in that competition.
             IEnumerable<Design> found = Store.designs.Where(d => d.shared || d.owner == user?.id).Where(d => words.All(w =>
+                w.StartsWith("_cid") ? Store.competitions.Any(c => w == "_cid" + c.id && c.entries.Any(e => e.design == d.uid)) :
                 (d.title + " " + d.description + " " + Store.Account(d.owner)?.name).Contains(w, StringComparison.OrdinalIgnoreCase)));
             if (challenge != null) found = found.Where(d => Store.userChallenges.Any(c => "_challenge" + c.challenge == challenge && c.design == d.uid));
             // Avatars (hero designs) are listed in the hero gallery only.
@@ -808,6 +829,7 @@ namespace AppServer
             design.otherData = r["OtherData"];
             design.shared = r["IsShared"] == "True";
             design.customisable = r["IsCustomisable"] == "True";
+            design.cost = r.Int("Cost");
             if (r.Form.ContainsKey("Data")) design.data = r["Data"];
             design.cameraData = r["CameraData"];
             design.modified = Store.Now();

@@ -61,6 +61,8 @@ namespace AppServer
         /// <summary>Where the design's picture and thumbnail are kept under the asset root, as the app sent them (SetDesignImageUrls; none: "").</summary>
         public string picture = "", thumbnail = "";
         public int owner, type = 1, views;
+        /// <summary>Its price in tokens, as its maker set it (free: 0, not for sale: -1).</summary>
+        public int cost;
         public bool shared = true, customisable = true, featured;
         /// <summary>The design's data as the app's serializer writes it, base64.</summary>
         public string data = "";

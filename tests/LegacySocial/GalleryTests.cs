@@ -169,5 +169,47 @@ namespace Tests.LegacySocial
                                                          .Select(c => c.designInfo.globalUID).OrderBy(u => u).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Shown().SequenceEqual(adas), 600), string.Join(",", Shown()));
         }
+    
+        [Fact]
+        public void TheTokenOnAnotherMakersDesignBuysItWithTheUsersTokens()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.OpenFromGallery("D-3");
+
+            // alan's Moon rocket costs 5 of ada's 12 tokens: the buy panel asks, and its yes buys it (a copy of it is hers).
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "costButton");
+            Assert.Equal("Buy this design for 5 tokens?", SelectedGalleryItem.Instance.buyDesignLabel.text);
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "buyDesignPanel/buyDesignYesButton");
+            LegacyScenes.WaitForCall(_server, "PurchaseDesign");
+            Assert.Equal(7, SocialManager.Instance.tokens);
+            Assert.Equal(7, _server.Store.users.Single(u => u.name == "ada").tokens);
+            Assert.Contains(_server.Store.designs, d => d.parent == "D-3" && d.owner == 501);
+        }
+
+        [Fact]
+        public void TheSelectedDesignsCompetitionTitleListsItsEntriesAndTheOwnersDeleteButtonDeletesIt()
+        {
+            LegacyScenes.LoginOnline();
+            var designs = DesignManager.Instance;
+            LegacyScenes.OpenFromGallery("D-3");
+
+            // The competition alan entered it in: the gallery's search for its entries lists it alone.
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "competitionInfo/competitionTitle");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r["Keywords"] == "_cid31"), 300));
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 1, 600));
+            Assert.Equal("D-3", designs.searchedDesigns[0].globalUID);
+
+            // The search button searches for the words typed.
+            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
+            LegacyScenes.Line("click StartRoot/Gallery/GallerySearch/SearchButton");
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));
+
+            // ada's own Red rocket: its delete button asks, and yes deletes it on the server.
+            LegacyScenes.OpenFromGallery("D-2");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "deleteButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupYesNo/buttonLeft");
+            LegacyScenes.WaitForCall(_server, "DeleteLevel");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Design("D-2") == null, 300));
+        }
     }
 }
