@@ -153,6 +153,28 @@ namespace Player
                 TrySet(popups, "popupGetStlPrefab", getStl.gameObject);
             }
 
+            // The edit-details popup of the user's own design: its title, description, price (typed, or a token more or less: below
+            // free is not for sale) and whether it is shared; its close button keeps the changes.
+            var details = Prefab(held, "EditDetailsPopup", "CyneRa.Legacy.EditDetailsUI");
+            if (details != null)
+            {
+                foreach (var field in new[] { "titleInput", "descriptionInput" })
+                {
+                    var input = MakeInput(field, details.transform, null, null, null);
+                    Add(input.gameObject, "CyneRa.Legacy.SL_NGUIInput");
+                    TrySet(details, field, input);
+                }
+                TrySet(details, "costInput", MakeInput("costInput", details.transform, details, null, "CostInputSubmit"));
+                TrySet(details, "notForSale", MakeUI("notForSale", details.transform, false));
+                foreach (var (name, method) in new[] { ("CostMinusButton", "DesignCostMinusPressed"), ("CostPlusButton", "DesignCostPlusPressed"), ("PublicButton", "PublicButtonPressed"),
+                                                       ("PrivateButton", "PrivateButtonPressed"), ("CloseButton", "Close") })
+                    Button(name, details.transform, details, method);
+                var privacy = MakeUI("privacyToggle", details.transform).AddComponent<UIToggle>();
+                privacy.onChange.Add(new EventDelegate((MonoBehaviour)details, "PrivacyToggled"));
+                TrySet(details, "privacyToggle", privacy);
+                TrySet(popups, "editDetailsPrefab", details.gameObject);
+            }
+
             var delete = Prefab(held, "PopupDeleteAccount", "CyneRa.Legacy.PopupDeleteAccount");
             if (delete != null && settings != null)
             {

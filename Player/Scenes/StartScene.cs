@@ -116,9 +116,9 @@ namespace Player
                 comment.onSubmit.Add(new EventDelegate((MonoBehaviour)suggestions, "OnSubmit"));
             }
             TrySet(selected, "commentInput", comment);
-            // The owner's delete button, the print slot of a design in the print queue, the record-video button, and the titles of the
+            // The owner's delete and edit-details buttons, the print slot of a design in the print queue, the record-video button, and the titles of the
             // challenge or competition a design was made for (each searches the gallery for its designs): UpdateInfo shows those that apply.
-            foreach (var (field, method) in new[] { ("deleteButton", "DeleteButtonPressed"), ("printSlotButton", "IsInPrintQueueButtonPressed") })
+            foreach (var (field, method) in new[] { ("deleteButton", "DeleteButtonPressed"), ("printSlotButton", "IsInPrintQueueButtonPressed"), ("editDetailsButton", "EditDesignDetails") })
                 TrySet(selected, field, Button(field, screen, selected, method, false));
             Button("RecordVideoButton", screen, selected, "RecordVideoButtonPressed");
             foreach (var (info, title, method) in new[] { ("challengeInfo", "challengeTitle", "ChallengeTitlePressed"), ("competitionInfo", "competitionTitle", "CompetitionTitlePressed") })

@@ -211,5 +211,26 @@ namespace Tests.LegacySocial
             LegacyScenes.WaitForCall(_server, "DeleteLevel");
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Design("D-2") == null, 300));
         }
-    }
+    
+        [Fact]
+        public void TheEditDetailsPopupKeepsTheOwnersTitlePriceAndPrivacy()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.OpenFromGallery("D-2");
+            const string details = LegacyScenes.Popups + "EditDetailsPopup/";
+
+            // ada's Red rocket: a new title, three tokens more and one less (an empty price goes back to the one saved), private.
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "editDetailsButton");
+            LegacyScenes.Line("type " + details + "titleInput Red rocket two");
+            foreach (var button in new[] { "CostPlusButton", "CostPlusButton", "CostPlusButton", "CostMinusButton" }) LegacyScenes.Line("click " + details + button);
+            Assert.Equal("2", Player.Commands.FindPath(details + "costInput").GetComponent<UIInput>().value);
+            LegacyScenes.Line("click " + details + "privacyToggle");
+            LegacyScenes.Line("click " + details + "CloseButton");
+
+            var save = LegacyScenes.WaitForCall(_server, "SaveDesign");
+            Assert.Equal(("Red rocket two", "2"), (save["DisplayName"], save["Cost"]));
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("ShareDesign").Any(r => r["IsShared"] == "False"), 300));
+            Assert.Equal("2", SelectedGalleryItem.Instance.ownerCostLabel.text);
+        }
+}
 }
