@@ -105,6 +105,82 @@ namespace Player
             Button("ShowMeMoreButton", gallery.transform, manager, "ShowMeMorePressed");
         }
 
+        /// <summary>
+        /// The mission browser (ChallengeBrowser), which the rocket's launch opens (ChallengeManager.OpenChallengeBrowser): on its
+        /// browser panel the missions' list (four cells, a click selects one), its own scope, sort and status choices and the
+        /// create button; the first visit's two-step intro with its next button; the selected mission's panel (its title,
+        /// description, counts, author and status) with its start and back buttons; and the create panel: its title and
+        /// description fields, its two module buttons (shaper, blocker), the empty-scene button, next and back.
+        /// </summary>
+        public static void BuildMissionBrowser(Component browser)
+        {
+            if (browser == null || !(Get(browser, "browserPanel") is GameObject list) || !(Get(browser, "selectedChallengePanel") is GameObject selected)
+                || !(Get(browser, "createChallengePanel") is GameObject create) || !(Get(browser, "newToUserChallengesPanel") is GameObject intro)) return;
+            var scroller = LoginScene.Scroller(list.transform, "Missions", Find("CyneRa.Legacy.InfiniteScrollChallenges"));
+            TrySet(scroller, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge").GetNestedType("ChallengeType"), "custom"));
+            for (int i = 0; i < 4; i++)
+            {
+                var cell = Add(MakeUI("Mission" + i, ((Component)Get(scroller, "wrapContent")).transform), "CyneRa.Legacy.ChallengeBrowseObject");
+                SceneReferences.Fill(cell, 0);
+                cell.gameObject.AddComponent<BoxCollider>();
+                cell.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)cell, "ClickedObject"));
+            }
+            TrySet(browser, "missionScroller", scroller);
+            // The list's choices, each a popup whose buttons are titled as the code selects them.
+            var popupButtonType = Find("CyneRa.Legacy.PopupButton");
+            foreach (var (field, titles) in new[] { ("scopeButtonPopup", new[] { "world", "school", "class", "mine", "teacher" }), ("sortButtonPopup", new[] { "hot", "new" }),
+                                                     ("statusButtonPopup", new[] { "all", "todo", "complete" }) })
+            {
+                var go = MakeUI(field, list.transform, false);
+                go.AddComponent<BoxCollider>();
+                var popup = Add(go, "CyneRa.Legacy.ButtonPopup");
+                var buttons = Array.CreateInstance(popupButtonType, titles.Length);
+                for (int i = 0; i < titles.Length; i++) buttons.SetValue(Set(Activator.CreateInstance(popupButtonType), "title", titles[i]), i);
+                TrySet(popup, "popupButtons", buttons);
+                SceneReferences.Fill(popup, 0);
+                go.SetActive(true);
+                TrySet(browser, field, popup);
+            }
+            var createButton = Button("CreateMissionButton", list.transform, browser, "CreateChallengeButtonPressed");
+            createButton.GetComponent<UIButton>().onClick[0].parameters[0].value = false;
+
+            var steps = new[] { MakeUI("Step0", intro.transform), MakeUI("Step1", intro.transform, false) };
+            TrySet(browser, "newToUserChallengeSteps", steps);
+            Button("NextButton", intro.transform, browser, "NextNewToUserChallengesButtonPressed");
+
+            foreach (var field in new[] { "selectedTitleLabel", "selectedDescriptionLabel", "selectedStatsRatingLabel", "selectedStatsSharesLabel", "selectedStatsCompletesLabel",
+                                          "selectedTimespanLabel", "selectedAuthorName", "label_By", "selectedStatusLabel", "selectedStatusIcon", "selectedLoading" })
+                (Get(browser, field) is GameObject go ? go.transform : ((Component)Get(browser, field)).transform).SetParent(selected.transform, false);
+            Button("StartButton", selected.transform, browser, "StartCustomChallengeButtonPressed");
+            Button("BackButton", selected.transform, browser, "BackFromSelectedChallengePressed");
+
+            foreach (var field in new[] { "challengeTitleInput", "challengeDescriptionInput" })
+            {
+                var input = (UIInput)Get(browser, field);
+                input.transform.SetParent(create.transform, false);
+                input.onChange.Add(new EventDelegate((MonoBehaviour)browser, "InputChanged"));
+            }
+            var modules = MakeUI("ModuleButtons", create.transform);
+            var moduleButtons = new System.Collections.Generic.List<Component>();
+            foreach (var name in new[] { "ShaperButton", "BlockerButton" })
+            {
+                var button = (UIButton)Button(name, modules.transform, browser, "PressedModuleButton", true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>();
+                TrySet(button, "keepOneSelected", true);
+                TrySet(button, "selectableButtonRoot", modules.transform);
+                moduleButtons.Add(button);
+            }
+            TrySet(browser, "challengeModuleButtons", moduleButtons);
+            Button("EmptySceneButton", create.transform, browser, "PressedEmptyScene");
+            foreach (var field in new[] { "emptySceneTypeObjects", "customSceneTypeObjects" })
+                foreach (var look in (GameObject[])Get(browser, field)) look.transform.SetParent(create.transform, false);
+            var next = (GameObject)Get(browser, "clickableNextButton");
+            next.transform.SetParent(create.transform, false);
+            next.AddComponent<BoxCollider>();
+            next.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)browser, "CreateChallenge"));
+            ((GameObject)Get(browser, "unclickableNextButton")).transform.SetParent(create.transform, false);
+            Button("BackButton", create.transform, browser, "BackFromAddChallenge");
+        }
+
         /// <summary>The competition zone's terms label, a link when the terms hold one (its collider takes the press).</summary>
         public static void BuildCompetitionZone(Component references)
         {

@@ -323,7 +323,7 @@ namespace Player
                 Button("MakeYourOwnButton", templates.transform, gameBrowser, "SelectTemplate");
                 TrySet(gameBrowser, "templatePanel", templates);
             }
-            Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
+            var missionBrowser = Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
             // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene). (Named as
             // the design loader knows it: a challenge's design comes back to it to be edited.)
             var challenges = Add(Make("challenge_manager", root.transform), "CyneRa.Legacy.ChallengeManager");
@@ -468,6 +468,7 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" } : new string[0]);
             EditorChallengePath.BuildPathList(challenges);
             EditorChallengePath.BuildPathPage(challenges);
+            EditorChallengePath.BuildMissionBrowser(missionBrowser);
             HomeHub.BuildTrainingLab(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);

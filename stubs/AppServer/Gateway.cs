@@ -630,7 +630,7 @@ namespace AppServer
                 ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = u.curriculum.ToString(), ["hasCreatedDesign"] = u.createdFirstDesign || Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
                 ["finished_onboarding_tasks"] = u.finishedOnboarding ? "t" : "f", ["user_promised"] = u.promised ? 1 : 0, ["waiting_missions"] = u.waitingMissions, ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
                 ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
-                ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = u.stlDownloads.ToString(), ["hasSeenUserChallenges"] = 1,
+                ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = u.stlDownloads.ToString(),
                 ["tutorialProgress"] = new JsonObject { ["total"] = "10", ["done"] = "0" }, ["latestVersion"] = "", ["tokens"] = u.tokens.ToString(),
                 // Level n holds the points from (n - 1) * 200 up to n * 200; points_required is the points the level spans.
                 ["level_info"] = new JsonObject
@@ -641,6 +641,8 @@ namespace AppServer
                 ["has_seen_level_up"] = u.seenLevelUp ? "t" : "f", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
                 ["onboarding_step"] = u.onboardingStep?.ToString(), ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",
             };
+            // The mission browser's intro is seen once (its completion).
+            if (u.completions.ContainsKey("seen_custom_challenges")) reply["hasSeenUserChallenges"] = 1;
             if (u.onboardingStep != null)
                 reply["Onboarding"] = new JsonObject { ["Active"] = "t", ["CharacterId"] = Store.onboardingCharacter.ToString(), ["PracticeChallengeId"] = Store.practiceChallenge.ToString() };
             var news = Store.news.Where(n => !u.closedNews.Contains(n.id)).ToList();

@@ -143,6 +143,54 @@ namespace Tests.LegacyOther
             }
         }
         /// <summary>
+        /// The mission browser the rocket's launch opens: its intro's next button, the missions the server lists (the most run
+        /// first), one selected and back, the create panel's module buttons, and a mission started in the editor.
+        /// </summary>
+        [Fact]
+        public void TheMissionBrowserListsTheMissionsAndStartsOne()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                EngineLoop.RunFor(5f);
+                Tests.LegacyEditor.EditorScenes.Errors.Clear();
+                IsoWorld.Instance.GoToUserChallenges();
+                var browser = ChallengeBrowser.Instance;
+                const string root = "StartRoot/ChallengeBrowser/";
+                Assert.True(browser.newToUserChallengesPanel.activeSelf, Tests.LegacyEditor.EditorScenes.Report());
+                LegacyScenes.Line("click " + root + "newToUserChallengesPanel/NextButton");
+                Assert.True(browser.newToUserChallengeSteps[1].activeSelf);
+                LegacyScenes.Line("click " + root + "newToUserChallengesPanel/NextButton");
+                Assert.False(browser.newToUserChallengesPanel.activeSelf);
+                System.Func<string[]> titles = () => browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().Select(c => c.titleLabel.text).Where(t => t != "").ToArray();
+                Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(new[] { "Bridge", "Lunar lander" }), 300), string.Join(",", titles()));
+
+                LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission0");
+                Assert.Equal("Bridge", browser.selectedTitleLabel.text);
+                Assert.Equal("alan", browser.selectedAuthorName.text);
+                LegacyScenes.Line("click " + root + "selectedChallengePanel/BackButton");
+                Assert.True(browser.browserPanel.activeSelf && !browser.selectedChallengePanel.activeSelf);
+
+                // The create panel: a module chosen, the next button waits for a title, a description and a scene.
+                LegacyScenes.Line("click " + root + "browserPanel/CreateMissionButton");
+                LegacyScenes.Line("click " + root + "createChallengePanel/ModuleButtons/BlockerButton");
+                Assert.Equal(EnuDesignType.Voxel, browser.GetCurrentModule());
+                Assert.False(browser.clickableNextButton.activeSelf);
+                LegacyScenes.Line("click " + root + "createChallengePanel/BackButton");
+
+                LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission1");
+                LegacyScenes.Line("click " + root + "selectedChallengePanel/StartButton");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 900));
+                Assert.Equal("Lunar lander", ChallengeManager.Instance.activeChallenge.title);
+                Assert.True(string.IsNullOrEmpty(Tests.LegacyEditor.EditorScenes.Report()), Tests.LegacyEditor.EditorScenes.Report());
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+        /// <summary>
         /// In the UAE regions a teacher with the install's PIN assesses, on the pupil's device, a path challenge waiting for it:
         /// the editor's mark button on the pupil's design asks for the PIN (a wrong one locks it for a moment), and the
         /// assessment passes the challenge, kept on the server with the teacher's result and feedback.
