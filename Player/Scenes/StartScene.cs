@@ -36,6 +36,30 @@ namespace Player
             Resources.Register("Prefabs/PopupShaperImport", popup);
         }
 
+        /// <summary>
+        /// The challenge path's popups the popup manager loads from Resources by path, the objects it finds by name in each: a path
+        /// assessment's submit ("Prefabs/PopupChallengePathSubmit": its title and message, finish, back and OK, its overlay) and a path
+        /// that needs a newer app ("Prefabs/NeedUpdateForCourse": its message, back, the store link, its overlay). The manager wires
+        /// their buttons.
+        /// </summary>
+        static void PathPopups(Transform root)
+        {
+            var holder = MakeUI("PathPopupPrefabs", root, false);
+            foreach (var (name, labels, buttons, overlay) in new[] { ("PopupChallengePathSubmit", new[] { "Label (Title)", "Label (Message)" }, new[] { "Button (Finish)", "Button (Back)", "Button (Ok)" }, "overlay"),
+                                                                     ("NeedUpdateForCourse", new[] { "Label (Message)", "Label (Link)" }, new[] { "Button (Back)" }, "Background (Overlay)") })
+            {
+                var popup = MakeUI(name, holder.transform);
+                foreach (var label in labels) MakeUI(label, popup.transform).AddComponent<UILabel>();
+                foreach (var button in buttons) Button(button, popup.transform, null, null);
+                MakeUI(overlay, popup.transform).AddComponent<UIWidget>();
+                Resources.Register("Prefabs/" + name, popup);
+            }
+            // The link is a label the user presses.
+            var link = holder.transform.Find("NeedUpdateForCourse/Label (Link)").gameObject;
+            link.AddComponent<BoxCollider>();
+            link.AddComponent<UIButton>();
+        }
+
         /// <summary>The design tab's panel: the Shaper and Voxel buttons start a new design, the advanced-module button opens that module.</summary>
         static GameObject FreeDesignPanel(Transform parent)
         {
@@ -369,6 +393,7 @@ namespace Player
             var shapePanel = Add(MakeUI("ShapePanel", root.transform), "CyneRa.Legacy.ShapePanelManager");
             if (shapePanel != null) MakeUI("ButtonClear", shapePanel.transform);
             if (shapePanel != null) ImportButton(shapePanel, root.transform);
+            PathPopups(root.transform);
             TrySet(references, "shapePanelManager", shapePanel);
             var voxelPanel = Add(MakeUI("VoxelPanel", root.transform), "CyneRa.Legacy.VoxelPanelManager");
             foreach (var sprite in new[] { "noResultSprite1", "noResultSprite2", "noResultSprite3" })

@@ -118,6 +118,9 @@ namespace AppServer
                         // The path's challenges in order, each with the user's progress on it (no row: nulls).
                         var path = Store.challengePaths.FirstOrDefault(p => p.id == r.Int("selectedCourseId"));
                         if (path == null) return Error("Course not found");
+                        // A path made for a newer app than the one asking: its minimum version and title in place of its challenges.
+                        if (path.minVersion != "" && Version.TryParse(r["version"].TrimStart('v'), out var asking) && asking < Version.Parse(path.minVersion))
+                            return new JsonObject { ["result"] = 1, ["minVersion"] = path.minVersion, ["title"] = path.title };
                         var rows = path.challenges.Select(c =>
                         {
                             var progress = user != null ? Progress(user, c.id) : null;

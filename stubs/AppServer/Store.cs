@@ -133,8 +133,9 @@ namespace AppServer
     /// <summary>A character's dialogue as the server holds it (its file name, "MissionMaker_600": the character's dialogue and user id), in one language, and when it last changed.</summary>
     public class CharacterDialogue { public string name, language = "en", text = "", updated = "2024-01-01 00:00:00.000"; }
 
-    /// <summary>A challenge path (a course): its challenges in order; a user of a lower member level sees it locked.</summary>
-    public class ChallengePath { public int id, memberLevel; public string title, description = "", image = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
+    /// <summary>A challenge path (a course): its challenges in order; a user of a lower member level sees it locked; the app version it
+    /// needs (any: "").</summary>
+    public class ChallengePath { public int id, memberLevel; public string title, description = "", image = "", minVersion = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
 
     /// <summary>A challenge of a path; its video (a path under the storage root, or none), which its card's watch-video button plays.</summary>
     public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = "", video = ""; }

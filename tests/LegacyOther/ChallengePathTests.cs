@@ -58,10 +58,10 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var scroller = ChallengeManager.Instance.challengePathScroller;
                 Assert.True(EngineLoop.RunUntil(() => scroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
-                // The path for a higher member level comes after it, locked: its lock tells ada so and offers a free trial.
-                var mars = scroller.wrapContent.transform.GetChild(1).GetComponent<ChallengePathCard>();
+                // The path for a higher member level comes after the open ones, locked: its lock tells ada so and offers a free trial.
+                var mars = scroller.wrapContent.transform.GetChild(3).GetComponent<ChallengePathCard>();
                 Assert.Equal("Mars makers", mars.titleLabel.text);
-                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard1/LockedPanel");
+                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard3/LockedPanel");
                 var popup = ReferenceManagerSplash.Instance.popupHighRoot.GetComponentsInChildren<SimplePopup>().Single();
                 Assert.Equal("Would you like to start a free trial of this course?", popup.messageLabel.text);
                 LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
@@ -309,6 +309,73 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click PopupCanvas/CompetitionReminderPopup/tickButton");
                 EngineLoop.RunFor(1f);
                 Assert.Equal("CompetitionThankYouPopup", Doozy.Engine.UI.UIPopup.LastShownPopup.PopupName);
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+
+        /// <summary>Ada, online, through the curriculum door: the path card the page lists at that place pressed.</summary>
+        static void OpenPath(int card)
+        {
+            LegacyScenes.LoginOnline();
+            EngineLoop.RunFor(5f);
+            foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+            Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.transform.GetChild(card).GetComponent<ChallengePathCard>().titleLabel.text != "", 900));
+            LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard" + card);
+        }
+
+        static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
+
+        /// <summary>
+        /// A path's assessment opens its submit popup (a prefab from Resources): back leaves it unsent; finish sends it to the teacher
+        /// (waiting, on the server); pressed again, the popup says it waits for the teacher, with OK alone.
+        /// </summary>
+        [Fact]
+        public void APathAssessmentIsSubmittedToTheTeacher()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                OpenPath(1);
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 2, 600));
+                const string Popup = "ReferenceManagerSplash/popupHighRoot/PopupChallengePathSubmit/";
+                const string Start = "click StartRoot/challenge_manager/path/Challenge0/startButton";
+                foreach (var line in new[] { Start, "click " + Popup + "Button (Back)", Start })
+                    LegacyScenes.Line(line);
+                Assert.Equal(("Submit your design", "Send your moon base to your teacher to look at"), (Text(Popup + "Label (Title)"), Text(Popup + "Label (Message)")));
+                Assert.Null(GameObject.Find(Popup + "Button (Ok)"));
+                LegacyScenes.Line("click " + Popup + "Button (Finish)");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.userChallenges.Any(c => c.user == 501 && c.challenge == 621 && c.status == "waiting"), 600));
+
+                foreach (var line in new[] { "click ReferenceManagerSplash/popupHighRoot/PopupInfo/buttonCenter", Start })
+                    LegacyScenes.Line(line);
+                Assert.Equal("Your design is waiting for your teacher to check it.", Text(Popup + "Label (Message)"));
+                Assert.Null(GameObject.Find(Popup + "Button (Finish)"));
+                LegacyScenes.Line("click " + Popup + "Button (Ok)");
+                Assert.Null(GameObject.Find(Popup.TrimEnd('/')));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+
+        /// <summary>A path made for a newer app opens the popup that asks for an update (a prefab from Resources), whose back button
+        /// closes it.</summary>
+        [Fact]
+        public void APathForANewerAppAsksForAnUpdate()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                OpenPath(2);
+                const string Popup = "ReferenceManagerSplash/popupHighRoot/NeedUpdateForCourse";
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Popup) != null, 600));
+                Assert.Equal("Please update the app to open Jupiter makers.", Text(Popup + "/Label (Message)"));
+                LegacyScenes.Line("click " + Popup + "/Button (Back)");
+                Assert.Null(GameObject.Find(Popup));
             }
             finally
             {
