@@ -189,6 +189,46 @@ namespace Player
             TrySet(state, "descriptionText", MakeUI("Description", state.transform).AddComponent<TMPro.TextMeshProUGUI>());
             TrySet(state, "titleBar", MakeUI("TitleBar", state.transform).AddComponent<UnityEngine.UI.Image>());
             TrySet(playPanel, "statePrefab", state.gameObject);
+            // The colours the add-action and choice lists cycle through (all but the last, as the panel counts them).
+            var schemeType = playPanel.GetType().GetNestedType("ActionColourScheme");
+            var schemes = Array.CreateInstance(schemeType, 3);
+            for (int i = 0; i < 3; i++)
+                schemes.SetValue(Set(Set(Set(Activator.CreateInstance(schemeType), "bgColour", Color.HSVToRGB(i / 3f, 0.5f, 1f)), "linesColour", Color.white), "textColour", Color.black), i);
+            TrySet(playPanel, "actionColourSchemes", schemes);
+            // A selected state's two groups of actions (run as it starts, checked to leave it): each one's add button opens the
+            // list of actions of its kind, whose rows (an action's title on its coloured button) add the one pressed.
+            var action = Add(MakeUI("PlayAction", MakeUI("ActionPrefab", held, false).transform), "CyneRa.Legacy.OldPlanet.PlayActionDisplay");
+            TrySet(action, "titleText", MakeUI("Title", action.transform).AddComponent<TMPro.TextMeshProUGUI>());
+            TrySet(action, "backgroundImage", action.gameObject.AddComponent<UnityEngine.UI.Image>());
+            TrySet(action, "linesImage", MakeUI("Lines", action.transform).AddComponent<UnityEngine.UI.Image>());
+            var actionButton = action.gameObject.AddComponent<UnityEngine.UI.Button>();
+            actionButton.onClick.AddPersistentListener(action, "ActionClicked");
+            TrySet(action, "actionButton", actionButton);
+            foreach (var side in new[] { "dropdownL", "dropdownR" }) TrySet(action, side, MakeUI(side, action.transform, false).AddComponent<TMPro.TMP_Dropdown>());
+            TrySet(playPanel, "actionPrefab", action.gameObject);
+            var selectedPanel = MakeUI("SelectedStatePanel", playPanel.transform);
+            TrySet(playPanel, "selectedPanelRectTransform", selectedPanel.GetComponent<RectTransform>());
+            var script = Find("CyneRa.Legacy.MiniGameKit.Script");
+            foreach (var (field, eventType) in new[] { ("onStateStartActionGroup", "OnStateStart"), ("checkStateTransitionActionGroup", "CheckStateTransition") })
+            {
+                var group = Add(MakeUI(field, selectedPanel.transform), "CyneRa.Legacy.OldPlanet.PlayActionGroup");
+                TrySet(group, "playPanel", playPanel);
+                TrySet(group, "eventType", script.GetField(eventType).GetValue(null));
+                TrySet(group, "actionParent", MakeUI("Actions", group.transform).AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
+                TrySet(group, "groupBackgroundImage", group.gameObject.AddComponent<UnityEngine.UI.Image>());
+                TrySet(group, "titleText", MakeUI("Title", group.transform).AddComponent<TMPro.TextMeshProUGUI>());
+                MakeUI("AddButton", group.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(group, "AddNewAction");
+                TrySet(playPanel, field, group);
+            }
+            // A character's set-animation button lists the animations (a choice each, which sets it) in the choice panel.
+            var characterRoot = MakeUI("CharacterItemRoot", playPanel.transform, false);
+            TrySet(playPanel, "characterItemRoot", characterRoot);
+            MakeUI("SetAnimationButton", characterRoot.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(playPanel, "AddAnimationClicked");
+            var choice = MakeUI("Choice", MakeUI("ChoicePrefab", held, false).transform);
+            choice.AddComponent<UnityEngine.UI.Image>();
+            choice.AddComponent<UnityEngine.UI.Button>();
+            MakeUI("Label", choice.transform).AddComponent<TMPro.TextMeshProUGUI>();
+            TrySet(playPanel, "choiceItemPrefab", choice);
             SceneReferences.Fill(playPanel, 1);
             TrySet(manager, "playPanel", playPanel);
             // The selected item's buttons: back to the planet.
@@ -277,6 +317,10 @@ namespace Player
             // walking the planet as the hero does, on its own.
             var character = Make("Character", Make("CharacterPrefab", held, false).transform);
             var walk = Walker(character);
+            // A placed item, which a click in the play kit selects (its panel, with its states and actions).
+            character.tag = "PlanetItem";
+            character.layer = GroundLayer;
+            character.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
             var meCharacter = Add(character, "CyneRa.Legacy.MECharacter");
             var buttonCanvas = Make("ButtonCanvas", character.transform).AddComponent<Canvas>();
             TrySet(meCharacter, "buttonCanvas", buttonCanvas);

@@ -197,6 +197,25 @@ namespace Tests.LegacyOther
                 var saved = new CyneRa.Legacy.DesignInfo();
                 Assert.True(saved.Deserialize(CyneRa.Legacy.ShapeManager.Instance.GetDesign().Serialize()));
                 Assert.Equal(new[] { ItemType.MissionControl, ItemType.DesignDisplay, ItemType.Character, ItemType.DesignDisplay }, saved.gameData.items.Select(item => item.itemType));
+
+
+                // A click on the character selects it: its panel lists its state, whose start actions' add button lists the
+                // character's actions; the one pressed is added to the state. Its set-animation button lists the animations.
+                var character = manager.planetMaker.placedItems.Single(item => item.itemData.itemType == ItemType.Character);
+                var at = manager.cam.WorldToScreenPoint(character.itemObject.transform.position + character.itemObject.transform.up);
+                foreach (var line in new[] { $"mouse {at.x:0} {at.y:0}", "down", "up" }) Tests.LegacySocial.LegacyScenes.Line(line);
+                EngineLoop.Frames(30);
+                Assert.Equal(PlanetManager.PlanetState.SelectedItem, manager.planetState);
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/States/StateButton(Clone)");
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/SelectedStatePanel/onStateStartActionGroup/AddButton");
+                var actions = manager.playPanel.addActionParent.GetComponentsInChildren<PlayActionDisplay>();
+                Assert.Contains(actions, a => a.commandType == CyneRa.Legacy.MiniGameKit.Script.CommandPlayAnimation);
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/addActionParent/" + actions.First(a => a.commandType == CyneRa.Legacy.MiniGameKit.Script.CommandPlayAnimation).name);
+                EngineLoop.Frames(5);
+                Assert.Equal("Play Animation", manager.playPanel.onStateStartActionGroup.actionParent.GetComponentInChildren<PlayActionDisplay>().titleText.text);
+                Assert.Contains(character.itemData.itemStates[0].itemAtoms, atom => atom.str == CyneRa.Legacy.MiniGameKit.Script.CommandPlayAnimation.name);
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/CharacterItemRoot/SetAnimationButton");
+                Assert.Equal(CyneRa.Legacy.PlanetMaker.characterAnimations, manager.playPanel.choiceLayoutParent.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
             }
             finally
             {
