@@ -2124,8 +2124,9 @@ namespace CyneRa.Legacy
             }
 
             // Cards must be populated before any centring, because the centring helpers look cards
-            // up in path.pathCards.
-            path.PopulateChallengeCards(challenges, true);
+            // up in path.pathCards. The cards are the page asked for (none: the open page), with
+            // the onboarding's practice challenge first while the curriculum is being introduced.
+            path.PopulateChallengeCards(GetChallengesFromPage(page == -1 ? openPage : page), true);
 
             if(centerId != -1)
             {

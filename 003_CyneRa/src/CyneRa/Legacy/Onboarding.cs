@@ -301,8 +301,8 @@ namespace CyneRa.Legacy
                 TODOList.Instance.ui.ShowNewTask(TODOList.Instance.onboardingTasks[0]);
             }
             // The intro's own completion callback runs while phase still holds the finished
-            // intro's value.
-            if (_currentLocationIntro.OnComplete != null) {
+            // intro's value (a "Ready" step completed in a session that ran no intro has none).
+            if (_currentLocationIntro != null && _currentLocationIntro.OnComplete != null) {
                 _currentLocationIntro.OnComplete.Execute();
             }
             // Phase order is load-bearing: advancing by +1 relies on each intro being followed by
