@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using CyneRa.Legacy;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Tests.LegacySocial;
 
@@ -33,6 +34,7 @@ namespace Tests.LegacyOther
                 var world = IsoWorld.Instance;
                 Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
                 var hero = world.hero.transform;
+                Assert.False(Onboarding.Instance.onboardingActive);
 
                 // A click on the ground: the marker shows where, and the hero walks there.
                 var target = new Vector3(40f, 0.5f, -30f);
@@ -96,6 +98,93 @@ namespace Tests.LegacyOther
                 Assert.Equal(ChallengeManager.ChallengeLocation.navigationMap, lab.currentLocation);
                 Assert.True(world.isoWorldRoot.activeInHierarchy);
                 Assert.True(world.missionMakerCharacter.transform.IsChildOf(world.isoWorldRoot.transform));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+                LegacyScenes.Cleanup();
+            }
+        }
+
+        /// <summary>
+        /// J82: an account made at the login screen is guided in on the hub: the hero and BrickBot walk in, the camera moves to
+        /// them, he speaks, and pressing through ends the intro (the top bar back, the first task shown, the server keeps step 1),
+        /// the buildings locked; another start resumes at that step with no intro, and once the server holds the account at
+        /// ReadyForCurriculumIntro (level 3) the curriculum intro plays and the curriculum page shows the practice challenge first.
+        /// </summary>
+        [Fact]
+        public void ANewAccountIsGuidedOnTheHubAndResumesAtItsStep()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                EngineLoop.Reset();
+                Player.Scenes.Register();
+                SceneManager.LoadScene(Player.Scenes.Persistent);
+                Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet && ReferenceManagerStart.Instance != null, 3000));
+                var login = LoginManager.Instance;
+                const string ui = LegacyScenes.LoginUI, checkpoint = "StartRoot/challenge_manager/Checkpoint/", dialogue = "click StartRoot/IsoWorld/MECharacterManager/dialogueBox";
+                LegacyScenes.Line("click " + ui + "LoginOptionsPanel/CreateNewButton");
+                LegacyScenes.Line("click " + ui + "LetsCreatePanel/NextButton");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+                LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+                Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
+                LegacyScenes.Line("type " + ui + "UsernamePanel/NameInput grace");
+                LegacyScenes.Line("click " + ui + "UsernamePanel/NextButton");
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.checkpointDoYouUse.activeInHierarchy, 600));
+                foreach (var line in new[] { "click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton", "type " + checkpoint + "PasswordPanel/PasswordInput grace-pw",
+                                             "type " + checkpoint + "PasswordPanel/PasswordInput2 grace-pw", "click " + checkpoint + "PasswordPanel/SubmitButton" })
+                    LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => login.welcomeUserNextButton[login.visibleIdx].gameObject.activeInHierarchy, 600));
+                LegacyScenes.Line("click " + ui + "WelcomeUserPanel/NextButton");
+
+                // The new user's intro: the hero out of sight, then walking in, BrickBot too, the camera on them, and he speaks.
+                var onboarding = Onboarding.Instance;
+                var hero = ReferenceManagerSplash.Instance.editorHero;
+                var guide = MECharacterManager.Instance.trainingLabCharacter;
+                var intro = onboarding.locationIntroductions.Single(i => i.phase == Onboarding.Phase.NewUserIntro);
+                Assert.True(EngineLoop.RunUntil(() => onboarding.onboardingActive && IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 600));
+                Assert.False(hero.gameObject.activeSelf);
+                Assert.Equal(464f, HomeMenu.Instance.topBar.transform.localPosition.y);
+                Assert.True(EngineLoop.RunUntil(() => MECharacterManager.Instance.dialogueTextLabel.text.StartsWith("Hello grace! I'm BrickBot"), 900));
+                Assert.True(Vector3.Distance(hero.transform.position, intro.playerEndTransform.position) < 1f, hero.transform.position.ToString());
+                Assert.True(Vector3.Distance(guide.transform.position, intro.characterEndTrans.position) < 1f, guide.transform.position.ToString());
+                Assert.Equal(intro.cameraZoomTrans.position, IsoWorld.Instance.cameraTarget.transform.position);
+
+                // Pressed through: the top bar back, the first training task shown, step 1 kept; the five buildings locked.
+                for (int i = 0; i < 20 && guide.IsEngaged; i++) { LegacyScenes.Line(dialogue); EngineLoop.RunFor(0.3f); }
+                Assert.Equal(Onboarding.Phase.WaitingForLevel3, onboarding.phase);
+                Assert.Equal("1", LegacyScenes.WaitForCall(server, "SetOnboardingStep").Form["step"]);
+                Assert.Equal(1, server.Store.Account("grace").onboardingStep);
+                Assert.True(EngineLoop.RunUntil(() => HomeMenu.Instance.topBar.transform.localPosition.y != 464f, 300));
+                Assert.Equal("Follow a maker", TODOList.Instance.ui.currentNewTaskPopup.GetComponentInChildren<TODOTaskDisplay>().label.text);
+                Assert.All(new[] { DoorType.daily, DoorType.curriculum, DoorType.stadium, DoorType.userChallenges, DoorType.game }, door => Assert.False(onboarding.IsBuildingEnabled(door)));
+
+                // Another start at step 1: the hero on the hub, no intro.
+                LegacyScenes.LoginOnline("grace", "grace-pw");
+                Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 600));
+                EngineLoop.RunFor(3f);
+                Assert.Equal(Onboarding.Phase.WaitingForLevel3, Onboarding.Instance.phase);
+                Assert.True(ReferenceManagerSplash.Instance.editorHero.gameObject.activeSelf);
+                Assert.False(MECharacterManager.Instance.dialogueBox.activeSelf);
+
+                // Held at ReadyForCurriculumIntro at level 3: the curriculum intro, then the curriculum's path with the practice challenge first.
+                var grace = server.Store.Account("grace");
+                (grace.onboardingStep, grace.level, grace.points) = (2, 3, 400);
+                LegacyScenes.LoginOnline("grace", "grace-pw");
+                Assert.True(EngineLoop.RunUntil(() => MECharacterManager.Instance.dialogueTextLabel.text.StartsWith("Level 3, grace!"), 900));
+                guide = MECharacterManager.Instance.trainingLabCharacter;
+                for (int i = 0; i < 20 && guide.IsEngaged; i++) { LegacyScenes.Line(dialogue); EngineLoop.RunFor(0.3f); }
+                Assert.Equal(Onboarding.Phase.WaitingForCurriculum, Onboarding.Instance.phase);
+                Assert.Equal(4, grace.onboardingStep);
+                EngineLoop.RunFor(1f);
+                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation == ChallengeManager.ChallengeLocation.chooseYourPath, 900));
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
+                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
+                var cards = ChallengeManager.Instance.path.pathCards;
+                Assert.True(EngineLoop.RunUntil(() => cards.Count > 0 && cards[0].challenge.title == "Practice", 600));
+                Assert.Equal(new[] { "Practice", "Cup", "Chair", "Rocket", "Moon base" }, cards.Select(c => c.challenge.title));
             }
             finally
             {
