@@ -31,7 +31,10 @@ namespace Player
             var cubeType = Find("CyneRa.Legacy.CameraCubeController");
             if (cubeType != null && Object.FindObjectOfType(cubeType) == null)
             {
-                SceneReferences.Fill(Make("CameraCubeController", root).AddComponent(cubeType), 0);
+                var cube = Make("CameraCubeController", root).AddComponent(cubeType);
+                SceneReferences.Fill(cube, 0);
+                // (The splash references' camera cube is this one: the hero editor sets its offset.)
+                if (Find("CyneRa.Legacy.ReferenceManagerSplash")?.GetField("Instance")?.GetValue(null) is Component splash) TrySet(splash, "cameraCubeController", cube.gameObject);
             }
 
             // The home scene's AR panel: its buttons change look with the AR state.

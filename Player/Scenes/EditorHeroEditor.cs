@@ -96,8 +96,9 @@ namespace Player
             price.label = MakeUI("Label", price.transform).AddComponent<UILabel>();
             price.value = "0";
             TrySet(hero, "meshPriceInput", price);
-            // The price's buttons: one more, one less, and the table of what the look's parts cost.
-            foreach (var (name, method) in new[] { ("PlusPriceButton", "PlusPriceButtonPressed"), ("MinusPriceButton", "MinusPriceButtonPressed"), ("PriceDetailButton", "ShowMinimumPriceDetailPanel") })
+            // The price's buttons: one more, one less, not for sale, and the table of what the look's parts cost.
+            foreach (var (name, method) in new[] { ("PlusPriceButton", "PlusPriceButtonPressed"), ("MinusPriceButton", "MinusPriceButtonPressed"), ("NotForSaleButton", "NotForSaleButtonPressed"),
+                                                   ("PriceDetailButton", "ShowMinimumPriceDetailPanel") })
             {
                 var button = MakeUI(name, hero.transform);
                 button.AddComponent<BoxCollider>();
@@ -122,6 +123,12 @@ namespace Player
             }
             TrySet(hero, "slotTabButtons", tabButtons);
             TrySet(hero, "tabButtonParent", tabs);
+            // The tabs' down button shows their second row, the up button the first again.
+            foreach (var (field, method) in new[] { ("upButton", "UpButtonPressed"), ("downButton", "DownButtonPressed") })
+                TrySet(hero, field, Button(field, hero.transform, hero, method, field == "downButton"));
+            // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor).
+            foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed") })
+                Button(name, hero.transform, hero, method);
 
             // The looks tab's panel: its button saves the look the hero wears, in the look's save panel.
             var looks = MakeUI("LookPanel", hero.transform, false);

@@ -206,6 +206,34 @@ namespace Tests.LegacyOther
             }
         }
 
+        /// <summary>The tabs' down and up buttons, the price's not-for-sale button and the hair slot's make button.</summary>
+        [Fact]
+        public void TheHeroEditorsButtonsMoveTheTabsMarkThePriceAndMakeAPart()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                const string Editor = "StartRoot/HeroEditor/";
+                LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
+                var editor = HeroEditor.Instance;
+                LegacyScenes.Line("click " + Editor + "downButton");
+                Assert.Equal((108f, true), (editor.tabButtonParent.localPosition.y, editor.upButton.activeSelf));
+                LegacyScenes.Line("click " + Editor + "upButton");
+                Assert.Equal((0f, true), (editor.tabButtonParent.localPosition.y, editor.downButton.activeSelf));
+                LegacyScenes.Line("click " + Editor + "NotForSaleButton");
+                Assert.True(editor.notForSaleObject.activeSelf);
+
+                // The hair tab's make button starts a new hair in the editor.
+                LegacyScenes.Line("click " + Editor + "SlotTabs/HairTab");
+                EngineLoop.Frames(5);
+                LegacyScenes.Line("click " + Editor + "MakeButton");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.designType == (EnuDesignType)MeshType.HeroHair, 300));
+            }
+            finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
+        }
+
         const string PlainHair = "5b2e7f40-0c1d-4e3a-9b8c-7d6e5f4a3b21";
         static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
         static void Collect(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) errors.Add(condition); }
