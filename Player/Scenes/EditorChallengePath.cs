@@ -84,6 +84,8 @@ namespace Player
         {
             if (manager == null || !(Get(manager, "challengeMap") is GameObject map) || !(Get(manager, "galleryRootObject") is GameObject gallery)) return;
             Button("StartHereButton", map.transform, manager, "StartHereButtonPressed");
+            // The page holds its path of cards, its header and its background (none of them in the lab's other rooms).
+            foreach (var part in new[] { "path", "headerLabel", "backgroundSprite" }) ((Component)Get(manager, part)).transform.SetParent(map.transform, false);
             ((Component)Get(manager, "galleryTitleLabel")).transform.SetParent(gallery.transform, false);
             var polaroids = new System.Collections.Generic.List<Component>();
             var places = new System.Collections.Generic.List<Transform>();

@@ -285,6 +285,10 @@ namespace Player
             ((UIButton)Get(more, "button")).onClick.Add(new EventDelegate((MonoBehaviour)challenges, "MorePressed"));
             TrySet(tags, "moreButton", more);
             TrySet(tags, "viewMoreButton", more.gameObject);
+            // The flow shows its first row until more is pressed; the button reads More, and Close while all rows show.
+            TrySet(tags, "maxRowCount", 1f);
+            foreach (var state in (Array)Get(more, "myStates")) Set(state, "labelKey", (string)Get(state, "id") == "more" ? "TagsMore" : "TagsClose");
+            more.GetType().GetMethod("SetState").Invoke(more, new object[] { "more" });
             TrySet(challenges, "advancedTagColours", new[] { new Color(0.86f, 0.59f, 0.88f), new Color(0.5f, 0.84f, 0.83f), new Color(0.99f, 0.75f, 0.22f) });
         }
 

@@ -111,10 +111,10 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => manager.path.pathCards.Count == 5, 600));
 
                 // The cup has no video: its button plays nothing; the chair's plays its video.
-                LegacyScenes.Line("click StartRoot/challenge_manager/path/Challenge0/buttonsPanel/WatchVideoButton");
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge0/buttonsPanel/WatchVideoButton");
                 EngineLoop.RunFor(1f);
                 Assert.DoesNotContain(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "UnityVideoPlayPopup");
-                LegacyScenes.Line("click StartRoot/challenge_manager/path/Challenge1/buttonsPanel/WatchVideoButton");
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge1/buttonsPanel/WatchVideoButton");
                 var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
                 Assert.Equal(server.Address + "assets/videos/advanced/530_ExtrudeToolTutorial.mp4", video.StreamVideoURL);
                 LegacyScenes.Line("click PopupCanvas/UnityVideoPlayPopup/backButton");
@@ -210,7 +210,7 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
                 LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
-                LegacyScenes.Line("click StartRoot/challenge_manager/path/Challenge2/startButton");
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge2/startButton");
                 var mark = ReferenceManagerStart.Instance.challengeMarkButton;
                 Assert.True(EngineLoop.RunUntil(() => mark.activeInHierarchy, 900));
                 Assert.Equal("D-2", ShapeManager.Instance.GetDesign().globalUID);

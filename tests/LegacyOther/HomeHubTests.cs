@@ -64,15 +64,6 @@ namespace Tests.LegacyOther
                 const string rooms = "StartRoot/challenge_manager/";
                 Func<Component, string[]> titles = list => list.GetComponentsInChildren<UILabel>().Where(l => l.name == "titleLabel").Select(l => l.text).ToArray();
                 foreach (var (doorName, room, panel, inside) in new (string, ChallengeManager.ChallengeLocation, string, Action)[] {
-                    ("VideoRoomDoor", ChallengeManager.ChallengeLocation.videoRoom, "videoPanel", () =>
-                    {
-                        Assert.True(EngineLoop.RunUntil(() => titles(lab.videoScroller).SequenceEqual(new[] { "Extrude a shape", "Draw a shape" }), 300));
-                        LegacyScenes.Line("click " + rooms + "videoPanel/Challenges/WrapContent/Challenge0");
-                        var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
-                        Assert.Equal(server.Address + "assets/videos/advanced/530_ExtrudeToolTutorial.mp4", video.StreamVideoURL);
-                        Assert.True(EngineLoop.RunUntil(() => video.IsPlaying, 300));
-                        LegacyScenes.Line("click PopupCanvas/UnityVideoPlayPopup/backButton");
-                    }),
                     ("BasicChallengesDoor", ChallengeManager.ChallengeLocation.firstChallenges, "challengeMap", () =>
                     {
                         Assert.True(EngineLoop.RunUntil(() => titles(lab.path).SequenceEqual(new[] { "First shape", "Stack it", "Colour it" }), 300));
@@ -80,12 +71,29 @@ namespace Tests.LegacyOther
                         Assert.Equal("MAK_Finish Buttons_Finish Flag", cards[0].statusIcon.spriteName);
                         Assert.Equal(new[] { false, false, true }, cards.Select(c => c.lockedPanel.activeSelf));
                     }),
+                    ("VideoRoomDoor", ChallengeManager.ChallengeLocation.videoRoom, "videoPanel", () =>
+                    {
+                        // (The basic room's path cards and header stay in that room.)
+                        Assert.False(lab.path.gameObject.activeInHierarchy || lab.headerLabel.isVisible);
+                        Assert.True(EngineLoop.RunUntil(() => titles(lab.videoScroller).SequenceEqual(new[] { "Extrude a shape", "Draw a shape" }), 300));
+                        LegacyScenes.Line("click " + rooms + "videoPanel/Challenges/WrapContent/Challenge0");
+                        var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
+                        Assert.Equal(server.Address + "assets/videos/advanced/530_ExtrudeToolTutorial.mp4", video.StreamVideoURL);
+                        Assert.True(EngineLoop.RunUntil(() => video.IsPlaying, 300));
+                        LegacyScenes.Line("click PopupCanvas/UnityVideoPlayPopup/backButton");
+                    }),
                     ("AdvancedChallengesDoor", ChallengeManager.ChallengeLocation.advancedChallenges, "advancedPanel", () =>
                     {
                         Assert.True(EngineLoop.RunUntil(() => titles(lab.advancedScroller).SequenceEqual(new[] { "Tower", "Red rocket" }), 300));
-                        Assert.True(EngineLoop.RunUntil(() => lab.advancedTagsFlow.tagList.Count == 3, 300));
+                        // The tags' first row and the more button, which shows the rest (and reads Close).
+                        Assert.True(EngineLoop.RunUntil(() => lab.advancedTagsFlow.tagList.Count == 2, 300));
+                        Assert.Equal("More", lab.advancedTagsFlow.moreButton.label.text);
+                        LegacyScenes.Line("click " + rooms + "advancedTagsFlow/FlowRow/MoreButton");
+                        Assert.Equal(3, lab.advancedTagsFlow.tagList.Count);
+                        Assert.Equal("Close", lab.advancedTagsFlow.moreButton.label.text);
                         LegacyScenes.Line("click " + rooms + "advancedTagsFlow/FlowRow#2/TagButton(Clone)");
                         Assert.True(EngineLoop.RunUntil(() => titles(lab.advancedScroller).SequenceEqual(new[] { "Red rocket" }), 300));
+                        Assert.Equal("More", lab.advancedTagsFlow.moreButton.label.text);
                     }) })
                 {
                     LegacyScenes.Line("click " + rooms + "choicePanel/" + doorName);
