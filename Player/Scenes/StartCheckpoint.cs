@@ -58,6 +58,83 @@ namespace Player
             TrySet(challenges, "checkpointPasswordErrorMsg", errors);
             TrySet(challenges, "checkpointPasswordLoading", loading);
             TrySet(challenges, "checkpointPasswordBackButton", backs);
+            Panels(challenges, root.transform, doYouUse.transform, password.transform);
+        }
+
+        /// <summary>
+        /// The checkpoint's other panels and buttons, in each layout: on the "do you use" panel the sign-in services to link the
+        /// account to (each refused here: no such service on this machine) and its prompt, which shows after a moment; on the
+        /// password panel the skip button, which leads to the no-password panel (confirm, or back to the password); the class
+        /// code panel (its code, sent with Return or the submit button, its spinner, the QR button, skip and back); and the real
+        /// name panel that a class's code leads to (the student's name and grade, submit and back).
+        /// </summary>
+        static void Panels(Component challenges, Transform root, Transform doYouUse, Transform password)
+        {
+            var noPassword = MakeUI("NoPasswordPanel", root, false);
+            Button("ConfirmButton", noPassword.transform, challenges, "ConfirmSkipPassword");
+            Button("BackButton", noPassword.transform, challenges, "BackToAddPassword");
+            TrySet(challenges, "checkpointNoPassword", noPassword);
+            var classCode = MakeUI("ClassCodePanel", root, false);
+            var realName = MakeUI("RealNamePanel", root, false);
+            TrySet(challenges, "checkpointClassCode", classCode);
+            TrySet(challenges, "checkpointRealNamePanel", realName);
+            var links = new List<GameObject>(); var prompts = new List<Component>();
+            var codeHeaders = new List<UILabel>(); var codeSubHeaders = new List<UILabel>(); var codes = new List<UIInput>(); var codeLoading = new List<GameObject>(); var skips = new List<GameObject>();
+            var nameHeaders = new List<UILabel>(); var nameSubHeaders = new List<UILabel>(); var names = new List<UIInput>(); var grades = new List<Component>(); var gradeLabels = new List<UILabel>();
+            var nameBorders = new List<UISprite>(); var gradeBorders = new List<UISprite>(); var nameLoading = new List<GameObject>();
+            foreach (var small in new[] { false, true })
+            {
+                var layouts = new[] { doYouUse, password, classCode.transform, realName.transform };
+                if (small) for (int i = 0; i < layouts.Length; i++) layouts[i] = layouts[i].Find("Small") ?? MakeUI("Small", layouts[i], false).transform;
+                foreach (var service in new[] { "Google", "Apple", "Clever", "Microsoft" })
+                    links.Add(Button("LinkTo" + service + "Button", layouts[0], challenges, "LinkTo" + service + "Pressed"));
+                var prompt = Add(MakeUI("Prompt", layouts[0]), "CyneRa.Legacy.PromptAfterTime");
+                TrySet(prompt, "prompt", MakeUI("PromptBubble", prompt.transform, false));
+                TrySet(prompt, "anim", prompt.gameObject.AddComponent<Animator>());
+                TrySet(prompt, "animPlayName", "Show"); TrySet(prompt, "animIdleName", "Idle");
+                prompts.Add(prompt);
+                Button("SkipPasswordButton", layouts[1], challenges, "SkipPasswordPressed");
+
+                codeHeaders.Add(MakeUI("HeaderLabel", layouts[2]).AddComponent<UILabel>());
+                codeSubHeaders.Add(MakeUI("SubHeaderLabel", layouts[2]).AddComponent<UILabel>());
+                codes.Add(MakeInput("ClassCodeInput", layouts[2], challenges, null, "CheckpointSubmitClassCode"));
+                codeLoading.Add(MakeUI("LoadingPanel", layouts[2], false));
+                Button("SubmitButton", layouts[2], challenges, "CheckpointSubmitClassCode");
+                Button("QRButton", layouts[2], challenges, "CheckpointQrCodePressed");
+                skips.Add(Button("SkipButton", layouts[2], challenges, "DontHaveProductKeyPressed"));
+                Button("BackButton", layouts[2], challenges, "BackFromEnterClassCodePressed");
+
+                nameHeaders.Add(MakeUI("HeaderLabel", layouts[3]).AddComponent<UILabel>());
+                nameSubHeaders.Add(MakeUI("SubHeaderLabel", layouts[3]).AddComponent<UILabel>());
+                var name = MakeInput("RealNameInput", layouts[3], null, null, null);
+                Add(name.gameObject, "CyneRa.Legacy.SL_NGUIInput");
+                names.Add(name);
+                nameBorders.Add(MakeUI("Border", name.transform).AddComponent<UISprite>());
+                var grade = MakeUI("GradeList", layouts[3]).AddComponent(Find("CyneRa.Legacy.UIPopupListEx"));
+                ((List<string>)Get(grade, "items")).AddRange(new[] { "Grade", "Year 5", "Year 6", "Year 7", "Year 8", "Year 9" });
+                TrySet(grade, "defaultItem", "Grade");
+                grades.Add(grade);
+                gradeBorders.Add(MakeUI("Border", grade.transform).AddComponent<UISprite>());
+                gradeLabels.Add(MakeUI("WhatGradeLabel", layouts[3]).AddComponent<UILabel>());
+                nameLoading.Add(MakeUI("LoadingIndicator", layouts[3], false));
+                Button("SubmitButton", layouts[3], challenges, "SubmitRealName");
+                Button("BackButton", layouts[3], challenges, "BackFromRealName");
+            }
+            TrySet(challenges, "linkWithButtons", links);
+            TrySet(challenges, "checkpointDoYouUsePrompt", prompts);
+            TrySet(challenges, "checkpointClassCodeHeaderLabel", codeHeaders);
+            TrySet(challenges, "checkpointClassCodeSubHeaderLabel", codeSubHeaders);
+            TrySet(challenges, "checkpointClassCodeInput", codes);
+            TrySet(challenges, "checkpointClassCodeLoadingPanel", codeLoading);
+            TrySet(challenges, "checkpointClassCodeSkipButton", skips);
+            TrySet(challenges, "checkpointRealNameHeader", nameHeaders);
+            TrySet(challenges, "checkpointRealNameSubHeader", nameSubHeaders);
+            TrySet(challenges, "checkpointRealNameInput", names);
+            TrySet(challenges, "checkpointRealNameGradePopup", grades);
+            TrySet(challenges, "checkpointRealNameWhatGradeLabel", gradeLabels);
+            TrySet(challenges, "checkpointRealNameInputBorder", nameBorders);
+            TrySet(challenges, "checkpointRealNameGradeBorder", gradeBorders);
+            TrySet(challenges, "checkpointRealNameLoadingIndicator", nameLoading);
         }
     }
 }

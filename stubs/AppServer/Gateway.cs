@@ -85,6 +85,28 @@ namespace AppServer
                         else if (user.follows.Add(other.id)) Store.Notify(other.id, "new_follower", user, "follows you");
                         return new JsonObject { ["result"] = 1, ["UserUID"] = other.id.ToString() };
                     }
+                case "VerifyClassCode":
+                case "AddQrCodeAtCheckpoint":
+                    {
+                        // A class code typed at the checkpoint (or its login card's QR code shown there): the maker joins the class as
+                        // its student, and is told its class (the school's licence, the class's category and its names) and policies.
+                        var group = Store.classes.FirstOrDefault(c => r.Method == "VerifyClassCode" ? c.code != "" && string.Equals(c.code, r["Code"].Trim(), StringComparison.OrdinalIgnoreCase)
+                                                                                                    : c.qr != "" && c.qr == r["qrString"]);
+                        if (user == null || group == null) return Error("Class code not recognised");
+                        if (!group.students.Contains(user.id)) group.students = group.students.Append(user.id).ToArray();
+                        return new JsonObject
+                        {
+                            ["result"] = 1, ["CodeUID"] = group.id.ToString(), ["CodeDescription"] = group.description, ["CategoryUID"] = "1",
+                            ["Categories"] = new JsonArray(new JsonObject { ["CategoryUID"] = "1", ["CategoryName"] = group.category }),
+                            ["SharingPolicy"] = "1", ["ViewingPolicy"] = "4", ["PrintSlots"] = "0",
+                        };
+                    }
+                case "SubmitRealNameAndGrade":
+                    // A class's student's real name and grade, kept on the account; the curriculum stays the user's.
+                    if (user == null) return Error("User cannot be found");
+                    user.realName = r["realName"];
+                    user.grade = r["grade"];
+                    return new JsonObject { ["result"] = 1, ["curriculum"] = user.curriculum.ToString() };
                 case "SendMemberEmail":
                     // The e-mail a maker gives for membership (empty: taken back), kept on the account.
                     if (user == null) return Error("User cannot be found");

@@ -44,12 +44,16 @@ namespace AppServer
         public bool createdFirstDesign, promised = true;
         public string waitingMissions = "";
         public int stlDownloads;
+        /// <summary>A class's student's real name and grade, as given at the checkpoint.</summary>
+        public string realName = "", grade = "";
     }
 
     /// <summary>A class account: it logs in with its own name and password and lists its students, who then log in with the class's password.</summary>
     public class Class : User
     {
         public string category = "";
+        /// <summary>The class code a maker adds (at the checkpoint, or the settings' add-class-code button) to join the class.</summary>
+        public string code = "";
         public int[] students = new int[0];
         /// <summary>The text of the class's login card's QR code (the QR login logs the class in with it).</summary>
         public string qr = "";

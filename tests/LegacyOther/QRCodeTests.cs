@@ -11,7 +11,7 @@ namespace Tests.LegacyOther
     /// <summary>J59: a picture of a QR code decodes to its text on the panel's label; a class's login card shown to the camera logs the class in.</summary>
     public class QRCodeTests
     {
-        static Texture2D QrPicture(string text, int size)
+        internal static Texture2D QrPicture(string text, int size)
         {
             var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, size, size);
             var tex = new Texture2D(size, size);

@@ -111,6 +111,44 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void AClassCodeAddedFromTheSettingsJoinsTheClass()
+        {
+            LegacyScenes.LoginOnline("hedy", "hedy-pw");
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/AddClassCodeButton");
+            const string checkpoint = "StartRoot/challenge_manager/Checkpoint/";
+            var challenges = ChallengeManager.Instance;
+            Assert.True(challenges.checkpointClassCode.activeInHierarchy);
+            // No code sends nothing; a code no class has is refused.
+            LegacyScenes.Line("click " + checkpoint + "ClassCodePanel/SubmitButton");
+            Assert.Empty(_server.Calls("VerifyClassCode"));
+            LegacyScenes.Line("type " + checkpoint + "ClassCodePanel/ClassCodeInput NOPE");
+            Assert.True(EngineLoop.RunUntil(() => challenges.checkpointClassCodeSubHeaderLabel[0].text == LanguageManagerText("CheckpointEnterCodeSubHeaderError"), 300));
+            // The class's login card shown to the camera from the QR button: she joins the class and gives her name and grade
+            // (none refused first).
+            var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "qr-card-" + Guid.NewGuid().ToString("N") + ".png");
+            System.IO.File.WriteAllBytes(picture, Tests.LegacyOther.QRCodeTests.QrPicture("class7b-login-card", 200).EncodeToPNG());
+            LegacyScenes.Line("file " + picture);
+            LegacyScenes.Line("click " + checkpoint + "ClassCodePanel/QRButton");
+            Assert.Equal("class7b-login-card", LegacyScenes.WaitForCall(_server, "AddQrCodeAtCheckpoint").Form["qrString"]);
+            Assert.True(EngineLoop.RunUntil(() => challenges.checkpointRealNamePanel.activeInHierarchy, 300));
+            System.IO.File.Delete(picture);
+            Assert.Contains(503, _server.Store.classes.Single().students);
+            LegacyScenes.Line("click " + checkpoint + "RealNamePanel/SubmitButton");
+            Assert.Empty(_server.Calls("SubmitRealNameAndGrade"));
+            LegacyScenes.Line("type " + checkpoint + "RealNamePanel/RealNameInput Hedy L");
+            LegacyScenes.Line("pick " + checkpoint + "RealNamePanel/GradeList Year 7");
+            LegacyScenes.Line("click " + checkpoint + "RealNamePanel/SubmitButton");
+            Assert.True(EngineLoop.RunUntil(() => !challenges.checkpointRoot.activeSelf, 300));
+            Assert.Equal(("Hedy L", "Year 7"), (_server.Store.Account("hedy").realName, _server.Store.Account("hedy").grade));
+            Assert.True(UserSettings.Instance.IsSchoolUser);
+            Assert.Equal("7B", UserSettings.Instance.classNameLabel.text);
+        }
+
+        static string LanguageManagerText(string key) => SmartLocalization.LanguageManager.Instance.GetTextValue(key);
+
+        [Fact]
         public void ARefusedProfileChangeShowsTheServersMessageInAnInfoPopup()
         {
             LegacyScenes.LoginOnline();
@@ -295,7 +333,17 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.checkpointDoYouUse.activeInHierarchy, 600));
             Assert.NotNull(_server.Store.Account("grace"));
             const string checkpoint = "StartRoot/challenge_manager/Checkpoint/";
+            // Linking the account to Google is refused (no such service here): the panel stays, its spinner off.
+            LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/LinkToGoogleButton");
+            EngineLoop.Frames(60);
+            Assert.True(ChallengeManager.Instance.checkpointDoYouUse.activeInHierarchy);
+            Assert.False(ChallengeManager.Instance.checkpointDoYouUseLoading[login.visibleIdx].activeSelf);
             LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
+            // Skipping the password asks first; back returns to it.
+            LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SkipPasswordButton");
+            Assert.True(ChallengeManager.Instance.checkpointNoPassword.activeInHierarchy);
+            LegacyScenes.Line("click " + checkpoint + "NoPasswordPanel/BackButton");
+            Assert.True(ChallengeManager.Instance.checkpointPassword.activeInHierarchy);
             // A password shorter than four letters, or the user's own name, is refused with its message.
             var error = ChallengeManager.Instance.checkpointPasswordErrorMsg[login.visibleIdx];
             foreach (var (password, message) in new[] { ("abc", "Your password is too short."), ("Grace", "Your password can't be your user name.") })
