@@ -9,7 +9,7 @@ namespace Player
 {
     /// <summary>
     /// The widgets of the editor's print shop panel (PrintShopPanel), as its prefab holds them: one child per
-    /// serialized field, and on each of its theme buttons (MEButtonUGUI) the themes the panel switches between; each of its buttons but the request button runs its method.
+    /// serialized field, and on each of its theme buttons (MEButtonUGUI) the themes the panel switches between; each of its buttons but the request button runs its method, and its help, tips and report buttons theirs.
     /// </summary>
     public static class PrintShopPanelParts
     {
@@ -48,6 +48,9 @@ namespace Player
                 var go = field is Component component ? component.gameObject : field as GameObject;
                 if (go != null) (go.GetComponent<Button>() ?? go.AddComponent<Button>()).onClick.AddListener(() => panel.GetType().GetMethod(method).Invoke(panel, null));
             }
+            // Its help and tips buttons (each opens its page) and its report-a-problem button (the report popup).
+            foreach (var (button, method) in new[] { ("helpButton", "OnHelpButtonPressed"), ("tipsButton", "OnTipsButtonPressed"), ("reportAProblemButton", "OnReportAProblemButtonPressed") })
+                MakeUI(button, panel.transform).AddComponent<Button>().onClick.AddListener(() => panel.GetType().GetMethod(method).Invoke(panel, null));
         }
 
         static Component ThemeButton(GameObject go, Type buttonType)

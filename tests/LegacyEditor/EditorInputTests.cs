@@ -307,6 +307,16 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(30);
             Assert.Equal(2, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count);
             Assert.False(score.gameObject.activeInHierarchy);
+
+            // Its help and tips buttons open their pages, its report button the report popup on the print shop's problem.
+            var opened = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (text, trace, type) => { if (text.StartsWith("Application.OpenURL")) opened.Add(text); };
+            Application.logMessageReceived += log;
+            foreach (var button in new[] { "helpButton", "tipsButton", "reportAProblemButton" }) Player.Commands.Run("click " + panel + button);
+            Application.logMessageReceived -= log;
+            Assert.Collection(opened, help => Assert.Contains("print-check-work", help), tips => Assert.Contains("print-check-tips", tips));
+            EngineLoop.Frames(5);
+            Assert.Equal(EnuReportPopupType.ReportPrintShopProblem, ReportPopup.Instance.type);
         }
     }
 }
