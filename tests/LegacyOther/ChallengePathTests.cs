@@ -341,7 +341,7 @@ namespace Tests.LegacyOther
                 OpenPath(1);
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 2, 600));
                 const string Popup = "ReferenceManagerSplash/popupHighRoot/PopupChallengePathSubmit/";
-                const string Start = "click StartRoot/challenge_manager/path/Challenge0/startButton";
+                const string Start = "click StartRoot/challenge_manager/challengeMap/path/Challenge0/startButton";
                 foreach (var line in new[] { Start, "click " + Popup + "Button (Back)", Start })
                     LegacyScenes.Line(line);
                 Assert.Equal(("Submit your design", "Send your moon base to your teacher to look at"), (Text(Popup + "Label (Title)"), Text(Popup + "Label (Message)")));
