@@ -511,12 +511,20 @@ namespace AppServer
                     if (r.Method == "UpdateWaitingMissions") user.waitingMissions = r["waiting_missions"];
                     if (r.Method == "IncrementStlDownloads") user.stlDownloads++;
                     return Result(1);
+                case "CheckTeacherPin":
+                    {
+                        // The PIN the device's school set for it, if any.
+                        if (!Store.teacherPins.TryGetValue(r["deviceId"], out var pin)) return Error("No teacher PIN for this device");
+                        return new JsonObject { ["result"] = 1, ["teacher_pin"] = pin[0], ["teacher_pin_set_at"] = pin[1] };
+                    }
+                case "LogGenerateFail":
+                case "LogHighGenerateCount":
                 case "AddToUserMetricTally":
                 case "UserEditingDesign":
                 case "HitFunnelEvent":
                 case "EmailCrashReport":
                 case "EmailExceptionDetails":
-                    // Analytics (the user's metrics, a design edited) and crash reports: taken and kept as posted.
+                    // Analytics (the user's metrics, a design edited), the generator's logs and crash reports: taken and kept as posted.
                     Store.events.Add(new Dictionary<string, string>(r.Form));
                     return Result(1);
                 case "GetOAuth2AuthorizationEndpoint":

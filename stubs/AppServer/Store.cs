@@ -177,6 +177,8 @@ namespace AppServer
         /// <summary>The guide (a character's id) and the practice challenge (a kept challenge's id) of a new account's onboarding.</summary>
         public int onboardingCharacter, practiceChallenge;
         public List<CharacterDialogue> dialogues = new List<CharacterDialogue>();
+        /// <summary>The teacher's PIN a school set for a device on its dashboard, by the device's id: the PIN and when it was set ("2024-03-01 10:00:00").</summary>
+        public Dictionary<string, string[]> teacherPins = new Dictionary<string, string[]>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
         /// <summary>The points each completion earns the first time (AwardPoints, AddUserCompletionByName), and the levels' titles by language.</summary>

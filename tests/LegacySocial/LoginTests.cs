@@ -221,6 +221,23 @@ namespace Tests.LegacySocial
             return ((TMPro.TextMeshProUGUI)Player.SceneBuilder.Get(Custom.Tool.TooltipManager.Instance, "_tooltipText")).text;
         }
 
+        // The teacher's PIN the school set for this device on its dashboard (its hash) comes once the app's connection comes back, and is kept on the device.
+        [Fact]
+        public void TheTeachersPinSetForTheDeviceComesWhenTheConnectionComesBack()
+        {
+            string pin = AppServer.Server.Md5("4321").ToUpper();
+            lock (_server.Store) _server.Store.teacherPins[UnityEngine.Networking.UnityWebRequest.EscapeURL(SystemInfo.deviceUniqueIdentifier)] = new[] { pin, "2024-03-01 10:00:00" };
+            try
+            {
+                LegacyScenes.LoginOnline();
+                // The connection lost: the next connection test finds it again.
+                SocialManager.Instance.m_bIsConnectedToInternet = false;
+                Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.teacherPIN == pin, 3000));
+                Assert.Equal(pin, PlayerPrefs.GetString("TeacherPin"));
+            }
+            finally { PlayerPrefs.DeleteKey("TeacherPin"); PlayerPrefs.DeleteKey("TeacherPinSetAt"); }
+        }
+
         // J37: the settings page's language list switches the language; the version line still names no newer version, as the server gave none.
         [Fact]
         public void TheSettingsLanguageListSwitchesTheLanguageAndLeavesTheVersionLinePlain()
