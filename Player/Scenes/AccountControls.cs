@@ -22,7 +22,7 @@ namespace Player
 
         public static void Build(Component login, Component settings, Component popups, Component notifications, Transform prefabs)
         {
-            if (login != null) LoginScreen(login);
+            if (login != null) LoginScreen(login, popups, prefabs);
             if (popups != null) PopupButtons(popups, prefabs);
             if (settings != null) SettingsPage(settings);
             if (popups != null) UserPopupMenu(popups);
@@ -100,16 +100,40 @@ namespace Player
         }
 
         /// <summary>
-        /// The login screen: choosing a saved user from the user list puts the name in the login's name field, and beside
-        /// the Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account).
+        /// The login screen: choosing a saved user from the user list puts the name in the login's name field; beside the
+        /// Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account); and
+        /// the class login screen's new student button and popup.
         /// </summary>
-        static void LoginScreen(Component login)
+        static void LoginScreen(Component login, Component popups, Transform prefabs)
         {
             foreach (var list in (System.Collections.IEnumerable)Get(login, "usernameListStep1"))
                 ((List<EventDelegate>)Get(list, "onChange")).Add(new EventDelegate((MonoBehaviour)login, "OnUsernameDropdownOptionChanged"));
             foreach (var google in (System.Collections.IEnumerable)Get(login, "loginButtons"))
                 if (((GameObject)google).name == "GoogleButton")
                     Button("GoogleLogoutButton", ((GameObject)google).transform.parent, login, "GoogleAccountsLogoutButtonPressed");
+
+            // The class login screen's button that makes a new student of the class, in the popup it opens: the student's
+            // name (its border turns back from red as it is edited), submit, its spinner and the taken-name message, and cancel.
+            var mass = (GameObject)Get(login, "massLoginScreen");
+            if (mass == null) return;
+            Button("CreateStudentButton", mass.transform, login, "OnCreateStudentUserButtonPressed");
+            var go = MakeUI("PopupCreateStudent", prefabs);
+            go.AddComponent<UIPanel>();
+            var popup = Add(go, "CyneRa.Legacy.PopupCreateAccount");
+            var name = MakeInput("UsernameInput", go.transform, popup, null, "OnSubmitCreateStudent");
+            var border = MakeUI("Border", name.transform).AddComponent<UISprite>();
+            border.color = Color.white;
+            var edited = new EventDelegate((MonoBehaviour)popup, "OnTextChanged");
+            edited.parameters[0].value = border;
+            name.onChange.Add(edited);
+            TrySet(popup, "usernameUIInput", name);
+            TrySet(popup, "loadingIndicator", MakeUI("LoadingIndicator", go.transform, false));
+            TrySet(popup, "usernameTakenObj", MakeUI("UsernameTaken", go.transform, false));
+            TrySet(popup, "submitButton", Button("SubmitButton", go.transform, popup, "OnSubmitCreateStudent"));
+            var cancel = Button("CancelButton", go.transform, popups, "ClosePopup");
+            cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = go;
+            TrySet(popup, "cancelButton", cancel);
+            TrySet(login, "createStudentPopupPrefab", go);
         }
 
         /// <summary>

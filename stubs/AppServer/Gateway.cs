@@ -645,8 +645,12 @@ namespace AppServer
                 while (Store.Account(name + n) != null) n++;
                 return new JsonObject { ["result"] = 0, ["msg"] = "Account with selected username already exists in the database", ["requested_username"] = name, ["suggested_username"] = name + n };
             }
-            var user = new User { id = Store.NextId(), name = name, password = r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"], finishedOnboarding = false, onboardingStep = 0, seenLevelUp = false };
+            // A class logged in on the class login screen makes a student of its own, who logs in with the class's password.
+            var group = r["groupUsername"] == "" ? null : Store.Account(r["groupUsername"]) as Class;
+            if (r["groupUsername"] != "" && (group == null || Md5(r["token"] + Md5(group.password)) != r["password"])) return Error("Password incorrect");
+            var user = new User { id = Store.NextId(), name = name, password = group?.password ?? r["password"], created = Store.Now(), language = r["language_code"] == "" ? "en" : r["language_code"], finishedOnboarding = false, onboardingStep = 0, seenLevelUp = false };
             Store.users.Add(user);
+            if (group != null) group.students = group.students.Append(user.id).ToArray();
             user.session = Md5(Guid.NewGuid().ToString());
             return Profile(user);
         }

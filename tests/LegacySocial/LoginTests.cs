@@ -172,6 +172,20 @@ namespace Tests.LegacySocial
             Assert.Equal("2", LoginManager.Instance.numStudentsLabel.text);
             Assert.True(LoginManager.Instance.classNameLabel.isVisible);
 
+            // The class makes a new student from its screen's button: no name is refused, a taken one is told so, a free one
+            // joins the class and its grid.
+            const string create = "ReferenceManagerSplash/popupHighRoot/PopupCreateStudent/";
+            Player.Commands.Run("click " + root + "MassLoginScreen/CreateStudentButton");
+            EngineLoop.Frame();
+            Player.Commands.Run("click " + create + "SubmitButton");
+            Assert.Empty(_server.Calls("CreateAccountWithUsername"));
+            Player.Commands.Run("type " + create + "UsernameInput alan");
+            Assert.True(EngineLoop.RunUntil(() => Player.Commands.FindPath(create + "UsernameTaken") != null, 600));
+            Player.Commands.Run("type " + create + "UsernameInput ben");
+            Assert.True(EngineLoop.RunUntil(() => grid.transform.childCount == 3 && Player.Commands.FindPath(create.TrimEnd('/')) == null, 600));
+            Assert.Contains(_server.Store.Account("ben").id, ((AppServer.Class)_server.Store.Account("class7b")).students);
+            Assert.False(HandleSocialEvents.Instance.isLoggedIn);
+
             Player.Commands.Run("click " + root + "MassLoginScreen/StudentsScrollView/StudentsGrid/ada/Button");
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 2, 600));
             var form = _server.Calls("LoginUser").Last().Form;
