@@ -19,6 +19,7 @@ namespace Player
             var origin = Make("AR Session Origin", root);
             var rig = origin.AddComponent<UnityEngine.XR.ARFoundation.ARSessionOrigin>();
             var camera = Make("AR Camera", origin.transform).AddComponent<Camera>();
+            camera.gameObject.AddComponent<UnityEngine.XR.ARFoundation.ARCameraManager>();
             rig.camera = camera;
             TrySet(ar, "arSession", session);
             TrySet(ar, "arSessionOrigin", rig);
@@ -51,6 +52,10 @@ namespace Player
                     TrySet(panel, button, themed);
                     themed?.GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(panel, method);
                 }
+                // Its photo button (a picture of the design over the camera's view, saved where the file dialog says) and its switch
+                // between the back and the front camera.
+                foreach (var (button, method) in new[] { ("PhotoButton", "PhotoButtonPressed"), ("CameraFacingButton", "CameraFacingDirectionToggled") })
+                    MakeUI(button, panel.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(panel, method);
                 var toggleType = Find("CyneRa.Legacy.METoggle");
                 if (toggleType != null)
                 {
@@ -98,6 +103,8 @@ namespace Player
             TrySet(wizard, "notesTMP", MakeUI("Notes", popup.transform).AddComponent<TMPro.TextMeshProUGUI>());
             TrySet(wizard, "disclaimerToggle", MakeUI("DisclaimerToggle", popup.transform).AddComponent<UnityEngine.UI.Toggle>());
             TrySet(wizard, "nextButton", EditorNotes.ThemedButton("NextButton", popup.transform, "default", "disabled"));
+            // Its cancel button ends the set-up (AR off again).
+            MakeUI("CancelButton", popup.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(wizard, "OnCancelButtonPressed");
             SceneReferences.Fill(wizard, 1);
             Doozy.Engine.UI.UIPopup.RegisterPopup("ARSetupPopup", popup);
         }

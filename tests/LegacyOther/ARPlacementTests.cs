@@ -25,6 +25,9 @@ namespace Tests.LegacyOther
             Assert.True(panel.gameObject.activeInHierarchy, EditorScenes.Report());
             Assert.True(panel.arFeaturesMessage.activeSelf);
             Assert.False(panel.scanButton.gameObject.activeSelf);
+            // Its camera switch turns the AR camera to the front camera.
+            Player.Commands.Run("click StartRoot/arPanel/CameraFacingButton");
+            Assert.Equal(CameraFacingDirection.User, ARManager.Instance.arCamera.GetComponent<ARCameraManager>().currentFacingDirection);
             // Its switch asks for the webcam instead, which isn't there either (no picture given): a popup says so.
             WebCamTexture.NextPicture = "";
             Player.Commands.Run("click StartRoot/arPanel/activeToggle");
@@ -38,6 +41,12 @@ namespace Tests.LegacyOther
             Player.Commands.Run("click StartRoot/arPanel/activeToggle");
             EngineLoop.Frames(3);
             Assert.True(ARManager.Instance.isWebcamOn);
+            // Its photo button saves the design over the feed where the save dialog says.
+            var photo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ar-photo-" + System.Guid.NewGuid().ToString("N") + ".jpg");
+            Player.Commands.Run("file " + photo);
+            Player.Commands.Run("click StartRoot/arPanel/PhotoButton");
+            Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(photo), 120), EditorScenes.Report());
+            System.IO.File.Delete(photo);
             Player.Commands.Run("click StartRoot/arPanel/activeToggle");
             EngineLoop.Frames(3);
             Assert.False(ARManager.Instance.isWebcamOn);
@@ -75,6 +84,24 @@ namespace Tests.LegacyOther
             Assert.True(Vector3.Distance(new Vector3(0f, -1.5f, 2f), canvas.position) < 1e-3f, canvas.position.ToString());
             Assert.True(wizard.isDesignPlaced, EditorScenes.Report());
             ARSession.SetAvailability(ARSessionState.Unsupported);
+        }
+
+        [Fact]
+        public void TheSetUpsCancelButtonTurnsARBackOff()
+        {
+            ARSession.SetAvailability(ARSessionState.Ready);
+            try
+            {
+                EditorScenes.Open();
+                EngineLoop.Frames(3);
+                EditorScenes.NewDesign();
+                ARManager.Instance.SetAREnabled(true);
+                EngineLoop.Frames(2);
+                Assert.Equal(ARManager.ARState.UserPreparing, ARManager.Instance.arState);
+                ARManager.Instance.setupPopup.transform.Find("CancelButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Assert.False(ARManager.Instance.isAREnabled);
+            }
+            finally { ARSession.SetAvailability(ARSessionState.Unsupported); }
         }
     }
 }
