@@ -95,6 +95,8 @@ namespace Player
                 TrySet(settings, field, bubble.gameObject);
             }
 
+            ParentPage(settings, master);
+
             // The profile page's hero: a click shows the user's hero.
             Button("DisplayHeroButton", ((GameObject)Get(settings, "profileSettings")).transform, settings, "DisplayHeroClicked");
         }
@@ -168,6 +170,43 @@ namespace Player
                 TrySet(options, "optionsColor", colours);
             }
             foreach (var email in prefabs.GetComponentsInChildren(Find("CyneRa.Legacy.ReportEmailInputScreen"), true)) Button("MoreInfoButton", email.transform, email, "OnMoreInfoButtonClick");
+        }
+
+        /// <summary>
+        /// The profile's parent page, from its button beside the page buttons: for a school's user its school panel; with no
+        /// parent PIN its start panel (join, or the parent's check, outside the app); else the PIN's four boxes (each moves on
+        /// to the next as a digit is typed, the last to the submit button), its submit and forgot buttons, the wrong-PIN sign;
+        /// and once the PIN is right, the parent's toggles (designs seen, shared, commented on), each change sent.
+        /// </summary>
+        static void ParentPage(Component settings, Transform master)
+        {
+            var tab = Button("ButtonParent", master.Find("ProfileButtons"), settings, "OnShowParentClicked", true, Find("CyneRa.Legacy.UIButtonSelectable"));
+            TrySet(tab.GetComponent<UIButton>(), "selectableButtonRoot", master.Find("ProfileButtons"));
+            TrySet(settings, "buttonParent", tab.GetComponent<UIButton>());
+            var school = MakeUI("ParentSchoolPanel", master, false);
+            var start = MakeUI("ParentStartPanel", master, false);
+            Button("StartButton", start.transform, settings, "OnParentStart");
+            var pin = MakeUI("ParentPINPanel", master, false);
+            var submit = Button("SubmitButton", pin.transform, settings, "OnParentPINEntered");
+            Button("ForgotButton", pin.transform, settings, "OnParentForgotPIN");
+            GameObject next = submit;
+            for (int i = 4; i >= 1; i--)
+            {
+                var box = MakeInput("PIN" + i, pin.transform, settings, "OnParentPINDigitEntered", null);
+                box.onChange[0].parameters[0].field = null;
+                box.onChange[0].parameters[0].value = box;
+                box.gameObject.AddComponent<UIKeyNavigation>().onRight = next;
+                next = box.gameObject;
+                TrySet(settings, "inputParentPIN" + i, box);
+            }
+            var panels = new[] { ("parentSchoolPanel", school), ("parentStartPanel", start), ("parentPINPanel", pin), ("parentPINEnter", MakeUI("ParentPINEnter", pin.transform, false)),
+                                 ("parentPINChoose", MakeUI("ParentPINChoose", pin.transform, false)), ("parentPINInvalid", MakeUI("ParentPINInvalid", pin.transform, false)) };
+            foreach (var (field, panel) in panels) TrySet(settings, field, panel);
+            var allowed = MakeUI("ParentSettingsPanel", master, false);
+            TrySet(settings, "parentSettingsPanel", allowed);
+            TrySet(settings, "parentSettingsSaved", MakeUI("ParentSettingsSaved", allowed.transform, false));
+            foreach (var field in new[] { "parentViewingToggle", "parentSharingToggle", "parentCommentsToggle" })
+                TrySet(settings, field, Toggle(char.ToUpper(field[0]) + field.Substring(1), allowed.transform, settings, "OnParentPermissionToggled"));
         }
 
         /// <summary>

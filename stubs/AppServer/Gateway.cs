@@ -107,6 +107,21 @@ namespace AppServer
                     user.realName = r["realName"];
                     user.grade = r["grade"];
                     return new JsonObject { ["result"] = 1, ["curriculum"] = user.curriculum.ToString() };
+                case "SendParentPIN":
+                case "SetParentPermissions":
+                    {
+                        // A parent's PIN: checked (then what the parent allows is sent), or set from the parent's link (its token);
+                        // with the PIN, what the parent allows is changed.
+                        if (user == null) return Error("User cannot be found");
+                        if (r.Method == "SendParentPIN" && r["ParentToken"] != "" && r["ParentPIN"].Length == 4) user.parentPin = r["ParentPIN"];
+                        if (user.parentPin == "" || r["ParentPIN"] != user.parentPin) return Error("Wrong PIN");
+                        if (r.Method == "SetParentPermissions")
+                        {
+                            (user.allowViewing, user.allowSharing, user.allowComments) = (r["AllowViewing"] == "1", r["AllowSharing"] == "1", r["AllowComments"] == "1");
+                            return Result(1);
+                        }
+                        return new JsonObject { ["result"] = 1, ["allow_viewing"] = user.allowViewing ? "t" : "f", ["allow_sharing"] = user.allowSharing ? "t" : "f", ["allow_comments"] = user.allowComments ? "t" : "f" };
+                    }
                 case "SendMemberEmail":
                     // The e-mail a maker gives for membership (empty: taken back), kept on the account.
                     if (user == null) return Error("User cannot be found");
@@ -675,7 +690,7 @@ namespace AppServer
                     ["tokens"] = u.tokens.ToString(), ["level"] = u.level.ToString(), ["current_points"] = u.points.ToString(), ["level_end"] = (u.level * 200).ToString(),
                     ["points_required"] = "200", ["title"] = u.levelName, ["medals"] = "0",
                 },
-                ["has_seen_level_up"] = u.seenLevelUp ? "t" : "f", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = null, ["polar_access_token"] = null,
+                ["has_seen_level_up"] = u.seenLevelUp ? "t" : "f", ["member_level"] = u.memberLevel.ToString(), ["member_cutoff_date"] = "2021-01-01 00:00:00", ["parent_pin"] = u.parentPin == "" ? null : "set", ["polar_access_token"] = null,
                 ["onboarding_step"] = u.onboardingStep?.ToString(), ["Description"] = u.description, ["AccountCreationDate"] = u.created, ["heroUID"] = "", ["heroUpdatedAt"] = "",
             };
             // The mission browser's intro is seen once (its completion).

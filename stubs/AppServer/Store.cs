@@ -18,6 +18,9 @@ namespace AppServer
         public string accountType = "user";
         public int level = 1, points, tokens, memberLevel;
         public string levelName = "Beginner";
+        /// <summary>The PIN a parent set for the account (none: ""), and what the parent allows it (its designs seen, shared, commented on).</summary>
+        public string parentPin = "";
+        public bool allowViewing = true, allowSharing = true, allowComments = true;
         /// <summary>The user's profile picture, a path under the storage root (none: "").</summary>
         public string picture = "";
         // Kept at run time.

@@ -149,6 +149,30 @@ namespace Tests.LegacySocial
         static string LanguageManagerText(string key) => SmartLocalization.LanguageManager.Instance.GetTextValue(key);
 
         [Fact]
+        public void AParentChangesWhatTheAccountMayDoBehindTheParentPIN()
+        {
+            LegacyScenes.LoginOnline("hedy", "hedy-pw");
+            var settings = UserSettings.Instance;
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonParent");
+            Assert.True(settings.parentPINPanel.activeInHierarchy);
+            // A wrong PIN is refused; hedy's parent's PIN opens the parent's toggles.
+            foreach (var digits in new[] { "1357", "2468" })
+            {
+                for (int i = 0; i < 4; i++) LegacyScenes.Line("type " + LegacyScenes.Profile + "ParentPINPanel/PIN" + (i + 1) + " " + digits[i]);
+                LegacyScenes.Line("click " + LegacyScenes.Profile + "ParentPINPanel/SubmitButton");
+                Assert.True(EngineLoop.RunUntil(() => _server.Calls("SendParentPIN").Any(c => c["ParentPIN"] == digits), 300));
+                Assert.True(EngineLoop.RunUntil(() => settings.parentPINInvalid.activeSelf == (digits == "1357") && settings.parentSettingsPanel.activeSelf == (digits == "2468"), 300));
+            }
+            Assert.True(settings.parentCommentsToggle.value);
+            // No comments: kept by the server, and the app bans them.
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ParentSettingsPanel/ParentCommentsToggle");
+            Assert.Equal("0", LegacyScenes.WaitForCall(_server, "SetParentPermissions").Form["AllowComments"]);
+            Assert.True(EngineLoop.RunUntil(() => !_server.Store.Account("hedy").allowComments, 300));
+            Assert.True(SocialManager.Instance.banComments);
+        }
+
+        [Fact]
         public void ARefusedProfileChangeShowsTheServersMessageInAnInfoPopup()
         {
             LegacyScenes.LoginOnline();
