@@ -181,6 +181,21 @@ namespace Player
                     // buttons its own (not another screen's).
                     foreach (var field in new[] { "undoButton", "redoButton" }) TrySet(shapeEditor, field, EditorReplayer.StateButton(shapeEditor, field));
                     SceneReferences.Fill(shapeEditor, 1);
+                    // Its advanced options button shows (or hides) the outline's options: adjust the curves (the points' handles), draw a
+                    // new outline, the grid's size up and down and snapping to it, and delete the point picked.
+                    ((UIButton)Get(shapeEditor, "buttonAdvancedOptions")).onClick.Add(new EventDelegate((MonoBehaviour)shapeEditor, "OnAdvancedOptionsButtonClicked"));
+                    var options = ((GameObject)Get(shapeEditor, "advancedOptions")).transform;
+                    foreach (var (field, method) in new[] { ("adjustCurvesButton", "OnAdjustCurvesToggleClicked"), ("buttonDrawNew", "OnDrawNewButtonClicked"),
+                                                            ("buttonIncreaseGridSize", "OnIncreaseGridSizeButtonPressed"), ("buttonDecreaseGridSize", "OnDecreaseGridSizeButtonPresed") })
+                    {
+                        var button = (UIButton)Get(shapeEditor, field);
+                        button.transform.SetParent(options, false);
+                        button.onClick.Add(new EventDelegate((MonoBehaviour)shapeEditor, method));
+                    }
+                    var snap = (UIToggle)Get(shapeEditor, "toggleSnapToGrid");
+                    snap.transform.SetParent(options, false);
+                    snap.onChange.Add(new EventDelegate((MonoBehaviour)shapeEditor, "OnSnapToGridToggleClicked"));
+                    Button("DeletePointButton", options, shapeEditor, "OnDeletePointButtonPressed");
                     // Its undo and redo buttons: enabled or disabled by the drawing's history, a click undoing or redoing a step.
                     var stateType = Find("CyneRa.Legacy.MEButton")?.GetNestedType("ButtonState");
                     foreach (var (field, undo) in new[] { ("undoButton", true), ("redoButton", false) })

@@ -54,6 +54,32 @@ namespace Tests.LegacyEditor
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
+        /// <summary>
+        /// With the advanced options shown the drawn outline stays to be worked on: its curves' handles shown, the grid snapped to and
+        /// sized, its picked point deleted, and drawn anew (after a yes).
+        /// </summary>
+        [Fact]
+        public void TheAdvancedOptionsKeepTheOutlineToAdjustSnapDeleteAndDrawAnew()
+        {
+            const string Options = "click StartRoot/shapeEditor/advancedOptions/";
+            DrawCircle(false, "click StartRoot/shapeEditor/buttonAdvancedOptions");
+            EngineLoop.Frames(10);
+            var editor = ShapeEditor.Instance;
+            Assert.True(editor.advancedOptions.activeSelf);
+            Assert.Null(ShapeCapture.Instance.CurrentMesh);
+            int points = RuntimeEditor.Instance.GetPointCount();
+            Assert.True(points >= 20, EditorScenes.Report());
+
+            foreach (var line in new[] { "adjustCurvesButton", "toggleSnapToGrid", "buttonIncreaseGridSize", "buttonIncreaseGridSize", "buttonDecreaseGridSize", "DeletePointButton" })
+                Player.Commands.Run(Options + line);
+            Assert.Equal((true, true, 20), (editor.showControlPoints, editor.snapToGrid, editor.gridSize));
+            Assert.Equal(points - 1, RuntimeEditor.Instance.GetPointCount());
+            Player.Commands.Run(Options + "buttonDrawNew");
+            Player.Commands.Run("click ReferenceManagerSplash/popupHighRoot/PopupYesNo/buttonLeft");
+            EngineLoop.Frames(5);
+            Assert.True(RuntimeEditor.Instance.GetPointCount() <= 4, RuntimeEditor.Instance.GetPointCount() + " " + EditorScenes.Report());
+        }
+
         /// <summary>A stroke that ends on its first point (its outline closed by the user) is captured as well.</summary>
         [Fact]
         public void AStrokeEndingOnItsStartIsCaptured()
@@ -85,18 +111,19 @@ namespace Tests.LegacyEditor
         }
 
         /// <summary>A stroke round a circle on the screen with the drawer's draw button on: press, drag round to just short of the start (or onto it), release.</summary>
-        static void DrawCircle(bool closed = false)
+        static void DrawCircle(bool closed = false, params string[] before)
         {
             var points = Enumerable.Range(0, 24).Select(i => new Vector3(Mathf.Cos(i * Mathf.PI / 12f), Mathf.Sin(i * Mathf.PI / 12f)) * 100f).ToList();
             if (closed) points.Add(points[0]);
-            Draw(points);
+            Draw(points, before);
         }
 
         /// <summary>A stroke through the given points (from the screen's centre) with the drawer's draw button on: press, drag, release.</summary>
-        static void Draw(IEnumerable<Vector3> points)
+        static void Draw(IEnumerable<Vector3> points, params string[] before)
         {
             EditorScenes.SignInAndStartShaper();
             Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
+            foreach (var line in before) Player.Commands.Run(line);
             EngineLoop.Frames(2);
             Assert.True(ShapeEditor.Instance.drawShape);
 
