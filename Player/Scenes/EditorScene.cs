@@ -434,9 +434,10 @@ namespace Player
                 if (field == "shadowCamera" && captureCamera.GetComponent<UnityStandardAssets.ImageEffects.Blur>() == null) captureCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
             }
 
-            // The capture panel's next button (the shape is kept with its title, description and price) and its cancel button.
+            // The capture panel's next button (the shape is kept with its title, description and price), its cancel button and the
+            // price's plus and minus buttons.
             if (capture != null && Get(capture, "rootPanel") is GameObject capturePanel && capturePanel.transform.Find("NextButton") == null)
-                foreach (var (name, method) in new[] { ("NextButton", "OnNextButtonPressed"), ("CancelButton", "Cancel") })
+                foreach (var (name, method) in new[] { ("NextButton", "OnNextButtonPressed"), ("CancelButton", "Cancel"), ("AddPriceButton", "AddPricePressed"), ("MinusPriceButton", "MinusPricePressed") })
                 {
                     var captureButton = MakeUI(name, capturePanel.transform);
                     captureButton.AddComponent<BoxCollider>();

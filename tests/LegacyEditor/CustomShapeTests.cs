@@ -41,11 +41,14 @@ namespace Tests.LegacyEditor
             Assert.All(mesh.triangles, i => Assert.InRange(i, 0, mesh.vertices.Length - 1));
             Assert.True(ShapeCapture.Instance.rootPanel.activeSelf);
 
-            Player.Commands.Run("type SocialManagers/ShapeCapture/titleInput Moon");
-            Player.Commands.Run("click SocialManagers/ShapeCapture/rootPanel/NextButton");
+            // Its price, 3 to start with: two more and one less.
+            foreach (var line in new[] { "type SocialManagers/ShapeCapture/titleInput Moon", "click SocialManagers/ShapeCapture/rootPanel/AddPriceButton",
+                                         "click SocialManagers/ShapeCapture/rootPanel/AddPriceButton", "click SocialManagers/ShapeCapture/rootPanel/MinusPriceButton",
+                                         "click SocialManagers/ShapeCapture/rootPanel/NextButton" })
+                Player.Commands.Run(line);
             EngineLoop.Frames(30);
             Assert.False(ShapeCapture.Instance.rootPanel.activeSelf, EditorScenes.Report());
-            Assert.Equal("Moon", MeshManager.Instance.GetMeshData(mesh.uniqueID).meshName);
+            Assert.Equal(("Moon", 4), (MeshManager.Instance.GetMeshData(mesh.uniqueID).meshName, MeshManager.Instance.GetMeshData(mesh.uniqueID).cost));
             Assert.True(File.Exists(MakerAssets.PATH_MESHES + mesh.uniqueID + ".msh") && File.Exists(MakerAssets.PATH_MESHES + mesh.uniqueID + ".png"));
             var drawn = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single().GetComponent<ViewShape>();
             Assert.Equal(mesh.uniqueID, drawn.dataModelMesh.uniqueID);
