@@ -183,11 +183,12 @@ namespace Player
             Button("BackButton", create.transform, browser, "BackFromAddChallenge");
         }
 
-        /// <summary>The competition zone's terms label, a link when the terms hold one (its collider takes the press).</summary>
+        /// <summary>The competition zone's terms label, a link when the terms hold one (its collider takes the press), and its back button (to the home world).</summary>
         public static void BuildCompetitionZone(Component references)
         {
             if (references != null && Get(references, "competitionTermsLabel") is UILabel terms && terms.GetComponent<BoxCollider>() == null)
                 terms.gameObject.AddComponent<BoxCollider>();
+            if (references != null && Get(references, "zonePanel") is GameObject zone) Button("BackButton", zone.transform, references, "CompetitionBackButtonPressed");
         }
 
         /// <summary>

@@ -169,6 +169,9 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission0");
                 Assert.Equal("Bridge", browser.selectedTitleLabel.text);
                 Assert.Equal("alan", browser.selectedAuthorName.text);
+                // (Its top designs come first: a reply after back finds no mission selected, ChallengeBrowser.cs:1044.)
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(c => c.Form["Keywords"] == "_challenge5301"), 300));
+                EngineLoop.RunFor(1f);
                 LegacyScenes.Line("click " + root + "selectedChallengePanel/BackButton");
                 Assert.True(browser.browserPanel.activeSelf && !browser.selectedChallengePanel.activeSelf);
 
@@ -263,6 +266,13 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
                 Assert.Equal("Entries close at the end of June.", ReferenceManagerStart.Instance.competitionTermsLabel.text);
+                // Its back button leads back to the home world, and the door in again.
+                LegacyScenes.Line("click StartRoot/zonePanel/BackButton");
+                Assert.False(Competition.Instance.zonePanel.activeSelf);
+                Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
+                EngineLoop.RunFor(3f);
+                foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
 
                 // The entry button asks for the keys to success first, then for the competition's video, which plays in the video
                 // popup; both seen, it starts the entry.
