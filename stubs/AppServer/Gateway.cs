@@ -526,6 +526,31 @@ namespace AppServer
                     if (r.Method == "UpdateWaitingMissions") user.waitingMissions = r["waiting_missions"];
                     if (r.Method == "IncrementStlDownloads") user.stlDownloads++;
                     return Result(1);
+                case "AddOrRemoveTags":
+                    {
+                        // Tags added to or removed from one's design (and its sharing, as sent).
+                        var design = Store.Design(r["DesignUID"]);
+                        if (user == null || design == null || design.owner != user.id) return Error("Design not found");
+                        foreach (var tag in r["Tags"].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                            if (r["Adding"] == "True") { if (!design.tags.Contains(tag)) design.tags.Add(tag); }
+                            else design.tags.Remove(tag);
+                        design.shared = r["IsShared"] == "True";
+                        return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid };
+                    }
+                case "UploadNoteAudio":
+                case "DeleteNoteAudio":
+                    {
+                        // A note's recording (a WAV, base64 as posted), kept under the asset root beside the note's own id, or removed.
+                        if (user == null || r["audioID"] == "") return Error("Note audio not found");
+                        string path = "assets/audio/notes/" + r["audioID"] + ".wav";
+                        if (r.Method == "DeleteNoteAudio") Store.files.Remove(path);
+                        else Store.files[path] = Convert.FromBase64String(r["audio"]);
+                        return new JsonObject { ["result"] = 1, ["audioID"] = r["audioID"], ["designUID"] = r["designUID"] };
+                    }
+                case "PolarPreLogin":
+                case "UnlinkPolarAccount":
+                    // The Polar sign-in service is not rebuilt: refused, as single sign-on is.
+                    return Error("Polar sign-in is not available");
                 case "CheckTeacherPin":
                     {
                         // The PIN the device's school set for it, if any.
@@ -839,7 +864,7 @@ namespace AppServer
             return entry;
         }
 
-        /// <summary>GetMatchingLevels: the shared designs (and the user's own) whose title, description or owner holds every keyword, by gallery, type, owner and likes, sorted and paged.</summary>
+        /// <summary>GetMatchingLevels: the shared designs (and the user's own) whose title, description, owner or tags hold every keyword, by gallery, type, owner and likes, sorted and paged.</summary>
         JsonObject Search(Request r, User user)
         {
             var words = r["Keywords"].Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -849,7 +874,7 @@ namespace AppServer
             // "_cid<id>": the designs entered in that competition.
             IEnumerable<Design> found = Store.designs.Where(d => d.shared || d.owner == user?.id).Where(d => words.All(w =>
                 w.StartsWith("_cid") ? Store.competitions.Any(c => w == "_cid" + c.id && c.entries.Any(e => e.design == d.uid)) :
-                (d.title + " " + d.description + " " + Store.Account(d.owner)?.name).Contains(w, StringComparison.OrdinalIgnoreCase)));
+                (d.title + " " + d.description + " " + Store.Account(d.owner)?.name + " " + string.Join(" ", d.tags)).Contains(w, StringComparison.OrdinalIgnoreCase)));
             if (challenge != null) found = found.Where(d => Store.userChallenges.Any(c => "_challenge" + c.challenge == challenge && c.design == d.uid));
             // Avatars (hero designs) are listed in the hero gallery only.
             found = found.Where(d => (d.type == 11 || d.type >= 100) == (r["HeroGallery"] == "1"));
@@ -884,6 +909,7 @@ namespace AppServer
             design.shared = r["IsShared"] == "True";
             design.customisable = r["IsCustomisable"] == "True";
             design.cost = r.Int("Cost");
+            design.tags = r["Tags"].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
             if (r.Form.ContainsKey("Data")) design.data = r["Data"];
             design.cameraData = r["CameraData"];
             design.modified = Store.Now();

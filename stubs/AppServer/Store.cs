@@ -67,6 +67,8 @@ namespace AppServer
         public string uid, title, description = "", otherData = "", parent = "", bgColor = "", created, modified;
         /// <summary>Where the design's picture and thumbnail are kept under the asset root, as the app sent them (SetDesignImageUrls; none: "").</summary>
         public string picture = "", thumbnail = "";
+        /// <summary>The design's tags, as saved and as added or removed (AddOrRemoveTags); a search's keywords match them too.</summary>
+        public List<string> tags = new List<string>();
         public int owner, type = 1, views;
         /// <summary>Its price in tokens, as its maker set it (free: 0, not for sale: -1).</summary>
         public int cost;
