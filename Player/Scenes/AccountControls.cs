@@ -103,8 +103,9 @@ namespace Player
 
         /// <summary>
         /// The login screen: choosing a saved user from the user list puts the name in the login's name field; beside the
-        /// Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account); and
-        /// the class login screen's new student button and popup.
+        /// Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account); the
+        /// panels a new account made from a school's network goes through; and the class login screen's new student button and
+        /// popup.
         /// </summary>
         static void LoginScreen(Component login, Component popups, Transform prefabs)
         {
@@ -113,6 +114,55 @@ namespace Player
             foreach (var google in (System.Collections.IEnumerable)Get(login, "loginButtons"))
                 if (((GameObject)google).name == "GoogleButton")
                     Button("GoogleLogoutButton", ((GameObject)google).transform.parent, login, "GoogleAccountsLogoutButtonPressed");
+
+            // A new account made from a school's network: the detected class's panel (yes, it is mine; no, not at school), the
+            // choice of its classes (next, back) and the student's real name and grade (submit, back).
+            var loginRoot = ((GameObject)Get(login, "loginUserPanel")).transform.parent;
+            var detected = MakeUI("IpDetectedPanel", loginRoot, false);
+            var choice = MakeUI("ClassChoicePanel", loginRoot, false);
+            var realName = MakeUI("RealNamePanel", loginRoot, false);
+            TrySet(login, "ipDetectedPanel", detected);
+            TrySet(login, "classChoicePanel", choice);
+            TrySet(login, "realNamePanel", realName);
+            var classNames = new List<UILabel>(); var classLists = new List<Component>(); var classLoading = new List<GameObject>();
+            var headers = new List<UILabel>(); var subHeaders = new List<UILabel>(); var names = new List<UIInput>(); var grades = new List<Component>();
+            var nameBorders = new List<UISprite>(); var gradeBorders = new List<UISprite>(); var nameLoading = new List<GameObject>();
+            foreach (var small in new[] { false, true })
+            {
+                var layouts = new[] { detected.transform, choice.transform, realName.transform };
+                if (small) for (int i = 0; i < layouts.Length; i++) layouts[i] = MakeUI("Small", layouts[i], false).transform;
+                classNames.Add(MakeUI("ClassNameLabel", layouts[0]).AddComponent<UILabel>());
+                Button("YesButton", layouts[0], login, "YesInSchoolPressed");
+                Button("NoButton", layouts[0], login, "NotInSchoolPressed");
+                classLists.Add(MakeUI("ClassList", layouts[1]).AddComponent(Find("CyneRa.Legacy.UIPopupListEx")));
+                classLoading.Add(MakeUI("LoadingIndicator", layouts[1], false));
+                Button("NextButton", layouts[1], login, "ClassCodeNextButtonPressed");
+                Button("BackButton", layouts[1], login, "BackToIpDetectedPanel");
+                headers.Add(MakeUI("HeaderLabel", layouts[2]).AddComponent<UILabel>());
+                subHeaders.Add(MakeUI("SubHeaderLabel", layouts[2]).AddComponent<UILabel>());
+                var realNameInput = MakeInput("RealNameInput", layouts[2], null, null, null);
+                Add(realNameInput.gameObject, "CyneRa.Legacy.SL_NGUIInput");
+                names.Add(realNameInput);
+                nameBorders.Add(MakeUI("Border", realNameInput.transform).AddComponent<UISprite>());
+                var grade = MakeUI("GradeList", layouts[2]).AddComponent(Find("CyneRa.Legacy.UIPopupListEx"));
+                ((List<string>)Get(grade, "items")).AddRange(new[] { "Grade", "Year 5", "Year 6", "Year 7", "Year 8", "Year 9" });
+                TrySet(grade, "defaultItem", "Grade");
+                grades.Add(grade);
+                gradeBorders.Add(MakeUI("Border", grade.transform).AddComponent<UISprite>());
+                nameLoading.Add(MakeUI("LoadingIndicator", layouts[2], false));
+                Button("SubmitButton", layouts[2], login, "SubmitRealName");
+                Button("BackButton", layouts[2], login, "BackFromRealName");
+            }
+            TrySet(login, "ipDetectedClassName", classNames);
+            TrySet(login, "classChoicePopup", classLists);
+            TrySet(login, "classChoiceLoading", classLoading);
+            TrySet(login, "realNameHeader", headers);
+            TrySet(login, "realNameSubHeader", subHeaders);
+            TrySet(login, "realNameInput", names);
+            TrySet(login, "realNameGradePopup", grades);
+            TrySet(login, "realNameInputBorder", nameBorders);
+            TrySet(login, "realNameGradeBorder", gradeBorders);
+            TrySet(login, "realNameLoadingIndicator", nameLoading);
 
             // The class login screen's button that makes a new student of the class, in the popup it opens: the student's
             // name (its border turns back from red as it is edited), submit, its spinner and the taken-name message, and cancel.

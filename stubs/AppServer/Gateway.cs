@@ -692,7 +692,15 @@ namespace AppServer
             Store.users.Add(user);
             if (group != null) group.students = group.students.Append(user.id).ToArray();
             user.session = Md5(Guid.NewGuid().ToString());
-            return Profile(user);
+            var reply = Profile(user);
+            // Made from a school's network: the school's classes are offered (by their codes).
+            var school = Store.classes.Where(c => c.network != "" && c.network == r.Remote && c.code != "").ToList();
+            if (group == null && school.Count > 0)
+            {
+                reply["PossibleCodeDescription"] = school[0].description;
+                reply["PossibleCodeCategories"] = new JsonArray(school.Select(c => (JsonNode)new JsonObject { ["CategoryUID"] = c.id.ToString(), ["CategoryName"] = c.category, ["friendly_code"] = c.code }).ToArray());
+            }
+            return reply;
         }
 
         /// <summary>A user's progress on a challenge, if any.</summary>

@@ -23,6 +23,8 @@ namespace AppServer
         public sealed class Request
         {
             public string Verb, Path, Query;
+            /// <summary>The address the request came from (a school's network is known by it).</summary>
+            public string Remote = "";
             public Dictionary<string, string> Form = new Dictionary<string, string>();
             public byte[] Body;
             public string Method => Form.TryGetValue("method", out var m) ? m : null;
@@ -122,7 +124,7 @@ namespace AppServer
         /// <summary>The request's fields: the query's, then the url-encoded or multipart form's.</summary>
         static Request Read(HttpListenerRequest http)
         {
-            var request = new Request { Verb = http.HttpMethod, Path = http.Url.AbsolutePath, Query = http.Url.Query };
+            var request = new Request { Verb = http.HttpMethod, Path = http.Url.AbsolutePath, Query = http.Url.Query, Remote = http.RemoteEndPoint?.Address.ToString() ?? "" };
             foreach (var pair in http.Url.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries)) AddPair(request.Form, pair);
             if (!http.HasEntityBody) return request;
             using (var memory = new MemoryStream()) { http.InputStream.CopyTo(memory); request.Body = memory.ToArray(); }

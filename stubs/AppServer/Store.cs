@@ -57,6 +57,8 @@ namespace AppServer
         public string category = "";
         /// <summary>The class code a maker adds (at the checkpoint, or the settings' add-class-code button) to join the class.</summary>
         public string code = "";
+        /// <summary>The address its school's devices come from (none: ""): a new account made from it is offered the class.</summary>
+        public string network = "";
         public int[] students = new int[0];
         /// <summary>The text of the class's login card's QR code (the QR login logs the class in with it).</summary>
         public string qr = "";

@@ -325,6 +325,49 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void ANewAccountMadeOnASchoolsNetworkIsOfferedItsClass()
+        {
+            // Class 7B's school's devices come from this machine's address.
+            _server.Store.classes.Single().network = "127.0.0.1";
+            EngineLoop.Reset();
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && SocialManager.IsConnectedToInternet && ReferenceManagerStart.Instance != null, 3000));
+            var login = LoginManager.Instance;
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+            Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "UsernamePanel/NameInput grace");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "UsernamePanel/NextButton");
+            Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.checkpointDoYouUse.activeInHierarchy, 600));
+            const string checkpoint = "StartRoot/challenge_manager/Checkpoint/";
+            LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
+            LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput grace-pw");
+            LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput2 grace-pw");
+            LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SubmitButton");
+            // Her school's class is offered: yes; next with no class chosen sends nothing; 7B is verified by its code.
+            Assert.True(EngineLoop.RunUntil(() => login.ipDetectedPanel.activeInHierarchy, 600));
+            Assert.Equal("Class 7B", login.ipDetectedClassName[0].text);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "IpDetectedPanel/YesButton");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "ClassChoicePanel/NextButton");
+            Assert.Empty(_server.Calls("VerifyClassCode"));
+            LegacyScenes.Line("pick " + LegacyScenes.LoginUI + "ClassChoicePanel/ClassList 7B");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "ClassChoicePanel/NextButton");
+            Assert.Equal("MAKE7B", LegacyScenes.WaitForCall(_server, "VerifyClassCode").Form["Code"]);
+            // Her real name and grade, then the welcome.
+            Assert.True(EngineLoop.RunUntil(() => login.realNamePanel.activeInHierarchy, 600));
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "RealNamePanel/RealNameInput Grace H");
+            LegacyScenes.Line("pick " + LegacyScenes.LoginUI + "RealNamePanel/GradeList Year 6");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "RealNamePanel/SubmitButton");
+            Assert.True(EngineLoop.RunUntil(() => login.welcomeUserPanel.activeInHierarchy, 600));
+            var grace = _server.Store.Account("grace");
+            Assert.Contains(grace.id, _server.Store.classes.Single().students);
+            Assert.Equal(("Grace H", "Year 6"), (grace.realName, grace.grade));
+        }
+
+        [Fact]
         public void ANewUserMakesAnAccountWithANameOfTheirOwnLogsOutAndLogsInWithIt()
         {
             EngineLoop.Reset();
