@@ -315,6 +315,15 @@ namespace Player
                             MakeUI(part, swatch.transform, part != "SelectedObject").AddComponent<UnityEngine.UI.Image>();
             }
 
+            // Its floor switches (grid, solid, none), one on at a time: a switch turned sets the floor.
+            if (workspace != null)
+                foreach (var field in new[] { "floorGridToggle", "floorSolidToggle", "floorNoneToggle" })
+                {
+                    var toggle = (UnityEngine.UI.Toggle)Get(workspace, field);
+                    toggle.group = (UnityEngine.UI.ToggleGroup)Get(workspace, "floorToggleGroup");
+                    toggle.onValueChanged.AddListener(on => { if (on) workspaceType.GetMethod("FloorStateToggled").Invoke(workspace, null); });
+                }
+
             // The UI event system the editor asks which text field is being typed in, with its input module (pointer events).
             if (UnityEngine.EventSystems.EventSystem.current == null)
                 Make("EventSystem", root.transform).AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();

@@ -318,5 +318,20 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(5);
             Assert.Equal(EnuReportPopupType.ReportPrintShopProblem, ReportPopup.Instance.type);
         }
-    }
+    
+        [Fact]
+        public void TheWorkspacesFloorSwitchesShowTheGridTheSolidFloorOrNone()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign();
+            var editor = ReferenceManagerEditor.Instance;
+            const string Workspace = "click StartRoot/Gallery/workspace/";
+            Player.Commands.Run(Workspace + "floorNoneToggle");
+            Assert.False(editor.platformObject.activeSelf);
+            Player.Commands.Run(Workspace + "floorSolidToggle");
+            Assert.Equal((true, false), (editor.platformObject.activeSelf, editor.baseGridProjector.enabled));
+            Player.Commands.Run(Workspace + "floorGridToggle");
+            Assert.Equal((true, true), (editor.platformObject.activeSelf, editor.baseGridProjector.enabled));
+        }
+}
 }
