@@ -153,6 +153,16 @@ namespace Player
             foreach (var field in new[] { "selectedTitleLabel", "selectedDescriptionLabel", "selectedStatsRatingLabel", "selectedStatsSharesLabel", "selectedStatsCompletesLabel",
                                           "selectedTimespanLabel", "selectedAuthorName", "label_By", "selectedStatusLabel", "selectedStatusIcon", "selectedLoading" })
                 (Get(browser, field) is GameObject go ? go.transform : ((Component)Get(browser, field)).transform).SetParent(selected.transform, false);
+            // Its five top designs (the mission's most liked).
+            var top = new System.Collections.Generic.List<Component>();
+            for (int i = 0; i < 5; i++)
+            {
+                var design = Add(MakeUI("TopDesign" + i, selected.transform), "CyneRa.Legacy.BrowserItemClick");
+                design.gameObject.AddComponent<BoxCollider>();
+                SceneReferences.Fill(design, 1);
+                top.Add(design);
+            }
+            TrySet(browser, "selectedTopDesigns", top);
             Button("StartButton", selected.transform, browser, "StartCustomChallengeButtonPressed");
             Button("BackButton", selected.transform, browser, "BackFromSelectedChallengePressed");
 

@@ -172,6 +172,7 @@ namespace Tests.LegacyOther
                 // (Its top designs come first: a reply after back finds no mission selected, ChallengeBrowser.cs:1044.)
                 Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(c => c.Form["Keywords"] == "_challenge5301"), 300));
                 EngineLoop.RunFor(1f);
+                Assert.All(browser.selectedTopDesigns, d => Assert.True(d.noResultObject.activeSelf));
                 LegacyScenes.Line("click " + root + "selectedChallengePanel/BackButton");
                 Assert.True(browser.browserPanel.activeSelf && !browser.selectedChallengePanel.activeSelf);
 
