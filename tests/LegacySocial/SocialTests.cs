@@ -239,6 +239,23 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void AMakersMessageWithALinkOpensItFromItsPopup()
+        {
+            lock (_server.Store)
+                _server.Store.notifications.Add(new AppServer.Notification { id = 88, user = 501, type = "direct_message", name = "Guide", text = "A message from the makers", message = "Our new guide: https://help.vendor.example/guide", created = "2024-03-12 09:00:00" });
+            LegacyScenes.LoginOnline();
+            var notifications = NotificationsManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => notifications.inAppNotificationObject.activeSelf && notifications.currentlyDisplayedInAppNotification?.id == 88, 600));
+            // The banner opens the message; a click on the popup's body opens its link and closes it.
+            LegacyScenes.Line("click SocialManagers/NotificationsManager/inAppNotificationObject");
+            var popup = ReferenceManagerSplash.Instance.popupHighRoot.Find("PopupInfo").GetComponent<SimplePopup>();
+            Assert.Equal("https://help.vendor.example/guide", popup.onClickUrl);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupInfo/Body");
+            EngineLoop.Frame();
+            Assert.True(popup == null);
+        }
+
+        [Fact]
         public void TheNotificationPollCountsTheUnreadAndQueuesTheNewOnes()
         {
             // Two unread notifications for ada in the store: one of a kind this build knows, one it does not.
