@@ -45,6 +45,7 @@ namespace AppServer
                 ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
                 ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["runs"] = c.runs.ToString(),
                 ["design_uid"] = c.design == "" ? null : c.design, ["url"] = c.video == "" ? null : Address + c.video, ["created_at"] = c.created,
+                ["rate_count"] = c.ratings.Count.ToString(), ["rate_sum"] = c.ratings.Values.Sum().ToString(), ["my_rating"] = user != null && c.ratings.TryGetValue(user.id, out var mine) ? mine.ToString() : null,
             }).ToArray();
             var reply = new JsonObject { ["result"] = 1, ["challengeType"] = type.ToString(), ["offset"] = offset.ToString() };
             if (rows.Length > 0) reply["challenges"] = new JsonArray(rows);

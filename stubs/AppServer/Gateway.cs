@@ -369,7 +369,7 @@ namespace AppServer
                         if (unread.Count > 0) reply["Notifications"] = new JsonArray(unread.Select(n => (JsonNode)new JsonObject
                         {
                             ["id"] = n.id.ToString(), ["type_of"] = n.type, ["image_url"] = "", ["text"] = n.text, ["text_argument"] = "", ["design_uid"] = n.design,
-                            ["message"] = n.message, ["message_argument"] = "", ["message_argument_2"] = "", ["tokens"] = "0", ["is_localized"] = "f", ["created_at"] = n.created,
+                            ["message"] = n.message, ["message_argument"] = n.messageArgument, ["message_argument_2"] = "", ["tokens"] = "0", ["is_localized"] = "f", ["created_at"] = n.created,
                             ["name"] = n.name,
                         }).ToArray());
                         return reply;
@@ -551,6 +551,37 @@ namespace AppServer
                 case "UnlinkPolarAccount":
                     // The Polar sign-in service is not rebuilt: refused, as single sign-on is.
                     return Error("Polar sign-in is not available");
+                case "RateChallenge":
+                    {
+                        // The stars the user gives a kept challenge (again: in place of the last).
+                        var challenge = Store.challenges.FirstOrDefault(c => c.id == r.Int("challengeId"));
+                        if (user == null || challenge == null || r.Int("stars") < 1) return Error("Challenge not rated");
+                        challenge.ratings[user.id] = r.Int("stars");
+                        return new JsonObject { ["result"] = 1, ["challengeId"] = challenge.id.ToString(), ["rate_count"] = challenge.ratings.Count.ToString(), ["rate_sum"] = challenge.ratings.Values.Sum().ToString() };
+                    }
+                case "GetFavouriteUsers":
+                    {
+                        // The makers the user follows, to share a challenge with (none: no list, as the app reads a list as rows).
+                        if (user == null) return Error("User cannot be found");
+                        var rows = user.follows.Select(Store.Account).Where(f => f != null).Take(r.Int("limit") > 0 ? r.Int("limit") : 10)
+                            .Select(f => (JsonNode)new JsonObject { ["id"] = f.id.ToString(), ["username"] = f.name, ["picture_url"] = Picture(f) }).ToArray();
+                        var reply = Result(1);
+                        if (rows.Length > 0) reply["users"] = new JsonArray(rows);
+                        return reply;
+                    }
+                case "SendChallengeToUser":
+                    {
+                        // A kept challenge shared with another maker (by id, or by name): their notification names it and the sender.
+                        var challenge = Store.challenges.FirstOrDefault(c => c.id == r.Int("challengeId"));
+                        var recipient = r.Form.ContainsKey("recipientId") ? Store.Account(r.Int("recipientId")) : Store.Account(r["recipientName"]);
+                        if (user == null || challenge == null || recipient == null) return Error("User cannot be found");
+                        Store.notifications.Add(new Notification
+                        {
+                            id = Store.NextId(), user = recipient.id, from = user.id, type = challenge.type == 3 ? "challenge_share" : "game_share", text = user.name + " shared a challenge with you",
+                            message = challenge.id.ToString(), messageArgument = user.name, created = Store.Now(),
+                        });
+                        return new JsonObject { ["result"] = 1, ["recipientId"] = recipient.id.ToString(), ["challengeId"] = challenge.id.ToString() };
+                    }
                 case "CheckTeacherPin":
                     {
                         // The PIN the device's school set for it, if any.

@@ -108,7 +108,7 @@ namespace AppServer
     /// or a message to the user (its name says which, e.g. a teacher trial prompt), or a teacher's pause ("super_pause": text
     /// "start" and its seconds as the message, from when it was sent).
     /// </summary>
-    public class Notification { public int id, user, from, comment; public string type, text, design = "", created, name = "", message = ""; public bool read; }
+    public class Notification { public int id, user, from, comment; public string type, text, design = "", created, name = "", message = "", messageArgument = ""; public bool read; }
 
     public class PlanetDesign
     {
@@ -156,7 +156,12 @@ namespace AppServer
     /// under the storage root, whose length the description gives) and its advanced room's (a lesson that replays a design, with its
     /// tags); each made by a user and run so many times.
     /// </summary>
-    public class CustomChallenge : PathChallenge { public int author = -1, runs; public string design = "", created = "2024-01-01 00:00:00"; public List<string> tags = new List<string>(); }
+    public class CustomChallenge : PathChallenge
+    {
+        public int author = -1, runs; public string design = "", created = "2024-01-01 00:00:00"; public List<string> tags = new List<string>();
+        /// <summary>The stars each user gave it (RateChallenge).</summary>
+        public Dictionary<int, int> ratings = new Dictionary<int, int>();
+    }
 
     /// <summary>A user's progress on a challenge (its design, status and a teacher's assessment), as the app posts it.</summary>
     public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00", assessment = "", feedback = ""; }

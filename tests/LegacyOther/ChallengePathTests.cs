@@ -181,6 +181,20 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + root + "createChallengePanel/ModuleButtons/BlockerButton");
                 Assert.Equal(EnuDesignType.Voxel, browser.GetCurrentModule());
                 Assert.False(browser.clickableNextButton.activeSelf);
+                // Filled in, on an empty scene: the mission is kept on the server as hers, and its share panel asks for the makers she follows.
+                lock (server.Store) server.Store.Account("ada").follows.Add(502);
+                LegacyScenes.Line("type " + root + "createChallengePanel/challengeTitleInput Moon rover");
+                LegacyScenes.Line("type " + root + "createChallengePanel/challengeDescriptionInput Drive it on the moon");
+                LegacyScenes.Line("click " + root + "createChallengePanel/EmptySceneButton");
+                LegacyScenes.Line("click " + root + "createChallengePanel/clickableNextButton");
+                var added = LegacyScenes.WaitForCall(server, "AddUserChallenge").Form;
+                Assert.Equal(("Moon rover", "3"), (added["title"], added["challengeType"]));
+                Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Any(c => c.title == "Moon rover" && c.author == 501 && c.type == 3), 300));
+                LegacyScenes.WaitForCall(server, "GetFavouriteUsers");
+                var favourites = (System.Collections.IList)Player.SceneBuilder.Get(browser, "_favouriteUsers");
+                Assert.True(EngineLoop.RunUntil(() => favourites.Count == 1, 300));
+                browser.shareChallengePanel.SetActive(false);
+                LegacyScenes.Line("click " + root + "browserPanel/CreateMissionButton");
                 LegacyScenes.Line("click " + root + "createChallengePanel/BackButton");
 
                 LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission1");
