@@ -128,12 +128,14 @@ namespace Player
                 TrySet(trainer, "navMeshAgent", bot.AddComponent<UnityEngine.AI.NavMeshAgent>());
                 bot.GetComponent<UnityEngine.AI.NavMeshAgent>().speed = 60f;
                 TrySet(trainer, "avatarMovement", Add(bot, "CyneRa.Legacy.AvatarMovement"));
-                // He guides a new account's onboarding: a character of the app's own, by the user id the login gives him
-                // (his look from the character cache), speaking his dialogue (Resources/dialogues) to the hero at his engage point.
+                // He guides a new account's onboarding: a character of the app's own, by his user id (the login's onboarding
+                // gives it too; his look from the character cache), speaking his dialogue (Resources/dialogues) to the hero at his
+                // engage point.
                 TrySet(trainer, "guide", true);
                 TrySet(trainer, "username", "BrickBot");
                 TrySet(trainer, "dialogueFileName", "BrickBot");
                 TrySet(trainer, "loadType", Enum.Parse(characterType.GetNestedType("LoadType"), "UserId"));
+                TrySet(trainer, "userId", 601);
                 var botEngage = Make("PlayerEngage", bot.transform).transform;
                 botEngage.localPosition = new Vector3(0f, 0f, 20f);
                 TrySet(trainer, "playerEngageTransform", botEngage);
