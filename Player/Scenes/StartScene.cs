@@ -457,6 +457,10 @@ namespace Player
                 setCode.parameters[0].obj = hex;
                 setCode.parameters[0].field = "value";
                 hex.onSubmit.Add(setCode);
+                // While it is typed in, a selected text stops taking the keys, and is selected again after.
+                var hexField = Add(hex.gameObject, "CyneRa.Components.HexInputField");
+                hex.onSelect.Add(new EventDelegate((MonoBehaviour)hexField, "OnInputFieldSelected"));
+                hex.onDeselect.Add(new EventDelegate((MonoBehaviour)hexField, "OnInputFieldDeselected"));
                 TrySet(picker, "hexInput", hex);
                 TrySet(references, "colorPicker", picker);
                 // Its material sliders (NGUI's): moving one sets the metallic, smoothness or normal strength of the current colour

@@ -260,6 +260,16 @@ namespace Tests.LegacyEditor
             // It stands on the platform (z 0; up is -z), its depth above it.
             Assert.Equal(0f, text.GetWorldBounds().max.z, 2);
             Assert.Equal(-5f, text.GetWorldBounds().min.z, 2);
+
+            // A colour typed in the picker's hex field: the text takes no keys meanwhile, and is the selected text again after.
+            Assert.True(TextPanelState.Instance.isTextObjectSelected);
+            bool whileTyping = true;
+            var hex = ReferenceManagerStart.Instance.colorPicker.hexInput;
+            hex.onSubmit.Add(new EventDelegate(() => whileTyping = TextPanelState.Instance.isTextObjectSelected));
+            Player.Commands.Run("type StartRoot/colorPicker/HexInput FF0000");
+            Assert.False(whileTyping);
+            Assert.True(TextPanelState.Instance.isTextObjectSelected);
+            Assert.Same(text.gameObject, ShapeManager.Instance.selectedText);
         }
 
         [Fact]
