@@ -86,8 +86,8 @@ namespace Player
             {
                 var layouts = new[] { doYouUse, password, classCode.transform, realName.transform };
                 if (small) for (int i = 0; i < layouts.Length; i++) layouts[i] = layouts[i].Find("Small") ?? MakeUI("Small", layouts[i], false).transform;
-                foreach (var service in new[] { "Google", "Apple", "Clever", "Microsoft" })
-                    links.Add(Button("LinkTo" + service + "Button", layouts[0], challenges, "LinkTo" + service + "Pressed"));
+                foreach (var (button, method) in new[] { ("LinkToGoogleButton", "LinkToGooglePressed"), ("LinkToAppleButton", "LinkToApplePressed"), ("LinkToCleverButton", "LinkToCleverPressed"), ("LinkToMicrosoftButton", "LinkToMicrosoftPressed") })
+                    links.Add(Button(button, layouts[0], challenges, method));
                 var prompt = Add(MakeUI("Prompt", layouts[0]), "CyneRa.Legacy.PromptAfterTime");
                 TrySet(prompt, "prompt", MakeUI("PromptBubble", prompt.transform, false));
                 TrySet(prompt, "anim", prompt.gameObject.AddComponent<Animator>());
