@@ -100,6 +100,15 @@ namespace Player
             TrySet(iso, "buildings", buildings);
             TrySet(iso, "buildingComponentsToDisable", toDisable);
             TrySet(iso, "heroExitRoomTransforms", exits);
+            // The rocket pad at the mission hall (buildings[7], whose exit CancelRocket walks to) holds the user's rocket, which shows
+            // the design made for the rocket challenge and launches when clicked; the flight's own rocket is hidden.
+            foreach (var (field, holder) in new[] { ("RocketPad", buildings[7].transform), ("RocketFlight", Make("RocketFlightHolder", root.transform, false).transform) })
+            {
+                var rocket = Add(Make(field, holder), "CyneRa.Legacy.Rocketship");
+                rocket.transform.position = buildings[7].transform.position * 0.55f;
+                TrySet(rocket, "design", Make("Design", rocket.transform).AddComponent(Find("CyneRa.Legacy.DesignDisplay")));
+                TrySet(iso, field, rocket);
+            }
 
             var marker = Make("ClickMarker", root.transform, false);
             marker.AddComponent<Animator>();
@@ -155,6 +164,15 @@ namespace Player
                 yesNo.SetParent(box.transform, false);
                 Button("YesButton", yesNo, characters, "SpeechPositivePressed");
                 Button("NoButton", yesNo, characters, "SpeechNegativePressed");
+                // A line's own buttons (Buttons lines of the dialogue file), in their grid in the box: copies of a button with its
+                // label, inner colour and icon.
+                ((Component)Get(characters, "customButtonGrid")).transform.SetParent(box.transform, false);
+                var custom = MakeUI("CustomButton", Make("Prefabs", characters.transform, false).transform);
+                custom.AddComponent<BoxCollider>();
+                custom.AddComponent<UIButton>();
+                MakeUI("label", custom.transform).AddComponent<UILabel>();
+                foreach (var part in new[] { "inner", "icon" }) MakeUI(part, custom.transform).AddComponent<UISprite>();
+                TrySet(characters, "customButtonPrefab", custom);
             }
 
             // The daily challenge's countdown: its three labels in one widget, which the notice board moves for right-to-left languages.

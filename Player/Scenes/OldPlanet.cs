@@ -265,6 +265,7 @@ namespace Player
             TrySet(rocket, "launchParticle", Make("LaunchParticle", rocket.transform).AddComponent<ParticleSystem>());
             TrySet(rocket, "warpParticle", Make("WarpParticle", rocket.transform).AddComponent<ParticleSystem>());
             TrySet(rocket, "launchVelocityCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            TrySet(rocket, "design", Make("Design", rocket.transform).AddComponent(Find("CyneRa.Legacy.DesignDisplay")));
             TrySet(manager, "playerRocket", rocket);
 
             // The mission control: its rocket pad, its world canvas with the starmap button (facing the planet's camera) and the

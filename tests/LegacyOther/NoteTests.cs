@@ -100,7 +100,7 @@ namespace Tests.LegacyOther
         }
 
         [Fact]
-        public void TheMissionMakerTalksWithTheHeroLineByLine()
+        public void TheMissionMakerTalksWithTheHeroLineByLineAndTheRocketHeBuildsLaunches()
         {
             // A user logged in, on the home world (the login opens the challenge tab).
             _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -109,46 +109,60 @@ namespace Tests.LegacyOther
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
             EditorScenes.Errors.Clear();
 
-            // The mission hall's door leads the hero to the mission maker, who says his first line.
+            // The mission hall's door leads the hero to the mission maker, who says his first line (ada has no rocket yet).
             GameObject.Find("Door_userChallenges").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
             var characters = MECharacterManager.Instance;
             Assert.True(EngineLoop.RunUntil(() => characters.dialogueBox.activeSelf, 900), EditorScenes.Report());
             EngineLoop.RunFor(3f);
-            var first = characters.dialogueTextLabel.text;
-            Assert.StartsWith("Hi ", first);
+            Assert.StartsWith("Hi ", characters.dialogueTextLabel.text);
+            Assert.Equal("Mission Maker", characters.dialogueUsernameText.text);
 
-            // His question: a press on the box waits for an answer; yes goes on to what a mission is, and on to his last line.
+            // His question: a press on the box waits for an answer; yes goes on to what a mission is, then his buttons.
             const string box = "StartRoot/IsoWorld/MECharacterManager/dialogueBox";
             Click(box);
             EngineLoop.RunFor(5f);
             Assert.Equal("Shall I tell you what a mission is?", characters.dialogueTextLabel.text);
-            Assert.True(characters.dialogueYesNoButtons.activeInHierarchy);
             Click(box);
             EngineLoop.RunFor(2f);
-            Assert.Equal("Shall I tell you what a mission is?", characters.dialogueTextLabel.text);
             Click(box + "/dialogueYesNoButtons/YesButton");
             EngineLoop.RunFor(5f);
             Assert.StartsWith("A mission is", characters.dialogueTextLabel.text);
-            Assert.False(characters.dialogueYesNoButtons.activeSelf);
+            Click(box);
+            EngineLoop.RunFor(5f);
+            Assert.Equal("You have no rocket yet. Shall we build one?", characters.dialogueTextLabel.text);
+            Assert.Equal(new[] { "Build a rocket", "Not now" }, characters.customButtonGrid.GetComponentsInChildren<UILabel>().Select(l => l.text));
 
-            // Met again, no skips it.
-            Click(box);
-            EngineLoop.RunFor(3f);
-            Click(box);
-            EngineLoop.RunFor(3f);
+            // Not now: the box closes, his name with it, and the hero walks to the rocket pad's exit.
+            Click(box + "/customButtonGrid/CustomButton#2");
+            EngineLoop.RunFor(2f);
+            Assert.False(characters.dialogueBox.activeSelf || characters.dialogueUsernameText.isVisible);
+            Assert.True(EngineLoop.RunUntil(() => (IsoWorld.Instance.hero.transform.position - IsoWorld.Instance.heroExitRoomTransforms[7].position).magnitude < 5f, 600));
+
+            // Met again, no skips to his buttons; build a rocket opens the rocket challenge in the editor.
             GameObject.Find("Door_userChallenges").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
-            Assert.True(EngineLoop.RunUntil(() => characters.dialogueTextLabel.text.StartsWith("Hi "), 900), characters.dialogueTextLabel.text);
+            Assert.True(EngineLoop.RunUntil(() => characters.dialogueBox.activeSelf, 900));
             EngineLoop.RunFor(3f);
             Click(box);
             EngineLoop.RunFor(5f);
             Click(box + "/dialogueYesNoButtons/NoButton");
             EngineLoop.RunFor(5f);
-            Assert.Equal("Come back when you want a new mission.", characters.dialogueTextLabel.text);
-            Assert.Equal("Mission Maker", characters.dialogueUsernameText.text);
-            // A press on his last line closes the box, his name with it.
-            Click(box);
+            Click(box + "/customButtonGrid/CustomButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 900), EditorScenes.Report());
+            Assert.Equal("Rocket ship", ChallengeManager.Instance.activeChallenge.title);
+
+            // Made and finished, back on the hub from the challenge's page: the rocket stands on the pad, its design shown.
+            foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton" }) { Click(line); EngineLoop.RunFor(5f); }
+            Click("StartRoot/challenge_manager/galleryRootObject/ContinueButton");
+            var pad = IsoWorld.Instance.RocketPad;
+            Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.visible && pad.design.state == DesignDisplay.State.Ready, 900), EditorScenes.Report());
+            Assert.True(Rocketship.hasRocketDesign);
+
+            // A click on it launches it and opens the missions.
+            var at = IsoWorld.Instance.isoWorldCamera.WorldToScreenPoint(pad.design.GetComponentInChildren<Collider>().bounds.center);
+            foreach (var line in new[] { $"mouse {at.x:0} {at.y:0}", "down", "up" }) { Player.Commands.Run(line); EngineLoop.Frames(3); }
             EngineLoop.RunFor(2f);
-            Assert.False(characters.dialogueBox.activeSelf || characters.dialogueUsernameText.isVisible);
+            Assert.True(ChallengeBrowser.Instance.browserPanel.activeInHierarchy);
+            Assert.False(IsoWorld.Instance.visible);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
 
             // A newer dialogue for him on the server comes as the hub loads him (the next login) and is kept on the device; he speaks it.

@@ -19,10 +19,11 @@ namespace CyneRa.Legacy
       Filling,
       Ready,
       Failed,
-      Idle,
       Activated,
       Deactivated,
-      ItemToBuild
+      ItemToBuild,
+      // A display with no design yet (the rocket polls for it): Unassigned.
+      Idle = Unassigned
     }
 
     /// <summary>
