@@ -54,7 +54,22 @@ namespace AppServer
                     {
                         var account = Store.Account(r["username"]);
                         if (account == null) return Error("User cannot be found");
-                        if (Md5(account.password) != r["password"]) return Error("Password incorrect");
+                        if (Md5(account.password) != r["password"])
+                        {
+                            // A class's login is its teacher's: for a local user of that name whose password is not the class's, the
+                            // teacher's (the class's) is asked for in clear, unless one other than the device's own was typed; the right
+                            // one offers the teacher, who has no user account, a name from their e-mail.
+                            if (!(account is Class teacher)) return Error("Password incorrect");
+                            if (r["clearPassword"] == teacher.password)
+                            {
+                                string name = teacher.email.Split('@')[0];
+                                int n = 1;
+                                while (Store.Account(n == 1 ? name : name + n) != null) n++;
+                                return new JsonObject { ["result"] = 0, ["msg"] = "No user account", ["suggested_teacher_username"] = n == 1 ? name : name + n, ["teacherEmail"] = teacher.email };
+                            }
+                            if (r["clearPassword"] == "" || Md5(r["clearPassword"]) == r["password"]) return new JsonObject { ["result"] = 0, ["msg"] = "Enter the teacher's password", ["enterPassword"] = 1 };
+                            return Error("Password incorrect");
+                        }
                         return new JsonObject { ["result"] = 1, ["startSync"] = r["startSync"] == "" ? "0" : r["startSync"] };
                     }
                 case "DeleteAccount":

@@ -508,6 +508,30 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void ALocalUserNamedAsAClassIsAskedForTheTeachersPasswordAndGetsTheTeachersAccount()
+        {
+            // A class's login is its teacher's: a local class7b whose password is not the class's is asked for the teacher's.
+            LogInOfflineAndSync("class7b", "mine-pw");
+            var popup = UnityEngine.Object.FindObjectOfType<PopupSyncUser>();
+            Assert.True(EngineLoop.RunUntil(() => popup.enterPasswordPanel.activeInHierarchy, 600));
+            const string page = LegacyScenes.Popups + "PopupSyncUser/enterPasswordPanel/";
+            // A wrong one shows the error sign; another account opens the account page, whose back comes back here.
+            LegacyScenes.Line("type " + page + "enterPasswordInput nope-pw");
+            Assert.True(EngineLoop.RunUntil(() => popup.enterPasswordError.activeInHierarchy, 600));
+            LegacyScenes.Line("click " + page + "DifferentAccountButton");
+            Assert.True(popup.loginToUserPanel.activeInHierarchy && !popup.enterPasswordPanel.activeInHierarchy);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/LoginToUserPanel/BackButton");
+            // The teacher's password offers a name from the teacher's e-mail; the account made with it is synced.
+            LegacyScenes.Line("type " + page + "enterPasswordInput class-pw");
+            Assert.True(EngineLoop.RunUntil(() => popup.nameTakenPanel.activeInHierarchy, 600));
+            Assert.Equal("Can I call you teacher?", popup.nameTakenLabel.text);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/NameTakenPanel/SubmitButton");
+            Assert.True(EngineLoop.RunUntil(() => popup.successPanel.activeInHierarchy, 600));
+            Assert.Equal("Your user name is now teacher.", popup.successLabel.text);
+            Assert.NotNull(_server.Store.Account("teacher"));
+        }
+
+        [Fact]
         public void ANameWithSymbolsOrTooShortIsNotSent()
         {
             EngineLoop.Reset();
