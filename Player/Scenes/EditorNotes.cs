@@ -82,6 +82,8 @@ namespace Player
                     TrySet(panel, button, themed);
                     themed?.GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(target, method);
                 }
+                // Its magnet button: notes snap to the shape picked next, while the editor's message popup says so.
+                MakeUI("MagnetButton", panel.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(panel, "ShowMagnetUI");
                 // Doozy's view of the presentation panel: hidden until the game event ShowPresentation shows it.
                 panel.gameObject.SetActive(false);
                 foreach (var (name, show) in new[] { ("ShowPresentation", true), ("HidePresentation", false) })

@@ -93,6 +93,15 @@ namespace Player
                 UIPopup.RegisterPopup(name, popup.gameObject);
             }
 
+            // The editor's message popup (the magnet's: where to snap, localised by its key): its close button turns the snapping off.
+            var message = Generic(holder.transform, "EditorMessagePopup", 1, 1);
+            Set(message.transform.Find("Message").GetComponent("LocalisedTextExtension"), "initialKey", "PromptSnapTarget");
+            Set(message.transform.Find("CloseButton/Text").GetComponent("LocalisedTextExtension"), "initialKey", "ButtonCancel");
+            message.HideOnClickAnyButton = true;
+            var closeMessage = Add(message.gameObject, "CyneRa.Legacy.EditorMessagePopup");
+            message.transform.Find("CloseButton").GetComponent<Button>().onClick.AddPersistentListener(closeMessage, "CancelButtonPressed");
+            UIPopup.RegisterPopup("EditorMessagePopup", message.gameObject);
+
             // The teacher trial offer: its "yes" opens the teacher and school form; its close button (the popup's one
             // Doozy button) hides it.
             var trial = Generic(holder.transform, "TeacherTrialPopup", 0, 1);

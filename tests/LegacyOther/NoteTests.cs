@@ -56,6 +56,16 @@ namespace Tests.LegacyOther
             Assert.NotNull(bubble.audioClip);
             Assert.Same(bubble.audioClip, ReferenceManagerStart.Instance.presentationPanel.GetComponentsInChildren<UINote>().Single().audioClip);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+
+            // The magnet: the editor's message popup while notes snap to a shape; its close button ends the snapping.
+            Click("StartRoot/presentationPanel/MagnetButton");
+            var message = GameObject.Find("EditorMessagePopup");
+            Assert.True(ShapeManager.Instance.isSnappingForAnnotation && message.activeInHierarchy && ReferenceManagerStart.Instance.panelShield.activeSelf, EditorScenes.Report());
+            Assert.Equal("Choose where to snap", message.transform.Find("Message").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Click("PopupCanvas/EditorMessagePopup/CloseButton");
+            EngineLoop.RunFor(1f);
+            Assert.False(message.activeInHierarchy || ReferenceManagerStart.Instance.panelShield.activeSelf);
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
         /// <summary>
