@@ -181,20 +181,6 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + root + "createChallengePanel/ModuleButtons/BlockerButton");
                 Assert.Equal(EnuDesignType.Voxel, browser.GetCurrentModule());
                 Assert.False(browser.clickableNextButton.activeSelf);
-                // Filled in, on an empty scene: the mission is kept on the server as hers, and its share panel asks for the makers she follows.
-                lock (server.Store) server.Store.Account("ada").follows.Add(502);
-                LegacyScenes.Line("type " + root + "createChallengePanel/challengeTitleInput Moon rover");
-                LegacyScenes.Line("type " + root + "createChallengePanel/challengeDescriptionInput Drive it on the moon");
-                LegacyScenes.Line("click " + root + "createChallengePanel/EmptySceneButton");
-                LegacyScenes.Line("click " + root + "createChallengePanel/clickableNextButton");
-                var added = LegacyScenes.WaitForCall(server, "AddUserChallenge").Form;
-                Assert.Equal(("Moon rover", "3"), (added["title"], added["challengeType"]));
-                Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Any(c => c.title == "Moon rover" && c.author == 501 && c.type == 3), 300));
-                LegacyScenes.WaitForCall(server, "GetFavouriteUsers");
-                var favourites = (System.Collections.IList)Player.SceneBuilder.Get(browser, "_favouriteUsers");
-                Assert.True(EngineLoop.RunUntil(() => favourites.Count == 1, 300));
-                browser.shareChallengePanel.SetActive(false);
-                LegacyScenes.Line("click " + root + "browserPanel/CreateMissionButton");
                 LegacyScenes.Line("click " + root + "createChallengePanel/BackButton");
 
                 LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission1");
@@ -208,6 +194,40 @@ namespace Tests.LegacyOther
                 LegacyScenes.Stop(server);
             }
         }
+        /// <summary>A mission made in the mission browser (title, description, an empty scene) is kept on the server as the maker's, and its share panel lists the makers they follow.</summary>
+        [Fact]
+        public void AMissionMadeInTheBrowserIsKeptAndItsShareListsTheMakersFollowed()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                lock (server.Store) server.Store.Account("ada").follows.Add(502);
+                LegacyScenes.LoginOnline();
+                EngineLoop.RunFor(5f);
+                IsoWorld.Instance.GoToUserChallenges();
+                var browser = ChallengeBrowser.Instance;
+                const string root = "StartRoot/ChallengeBrowser/";
+                LegacyScenes.Line("click " + root + "newToUserChallengesPanel/NextButton");
+                LegacyScenes.Line("click " + root + "newToUserChallengesPanel/NextButton");
+                LegacyScenes.Line("click " + root + "browserPanel/CreateMissionButton");
+                LegacyScenes.Line("click " + root + "createChallengePanel/ModuleButtons/ShaperButton");
+                LegacyScenes.Line("type " + root + "createChallengePanel/challengeTitleInput Moon rover");
+                LegacyScenes.Line("type " + root + "createChallengePanel/challengeDescriptionInput Drive it on the moon");
+                LegacyScenes.Line("click " + root + "createChallengePanel/EmptySceneButton");
+                LegacyScenes.Line("click " + root + "createChallengePanel/clickableNextButton");
+                var added = LegacyScenes.WaitForCall(server, "AddUserChallenge").Form;
+                Assert.Equal(("Moon rover", "3"), (added["title"], added["challengeType"]));
+                Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Any(c => c.title == "Moon rover" && c.author == 501 && c.type == 3), 300));
+                LegacyScenes.WaitForCall(server, "GetFavouriteUsers");
+                var favourites = (System.Collections.IList)Player.SceneBuilder.Get(browser, "_favouriteUsers");
+                Assert.True(EngineLoop.RunUntil(() => favourites.Count == 1, 300));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+
         /// <summary>
         /// In the UAE regions a teacher with the install's PIN assesses, on the pupil's device, a path challenge waiting for it:
         /// the editor's mark button on the pupil's design asks for the PIN (a wrong one locks it for a moment), and the
