@@ -115,6 +115,17 @@ namespace Player
                 if (((GameObject)google).name == "GoogleButton")
                     Button("GoogleLogoutButton", ((GameObject)google).transform.parent, login, "GoogleAccountsLogoutButtonPressed");
 
+            // The UAE public login a device the server places in the UAE gets (its sign-in services laid out from the anchor's
+            // first place), beside the login panel's own (desktop) section, and its more-options button, which shows that section.
+            var loginPanel = (GameObject)Get(login, "loginUserPanel");
+            var uaePublic = MakeUI("LoginUAEPublic", loginPanel.transform.parent, false);
+            TrySet(login, "loginUAEPublic", uaePublic);
+            var anchor = MakeUI("SSOButtonAnchor", uaePublic.transform);
+            MakeUI("FirstButton", anchor.transform);
+            TrySet(login, "uaePublicSSOButtonAnchor", anchor);
+            Button("MoreOptionsButton", uaePublic.transform, login, "MoreOptionsUAEButtonPressed");
+            TrySet(login, "loginDesktopSection", MakeUI("DesktopSection", loginPanel.transform));
+
             // A new account made from a school's network: the detected class's panel (yes, it is mine; no, not at school), the
             // choice of its classes (next, back) and the student's real name and grade (submit, back).
             var loginRoot = ((GameObject)Get(login, "loginUserPanel")).transform.parent;

@@ -18,6 +18,8 @@ namespace AppServer
             switch (r.Method)
             {
                 case "AppOpen":
+                    // The login screen's settings: whether the device opens the app from an address placed in the UAE.
+                    return new JsonObject { ["result"] = 1, ["uae"] = Store.uaeAddresses.Contains(r.Remote) };
                 case "Ping":
                     return Result(1);
                 case "AppGetMECharacters":

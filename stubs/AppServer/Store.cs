@@ -191,6 +191,8 @@ namespace AppServer
         public List<CharacterDialogue> dialogues = new List<CharacterDialogue>();
         /// <summary>The teacher's PIN a school set for a device on its dashboard, by the device's id: the PIN and when it was set ("2024-03-01 10:00:00").</summary>
         public Dictionary<string, string[]> teacherPins = new Dictionary<string, string[]>();
+        /// <summary>The addresses the server places in the UAE (none in the seed): a device opening the app from one gets the UAE public login.</summary>
+        public List<string> uaeAddresses = new List<string>();
         /// <summary>How many SVG imports a user may make (-1: no limit).</summary>
         public int svgImportLimit = -1;
         /// <summary>The points each completion earns the first time (AwardPoints, AddUserCompletionByName), and the levels' titles by language.</summary>

@@ -55,6 +55,22 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void ADeviceTheServerPlacesInTheUAEGetsItsPublicLoginWhoseMoreOptionsShowTheLoginsOwn()
+        {
+            _server.Store.uaeAddresses.Add("127.0.0.1");
+            BootToLoginScreen();
+            var login = LoginManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => login.loginUAEPublic.activeInHierarchy, 600));
+            Assert.False(login.loginDesktopSection.activeSelf);
+            const string root = "Cameras/LoginScreenCamera/LoginUI/";
+            Player.Commands.Run("click " + root + "LoginUAEPublic/MoreOptionsButton");
+            Assert.True(!login.loginUAEPublic.activeSelf && login.loginDesktopSection.activeInHierarchy);
+            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput ada");
+            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput ada-pw");
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == 501, 600));
+        }
+
+        [Fact]
         public void TheServersLoginReplyLogsTheUserInAndFillsTheirProfile()
         {
             LegacyScenes.LoginOnline("ada", "ada-pw");
