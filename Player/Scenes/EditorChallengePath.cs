@@ -108,16 +108,19 @@ namespace Player
         }
 
         /// <summary>
-        /// The mission browser (ChallengeBrowser), which the rocket's launch opens (ChallengeManager.OpenChallengeBrowser): on its
-        /// browser panel the missions' list (four cells, a click selects one), its own scope, sort and status choices and the
+        /// The mission browser (ChallengeBrowser), which the rocket's launch opens (ChallengeManager.OpenChallengeBrowser) on the
+        /// challenge screen: on its browser panel the missions' list (four cells, a click selects one), its own scope, sort and status choices and the
         /// create button; the first visit's two-step intro with its next button; the selected mission's panel (its title,
         /// description, counts, author and status) with its start and back buttons; and the create panel: its title and
         /// description fields, its two module buttons (shaper, blocker), the empty-scene button, next and back.
         /// </summary>
-        public static void BuildMissionBrowser(Component browser)
+        public static void BuildMissionBrowser(Component browser, Component challenges)
         {
             if (browser == null || !(Get(browser, "browserPanel") is GameObject list) || !(Get(browser, "selectedChallengePanel") is GameObject selected)
                 || !(Get(browser, "createChallengePanel") is GameObject create) || !(Get(browser, "newToUserChallengesPanel") is GameObject intro)) return;
+            // Its panels are on the challenge screen, which the browser shows and a mission started hides.
+            if (challenges != null && Get(challenges, "rootObject") is GameObject screen)
+                foreach (var panel in new[] { list, selected, create, intro, (GameObject)Get(browser, "spaceBackground") }) panel.transform.SetParent(screen.transform, false);
             var scroller = LoginScene.Scroller(list.transform, "Missions", Find("CyneRa.Legacy.InfiniteScrollChallenges"));
             TrySet(scroller, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge").GetNestedType("ChallengeType"), "custom"));
             for (int i = 0; i < 4; i++)

@@ -497,7 +497,7 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" } : new string[0]);
             EditorChallengePath.BuildPathList(challenges);
             EditorChallengePath.BuildPathPage(challenges);
-            EditorChallengePath.BuildMissionBrowser(missionBrowser);
+            EditorChallengePath.BuildMissionBrowser(missionBrowser, challenges);
             HomeHub.BuildTrainingLab(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);

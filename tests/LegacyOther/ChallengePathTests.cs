@@ -157,7 +157,7 @@ namespace Tests.LegacyOther
                 Tests.LegacyEditor.EditorScenes.Errors.Clear();
                 IsoWorld.Instance.GoToUserChallenges();
                 var browser = ChallengeBrowser.Instance;
-                const string root = "StartRoot/ChallengeBrowser/";
+                const string root = "StartRoot/ChallengeScreen/";
                 Assert.True(browser.newToUserChallengesPanel.activeSelf, Tests.LegacyEditor.EditorScenes.Report());
                 LegacyScenes.Line("click " + root + "newToUserChallengesPanel/NextButton");
                 Assert.True(browser.newToUserChallengeSteps[1].activeSelf);
@@ -187,6 +187,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + root + "selectedChallengePanel/StartButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 900));
                 Assert.Equal("Lunar lander", ChallengeManager.Instance.activeChallenge.title);
+                Assert.False(browser.selectedChallengePanel.activeInHierarchy);
                 Assert.True(string.IsNullOrEmpty(Tests.LegacyEditor.EditorScenes.Report()), Tests.LegacyEditor.EditorScenes.Report());
             }
             finally
