@@ -442,7 +442,7 @@ namespace Tests.LegacySocial
 
         /// <summary>With the server down at first (nothing answers on its port), the name typed on the login screen becomes a
         /// local user; once the server is back and the connection tests pass, the profile's sync button opens the sync popup.</summary>
-        void LogInOfflineAndSync(string name, string password)
+        void LogInOfflineAndSync(string name, string password, EnuRegion? region = null)
         {
             EngineLoop.Reset();
             int port = new Uri(_server.Address).Port;
@@ -461,6 +461,7 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.connectionAvailable, 3000));
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSyncButton.activeInHierarchy, 600));
+            if (region != null) SocialManager.Instance.activeRegion = region.Value;
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SyncButton");
         }
 
@@ -529,6 +530,17 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => popup.successPanel.activeInHierarchy, 600));
             Assert.Equal("Your user name is now teacher.", popup.successLabel.text);
             Assert.NotNull(_server.Store.Account("teacher"));
+        }
+
+        [Fact]
+        public void InTheUAERegionTheSyncPopupSignsInWithTheUAEService()
+        {
+            LogInOfflineAndSync("maker", "maker-pw", EnuRegion.UAE);
+            var popup = UnityEngine.Object.FindObjectOfType<PopupSyncUser>();
+            Assert.True(popup.loginToUAEPanel.activeInHierarchy);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/loginToUAEPanel/UAEMOEButton");
+            Assert.False(popup.loginToUAEPanel.activeInHierarchy);
+            Assert.Equal("uaemoe", LegacyScenes.WaitForCall(_server, "GetOAuth2AuthorizationEndpoint").Form["oauth_service"]);
         }
 
         [Fact]
