@@ -207,7 +207,7 @@ namespace Tests.LegacyOther
                 EngineLoop.RunFor(5f);
                 IsoWorld.Instance.GoToUserChallenges();
                 var browser = ChallengeBrowser.Instance;
-                const string root = "StartRoot/ChallengeBrowser/";
+                const string root = "StartRoot/ChallengeScreen/";
                 LegacyScenes.Line("click " + root + "newToUserChallengesPanel/NextButton");
                 LegacyScenes.Line("click " + root + "newToUserChallengesPanel/NextButton");
                 LegacyScenes.Line("click " + root + "browserPanel/CreateMissionButton");
