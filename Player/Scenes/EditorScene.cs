@@ -581,6 +581,19 @@ namespace Player
                 TrySet(loading, "spinner", MakeUI("Sprite(LoadingIndicator)", indicator.transform).AddComponent<UISprite>());
                 TrySet(popups, "loadingIndicatorPrefab", indicator);
             }
+            // The progress bar the popup manager copies while a design's shapes download.
+            var barType = Find("CyneRa.Legacy.UploadProgressBar");
+            if (barType != null && popups != null && !(Get(popups, "uploadProgressBarPrefab") is GameObject held2 && held2.GetComponent(barType) != null))
+            {
+                var bar = MakeUI("UploadProgressBar", held.transform);
+                bar.AddComponent<UIPanel>();
+                var progress = bar.AddComponent(barType);
+                TrySet(progress, "slider", MakeUI("Slider", bar.transform).AddComponent<UISlider>());
+                TrySet(progress, "label", MakeUI("Label", bar.transform).AddComponent<UILabel>());
+                TrySet(progress, "backgroundOverlay", MakeUI("Background (Overlay)", bar.transform).AddComponent<UISprite>());
+                TrySet(progress, "cancelButton", MakeUI("CancelButton", bar.transform));
+                TrySet(popups, "uploadProgressBarPrefab", bar);
+            }
             foreach (var swatch in new[] { "lava", "ice", "grass", "red_brick", "grey_stone", "wood" })
                 Resources.Register("Items/" + swatch, new Texture2D(32, 32, TextureFormat.RGBA32, false) { name = swatch });
 

@@ -687,6 +687,23 @@ namespace AppServer
                         mesh.uses++;
                         return reply;
                     }
+                case "GetMissingMeshes":
+                    {
+                        // The meshes a design uses that the device lacks (any maker's: others see the design too), each with the
+                        // address of its data file (the data as the app's serializer wrote it); those the store lacks are named.
+                        var ids = r["MeshIDs"].Split(',', StringSplitOptions.RemoveEmptyEntries);
+                        var found = Store.meshes.Where(m => ids.Contains(m.uid)).ToList();
+                        var reply = new JsonObject { ["result"] = 1, ["meshes"] = new JsonArray(found.Select(m =>
+                        {
+                            Store.files["meshes/" + m.uid + ".msh"] = Convert.FromBase64String(m.data);
+                            var row = MeshEntry(m);
+                            row["data_url"] = Address + "meshes/" + m.uid + ".msh";
+                            return (JsonNode)row;
+                        }).ToArray()) };
+                        var missing = ids.Except(found.Select(m => m.uid)).ToArray();
+                        if (missing.Length > 0) reply["missingMeshes"] = string.Join(",", missing);
+                        return reply;
+                    }
             }
             return Error(r.Method == null ? "you have to let us know which method you want to call" : "Unknown method: " + r.Method);
         }

@@ -83,6 +83,36 @@ namespace Tests.CyneRaScenes
         }
 
         [Fact]
+        public void AMakersShapeTheDeviceLacksIsFetchedFromTheServerWhenItsDesignOpens()
+        {
+            // "Tower" made of alan's uploaded shape (a cube, on the server only) in place of the shipped cube.
+            Boot();
+            const string uid = "a7c1e2d3-4b5a-4c6d-8e7f-90a1b2c3d4e5";
+            var cube = Tests.LegacyEditor.EditorScenes.Cube(uid);
+            cube.meshType = DataModel.MeshType.User;
+            cube.attachmentPoints = cube.attachmentRotations = new Vector3[0];
+            _server.Store.meshes.Add(new AppServer.StoredMesh { uid = uid, name = "Block", owner = 502, type = (int)cube.meshType, isPublic = true, data = Convert.ToBase64String(cube.DoSerializeBase()), modified = "2024-03-01 10:00:00" });
+            MeshManager.Instance.RemoveMesh(uid);
+            var tower = _server.Store.Design("D-1");
+            tower.shared = true;
+            tower.data = Convert.ToBase64String(System.Text.Encoding.Latin1.GetBytes(System.Text.Encoding.Latin1.GetString(Convert.FromBase64String(tower.data)).Replace(Tests.LegacyEditor.EditorScenes.ShippedCube, uid)));
+
+            // Opened in the editor from the gallery: the shape the device lacks comes with the design, its data from the server.
+            var featured = new DesignInfo { globalUID = "D-1", designType = EnuDesignType.Shaper, authorID = 502, isDataLoaded = false };
+            DesignManager.Instance.featuredDesigns.Add(featured);
+            HandleSocialEvents.Instance.isLoggedIn = true;
+            DesignManager.Instance.selectedDesign = featured;
+            DesignManager.Instance.StartGoToEditor("Edit", new GameObject("Button (Edit)"));
+            Assert.True(EngineLoop.RunUntil(() => MeshManager.Instance.GetMeshData(uid)?.isBaseDataLoaded == true, 600), Tests.Planet.PlanetSceneFixture.Errors());
+            Assert.Equal(uid, _server.Calls("GetMissingMeshes").Single().Form["MeshIDs"]);
+            var fetched = MeshManager.Instance.GetMeshData(uid);
+            Assert.Equal("Block", fetched.meshName);
+            Assert.Equal(502, fetched.ownerID);
+            Assert.Equal(12, fetched.triangles.Length / 3);
+            Assert.True(string.IsNullOrEmpty(Tests.Planet.PlanetSceneFixture.Errors()), Tests.Planet.PlanetSceneFixture.Errors());
+        }
+
+        [Fact]
         public void ARefusedPreviewAMissingDesignIdOrNoServerEndsTheRunInError()
         {
             var fsm = Boot();
