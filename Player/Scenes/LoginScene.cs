@@ -952,9 +952,13 @@ namespace Player
                 foreach (var (command, type) in new[] { ("Add Points", "AddScore"), ("Say", "CommandSay"), ("Say On Press", "CommandSayOnPress"), ("Win Game", "WinGame"),
                                                         ("Lose Game", "LoseGame"), ("Hide", "CommandHide"), ("Reveal", "CommandReveal"), ("Move", "CommandMove"),
                                                         ("Move Camera", "CommandMoveCamera"), ("Play Animation", "CommandPlayAnimation"), ("Load Design", "LoadDesign"),
-                                                        ("Display Image", "DisplayImage"), ("Display Design", "CommandDisplayDesign"), ("Destroy Colour", "DestroyColour") })
+                                                        ("Display Image", "DisplayImage"), ("Display Design", "CommandDisplayDesign"), ("Destroy Colour", "DestroyColour"),
+                                                        ("Show Quiz Question", "CommandShowQuizQuestion") })
                     commands[command] = ScriptableObject.CreateInstance(Find("CyneRa.Legacy.MiniGameKit." + type));
                 TrySet(kit, "commandDictionary", commands);
+                // A quiz's host (the game's avatar item) is animated; the quiz its command shows is a prefab of its own.
+                kitPrefabs[(int)Enum.Parse(itemType, "GameKitAvatar")].AddComponent<Animator>();
+                GameKitQuiz.Register(kit.transform);
                 TrySet(kit, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "gameKit"));
                 TrySet(kit, "name", "GameKit");
                 SceneReferences.Fill(kit, 0);

@@ -173,6 +173,8 @@ namespace Player
             var references = Add(root, "CyneRa.Legacy.ReferenceManagerStart");
             // The home screen's NGUI root, and the grids of the shapes panel (shaper and blocker) its rows are laid out in.
             TrySet(references, "mainUiRoot", root.AddComponent<UIRoot>());
+            // The main UI's bottom anchor (a game kit quiz shows there).
+            TrySet(references, "mainUiBottomAnchor", MakeUI("mainUiBottomAnchor", root.transform));
             // (The shaper's grid is in the editor's sliding shapes panel, hidden until the editor slides it in.)
             var slidePanel3D = Add(MakeUI("slidePanel3D", root.transform, false), "CyneRa.Legacy.PanelSlider");
             TrySet(references, "slidePanel3D", slidePanel3D);

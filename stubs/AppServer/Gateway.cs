@@ -178,15 +178,44 @@ namespace AppServer
                         var rows = path.challenges.Select(c =>
                         {
                             var progress = user != null ? Progress(user, c.id) : null;
+                            // A quiz's design and how many questions it asks (the required ones apart).
+                            var questions = Store.quizQuestions.Where(q => q.challenge == c.id).ToList();
                             return (JsonNode)new JsonObject
                             {
                                 ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
+                                ["design_uid"] = c.template == "" ? null : c.template, ["quiz_questions"] = questions.Count.ToString(), ["regular_quiz_questions"] = questions.Count(q => q.required).ToString(),
                                 ["module"] = c.module.ToString(), ["url"] = c.video == "" ? null : Address + c.video, ["status"] = progress?.status, ["user_design_uid"] = progress?.design, ["uc_created_at"] = progress?.created,
                                 ["uc_updated_at"] = progress?.updated, ["is_complete"] = progress?.status == "complete" ? "t" : "f",
                                 ["assessment_result"] = string.IsNullOrEmpty(progress?.assessment) ? null : progress.assessment, ["assessment_feedback"] = progress?.feedback,
                             };
                         }).ToArray();
                         return new JsonObject { ["result"] = 1, ["curriculum"] = path.id.ToString(), ["language"] = r["language"] == "" ? "en" : r["language"], ["title"] = path.title, ["challenges"] = new JsonArray(rows) };
+                    }
+                case "GetQuizData":
+                    {
+                        // A quiz's questions, a row an answer, each saying whether the user has answered it right before.
+                        if (user == null) return Error("User cannot be found");
+                        var rows = Store.quizQuestions.Where(q => q.challenge == r.Int("challengeID")).SelectMany(q => q.answers.Select(a => (JsonNode)new JsonObject
+                        {
+                            ["quiz_question_id"] = q.id.ToString(), ["question"] = q.question, ["question_type"] = q.type.ToString(), ["is_required"] = q.required ? "t" : "f",
+                            ["answered"] = q.answeredBy.Contains(user.id) ? "t" : "f", ["tokens"] = q.tokens.ToString(), ["image_url"] = null, ["min_words"] = null,
+                            ["quiz_answer_id"] = a.id.ToString(), ["answer"] = a.answer, ["reply"] = a.reply, ["is_correct"] = a.correct ? "t" : "f",
+                        })).ToArray();
+                        return new JsonObject { ["result"] = 1, ["quiz"] = new JsonArray(rows) };
+                    }
+                case "SubmitQuizAnswer":
+                    {
+                        // An answer to a quiz question: the one picked (its reply, and whether it is right), or those picked together
+                        // (each right or wrong, and the question's reply); a question answered right is kept as the user's.
+                        var question = Store.quizQuestions.FirstOrDefault(q => q.id == r.Int("questionID"));
+                        if (user == null || question == null) return Error("Question not found");
+                        var picked = question.answers.Where(a => a.id == r.Int("answerID") || r["answerIDString"].Split(',').Contains(a.id.ToString())).ToList();
+                        if (picked.Count == 0) return Error("Answer not found");
+                        if (picked.All(a => a.correct) && !question.answeredBy.Contains(user.id)) question.answeredBy.Add(user.id);
+                        if (r.Form.ContainsKey("answerID"))
+                            return new JsonObject { ["result"] = 1, ["id"] = picked[0].id.ToString(), ["reply"] = picked[0].reply, ["is_correct"] = picked[0].correct ? "t" : "f" };
+                        var answers = picked.Select(a => (JsonNode)new JsonObject { ["id"] = a.id.ToString(), ["is_correct"] = a.correct ? "t" : "f" }).ToArray();
+                        return new JsonObject { ["result"] = 1, ["answers"] = new JsonArray(answers), ["feedback"] = question.feedback, ["wrong_feedback"] = question.feedback };
                     }
                 case "UpdateUserChallenge":
                 case "SyncUserChallenge":
@@ -244,10 +273,12 @@ namespace AppServer
                 case "GetDesignData":
                     {
                         var design = Store.Design(r["DesignUID"]);
-                        // The generator sees any design a queue handed it (the queue message its request names).
+                        // The generator sees any design a queue handed it (the queue message its request names); a quiz's players its
+                        // design.
                         var message = r["MessageID"].Split(':', 2);
                         var queued = design != null && message.Length == 2 && message[1] == design.uid && design.taken.ContainsKey(message[0]);
-                        if (design == null || !design.shared && design.owner != user?.id && !queued) return Error("Design not found");
+                        var quiz = design != null && Store.challengePaths.Any(p => p.challenges.Any(c => c.template == design.uid));
+                        if (design == null || !design.shared && design.owner != user?.id && !queued && !quiz) return Error("Design not found");
                         var reply = DesignEntry(design, user);
                         reply["result"] = 1;
                         reply[r.Method == "PreviewDesign" ? "Data" : "encode"] = design.data;

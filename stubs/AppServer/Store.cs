@@ -148,8 +148,18 @@ namespace AppServer
     /// needs (any: "").</summary>
     public class ChallengePath { public int id, memberLevel; public string title, description = "", image = "", minVersion = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
 
-    /// <summary>A challenge of a path; its video (a path under the storage root, or none), which its card's watch-video button plays.</summary>
-    public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = "", video = ""; }
+    /// <summary>A challenge of a path; its video (a path under the storage root, or none), which its card's watch-video button plays; the
+    /// design a quiz is played in (none: "").</summary>
+    public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = "", video = "", template = ""; }
+
+    /// <summary>
+    /// A quiz challenge's question: its kind (the app's QuestionType), whether the quiz requires it (else a bonus one), its tokens, its
+    /// answers (each right or wrong, with the host's reply to it), the host's reply to the answers picked together, and the users who
+    /// have answered it right.
+    /// </summary>
+    public class QuizQuestion { public int id, challenge, type, tokens; public bool required = true; public string question, feedback = ""; public List<QuizAnswer> answers = new List<QuizAnswer>(); public List<int> answeredBy = new List<int>(); }
+
+    public class QuizAnswer { public int id; public string answer, reply = ""; public bool correct; }
 
     /// <summary>
     /// A challenge kept beyond the paths': the training lab's basic ones (as the app ships them), its video room's (a video, a path
@@ -185,6 +195,7 @@ namespace AppServer
         public List<ChallengePath> challengePaths = new List<ChallengePath>();
         public List<CustomChallenge> challenges = new List<CustomChallenge>();
         public List<UserChallenge> userChallenges = new List<UserChallenge>();
+        public List<QuizQuestion> quizQuestions = new List<QuizQuestion>();
         public List<DesignCompetition> competitions = new List<DesignCompetition>();
         /// <summary>The guide (a character's id) and the practice challenge (a kept challenge's id) of a new account's onboarding.</summary>
         public int onboardingCharacter, practiceChallenge;

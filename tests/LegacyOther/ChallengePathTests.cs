@@ -372,6 +372,50 @@ namespace Tests.LegacyOther
             LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard" + card);
         }
 
+        /// <summary>
+        /// A path's quiz plays in its game (a game kit design whose quiz item shows the quiz, a prefab from Resources): the title card,
+        /// a question answered wrong (the host's reply, the same question again), then right; the second question's answers picked
+        /// together and submitted; the quiz's end on its title card; the server keeps the questions answered right as ada's.
+        /// </summary>
+        [Fact]
+        public void APathsQuizIsPlayedToItsEnd()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                OpenPath(1);
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 3, 600));
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge0/startButton");
+                const string Quiz = "StartRoot/mainUiBottomAnchor/QuizUI(Clone)/";
+                const string Answer = Quiz + "QuestionRootPanel/AnswerTable/Answer(Clone)";
+                const string Next = "click " + Quiz + "QuestionRootPanel/FeedbackPanel/NextButton";
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "TitleRootPanel") != null, 1200));
+                LegacyScenes.Line("click " + Quiz + "TitleRootPanel/TitleNextButton");
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "QuestionRootPanel/AnswerTable")?.transform.childCount == 4, 600));
+                LegacyScenes.Line("click " + Answer + "#2");
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "QuestionRootPanel/FeedbackPanel") != null, 600));
+                Assert.Equal("Not quite: Venus comes second.", Text(Quiz + "QuestionRootPanel/FeedbackPanel/FeedbackLabel"));
+                foreach (var line in new[] { Next, "click " + Answer + "#1" })
+                    LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "QuestionRootPanel/FeedbackPanel") != null, 600));
+                Assert.Equal("Right! Mercury is closest.", Text(Quiz + "QuestionRootPanel/FeedbackPanel/FeedbackLabel"));
+                LegacyScenes.Line(Next);
+                Assert.Equal("What would you take to the Moon?", Text(Quiz + "QuestionRootPanel/QuestionBox/QuestionLabel"));
+                foreach (var line in new[] { "click " + Answer + "#1", "click " + Answer + "#3", "click " + Quiz + "QuestionRootPanel/SubmitButton" })
+                    LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "QuestionRootPanel/FeedbackPanel") != null, 600));
+                Assert.Equal("Good picks for a trip to the Moon!", Text(Quiz + "QuestionRootPanel/FeedbackPanel/FeedbackLabel"));
+                LegacyScenes.Line(Next);
+                Assert.NotNull(GameObject.Find(Quiz + "TitleRootPanel"));
+                Assert.Equal(new[] { 501, 501 }, server.Store.quizQuestions.SelectMany(q => q.answeredBy));
+                Assert.Equal("6421,6423", LegacyScenes.WaitForCall(server, "SubmitQuizAnswer").Form.GetValueOrDefault("answerIDString"));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+
         static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 
         /// <summary>
@@ -385,9 +429,10 @@ namespace Tests.LegacyOther
             try
             {
                 OpenPath(1);
-                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 2, 600));
+                // (Ada has played the path's quiz: the assessment after it is open to her.)
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 3, 600));
                 const string Popup = "ReferenceManagerSplash/popupHighRoot/PopupChallengePathSubmit/";
-                const string Start = "click StartRoot/challenge_manager/challengeMap/path/Challenge0/startButton";
+                const string Start = "click StartRoot/challenge_manager/challengeMap/path/Challenge1/startButton";
                 foreach (var line in new[] { Start, "click " + Popup + "Button (Back)", Start })
                     LegacyScenes.Line(line);
                 Assert.Equal(("Submit your design", "Send your moon base to your teacher to look at"), (Text(Popup + "Label (Title)"), Text(Popup + "Label (Message)")));

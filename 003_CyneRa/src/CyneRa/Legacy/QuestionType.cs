@@ -6,8 +6,9 @@ namespace CyneRa.Legacy {
         TextInput,
         SelectMultipleRightAndWrong,
         SelectAnyOneAnswer,
-        // Values the callers use that were missing:
+        // Values the callers use that were missing: one answer tapped, which QuizDisplay calls SelectOne and QuizAnswerUIUnit
+        // SelectOneAnswer.
         SelectOne,
-        SelectOneAnswer
+        SelectOneAnswer = SelectOne
     }
 }
