@@ -185,7 +185,8 @@ namespace Tests.LegacyOther
 
                 LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission1");
                 LegacyScenes.Line("click " + root + "selectedChallengePanel/StartButton");
-                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 900));
+                // (The editor of an earlier test may still count as enabled until this one's opens with the mission.)
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ChallengeManager.Instance.activeChallenge != null, 900));
                 Assert.Equal("Lunar lander", ChallengeManager.Instance.activeChallenge.title);
                 Assert.False(browser.selectedChallengePanel.activeInHierarchy);
                 Assert.True(string.IsNullOrEmpty(Tests.LegacyEditor.EditorScenes.Report()), Tests.LegacyEditor.EditorScenes.Report());
@@ -407,6 +408,9 @@ namespace Tests.LegacyOther
                 Assert.Equal("Good picks for a trip to the Moon!", Text(Quiz + "QuestionRootPanel/FeedbackPanel/FeedbackLabel"));
                 LegacyScenes.Line(Next);
                 Assert.NotNull(GameObject.Find(Quiz + "TitleRootPanel"));
+                // Its button then leaves the quiz for the path.
+                LegacyScenes.Line("click " + Quiz + "TitleRootPanel/TitleNextButton");
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz.TrimEnd('/')) == null && !ShapeManager.Instance.isEditorEnabled, 600));
                 Assert.Equal(new[] { 501, 501 }, server.Store.quizQuestions.SelectMany(q => q.answeredBy));
                 Assert.Equal("6421,6423", LegacyScenes.WaitForCall(server, "SubmitQuizAnswer").Form.GetValueOrDefault("answerIDString"));
             }
@@ -467,6 +471,8 @@ namespace Tests.LegacyOther
                 Assert.Equal("Please update the app to open Jupiter makers.", Text(Popup + "/Label (Message)"));
                 LegacyScenes.Line("click " + Popup + "/Button (Back)");
                 Assert.Null(GameObject.Find(Popup));
+                // (Back on the choose-your-path page.)
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation == ChallengeManager.ChallengeLocation.chooseYourPath, 300));
             }
             finally
             {
