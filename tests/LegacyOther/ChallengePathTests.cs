@@ -171,8 +171,8 @@ namespace Tests.LegacyOther
                 Assert.Equal("alan", browser.selectedAuthorName.text);
                 // (Its top designs come first: a reply after back finds no mission selected, ChallengeBrowser.cs:1044.)
                 Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(c => c.Form["Keywords"] == "_challenge5301"), 300));
-                EngineLoop.RunFor(1f);
-                Assert.All(browser.selectedTopDesigns, d => Assert.True(d.noResultObject.activeSelf));
+                // (Its reply waited for, not a fixed second: on a loaded machine the server's answer takes longer.)
+                Assert.True(EngineLoop.RunUntil(() => browser.selectedTopDesigns.All(d => d.noResultObject.activeSelf), 300));
                 LegacyScenes.Line("click " + root + "selectedChallengePanel/BackButton");
                 Assert.True(browser.browserPanel.activeSelf && !browser.selectedChallengePanel.activeSelf);
 
