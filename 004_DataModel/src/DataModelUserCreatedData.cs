@@ -295,7 +295,7 @@ namespace DataModel
         [ProtoEnum] MARK_L3_RIGHT = 116, [ProtoEnum] SemiCone = 116, [ProtoEnum] TableLeg = 116,
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero editor's
-        // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint (the painted costume)/Skin/_22_skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
+        // SKELETON_*/COSTUME*/SHADER/ANIMATION/VOICE/Look/Paint and costume (the painted costume)/Skin/_22_skin/Sound/mtCostume/mtHand names are its slots 100-116 (it indexes its tabs by value - 100);
         // its slot loops run from HeroHair to Sound, or from armLeft (bodyShape) up to background (blend7, BG: the body renderer, as the costume, past the slots); the
         // product export's part loops run from 100 to HeadAccessoryB, the last slot with a part parent (the aura, 111: the pose and skin after it have none), or to
         // HumanPoster, the last slot (the left hand, 114, among them).
@@ -342,7 +342,7 @@ namespace DataModel
         [ProtoEnum] VOXEL = Voxel, [ProtoEnum] VoxelModel = 231, [ProtoEnum] Woman3DModel = 232,
         [ProtoEnum] _01_body = 233, [ProtoEnum] _22_skin = HeroSkin, [ProtoEnum] armLeft = HeroHair,
         [ProtoEnum] background = MeshTypeMax, [ProtoEnum] blend7 = MeshTypeMax, [ProtoEnum] bodyShape = HeroHair,
-        [ProtoEnum] costume = 239, [ProtoEnum] cpet1 = 240, [ProtoEnum] eyes = 241,
+        [ProtoEnum] costume = COSTUME, [ProtoEnum] cpet1 = 240, [ProtoEnum] eyes = 241,
         [ProtoEnum] generated = Sketch, [ProtoEnum] glasses1 = 243, [ProtoEnum] hair = 244,
         [ProtoEnum] hat2 = 245, [ProtoEnum] head = 246, [ProtoEnum] headTexture = 247,
         [ProtoEnum] leftHand = 248, [ProtoEnum] mtCostume = COSTUME, [ProtoEnum] mtHand = COSTUME_HAND,

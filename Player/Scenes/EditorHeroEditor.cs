@@ -129,6 +129,21 @@ namespace Player
             // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor).
             foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed") })
                 Button(name, hero.transform, hero, method);
+            // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes (circle
+            // chosen), the paint and sticker sub-panels, and the brush size slider.
+            var paint = MakeUI("PaintPanel", hero.transform, false);
+            TrySet(hero, "paintPanel", paint);
+            var brushes = Make("PaintComponents", hero.transform, false);
+            TrySet(hero, "paintComponentParent", brushes);
+            foreach (var field in new[] { "circleBrush", "eraserBrush", "squareBrush", "sprayBrush", "stickerBrush" })
+                TrySet(hero, field, Make(field, brushes.transform).AddComponent(heroType.GetField(field).FieldType));
+            var brushPanel = MakeUI("PaintSubPanel", paint.transform);
+            TrySet(hero, "paintSubPanel", brushPanel);
+            TrySet(hero, "stickerSubPanel", MakeUI("StickerSubPanel", paint.transform, false));
+            TrySet(hero, "_selectedBrush", MakeUI("brushCircle", brushPanel.transform));
+            var size = MakeUI("BrushSizeSlider", brushPanel.transform).AddComponent<UISlider>();
+            size.foregroundWidget = MakeUI("Foreground", size.transform).AddComponent<UISprite>();
+            size.onChange.Add(new EventDelegate((MonoBehaviour)hero, "BrushSizeChanged"));
 
             // The looks tab's panel: its button saves the look the hero wears, in the look's save panel.
             var looks = MakeUI("LookPanel", hero.transform, false);

@@ -234,6 +234,28 @@ namespace Tests.LegacyOther
             finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
         }
 
+        /// <summary>The costume tab's make button opens the paint panel (the costume is painted on the hero); its slider sizes the brushes.</summary>
+        [Fact]
+        public void TheCostumeIsPaintedWithABrushOfTheSizeChosen()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                const string Editor = "StartRoot/HeroEditor/";
+                LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
+                LegacyScenes.Line("click " + Editor + "SlotTabs/CostumeTab");
+                EngineLoop.Frames(5);
+                LegacyScenes.Line("click " + Editor + "MakeButton");
+                var editor = HeroEditor.Instance;
+                Assert.True(editor.paintPanel.activeSelf && editor.circleBrush.gameObject.activeSelf);
+                LegacyScenes.Line("type " + Editor + "PaintPanel/PaintSubPanel/BrushSizeSlider 0.5");
+                Assert.Equal((4.25f, 8f), (editor.circleBrush.Radius, editor.stickerBrush.Radius));
+            }
+            finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
+        }
+
         const string PlainHair = "5b2e7f40-0c1d-4e3a-9b8c-7d6e5f4a3b21";
         static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
         static void Collect(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) errors.Add(condition); }
