@@ -512,6 +512,8 @@ namespace AppServer
                         mesh.type = r.Int("MeshType");
                         mesh.cost = Math.Max(0, r.Int("cost"));
                         mesh.isPublic = r["IsPublic"] == "True";
+                        mesh.design = r["designUid"];
+                        if (r["IsInDrawer"] == "1") mesh.drawers.Add(user.id);
                         mesh.modified = Store.Now();
                         PutMeshIcons(mesh, r["ImageData"], r["LargeImageData"]);
                         return new JsonObject { ["result"] = 1, ["MeshUID"] = mesh.uid };
@@ -735,6 +737,13 @@ namespace AppServer
                         if (missing.Length > 0) reply["missingMeshes"] = string.Join(",", missing);
                         return reply;
                     }
+                case "RemoveMeshFromDrawer":
+                case "DeleteMeshAndAssociatedDesign":
+                case "EditMesh":
+                case "UpdateMeshInfo":
+                case "AddOrRemoveMeshTags":
+                case "RemoveMeshTagByUser":
+                    return Meshes(r, user);
             }
             return Error(r.Method == null ? "you have to let us know which method you want to call" : "Unknown method: " + r.Method);
         }
@@ -1036,7 +1045,8 @@ namespace AppServer
             return new JsonObject
             {
                 ["MeshUID"] = m.uid, ["DisplayName"] = m.name, ["description"] = m.description, ["type"] = m.type.ToString(), ["OwnerUID"] = m.owner.ToString(),
-                ["OwnerName"] = Store.Account(m.owner)?.name ?? "", ["IsPublic"] = m.isPublic ? "t" : "f", ["UseCount"] = m.uses.ToString(), ["source_link"] = "",
+                ["OwnerName"] = Store.Account(m.owner)?.name ?? "", ["IsPublic"] = m.isPublic ? "t" : "f", ["UseCount"] = m.uses.ToString(), ["source_link"] = m.source,
+                ["design_uid"] = m.design, ["PopularTags"] = MeshTags(m),
                 ["cost"] = m.cost.ToString(), ["unlocked"] = "t", ["category"] = "", ["ModificationDate"] = m.modified,
                 ["picture_url"] = Store.files.ContainsKey(icon + ".png") ? Address + icon + ".png" : "", ["large_picture_url"] = Store.files.ContainsKey(icon + "_large.png") ? Address + icon + "_large.png" : "",
             };

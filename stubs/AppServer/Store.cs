@@ -137,9 +137,14 @@ namespace AppServer
 
     /// <summary>
     /// A mesh a maker uploaded (AddMesh): its data as the app's serializer writes it (base64), kept under its id; its icons are the
-    /// files "meshes/{uid}.png" and "meshes/{uid}_large.png"; creatorStore once it is put in the creators' store (AddCCMesh).
+    /// files "meshes/{uid}.png" and "meshes/{uid}_large.png"; creatorStore once it is put in the creators' store (AddCCMesh); the design
+    /// it was made from, its source's address, the users who have it in their drawer and the tags users put on it.
     /// </summary>
-    public class StoredMesh { public string uid, name, description = "", tags = "", data = "", modified; public int type, cost, owner, uses; public bool isPublic, creatorStore; }
+    public class StoredMesh
+    {
+        public string uid, name, description = "", tags = "", data = "", modified, design = "", source = ""; public int type, cost, owner, uses; public bool isPublic, creatorStore;
+        public HashSet<int> drawers = new HashSet<int>(); public List<MeshTag> userTags = new List<MeshTag>();
+    }
 
     /// <summary>A character's dialogue as the server holds it (its file name, "MissionMaker_600": the character's dialogue and user id), in one language, and when it last changed.</summary>
     public class CharacterDialogue { public string name, language = "en", text = "", updated = "2024-01-01 00:00:00.000"; }

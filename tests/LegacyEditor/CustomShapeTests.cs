@@ -65,7 +65,7 @@ namespace Tests.LegacyEditor
         public void TheAdvancedOptionsKeepTheOutlineToAdjustSnapDeleteAndDrawAnew()
         {
             const string Options = "click StartRoot/shapeEditor/advancedOptions/";
-            DrawCircle(false, "click StartRoot/shapeEditor/buttonAdvancedOptions");
+            DrawCircle(false, false, "click StartRoot/shapeEditor/buttonAdvancedOptions");
             EngineLoop.Frames(10);
             var editor = ShapeEditor.Instance;
             Assert.True(editor.advancedOptions.activeSelf);
@@ -113,18 +113,48 @@ namespace Tests.LegacyEditor
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
+        /// <summary>
+        /// Online (ada), the drawn shape captured into the drawer is uploaded into her drawer on the app server stand-in; the undo of
+        /// its drawing (the drawing ended) takes it off the canvas and out of her drawer on the server.
+        /// </summary>
+        [Fact]
+        public void TheUndoOfADrawnShapeTakesItOutOfTheUsersDrawerOnTheServer()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                DrawCircle(false, true);
+                EngineLoop.Frames(10);
+                var mesh = ShapeCapture.Instance.CurrentMesh;
+                Player.Commands.Run("type SocialManagers/ShapeCapture/titleInput Moon");
+                Player.Commands.Run("click SocialManagers/ShapeCapture/rootPanel/NextButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.Mesh(mesh.uniqueID)?.drawers.Count == 1, 600), EditorScenes.Report());
+                EngineLoop.Frames(30);
+                Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.Mesh(mesh.uniqueID).drawers.Count == 0, 600), EditorScenes.Report());
+                Assert.Empty(ShapeManager.Instance.shapeCanvas.ShapesInCanvas);
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
+        }
+
         /// <summary>A stroke round a circle on the screen with the drawer's draw button on: press, drag round to just short of the start (or onto it), release.</summary>
-        static void DrawCircle(bool closed = false, params string[] before)
+        static void DrawCircle(bool closed = false, bool online = false, params string[] before)
         {
             var points = Enumerable.Range(0, 24).Select(i => new Vector3(Mathf.Cos(i * Mathf.PI / 12f), Mathf.Sin(i * Mathf.PI / 12f)) * 100f).ToList();
             if (closed) points.Add(points[0]);
-            Draw(points, before);
+            Draw(points, online, before);
         }
 
         /// <summary>A stroke through the given points (from the screen's centre) with the drawer's draw button on: press, drag, release.</summary>
-        static void Draw(IEnumerable<Vector3> points, params string[] before)
+        static void Draw(IEnumerable<Vector3> points, bool online = false, params string[] before)
         {
-            EditorScenes.SignInAndStartShaper();
+            if (online) EditorScenes.StartShaper();
+            else EditorScenes.SignInAndStartShaper();
             Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
             foreach (var line in before) Player.Commands.Run(line);
             EngineLoop.Frames(2);

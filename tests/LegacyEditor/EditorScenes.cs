@@ -43,6 +43,12 @@ namespace Tests.LegacyEditor
         public static void SignInAndStartShaper(string module = "ShaperButton")
         {
             SignIn();
+            StartShaper(module);
+        }
+
+        /// <summary>The design tab and the free design panel's Shaper button (or the one given) of the user signed in.</summary>
+        public static void StartShaper(string module = "ShaperButton")
+        {
             Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab");
             EngineLoop.RunFor(1f);
             Player.Commands.Run("click StartRoot/FreeDesignPanel/ModularButtons/" + module);
