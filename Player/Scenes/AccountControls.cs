@@ -104,8 +104,8 @@ namespace Player
         /// <summary>
         /// The login screen: choosing a saved user from the user list puts the name in the login's name field; beside the
         /// Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account); the
-        /// panels a new account made from a school's network goes through; and the class login screen's new student button and
-        /// popup.
+        /// forgot-password button; the panels a new account made from a school's network goes through; and the class login
+        /// screen's new student button and popup.
         /// </summary>
         static void LoginScreen(Component login, Component popups, Transform prefabs)
         {
@@ -125,6 +125,17 @@ namespace Player
             TrySet(login, "uaePublicSSOButtonAnchor", anchor);
             Button("MoreOptionsButton", uaePublic.transform, login, "MoreOptionsUAEButtonPressed");
             TrySet(login, "loginDesktopSection", MakeUI("DesktopSection", loginPanel.transform));
+            // The login panel's forgot-password button in each layout (its label, and its spinner while the link is asked for).
+            var forgotLabels = new List<UILabel>(); var forgotLoading = new List<GameObject>();
+            foreach (var layout in new[] { loginPanel.transform, loginPanel.transform.Find("Small") })
+            {
+                var forgot = Button("ForgotPasswordButton", layout, null, null);
+                TrySet(Add(forgot, "CyneRa.Legacy.EventManager"), "clicktype", System.Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), "ResetPassword"));
+                forgotLabels.Add(MakeUI("Label", forgot.transform).AddComponent<UILabel>());
+                forgotLoading.Add(MakeUI("LoadingIndicator", forgot.transform, false));
+            }
+            TrySet(login, "forgotPasswordLabel", forgotLabels.ToArray());
+            TrySet(login, "forgotPasswordLoadingIndicator", forgotLoading.ToArray());
 
             // A new account made from a school's network: the detected class's panel (yes, it is mine; no, not at school), the
             // choice of its classes (next, back) and the student's real name and grade (submit, back).

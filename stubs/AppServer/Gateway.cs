@@ -44,6 +44,8 @@ namespace AppServer
                     return Result(1);
                 case "CreateAccountWithUsername":
                     return CreateAccount(r);
+                case "SendForgetPasswordLink":
+                    return ForgetPasswordLink(r);
                 case "LoginWithQR":
                     {
                         // A class's login card: the class's name and its password as the login sends it (hashed); the class's

@@ -221,6 +221,8 @@ namespace AppServer
         public List<Dictionary<string, string>> reports = new List<Dictionary<string, string>>();
         /// <summary>What users sent to support (EmailUserQuestion: question, device_info, output_log...), as posted.</summary>
         public List<Dictionary<string, string>> questions = new List<Dictionary<string, string>>();
+        /// <summary>The mails the server sent (SendForgetPasswordLink: to, username, subject, link).</summary>
+        public List<Dictionary<string, string>> mails = new List<Dictionary<string, string>>();
         /// <summary>The videos users played (UserPlayedVideo: videoType, videoID, watchedSeconds, user_id...), as posted.</summary>
         public List<Dictionary<string, string>> videosPlayed = new List<Dictionary<string, string>>();
         /// <summary>What the app sends for analytics and crash reports (HitFunnelEvent, EmailCrashReport, EmailExceptionDetails...), as posted.</summary>

@@ -237,6 +237,29 @@ namespace Tests.LegacySocial
             Assert.Empty(_server.Calls("GetOwnedDesigns"));
         }
 
+        [Fact]
+        public void AForgottenPasswordsResetLinkIsMailedToTheAccountsEmail()
+        {
+            BootToLoginScreen();
+            const string panel = LegacyScenes.LoginUI + "LoginUserPanel/";
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+            var popups = ReferenceManagerSplash.Instance.popupHighRoot;
+            // With no name typed the user is asked for it; a name no account has is told so; ada's link goes to her e-mail.
+            foreach (var (name, message) in new[] { ("", "Type your user name first, and we can send you a link to reset your password."),
+                                                    ("nobody", "There is no user with that name."), ("ada", "We have e-mailed you a link to reset your password.") })
+            {
+                LegacyScenes.Line("type " + panel + "UsernameInput " + name);
+                LegacyScenes.Line("click " + panel + "ForgotPasswordButton");
+                Assert.True(EngineLoop.RunUntil(() => popups.Find("PopupInfo")?.GetComponent<SimplePopup>().messageLabel.text == message, 600));
+                LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupInfo/buttonCenter");
+                Assert.True(EngineLoop.RunUntil(() => popups.Find("PopupInfo") == null, 60));
+            }
+            Assert.Equal(2, _server.Calls("SendForgetPasswordLink").Count());
+            var mail = Assert.Single(_server.Store.mails);
+            Assert.Equal(("ada@school.example", "ada"), (mail["to"], mail["username"]));
+            Assert.False(LoginManager.Instance.forgotPasswordLoadingIndicator[0].activeSelf);
+        }
+
         /// <summary>Chooses a language with the login screen's language selector: its flag button, then that language's button.</summary>
         static void ChooseLanguage(string code)
         {
