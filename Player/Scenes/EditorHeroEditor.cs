@@ -78,6 +78,10 @@ namespace Player
                     MakeUI("Border", cell.transform).AddComponent<UISprite>();
                     var part = cell.AddComponent(cellType);
                     cell.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)part, "SelectPart"));
+                    // Its delete panel (shown in the editor's delete mode on a part made from a design), whose button deletes the part.
+                    var deletePanel = MakeUI("deletePanel", cell.transform, false);
+                    TrySet(part, "deletePanel", deletePanel);
+                    Button("DeleteButton", deletePanel.transform, part, "DeletePart");
                     SceneReferences.Fill(part, 0);
                     // (The button shown as selected is one of the cells, the first one until a part is worn.)
                     if (i == 0) TrySet(hero, "selectedPartButton", cell);
@@ -126,8 +130,10 @@ namespace Player
             // The tabs' down button shows their second row, the up button the first again.
             foreach (var (field, method) in new[] { ("upButton", "UpButtonPressed"), ("downButton", "DownButtonPressed") })
                 TrySet(hero, field, Button(field, hero.transform, hero, method, field == "downButton"));
-            // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor).
-            foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed") })
+            // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor),
+            // and its delete button, which shows (or hides) the parts' delete panels.
+            foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed"),
+                                                   ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons") })
                 Button(name, hero.transform, hero, method);
             // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes (circle
             // chosen), the paint and sticker sub-panels, and the brush size slider.

@@ -256,6 +256,35 @@ namespace Tests.LegacyOther
             finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
         }
 
+        /// <summary>
+        /// The costume tab's delete button shows the delete panel on ada's own part (Rocket suit, made from her Red rocket); its
+        /// delete, answered no, keeps it, and answered yes deletes it with its design on the server.
+        /// </summary>
+        [Fact]
+        public void APartDeletedInTheHeroEditorIsDeletedWithItsDesignOnTheServer()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                const string Editor = "StartRoot/HeroEditor/";
+                LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
+                LegacyScenes.Line("click " + Editor + "SlotTabs/CostumeTab");
+                EngineLoop.RunFor(1f);
+                LegacyScenes.Line("click " + Editor + "DeletePartsButton");
+                var cell = Object.FindObjectsOfType<HeroPartButton>().Single(b => b.deletePanel.activeSelf);
+                foreach (var answer in new[] { "buttonRight", "buttonLeft" })
+                {
+                    LegacyScenes.Line("click " + Editor + "PartScrollView/Grid/" + cell.name + "/deletePanel/DeleteButton");
+                    LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupYesNo/" + answer);
+                    EngineLoop.RunFor(1f);
+                    Assert.Equal(answer == "buttonRight", server.Store.heroMeshes.Any(m => m.name == "Rocket suit") && server.Store.Design("D-2") != null);
+                }
+            }
+            finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
+        }
+
         const string PlainHair = "5b2e7f40-0c1d-4e3a-9b8c-7d6e5f4a3b21";
         static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
         static void Collect(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) errors.Add(condition); }
