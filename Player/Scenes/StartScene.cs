@@ -120,6 +120,8 @@ namespace Player
             ClickEvent(report, "ShowTextInputPopup");
             TrySet(selected, "reportAbuseButton", report.GetComponent<UIButton>());
             TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
+            // The others button of a design remade by more makers (UpdateInfo shows it) opens the attribution panel.
+            TrySet(selected, "othersButton", Button("othersButton", screen, selected, "ShowAttribution", false));
             // The design's open, save-picture and save-STL buttons (the design manager goes on editing once the design's data has
             // come, by the open button's name).
             foreach (var (name, method) in new[] { ("Button (Edit)", "OpenDesign"), ("SaveImageButton", "SaveShareButtonPressed"), ("SaveSTLButton", "SaveSTLButtonPressed") })
@@ -244,6 +246,14 @@ namespace Player
                 attributionAuthor.AddComponent<BoxCollider>();
                 attributionAuthor.AddComponent<UIButton>();
                 TrySet(attribution, "authorLabel", attributionAuthor.AddComponent<UILabel>());
+                // The grid of the makers who changed it on the way, each a copy of a name button; the overlay behind closes the panel.
+                TrySet(attribution, "editedByGrid", MakeUI("EditedByGrid", attribution.transform).AddComponent<UIGrid>());
+                var editedBy = MakeUI("EditedByLabel", Make("Prefabs", attribution.transform, false).transform);
+                editedBy.AddComponent<BoxCollider>();
+                editedBy.AddComponent<UIButton>();
+                editedBy.AddComponent<UILabel>();
+                TrySet(attribution, "editedByPrefab", editedBy);
+                TrySet(attribution, "overlay", Button("AttributionOverlay", gallery.transform, attribution, "Hide", false));
                 TrySet(designs, "galleryAttributionPanel", attribution);
             }
             // The gallery's tabs (all designs, my designs, another maker's designs): one stays selected, and a click changes the gallery.

@@ -399,6 +399,15 @@ namespace AppServer
                         if (r.Method == "UpdateDesignDescription") design.description = r["description"];
                         return new JsonObject { ["result"] = 1, ["DesignUID"] = design.uid, ["LevelUID"] = design.uid };
                     }
+                case "GetDesignHeirarchy":
+                    return DesignHeirarchy(r);
+                case "AddDesignPhoto":
+                    return AddDesignPhoto(r, user);
+                case "ExportDesignToSTL":
+                    return ExportDesignToSTL(r, user);
+                case "GetTextToSpeech":
+                    // Text to speech is an outside speech service, not rebuilt: refused (the app then speaks no clip it lacks).
+                    return Error("Text to speech is not available");
                 case "ChangePassword":
                     if (user == null || r["newPassword"] == "") return Error("Password not changed");
                     user.password = r["newPassword"];
@@ -821,7 +830,8 @@ namespace AppServer
                 ["result"] = 1, ["UserName"] = u.name, ["UserUID"] = u.id.ToString(), ["SessionToken"] = u.session, ["Email"] = u.email, ["PictureUrl"] = "",
                 ["asset_url"] = Address + "assets/", ["sso_service"] = null, ["curriculum"] = u.curriculum.ToString(), ["hasCreatedDesign"] = u.createdFirstDesign || Store.designs.Any(d => d.owner == u.id) ? 1 : 0,
                 ["finished_onboarding_tasks"] = u.finishedOnboarding ? "t" : "f", ["user_promised"] = u.promised ? 1 : 0, ["waiting_missions"] = u.waitingMissions, ["accountType"] = u.accountType, ["who_can_comment"] = u.whoCanComment,
-                ["language_code"] = u.language, ["CanExportKeychain"] = "f", ["CanExportDoodler"] = "f", ["CanExportAvatar"] = "f", ["CanExportBlocker"] = "f",
+                ["language_code"] = u.language, ["CanExportKeychain"] = CanExport(u) ? "t" : "f", ["CanExportDoodler"] = CanExport(u) ? "t" : "f", ["CanExportAvatar"] = CanExport(u) ? "t" : "f",
+                ["CanExportBlocker"] = CanExport(u) ? "t" : "f",
                 ["SharingPolicy"] = "2", ["ViewingPolicy"] = "2", ["stl_limit"] = "5", ["stl_download_count"] = u.stlDownloads.ToString(),
                 ["tutorialProgress"] = new JsonObject { ["total"] = "10", ["done"] = "0" }, ["latestVersion"] = "", ["tokens"] = u.tokens.ToString(),
                 // Level n holds the points from (n - 1) * 200 up to n * 200; points_required is the points the level spans.
@@ -969,6 +979,14 @@ namespace AppServer
                 entry["challenge_id"] = d.challengeId.ToString();
                 entry["challenge_type"] = d.challengeType.ToString();
                 entry["challenge_title"] = d.challengeTitle;
+            }
+            // The design it was first made from, and its maker.
+            var baseParent = BaseParent(d);
+            if (baseParent != null)
+            {
+                entry["base_parent_uid"] = baseParent.uid;
+                entry["base_author_id"] = baseParent.owner.ToString();
+                entry["base_username"] = Store.Account(baseParent.owner)?.name ?? "";
             }
             var competition = Store.competitions.FirstOrDefault(c => c.entries.Any(e => e.design == d.uid));
             if (competition != null)

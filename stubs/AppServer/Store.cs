@@ -87,7 +87,12 @@ namespace AppServer
         public Dictionary<string, string> products = new Dictionary<string, string>();
         /// <summary>When the generator last took it from the queue of a product type (until its last save).</summary>
         public Dictionary<string, DateTime> taken = new Dictionary<string, DateTime>();
+        /// <summary>The photos users added to it.</summary>
+        public List<DesignPhoto> photos = new List<DesignPhoto>();
     }
+
+    /// <summary>A photo of a design: who added it, where it and its thumbnail are kept under the storage root, and whether the design's maker accepted it.</summary>
+    public class DesignPhoto { public int id, user; public string url = "", thumbnail = ""; public bool accepted; }
 
     public class Comment
     {
@@ -227,6 +232,8 @@ namespace AppServer
         public List<Dictionary<string, string>> videosPlayed = new List<Dictionary<string, string>>();
         /// <summary>What the app sends for analytics and crash reports (HitFunnelEvent, EmailCrashReport, EmailExceptionDetails...), as posted.</summary>
         public List<Dictionary<string, string>> events = new List<Dictionary<string, string>>();
+        /// <summary>The STL files users asked to have sent (ExportDesignToSTL: user_id, DesignUID, ReceiverEmail, viaNotification, created_at): the outgoing mail.</summary>
+        public List<Dictionary<string, string>> stlExports = new List<Dictionary<string, string>>();
         /// <summary>The files under the update and storage roots, by path ("assets/world/credits.png"): the folder "files" beside the data file, and what is put.</summary>
         public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         public int nextId = 1000;

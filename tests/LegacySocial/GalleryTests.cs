@@ -232,5 +232,41 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("ShareDesign").Any(r => r["IsShared"] == "False"), 300));
             Assert.Equal("2", SelectedGalleryItem.Instance.ownerCostLabel.text);
         }
+
+        [Fact]
+        public void TheOthersButtonOfARemadeDesignListsTheMakersWhoChangedItOnTheWay()
+        {
+            // alan's Tower was made from hedy's Rocket tower, made from his Moon rocket: the attribution panel names him as its maker
+            // and hedy as one who changed it; her name searches the gallery for her designs.
+            LegacyScenes.LoginOnline();
+            LegacyScenes.OpenFromGallery("D-1");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "othersButton");
+            Assert.Equal("D-1", LegacyScenes.WaitForCall(_server, "GetDesignHeirarchy")["designUid"]);
+            var panel = DesignManager.Instance.galleryAttributionPanel;
+            Assert.True(EngineLoop.RunUntil(() => panel.editedByGrid.transform.childCount == 1, 300));
+            Assert.Equal(("alan", "hedy"), (panel.authorLabel.text, panel.editedByGrid.GetComponentInChildren<UILabel>().text));
+            LegacyScenes.Line("click StartRoot/Gallery/GalleryAttributionPanel/EditedByGrid/EditedByLabel");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r["OwnerUID"] == "503"), 300));
+            Assert.False(panel.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AClassStudentsSaveStlSendsTheDesignsStlToTheAddressTyped()
+        {
+            // ada, a class's student, may export: her Red rocket's save-STL button opens the get-STL popup (not the export on the
+            // device), which refuses an empty address and sends the one typed.
+            LegacyScenes.LoginOnline();
+            LegacyScenes.OpenFromGallery("D-2");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "SaveSTLButton");
+            const string popup = LegacyScenes.Popups + "PopupGetStl/PopupRoot/";
+            LegacyScenes.Line("type " + popup + "EmailInput");
+            LegacyScenes.Line("click " + popup + "EmailButton");
+            Assert.True(PopupManager.Instance.currentTextPopup.incorrectEmailError.activeSelf);
+            LegacyScenes.Line("type " + popup + "EmailInput ada@rockets.org");
+            LegacyScenes.Line("click " + popup + "EmailButton");
+            LegacyScenes.WaitForCall(_server, "ExportDesignToSTL");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.stlExports.Count == 1, 300));
+            Assert.Equal(("D-2", "ada@rockets.org"), (_server.Store.stlExports[0]["DesignUID"], _server.Store.stlExports[0]["ReceiverEmail"]));
+        }
 }
 }
