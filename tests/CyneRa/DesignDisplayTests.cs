@@ -86,7 +86,7 @@ namespace Tests.CyneRaScenes
         public void AMakersShapeTheDeviceLacksIsFetchedFromTheServerWhenItsDesignOpens()
         {
             // "Tower" made of alan's uploaded shape (a cube, on the server only) in place of the shipped cube.
-            Boot();
+            var fsm = Boot();
             const string uid = "a7c1e2d3-4b5a-4c6d-8e7f-90a1b2c3d4e5";
             var cube = Tests.LegacyEditor.EditorScenes.Cube(uid);
             cube.meshType = DataModel.MeshType.User;
@@ -97,14 +97,22 @@ namespace Tests.CyneRaScenes
             tower.shared = true;
             tower.data = Convert.ToBase64String(System.Text.Encoding.Latin1.GetBytes(System.Text.Encoding.Latin1.GetString(Convert.FromBase64String(tower.data)).Replace(Tests.LegacyEditor.EditorScenes.ShippedCube, uid)));
 
+            // Previewed by the machine (a planet's design, an outfit's part): the shape the device lacks is fetched, then built.
+            bool done = false;
+            HandleSocialEvents.Instance.isLoggedIn = true;
+            fsm.LoadDesign("request-1", "D-1", new DesignDisplayFSMSettings { standaloneLOD = true, onSequenceCompleteAction = () => done = true });
+            Assert.True(EngineLoop.RunUntil(() => done, 600), Tests.Planet.PlanetSceneFixture.Errors());
+            Assert.Equal(uid, _server.Calls("GetMissingMeshes").Single().Form["MeshIDs"]);
+            Assert.Equal(12, MeshManager.Instance.GetMeshData(uid).triangles.Length / 3);
+            MeshManager.Instance.RemoveMesh(uid);
+
             // Opened in the editor from the gallery: the shape the device lacks comes with the design, its data from the server.
             var featured = new DesignInfo { globalUID = "D-1", designType = EnuDesignType.Shaper, authorID = 502, isDataLoaded = false };
             DesignManager.Instance.featuredDesigns.Add(featured);
-            HandleSocialEvents.Instance.isLoggedIn = true;
             DesignManager.Instance.selectedDesign = featured;
             DesignManager.Instance.StartGoToEditor("Edit", new GameObject("Button (Edit)"));
             Assert.True(EngineLoop.RunUntil(() => MeshManager.Instance.GetMeshData(uid)?.isBaseDataLoaded == true, 600), Tests.Planet.PlanetSceneFixture.Errors());
-            Assert.Equal(uid, _server.Calls("GetMissingMeshes").Single().Form["MeshIDs"]);
+            Assert.Equal(uid, _server.Calls("GetMissingMeshes").Last().Form["MeshIDs"]);
             var fetched = MeshManager.Instance.GetMeshData(uid);
             Assert.Equal("Block", fetched.meshName);
             Assert.Equal(502, fetched.ownerID);

@@ -138,7 +138,7 @@ namespace CyneRa.Common
             {
                 // Kept for the dispose state, which puts the design back as it was before the canvas used it.
                 _localDataBlackBoard.TryAddData(DesignDisplayFSMConstants.DesignDisplayFSM_SerializedDesignInfo, design.Serialize());
-                yield return canvas.FillCanvasAndGoToEditor(_designRoot.gameObject, null, false, design, _settings.enableCollision);
+                yield return canvas.FillCanvasAndGoToEditor(_designRoot.gameObject, gameObject, false, design, _settings.enableCollision);
             }
 
             _fillCanvasCoroutine = null;
@@ -149,6 +149,15 @@ namespace CyneRa.Common
 
             _isCanvasFilled = true;
             _localEventNotifier.NotifyEvent(OnStateComplete, canvas != null && design != null);
+        }
+
+        /// <summary>The server's reply about the canvas's missing meshes (sent here as the fetch's caller): each mesh's data is fetched into the canvas.</summary>
+        public void HandleReplies(System.Collections.Generic.Dictionary<string, object> aData)
+        {
+            var canvas = GetDataFromBlackboard(DesignDisplayFSMConstants.DesignDisplayFSM_ShapeCanvas) as Legacy.ShapeCanvas;
+            if ((string)aData["request_type"] != "GetMissingMeshes" || canvas == null || !aData.ContainsKey("meshes")) return;
+            foreach (var mesh in (System.Collections.Generic.Dictionary<string, object>[])aData["meshes"])
+                Legacy.SocialManager.Instance.GetFile((string)mesh["MeshUID"], (string)mesh["data_url"], "", false, false, false, false, canvas);
         }
 
         private void StopFillCanvas()
