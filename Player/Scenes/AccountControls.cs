@@ -104,8 +104,8 @@ namespace Player
         /// <summary>
         /// The login screen: choosing a saved user from the user list puts the name in the login's name field; beside the
         /// Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account); the
-        /// forgot-password button; the panels a new account made from a school's network goes through; and the class login
-        /// screen's new student button and popup.
+        /// forgot-password button and the new name's randomise button; the panels a new account made from a school's network
+        /// goes through; and the class login screen's new student button and popup.
         /// </summary>
         static void LoginScreen(Component login, Component popups, Transform prefabs)
         {
@@ -125,7 +125,8 @@ namespace Player
             TrySet(login, "uaePublicSSOButtonAnchor", anchor);
             Button("MoreOptionsButton", uaePublic.transform, login, "MoreOptionsUAEButtonPressed");
             TrySet(login, "loginDesktopSection", MakeUI("DesktopSection", loginPanel.transform));
-            // The login panel's forgot-password button in each layout (its label, and its spinner while the link is asked for).
+            // In each layout: the login panel's forgot-password button (its label, and its spinner while the link is asked for)
+            // and the new name's button that asks the server for a random free one.
             var forgotLabels = new List<UILabel>(); var forgotLoading = new List<GameObject>();
             foreach (var layout in new[] { loginPanel.transform, loginPanel.transform.Find("Small") })
             {
@@ -136,6 +137,8 @@ namespace Player
             }
             TrySet(login, "forgotPasswordLabel", forgotLabels.ToArray());
             TrySet(login, "forgotPasswordLoadingIndicator", forgotLoading.ToArray());
+            var usernamePanel = ((GameObject)Get(login, "usernamePanel")).transform;
+            foreach (var layout in new[] { usernamePanel, usernamePanel.Find("Small") }) Button("RandomiseButton", layout, login, "RandomiseName");
 
             // A new account made from a school's network: the detected class's panel (yes, it is mine; no, not at school), the
             // choice of its classes (next, back) and the student's real name and grade (submit, back).
@@ -211,9 +214,9 @@ namespace Player
         }
 
         /// <summary>
-        /// The sync popup's teacher page (its password submitted, or another account) and UAE page (the UAE sign-in); the
-        /// info popup's body, which opens the link a popup carries; the abuse report's options' icons and colours and its
-        /// e-mail page's more-info button (the privacy policy).
+        /// The sync popup's teacher page (its password submitted, or another account), UAE page (the UAE sign-in) and other-name
+        /// page's randomise button; the info popup's body, which opens the link a popup carries; the abuse report's options'
+        /// icons and colours and its e-mail page's more-info button (the privacy policy).
         /// </summary>
         static void PopupButtons(Component popups, Transform prefabs)
         {
@@ -225,6 +228,7 @@ namespace Player
                 ((UIInput)Get(sync, "enterPasswordInput")).onSubmit.Add(new EventDelegate((MonoBehaviour)sync, "EnterPasswordSubmit"));
                 Button("DifferentAccountButton", page, sync, "EnterPasswordUseDifferentAccountPressed");
                 Button("UAEMOEButton", ((GameObject)Get(sync, "loginToUAEPanel")).transform, sync, "LoginWithUAEMOEPressed");
+                Button("RandomiseButton", ((GameObject)Get(sync, "nameTakenPanel")).transform, sync, "RandomiseName");
             }
             var info = ((GameObject)Get(popups, "popupInfoPrefab"))?.GetComponent(Find("CyneRa.Legacy.SimplePopup"));
             if (info != null) Button("Body", info.transform, info, "OnPopupClicked");

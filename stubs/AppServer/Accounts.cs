@@ -1,6 +1,6 @@
-// Part of the stand-in for the app's servers (AppServer): the login screens' account methods beyond logging in: the link
-// to reset a forgotten password mailed to the account's e-mail (SendForgetPasswordLink, the mail kept with those sent), in
-// the shapes LoginManager and HandleSocialEvents read.
+// Part of the stand-in for the app's servers (AppServer): the login screens' account methods beyond logging in: a random
+// name no account has (GetRandomUsername) and the link to reset a forgotten password mailed to the account's e-mail
+// (SendForgetPasswordLink, the mail kept with those sent), in the shapes LoginManager and HandleSocialEvents read.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -9,6 +9,16 @@ namespace AppServer
 {
     public sealed partial class Server
     {
+        /// <summary>GetRandomUsername: the name typed with a random number after it, one no account has yet.</summary>
+        JsonObject RandomUsername(Request r)
+        {
+            string original = r["original"].Trim();
+            if (original == "") return Error("Username is empty");
+            string name;
+            do name = original + Random.Shared.Next(10, 1000); while (Store.Account(name) != null);
+            return new JsonObject { ["result"] = 1, ["randomUsername"] = name };
+        }
+
         /// <summary>
         /// SendForgetPasswordLink: a link to reset the password, mailed to the account's e-mail. A name no account has is told
         /// so (the app's own message); an account with no e-mail (a class's student) is to ask their teacher.

@@ -44,6 +44,8 @@ namespace AppServer
                     return Result(1);
                 case "CreateAccountWithUsername":
                     return CreateAccount(r);
+                case "GetRandomUsername":
+                    return RandomUsername(r);
                 case "SendForgetPasswordLink":
                     return ForgetPasswordLink(r);
                 case "LoginWithQR":

@@ -393,6 +393,12 @@ namespace Tests.LegacySocial
             Assert.Equal("alan", LegacyScenes.WaitForCall(_server, "CreateAccountWithUsername").Form["username"]);
             Assert.True(EngineLoop.RunUntil(() => login.newUsernameInput[login.visibleIdx].value == "alan1", 300));
             Assert.False(SocialManager.IsLoggedIn);
+            // Randomise asks the server for a name from the one typed that no account has.
+            LegacyScenes.Line("click " + username + "RandomiseButton");
+            Assert.Equal("alan1", LegacyScenes.WaitForCall(_server, "GetRandomUsername").Form["original"]);
+            Assert.True(EngineLoop.RunUntil(() => login.newUsernameInput[login.visibleIdx].value != "alan1", 300));
+            Assert.StartsWith("alan1", login.newUsernameInput[login.visibleIdx].value);
+            Assert.Null(_server.Store.Account(login.newUsernameInput[login.visibleIdx].value));
 
             // A free name makes the account; the checkpoint's password is sent to it, and the welcome's next goes on into the app.
             LegacyScenes.Line("type " + username + "NameInput grace");
