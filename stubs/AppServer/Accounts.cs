@@ -1,8 +1,10 @@
 // Part of the stand-in for the app's servers (AppServer): the login screens' account methods beyond logging in: a random
-// name no account has (GetRandomUsername) and the link to reset a forgotten password mailed to the account's e-mail
-// (SendForgetPasswordLink, the mail kept with those sent), in the shapes LoginManager and HandleSocialEvents read.
+// name no account has (GetRandomUsername), the link to reset a forgotten password mailed to the account's e-mail
+// (SendForgetPasswordLink, the mail kept with those sent) and a maker's class codes taken back (ClearCodes), in the shapes
+// LoginManager and HandleSocialEvents read.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace AppServer
@@ -33,6 +35,14 @@ namespace AppServer
                 ["to"] = account.email, ["username"] = account.name, ["subject"] = "Reset your password",
                 ["link"] = Address + "reset-password?user=" + account.id + "&token=" + Md5(Guid.NewGuid().ToString()),
             });
+            return Result(1);
+        }
+
+        /// <summary>ClearCodes: the maker leaves the classes they joined by their codes (the new account's class taken back).</summary>
+        JsonObject ClearCodes(User user)
+        {
+            if (user == null) return Error("User cannot be found");
+            foreach (var group in Store.classes) group.students = group.students.Where(s => s != user.id).ToArray();
             return Result(1);
         }
     }

@@ -48,6 +48,8 @@ namespace AppServer
                     return RandomUsername(r);
                 case "SendForgetPasswordLink":
                     return ForgetPasswordLink(r);
+                case "ClearCodes":
+                    return ClearCodes(user);
                 case "LoginWithQR":
                     {
                         // A class's login card: the class's name and its password as the login sends it (hashed); the class's

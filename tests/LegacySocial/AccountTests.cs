@@ -356,6 +356,17 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("pick " + LegacyScenes.LoginUI + "ClassChoicePanel/ClassList 7B");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "ClassChoicePanel/NextButton");
             Assert.Equal("MAKE7B", LegacyScenes.WaitForCall(_server, "VerifyClassCode").Form["Code"]);
+            // Back from her real name and from the class choice: she leaves the class (its codes cleared); she chooses it again.
+            Assert.True(EngineLoop.RunUntil(() => login.realNamePanel.activeInHierarchy, 600));
+            var group = _server.Store.classes.Single();
+            Assert.Contains(_server.Store.Account("grace").id, group.students);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "RealNamePanel/BackButton");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "ClassChoicePanel/BackButton");
+            LegacyScenes.WaitForCall(_server, "ClearCodes");
+            Assert.True(EngineLoop.RunUntil(() => !group.students.Contains(_server.Store.Account("grace").id), 300));
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "IpDetectedPanel/YesButton");
+            LegacyScenes.Line("pick " + LegacyScenes.LoginUI + "ClassChoicePanel/ClassList 7B");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "ClassChoicePanel/NextButton");
             // Her real name and grade, then the welcome.
             Assert.True(EngineLoop.RunUntil(() => login.realNamePanel.activeInHierarchy, 600));
             LegacyScenes.Line("type " + LegacyScenes.LoginUI + "RealNamePanel/RealNameInput Grace H");
