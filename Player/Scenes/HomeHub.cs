@@ -149,7 +149,7 @@ namespace Player
                 botEngage.localPosition = new Vector3(0f, 0f, 20f);
                 TrySet(trainer, "playerEngageTransform", botEngage);
                 TrySet(characters, "trainingLabCharacter", trainer);
-                SceneReferences.Fill(characters);
+                SceneReferences.Fill(characters, 1, "dialogueAudioReader");
                 // The dialogue text types itself out, in the dialogue box (hidden until a character speaks) under the speaker's name.
                 var dialogueText = ((Component)Get(characters, "dialogueTextLabel")).gameObject;
                 dialogueText.transform.SetParent(((GameObject)Get(characters, "dialogueBox")).transform, false);
@@ -159,6 +159,16 @@ namespace Player
                 var box = (GameObject)Get(characters, "dialogueBox");
                 box.AddComponent<BoxCollider>();
                 box.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)characters, "DialogueBoxPressed"));
+                // The box's speaker button reads the dialogue text aloud (its loading sign shows while the speech is fetched).
+                var speaker = MakeUI("SpeakerButton", box.transform, false);
+                speaker.AddComponent<BoxCollider>();
+                speaker.AddComponent<UIButton>();
+                var reader = Add(speaker, "CyneRa.Legacy.AudioReader");
+                TrySet(reader, "labelsToRead", new[] { (UILabel)Get(characters, "dialogueTextLabel") });
+                TrySet(reader, "textToRead", new TMPro.TextMeshProUGUI[0]);
+                TrySet(reader, "loadingIndicator", MakeUI("Loading", speaker.transform, false));
+                TrySet(characters, "dialogueAudioReader", reader);
+                speaker.SetActive(true);
                 // A question's yes and no answers, in the box, shown once its text has typed out.
                 var yesNo = ((GameObject)Get(characters, "dialogueYesNoButtons")).transform;
                 yesNo.SetParent(box.transform, false);

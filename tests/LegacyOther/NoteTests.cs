@@ -126,9 +126,20 @@ namespace Tests.LegacyOther
             EngineLoop.RunFor(3f);
             Assert.StartsWith("Hi ", characters.dialogueTextLabel.text);
             Assert.Equal("Mission Maker", characters.dialogueUsernameText.text);
+            const string box = "StartRoot/IsoWorld/MECharacterManager/dialogueBox";
+
+            // The box's speaker asks the server to speak his line (the user's name read as "Maker"): text to speech is an outside
+            // service the stand-in refuses, so no clip plays and the speaker waits.
+            Click(box + "/SpeakerButton");
+            var speech = Tests.LegacySocial.LegacyScenes.WaitForCall(_server, "GetTextToSpeech");
+            Assert.StartsWith("Hi Maker", speech["text"]);
+            Assert.Equal(SocialManager.Instance.GetMd5Hash(speech["text"]), speech["shortCode"]);
+            EngineLoop.RunFor(1f);
+            Assert.True(characters.dialogueAudioReader.loadingIndicator.activeSelf);
+            // (Its look for a clip kept on the device first logs the missing file, AudioReader.cs:321.)
+            EditorScenes.Errors.Clear();
 
             // His question: a press on the box waits for an answer; yes goes on to what a mission is, then his buttons.
-            const string box = "StartRoot/IsoWorld/MECharacterManager/dialogueBox";
             Click(box);
             EngineLoop.RunFor(5f);
             Assert.Equal("Shall I tell you what a mission is?", characters.dialogueTextLabel.text);
