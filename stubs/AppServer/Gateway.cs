@@ -757,7 +757,6 @@ namespace AppServer
                 case "EditMesh":
                 case "UpdateMeshInfo":
                 case "AddOrRemoveMeshTags":
-                case "RemoveMeshTagByUser":
                     return Meshes(r, user);
             }
             return Error(r.Method == null ? "you have to let us know which method you want to call" : "Unknown method: " + r.Method);

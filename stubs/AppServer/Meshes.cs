@@ -1,7 +1,7 @@
 // Part of the stand-in for the app's servers (AppServer): a maker's meshes kept beyond their upload (AddMesh): taken out of
 // the user's drawer (RemoveMeshFromDrawer), deleted with the design they were made from (DeleteMeshAndAssociatedDesign),
-// renamed and edited by their maker (EditMesh, UpdateMeshInfo), and tagged by the users who see them (AddOrRemoveMeshTags,
-// RemoveMeshTagByUser), in the shapes HandleSocialEvents reads.
+// renamed and edited by their maker (EditMesh, UpdateMeshInfo), and tagged by the users who see them (AddOrRemoveMeshTags), in the
+// shapes HandleSocialEvents reads.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -71,11 +71,6 @@ namespace AppServer
                         }
                         return new JsonObject { ["result"] = 1, ["MeshUID"] = mesh.uid };
                     }
-                case "RemoveMeshTagByUser":
-                    // The user's tag taken off every mesh they put it on.
-                    if (user == null || r["tagText"] == "") return Error("Tag not found");
-                    foreach (var mesh in Store.meshes) mesh.userTags.RemoveAll(t => t.user == user.id && t.text == r["tagText"]);
-                    return new JsonObject { ["result"] = 1, ["tagText"] = r["tagText"] };
             }
             return Error("Unknown method: " + r.Method);
         }
