@@ -153,6 +153,31 @@ namespace Player
                 TrySet(popups, "popupGetStlPrefab", getStl.gameObject);
             }
 
+            // The image editor a design's photo is cropped in: the photo on its background, the square crop box's four corner
+            // handles, its move, accept and cancel buttons, the crop camera's viewport and the overlay; its handlers hook themselves up.
+            var imageEditor = Prefab(held, "ImageEditor", "CyneRa.Legacy.ImageEditor");
+            if (imageEditor != null)
+            {
+                var background = MakeUI("Background", imageEditor.transform);
+                background.AddComponent<BoxCollider>();
+                TrySet(imageEditor, "background", background);
+                TrySet(imageEditor, "texture", MakeUI("Photo", background.transform).AddComponent<UITexture>());
+                foreach (var corner in new[] { "controlTopLeft", "controlTopRight", "controlBottomLeft", "controlBottomRight" })
+                {
+                    var handle = MakeUI(corner, imageEditor.transform);
+                    handle.AddComponent<BoxCollider>();
+                    MakeUI("Sprite", handle.transform).AddComponent<UISprite>();
+                    TrySet(imageEditor, corner, handle);
+                }
+                var buttons = MakeUI("Buttons", imageEditor.transform);
+                foreach (var (field, name) in new[] { ("moveButton", "MoveButton"), ("acceptButton", "AcceptButton"), ("cancelButton", "CancelButton") })
+                    TrySet(imageEditor, field, Button(name, buttons.transform, null, null));
+                TrySet(imageEditor, "cameraViewport", Make("CropCamera", imageEditor.transform).AddComponent<UIViewport>());
+                TrySet(imageEditor, "overlay", MakeUI("Overlay", imageEditor.transform));
+                TrySet(imageEditor, "minimalSize", new Vector2(256f, 256f));
+                TrySet(popups, "imageEditorPrefab", imageEditor.gameObject);
+            }
+
             // The edit-details popup of the user's own design: its title, description, price (typed, or a token more or less: below
             // free is not for sale) and whether it is shared; its close button keeps the changes.
             var details = Prefab(held, "EditDetailsPopup", "CyneRa.Legacy.EditDetailsUI");

@@ -120,6 +120,18 @@ namespace Player
             ClickEvent(report, "ShowTextInputPopup");
             TrySet(selected, "reportAbuseButton", report.GetComponent<UIButton>());
             TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
+            // The design's photo slot, empty: its plus offers to add a photo (its accept and remove buttons hidden, for a photo it shows).
+            var photo = Add(MakeUI("PhotoSelector", screen), "CyneRa.Legacy.PhotoSelector");
+            if (photo != null)
+            {
+                photo.gameObject.AddComponent<BoxCollider>();
+                TrySet(photo, "textureObject", MakeUI("Photo", photo.transform).AddComponent<UITexture>());
+                foreach (var sprite in new[] { "backgroundSprite", "plusSprite", "selectionSprite" })
+                    TrySet(photo, sprite, MakeUI(sprite, photo.transform).AddComponent<UISprite>());
+                ((UISprite)Get(photo, "selectionSprite")).enabled = false;
+                foreach (var button in new[] { "acceptButton", "removeButton" }) TrySet(photo, button, Button(button, photo.transform, null, null, false));
+                TrySet(photo, "loadingIndicator", MakeUI("LoadingIndicator", photo.transform, false).AddComponent(Find("CyneRa.Legacy.LoadingIndicator")));
+            }
             // The others button of a design remade by more makers (UpdateInfo shows it) opens the attribution panel.
             TrySet(selected, "othersButton", Button("othersButton", screen, selected, "ShowAttribution", false));
             // The design's open, save-picture and save-STL buttons (the design manager goes on editing once the design's data has

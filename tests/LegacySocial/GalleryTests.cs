@@ -251,6 +251,32 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void APhotoChosenForADesignIsCroppedAndKeptWithIt()
+        {
+            // ada's Red rocket's photo slot: its plus asks her to mind the licence (ticked), then a picture chosen opens the image
+            // editor, whose accept sends the crop (512 pixels square, JPEG); the server keeps it and the design lists it.
+            LegacyScenes.LoginOnline();
+            var design = LegacyScenes.OpenFromGallery("D-2");
+            var picture = new Texture2D(64, 48);
+            string file = System.IO.Path.Combine(Application.persistentDataPath, "photo.png");
+            System.IO.File.WriteAllBytes(file, picture.EncodeToPNG());
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "PhotoSelector");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupYesNo/toggle");
+            LegacyScenes.Line("file " + file);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupYesNo/buttonLeft");
+            Assert.True(EngineLoop.RunUntil(() => ImageEditor.Instance != null && ImageEditor.Instance.texture.mainTexture != null, 300));
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "ImageEditor/Buttons/AcceptButton");
+
+            Assert.Equal("D-2", LegacyScenes.WaitForCall(_server, "AddDesignPhoto")["DesignUID"]);
+            Assert.True(EngineLoop.RunUntil(() => design.photoList.Count == 1, 300));
+            var kept = _server.Store.Design("D-2").photos.Single();
+            Assert.Equal((_server.Address + kept.url, 501), (design.photoList[0].photoUrl, design.photoList[0].ownerUID));
+            var crop = new Texture2D(1, 1);
+            Assert.True(crop.LoadImage(_server.Store.files[kept.url]));
+            Assert.Equal((512, 512), (crop.width, crop.height));
+        }
+
+        [Fact]
         public void AClassStudentsSaveStlSendsTheDesignsStlToTheAddressTyped()
         {
             // ada, a class's student, may export: her Red rocket's save-STL button opens the get-STL popup (not the export on the
