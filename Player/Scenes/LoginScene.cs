@@ -845,6 +845,8 @@ namespace Player
                     var row = Button("Row" + i, ((Component)Get(groups, "wrapContent")).transform, null, null);
                     var display = Add(row, "CyneRa.Legacy.NotificationDisplay");
                     row.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)display, "Select"));
+                    // Its reward to collect (a sale's tokens, points), shown by the row: a press collects it.
+                    TrySet(display, "rewardObject", Button("rewardObject", row.transform, display, "RewardObjectPressed", false));
                     SceneReferences.Fill(display, 0);
                     // A message's row: its like and dislike hearts show their state in their sprite's name (outline or solid).
                     var message = Add(MakeUI("Row" + i, ((Component)Get(chosen, "wrapContent")).transform), "CyneRa.Legacy.SelectedNotificationDisplay");

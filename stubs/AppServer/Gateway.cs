@@ -302,6 +302,7 @@ namespace AppServer
                         if (user == null || design == null) return Error("Design not found");
                         if (design.cost > user.tokens) return Error("Not enough tokens");
                         user.tokens -= Math.Max(0, design.cost);
+                        if (design.cost > 0 && design.owner != user.id) Sold(design, user);
                         if (r["ignoreCopy"] != "1")
                             Store.designs.Add(new Design { uid = r["newUid"], title = design.title, description = design.description, owner = user.id, parent = design.uid, type = design.type,
                                                            data = design.data, otherData = design.otherData, cameraData = design.cameraData, shared = false, created = Store.Now(), modified = Store.Now() });
@@ -668,6 +669,8 @@ namespace AppServer
                 case "UnlinkFromOAuth2Service":
                     // Sign-in services are not rebuilt: refused, as their endpoints are.
                     return Error("Single sign-on is not available");
+                case "ConsumeGroupNotificationReward":
+                    return ConsumeReward(r, user);
                 case "MarkGroupNotificationAsRead":
                     {
                         // The group the notification heads (its kind and design, or follower) is read from then on.
@@ -912,15 +915,15 @@ namespace AppServer
                 reply["groupNotifications"] = new JsonArray(groups.Select(g => (JsonNode)new JsonObject
                 {
                     ["id"] = g.First().id.ToString(), ["type_of"] = g.Key.type, ["group_num"] = GroupOf(g.Key.type).ToString(), ["target_id"] = g.Key.design == "" ? user.id.ToString() : g.Key.design,
-                    ["param1"] = Store.Account(g.Last().from)?.name ?? "", ["param2"] = Store.Design(g.Key.design)?.title ?? "", ["count"] = g.Select(n => n.from).Distinct().Count().ToString(), ["value"] = "0",
-                    ["points"] = null, ["tokens"] = null, ["read"] = g.All(n => n.read) ? "t" : "f", ["updated_at"] = g.Max(n => n.created),
+                    ["param1"] = Store.Account(g.Last().from)?.name ?? "", ["param2"] = Store.Design(g.Key.design)?.title ?? "", ["count"] = g.Select(n => n.from).Distinct().Count().ToString(), ["value"] = g.Sum(n => n.tokens).ToString(),
+                    ["points"] = null, ["tokens"] = Uncollected(g), ["read"] = g.All(n => n.read) ? "t" : "f", ["updated_at"] = g.Max(n => n.created),
                 }).ToArray());
             return reply;
         }
 
-        /// <summary>The message group a kind of notification is listed under, as the app numbers them (CyneRa, Teacher, News, Likes, Comments, ... Followers);
+        /// <summary>The message group a kind of notification is listed under, as the app numbers them (CyneRa, Teacher, News, Likes, Comments, ... Sales, Followers);
         /// -1 for the kinds that come as a banner or a command alone (the makers' message, the teacher's pause), which no group lists.</summary>
-        static int GroupOf(string type) => type switch { "design_like" => 3, "design_comment" => 4, "new_follower" => 8, _ => -1 };
+        static int GroupOf(string type) => type switch { "design_like" => 3, "design_comment" => 4, "sold_design" => 7, "new_follower" => 8, _ => -1 };
 
         /// <summary>GetSelectedGroupNotificationInfo: each notification of one group (who liked, commented or followed).</summary>
         JsonObject NotificationGroup(Request r, User user)

@@ -113,7 +113,7 @@ namespace AppServer
     /// or a message to the user (its name says which, e.g. a teacher trial prompt), or a teacher's pause ("super_pause": text
     /// "start" and its seconds as the message, from when it was sent).
     /// </summary>
-    public class Notification { public int id, user, from, comment; public string type, text, design = "", created, name = "", message = "", messageArgument = ""; public bool read; }
+    public class Notification { public int id, user, from, comment, tokens; public string type, text, design = "", created, name = "", message = "", messageArgument = ""; public bool read, collected; }
 
     public class PlanetDesign
     {

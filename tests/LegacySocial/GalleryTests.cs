@@ -171,7 +171,7 @@ namespace Tests.LegacySocial
         }
     
         [Fact]
-        public void TheTokenOnAnotherMakersDesignBuysItWithTheUsersTokens()
+        public void TheTokenOnAnotherMakersDesignBuysItWithTheUsersTokensWhichItsMakerCollectsOnce()
         {
             LegacyScenes.LoginOnline();
             LegacyScenes.OpenFromGallery("D-3");
@@ -184,6 +184,25 @@ namespace Tests.LegacySocial
             Assert.Equal(7, SocialManager.Instance.tokens);
             Assert.Equal(7, _server.Store.users.Single(u => u.name == "ada").tokens);
             Assert.Contains(_server.Store.designs, d => d.parent == "D-3" && d.owner == 501);
+
+            // alan's messages tell of the sale with its 5 tokens to collect: the reward collects them, his at the next login too,
+            // where the sale has no reward left.
+            NotificationDisplay Sale()
+            {
+                LegacyScenes.LoginOnline("alan", "alan-pw");
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+                LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonMessages");
+                var row = NotificationsManager.Instance.messageScroller.wrapContent.GetComponentsInChildren<NotificationDisplay>(true)[0];
+                Assert.True(EngineLoop.RunUntil(() => row.groupNotification?.groupType == "sold_design", 600));
+                return row;
+            }
+            var sale = Sale();
+            Assert.Equal(("ada bought Moon rocket", "5", true), (sale.textLabel.text, sale.rewardLabel.text, sale.rewardObject.activeSelf));
+            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row0/rewardObject");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("alan").tokens == 9, 600));
+            Assert.Equal(9, SocialManager.Instance.tokens);
+            sale = Sale();
+            Assert.Equal((0, false, 9), (sale.groupNotification.tokens, sale.rewardObject.activeSelf, SocialManager.Instance.tokens));
         }
 
         [Fact]
