@@ -274,71 +274,71 @@ public sealed partial class DataModelSerializer : TypeModel
         {
         ProtoWriter.WriteInt32(4, b);
         }
-        else if(f==(MeshType.MARK_CROWN))
+        else if(f==(MeshType.HeroHair))
         {
         ProtoWriter.WriteInt32(100, b);
         }
-        else if(f==(MeshType.MARK_DRONE))
+        else if(f==(MeshType.HeroEye))
         {
         ProtoWriter.WriteInt32(101, b);
         }
-        else if(f==(MeshType.MARK_E1))
+        else if(f==(MeshType.HeroNose))
         {
         ProtoWriter.WriteInt32(102, b);
         }
-        else if(f==(MeshType.MARK_E2))
+        else if(f==(MeshType.HeroMouth))
         {
         ProtoWriter.WriteInt32(103, b);
         }
-        else if(f==(MeshType.MARK_H1_LEFT))
+        else if(f==(MeshType.HeroEar))
         {
         ProtoWriter.WriteInt32(104, b);
         }
-        else if(f==(MeshType.MARK_H1_RIGHT))
+        else if(f==(MeshType.HeroBeard))
         {
         ProtoWriter.WriteInt32(105, b);
         }
-        else if(f==(MeshType.MARK_H2_LEFT))
+        else if(f==(MeshType.HeroHead))
         {
         ProtoWriter.WriteInt32(106, b);
         }
-        else if(f==(MeshType.MARK_H2_RIGHT))
+        else if(f==(MeshType.HeroCostume))
         {
         ProtoWriter.WriteInt32(107, b);
         }
-        else if(f==(MeshType.MARK_I1_LEFT))
+        else if(f==(MeshType.HeroBack))
         {
         ProtoWriter.WriteInt32(108, b);
         }
-        else if(f==(MeshType.MARK_I1_RIGHT))
+        else if(f==(MeshType.HeroRightHand))
         {
         ProtoWriter.WriteInt32(109, b);
         }
-        else if(f==(MeshType.MARK_J1))
+        else if(f==(MeshType.HeroBase))
         {
         ProtoWriter.WriteInt32(110, b);
         }
-        else if(f==(MeshType.MARK_L1_LEFT))
+        else if(f==(MeshType.HeroAura))
         {
         ProtoWriter.WriteInt32(111, b);
         }
-        else if(f==(MeshType.MARK_L1_RIGHT))
+        else if(f==(MeshType.HeroPose))
         {
         ProtoWriter.WriteInt32(112, b);
         }
-        else if(f==(MeshType.MARK_L2_LEFT))
+        else if(f==(MeshType.HeroSkin))
         {
         ProtoWriter.WriteInt32(113, b);
         }
-        else if(f==(MeshType.MARK_L2_RIGHT))
+        else if(f==(MeshType.HeroLeftHand))
         {
         ProtoWriter.WriteInt32(114, b);
         }
-        else if(f==(MeshType.MARK_L3_LEFT))
+        else if(f==(MeshType.HeroLook))
         {
         ProtoWriter.WriteInt32(115, b);
         }
-        else if(f==(MeshType.MARK_L3_RIGHT))
+        else if(f==(MeshType.HeroSound))
         {
         ProtoWriter.WriteInt32(116, b);
         }
@@ -469,71 +469,71 @@ public sealed partial class DataModelSerializer : TypeModel
             }
             else if(r==(100))
             {
-            m=(MeshType.MARK_CROWN);
+            m=(MeshType.HeroHair);
             }
             else if(r==(101))
             {
-            m=(MeshType.MARK_DRONE);
+            m=(MeshType.HeroEye);
             }
             else if(r==(102))
             {
-            m=(MeshType.MARK_E1);
+            m=(MeshType.HeroNose);
             }
             else if(r==(103))
             {
-            m=(MeshType.MARK_E2);
+            m=(MeshType.HeroMouth);
             }
             else if(r==(104))
             {
-            m=(MeshType.MARK_H1_LEFT);
+            m=(MeshType.HeroEar);
             }
             else if(r==(105))
             {
-            m=(MeshType.MARK_H1_RIGHT);
+            m=(MeshType.HeroBeard);
             }
             else if(r==(106))
             {
-            m=(MeshType.MARK_H2_LEFT);
+            m=(MeshType.HeroHead);
             }
             else if(r==(107))
             {
-            m=(MeshType.MARK_H2_RIGHT);
+            m=(MeshType.HeroCostume);
             }
             else if(r==(108))
             {
-            m=(MeshType.MARK_I1_LEFT);
+            m=(MeshType.HeroBack);
             }
             else if(r==(109))
             {
-            m=(MeshType.MARK_I1_RIGHT);
+            m=(MeshType.HeroRightHand);
             }
             else if(r==(110))
             {
-            m=(MeshType.MARK_J1);
+            m=(MeshType.HeroBase);
             }
             else if(r==(111))
             {
-            m=(MeshType.MARK_L1_LEFT);
+            m=(MeshType.HeroAura);
             }
             else if(r==(112))
             {
-            m=(MeshType.MARK_L1_RIGHT);
+            m=(MeshType.HeroPose);
             }
             else if(r==(113))
             {
-            m=(MeshType.MARK_L2_LEFT);
+            m=(MeshType.HeroSkin);
             }
             else if(r==(114))
             {
-            m=(MeshType.MARK_L2_RIGHT);
+            m=(MeshType.HeroLeftHand);
             }
             else if(r==(115))
             {
-            m=(MeshType.MARK_L3_LEFT);
+            m=(MeshType.HeroLook);
             }
             else if(r==(116))
             {
-            m=(MeshType.MARK_L3_RIGHT);
+            m=(MeshType.HeroSound);
             }
             else if(r==(117))
             {

@@ -94,31 +94,31 @@ public sealed partial class DataModelSerializer : ProtoBuf.Meta.TypeModel {
 			 ProtoBuf.ProtoWriter.WriteInt32((int)4, writer);
 			 break;
 	// Primitive shapes start at 100, leaving 5–99 unused between the kinds and the shapes.
-	case DataModel.MeshType.Cube:
+	case DataModel.MeshType.HeroHair:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)100, writer);
 			 break;
 	case DataModel.MeshType.HeroEye:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)101, writer);
 			 break;
-	case DataModel.MeshType.HalfSphere:
+	case DataModel.MeshType.HeroNose:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)102, writer);
 			 break;
-	case DataModel.MeshType.Quarter:
+	case DataModel.MeshType.HeroMouth:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)103, writer);
 			 break;
-	case DataModel.MeshType.Eighth:
+	case DataModel.MeshType.HeroEar:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)104, writer);
 			 break;
-	case DataModel.MeshType.RoundQuarter:
+	case DataModel.MeshType.HeroBeard:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)105, writer);
 			 break;
-	case DataModel.MeshType.RoundEighth:
+	case DataModel.MeshType.HeroHead:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)106, writer);
 			 break;
-	case DataModel.MeshType.Wedge:
+	case DataModel.MeshType.HeroCostume:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)107, writer);
 			 break;
-	case DataModel.MeshType.Corner:
+	case DataModel.MeshType.HeroBack:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)108, writer);
 			 break;
 	case DataModel.MeshType.HeroRightHand:
@@ -127,22 +127,22 @@ public sealed partial class DataModelSerializer : ProtoBuf.Meta.TypeModel {
 	case DataModel.MeshType.HeroBase:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)110, writer);
 			 break;
-	case DataModel.MeshType.Torus:
+	case DataModel.MeshType.HeroAura:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)111, writer);
 			 break;
-	case DataModel.MeshType.Ellipsoid:
+	case DataModel.MeshType.HeroPose:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)112, writer);
 			 break;
-	case DataModel.MeshType.Tube:
+	case DataModel.MeshType.HeroSkin:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)113, writer);
 			 break;
-	case DataModel.MeshType.Trapezoid:
+	case DataModel.MeshType.HeroLeftHand:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)114, writer);
 			 break;
-	case DataModel.MeshType.CutCone:
+	case DataModel.MeshType.HeroLook:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)115, writer);
 			 break;
-	case DataModel.MeshType.SemiCone:
+	case DataModel.MeshType.HeroSound:
 			 ProtoBuf.ProtoWriter.WriteInt32((int)116, writer);
 			 break;
 	case DataModel.MeshType.EighthSphere:

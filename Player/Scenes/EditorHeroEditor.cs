@@ -131,9 +131,9 @@ namespace Player
             foreach (var (field, method) in new[] { ("upButton", "UpButtonPressed"), ("downButton", "DownButtonPressed") })
                 TrySet(hero, field, Button(field, hero.transform, hero, method, field == "downButton"));
             // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor),
-            // and its delete button, which shows (or hides) the parts' delete panels.
+            // its delete button, which shows (or hides) the parts' delete panels, and its shop button (the gallery's designs of the slot).
             foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed"),
-                                                   ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons") })
+                                                   ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons"), ("ShopButton", "ShopButtonClicked") })
                 Button(name, hero.transform, hero, method);
             // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes (circle
             // chosen), the paint and sticker sub-panels, and the brush size slider.

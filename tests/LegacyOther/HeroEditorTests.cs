@@ -130,7 +130,7 @@ namespace Tests.LegacyOther
             EngineLoop.Frames(30);
 
             Assert.False(panel.transform.Find("PanelRoot").gameObject.activeSelf);
-            var look = Assert.Single(MeshManager.Instance.Meshes.Values, m => m.meshType == MeshType.Look);
+            var look = Assert.Single(MeshManager.Instance.Meshes.Values, m => m.meshType == MeshType.HeroLook);
             Assert.Equal(("Space look", -1, SocialManager.Instance.m_nUserID), (look.meshName, look.cost, look.ownerID));
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
@@ -184,7 +184,7 @@ namespace Tests.LegacyOther
                         Assert.Equal(HeroEditor.Instance.hairColours[2], ReferenceManagerSplash.Instance.editorHero.hairColour);
                         // A costume of the server's with its own texture (a custom costume) goes on, and the price table counts it.
                         Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/CostumeTab");
-                        Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.COSTUME]?.Count == 1, 300));
+                        Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroCostume]?.Count == 1, 300));
                         EngineLoop.Frames(5);
                         Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/PartButton1");
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.displayedParts[7] != null, 300), string.Join("\n", errors));
@@ -281,6 +281,32 @@ namespace Tests.LegacyOther
                     EngineLoop.RunFor(1f);
                     Assert.Equal(answer == "buttonRight", server.Store.heroMeshes.Any(m => m.name == "Rocket suit") && server.Store.Design("D-2") != null);
                 }
+            }
+            finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
+        }
+
+        /// <summary>
+        /// The open slot's shop button searches the hero gallery for the slot's designs (by the slot's name as a design type):
+        /// the hair tab's for hair, the looks tab's for looks, which lists alan's look for sale.
+        /// </summary>
+        [Fact]
+        public void TheShopButtonSearchesTheHeroGalleryForTheOpenSlotsDesigns()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                const string Editor = "StartRoot/HeroEditor/";
+                LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
+                foreach (var (tab, type) in new[] { ("HairTab", "100"), ("LookTab", "115") })
+                {
+                    LegacyScenes.Line("click " + Editor + "SlotTabs/" + tab);
+                    EngineLoop.Frames(5);
+                    LegacyScenes.Line("click " + Editor + "ShopButton");
+                    Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(r => r["Type"] == type && r["HeroGallery"] == "1"), 300));
+                }
+                Assert.True(EngineLoop.RunUntil(() => DesignManager.Instance.searchedDesigns.Select(d => d.globalUID).SequenceEqual(new[] { "LK-1" }), 300));
             }
             finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
         }

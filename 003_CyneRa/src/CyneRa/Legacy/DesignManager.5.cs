@@ -215,7 +215,7 @@ namespace CyneRa.Legacy
                         PopupTutorials.Instance.StartPopupTutorial("hero");
                         if (!LoginManager.Instance.TempHeroHasData)
                         {
-                            HeroEditor.Instance.SelectPart(MeshType._22_skin, "clear", null, false, ReferenceManagerSplash.Instance.editorHero, true, false, true);
+                            HeroEditor.Instance.SelectPart(MeshType.HeroSkin, "clear", null, false, ReferenceManagerSplash.Instance.editorHero, true, false, true);
                         }
                         else
                         {

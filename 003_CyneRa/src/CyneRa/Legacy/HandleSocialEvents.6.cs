@@ -831,7 +831,7 @@ namespace CyneRa.Legacy
 
 				// On low-memory devices the base data of solid drawer meshes is released once
 				// saved to disk.
-				if (c2m.dataModelMesh.meshType == global::DataModel.MeshType.Solid && c2m.bMissingMeshesInDrawer && PerfManager.Instance.IsLowMemoryDevice())
+				if (c2m.dataModelMesh.meshType == global::DataModel.MeshType.HeroHead && c2m.bMissingMeshesInDrawer && PerfManager.Instance.IsLowMemoryDevice())
 					c2m.dataModelMesh.ClearBaseData();
 				MeshManager.Instance.AddMeshData(c2m.dataModelMesh);
 
@@ -953,7 +953,7 @@ namespace CyneRa.Legacy
 
 					// Solid meshes not marked by the server are checked locally; only a single
 					// connected component, other than the note mesh, gets a smooth split mesh.
-					if(!isConnectedComponent && theMesh.meshType == global::DataModel.MeshType.Solid)
+					if(!isConnectedComponent && theMesh.meshType == global::DataModel.MeshType.HeroHead)
 					{
 						bool isSingleConnectedComponent = false;
 

@@ -92,10 +92,10 @@ namespace CyneRa.Legacy
 
 		public void AcceptedColourPicker(Color colour)
 		{
-			if (selectedSlot == DataModel.MeshType.Skin)
+			if (selectedSlot == DataModel.MeshType.HeroSkin)
 			{
 				// Skin and hair only record undo here. Hair and beard share the Hair undo entry.
-				ShapeManager.Instance.AddToUndo(DataModel.MeshType.Skin, selectedSkinColour);
+				ShapeManager.Instance.AddToUndo(DataModel.MeshType.HeroSkin, selectedSkinColour);
 			}
 			else if (selectedSlot == DataModel.MeshType.Hair || selectedSlot == DataModel.MeshType.Beard)
 			{
@@ -427,7 +427,7 @@ namespace CyneRa.Legacy
 			newDesign.creationDate = DateTime.Now;
 			newDesign.modificationDate = DateTime.Now;
 
-			_currentPartMesh = MeshManager.Instance.CreateDataModelMesh(DataModel.MeshType.Look, "", newDesign.globalUID);
+			_currentPartMesh = MeshManager.Instance.CreateDataModelMesh(DataModel.MeshType.HeroLook, "", newDesign.globalUID);
 
 			_currentPartMesh.meshName = titleName;
 			_currentPartMesh.SetLocalisedName(titleName);
@@ -455,7 +455,7 @@ namespace CyneRa.Legacy
 				}
 
 				//if this is a bundled (not for sale) part, don't create a new part. just use the base one.
-				if(mesh.meshType != DataModel.MeshType.Body && mesh.ownerID != -1)
+				if(mesh.meshType != DataModel.MeshType.HeroCostume && mesh.ownerID != -1)
 				{
 					var newPartMesh = mesh.Clone();
 
@@ -468,7 +468,7 @@ namespace CyneRa.Legacy
 					newPartMesh.pictureUrl = "img/mesh/thumbnail/" + newPartMesh.uniqueID + ".jpg";
 					newPartMesh.largePictureUrl = "img/mesh/" + newPartMesh.uniqueID + "_lrg.jpg";
 
-					if(mesh.meshType == DataModel.MeshType.Paint)
+					if(mesh.meshType == DataModel.MeshType.HeroCostume)
 					{
 						newPartMesh.extraTextureUrl = "img/mesh/extra/" + newPartMesh.uniqueID + ".png";
 					}
@@ -572,7 +572,7 @@ namespace CyneRa.Legacy
 			newDesign.modificationDate = DateTime.Now;
 
 			// Create a temp data model mesh to send to the main model
-			_currentPartMesh = MeshManager.Instance.CreateDataModelMesh(DataModel.MeshType.Look, "", newDesign.globalUID);
+			_currentPartMesh = MeshManager.Instance.CreateDataModelMesh(DataModel.MeshType.HeroLook, "", newDesign.globalUID);
 
 			_currentPartMesh.meshName = lookTitle;
 			_currentPartMesh.SetLocalisedName(lookTitle);
@@ -592,7 +592,7 @@ namespace CyneRa.Legacy
 				var mesh = MeshManager.Instance.GetMeshData(part.meshUID);
 
 				//if this is a bundled (not for sale) part, don't create a new part. just use the base one.
-				if(mesh != null && mesh.meshType != DataModel.MeshType.Body && mesh.ownerID != -1)
+				if(mesh != null && mesh.meshType != DataModel.MeshType.HeroCostume && mesh.ownerID != -1)
 				{
 					var newPartMesh = mesh.Clone();
 
@@ -605,7 +605,7 @@ namespace CyneRa.Legacy
 					newPartMesh.pictureUrl = "img/mesh/thumbnail/" + newPartMesh.uniqueID + ".jpg";
 					newPartMesh.largePictureUrl = "img/mesh/" + newPartMesh.uniqueID + "_lrg.jpg";
 
-					if(mesh.meshType == DataModel.MeshType.Paint)
+					if(mesh.meshType == DataModel.MeshType.HeroCostume)
 					{
 						newPartMesh.extraTextureUrl = "img/mesh/extra/" + newPartMesh.uniqueID + ".png";
 					}
@@ -688,12 +688,12 @@ namespace CyneRa.Legacy
 			lookDesign.SaveImages();
 			_currentPartMesh.Save(true, true, false, true, false);
 			
-			if(meshesBySlot[DataModel.MeshType.Look] != null)
-				meshesBySlot[DataModel.MeshType.Look].Insert(0, _currentPartMesh);
+			if(meshesBySlot[DataModel.MeshType.HeroLook] != null)
+				meshesBySlot[DataModel.MeshType.HeroLook].Insert(0, _currentPartMesh);
 
 			MeshManager.Instance.AddMeshData(_currentPartMesh);
 
-			heroPartEditingType = DataModel.MeshType.Look;
+			heroPartEditingType = DataModel.MeshType.HeroLook;
 
 			// Non-members cannot share looks, so the flag is cleared before the social save.
 			if (SocialManager.Instance.CurrentUserHasFullMemberPrivileges == false)
@@ -720,7 +720,7 @@ namespace CyneRa.Legacy
 			meshTitlePanel.SetActive(false);
 			savingLook = false;
 
-			if (selectedSlot == DataModel.MeshType.Paint)
+			if (selectedSlot == DataModel.MeshType.HeroCostume)
 			{
 				paintComponentParent.SetActive(true);
 				EnableBrushes();
@@ -799,7 +799,7 @@ namespace CyneRa.Legacy
 
 			DataModelMesh meshData = new DataModelMesh();
 			meshData.uniqueID = SocialManager.Instance.GenerateGUID();
-			meshData.meshType = DataModel.MeshType.Look;
+			meshData.meshType = DataModel.MeshType.HeroLook;
 			meshData.ownerID = SocialManager.Instance.m_nUserID;
 			meshData.designUid = design.globalUID;
 
@@ -824,7 +824,7 @@ namespace CyneRa.Legacy
 				meshesBySlot[meshData.meshType].Insert(0, meshData);
 
 				// refresh UI if we're in this slot
-				if(selectedSlot == DataModel.MeshType.Look && CurrentScroller.gameObject.activeInHierarchy)
+				if(selectedSlot == DataModel.MeshType.HeroLook && CurrentScroller.gameObject.activeInHierarchy)
 					ReselectSelectedSlot();
 			}
 
@@ -931,7 +931,7 @@ namespace CyneRa.Legacy
 
 						// Only the first part seen for each slot is shown, so a duplicate slot in
 						// the saved data is ignored. Looks are never mounted as a part.
-						if (meshType != DataModel.MeshType.Look && !displayedTypes.Contains(meshType))
+						if (meshType != DataModel.MeshType.HeroLook && !displayedTypes.Contains(meshType))
 						{
 							displayedTypes.Add(meshType);
 							SelectPart(meshType, meshData.uniqueID, part, true, heroToUse, loadingLook, true, saveToDataModel);
@@ -952,8 +952,8 @@ namespace CyneRa.Legacy
 
 			// Paint is cleared on its own before the general pass. The general pass clears it too,
 			// so paint is cleared twice when it is missing.
-			if (partsDisplayed[(int)DataModel.MeshType.Paint - 100] == 0)
-				SelectPart(DataModel.MeshType.Paint, "clear", null, true, heroToUse, false, false, saveToDataModel);
+			if (partsDisplayed[(int)DataModel.MeshType.HeroCostume - 100] == 0)
+				SelectPart(DataModel.MeshType.HeroCostume, "clear", null, true, heroToUse, false, false, saveToDataModel);
 
 			for (int i = 0; i < partsDisplayed.Length; i++)
 			{
@@ -963,7 +963,7 @@ namespace CyneRa.Legacy
 					// Every slot not filled from the data is set to "clear" so that parts from a
 					// previous hero don't linger. Skin is never a mesh part, and Look isn't a
 					// mountable slot.
-					if (meshType != DataModel.MeshType.Look && meshType != DataModel.MeshType.Skin)
+					if (meshType != DataModel.MeshType.HeroLook && meshType != DataModel.MeshType.HeroSkin)
 						SelectPart(meshType, "clear", null, true, heroToUse, false, false, saveToDataModel);
 				}
 			}

@@ -111,9 +111,9 @@ namespace CyneRa.Legacy
 
             // The costume slot is cleared explicitly first. The loop below would reach it as well,
             // so this only settles the order: the costume resets before the other slots.
-            if (loadedMounts[(int)MeshType.CostumeSelect - 100] == 0)
+            if (loadedMounts[(int)MeshType.HeroCostume - 100] == 0)
             {
-                SelectPart(MeshType.CostumeSelect, "clear", ignoreUndo: true, heroToUse: hero);
+                SelectPart(MeshType.HeroCostume, "clear", ignoreUndo: true, heroToUse: hero);
             }
             for (int i = 0; i < loadedMounts.Length; i++)
             {
@@ -269,7 +269,7 @@ namespace CyneRa.Legacy
             // well for left and right hands, so a hand counts as worn if it sits in either hand
             // slot.
             int slotType = (int) selectedSlot - 100;
-            if (selectedSlot == MeshType.CostumeSelect)
+            if (selectedSlot == MeshType.HeroCostume)
             {
                 // The costume is recognised by the renderer object's name. ClearCostume renames it
                 // to "Base", which is why "clear" matches that name.
@@ -431,7 +431,7 @@ namespace CyneRa.Legacy
 
             if (existingPart == null && isInEditor && !ignoreUndo)
             {
-                if (meshType == MeshType.HairRear || meshType == MeshType.HairFront)
+                if (meshType == MeshType.HeroHair || meshType == MeshType.HeroHair)
                 {
                     DataModelMesh partData = MeshManager.Instance.GetMeshData(meshUid);
                     bool hasOneColour = false;
@@ -459,7 +459,7 @@ namespace CyneRa.Legacy
                 }
                 if (SelectedPartHasOneColour())
                 {
-                    if (meshType == MeshType.HairRear || meshType == MeshType.HairFront)
+                    if (meshType == MeshType.HeroHair || meshType == MeshType.HeroHair)
                     {
                         FindAndSelectColourPreset(selectedHairColour);
                     }
@@ -494,7 +494,7 @@ namespace CyneRa.Legacy
             // The slot index is the mount point minus 100. Costume, pose and sound return before
             // it is used.
             int num = (int)meshType - 100;
-            if (meshType == MeshType.CostumeSelect)
+            if (meshType == MeshType.HeroCostume)
             {
                 return ClearCostume(heroToUse, isInEditor, isEditorHero);
             }
@@ -555,7 +555,7 @@ namespace CyneRa.Legacy
                     name = heroToUse.GetComponentInChildren<Renderer>(true).gameObject.name;
                     if (isInEditor)
                     {
-                        RemoveFromDataModel(MeshType.CostumeSelect);
+                        RemoveFromDataModel(MeshType.HeroCostume);
                     }
                 }
                 else
@@ -666,7 +666,7 @@ namespace CyneRa.Legacy
                 heroPartText.SetText(text);
                 heroPartText.AnimationManager.PlayAnimation(0f, 0);
             }
-            if (meshType == MeshType.CostumeSelect)
+            if (meshType == MeshType.HeroCostume)
             {
                 return LoadCostume(heroToUse, isInEditor, isEditorHero, meshType, meshUid, existingPart);
             }

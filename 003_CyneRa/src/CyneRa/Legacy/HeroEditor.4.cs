@@ -17,10 +17,10 @@ namespace CyneRa.Legacy {
 		{
 			var mesh = MeshManager.Instance.GetMeshData(meshUid);
 			// MeshType names are cut after their first four characters and lowercased to build the
-			// loading key prefix; COSTUME_HAND is spelled out as "hand". The same prefix plus
+			// loading key prefix; HeroRightHand is spelled out as "hand". The same prefix plus
 			// meshUid must be removed from loadingParts on every exit path, or LoadingPartInSlot
 			// keeps reporting the slot as busy.
-			var text = (meshType != MeshType.COSTUME_HAND ? meshType.ToString().Substring(4).ToLower() : "hand");
+			var text = (meshType != MeshType.HeroRightHand ? meshType.ToString().Substring(4).ToLower() : "hand");
 			var result = string.Empty;
 			// In the editor the editor hero shares _heroMat and its own renderer; any other hero
 			// is dressed through its first child renderer.
@@ -43,7 +43,7 @@ namespace CyneRa.Legacy {
 					}
 					if (isInEditor)
 					{
-						RemoveFromDataModel(MeshType.COSTUME);
+						RemoveFromDataModel(MeshType.HeroCostume);
 					}
 				}
 				else
@@ -58,7 +58,7 @@ namespace CyneRa.Legacy {
 				// Unknown mesh: the renderer is tagged with the uid now so the later fetch (basic
 				// info plus part fetch) can find where to apply it, and the loading key is
 				// released at once because this call no longer tracks it.
-				heroToUse.AddLoadingIndicator(MeshType.COSTUME);
+				heroToUse.AddLoadingIndicator(MeshType.HeroCostume);
 				var heroPart = renderer.gameObject.GetComponent<HeroPart>();
 				if (heroPart == null)
 				{
@@ -113,7 +113,7 @@ namespace CyneRa.Legacy {
 					// restored from existing data are already in the model.
 					if (existingPart == null && isEditorHero && isInEditor)
 					{
-						AddToDataModel(MeshType.COSTUME, meshUid);
+						AddToDataModel(MeshType.HeroCostume, meshUid);
 					}
 					// With the texture in memory the costume completes now; otherwise a download
 					// is started and the loading indicator stays until it ends.
@@ -126,7 +126,7 @@ namespace CyneRa.Legacy {
 					}
 					else
 					{
-						heroToUse.AddLoadingIndicator(MeshType.COSTUME);
+						heroToUse.AddLoadingIndicator(MeshType.HeroCostume);
 						StartCoroutine(SocialManager.Instance.LoadMeshTextureWWW(mesh.extraTextureUrl, mesh.uniqueID, null, false, heroToUse));
 					}
 				}
@@ -161,11 +161,11 @@ namespace CyneRa.Legacy {
 		private string LoadPose(Hero heroToUse, bool isInEditor, bool isEditorHero, MeshType meshType, string meshUid, DataHeroPartSetup existingPart = null)
 		{
 			var result = string.Empty;
-			var loadingString = (meshType != MeshType.COSTUME_HAND ? meshType.ToString().Substring(4).ToLower() : "hand");
+			var loadingString = (meshType != MeshType.HeroRightHand ? meshType.ToString().Substring(4).ToLower() : "hand");
 			var mesh = MeshManager.Instance.GetMeshData(meshUid);
 			if (mesh == null)
 			{
-				foreach (var mesh2 in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.ANIMATION))
+				foreach (var mesh2 in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.HeroPose))
 				{
 					// No break, so when several names match the last one wins.
 					if (meshUid == mesh2.meshName)
@@ -182,10 +182,10 @@ namespace CyneRa.Legacy {
 			if (isEditorHero && heroToUse.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0).Length > 0)
 			{
 				var animatorClipInfo = heroToUse.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0)[0];
-				result = GetPartMeshUID(MeshType.ANIMATION, animatorClipInfo.clip.name);
+				result = GetPartMeshUID(MeshType.HeroPose, animatorClipInfo.clip.name);
 				if (isInEditor)
 				{
-					RemoveFromDataModel(MeshType.ANIMATION);
+					RemoveFromDataModel(MeshType.HeroPose);
 				}
 			}
 			if (!isEditorHero)
@@ -210,7 +210,7 @@ namespace CyneRa.Legacy {
 			}
 			if (existingPart == null && isEditorHero)
 			{
-				AddToDataModel(MeshType.ANIMATION, meshUid);
+				AddToDataModel(MeshType.HeroPose, meshUid);
 			}
 			heroToUse.PartLoaded(meshUid);
 			loadingParts.Remove(loadingString + meshUid);
@@ -227,7 +227,7 @@ namespace CyneRa.Legacy {
 			var mesh = MeshManager.Instance.GetMeshData(meshUid);
 			if (mesh == null)
 			{
-				foreach (var mesh2 in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.VOICE))
+				foreach (var mesh2 in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.HeroSound))
 				{
 					if (meshUid == mesh2.meshName)
 					{
@@ -247,7 +247,7 @@ namespace CyneRa.Legacy {
 			}
 			if (existingPart == null && isEditorHero)
 			{
-				AddToDataModel(MeshType.VOICE, meshUid);
+				AddToDataModel(MeshType.HeroSound, meshUid);
 			}
 			heroToUse.PartLoaded(meshUid);
 			loadingParts.Remove("sound" + meshUid);
@@ -474,7 +474,7 @@ namespace CyneRa.Legacy {
 				}
 				// The shop is blocked for temp heroes, offline, during the first challenge's
 				// tutorial popup, and for pose, aura and voice slots.
-				var   flag2 = LoginManager.Instance.EditingTempHero || !SocialManager.Instance.m_bIsConnectedToInternet || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.idx == 0 && PopupTutorials.Instance.PopupTutorialActive) || selectedSlot == MeshType.ANIMATION || selectedSlot == MeshType.SHADER || selectedSlot == MeshType.VOICE;
+				var   flag2 = LoginManager.Instance.EditingTempHero || !SocialManager.Instance.m_bIsConnectedToInternet || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.idx == 0 && PopupTutorials.Instance.PopupTutorialActive) || selectedSlot == MeshType.HeroPose || selectedSlot == MeshType.HeroAura || selectedSlot == MeshType.HeroSound;
 				foreach (var gameObject5 in shopButtonShields)
 				{
 					gameObject5.SetActive(flag2);
@@ -482,7 +482,7 @@ namespace CyneRa.Legacy {
 				looksShield.SetActive(LoginManager.Instance.EditingTempHero);
 				// Those slots and states have no custom parts, so create, edit and duplicate are
 				// all blocked.
-				if (selectedSlot == MeshType.SHADER || selectedSlot == MeshType.ANIMATION || selectedSlot == MeshType.VOICE || LoginManager.Instance.EditingTempHero || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.idx == 0 && PopupTutorials.Instance.PopupTutorialActive))
+				if (selectedSlot == MeshType.HeroAura || selectedSlot == MeshType.HeroPose || selectedSlot == MeshType.HeroSound || LoginManager.Instance.EditingTempHero || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.idx == 0 && PopupTutorials.Instance.PopupTutorialActive))
 				{
 					createPartShield.SetActive(true);
 					editPartShield.SetActive(true);
@@ -490,7 +490,7 @@ namespace CyneRa.Legacy {
 					return;
 				}
 				createPartShield.SetActive(false);
-				if (selectedSlot == MeshType.COSTUME)
+				if (selectedSlot == MeshType.HeroCostume)
 				{
 					var name = ReferenceManagerSplash.Instance.editorHero.baseModelTransform.name;
 					var meshData = MeshManager.Instance.GetMeshData(name);
@@ -500,7 +500,7 @@ namespace CyneRa.Legacy {
 					duplicatePartShield.SetActive(meshData == null);
 					return;
 				}
-				// The slot's MeshType value minus 100 is its displayedParts index (COSTUME gives 7
+				// The slot's MeshType value minus 100 is its displayedParts index (HeroCostume gives 7
 				// above).
 				var num3 = (int)(selectedSlot - 100);
 				duplicatePartShield.SetActive(true);
@@ -546,55 +546,55 @@ namespace CyneRa.Legacy {
 			{
 				heroToUse = ReferenceManagerSplash.Instance.editorHero;
 			}
-			if (meshType == MeshType.COSTUME_BACK)
+			if (meshType == MeshType.HeroBack)
 			{
 				return heroToUse.backTransform;
 			}
-			if (meshType == MeshType.COSTUME_HAND)
+			if (meshType == MeshType.HeroRightHand)
 			{
 				return heroToUse.rightHandTransform;
 			}
-			if (meshType == MeshType.COSTUME_SHIELD)
+			if (meshType == MeshType.HeroLeftHand)
 			{
 				return heroToUse.leftHandTransform;
 			}
-			if (meshType == MeshType.SHADER)
+			if (meshType == MeshType.HeroAura)
 			{
 				return heroToUse.auraTransform;
 			}
-			if (meshType == MeshType.COSTUME_ANIMAL)
+			if (meshType == MeshType.HeroBase)
 			{
 				return heroToUse.baseTransform;
 			}
-			if (meshType == MeshType.COSTUME)
+			if (meshType == MeshType.HeroCostume)
 			{
 				return heroToUse.GetComponentInChildren<Renderer>(true).transform;
 			}
-			if (meshType == MeshType.COSTUME_HEAD)
+			if (meshType == MeshType.HeroHead)
 			{
 				return heroToUse.headTransform;
 			}
-			if (meshType == MeshType.SKELETON_HAIR)
+			if (meshType == MeshType.HeroHair)
 			{
 				return heroToUse.hairTransform;
 			}
-			if (meshType == MeshType.SKELETON_EYES)
+			if (meshType == MeshType.HeroEye)
 			{
 				return heroToUse.eyeTransform;
 			}
-			if (meshType == MeshType.SKELETON_NOSE)
+			if (meshType == MeshType.HeroNose)
 			{
 				return heroToUse.noseTransform;
 			}
-			if (meshType == MeshType.SKELETON_MOUTH)
+			if (meshType == MeshType.HeroMouth)
 			{
 				return heroToUse.mouthTransform;
 			}
-			if (meshType == MeshType.SKELETON_EARS)
+			if (meshType == MeshType.HeroEar)
 			{
 				return heroToUse.earTransform;
 			}
-			if (meshType == MeshType.SKELETON_BEARD)
+			if (meshType == MeshType.HeroBeard)
 			{
 				return heroToUse.beardTransform;
 			}
@@ -616,7 +616,7 @@ namespace CyneRa.Legacy {
 		{
 			HeroPart heroPart = null;
 			var partParentTransform = GetPartParentTransform(meshType);
-			if (meshType == MeshType.COSTUME)
+			if (meshType == MeshType.HeroCostume)
 			{
 				heroPart = partParentTransform.GetComponent<HeroPart>();
 			}
@@ -635,7 +635,7 @@ namespace CyneRa.Legacy {
 			if (button.GetComponent<ColourPreset>().selected.activeInHierarchy)
 			{
 				var colour = button.GetComponent<ColourPreset>().sprites[0].color;
-				var type = (selectedSlot == MeshType.SKELETON_HAIR || selectedSlot == MeshType.SKELETON_BEARD) ? CustomColourType.AvatarHair : CustomColourType.PartTint;
+				var type = (selectedSlot == MeshType.HeroHair || selectedSlot == MeshType.HeroBeard) ? CustomColourType.AvatarHair : CustomColourType.PartTint;
 				DesignManager.Instance.customColour.OpenCustomColourPicker(colour, type);
 				return;
 			}
@@ -652,16 +652,16 @@ namespace CyneRa.Legacy {
 				}
 			}
 			var partInSlot = GetPartInSlot(selectedSlot);
-			if (partInSlot != null || (selectedSlot == MeshType.SKELETON_HAIR && !flag) || selectedSlot == MeshType.SKELETON_BEARD)
+			if (partInSlot != null || (selectedSlot == MeshType.HeroHair && !flag) || selectedSlot == MeshType.HeroBeard)
 			{
 				// The preset index is the single digit right after '(' in the button name, e.g.
 				// "Preset (3)" gives 3; it must be 0 to 9.
 				var num = int.Parse(button.name.Substring(button.name.IndexOf('(') + 1, 1));
-				if ((selectedSlot == MeshType.SKELETON_HAIR && !flag) || selectedSlot == MeshType.SKELETON_BEARD)
+				if ((selectedSlot == MeshType.HeroHair && !flag) || selectedSlot == MeshType.HeroBeard)
 				{
 					// Hair and beard share one hair colour, and both are stored under the hair
 					// undo slot.
-					ShapeManager.Instance.AddToUndo(MeshType.SKELETON_HAIR, selectedHairColour);
+					ShapeManager.Instance.AddToUndo(MeshType.HeroHair, selectedHairColour);
 					selectedHairColour = hairColours[num];
 					foreach (var heroPart2 in ReferenceManagerSplash.Instance.editorHero.GetComponentsInChildren<HeroPart>())
 					{
@@ -735,7 +735,7 @@ namespace CyneRa.Legacy {
 			{
 				if (slotTabButtons[i].isSelected)
 				{
-					return MeshType.SKELETON_HAIR + i;
+					return MeshType.HeroHair + i;
 				}
 			}
 			return MeshType.ALL;

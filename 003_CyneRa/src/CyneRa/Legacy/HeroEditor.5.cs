@@ -94,8 +94,8 @@ namespace CyneRa.Legacy
     	public bool AreDesignDisplaysLoading()
     	{
     		bool result = false;
-    		// Checks every mesh type from bodyShape up to but not including blend7.
-    		for (DataModel.MeshType meshType = DataModel.MeshType.bodyShape; meshType < DataModel.MeshType.blend7; meshType = (DataModel.MeshType)(meshType + 1))
+    		// Checks every mesh type from HeroHair up to but not including blend7.
+    		for (DataModel.MeshType meshType = DataModel.MeshType.HeroHair; meshType < DataModel.MeshType.blend7; meshType = (DataModel.MeshType)(meshType + 1))
     		{
     			Transform partParentTransform = GetPartParentTransform(meshType, null);
     			if (!(partParentTransform != null))
@@ -127,7 +127,7 @@ namespace CyneRa.Legacy
     		HideSlotTabs();
     		// Costume is painted rather than shape-built; head texture and hair colour have no
     		// create or edit flow, so the buttons do nothing for them.
-    		if (selectedSlot == DataModel.MeshType.costume)
+    		if (selectedSlot == DataModel.MeshType.HeroCostume)
     		{
     			StartPainting(EditType.Create);
     		}
@@ -139,7 +139,7 @@ namespace CyneRa.Legacy
 
     	public void EditPartButtonPressed()
     	{
-    		if (selectedSlot == DataModel.MeshType.costume)
+    		if (selectedSlot == DataModel.MeshType.HeroCostume)
     		{
     			HideSlotTabs();
     			StartPainting(EditType.Edit);
@@ -152,7 +152,7 @@ namespace CyneRa.Legacy
 
     	public void DuplicatePartButtonPressed()
     	{
-    		if (selectedSlot == DataModel.MeshType.costume)
+    		if (selectedSlot == DataModel.MeshType.HeroCostume)
     		{
     			HideSlotTabs();
     			StartPainting(EditType.Duplicate);
@@ -170,7 +170,7 @@ namespace CyneRa.Legacy
     		{
     			editorHero = GameMaker.Instance.ActiveGame.avatar.GetComponent<Hero>();
     		}
-    		if (selectedSlot == DataModel.MeshType.costume)
+    		if (selectedSlot == DataModel.MeshType.HeroCostume)
     		{
     			// The component lookup result is discarded; only hasDrawn decides between saving
     			// and cancelling.
@@ -232,7 +232,7 @@ namespace CyneRa.Legacy
     		// The mesh snapshot is awaited first; the design snapshot then starts without being
     		// awaited.
     		yield return StartCoroutine(ShapeManager.Instance.GetSnapshotAndSave(false, false, false, false, false, null, false, _currentPartMesh, null));
-    		if (meshType == DataModel.MeshType.costume)
+    		if (meshType == DataModel.MeshType.HeroCostume)
     		{
     			StartCoroutine(ShapeManager.Instance.GetSnapshotAndSave(false, false, false, false, false, null, false, null, CurrentCostumeDesign));
     		}
@@ -260,7 +260,7 @@ namespace CyneRa.Legacy
     		// so cancelling can restore it.
     		if (editType != EditType.Edit)
     		{
-    			HeroPart partInSlot = GetPartInSlot(DataModel.MeshType.costume);
+    			HeroPart partInSlot = GetPartInSlot(DataModel.MeshType.HeroCostume);
     			if (partInSlot != null)
     			{
     				_removedPartUid = partInSlot.meshUid;
@@ -270,11 +270,11 @@ namespace CyneRa.Legacy
     			{
     				_removedPartUid = "clear";
     			}
-    			RemoveFromDataModel(DataModel.MeshType.costume);
+    			RemoveFromDataModel(DataModel.MeshType.HeroCostume);
     		}
     		else
     		{
-    			HeroPart partInSlot2 = GetPartInSlot(DataModel.MeshType.costume);
+    			HeroPart partInSlot2 = GetPartInSlot(DataModel.MeshType.HeroCostume);
     			if (partInSlot2 != null)
     			{
     				_removedPartUid = partInSlot2.meshUid;
@@ -318,7 +318,7 @@ namespace CyneRa.Legacy
     		// paint rays hit.
     		editorHero.baseModelTransform.GetComponent<BoxCollider>().enabled = false;
     		StartCoroutine("AssumeTPose");
-    		SetPartsTransparency(true, DataModel.MeshType.costume);
+    		SetPartsTransparency(true, DataModel.MeshType.HeroCostume);
     		SetPartColliderStates(false);
     		P3dPaintableTexture p3dPaintableTexture = editorHero.baseModelTransform.gameObject.AddComponent<P3dPaintableTexture>();
     		NGUITools.AddChild(editorHero.baseModelTransform.gameObject, -1).AddComponent<P3dTriggerAudio>();
@@ -340,7 +340,7 @@ namespace CyneRa.Legacy
     		}
     		partPanel.SetActive(false);
     		skinPanel.SetActive(false);
-    		slotHeaderLabel.text = GetFriendlySlotName(DataModel.MeshType.costume);
+    		slotHeaderLabel.text = GetFriendlySlotName(DataModel.MeshType.HeroCostume);
     		paintPanel.SetActive(true);
     		EnableBrushes();
     		// A duplicate counts as drawn at once so it can be saved without new strokes.
@@ -365,7 +365,7 @@ namespace CyneRa.Legacy
     			DataModel.MeshType meshType = (DataModel.MeshType)i;
     			// The selected slot keeps its colliders, and the texture-like slots (head texture,
     			// hair colour, costume) are never toggled here.
-    			if (meshType != selectedSlot && meshType != DataModel.MeshType.headTexture && meshType != DataModel.MeshType.randomizedHairColor && meshType != DataModel.MeshType.costume)
+    			if (meshType != selectedSlot && meshType != DataModel.MeshType.headTexture && meshType != DataModel.MeshType.randomizedHairColor && meshType != DataModel.MeshType.HeroCostume)
     			{
     				int num = i - 100;
     				if (!(displayedParts[num] != null))
@@ -498,7 +498,7 @@ namespace CyneRa.Legacy
     		{
     			ShapeCapture.Instance.Cancel(false);
     		}
-    		if (selectedSlot == DataModel.MeshType.costume)
+    		if (selectedSlot == DataModel.MeshType.HeroCostume)
     		{
     			// An untouched costume is only saved when duplicated; otherwise painting is
     			// cancelled with nothing stored.
@@ -555,7 +555,7 @@ namespace CyneRa.Legacy
     			notForSaleObject.SetActive(false);
     			CloseMinimumPricePanel();
     			meshTitlePanel.SetActive(true);
-    			if (selectedSlot == DataModel.MeshType.costume)
+    			if (selectedSlot == DataModel.MeshType.HeroCostume)
     			{
     				paintComponentParent.SetActive(false);
     				DisableBrushes();
@@ -636,7 +636,7 @@ namespace CyneRa.Legacy
     		SetPartsTransparency(false, selectedSlot);
     		// Restores the costume that was in the slot before painting, or clears it when none
     		// was there.
-    		SelectPartFromHeroEditor(DataModel.MeshType.costume, _removedPartUid, null, true, false);
+    		SelectPartFromHeroEditor(DataModel.MeshType.HeroCostume, _removedPartUid, null, true, false);
     		editorHero.baseModelTransform.GetComponent<MeshCollider>().enabled = true;
     	}
 
@@ -655,7 +655,7 @@ namespace CyneRa.Legacy
     		{
     			editorHero = GameMaker.Instance.ActiveGame.avatar.GetComponent<Hero>();
     		}
-    		if (selectedSlot == DataModel.MeshType.costume)
+    		if (selectedSlot == DataModel.MeshType.HeroCostume)
     		{
     			P3dPaintableTexture component = editorHero.baseModelTransform.gameObject.GetComponent<P3dPaintableTexture>();
     			Texture2D texture2D = new Texture2D(component.Current.width, component.Current.height);

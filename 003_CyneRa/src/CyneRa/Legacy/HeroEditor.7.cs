@@ -124,7 +124,7 @@ namespace CyneRa.Legacy
 		public List<MeshType> fetchingMeshParts = new List<MeshType>();
 
 		// The currently selected slot that the HeroEditor will be targeting.
-		public MeshType selectedSlot = MeshType.Preset;
+		public MeshType selectedSlot = MeshType.HeroHair;
 
 		/// <summary>
 		/// A subset of meshes that are blocked from sale, typically because they

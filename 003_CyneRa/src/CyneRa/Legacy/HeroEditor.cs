@@ -179,7 +179,7 @@ namespace CyneRa.Legacy
             meshesBySlot = new Dictionary<DataModel.MeshType, List<DataModelMesh>>();
             // One entry per slot from HeroHair to Sound, each starting as null, which means not
             // loaded. This assumes the slot values in that range are contiguous.
-            for (int i = (int)DataModel.MeshType.HeroHair; i <= (int)DataModel.MeshType.Sound; i++)
+            for (int i = (int)DataModel.MeshType.HeroHair; i <= (int)DataModel.MeshType.HeroSound; i++)
             {
                 if (PartHasMeshes((DataModel.MeshType)i))
                     meshesBySlot.Add((DataModel.MeshType)i, null);
@@ -375,7 +375,7 @@ namespace CyneRa.Legacy
             if (meshType == DataModel.MeshType.HeroEar) return lm.GetTextValue("HeroTypeEars");
             if (meshType == DataModel.MeshType.HeroBeard) return lm.GetTextValue("HeroTypeBeardExtended");
             if (meshType == DataModel.MeshType.HeroPose) return lm.GetTextValue("HeroTypePoses");
-            if (meshType == DataModel.MeshType.Sound) return lm.GetTextValue("HeroTypeSound");
+            if (meshType == DataModel.MeshType.HeroSound) return lm.GetTextValue("HeroTypeSound");
 
             return lm.GetTextValue("HeroTypeLooks");
         }
@@ -411,7 +411,7 @@ namespace CyneRa.Legacy
                 defaultMeshes.Add(MeshManager.Instance.GetMeshData(s));
             }
 
-            for (int i = (int)DataModel.MeshType.HeroHair; i <= (int)DataModel.MeshType.Sound; i++)
+            for (int i = (int)DataModel.MeshType.HeroHair; i <= (int)DataModel.MeshType.HeroSound; i++)
             {
                 if (PartHasMeshes((DataModel.MeshType)i))
                 {
@@ -536,7 +536,7 @@ namespace CyneRa.Legacy
 
             meshesBySlot.Clear();
             meshesBySlot = new Dictionary<DataModel.MeshType, List<DataModelMesh>>();
-            for (int i = (int)DataModel.MeshType.HeroHair; i <= (int)DataModel.MeshType.Sound; i++)
+            for (int i = (int)DataModel.MeshType.HeroHair; i <= (int)DataModel.MeshType.HeroSound; i++)
             {
                 if (PartHasMeshes((DataModel.MeshType)i))
                     meshesBySlot.Add((DataModel.MeshType)i, null);

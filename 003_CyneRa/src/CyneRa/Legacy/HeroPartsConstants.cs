@@ -8,8 +8,8 @@ namespace CyneRa.Legacy
     /// </summary>
     public static class HeroPartsConstants
     {
-        public const MeshType HAIR = MeshType.SKELETON_HAIR;
-        public const MeshType FACIALHAIR = MeshType.SKELETON_BEARD;
+        public const MeshType HAIR = MeshType.HeroHair;
+        public const MeshType FACIALHAIR = MeshType.HeroBeard;
         public const MeshType SKIN = MeshType.HeroSkin;
     }
 }

@@ -2503,9 +2503,9 @@ namespace CyneRa.Legacy
 
 		void RemoveHeroPartChildrenForSinglePartExport(Transform mountedPartTransform)
 		{
-			// Covers the hero part slots from 100 to HeadAccessoryB. Slot 114 lies outside that
+			// Covers the hero part slots from 100 to HeroAura. Slot 114 lies outside that
 			// range and is handled separately below.
-			for (DataModel.MeshType meshType = (DataModel.MeshType)100; meshType <= DataModel.MeshType.HeadAccessoryB; meshType++)
+			for (DataModel.MeshType meshType = (DataModel.MeshType)100; meshType <= DataModel.MeshType.HeroAura; meshType++)
 			{
 				if (meshType != DataModel.MeshType.DominantHand)
 				{
@@ -2838,9 +2838,9 @@ namespace CyneRa.Legacy
 							}
 						}
 
-						// Goes through every slot from 100 to HumanPoster. Hand and accessory
+						// Goes through every slot from 100 to HeroSound. Hand and accessory
 						// slots with no meshes are skipped.
-						for (DataModel.MeshType i2 = (DataModel.MeshType)100; i2 <= DataModel.MeshType.HumanPoster; i2++)
+						for (DataModel.MeshType i2 = (DataModel.MeshType)100; i2 <= DataModel.MeshType.HeroSound; i2++)
 						{
 							switch (i2)
 							{
@@ -2972,7 +2972,7 @@ namespace CyneRa.Legacy
 
 					ReferenceManagerSplash.Instance.editorHero.transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
 
-					for (DataModel.MeshType meshType = (DataModel.MeshType)100; meshType <= DataModel.MeshType.HeadAccessoryB; meshType++)
+					for (DataModel.MeshType meshType = (DataModel.MeshType)100; meshType <= DataModel.MeshType.HeroAura; meshType++)
 					{
 						if (meshType != DataModel.MeshType.DominantHand)
 						{

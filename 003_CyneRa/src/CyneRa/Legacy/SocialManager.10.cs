@@ -69,11 +69,11 @@ namespace CyneRa.Legacy
             {
 	            HeroEditor.Instance.goToEditHero = false;
                 HeroEditor.Instance.ClearEditorHero();
-                // Rebuilds the slot map with null placeholders for every slot from armLeft up to,
+                // Rebuilds the slot map with null placeholders for every slot from HeroHair up to,
                 // but not including, background that can hold meshes. The next user's meshes then
                 // fill the same keys.
                 HeroEditor.Instance.meshesBySlot = new Dictionary<MeshType, List<DataModelMesh>>();
-                for (var index = (int)MeshType.armLeft; index < (int)MeshType.background; index++){
+                for (var index = (int)MeshType.HeroHair; index < (int)MeshType.background; index++){
                     if (HeroEditor.PartHasMeshes((MeshType) index))
                         HeroEditor.Instance.meshesBySlot.Add((MeshType)index, null);
                 }

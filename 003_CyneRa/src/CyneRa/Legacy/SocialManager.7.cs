@@ -202,22 +202,22 @@ namespace CyneRa.Legacy
 
                 if (hero != null && data != null)
                 {
-                    HeroPart heroPart = HeroEditor.Instance.GetPartParentTransform(DataModel.MeshType.mtCostume, hero).GetComponent<HeroPart>();
+                    HeroPart heroPart = HeroEditor.Instance.GetPartParentTransform(DataModel.MeshType.HeroCostume, hero).GetComponent<HeroPart>();
                     // The texture is applied only if the costume part now on the hero is still
                     // this mesh. A part swapped during the download keeps its own texture.
                     if (heroPart != null && heroPart.meshUid == data.uniqueID)
                     {
-                        hero.RemoveLoadingIndicator(DataModel.MeshType.mtCostume);
+                        hero.RemoveLoadingIndicator(DataModel.MeshType.HeroCostume);
                         // This key must match the one used when the part was added to
                         // loadingParts, or the entry is never removed.
-                        string partFileName = data.meshType == DataModel.MeshType.mtHand ? "hand" : data.meshType.ToString().Substring(4).ToLower();
+                        string partFileName = data.meshType == DataModel.MeshType.HeroRightHand ? "hand" : data.meshType.ToString().Substring(4).ToLower();
                         HeroEditor.Instance.loadingParts.Remove(partFileName + data.uniqueID);
 
                         hero.GetComponentInChildren<Renderer>(true).material.mainTexture = tex;
 
                         hero.PartLoaded(data.uniqueID);
 
-                        if (data.meshType == DataModel.MeshType.mtCostume && hero == ReferenceManagerSplash.Instance.editorHero)
+                        if (data.meshType == DataModel.MeshType.HeroCostume && hero == ReferenceManagerSplash.Instance.editorHero)
                         {
                             HeroEditor.Instance.OnCostumeLoaded(true);
                         }

@@ -424,7 +424,7 @@ namespace CyneRa.Common.OutfitLoader
                     designUid = meshUid.Split(new char[] { ':' }, 2)[1];
                 }
 
-                if (meshType == MeshType.Body)
+                if (meshType == MeshType.HeroCostume)
                 {
                     // The body slot is marked before LoadCostume runs, so the default costume at
                     // the end of this method is not applied on top of it.
@@ -520,7 +520,7 @@ namespace CyneRa.Common.OutfitLoader
 
             // A body part that was missing or skipped falls back to the plain skin-coloured body
             // material.
-            if(_loadedParts[(int)MeshType.Body - 100] == 0)
+            if(_loadedParts[(int)MeshType.HeroCostume - 100] == 0)
             {                
                 LoadDefaultCostume(_avatarColor);
             }
@@ -655,7 +655,7 @@ namespace CyneRa.Common.OutfitLoader
         {
             // Body and stage parts are parented under the avatar renderer; every other type is
             // looked up through its part name and will throw if that name has no entry.
-            if (meshType == MeshType.Body)
+            if (meshType == MeshType.HeroCostume)
             {
                 return _avatarRenderer.transform;
             }
@@ -926,7 +926,7 @@ namespace CyneRa.Common.OutfitLoader
                 }
                 // The UID is looked up from the body mesh whose name matches the loaded texture;
                 // it is empty when no body mesh has that name.
-                avatarPart.SetMeshUID(GetPartMeshUID(MeshType.Body, uid));
+                avatarPart.SetMeshUID(GetPartMeshUID(MeshType.HeroCostume, uid));
                 avatarRenderer.material.mainTexture = texture;
                 avatarRenderer.gameObject.name = objName;
                 // The hex-code asset must be present whenever a texture arrives, because its text
@@ -1098,7 +1098,7 @@ namespace CyneRa.Common.OutfitLoader
                 if (meshData != null)
                 {
 
-                    AvatarPart avatarPart = GetPartParentTransform(MeshType.Body).GetComponent<AvatarPart>();
+                    AvatarPart avatarPart = GetPartParentTransform(MeshType.HeroCostume).GetComponent<AvatarPart>();
                     // The texture is applied only if the body still holds the mesh that asked for
                     // it, so a late reply for a replaced body is ignored.
                     if (avatarPart != null && avatarPart.GetMeshUID() == meshData.uniqueID)
