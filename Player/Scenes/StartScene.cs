@@ -258,7 +258,8 @@ namespace Player
                 attributionAuthor.AddComponent<BoxCollider>();
                 attributionAuthor.AddComponent<UIButton>();
                 TrySet(attribution, "authorLabel", attributionAuthor.AddComponent<UILabel>());
-                // The grid of the makers who changed it on the way, each a copy of a name button; the overlay behind closes the panel.
+                // The grid of the makers who changed it on the way (five at most), each a copy of a name button; the overlay behind closes the panel.
+                TrySet(attribution, "editedByLimit", 5);
                 TrySet(attribution, "editedByGrid", MakeUI("EditedByGrid", attribution.transform).AddComponent<UIGrid>());
                 var editedBy = MakeUI("EditedByLabel", Make("Prefabs", attribution.transform, false).transform);
                 editedBy.AddComponent<BoxCollider>();

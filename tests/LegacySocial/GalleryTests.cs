@@ -260,7 +260,8 @@ namespace Tests.LegacySocial
             LegacyScenes.LoginOnline();
             LegacyScenes.OpenFromGallery("D-1");
             LegacyScenes.Line("click " + LegacyScenes.Selected + "othersButton");
-            Assert.Equal("D-1", LegacyScenes.WaitForCall(_server, "GetDesignHeirarchy")["designUid"]);
+            var asked = LegacyScenes.WaitForCall(_server, "GetDesignHeirarchy");
+            Assert.Equal(("D-1", "5"), (asked["designUid"], asked["limit"]));
             var panel = DesignManager.Instance.galleryAttributionPanel;
             Assert.True(EngineLoop.RunUntil(() => panel.editedByGrid.transform.childCount == 1, 300));
             Assert.Equal(("alan", "hedy"), (panel.authorLabel.text, panel.editedByGrid.GetComponentInChildren<UILabel>().text));
