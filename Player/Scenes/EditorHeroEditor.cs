@@ -156,6 +156,24 @@ namespace Player
             Button("SaveLookButton", looks.transform, hero, "SaveThisLookPressed");
             TrySet(hero, "lookPanel", looks);
             HeroLookSavePanel(hero.transform);
+            // The design manager's controls over a design open in the editor: the wear-it-now button of a look the user owns (its
+            // loading sign while a bought look's copy comes), and the buy controls on another maker's design (the question, buy and
+            // cancel; the curator comes in from off screen).
+            if (Find("CyneRa.Legacy.DesignManager") is Type designsType && UnityEngine.Object.FindObjectOfType(designsType) is Component designs)
+            {
+                var wear = Button("WearItNowButton", designs.transform, hero, "WearItNowButtonClicked", false);
+                TrySet(designs, "wearItNowButton", wear);
+                TrySet(designs, "wearItNowLoadingIndicator", MakeUI("LoadingIndicator", wear.transform, false));
+                var buy = MakeUI("BuyDesignControls", designs.transform, false);
+                TrySet(designs, "buyDesignControls", buy);
+                TrySet(designs, "buyDesignLabel", MakeUI("BuyDesignLabel", buy.transform).AddComponent<UILabel>());
+                Button("BuyButton", buy.transform, designs, "PurchaseActiveDesign");
+                Button("CancelButton", buy.transform, designs, "CancelBuyDesignPressed");
+                TrySet(designs, "buyDesignCuratorPrefab", Make("BuyDesignCurator", buy.transform, false));
+                foreach (var field in new[] { "curatorOnscreenTransform", "curatorOffscreenTransform" })
+                    TrySet(designs, field, Make(field, buy.transform).transform);
+                TrySet(designs, "buyDesignCuratorScale", 1f);
+            }
 
             // The profile's hero button opens the user's hero in the editor.
             var settings = Find("CyneRa.Legacy.UserSettings") is Type settingsType ? (Component)UnityEngine.Object.FindObjectOfType(settingsType) : null;

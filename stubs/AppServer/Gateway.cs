@@ -297,15 +297,18 @@ namespace AppServer
                 case "PurchaseDesign":
                     {
                         // The design's price comes off the buyer's tokens; the buyer gets a copy of it under the new uid (not
-                        // with ignoreCopy: the app saves its own copy there).
+                        // with ignoreCopy: the app saves its own copy there, and has taken the price itself, with AwardTokens).
                         var design = Store.Design(r["originalUID"]);
                         if (user == null || design == null) return Error("Design not found");
-                        if (design.cost > user.tokens) return Error("Not enough tokens");
-                        user.tokens -= Math.Max(0, design.cost);
+                        if (r["ignoreCopy"] != "1" && design.cost > user.tokens) return Error("Not enough tokens");
+                        if (r["ignoreCopy"] != "1") user.tokens -= Math.Max(0, design.cost);
                         if (design.cost > 0 && design.owner != user.id) Sold(design, user);
                         if (r["ignoreCopy"] != "1")
                             Store.designs.Add(new Design { uid = r["newUid"], title = design.title, description = design.description, owner = user.id, parent = design.uid, type = design.type,
                                                            data = design.data, otherData = design.otherData, cameraData = design.cameraData, shared = false, created = Store.Now(), modified = Store.Now() });
+                        // A bought look's (or part's) mesh is the buyer's too, under the mesh uid the app gave its copy.
+                        if (r["newMeshUid"] != "")
+                            Store.heroMeshes.Add(new HeroMesh { uid = r["newMeshUid"], name = design.title, type = design.type, design = r["newUid"], owner = user.id, initial = false });
                         return new JsonObject { ["result"] = 1, ["newUID"] = r["newUid"], ["originalUID"] = design.uid };
                     }
                 case "GetDesignToGenerateNonAzure":
@@ -980,6 +983,8 @@ namespace AppServer
                 ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",
                 ["IsFavorited"] = me != null && me.favorites.Contains(d.uid) ? "1" : "0",
             };
+            // A hero part's or look's design names its mesh.
+            if (d.type >= 100 && Store.heroMeshes.FirstOrDefault(m => m.design == d.uid) is HeroMesh mesh) entry["mesh_uid"] = mesh.uid;
             if (d.challengeId > 0)
             {
                 entry["challenge_id"] = d.challengeId.ToString();

@@ -311,6 +311,50 @@ namespace Tests.LegacyOther
             finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
         }
 
+        /// <summary>
+        /// A look bought in the hero editor's shop (alan's Star explorer, 5 of ada's 12 tokens) is ada's: at her next login it opens
+        /// from her designs with its wear-it-now button, which puts it on her hero (its plain hair), saved when she leaves the editor.
+        /// </summary>
+        [Fact]
+        public void ALookBoughtInTheShopIsWornFromTheUsersDesigns()
+        {
+            var server = LegacyScenes.Serve();
+            void Open(string uid)
+            {
+                BrowserItemClick cell = null;
+                Assert.True(EngineLoop.RunUntil(() => (cell = Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == uid && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
+                LegacyScenes.Line("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/" + cell.name);
+            }
+            try
+            {
+                LegacyScenes.LoginOnline();
+                LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
+                foreach (var line in new[] { "click StartRoot/HeroEditor/SlotTabs/LookTab", "click StartRoot/HeroEditor/ShopButton" })
+                    LegacyScenes.Line(line);
+                Open("LK-1");
+                foreach (var button in new[] { "costButton", "buyDesignPanel/buyDesignYesButton" })
+                    LegacyScenes.Line("click " + LegacyScenes.Selected + button);
+                var copy = LegacyScenes.WaitForCall(server, "PurchaseDesign")["newUid"];
+                Assert.True(EngineLoop.RunUntil(() => server.Store.Design(copy) != null, 300));
+                Assert.Equal(7, server.Store.users.Single(u => u.name == "ada").tokens);
+
+                LegacyScenes.LoginOnline();
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "MyDesignsTab");
+                Open(copy);
+                LegacyScenes.Line("click " + LegacyScenes.Selected + "Button (Edit)");
+                Assert.True(EngineLoop.RunUntil(() => DesignManager.Instance.wearItNowButton.activeInHierarchy, 600));
+                LegacyScenes.Line("click StartRoot/Gallery/WearItNowButton");
+                Assert.Equal(PlainHair, DesignManager.Instance.GetUserHero().heroData.parts.Single().meshUID);
+                // (The hero opens in the editor, wearing it.)
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.globalUID == "HD-1" && HeroEditor.Instance.loadingParts.Count == 0, 600));
+                EngineLoop.RunFor(1f);
+                LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.Design("HD-1").data == server.Store.Design("LK-1").data, 600));
+            }
+            finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
+        }
+
         const string PlainHair = "5b2e7f40-0c1d-4e3a-9b8c-7d6e5f4a3b21";
         static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
         static void Collect(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) errors.Add(condition); }

@@ -205,6 +205,30 @@ namespace Tests.LegacySocial
             Assert.Equal((0, false, 9), (sale.groupNotification.tokens, sale.rewardObject.activeSelf, SocialManager.Instance.tokens));
         }
 
+        /// <summary>
+        /// Another maker's design opened to customise is not the user's: a presentation's end offers it for its price (the buy
+        /// controls); cancelled, they hide, and the next presentation's end does not offer it again.
+        /// </summary>
+        [Fact]
+        public void ThePresentationsEndOffersAnotherMakersDesignWhoseBuyCanBeCancelled()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.OpenFromGallery("D-3");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "Button (Edit)");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 600));
+            EngineLoop.RunFor(1f);
+            var designs = DesignManager.Instance;
+            Assert.False(designs.ownerOfCurrentDesign);
+            foreach (var line in new[] { "click StartRoot/presentationTabButton", "click StartRoot/presentationPanel/presentButton" })
+                LegacyScenes.Line(line);
+            Assert.True(designs.buyDesignControls.activeSelf);
+            Assert.Equal("This design costs 5 tokens. Would you like to buy it?", designs.buyDesignLabel.text);
+            LegacyScenes.Line("click StartRoot/Gallery/BuyDesignControls/CancelButton");
+            Assert.False(designs.buyDesignControls.activeSelf);
+            LegacyScenes.Line("click StartRoot/presentationPanel/presentButton");
+            Assert.False(designs.buyDesignControls.activeSelf);
+        }
+
         [Fact]
         public void TheSelectedDesignsCompetitionTitleListsItsEntriesAndTheOwnersDeleteButtonDeletesIt()
         {
