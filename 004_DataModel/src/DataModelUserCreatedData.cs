@@ -281,7 +281,8 @@ namespace DataModel
         // 100-116 keep the one name each the first commit gives them (HeroHair to HeroSound; the serializer's names for those numbers and the hero editor's slot names are
         // written as these), since the code reads a slot's name back (ToString: the gallery's design type, Substring(4) for the part's asset, "Hero" in it for a part);
         // its slot loops run from HeroHair to HeroSound, or up to background (blend7, BG: the body renderer, as the costume, past the slots); the product export's part
-        // loops run from 100 to HeroAura, the last slot with a part parent (111: the pose and skin after it have none), or to HeroSound, the last slot.
+        // loops run from 100 to HeroAura, the last slot with a part parent (111: the pose and skin after it have none), or to HeroSound, the last slot. ThreeD and Man3DModel, the kind of 3D shape the drawer files from a category's
+        // reply and the shop offers to a shaper design, are the shaper's own kind (Shaper, Imported: Polygon), as the shop's imported pack is (ShapeExplorer.cs:238).
         [ProtoEnum] ALL = 118, [ProtoEnum] AVATAR_BASE = 120,
         [ProtoEnum] BG = background, [ProtoEnum] BLOCK = Sketch, [ProtoEnum] Back = 123,
         [ProtoEnum] Background = 124, [ProtoEnum] Base = 125, [ProtoEnum] Basic = 126,
@@ -302,7 +303,7 @@ namespace DataModel
         [ProtoEnum] Heroes = 172, [ProtoEnum] Hole = 173,
         [ProtoEnum] Imported = Polygon, [ProtoEnum] LeftArms = 176, [ProtoEnum] LeftHand = 177,
         [ProtoEnum] LeftHandShape = 178, [ProtoEnum] LeftHandSign = 179,
-        [ProtoEnum] LookSelect = 181, [ProtoEnum] MakerBrick = 182, [ProtoEnum] Man3DModel = 183,
+        [ProtoEnum] LookSelect = 181, [ProtoEnum] MakerBrick = 182, [ProtoEnum] Man3DModel = Polygon,
         [ProtoEnum] MeCharacterBodyShape = 184, [ProtoEnum] MeCharacterDetailPiece = 185,
         [ProtoEnum] MeCharacterHairPiece = 186, [ProtoEnum] MeCharacterHandPiece = 187,
         [ProtoEnum] MeCharacterMakeupPiece = 188, [ProtoEnum] Mesh = 189, [ProtoEnum] MeshType2D = Spline,
@@ -317,7 +318,7 @@ namespace DataModel
         [ProtoEnum] Shape = 217,
         [ProtoEnum] Shaper = Polygon, [ProtoEnum] Shoes = 219,
         [ProtoEnum] SoundSelect = 222, [ProtoEnum] StructureCreator = 223,
-        [ProtoEnum] Text = 224, [ProtoEnum] ThreeD = 225, [ProtoEnum] UNDEFINED = 226,
+        [ProtoEnum] Text = 224, [ProtoEnum] ThreeD = Polygon, [ProtoEnum] UNDEFINED = 226,
         [ProtoEnum] UNKNOWN = 227, [ProtoEnum] User = Polygon,
         [ProtoEnum] VOXEL = Voxel, [ProtoEnum] VoxelModel = 231, [ProtoEnum] Woman3DModel = 232,
         [ProtoEnum] _01_body = 233,

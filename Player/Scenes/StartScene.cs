@@ -397,6 +397,8 @@ namespace Player
                 packs.SetValue(pack, 0);
                 TrySet(explorer, "blockerInternalPackDatas", packs);
             }
+            // Its screen, packs, cards and display card (the pack and card prefabs held hidden).
+            ShapeShop.Build(explorer, Make("ShapeExplorerPrefabs", root.transform, false).transform);
             // The teacher's local assessment of a challenge (its password and assessment panels).
             Add(Make("LocalAssessmentManager", root.transform), "CyneRa.Legacy.LocalAssessmentManager");
             // The hero editor and its panels: the home screen's hero panel edits the hero, and the offline login fills its
@@ -418,6 +420,7 @@ namespace Player
             var shapePanel = Add(MakeUI("ShapePanel", root.transform), "CyneRa.Legacy.ShapePanelManager");
             if (shapePanel != null) MakeUI("ButtonClear", shapePanel.transform);
             if (shapePanel != null) ImportButton(shapePanel, root.transform);
+            ShapeShop.BuildCategories(shapePanel, references, explorer, Make("CategoryPrefabs", root.transform, false).transform);
             PathPopups(root.transform);
             TrySet(references, "shapePanelManager", shapePanel);
             var voxelPanel = Add(MakeUI("VoxelPanel", root.transform), "CyneRa.Legacy.VoxelPanelManager");

@@ -559,6 +559,16 @@ namespace AppServer
                             .Skip(Math.Max(0, r.Int("Offset"))).Take(r.Int("Limit") > 0 ? r.Int("Limit") : 100);
                         return new JsonObject { ["result"] = 1, ["searchTerms"] = r["Keywords"], ["meshes"] = new JsonArray(found.Select(m => (JsonNode)MeshEntry(m)).ToArray()) };
                     }
+                case "GetShapePacks":
+                    return ShapePacks(r, user);
+                case "GetMeshInfoForCategory":
+                case "GetMeshInfoForVoxelCategory":
+                case "GetMeshInfoForHeroCategory":
+                    return CategoryMeshes(r, user);
+                case "UnlockShapes":
+                    return UnlockShapes(r, user);
+                case "GetMeshForLuckyDip":
+                    return LuckyDip(r, user);
                 case "GetBasicMeshInfo":
                     {
                         // The rows of the meshes asked for (hero parts and makers' meshes) that the store holds.
@@ -887,6 +897,7 @@ namespace AppServer
                 if (entry != null) valid["CurrentUserSubmission"] = new JsonArray(new JsonObject { ["id"] = entry.id.ToString(), ["design_id"] = entry.design, ["description"] = entry.description });
                 reply["ValidCompetition"] = valid;
             }
+            AddShapePacks(reply, u);
             if (u is Class group && group.students.Length > 0)
                 reply["UserInfos"] = new JsonArray(group.students.Select(Store.Account).Where(s => s != null).Select(s => (JsonNode)new JsonObject
                 {

@@ -143,13 +143,17 @@ namespace AppServer
     /// <summary>
     /// A mesh a maker uploaded (AddMesh): its data as the app's serializer writes it (base64), kept under its id; its icons are the
     /// files "meshes/{uid}.png" and "meshes/{uid}_large.png"; creatorStore once it is put in the creators' store (AddCCMesh); the design
-    /// it was made from, its source's address, the users who have it in their drawer and the tags users put on it.
+    /// it was made from, its source's address, the users who have it in their drawer, the tags users put on it and the users who
+    /// unlocked it in the shop (UnlockShapes).
     /// </summary>
     public class StoredMesh
     {
         public string uid, name, description = "", tags = "", data = "", modified, design = "", source = ""; public int type, cost, owner, uses; public bool isPublic, creatorStore;
-        public HashSet<int> drawers = new HashSet<int>(); public List<MeshTag> userTags = new List<MeshTag>();
+        public HashSet<int> drawers = new HashSet<int>(); public List<MeshTag> userTags = new List<MeshTag>(); public List<int> unlockedBy = new List<int>();
     }
+
+    /// <summary>A pack of the shape shop: its kind (0 shapes, 1 blocks, 2 hero parts, with the hero parts' mesh type), its price for all its shapes, its meshes (uids of the store's).</summary>
+    public class ShapePack { public int id, type, cost, meshType; public string name, description = ""; public List<string> meshes = new List<string>(); }
 
     /// <summary>A character's dialogue as the server holds it (its file name, "MissionMaker_600": the character's dialogue and user id), in one language, and when it last changed.</summary>
     public class CharacterDialogue { public string name, language = "en", text = "", updated = "2024-01-01 00:00:00.000"; }
@@ -202,6 +206,7 @@ namespace AppServer
         public List<HeroMesh> heroMeshes = new List<HeroMesh>();
         public List<Character> characters = new List<Character>();
         public List<StoredMesh> meshes = new List<StoredMesh>();
+        public List<ShapePack> shapePacks = new List<ShapePack>();
         public List<ChallengePath> challengePaths = new List<ChallengePath>();
         public List<CustomChallenge> challenges = new List<CustomChallenge>();
         public List<UserChallenge> userChallenges = new List<UserChallenge>();

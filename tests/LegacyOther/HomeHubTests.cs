@@ -201,6 +201,62 @@ namespace Tests.LegacyOther
             }
         }
 
+        /// <summary>
+        /// The shop's door opens the shape shop (J38, J55) on the shaper packs the login sent: a pack's cards; a shape ada has too few
+        /// tokens for stays locked (the shopkeeper tells her how to earn more, the server is not asked), one she can pay for is
+        /// unlocked (its price off her tokens on the server too). In the editor the shape panel's shop button opens it again, where
+        /// the unlocked shape's add-to-design button puts it in the design.
+        /// </summary>
+        [Fact]
+        public void TheShopDoorOpensTheShapeShopWhereAShapeIsUnlockedAndAddedToADesign()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
+                Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
+                GameObject.Find("Door_shop").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
+                var shop = ShapeExplorer.Instance;
+                Assert.True(EngineLoop.RunUntil(() => shop.rootObject.activeInHierarchy && shop.transform.Find("rootObject/PacksPanel/PacksScrollView/Packs/pack101") != null, 900));
+                const string S = "StartRoot/ShapeExplorer/rootObject/";
+                Func<string[]> titles = () => shop.cardsGrid.GetComponentsInChildren<Card>().Select(c => c.titleLabel.text).ToArray();
+                LegacyScenes.Line("click " + S + "PacksPanel/PacksScrollView/Packs/pack101");
+                Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(new[] { "Crate", "Ramp", "Nose cone" }), 300), string.Join(",", titles()));
+                var ada = server.Store.Account("ada");
+                LegacyScenes.Line("click " + S + "CardsPanel/Cards/Card#3");
+                LegacyScenes.Line("click " + S + "displayCardPanel/buyCardButton");
+                Assert.False(shop.displayCard.dataModelMesh.unlocked);
+                Assert.Equal("Earn more tokens by making and sharing designs.", shop.shopkeepSpeechBubble.GetComponentInChildren<UILabel>().text);
+                LegacyScenes.Line("click " + S + "CardsPanel/Cards/Card");
+                LegacyScenes.Line("click " + S + "displayCardPanel/buyCardButton");
+                Assert.True(shop.displayCard.dataModelMesh.unlocked);
+                Assert.False(shop.addToDesignButton.activeSelf);
+                Assert.True(EngineLoop.RunUntil(() => ada.tokens == 9, 300));
+                Assert.Equal(new[] { ada.id }, server.Store.Mesh(shop.displayCard.dataModelMesh.uniqueID).unlockedBy);
+                LegacyScenes.Line("click " + S + "BackButton");
+                LegacyScenes.Line("click " + S + "BackButton");
+                Assert.False(shop.rootObject.activeSelf);
+
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "DesignTab");
+                EngineLoop.RunFor(1f);
+                LegacyScenes.Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 600));
+                LegacyScenes.Line("click StartRoot/ShapePanel/exploreShapesButton");
+                LegacyScenes.Line("click " + S + "PacksPanel/PacksScrollView/Packs/pack101");
+                LegacyScenes.Line("click " + S + "CardsPanel/Cards/Card");
+                LegacyScenes.Line("click " + S + "displayCardPanel/addToDesignButton");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Any(v => v != null && v.GetComponent<ViewShape>().dataModelMesh.meshName == "Crate"), 600));
+                Assert.False(shop.rootObject.activeSelf);
+                Assert.True(ShapeManager.Instance.isEditorEnabled);
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+                LegacyScenes.Cleanup();
+            }
+        }
+
         /// <summary>The daily challenge's door: the hero walks in, the notice board names the day's challenge and counts down to midnight, and its button starts the challenge.</summary>
         [Fact]
         public void TheDailyDoorShowsTheNoticeBoardWhoseButtonStartsTheChallenge()

@@ -61,7 +61,12 @@ namespace CyneRa.Legacy
 				}
 			}
 
-			base.OnClick();
+			// Its click runs even inside another button's (the shop's Open selects its tab so, from the editor's explore
+			// button), where the base would drop it as a second click of the same press.
+			UIButton outer = current;
+			current = null;
+			try { base.OnClick(); }
+			finally { current = outer; }
 
 			if (isSelected && !wasSelected)
 				EventDelegate.Execute(onClickWhenSelecting);
