@@ -1084,7 +1084,7 @@ namespace AppServer
         JsonObject MeshEntry(StoredMesh m)
         {
             string icon = "meshes/" + m.uid;
-            return new JsonObject
+            var entry = new JsonObject
             {
                 ["MeshUID"] = m.uid, ["DisplayName"] = m.name, ["description"] = m.description, ["type"] = m.type.ToString(), ["OwnerUID"] = m.owner.ToString(),
                 ["OwnerName"] = Store.Account(m.owner)?.name ?? "", ["IsPublic"] = m.isPublic ? "t" : "f", ["UseCount"] = m.uses.ToString(), ["source_link"] = m.source,
@@ -1092,6 +1092,9 @@ namespace AppServer
                 ["cost"] = m.cost.ToString(), ["unlocked"] = "t", ["category"] = "", ["ModificationDate"] = m.modified,
                 ["picture_url"] = Store.files.ContainsKey(icon + ".png") ? Address + icon + ".png" : "", ["large_picture_url"] = Store.files.ContainsKey(icon + "_large.png") ? Address + icon + "_large.png" : "",
             };
+            // A mesh with no tags has no list (the app reads an empty list as other than rows).
+            if (entry["PopularTags"].AsArray().Count == 0) entry.Remove("PopularTags");
+            return entry;
         }
 
         /// <summary>A design's comments as the gateway lists them.</summary>

@@ -50,7 +50,6 @@ namespace AppServer
         {
             var row = MeshEntry(m);
             row["category"] = category;
-            row["design_uid"] = "";
             row["unlocked"] = m.cost == 0 || user != null && (m.owner == user.id || m.unlockedBy.Contains(user.id)) ? "t" : "f";
             return row;
         }
