@@ -29,7 +29,8 @@ namespace AppServer
                 case "GetHeroSlotMeshes":
                     {
                         // The slot's parts as mesh rows (no rows: no meshesFound, as for an empty slot).
-                        var slot = Store.heroMeshes.Where(m => m.type == r.Int("meshType")).Select(m => (JsonNode)HeroMeshRow(m)).ToArray();
+                        var slot = Store.heroMeshes.Where(m => m.type == r.Int("meshType")).Select(m => (JsonNode)HeroMeshRow(m))
+                            .Concat(Store.meshes.Where(m => m.type == r.Int("meshType") && m.owner == user?.id).Select(m => (JsonNode)MeshEntry(m))).ToArray();
                         var reply = new JsonObject { ["result"] = 1, ["meshType"] = r["meshType"] };
                         if (slot.Length > 0) reply["meshesFound"] = new JsonObject { ["meshes"] = new JsonArray(slot) };
                         return reply;
@@ -519,9 +520,9 @@ namespace AppServer
                 case "AddMesh":
                     {
                         // A maker's mesh, kept under its id (one another maker keeps is refused), with the icons sent beside it; a
-                        // hero's saved look (MeshType 115) names its design and has no data of its own.
+                        // hero part or saved look (MeshType 100-116) names its design and has no data of its own.
                         var mesh = Store.Mesh(r["MeshUID"]);
-                        if (user == null || r["MeshUID"] == "" || (r["Data"] == "" && r.Int("MeshType") != 115)) return Error("Mesh not added");
+                        if (user == null || r["MeshUID"] == "" || (r["Data"] == "" && r.Int("MeshType") < 100)) return Error("Mesh not added");
                         if (mesh != null && mesh.owner != user.id) return Error("Mesh belongs to another user");
                         if (mesh == null) Store.meshes.Add(mesh = new StoredMesh { uid = r["MeshUID"], owner = user.id });
                         mesh.name = r["DisplayName"];

@@ -355,6 +355,41 @@ namespace Tests.LegacyOther
             finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
         }
 
+        /// <summary>
+        /// A look ada saves from the looks tab (not for sale, named) is kept on the server with its copy of her Moon hair (a hero
+        /// part's mesh has no data: its design holds it), and the looks tab lists it again at her next login on a new device.
+        /// </summary>
+        [Fact]
+        public void ALookSavedInTheLooksTabComesBackOnANewDevice()
+        {
+            var server = LegacyScenes.Serve();
+            const string Panel = "StartRoot/HeroEditor/HeroLookSavePanel/PanelRoot/";
+            void OpenLooks()
+            {
+                LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
+                LegacyScenes.Line("click StartRoot/HeroEditor/SlotTabs/LookTab");
+                EngineLoop.RunFor(1f);
+            }
+            try
+            {
+                LegacyScenes.LoginOnline();
+                OpenLooks();
+                foreach (var line in new[] { "click StartRoot/HeroEditor/LookPanel/SaveLookButton", "click " + Panel + "NotForSaleButton", "type " + Panel + "DesignNameInput Moon look", "click " + Panel + "NextButton" })
+                    LegacyScenes.Line(line);
+                AppServer.StoredMesh look = null;
+                Assert.True(EngineLoop.RunUntil(() => (look = server.Store.meshes.FirstOrDefault(m => m.type == 115 && m.name == "Moon look")) != null, 600));
+                Assert.True(EngineLoop.RunUntil(() => server.Store.meshes.Any(m => m.type == 100 && m.owner == look.owner), 300));
+
+                foreach (var file in System.IO.Directory.GetFiles(MakerAssets.PATH_MESHES, look.uid + "*")) System.IO.File.Delete(file);
+                MeshManager.Instance.Meshes.Remove(look.uid);
+                LegacyScenes.LoginOnline();
+                OpenLooks();
+                Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.GetPartIndexOfMesh(MeshType.HeroLook, look.uid) >= 0, 600));
+            }
+            finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
+        }
+
         const string PlainHair = "5b2e7f40-0c1d-4e3a-9b8c-7d6e5f4a3b21";
         static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
         static void Collect(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) errors.Add(condition); }
