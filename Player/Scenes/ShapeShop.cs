@@ -81,6 +81,31 @@ namespace Player
             TrySet(explorer, "buyCardButton", Button("buyCardButton", display.transform, explorer, "UnlockCard"));
             TrySet(explorer, "addToDesignButton", Button("addToDesignButton", display.transform, explorer, "AddToDesignButtonPressed"));
             Button("CloseButton", display.transform, explorer, "HideDisplayCard");
+            // The card's title, which opens the edit-title popup (EditMeshInfo); the display card is the one its answer retitles
+            // (shapeInfoCard). The popup (the popup manager's popupEditMeshInfoPrefab): the title and description inputs, its
+            // save (left) and cancel (right) buttons.
+            TrySet(explorer, "editTitleBackgroundObject", Button("editTitleBackgroundObject", display.transform, explorer, "EditMeshInfo"));
+            TrySet(explorer, "shapeInfoCard", Get(explorer, "displayCard"));
+            if (Find("CyneRa.Legacy.PopupManager") is Type popupsType && UnityEngine.Object.FindObjectOfType(popupsType) is Component popups)
+            {
+                var edit = MakeUI("PopupEditMesh", held);
+                edit.AddComponent<UIPanel>();
+                var popup = edit.AddComponent(Find("CyneRa.Legacy.SimplePopup"));
+                TrySet(popup, "buttonLeft", Button("buttonLeft", edit.transform, popup, "OnLeftButtonClicked", true, selectableType).GetComponent(selectableType));
+                TrySet(popup, "buttonRight", Button("buttonRight", edit.transform, popup, "OnRightButtonClicked", true, selectableType).GetComponent(selectableType));
+                foreach (var input in new[] { "titleInput", "descriptionInput" })
+                {
+                    var field = MakeUI(input, edit.transform).AddComponent<UIInput>();
+                    field.label = MakeUI("Label", field.transform).AddComponent<UILabel>();
+                    TrySet(popup, input, field);
+                }
+                // Its check box (a shown, unticked one holds the save button) and centre button (with the other two, a three-way
+                // answer) are hidden.
+                SceneReferences.Fill(popup, 0);
+                ((Component)Get(popup, "toggle")).gameObject.SetActive(false);
+                ((Component)Get(popup, "buttonCenter")).gameObject.SetActive(false);
+                TrySet(popups, "popupEditMeshInfoPrefab", edit);
+            }
             // The lucky dip's tab: the machine (with its out-of-order sign, when no shape is left to win) and its button, which
             // puts a token in; a blank card drops from the machine, then the prize's card shows on the reward panel, whose button
             // collects it.
