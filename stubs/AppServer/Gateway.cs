@@ -301,10 +301,11 @@ namespace AppServer
                         // with ignoreCopy: the app saves its own copy there, and has taken the price itself, with AwardTokens).
                         var design = Store.Design(r["originalUID"]);
                         if (user == null || design == null) return Error("Design not found");
-                        if (r["ignoreCopy"] != "1" && design.cost > user.tokens) return Error("Not enough tokens");
-                        if (r["ignoreCopy"] != "1") user.tokens -= Math.Max(0, design.cost);
+                        bool copyHere = r["ignoreCopy"] != "1";
+                        if (copyHere && design.cost > user.tokens) return Error("Not enough tokens");
+                        if (copyHere) user.tokens -= Math.Max(0, design.cost);
                         if (design.cost > 0 && design.owner != user.id) Sold(design, user);
-                        if (r["ignoreCopy"] != "1")
+                        if (copyHere)
                             Store.designs.Add(new Design { uid = r["newUid"], title = design.title, description = design.description, owner = user.id, parent = design.uid, type = design.type,
                                                            data = design.data, otherData = design.otherData, cameraData = design.cameraData, shared = false, created = Store.Now(), modified = Store.Now() });
                         // A bought look's (or part's) mesh is the buyer's too, under the mesh uid the app gave its copy.
