@@ -725,12 +725,13 @@ namespace AppServer
                     }
                 case "MakeMeshesPublic":
                     {
-                        // Those of the meshes named that are the user's are public from then on; the reply names them.
+                        // Those of the meshes named that are the user's are public from then on; the reply names those public now (the
+                        // app's own stock shapes, which it ships and the store does not hold, are).
                         var ids = r["MeshIDs"].Split(',', StringSplitOptions.RemoveEmptyEntries);
-                        var mine = Store.meshes.Where(m => ids.Contains(m.uid) && m.owner == user?.id).ToList();
-                        if (mine.Count == 0) return Error("Meshes not found");
-                        mine.ForEach(m => m.isPublic = true);
-                        return new JsonObject { ["result"] = 1, ["MeshIDs"] = string.Join(",", mine.Select(m => m.uid)) };
+                        Store.meshes.Where(m => ids.Contains(m.uid) && m.owner == user?.id).ToList().ForEach(m => m.isPublic = true);
+                        var shared = ids.Where(id => Store.Mesh(id)?.isPublic ?? true).ToList();
+                        if (user == null || shared.Count == 0) return Error("Meshes not found");
+                        return new JsonObject { ["result"] = 1, ["MeshIDs"] = string.Join(",", shared) };
                     }
                 case "GetQueuePriority":
                     // The generator's queue of its product type: the stand-in keeps one (no low-priority queue).

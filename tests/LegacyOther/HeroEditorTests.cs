@@ -380,6 +380,8 @@ namespace Tests.LegacyOther
                 AppServer.StoredMesh look = null;
                 Assert.True(EngineLoop.RunUntil(() => (look = server.Store.meshes.FirstOrDefault(m => m.type == 115 && m.name == "Moon look")) != null, 600));
                 Assert.True(EngineLoop.RunUntil(() => server.Store.meshes.Any(m => m.type == 100 && m.owner == look.owner), 300));
+                // The copy's design holds the app's stock cube, which the app asks to make public once shared: named public, it is asked no more.
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("MakeMeshesPublic").Any() && HandleSocialEvents.Instance.meshesToShare.Count == 0, 300));
 
                 foreach (var file in System.IO.Directory.GetFiles(MakerAssets.PATH_MESHES, look.uid + "*")) System.IO.File.Delete(file);
                 MeshManager.Instance.Meshes.Remove(look.uid);
