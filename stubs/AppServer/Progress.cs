@@ -52,13 +52,14 @@ namespace AppServer
             return titles[Math.Clamp(level - 1, 0, titles.Count - 1)];
         }
 
-        /// <summary>The points a reply hands the app (SocialManager reads it from any reply): those added and where the user now stands.</summary>
+        /// <summary>The points a reply hands the app (SocialManager reads it from any reply): those added and where the user now stands (no
+        /// "tokens": those are a reached level's, which the app credits, and the store gives none).</summary>
         JsonObject PointsInfo(User u, int added)
         {
             return new JsonObject
             {
                 ["points_added"] = added, ["current_points"] = u.points, ["level_end"] = (u.level * 200).ToString(), ["points_required"] = "200",
-                ["level"] = u.level.ToString(), ["title"] = u.levelName, ["tokens"] = u.tokens,
+                ["level"] = u.level.ToString(), ["title"] = u.levelName,
             };
         }
 

@@ -348,5 +348,17 @@ namespace Tests.LegacySocial
             LegacyScenes.LoginOnline();
             Assert.Equal("60/200", UserSettings.Instance.profileSettingsPointsLabel.text);
         }
+
+        // A reward that reaches a new level shows its stinger, which credits the level's tokens: the stand-in gives none, so alan keeps his 4.
+        [Fact]
+        public void AReachedLevelsStingerCreditsNoTokensTheServerDidNotGive()
+        {
+            lock (_server.Store) _server.Store.Account("alan").points = 390;
+            LegacyScenes.LoginOnline("alan", "alan-pw");
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
+            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
+            Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.levelNumberTextMesh.text == "3", 900));
+            Assert.Equal((4, 4), (SocialManager.Instance.tokens, _server.Store.Account("alan").tokens));
+        }
     }
 }
