@@ -531,6 +531,8 @@ namespace AppServer
                         mesh.tags = r["Tags"];
                         mesh.data = r["Data"];
                         mesh.type = r.Int("MeshType");
+                        // Filed as the app files its own shapes: an import under "_imported", a drawn shape (or SVG: spline or polygon) under "_drawn".
+                        mesh.category = r["IsImportedMesh"] == "1" || Tags(mesh).Contains("_imported") ? "_imported" : mesh.type <= 1 ? "_drawn" : "";
                         mesh.cost = Math.Max(0, r.Int("cost"));
                         mesh.isPublic = r["IsPublic"] == "True";
                         mesh.design = r["designUid"];
@@ -1092,7 +1094,7 @@ namespace AppServer
                 ["MeshUID"] = m.uid, ["DisplayName"] = m.name, ["description"] = m.description, ["type"] = m.type.ToString(), ["OwnerUID"] = m.owner.ToString(),
                 ["OwnerName"] = Store.Account(m.owner)?.name ?? "", ["IsPublic"] = m.isPublic ? "t" : "f", ["UseCount"] = m.uses.ToString(), ["source_link"] = m.source,
                 ["design_uid"] = m.design, ["PopularTags"] = MeshTags(m),
-                ["cost"] = m.cost.ToString(), ["unlocked"] = "t", ["category"] = "", ["ModificationDate"] = m.modified,
+                ["cost"] = m.cost.ToString(), ["unlocked"] = "t", ["category"] = m.category, ["ModificationDate"] = m.modified,
                 ["picture_url"] = Store.files.ContainsKey(icon + ".png") ? Address + icon + ".png" : "", ["large_picture_url"] = Store.files.ContainsKey(icon + "_large.png") ? Address + icon + "_large.png" : "",
             };
             // A mesh with no tags has no list (the app reads an empty list as other than rows).

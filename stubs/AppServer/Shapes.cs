@@ -1,7 +1,8 @@
 // Part of the stand-in for the app's servers (AppServer): the shape shop's packs and the shapes of a category, in the shapes
 // HandleSocialEvents and UserSettings read: the packs of a kind the login sends (currentShapeCategories...) and GetShapePacks
 // lists with their meshes, a category's meshes (GetMeshInfoForCategory, ...ForVoxelCategory, ...ForHeroCategory: a pack's,
-// "_N", or those tagged with an internal category such as "_imported"; "_mine", the user's own), shapes unlocked for tokens
+// "_N", or those tagged with an internal category such as "_imported" and the user's own in their drawer filed under it, such
+// as "_drawn"; "_mine", the user's own), shapes unlocked for tokens
 // (UnlockShapes) and the lucky dip's prize (GetMeshForLuckyDip), a locked mesh of the kind for a token.
 using System;
 using System.Linq;
@@ -85,7 +86,7 @@ namespace AppServer
             var pack = Store.shapePacks.FirstOrDefault(p => "_" + p.id == category);
             var meshes = (pack != null ? pack.meshes.Select(Store.Mesh).Where(m => m != null)
                        : category == "_mine" ? Store.meshes.Where(m => user != null && m.owner == user.id)
-                       : Store.meshes.Where(m => (m.isPublic || m.owner == user?.id) && Tags(m).Contains(category))).ToList();
+                       : Store.meshes.Where(m => (m.isPublic || m.owner == user?.id) && Tags(m).Contains(category) || user != null && m.drawers.Contains(user.id) && m.category == category)).ToList();
             var rows = meshes.Count == 0 ? null : new JsonArray(meshes.Select(m => (JsonNode)ShopMeshRow(m, user, category)).ToArray());
             var reply = new JsonObject { ["result"] = 1, ["category"] = category, ["meshesFound"] = new JsonObject { ["meshes"] = rows } };
             if (r["shapeExplorer"] == "1") reply["shapeExplorer"] = 1;

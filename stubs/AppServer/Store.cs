@@ -144,11 +144,11 @@ namespace AppServer
     /// A mesh a maker uploaded (AddMesh): its data as the app's serializer writes it (base64), kept under its id; its icons are the
     /// files "meshes/{uid}.png" and "meshes/{uid}_large.png"; creatorStore once it is put in the creators' store (AddCCMesh); the design
     /// it was made from, its source's address, the users who have it in their drawer, the tags users put on it and the users who
-    /// unlocked it in the shop (UnlockShapes).
+    /// unlocked it in the shop (UnlockShapes); the drawer's category its maker's shape is filed under ("_imported", "_drawn").
     /// </summary>
     public class StoredMesh
     {
-        public string uid, name, description = "", tags = "", data = "", modified, design = "", source = ""; public int type, cost, owner, uses; public bool isPublic, creatorStore;
+        public string uid, name, description = "", tags = "", data = "", modified, design = "", source = "", category = ""; public int type, cost, owner, uses; public bool isPublic, creatorStore;
         public HashSet<int> drawers = new HashSet<int>(); public List<MeshTag> userTags = new List<MeshTag>(); public List<int> unlockedBy = new List<int>();
     }
 

@@ -143,7 +143,7 @@ namespace Tests.LegacyEditor
         }
 
         /// <summary>A stroke round a circle on the screen with the drawer's draw button on: press, drag round to just short of the start (or onto it), release.</summary>
-        static void DrawCircle(bool closed = false, bool online = false, params string[] before)
+        internal static void DrawCircle(bool closed = false, bool online = false, params string[] before)
         {
             var points = Enumerable.Range(0, 24).Select(i => new Vector3(Mathf.Cos(i * Mathf.PI / 12f), Mathf.Sin(i * Mathf.PI / 12f)) * 100f).ToList();
             if (closed) points.Add(points[0]);

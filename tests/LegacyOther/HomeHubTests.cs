@@ -205,7 +205,8 @@ namespace Tests.LegacyOther
         /// The shop's door opens the shape shop (J38, J55) on the shaper packs the login sent: a pack's cards; a shape ada has too few
         /// tokens for stays locked (the shopkeeper tells her how to earn more, the server is not asked), one she can pay for is
         /// unlocked (its price off her tokens on the server too). In the editor the shape panel's shop button opens it again, where
-        /// the unlocked shape's add-to-design button puts it in the design.
+        /// the drawn pack lists the shape she drew (her rename of it kept on the server) and the unlocked shape's add-to-design button
+        /// puts it in the design.
         /// </summary>
         [Fact]
         public void TheShopDoorOpensTheShapeShopWhereAShapeIsUnlockedAndAddedToADesign()
@@ -238,11 +239,21 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + S + "BackButton");
                 Assert.False(shop.rootObject.activeSelf);
 
-                LegacyScenes.Line("click " + LegacyScenes.TopBar + "DesignTab");
-                EngineLoop.RunFor(1f);
-                LegacyScenes.Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton");
-                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 600));
+                // In the editor a shape she draws is uploaded; the shop's drawn pack lists it, and its title renamed is kept on the server.
+                Tests.LegacyEditor.CustomShapeTests.DrawCircle(false, true);
+                EngineLoop.Frames(10);
+                LegacyScenes.Line("type SocialManagers/ShapeCapture/titleInput Moon");
+                LegacyScenes.Line("click SocialManagers/ShapeCapture/rootPanel/NextButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.meshes.Any(m => m.owner == ada.id), 600));
                 LegacyScenes.Line("click StartRoot/ShapePanel/exploreShapesButton");
+                LegacyScenes.Line("click " + S + "PacksPanel/PacksScrollView/Packs/internal_pack000");
+                Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(new[] { "Moon" }), 300), string.Join(",", titles()));
+                LegacyScenes.Line("click " + S + "CardsPanel/Cards/Card");
+                LegacyScenes.Line("click " + S + "displayCardPanel/editTitleBackgroundObject");
+                LegacyScenes.Line("type " + LegacyScenes.Popups + "PopupEditMesh/titleInput Full moon");
+                LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupEditMesh/buttonLeft");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.meshes.Single(m => m.owner == ada.id).name == "Full moon", 300));
+                LegacyScenes.Line("click " + S + "BackButton");
                 LegacyScenes.Line("click " + S + "PacksPanel/PacksScrollView/Packs/pack101");
                 LegacyScenes.Line("click " + S + "CardsPanel/Cards/Card");
                 LegacyScenes.Line("click " + S + "displayCardPanel/addToDesignButton");
