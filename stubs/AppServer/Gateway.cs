@@ -95,6 +95,7 @@ namespace AppServer
                 case "SetLanguage":
                     if (user == null) return Error("User cannot be found");
                     user.language = r["language_code"];
+                    user.levelName = LevelTitle(user.level, user.language);
                     return Result(1);
                 case "UpdateWhoCanComment":
                     if (user == null) return Error("User cannot be found");

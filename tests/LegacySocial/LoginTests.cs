@@ -309,6 +309,10 @@ namespace Tests.LegacySocial
             // Her level's title in Spanish, from the server.
             Assert.Equal("es", LegacyScenes.WaitForCall(_server, "GetUserLevelTitle").Form["languageCode"]);
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSettingsLevelNameLabel.text == "Constructor", 300));
+            // Her language is kept, and her next login gives her title in it.
+            LegacyScenes.LoginOnline("ada", "ada-pw");
+            Assert.Equal("es", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+            Assert.Equal("Constructor", UserSettings.Instance.profileSettingsLevelNameLabel.text);
         }
 
         // J37: the login screen's language selector switches the app's language; the login keeps it.
