@@ -215,6 +215,28 @@ namespace Player
                 SceneReferences.Fill(delete, 0);
                 TrySet(settings, "popupDeleteAccountPrefab", delete.gameObject);
             }
+
+            // The settings' password popups: the change one (the current password and a new one), the add one for an account still on a
+            // default password; each submits the new password or is cancelled.
+            foreach (var (name, type) in new[] { ("Change", "CHANGE"), ("Add", "NEW") })
+            {
+                var password = Prefab(held, "Popup" + name + "Password", "CyneRa.Legacy.PopupUserPassword");
+                if (password == null || settings == null) continue;
+                TrySet(password, "popupType", Enum.Parse(Find("CyneRa.Legacy.PopupUserPassword+PopupType"), type));
+                var content = MakeUI("ContentPanel", password.transform);
+                TrySet(password, "contentPanel", content);
+                TrySet(password, "currentPasswordInput", MakeInput("CurrentPasswordInput", content.transform, null, null, null));
+                TrySet(password, "newPasswordInput", MakeInput("NewPasswordInput", content.transform, password, "OnPasswordChanged", null));
+                TrySet(password, "passwordSubmitButton", Button("SubmitButton", content.transform, password, "SubmitPassword"));
+                var cancel = Button("CancelButton", content.transform, popups, "ClosePopup");
+                cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = password.gameObject;
+                TrySet(password, "CancelButton", cancel);
+                var error = MakeUI("ErrorMessage", content.transform);
+                MakeUI("Label", error.transform).AddComponent<UILabel>();
+                TrySet(password, "errorMsg", error);
+                SceneReferences.Fill(password, 0);
+                TrySet(settings, "popup" + name + "PasswordPrefab", password.gameObject);
+            }
         }
 
         /// <summary>The me tab's profile screen with its profile and settings pages, as UserSettings shows them.</summary>
@@ -251,8 +273,8 @@ namespace Player
             TrySet(settings, "logoutButton", logout);
             TrySet(settings, "buttonLogout", logout.GetComponent<UIButton>());
             TrySet(settings, "deleteAccountButton", Button("DeleteAccountButton", page.transform, settings, "DeleteAccountButtonPopup"));
-            // The change-password button stands in a row of its own, which the UAE regions hide.
-            TrySet(settings, "addChangePasswordButton", MakeUI("AddChangePasswordButton", MakeUI("ChangePasswordRow", page.transform).transform));
+            // The change-password button stands in a row of its own, which the UAE regions hide; it opens the password popup.
+            TrySet(settings, "addChangePasswordButton", Button("AddChangePasswordButton", MakeUI("ChangePasswordRow", page.transform).transform, settings, "ChangePasswordButtonPopup"));
             Button("SaveLogButton", page.transform, settings, "ShowSaveLogPopup");
             ReportPanel(page.transform);
             var languages = MakeUI("LanguageList", page.transform).AddComponent(Find("CyneRa.Legacy.UIPopupListEx"));

@@ -228,6 +228,26 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn, 600));
         }
 
+        /// <summary>The settings' change-password button opens its popup: a new password shorter than four letters is not sent, one
+        /// long enough is the account's from then on, and the popup closes.</summary>
+        [Fact]
+        public void ThePasswordIsChangedFromTheSettingsPopup()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/ChangePasswordRow/AddChangePasswordButton");
+            const string popup = LegacyScenes.Popups + "PopupChangePassword/ContentPanel/";
+            foreach (var line in new[] { "type " + popup + "CurrentPasswordInput ada-pw", "type " + popup + "NewPasswordInput ab", "click " + popup + "SubmitButton" })
+                LegacyScenes.Line(line);
+            Assert.Equal("Your password is too short.", UserSettings.Instance.popupPassword.errorMsg.GetComponentInChildren<UILabel>().text);
+            Assert.Empty(_server.Calls("ChangePassword"));
+            foreach (var line in new[] { "type " + popup + "NewPasswordInput ada-new", "click " + popup + "SubmitButton" })
+                LegacyScenes.Line(line);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").password == "ada-new", 300));
+            Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.popupPassword == null, 300));
+        }
+
         // J5: with no server, the settings' save-log button tells where the device's log file is, which holds the device's
         // details and the session's log.
         [Fact]
