@@ -485,9 +485,11 @@ namespace AppServer
                     {
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
                         if (user == null || task == null || user.taskProgress.GetValueOrDefault(task.id) < task.target) return Error("Task not complete");
-                        if (user.tasksDone.Add(task.id)) AddPoints(user, task.points);
+                        // Its points go to the user, and the reply hands them to the app ("getting points"), as an award's does.
+                        var reply = Result(1);
+                        if (user.tasksDone.Add(task.id) && task.points > 0) { AddPoints(user, task.points); reply["new_points_info"] = PointsInfo(user, task.points); }
                         user.taskUpdated[task.id] = Store.Now();
-                        return Result(1);
+                        return reply;
                     }
                 case "SetOnboardingStep":
                     if (user == null) return Error("User cannot be found");

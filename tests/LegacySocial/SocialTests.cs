@@ -52,6 +52,8 @@ namespace Tests.LegacySocial
             popup.getRewardButton.OnClick();
             Assert.Equal("31", LegacyScenes.WaitForCall(_server, "CompleteTODOTask").Form["TODOTaskId"]);
             Assert.True(EngineLoop.RunUntil(() => task.done, 300));
+            // Its 10 points reach her profile's bar: 460, 60 into level 3.
+            Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSettingsPointsLabel.text == "60/200", 600), UserSettings.Instance.profileSettingsPointsLabel.text);
         }
         /// <summary>A user who has not finished onboarding (as one made in the app) gets the shipped training tasks; a like, a follow and the
         /// basic training (the path's reward card calls DidBasicTraining) each bring their popup and reward, and the last brings the daily tasks.</summary>
