@@ -1000,7 +1000,7 @@ namespace AppServer
                 ["Likes"] = Store.Likes(d).ToString(), ["ViewCount"] = d.views.ToString(), ["Comments"] = Store.comments.Count(c => c.design == d.uid).ToString(),
                 ["Description"] = d.description, ["language_code"] = "en", ["cost"] = d.cost.ToString(), ["bg_color"] = d.bgColor, ["IsShared"] = d.shared ? "t" : "f",
                 ["IsCustomisable"] = d.customisable ? "t" : "f", ["IsLikedByMe"] = me != null && me.likes.Contains(d.uid) ? "1" : "0",
-                ["IsFavorited"] = me != null && me.favorites.Contains(d.uid) ? "1" : "0",
+                ["IsFavorited"] = me != null && me.favorites.Contains(d.uid) ? "1" : "0", ["HasReplayData"] = d.hasReplay ? "t" : "f",
             };
             // A hero part's or look's design names its mesh.
             if (d.type >= 100 && Store.heroMeshes.FirstOrDefault(m => m.design == d.uid) is HeroMesh mesh) entry["mesh_uid"] = mesh.uid;
@@ -1071,6 +1071,7 @@ namespace AppServer
             design.otherData = r["OtherData"];
             design.shared = r["IsShared"] == "True";
             design.customisable = r["IsCustomisable"] == "True";
+            design.hasReplay = r["HasReplayData"] == "True";
             design.cost = r.Int("Cost");
             design.tags = r["Tags"].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
             if (r.Form.ContainsKey("Data")) design.data = r["Data"];

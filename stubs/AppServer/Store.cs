@@ -75,6 +75,8 @@ namespace AppServer
         /// <summary>Its price in tokens, as its maker set it (free: 0, not for sale: -1).</summary>
         public int cost;
         public bool shared = true, customisable = true, featured;
+        /// <summary>Whether its data holds the steps it was made in, which the replay and learn mode play (as the app saved it).</summary>
+        public bool hasReplay;
         /// <summary>The design's data as the app's serializer writes it, base64.</summary>
         public string data = "";
         public string cameraData = "";

@@ -232,5 +232,36 @@ namespace Tests.LegacyOther
             Assert.False(timeout.rootPanel.activeSelf);
             Assert.Equal(DesignManager.DesignLoadReason.normal, DesignManager.Instance.designLoadReason);
         }
+
+        /// <summary>A design ada saves online (two shapes) is replayed from her designs at her next login on a new device: the server
+        /// lists it as one with its steps, so its replay button is not shielded, and the replayer plays both.</summary>
+        [Fact]
+        public void ADesignSavedOnlineReplaysFromTheGalleryOnANewDevice()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                EditorScenes.StartShaper();
+                foreach (var cell in new[] { "005", "001" })
+                {
+                    Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/" + cell);
+                    EngineLoop.Frames(30);
+                }
+                var uid = ShapeManager.Instance.GetDesign().globalUID;
+                Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.Design(uid) != null, 600));
+
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Tests.LegacySocial.LegacyScenes.Line("click " + Tests.LegacySocial.LegacyScenes.TopBar + "MyDesignsTab");
+                BrowserItemClick cell2 = null;
+                Assert.True(EngineLoop.RunUntil(() => (cell2 = UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == uid && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/" + cell2.name);
+                Assert.False(SelectedGalleryItem.Instance.replayButtonShield.activeSelf);
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/replayButton");
+                Assert.True(EngineLoop.RunUntil(() => ReplayManager.Instance.HasLoadedAndInitialized && ReplayManager.Instance.TotalReplayerStep == 2, 600));
+            }
+            finally { Tests.LegacySocial.LegacyScenes.Stop(server); Tests.LegacySocial.LegacyScenes.Cleanup(); }
+        }
     }
 }
