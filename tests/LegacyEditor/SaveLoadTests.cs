@@ -91,6 +91,16 @@ namespace Tests.LegacyEditor
             Assert.Equal(2, MakerAssets.Instance.GetCachedDesign(ShapeManager.Instance.GetDesign().globalUID, DateTime.MinValue).shapeList.Count);
         }
 
+        /// <summary>J53: a free design's Finish (the regular finish panel) leaves the editor and marks the user's finish process used.</summary>
+        [Fact]
+        public void FinishingAFreeDesignMarksTheFinishProcessUsed()
+        {
+            EditorInputTests.CubeAndCylinder();
+            Player.Commands.Run("click StartRoot/ShapePanel/FinishButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+            Assert.True(SocialManager.Instance.localUserInfo.hasUsedFinishProcess);
+        }
+
         /// <summary>Quitting the app (the Player's quit line, as closing its window) writes the open design's unsaved edits to the device.</summary>
         [Fact]
         public void TheOpenDesignIsSavedWhenTheAppQuits()

@@ -171,8 +171,8 @@ namespace Tests.LegacyOther
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 900), EditorScenes.Report());
             Assert.Equal("Rocket ship", ChallengeManager.Instance.activeChallenge.title);
 
-            // Made and finished, back on the hub from the challenge's page: the rocket stands on the pad, its design shown.
-            foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton" }) { Click(line); EngineLoop.RunFor(5f); }
+            // Made and finished (the finish panel's enter), back on the hub from the challenge's page: the rocket stands on the pad, its design shown.
+            foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton", "StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton" }) { Click(line); EngineLoop.RunFor(5f); }
             Click("StartRoot/challenge_manager/galleryRootObject/ContinueButton");
             var pad = IsoWorld.Instance.RocketPad;
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.visible && pad.design.state == DesignDisplay.State.Ready, 900), EditorScenes.Report());

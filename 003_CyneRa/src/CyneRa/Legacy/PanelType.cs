@@ -5,7 +5,7 @@ namespace CyneRa.Legacy
     public enum PanelType
     { 
         regular,competition,
-        // Values the callers use that were missing:
-        complete
+        // The callers name the regular finish panel complete: the same value.
+        complete = regular
     }
 }
