@@ -474,9 +474,11 @@ namespace AppServer
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("taskId"));
                         if (user == null || task == null) return Error("Task not found");
                         user.taskProgress[task.id] = Math.Max(user.taskProgress.GetValueOrDefault(task.id), Math.Min(task.target, r.Int("progress")));
-                        if (r["done"] == "True") user.tasksDone.Add(task.id);
+                        // A training task collected while offline comes done: its points go to the user once, as CompleteTODOTask's do.
+                        var reply = new JsonObject { ["result"] = 1, ["taskId"] = task.id.ToString() };
+                        if (r["done"] == "True" && user.tasksDone.Add(task.id) && task.points > 0) { AddPoints(user, task.points); reply["new_points_info"] = PointsInfo(user, task.points); }
                         user.taskUpdated[task.id] = Store.Now();
-                        return new JsonObject { ["result"] = 1, ["taskId"] = task.id.ToString() };
+                        return reply;
                     }
                 case "RefreshTODOTasks":
                     if (user == null) return Error("User cannot be found");

@@ -9,7 +9,7 @@ namespace Tests.LegacySocial
     /// <summary>J49: likes, to-do tasks, comments, follows, notifications and news of a user logged in to the app server stand-in.</summary>
     public class SocialTests : IDisposable
     {
-        readonly AppServer.Server _server = LegacyScenes.Serve();
+        AppServer.Server _server = LegacyScenes.Serve();
 
         public void Dispose()
         {
@@ -85,6 +85,28 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => todo.ui.headerLabel.text == "Daily tasks", 300));
             Assert.Equal("Like a design", todo.tasks.Single().title);
             Assert.True(_server.Store.Account("grace").finishedOnboarding);
+        }
+        /// <summary>A training task's reward collected while the server is down (the popup gives it at once) is synced done when the
+        /// server answers again, and its points then reach the user.</summary>
+        [Fact]
+        public void ATrainingTaskCollectedOfflineBringsItsPointsOnceSynced()
+        {
+            lock (_server.Store) _server.Store.users.Add(new AppServer.User { id = 510, name = "grace", password = "grace-pw", finishedOnboarding = false });
+            LegacyScenes.LoginOnline("grace", "grace-pw");
+            LegacyScenes.OpenFromGallery("D-1");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "LikeButton");
+            var todo = TODOList.Instance;
+            Assert.True(EngineLoop.RunUntil(() => todo.ui.currentTaskCompletePopup != null, 300));
+            int port = new Uri(_server.Address).Port;
+            string kept = System.IO.Path.GetTempFileName();
+            lock (_server.Store) { _server.Store.SavePath = kept; _server.Store.Save(); }
+            _server.Dispose();
+            todo.ui.currentTaskCompletePopup.getRewardButton.OnClick();
+            Assert.True(EngineLoop.RunUntil(() => todo.onboardingTasks.Single(t => t.title == "Like a design").done && !SocialManager.IsConnectedToInternet, 3000));
+
+            _server = AppServer.Server.Start(port, kept);
+            Assert.Equal("True", LegacyScenes.WaitForCall(_server, "SyncUserTODOTask", 3000).Form["done"]);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("grace").points == 10, 300));
         }
         [Fact]
         public void TheOpenedDesignsCommentsAreListedAndANewCommentIsSent()
