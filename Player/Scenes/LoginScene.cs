@@ -108,7 +108,11 @@ namespace Player
                 TrySet(report, "reportOptionsScreen", options);
                 var text = Add(MakeUI("ReportTextInputScreen", report.transform, false), "CyneRa.Legacy.ReportTextInputScreen");
                 TrySet(text, "textInput", MakeInput("TextInput", text.transform, text, "TextInputChange", null));
-                TrySet(text, "buttonNext", NextButton(text.transform, text, "OnNextButtonClick"));
+                // Its Next button starts disabled, as the prefab holds it, until the text is long enough (TextInputChange).
+                var textNext = NextButton(text.transform, text, "OnNextButtonClick");
+                textNext.GetComponent<UIButton>().enabled = false;
+                textNext.GetComponent<UIButtonScale>().enabled = false;
+                TrySet(text, "buttonNext", textNext);
                 TrySet(report, "reportTextInputScreen", text);
                 var email = Add(MakeUI("ReportEmailInputScreen", report.transform, false), "CyneRa.Legacy.ReportEmailInputScreen");
                 TrySet(email, "emailInput", MakeInput("EmailInput", email.transform, null, null, null));

@@ -327,6 +327,14 @@ namespace Tests.LegacyEditor
             Assert.Collection(opened, help => Assert.Contains("print-check-work", help), tips => Assert.Contains("print-check-tips", tips));
             EngineLoop.Frames(5);
             Assert.Equal(EnuReportPopupType.ReportPrintShopProblem, ReportPopup.Instance.type);
+            // Its Next sends nothing with no text; with a note of 8 characters or more it sends it and closes.
+            var text = ReportPopup.Instance.reportTextInputScreen;
+            const string page = "ReferenceManagerSplash/popupHighRoot/ReportDesignPopup/ReportTextInputScreen/";
+            Player.Commands.Run("click " + page + "ButtonNext");
+            Assert.True(text.gameObject.activeSelf);
+            Player.Commands.Run("type " + page + "TextInput The base came out warped");
+            Player.Commands.Run("click " + page + "ButtonNext");
+            Assert.False(text.gameObject.activeSelf);
         }
     
         [Fact]
