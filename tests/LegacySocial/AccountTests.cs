@@ -408,10 +408,11 @@ namespace Tests.LegacySocial
             var login = LoginManager.Instance;
             const string username = LegacyScenes.LoginUI + "UsernamePanel/";
 
-            // "Create new", then "next": the new user's hero opens in the editor; its finish button leads on to the name.
+            // "Create new", then "next": the new user's hero opens in the editor (a skin chosen); its finish button leads on to the name.
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+            LegacyScenes.Line("click StartRoot/HeroEditor/SkinButtons/SkinButton3");
             LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
             Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
 
@@ -462,6 +463,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SubmitButton");
             Assert.True(EngineLoop.RunUntil(() => login.welcomeUserNextButton[login.visibleIdx].gameObject.activeInHierarchy, 600));
             Assert.Equal("grace-pw", _server.Store.Account("grace").password);
+            // Her hero, made before the account, is uploaded to it with its data (a login on a new device gets it back).
+            string hero = DesignManager.Instance.GetUserHero().globalUID;
+            Assert.True(EngineLoop.RunUntil(() => { lock (_server.Store) return _server.Store.designs.Any(d => d.uid == hero && d.owner == _server.Store.Account("grace").id && d.data != ""); }, 600));
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "WelcomeUserPanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => HomeMenu.Instance.topBar.activeInHierarchy && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
 

@@ -735,7 +735,7 @@ namespace CyneRa.Legacy
 
 				MakerAssets.Instance.MoveCurrentDataToNewUser();
 
-				HandleSocialEvents.Instance.SaveChanges(_tempHero, false, ShapeManager.Instance.CurrentTime);
+				HandleSocialEvents.Instance.SaveChanges(_tempHero, false, ShapeManager.Instance.CurrentTime, true);
 				_tempHero = null;
 				ChallengeManager.Instance.CompleteHeroChallenge();
 
