@@ -476,7 +476,7 @@ namespace AppServer
                         user.taskProgress[task.id] = Math.Max(user.taskProgress.GetValueOrDefault(task.id), Math.Min(task.target, r.Int("progress")));
                         // A training task collected while offline comes done: its points go to the user once, as CompleteTODOTask's do.
                         var reply = new JsonObject { ["result"] = 1, ["taskId"] = task.id.ToString() };
-                        if (r["done"] == "True" && user.tasksDone.Add(task.id) && task.points > 0) { AddPoints(user, task.points); reply["new_points_info"] = PointsInfo(user, task.points); }
+                        if (r["done"] == "True") TaskDone(user, task, reply);
                         user.taskUpdated[task.id] = Store.Now();
                         return reply;
                     }
@@ -487,9 +487,8 @@ namespace AppServer
                     {
                         var task = Store.tasks.FirstOrDefault(t => t.id == r.Int("TODOTaskId"));
                         if (user == null || task == null || user.taskProgress.GetValueOrDefault(task.id) < task.target) return Error("Task not complete");
-                        // Its points go to the user, and the reply hands them to the app ("getting points"), as an award's does.
                         var reply = Result(1);
-                        if (user.tasksDone.Add(task.id) && task.points > 0) { AddPoints(user, task.points); reply["new_points_info"] = PointsInfo(user, task.points); }
+                        TaskDone(user, task, reply);
                         user.taskUpdated[task.id] = Store.Now();
                         return reply;
                     }

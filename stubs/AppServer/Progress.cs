@@ -34,6 +34,13 @@ namespace AppServer
             return reply;
         }
 
+        /// <summary>A to-do task done: the first time, its points go to the user and the reply hands them to the app ("getting points"), as an
+        /// award's does.</summary>
+        void TaskDone(User user, TodoTask task, JsonObject reply)
+        {
+            if (user.tasksDone.Add(task.id) && task.points > 0) { AddPoints(user, task.points); reply["new_points_info"] = PointsInfo(user, task.points); }
+        }
+
         /// <summary>Points to the user, and the level (and its title) they reach; a new level is one the user has not seen yet.</summary>
         void AddPoints(User user, int points)
         {
