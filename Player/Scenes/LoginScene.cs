@@ -27,9 +27,10 @@ namespace Player
             return camera;
         }
 
-        /// <summary>The popups the popup manager has open: none when the scene starts.</summary>
+        /// <summary>The popups the popup manager, the login and the settings have open: none when the scene starts.</summary>
         static readonly string[] OpenPopups = { "currentTextPopup", "currentReportPopup", "currentPromisePopup", "currentMembersOnlyPopup", "currentUserPopup", "currentSyncUserPopup" };
         static readonly string[] OpenLoginPopups = { "popupCreateStudent", "popupPasswordAsk", "qrCodeController" };
+        static readonly string[] OpenSettingsPopups = { "popupPassword", "popupDeleteAccount" };
 
         /// <summary>A popup prefab under the inactive holder: its panel and one component of the type.</summary>
         static Component Prefab(Transform holder, string name, string typeName)
@@ -81,7 +82,7 @@ namespace Player
                 TrySet(user, "followButton", follow.GetComponent<UIButton>());
                 // Its close button closes it.
                 Button("CloseButton", user.transform, user, "ClosePopup");
-                SceneReferences.Fill(user, 0);
+                SceneReferences.Fill(user, 0, "blockedButton");
                 TrySet(popups, "userPopup", user.gameObject);
             }
 
@@ -1065,7 +1066,7 @@ namespace Player
             // Every other reference the scene file sets gets a plain object of its own.
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                    SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : new string[0]);
+                    SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : component == settings ? OpenSettingsPopups : new string[0]);
             // The microphone records only when a note asks it to.
             TrySet((Component)Get(references, "micInput"), "shouldAutoRecord", false);
             // The shape capture's two capture cameras lay their viewports out against the popups camera.

@@ -248,6 +248,22 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.popupPassword == null, 300));
         }
 
+        /// <summary>The settings' password and delete popups exist only once their buttons are pressed (none from the login on),
+        /// and another maker's profile popup has the block button of its menu alone.</summary>
+        [Fact]
+        public void TheSettingsPopupsAreMadeOnlyWhenTheirButtonsArePressed()
+        {
+            LegacyScenes.LoginOnline();
+            var settings = UserSettings.Instance;
+            Assert.Null(settings.popupPassword);
+            Assert.Null(settings.popupDeleteAccount);
+            Assert.Null(PopupManager.Instance.userPopup.transform.Find("blockedButton"));
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/DeleteAccountButton");
+            Assert.Equal("PopupDeleteAccount", settings.popupDeleteAccount.name);
+        }
+
         // J5: with no server, the settings' save-log button tells where the device's log file is, which holds the device's
         // details and the session's log.
         [Fact]
