@@ -163,6 +163,11 @@ namespace Player
                 creatorCamera.orthographic = true;
                 creatorCamera.orthographicSize = 60f;
                 TrySet(runtimeEditor, "creatorCamera", creatorCamera);
+                // The grid shown while points snap to it: a quad across the camera's view, its material tiled to the grid's size.
+                var grid = Make("Grid", meshCreator.transform, false);
+                grid.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Grid" };
+                grid.transform.localScale = Vector3.one * 240f;
+                TrySet(runtimeEditor, "grid", grid);
                 TrySet(runtimeEditor, "mainAnchor", Make("MainAnchor", meshCreator.transform).transform);
                 foreach (var prefab in new[] { "controlPointPrefab", "handleControlPointPrefab", "handleLinePrefab" })
                 {
@@ -195,6 +200,10 @@ namespace Player
                     var snap = (UIToggle)Get(shapeEditor, "toggleSnapToGrid");
                     snap.transform.SetParent(options, false);
                     snap.onChange.Add(new EventDelegate((MonoBehaviour)shapeEditor, "OnSnapToGridToggleClicked"));
+                    // The grid's size typed (2 to 90) and submitted.
+                    var gridSize = (UIInput)Get(shapeEditor, "gridSizeInput");
+                    gridSize.transform.SetParent(options, false);
+                    gridSize.onSubmit.Add(new EventDelegate((MonoBehaviour)shapeEditor, "SetGridSizeFromInput"));
                     Button("DeletePointButton", options, shapeEditor, "OnDeletePointButtonPressed");
                     // Its undo and redo buttons: enabled or disabled by the drawing's history, a click undoing or redoing a step.
                     var stateType = Find("CyneRa.Legacy.MEButton")?.GetNestedType("ButtonState");

@@ -59,7 +59,7 @@ namespace Tests.LegacyEditor
 
         /// <summary>
         /// With the advanced options shown the drawn outline stays to be worked on: its curves' handles shown, the grid snapped to and
-        /// sized, its picked point deleted, and drawn anew (after a yes).
+        /// sized (pressed and typed), its picked point deleted, and drawn anew (after a yes).
         /// </summary>
         [Fact]
         public void TheAdvancedOptionsKeepTheOutlineToAdjustSnapDeleteAndDrawAnew()
@@ -76,6 +76,11 @@ namespace Tests.LegacyEditor
             foreach (var line in new[] { "adjustCurvesButton", "toggleSnapToGrid", "buttonIncreaseGridSize", "buttonIncreaseGridSize", "buttonDecreaseGridSize", "DeletePointButton" })
                 Player.Commands.Run(Options + line);
             Assert.Equal((true, true, 20), (editor.showControlPoints, editor.snapToGrid, editor.gridSize));
+            // The grid shown, tiled to the size typed (with no fault).
+            Player.Commands.Run("type StartRoot/shapeEditor/advancedOptions/gridSizeInput 30");
+            var grid = RuntimeEditor.Instance.grid;
+            Assert.Equal((true, grid.transform.localScale.x / 30), (grid.activeSelf, grid.GetComponentInChildren<MeshRenderer>().material.mainTextureScale.x));
+            Assert.Equal(string.Empty, EditorScenes.Report());
             Assert.Equal(points - 1, RuntimeEditor.Instance.GetPointCount());
             Player.Commands.Run(Options + "buttonDrawNew");
             Player.Commands.Run("click ReferenceManagerSplash/popupHighRoot/PopupYesNo/buttonLeft");
