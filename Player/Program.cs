@@ -48,6 +48,8 @@ namespace Player
             // The servers the app reaches, started beside it on this machine (stand-ins); --offline starts none.
             // A development build (Unity's build option): the code's development-only parts (the editor's STL import) are on.
             UnityEngine.Debug.isDebugBuild = args.Contains("--development");
+            // An AR device (AR Foundation's stand-in): AR is available and its session finds the floor.
+            if (args.Contains("--ar-device")) UnityEngine.XR.ARFoundation.ARSession.SetAvailability(UnityEngine.XR.ARFoundation.ARSessionState.Ready);
             // A second user's Player (CYNERA_SERVER_ADDRESS names the first one's app server) starts none: its FishNet clients
             // reach the first one's lobby (on its port) and rooms; the Player's own servers serve other processes too.
             bool joined = !args.Contains("--offline") && Environment.GetEnvironmentVariable("CYNERA_SERVER_ADDRESS") != null;

@@ -24,7 +24,16 @@ namespace Player
             TrySet(ar, "arSession", session);
             TrySet(ar, "arSessionOrigin", rig);
             TrySet(ar, "arCamera", camera);
-            TrySet(ar, "arPlaneManager", origin.AddComponent<UnityEngine.XR.ARFoundation.ARPlaneManager>());
+            // Its plane manager looks for planes only while the set-up asks it to; each plane it finds is its prefab's copy, the
+            // device's plane drawn and hit on the Shapes layer (where a tap in the set-up finds it).
+            var planes = origin.AddComponent<UnityEngine.XR.ARFoundation.ARPlaneManager>();
+            planes.requestedDetectionMode = UnityEngine.XR.ARSubsystems.PlaneDetectionMode.None;
+            planes.planePrefab = Make("AR Feathered Plane", held);
+            planes.planePrefab.layer = LayerMask.NameToLayer("Shapes");
+            foreach (var type in new[] { typeof(UnityEngine.XR.ARFoundation.ARPlane), typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider),
+                                         typeof(UnityEngine.XR.ARFoundation.ARPlaneMeshVisualizer), typeof(UnityEngine.XR.ARFoundation.ARFeatheredPlaneMeshVisualizer) })
+                planes.planePrefab.AddComponent(type);
+            TrySet(ar, "arPlaneManager", planes);
             TrySet(ar, "arRaycastManager", origin.AddComponent<UnityEngine.XR.ARFoundation.ARRaycastManager>());
             TrySet(ar, "aRParent", Make("ARParent", root, false));
 
@@ -101,7 +110,11 @@ namespace Player
             TrySet(wizard, "bannerText", MakeUI("BannerText", popup.transform).AddComponent<TMPro.TextMeshProUGUI>());
             TrySet(wizard, "titleTMP", MakeUI("Title", popup.transform).AddComponent<TMPro.TextMeshProUGUI>());
             TrySet(wizard, "notesTMP", MakeUI("Notes", popup.transform).AddComponent<TMPro.TextMeshProUGUI>());
-            TrySet(wizard, "disclaimerToggle", MakeUI("DisclaimerToggle", popup.transform).AddComponent<UnityEngine.UI.Toggle>());
+            // The disclaimer, its toggle ("don't show again") and its OK, which goes on to the plane scan.
+            var disclaimer = MakeUI("Disclaimer", popup.transform);
+            TrySet(wizard, "disclaimer", disclaimer);
+            TrySet(wizard, "disclaimerToggle", MakeUI("DisclaimerToggle", disclaimer.transform).AddComponent<UnityEngine.UI.Toggle>());
+            MakeUI("OkButton", disclaimer.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(wizard, "OnNextButtonPressed");
             TrySet(wizard, "nextButton", EditorNotes.ThemedButton("NextButton", popup.transform, "default", "disabled"));
             // Its cancel button ends the set-up (AR off again).
             MakeUI("CancelButton", popup.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(wizard, "OnCancelButtonPressed");

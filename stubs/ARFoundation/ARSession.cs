@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.XR.ARFoundation.ARSession (AR Foundation): this machine has no AR device, so CheckAvailability answers Unsupported; SetAvailability (stand-in only) lets a caller say otherwise.
+// Stand-in for UnityEngine.XR.ARFoundation.ARSession (AR Foundation): this machine has no AR device, so CheckAvailability answers Unsupported; SetAvailability (stand-in only: the Player's --ar-device) lets a caller say otherwise, and a session on such a device runs (initializing, then tracking) while enabled.
 using System.Collections;
 
 namespace UnityEngine.XR.ARFoundation
@@ -23,9 +23,16 @@ namespace UnityEngine.XR.ARFoundation
             state = s_Available;
         }
 
+        void Update()
+        {
+            if (state == ARSessionState.Ready || state == ARSessionState.SessionInitializing) state++;
+        }
+
+        /// <summary>Starts the session over: the planes it tracked are lost.</summary>
         public void Reset()
         {
             if (state == ARSessionState.SessionTracking) state = ARSessionState.SessionInitializing;
+            foreach (var planes in FindObjectsOfType<ARPlaneManager>()) planes.LoseTracking();
         }
     }
 }

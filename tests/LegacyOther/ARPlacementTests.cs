@@ -6,7 +6,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J60: AR placement: without AR the panel says so and its switch turns the webcam on and off (a popup when there is none); with AR at hand the set-up wizard waits for a plane, and a tap places the design on it.</summary>
+    /// <summary>J60: AR placement: without AR the panel says so and its switch turns the webcam on and off (a popup when there is none); on an AR device the set-up wizard waits for the floor, and a tap places the design on it.</summary>
     public class ARPlacementTests
     {
         [Fact]
@@ -55,51 +55,40 @@ namespace Tests.LegacyOther
         }
 
         [Fact]
-        public void TheDesignIsPlacedOnTheDetectedPlane()
+        public void OnAnARDeviceTheSetUpPlacesTheDesignOnTheFloorOrIsCancelled()
         {
-            ARSession.SetAvailability(ARSessionState.Ready);
-            EditorScenes.Open();
-            EngineLoop.Frames(3);
-            var ar = ARManager.Instance;
-            Assert.True(ar.isARSupported);
-            EditorScenes.NewDesign();
-            EditorScenes.AddCube();
-
-            ar.SetAREnabled(true);
-            EngineLoop.Frames(2);
-            Assert.Equal(ARManager.ARState.UserPreparing, ar.arState);
-            var wizard = ar.setupPopup.GetComponent<ARSetupWizard>();
-            wizard.OnNextButtonPressed();
-            Assert.Equal(ARManager.ARState.ChoosingPlane, ar.arState);
-
-            // The device finds the floor a metre and a half below and two metres ahead.
-            var floor = new GameObject("Floor").AddComponent<ARPlane>();
-            floor.transform.position = new Vector3(0f, -1.5f, 2f);
-            Assert.True(Object.FindObjectOfType<ARPlaneManager>().AddPlane(floor));
-            Assert.True(wizard.hasDetectedPlane);
-
-            ar.PositionOnRay(new Ray(Vector3.zero, new Vector3(0f, -1.5f, 2f).normalized));
-
-            var canvas = ShapeManager.Instance.shapeCanvas.canvas;
-            Assert.True(Vector3.Distance(new Vector3(0f, -1.5f, 2f), canvas.position) < 1e-3f, canvas.position.ToString());
-            Assert.True(wizard.isDesignPlaced, EditorScenes.Report());
-            ARSession.SetAvailability(ARSessionState.Unsupported);
-        }
-
-        [Fact]
-        public void TheSetUpsCancelButtonTurnsARBackOff()
-        {
+            // The Player's --ar-device: the stand-in stands for an AR device, whose session finds the floor.
             ARSession.SetAvailability(ARSessionState.Ready);
             try
             {
-                EditorScenes.Open();
+                EditorScenes.SignInAndStartShaper();
+                Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+                Player.Commands.Run("click StartRoot/arTabButton");
+                EngineLoop.Frames(30);
+                var ar = ARManager.Instance;
+                Assert.True(ar.isARSupported);
+
+                // The AR switch opens the set-up; its cancel turns AR off again.
+                Player.Commands.Run("click StartRoot/arPanel/activeToggle");
                 EngineLoop.Frames(3);
-                EditorScenes.NewDesign();
-                ARManager.Instance.SetAREnabled(true);
-                EngineLoop.Frames(2);
-                Assert.Equal(ARManager.ARState.UserPreparing, ARManager.Instance.arState);
-                ARManager.Instance.setupPopup.transform.Find("CancelButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-                Assert.False(ARManager.Instance.isAREnabled);
+                Assert.Equal(ARManager.ARState.UserPreparing, ar.arState);
+                Player.Commands.Run("click PopupCanvas/ARSetupPopup/CancelButton");
+                EngineLoop.Frames(3);
+                Assert.False(ar.isAREnabled);
+                Assert.Null(GameObject.Find("ARSetupPopup"));
+
+                // Again, and past the disclaimer: the device finds the floor 1.5 m below and 2 m ahead, and a tap low on the
+                // screen (on the floor) places the design there.
+                Player.Commands.Run("click StartRoot/arPanel/activeToggle");
+                EngineLoop.Frames(3);
+                Player.Commands.Run("click PopupCanvas/ARSetupPopup/Disclaimer/OkButton");
+                EngineLoop.Frames(3);
+                Assert.True(ar.setupPopup.GetComponent<ARSetupWizard>().hasDetectedPlane);
+                EditorInputTests.Tap(new Vector3(960, 80));
+                var canvas = ShapeManager.Instance.shapeCanvas.canvas.position;
+                Assert.True(Mathf.Abs(canvas.y + 1.5f) < 1e-3f && canvas.z > 2f, canvas.ToString());
+                Assert.Equal(ARManager.ARState.Active, ar.arState);
+                Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
             }
             finally { ARSession.SetAvailability(ARSessionState.Unsupported); }
         }
