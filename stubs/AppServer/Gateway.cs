@@ -309,10 +309,16 @@ namespace AppServer
                         if (copyHere)
                             Store.designs.Add(new Design { uid = r["newUid"], title = design.title, description = design.description, owner = user.id, parent = design.uid, type = design.type,
                                                            data = design.data, otherData = design.otherData, cameraData = design.cameraData, shared = false, created = Store.Now(), modified = Store.Now() });
-                        // A bought look's (or part's) mesh is the buyer's too, under the mesh uid the app gave its copy.
+                        // A bought look's (or part's) mesh is the buyer's too, under the mesh uid the app gave its copy; its row in the
+                        // reply (partMesh) tells the app it is on the server.
+                        var reply = new JsonObject { ["result"] = 1, ["newUID"] = r["newUid"], ["originalUID"] = design.uid };
                         if (r["newMeshUid"] != "")
-                            Store.heroMeshes.Add(new HeroMesh { uid = r["newMeshUid"], name = design.title, type = design.type, design = r["newUid"], owner = user.id, initial = false });
-                        return new JsonObject { ["result"] = 1, ["newUID"] = r["newUid"], ["originalUID"] = design.uid };
+                        {
+                            var mesh = new HeroMesh { uid = r["newMeshUid"], name = design.title, type = design.type, design = r["newUid"], owner = user.id, initial = false };
+                            Store.heroMeshes.Add(mesh);
+                            reply["partMesh"] = new JsonObject { ["meshes"] = new JsonArray(HeroMeshRow(mesh)) };
+                        }
+                        return reply;
                     }
                 case "GetDesignToGenerateNonAzure":
                     {

@@ -312,7 +312,7 @@ namespace Tests.LegacyOther
         }
 
         /// <summary>
-        /// A look bought in the hero editor's shop (alan's Star explorer, 5 of ada's 12 tokens) is ada's: at her next login it opens
+        /// A look bought in the hero editor's shop (alan's Star explorer, 5 of ada's 12 tokens) is ada's (a quit then ends): at her next login it opens
         /// from her designs with its wear-it-now button, which puts it on her hero (its plain hair), saved when she leaves the editor.
         /// </summary>
         [Fact]
@@ -338,6 +338,9 @@ namespace Tests.LegacyOther
                 var copy = LegacyScenes.WaitForCall(server, "PurchaseDesign")["newUid"];
                 Assert.True(EngineLoop.RunUntil(() => server.Store.Design(copy) != null, 300));
                 Assert.Equal(7, server.Store.users.Single(u => u.name == "ada").tokens);
+                // The copy's mesh is on the server (the reply's row): a quit waits for no upload.
+                Application.Quit();
+                Assert.True(EngineLoop.RunUntil(() => Application.QuitRequested, 300));
 
                 LegacyScenes.LoginOnline();
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "MyDesignsTab");
