@@ -383,6 +383,14 @@ namespace Player
             TrySet(challenges, "rootObject", challengeScreen);
             // The checkpoint a new account passes (its password).
             StartCheckpoint.Build(challenges);
+            // The notice a locked building's door shows: the level that opens it, and its close button.
+            if (challenges != null)
+            {
+                var unlockedAt = MakeUI("popupTutorialUnlockedAt", challenges.transform, false);
+                TrySet(Add(MakeUI("Label", unlockedAt.transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "WorldUnlockedAtLevel3");
+                Button("CloseButton", unlockedAt.transform, challenges, "ClosePopupTutorials");
+                TrySet(challenges, "popupTutorialUnlockedAt", unlockedAt);
+            }
             Add(Make("Onboarding", root.transform), "CyneRa.Legacy.Onboarding");
             // The shape packs the home scene's shape panel lists (the login reply refreshes the user's categories).
             var explorer = Add(Make("ShapeExplorer", root.transform), "CyneRa.Legacy.ShapeExplorer");

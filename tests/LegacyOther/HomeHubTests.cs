@@ -114,6 +114,32 @@ namespace Tests.LegacyOther
             }
         }
 
+        /// <summary>J55/J82: alan (level 2) clicks the stadium's door: the hero stays, the notice tells the level that opens it, its button closes it.</summary>
+        [Fact]
+        public void ALockedBuildingsDoorTellsTheLevelThatOpensIt()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline("alan", "alan-pw");
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
+                var world = IsoWorld.Instance;
+                Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
+                EngineLoop.RunFor(1f);
+                ClickAt(world, GameObject.Find("Door_stadium").transform.position + Vector3.up * 5f);
+                var notice = ChallengeManager.Instance.popupTutorialUnlockedAt;
+                Assert.True(notice.activeInHierarchy);
+                Assert.Equal("This place opens at level 3.", notice.GetComponentInChildren<UILabel>().text);
+                LegacyScenes.Line("click StartRoot/challenge_manager/popupTutorialUnlockedAt/CloseButton");
+                Assert.False(notice.activeSelf);
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+                LegacyScenes.Cleanup();
+            }
+        }
+
         /// <summary>
         /// J82: an account made at the login screen is guided in on the hub: the hero and BrickBot walk in, the camera moves to
         /// them, he speaks, and pressing through ends the intro (the top bar back, the first task shown, the server keeps step 1),
