@@ -1083,6 +1083,11 @@ namespace AppServer
             design.tags = r["Tags"].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
             if (r.Form.ContainsKey("Data")) design.data = r["Data"];
             design.cameraData = r["CameraData"];
+            // The challenge it is made for (none: 0), with that challenge's title where the store holds it (else the one it had).
+            int challengeId = Math.Max(0, r.Int("ChallengeID"));
+            design.challengeTitle = Store.challengePaths.SelectMany(p => p.challenges).Concat(Store.challenges).FirstOrDefault(c => c.id == challengeId)?.title ?? (challengeId == design.challengeId ? design.challengeTitle : "");
+            design.challengeId = challengeId;
+            design.challengeType = r.Int("ChallengeType");
             design.modified = Store.Now();
             design.products.Clear();
             design.taken.Clear();

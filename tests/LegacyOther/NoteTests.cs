@@ -186,11 +186,13 @@ namespace Tests.LegacyOther
             Assert.False(IsoWorld.Instance.visible);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
 
-            // A newer dialogue for him on the server comes as the hub loads him (the next login) and is kept on the device; he speaks it.
+            // A newer dialogue for him on the server comes as the hub loads him (the next login, a new device: the rocket, kept with its
+            // challenge, is on the pad again) and is kept on the device; he speaks it.
             string language = SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
             lock (_server.Store) _server.Store.dialogues.Add(new AppServer.CharacterDialogue { name = "MissionMaker_600", language = language, text = "Default\nEnd:The mission board is new!", updated = "2024-06-01 00:00:00.000" });
             Tests.LegacySocial.LegacyScenes.LoginOnline();
             Click("Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
+            Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.visible && IsoWorld.Instance.RocketPad.design.state == DesignDisplay.State.Ready, 900));
             Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(MakerAssets.PATH_DIALOGUES + language + "_MissionMaker_600.txt"), 900));
             GameObject.Find("Door_userChallenges").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
             Assert.True(EngineLoop.RunUntil(() => MECharacterManager.Instance.dialogueTextLabel.text == "The mission board is new!", 900), MECharacterManager.Instance.dialogueTextLabel.text);
