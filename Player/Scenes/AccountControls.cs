@@ -124,11 +124,24 @@ namespace Player
             MakeUI("FirstButton", anchor.transform);
             TrySet(login, "uaePublicSSOButtonAnchor", anchor);
             Button("MoreOptionsButton", uaePublic.transform, login, "MoreOptionsUAEButtonPressed");
-            TrySet(login, "loginDesktopSection", MakeUI("DesktopSection", loginPanel.transform));
+            // The desktop section's more-options button (shown when the server names more sign-in services) opens their list
+            // (closed again by its close button), a copy of the service button for each: its label, icon and spinner.
+            var desktop = ((GameObject)Get(login, "loginDesktopSection")).transform;
+            TrySet(login, "moreOptionsButton", Button("MoreOptionsButton", desktop, login, "MoreOptionsButtonPressed", false));
+            var moreOptions = MakeUI("MoreOptionsPanel", desktop, false);
+            TrySet(login, "moreOptionsPanel", moreOptions);
+            Button("CloseButton", moreOptions.transform, login, "CloseMoreOptionsButtonPressed");
+            var service = Add(Button("OAuthButton", prefabs, null, null), "CyneRa.Common.Util.OAuthButtonTemplate");
+            TrySet(service, "button", service.GetComponent<UIButton>());
+            TrySet(service, "displayText", MakeUI("Label", service.transform).AddComponent<UILabel>());
+            TrySet(service, "texture", MakeUI("Icon", service.transform).AddComponent<UITexture>());
+            TrySet(service, "labelScrollerPanel", MakeUI("LabelScroller", service.transform).AddComponent<UIPanel>());
+            TrySet(service, "loadingController", Add(MakeUI("LoadingIndicator", service.transform), "CyneRa.UI.LoadingRotateUI"));
+            TrySet(login, "oAuthButtonTemplate", service);
             // In each layout: the login panel's forgot-password button (its label, and its spinner while the link is asked for)
             // and the new name's button that asks the server for a random free one.
             var forgotLabels = new List<UILabel>(); var forgotLoading = new List<GameObject>();
-            foreach (var layout in new[] { loginPanel.transform, loginPanel.transform.Find("Small") })
+            foreach (var layout in new[] { desktop, desktop.Find("Small") })
             {
                 var forgot = Button("ForgotPasswordButton", layout, null, null);
                 TrySet(Add(forgot, "CyneRa.Legacy.EventManager"), "clicktype", System.Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), "ResetPassword"));

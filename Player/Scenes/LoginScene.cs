@@ -475,14 +475,15 @@ namespace Player
             TrySet(login, "loginOrNewPanel", panels[0]);
             NewAccountPanels(login, loginRoot.transform);
             TrySet(login, "loginUserPanel", MakeUI("LoginUserPanel", loginRoot.transform, false));
-            TrySet(login, "moreOptionsButton", MakeUI("MoreOptionsButton", loginRoot.transform, false));
             TrySet(login, "createNewButton", new[] { Button("CreateNewButton", panels[0].transform, login, "CreateNewButtonPressed"), Button("CreateNewButtonSmall", panels[1].transform, login, "CreateNewButtonPressed") });
             // The login screen's buttons and inputs, as the scene wires them: "log in" opens the user panel, where the
             // name and password are typed and sent, or a single sign-on service is chosen (the large layout, and the
             // small one for small screens).
             foreach (var panel in panels) Button("LoginButton", panel.transform, login, "LoginButtonPressed");
-            var userPanel = (GameObject)Get(login, "loginUserPanel");
-            var layouts = new[] { userPanel.transform, MakeUI("Small", userPanel.transform, false).transform };
+            // Both layouts are in the panel's own (desktop) section, which a device placed in the UAE hides behind its public login.
+            var desktop = MakeUI("DesktopSection", ((GameObject)Get(login, "loginUserPanel")).transform);
+            TrySet(login, "loginDesktopSection", desktop);
+            var layouts = new[] { desktop.transform, MakeUI("Small", desktop.transform, false).transform };
             var names = new List<UIInput>(); var passwords = new List<UIInput>(); var send = new List<GameObject>(); var dummies = new List<GameObject>(); var sso = new List<GameObject>();
             foreach (var layout in layouts)
             {
@@ -503,11 +504,11 @@ namespace Player
             TrySet(login, "loginButtonsC", send);
             TrySet(login, "loginDummyButtonsC", dummies);
             TrySet(login, "loginButtons", sso);
-            // The UAE regions' sign-in button rows (the regions' own services are laid out from each row's first button).
+            // The UAE regions' sign-in button rows, in each layout (the regions' own services are laid out from each row's first button).
             var uaeRows = new List<GameObject>();
-            foreach (var panel in panels)
+            foreach (var layout in layouts)
             {
-                var row = MakeUI("LoginButtonsUAE", panel.transform, false);
+                var row = MakeUI("LoginButtonsUAE", layout, false);
                 MakeUI("FirstButton", row.transform);
                 uaeRows.Add(row);
             }

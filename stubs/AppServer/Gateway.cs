@@ -18,8 +18,14 @@ namespace AppServer
             switch (r.Method)
             {
                 case "AppOpen":
-                    // The login screen's settings: whether the device opens the app from an address placed in the UAE.
-                    return new JsonObject { ["result"] = 1, ["uae"] = Store.uaeAddresses.Contains(r.Remote) };
+                    // The login screen's settings: whether the device opens the app from an address placed in the UAE, and for
+                    // such a device the UAE's sign-in services its more options list (the code's UAEMOEOAuth2 and UAEESEOAuth2,
+                    // labelled as the login names them), whose sign-in this stand-in refuses.
+                    return !Store.uaeAddresses.Contains(r.Remote) ? new JsonObject { ["result"] = 1, ["uae"] = false } : new JsonObject
+                    {
+                        ["result"] = 1, ["uae"] = true, ["oauth_more_options"] = new JsonArray("uaemoe", "uaeese"),
+                        ["oauth_labels"] = new JsonObject { ["uaemoe"] = "Belvolin", ["uaeese"] = "Veltano" },
+                    };
                 case "Ping":
                     return Result(1);
                 case "AppGetMECharacters":

@@ -43,8 +43,8 @@ namespace Tests.CyneRaScenes
             EngineLoop.Frames(30);
             const string login = "Cameras/LoginScreenCamera/LoginUI/";
             Line("click " + login + "LoginOptionsPanel/LoginButton");
-            Line("type " + login + "LoginUserPanel/UsernameInput alan");
-            Line("type " + login + "LoginUserPanel/PasswordInput alan-pw");
+            Line("type " + login + "LoginUserPanel/DesktopSection/UsernameInput alan");
+            Line("type " + login + "LoginUserPanel/DesktopSection/PasswordInput alan-pw");
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
             EngineLoop.RunFor(2f);
 

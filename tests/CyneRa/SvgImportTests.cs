@@ -38,8 +38,8 @@ namespace Tests.CyneRaScenes
             EngineLoop.Frames(30);
             const string login = "Cameras/LoginScreenCamera/LoginUI/";
             Line("click " + login + "LoginOptionsPanel/LoginButton");
-            Line("type " + login + "LoginUserPanel/UsernameInput " + (online ? "ada" : "svgmaker"));
-            Line("type " + login + "LoginUserPanel/PasswordInput " + (online ? "ada-pw" : "svg-pw"));
+            Line("type " + login + "LoginUserPanel/DesktopSection/UsernameInput " + (online ? "ada" : "svgmaker"));
+            Line("type " + login + "LoginUserPanel/DesktopSection/PasswordInput " + (online ? "ada-pw" : "svg-pw"));
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
             EngineLoop.RunFor(2f);
             Line("click Cameras/PopupsCamera/HomeMenu/TopBar/DesignTab", 1f);

@@ -73,7 +73,7 @@ namespace Tests.LegacyEditor
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
             EngineLoop.Frames(30);
             const string login = "Cameras/LoginScreenCamera/LoginUI/";
-            foreach (var line in new[] { "click " + login + "LoginOptionsPanel/LoginButton", "type " + login + "LoginUserPanel/UsernameInput maker", "type " + login + "LoginUserPanel/PasswordInput maker-pw" })
+            foreach (var line in new[] { "click " + login + "LoginOptionsPanel/LoginButton", "type " + login + "LoginUserPanel/DesktopSection/UsernameInput maker", "type " + login + "LoginUserPanel/DesktopSection/PasswordInput maker-pw" })
                 Player.Commands.Run(line);
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
             EngineLoop.RunFor(2f);

@@ -162,8 +162,8 @@ namespace Tests.LegacyOther
                         Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn && ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 300));
                         EngineLoop.Frames(30);
                         LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
-                        LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput alan");
-                        LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput alan-pw");
+                        LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/UsernameInput alan");
+                        LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/PasswordInput alan-pw");
                         Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && HomeMenu.Instance.meTab.gameObject.activeInHierarchy, 900));
                         // (The saved hero's costume has loaded.)
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.loadingParts.Count == 0, 300), string.Join("\n", errors));

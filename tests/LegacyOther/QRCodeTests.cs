@@ -60,7 +60,7 @@ namespace Tests.LegacyOther
                 const string root = "Cameras/LoginScreenCamera/LoginUI/";
                 Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
                 Player.Commands.Run("file " + picture);
-                Player.Commands.Run("click " + root + "LoginUserPanel/QRButton");
+                Player.Commands.Run("click " + root + "LoginUserPanel/DesktopSection/QRButton");
 
                 Assert.Equal("class7b-login-card", Tests.LegacySocial.LegacyScenes.WaitForCall(server, "LoginWithQR").Form["qrString"]);
                 var grid = LoginManager.Instance.studentsGrid;

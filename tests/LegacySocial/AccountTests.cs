@@ -276,8 +276,8 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
             EngineLoop.Frames(30);
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput offlinemaker");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput secret-pw");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/UsernameInput offlinemaker");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/PasswordInput secret-pw");
             Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 600));
             EngineLoop.Frames(30);
 
@@ -491,8 +491,8 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/LogoutButton");
             Assert.True(EngineLoop.RunUntil(() => !SocialManager.IsLoggedIn && login.loginOrNewPanel.activeInHierarchy, 600));
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput grace");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput grace-pw");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/UsernameInput grace");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/PasswordInput grace-pw");
             Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance.isLoggedIn && SocialManager.Instance.m_nUserID == _server.Store.Account("grace").id
                                                  && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
         }
@@ -510,8 +510,8 @@ namespace Tests.LegacySocial
             EngineLoop.Frames(30);
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput " + name);
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput " + password);
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput " + name);
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput " + password);
             Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == -1, 600));
 
             _server = AppServer.Server.Start(port);

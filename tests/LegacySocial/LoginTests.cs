@@ -61,12 +61,20 @@ namespace Tests.LegacySocial
             BootToLoginScreen();
             var login = LoginManager.Instance;
             Assert.True(EngineLoop.RunUntil(() => login.loginUAEPublic.activeInHierarchy, 600));
-            Assert.False(login.loginDesktopSection.activeSelf);
+            // The public login alone, with the UAE's sign-in services the server names (their sign-in refused here).
+            Assert.False(login.loginDesktopSection.activeSelf || login.existingUsernameInputStep1[0].gameObject.activeInHierarchy);
+            string Services(Transform t) => string.Join(",", t.GetComponentsInChildren<CyneRa.Common.Util.OAuthButtonTemplate>().Select(b => b.displayText.text));
+            Assert.Equal("Belvolin,Veltano", Services(login.loginUAEPublic.transform));
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginUAEPublic/MoreOptionsButton");
-            Assert.True(!login.loginUAEPublic.activeSelf && login.loginDesktopSection.activeInHierarchy);
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput ada");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput ada-pw");
+            Assert.True(!login.loginUAEPublic.activeSelf && login.existingUsernameInputStep1[0].gameObject.activeInHierarchy);
+            // The login panel's own more options list them too.
+            Player.Commands.Run("click " + root + "LoginUserPanel/DesktopSection/MoreOptionsButton");
+            EngineLoop.Frames(1);
+            Assert.Equal("Belvolin,Veltano", Services(login.moreOptionsPanel.transform));
+            Player.Commands.Run("click " + root + "LoginUserPanel/DesktopSection/MoreOptionsPanel/CloseButton");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput ada");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput ada-pw");
             Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == 501, 600));
         }
 
@@ -98,8 +106,8 @@ namespace Tests.LegacySocial
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
             Assert.True(LoginManager.Instance.loginUserPanel.activeSelf);
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput alan");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput alan-pw");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput alan");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput alan-pw");
 
             var form = LegacyScenes.WaitForCall(_server, "LoginUser").Form;
             Assert.Equal("alan", form["username"]);
@@ -134,8 +142,8 @@ namespace Tests.LegacySocial
             // The user logs in again with the login screen's lines and out again, in the same run.
             EngineLoop.Frames(30);
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput ada");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput ada-pw");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/UsernameInput ada");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/PasswordInput ada-pw");
             Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && SocialManager.Instance.m_nUserID == 501 && HomeMenu.Instance.meTab.gameObject.activeInHierarchy, 900));
             EngineLoop.Frames(30);
             LogOut();
@@ -156,8 +164,8 @@ namespace Tests.LegacySocial
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput offlinemaker");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput secret-pw");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput offlinemaker");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput secret-pw");
 
             // The new local user gets the next offline id; the login screen gives way to the editor scene.
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted
@@ -180,8 +188,8 @@ namespace Tests.LegacySocial
             // The class screen's student count and class name are not on the login screen.
             Assert.False(LoginManager.Instance.numStudentsLabel.isVisible || LoginManager.Instance.classNameLabel.isVisible);
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput class7b");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput class-pw");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput class7b");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput class-pw");
             var grid = LoginManager.Instance.studentsGrid;
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance.massLoginScreen.activeSelf && grid.transform.childCount == 2, 600));
             Assert.False(HandleSocialEvents.Instance.isLoggedIn);
@@ -218,14 +226,14 @@ namespace Tests.LegacySocial
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
             // A name the server doesn't know: the popup says there is no such user.
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput nobody");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput wrong-pw");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput nobody");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput wrong-pw");
             var popups = ReferenceManagerSplash.Instance.popupHighRoot;
             Assert.True(EngineLoop.RunUntil(() => popups.Find("PopupInfo") != null, 600));
             Assert.Equal("There is no user with that name.", popups.Find("PopupInfo").GetComponent<SimplePopup>().messageLabel.text);
 
-            Player.Commands.Run("type " + root + "LoginUserPanel/UsernameInput ada");
-            Player.Commands.Run("type " + root + "LoginUserPanel/PasswordInput wrong-pw");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput ada");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput wrong-pw");
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 2, 600));
             EngineLoop.Frames(60);
 
@@ -241,7 +249,7 @@ namespace Tests.LegacySocial
         public void AForgottenPasswordsResetLinkIsMailedToTheAccountsEmail()
         {
             BootToLoginScreen();
-            const string panel = LegacyScenes.LoginUI + "LoginUserPanel/";
+            const string panel = LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/";
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
             var popups = ReferenceManagerSplash.Instance.popupHighRoot;
             // With no name typed the user is asked for it; a name no account has is told so; ada's link goes to her e-mail.
@@ -325,8 +333,8 @@ namespace Tests.LegacySocial
             // The selector's button names the language in its own letters, right to left.
             Assert.Equal(new string("العربية".Reverse().ToArray()), LoginManager.Instance.languageSelectors[0].languageLabel[0].text);
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/UsernameInput ada");
-            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/PasswordInput ada-pw");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/UsernameInput ada");
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/PasswordInput ada-pw");
             Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && HomeMenu.Instance.meTab.gameObject.activeInHierarchy, 900));
             // Her profile's language ("en") is none the app offers: the chosen one stays, and the labels are Arabic.
             Assert.Equal("ar-AE", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);

@@ -59,8 +59,8 @@ namespace Tests.Planet
                 // The start's connection test has its answer (the Player's waits pass in real time; these frames run ahead of it).
                 Assert.True(Answered(() => SocialManager.Instance.m_bIsConnectedToInternet));
                 Lines(@"click Cameras/LoginScreenCamera/LoginUI/LoginOptionsPanel/LoginButton
-                        type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/UsernameInput alan
-                        type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/PasswordInput alan-pw
+                        type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/DesktopSection/UsernameInput alan
+                        type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/DesktopSection/PasswordInput alan-pw
                         wait 10");
                 Assert.True(Answered(() => SocialManager.Instance.isAdmin && IsoWorld.Instance != null && IsoWorld.Instance.isoWorldRoot.activeInHierarchy));
                 // The hub's portal stands at the top of the screen: the hero walks into it, and its popup asks for the code.

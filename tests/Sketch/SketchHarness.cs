@@ -52,8 +52,8 @@ namespace Tests.Sketch
             EngineLoop.Frames(30);
             const string login = "Cameras/LoginScreenCamera/LoginUI/";
             Line("click " + login + "LoginOptionsPanel/LoginButton");
-            Line("type " + login + "LoginUserPanel/UsernameInput sketcher");
-            Line("type " + login + "LoginUserPanel/PasswordInput sketch-pw");
+            Line("type " + login + "LoginUserPanel/DesktopSection/UsernameInput sketcher");
+            Line("type " + login + "LoginUserPanel/DesktopSection/PasswordInput sketch-pw");
             Assert.True(EngineLoop.RunUntil(() => Loaded(Player.EditorScene.Name) && ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900), Dump());
             EngineLoop.Frames(30);
             Log.Clear();
