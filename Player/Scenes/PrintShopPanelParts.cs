@@ -38,6 +38,8 @@ namespace Player
                 ("isCheckedObject", "printScoreText printScoreNeedle thinAreasPanel cutOffPanel floatingShapesPanel unsupportedShapesPanel"), ("requestButton", "requestButtonText") })
                 foreach (var part in parts.Split(' '))
                     panel.transform.Find(part)?.SetParent(panel.transform.Find(holder), false);
+            // Before any check only the waiting panel shows (SetDisplayState shows the checked object, ShowUncheckedError the failed panel).
+            foreach (var hidden in new[] { "isCheckedObject", "uncheckedFailedPanel" }) ((GameObject)Get(panel, hidden)).SetActive(false);
             // Each button runs its method: the check, the floating and unsupported shapes' find and delete all, the cut-off info
             // (the request button, shown to school users only, is left as it was).
             foreach (var (button, method) in new[] { ("checkButton", "OnCheckButtonPressed"), ("findFloatingShapeButton", "OnFindButtonPressed"),

@@ -272,6 +272,27 @@ namespace Tests.LegacyEditor
             Assert.Same(text.gameObject, ShapeManager.Instance.selectedText);
         }
 
+        /// <summary>At its first opening (ada online, no design left before) the print shop tab shows its waiting panel alone.</summary>
+        [Fact]
+        public void ThePrintShopTabShowsItsWaitingPanelAloneBeforeAnyCheck()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                EditorScenes.StartShaper();
+                Player.Commands.Run("click StartRoot/printShopTab");
+                EngineLoop.Frames(5);
+                Assert.Equal(new[] { true, false, false }, new[] { "uncheckedObject/uncheckedWaitingPanel", "uncheckedObject/uncheckedFailedPanel", "isCheckedObject" }
+                    .Select(part => Player.Commands.FindPath("EditorRoot/PrintCheckFSM/PrintShopPanel/" + part) != null));
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
+        }
+
         [Fact]
         public void ThePrintShopTabsCheckButtonScoresTheDesignAndItsButtonsFindAndDeleteTheFloatingShape()
         {
