@@ -196,10 +196,12 @@ namespace Player
         {
             var go = FindPath(path);
             // NGUI: the input is selected (UICamera's selected object), its value typed (onChange) and submitted with Return
-            // (onSubmit). An input whose selection handler takes the focus away again gets no keys.
+            // (onSubmit). An input whose selection handler takes the focus away again gets no keys, nor a disabled one (NGUI reads
+            // the keys in its Update).
             var input = go == null ? null : go.GetComponent<UIInput>();
             if (input != null)
             {
+                if (!input.enabled) { Console.WriteLine("[Player] " + path + " is disabled: nothing typed"); return; }
                 UICamera.selectedObject = go;
                 input.isSelected = UICamera.selectedObject == go;
                 if (!input.isSelected) { Console.WriteLine("[Player] " + path + " did not keep the focus"); return; }

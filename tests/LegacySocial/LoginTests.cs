@@ -79,6 +79,22 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void TheUAEInstallOnlineTakesNoTypedNameButOffersItsSignInServices()
+        {
+            // The UAE install (its config) on a device the server places in the UAE: online, its name field is off.
+            _server.Store.uaeAddresses.Add("127.0.0.1");
+            EngineLoop.Reset();
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "config.txt"), "region: UAE\n");
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance?.loginButtonsUAE[0].GetComponentsInChildren<CyneRa.Common.Util.OAuthButtonTemplate>().Length == 2, 3000));
+            const string panel = LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/";
+            LegacyScenes.Line("type " + panel + "UsernameInput ada");
+            Assert.Equal("", LoginManager.Instance.existingUsernameInputStep1[0].value);
+            LegacyScenes.Line("click " + panel + "LoginButtonsUAE/OAuthButton(Clone)");
+            Assert.Equal("uaemoe", LegacyScenes.WaitForCall(_server, "GetOAuth2AuthorizationEndpoint").Form["oauth_service"]);
+        }
+
+        [Fact]
         public void TheServersLoginReplyLogsTheUserInAndFillsTheirProfile()
         {
             LegacyScenes.LoginOnline("ada", "ada-pw");
