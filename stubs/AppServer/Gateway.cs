@@ -1044,14 +1044,14 @@ namespace AppServer
         JsonObject Search(Request r, User user)
         {
             var words = r["Keywords"].Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            // "_challenge<id>": the designs made for that challenge (those a user's progress on it names).
+            // "_challenge<id>": the designs made for that challenge (kept with it, or named by a user's progress on it).
             var challenge = words.FirstOrDefault(w => w.StartsWith("_challenge"));
             words = words.Where(w => w != challenge).ToArray();
             // "_cid<id>": the designs entered in that competition.
             IEnumerable<Design> found = Store.designs.Where(d => d.shared || d.owner == user?.id).Where(d => words.All(w =>
                 w.StartsWith("_cid") ? Store.competitions.Any(c => w == "_cid" + c.id && c.entries.Any(e => e.design == d.uid)) :
                 (d.title + " " + d.description + " " + Store.Account(d.owner)?.name + " " + string.Join(" ", d.tags)).Contains(w, StringComparison.OrdinalIgnoreCase)));
-            if (challenge != null) found = found.Where(d => Store.userChallenges.Any(c => "_challenge" + c.challenge == challenge && c.design == d.uid));
+            if (challenge != null) found = found.Where(d => "_challenge" + d.challengeId == challenge || Store.userChallenges.Any(c => "_challenge" + c.challenge == challenge && c.design == d.uid));
             // Avatars (hero designs) are listed in the hero gallery only.
             found = found.Where(d => (d.type == 11 || d.type >= 100) == (r["HeroGallery"] == "1"));
             if (r.Form.ContainsKey("Type") && r.Int("Type") >= 0) found = found.Where(d => d.type == r.Int("Type"));

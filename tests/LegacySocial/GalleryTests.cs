@@ -229,6 +229,18 @@ namespace Tests.LegacySocial
             Assert.False(designs.buyDesignControls.activeSelf);
         }
 
+        // The challenge a design was made for: its title lists the designs kept with that challenge (ada's Points game, and alan's Tower made for it too).
+        [Fact]
+        public void TheSelectedDesignsChallengeTitleListsTheDesignsMadeForIt()
+        {
+            lock (_server.Store) { var tower = _server.Store.Design("D-1"); tower.challengeId = 9001; tower.challengeType = 10; }
+            LegacyScenes.LoginOnline();
+            LegacyScenes.OpenFromGallery("D-4");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "challengeInfo/challengeTitle");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r["Keywords"] == "_challenge9001"), 300));
+            Assert.True(EngineLoop.RunUntil(() => DesignManager.Instance.searchedDesigns.Where(d => d != null).Select(d => d.globalUID).OrderBy(u => u).SequenceEqual(new[] { "D-1", "D-4" }), 600));
+        }
+
         [Fact]
         public void TheSelectedDesignsCompetitionTitleListsItsEntriesAndTheOwnersDeleteButtonDeletesIt()
         {
