@@ -145,6 +145,9 @@ namespace Player
                 foreach (var h in handlers) h.OnPointerClick(data);
                 return;
             }
+            // A collider that is off is not hit by the pointer's raycast (MEButton turns it off in a state that takes no click).
+            var collider = go.GetComponent<Collider>();
+            if (collider != null && !collider.enabled) { Console.WriteLine("[Player] nothing at " + path + " takes a click: its collider is off"); return; }
             // NGUI: UICamera presses, releases and clicks the object under the pointer (a UIButton runs its onClick delegates).
             if (Handles(go, "OnClick") || Handles(go, "OnPress", typeof(bool)))
             {

@@ -376,7 +376,8 @@ namespace Tests.LegacyOther
         /// <summary>
         /// A path's quiz plays in its game (a game kit design whose quiz item shows the quiz, a prefab from Resources): the title card,
         /// a question answered wrong (the host's reply, the same question again), then right; the second question's answers picked
-        /// together and submitted; the quiz's end on its title card; the server keeps the questions answered right as ada's.
+        /// together and submitted (not before one is chosen); the quiz's end on its title card; the server keeps the questions
+        /// answered right as ada's.
         /// </summary>
         [Fact]
         public void APathsQuizIsPlayedToItsEnd()
@@ -402,6 +403,9 @@ namespace Tests.LegacyOther
                 Assert.Equal("Right! Mercury is closest.", Text(Quiz + "QuestionRootPanel/FeedbackPanel/FeedbackLabel"));
                 LegacyScenes.Line(Next);
                 Assert.Equal("What would you take to the Moon?", Text(Quiz + "QuestionRootPanel/QuestionBox/QuestionLabel"));
+                // Its submit with nothing chosen takes no click (its collider is off): it stays, the question with it.
+                LegacyScenes.Line("click " + Quiz + "QuestionRootPanel/SubmitButton");
+                Assert.NotNull(GameObject.Find(Quiz + "QuestionRootPanel/SubmitButton"));
                 foreach (var line in new[] { "click " + Answer + "#1", "click " + Answer + "#3", "click " + Quiz + "QuestionRootPanel/SubmitButton" })
                     LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "QuestionRootPanel/FeedbackPanel") != null, 600));
