@@ -138,14 +138,16 @@ namespace Player
             TrySet(service, "labelScrollerPanel", MakeUI("LabelScroller", service.transform).AddComponent<UIPanel>());
             TrySet(service, "loadingController", Add(MakeUI("LoadingIndicator", service.transform), "CyneRa.UI.LoadingRotateUI"));
             TrySet(login, "oAuthButtonTemplate", service);
-            // In each layout: the login panel's forgot-password button (its label, and its spinner while the link is asked for)
-            // and the new name's button that asks the server for a random free one.
+            // In each layout: the login panel's forgot-password button (its label, the forgot-password popup's title, and its spinner
+            // while the link is asked for) and the new name's button that asks the server for a random free one.
             var forgotLabels = new List<UILabel>(); var forgotLoading = new List<GameObject>();
             foreach (var layout in new[] { desktop, desktop.Find("Small") })
             {
                 var forgot = Button("ForgotPasswordButton", layout, null, null);
                 TrySet(Add(forgot, "CyneRa.Legacy.EventManager"), "clicktype", System.Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), "ResetPassword"));
-                forgotLabels.Add(MakeUI("Label", forgot.transform).AddComponent<UILabel>());
+                var forgotLabel = MakeUI("Label", forgot.transform).AddComponent<UILabel>();
+                TrySet(Add(forgotLabel.gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "PopupTitle5");
+                forgotLabels.Add(forgotLabel);
                 forgotLoading.Add(MakeUI("LoadingIndicator", forgot.transform, false));
             }
             TrySet(login, "forgotPasswordLabel", forgotLabels.ToArray());

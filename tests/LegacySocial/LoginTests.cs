@@ -267,6 +267,7 @@ namespace Tests.LegacySocial
             BootToLoginScreen();
             const string panel = LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/";
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+            Assert.Equal("Forgot your password?", LoginManager.Instance.forgotPasswordLabel[0].text);
             var popups = ReferenceManagerSplash.Instance.popupHighRoot;
             // With no name typed the user is asked for it; a name no account has is told so; ada's link goes to her e-mail.
             foreach (var (name, message) in new[] { ("", "Type your user name first, and we can send you a link to reset your password."),
