@@ -131,17 +131,29 @@ namespace Player
                 cell.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)cell, "ClickedObject"));
             }
             TrySet(browser, "missionScroller", scroller);
-            // The list's choices, each a popup whose buttons are titled as the code selects them.
+            // The list's choices, each a popup whose buttons are titled as the code selects them; a button (made from the choice
+            // prefab in the popup's grid, beside the popup, which hides while open) searches the list again with its title.
             var popupButtonType = Find("CyneRa.Legacy.PopupButton");
-            foreach (var (field, titles) in new[] { ("scopeButtonPopup", new[] { "world", "school", "class", "mine", "teacher" }), ("sortButtonPopup", new[] { "hot", "new" }),
-                                                     ("statusButtonPopup", new[] { "all", "todo", "complete" }) })
+            var held = Make("Prefabs", browser.transform, false).transform;
+            var choice = LoginScene.PopupChoice(held);
+            foreach (var (field, titles, method) in new[] { ("scopeButtonPopup", new[] { "world", "school", "class", "mine", "teacher" }, "OnScopeButtonClicked"),
+                                                             ("sortButtonPopup", new[] { "hot", "new" }, "OnSortButtonClicked"), ("statusButtonPopup", new[] { "all", "todo", "complete" }, "OnStatusButtonClicked") })
             {
                 var go = MakeUI(field, list.transform, false);
                 go.AddComponent<BoxCollider>();
                 var popup = Add(go, "CyneRa.Legacy.ButtonPopup");
                 var buttons = Array.CreateInstance(popupButtonType, titles.Length);
-                for (int i = 0; i < titles.Length; i++) buttons.SetValue(Set(Activator.CreateInstance(popupButtonType), "title", titles[i]), i);
+                for (int i = 0; i < titles.Length; i++)
+                {
+                    var search = new EventDelegate((MonoBehaviour)scroller, method);
+                    search.parameters[0].value = titles[i];
+                    buttons.SetValue(Set(Set(Activator.CreateInstance(popupButtonType), "title", titles[i]), "onClick", search), i);
+                }
                 TrySet(popup, "popupButtons", buttons);
+                TrySet(popup, "popupButtonPrefab", choice);
+                var choices = MakeUI(field.Replace("ButtonPopup", "Choices"), list.transform, false);
+                TrySet(popup, "popupPanel", choices);
+                TrySet(popup, "buttonGrid", MakeUI("Grid", choices.transform));
                 SceneReferences.Fill(popup, 0);
                 go.SetActive(true);
                 TrySet(browser, field, popup);

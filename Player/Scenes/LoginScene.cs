@@ -49,6 +49,15 @@ namespace Player
             return Add(body, "Custom.Tool.ColliderListener");
         }
 
+        /// <summary>A popup's choice button (ButtonPopup.popupButtonPrefab): its icon, inner colour and label, as the popup finds them.</summary>
+        internal static GameObject PopupChoice(Transform held)
+        {
+            var choice = Button("PopupChoice", held, null, null);
+            foreach (var part in new[] { "icon", "inner" }) MakeUI(part, choice.transform).AddComponent<UISprite>();
+            MakeUI("label", choice.transform).AddComponent<UILabel>();
+            return choice;
+        }
+
         /// <summary>A paged list (InfiniteScroll) with its scroll view and wrap content, its other widgets made for it.</summary>
         internal static Component Scroller(Transform parent, string name, Type type)
         {
@@ -905,10 +914,7 @@ namespace Player
                     TrySet(popup, "isMessagesPopup", true);
                     TrySet(popup, "popupPanel", MakeUI("FilterPanel", screen.transform, false));
                     TrySet(popup, "buttonGrid", MakeUI("FilterGrid", screen.transform));
-                    var choice = Button("FilterChoice", prefabs.transform, null, null);
-                    foreach (var part in new[] { "icon", "inner" }) MakeUI(part, choice.transform).AddComponent<UISprite>();
-                    MakeUI("label", choice.transform).AddComponent<UILabel>();
-                    TrySet(popup, "popupButtonPrefab", choice);
+                    TrySet(popup, "popupButtonPrefab", PopupChoice(prefabs.transform));
                     TrySet(popup, "selectedSprite", MakeUI("SelectedIcon", filter.transform).AddComponent<UISprite>());
                     TrySet(popup, "selectedBackground", MakeUI("SelectedBackground", filter.transform).AddComponent<UISprite>());
                     TrySet(popup, "selectedLabel", MakeUI("SelectedLabel", filter.transform).AddComponent<UILabel>());

@@ -28,7 +28,8 @@ namespace AppServer
 
         /// <summary>
         /// SearchCustomChallenges: the kept challenges of the kind asked for whose title or description holds every keyword, by
-        /// author (or the user's own: scope "mine") and tag, the most run first ("hot") or else the newest, paged.
+        /// author (or the user's own: scope "mine"), tag and status (those the user completed, or the others), the most run first
+        /// ("hot") or else the newest, paged (none: a failed reply with its offset, as the app reads a reply's challenges as rows).
         /// </summary>
         JsonObject SearchChallenges(Request r, User user)
         {
@@ -38,6 +39,7 @@ namespace AppServer
             if (r.Form.ContainsKey("authorId")) found = found.Where(c => c.author == r.Int("authorId"));
             if (r["scope"] == "mine") found = found.Where(c => c.author == user?.id);
             if (r["tag"] != "") found = found.Where(c => c.tags.Contains(r["tag"]));
+            if (r["status"] == "complete" || r["status"] == "todo") found = found.Where(c => (user != null && Progress(user, c.id)?.status == "complete") == (r["status"] == "complete"));
             found = r["sort"] == "hot" ? found.OrderByDescending(c => c.runs) : found.OrderByDescending(c => c.created);
             int offset = Math.Max(0, r.Int("offset")), limit = r.Int("limit") > 0 ? r.Int("limit") : 20;
             var rows = found.Skip(offset).Take(limit).Select(c => (JsonNode)new JsonObject
@@ -47,7 +49,7 @@ namespace AppServer
                 ["design_uid"] = c.design == "" ? null : c.design, ["url"] = c.video == "" ? null : Address + c.video, ["created_at"] = c.created,
                 ["rate_count"] = c.ratings.Count.ToString(), ["rate_sum"] = c.ratings.Values.Sum().ToString(), ["my_rating"] = user != null && c.ratings.TryGetValue(user.id, out var mine) ? mine.ToString() : null,
             }).ToArray();
-            var reply = new JsonObject { ["result"] = 1, ["challengeType"] = type.ToString(), ["offset"] = offset.ToString() };
+            var reply = new JsonObject { ["result"] = rows.Length > 0 ? 1 : 0, ["challengeType"] = type.ToString(), ["offset"] = offset.ToString() };
             if (rows.Length > 0) reply["challenges"] = new JsonArray(rows);
             return reply;
         }

@@ -165,6 +165,14 @@ namespace Tests.LegacyOther
                 Assert.False(browser.newToUserChallengesPanel.activeSelf);
                 System.Func<string[]> titles = () => browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().Select(c => c.titleLabel.text).Where(t => t != "").ToArray();
                 Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(new[] { "Bridge", "Lunar lander" }), 300), string.Join(",", titles()));
+                // The choices list them again: newest first, the user's own (none), everyone's, the most run first.
+                foreach (var (popup, choice, order) in new[] { ("sort", "new", new[] { "Lunar lander", "Bridge" }), ("scope", "mine", new string[0]),
+                                                                ("scope", "world", new[] { "Lunar lander", "Bridge" }), ("sort", "hot", new[] { "Bridge", "Lunar lander" }) })
+                {
+                    LegacyScenes.Line("click " + root + "browserPanel/" + popup + "ButtonPopup");
+                    LegacyScenes.Line("click " + root + "browserPanel/" + popup + "Choices/Grid/" + choice);
+                    Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(order) && browser.missionScroller.noResultsObject.activeSelf == (order.Length == 0), 600), string.Join(",", titles()));
+                }
 
                 LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission0");
                 Assert.Equal("Bridge", browser.selectedTitleLabel.text);
