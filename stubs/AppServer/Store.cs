@@ -245,7 +245,8 @@ namespace AppServer
         public Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         public int nextId = 1000;
 
-        public int NextId() { return ++nextId; }
+        /// <summary>A new record's id: counted on from above the seed's ids and those of the challenges the app ships (a store kept before included).</summary>
+        public int NextId() { return nextId = Math.Max(nextId, 10000) + 1; }
 
         /// <summary>The file the store is written to after each call that can change it, as a server keeps its data between starts (none: kept in memory only).</summary>
         [System.Text.Json.Serialization.JsonIgnore] public string SavePath { get; set; }

@@ -228,6 +228,8 @@ namespace Tests.LegacyOther
                 var added = LegacyScenes.WaitForCall(server, "AddUserChallenge").Form;
                 Assert.Equal(("Moon rover", "3"), (added["title"], added["challengeType"]));
                 Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Any(c => c.title == "Moon rover" && c.author == 501 && c.type == 3), 300));
+                // (Under an id of its own: no seeded challenge, as the training lab's First shape, holds it.)
+                Assert.Single(server.Store.challenges, c => c.id == server.Store.challenges.Single(m => m.title == "Moon rover").id);
                 LegacyScenes.WaitForCall(server, "GetFavouriteUsers");
                 var favourites = (System.Collections.IList)Player.SceneBuilder.Get(browser, "_favouriteUsers");
                 Assert.True(EngineLoop.RunUntil(() => favourites.Count == 1, 300));
