@@ -20,8 +20,9 @@ namespace Player
             var finish = MakeUI("HeroFinishPanel", hero.transform);
             Button("FinishButton", finish.transform, hero, "FinishButtonPressed");
             TrySet(hero, "heroFinishPanel", finish);
-            // The costume materials: the regular one (in the skin colour) and the one a custom costume's texture goes on.
-            foreach (var field in new[] { "regularCostumeMat", "customCostumeMat" })
+            // The costume materials: the regular one (in the skin colour) and the one a custom costume's texture goes on; the see-through
+            // one the hero's other parts take while a part is made, and the white one the hero takes for a new part's snapshot.
+            foreach (var field in new[] { "regularCostumeMat", "customCostumeMat", "transparentMaterial", "WhiteMaterialForSnapshot" })
                 TrySet(hero, field, new Material(Shader.Find("Standard")) { name = field });
 
             var skins = MakeUI("SkinButtons", hero.transform).transform;

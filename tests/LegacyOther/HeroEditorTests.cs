@@ -206,7 +206,7 @@ namespace Tests.LegacyOther
             }
         }
 
-        /// <summary>The tabs' down and up buttons, the price's not-for-sale button and the hair slot's make button.</summary>
+        /// <summary>The tabs' down and up buttons, the price's not-for-sale button and the hair slot's make button; a worn costume deleted after.</summary>
         [Fact]
         public void TheHeroEditorsButtonsMoveTheTabsMarkThePriceAndMakeAPart()
         {
@@ -230,6 +230,22 @@ namespace Tests.LegacyOther
                 EngineLoop.Frames(5);
                 LegacyScenes.Line("click " + Editor + "MakeButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.designType == (EnuDesignType)MeshType.HeroHair, 300));
+                // A cube and the back button make it (its snapshot taken) and put it on; the worn costume (Rocket suit) is then deleted
+                // (yes) and comes off.
+                LegacyScenes.Line("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+                EngineLoop.RunFor(1f);
+                LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
+                EngineLoop.RunFor(3f);
+                Assert.NotNull(editor.displayedParts[(int)MeshType.HeroHair - 100]);
+                LegacyScenes.Line("click " + Editor + "SlotTabs/CostumeTab");
+                EngineLoop.RunFor(1f);
+                EditorScenes.Errors.Clear();
+                LegacyScenes.Line("click " + Editor + "DeletePartsButton");
+                var cell = Object.FindObjectsOfType<HeroPartButton>().Single(b => b.deletePanel.activeSelf);
+                LegacyScenes.Line("click " + Editor + "PartScrollView/Grid/" + cell.name + "/deletePanel/DeleteButton");
+                LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupYesNo/buttonLeft");
+                EngineLoop.RunFor(1f);
+                Assert.Equal(("Base", ""), (ReferenceManagerSplash.Instance.editorHero.baseModelTransform.name, EditorScenes.Report()));
             }
             finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
         }
