@@ -119,8 +119,9 @@ namespace Player
             if (browser == null || !(Get(browser, "browserPanel") is GameObject list) || !(Get(browser, "selectedChallengePanel") is GameObject selected)
                 || !(Get(browser, "createChallengePanel") is GameObject create) || !(Get(browser, "newToUserChallengesPanel") is GameObject intro)) return;
             // Its panels are on the challenge screen, which the browser shows and a mission started hides.
+            var share = (GameObject)Get(browser, "shareChallengePanel");
             if (challenges != null && Get(challenges, "rootObject") is GameObject screen)
-                foreach (var panel in new[] { list, selected, create, intro, (GameObject)Get(browser, "spaceBackground") }) panel.transform.SetParent(screen.transform, false);
+                foreach (var panel in new[] { list, selected, create, intro, (GameObject)Get(browser, "spaceBackground"), share }) panel.transform.SetParent(screen.transform, false);
             var scroller = LoginScene.Scroller(list.transform, "Missions", Find("CyneRa.Legacy.InfiniteScrollChallenges"));
             TrySet(scroller, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge").GetNestedType("ChallengeType"), "custom"));
             for (int i = 0; i < 4; i++)
@@ -158,6 +159,17 @@ namespace Player
                 go.SetActive(true);
                 TrySet(browser, field, popup);
             }
+            // The share panel a mission made opens (ChallengeBrowser.AddedChallenge): its title, the makers the user follows (their
+            // reply fills the grid with a button each, which shares the mission with that maker), a name field with its send
+            // button (its sent label shows a moment), and close.
+            foreach (var field in new[] { "shareChallengeTitleLabel", "shareGameScrollView", "shareChallengeUserGrid", "shareChallengeLoading", "sentTween" })
+                (Get(browser, field) is GameObject go ? go.transform : ((Component)Get(browser, field)).transform).SetParent(share.transform, false);
+            var maker = Add(MakeUI("ShareUserButton", held), "CyneRa.Legacy.AtUserButton");
+            SceneReferences.Fill(maker, 0);
+            TrySet(browser, "shareChallengeUserButtonPrefab", maker.gameObject);
+            var named = MakeInput("NameInput", share.transform, null, null, null);
+            Button("SendButton", share.transform, browser, "ShareChallengeToUsername").GetComponent<UIButton>().onClick[0].parameters[0].value = named;
+            Button("CloseButton", share.transform, browser, "CloseAddedChallengePanel");
             var createButton = Button("CreateMissionButton", list.transform, browser, "CreateChallengeButtonPressed");
             createButton.GetComponent<UIButton>().onClick[0].parameters[0].value = false;
 

@@ -851,9 +851,11 @@ namespace Player
             var kindType = Find("CyneRa.Legacy.NotificationType");
             if (notifications != null && kindType != null)
             {
-                var kinds = Array.CreateInstance(kindType, 5);
+                var shown = new[] { ("design_like", "IconHeart"), ("design_comment", "IconComment"), ("new_follower", "IconFollow"), ("level_up", "IconLevel"), ("direct_message", "IconMessage"),
+                                    ("challenge_share", "IconShare"), ("game_share", "IconShare") };
+                var kinds = Array.CreateInstance(kindType, shown.Length);
                 int k = 0;
-                foreach (var (kind, icon) in new[] { ("design_like", "IconHeart"), ("design_comment", "IconComment"), ("new_follower", "IconFollow"), ("level_up", "IconLevel"), ("direct_message", "IconMessage") })
+                foreach (var (kind, icon) in shown)
                 {
                     var entry = Activator.CreateInstance(kindType);
                     Set(entry, "typeName", kind); Set(entry, "iconName", icon);

@@ -42,28 +42,28 @@ namespace AppServer
             if (r["status"] == "complete" || r["status"] == "todo") found = found.Where(c => (user != null && Progress(user, c.id)?.status == "complete") == (r["status"] == "complete"));
             found = r["sort"] == "hot" ? found.OrderByDescending(c => c.runs) : found.OrderByDescending(c => c.created);
             int offset = Math.Max(0, r.Int("offset")), limit = r.Int("limit") > 0 ? r.Int("limit") : 20;
-            var rows = found.Skip(offset).Take(limit).Select(c => (JsonNode)new JsonObject
-            {
-                ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
-                ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["runs"] = c.runs.ToString(),
-                ["design_uid"] = c.design == "" ? null : c.design, ["url"] = c.video == "" ? null : Address + c.video, ["created_at"] = c.created,
-                ["rate_count"] = c.ratings.Count.ToString(), ["rate_sum"] = c.ratings.Values.Sum().ToString(), ["my_rating"] = user != null && c.ratings.TryGetValue(user.id, out var mine) ? mine.ToString() : null,
-            }).ToArray();
+            var rows = found.Skip(offset).Take(limit).Select(c => (JsonNode)Row(c, user)).ToArray();
             var reply = new JsonObject { ["result"] = rows.Length > 0 ? 1 : 0, ["challengeType"] = type.ToString(), ["offset"] = offset.ToString() };
             if (rows.Length > 0) reply["challenges"] = new JsonArray(rows);
             return reply;
         }
 
+        /// <summary>A kept challenge as the app reads one: its maker, runs, date, shares (the makers told of it) and stars (all of them, and the user's own).</summary>
+        JsonObject Row(CustomChallenge c, User user) => new JsonObject
+        {
+            ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
+            ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["runs"] = c.runs.ToString(),
+            ["design_uid"] = c.design == "" ? null : c.design, ["url"] = c.video == "" ? null : Address + c.video, ["created_at"] = c.created,
+            ["shares"] = Store.notifications.Count(n => n.message == c.id.ToString() && n.type.EndsWith("_share")).ToString(),
+            ["rate_count"] = c.ratings.Count.ToString(), ["rate_sum"] = c.ratings.Values.Sum().ToString(), ["my_rating"] = user != null && c.ratings.TryGetValue(user.id, out var mine) ? mine.ToString() : null,
+        };
+
         /// <summary>GetCustomChallenge: a kept challenge by its id (none: a failed reply naming the id).</summary>
-        JsonObject CustomChallenge(Request r)
+        JsonObject CustomChallenge(Request r, User user)
         {
             var c = Store.challenges.FirstOrDefault(c => c.id == r.Int("challengeId"));
             if (c == null) return new JsonObject { ["result"] = 0, ["msg"] = "Challenge not found", ["challengeId"] = r.Int("challengeId").ToString() };
-            return new JsonObject { ["result"] = 1, ["challenge"] = new JsonArray(new JsonObject
-            {
-                ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
-                ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["design_uid"] = c.design == "" ? null : c.design,
-            }) };
+            return new JsonObject { ["result"] = 1, ["challenge"] = new JsonArray(Row(c, user)) };
         }
 
         /// <summary>GetAdvancedChallengeTags: the tags of the kept advanced challenges (none: a failed reply, as the app reads a reply's tags as rows).</summary>

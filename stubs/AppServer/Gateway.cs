@@ -509,7 +509,7 @@ namespace AppServer
                     user.onboardingStep = r.Int("step");
                     return Result(1);
                 case "GetCustomChallenge":
-                    return CustomChallenge(r);
+                    return CustomChallenge(r, user);
                 case "CompleteOnboardingTasks":
                     // The user's onboarding is kept finished; the daily tasks follow.
                     if (user == null) return Error("User cannot be found");

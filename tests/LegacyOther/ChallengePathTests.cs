@@ -204,7 +204,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Stop(server);
             }
         }
-        /// <summary>A mission made in the mission browser (title, description, an empty scene) is kept on the server as the maker's, and its share panel lists the makers they follow.</summary>
+        /// <summary>A mission made in the mission browser (title, description, an empty scene) is kept on the server as the maker's, and its share panel lists the makers they follow and shares it (a maker's button, a name).</summary>
         [Fact]
         public void AMissionMadeInTheBrowserIsKeptAndItsShareListsTheMakersFollowed()
         {
@@ -233,6 +233,22 @@ namespace Tests.LegacyOther
                 LegacyScenes.WaitForCall(server, "GetFavouriteUsers");
                 var favourites = (System.Collections.IList)Player.SceneBuilder.Get(browser, "_favouriteUsers");
                 Assert.True(EngineLoop.RunUntil(() => favourites.Count == 1, 300));
+                // Shared with alan from his button, with no one by an empty name, with hedy by hers: each is told of it.
+                const string share = root + "shareChallengePanel/";
+                foreach (var line in new[] { "click " + share + "shareChallengeUserGrid/ShareUserButton/button", "type " + share + "NameInput", "click " + share + "SendButton",
+                                             "type " + share + "NameInput hedy", "click " + share + "SendButton", "click " + share + "CloseButton" }) LegacyScenes.Line(line);
+                int mission = server.Store.challenges.Single(m => m.title == "Moon rover").id;
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("SendChallengeToUser").Count() == 2, 300));
+                Assert.Equal(new[] { 502, 503 }, server.Store.notifications.Where(n => n.type == "challenge_share" && n.message == mission.ToString()).Select(n => n.user));
+                Assert.False(browser.shareChallengePanel.activeSelf);
+
+                // alan logs in (his other messages read): the share's banner opens the mission, shared twice.
+                lock (server.Store) foreach (var n in server.Store.notifications.Where(n => n.user == 502 && n.type != "challenge_share")) n.read = true;
+                LegacyScenes.LoginOnline("alan", "alan-pw");
+                Assert.True(EngineLoop.RunUntil(() => NotificationsManager.Instance.inAppNotificationObject.activeInHierarchy, 900));
+                LegacyScenes.Line("click SocialManagers/NotificationsManager/inAppNotificationObject");
+                var shared = ChallengeBrowser.Instance;
+                Assert.True(EngineLoop.RunUntil(() => shared.selectedTitleLabel.text == "Moon rover" && shared.selectedStatsSharesLabel.text == "2", 600), shared.selectedTitleLabel.text);
             }
             finally
             {
