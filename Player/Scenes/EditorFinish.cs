@@ -6,8 +6,8 @@ namespace Player
 {
     /// <summary>
     /// The editor's Finish buttons and the finish panels DesignManager.CompleteDesignButtonPressed opens (the competition's
-    /// for a competition entry): the design's title and description, the entry's email, age group and agreement, and the
-    /// enter button.
+    /// for a competition entry): the design's title and description, the entry's email, age group and agreement, the
+    /// enter button, and the rating a mission's finish asks for.
     /// </summary>
     public static class EditorFinish
     {
@@ -67,6 +67,19 @@ namespace Player
             var cancel = Button("cancelButton", root.transform, designs, "CancelCompleteDesign");
             cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = true;
             TrySet(panel, "cancelButton", cancel);
+            // The rating a mission's finish asks for (a custom challenge's): five star buttons, each named its count, whose press
+            // fills the stars up to it, and close, which sends the rating and ends the finish.
+            var rate = MakeUI("rateChallengePanel", panel.transform, false);
+            var stars = new UISprite[5];
+            for (int i = 0; i < stars.Length; i++)
+            {
+                var star = Button((i + 1).ToString(), rate.transform, panel, "RateStarPressed");
+                star.GetComponent<UIButton>().onClick[0].parameters[0].value = star;
+                stars[i] = MakeUI("Star", star.transform).AddComponent<UISprite>();
+            }
+            TrySet(panel, "rateChallengePanel", rate);
+            TrySet(panel, "rateChallengeStars", stars);
+            Button("CloseButton", rate.transform, panel, "CloseChallengeRating");
             SceneReferences.Fill(panel, 1);
             TrySet(designs, member, panel);
         }

@@ -48,13 +48,14 @@ namespace AppServer
             return reply;
         }
 
-        /// <summary>A kept challenge as the app reads one: its maker, runs, date, shares (the makers told of it) and stars (all of them, and the user's own).</summary>
+        /// <summary>A kept challenge as the app reads one: its maker, runs, date, shares (the makers told of it), completions and stars (all of them, and the user's own).</summary>
         JsonObject Row(CustomChallenge c, User user) => new JsonObject
         {
             ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
             ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["runs"] = c.runs.ToString(),
             ["design_uid"] = c.design == "" ? null : c.design, ["url"] = c.video == "" ? null : Address + c.video, ["created_at"] = c.created,
             ["shares"] = Store.notifications.Count(n => n.message == c.id.ToString() && n.type.EndsWith("_share")).ToString(),
+            ["completes"] = Store.userChallenges.Count(u => u.challenge == c.id && u.status == "complete").ToString(),
             ["rate_count"] = c.ratings.Count.ToString(), ["rate_sum"] = c.ratings.Values.Sum().ToString(), ["my_rating"] = user != null && c.ratings.TryGetValue(user.id, out var mine) ? mine.ToString() : null,
         };
 

@@ -144,7 +144,7 @@ namespace Tests.LegacyOther
         }
         /// <summary>
         /// The mission browser the rocket's launch opens: its intro's next button, the missions the server lists (the most run
-        /// first), one selected and back, the create panel's module buttons, and a mission started in the editor.
+        /// first), one selected and back, the create panel's module buttons, and a mission started in the editor, finished and rated.
         /// </summary>
         [Fact]
         public void TheMissionBrowserListsTheMissionsAndStartsOne()
@@ -197,6 +197,12 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ChallengeManager.Instance.activeChallenge != null, 900));
                 Assert.Equal("Lunar lander", ChallengeManager.Instance.activeChallenge.title);
                 Assert.False(browser.selectedChallengePanel.activeInHierarchy);
+                // Made and finished, it asks for a rating: 5 stars pressed, then 4, and close keeps 4 on the server.
+                const string rate = "StartRoot/Gallery/RegularFinishPanel/rateChallengePanel/";
+                foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton", "StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton",
+                                             rate + "5", rate + "4", rate + "CloseButton" }) { LegacyScenes.Line("click " + line); EngineLoop.RunFor(2f); }
+                Assert.Equal("4", LegacyScenes.WaitForCall(server, "RateChallenge").Form["stars"]);
+                Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Single(c => c.title == "Lunar lander").ratings.TryGetValue(501, out var stars) && stars == 4, 300));
                 Assert.True(string.IsNullOrEmpty(Tests.LegacyEditor.EditorScenes.Report()), Tests.LegacyEditor.EditorScenes.Report());
             }
             finally
