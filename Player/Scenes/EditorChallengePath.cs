@@ -111,7 +111,7 @@ namespace Player
         /// The mission browser (ChallengeBrowser), which the rocket's launch opens (ChallengeManager.OpenChallengeBrowser) on the
         /// challenge screen: on its browser panel the missions' list (four cells, a click selects one), its own scope, sort and status choices and the
         /// create button; the first visit's two-step intro with its next button; the selected mission's panel (its title,
-        /// description, counts, author and status) with its start and back buttons; and the create panel: its title and
+        /// description, counts, author and status) with its start, back and more (share, report) buttons; and the create panel: its title and
         /// description fields, its two module buttons (shaper, blocker), the empty-scene button, next and back.
         /// </summary>
         public static void BuildMissionBrowser(Component browser, Component challenges)
@@ -192,6 +192,12 @@ namespace Player
             TrySet(browser, "selectedTopDesigns", top);
             Button("StartButton", selected.transform, browser, "StartCustomChallengeButtonPressed");
             Button("BackButton", selected.transform, browser, "BackFromSelectedChallengePressed");
+            // Its more button pops out the share (the share panel, for the selected mission) and report buttons.
+            var more = Button("MoreButton", selected.transform, null, null);
+            var menu = more.AddComponent(Find("CyneRa.Legacy.MEButtonPopout"));
+            more.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)menu, "Toggle"));
+            TrySet(menu, "buttons", new[] { Button("ShareButton", more.transform, browser, "ShareSelectedChallenge", false), Button("ReportButton", more.transform, browser, "ReportButtonPressed", false) });
+            TrySet(browser, "selectedMoreButton", menu);
 
             foreach (var field in new[] { "challengeTitleInput", "challengeDescriptionInput" })
             {

@@ -181,6 +181,17 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(c => c.Form["Keywords"] == "_challenge5301"), 300));
                 // (Its reply waited for, not a fixed second: on a loaded machine the server's answer takes longer.)
                 Assert.True(EngineLoop.RunUntil(() => browser.selectedTopDesigns.All(d => d.noResultObject.activeSelf), 300));
+                // Its more button: share (an empty name sends nothing, alan's shares it), then report (Other: an empty text refused, then one sent).
+                const string more = root + "selectedChallengePanel/MoreButton", share = root + "shareChallengePanel/", report = LegacyScenes.Popups + "ReportDesignPopup/";
+                foreach (var line in new[] { "click " + more, "click " + more + "/ShareButton", "type " + share + "NameInput", "click " + share + "SendButton", "type " + share + "NameInput alan",
+                                             "click " + share + "SendButton", "click " + share + "CloseButton", "click " + more + "/ReportButton", "click " + report + "ReportOptionsScreen/Option3",
+                                             "click " + report + "ReportOptionsScreen/ButtonNext", "click " + report + "ReportTextInputScreen/ButtonNext" }) LegacyScenes.Line(line);
+                Assert.True(PopupManager.Instance.currentReportPopup.reportTextInputScreen.gameObject.activeSelf);
+                foreach (var line in new[] { "type " + report + "ReportTextInputScreen/TextInput Not a mission", "click " + report + "ReportTextInputScreen/ButtonNext", "click " + report + "ReportEmailInputScreen/ButtonOk" })
+                    LegacyScenes.Line(line);
+                var sent = LegacyScenes.WaitForCall(server, "SendChallengeToUser").Form;
+                Assert.Equal(("alan", "5301", 1), (sent["recipientName"], sent["challengeId"], server.Calls("SendChallengeToUser").Count()));
+                Assert.True(EngineLoop.RunUntil(() => server.Store.reports.Any(r => r["AssetUID"] == "5301" && r["message"] == "Not a mission"), 300));
                 LegacyScenes.Line("click " + root + "selectedChallengePanel/BackButton");
                 Assert.True(browser.browserPanel.activeSelf && !browser.selectedChallengePanel.activeSelf);
 
