@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using static Player.SceneBuilder;
 
@@ -122,48 +123,13 @@ namespace Player
             var share = (GameObject)Get(browser, "shareChallengePanel");
             if (challenges != null && Get(challenges, "rootObject") is GameObject screen)
                 foreach (var panel in new[] { list, selected, create, intro, (GameObject)Get(browser, "spaceBackground"), share }) panel.transform.SetParent(screen.transform, false);
-            var scroller = LoginScene.Scroller(list.transform, "Missions", Find("CyneRa.Legacy.InfiniteScrollChallenges"));
-            TrySet(scroller, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge").GetNestedType("ChallengeType"), "custom"));
-            for (int i = 0; i < 4; i++)
-            {
-                var cell = Add(MakeUI("Mission" + i, ((Component)Get(scroller, "wrapContent")).transform), "CyneRa.Legacy.ChallengeBrowseObject");
-                SceneReferences.Fill(cell, 0);
-                cell.gameObject.AddComponent<BoxCollider>();
-                cell.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)cell, "ClickedObject"));
-            }
-            TrySet(browser, "missionScroller", scroller);
-            // The list's choices, each a popup whose buttons are titled as the code selects them; a button (made from the choice
-            // prefab in the popup's grid, beside the popup, which hides while open) searches the list again with its title.
-            var popupButtonType = Find("CyneRa.Legacy.PopupButton");
             var held = Make("Prefabs", browser.transform, false).transform;
-            var choice = LoginScene.PopupChoice(held);
-            foreach (var (field, titles, method) in new[] { ("scopeButtonPopup", new[] { "world", "school", "class", "mine", "teacher" }, "OnScopeButtonClicked"),
-                                                             ("sortButtonPopup", new[] { "hot", "new" }, "OnSortButtonClicked"), ("statusButtonPopup", new[] { "all", "todo", "complete" }, "OnStatusButtonClicked") })
-            {
-                var go = MakeUI(field, list.transform, false);
-                go.AddComponent<BoxCollider>();
-                var popup = Add(go, "CyneRa.Legacy.ButtonPopup");
-                var buttons = Array.CreateInstance(popupButtonType, titles.Length);
-                for (int i = 0; i < titles.Length; i++)
-                {
-                    var search = new EventDelegate((MonoBehaviour)scroller, method);
-                    search.parameters[0].value = titles[i];
-                    buttons.SetValue(Set(Set(Activator.CreateInstance(popupButtonType), "title", titles[i]), "onClick", search), i);
-                }
-                TrySet(popup, "popupButtons", buttons);
-                TrySet(popup, "popupButtonPrefab", choice);
-                var choices = MakeUI(field.Replace("ButtonPopup", "Choices"), list.transform, false);
-                TrySet(popup, "popupPanel", choices);
-                TrySet(popup, "buttonGrid", MakeUI("Grid", choices.transform));
-                SceneReferences.Fill(popup, 0);
-                go.SetActive(true);
-                TrySet(browser, field, popup);
-            }
+            var scroller = BrowserList(browser, list, held, "Mission", "custom", "CyneRa.Legacy.ChallengeBrowseObject", "ClickedObject");
+            TrySet(browser, "missionScroller", scroller);
             // The share panel a mission made opens (ChallengeBrowser.AddedChallenge): its title, the makers the user follows (their
             // reply fills the grid with a button each, which shares the mission with that maker), a name field with its send
             // button (its sent label shows a moment), and close.
-            foreach (var field in new[] { "shareChallengeTitleLabel", "shareGameScrollView", "shareChallengeUserGrid", "shareChallengeLoading", "sentTween" })
-                (Get(browser, field) is GameObject go ? go.transform : ((Component)Get(browser, field)).transform).SetParent(share.transform, false);
+            Move(browser, share.transform, "shareChallengeTitleLabel", "shareGameScrollView", "shareChallengeUserGrid", "shareChallengeLoading", "sentTween");
             var maker = Add(MakeUI("ShareUserButton", held), "CyneRa.Legacy.AtUserButton");
             SceneReferences.Fill(maker, 0);
             TrySet(browser, "shareChallengeUserButtonPrefab", maker.gameObject);
@@ -177,9 +143,8 @@ namespace Player
             TrySet(browser, "newToUserChallengeSteps", steps);
             Button("NextButton", intro.transform, browser, "NextNewToUserChallengesButtonPressed");
 
-            foreach (var field in new[] { "selectedTitleLabel", "selectedDescriptionLabel", "selectedStatsRatingLabel", "selectedStatsSharesLabel", "selectedStatsCompletesLabel",
-                                          "selectedTimespanLabel", "selectedAuthorName", "label_By", "selectedStatusLabel", "selectedStatusIcon", "selectedLoading" })
-                (Get(browser, field) is GameObject go ? go.transform : ((Component)Get(browser, field)).transform).SetParent(selected.transform, false);
+            Move(browser, selected.transform, "selectedTitleLabel", "selectedDescriptionLabel", "selectedStatsRatingLabel", "selectedStatsSharesLabel", "selectedStatsCompletesLabel",
+                 "selectedTimespanLabel", "selectedAuthorName", "label_By", "selectedStatusLabel", "selectedStatusIcon", "selectedLoading");
             // Its five top designs (the mission's most liked).
             var top = new System.Collections.Generic.List<Component>();
             for (int i = 0; i < 5; i++)
@@ -224,6 +189,89 @@ namespace Player
             next.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)browser, "CreateChallenge"));
             ((GameObject)Get(browser, "unclickableNextButton")).transform.SetParent(create.transform, false);
             Button("BackButton", create.transform, browser, "BackFromAddChallenge");
+        }
+
+        /// <summary>
+        /// A browser's list on its browser panel: the challenges of a kind (four cells, a click selects one), and its scope, sort and
+        /// status choices.
+        /// </summary>
+        static Component BrowserList(Component browser, GameObject list, Transform held, string cellName, string kind, string cellType, string click)
+        {
+            var scroller = LoginScene.Scroller(list.transform, cellName + "s", Find("CyneRa.Legacy.InfiniteScrollChallenges"));
+            TrySet(scroller, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge").GetNestedType("ChallengeType"), kind));
+            for (int i = 0; i < 4; i++)
+            {
+                var cell = Add(MakeUI(cellName + i, ((Component)Get(scroller, "wrapContent")).transform), cellType);
+                SceneReferences.Fill(cell, 0);
+                cell.gameObject.AddComponent<BoxCollider>();
+                cell.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)cell, click));
+            }
+            // The list's choices, each a popup whose buttons are titled as the code selects them; a button (made from the choice
+            // prefab in the popup's grid, beside the popup, which hides while open) searches the list again with its title.
+            var popupButtonType = Find("CyneRa.Legacy.PopupButton");
+            var choice = LoginScene.PopupChoice(held);
+            foreach (var (field, titles, method) in new[] { ("scopeButtonPopup", new[] { "world", "school", "class", "mine", "teacher" }, "OnScopeButtonClicked"),
+                                                             ("sortButtonPopup", new[] { "hot", "new" }, "OnSortButtonClicked"), ("statusButtonPopup", new[] { "all", "todo", "complete" }, "OnStatusButtonClicked") })
+            {
+                var go = MakeUI(field, list.transform, false);
+                go.AddComponent<BoxCollider>();
+                var popup = Add(go, "CyneRa.Legacy.ButtonPopup");
+                var buttons = Array.CreateInstance(popupButtonType, titles.Length);
+                for (int i = 0; i < titles.Length; i++)
+                {
+                    var search = new EventDelegate((MonoBehaviour)scroller, method);
+                    search.parameters[0].value = titles[i];
+                    buttons.SetValue(Set(Set(Activator.CreateInstance(popupButtonType), "title", titles[i]), "onClick", search), i);
+                }
+                TrySet(popup, "popupButtons", buttons);
+                TrySet(popup, "popupButtonPrefab", choice);
+                var choices = MakeUI(field.Replace("ButtonPopup", "Choices"), list.transform, false);
+                TrySet(popup, "popupPanel", choices);
+                TrySet(popup, "buttonGrid", MakeUI("Grid", choices.transform));
+                SceneReferences.Fill(popup, 0);
+                go.SetActive(true);
+                TrySet(browser, field, popup);
+            }
+            return scroller;
+        }
+
+        /// <summary>
+        /// The game browser (GameBrowser) the game door opens on the game maker's game: on its browser panel the games' list (four
+        /// cells, a click selects one) and its choices; the selected game's panel (its pictures, title, description, counts,
+        /// author, best times and the user's own) with its play and back buttons; and the create panel a finished game opens: its
+        /// title (its progress sprite) and description fields, next (shown once both are filled) with its loading sign, and back.
+        /// </summary>
+        public static void BuildGameBrowser(Component browser)
+        {
+            if (browser == null || !(Get(browser, "browserPanel") is GameObject list) || !(Get(browser, "selectedGamePanel") is GameObject selected)
+                || !(Get(browser, "createGamePanel") is GameObject create)) return;
+            var scroller = BrowserList(browser, list, Make("Prefabs", browser.transform, false).transform, "Game", "maze", "CyneRa.Legacy.GameBrowseObject", "OnClick");
+            TrySet(browser, "gameScroller", scroller);
+            // Its grid's clipped panel (a cell shows its picture while the panel shows the cell).
+            TrySet(browser, "gridPanel", scroller.GetComponent<UIPanel>() != null ? scroller.gameObject : scroller.gameObject.AddComponent<UIPanel>().gameObject);
+            TrySet(browser, "topTimeLabels", Enumerable.Range(0, 5).Select(i => MakeUI("TopTime" + i, selected.transform).AddComponent<UILabel>()).ToArray());
+            Move(browser, selected.transform, "selectedTextures", "selectedTextureLoading", "selectedLoading", "selectedTitleLabel", "selectedDescriptionLabel", "selectedDifficultySprite",
+                 "selectedRaceMyGhostToggle", "selectedStatsRatingLabel", "selectedStatsSharesLabel", "selectedStatsCompletesLabel", "selectedTimespanLabel", "selectedAuthorName", "myTimePanel");
+            Move(browser, ((GameObject)Get(browser, "myTimePanel")).transform, "myTimeLabel");
+            Button("PlayButton", selected.transform, browser, "PlaySelectedGame");
+            Button("BackButton", selected.transform, browser, "HideSelectedGame");
+
+            Move(browser, create.transform, "createGameTitleInput", "createGameDescriptionInput", "titleProgressSprite", "createClickableNext", "createUnclickableNext", "createGameLoading");
+            ((UIInput)Get(browser, "createGameTitleInput")).characterLimit = 30;
+            foreach (var field in new[] { "createGameTitleInput", "createGameDescriptionInput" })
+                ((UIInput)Get(browser, field)).onChange.Add(new EventDelegate((MonoBehaviour)browser, "InputChanged"));
+            var next = (GameObject)Get(browser, "createClickableNext");
+            next.AddComponent<BoxCollider>();
+            next.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)browser, "CreateGame"));
+            Button("BackButton", create.transform, browser, "BackFromNewGame");
+        }
+
+        /// <summary>Puts the objects a browser's fields name (each of a list's too) on one of its panels.</summary>
+        static void Move(Component browser, Transform panel, params string[] fields)
+        {
+            foreach (var field in fields)
+                foreach (var part in Get(browser, field) is Array parts ? parts.Cast<object>() : new[] { Get(browser, field) })
+                    (part is GameObject go ? go.transform : ((Component)part).transform).SetParent(panel, false);
         }
 
         /// <summary>The competition zone's terms label, a link when the terms hold one (its collider takes the press), and its back button (to the home world).</summary>

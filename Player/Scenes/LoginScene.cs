@@ -987,6 +987,8 @@ namespace Player
                 var keepMaking = (GameObject)Get(maze, "keepMakingButton");
                 keepMaking.AddComponent<BoxCollider>();
                 keepMaking.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));
+                // Beside it, the finish: the maze tried is published (the game browser's create panel follows).
+                Button("finishButton", endUi, gameMaker, "EditorFinishButtonPressed");
                 var mazeAvatar = Add(avatar, "CyneRa.Legacy.MazeAvatar");
                 TrySet(mazeAvatar, "_planetTouchJoyStick", joystick);
                 TrySet(mazeAvatar, "m_colliderListener", AvatarBody(avatar));

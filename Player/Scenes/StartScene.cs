@@ -534,6 +534,7 @@ namespace Player
             EditorChallengePath.BuildPathList(challenges);
             EditorChallengePath.BuildPathPage(challenges);
             EditorChallengePath.BuildMissionBrowser(missionBrowser, challenges);
+            EditorChallengePath.BuildGameBrowser(gameBrowser);
             HomeHub.BuildTrainingLab(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);

@@ -49,7 +49,7 @@ namespace AppServer
         }
 
         /// <summary>A kept challenge as the app reads one: its maker, runs, date, shares (the makers told of it), completions and stars (all of them, and the user's own).</summary>
-        JsonObject Row(CustomChallenge c, User user) => new JsonObject
+        JsonObject Row(CustomChallenge c, User user) => WithDesign(c.design, user, new JsonObject
         {
             ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
             ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["runs"] = c.runs.ToString(),
@@ -57,7 +57,14 @@ namespace AppServer
             ["shares"] = Store.notifications.Count(n => n.message == c.id.ToString() && n.type.EndsWith("_share")).ToString(),
             ["completes"] = Store.userChallenges.Count(u => u.challenge == c.id && u.status == "complete").ToString(),
             ["rate_count"] = c.ratings.Count.ToString(), ["rate_sum"] = c.ratings.Values.Sum().ToString(), ["my_rating"] = user != null && c.ratings.TryGetValue(user.id, out var mine) ? mine.ToString() : null,
-        };
+        });
+
+        /// <summary>A game's row with its design's fields besides, kept (the app lists a maze's design in the gallery too).</summary>
+        JsonObject WithDesign(string uid, User user, JsonObject row)
+        {
+            if (Store.Design(uid) is Design d) foreach (var field in DesignEntry(d, user)) if (!row.ContainsKey(field.Key)) row[field.Key] = field.Value?.DeepClone();
+            return row;
+        }
 
         /// <summary>GetCustomChallenge: a kept challenge by its id (none: a failed reply naming the id).</summary>
         JsonObject CustomChallenge(Request r, User user)

@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), and made again.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed) and played from the game browser's list.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -99,7 +99,22 @@ namespace Tests.LegacyOther
             // The jump button is gone with its count and space prompt, and the title card with its name.
             Assert.False(maze.jumpCountLabel.isVisible || maze.jumpSpacePrompt.activeInHierarchy || maze.titleNameLabel.isVisible);
             Assert.False(maze.avatar.activeSelf);
-            Assert.Empty(_errors);
+
+            // Tried again, its finish button publishes it: the create panel wants a title and a description before its next.
+            Lines("click StartRoot/VoxelPanel/PlayButton\nwait 1\nhold W 0.3\nwait 1\nclick SocialManagers/GameMaker/MazeMaker/endGameUiPanel/finishButton\nwait 3");
+            var browser = GameBrowser.Instance;
+            Assert.True(EngineLoop.RunUntil(() => browser.createGamePanel.activeSelf, 600), string.Join("\n", _errors));
+            const string create = "StartRoot/GameBrowser/createGamePanel/";
+            Lines($"type {create}createGameTitleInput\ntype {create}createGameDescriptionInput Jump to the end\nclick {create}createClickableNext");
+            Assert.True(browser.createUnclickableNext.activeSelf && !browser.createClickableNext.activeSelf);
+            Lines($"type {create}createGameTitleInput Leap\nclick {create}createClickableNext");
+            Assert.True(EngineLoop.RunUntil(() => browser.browserPanel.activeSelf && browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap", 600), string.Join("\n", _errors));
+            lock (_server.Store) Assert.Single(_server.Store.challenges, c => c.title == "Leap" && c.description == "Jump to the end" && c.type == (int)Challenge.ChallengeType.maze);
+            // Listed, it is selected and played.
+            Lines("click StartRoot/GameBrowser/browserPanel/Games/WrapContent/Game0\nclick StartRoot/GameBrowser/selectedGamePanel/PlayButton\nwait 5");
+            Assert.Equal("Leap", browser.selectedTitleLabel.text);
+            Assert.True(EngineLoop.RunUntil(() => GameMaker.Instance.gameState == GameState.Playing && DesignManager.Instance.designLoadReason == DesignManager.DesignLoadReason.playGame, 600), string.Join("\n", _errors));
+            Assert.True(_errors.Count == 0, string.Join("\n", _errors));
         }
     }
 }
