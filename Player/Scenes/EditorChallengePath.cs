@@ -126,16 +126,8 @@ namespace Player
             var held = Make("Prefabs", browser.transform, false).transform;
             var scroller = BrowserList(browser, list, held, "Mission", "custom", "CyneRa.Legacy.ChallengeBrowseObject", "ClickedObject");
             TrySet(browser, "missionScroller", scroller);
-            // The share panel a mission made opens (ChallengeBrowser.AddedChallenge): its title, the makers the user follows (their
-            // reply fills the grid with a button each, which shares the mission with that maker), a name field with its send
-            // button (its sent label shows a moment), and close.
-            Move(browser, share.transform, "shareChallengeTitleLabel", "shareGameScrollView", "shareChallengeUserGrid", "shareChallengeLoading", "sentTween");
-            var maker = Add(MakeUI("ShareUserButton", held), "CyneRa.Legacy.AtUserButton");
-            SceneReferences.Fill(maker, 0);
-            TrySet(browser, "shareChallengeUserButtonPrefab", maker.gameObject);
-            var named = MakeInput("NameInput", share.transform, null, null, null);
-            Button("SendButton", share.transform, browser, "ShareChallengeToUsername").GetComponent<UIButton>().onClick[0].parameters[0].value = named;
-            Button("CloseButton", share.transform, browser, "CloseAddedChallengePanel");
+            // The share panel a mission made opens (ChallengeBrowser.AddedChallenge), and the selected mission's more button.
+            Sharing(browser, share, selected, held, "Challenge", "CloseAddedChallengePanel");
             var createButton = Button("CreateMissionButton", list.transform, browser, "CreateChallengeButtonPressed");
             createButton.GetComponent<UIButton>().onClick[0].parameters[0].value = false;
 
@@ -157,12 +149,6 @@ namespace Player
             TrySet(browser, "selectedTopDesigns", top);
             Button("StartButton", selected.transform, browser, "StartCustomChallengeButtonPressed");
             Button("BackButton", selected.transform, browser, "BackFromSelectedChallengePressed");
-            // Its more button pops out the share (the share panel, for the selected mission) and report buttons.
-            var more = Button("MoreButton", selected.transform, null, null);
-            var menu = more.AddComponent(Find("CyneRa.Legacy.MEButtonPopout"));
-            more.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)menu, "Toggle"));
-            TrySet(menu, "buttons", new[] { Button("ShareButton", more.transform, browser, "ShareSelectedChallenge", false), Button("ReportButton", more.transform, browser, "ReportButtonPressed", false) });
-            TrySet(browser, "selectedMoreButton", menu);
 
             foreach (var field in new[] { "challengeTitleInput", "challengeDescriptionInput" })
             {
@@ -245,7 +231,8 @@ namespace Player
         {
             if (browser == null || !(Get(browser, "browserPanel") is GameObject list) || !(Get(browser, "selectedGamePanel") is GameObject selected)
                 || !(Get(browser, "createGamePanel") is GameObject create)) return;
-            var scroller = BrowserList(browser, list, Make("Prefabs", browser.transform, false).transform, "Game", "maze", "CyneRa.Legacy.GameBrowseObject", "OnClick");
+            var held = Make("Prefabs", browser.transform, false).transform;
+            var scroller = BrowserList(browser, list, held, "Game", "maze", "CyneRa.Legacy.GameBrowseObject", "OnClick");
             TrySet(browser, "gameScroller", scroller);
             // Its grid's clipped panel (a cell shows its picture while the panel shows the cell).
             TrySet(browser, "gridPanel", scroller.GetComponent<UIPanel>() != null ? scroller.gameObject : scroller.gameObject.AddComponent<UIPanel>().gameObject);
@@ -255,6 +242,7 @@ namespace Player
             Move(browser, ((GameObject)Get(browser, "myTimePanel")).transform, "myTimeLabel");
             Button("PlayButton", selected.transform, browser, "PlaySelectedGame");
             Button("BackButton", selected.transform, browser, "HideSelectedGame");
+            Sharing(browser, (GameObject)Get(browser, "shareGamePanel"), selected, held, "Game", "CloseShareGamePanel");
 
             Move(browser, create.transform, "createGameTitleInput", "createGameDescriptionInput", "titleProgressSprite", "createClickableNext", "createUnclickableNext", "createGameLoading");
             ((UIInput)Get(browser, "createGameTitleInput")).characterLimit = 30;
@@ -264,6 +252,27 @@ namespace Player
             next.AddComponent<BoxCollider>();
             next.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)browser, "CreateGame"));
             Button("BackButton", create.transform, browser, "BackFromNewGame");
+        }
+
+        /// <summary>
+        /// A browser's share panel (what it made opens it, and the selected one's share): its title, the makers the user follows
+        /// (their reply fills the grid with a button each, which shares it with that maker), a name field with its send button
+        /// (its sent label shows a moment), and close; and its selected panel's more button, which pops out the share and report buttons.
+        /// </summary>
+        static void Sharing(Component browser, GameObject share, GameObject selected, Transform held, string kind, string close)
+        {
+            Move(browser, share.transform, "share" + kind + "TitleLabel", "shareGameScrollView", "share" + kind + "UserGrid", "share" + kind + "Loading", "sentTween");
+            var maker = Add(MakeUI("ShareUserButton", held), "CyneRa.Legacy.AtUserButton");
+            SceneReferences.Fill(maker, 0);
+            TrySet(browser, "share" + kind + "UserButtonPrefab", maker.gameObject);
+            var named = MakeInput("NameInput", share.transform, null, null, null);
+            Button("SendButton", share.transform, browser, "Share" + kind + "ToUsername").GetComponent<UIButton>().onClick[0].parameters[0].value = named;
+            Button("CloseButton", share.transform, browser, close);
+            var more = Button("MoreButton", selected.transform, null, null);
+            var menu = more.AddComponent(Find("CyneRa.Legacy.MEButtonPopout"));
+            more.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)menu, "Toggle"));
+            TrySet(menu, "buttons", new[] { Button("ShareButton", more.transform, browser, "ShareSelected" + kind, false), Button("ReportButton", more.transform, browser, "ReportButtonPressed", false) });
+            TrySet(browser, "selectedMoreButton", menu);
         }
 
         /// <summary>Puts the objects a browser's fields name (each of a list's too) on one of its panels.</summary>

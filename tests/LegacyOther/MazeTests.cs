@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed) and played from the game browser's list.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -109,7 +109,14 @@ namespace Tests.LegacyOther
             Assert.True(browser.createUnclickableNext.activeSelf && !browser.createClickableNext.activeSelf);
             Lines($"type {create}createGameTitleInput Leap\nclick {create}createClickableNext");
             Assert.True(EngineLoop.RunUntil(() => browser.browserPanel.activeSelf && browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap", 600), string.Join("\n", _errors));
-            lock (_server.Store) Assert.Single(_server.Store.challenges, c => c.title == "Leap" && c.description == "Jump to the end" && c.type == (int)Challenge.ChallengeType.maze);
+            string id;
+            lock (_server.Store) id = Assert.Single(_server.Store.challenges, c => c.title == "Leap" && c.description == "Jump to the end" && c.type == (int)Challenge.ChallengeType.maze).id.ToString();
+            // Its share panel shows: an empty name sends nothing, alan's shares it with him.
+            const string share = "StartRoot/GameBrowser/shareGamePanel/";
+            Assert.True(browser.shareGamePanel.activeSelf);
+            Lines($"type {share}NameInput\nclick {share}SendButton\ntype {share}NameInput alan\nclick {share}SendButton\nwait 1\nclick {share}CloseButton");
+            lock (_server.Store) Assert.Equal(new[] { 502 }, _server.Store.notifications.Where(n => n.type == "game_share" && n.message == id).Select(n => n.user));
+            Assert.False(browser.shareGamePanel.activeSelf);
             // Listed, it is selected and played.
             Lines("click StartRoot/GameBrowser/browserPanel/Games/WrapContent/Game0\nclick StartRoot/GameBrowser/selectedGamePanel/PlayButton\nwait 5");
             Assert.Equal("Leap", browser.selectedTitleLabel.text);
