@@ -205,6 +205,11 @@ namespace Player
                 backToEdit.SetActive(false);
                 TrySet(references, "gameBackToEditButton", backToEdit);
             }
+            // A game's countdown before its play (its particles time it) and where it shows.
+            var countdown = Make("ToonCountdown", root.transform, false);
+            countdown.AddComponent<ParticleSystem>();
+            TrySet(references, "toonCountdownPrefab", countdown);
+            TrySet(references, "toonCountdownParent", MakeUI("toonCountdownParent", root.transform).transform);
             // The maze's item buttons (the game maker's maze holds them).
             if (Find("CyneRa.Legacy.MazeMaker") is Type mazeType && UnityEngine.Object.FindObjectOfType(mazeType) is Component maze && Get(maze, "itemButtonParent") is Transform itemButtons)
                 foreach (Transform button in itemButtons) TrySet(references, button.name, button.GetComponent<UIButton>());

@@ -17,7 +17,7 @@ namespace AppServer
             var ids = Store.challengePaths.SelectMany(p => p.challenges).Concat(Store.challenges).Where(c => c.type == type).Select(c => c.id).ToHashSet();
             var rows = Store.userChallenges.Where(p => p.user == user.id && ids.Contains(p.challenge)).Select(p => (JsonNode)new JsonObject
             {
-                ["challenges_id"] = p.challenge.ToString(), ["design_uid"] = p.design, ["status"] = p.status, ["best_time_ms"] = null,
+                ["challenges_id"] = p.challenge.ToString(), ["design_uid"] = p.design, ["status"] = p.status, ["best_time_ms"] = p.best > 0 ? p.best.ToString() : null,
                 ["created_at"] = p.created, ["updated_at"] = p.updated,
             }).ToArray();
             var reply = new JsonObject { ["result"] = 1, ["challengeType"] = type.ToString() };
@@ -48,16 +48,34 @@ namespace AppServer
             return reply;
         }
 
-        /// <summary>A kept challenge as the app reads one: its maker, runs, date, shares (the makers told of it), completions and stars (all of them, and the user's own).</summary>
-        JsonObject Row(CustomChallenge c, User user) => WithDesign(c.design, user, new JsonObject
+        /// <summary>A kept challenge as the app reads one: its maker, runs, date, shares (the makers told of it), completions, stars and best times (all of them, and the user's own).</summary>
+        JsonObject Row(CustomChallenge c, User user)
         {
+            var row = WithDesign(c.design, user, new JsonObject
+            {
             ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
             ["module"] = c.module.ToString(), ["username"] = Store.Account(c.author)?.name ?? "", ["author_id"] = c.author.ToString(), ["runs"] = c.runs.ToString(),
             ["design_uid"] = c.design == "" ? null : c.design, ["url"] = c.video == "" ? null : Address + c.video, ["created_at"] = c.created,
             ["shares"] = Store.notifications.Count(n => n.message == c.id.ToString() && n.type.EndsWith("_share")).ToString(),
             ["completes"] = Store.userChallenges.Count(u => u.challenge == c.id && u.status == "complete").ToString(),
             ["rate_count"] = c.ratings.Count.ToString(), ["rate_sum"] = c.ratings.Values.Sum().ToString(), ["my_rating"] = user != null && c.ratings.TryGetValue(user.id, out var mine) ? mine.ToString() : null,
-        });
+            ["my_best_time"] = user != null && Progress(user, c.id)?.best > 0 ? Progress(user, c.id).best.ToString() : null,
+            });
+            // Its five best times, the best first (none: no list, as the app reads a list as rows).
+            var best = Store.userChallenges.Where(u => u.challenge == c.id && u.best > 0).OrderBy(u => u.best).Take(5)
+                .Select(u => (JsonNode)new JsonObject { ["username"] = Store.Account(u.user)?.name ?? "", ["best_time_ms"] = u.best.ToString() }).ToArray();
+            if (best.Length > 0) row["bestTimes"] = new JsonArray(best);
+            return row;
+        }
+
+        /// <summary>The time a user posts (bestTimeMs, else timeMs): in ms, or as a maze sends it, its challenge id and ms packed as two ints in base64 (none: -1).</summary>
+        static int PostedTime(Request r, int challenge)
+        {
+            string posted = r.Form.ContainsKey("bestTimeMs") ? r["bestTimeMs"] : r["timeMs"];
+            if (int.TryParse(posted, out int ms)) return ms;
+            var bytes = new byte[8];
+            return Convert.TryFromBase64String(posted, bytes, out int n) && n == 8 && BitConverter.ToInt32(bytes, 0) == challenge ? BitConverter.ToInt32(bytes, 4) : -1;
+        }
 
         /// <summary>A game's row with its design's fields besides, kept (the app lists a maze's design in the gallery too).</summary>
         JsonObject WithDesign(string uid, User user, JsonObject row)

@@ -241,6 +241,8 @@ namespace AppServer
                         progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
                         progress.status = r["status"];
                         progress.updated = Store.Now();
+                        // A time posted (a game's, such as a maze's), the user's best kept.
+                        if (PostedTime(r, progress.challenge) is int ms && ms > 0 && (progress.best < 0 || ms < progress.best)) progress.best = ms;
                         // A teacher's assessment of it (the local assessment), as sent.
                         if (r.Form.ContainsKey("assessmentResult")) { progress.assessment = r["assessmentResult"]; progress.feedback = r["assessmentComment"]; }
                         return new JsonObject { ["result"] = 1, ["challengeId"] = progress.challenge.ToString(), ["designUid"] = progress.design };
@@ -731,6 +733,8 @@ namespace AppServer
                             design = r["templateDesignUID"], created = Store.Now(), tags = r["tags"].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList(),
                         };
                         Store.challenges.Add(challenge);
+                        // The maker's own time (a maze's, played to its finish before it was published) is kept as the maker's best.
+                        if (r.Int("bestTimeMs") > 0) Store.userChallenges.Add(new UserChallenge { user = user.id, challenge = challenge.id, best = r.Int("bestTimeMs"), created = Store.Now(), updated = Store.Now() });
                         return new JsonObject { ["result"] = 1, ["challengeId"] = challenge.id.ToString(), ["challengeType"] = challenge.type.ToString(), ["templateUid"] = challenge.design };
                     }
                 case "WatchedVideo":

@@ -189,8 +189,8 @@ namespace AppServer
         public Dictionary<int, int> ratings = new Dictionary<int, int>();
     }
 
-    /// <summary>A user's progress on a challenge (its design, status and a teacher's assessment), as the app posts it.</summary>
-    public class UserChallenge { public int user, challenge; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00", assessment = "", feedback = ""; }
+    /// <summary>A user's progress on a challenge (its design, status, best time in ms: -1 none, and a teacher's assessment), as the app posts it.</summary>
+    public class UserChallenge { public int user, challenge, best = -1; public string design = "", status = "", created = "2024-01-01 00:00:00", updated = "2024-01-01 00:00:00", assessment = "", feedback = ""; }
 
     /// <summary>A design competition (one still running is sent at login) and its entries, one a user; its video (a path under the storage root), which a user sees before entering.</summary>
     public class DesignCompetition { public int id, module = 1; public string title, description = "", prize = "", terms = "", end, language = "en", video = ""; public List<CompetitionEntry> entries = new List<CompetitionEntry>(); }

@@ -91,7 +91,7 @@ namespace Tests.LegacyOther
             Assert.Equal(1, maze.mazeAvatar.jumps);
             Assert.Equal("1", maze.jumpCountLabel.text);
             // At the finish the end panel shows the time; its button goes back to making the maze, and the panel with its labels goes.
-            Assert.True(maze.endGameUiPanel.activeSelf);
+            Assert.True(maze.endGameUiPanel.activeSelf, $"{GameMaker.Instance.gameState} {maze.avatar.transform.position} {maze.avatar.activeInHierarchy} {maze.titleNameLabel.isVisible} " + string.Join("\n", _errors));
             Assert.Equal("Your time", maze.endGameHeaderLabel.text);
             Lines("click SocialManagers/GameMaker/MazeMaker/endGameUiPanel/keepMakingButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
@@ -117,10 +117,23 @@ namespace Tests.LegacyOther
             Lines($"type {share}NameInput\nclick {share}SendButton\ntype {share}NameInput alan\nclick {share}SendButton\nwait 1\nclick {share}CloseButton");
             lock (_server.Store) Assert.Equal(new[] { 502 }, _server.Store.notifications.Where(n => n.type == "game_share" && n.message == id).Select(n => n.user));
             Assert.False(browser.shareGamePanel.activeSelf);
-            // Listed, it is selected and played.
-            Lines("click StartRoot/GameBrowser/browserPanel/Games/WrapContent/Game0\nclick StartRoot/GameBrowser/selectedGamePanel/PlayButton\nwait 5");
+            // Listed, it is selected (its best times: ada's, from her try before publishing, kept) and played.
+            Lines("click StartRoot/GameBrowser/browserPanel/Games/WrapContent/Game0");
+            int kept;
+            lock (_server.Store) kept = Assert.Single(_server.Store.userChallenges, u => u.challenge.ToString() == id && u.user == 501).best;
+            Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
+            Assert.False(browser.myTimePanel.activeSelf);
+            Lines("click StartRoot/GameBrowser/selectedGamePanel/PlayButton\nwait 5");
             Assert.Equal("Leap", browser.selectedTitleLabel.text);
             Assert.True(EngineLoop.RunUntil(() => GameMaker.Instance.gameState == GameState.Playing && DesignManager.Instance.designLoadReason == DesignManager.DesignLoadReason.playGame, 600), string.Join("\n", _errors));
+            // Played to its finish after its countdown, slower than her try: her best is kept, shown at the end and back on its panel.
+            Lines("wait 4\nhold W 0.3\nwait 2");
+            Assert.Equal("Your time", maze.endGameHeaderLabel.text);
+            Assert.Equal("Your best: " + browser.FormatMilliseconds(kept), maze.endGamePreviousLabel.text);
+            lock (_server.Store) Assert.Equal(kept, _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).best);
+            Lines("click Cameras/PopupsCamera/backButton\nwait 5");
+            Assert.True(browser.selectedGamePanel.activeSelf);
+            Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
         }
     }
