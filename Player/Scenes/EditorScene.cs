@@ -230,6 +230,9 @@ namespace Player
                         click.parameters[0].value = undo;
                         button.onClick.Add(click);
                     }
+                    // Its parts are in the drawer's panel, which the draw button shows and hides (ShapePanelManager.panelEditor); the editor stays on.
+                    var panelEditor = ((GameObject)Get(UnityEngine.Object.FindObjectOfType(Find("CyneRa.Legacy.ShapePanelManager")), "panelEditor")).transform;
+                    while (shapeEditor.transform.childCount > 0) shapeEditor.transform.GetChild(0).SetParent(panelEditor, false);
                 }
             }
 

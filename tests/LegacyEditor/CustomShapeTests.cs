@@ -64,8 +64,8 @@ namespace Tests.LegacyEditor
         [Fact]
         public void TheAdvancedOptionsKeepTheOutlineToAdjustSnapDeleteAndDrawAnew()
         {
-            const string Options = "click StartRoot/shapeEditor/advancedOptions/";
-            DrawCircle(false, false, "click StartRoot/shapeEditor/buttonAdvancedOptions");
+            const string Options = "click StartRoot/ShapePanel/panelEditor/advancedOptions/";
+            DrawCircle(false, false, "click StartRoot/ShapePanel/panelEditor/buttonAdvancedOptions");
             EngineLoop.Frames(10);
             var editor = ShapeEditor.Instance;
             Assert.True(editor.advancedOptions.activeSelf);
@@ -77,7 +77,7 @@ namespace Tests.LegacyEditor
                 Player.Commands.Run(Options + line);
             Assert.Equal((true, true, 20), (editor.showControlPoints, editor.snapToGrid, editor.gridSize));
             // The grid shown, tiled to the size typed (with no fault).
-            Player.Commands.Run("type StartRoot/shapeEditor/advancedOptions/gridSizeInput 30");
+            Player.Commands.Run("type StartRoot/ShapePanel/panelEditor/advancedOptions/gridSizeInput 30");
             var grid = RuntimeEditor.Instance.grid;
             Assert.Equal((true, grid.transform.localScale.x / 30), (grid.activeSelf, grid.GetComponentInChildren<MeshRenderer>().material.mainTextureScale.x));
             Assert.Equal(string.Empty, EditorScenes.Report());
@@ -86,6 +86,21 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("click ReferenceManagerSplash/popupHighRoot/PopupYesNo/buttonLeft");
             EngineLoop.Frames(5);
             Assert.True(RuntimeEditor.Instance.GetPointCount() <= 4, RuntimeEditor.Instance.GetPointCount() + " " + EditorScenes.Report());
+        }
+
+        /// <summary>The drawer's buttons are in the panel its draw button shows: none before draw (a press on the advanced options finds nothing), shown by draw, hidden by draw again.</summary>
+        [Fact]
+        public void TheDrawButtonShowsAndHidesTheDrawersButtons()
+        {
+            EditorScenes.SignInAndStartShaper();
+            var parts = new[] { ShapeEditor.Instance.buttonAdvancedOptions.gameObject, ShapeEditor.Instance.undoButton.gameObject };
+            Player.Commands.Run("click StartRoot/ShapePanel/panelEditor/buttonAdvancedOptions");
+            Assert.DoesNotContain(parts, part => part.activeInHierarchy);
+            Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
+            Assert.All(parts, part => Assert.True(part.activeInHierarchy));
+            Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
+            Assert.DoesNotContain(parts, part => part.activeInHierarchy);
+            Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
         /// <summary>A stroke that ends on its first point (its outline closed by the user) is captured as well.</summary>
