@@ -234,12 +234,13 @@ namespace AppServer
                 case "UpdateUserChallenge":
                 case "SyncUserChallenge":
                     {
-                        // The user's progress on a challenge, kept (the design and the status the app sends).
+                        // The user's progress on a challenge, kept (the design and the status the app sends; an empty one, as a game
+                        // left before its finish posts, keeps what was held).
                         if (user == null) return Error("User cannot be found");
                         var progress = Progress(user, r.Int("challengeId"));
                         if (progress == null) Store.userChallenges.Add(progress = new UserChallenge { user = user.id, challenge = r.Int("challengeId"), created = Store.Now() });
-                        progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
-                        progress.status = r["status"];
+                        if (r["designId"] + r["designUid"] != "") progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
+                        if (r["status"] != "") progress.status = r["status"];
                         progress.updated = Store.Now();
                         // A time posted (a game's, such as a maze's), the user's best kept.
                         if (PostedTime(r, progress.challenge) is int ms && ms > 0 && (progress.best < 0 || ms < progress.best)) progress.best = ms;

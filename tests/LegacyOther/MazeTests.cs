@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete).</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -134,6 +134,14 @@ namespace Tests.LegacyOther
             Lines("click Cameras/PopupsCamera/backButton\nwait 5");
             Assert.True(browser.selectedGamePanel.activeSelf);
             Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
+            // Played again and left before its finish: still complete (its status and design kept), listed under the status choice complete.
+            string design;
+            lock (_server.Store) design = _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).design;
+            Lines("click StartRoot/GameBrowser/selectedGamePanel/PlayButton\nwait 9\nclick Cameras/PopupsCamera/backButton\nwait 5\nclick StartRoot/GameBrowser/selectedGamePanel/BackButton");
+            Assert.Contains(_server.Calls("UpdateUserChallenge"), c => c.Form["challengeId"] == id && c.Form["status"] == "" && c.Form.ContainsKey("timeMs"));
+            Lines("click StartRoot/GameBrowser/browserPanel/statusButtonPopup\nclick StartRoot/GameBrowser/browserPanel/statusChoices/Grid/complete\nwait 2");
+            lock (_server.Store) Assert.Equal(("complete", design), _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.status, u.design)).Single());
+            Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap" && !browser.gameScroller.noResultsObject.activeSelf, 600));
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
         }
     }
