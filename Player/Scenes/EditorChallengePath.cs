@@ -192,8 +192,9 @@ namespace Player
                 cell.gameObject.AddComponent<BoxCollider>();
                 cell.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)cell, click));
             }
-            // The list's choices, each a popup whose buttons are titled as the code selects them; a button (made from the choice
-            // prefab in the popup's grid, beside the popup, which hides while open) searches the list again with its title.
+            // The list's choices, each a popup whose buttons are titled as the code selects them and named by a key of the language
+            // files (BrowserScopeWorld …); a button (made from the choice prefab in the popup's grid, beside the popup, which hides
+            // while open) searches the list again with its title.
             var popupButtonType = Find("CyneRa.Legacy.PopupButton");
             var choice = LoginScene.PopupChoice(held);
             foreach (var (field, titles, method) in new[] { ("scopeButtonPopup", new[] { "world", "school", "class", "mine", "teacher" }, "OnScopeButtonClicked"),
@@ -207,7 +208,8 @@ namespace Player
                 {
                     var search = new EventDelegate((MonoBehaviour)scroller, method);
                     search.parameters[0].value = titles[i];
-                    buttons.SetValue(Set(Set(Activator.CreateInstance(popupButtonType), "title", titles[i]), "onClick", search), i);
+                    var key = "Browser" + char.ToUpper(field[0]) + field.Substring(1, field.IndexOf("Button") - 1) + char.ToUpper(titles[i][0]) + titles[i].Substring(1);
+                    buttons.SetValue(Set(Set(Set(Activator.CreateInstance(popupButtonType), "title", titles[i]), "labelKey", key), "onClick", search), i);
                 }
                 TrySet(popup, "popupButtons", buttons);
                 TrySet(popup, "popupButtonPrefab", choice);

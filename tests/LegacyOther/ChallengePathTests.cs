@@ -165,15 +165,28 @@ namespace Tests.LegacyOther
                 Assert.False(browser.newToUserChallengesPanel.activeSelf);
                 System.Func<string[]> titles = () => browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().Select(c => c.titleLabel.text).Where(t => t != "").ToArray();
                 Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(new[] { "Bridge", "Lunar lander" }), 300), string.Join(",", titles()));
-                // The choices list them again: newest first, the user's own (none), everyone's, the most run first.
-                foreach (var (popup, choice, order) in new[] { ("sort", "new", new[] { "Lunar lander", "Bridge" }), ("scope", "mine", new string[0]),
-                                                                ("scope", "world", new[] { "Lunar lander", "Bridge" }), ("sort", "hot", new[] { "Bridge", "Lunar lander" }) })
+                // The choices list them again: newest first, the user's own (none), everyone's, the most run first. Each choice
+                // reads its name, the selected one first, and the popup's label follows the press.
+                System.Func<string, string> labels = popup => string.Join(",", GameObject.Find(root + "browserPanel/" + popup + "Choices/Grid").GetComponentsInChildren<UILabel>().Select(l => l.text));
+                foreach (var (popup, choice, shown, order) in new[] { ("sort", "new", "Hot,New", new[] { "Lunar lander", "Bridge" }), ("scope", "mine", "World,Mine,Teacher", new string[0]),
+                                                                       ("scope", "world", "Mine,World,Teacher", new[] { "Lunar lander", "Bridge" }), ("sort", "hot", "New,Hot", new[] { "Bridge", "Lunar lander" }) })
                 {
                     LegacyScenes.Line("click " + root + "browserPanel/" + popup + "ButtonPopup");
+                    Assert.Equal(shown, labels(popup));
                     LegacyScenes.Line("click " + root + "browserPanel/" + popup + "Choices/Grid/" + choice);
+                    Assert.Equal(shown.Split(',').Single(n => n.ToLower() == choice), GameObject.Find(root + "browserPanel/" + popup + "ButtonPopup/selectedLabel").GetComponent<UILabel>().text);
                     Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(order) && browser.missionScroller.noResultsObject.activeSelf == (order.Length == 0), 600), string.Join(",", titles()));
                 }
 
+                // In Spanish (the profile's language list), the browser opened again: the status choices read theirs.
+                foreach (var line in new[] { "click " + LegacyScenes.TopBar + "MeTab", "click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings", "pick " + LegacyScenes.Profile + "SettingsSettings/LanguageList Spanish (Española)" })
+                    LegacyScenes.Line(line);
+                IsoWorld.Instance.GoToUserChallenges();
+                EngineLoop.RunFor(1f);
+                LegacyScenes.Line("click " + root + "browserPanel/statusButtonPopup");
+                Assert.Equal("Todos,Por hacer,Completados", labels("status"));
+                LegacyScenes.Line("click " + root + "browserPanel/statusChoices/Grid/todo");
+                Assert.Equal("Por hacer", browser.statusButtonPopup.selectedLabel.text);
                 LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/Mission0");
                 Assert.Equal("Bridge", browser.selectedTitleLabel.text);
                 Assert.Equal("alan", browser.selectedAuthorName.text);
