@@ -234,12 +234,13 @@ namespace AppServer
                 case "UpdateUserChallenge":
                 case "SyncUserChallenge":
                     {
-                        // The user's progress on a challenge, kept (the design and the status the app sends; an empty one, as a game
-                        // left before its finish posts, keeps what was held).
+                        // The user's progress on a challenge, kept (the design and the status the app sends; an empty status keeps the one
+                        // held, and with no design either, as a game left before its finish posts, the design held too; a status with no
+                        // design unlinks it, ChallengeManager.ClearUserDesignFromChallenge).
                         if (user == null) return Error("User cannot be found");
                         var progress = Progress(user, r.Int("challengeId"));
                         if (progress == null) Store.userChallenges.Add(progress = new UserChallenge { user = user.id, challenge = r.Int("challengeId"), created = Store.Now() });
-                        if (r["designId"] + r["designUid"] != "") progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
+                        if (r["status"] + r["designId"] + r["designUid"] != "") progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
                         if (r["status"] != "") progress.status = r["status"];
                         progress.updated = Store.Now();
                         // A time posted (a game's, such as a maze's), the user's best kept.
