@@ -236,6 +236,8 @@ namespace Player
             var held = Make("Prefabs", browser.transform, false).transform;
             var scroller = BrowserList(browser, list, held, "Game", "maze", "CyneRa.Legacy.GameBrowseObject", "OnClick");
             TrySet(browser, "gameScroller", scroller);
+            // Its back button, to the home world.
+            Button("BackButton", list.transform, browser, "BackButtonPressed");
             // Its grid's clipped panel (a cell shows its picture while the panel shows the cell).
             TrySet(browser, "gridPanel", scroller.GetComponent<UIPanel>() != null ? scroller.gameObject : scroller.gameObject.AddComponent<UIPanel>().gameObject);
             TrySet(browser, "topTimeLabels", Enumerable.Range(0, 5).Select(i => MakeUI("TopTime" + i, selected.transform).AddComponent<UILabel>()).ToArray());

@@ -974,6 +974,30 @@ namespace Player
                 foreach (var part in new[] { "_knobCanvasGroup", "_backgroundCanvasGroup" })
                     TrySet(joystick, part, MakeUI(part, joystick.transform).AddComponent<CanvasGroup>());
                 TrySet(joystick, "_rectTransform", joystick.GetComponent<RectTransform>());
+                // The maze tutorial (its level the app's own design, DefaultAssets/Designs/8b6bb242-…: two islands across a gap of
+                // seven blocks, y 17 to 23, the start on the first, the finish on the second). The trigger at the first island's
+                // edge stops the hero there; its hint's button goes to the editor, which turns to the bridge's view; picking add,
+                // a block by the gap and the bridge built step the hints on (five); at the finish the tutorial's end panel closes it.
+                var gap = Make("GapTrigger", maze.transform, false);
+                gap.transform.position = new Vector3(-9.5f, -3.5f, -1f);
+                var gapBox = gap.AddComponent<BoxCollider>();
+                gapBox.isTrigger = true;
+                gapBox.size = new Vector3(5f, 1f, 2f);
+                var trigger = Add(gap, "CyneRa.Legacy.GameTrigger");
+                TrySet(trigger, "triggerType", Enum.Parse(Find("CyneRa.Legacy.TriggerType"), "FinishLine"));
+                var triggers = Array.CreateInstance(trigger.GetType(), 1);
+                triggers.SetValue(trigger, 0);
+                TrySet(maze, "gameTriggers", triggers);
+                var bridgeView = Make("bridgeViewTransform", maze.transform).transform;
+                bridgeView.SetPositionAndRotation(new Vector3(-9.5f, 0.5f, -20f), Quaternion.LookRotation(Vector3.forward, Vector3.up));
+                TrySet(maze, "bridgeViewTransform", bridgeView);
+                var hints = new GameObject[5];
+                for (int i = 0; i < hints.Length; i++) hints[i] = Make("tutorialPanel" + i, maze.transform, false);
+                Button("KeepMakingButton", hints[0].transform, gameMaker, "KeepMakingPressed");
+                TrySet(maze, "tutorialPanels", hints);
+                var tutorialEnd = Make("endGameTutorialUiPanel", maze.transform, false);
+                Button("finishButton", tutorialEnd.transform, gameMaker, "EditorFinishButtonPressed");
+                TrySet(maze, "endGameTutorialUiPanel", tutorialEnd);
                 SceneReferences.Fill(maze, 0);
                 // The finish panel holds its header, time, best time and confetti, and its button back to making the maze.
                 var endUi = ((GameObject)Get(maze, "endGameUiPanel")).transform;

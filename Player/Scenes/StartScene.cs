@@ -366,16 +366,23 @@ namespace Player
 
             // The browsers whose designs the gallery also looks up.
             var gameBrowser = Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
-            // The game browser's title screen (its create button opens the templates) and the template page (making one's own
-            // starts a new maze in the editor).
+            // The game browser's title screen (its create button opens the templates, its tutorial button starts the game maker's
+            // tutorial, its back button goes to the home world), the template page (making one's own starts a new maze in the
+            // editor) and the panel the tutorial's end opens for a new maker (its two steps, its next button stepping through them).
             if (gameBrowser != null)
             {
                 var titleScreen = Make("titleScreenPanel", gameBrowser.transform, false);
                 Button("CreateButton", titleScreen.transform, gameBrowser, "CreateGameButtonPressed");
+                Button("TutorialButton", titleScreen.transform, gameMaker, "StartTutorial");
+                Button("BackButton", titleScreen.transform, gameBrowser, "BackButtonPressed");
                 TrySet(gameBrowser, "titleScreenPanel", titleScreen);
                 var templates = Make("templatePanel", gameBrowser.transform, false);
                 Button("MakeYourOwnButton", templates.transform, gameBrowser, "SelectTemplate");
                 TrySet(gameBrowser, "templatePanel", templates);
+                var newToMazes = Make("newToMazesPanel", gameBrowser.transform, false);
+                TrySet(gameBrowser, "newToMazesSteps", new[] { Make("Step0", newToMazes.transform), Make("Step1", newToMazes.transform, false) });
+                Button("NextButton", newToMazes.transform, gameBrowser, "NextNewToMazesButtonPressed");
+                TrySet(gameBrowser, "newToMazesPanel", newToMazes);
             }
             var missionBrowser = Add(Make("ChallengeBrowser", root.transform), "CyneRa.Legacy.ChallengeBrowser");
             // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene). (Named as

@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete).</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete); the title screen's tutorial, after which the door opens the list.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -44,17 +44,28 @@ namespace Tests.LegacyOther
             Lines($"mouse {screen.x:0} {screen.y:0}\ndown\nwait 0.2\nup\nwait 0.2");
         }
 
-        [Fact]
-        public void AMazeMadeBehindTheGameDoorIsPlayed()
+        /// <summary>Ada logs in, goes to the home world and walks in through the game door (the game browser opens on the maze).</summary>
+        void LoginToTheGameDoor()
         {
             Tests.LegacySocial.LegacyScenes.LoginOnline();
             Lines("click Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
             Application.logMessageReceived += Collect;
+            EnterGameDoor();
+        }
 
-            // The hero walks in through the game door: the game browser opens on the maze, at its title screen.
+        /// <summary>The hero walks in through the game door.</summary>
+        static void EnterGameDoor()
+        {
             ClickAt(IsoWorld.Instance.isoWorldCamera, GameObject.Find("Door_game").transform.position);
             Lines("wait 5");
+        }
+
+        [Fact]
+        public void AMazeMadeBehindTheGameDoorIsPlayed()
+        {
+            // The hero walks in through the game door: the game browser opens on the maze, at its title screen.
+            LoginToTheGameDoor();
             var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
             Assert.True(GameBrowser.Instance.titleScreenPanel.activeSelf, string.Join("\n", _errors));
             Lines("click StartRoot/GameBrowser/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/templatePanel/MakeYourOwnButton");
@@ -142,6 +153,47 @@ namespace Tests.LegacyOther
             Lines("click StartRoot/GameBrowser/browserPanel/statusButtonPopup\nclick StartRoot/GameBrowser/browserPanel/statusChoices/Grid/complete\nwait 2");
             lock (_server.Store) Assert.Equal(("complete", design), _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.status, u.design)).Single());
             Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap" && !browser.gameScroller.noResultsObject.activeSelf, 600));
+            Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+        }
+
+        [Fact]
+        public void TheMazeTutorialFromTheTitleScreenOpensTheListOfMazes()
+        {
+            LoginToTheGameDoor();
+            var browser = GameBrowser.Instance;
+            Assert.True(browser.titleScreenPanel.activeSelf && !browser.browserPanel.activeSelf);
+
+            // The tutorial's level (the app's own) is played: at the gap's edge the hero stops and the first hint shows.
+            Lines("click StartRoot/GameBrowser/titleScreenPanel/TutorialButton\nwait 8");
+            var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
+            Assert.True(maze.tutorial && GameMaker.Instance.gameState == GameState.Playing, string.Join("\n", _errors));
+            Lines("hold W 0.6\nwait 1");
+            Assert.True(maze.tutorialPanels[0].activeSelf && maze.controlsLocked);
+            // Its button goes to the editor, turned to the bridge; the add tool, then the bridge built block by block.
+            Lines("click SocialManagers/GameMaker/MazeMaker/tutorialPanel0/KeepMakingButton\nwait 3");
+            Assert.True(maze.tutorialPanels[1].activeSelf && GameMaker.Instance.gameState == GameState.Editing);
+            Lines("click StartRoot/selectableAdd");
+            Assert.True(maze.tutorialPanels[2].activeSelf);
+            var volume = World.Instance.modifyTerrain.voxelObject;
+            for (int y = 17; y <= 23; y++) ClickAt(ReferenceManagerSplash.Instance.editorShapesCamera, volume.GetVoxelWorldPosition(10, y, 39) + Vector3.forward * 0.5f);
+            Assert.Equal(5, maze.tutorialStep);
+            Assert.True(maze.tutorialPanels[4].activeSelf && !maze.tutorialPanels[2].activeSelf);
+            // Played over the bridge to the finish: the tutorial's end panel, whose finish opens the list and the new maker's panel.
+            Lines("click StartRoot/VoxelPanel/PlayButton\nwait 1\nhold W 2.5\nwait 3");
+            Assert.True(maze.endGameTutorialUiPanel.activeSelf, string.Join("\n", _errors));
+            Lines("click SocialManagers/GameMaker/MazeMaker/endGameTutorialUiPanel/finishButton\nwait 3");
+            Assert.True(browser.browserPanel.activeSelf && !browser.titleScreenPanel.activeSelf && browser.newToMazesSteps[0].activeSelf);
+            lock (_server.Store) Assert.True(_server.Store.Account("ada").completions.ContainsKey("has_made_maze"));
+            Lines("click StartRoot/GameBrowser/newToMazesPanel/NextButton");
+            Assert.True(browser.newToMazesSteps[1].activeSelf && !browser.newToMazesSteps[0].activeSelf);
+            Lines("click StartRoot/GameBrowser/newToMazesPanel/NextButton");
+            Assert.False(browser.newToMazesPanel.activeSelf);
+            // Back in the home world, the door opens the list again.
+            Lines("click StartRoot/GameBrowser/browserPanel/BackButton\nwait 3");
+            Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
+            Assert.Null(GameMaker.Instance.ActiveGame);
+            EnterGameDoor();
+            Assert.True(GameMaker.Instance.ActiveGame == maze && browser.browserPanel.activeSelf && !browser.titleScreenPanel.activeSelf);
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
         }
     }
