@@ -891,6 +891,8 @@ namespace AppServer
             };
             // The mission browser's intro is seen once (its completion).
             if (u.completions.ContainsKey("seen_custom_challenges")) reply["hasSeenUserChallenges"] = 1;
+            // The maze tutorial's end is kept as made maze: the game door opens the list of mazes on every device.
+            if (u.completions.ContainsKey("has_made_maze")) reply["hasMadeMaze"] = 1;
             if (u.onboardingStep != null)
                 reply["Onboarding"] = new JsonObject { ["Active"] = "t", ["CharacterId"] = Store.onboardingCharacter.ToString(), ["PracticeChallengeId"] = Store.practiceChallenge.ToString() };
             var news = Store.news.Where(n => !u.closedNews.Contains(n.id)).ToList();

@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete); the title screen's tutorial, after which the door opens the list.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete); the title screen's tutorial, after which the door opens the list (on a new device too).</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -195,6 +195,15 @@ namespace Tests.LegacyOther
             EnterGameDoor();
             Assert.True(GameMaker.Instance.ActiveGame == maze && browser.browserPanel.activeSelf && !browser.titleScreenPanel.activeSelf);
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+        }
+
+        [Fact]
+        public void AMadeMazeIsRememberedOnANewDevice()
+        {
+            lock (_server.Store) _server.Store.Account("ada").completions["has_made_maze"] = 1;
+            // The login tells a new device of the made maze: the door opens the list of mazes, not the title screen.
+            LoginToTheGameDoor();
+            Assert.True(GameBrowser.Instance.browserPanel.activeSelf && !GameBrowser.Instance.titleScreenPanel.activeSelf);
         }
     }
 }
