@@ -226,8 +226,9 @@ namespace Player
         /// <summary>
         /// The game browser (GameBrowser) the game door opens on the game maker's game: on its browser panel the games' list (four
         /// cells, a click selects one) and its choices; the selected game's panel (its pictures, title, description, counts,
-        /// author, best times and the user's own) with its play and back buttons; and the create panel a finished game opens: its
-        /// title (its progress sprite) and description fields, next (shown once both are filled) with its loading sign, and back.
+        /// author, best times and the user's own, the race-my-ghost toggle) with its play and back buttons; and the create panel a
+        /// finished game opens: its title (its progress sprite) and description fields, next (shown once both are filled) with its
+        /// loading sign, and back.
         /// </summary>
         public static void BuildGameBrowser(Component browser)
         {
@@ -244,6 +245,12 @@ namespace Player
             Move(browser, selected.transform, "selectedTextures", "selectedTextureLoading", "selectedLoading", "selectedTitleLabel", "selectedDescriptionLabel", "selectedDifficultySprite",
                  "selectedRaceMyGhostToggle", "selectedStatsRatingLabel", "selectedStatsSharesLabel", "selectedStatsCompletesLabel", "selectedTimespanLabel", "selectedAuthorName", "myTimePanel");
             Move(browser, ((GameObject)Get(browser, "myTimePanel")).transform, "myTimeLabel");
+            // Its race-my-ghost toggle: a click switches it, its change passes it to ToggleRaceMyGhost.
+            var ghost = (UIToggle)Get(browser, "selectedRaceMyGhostToggle");
+            ghost.gameObject.AddComponent<BoxCollider>();
+            var race = new EventDelegate((MonoBehaviour)browser, "ToggleRaceMyGhost");
+            race.parameters[0].value = ghost;
+            ghost.onChange.Add(race);
             Button("PlayButton", selected.transform, browser, "PlaySelectedGame");
             Button("BackButton", selected.transform, browser, "HideSelectedGame");
             Sharing(browser, (GameObject)Get(browser, "shareGamePanel"), selected, held, "Game", "CloseShareGamePanel");

@@ -145,6 +145,16 @@ namespace Tests.LegacyOther
             Lines("click Cameras/PopupsCamera/backButton\nwait 5");
             Assert.True(browser.selectedGamePanel.activeSelf);
             Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
+            // Faster, the keys held through its countdown: her new best's run is kept, and her ghost races the next play; the
+            // selected game's toggle off, the play after races none.
+            foreach (var (lines, racing) in new[] { ("", false), ("", true), ("click StartRoot/GameBrowser/selectedGamePanel/selectedRaceMyGhostToggle\n", false) })
+            {
+                Lines(lines + "click StartRoot/GameBrowser/selectedGamePanel/PlayButton");
+                Assert.True(EngineLoop.RunUntil(() => GameMaker.Instance.gameState == GameState.Playing, 600));
+                Lines("hold W 6\nwait 6");
+                Assert.Equal(racing, maze.ghost.gameObject.activeSelf);
+                Lines("wait 2\nclick Cameras/PopupsCamera/backButton\nwait 5");
+            }
             // Played again and left before its finish: still complete (its status and design kept), listed under the status choice complete.
             string design;
             lock (_server.Store) design = _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).design;
