@@ -547,6 +547,14 @@ namespace Player
             EditorChallengePath.BuildPathPage(challenges);
             EditorChallengePath.BuildMissionBrowser(missionBrowser, challenges);
             EditorChallengePath.BuildGameBrowser(gameBrowser);
+            // The panel the game maker shows and hides with the game browser (its own object stays on: its coroutines, the fade's message) holds the browser's panels.
+            if (gameBrowser != null && gameMaker != null)
+            {
+                var browserPanels = Make("gameBrowserPanel", gameBrowser.transform, false);
+                foreach (var panel in new[] { "titleScreenPanel", "browserPanel", "selectedGamePanel", "templatePanel", "createGamePanel", "shareGamePanel", "newToMazesPanel" })
+                    ((GameObject)Get(gameBrowser, panel)).transform.SetParent(browserPanels.transform, false);
+                TrySet(gameMaker, "gameBrowserPanel", browserPanels);
+            }
             HomeHub.BuildTrainingLab(challenges);
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);

@@ -68,7 +68,7 @@ namespace Tests.LegacyOther
             LoginToTheGameDoor();
             var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
             Assert.True(GameBrowser.Instance.titleScreenPanel.activeSelf, string.Join("\n", _errors));
-            Lines("click StartRoot/GameBrowser/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/templatePanel/MakeYourOwnButton");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/gameBrowserPanel/templatePanel/MakeYourOwnButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
             Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
 
@@ -115,7 +115,7 @@ namespace Tests.LegacyOther
             Lines("click StartRoot/VoxelPanel/PlayButton\nwait 1\nhold W 0.3\nwait 1\nclick SocialManagers/GameMaker/MazeMaker/endGameUiPanel/finishButton\nwait 3");
             var browser = GameBrowser.Instance;
             Assert.True(EngineLoop.RunUntil(() => browser.createGamePanel.activeSelf, 600), string.Join("\n", _errors));
-            const string create = "StartRoot/GameBrowser/createGamePanel/";
+            const string create = "StartRoot/GameBrowser/gameBrowserPanel/createGamePanel/";
             Lines($"type {create}createGameTitleInput\ntype {create}createGameDescriptionInput Jump to the end\nclick {create}createClickableNext");
             Assert.True(browser.createUnclickableNext.activeSelf && !browser.createClickableNext.activeSelf);
             Lines($"type {create}createGameTitleInput Leap\nclick {create}createClickableNext");
@@ -123,33 +123,34 @@ namespace Tests.LegacyOther
             string id;
             lock (_server.Store) id = Assert.Single(_server.Store.challenges, c => c.title == "Leap" && c.description == "Jump to the end" && c.type == (int)Challenge.ChallengeType.maze).id.ToString();
             // Its share panel shows: an empty name sends nothing, alan's shares it with him.
-            const string share = "StartRoot/GameBrowser/shareGamePanel/";
+            const string share = "StartRoot/GameBrowser/gameBrowserPanel/shareGamePanel/";
             Assert.True(browser.shareGamePanel.activeSelf);
             Lines($"type {share}NameInput\nclick {share}SendButton\ntype {share}NameInput alan\nclick {share}SendButton\nwait 1\nclick {share}CloseButton");
             lock (_server.Store) Assert.Equal(new[] { 502 }, _server.Store.notifications.Where(n => n.type == "game_share" && n.message == id).Select(n => n.user));
             Assert.False(browser.shareGamePanel.activeSelf);
             // Listed, it is selected (its best times: ada's, from her try before publishing, kept) and played.
-            Lines("click StartRoot/GameBrowser/browserPanel/Games/WrapContent/Game0");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/Games/WrapContent/Game0");
             int kept;
             lock (_server.Store) kept = Assert.Single(_server.Store.userChallenges, u => u.challenge.ToString() == id && u.user == 501).best;
             Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
             Assert.False(browser.myTimePanel.activeSelf);
-            Lines("click StartRoot/GameBrowser/selectedGamePanel/PlayButton\nwait 5");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/PlayButton\nwait 5");
             Assert.Equal("Leap", browser.selectedTitleLabel.text);
             Assert.True(EngineLoop.RunUntil(() => GameMaker.Instance.gameState == GameState.Playing && DesignManager.Instance.designLoadReason == DesignManager.DesignLoadReason.playGame, 600), string.Join("\n", _errors));
+            Assert.False(browser.selectedGamePanel.activeInHierarchy);
             // Played to its finish after its countdown, slower than her try: her best is kept, shown at the end and back on its panel.
             Lines("wait 4\nhold W 0.3\nwait 2");
             Assert.Equal("Your time", maze.endGameHeaderLabel.text);
             Assert.Equal("Your best: " + browser.FormatMilliseconds(kept), maze.endGamePreviousLabel.text);
             lock (_server.Store) Assert.Equal(kept, _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).best);
             Lines("click Cameras/PopupsCamera/backButton\nwait 5");
-            Assert.True(browser.selectedGamePanel.activeSelf);
+            Assert.True(browser.selectedGamePanel.activeInHierarchy);
             Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
             // Faster, the keys held through its countdown: her new best's run is kept, and her ghost races the next play; the
             // selected game's toggle off, the play after races none.
-            foreach (var (lines, racing) in new[] { ("", false), ("", true), ("click StartRoot/GameBrowser/selectedGamePanel/selectedRaceMyGhostToggle\n", false) })
+            foreach (var (lines, racing) in new[] { ("", false), ("", true), ("click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/selectedRaceMyGhostToggle\n", false) })
             {
-                Lines(lines + "click StartRoot/GameBrowser/selectedGamePanel/PlayButton");
+                Lines(lines + "click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/PlayButton");
                 Assert.True(EngineLoop.RunUntil(() => GameMaker.Instance.gameState == GameState.Playing, 600));
                 Lines("hold W 6\nwait 6");
                 Assert.Equal(racing, maze.ghost.gameObject.activeSelf);
@@ -158,9 +159,9 @@ namespace Tests.LegacyOther
             // Played again and left before its finish: still complete (its status and design kept), listed under the status choice complete.
             string design;
             lock (_server.Store) design = _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).design;
-            Lines("click StartRoot/GameBrowser/selectedGamePanel/PlayButton\nwait 9\nclick Cameras/PopupsCamera/backButton\nwait 5\nclick StartRoot/GameBrowser/selectedGamePanel/BackButton");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/PlayButton\nwait 9\nclick Cameras/PopupsCamera/backButton\nwait 5\nclick StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/BackButton");
             Assert.Contains(_server.Calls("UpdateUserChallenge"), c => c.Form["challengeId"] == id && c.Form["status"] == "" && c.Form.ContainsKey("timeMs"));
-            Lines("click StartRoot/GameBrowser/browserPanel/statusButtonPopup\nclick StartRoot/GameBrowser/browserPanel/statusChoices/Grid/complete\nwait 2");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusButtonPopup\nclick StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusChoices/Grid/complete\nwait 2");
             lock (_server.Store) Assert.Equal(("complete", design), _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.status, u.design)).Single());
             Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap" && !browser.gameScroller.noResultsObject.activeSelf, 600));
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
@@ -174,9 +175,10 @@ namespace Tests.LegacyOther
             Assert.True(browser.titleScreenPanel.activeSelf && !browser.browserPanel.activeSelf);
 
             // The tutorial's level (the app's own) is played: at the gap's edge the hero stops and the first hint shows.
-            Lines("click StartRoot/GameBrowser/titleScreenPanel/TutorialButton\nwait 8");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/TutorialButton\nwait 8");
             var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
             Assert.True(maze.tutorial && GameMaker.Instance.gameState == GameState.Playing, string.Join("\n", _errors));
+            Assert.False(browser.titleScreenPanel.activeInHierarchy);
             Lines("hold W 0.6\nwait 1");
             Assert.True(maze.tutorialPanels[0].activeSelf && maze.controlsLocked);
             // Its button goes to the editor, turned to the bridge; the add tool, then the bridge built block by block.
@@ -194,14 +196,14 @@ namespace Tests.LegacyOther
             Lines("click SocialManagers/GameMaker/MazeMaker/endGameTutorialUiPanel/finishButton\nwait 3");
             Assert.True(browser.browserPanel.activeSelf && !browser.titleScreenPanel.activeSelf && browser.newToMazesSteps[0].activeSelf);
             lock (_server.Store) Assert.True(_server.Store.Account("ada").completions.ContainsKey("has_made_maze"));
-            Lines("click StartRoot/GameBrowser/newToMazesPanel/NextButton");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/newToMazesPanel/NextButton");
             Assert.True(browser.newToMazesSteps[1].activeSelf && !browser.newToMazesSteps[0].activeSelf);
-            Lines("click StartRoot/GameBrowser/newToMazesPanel/NextButton");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/newToMazesPanel/NextButton");
             Assert.False(browser.newToMazesPanel.activeSelf);
             // Back in the home world, the door opens the list again.
-            Lines("click StartRoot/GameBrowser/browserPanel/BackButton\nwait 3");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/BackButton\nwait 3");
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
-            Assert.Null(GameMaker.Instance.ActiveGame);
+            Assert.True(GameMaker.Instance.ActiveGame == null && !browser.browserPanel.activeInHierarchy);
             EnterGameDoor();
             Assert.True(GameMaker.Instance.ActiveGame == maze && browser.browserPanel.activeSelf && !browser.titleScreenPanel.activeSelf);
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
