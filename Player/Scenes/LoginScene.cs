@@ -974,7 +974,7 @@ namespace Player
                 foreach (var part in new[] { "_knobCanvasGroup", "_backgroundCanvasGroup" })
                     TrySet(joystick, part, MakeUI(part, joystick.transform).AddComponent<CanvasGroup>());
                 TrySet(joystick, "_rectTransform", joystick.GetComponent<RectTransform>());
-                // The maze tutorial (its level the app's own design, DefaultAssets/Designs/8b6bb242-…: two islands across a gap of
+                // The maze tutorial (its level the design 8b6bb242-… the Player ships, DefaultAssets/Designs/MazeTutorial: two islands across a gap of
                 // seven blocks, y 17 to 23, the start on the first, the finish on the second). The trigger at the first island's
                 // edge stops the hero there; its hint's button goes to the editor, which turns to the bridge's view; picking add,
                 // a block by the gap and the bridge built step the hints on (five); at the finish the tutorial's end panel closes it.
