@@ -287,7 +287,7 @@ namespace Player
         }
 
         /// <summary>Puts the objects a browser's fields name (each of a list's too) on one of its panels.</summary>
-        static void Move(Component browser, Transform panel, params string[] fields)
+        internal static void Move(Component browser, Transform panel, params string[] fields)
         {
             foreach (var field in fields)
                 foreach (var part in Get(browser, field) is Array parts ? parts.Cast<object>() : new[] { Get(browser, field) })

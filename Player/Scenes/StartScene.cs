@@ -551,8 +551,7 @@ namespace Player
             if (gameBrowser != null && gameMaker != null)
             {
                 var browserPanels = Make("gameBrowserPanel", gameBrowser.transform, false);
-                foreach (var panel in new[] { "titleScreenPanel", "browserPanel", "selectedGamePanel", "templatePanel", "createGamePanel", "shareGamePanel", "newToMazesPanel" })
-                    ((GameObject)Get(gameBrowser, panel)).transform.SetParent(browserPanels.transform, false);
+                EditorChallengePath.Move(gameBrowser, browserPanels.transform, "titleScreenPanel", "browserPanel", "selectedGamePanel", "templatePanel", "createGamePanel", "shareGamePanel", "newToMazesPanel");
                 TrySet(gameMaker, "gameBrowserPanel", browserPanels);
             }
             HomeHub.BuildTrainingLab(challenges);
