@@ -336,7 +336,8 @@ namespace Player
         /// <summary>
         /// The new user's panels (large layout, and the small one for small screens): "let's create" starts the new user's
         /// hero ("next"), which the hero editor's finish button ends on the username panel, where the name typed is sent
-        /// ("next", refused there when too short); the welcome panel's "next" then goes on into the app.
+        /// ("next", refused there when too short); the welcome panel's "next" then goes on into the app. Offline the name leads
+        /// on to the local user's password (its submit, refused when shorter than two letters, and back to the name).
         /// </summary>
         static void NewAccountPanels(Component login, Transform loginRoot)
         {
@@ -346,11 +347,14 @@ namespace Player
             TrySet(login, "letsCreatePanel", letsCreate);
             TrySet(login, "usernamePanel", username);
             TrySet(login, "welcomeUserPanel", welcome);
+            var offline = MakeUI("OfflineAddPasswordPanel", loginRoot, false);
+            TrySet(login, "offlineAddPasswordPanel", offline);
+            var offlinePasswords = new List<UIInput>();
             var start = new List<GameObject>(); var names = new List<UIInput>(); var submit = new List<GameObject>(); var headers = new List<UILabel>(); var subHeaders = new List<UILabel>();
             var questions = new List<GameObject>(); var loading = new List<GameObject>(); var welcomeNames = new List<UILabel>(); var welcomeNext = new List<UIButton>();
             foreach (var small in new[] { false, true })
             {
-                var layouts = new[] { letsCreate.transform, username.transform, welcome.transform };
+                var layouts = new[] { letsCreate.transform, username.transform, welcome.transform, offline.transform };
                 if (small) for (int i = 0; i < layouts.Length; i++) layouts[i] = MakeUI("Small", layouts[i], false).transform;
                 start.Add(Button("NextButton", layouts[0], login, "StartMakeHeroButtonPressed"));
                 Button("BackButton", layouts[0], login, "BackToLoginOrNewPanel");
@@ -363,7 +367,12 @@ namespace Player
                 Button("BackButton", layouts[1], login, "BackToMakingHeroPressed");
                 welcomeNames.Add(MakeUI("UsernameLabel", layouts[2]).AddComponent<UILabel>());
                 welcomeNext.Add(Button("NextButton", layouts[2], login, "WelcomeNextButtonPressed").GetComponent<UIButton>());
+                offlinePasswords.Add(MakeInput("PasswordInput", layouts[3], null, null, null));
+                offlinePasswords[offlinePasswords.Count - 1].inputType = UIInput.InputType.Password;
+                Button("SubmitButton", layouts[3], login, "SubmitOfflinePassword");
+                Button("BackButton", layouts[3], login, "BackFromOfflineAddPassword");
             }
+            TrySet(login, "offlineAddPasswordInput", offlinePasswords);
             TrySet(login, "letsCreateNextButton", start);
             TrySet(login, "newUsernameInput", names);
             TrySet(login, "newUsernameNextButton", submit);

@@ -497,6 +497,40 @@ namespace Tests.LegacySocial
                                                  && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
         }
 
+        [Fact]
+        public void OfflineANewAccountsNameLeadsToItsPasswordWhichLogsTheLocalUserIn()
+        {
+            EngineLoop.Reset();
+            LocalServer.Address = null;
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            var login = LoginManager.Instance;
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+            Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
+            LegacyScenes.Line("type " + LegacyScenes.LoginUI + "UsernamePanel/NameInput grace");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "UsernamePanel/NextButton");
+            // The local user's password: one letter is refused, back returns to the name.
+            const string panel = LegacyScenes.LoginUI + "OfflineAddPasswordPanel/";
+            LegacyScenes.Line("type " + panel + "PasswordInput a");
+            LegacyScenes.Line("click " + panel + "SubmitButton");
+            Assert.True(login.offlineAddPasswordPanel.activeInHierarchy);
+            LegacyScenes.Line("click " + panel + "BackButton");
+            Assert.True(login.usernamePanel.activeInHierarchy && !login.offlineAddPasswordPanel.activeSelf);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "UsernamePanel/NextButton");
+            LegacyScenes.Line("type " + panel + "PasswordInput grace-pw");
+            LegacyScenes.Line("click " + panel + "SubmitButton");
+            // The local user is kept with its password; the welcome's next logs it in.
+            Assert.True(EngineLoop.RunUntil(() => login.welcomeUserNextButton[login.visibleIdx].gameObject.activeInHierarchy, 600));
+            Assert.Contains(MakerAssets.Instance.GetLocalUsers(), u => u.username == "grace" && u.id < 0);
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "WelcomeUserPanel/NextButton");
+            Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
+            Assert.Equal(SocialManager.Instance.GetMd5Hash("grace-pw"), PlayerPrefs.GetString("PasswordHash"));
+        }
+
         /// <summary>With the server down at first (nothing answers on its port), the name typed on the login screen becomes a
         /// local user; once the server is back and the connection tests pass, the profile's sync button opens the sync popup.</summary>
         void LogInOfflineAndSync(string name, string password, EnuRegion? region = null)
