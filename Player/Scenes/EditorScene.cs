@@ -536,7 +536,7 @@ namespace Player
             AddOnce(root.transform, "CyneRa.Legacy.MeshManager");
             var precision = AddOnce(root.transform, "CyneRa.Legacy.PrecisionToolUIManager");
             // Its side panels (size, rotation, position), shown under its anchor: each with its X, Y and Z fields under the
-            // panel's own anchor, and a tab button each.
+            // panel's own anchor, and a tab button each, which shows its panel and switches to its tool.
             if (precision != null && Get(precision, "precisionSideUIDict") == null)
             {
                 var anchor = MakeUI("PrecisionAnchor", precision.transform, false);
@@ -546,7 +546,8 @@ namespace Player
                 TrySet(precision, "precisionSideUIDict", sides);
                 TrySet(precision, "tabButtonDict", tabs);
                 var kinds = Find("CyneRa.Legacy.PrecisionUIType");
-                foreach (var (kind, type) in new[] { ("Dimension", "CyneRa.Legacy.PreciseSizeUI"), ("Rotation", "CyneRa.Legacy.PreciseRotationUI"), ("Position", "CyneRa.Legacy.PrecisePositionUI") })
+                foreach (var (kind, type, show) in new[] { ("Dimension", "CyneRa.Legacy.PreciseSizeUI", "ShowPrecisionSize"), ("Rotation", "CyneRa.Legacy.PreciseRotationUI", "ShowPrecisionRotate"),
+                                                           ("Position", "CyneRa.Legacy.PrecisePositionUI", "ShowPrecisionMove") })
                 {
                     var page = MakeUI(kind + "Panel", anchor.transform);
                     var side = Add(page, type);
@@ -563,7 +564,9 @@ namespace Player
                     sides[Enum.Parse(kinds, kind)] = side;
                     var tab = MakeUI(kind + "Tab", precision.transform);
                     tab.AddComponent<BoxCollider>();
-                    tabs[Enum.Parse(kinds, kind)] = tab.AddComponent<UIButton>();
+                    var tabButton = tab.AddComponent<UIButton>();
+                    tabButton.onClick.Add(new EventDelegate((MonoBehaviour)precision, show));
+                    tabs[Enum.Parse(kinds, kind)] = tabButton;
                 }
             }
 

@@ -192,6 +192,16 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(5);
             Assert.Equal(40f, cylinder.GetWorldBounds().size.y, 1);
             Assert.Equal(steps, ShapeManager.Instance.shapeCanvas.undoStates.Count);
+
+            // Each tab shows its own panel and switches to its tool, the others off.
+            var kinds = new[] { "Position", "Rotation", "Dimension" };
+            foreach (var kind in kinds)
+            {
+                Player.Commands.Run("click EditorRoot/PrecisionToolUIManager/" + kind + "Tab");
+                EngineLoop.Frames(5);
+                Assert.Equal((kind == "Position", kind == "Rotation", kind == "Dimension"), (ShapeManager.Instance.IsPreciseMoveUIOn, ShapeManager.Instance.IsRotationHandlesOn, ShapeManager.Instance.IsPreciseScaleUIOn));
+                Assert.Equal(new[] { kind }, kinds.Where(k => Player.Commands.FindPath("EditorRoot/PrecisionToolUIManager/PrecisionAnchor/" + k + "Panel/AnchorRoot") != null));
+            }
         }
 
         [Fact]
