@@ -538,6 +538,14 @@ namespace Player
                 TrySet(references, "messagePanel", messagePanel);
                 TrySet(references, "messageLabel", MakeUI("messageLabel", messagePanel.transform).AddComponent<UILabel>());
                 TrySet(references, "messageSprite", MakeUI("messageSprite", messagePanel.transform).AddComponent<UISprite>());
+                // The voxel editor's block size panel: its slider (at size 1) sets the block size, its sprite shows it.
+                var blockSizePanel = MakeUI("blockSizePanel", references.transform, false);
+                TrySet(references, "blockSizePanel", blockSizePanel);
+                var blockSizeSlider = MakeUI("blockSizeSlider", blockSizePanel.transform).AddComponent<UISlider>();
+                blockSizeSlider.value = 0f;
+                blockSizeSlider.onChange.Add(new EventDelegate((MonoBehaviour)references, "SetBlockSize"));
+                TrySet(references, "blockSizeSlider", blockSizeSlider);
+                TrySet(references, "blockSizeSprite", MakeUI("blockSizeSprite", blockSizePanel.transform).AddComponent<UISprite>());
             }
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)

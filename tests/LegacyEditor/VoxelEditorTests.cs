@@ -112,6 +112,18 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(3);
             Input.SetKey(KeyCode.LeftControl, false);
             Assert.Equal("20,20,39 21,20,39", Cells());
+
+            // The block size slider at its middle adds a block of 3 (a cube of 27 on the floor), at its end one of 5; back to 1.
+            Tool("selectableAdd");
+            Player.Commands.Run("type StartRoot/blockSizePanel/blockSizeSlider 0.5");
+            Tap(ScreenOf(10, 10, 39));
+            Assert.Equal(2 + 27, Volume.GetCurrentFrame().GetNumActiveVoxels());
+            Player.Commands.Run("type StartRoot/blockSizePanel/blockSizeSlider 1");
+            Tap(ScreenOf(30, 10, 39));
+            Assert.Equal(2 + 27 + 125, Volume.GetCurrentFrame().GetNumActiveVoxels());
+            Player.Commands.Run("type StartRoot/blockSizePanel/blockSizeSlider 0");
+            Tap(ScreenOf(12, 25, 39));
+            Assert.Equal(2 + 27 + 125 + 1, Volume.GetCurrentFrame().GetNumActiveVoxels());
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
 
