@@ -390,6 +390,18 @@ namespace Player
                                          // The gesture detector that hands the mouse's presses and drags to the desktop input manager.
                                          "IT_Gesture" })
                 AddOnce(root.transform, type);
+            // A finish's reward in its panel, with its token and points meshes: a tap takes it where the popups camera's ray meets
+            // its collider (on the DropDown layer, named a reward) at the screen's centre.
+            if (Find("CyneRa.Legacy.CompleteStepsHandler") is Type stepsType && UnityEngine.Object.FindObjectOfType(stepsType) is Component steps && Get(steps, "standardRewardPanel") == null)
+            {
+                var rewardPanel = Make("standardRewardPanel", steps.transform, false);
+                TrySet(steps, "standardRewardPanel", rewardPanel);
+                var reward = Make("reward", rewardPanel.transform);
+                reward.layer = LayerMask.NameToLayer("DropDown");
+                reward.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+                TrySet(steps, "standardRewardObject", reward);
+                foreach (var mesh in new[] { "tokenRewardMesh", "pointsRewardMesh" }) TrySet(steps, mesh, Make(mesh, reward.transform, false));
+            }
             // The palette, if it is this scene's, with its colours.
             Palette(root);
             // The thread jobs MCut's booleans run as: a root object, which it keeps across scenes.

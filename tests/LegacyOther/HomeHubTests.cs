@@ -311,6 +311,18 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click StartRoot/IsoWorld/dailyIconButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600));
                 Assert.False(world.isoWorldRoot.activeInHierarchy);
+
+                // Its finish shows its reward (5 tokens), which a tap at the screen's centre gives once; then the panel goes on.
+                int tokens = SocialManager.Instance.tokens;
+                foreach (var line in new[] { "click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton" }) { LegacyScenes.Line(line); EngineLoop.RunFor(2f); }
+                var steps = CompleteStepsHandler.Instance;
+                System.Console.WriteLine("reward " + steps.standardRewardPanel.activeInHierarchy + " " + steps.standardRewardObject.activeInHierarchy + " " + Tests.LegacyEditor.EditorScenes.Report());
+                foreach (var line in new[] { "mouse 960 540", "down", "up", "down", "up" }) { LegacyScenes.Line(line); EngineLoop.Frames(3); }
+                EngineLoop.RunFor(3f);
+                Assert.Equal(tokens + 5, SocialManager.Instance.tokens);
+                Assert.True(steps.standardBottomPanel.activeInHierarchy);
+                Assert.False(steps.standardRewardPanel.activeInHierarchy);
+                Assert.Equal(5, server.Calls("AwardTokens").Sum(c => int.Parse(c.Form["tokens"])));
             }
             finally
             {
