@@ -109,6 +109,17 @@ namespace Player
                 button.AddComponent<BoxCollider>();
                 button.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)hero, method));
             }
+            // The price's panels, hidden until shown, each with its labels and a close button: the table of what the look's parts
+            // cost, and the warning of a price under the minimum.
+            foreach (var (panelField, labels) in new[] { ("minimumPriceDetailPanel", "DetailParts DetailPartsPrice DetailPartsCost DetailPartsProfit DetailPartsSellPrice DetailPartsSellProfit DetailPartsYouGet"),
+                                                         ("minimumPriceWarningPanel", "Warning DetailedWarning") })
+            {
+                var panel = MakeUI(panelField, hero.transform, false);
+                foreach (var label in labels.Split(' '))
+                    TrySet(hero, "minimumPrice" + label + "Label", MakeUI("minimumPrice" + label + "Label", panel.transform).AddComponent<UILabel>());
+                Button("CloseButton", panel.transform, hero, "CloseMinimumPricePanel");
+                TrySet(hero, panelField, panel);
+            }
 
             // The slot tabs, one per hero slot in slot order (the editor counts a tab's slot from its place): a press opens
             // the slot's parts (or the skin colours, or the saved looks).

@@ -222,6 +222,15 @@ namespace Tests.LegacyOther
                 Assert.Equal((108f, true), (editor.tabButtonParent.localPosition.y, editor.upButton.activeSelf));
                 LegacyScenes.Line("click " + Editor + "upButton");
                 Assert.Equal((0f, true), (editor.tabButtonParent.localPosition.y, editor.downButton.activeSelf));
+                // The price's detail shows its table, and a price under the minimum its warning; each closes by its button.
+                LegacyScenes.Line("click " + Editor + "PriceDetailButton");
+                Assert.True(editor.minimumPriceDetailPartsLabel.isVisible && editor.minimumPriceDetailPartsLabel.text.EndsWith("Parts price"));
+                LegacyScenes.Line("click " + Editor + "minimumPriceDetailPanel/CloseButton");
+                LegacyScenes.Line("type " + Editor + "MeshPriceInput -3");
+                Assert.False(editor.minimumPriceDetailPartsLabel.isVisible);
+                Assert.True(editor.minimumPriceWarningLabel.isVisible && editor.minimumPriceWarningLabel.text != "");
+                LegacyScenes.Line("click " + Editor + "minimumPriceWarningPanel/CloseButton");
+                Assert.False(editor.minimumPriceWarningLabel.isVisible);
                 LegacyScenes.Line("click " + Editor + "NotForSaleButton");
                 Assert.True(editor.notForSaleObject.activeSelf);
 
