@@ -169,9 +169,10 @@ namespace Player
                 grid.transform.localScale = Vector3.one * 240f;
                 TrySet(runtimeEditor, "grid", grid);
                 TrySet(runtimeEditor, "mainAnchor", Make("MainAnchor", meshCreator.transform).transform);
-                foreach (var prefab in new[] { "controlPointPrefab", "handleControlPointPrefab", "handleLinePrefab" })
+                // Named as RemoveActiveControlAt finds their copies (ControlPoint(Clone)3, HandleControlPoint(Clone)In3...).
+                foreach (var (prefab, name) in new[] { ("controlPointPrefab", "ControlPoint"), ("handleControlPointPrefab", "HandleControlPoint"), ("handleLinePrefab", "HandleLine") })
                 {
-                    var point = Make(prefab, held.transform);
+                    var point = Make(name, held.transform);
                     // A handle line runs through three points: the in handle, the point, the out handle.
                     var pointSpline = point.AddComponent<RageSpline>();
                     if (prefab == "handleLinePrefab") pointSpline.spline = new RageCurve(new[] { Vector3.left, Vector3.zero, Vector3.right }, null, null, null);
@@ -187,15 +188,18 @@ namespace Player
                     foreach (var field in new[] { "undoButton", "redoButton" }) TrySet(shapeEditor, field, EditorReplayer.StateButton(shapeEditor, field));
                     SceneReferences.Fill(shapeEditor, 1);
                     // Its advanced options button shows (or hides) the outline's options: adjust the curves (the points' handles), draw a
-                    // new outline, the grid's size up and down and snapping to it, and delete the point picked.
+                    // new outline, the grid's size up and down and snapping to it, and the point picked made sharp or smooth (one of the
+                    // two selected) or deleted.
                     ((UIButton)Get(shapeEditor, "buttonAdvancedOptions")).onClick.Add(new EventDelegate((MonoBehaviour)shapeEditor, "OnAdvancedOptionsButtonClicked"));
                     var options = ((GameObject)Get(shapeEditor, "advancedOptions")).transform;
                     foreach (var (field, method) in new[] { ("adjustCurvesButton", "OnAdjustCurvesToggleClicked"), ("buttonDrawNew", "OnDrawNewButtonClicked"),
-                                                            ("buttonIncreaseGridSize", "OnIncreaseGridSizeButtonPressed"), ("buttonDecreaseGridSize", "OnDecreaseGridSizeButtonPresed") })
+                                                            ("buttonIncreaseGridSize", "OnIncreaseGridSizeButtonPressed"), ("buttonDecreaseGridSize", "OnDecreaseGridSizeButtonPresed"),
+                                                            ("buttonPointSharp", "ChangePointType"), ("buttonPointSmooth", "ChangePointType"), ("buttonPointDelete", "OnDeletePointButtonPressed") })
                     {
                         var button = (UIButton)Get(shapeEditor, field);
                         button.transform.SetParent(options, false);
                         button.onClick.Add(new EventDelegate((MonoBehaviour)shapeEditor, method));
+                        if (field == "buttonPointSharp" || field == "buttonPointSmooth") { TrySet(button, "selectableButtonRoot", options); TrySet(button, "keepOneSelected", true); }
                     }
                     var snap = (UIToggle)Get(shapeEditor, "toggleSnapToGrid");
                     snap.transform.SetParent(options, false);
@@ -204,7 +208,6 @@ namespace Player
                     var gridSize = (UIInput)Get(shapeEditor, "gridSizeInput");
                     gridSize.transform.SetParent(options, false);
                     gridSize.onSubmit.Add(new EventDelegate((MonoBehaviour)shapeEditor, "SetGridSizeFromInput"));
-                    Button("DeletePointButton", options, shapeEditor, "OnDeletePointButtonPressed");
                     // Its undo and redo buttons: enabled or disabled by the drawing's history, a click undoing or redoing a step.
                     var stateType = Find("CyneRa.Legacy.MEButton")?.GetNestedType("ButtonState");
                     foreach (var (field, undo) in new[] { ("undoButton", true), ("redoButton", false) })

@@ -59,7 +59,7 @@ namespace Tests.LegacyEditor
 
         /// <summary>
         /// With the advanced options shown the drawn outline stays to be worked on: its curves' handles shown, the grid snapped to and
-        /// sized (pressed and typed), its picked point deleted, and drawn anew (after a yes).
+        /// sized (pressed and typed), its picked point made sharp and smooth, deleted twice (undone and redone), and drawn anew (after a yes).
         /// </summary>
         [Fact]
         public void TheAdvancedOptionsKeepTheOutlineToAdjustSnapDeleteAndDrawAnew()
@@ -73,7 +73,7 @@ namespace Tests.LegacyEditor
             int points = RuntimeEditor.Instance.GetPointCount();
             Assert.True(points >= 20, EditorScenes.Report());
 
-            foreach (var line in new[] { "adjustCurvesButton", "toggleSnapToGrid", "buttonIncreaseGridSize", "buttonIncreaseGridSize", "buttonDecreaseGridSize", "DeletePointButton" })
+            foreach (var line in new[] { "adjustCurvesButton", "toggleSnapToGrid", "buttonIncreaseGridSize", "buttonIncreaseGridSize", "buttonDecreaseGridSize", "buttonPointDelete" })
                 Player.Commands.Run(Options + line);
             Assert.Equal((true, true, 20), (editor.showControlPoints, editor.snapToGrid, editor.gridSize));
             // The grid shown, tiled to the size typed (with no fault).
@@ -82,6 +82,19 @@ namespace Tests.LegacyEditor
             Assert.Equal((true, grid.transform.localScale.x / 30), (grid.activeSelf, grid.GetComponentInChildren<MeshRenderer>().material.mainTextureScale.x));
             Assert.Equal(string.Empty, EditorScenes.Report());
             Assert.Equal(points - 1, RuntimeEditor.Instance.GetPointCount());
+            // The point picked made sharp, then smooth (the other button let go).
+            var picked = RuntimeEditor.Instance.GetRageCurve().points[RuntimeEditor.Instance.GetActiveControlIndex()];
+            Player.Commands.Run(Options + "buttonPointSharp");
+            Assert.Equal((false, true, false), (picked.natural, editor.buttonPointSharp.isSelected, editor.buttonPointSmooth.isSelected));
+            Player.Commands.Run(Options + "buttonPointSmooth");
+            Assert.Equal((true, false), (picked.natural, editor.buttonPointSharp.isSelected));
+            // A second point deleted; the four edits undone (both points back), then redone (each point's widgets with it).
+            Player.Commands.Run(Options + "buttonPointDelete");
+            for (int i = 0; i < 4; i++) { Player.Commands.Run("click StartRoot/ShapePanel/panelEditor/undoButton"); EngineLoop.Frame(); }
+            Assert.Equal(points, RuntimeEditor.Instance.GetPointCount());
+            for (int i = 0; i < 4; i++) { Player.Commands.Run("click StartRoot/ShapePanel/panelEditor/redoButton"); EngineLoop.Frame(); }
+            EngineLoop.Frames(2);
+            Assert.Equal((points - 2, 4 * (points - 2)), (RuntimeEditor.Instance.GetPointCount(), RuntimeEditor.Instance.mainAnchor.childCount));
             Player.Commands.Run(Options + "buttonDrawNew");
             Player.Commands.Run("click ReferenceManagerSplash/popupHighRoot/PopupYesNo/buttonLeft");
             EngineLoop.Frames(5);

@@ -4,7 +4,6 @@ namespace CyneRa.Legacy {
         PointChange,
         ShapeTypeChange,
         PointTypeChange,
-        VertexCountChange,
-        ControlPointChange
+        VertexCountChange
     } 
 }

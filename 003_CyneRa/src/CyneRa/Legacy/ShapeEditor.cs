@@ -524,7 +524,7 @@ namespace CyneRa.Legacy
             // The most recent entry of the chosen stack is applied, then moved to the other stack,
             // so undo and redo walk the same history in opposite directions.
             ShapeEditorState state = origin[origin.Count - 1];
-            if (state.actionType == EnuShapeEditorUndoRedoType.ControlPointChange)
+            if (state.actionType == EnuShapeEditorUndoRedoType.PointChange)
             {
                 Vector3[] previousPointsList = state.shapeData.points;
                 Vector3[] controlsList = state.shapeData.controls;
@@ -676,7 +676,7 @@ namespace CyneRa.Legacy
                 // 2i+1 indexing used when restoring.
                 meshData.controls = new Vector3[pointDatas.Length * 2];
                 RageSplinePoint point;
-                if (type == EnuShapeEditorUndoRedoType.ControlPointChange)
+                if (type == EnuShapeEditorUndoRedoType.PointChange)
                 {
                     meshData.points = new Vector3[pointDatas.Length];
                     for (int index = 0; index < pointDatas.Length; index++)
