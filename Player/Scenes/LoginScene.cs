@@ -254,7 +254,7 @@ namespace Player
         }
 
         /// <summary>The me tab's profile screen with its profile and settings pages, as UserSettings shows them.</summary>
-        static void ProfileScreen(Component settings, Transform parent)
+        static void ProfileScreen(Component settings, Component homeMenu, Transform parent)
         {
             var master = MakeUI("ProfileMasterPanel", parent, false);
             TrySet(settings, "profileMasterPanel", master);
@@ -276,14 +276,15 @@ namespace Player
 
             // A local user's sync button, shown while a server answers and the user is not yet on it, opens the sync popup.
             TrySet(settings, "profileSyncButton", Button("SyncButton", master.transform, settings, "SyncButtonPressed", false));
-            // The screen's back button closes it; logging out closes it too (the log-out button clicks it).
-            var back = Button("BackButton", master.transform, settings, "HideMasterPanel");
+            // The screen's back button opens the challenge tab, the home world, as that tab does (its challenge screen hides the
+            // profile); logging out hides the profile itself (the login screen's set-up).
+            var back = Button("BackButton", master.transform, homeMenu, "OpenTab");
+            back.GetComponent<UIButton>().onClick[0].parameters[0].value = Get(homeMenu, "challengeTab");
             var page = MakeUI("SettingsSettings", master.transform, false);
             TrySet(settings, "settingsSettings", page);
             var logout = Button("LogoutButton", page.transform, null, null, true, selectable);
             var logoutClick = Add(logout, "CyneRa.Legacy.EventManager");
             TrySet(logoutClick, "clicktype", Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), "LogOut"));
-            TrySet(logoutClick, "objectToUse", back);
             TrySet(settings, "logoutButton", logout);
             TrySet(settings, "buttonLogout", logout.GetComponent<UIButton>());
             TrySet(settings, "deleteAccountButton", Button("DeleteAccountButton", page.transform, settings, "DeleteAccountButtonPopup"));
@@ -678,7 +679,7 @@ namespace Player
             // saved when the page closes; the settings page logs out, deletes the account, sends the log and picks the language.
             var userSettingsType = Find("CyneRa.Legacy.UserSettings");
             var userSettings = userSettingsType != null ? managers.GetComponentInChildren(userSettingsType) : null;
-            if (userSettings != null) ProfileScreen(userSettings, popupsCamera.transform);
+            if (userSettings != null) ProfileScreen(userSettings, homeMenu, popupsCamera.transform);
 
             // The profile's points bars: sliders with their fill sprite.
             var settingsType = Find("CyneRa.Legacy.UserSettings");

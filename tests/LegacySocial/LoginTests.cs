@@ -334,6 +334,9 @@ namespace Tests.LegacySocial
             // Her level's title in Spanish, from the server.
             Assert.Equal("es", LegacyScenes.WaitForCall(_server, "GetUserLevelTitle").Form["languageCode"]);
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSettingsLevelNameLabel.text == "Constructor", 300));
+            // The profile's back: the home world.
+            LegacyScenes.Line("click " + master + "BackButton");
+            Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy && !UserSettings.Instance.profileMasterPanel.activeSelf, 300));
             // Her language is kept, and her next login gives her title in it.
             LegacyScenes.LoginOnline("ada", "ada-pw");
             Assert.Equal("es", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
