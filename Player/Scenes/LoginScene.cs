@@ -916,10 +916,11 @@ namespace Player
                     metas.SetValue(meta, i);
                 }
                 TrySet(notifications, "notificationGroupMetaInfos", metas);
-                // The screen is the profile's messages page; the profile's filter button picks a group (the popup's buttons are made from the groups).
+                // The screen is the profile's messages page (its close button closes it); the profile's filter button picks a group (the popup's buttons are made from the groups).
                 if (settings != null)
                 {
                     TrySet(settings, "messagesPanel", screen);
+                    Button("CloseButton", screen.transform, settings, "OnMessagesClosed");
                     var filter = MakeUI("MessagesFilterButton", ((GameObject)Get(settings, "profileMasterPanel")).transform);
                     filter.AddComponent<BoxCollider>();
                     var popup = Add(filter, "CyneRa.Legacy.ButtonPopup");

@@ -355,6 +355,11 @@ namespace Tests.LegacySocial
             rows = NotificationsManager.Instance.messageScroller.wrapContent.GetComponentsInChildren<NotificationDisplay>(true);
             Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
             Assert.All(rows.Take(3), r => Assert.True(r.groupNotification.read));
+            // Its close button closes the page, the profile still open; the messages button opens it again.
+            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/CloseButton");
+            Assert.True(!UserSettings.Instance.messagesPanel.activeSelf && UserSettings.Instance.profileMasterPanel.activeSelf);
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonMessages");
+            Assert.True(UserSettings.Instance.messagesPanel.activeSelf);
         }
 
         // A reward's points (the gallery search's, once) are kept: the profile's bar fills with them, and they are hers on the next login.
