@@ -102,7 +102,7 @@ namespace Player
         /// <summary>
         /// The selected design's screen: its author (whose name opens their profile), the like, report, back, open, save-picture
         /// and save-STL buttons,
-        /// the AI review button, and the comment field (Return sends the comment, with the names it mentions).
+        /// the AI review button, the comment field (Return sends the comment, with the names it mentions) and a comment's delete confirm.
         /// </summary>
         static void SelectedScreen(Component selected, Transform screen)
         {
@@ -154,6 +154,11 @@ namespace Player
                 comment.onSubmit.Add(new EventDelegate((MonoBehaviour)suggestions, "OnSubmit"));
             }
             TrySet(selected, "commentInput", comment);
+            // A comment's delete asks first: yes deletes it, no keeps it.
+            var deleteComment = MakeUI("DeleteCommentConfirmPanel", screen, false);
+            TrySet(selected, "deleteCommentConfirmPanel", deleteComment);
+            Button("YesButton", deleteComment.transform, selected, "DeleteCommentConfirmed");
+            Button("NoButton", deleteComment.transform, selected, "DeleteCommentCanceled");
             // The owner's delete and edit-details buttons, the print slot of a design in the print queue, the record-video button, and the titles of the
             // challenge or competition a design was made for (each searches the gallery for its designs): UpdateInfo shows those that apply.
             foreach (var (field, method) in new[] { ("deleteButton", "DeleteButtonPressed"), ("printSlotButton", "IsInPrintQueueButtonPressed"), ("editDetailsButton", "EditDesignDetails") })
@@ -339,6 +344,9 @@ namespace Player
                 {
                     ((UISprite)Get(summary, "likeSprite")).spriteName = "IconLikeOutline";
                     ((UISprite)Get(summary, "dislikeOnSprite")).spriteName = "IconDislikeOutline";
+                    // Its like, dislike, reply and report buttons.
+                    foreach (var (name, method) in new[] { ("LikeButton", "LikeOrClearLike"), ("DislikeButton", "DislikeOrClearDislike"), ("ReplyButton", "ReplyToConversation"), ("ReportButton", "ReportButtonPressed") })
+                        Button(name, summary.transform, summary, method);
                 }
                 TrySet(selected, "commentList", comments);
                 SelectedScreen(selected, selectedScreen.transform);

@@ -384,7 +384,7 @@ namespace AppServer
                     {
                         var design = Store.Design(r["DesignUID"]);
                         if (user == null || design == null) return Error("Design not found");
-                        var comment = new Comment { id = Store.NextId(), user = user.id, design = design.uid, text = r["Text"], date = Store.Now(), parent = r.Int("parent_id") };
+                        var comment = new Comment { id = Store.NextId(), user = user.id, design = design.uid, text = r["Text"], date = Store.Now(), parent = r.Int("replyToId") > 0 ? r.Int("replyToId") : r.Int("parent_id") };
                         Store.comments.Add(comment);
                         if (design.owner != user.id) Store.Notify(design.owner, "design_comment", user, "commented on your design", design.uid, comment.id);
                         var reply = Comments(design.uid, user, new[] { comment });

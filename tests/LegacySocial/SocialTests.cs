@@ -143,6 +143,35 @@ namespace Tests.LegacySocial
             var update = LegacyScenes.WaitForCall(_server, "UpdateComment").Form;
             Assert.Equal(("12", "Make it much taller"), (update["comment_id"], update["updated_text"]));
             Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Single(c => c.id == 12).text == "Make it much taller", 300));
+
+            // The divider under alan's comment (which she liked): like clears her like, dislike, then like again; each rate kept.
+            const string table = "StartRoot/Gallery/SelectedGalleryItemPage/CommentList/CommentTable/";
+            string Divider() => table + "CommentSummary(Clone)#" + (Array.FindIndex(SelectedGalleryItem.Instance.commentList.container.GetComponentsInChildren<CommentSummary>(), d => d.parentComment.commentData.id == 11) + 1) + "/";
+            foreach (var (button, rate) in new[] { ("LikeButton", 0), ("DislikeButton", -1), ("LikeButton", 1) })
+            {
+                LegacyScenes.Line("click " + Divider() + button);
+                Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Single(c => c.id == 11).rates[501] == rate, 300), button);
+            }
+            // Its reply is kept under it; its report too.
+            LegacyScenes.Line("click " + Divider() + "ReplyButton");
+            LegacyScenes.Line("type " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/TextInput They are");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/SendButton");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Any(c => c.text == "They are" && c.parent == 11), 300));
+            LegacyScenes.Line("click " + Divider() + "ReportButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "ReportDesignPopup/ReportOptionsScreen/Option1");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "ReportDesignPopup/ReportOptionsScreen/ButtonNext");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "ReportDesignPopup/ReportEmailInputScreen/ButtonOk");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.reports.Any(r => r["AssetUID"] == "11" && r["type"] == ((int)EnuReportPopupType.ReportComment).ToString()), 300));
+            // Her own comment's delete asks first: no keeps it, yes deletes it on the server.
+            const string confirm = LegacyScenes.Selected + "DeleteCommentConfirmPanel/";
+            LegacyScenes.Line("click " + table + "12/deleteButton");
+            LegacyScenes.Line("click " + confirm + "NoButton");
+            Assert.False(SelectedGalleryItem.Instance.deleteCommentConfirmPanel.activeSelf);
+            LegacyScenes.Line("click " + table + "12/deleteButton");
+            LegacyScenes.Line("click " + confirm + "YesButton");
+            Assert.True(EngineLoop.RunUntil(() => !_server.Store.comments.Any(c => c.id == 12), 300));
+            Assert.Equal(new[] { "12" }, _server.Calls("DeleteComment").Select(c => c["comment_id"]));
+            Assert.Contains(_server.Store.comments, c => c.id == 11);
         }
         [Fact]
         public void FollowingTheAuthorFromTheirProfileSendsTheFollow()
