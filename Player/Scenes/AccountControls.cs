@@ -7,8 +7,8 @@ namespace Player
     /// <summary>
     /// The account and social screens' own controls, in the panels where the code shows them, each wired to the method the
     /// code names: the settings page's toggles, lists and buttons (and the profile page's hero button), another maker's
-    /// profile popup's more menu (report, block), the in-app notification's close button and the messages' follow, reply
-    /// and go buttons (with the reply popup).
+    /// profile popup's more menu (report, block), the in-app notification's close button and the messages' follow, go,
+    /// like, dislike, report and reply buttons (with the reply popup).
     /// </summary>
     public static class AccountControls
     {
@@ -386,7 +386,7 @@ namespace Player
 
         /// <summary>
         /// The in-app notification's close button (and its icon and text in it); each message row's follow button, its go button (what the message tells
-        /// of) and its reply button (among its comment buttons), which opens the reply popup (its text and its send and
+        /// of) and its comment buttons: like, dislike, report and reply, which opens the reply popup (its text and its send and
         /// cancel buttons).
         /// </summary>
         static void Messages(Component notifications, Component popups, Transform prefabs)
@@ -411,7 +411,8 @@ namespace Player
                     go.AddComponent<BoxCollider>();
                     go.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)row, method));
                 }
-                Button("ReplyButton", ((GameObject)Get(row, "commentButtons")).transform, row, "ReplyButtonPressed");
+                foreach (var (name, method) in new[] { ("ReplyButton", "ReplyButtonPressed"), ("LikeButton", "LikeOrClearLike"), ("DislikeButton", "DislikeOrClearDislike"), ("ReportButton", "ReportButtonPressed") })
+                    Button(name, ((GameObject)Get(row, "commentButtons")).transform, row, method);
             }
             if (popups == null) return;
             var reply = Add(MakeUI("CommentReplyPopup", prefabs), "CyneRa.Legacy.TextInputPopup");

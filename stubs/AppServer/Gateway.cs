@@ -984,7 +984,7 @@ namespace AppServer
                     {
                         ["id"] = (comment?.id ?? n.id).ToString(), ["user_id"] = n.from.ToString(), ["username"] = from?.name ?? "", ["picture_url"] = "", ["created_at"] = n.created,
                         ["display_name"] = Store.Design(n.design)?.title ?? "", ["design_uid"] = n.design, ["text"] = comment?.text ?? n.text,
-                        ["parent_id"] = comment == null || comment.parent < 0 ? "0" : comment.parent.ToString(), ["rate"] = null,
+                        ["parent_id"] = comment == null || comment.parent < 0 ? "0" : comment.parent.ToString(), ["rate"] = comment?.rates.GetValueOrDefault(user.id).ToString(),
                         ["is_following"] = from != null && user.follows.Contains(from.id) ? "1" : null,
                     };
                 }).ToArray());

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CyneRa.Legacy;
 using UnityEngine;
@@ -340,7 +341,8 @@ namespace Tests.LegacySocial
             {
                 _server.Store.notifications.Add(new AppServer.Notification { id = 85, user = 502, from = 501, type = "design_comment", text = "ada commented on your design", design = "D-1", created = "2024-03-10 11:00:00" });
                 _server.Store.notifications.Add(new AppServer.Notification { id = 86, user = 502, from = 501, type = "design_comment", text = "ada commented on your design", design = "D-1", created = "2024-03-10 12:00:00" });
-                _server.Store.notifications.Add(new AppServer.Notification { id = 87, user = 502, from = 503, type = "design_comment", text = "hedy commented on your design", design = "D-1", created = "2024-03-10 12:30:00" });
+                _server.Store.comments.Add(new AppServer.Comment { id = 21, user = 503, design = "D-1", text = "Nice colours", date = "2024-03-10 12:30:00", parent = 0 });
+                _server.Store.notifications.Add(new AppServer.Notification { id = 87, user = 502, from = 503, type = "design_comment", text = "hedy commented on your design", design = "D-1", comment = 21, created = "2024-03-10 12:30:00" });
                 _server.Store.notifications.Add(new AppServer.Notification { id = 83, user = 502, from = 501, type = "design_like", text = "ada liked your design", design = "D-1", created = "2024-03-11 09:00:00" });
                 _server.Store.notifications.Add(new AppServer.Notification { id = 84, user = 502, from = 501, type = "new_follower", text = "ada follows you", created = "2024-03-12 09:00:00" });
             }
@@ -369,6 +371,17 @@ namespace Tests.LegacySocial
             // A comment's message: its reply button opens the reply popup, whose text is sent as a reply to that comment.
             LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row2");
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("commented") && message.commentButtons.activeSelf, 600), message.textLabel.text);
+            // hedy's comment: its like, like again (cleared) and dislike are kept on it, its report too.
+            foreach (var (button, rate) in new[] { ("LikeButton", 1), ("LikeButton", 0), ("DislikeButton", -1) })
+            {
+                LegacyScenes.Line("click " + selected + message.name + "/commentButtons/" + button);
+                Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Single(c => c.id == 21).rates.GetValueOrDefault(502, 9) == rate, 300), button);
+            }
+            LegacyScenes.Line("click " + selected + message.name + "/commentButtons/ReportButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "ReportDesignPopup/ReportOptionsScreen/Option1");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "ReportDesignPopup/ReportOptionsScreen/ButtonNext");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "ReportDesignPopup/ReportEmailInputScreen/ButtonOk");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.reports.Any(r => r["AssetUID"] == "21" && r["type"] == ((int)EnuReportPopupType.ReportComment).ToString()), 300));
             LegacyScenes.Line("click " + selected + message.name + "/commentButtons/ReplyButton");
             LegacyScenes.Line("type " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/TextInput Thanks!");
             LegacyScenes.Line("click " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/SendButton");
@@ -384,6 +397,10 @@ namespace Tests.LegacySocial
             rows = NotificationsManager.Instance.messageScroller.wrapContent.GetComponentsInChildren<NotificationDisplay>(true);
             Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
             Assert.All(rows.Take(3), r => Assert.True(r.groupNotification.read));
+            // His dislike of hedy's comment is kept: her message shows it again.
+            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row2");
+            message = NotificationsManager.Instance.messageScroller.selectedMessageScroll.wrapContent.GetComponentInChildren<SelectedNotificationDisplay>(true);
+            Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("Nice colours") && message.dislikeSprite.spriteName == "dislikeSpriteSolid", 600), message.dislikeSprite.spriteName);
             // Its close button closes the page, the profile still open; the messages button opens it again.
             LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/CloseButton");
             Assert.True(!UserSettings.Instance.messagesPanel.activeSelf && UserSettings.Instance.profileMasterPanel.activeSelf);
