@@ -110,8 +110,8 @@ namespace Player
 
         /// <summary>
         /// The mission browser (ChallengeBrowser), which the rocket's launch opens (ChallengeManager.OpenChallengeBrowser) on the
-        /// challenge screen: on its browser panel the missions' list (four cells, a click selects one), its own scope, sort and status choices and the
-        /// create button; the first visit's two-step intro with its next button; the selected mission's panel (its title,
+        /// challenge screen: on its browser panel the missions' list (four cells, a click selects one), its own search field, scope, sort and status choices and the
+        /// create and back buttons; the first visit's two-step intro with its next button; the selected mission's panel (its title,
         /// description, counts, author and status) with its start, back and more (share, report) buttons; and the create panel: its title and
         /// description fields, its two module buttons (shaper, blocker), the empty-scene button, next and back.
         /// </summary>
@@ -130,6 +130,8 @@ namespace Player
             Sharing(browser, share, selected, held, "Challenge", "CloseAddedChallengePanel");
             var createButton = Button("CreateMissionButton", list.transform, browser, "CreateChallengeButtonPressed");
             createButton.GetComponent<UIButton>().onClick[0].parameters[0].value = false;
+            // Its back button, to the home world.
+            Button("BackButton", list.transform, browser, "BackButtonPressed");
 
             var steps = new[] { MakeUI("Step0", intro.transform), MakeUI("Step1", intro.transform, false) };
             TrySet(browser, "newToUserChallengeSteps", steps);
@@ -178,13 +180,15 @@ namespace Player
         }
 
         /// <summary>
-        /// A browser's list on its browser panel: the challenges of a kind (four cells, a click selects one), and its scope, sort and
-        /// status choices.
+        /// A browser's list on its browser panel: the challenges of a kind (four cells, a click selects one), its search field, and its
+        /// scope, sort and status choices.
         /// </summary>
         static Component BrowserList(Component browser, GameObject list, Transform held, string cellName, string kind, string cellType, string click)
         {
             var scroller = LoginScene.Scroller(list.transform, cellName + "s", Find("CyneRa.Legacy.InfiniteScrollChallenges"));
             TrySet(scroller, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge").GetNestedType("ChallengeType"), kind));
+            // Its search field: the text submitted searches the list again.
+            ((UIInput)Get(scroller, "searchInput")).onSubmit.Add(new EventDelegate((MonoBehaviour)scroller, "SearchSubmit"));
             for (int i = 0; i < 4; i++)
             {
                 var cell = Add(MakeUI(cellName + i, ((Component)Get(scroller, "wrapContent")).transform), cellType);

@@ -144,7 +144,8 @@ namespace Tests.LegacyOther
         }
         /// <summary>
         /// The mission browser the rocket's launch opens: its intro's next button, the missions the server lists (the most run
-        /// first), one selected and back, the create panel's module buttons, and a mission started in the editor, finished and rated.
+        /// first), searched, its back button, one selected and back, the create panel's module buttons, and a mission started in the
+        /// editor, finished and rated.
         /// </summary>
         [Fact]
         public void TheMissionBrowserListsTheMissionsAndStartsOne()
@@ -177,6 +178,15 @@ namespace Tests.LegacyOther
                     Assert.Equal(shown.Split(',').Single(n => n.ToLower() == choice), GameObject.Find(root + "browserPanel/" + popup + "ButtonPopup/selectedLabel").GetComponent<UILabel>().text);
                     Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(order) && browser.missionScroller.noResultsObject.activeSelf == (order.Length == 0), 600), string.Join(",", titles()));
                 }
+                // Its search: a word of a title lists that mission, an empty one all again.
+                foreach (var (text, order) in new[] { (" lunar", new[] { "Lunar lander" }), ("", new[] { "Bridge", "Lunar lander" }) })
+                {
+                    LegacyScenes.Line("type " + root + "browserPanel/Missions/searchInput" + text);
+                    Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(order), 600), string.Join(",", titles()));
+                }
+                // Its back button: the home world.
+                LegacyScenes.Line("click " + root + "browserPanel/BackButton");
+                Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy && !browser.browserPanel.activeInHierarchy, 300));
 
                 // In Spanish (the profile's language list), the browser opened again: the status choices read theirs.
                 foreach (var line in new[] { "click " + LegacyScenes.TopBar + "MeTab", "click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings", "pick " + LegacyScenes.Profile + "SettingsSettings/LanguageList Spanish (Española)" })
