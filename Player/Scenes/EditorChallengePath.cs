@@ -112,8 +112,8 @@ namespace Player
         /// The mission browser (ChallengeBrowser), which the rocket's launch opens (ChallengeManager.OpenChallengeBrowser) on the
         /// challenge screen: on its browser panel the missions' list (four cells, a click selects one), its own search field, scope, sort and status choices and the
         /// create and back buttons; the first visit's two-step intro with its next button; the selected mission's panel (its title,
-        /// description, counts, author and status) with its start, back and more (share, report) buttons; and the create panel: its title and
-        /// description fields, its two module buttons (shaper, blocker), the empty-scene button, next and back.
+        /// description, counts, author, status and five top designs, a press opening one) with its start, back and more (share, report) buttons;
+        /// and the create panel: its title and description fields, its two module buttons (shaper, blocker), the empty-scene button, next and back.
         /// </summary>
         public static void BuildMissionBrowser(Component browser, Component challenges)
         {
@@ -145,6 +145,8 @@ namespace Player
             {
                 var design = Add(MakeUI("TopDesign" + i, selected.transform), "CyneRa.Legacy.BrowserItemClick");
                 design.gameObject.AddComponent<BoxCollider>();
+                // A press opens that design.
+                design.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)design, "GoToFromChallenge"));
                 SceneReferences.Fill(design, 1);
                 top.Add(design);
             }

@@ -145,7 +145,7 @@ namespace Tests.LegacyOther
         /// <summary>
         /// The mission browser the rocket's launch opens: its intro's next button, the missions the server lists (the most run
         /// first), searched, its back button, one selected and back, the create panel's module buttons, and a mission started in the
-        /// editor, finished and rated.
+        /// editor, finished and rated, its top design opened.
         /// </summary>
         [Fact]
         public void TheMissionBrowserListsTheMissionsAndStartsOne()
@@ -237,6 +237,15 @@ namespace Tests.LegacyOther
                                              rate + "5", rate + "4", rate + "CloseButton" }) { LegacyScenes.Line("click " + line); EngineLoop.RunFor(2f); }
                 Assert.Equal("4", LegacyScenes.WaitForCall(server, "RateChallenge").Form["stars"]);
                 Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Single(c => c.title == "Lunar lander").ratings.TryGetValue(501, out var stars) && stars == 4, 300));
+                // Selected again, its top design (hers) pressed opens that design.
+                string made;
+                lock (server.Store) made = server.Store.userChallenges.Single(u => u.user == 501 && u.challenge == 5302).design;
+                IsoWorld.Instance.GoToUserChallenges();
+                Assert.True(EngineLoop.RunUntil(() => titles().Contains("Lunar lander"), 300), string.Join(",", titles()));
+                LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/" + browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().First(c => c.titleLabel.text == "Lunar lander").name);
+                Assert.True(EngineLoop.RunUntil(() => browser.selectedTopDesigns[0].designInfo?.globalUID == made, 300));
+                LegacyScenes.Line("click " + root + "selectedChallengePanel/TopDesign0");
+                Assert.True(EngineLoop.RunUntil(() => DesignManager.Instance.selectedGalleryItemRoot.activeInHierarchy && DesignManager.Instance.selectedDesign.globalUID == made, 300));
                 Assert.True(string.IsNullOrEmpty(Tests.LegacyEditor.EditorScenes.Report()), Tests.LegacyEditor.EditorScenes.Report());
             }
             finally
