@@ -113,7 +113,8 @@ namespace Player
         /// challenge screen: on its browser panel the missions' list (four cells, a click selects one), its own search field, scope, sort and status choices and the
         /// create and back buttons; the first visit's two-step intro with its next button; the selected mission's panel (its title,
         /// description, counts, author, status and five top designs, a press opening one) with its start, back and more (share, report) buttons;
-        /// and the create panel: its title and description fields, its two module buttons (shaper, blocker), the empty-scene button, next and back.
+        /// and the create panel: its title and description fields, its two module buttons (shaper, blocker), the empty- and custom-scene
+        /// buttons, next and back.
         /// </summary>
         public static void BuildMissionBrowser(Component browser, Component challenges)
         {
@@ -171,6 +172,7 @@ namespace Player
             }
             TrySet(browser, "challengeModuleButtons", moduleButtons);
             Button("EmptySceneButton", create.transform, browser, "PressedEmptyScene");
+            Button("CustomSceneButton", create.transform, browser, "PressedCustomScene");
             foreach (var field in new[] { "emptySceneTypeObjects", "customSceneTypeObjects" })
                 foreach (var look in (GameObject[])Get(browser, field)) look.transform.SetParent(create.transform, false);
             var next = (GameObject)Get(browser, "clickableNextButton");

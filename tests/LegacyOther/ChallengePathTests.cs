@@ -253,7 +253,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Stop(server);
             }
         }
-        /// <summary>A mission made in the mission browser (title, description, an empty scene) is kept on the server as the maker's, and its share panel lists the makers they follow and shares it (a maker's button, a name).</summary>
+        /// <summary>A mission made in the mission browser (title, description, an empty scene) is kept on the server as the maker's, and its share panel lists the makers they follow and shares it (a maker's button, a name); one on a custom scene starts from it.</summary>
         [Fact]
         public void AMissionMadeInTheBrowserIsKeptAndItsShareListsTheMakersFollowed()
         {
@@ -290,6 +290,24 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => server.Calls("SendChallengeToUser").Count() == 2, 300));
                 Assert.Equal(new[] { 502, 503 }, server.Store.notifications.Where(n => n.type == "challenge_share" && n.message == mission.ToString()).Select(n => n.user));
                 Assert.False(browser.shareChallengePanel.activeSelf);
+
+                // On a custom scene: it opens the editor, whose finish (a shape made) comes back with next; the mission made is kept with
+                // that design as its start, which the mission started opens (a copy of it) in the editor.
+                const string create = root + "createChallengePanel/";
+                foreach (var line in new[] { "click " + root + "browserPanel/CreateMissionButton", "click " + create + "ModuleButtons/ShaperButton", "type " + create + "challengeTitleInput Sky dome",
+                                             "type " + create + "challengeDescriptionInput Put a roof on it", "click " + create + "CustomSceneButton" }) LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 900));
+                string scene = ShapeManager.Instance.GetDesign().globalUID;
+                foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton" }) { LegacyScenes.Line("click " + line); EngineLoop.RunFor(2f); }
+                Assert.True(EngineLoop.RunUntil(() => browser.createChallengePanel.activeInHierarchy && browser.clickableNextButton.activeSelf, 600));
+                LegacyScenes.Line("click " + create + "clickableNextButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Any(c => c.title == "Sky dome" && c.design == scene), 300));
+                // (Listed among hers, newest first: made in the same second as Moon rover, it may come second.)
+                System.Func<ChallengeBrowseObject> made = () => browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().FirstOrDefault(c => c.titleLabel.text == "Sky dome");
+                Assert.True(EngineLoop.RunUntil(() => browser.shareChallengePanel.activeSelf && made() != null, 300));
+                foreach (var line in new[] { share + "CloseButton", root + "browserPanel/Missions/WrapContent/" + made().name, root + "selectedChallengePanel/StartButton" }) LegacyScenes.Line("click " + line);
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.parentUID == scene, 900));
+                Assert.Equal("Sky dome", ChallengeManager.Instance.activeChallenge.title);
 
                 // alan logs in (his other messages read): the share's banner opens the mission, shared twice.
                 lock (server.Store) foreach (var n in server.Store.notifications.Where(n => n.user == 502 && n.type != "challenge_share")) n.read = true;
