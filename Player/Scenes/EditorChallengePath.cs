@@ -233,7 +233,7 @@ namespace Player
 
         /// <summary>
         /// The game browser (GameBrowser) the game door opens on the game maker's game: on its browser panel the games' list (four
-        /// cells, a click selects one) and its choices; the selected game's panel (its pictures, title, description, counts,
+        /// cells, a click selects one), its choices and its create and back buttons; the selected game's panel (its pictures, title, description, counts,
         /// author, best times and the user's own, the race-my-ghost toggle) with its play and back buttons; and the create panel a
         /// finished game opens: its title (its progress sprite) and description fields, next (shown once both are filled) with its
         /// loading sign, and back.
@@ -245,7 +245,8 @@ namespace Player
             var held = Make("Prefabs", browser.transform, false).transform;
             var scroller = BrowserList(browser, list, held, "Game", "maze", "CyneRa.Legacy.GameBrowseObject", "OnClick");
             TrySet(browser, "gameScroller", scroller);
-            // Its back button, to the home world.
+            // Its create button (the templates) and back button (to the home world).
+            Button("CreateButton", list.transform, browser, "CreateGameButtonPressed");
             Button("BackButton", list.transform, browser, "BackButtonPressed");
             // Its grid's clipped panel (a cell shows its picture while the panel shows the cell).
             TrySet(browser, "gridPanel", scroller.GetComponent<UIPanel>() != null ? scroller.gameObject : scroller.gameObject.AddComponent<UIPanel>().gameObject);

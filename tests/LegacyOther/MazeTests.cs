@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete); the title screen's tutorial, after which the door opens the list (on a new device too).</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete); the title screen's tutorial, after which the door opens the list (on a new device too), whose create button starts a new maze.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -216,6 +216,12 @@ namespace Tests.LegacyOther
             // The login tells a new device of the made maze: the door opens the list of mazes, not the title screen.
             LoginToTheGameDoor();
             Assert.True(GameBrowser.Instance.browserPanel.activeSelf && !GameBrowser.Instance.titleScreenPanel.activeSelf);
+            // Its create button: the templates, whose make your own opens a new maze in the editor.
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/CreateButton");
+            Assert.True(GameBrowser.Instance.templatePanel.activeSelf && !GameBrowser.Instance.browserPanel.activeSelf);
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/templatePanel/MakeYourOwnButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
+            Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
         }
     }
 }
