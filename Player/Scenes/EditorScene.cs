@@ -236,6 +236,9 @@ namespace Player
                     // Its parts are in the drawer's panel, which the draw button shows and hides (ShapePanelManager.panelEditor); the editor stays on.
                     var panelEditor = ((GameObject)Get(UnityEngine.Object.FindObjectOfType(Find("CyneRa.Legacy.ShapePanelManager")), "panelEditor")).transform;
                     while (shapeEditor.transform.childCount > 0) shapeEditor.transform.GetChild(0).SetParent(panelEditor, false);
+                    // Its finish (the outline kept as a shape, as a stroke is without the advanced options) and cancel (asks, then drops it).
+                    foreach (var (name, clickType) in new[] { ("FinishButton", "FinishMeshCreation"), ("CancelButton", "CancelMeshCreation") })
+                        StartScene.ClickEvent(Button(name, panelEditor, null, null), clickType);
                 }
             }
 

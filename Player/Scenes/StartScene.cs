@@ -91,7 +91,7 @@ namespace Player
         }
 
         /// <summary>The legacy screens' click handler on a button: what a click does is named by its click type.</summary>
-        static Component ClickEvent(GameObject go, string clickType, GameObject objectToUse = null)
+        internal static Component ClickEvent(GameObject go, string clickType, GameObject objectToUse = null)
         {
             var click = Add(go, "CyneRa.Legacy.EventManager");
             TrySet(click, "clicktype", Enum.Parse(Find("CyneRa.Legacy.EventManager+enuClickType"), clickType));

@@ -101,6 +101,28 @@ namespace Tests.LegacyEditor
             Assert.True(RuntimeEditor.Instance.GetPointCount() <= 4, RuntimeEditor.Instance.GetPointCount() + " " + EditorScenes.Report());
         }
 
+        /// <summary>
+        /// With the advanced options shown the outline is left by the drawer's cancel, which asks first (no: kept to work on), or kept by
+        /// its finish: made a mesh, captured and put in the design as a stroke is without the options.
+        /// </summary>
+        [Fact]
+        public void TheAdvancedOutlineIsKeptByFinishAfterACancelAnsweredNo()
+        {
+            DrawCircle(false, false, "click StartRoot/ShapePanel/panelEditor/buttonAdvancedOptions");
+            EngineLoop.Frames(10);
+            Player.Commands.Run("click StartRoot/ShapePanel/panelEditor/CancelButton");
+            Player.Commands.Run("click ReferenceManagerSplash/popupHighRoot/PopupYesNo/buttonRight");
+            Assert.True(ShapeEditor.IsShapeEditorEnabled && ShapeCapture.Instance.CurrentMesh == null, EditorScenes.Report());
+            Player.Commands.Run("click StartRoot/ShapePanel/panelEditor/FinishButton");
+            EngineLoop.Frames(10);
+            Assert.False(ShapeEditor.IsShapeEditorEnabled);
+            Assert.True(ShapeCapture.Instance.rootPanel.activeSelf && ShapeCapture.Instance.CurrentMesh.triangles.Length > 20 * 3, EditorScenes.Report());
+            Player.Commands.Run("click SocialManagers/ShapeCapture/rootPanel/NextButton");
+            EngineLoop.Frames(30);
+            Assert.Equal(ShapeCapture.Instance.CurrentMesh.uniqueID, ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single().GetComponent<ViewShape>().dataModelMesh.uniqueID);
+            Assert.Equal(string.Empty, EditorScenes.Report());
+        }
+
         /// <summary>The drawer's buttons are in the panel its draw button shows: none before draw (a press on the advanced options finds nothing), shown by draw, hidden by draw again.</summary>
         [Fact]
         public void TheDrawButtonShowsAndHidesTheDrawersButtons()
