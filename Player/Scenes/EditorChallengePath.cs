@@ -405,8 +405,9 @@ namespace Player
             MakeUI("LockedSprite", locked.transform).AddComponent<UISprite>();
             TrySet(component, "lockedPanel", locked);
             SceneReferences.Fill(component, 1);
-            // A press on the card's picture plays the challenge (as its start button does), on its gallery button shows the challenge's designs.
-            foreach (var (field, method) in new[] { ("iconButton", "TexturePressed"), ("galleryButton", "GalleryButtonPressed") })
+            // A press on the card's picture plays the challenge (as its start button does), on its gallery button shows the challenge's designs;
+            // on a reward card's ready-to-collect mark (shown once the challenges before it are done) collects the reward.
+            foreach (var (field, method) in new[] { ("iconButton", "TexturePressed"), ("galleryButton", "GalleryButtonPressed"), ("readyToCollectObject", "CollectReward") })
                 if (component.GetType().GetMethod(method) != null && Get(component, field) is UnityEngine.Object button)
                 {
                     var go = button is Component c ? c.gameObject : (GameObject)button;

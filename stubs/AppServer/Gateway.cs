@@ -194,7 +194,7 @@ namespace AppServer
                             var progress = user != null ? Progress(user, c.id) : null;
                             // A quiz's design and how many questions it asks (the required ones apart).
                             var questions = Store.quizQuestions.Where(q => q.challenge == c.id).ToList();
-                            return (JsonNode)new JsonObject
+                            var row = new JsonObject
                             {
                                 ["id"] = c.id.ToString(), ["challenge_type"] = c.type.ToString(), ["title"] = c.title, ["description"] = c.description, ["sub_title"] = c.subtitle,
                                 ["design_uid"] = c.template == "" ? null : c.template, ["quiz_questions"] = questions.Count.ToString(), ["regular_quiz_questions"] = questions.Count(q => q.required).ToString(),
@@ -202,6 +202,9 @@ namespace AppServer
                                 ["uc_updated_at"] = progress?.updated, ["is_complete"] = progress?.status == "complete" ? "t" : "f",
                                 ["assessment_result"] = string.IsNullOrEmpty(progress?.assessment) ? null : progress.assessment, ["assessment_feedback"] = progress?.feedback,
                             };
+                            // A reward card's reward (the app reads the keys when they are there).
+                            if (c.rewardValue != "") { row["reward_type"] = c.rewardType.ToString(); row["reward_value"] = c.rewardValue; }
+                            return (JsonNode)row;
                         }).ToArray();
                         return new JsonObject { ["result"] = 1, ["curriculum"] = path.id.ToString(), ["language"] = r["language"] == "" ? "en" : r["language"], ["title"] = path.title, ["challenges"] = new JsonArray(rows) };
                     }

@@ -165,8 +165,8 @@ namespace AppServer
     public class ChallengePath { public int id, memberLevel; public string title, description = "", image = "", minVersion = ""; public List<PathChallenge> challenges = new List<PathChallenge>(); }
 
     /// <summary>A challenge of a path; its video (a path under the storage root, or none), which its card's watch-video button plays; the
-    /// design a quiz is played in (none: "").</summary>
-    public class PathChallenge { public int id, type = 1, module = 1; public string title, description = "", subtitle = "", video = "", template = ""; }
+    /// design a quiz is played in (none: ""); a reward card's reward (the app's RewardType, 0 points or 1 tokens, and how many; none: "").</summary>
+    public class PathChallenge { public int id, type = 1, module = 1, rewardType; public string title, description = "", subtitle = "", video = "", template = "", rewardValue = ""; }
 
     /// <summary>
     /// A quiz challenge's question: its kind (the app's QuestionType), whether the quiz requires it (else a bonus one), its tokens, its

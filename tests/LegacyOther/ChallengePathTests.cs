@@ -520,6 +520,38 @@ namespace Tests.LegacyOther
         static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 
         /// <summary>
+        /// Once the challenges before it are done (her teacher has passed ada's moon base), the path's reward card is ready: its press
+        /// gives its 150 points once (the card emptied, nothing left to press), kept as done on a new device too.
+        /// </summary>
+        [Fact]
+        public void APathsRewardIsCollectedOnceItsChallengesAreDone()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                lock (server.Store) server.Store.userChallenges.Add(new AppServer.UserChallenge { user = 501, challenge = 621, status = "complete" });
+                OpenPath(1);
+                var cards = ChallengeManager.Instance.path.pathCards;
+                Assert.True(EngineLoop.RunUntil(() => cards.Count == 3, 600));
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge2/readyToCollectObject");
+                Assert.Equal("150", LegacyScenes.WaitForCall(server, "AwardPoints").Form["pointsValue"]);
+                Assert.True(EngineLoop.RunUntil(() => server.Store.Account("ada").points == 600, 300));
+                var reward = (PathRewardCard)cards[2];
+                Assert.True(reward.emptyRewardObject.activeSelf && !reward.readyToCollectObject.activeSelf);
+
+                OpenPath(1);
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 3, 600));
+                reward = (PathRewardCard)ChallengeManager.Instance.path.pathCards[2];
+                Assert.True(reward.emptyRewardObject.activeSelf && !reward.readyToCollectObject.activeSelf);
+                Assert.Equal(("complete", 600), (server.Store.userChallenges.Single(c => c.user == 501 && c.challenge == 622).status, server.Store.Account("ada").points));
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+            }
+        }
+
+        /// <summary>
         /// A path's assessment opens its submit popup (a prefab from Resources): back leaves it unsent; finish sends it to the teacher
         /// (waiting, on the server); pressed again, the popup says it waits for the teacher, with OK alone.
         /// </summary>
