@@ -1022,6 +1022,10 @@ namespace Player
                 var keepMaking = (GameObject)Get(maze, "keepMakingButton");
                 keepMaking.AddComponent<BoxCollider>();
                 keepMaking.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)gameMaker, "KeepMakingPressed"));
+                // During a play its restart button starts the maze again (RestartMaze: the hero at the start, the clock from zero).
+                var reset = (GameObject)Get(maze, "resetButton");
+                reset.AddComponent<BoxCollider>();
+                reset.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)maze, "RestartMaze"));
                 // Beside it, the finish: the maze tried is published (the game browser's create panel follows).
                 Button("finishButton", endUi, gameMaker, "EditorFinishButtonPressed");
                 var mazeAvatar = Add(avatar, "CyneRa.Legacy.MazeAvatar");

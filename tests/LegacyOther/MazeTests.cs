@@ -98,12 +98,16 @@ namespace Tests.LegacyOther
             Assert.True(maze.avatar.activeInHierarchy);
             var start = maze.avatar.transform.position;
             Assert.Equal(volume.GetVoxelWorldPosition(10, 20, 39).x, start.x, 3);
+            // A step on and a few seconds later its restart button: the hero at the start, the clock from zero (the finish below under 2 s).
+            Lines("hold W 0.05\nwait 3\nclick SocialManagers/GameMaker/MazeMaker/resetButton");
+            Assert.Equal(start.x, maze.avatar.transform.position.x, 3);
             Lines("hold W 0.3\nwait 1");
             Assert.Equal(1, maze.mazeAvatar.jumps);
             Assert.Equal("1", maze.jumpCountLabel.text);
             // At the finish the end panel shows the time; its button goes back to making the maze, and the panel with its labels goes.
             Assert.True(maze.endGameUiPanel.activeSelf, $"{GameMaker.Instance.gameState} {maze.avatar.transform.position} {maze.avatar.activeInHierarchy} {maze.titleNameLabel.isVisible} " + string.Join("\n", _errors));
             Assert.Equal("Your time", maze.endGameHeaderLabel.text);
+            Assert.True(string.CompareOrdinal(maze.endGameTimerLabel.text, "00:02") < 0, maze.endGameTimerLabel.text);
             Lines("click SocialManagers/GameMaker/MazeMaker/endGameUiPanel/keepMakingButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
             Assert.False(maze.endGameHeaderLabel.isVisible || maze.endGameTimerLabel.isVisible || maze.keepMakingButton.activeInHierarchy);
