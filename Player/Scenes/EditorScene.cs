@@ -691,6 +691,19 @@ namespace Player
             foreach (var holder in new[] { root, held })
                 foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component);
+            // The level-up stinger (3D, seen by the popups camera): its rewards button, shown with it, slides it over to its rewards; a press
+            // on its exit_button, on the Stingers layer at the top right of that camera's view, closes it (DesktopInputManager.cs:1028).
+            if (Find("CyneRa.Legacy.LevelUpStinger") is Type stingerType && root.GetComponentInChildren(stingerType) is MonoBehaviour stinger)
+            {
+                var rewards = (GameObject)Get(stinger, "rewardsButton");
+                rewards.transform.SetParent(((GameObject)Get(stinger, "rootObject")).transform, false);
+                rewards.AddComponent<BoxCollider>();
+                rewards.AddComponent<UIButton>().onClick.Add(new EventDelegate(stinger, "SwitchToRewards"));
+                var exit = Make("exit_button", stinger.transform);
+                exit.layer = LayerMask.NameToLayer("Stingers");
+                exit.transform.localPosition = new Vector3(1.6f, 0.8f, 0f);
+                exit.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+            }
             // The old planet and its generator.
             OldPlanet.Build(root.transform, held.transform);
         }
