@@ -313,6 +313,8 @@ namespace Player
                 var input = MakeInput("SearchInput", search.transform, null, null, null);
                 input.onSubmit.Add(new EventDelegate((MonoBehaviour)search, "OnInputSubmit"));
                 TrySet(search, "searchInput", input);
+                // The clear button a search shows: the whole gallery again.
+                TrySet(designs, "buttonClearResultsObject", Button("ClearResultsButton", search.transform, search, "ClearSearch", false));
             }
             // The page of the design chosen in the gallery (its author, likes, comments), and the rows its comment list
             // copies: a comment and the divider that sums up its replies.

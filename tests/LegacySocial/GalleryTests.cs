@@ -60,6 +60,10 @@ namespace Tests.LegacySocial
             Assert.Equal(new[] { "ada", "alan" }, designs.searchedDesigns.Where(d => d != null).Select(d => d.authorName));
             // The gallery's first cell shows the first design found.
             Assert.True(EngineLoop.RunUntil(() => designs.GetBrowserItemByIndex(0).designInfo?.globalUID == "D-2", 300));
+            // The search's clear button: the whole gallery again, the button gone.
+            LegacyScenes.Line("click StartRoot/Gallery/GallerySearch/ClearResultsButton");
+            Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
+            Assert.False(designs.buttonClearResultsObject.activeSelf);
         }
 
         /// <summary>The gallery of everyone's designs, with that many more in the stand-in's data, open with its first page of 30.</summary>
