@@ -85,6 +85,10 @@ namespace Player
         {
             if (manager == null || !(Get(manager, "challengeMap") is GameObject map) || !(Get(manager, "galleryRootObject") is GameObject gallery)) return;
             Button("StartHereButton", map.transform, manager, "StartHereButtonPressed");
+            // The get-started button over the user's own design for a path challenge (DesignManager.5.cs:291): on to the tools.
+            var getStarted = (GameObject)Get(manager, "challengeGetStartedButton");
+            getStarted.AddComponent<BoxCollider>();
+            getStarted.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)manager, "GetStartedButtonPressed"));
             // The page holds its path of cards, its header and its background (none of them in the lab's other rooms).
             foreach (var part in new[] { "path", "headerLabel", "backgroundSprite" }) ((Component)Get(manager, part)).transform.SetParent(map.transform, false);
             ((Component)Get(manager, "galleryTitleLabel")).transform.SetParent(gallery.transform, false);

@@ -122,6 +122,10 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/StartHereButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 900));
                 Assert.Equal("Cup", manager.activeChallenge.title);
+                // It opens on the challenge tab, whose get-started button goes on to the tools.
+                Assert.True(manager.challengeGetStartedButton.activeSelf && ReferenceManagerStart.Instance.challengePanel.activeSelf);
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeGetStartedButton");
+                Assert.False(manager.challengeGetStartedButton.activeSelf || ReferenceManagerStart.Instance.challengePanel.activeSelf);
                 const string panel = "StartRoot/Gallery/RegularFinishPanel/rootPanel/";
                 foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "type " + panel + "descriptionInput A cup of tea", "click " + panel + "EnterButton" })
                 {
