@@ -591,7 +591,17 @@ namespace Player
             // Prefabs and pictures the editor loads from Resources, under an inactive holder: the snapping tool and
             // the voxel editor's material swatches (lava, ice, grass, brick, stone, wood).
             var snapping = Make("SnappingToolController", held.transform);
-            Add(snapping, "CyneRa.Legacy.SnappingToolController");
+            var snappingTool = Add(snapping, "CyneRa.Legacy.SnappingToolController");
+            // Its panel, shown while it snaps, says what to do: snap (to the bottom, as its snap point toggle starts off), or, with the
+            // toggle on, choose where.
+            var snappingPanel = Make("_panelRoot", snapping.transform, false);
+            TrySet(snappingTool, "_panelRoot", snappingPanel);
+            foreach (var (field, key, shown) in new[] { ("infoLabelSnapPointBottom", "PromptSnap", true), ("infoLabelSnapPointChoose", "PromptSnapTarget", false) })
+            {
+                var info = MakeUI(field, snappingPanel.transform, shown);
+                TrySet(Add(info.AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
+                TrySet(snappingTool, field, info);
+            }
             Resources.Register("Prefabs/SnappingToolController", snapping);
             // The snapping indicator: the marker the snapping tool puts where the shape will snap, with its visual.
             var snapIndicator = Make("SnappingIndicator", held.transform);

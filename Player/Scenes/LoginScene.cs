@@ -226,6 +226,10 @@ namespace Player
                 var cancel = Button("CancelButton", delete.transform, popups, "ClosePopup");
                 cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = delete.gameObject;
                 TrySet(delete, "cancelButton", cancel);
+                // Its message for a wrong password.
+                var incorrect = MakeUI("PasswordIncorrect", delete.transform, false);
+                TrySet(Add(incorrect.AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "PopupSyncPasswordWrong");
+                TrySet(delete, "passwordIncorrect", incorrect);
                 SceneReferences.Fill(delete, 0);
                 TrySet(settings, "popupDeleteAccountPrefab", delete.gameObject);
             }
@@ -502,6 +506,10 @@ namespace Player
             // Both layouts are in the panel's own (desktop) section, which a device placed in the UAE hides behind its public login.
             var desktop = MakeUI("DesktopSection", ((GameObject)Get(login, "loginUserPanel")).transform);
             TrySet(login, "loginDesktopSection", desktop);
+            // Its message for a password that is not the user's.
+            var passwordError = MakeUI("PasswordError", desktop.transform, false);
+            TrySet(Add(passwordError.AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "PopupSyncPasswordWrong");
+            TrySet(login, "loginPasswordError", passwordError);
             var layouts = new[] { desktop.transform, MakeUI("Small", desktop.transform, false).transform };
             var names = new List<UIInput>(); var passwords = new List<UIInput>(); var send = new List<GameObject>(); var dummies = new List<GameObject>(); var sso = new List<GameObject>();
             foreach (var layout in layouts)
@@ -845,8 +853,9 @@ namespace Player
                         (Get(sync, part) is GameObject go ? go.transform : ((Component)Get(sync, part)).transform).SetParent(((GameObject)Get(sync, panel)).transform, false);
                 foreach (var list in new[] { "heroParents", "heroSelectBorders" })
                     foreach (var part in (Array)Get(sync, list)) ((Component)part).transform.SetParent(heroes.transform, false);
-                // The teacher's password, which the server asks for on the enter-password page, is typed hidden as the account's is.
+                // The teacher's password, which the server asks for on the enter-password page, is typed hidden as the account's is; its error says it is wrong.
                 ((UIInput)Get(sync, "enterPasswordInput")).inputType = UIInput.InputType.Password;
+                TrySet(Add(((GameObject)Get(sync, "enterPasswordError")).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "PopupSyncPasswordWrong");
                 TrySet(popups, "syncUserPopup", sync.gameObject);
             }
             // Choosing who may comment tells the server.

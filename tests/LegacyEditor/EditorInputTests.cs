@@ -218,6 +218,12 @@ namespace Tests.LegacyEditor
             Assert.Equal(-1f, copy.transform.localScale.x);
             Tap(ScreenOf(Icon(ShapeUIType.SnappingIcon)));
             Assert.True(ShapeManager.Instance.SnappingActive, EditorScenes.Report());
+            // Its panel says to snap; with its snap point toggle on, to choose where (off again for the snap below).
+            var snapping = ShapeManager.Instance.SnappingTool;
+            Assert.Equal("Snap", snapping.infoLabelSnapPointBottom.activeInHierarchy ? snapping.infoLabelSnapPointBottom.GetComponent<UILabel>().text : null);
+            Player.Commands.Run("click EditorRoot/SnappingToolController(Clone)/snapPointToggle");
+            Assert.Equal("Choose where to snap", snapping.infoLabelSnapPointChoose.activeInHierarchy ? snapping.infoLabelSnapPointChoose.GetComponent<UILabel>().text : null);
+            Player.Commands.Run("click EditorRoot/SnappingToolController(Clone)/snapPointToggle");
             // A tap on the cube's front face snaps the copy onto it, facing out of it.
             Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, -15)));
             Assert.False(ShapeManager.Instance.SnappingActive);

@@ -218,6 +218,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + delete + "OkButton");
             Assert.Equal("wrong-pw", LegacyScenes.WaitForCall(_server, "DeleteAccount").Form["inputPassword"]);
             Assert.True(EngineLoop.RunUntil(() => popup.passwordIncorrect.activeSelf, 300));
+            Assert.Equal("That password is wrong.", popup.passwordIncorrect.GetComponent<UILabel>().text);
             Assert.True(SocialManager.IsLoggedIn);
 
             LegacyScenes.Line("type " + delete + "PasswordInput ada-pw");
@@ -610,6 +611,7 @@ namespace Tests.LegacySocial
             // A wrong one shows the error sign; another account opens the account page, whose back comes back here.
             LegacyScenes.Line("type " + page + "enterPasswordInput nope-pw");
             Assert.True(EngineLoop.RunUntil(() => popup.enterPasswordError.activeInHierarchy, 600));
+            Assert.Equal("That password is wrong.", popup.enterPasswordError.GetComponent<UILabel>().text);
             LegacyScenes.Line("click " + page + "DifferentAccountButton");
             Assert.True(popup.loginToUserPanel.activeInHierarchy && !popup.enterPasswordPanel.activeInHierarchy);
             LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/LoginToUserPanel/BackButton");

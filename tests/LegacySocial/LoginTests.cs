@@ -255,6 +255,7 @@ namespace Tests.LegacySocial
 
             // The server's "Password incorrect" shows the login panel's wrong-password mark.
             Assert.True(LoginManager.Instance.loginPasswordError.activeSelf);
+            Assert.Equal("That password is wrong.", LoginManager.Instance.loginPasswordError.GetComponent<UILabel>().text);
             Assert.False(SocialManager.IsLoggedIn);
             Assert.False(HandleSocialEvents.Instance.isLoggedIn);
             Assert.Equal(0, SocialManager.Instance.m_nUserID);
