@@ -407,6 +407,10 @@ namespace Player
                 reward.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
                 TrySet(steps, "standardRewardObject", reward);
                 foreach (var mesh in new[] { "tokenRewardMesh", "pointsRewardMesh" }) TrySet(steps, mesh, Make(mesh, reward.transform, false));
+                // The finish's master panel, shown with the regular finish panel: its public button, struck through while the design is private.
+                var master = MakeUI("completeMasterPanel", steps.transform, false);
+                TrySet(steps, "completeMasterPanel", master);
+                TrySet(steps, "strikethroughPublic", MakeUI("strikethroughPublic", Button("PublicButton", master.transform, steps, "PublicButtonPressed").transform, false));
             }
             // The palette, if it is this scene's, with its colours.
             Palette(root);

@@ -127,7 +127,16 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click StartRoot/challenge_manager/challengeGetStartedButton");
                 Assert.False(manager.challengeGetStartedButton.activeSelf || ReferenceManagerStart.Instance.challengePanel.activeSelf);
                 const string panel = "StartRoot/Gallery/RegularFinishPanel/rootPanel/";
-                foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "type " + panel + "descriptionInput A cup of tea", "click " + panel + "EnterButton" })
+                LegacyScenes.Line("click StartRoot/ShapePanel/FinishButton");
+                Assert.True(EngineLoop.RunUntil(() => CompleteStepsHandler.Instance.completeMasterPanel.activeSelf, 300));
+                // The public button: pressed, the design is private (struck through) on the server; pressed again, shared.
+                foreach (var shared in new[] { false, true })
+                {
+                    LegacyScenes.Line("click EditorRoot/CompleteStepsHandler/completeMasterPanel/PublicButton");
+                    Assert.True(EngineLoop.RunUntil(() => server.Store.Design("D-2").shared == shared, 300));
+                    Assert.Equal(!shared, CompleteStepsHandler.Instance.strikethroughPublic.activeSelf);
+                }
+                foreach (var line in new[] { "type " + panel + "descriptionInput A cup of tea", "click " + panel + "EnterButton" })
                 {
                     LegacyScenes.Line(line);
                     EngineLoop.RunFor(1f);
