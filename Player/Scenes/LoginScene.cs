@@ -192,8 +192,8 @@ namespace Player
                 TrySet(popups, "imageEditorPrefab", imageEditor.gameObject);
             }
 
-            // The edit-details popup of the user's own design: its title, description, price (typed, or a token more or less: below
-            // free is not for sale) and whether it is shared; its close button keeps the changes.
+            // The edit-details popup of the user's own design: its title, description, price (typed, a token more or less, or not for
+            // sale) and whether it is shared; its close button keeps the changes.
             var details = Prefab(held, "EditDetailsPopup", "CyneRa.Legacy.EditDetailsUI");
             if (details != null)
             {
@@ -205,8 +205,8 @@ namespace Player
                 }
                 TrySet(details, "costInput", MakeInput("costInput", details.transform, details, null, "CostInputSubmit"));
                 TrySet(details, "notForSale", MakeUI("notForSale", details.transform, false));
-                foreach (var (name, method) in new[] { ("CostMinusButton", "DesignCostMinusPressed"), ("CostPlusButton", "DesignCostPlusPressed"), ("PublicButton", "PublicButtonPressed"),
-                                                       ("PrivateButton", "PrivateButtonPressed"), ("CloseButton", "Close") })
+                foreach (var (name, method) in new[] { ("CostMinusButton", "DesignCostMinusPressed"), ("CostPlusButton", "DesignCostPlusPressed"), ("NotForSaleButton", "SetDesignNotForSale"),
+                                                       ("PublicButton", "PublicButtonPressed"), ("PrivateButton", "PrivateButtonPressed"), ("CloseButton", "Close") })
                     Button(name, details.transform, details, method);
                 var privacy = MakeUI("privacyToggle", details.transform).AddComponent<UIToggle>();
                 privacy.onChange.Add(new EventDelegate((MonoBehaviour)details, "PrivacyToggled"));

@@ -290,6 +290,12 @@ namespace Tests.LegacySocial
             Assert.Equal(("Red rocket two", "2"), (save["DisplayName"], save["Cost"]));
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("ShareDesign").Any(r => r["IsShared"] == "False"), 300));
             Assert.Equal("2", SelectedGalleryItem.Instance.ownerCostLabel.text);
+
+            // Opened again, set not for sale: kept so on the server, and marked so.
+            foreach (var line in new[] { "click " + LegacyScenes.Selected + "editDetailsButton", "click " + details + "NotForSaleButton", "click " + details + "CloseButton" })
+                LegacyScenes.Line(line);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Design("D-2").cost == -1, 300));
+            Assert.True(SelectedGalleryItem.Instance.notForSaleMark.activeSelf);
         }
 
         [Fact]
