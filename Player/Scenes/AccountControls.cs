@@ -104,8 +104,10 @@ namespace Player
         /// <summary>
         /// The login screen: choosing a saved user from the user list puts the name in the login's name field; beside the
         /// Google sign-in button (in each layout) the button that opens Google's log-out page (another Google account); the
-        /// forgot-password button and the new name's randomise button; the panels a new account made from a school's network
-        /// goes through; and the class login screen's new student button and popup.
+        /// forgot-password button and the new name's randomise button; the teacher's password panel (in each layout) a forgotten
+        /// password opens offline on a device with a teacher's PIN, or the UAE server's "ask your teacher": its message, the PIN
+        /// (its border turns red when wrong), submit and close; the panels a new account made from a school's network goes
+        /// through; and the class login screen's new student button and popup.
         /// </summary>
         static void LoginScreen(Component login, Component popups, Transform prefabs)
         {
@@ -154,6 +156,23 @@ namespace Player
             TrySet(login, "forgotPasswordLoadingIndicator", forgotLoading.ToArray());
             var usernamePanel = ((GameObject)Get(login, "usernamePanel")).transform;
             foreach (var layout in new[] { usernamePanel, usernamePanel.Find("Small") }) Button("RandomiseButton", layout, login, "RandomiseName");
+            var teacherPanels = new List<GameObject>(); var teacherLabels = new List<UILabel>(); var teacherInputs = new List<UIInput>(); var teacherBorders = new List<UISprite>();
+            foreach (var panelName in new[] { "TeacherPasswordPanel", "TeacherPasswordPanelSmall" })
+            {
+                var panel = MakeUI(panelName, loginPanel.transform.parent, false);
+                teacherPanels.Add(panel);
+                teacherLabels.Add(MakeUI("Label", panel.transform).AddComponent<UILabel>());
+                var pin = MakeInput("PasswordInput", panel.transform, null, null, null);
+                pin.inputType = UIInput.InputType.Password;
+                teacherInputs.Add(pin);
+                teacherBorders.Add(MakeUI("Border", pin.transform).AddComponent<UISprite>());
+                Button("SubmitButton", panel.transform, login, "SubmitTeacherPassword");
+                Button("CloseButton", panel.transform, login, "CloseTeacherPasswordPanel");
+            }
+            TrySet(login, "teacherPasswordPanel", teacherPanels);
+            TrySet(login, "teacherPasswordLabel", teacherLabels);
+            TrySet(login, "teacherPasswordInput", teacherInputs);
+            TrySet(login, "teacherPasswordBorder", teacherBorders);
 
             // A new account made from a school's network: the detected class's panel (yes, it is mine; no, not at school), the
             // choice of its classes (next, back) and the student's real name and grade (submit, back).

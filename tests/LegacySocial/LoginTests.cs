@@ -95,6 +95,37 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void OfflineTheUAEInstallsForgottenPasswordAsksForTheTeachersPin()
+        {
+            // The UAE install with its teacher's PIN, offline: a forgotten password opens the teacher's password panel.
+            EngineLoop.Reset();
+            LocalServer.Address = null;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "config.txt"), "region: UAE\nteacherpin: 4321\n");
+            Boot();
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            EngineLoop.Frames(30);
+            var login = LoginManager.Instance;
+            const string panel = LegacyScenes.LoginUI + "TeacherPasswordPanel/";
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/ForgotPasswordButton");
+            Assert.True(login.teacherPasswordPanel[0].activeInHierarchy);
+            Assert.Equal("Ask your teacher to type the teacher password.", login.teacherPasswordLabel[0].text);
+            LegacyScenes.Line("click " + panel + "CloseButton");
+            Assert.False(login.teacherPasswordPanel[0].activeSelf);
+            // A wrong PIN turns the border red and keeps the panel; the right one writes the device's users to the file chosen.
+            LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/ForgotPasswordButton");
+            LegacyScenes.Line("type " + panel + "PasswordInput 1234");
+            LegacyScenes.Line("click " + panel + "SubmitButton");
+            Assert.True(login.teacherPasswordPanel[0].activeSelf);
+            Assert.Equal(new Color(0.9372549f, 0.21568628f, 0.25882354f), login.teacherPasswordBorder[0].color);
+            string file = System.IO.Path.Combine(Application.persistentDataPath, "users");
+            LegacyScenes.Line("type " + panel + "PasswordInput 4321");
+            LegacyScenes.Line("file " + file);
+            LegacyScenes.Line("click " + panel + "SubmitButton");
+            Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(file + ".txt") && !login.teacherPasswordPanel[0].activeSelf, 300));
+        }
+
+        [Fact]
         public void TheServersLoginReplyLogsTheUserInAndFillsTheirProfile()
         {
             LegacyScenes.LoginOnline("ada", "ada-pw");
