@@ -7,7 +7,8 @@ namespace Player
     /// <summary>
     /// The checkpoint a new account comes to once the server has made it (ChallengeManager.OpenCheckpointOfType), in the
     /// large layout and the small one: the "do you use" panel (the sign-in service the app promotes, hidden when there is
-    /// none, and "choose a password") and the password panel, whose password (typed twice) is sent to the server.
+    /// none, and "choose a password") and the password panel, whose password (typed twice) is sent to the server (its back
+    /// closes the checkpoint, shown when it is not a new account's; the other back returns to "do you use").
     /// </summary>
     public static class StartCheckpoint
     {
@@ -47,6 +48,7 @@ namespace Player
                 loading.Add(MakeUI("LoadingIndicator", layouts[1], false));
                 Button("SubmitButton", layouts[1], challenges, "CheckpointPasswordSubmit");
                 backs.Add(Button("BackButton", layouts[1], challenges, "BackFromEnterPasswordPressed"));
+                Button("BackToDoYouUseButton", layouts[1], challenges, "BackToDoYouUse");
             }
             TrySet(challenges, "checkpointDoYouUseLabel", labels);
             TrySet(challenges, "_promoSSOButton", promos);
@@ -63,10 +65,12 @@ namespace Player
 
         /// <summary>
         /// The checkpoint's other panels and buttons, in each layout: on the "do you use" panel the sign-in services to link the
-        /// account to (each refused here: no such service on this machine) and its prompt, which shows after a moment; on the
-        /// password panel the skip button, which leads to the no-password panel (confirm, or back to the password); the class
-        /// code panel (its code, sent with Return or the submit button, its spinner, the QR button, skip and back); and the real
-        /// name panel that a class's code leads to (the student's name and grade, submit and back).
+        /// account to (each refused here: no such service on this machine), its more-options button, whose panel lists the login's
+        /// other services (the server names them; each refused too) below its first place, with its close button, and its prompt,
+        /// which shows after a moment; on the password panel the skip button, which leads to the no-password panel (confirm, or
+        /// back to the password); the class code panel (its code, sent with Return or the submit button, its spinner, the QR
+        /// button, skip and back); and the real name panel that a class's code leads to (the student's name and grade, submit and
+        /// back).
         /// </summary>
         static void Panels(Component challenges, Transform root, Transform doYouUse, Transform password)
         {
@@ -78,7 +82,7 @@ namespace Player
             var realName = MakeUI("RealNamePanel", root, false);
             TrySet(challenges, "checkpointClassCode", classCode);
             TrySet(challenges, "checkpointRealNamePanel", realName);
-            var links = new List<GameObject>(); var prompts = new List<Component>();
+            var links = new List<GameObject>(); var prompts = new List<Component>(); var moreOptions = new List<GameObject>();
             var codeHeaders = new List<UILabel>(); var codeSubHeaders = new List<UILabel>(); var codes = new List<UIInput>(); var codeLoading = new List<GameObject>(); var skips = new List<GameObject>();
             var nameHeaders = new List<UILabel>(); var nameSubHeaders = new List<UILabel>(); var names = new List<UIInput>(); var grades = new List<Component>(); var gradeLabels = new List<UILabel>();
             var nameBorders = new List<UISprite>(); var gradeBorders = new List<UISprite>(); var nameLoading = new List<GameObject>();
@@ -88,6 +92,11 @@ namespace Player
                 if (small) for (int i = 0; i < layouts.Length; i++) layouts[i] = layouts[i].Find("Small") ?? MakeUI("Small", layouts[i], false).transform;
                 foreach (var (button, method) in new[] { ("LinkToGoogleButton", "LinkToGooglePressed"), ("LinkToAppleButton", "LinkToApplePressed"), ("LinkToCleverButton", "LinkToCleverPressed"), ("LinkToMicrosoftButton", "LinkToMicrosoftPressed") })
                     links.Add(Button(button, layouts[0], challenges, method));
+                Button("MoreOptionsButton", layouts[0], challenges, "MoreOptionsButtonPressed");
+                var more = MakeUI("MoreOptionsPanel", layouts[0], false);
+                MakeUI("FirstButton", more.transform);
+                Button("CloseButton", more.transform, challenges, "CloseMoreOptionsButtonPressed");
+                moreOptions.Add(more);
                 var prompt = Add(MakeUI("Prompt", layouts[0]), "CyneRa.Legacy.PromptAfterTime");
                 TrySet(prompt, "prompt", MakeUI("PromptBubble", prompt.transform, false));
                 TrySet(prompt, "anim", prompt.gameObject.AddComponent<Animator>());
@@ -121,6 +130,7 @@ namespace Player
                 Button("BackButton", layouts[3], challenges, "BackFromRealName");
             }
             TrySet(challenges, "linkWithButtons", links);
+            TrySet(challenges, "moreOptionsPanel", moreOptions);
             TrySet(challenges, "checkpointDoYouUsePrompt", prompts);
             TrySet(challenges, "checkpointClassCodeHeaderLabel", codeHeaders);
             TrySet(challenges, "checkpointClassCodeSubHeaderLabel", codeSubHeaders);

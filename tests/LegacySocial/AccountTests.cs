@@ -460,6 +460,16 @@ namespace Tests.LegacySocial
             EngineLoop.Frames(60);
             Assert.True(ChallengeManager.Instance.checkpointDoYouUse.activeInHierarchy);
             Assert.False(ChallengeManager.Instance.checkpointDoYouUseLoading[login.visibleIdx].activeSelf);
+            // More options shows its panel in place of the link buttons; its close brings them back.
+            var challenges = ChallengeManager.Instance;
+            LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/MoreOptionsButton");
+            Assert.True(challenges.moreOptionsPanel[login.visibleIdx].activeInHierarchy && !challenges.linkWithButtons[0].activeSelf);
+            LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/MoreOptionsPanel/CloseButton");
+            Assert.True(!challenges.moreOptionsPanel[login.visibleIdx].activeSelf && challenges.linkWithButtons[0].activeInHierarchy);
+            // Choosing a password, then back: the choices again.
+            LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
+            LegacyScenes.Line("click " + checkpoint + "PasswordPanel/BackToDoYouUseButton");
+            Assert.True(challenges.checkpointDoYouUse.activeInHierarchy && !challenges.checkpointPassword.activeSelf);
             LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
             // Skipping the password asks first; back returns to it.
             LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SkipPasswordButton");
