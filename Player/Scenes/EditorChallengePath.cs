@@ -157,6 +157,9 @@ namespace Player
             }
             TrySet(browser, "selectedTopDesigns", top);
             Button("StartButton", selected.transform, browser, "StartCustomChallengeButtonPressed");
+            // The object a mission's start, its design not yet loaded on the device, is asked for with: by its name the design's reply
+            // opens a copy of it (DesignManager.RetryLoadingDesign).
+            ((GameObject)Get(browser, "copyMe")).name = "copy_me";
             Button("BackButton", selected.transform, browser, "BackFromSelectedChallengePressed");
 
             foreach (var field in new[] { "challengeTitleInput", "challengeDescriptionInput" })

@@ -266,7 +266,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Stop(server);
             }
         }
-        /// <summary>A mission made in the mission browser (title, description, an empty scene) is kept on the server as the maker's, and its share panel lists the makers they follow and shares it (a maker's button, a name); one on a custom scene starts from it.</summary>
+        /// <summary>A mission made in the mission browser (title, description, an empty scene) is kept on the server as the maker's, and its share panel lists the makers they follow and shares it (a maker's button, a name); one on a custom scene starts from it (on a new device too).</summary>
         [Fact]
         public void AMissionMadeInTheBrowserIsKeptAndItsShareListsTheMakersFollowed()
         {
@@ -316,9 +316,16 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + create + "clickableNextButton");
                 Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Any(c => c.title == "Sky dome" && c.design == scene), 300));
                 // (Listed among hers, newest first: made in the same second as Moon rover, it may come second.)
-                System.Func<ChallengeBrowseObject> made = () => browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().FirstOrDefault(c => c.titleLabel.text == "Sky dome");
+                System.Func<ChallengeBrowseObject> made = () => ChallengeBrowser.Instance.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().FirstOrDefault(c => c.titleLabel.text == "Sky dome");
                 Assert.True(EngineLoop.RunUntil(() => browser.shareChallengePanel.activeSelf && made() != null, 300));
-                foreach (var line in new[] { share + "CloseButton", root + "browserPanel/Missions/WrapContent/" + made().name, root + "selectedChallengePanel/StartButton" }) LegacyScenes.Line("click " + line);
+                // Started on a new device, where that design is hers but not yet loaded.
+                LegacyScenes.Line("click " + share + "CloseButton");
+                Application.persistentDataPath = System.IO.Directory.CreateTempSubdirectory("mission").FullName;
+                LegacyScenes.LoginOnline();
+                IsoWorld.Instance.GoToUserChallenges();
+                LegacyScenes.Line("type " + root + "browserPanel/Missions/searchInput Sky dome");
+                Assert.True(EngineLoop.RunUntil(() => made() != null, 300));
+                foreach (var line in new[] { root + "browserPanel/Missions/WrapContent/" + made().name, root + "selectedChallengePanel/StartButton" }) LegacyScenes.Line("click " + line);
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.parentUID == scene, 900));
                 Assert.Equal("Sky dome", ChallengeManager.Instance.activeChallenge.title);
 
