@@ -378,7 +378,7 @@ namespace Player
             var gameBrowser = Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
             // The game browser's title screen (its create button opens the templates, its tutorial button starts the game maker's
             // tutorial, its back button goes to the home world), the template page (making one's own starts a new maze in the
-            // editor) and the panel the tutorial's end opens for a new maker (its two steps, its next button stepping through them).
+            // editor, its back button goes to the list) and the panel the tutorial's end opens for a new maker (its two steps, its next button stepping through them).
             if (gameBrowser != null)
             {
                 var titleScreen = Make("titleScreenPanel", gameBrowser.transform, false);
@@ -388,6 +388,7 @@ namespace Player
                 TrySet(gameBrowser, "titleScreenPanel", titleScreen);
                 var templates = Make("templatePanel", gameBrowser.transform, false);
                 Button("MakeYourOwnButton", templates.transform, gameBrowser, "SelectTemplate");
+                Button("BackButton", templates.transform, gameBrowser, "BackFromTemplateBrowser");
                 TrySet(gameBrowser, "templatePanel", templates);
                 var newToMazes = Make("newToMazesPanel", gameBrowser.transform, false);
                 TrySet(gameBrowser, "newToMazesSteps", new[] { Make("Step0", newToMazes.transform), Make("Step1", newToMazes.transform, false) });

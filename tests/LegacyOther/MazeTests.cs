@@ -68,6 +68,9 @@ namespace Tests.LegacyOther
             LoginToTheGameDoor();
             var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
             Assert.True(GameBrowser.Instance.titleScreenPanel.activeSelf, string.Join("\n", _errors));
+            // Create opens the templates, whose back goes to the list.
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/gameBrowserPanel/templatePanel/BackButton");
+            Assert.True(GameBrowser.Instance.browserPanel.activeSelf && !GameBrowser.Instance.templatePanel.activeSelf);
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/gameBrowserPanel/templatePanel/MakeYourOwnButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
             Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
