@@ -191,8 +191,8 @@ namespace Player
         }
 
         /// <summary>
-        /// A browser's list on its browser panel: the challenges of a kind (four cells, a click selects one), its search field, and its
-        /// scope, sort and status choices.
+        /// A browser's list on its browser panel: the challenges of a kind (four cells, a click selects one: the cell's method its button
+        /// runs, none where the cell's own OnClick takes NGUI's click), its search field, and its scope, sort and status choices.
         /// </summary>
         static Component BrowserList(Component browser, GameObject list, Transform held, string cellName, string kind, string cellType, string click)
         {
@@ -205,7 +205,8 @@ namespace Player
                 var cell = Add(MakeUI(cellName + i, ((Component)Get(scroller, "wrapContent")).transform), cellType);
                 SceneReferences.Fill(cell, 0);
                 cell.gameObject.AddComponent<BoxCollider>();
-                cell.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)cell, click));
+                var button = cell.gameObject.AddComponent<UIButton>();
+                if (click != null) button.onClick.Add(new EventDelegate((MonoBehaviour)cell, click));
             }
             // The list's choices, each a popup whose buttons are titled as the code selects them and named by a key of the language
             // files (BrowserScopeWorld …); a button (made from the choice prefab in the popup's grid, beside the popup, which hides
@@ -250,7 +251,7 @@ namespace Player
             if (browser == null || !(Get(browser, "browserPanel") is GameObject list) || !(Get(browser, "selectedGamePanel") is GameObject selected)
                 || !(Get(browser, "createGamePanel") is GameObject create)) return;
             var held = Make("Prefabs", browser.transform, false).transform;
-            var scroller = BrowserList(browser, list, held, "Game", "maze", "CyneRa.Legacy.GameBrowseObject", "OnClick");
+            var scroller = BrowserList(browser, list, held, "Game", "maze", "CyneRa.Legacy.GameBrowseObject", null);
             TrySet(browser, "gameScroller", scroller);
             // Its create button (the templates) and back button (to the home world).
             Button("CreateButton", list.transform, browser, "CreateGameButtonPressed");

@@ -219,13 +219,27 @@ namespace Tests.LegacyOther
         [Fact]
         public void AMadeMazeIsRememberedOnANewDevice()
         {
-            lock (_server.Store) _server.Store.Account("ada").completions["has_made_maze"] = 1;
+            lock (_server.Store)
+            {
+                _server.Store.Account("ada").completions["has_made_maze"] = 1;
+                // Another maker's maze, its design's picture on the server.
+                _server.Store.challenges.Add(new AppServer.CustomChallenge { id = 9001, type = (int)Challenge.ChallengeType.maze, title = "Tower run", author = 502, design = "D-1" });
+                _server.Store.files["pictures/D-1.jpg"] = _server.Store.files["thumbnails/D-1.jpg"];
+                _server.Store.Design("D-1").picture = _server.Address + "pictures/D-1.jpg";
+            }
             // The login tells a new device of the made maze: the door opens the list of mazes, not the title screen.
             LoginToTheGameDoor();
-            Assert.True(GameBrowser.Instance.browserPanel.activeSelf && !GameBrowser.Instance.titleScreenPanel.activeSelf);
+            var browser = GameBrowser.Instance;
+            Assert.True(browser.browserPanel.activeSelf && !browser.titleScreenPanel.activeSelf);
+            // A click on the listed maze selects it once: its picture asked for once; its back, the list again.
+            Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Tower run", 600));
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/Games/WrapContent/Game0\nwait 2");
+            Assert.Equal("Tower run", browser.selectedTitleLabel.text);
+            Assert.Single(_server.Requests, r => r.Path == "/pictures/D-1.jpg");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/BackButton");
             // Its create button: the templates, whose make your own opens a new maze in the editor.
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/CreateButton");
-            Assert.True(GameBrowser.Instance.templatePanel.activeSelf && !GameBrowser.Instance.browserPanel.activeSelf);
+            Assert.True(browser.templatePanel.activeSelf && !browser.browserPanel.activeSelf);
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/templatePanel/MakeYourOwnButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
             Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
