@@ -246,8 +246,8 @@ namespace AppServer
                         if (r["status"] + r["designId"] + r["designUid"] != "") progress.design = r["designId"] != "" ? r["designId"] : r["designUid"];
                         if (r["status"] != "") progress.status = r["status"];
                         progress.updated = Store.Now();
-                        // A time posted (a game's, such as a maze's), the user's best kept.
-                        if (PostedTime(r, progress.challenge) is int ms && ms > 0 && (progress.best < 0 || ms < progress.best)) progress.best = ms;
+                        // A time posted at a finish (a game's, such as a maze's), the user's best kept (a play left before its finish posts its clock with finished 0).
+                        if (r["finished"] != "0" && PostedTime(r, progress.challenge) is int ms && ms > 0 && (progress.best < 0 || ms < progress.best)) progress.best = ms;
                         // A teacher's assessment of it (the local assessment), as sent.
                         if (r.Form.ContainsKey("assessmentResult")) { progress.assessment = r["assessmentResult"]; progress.feedback = r["assessmentComment"]; }
                         return new JsonObject { ["result"] = 1, ["challengeId"] = progress.challenge.ToString(), ["designUid"] = progress.design };

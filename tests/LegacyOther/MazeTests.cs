@@ -163,11 +163,16 @@ namespace Tests.LegacyOther
                 Assert.Equal(racing, maze.ghost.gameObject.activeSelf);
                 Lines("wait 2\nclick Cameras/PopupsCamera/backButton\nwait 5");
             }
-            // Played again and left before its finish: still complete (its status and design kept), listed under the status choice complete.
+            // Played again and left just after its countdown, before its finish: still complete (its status and design kept), its best
+            // the finished play's, listed under the status choice complete.
             string design;
-            lock (_server.Store) design = _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).design;
-            Lines("click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/PlayButton\nwait 9\nclick Cameras/PopupsCamera/backButton\nwait 5\nclick StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/BackButton");
+            int best;
+            lock (_server.Store) (design, best) = _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.design, u.best)).Single();
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/PlayButton");
+            Assert.True(EngineLoop.RunUntil(() => maze.isCountdownActive, 600) && EngineLoop.RunUntil(() => !maze.isCountdownActive, 600));
+            Lines("wait 0.1\nclick Cameras/PopupsCamera/backButton\nwait 5\nclick StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/BackButton");
             Assert.Contains(_server.Calls("UpdateUserChallenge"), c => c.Form["challengeId"] == id && c.Form["status"] == "" && c.Form.ContainsKey("timeMs"));
+            lock (_server.Store) Assert.Equal(best, _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).best);
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusButtonPopup\nclick StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusChoices/Grid/complete\nwait 2");
             lock (_server.Store) Assert.Equal(("complete", design), _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.status, u.design)).Single());
             Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap" && !browser.gameScroller.noResultsObject.activeSelf, 600));
