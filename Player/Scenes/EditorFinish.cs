@@ -7,7 +7,7 @@ namespace Player
     /// <summary>
     /// The editor's Finish buttons and the finish panels DesignManager.CompleteDesignButtonPressed opens (the competition's
     /// for a competition entry): the design's title and description, the entry's email, age group and agreement, the
-    /// enter button, and the rating a mission's finish asks for.
+    /// enter button, and the rating a mission's finish asks for (a game's end asks for one built the same way).
     /// </summary>
     public static class EditorFinish
     {
@@ -67,21 +67,28 @@ namespace Player
             var cancel = Button("cancelButton", root.transform, designs, "CancelCompleteDesign");
             cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = true;
             TrySet(panel, "cancelButton", cancel);
-            // The rating a mission's finish asks for (a custom challenge's): five star buttons, each named its count, whose press
-            // fills the stars up to it, and close, which sends the rating and ends the finish.
-            var rate = MakeUI("rateChallengePanel", panel.transform, false);
+            // The rating a mission's finish asks for (a custom challenge's).
+            Rating(panel, "Challenge");
+            SceneReferences.Fill(panel, 1);
+            TrySet(designs, member, panel);
+        }
+
+        /// <summary>The rating panel of a kind (rateChallengePanel, rateGamePanel: hidden, under the target that shows it): five star buttons, each named
+        /// its count, whose press fills the stars up to it, and close, which sends the rating and ends the finish.</summary>
+        internal static GameObject Rating(Component target, string kind)
+        {
+            var rate = MakeUI("rate" + kind + "Panel", target.transform, false);
             var stars = new UISprite[5];
             for (int i = 0; i < stars.Length; i++)
             {
-                var star = Button((i + 1).ToString(), rate.transform, panel, "RateStarPressed");
+                var star = Button((i + 1).ToString(), rate.transform, target, "RateStarPressed");
                 star.GetComponent<UIButton>().onClick[0].parameters[0].value = star;
                 stars[i] = MakeUI("Star", star.transform).AddComponent<UISprite>();
             }
-            TrySet(panel, "rateChallengePanel", rate);
-            TrySet(panel, "rateChallengeStars", stars);
-            Button("CloseButton", rate.transform, panel, "CloseChallengeRating");
-            SceneReferences.Fill(panel, 1);
-            TrySet(designs, member, panel);
+            TrySet(target, "rate" + kind + "Panel", rate);
+            TrySet(target, "rate" + kind + "Stars", stars);
+            Button("CloseButton", rate.transform, target, "Close" + kind + "Rating");
+            return rate;
         }
     }
 }

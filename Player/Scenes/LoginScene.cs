@@ -1097,6 +1097,8 @@ namespace Player
             }
             // The editor's control panel the games slide away while one is played: hidden until shown (as a slid-out panel rests).
             if (gameMaker != null) TrySet(gameMaker, "editorControlPanel", Add(MakeUI("EditorControlPanel", gameMaker.transform, false), "CyneRa.Legacy.PanelSlider"));
+            // The rating a game played from the browser asks for at its finish (as a mission's finish does), with its cancel, back to the end panel.
+            if (gameMaker != null) Button("CancelButton", EditorFinish.Rating(gameMaker, "Game").transform, gameMaker, "CancelRateGame");
 
             // The news modal the login reply opens: a scroll view with its grid and scroll bar, and the news row prefab.
             var newsType = Find("CyneRa.Legacy.NewsManager");

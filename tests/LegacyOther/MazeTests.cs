@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, then left before its finish (still complete); the title screen's tutorial, after which the door opens the list (on a new device too), whose create button starts a new maze.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: the templates and back, made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, rated at its finish, then left before its finish (still complete, its best kept); the title screen's tutorial, after which the door opens the list (on a new device too), where a click selects a maze once and whose create button starts a new maze.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -150,8 +150,17 @@ namespace Tests.LegacyOther
             Assert.Equal("Your time", maze.endGameHeaderLabel.text);
             Assert.Equal("Your best: " + browser.FormatMilliseconds(kept), maze.endGamePreviousLabel.text);
             lock (_server.Store) Assert.Equal(kept, _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).best);
-            Lines("click Cameras/PopupsCamera/backButton\nwait 5");
+            // Its finish asks for a rating: 5 then 3 stars pressed (three lit), cancel goes back to the end panel; finish again, 4 and
+            // close keep 4 on the server and on the selected game's panel.
+            const string rate = "SocialManagers/GameMaker/rateGamePanel/";
+            Lines($"click SocialManagers/GameMaker/MazeMaker/endGameUiPanel/finishButton\nclick {rate}5\nclick {rate}3");
+            Assert.Equal(new[] { true, true, true, false, false }, GameMaker.Instance.rateGameStars.Select(s => s.gameObject.activeSelf));
+            Lines($"click {rate}CancelButton");
+            Assert.True(maze.endGameUiPanel.activeSelf && !GameMaker.Instance.rateGamePanel.activeSelf);
+            Lines($"click SocialManagers/GameMaker/MazeMaker/endGameUiPanel/finishButton\nclick {rate}4\nclick {rate}CloseButton\nwait 5");
+            lock (_server.Store) Assert.Equal(4, _server.Store.challenges.Single(c => c.id.ToString() == id).ratings[501]);
             Assert.True(browser.selectedGamePanel.activeInHierarchy);
+            Assert.Equal("4", browser.selectedStatsRatingLabel.text);
             Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
             // Faster, the keys held through its countdown: her new best's run is kept, and her ghost races the next play; the
             // selected game's toggle off, the play after races none.
