@@ -78,8 +78,8 @@ namespace Player
         }
 
         /// <summary>
-        /// The popups the popup manager and the settings open from prefabs: another maker's profile (with its follow
-        /// button), the abuse report (its option, text and e-mail pages, each with a "next" button) and the account deletion.
+        /// The popups the popup manager and the settings open from prefabs: another maker's profile (with its follow, designs
+        /// and missions buttons), the abuse report (its option, text and e-mail pages, each with a "next" button) and the account deletion.
         /// </summary>
         static void AccountPopups(Component popups, Component settings, Transform held)
         {
@@ -89,8 +89,11 @@ namespace Player
                 var follow = Button("FollowButton", user.transform, null, null, true, Find("CyneRa.Legacy.UIButtonSelectable"));
                 ((List<EventDelegate>)Get(follow.GetComponent<UIButton>(), "onClickWhenSelecting")).Add(new EventDelegate((MonoBehaviour)user, "FollowUserButtonPressed"));
                 TrySet(user, "followButton", follow.GetComponent<UIButton>());
-                // Its close button closes it.
+                // Its close button closes it; its designs and missions buttons list the maker's in the gallery and the mission browser
+                // (the latter shown from level 3).
                 Button("CloseButton", user.transform, user, "ClosePopup");
+                Button("DesignsButton", user.transform, user, "SearchUserInGallery");
+                TrySet(user, "challengesButton", Button("ChallengesButton", user.transform, user, "SearchUserInChallenges"));
                 SceneReferences.Fill(user, 0, "blockedButton");
                 TrySet(popups, "userPopup", user.gameObject);
             }

@@ -154,6 +154,19 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click StartRoot/Gallery/GalleryTabs/buttonGallery");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
             Assert.False(designs.isOtherUserDesigns);
+
+            // His profile's designs button lists his two designs again; its missions button his missions in the mission browser.
+            LegacyScenes.OpenFromGallery("D-1");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "AuthorButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/DesignsButton");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Count(r => r["OwnerUID"] == "502") == 2 && designs.searchedDesigns.Count(d => d != null) == 2, 600));
+            Assert.True(designs.isOtherUserDesigns);
+            LegacyScenes.OpenFromGallery("D-1");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "AuthorButton");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/ChallengesButton");
+            var missions = ChallengeBrowser.Instance.missionScroller;
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("SearchCustomChallenges").Any(c => c["authorId"] == "502") && missions.gameObject.activeInHierarchy
+                                                  && missions.GetComponentsInChildren<ChallengeBrowseObject>().Count(c => c.authorLabel.text == "alan") == 2, 600));
         }
 
         [Fact]
