@@ -839,9 +839,12 @@ namespace Player
                 foreach (var (name, method) in new[] { ("LeftHeroButton", "ChoseLeftHero"), ("RightHeroButton", "ChoseRightHero"), ("DoneButton", "HeroChoiceComplete") })
                     Button(name, heroes.transform, sync, method);
                 var done = MakeUI("SuccessPanel", sync.transform, false);
-                foreach (var (panel, field) in new[] { (have, "doYouHaveAccountPanel"), (account, "loginToUserPanel"), (taken, "nameTakenPanel"), (heroes, "multiHeroPanel"), (done, "successPanel") })
+                // The error page, which hides the others and the cancel: its text, and its OK closes the popup.
+                var error = MakeUI("ErrorPanel", sync.transform, false);
+                TrySet(Add(MakeUI("Label", error.transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "PopupContent1");
+                foreach (var (panel, field) in new[] { (have, "doYouHaveAccountPanel"), (account, "loginToUserPanel"), (taken, "nameTakenPanel"), (heroes, "multiHeroPanel"), (done, "successPanel"), (error, "errorPanel") })
                     TrySet(sync, field, panel);
-                foreach (var (parent, name) in new[] { (sync.transform, "CancelButton"), (done.transform, "OkButton") })
+                foreach (var (parent, name) in new[] { (sync.transform, "CancelButton"), (done.transform, "OkButton"), (error.transform, "OkButton") })
                 {
                     var close = Button(name, parent, popups, "ClosePopup");
                     close.GetComponent<UIButton>().onClick[0].parameters[0].value = sync.gameObject;

@@ -600,6 +600,17 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => popup.doYouHaveAccountPanel.activeInHierarchy, 600));
             const string account = LegacyScenes.Popups + "PopupSyncUser/LoginToUserPanel/";
             LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/DoYouHaveAccountPanel/YesButton");
+            // A name no account has is refused: the error page tells so, and its OK closes the popup; the sync button opens it again.
+            LegacyScenes.Line("type " + account + "UsernameInput nobody");
+            LegacyScenes.Line("click " + account + "SubmitButton");
+            Assert.True(EngineLoop.RunUntil(() => popup.errorPanel.activeInHierarchy, 600));
+            Assert.Equal("Something went wrong. Please try again.", popup.errorPanel.GetComponentInChildren<UILabel>().text);
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/ErrorPanel/OkButton");
+            Assert.True(popup == null);
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SyncButton");
+            popup = UnityEngine.Object.FindObjectOfType<PopupSyncUser>();
+            Assert.True(EngineLoop.RunUntil(() => popup.doYouHaveAccountPanel.activeInHierarchy, 600));
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/DoYouHaveAccountPanel/YesButton");
             LegacyScenes.Line("type " + account + "UsernameInput ada");
             LegacyScenes.Line("type " + account + "PasswordInput ada-pw");
             // The password typed shows as stars; the teacher's enter-password page, with its e-mail and password, is not shown.
