@@ -403,6 +403,19 @@ namespace Player
                 var component = Add(prefab, "CyneRa.PlanetCollabScene.UI.PlanetCollab_" + type);
                 if (type == "DesignComplexityPopup") Set(component, "_targetPopup", popup);
                 FillUI(parts, component, null);
+                // The complexity notice: its confirm page holds its yes and no, its threshold page its text (the design's title) and its
+                // scores, each localising its key.
+                if (type == "DesignComplexityPopup")
+                {
+                    foreach (var button in new[] { "_userConfirmYesBtn", "_userConfirmNoBtn" })
+                        ((Component)Get(component, button)).transform.SetParent(((GameObject)Get(component, "_userConfirmPanel")).transform, false);
+                    foreach (var (list, key) in new[] { ("_contentTexts", "ThresholdOnly"), ("_scoreTexts", "Score") })
+                    {
+                        var text = MakeUI(list.TrimStart('_'), ((GameObject)Get(component, "_thresholdOnlyPanel")).transform).AddComponent<TMPro.TextMeshProUGUI>();
+                        Set(Add(text.gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", "PlanetCollab_DesignComplexity_" + key);
+                        ((List<TMPro.TextMeshProUGUI>)Get(component, list)).Add(text);
+                    }
+                }
                 // Leaving asks yes or no (yes calls TriggerLeavePlanet); the others close with their own buttons or a close button.
                 if (type == "LeavePlanetPopup") MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");
                 MakeUI(type == "LeavePlanetPopup" ? "NoButton" : "CloseButton", prefab.transform).AddComponent<UnityEngine.UI.Button>();
@@ -894,6 +907,8 @@ namespace Player
             var display = states.Find(s => s != null && s.GetType().Name.EndsWith("_Display"));
             TrySet(display, "_displayLayer", (LayerMask)1);
             TrySet(display, "_memorySizeTable", memoryTable);
+            // The complexity check shows its notice through the UI notifier the popup spawner hears.
+            TrySet(states.Find(s => s != null && s.GetType().Name.EndsWith("_ValidateComplexity")), "_UIEventNotifier", parts.UI);
             // The sounds of a design being placed and of its appearing.
             var audioEvents = Find("CyneRa.PlanetCollabScene.AudioSystem.AudioEvents");
             foreach (var (state, field, sound) in new[] { ("_Display", "_designSpawnedEventEmitter", "DesignSpawned"), ("_RequestAdd", "_designRequestAddAudioEvent", "DesignSpawning") })

@@ -172,5 +172,42 @@ namespace Tests.Planet
             }
             finally { Screen.SetResolution(1920, 1080, true); }
         }
+
+        // J72: on a planet whose complexity threshold (its settings') a design passes, the design picked is not placed: the notice
+        // names it and gives its scores, and its close button closes it.
+        [Fact]
+        public void ADesignOverThePlanetsComplexityThresholdShowsTheNoticeWithItsTitleAndScores()
+        {
+            using var server = PlanetSceneFixture.PlanetServer();
+            PlanetSceneFixture.Planet(server).settings["DesignSetting_MaxComplexityThreshold"] = "10";
+            PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
+            PlanetSceneFixture.Environment();
+            PlanetSceneFixture.SignIn();
+            Tests.LegacyEditor.EditorScenes.Cube();
+            var scene = PlanetSceneFixture.EnterFromHome();
+            scene.ContinueTutorial(0.1f);
+            Screen.SetResolution(scene.Parts.DownScale.width, scene.Parts.DownScale.height, false);
+            try
+            {
+                EngineLoop.RunFor(1f, 0.1f);
+                Physics.Raycast(scene.Parts.Camera.transform.position + scene.Parts.Camera.transform.forward * 10f + Vector3.up * 20f, Vector3.down, out var ground, 100f);
+                PlanetPlayTests.Tap(scene.Parts.Camera, ground.point);
+                scene.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_AddDesign" });
+                EngineLoop.Frame();
+                scene.External.NotifyEvent("PlanetCollab_OnAddDesignInfoData", new CustomEventData { CustomStringData = "D-2" });
+                Func<Doozy.Engine.UI.UIPopup> notice = () => Doozy.Engine.UI.UIPopup.VisiblePopups.SingleOrDefault(p => p.PopupName == "PlanetCollab_DesignComplexityPopup");
+                Assert.True(EngineLoop.RunUntil(() => notice() != null, 600, 0.1f), PlanetSceneFixture.Errors());
+                var panel = notice().transform.Find("thresholdOnlyPanel");
+                // (Its only button is its close: the yes and no are the confirm page's.)
+                Assert.Equal(new[] { "CloseButton" }, notice().GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name));
+                Assert.Equal("Red rocket is too complex to place on this planet.", panel.Find("contentTexts").GetComponent<TMPro.TMP_Text>().text);
+                Assert.StartsWith("Complexity: shapes ", panel.Find("scoreTexts").GetComponent<TMPro.TMP_Text>().text);
+                Player.Commands.Run("click PopupCanvas/PlanetCollab_DesignComplexityPopup/CloseButton");
+                EngineLoop.RunFor(1f, 0.1f);
+                Assert.Null(notice());
+                Assert.Empty(PlanetSceneFixture.Planet(server).designs);
+            }
+            finally { Screen.SetResolution(1920, 1080, true); }
+        }
     }
 }
