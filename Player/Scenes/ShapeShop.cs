@@ -157,14 +157,7 @@ namespace Player
         public static void BuildCategories(Component shapePanel, Component references, Component explorer, Transform held)
         {
             if (shapePanel == null || references == null) return;
-            var button = Button("categoryButton", shapePanel.transform, shapePanel, "CategoryButtonPressed");
-            TrySet(shapePanel, "categoryButton", button);
-            TrySet(shapePanel, "editorCategoryButtonTexture", MakeUI("editorCategoryButtonTexture", button.transform).AddComponent<UITexture>());
-            TrySet(shapePanel, "categoryButtonLoadingObject", MakeUI("categoryButtonLoadingObject", button.transform, false));
-            var list = MakeUI("categoryRootPanel", shapePanel.transform, false);
-            TrySet(shapePanel, "categoryRootPanel", list);
-            TrySet(shapePanel, "categoryScrollView", list.AddComponent<UIScrollView>());
-            TrySet(shapePanel, "categoryButtonGrid", MakeUI("Categories", list.transform).AddComponent<UIGrid>());
+            TrySet(shapePanel, "categoryButton", CategoryList(shapePanel, "editorCategoryButtonTexture"));
             TrySet(references, "categoryButtonPrefab", CategoryButton("Category", held));
             // The list starts with the app's own categories (the user settings' internal ones): the basic shapes, the drawn and the
             // imported ones; the login adds the server's packs after them.
@@ -172,6 +165,20 @@ namespace Player
                 TrySet(settings, "internalCategories", new[] { "_44", "_drawn", "_imported" });
             if (explorer != null)
                 TrySet(shapePanel, "exploreShapesButton", Button("exploreShapesButton", shapePanel.transform, explorer, "OpenButtonClicked").GetComponent<UIButton>());
+        }
+
+        /// <summary>A panel's category list (the shape panel's, the blocks panel's): its button, which runs CategoryButtonPressed, with the
+        /// picture of the category shown (the field named) and its spinner, and the list's panel with its grid and scroll view.</summary>
+        internal static GameObject CategoryList(Component panel, string picture)
+        {
+            var button = Button("categoryButton", panel.transform, panel, "CategoryButtonPressed");
+            TrySet(panel, picture, MakeUI(picture, button.transform).AddComponent<UITexture>());
+            TrySet(panel, "categoryButtonLoadingObject", MakeUI("categoryButtonLoadingObject", button.transform, false));
+            var list = MakeUI("categoryRootPanel", panel.transform, false);
+            TrySet(panel, "categoryRootPanel", list);
+            TrySet(panel, "categoryScrollView", list.AddComponent<UIScrollView>());
+            TrySet(panel, "categoryButtonGrid", MakeUI("Categories", list.transform).AddComponent<UIGrid>());
+            return button;
         }
 
         /// <summary>A pack's or category's button: its picture, spinner, new-shapes badge and the grown-in content; a press runs OnButtonPressed.</summary>

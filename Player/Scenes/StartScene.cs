@@ -194,11 +194,13 @@ namespace Player
             TrySet(references, "mainUiRoot", root.AddComponent<UIRoot>());
             // The main UI's bottom anchor (a game kit quiz shows there).
             TrySet(references, "mainUiBottomAnchor", MakeUI("mainUiBottomAnchor", root.transform));
-            // (The shaper's grid is in the editor's sliding shapes panel, hidden until the editor slides it in.)
+            // (Each grid is in its editor's sliding panel, the shaper's and the voxel editor's, hidden until the editor slides it in.)
             var slidePanel3D = Add(MakeUI("slidePanel3D", root.transform, false), "CyneRa.Legacy.PanelSlider");
             TrySet(references, "slidePanel3D", slidePanel3D);
-            foreach (var shapeGrid in new[] { "shape3DInShapePanelGrid", "shape3DInVoxelGrid" })
-                TrySet(references, shapeGrid, MakeUI(shapeGrid, shapeGrid == "shape3DInShapePanelGrid" && slidePanel3D != null ? slidePanel3D.transform : root.transform, slidePanel3D != null && shapeGrid == "shape3DInShapePanelGrid").AddComponent<UIGrid>().gameObject);
+            var slidePanelVoxel = Add(MakeUI("slidePanelVoxel", root.transform, false), "CyneRa.Legacy.PanelSlider");
+            TrySet(references, "slidePanelVoxel", slidePanelVoxel);
+            foreach (var (shapeGrid, slidePanel) in new[] { ("shape3DInShapePanelGrid", slidePanel3D), ("shape3DInVoxelGrid", slidePanelVoxel) })
+                TrySet(references, shapeGrid, MakeUI(shapeGrid, slidePanel != null ? slidePanel.transform : root.transform, slidePanel != null).AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
             // The editor's tabs, and the button back to making the game being played (the game maker's).
             var tabButtons = Make("tabButtonParent", root.transform, false);
@@ -458,6 +460,10 @@ namespace Player
             foreach (var sprite in new[] { "noResultSprite1", "noResultSprite2", "noResultSprite3" })
                 if (voxelPanel != null) TrySet(voxelPanel, sprite, MakeUI(sprite, voxelPanel.transform, false).AddComponent<UISprite>().gameObject);
             TrySet(references, "voxelPanelManager", voxelPanel);
+            // Its category list, as the shape panel's: the user's blocks (the blocks' own pack) and the login's block packs after them.
+            if (voxelPanel != null) ShapeShop.CategoryList(voxelPanel, "categoryButtonTexture");
+            if (Find("CyneRa.Legacy.UserSettings") is Type settingsType && UnityEngine.Object.FindObjectOfType(settingsType) is Component settings)
+                TrySet(settings, "internalCategoriesVoxel", new[] { "_mine" });
             // The game's play button is in the blocks panel's game part, which the panel shows while a game is made (SwitchVoxelPanel).
             if (voxelPanel != null && gameMaker != null) TrySet(voxelPanel, "enableForGame", new[] { Button("PlayButton", voxelPanel.transform, gameMaker, "Play", false) });
 

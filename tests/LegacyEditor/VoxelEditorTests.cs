@@ -166,5 +166,39 @@ namespace Tests.LegacyEditor
             Assert.Equal(3, World.Instance.modifyTerrain._selectedPoints.Count);
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
+
+        /// <summary>
+        /// Online (ada), the blocks panel's category button lists the user's blocks and the server's block pack; the pack pressed shows
+        /// its block (locked) in the panel's grid and closes the list; the user's blocks again, none.
+        /// </summary>
+        [Fact]
+        public void TheBlocksPanelsCategoryListChoosesABlockPack()
+        {
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                const string Brick = "7b2e0c1a-0000-4000-8000-00000000b101";
+                server.Store.meshes.Add(new AppServer.StoredMesh { uid = Brick, name = "Brick", type = 3, cost = 2, owner = -1, isPublic = true, modified = "2024-01-01 00:00:00" });
+                server.Store.shapePacks.Add(new AppServer.ShapePack { id = 103, type = 1, name = "Brick pack", cost = 4, meshes = { Brick } });
+                Tests.LegacySocial.LegacyScenes.LoginOnline();
+                EditorScenes.StartShaper("VoxelButton");
+                var list = VoxelPanelManager.Instance.categoryRootPanel;
+                var grid = ReferenceManagerStart.Instance.shape3DInVoxelGrid.transform;
+                Player.Commands.Run("click StartRoot/VoxelPanel/categoryButton");
+                Assert.Equal(new[] { "_mine", "_103" }, list.GetComponentsInChildren<CategoryButton>().Select(b => b.category));
+                Player.Commands.Run("click StartRoot/VoxelPanel/categoryRootPanel/Categories/pack103");
+                Assert.True(EngineLoop.RunUntil(() => grid.childCount == 1 && grid.gameObject.activeInHierarchy, 300), EditorScenes.Report());
+                Assert.Equal(("_103", false), (UserSettings.Instance.currentCategoryVoxel, list.activeSelf));
+                Player.Commands.Run("click StartRoot/VoxelPanel/categoryButton");
+                Player.Commands.Run("click StartRoot/VoxelPanel/categoryRootPanel/Categories/Category");
+                Assert.True(EngineLoop.RunUntil(() => grid.childCount == 0, 300), EditorScenes.Report());
+                Assert.Equal(("_mine", false), (UserSettings.Instance.currentCategoryVoxel, list.activeSelf));
+            }
+            finally
+            {
+                Tests.LegacySocial.LegacyScenes.Stop(server);
+                Tests.LegacySocial.LegacyScenes.Cleanup();
+            }
+        }
     }
 }
