@@ -202,8 +202,8 @@ namespace AppServer
                                 ["uc_updated_at"] = progress?.updated, ["is_complete"] = progress?.status == "complete" ? "t" : "f",
                                 ["assessment_result"] = string.IsNullOrEmpty(progress?.assessment) ? null : progress.assessment, ["assessment_feedback"] = progress?.feedback,
                             };
-                            // A reward card's reward (the app reads the keys when they are there).
-                            if (c.rewardValue != "") { row["reward_type"] = c.rewardType.ToString(); row["reward_value"] = c.rewardValue; }
+                            // Its reward: a passed challenge's claim grants it (ChallengeManager.GrantActiveReward); none is zero points.
+                            row["reward_type"] = c.rewardType.ToString(); row["reward_value"] = c.rewardValue == "" ? "0" : c.rewardValue;
                             return (JsonNode)row;
                         }).ToArray();
                         return new JsonObject { ["result"] = 1, ["curriculum"] = path.id.ToString(), ["language"] = r["language"] == "" ? "en" : r["language"], ["title"] = path.title, ["challenges"] = new JsonArray(rows) };

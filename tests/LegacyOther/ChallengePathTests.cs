@@ -549,12 +549,16 @@ namespace Tests.LegacyOther
             var server = LegacyScenes.Serve();
             try
             {
-                lock (server.Store) server.Store.userChallenges.Add(new AppServer.UserChallenge { user = 501, challenge = 621, status = "complete" });
+                lock (server.Store) server.Store.userChallenges.Add(new AppServer.UserChallenge { user = 501, challenge = 621, status = "pass" });
                 OpenPath(1);
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 3, 600));
+                // The passed moon base is claimed first (a reward of zero points: it has none), which readies the reward card.
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge1/startButton");
+                Assert.Equal("0", LegacyScenes.WaitForCall(server, "AwardPoints").Form["pointsValue"]);
+                Assert.True(EngineLoop.RunUntil(() => ((PathRewardCard)cards[2]).readyToCollectObject.activeInHierarchy, 300));
                 LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge2/readyToCollectObject");
-                Assert.Equal("150", LegacyScenes.WaitForCall(server, "AwardPoints").Form["pointsValue"]);
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("AwardPoints").Last().Form["pointsValue"] == "150", 300));
                 Assert.True(EngineLoop.RunUntil(() => server.Store.Account("ada").points == 600, 300));
                 var reward = (PathRewardCard)cards[2];
                 Assert.True(reward.emptyRewardObject.activeSelf && !reward.readyToCollectObject.activeSelf);
