@@ -260,7 +260,8 @@ namespace Player
             return sb.ToString();
         }
 
-        /// <summary>The world position, rotation (Euler angles) and scale of the active object at a path; its mesh's triangles, size and centre; its UI graphic's colour.</summary>
+        /// <summary>The world position, rotation (Euler angles) and scale of the active object at a path; its mesh's triangles, size and centre; its UI graphic's
+        /// colour, or else its renderer's material colour.</summary>
         public static string ShowTransform(string path)
         {
             var go = FindPath(path);
@@ -269,7 +270,8 @@ namespace Player
             var mesh = go.GetComponent<MeshFilter>()?.sharedMesh;
             return path + " position " + Format(t.position) + " rotation " + Format(t.eulerAngles) + " scale " + Format(t.lossyScale)
                    + (mesh != null ? " mesh " + mesh.triangles.Length / 3 + " triangles, size " + Format(mesh.bounds.size) + " about " + Format(t.TransformPoint(mesh.bounds.center)) : "")
-                   + (go.GetComponent<UnityEngine.UI.Graphic>() is UnityEngine.UI.Graphic graphic ? " colour " + Format((Vector4)graphic.color) : "") + Environment.NewLine;
+                   + (go.GetComponent<UnityEngine.UI.Graphic>() is UnityEngine.UI.Graphic graphic ? " colour " + Format((Vector4)graphic.color)
+                      : go.GetComponent<Renderer>()?.sharedMaterial is Material material ? " colour " + Format((Vector4)material.color) : "") + Environment.NewLine;
         }
 
         static string Format(Vector3 v) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", v.x, v.y, v.z);

@@ -467,6 +467,45 @@ namespace Player
             // The game's play button is in the blocks panel's game part, which the panel shows while a game is made (SwitchVoxelPanel).
             if (voxelPanel != null && gameMaker != null) TrySet(voxelPanel, "enableForGame", new[] { Button("PlayButton", voxelPanel.transform, gameMaker, "Play", false) });
 
+            // The custom colour panel (MEColourPicker, Doozy's view Editor/CustomColourPanel, inactive while hidden), which a second press
+            // on the selected background or lighting swatch or on the current colour opens: its header, the HSV picker (a colour typed in
+            // its hex field is the picker's colour, which ColourPicked applies), the preview sphere, the matcap row (the plain matcap's
+            // toggle alone: no matcap texture ships), accept, cancel and revert. Doozy's graph shows it on ShowCustomColour and hides it
+            // on HideCustomColour and on ShowWorkspace (the workspace's view shown in its place).
+            if (designs != null && Find("CyneRa.Legacy.MEColourPicker") is Type colourPickerType)
+            {
+                var colourPanel = MakeUI("CustomColourPanel", gallery.transform, false);
+                var colourView = colourPanel.AddComponent<Doozy.Engine.UI.UIView>();
+                colourView.ViewCategory = "Editor";
+                colourView.ViewName = "CustomColourPanel";
+                colourView.DisableGameObjectWhenHidden = true;
+                var customColour = colourPanel.AddComponent(colourPickerType);
+                var hsvPicker = MakeUI("ColorPicker", colourPanel.transform).AddComponent<HSVPicker.ColorPicker>();
+                hsvPicker.onValueChanged.AddPersistentListener(customColour, "ColourPicked");
+                TrySet(customColour, "customPicker", hsvPicker);
+                var hex = MakeUI("HexInput", hsvPicker.transform);
+                hex.AddComponent<TMPro.TMP_InputField>();
+                hex.AddComponent<HSVPicker.HexColorField>().hsvpicker = hsvPicker;
+                TrySet(customColour, "headerText", MakeUI("HeaderText", colourPanel.transform).AddComponent<TMPro.TextMeshProUGUI>());
+                var sphere = MakeUI("SelectedSphere", colourPanel.transform).AddComponent<MeshRenderer>();
+                sphere.material = new Material(Shader.Find("Standard")) { name = "SelectedSphere" };
+                TrySet(customColour, "selectedSphere", sphere);
+                var matcaps = MakeUI("MatcapPanel", colourPanel.transform);
+                TrySet(customColour, "matcapPanel", matcaps);
+                var plain = MakeUI("PlainMatcapToggle", matcaps.transform).AddComponent<UnityEngine.UI.Toggle>();
+                MakeUI("RawImage", plain.transform).AddComponent<UnityEngine.UI.RawImage>().texture = new Texture2D(1, 1) { name = "UnityWhite" };
+                TrySet(customColour, "matcapToggleGroup", matcaps.AddComponent<UnityEngine.UI.ToggleGroup>());
+                TrySet(customColour, "matcapToggles", new[] { plain });
+                foreach (var (button, method) in new[] { ("AcceptButton", "Accept"), ("CancelButton", "Cancel"), ("RevertButton", "RevertColour") })
+                    MakeUI(button, colourPanel.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(customColour, method);
+                TrySet(designs, "customColour", customColour);
+                foreach (var (gameEvent, shown) in new[] { ("ShowCustomColour", true), ("HideCustomColour", false), ("ShowWorkspace", false) })
+                {
+                    var listener = gallery.AddComponent<Doozy.Engine.GameEventListener>();
+                    listener.GameEvent = gameEvent;
+                    listener.Event.AddListener(() => { if (shown) colourView.Show(); else colourView.Hide(); });
+                }
+            }
             // The editor's colour palette: a swatch per colour (its material holds the colour), a click sets the selection's colour.
             if (references != null && designs != null)
             {

@@ -11,7 +11,7 @@ namespace Tests.LegacyEditor
     public class SaveLoadTests
     {
         /// <summary>
-        /// From the Player's start: two shapes from the drawer, one coloured red, and a text; the editor's back button leaves the editor and saves
+        /// From the Player's start: two shapes from the drawer, one coloured red and then a custom green (the background's custom red cancelled), and a text; the editor's back button leaves the editor and saves
         /// the design on the device. In a new session on the same device, the user's designs list it, and its page's open button
         /// opens it in the editor with the same shapes where they were.
         /// </summary>
@@ -21,6 +21,20 @@ namespace Tests.LegacyEditor
             var cylinder = EditorInputTests.CubeAndCylinder();
             Player.Commands.Run("click StartRoot/Palette/Red");
             EngineLoop.Frames(5);
+            // Red pressed again: the custom colour panel, a green typed in its hex field and accepted.
+            const string Custom = "StartRoot/Gallery/CustomColourPanel/";
+            foreach (var line in new[] { "click StartRoot/Palette/Red", "type " + Custom + "ColorPicker/HexInput 00ff00", "click " + Custom + "AcceptButton" })
+                Player.Commands.Run(line);
+            Assert.Equal((Color.green, false), (cylinder.GetColour(), MEColourPicker.IsColourPickerActive));
+            // The background's swatch pressed twice: the panel again; a red typed, then cancelled: the background as it was.
+            foreach (var line in new[] { "click StartRoot/workspaceTabButton", "click StartRoot/Gallery/workspace/backgroundColourButtons1" })
+                Player.Commands.Run(line);
+            var background = ShapeManager.Instance.GetDesign().bgColor;
+            foreach (var line in new[] { "click StartRoot/Gallery/workspace/backgroundColourButtons1", "type " + Custom + "ColorPicker/HexInput ff0000" })
+                Player.Commands.Run(line);
+            Assert.NotEqual(background, ShapeManager.Instance.GetDesign().bgColor);
+            Player.Commands.Run("click " + Custom + "CancelButton");
+            Assert.Equal((background, false), (ShapeManager.Instance.GetDesign().bgColor, MEColourPicker.IsColourPickerActive));
             // Typed 3D text, whose mesh is not stored but built again from the text.
             Player.Commands.Run("click EditorRoot/TextPanelState/NewTextButton");
             EngineLoop.Frames(30);
@@ -29,7 +43,6 @@ namespace Tests.LegacyEditor
             var design = ShapeManager.Instance.GetDesign();
             var shapes = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
             var places = shapes.Select(s => (s.dataModelMesh.meshName, s.transform.localPosition)).OrderBy(p => p.meshName).ToList();
-            Assert.Equal(Color.red, cylinder.GetColour());
 
             Player.Commands.Run("click Cameras/PopupsCamera/backButton");
             Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
@@ -46,7 +59,7 @@ namespace Tests.LegacyEditor
 
             var opened = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Select(s => s.GetComponent<ViewShape>()).ToList();
             Assert.Equal(places, opened.Select(s => (s.dataModelMesh.meshName, s.transform.localPosition)).OrderBy(p => p.meshName));
-            Assert.Equal(Color.red, opened.Single(s => s.dataModelMesh.meshName == "Cylinder").GetColour());
+            Assert.Equal(Color.green, opened.Single(s => s.dataModelMesh.meshName == "Cylinder").GetColour());
             Assert.True(opened.Single(s => s.dataModelShape.modelBase.text == "Hi").meshForDisplay.vertexCount > 24);
             Assert.Equal(design.globalUID, ShapeManager.Instance.GetDesign().globalUID);
             // A tap selects a shape opened so.
