@@ -1080,6 +1080,31 @@ namespace Player
                 GameKitQuiz.Register(kit.transform);
                 TrySet(kit, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "gameKit"));
                 TrySet(kit, "name", "GameKit");
+                // A game item's script editor (an item clicked while the game is made): its title, its grid (Script.UpdateUI fills it with
+                // copies of the rows held below, wiring their buttons and inputs) and its close. The rows: an event (its name, add and
+                // clear), a command (its list of commands; under On Item Complete its link button and filter too), a parameter's input, a
+                // checkpoint's level button (its label) and link input, and a character's camera move and camera point with their buttons.
+                var scriptPanel = MakeUI("scriptEditorPanel", kit.transform, false);
+                TrySet(kit, "scriptEditorPanel", scriptPanel);
+                TrySet(kit, "selectedItemTitleLabel", MakeUI("selectedItemTitleLabel", scriptPanel.transform).AddComponent<UILabel>());
+                TrySet(kit, "scriptEditorGrid", MakeUI("scriptEditorGrid", scriptPanel.transform).AddComponent<UIGrid>());
+                Button("CloseButton", scriptPanel.transform, kit, "DeselectItemObject");
+                var scriptRows = Make("ScriptRows", kit.transform, false).transform;
+                foreach (var (field, parts) in new[] { ("scriptEventUIPrefab", "Label,button (Add),button (Clear)"), ("scriptCommandUIPrefab", "CommandList"),
+                    ("scriptCommandUIPrefabWithLink", "CommandList,button (Link),LinkFilterInput"), ("scriptParameterUIPrefab", "ParameterInput"),
+                    ("scriptOpenLevelButtonUIPrefab", "Label"), ("scriptLinkLevelInputUIPrefab", ""), ("scriptCommandUIMoveCameraPrefab", "button (Add),button (Clear),button (Play)"),
+                    ("scriptDataTypeUICameraPointPrefab", "button (Clear),button (Show),button (Set)") })
+                {
+                    var row = field == "scriptOpenLevelButtonUIPrefab" ? Button(field, scriptRows, null, null)
+                        : field == "scriptLinkLevelInputUIPrefab" ? MakeInput(field, scriptRows, null, null, null).gameObject : MakeUI(field, scriptRows);
+                    foreach (var part in parts.Split(',', StringSplitOptions.RemoveEmptyEntries))
+                        if (part == "Label") MakeUI(part, row.transform).AddComponent<UILabel>();
+                        else if (part == "CommandList") Add(MakeUI(part, row.transform), "CyneRa.Legacy.UIPopupListEx");
+                        else if (part.EndsWith("Input")) MakeInput(part, row.transform, null, null, null);
+                        else if (part == "button (Link)") EditorReplayer.StateButton(row.transform, part, "Linked", "Unlinked");
+                        else Button(part, row.transform, null, null);
+                    TrySet(kit, field, row);
+                }
                 SceneReferences.Fill(kit, 0);
                 // The end panel holds its header, score and confetti, its make button, back to making the game, and its play-again
                 // button, which starts the game over.

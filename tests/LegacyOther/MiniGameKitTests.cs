@@ -60,6 +60,27 @@ namespace Tests.LegacyOther
                 Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
                 Assert.False(kit.endGamePanel.activeSelf);
                 Assert.Equal(0, kit.GameScore);
+
+                // Back to making it, a click on the button item opens its script's editor with its events (On Load's commands under it).
+                const string script = "SocialManagers/GameMaker/GameKit/scriptEditorPanel/", rows = script + "scriptEditorGrid/";
+                void Lines(params string[] lines) { foreach (var line in lines) { Tests.LegacySocial.LegacyScenes.Line(line); EngineLoop.Frames(5); } }
+                void Play() { Lines("click " + script + "CloseButton", "click StartRoot/VoxelPanel/PlayButton"); EngineLoop.RunFor(2f); }
+                Lines("click StartRoot/gameBackToEditButton", "mouse 916 555", "down", "up");
+                Assert.Equal(("GameKitButton", true), (kit.selectedItemTitleLabel.text, kit.scriptEditorPanel.activeInHierarchy));
+                Assert.Equal(Script.EventTypes.Select(e => e.name), kit.scriptEditorGrid.GetComponentsInChildren<UILabel>().Where(l => l.name == "Label" && l.transform.parent.name.StartsWith("scriptEvent")).Select(l => l.text));
+                // A command added to On Load, made Add Points and given 3: played, it runs (5 and 3 points).
+                Lines("click " + rows + "scriptEventUIPrefab(Clone)#3/button (Add)", "pick " + rows + "scriptCommandUIPrefab(Clone)#3/CommandList Add Points",
+                      "type " + rows + "scriptParameterUIPrefab(Clone)#2/ParameterInput 3");
+                Play();
+                Assert.Equal(8, kit.GameScore);
+                // Its parameter left empty counts as none (the code reads it as 0); On Load cleared, nothing runs: no points, no win.
+                Lines("click SocialManagers/GameMaker/GameKit/endGamePanel/endGameMakeButton", "mouse 916 555", "down", "up", "type " + rows + "scriptParameterUIPrefab(Clone)#2/ParameterInput");
+                Play();
+                Assert.Equal(5, kit.GameScore);
+                Lines("click SocialManagers/GameMaker/GameKit/endGamePanel/endGameMakeButton", "mouse 916 555", "down", "up", "click " + rows + "scriptEventUIPrefab(Clone)#3/button (Clear)");
+                Assert.DoesNotContain(kit.scriptEditorGrid.GetComponentsInChildren<UIPopupListEx>(), list => list.gameObject.activeInHierarchy);
+                Play();
+                Assert.Equal((0, false), (kit.GameScore, kit.endGamePanel.activeSelf));
                 Assert.Empty(_exceptions);
             }
             finally
