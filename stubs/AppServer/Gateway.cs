@@ -399,7 +399,9 @@ namespace AppServer
                 case "RateComment":
                     {
                         var comment = Store.comments.FirstOrDefault(c => c.id == r.Int(r.Method == "RateComment" ? "CommentUID" : "comment_id"));
-                        if (user == null || comment == null || r.Method != "RateComment" && comment.user != user.id) return Error("Comment not found");
+                        // (A design's owner may delete the comments on it, as the app offers them: Comment.OnCommentDataChanged.)
+                        if (user == null || comment == null || r.Method != "RateComment" && comment.user != user.id
+                            && !(r.Method == "DeleteComment" && Store.Design(comment.design)?.owner == user.id)) return Error("Comment not found");
                         if (r.Method == "UpdateComment") comment.text = r["updated_text"];
                         if (r.Method == "DeleteComment") Store.comments.Remove(comment);
                         if (r.Method == "RateComment") comment.rates[user.id] = r.Int("MyRate");

@@ -117,6 +117,7 @@ namespace Tests.LegacySocial
             {
                 _server.Store.comments.Add(new AppServer.Comment { id = 11, user = 502, design = "D-1", text = "Cool fins", date = "2024-03-03 09:00:00", rates = { [501] = 1 } });
                 _server.Store.comments.Add(new AppServer.Comment { id = 12, user = 501, design = "D-1", text = "Make it taller", date = "2024-03-03 10:00:00", rates = { [501] = 1, [502] = 1 } });
+                _server.Store.comments.Add(new AppServer.Comment { id = 13, user = 502, design = "D-2", text = "Too red", date = "2024-03-03 11:00:00" });
             }
             var design = LoginAndOpenADesign();
             Assert.Equal("D-1", LegacyScenes.WaitForCall(_server, "GetComments").Form["DesignUID"]);
@@ -173,6 +174,12 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => !_server.Store.comments.Any(c => c.id == 12), 300));
             Assert.Equal(new[] { "12" }, _server.Calls("DeleteComment").Select(c => c["comment_id"]));
             Assert.Contains(_server.Store.comments, c => c.id == 11);
+            // On her own design alan's comment has a delete too, which deletes it on the server.
+            LegacyScenes.OpenFromGallery("D-2");
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find(table + "13/deleteButton") != null, 300));
+            LegacyScenes.Line("click " + table + "13/deleteButton");
+            LegacyScenes.Line("click " + confirm + "YesButton");
+            Assert.True(EngineLoop.RunUntil(() => !_server.Store.comments.Any(c => c.id == 13), 300));
         }
         [Fact]
         public void FollowingTheAuthorFromTheirProfileSendsTheFollow()
