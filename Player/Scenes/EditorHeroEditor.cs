@@ -97,6 +97,13 @@ namespace Player
                 TrySet(hero, "partScroller", scroller);
             }
 
+            // The title panel a made part's finish opens: the part's title; next saves the part, back goes on making it.
+            var title = MakeUI("MeshTitlePanel", hero.transform, false);
+            TrySet(hero, "meshTitlePanel", title);
+            TrySet(hero, "meshTitleInput", MakeInput("MeshTitleInput", title.transform, null, null, null));
+            Button("NextButton", title.transform, hero, "CompleteNewPart");
+            Button("BackButton", title.transform, hero, "BackFromMeshTitlePanel");
+
             var price = MakeUI("MeshPriceInput", hero.transform).AddComponent<UIInput>();
             price.label = MakeUI("Label", price.transform).AddComponent<UILabel>();
             price.value = "0";

@@ -239,13 +239,18 @@ namespace Tests.LegacyOther
                 EngineLoop.Frames(5);
                 LegacyScenes.Line("click " + Editor + "MakeButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.designType == (EnuDesignType)MeshType.HeroHair, 300));
-                // A cube and the back button make it (its snapshot taken) and put it on; the worn costume (Rocket suit) is then deleted
-                // (yes) and comes off.
+                // A cube and the finish (the blocks panel's: the shapes panel stays hidden after the hero button) open its title panel,
+                // whose back goes on making it; titled, next makes it (its snapshot taken), keeps it on the server and puts it on; the worn
+                // costume (Rocket suit) is then deleted (yes) and comes off.
                 LegacyScenes.Line("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
                 EngineLoop.RunFor(1f);
-                LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
-                EngineLoop.RunFor(3f);
-                Assert.NotNull(editor.displayedParts[(int)MeshType.HeroHair - 100]);
+                foreach (var line in new[] { "click StartRoot/VoxelPanel/FinishButton", "click " + Editor + "MeshTitlePanel/BackButton" })
+                    LegacyScenes.Line(line);
+                Assert.False(editor.meshTitlePanel.activeSelf);
+                foreach (var line in new[] { "click StartRoot/VoxelPanel/FinishButton", "type " + Editor + "MeshTitlePanel/MeshTitleInput Spiky hair", "click " + Editor + "MeshTitlePanel/NextButton" })
+                    LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => server.Store.meshes.Any(m => m.name == "Spiky hair" && m.type == 100), 600));
+                Assert.Equal("Spiky hair", MeshManager.Instance.GetMeshData(editor.displayedParts[(int)MeshType.HeroHair - 100].name).meshName);
                 LegacyScenes.Line("click " + Editor + "SlotTabs/CostumeTab");
                 EngineLoop.RunFor(1f);
                 EditorScenes.Errors.Clear();
