@@ -154,6 +154,8 @@ namespace Player
             foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed"),
                                                    ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons"), ("ShopButton", "ShopButtonClicked") })
                 Button(name, hero.transform, hero, method);
+            // The clear button takes every part off the hero (undo puts them back).
+            Button("ClearButton", hero.transform, hero, "ResetHeroWithUndo");
             // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes (circle
             // chosen), the paint and sticker sub-panels, and the brush size slider.
             var paint = MakeUI("PaintPanel", hero.transform, false);

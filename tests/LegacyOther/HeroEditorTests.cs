@@ -218,6 +218,15 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
                 var editor = HeroEditor.Instance;
+                // Clear: the bare hero; undo (Ctrl+Z): its parts back.
+                Assert.True(EngineLoop.RunUntil(() => editor.loadingParts.Count == 0, 300));
+                var worn = editor.displayedParts.Where(p => p != null).Select(p => p.name).ToArray();
+                LegacyScenes.Line("click " + Editor + "ClearButton");
+                EngineLoop.Frames(5);
+                Assert.DoesNotContain(editor.displayedParts, p => p != null);
+                foreach (var line in new[] { "hold LeftControl 0.5", "key Z" }) LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => editor.displayedParts.Count(p => p != null) == worn.Length && editor.loadingParts.Count == 0, 300));
+                Assert.Equal(worn, editor.displayedParts.Where(p => p != null).Select(p => p.name));
                 LegacyScenes.Line("click " + Editor + "downButton");
                 Assert.Equal((108f, true), (editor.tabButtonParent.localPosition.y, editor.upButton.activeSelf));
                 LegacyScenes.Line("click " + Editor + "upButton");
