@@ -87,9 +87,11 @@ namespace Player
                     // (The button shown as selected is one of the cells, the first one until a part is worn.)
                     if (i == 0) TrySet(hero, "selectedPartButton", cell);
                 }
-                // Its search input, clear button and indicators sit beside the grid (the grid holds only cells).
+                // Its search input (its change lists the slot's parts whose name holds the text), clear button and indicators sit beside
+                // the grid (the grid holds only cells).
                 var search = MakeUI("SearchInput", view.transform).AddComponent<UIInput>();
                 search.label = MakeUI("Label", search.transform).AddComponent<UILabel>();
+                search.onChange.Add(new EventDelegate((MonoBehaviour)scroller, "FilterResults"));
                 TrySet(scroller, "searchInput", search);
                 TrySet(scroller, "searchClearButton", MakeUI("SearchClearButton", view.transform).AddComponent<UIButton>());
                 foreach (var indicator in new[] { "loadingIndicator", "noResultsObject", "offlineIndicator" })

@@ -206,7 +206,8 @@ namespace Tests.LegacyOther
             }
         }
 
-        /// <summary>The tabs' down and up buttons, the price's not-for-sale button and the hair slot's make button; a worn costume deleted after.</summary>
+        /// <summary>The clear button (undone), the tabs' down and up buttons, the price's not-for-sale button, the hair slot's search and make button (the
+        /// part titled in its panel); a worn costume deleted after.</summary>
         [Fact]
         public void TheHeroEditorsButtonsMoveTheTabsMarkThePriceAndMakeAPart()
         {
@@ -243,9 +244,15 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + Editor + "NotForSaleButton");
                 Assert.True(editor.notForSaleObject.activeSelf);
 
-                // The hair tab's make button starts a new hair in the editor.
+                // The hair tab's search lists the hair whose name holds the word typed; emptied, all of it again. Its make button starts a
+                // new hair in the editor.
                 LegacyScenes.Line("click " + Editor + "SlotTabs/HairTab");
                 EngineLoop.Frames(5);
+                string[] Listed() => editor.partScroller.GetComponentsInChildren<HeroPartButton>().Select(b => b.GetPartId).ToArray();
+                LegacyScenes.Line("type " + Editor + "PartScrollView/SearchInput Plain");
+                Assert.Equal(new[] { "clear", PlainHair }, Listed());
+                LegacyScenes.Line("type " + Editor + "PartScrollView/SearchInput");
+                Assert.Equal(4, Listed().Length);
                 LegacyScenes.Line("click " + Editor + "MakeButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.designType == (EnuDesignType)MeshType.HeroHair, 300));
                 // A cube and the finish (the blocks panel's: the shapes panel stays hidden after the hero button) open its title panel,
