@@ -543,7 +543,8 @@ namespace Player
                 uaeRows.Add(row);
             }
             TrySet(login, "loginButtonsUAE", uaeRows);
-            TrySet(login, "createNewButtonOnLogin", MakeUI("CreateNewButtonOnLogin", loginRoot.transform));
+            // The login panel's own create button (the one the UAE install's login, which hides the options panel, shows).
+            TrySet(login, "createNewButtonOnLogin", Button("CreateNewButtonOnLogin", desktop.transform, login, "CreateNewButtonPressed"));
             // The panel shown while the QR login's scanner scans, with its cancel button.
             var qrPanel = MakeUI("QRPanel", loginRoot.transform, false);
             Button("CancelButton", qrPanel.transform, login, "CancelQR");

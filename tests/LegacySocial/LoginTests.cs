@@ -92,6 +92,9 @@ namespace Tests.LegacySocial
             Assert.Equal("", LoginManager.Instance.existingUsernameInputStep1[0].value);
             LegacyScenes.Line("click " + panel + "LoginButtonsUAE/OAuthButton(Clone)");
             Assert.Equal("uaemoe", LegacyScenes.WaitForCall(_server, "GetOAuth2AuthorizationEndpoint").Form["oauth_service"]);
+            // Its create button starts a new account.
+            LegacyScenes.Line("click " + panel + "CreateNewButtonOnLogin");
+            Assert.True(LoginManager.Instance.letsCreatePanel.activeInHierarchy);
         }
 
         [Fact]
