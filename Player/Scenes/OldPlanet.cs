@@ -220,10 +220,15 @@ namespace Player
                 MakeUI("AddButton", group.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(group, "AddNewAction");
                 TrySet(playPanel, field, group);
             }
-            // A character's set-animation button lists the animations (a choice each, which sets it) in the choice panel.
+            // A character's set-animation button lists the animations (a choice each, which sets it) in the choice panel; the animation
+            // set shows with its name and a clear button (no animation).
             var characterRoot = MakeUI("CharacterItemRoot", playPanel.transform, false);
             TrySet(playPanel, "characterItemRoot", characterRoot);
             MakeUI("SetAnimationButton", characterRoot.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(playPanel, "AddAnimationClicked");
+            var setAnimation = MakeUI("SetAnimation", characterRoot.transform, false);
+            TrySet(playPanel, "setAnimationObject", setAnimation);
+            TrySet(playPanel, "setAnimationText", MakeUI("Name", setAnimation.transform).AddComponent<TMPro.TextMeshProUGUI>());
+            MakeUI("ClearButton", setAnimation.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(playPanel, "ClearAnimation");
             var choice = MakeUI("Choice", MakeUI("ChoicePrefab", held, false).transform);
             choice.AddComponent<UnityEngine.UI.Image>();
             choice.AddComponent<UnityEngine.UI.Button>();
@@ -231,9 +236,10 @@ namespace Player
             TrySet(playPanel, "choiceItemPrefab", choice);
             SceneReferences.Fill(playPanel, 1);
             TrySet(manager, "playPanel", playPanel);
-            // The selected item's buttons: back to the planet.
+            // The selected item's buttons: back to the planet, and delete (the item taken off the planet).
             var selectedButtons = MakeUI("SelectedItemButtons", planetRoot, false);
             MakeUI("BackButton", selectedButtons.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(manager, "DeselectItemObject");
+            MakeUI("DeleteButton", selectedButtons.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(manager, "DeleteSelectedItemObject");
             TrySet(manager, "selectedItemButtonRoot", selectedButtons);
 
             // The design browser its choose-design opens (the design manager loads it from the resources): a search field, a

@@ -9,7 +9,7 @@ namespace Tests.LegacyOther
     // (Inside the namespace, so that it wins over the Tests.Planet namespace.)
     using Planet = CyneRa.Legacy.OldPlanet.Planet;
 
-    /// <summary>J54: a new old planet is made from the challenge browser's button, a mission control placed on it and the rocket flown from its starmap (to it and home), a new design built there, a character and a chosen design placed; an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
+    /// <summary>J54: a new old planet is made from the challenge browser's button, a mission control placed on it and the rocket flown from its starmap (to it and home), a new design built there, a character and a chosen design placed (the character's animation set and cleared, the character deleted); an old planet is generated from its data, saved as an MEPlanet and generated again from the saved bytes.</summary>
     public class OldPlanetTests
     {
         static GlobalPlanetSettings Settings()
@@ -216,6 +216,15 @@ namespace Tests.LegacyOther
                 Assert.Contains(character.itemData.itemStates[0].itemAtoms, atom => atom.str == CyneRa.Legacy.MiniGameKit.Script.CommandPlayAnimation.name);
                 Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/CharacterItemRoot/SetAnimationButton");
                 Assert.Equal(CyneRa.Legacy.PlanetMaker.characterAnimations, manager.playPanel.choiceLayoutParent.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+                // The second sets Spinning, shown with its name; clear takes it off. Deleted, the character is gone from the planet.
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/choiceLayoutParent/Choice(Clone)#2");
+                Assert.Equal(("Spinning", "Spinning"), (manager.planetMaker.GetAnimationForItem(character.itemData), manager.playPanel.setAnimationText.text));
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/CharacterItemRoot/SetAnimation/ClearButton");
+                Assert.Equal(("", false), (manager.planetMaker.GetAnimationForItem(character.itemData), manager.playPanel.setAnimationObject.activeSelf));
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "SelectedItemButtons/DeleteButton");
+                EngineLoop.Frames(5);
+                Assert.DoesNotContain(manager.planetMaker.placedItems, item => item.itemData.itemType == ItemType.Character);
+                Assert.True(character.itemObject == null);
             }
             finally
             {
