@@ -711,6 +711,19 @@ namespace Player
             {
                 var rewards = (GameObject)Get(stinger, "rewardsButton");
                 rewards.transform.SetParent(((GameObject)Get(stinger, "rootObject")).transform, false);
+                // Its parts show with it: what its scale-in grows (the level's text, number, name and icon, the stars and the makers), the
+                // light, the money box with its count, the ends of the tokens' drop into it, the boy's bubble; the rewards button's rings.
+                Transform Part(string name) => Get(stinger, name) is GameObject go ? go.transform : ((Component)Get(stinger, name)).transform;
+                foreach (var (part, holder) in new[] { ("levelUpStingerParentObject", "rootObject"), ("text3dParent", "levelUpStingerParentObject"),
+                             ("levelNumberTextMesh", "levelUpStingerParentObject"), ("levelNameTextMesh", "levelUpStingerParentObject"),
+                             ("levelIcon", "levelUpStingerParentObject"), ("levelIconRenderer", "levelIcon"), ("leftStar", "levelUpStingerParentObject"),
+                             ("rightStar", "levelUpStingerParentObject"), ("maskedMakerBoy", "levelUpStingerParentObject"), ("maskedMakerGirl", "levelUpStingerParentObject"),
+                             ("levelUpLight", "rootObject"), ("moneyBoxObject", "rootObject"), ("moneyBoxText", "moneyBoxObject"), ("tokenstartTransform", "rootObject"),
+                             ("tokenEndTransform", "moneyBoxObject"), ("boySpeechBubble", "rootObject"), ("rewardsButtonCenter", "rewardsButton"), ("rewardsButtonOuter", "rewardsButton") })
+                    Part(part).SetParent(Part(holder), false);
+                // Those the code never shows are on (the fill's bare objects start hidden).
+                foreach (var part in new[] { "levelUpStingerParentObject", "levelIcon", "leftStar", "rightStar", "maskedMakerBoy", "maskedMakerGirl", "rewardsButtonCenter", "rewardsButtonOuter" })
+                    Part(part).gameObject.SetActive(true);
                 rewards.AddComponent<BoxCollider>();
                 rewards.AddComponent<UIButton>().onClick.Add(new EventDelegate(stinger, "SwitchToRewards"));
                 var exit = Make("exit_button", stinger.transform);

@@ -441,11 +441,13 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.levelNumberTextMesh.text == "3", 900));
             Assert.Equal((4, 4), (SocialManager.Instance.tokens, _server.Store.Account("alan").tokens));
+            // Once it has grown, the level's name shows.
+            Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.levelNameTextMesh.gameObject.activeInHierarchy, 600));
             // Its rewards button slides it over to its rewards; a press on its exit (top right) closes it, and the blocker with it.
             LegacyScenes.Line("click EditorRoot/LevelUpStinger/rootObject/rewardsButton");
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.rootObject.transform.position.x < -3.4f, 300));
             foreach (var line in new[] { "mouse 1824 972", "down", "up" }) LegacyScenes.Line(line);
-            Assert.False(LevelUpStinger.Instance.IsVisible || UserSettings.Instance.uiBlocker.activeSelf);
+            Assert.False(LevelUpStinger.Instance.IsVisible || UserSettings.Instance.uiBlocker.activeSelf || LevelUpStinger.Instance.moneyBoxObject.activeInHierarchy);
         }
     }
 }
