@@ -258,7 +258,8 @@ namespace Player
         /// The training lab's choice room (ChallengeManager.choicePanel, seen by its choiceCamera): a door to each room, in the
         /// order choiceDoors and Door.doorType count them (0 the video room, 1 the basic challenges, 2 the advanced ones), which
         /// opens, zooms in and leads into its room when clicked; the world button of the lab and of each room (the challenge
-        /// map holds the basic ones), from a room back to the lab and from the lab back to the hub.
+        /// map holds the basic ones), from a room back to the lab and from the lab back to the hub; and that of the choose-your-path
+        /// page, back to the hub (a path's map goes back to that page).
         /// </summary>
         public static void BuildTrainingLab(Component challenges)
         {
@@ -281,7 +282,7 @@ namespace Player
                 TrySet(doors[i], "zoomTime", 0.5f);
             }
             TrySet(challenges, "choiceDoors", doors);
-            foreach (var panel in new[] { "choicePanel", "challengeMap", "videoPanel", "advancedPanel" })
+            foreach (var panel in new[] { "choicePanel", "challengeMap", "videoPanel", "advancedPanel", "choosePathPanel" })
                 Button("WorldButton", ((GameObject)Get(challenges, panel)).transform, challenges, "WorldButtonPressed");
 
             // Each room's own list of its kind of challenge, which its search fills (as many as it has cells): the video room's

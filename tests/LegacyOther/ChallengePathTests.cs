@@ -86,6 +86,10 @@ namespace Tests.LegacyOther
                 HandleSocialEvents.Instance.SyncLocalToServerUserChallenges();
                 Assert.True(EngineLoop.RunUntil(() => MakerAssets.Instance.GetLocalUserChallenge(501, third, "D-2").isSynced, 300));
                 Assert.Equal("complete", server.Store.userChallenges.Single(c => c.user == 501 && c.challenge == third).status);
+                // The map's world button leads back to the paths, theirs back to the home world.
+                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/WorldButton");
+                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/WorldButton");
+                Assert.True(IsoWorld.Instance.isoWorldRoot.activeInHierarchy && !ChallengeManager.Instance.choosePathPanel.activeInHierarchy);
             }
             finally
             {
