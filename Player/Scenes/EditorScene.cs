@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Player.SceneBuilder;
@@ -234,7 +235,7 @@ namespace Player
                         button.onClick.Add(click);
                     }
                     // Its parts are in the drawer's panel, which the draw button shows and hides (ShapePanelManager.panelEditor); the editor stays on.
-                    var panelEditor = ((GameObject)Get(UnityEngine.Object.FindObjectOfType(Find("CyneRa.Legacy.ShapePanelManager")), "panelEditor")).transform;
+                    var panelEditor = ((GameObject)Get(UnityEngine.Object.FindObjectsOfType(Find("CyneRa.Legacy.ShapePanelManager"), true).First(), "panelEditor")).transform;
                     while (shapeEditor.transform.childCount > 0) shapeEditor.transform.GetChild(0).SetParent(panelEditor, false);
                     // Its finish (the outline kept as a shape, as a stroke is without the advanced options) and cancel (asks, then drops it).
                     foreach (var (name, clickType) in new[] { ("FinishButton", "FinishMeshCreation"), ("CancelButton", "CancelMeshCreation") })
@@ -316,7 +317,7 @@ namespace Player
 
             // The shape drawer's draw button (its own selection toggles on a click) starts or ends a drawing.
             var shapePanelType = Find("CyneRa.Legacy.ShapePanelManager");
-            var shapePanel = shapePanelType != null ? (Component)UnityEngine.Object.FindObjectOfType(shapePanelType) : null;
+            var shapePanel = shapePanelType != null ? (Component)UnityEngine.Object.FindObjectsOfType(shapePanelType, true).FirstOrDefault() : null;
             if (shapePanel != null && Get(shapePanel, "drawButton") is UIButton drawButton && drawButton.onClick.Count == 0)
                 drawButton.onClick.Add(new EventDelegate((MonoBehaviour)shapePanel, "OnDrawButtonClicked"));
 

@@ -194,10 +194,10 @@ namespace Player
             TrySet(references, "mainUiRoot", root.AddComponent<UIRoot>());
             // The main UI's bottom anchor (a game kit quiz shows there).
             TrySet(references, "mainUiBottomAnchor", MakeUI("mainUiBottomAnchor", root.transform));
-            // (Each grid is in its editor's sliding panel, the shaper's and the voxel editor's, hidden until the editor slides it in.)
-            var slidePanel3D = Add(MakeUI("slidePanel3D", root.transform, false), "CyneRa.Legacy.PanelSlider");
+            // (Each grid is in its editor's sliding panel, the shapes panel and the blocks panel below, hidden until the editor slides it in.)
+            var slidePanel3D = Add(MakeUI("ShapePanel", root.transform, false), "CyneRa.Legacy.PanelSlider");
             TrySet(references, "slidePanel3D", slidePanel3D);
-            var slidePanelVoxel = Add(MakeUI("slidePanelVoxel", root.transform, false), "CyneRa.Legacy.PanelSlider");
+            var slidePanelVoxel = Add(MakeUI("VoxelPanel", root.transform, false), "CyneRa.Legacy.PanelSlider");
             TrySet(references, "slidePanelVoxel", slidePanelVoxel);
             foreach (var (shapeGrid, slidePanel) in new[] { ("shape3DInShapePanelGrid", slidePanel3D), ("shape3DInVoxelGrid", slidePanelVoxel) })
                 TrySet(references, shapeGrid, MakeUI(shapeGrid, slidePanel != null ? slidePanel.transform : root.transform, slidePanel != null).AddComponent<UIGrid>().gameObject);
@@ -449,14 +449,15 @@ namespace Player
             // The notes and presentation of a design viewed from the home screen (AnnotationsManager, in the login scene): the view-design buttons call them.
             foreach (var button in new[] { "viewDesignToggleNotesButton", "viewDesignPresentButton", "viewDesignStopButton", "viewDesignPresentNextButton", "viewDesignPresentPreviousButton" })
                 TrySet(references, button, EditorNotes.ThemedButton(button, root.transform, "default"));
-            // The shapes panel (its clear button found by name) and the blocks panel, whose no-results sprites keep their anchors.
-            var shapePanel = Add(MakeUI("ShapePanel", root.transform), "CyneRa.Legacy.ShapePanelManager");
+            // The shapes panel (its clear button found by name) and the blocks panel, whose no-results sprites keep their anchors: each is its
+            // sliding panel's own object, which the hero button and a customise hide and the editor's slide shows again.
+            var shapePanel = Add(slidePanel3D.gameObject, "CyneRa.Legacy.ShapePanelManager");
             if (shapePanel != null) MakeUI("ButtonClear", shapePanel.transform);
             if (shapePanel != null) ImportButton(shapePanel, root.transform);
             ShapeShop.BuildCategories(shapePanel, references, explorer, Make("CategoryPrefabs", root.transform, false).transform);
             PathPopups(root.transform);
             TrySet(references, "shapePanelManager", shapePanel);
-            var voxelPanel = Add(MakeUI("VoxelPanel", root.transform), "CyneRa.Legacy.VoxelPanelManager");
+            var voxelPanel = Add(slidePanelVoxel.gameObject, "CyneRa.Legacy.VoxelPanelManager");
             foreach (var sprite in new[] { "noResultSprite1", "noResultSprite2", "noResultSprite3" })
                 if (voxelPanel != null) TrySet(voxelPanel, sprite, MakeUI(sprite, voxelPanel.transform, false).AddComponent<UISprite>().gameObject);
             TrySet(references, "voxelPanelManager", voxelPanel);

@@ -63,7 +63,7 @@ namespace Tests.LegacyEditor
         public void ABooleanOfAShapeThatOverlapsNoneTellsTheUserAndCancelTakesItOff()
         {
             EditorScenes.SignInAndStartShaper();
-            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/001");
+            Player.Commands.Run("click StartRoot/ShapePanel/shape3DInShapePanelGrid/001");
             EngineLoop.Frames(30);
             var cylinder = ShapeManager.Instance.selectedShapes.Single().GetComponent<ViewShape>();
             EnterBooleanMode();

@@ -35,9 +35,9 @@ namespace Tests.LegacyEditor
         internal static ViewShape CubeAndCylinder()
         {
             EditorScenes.SignInAndStartShaper();
-            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+            Player.Commands.Run("click StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
             EngineLoop.Frames(30);
-            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/001");
+            Player.Commands.Run("click StartRoot/ShapePanel/shape3DInShapePanelGrid/001");
             EngineLoop.Frames(30);
             Player.Commands.Run("scroll -2");
             EngineLoop.Frames(60);
@@ -123,7 +123,7 @@ namespace Tests.LegacyEditor
         {
             // The shipped cylinder in the editor's default view.
             EditorScenes.SignInAndStartShaper();
-            Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/001");
+            Player.Commands.Run("click StartRoot/ShapePanel/shape3DInShapePanelGrid/001");
             EngineLoop.Frames(30);
             var cylinder = ShapeManager.Instance.selectedShapes.Single().GetComponent<ViewShape>();
             Tap(ScreenOf(Icon(ShapeUIType.RotateIcon)));

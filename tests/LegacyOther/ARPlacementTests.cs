@@ -62,7 +62,7 @@ namespace Tests.LegacyOther
             try
             {
                 EditorScenes.SignInAndStartShaper();
-                Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+                Player.Commands.Run("click StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
                 Player.Commands.Run("click StartRoot/arTabButton");
                 EngineLoop.Frames(30);
                 var ar = ARManager.Instance;

@@ -250,7 +250,7 @@ namespace Tests.LegacyOther
                 Assert.False(browser.selectedChallengePanel.activeInHierarchy);
                 // Made and finished, it asks for a rating: 5 stars pressed, then 4, and close keeps 4 on the server.
                 const string rate = "StartRoot/Gallery/RegularFinishPanel/rateChallengePanel/";
-                foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton", "StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton",
+                foreach (var line in new[] { "StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton", "StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton",
                                              rate + "5", rate + "4", rate + "CloseButton" }) { LegacyScenes.Line("click " + line); EngineLoop.RunFor(2f); }
                 Assert.Equal("4", LegacyScenes.WaitForCall(server, "RateChallenge").Form["stars"]);
                 Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Single(c => c.title == "Lunar lander").ratings.TryGetValue(501, out var stars) && stars == 4, 300));
@@ -315,7 +315,7 @@ namespace Tests.LegacyOther
                                              "type " + create + "challengeDescriptionInput Put a roof on it", "click " + create + "CustomSceneButton" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 900));
                 string scene = ShapeManager.Instance.GetDesign().globalUID;
-                foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton" }) { LegacyScenes.Line("click " + line); EngineLoop.RunFor(2f); }
+                foreach (var line in new[] { "StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton" }) { LegacyScenes.Line("click " + line); EngineLoop.RunFor(2f); }
                 Assert.True(EngineLoop.RunUntil(() => browser.createChallengePanel.activeInHierarchy && browser.clickableNextButton.activeSelf, 600));
                 LegacyScenes.Line("click " + create + "clickableNextButton");
                 Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Any(c => c.title == "Sky dome" && c.design == scene), 300));
@@ -455,7 +455,7 @@ namespace Tests.LegacyOther
                 // asks for what is missing (the stored address is not one the app takes), then sends the entry and shows the
                 // reminder, whose tick shows the thank-you.
                 const string panel = "StartRoot/Gallery/CompetitionFinishPanel/rootPanel/";
-                foreach (var line in new[] { "click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton",
+                foreach (var line in new[] { "click StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton",
                                              "type " + panel + "titleInput Moon base", "type " + panel + "descriptionInput A dome on the moon",
                                              "pick " + panel + "ageRangePopup 9-12", "click " + panel + "agreementToggle", "click " + panel + "EnterButton" })
                 {

@@ -255,15 +255,16 @@ namespace Tests.LegacyOther
                 Assert.Equal(4, Listed().Length);
                 LegacyScenes.Line("click " + Editor + "MakeButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.designType == (EnuDesignType)MeshType.HeroHair, 300));
-                // A cube and the finish (the blocks panel's: the shapes panel stays hidden after the hero button) open its title panel,
-                // whose back goes on making it; titled, next makes it (its snapshot taken), keeps it on the server and puts it on; the worn
-                // costume (Rocket suit) is then deleted (yes) and comes off.
-                LegacyScenes.Line("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+                // A cube and the shapes panel's finish (the panel the hero button hid is shown again, the blocks panel not) open its title
+                // panel, whose back goes on making it; titled, next makes it (its snapshot taken), keeps it on the server and puts it on; the
+                // worn costume (Rocket suit) is then deleted (yes) and comes off.
+                LegacyScenes.Line("click StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
                 EngineLoop.RunFor(1f);
-                foreach (var line in new[] { "click StartRoot/VoxelPanel/FinishButton", "click " + Editor + "MeshTitlePanel/BackButton" })
+                Assert.False(ReferenceManagerStart.Instance.voxelPanelManager.gameObject.activeSelf);
+                foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "click " + Editor + "MeshTitlePanel/BackButton" })
                     LegacyScenes.Line(line);
                 Assert.False(editor.meshTitlePanel.activeSelf);
-                foreach (var line in new[] { "click StartRoot/VoxelPanel/FinishButton", "type " + Editor + "MeshTitlePanel/MeshTitleInput Spiky hair", "click " + Editor + "MeshTitlePanel/NextButton" })
+                foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "type " + Editor + "MeshTitlePanel/MeshTitleInput Spiky hair", "click " + Editor + "MeshTitlePanel/NextButton" })
                     LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => server.Store.meshes.Any(m => m.name == "Spiky hair" && m.type == 100), 600));
                 Assert.Equal("Spiky hair", MeshManager.Instance.GetMeshData(editor.displayedParts[(int)MeshType.HeroHair - 100].name).meshName);

@@ -314,7 +314,7 @@ namespace Tests.LegacyOther
 
                 // Its finish shows its reward (5 tokens), which a tap at the screen's centre gives once; then the panel goes on.
                 int tokens = SocialManager.Instance.tokens;
-                foreach (var line in new[] { "click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton" }) { LegacyScenes.Line(line); EngineLoop.RunFor(2f); }
+                foreach (var line in new[] { "click StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton" }) { LegacyScenes.Line(line); EngineLoop.RunFor(2f); }
                 var steps = CompleteStepsHandler.Instance;
                 System.Console.WriteLine("reward " + steps.standardRewardPanel.activeInHierarchy + " " + steps.standardRewardObject.activeInHierarchy + " " + Tests.LegacyEditor.EditorScenes.Report());
                 foreach (var line in new[] { "mouse 960 540", "down", "up", "down", "up" }) { LegacyScenes.Line(line); EngineLoop.Frames(3); }

@@ -77,7 +77,7 @@ namespace Tests.LegacyOther
         public void ANoteRecordedAndSavedOpensAgainWithItsRecordingAndPresents()
         {
             EditorScenes.SignInAndStartShaper();
-            Click("StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+            Click("StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
             Click("StartRoot/presentationTabButton");
             Click("StartRoot/presentationPanel/addNoteButton");
             EngineLoop.Frames(30);
@@ -172,7 +172,7 @@ namespace Tests.LegacyOther
             Assert.Equal("Rocket ship", ChallengeManager.Instance.activeChallenge.title);
 
             // Made and finished (the finish panel's enter), back on the hub from the challenge's page: the rocket stands on the pad, its design shown.
-            foreach (var line in new[] { "StartRoot/slidePanel3D/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton", "StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton" }) { Click(line); EngineLoop.RunFor(5f); }
+            foreach (var line in new[] { "StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton", "StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton" }) { Click(line); EngineLoop.RunFor(5f); }
             Click("StartRoot/challenge_manager/galleryRootObject/ContinueButton");
             var pad = IsoWorld.Instance.RocketPad;
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.visible && pad.design.state == DesignDisplay.State.Ready, 900), EditorScenes.Report());

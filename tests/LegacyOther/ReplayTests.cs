@@ -245,7 +245,7 @@ namespace Tests.LegacyOther
                 EditorScenes.StartShaper();
                 foreach (var cell in new[] { "005", "001" })
                 {
-                    Player.Commands.Run("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/" + cell);
+                    Player.Commands.Run("click StartRoot/ShapePanel/shape3DInShapePanelGrid/" + cell);
                     EngineLoop.Frames(30);
                 }
                 var uid = ShapeManager.Instance.GetDesign().globalUID;

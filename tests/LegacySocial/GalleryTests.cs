@@ -29,7 +29,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click StartRoot/FreeDesignPanel/ModularButtons/ShaperButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 300));
             string uid = ShapeManager.Instance.GetDesign().globalUID;
-            LegacyScenes.Line("click StartRoot/slidePanel3D/shape3DInShapePanelGrid/005");
+            LegacyScenes.Line("click StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
             EngineLoop.Frames(30);
             LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
 
