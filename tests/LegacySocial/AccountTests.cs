@@ -270,11 +270,7 @@ namespace Tests.LegacySocial
         [Fact]
         public void WithNoServerTheSaveLogButtonShowsTheDeviceLogFile()
         {
-            EngineLoop.Reset();
-            LocalServer.Address = null;
-            Player.Scenes.Register();
-            SceneManager.LoadScene(Player.Scenes.Persistent);
-            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            LegacyScenes.BootOffline();
             EngineLoop.Frames(30);
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/LoginButton");
             LegacyScenes.Line("type " + LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/UsernameInput offlinemaker");
@@ -511,11 +507,7 @@ namespace Tests.LegacySocial
         [Fact]
         public void OfflineANewAccountsNameLeadsToItsPasswordWhichLogsTheLocalUserIn()
         {
-            EngineLoop.Reset();
-            LocalServer.Address = null;
-            Player.Scenes.Register();
-            SceneManager.LoadScene(Player.Scenes.Persistent);
-            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            LegacyScenes.BootOffline();
             var login = LoginManager.Instance;
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");

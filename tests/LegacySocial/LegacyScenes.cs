@@ -20,6 +20,17 @@ namespace Tests.LegacySocial
             EngineLoop.Frames(5);
         }
 
+        /// <summary>With no server (nothing answers on this machine; the address goes first, before a stray thread of an earlier
+        /// test can reach this test's server), a fresh start on to the login screen.</summary>
+        public static void BootOffline()
+        {
+            LocalServer.Address = null;
+            EngineLoop.Reset();
+            Player.Scenes.Register();
+            SceneManager.LoadScene(Player.Scenes.Persistent);
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+        }
+
         /// <summary>A server reply as SocialManager hands it on: the JSON read by the same reader, with the request's method and data.</summary>
         public static Dictionary<string, object> Reply(string method, string json, string clientData = null)
         {

@@ -204,11 +204,8 @@ namespace Tests.LegacySocial
         [Fact]
         public void WithNoServerATypedNewNameLogsInOfflineAndTheEditorOpens()
         {
-            EngineLoop.Reset();
             // Nothing answers on this machine: the connection test finds the app offline.
-            LocalServer.Address = null;
-            Boot();
-            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
+            LegacyScenes.BootOffline();
             EngineLoop.Frames(30);
             Assert.False(SocialManager.IsConnectedToInternet);
 
