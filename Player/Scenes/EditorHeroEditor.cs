@@ -158,6 +158,10 @@ namespace Player
                 Button(name, hero.transform, hero, method);
             // The clear button takes every part off the hero (undo puts them back).
             Button("ClearButton", hero.transform, hero, "ResetHeroWithUndo");
+            // Its own undo and redo (the editor bars' camera is off while the home world shows behind the hero, IsoWorld.cs:336), each covered
+            // by its shield while there is nothing to undo or redo.
+            foreach (var (name, clickType) in new[] { ("UndoButton", "Undo"), ("RedoButton", "Redo") })
+                TrySet(hero, clickType.ToLower() + "ButtonShields", new[] { MakeUI("Shield", StartScene.ClickEvent(Button(name, hero.transform, null, null), clickType).transform, false) });
             // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes (circle
             // chosen), the paint and sticker sub-panels, and the brush size slider.
             var paint = MakeUI("PaintPanel", hero.transform, false);

@@ -219,10 +219,15 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
                 var editor = HeroEditor.Instance;
-                // Clear: the bare hero; undo (Ctrl+Z): its parts back.
+                // Clear: the bare hero; the hero editor's undo: its parts back; its redo: bare again; Ctrl+Z: its parts back.
                 Assert.True(EngineLoop.RunUntil(() => editor.loadingParts.Count == 0, 300));
                 var worn = editor.displayedParts.Where(p => p != null).Select(p => p.name).ToArray();
                 LegacyScenes.Line("click " + Editor + "ClearButton");
+                EngineLoop.Frames(5);
+                Assert.DoesNotContain(editor.displayedParts, p => p != null);
+                LegacyScenes.Line("click " + Editor + "UndoButton");
+                Assert.True(EngineLoop.RunUntil(() => editor.displayedParts.Count(p => p != null) == worn.Length && editor.loadingParts.Count == 0, 300));
+                LegacyScenes.Line("click " + Editor + "RedoButton");
                 EngineLoop.Frames(5);
                 Assert.DoesNotContain(editor.displayedParts, p => p != null);
                 foreach (var line in new[] { "hold LeftControl 0.5", "key Z" }) LegacyScenes.Line(line);
