@@ -644,6 +644,7 @@ namespace Tests.LegacySocial
             LogInOfflineAndSync("maker", "maker-pw", EnuRegion.UAE);
             var popup = UnityEngine.Object.FindObjectOfType<PopupSyncUser>();
             Assert.True(popup.loginToUAEPanel.activeInHierarchy);
+            LegacyScenes.ForgetUAEEndpoint();
             LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupSyncUser/loginToUAEPanel/UAEMOEButton");
             Assert.False(popup.loginToUAEPanel.activeInHierarchy);
             Assert.Equal("uaemoe", LegacyScenes.WaitForCall(_server, "GetOAuth2AuthorizationEndpoint").Form["oauth_service"]);

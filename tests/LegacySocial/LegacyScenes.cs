@@ -31,6 +31,13 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
         }
 
+        /// <summary>The UAE ministry's sign-in keeps the endpoint it was given, or its own defaults when the server gave none, for as long as
+        /// the process runs (UAEMOEOAuth2's statics): forgotten, as by a new start, its next sign-in asks the server again.</summary>
+        public static void ForgetUAEEndpoint()
+        {
+            typeof(CyneRa.OAuth2.UAEMOEOAuth2).GetField("clientID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, "");
+        }
+
         /// <summary>A server reply as SocialManager hands it on: the JSON read by the same reader, with the request's method and data.</summary>
         public static Dictionary<string, object> Reply(string method, string json, string clientData = null)
         {

@@ -90,6 +90,7 @@ namespace Tests.LegacySocial
             const string panel = LegacyScenes.LoginUI + "LoginUserPanel/DesktopSection/";
             LegacyScenes.Line("type " + panel + "UsernameInput ada");
             Assert.Equal("", LoginManager.Instance.existingUsernameInputStep1[0].value);
+            LegacyScenes.ForgetUAEEndpoint();
             LegacyScenes.Line("click " + panel + "LoginButtonsUAE/OAuthButton(Clone)");
             Assert.Equal("uaemoe", LegacyScenes.WaitForCall(_server, "GetOAuth2AuthorizationEndpoint").Form["oauth_service"]);
             // Its create button starts a new account.
