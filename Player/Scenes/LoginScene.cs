@@ -1127,8 +1127,6 @@ namespace Player
                 TrySet(kit, "mazeAvatar", kitMazeAvatar);
                 TrySet(gameMaker, "games", new[] { maze, kit, kit });
             }
-            // The editor's control panel the games slide away while one is played: hidden until shown (as a slid-out panel rests).
-            if (gameMaker != null) TrySet(gameMaker, "editorControlPanel", Add(MakeUI("EditorControlPanel", gameMaker.transform, false), "CyneRa.Legacy.PanelSlider"));
             // The rating a game played from the browser asks for at its finish (as a mission's finish does), with its cancel, back to the end panel.
             if (gameMaker != null) Button("CancelButton", EditorFinish.Rating(gameMaker, "Game").transform, gameMaker, "CancelRateGame");
 
@@ -1156,10 +1154,11 @@ namespace Player
             // The account and social screens' own controls.
             AccountControls.Build(login, settings, popups, notifications, prefabs.transform);
 
-            // Every other reference the scene file sets gets a plain object of its own.
+            // Every other reference the scene file sets gets a plain object of its own (the game maker's editor control panel is the start scene's blocks panel).
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                    SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : component == settings ? OpenSettingsPopups : new string[0]);
+                    SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : component == settings ? OpenSettingsPopups
+                                                       : component == gameMaker ? new[] { "editorControlPanel" } : new string[0]);
             // The microphone records only when a note asks it to.
             TrySet((Component)Get(references, "micInput"), "shouldAutoRecord", false);
             // The shape capture's two capture cameras lay their viewports out against the popups camera.

@@ -211,6 +211,8 @@ namespace Player
                 var backToEdit = Button("gameBackToEditButton", root.transform, gameMaker, "KeepMakingPressed");
                 backToEdit.SetActive(false);
                 TrySet(references, "gameBackToEditButton", backToEdit);
+                // The editor's control panel a game slides away while it is played and back for its editing: the blocks panel.
+                TrySet(gameMaker, "editorControlPanel", slidePanelVoxel);
             }
             // A game's countdown before its play (its particles time it) and where it shows.
             var countdown = Make("ToonCountdown", root.transform, false);

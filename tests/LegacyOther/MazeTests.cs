@@ -95,9 +95,10 @@ namespace Tests.LegacyOther
             Assert.Equal(new[] { (ItemType.StartPoint, 10f), (ItemType.SingleJump, 11f), (ItemType.EndPoint, 12f) },
                 ShapeManager.Instance.GetDesign().gameData.items.Select(i => (i.itemType, i.itemPosition.x)));
 
-            // Played: the avatar stands on the start; the keys walk it over the jump, which it picks up, to the finish.
+            // Played (the blocks panel slid away): the avatar stands on the start; the keys walk it over the jump, which it picks up, to the finish.
             Lines("click StartRoot/VoxelPanel/PlayButton\nwait 1");
             Assert.Equal(GameState.Playing, GameMaker.Instance.gameState);
+            Assert.False(ReferenceManagerStart.Instance.voxelPanelManager.gameObject.activeSelf);
             Assert.True(maze.avatar.activeInHierarchy);
             var start = maze.avatar.transform.position;
             Assert.Equal(volume.GetVoxelWorldPosition(10, 20, 39).x, start.x, 3);
@@ -107,12 +108,13 @@ namespace Tests.LegacyOther
             Lines("hold W 0.3\nwait 1");
             Assert.Equal(1, maze.mazeAvatar.jumps);
             Assert.Equal("1", maze.jumpCountLabel.text);
-            // At the finish the end panel shows the time; its button goes back to making the maze, and the panel with its labels goes.
+            // At the finish the end panel shows the time; its button goes back to making the maze (the blocks panel back), and the panel with its labels goes.
             Assert.True(maze.endGameUiPanel.activeSelf, $"{GameMaker.Instance.gameState} {maze.avatar.transform.position} {maze.avatar.activeInHierarchy} {maze.titleNameLabel.isVisible} " + string.Join("\n", _errors));
             Assert.Equal("Your time", maze.endGameHeaderLabel.text);
             Assert.True(string.CompareOrdinal(maze.endGameTimerLabel.text, "00:02") < 0, maze.endGameTimerLabel.text);
             Lines("click SocialManagers/GameMaker/MazeMaker/endGameUiPanel/keepMakingButton");
             Assert.Equal(GameState.Editing, GameMaker.Instance.gameState);
+            Assert.True(ReferenceManagerStart.Instance.voxelPanelManager.gameObject.activeSelf);
             Assert.False(maze.endGameHeaderLabel.isVisible || maze.endGameTimerLabel.isVisible || maze.keepMakingButton.activeInHierarchy);
             // The jump button is gone with its count and space prompt, and the title card with its name.
             Assert.False(maze.jumpCountLabel.isVisible || maze.jumpSpacePrompt.activeInHierarchy || maze.titleNameLabel.isVisible);
