@@ -403,18 +403,19 @@ namespace Player
                 var component = Add(prefab, "CyneRa.PlanetCollabScene.UI.PlanetCollab_" + type);
                 if (type == "DesignComplexityPopup") Set(component, "_targetPopup", popup);
                 FillUI(parts, component, null);
-                // The complexity notice: its confirm page holds its yes and no, its threshold page its text (the design's title) and its
-                // scores, each localising its key.
+                // The complexity notice: its confirm page holds its yes and no, and each of its pages (notice, confirm, threshold) its
+                // own text (the design's title) and its scores, each localising its key.
                 if (type == "DesignComplexityPopup")
                 {
                     foreach (var button in new[] { "_userConfirmYesBtn", "_userConfirmNoBtn" })
                         ((Component)Get(component, button)).transform.SetParent(((GameObject)Get(component, "_userConfirmPanel")).transform, false);
-                    foreach (var (list, key) in new[] { ("_contentTexts", "ThresholdOnly"), ("_scoreTexts", "Score") })
-                    {
-                        var text = MakeUI(list.TrimStart('_'), ((GameObject)Get(component, "_thresholdOnlyPanel")).transform).AddComponent<TMPro.TextMeshProUGUI>();
-                        Set(Add(text.gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", "PlanetCollab_DesignComplexity_" + key);
-                        ((List<TMPro.TextMeshProUGUI>)Get(component, list)).Add(text);
-                    }
+                    foreach (var (panel, page) in new[] { ("_notifactionPanel", "NotificationOnly"), ("_userConfirmPanel", "RequireUserConfirm"), ("_thresholdOnlyPanel", "ThresholdOnly") })
+                        foreach (var (list, key) in new[] { ("_contentTexts", page), ("_scoreTexts", "Score") })
+                        {
+                            var text = MakeUI(list.TrimStart('_'), ((GameObject)Get(component, panel)).transform).AddComponent<TMPro.TextMeshProUGUI>();
+                            Set(Add(text.gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", "PlanetCollab_DesignComplexity_" + key);
+                            ((List<TMPro.TextMeshProUGUI>)Get(component, list)).Add(text);
+                        }
                 }
                 // Leaving asks yes or no (yes calls TriggerLeavePlanet); the others close with their own buttons or a close button.
                 if (type == "LeavePlanetPopup") MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");

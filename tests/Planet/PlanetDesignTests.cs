@@ -191,10 +191,14 @@ namespace Tests.Planet
             {
                 EngineLoop.RunFor(1f, 0.1f);
                 Physics.Raycast(scene.Parts.Camera.transform.position + scene.Parts.Camera.transform.forward * 10f + Vector3.up * 20f, Vector3.down, out var ground, 100f);
-                PlanetPlayTests.Tap(scene.Parts.Camera, ground.point);
-                scene.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_AddDesign" });
-                EngineLoop.Frame();
-                scene.External.NotifyEvent("PlanetCollab_OnAddDesignInfoData", new CustomEventData { CustomStringData = "D-2" });
+                Action place = () =>
+                {
+                    PlanetPlayTests.Tap(scene.Parts.Camera, ground.point);
+                    scene.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_AddDesign" });
+                    EngineLoop.Frame();
+                    scene.External.NotifyEvent("PlanetCollab_OnAddDesignInfoData", new CustomEventData { CustomStringData = "D-2" });
+                };
+                place();
                 Func<Doozy.Engine.UI.UIPopup> notice = () => Doozy.Engine.UI.UIPopup.VisiblePopups.SingleOrDefault(p => p.PopupName == "PlanetCollab_DesignComplexityPopup");
                 Assert.True(EngineLoop.RunUntil(() => notice() != null, 600, 0.1f), PlanetSceneFixture.Errors());
                 var panel = notice().transform.Find("thresholdOnlyPanel");
@@ -206,6 +210,20 @@ namespace Tests.Planet
                 EngineLoop.RunFor(1f, 0.1f);
                 Assert.Null(notice());
                 Assert.Empty(PlanetSceneFixture.Planet(server).designs);
+                // A planet that asks instead shows its confirm page, whose yes places the design; one that only warns shows its notice
+                // page, which closes itself, and places it.
+                scene.Board.TryGetData("PlanetCollab_CurrentPlanetConfigSettings", out var settings);
+                foreach (var (strategy, page, text) in new[] { (CyneRa.Common.DataModels.PlanetDesignComplexityStrategy.NeedUserConfirm, "userConfirmPanel", " Place it anyway?"), (CyneRa.Common.DataModels.PlanetDesignComplexityStrategy.ShowWarningOnly, "notifactionPanel", "") })
+                {
+                    ((CyneRa.Common.DataModels.PlanetCollabConfigSettings)settings).DesignSetting_ComplexityStrategy = strategy;
+                    place();
+                    Assert.True(EngineLoop.RunUntil(() => notice() != null, 600, 0.1f), PlanetSceneFixture.Errors());
+                    Assert.Equal("Red rocket is very complex and may slow this planet down." + text, notice().transform.Find(page + "/contentTexts").GetComponent<TMPro.TMP_Text>().text);
+                    Assert.StartsWith("Complexity: shapes ", notice().transform.Find(page + "/scoreTexts").GetComponent<TMPro.TMP_Text>().text);
+                    if (text != "") Player.Commands.Run("click PopupCanvas/PlanetCollab_DesignComplexityPopup/userConfirmPanel/userConfirmYesBtn");
+                    Assert.True(EngineLoop.RunUntil(() => notice() == null, 100, 0.1f));
+                }
+                Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Planet(server).designs.Count == 2, 300, 0.1f));
             }
             finally { Screen.SetResolution(1920, 1080, true); }
         }
