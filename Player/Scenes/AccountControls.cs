@@ -28,7 +28,7 @@ namespace Player
             if (popups != null) UserPopupMenu(popups);
             if (popups != null) CreditsPopup(popups, prefabs);
             MembersOnlyPanels(prefabs.Find("PopupMembersOnly"));
-            if (notifications != null) Messages(notifications, popups, prefabs);
+            if (notifications != null) Messages(notifications, settings, popups, prefabs);
         }
 
         /// <summary>
@@ -404,11 +404,11 @@ namespace Player
         }
 
         /// <summary>
-        /// The in-app notification's close button (and its icon and text in it); each message row's follow button, its go button (what the message tells
-        /// of) and its comment buttons: like, dislike, report and reply, which opens the reply popup (its text and its send and
+        /// The in-app notification's close button (and its icon and text in it); each message row's follow button, its press and its go button (what the
+        /// message tells of) and its comment buttons: like, dislike, report and reply, which opens the reply popup (its text and its send and
         /// cancel buttons).
         /// </summary>
-        static void Messages(Component notifications, Component popups, Transform prefabs)
+        static void Messages(Component notifications, Component settings, Component popups, Transform prefabs)
         {
             var banner = (GameObject)Get(notifications, "inAppNotificationObject");
             if (banner != null)
@@ -424,11 +424,15 @@ namespace Player
             if (scroller == null) return;
             foreach (var row in scroller.transform.parent.GetComponentsInChildren(rowType, true))
             {
-                foreach (var (field, method) in new[] { ("followButton", "FollowButtonPressed"), ("goButton", "NotificationClicked") })
+                // A press on the message itself, or on its go button, opens what it tells of and closes the page to it (its lists kept
+                // for the way back, as NotificationClicked marks the message chosen).
+                foreach (var (field, method) in new[] { ("followButton", "FollowButtonPressed"), ("goButton", "NotificationClicked"), (null, "NotificationClicked") })
                 {
-                    var go = (GameObject)Get(row, field);
+                    var go = field == null ? row.gameObject : (GameObject)Get(row, field);
                     go.AddComponent<BoxCollider>();
-                    go.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)row, method));
+                    var click = go.AddComponent<UIButton>().onClick;
+                    click.Add(new EventDelegate((MonoBehaviour)row, method));
+                    if (method == "NotificationClicked" && settings != null) click.Add(new EventDelegate((MonoBehaviour)settings, "OnMessagesClosed"));
                 }
                 foreach (var (name, method) in new[] { ("ReplyButton", "ReplyButtonPressed"), ("LikeButton", "LikeOrClearLike"), ("DislikeButton", "DislikeOrClearDislike"), ("ReportButton", "ReportButtonPressed") })
                     Button(name, ((GameObject)Get(row, "commentButtons")).transform, row, method);

@@ -413,6 +413,15 @@ namespace Tests.LegacySocial
             Assert.True(!UserSettings.Instance.messagesPanel.activeSelf && UserSettings.Instance.profileMasterPanel.activeSelf);
             LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonMessages");
             Assert.True(UserSettings.Instance.messagesPanel.activeSelf);
+            // A press on hedy's message opens its design, the page closed; the design's back brings the page back with her message.
+            Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
+            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row2");
+            Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("Nice colours"), 600));
+            LegacyScenes.Line("click " + selected + message.name);
+            Assert.True(DesignManager.Instance.selectedGalleryItemRoot.activeSelf && DesignManager.Instance.selectedDesign.globalUID == "D-1");
+            Assert.False(UserSettings.Instance.messagesPanel.activeSelf);
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "BackButton");
+            Assert.True(UserSettings.Instance.messagesPanel.activeSelf && message.textLabel.text.Contains("Nice colours"));
         }
 
         // A reward's points (the gallery search's, once) are kept: the profile's bar fills with them, and they are hers on the next login.
