@@ -129,7 +129,8 @@ namespace Tests.LegacySocial
         [Fact]
         public void BehindAProxyThatCannotBeResolvedWwwsTestSwitchesToTheHttpClientWhichGoesThroughTheInstallsProxy()
         {
-            // The install's proxy, on this machine: it passes each connection on to the app server and counts them.
+            // The install's proxy, on this machine: it passes each connection on to the app server and counts them; as a proxy
+            // does, it closes the app's side when the server's side ends or can't be had.
             var relay = new TcpListener(IPAddress.Loopback, 0);
             relay.Start();
             int relayed = 0;
@@ -141,9 +142,10 @@ namespace Tests.LegacySocial
                     var client = await relay.AcceptTcpClientAsync();
                     Interlocked.Increment(ref relayed);
                     var server = new TcpClient();
-                    await server.ConnectAsync(IPAddress.Loopback, serverPort);
-                    _ = client.GetStream().CopyToAsync(server.GetStream());
-                    _ = server.GetStream().CopyToAsync(client.GetStream());
+                    try { await server.ConnectAsync(IPAddress.Loopback, serverPort); }
+                    catch (SocketException) { client.Close(); continue; }
+                    _ = client.GetStream().CopyToAsync(server.GetStream()).ContinueWith(_ => server.Close());
+                    _ = server.GetStream().CopyToAsync(client.GetStream()).ContinueWith(_ => client.Close());
                 }
             });
             string config = null;
@@ -163,6 +165,12 @@ namespace Tests.LegacySocial
                 Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.m_bIsConnectedToInternet, 6000));
                 Assert.NotEmpty(_server.Calls("Ping"));
                 Assert.True(relayed > 0);
+                // The server stops: a request sent through the proxy then fails at once, not after the client's 100 s (whose
+                // TimeoutException, on a worker thread, ended the test host).
+                _server.Dispose();
+                var late = SocialManager.SendUnifiedHttpRequest(SocialManager.Instance.m_sServiceUrl);
+                Assert.True(SpinWait.SpinUntil(() => late.isDone, 10000));
+                Assert.Equal("UnifiedHttpClient returns null response", late.error);
             }
             finally
             {
