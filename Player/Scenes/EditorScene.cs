@@ -584,6 +584,8 @@ namespace Player
                         TrySet(side, field, input);
                     }
                     SceneReferences.Fill(side, 0);
+                    // Its reset buttons and step field are the panel's own: they show with it.
+                    foreach (var part in page.transform.Cast<Transform>().Where(t => t != sideAnchor.transform).ToList()) part.SetParent(sideAnchor.transform, false);
                     sides[Enum.Parse(kinds, kind)] = side;
                     var tab = MakeUI(kind + "Tab", precision.transform);
                     tab.AddComponent<BoxCollider>();

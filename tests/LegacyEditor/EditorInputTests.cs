@@ -200,7 +200,8 @@ namespace Tests.LegacyEditor
                 Player.Commands.Run("click EditorRoot/PrecisionToolUIManager/" + kind + "Tab");
                 EngineLoop.Frames(5);
                 Assert.Equal((kind == "Position", kind == "Rotation", kind == "Dimension"), (ShapeManager.Instance.IsPreciseMoveUIOn, ShapeManager.Instance.IsRotationHandlesOn, ShapeManager.Instance.IsPreciseScaleUIOn));
-                Assert.Equal(new[] { kind }, kinds.Where(k => Player.Commands.FindPath("EditorRoot/PrecisionToolUIManager/PrecisionAnchor/" + k + "Panel/AnchorRoot") != null));
+                // (What shows of a panel, its fields, reset buttons and step field, shows with it alone.)
+                Assert.Equal(new[] { kind }, kinds.Where(k => Player.Commands.FindPath("EditorRoot/PrecisionToolUIManager/PrecisionAnchor/" + k + "Panel").GetComponentsInChildren<BoxCollider>().Length > 0));
             }
         }
 
