@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using CyneRa.Legacy;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,8 +22,7 @@ namespace Tests.LegacySocial
             EngineLoop.Frames(5);
         }
 
-        /// <summary>With no server (nothing answers on this machine; the address goes first, before a stray thread of an earlier
-        /// test can reach this test's server), a fresh start on to the login screen.</summary>
+        /// <summary>With no server (nothing answers on this machine), a fresh start on to the login screen.</summary>
         public static void BootOffline()
         {
             LocalServer.Address = null;
@@ -104,9 +105,20 @@ namespace Tests.LegacySocial
             return server.Calls(method).Last();
         }
 
+        /// <summary>The patch updater's threads, one a start (the persistent scene's launcher runs it, PatchUpdater/Updater.cs), known by their greeting.</summary>
+        static readonly ConcurrentQueue<Thread> s_Updaters = new ConcurrentQueue<Thread>();
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void KeepUpdaterThreads()
+        {
+            Application.logMessageReceivedThreaded += (message, trace, type) => { if (message.StartsWith("[PATCH] Hello from the updater thread")) s_Updaters.Enqueue(Thread.CurrentThread); };
+        }
+
         /// <summary>The app server stand-in, freshly seeded, with the app's server address pointed at it.</summary>
         public static AppServer.Server Serve()
         {
+            // An earlier start's updater reads the address at each request, on after its test has ended: it ends before this address is set.
+            while (s_Updaters.TryDequeue(out var updater)) updater.Join(10000);
             var server = AppServer.Server.Start();
             LocalServer.Address = server.Address;
             // Its planets name the lobby the tests start (CYNERA_LOBBY_PORT), as the Player's do.
