@@ -398,10 +398,17 @@ namespace AppServer
                 case "DeleteComment":
                 case "RateComment":
                     {
-                        var comment = Store.comments.FirstOrDefault(c => c.id == r.Int(r.Method == "RateComment" ? "CommentUID" : "comment_id"));
+                        string idField = r.Method == "RateComment" ? "CommentUID" : "comment_id";
+                        var comment = Store.comments.FirstOrDefault(c => c.id == r.Int(idField));
                         // (A design's owner may delete the comments on it, as the app offers them: Comment.OnCommentDataChanged.)
                         if (user == null || comment == null || r.Method != "RateComment" && comment.user != user.id
-                            && !(r.Method == "DeleteComment" && Store.Design(comment.design)?.owner == user.id)) return Error("Comment not found");
+                            && !(r.Method == "DeleteComment" && Store.Design(comment.design)?.owner == user.id))
+                        {
+                            // A refusal names the comment the request named: the reply handlers read its id in their error branch too.
+                            var refused = Error("Comment not found");
+                            refused[idField] = r[idField];
+                            return refused;
+                        }
                         if (r.Method == "UpdateComment") comment.text = r["updated_text"];
                         if (r.Method == "DeleteComment") Store.comments.Remove(comment);
                         if (r.Method == "RateComment") comment.rates[user.id] = r.Int("MyRate");

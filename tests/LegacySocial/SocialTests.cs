@@ -145,6 +145,15 @@ namespace Tests.LegacySocial
             var update = LegacyScenes.WaitForCall(_server, "UpdateComment").Form;
             Assert.Equal(("12", "Make it much taller"), (update["comment_id"], update["updated_text"]));
             Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Single(c => c.id == 12).text == "Make it much taller", 300));
+            // alan's comment has an edit button too (the app's own): the server refuses her edit, which the app logs, and keeps his text.
+            var logs = new List<string>();
+            Application.LogCallback collect = (condition, trace, type) => logs.Add(condition);
+            Application.logMessageReceived += collect;
+            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItemPage/CommentList/CommentTable/11/EditButton");
+            LegacyScenes.Line("type " + LegacyScenes.Selected + "CommentInput Cool wings");
+            Assert.True(EngineLoop.RunUntil(() => logs.Contains("There was an error updating comment '11' on the server"), 300));
+            Application.logMessageReceived -= collect;
+            Assert.Equal("Cool fins", _server.Store.comments.Single(c => c.id == 11).text);
 
             // The divider under alan's comment (which she liked): like clears her like, dislike, then like again; each rate kept.
             const string table = "StartRoot/Gallery/SelectedGalleryItemPage/CommentList/CommentTable/";
