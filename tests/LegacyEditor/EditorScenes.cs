@@ -22,6 +22,7 @@ namespace Tests.LegacyEditor
             EngineLoop.Reset();
             if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
             Errors.Clear();
+            s_HttpClientTested = false;
             Application.logMessageReceived -= Collect;
             Application.logMessageReceived += Collect;
             Player.Scenes.Register();
@@ -32,6 +33,7 @@ namespace Tests.LegacyEditor
             SceneManager.LoadScene(Player.EditorScene.Name, LoadSceneMode.Additive);
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 300));
             EngineLoop.Frames(2);
+            AwaitHttpClientTest();
             Errors.Clear();
         }
 
@@ -66,6 +68,7 @@ namespace Tests.LegacyEditor
             foreach (var field in typeof(IT_Gesture).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
                 if (typeof(System.Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
             Errors.Clear();
+            s_HttpClientTested = false;
             Application.logMessageReceived -= Collect;
             Application.logMessageReceived += Collect;
             Player.Scenes.Register();
@@ -77,6 +80,22 @@ namespace Tests.LegacyEditor
                 Player.Commands.Run(line);
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
             EngineLoop.RunFor(2f);
+            AwaitHttpClientTest();
+        }
+
+        /// <summary>Whether this start's HttpClient test (UnifiedHttpClient.TestUnifiedHttpClient, a HEAD request from SocialManager's start) has ended.</summary>
+        static bool s_HttpClientTested;
+
+        /// <summary>
+        /// Runs frames at the engine's pace until the start's HttpClient test has ended: with no server its refusal is logged (an
+        /// exception) on the frame after HttpClient answers, which the frames do not wait for, so on a slow machine it came after a
+        /// test had begun to count errors.
+        /// </summary>
+        static void AwaitHttpClientTest()
+        {
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!s_HttpClientTested && waited.ElapsedMilliseconds < 10000) { System.Threading.Thread.Sleep(16); EngineLoop.Frame(); }
+            Assert.True(s_HttpClientTested, "the start's HttpClient test has not ended");
         }
 
         /// <summary>Signs in again on the same device and opens the first of My Designs in the editor, as a user reopens a saved design.</summary>
@@ -117,8 +136,9 @@ namespace Tests.LegacyEditor
 
         static void Collect(string condition, string stackTrace, LogType type)
         {
+            if (condition.StartsWith("UNIFIED_HTTP - Successfully Test Finished") || condition.StartsWith("UNIFIED_HTTP - Network unavailable")) s_HttpClientTested = true;
             if (type != LogType.Exception && type != LogType.Error) return;
-            var at = (condition + "\n" + stackTrace).Split('\n').FirstOrDefault(l => l.Contains(" in /work/main/0")) ?? "";
+            var at = (condition + "\n" + stackTrace).Split('\n').FirstOrDefault(l => System.Text.RegularExpressions.Regex.IsMatch(l, @" in .*/0\d\d_")) ?? "";
             var entry = condition.Split('\n')[0] + " " + at.Trim();
             if (!Errors.Contains(entry)) Errors.Add(entry);
         }
