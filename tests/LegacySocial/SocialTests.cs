@@ -118,8 +118,12 @@ namespace Tests.LegacySocial
                 _server.Store.comments.Add(new AppServer.Comment { id = 11, user = 502, design = "D-1", text = "Cool fins", date = "2024-03-03 09:00:00", rates = { [501] = 1 } });
                 _server.Store.comments.Add(new AppServer.Comment { id = 12, user = 501, design = "D-1", text = "Make it taller", date = "2024-03-03 10:00:00", rates = { [501] = 1, [502] = 1 } });
                 _server.Store.comments.Add(new AppServer.Comment { id = 13, user = 502, design = "D-2", text = "Too red", date = "2024-03-03 11:00:00" });
+                _server.Store.Design("D-1").created = DateTime.Now.AddDays(-40).ToString("yyyy-MM-dd HH:mm:ss");
             }
             var design = LoginAndOpenADesign();
+            // Its card in the gallery names its maker after "by"; its page says it was made a month ago.
+            var card = UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().First(c => c.designInfo?.globalUID == "D-1" && c.transform.parent.name == "GalleryWrapContent");
+            Assert.Equal(("by [c][F27B7D]alan[-][/c]", "1 month ago"), (card.labelAuthor.text, SelectedGalleryItem.Instance.creationDateLabel.text));
             Assert.Equal("D-1", LegacyScenes.WaitForCall(_server, "GetComments").Form["DesignUID"]);
             Assert.True(EngineLoop.RunUntil(() => design.commentList.Count == 2, 300));
             // The batch is sorted by likes, most liked first.
