@@ -342,6 +342,16 @@ namespace Player
                     toggle.group = (UnityEngine.UI.ToggleGroup)Get(workspace, "floorToggleGroup");
                     toggle.onValueChanged.AddListener(on => { if (on) workspaceType.GetMethod("FloorStateToggled").Invoke(workspace, null); });
                 }
+            // Its size fields: one selected drops its unit for the edit, one left sets the platform's size from the three. The
+            // height's field shows with its holder alone (a blocker design's).
+            if (workspace != null)
+                foreach (var field in new[] { "xAxisInput", "yAxisInput", "zAxisInput" })
+                {
+                    var input = (TMPro.TMP_InputField)Get(workspace, field);
+                    if (field == "zAxisInput") input.transform.SetParent(((GameObject)Get(workspace, "zAxisInputParent")).transform, false);
+                    input.onSelect.AddListener(_ => workspaceType.GetMethod("SelectedAxisInput").Invoke(workspace, new object[] { input }));
+                    input.onDeselect.AddListener(_ => workspaceType.GetMethod("DeselectedAxisInput").Invoke(workspace, new object[] { input }));
+                }
 
             // The UI event system the editor asks which text field is being typed in, with its input module (pointer events).
             if (UnityEngine.EventSystems.EventSystem.current == null)
@@ -513,16 +523,18 @@ namespace Player
 
             var editor = Make("ReferenceManagerEditor", root.transform);
             var references = Add(editor, "CyneRa.Legacy.ReferenceManagerEditor");
-            // The build platform under the canvas: a plain one and the detailed one, each a mesh with its grid material.
+            // The build platform under the canvas and the AR one, each a mesh with its grid material. The platform is the simple
+            // platform too: the workspace sizes the one and reads its size back from the other (WorkspacePanel.SetPlatformSize, GetPlatformWidth).
             var platformRoot = Make("PlatformRoot", editor.transform);
             TrySet(references, "platformRoot", platformRoot);
-            foreach (var platform in new[] { "platformObject", "simplePlatformObject", "simpleARPlatformObject" })
+            foreach (var platform in new[] { "platformObject", "simpleARPlatformObject" })
             {
                 var go = Make(platform, platformRoot.transform);
                 go.AddComponent<MeshFilter>();
                 go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = platform };
                 TrySet(references, platform, go);
             }
+            TrySet(references, "simplePlatformObject", Get(references, "platformObject"));
             var inner = Make("BaseInner", platformRoot.transform).AddComponent<MeshRenderer>();
             inner.sharedMaterial = new Material(Shader.Find("Standard")) { name = "BaseInner" };
             // Its collider (CameraOrbit turns it off for heroes; no art here, so no mesh to hit).

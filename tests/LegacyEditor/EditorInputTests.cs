@@ -388,6 +388,10 @@ namespace Tests.LegacyEditor
             Assert.Equal((true, false), (editor.platformObject.activeSelf, editor.baseGridProjector.enabled));
             Player.Commands.Run(Workspace + "floorGridToggle");
             Assert.Equal((true, true), (editor.platformObject.activeSelf, editor.baseGridProjector.enabled));
+            // A width typed: the field shows it in mm, the platform takes it and it is kept for the next start.
+            var workspace = DesignManager.Instance.workspace;
+            Player.Commands.Run("type StartRoot/Gallery/workspace/xAxisInput 120");
+            Assert.Equal(("120.0mm", 120, 120), (workspace.xAxisInput.text, Mathf.RoundToInt(workspace.GetPlatformWidth()), PlayerPrefs.GetInt("PlatformSizeX")));
         }
 }
 }
