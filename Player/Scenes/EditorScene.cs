@@ -334,13 +334,16 @@ namespace Player
                             MakeUI(part, swatch.transform, part != "SelectedObject").AddComponent<UnityEngine.UI.Image>();
             }
 
-            // Its floor switches (grid, solid, none), one on at a time: a switch turned sets the floor.
+            // Its floor switches (grid, solid, none) and design area switches (shown, hidden), one of each group on at a time: a
+            // switch turned sets the floor, or shows or hides the design area.
             if (workspace != null)
-                foreach (var field in new[] { "floorGridToggle", "floorSolidToggle", "floorNoneToggle" })
+                foreach (var (field, group, method) in new[] { ("floorGridToggle", "floorToggleGroup", "FloorStateToggled"), ("floorSolidToggle", "floorToggleGroup", "FloorStateToggled"),
+                                                               ("floorNoneToggle", "floorToggleGroup", "FloorStateToggled"), ("baseShowToggle", "baseToggleGroup", "DesignAreaToggled"),
+                                                               ("baseHideToggle", "baseToggleGroup", "DesignAreaToggled") })
                 {
                     var toggle = (UnityEngine.UI.Toggle)Get(workspace, field);
-                    toggle.group = (UnityEngine.UI.ToggleGroup)Get(workspace, "floorToggleGroup");
-                    toggle.onValueChanged.AddListener(on => { if (on) workspaceType.GetMethod("FloorStateToggled").Invoke(workspace, null); });
+                    toggle.group = (UnityEngine.UI.ToggleGroup)Get(workspace, group);
+                    toggle.onValueChanged.AddListener(on => { if (on) workspaceType.GetMethod(method).Invoke(workspace, null); });
                 }
             // Its size fields: one selected drops its unit for the edit, one left sets the platform's size from the three. The
             // height's field shows with its holder alone (a blocker design's).

@@ -392,6 +392,11 @@ namespace Tests.LegacyEditor
             var workspace = DesignManager.Instance.workspace;
             Player.Commands.Run("type StartRoot/Gallery/workspace/xAxisInput 120");
             Assert.Equal(("120.0mm", 120, 120), (workspace.xAxisInput.text, Mathf.RoundToInt(workspace.GetPlatformWidth()), PlayerPrefs.GetInt("PlatformSizeX")));
+            // The design area hidden, then shown again, the choice kept.
+            Player.Commands.Run(Workspace + "baseHideToggle");
+            Assert.Equal((false, 0), (workspace.printAreaVisible, PlayerPrefs.GetInt("PlateVisibility")));
+            Player.Commands.Run(Workspace + "baseShowToggle");
+            Assert.Equal((true, 1), (workspace.printAreaVisible, PlayerPrefs.GetInt("PlateVisibility")));
         }
 }
 }
