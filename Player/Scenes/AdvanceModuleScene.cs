@@ -319,6 +319,15 @@ namespace Player
                         Set(panel, field, text.AddComponent<TMPro.TextMeshProUGUI>());
                         Set(Add(text, "SmartLocalization.Editor.LocalisedTextExtension"), "ignoreKeyChanges", true);
                     }
+                    // The polygon panel's properties, which it shows: the drop-down of side counts, read from each option's text.
+                    if (tool == "Polygon")
+                    {
+                        var properties = MakeUI("PropertyPanel", panel.transform);
+                        Set(panel, "_propertyPanel", properties);
+                        var sides = MakeUI("NumberOfSides", properties.transform).AddComponent<TMPro.TMP_Dropdown>();
+                        sides.AddOptions(new List<string> { "3", "4", "5", "6", "7", "8", "9", "10", "11", "12" });
+                        Set(panel, "_numberOfPolygonSides", sides);
+                    }
                 }
             var sketchRight = Add(MakeUI("ToolBarRight", sketchView.transform), "Sketch.UI.SketchView_ToolBarRightUI");
             if (sketchRight != null)

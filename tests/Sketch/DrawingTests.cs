@@ -43,6 +43,18 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void APolygonDraggedWithSixSidesPickedIsAHexagon()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Polygon");
+            SketchHarness.Line("pick " + SketchHarness.Canvas + "SketchView/ToolBarLeft/PolygonPanel/PropertyPanel/NumberOfSides 6");
+            SketchHarness.Drag(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0));
+            var polygon = Assert.Single(DrawingManager.CurrentSketchSurface.GeneratedClosedPolygonShapes.Values);
+            Assert.Equal(6, polygon.controlPoints.Count);
+        }
+
+        [Fact]
         public void ADraggedCircleBecomesARoundPolygon()
         {
             SketchHarness.OpenNewSketch();
