@@ -328,6 +328,9 @@ namespace Player
                         sides.AddOptions(new List<string> { "3", "4", "5", "6", "7", "8", "9", "10", "11", "12" });
                         Set(panel, "_numberOfPolygonSides", sides);
                     }
+                    // The line and spline panels show and hide their finish button by the row it sits in.
+                    if (tool == "Line" || tool == "Spline")
+                        Set(panel, "_button", MakeUI("FinishButton", MakeUI("FinishRow", panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
                 }
             var sketchRight = Add(MakeUI("ToolBarRight", sketchView.transform), "Sketch.UI.SketchView_ToolBarRightUI");
             if (sketchRight != null)

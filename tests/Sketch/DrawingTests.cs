@@ -43,6 +43,28 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void AnOpenLineOfThreePointsIsEndedByItsPanelsFinishButton()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Line");
+            const string finish = SketchHarness.Canvas + "SketchView/ToolBarLeft/LinePanel/FinishRow/FinishButton";
+            Assert.Null(Player.Commands.FindPath(finish));
+            foreach (var p in new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 0, 2) })
+            {
+                SketchHarness.Click(p);
+                EngineLoop.RunFor(0.5f);
+            }
+            Assert.NotNull(Player.Commands.FindPath(finish));
+            SketchHarness.Line("click " + finish);
+            // The line is ended: the finish hidden again, and the next point starts a new line (no edge from the last).
+            Assert.Null(Player.Commands.FindPath(finish));
+            SketchHarness.Click(new Vector3(-2, 0, 2));
+            EngineLoop.RunFor(0.5f);
+            Assert.Equal(2, DrawingManager.CurrentSketchSurface.GetComponentsInChildren<SketchSceneEdge>().Length);
+        }
+
+        [Fact]
         public void APolygonDraggedWithSixSidesPickedIsAHexagon()
         {
             SketchHarness.OpenNewSketch();
