@@ -1154,11 +1154,13 @@ namespace Player
             // The account and social screens' own controls.
             AccountControls.Build(login, settings, popups, notifications, prefabs.transform);
 
-            // Every other reference the scene file sets gets a plain object of its own (the game maker's editor control panel is the start scene's blocks panel).
+            // Every other reference the scene file sets gets a plain object of its own (the game maker's editor control panel is the start scene's blocks panel;
+            // the to-do list's open popups are none until a task shows one).
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : component == settings ? OpenSettingsPopups
-                                                       : component == gameMaker ? new[] { "editorControlPanel" } : new string[0]);
+                                                       : component == gameMaker ? new[] { "editorControlPanel" }
+                                                       : component.GetType() == todoUIType ? new[] { "currentTaskCompletePopup", "currentNewTaskPopup" } : new string[0]);
             // The microphone records only when a note asks it to.
             TrySet((Component)Get(references, "micInput"), "shouldAutoRecord", false);
             // The shape capture's two capture cameras lay their viewports out against the popups camera.

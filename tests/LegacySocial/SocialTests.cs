@@ -33,6 +33,9 @@ namespace Tests.LegacySocial
             var design = LoginAndOpenADesign();
             var task = TODOList.Instance.tasks.Single();
             Assert.Equal(TODOList.Objective.DesignLike, task.objective);
+            // No task popup before a task is done.
+            Assert.Null(TODOList.Instance.ui.currentTaskCompletePopup);
+            Assert.Null(TODOList.Instance.ui.currentNewTaskPopup);
 
             LegacyScenes.Line("click " + LegacyScenes.Selected + "LikeButton");
 
