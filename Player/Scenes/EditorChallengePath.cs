@@ -311,12 +311,26 @@ namespace Player
                     (part is GameObject go ? go.transform : ((Component)part).transform).SetParent(panel, false);
         }
 
-        /// <summary>The competition zone's terms label, a link when the terms hold one (its collider takes the press), and its back button (to the home world).</summary>
+        /// <summary>
+        /// The competition zone's terms label, a link when the terms hold one (its collider takes the press), and its back button (to the
+        /// home world). The zone (zonePanel, which the code shows and hides) holds its controls: the entry button with its flag, the
+        /// countdown with its days, hours and minutes, the sort buttons (current entries, hall of fame, info) with their names, the banner
+        /// and background, and the add and replace entry buttons, which the code neither shows nor wires (hidden).
+        /// </summary>
         public static void BuildCompetitionZone(Component references)
         {
             if (references != null && Get(references, "competitionTermsLabel") is UILabel terms && terms.GetComponent<BoxCollider>() == null)
                 terms.gameObject.AddComponent<BoxCollider>();
-            if (references != null && Get(references, "zonePanel") is GameObject zone) Button("BackButton", zone.transform, references, "CompetitionBackButtonPressed");
+            if (references == null || !(Get(references, "zonePanel") is GameObject zone)) return;
+            Button("BackButton", zone.transform, references, "CompetitionBackButtonPressed");
+            Move(references, ((Component)Get(references, "currentEntryButton")).transform, "currentEntryIcon");
+            Move(references, ((GameObject)Get(references, "competitionCountdown")).transform, "countdownLabelDays", "countdownLabelHours", "countdownLabelMins");
+            Move(references, ((GameObject)Get(references, "competitionSortButtons")).transform, "zone_currentEntriesButton", "zone_hallOfFameButton", "zone_infoPanelButton");
+            Move(references, zone.transform, "currentEntryButton", "competitionCountdown", "competitionSortButtons", "zone_bannerImage", "zone_backgroundTexture",
+                 "zone_bannerLoadingIndicator", "zone_addEntryButton", "zone_replaceEntryButton");
+            foreach (var (field, key) in new[] { ("zone_currentEntriesButton", "CompetitionCurrentEntries"), ("zone_hallOfFameButton", "CompetitionHallOfFame"), ("zone_infoPanelButton", "LabelInfo") })
+                TrySet(Add(MakeUI("Label", ((Component)Get(references, field)).transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
+            foreach (var field in new[] { "zone_addEntryButton", "zone_replaceEntryButton" }) ((Component)Get(references, field)).gameObject.SetActive(false);
         }
 
         /// <summary>

@@ -416,10 +416,16 @@ namespace Tests.LegacyOther
                 var competition = Competition.Instance.currentCompetitionDetails;
                 Assert.Equal("Moon homes", competition.title);
                 Assert.Null(competition.userSubmission);
+                // The zone's controls show with the zone alone: none on the hub; in the zone the sort buttons with their names, the countdown with its days.
+                var references = ReferenceManagerStart.Instance;
+                Assert.False(references.zone_hallOfFameButton.gameObject.activeInHierarchy || references.currentEntryButton.gameObject.activeInHierarchy);
                 // The stadium door, up and left of the hub's middle.
                 foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
                 Assert.Equal("Entries close at the end of June.", ReferenceManagerStart.Instance.competitionTermsLabel.text);
+                Assert.True(references.zone_hallOfFameButton.gameObject.activeInHierarchy && references.countdownLabelDays.gameObject.activeInHierarchy);
+                Assert.Equal("Hall of fame", references.zone_hallOfFameButton.GetComponentInChildren<UILabel>().text);
+                Assert.NotEqual("", references.countdownLabelDays.text);
                 // Its back button leads back to the home world, and the door in again.
                 LegacyScenes.Line("click StartRoot/zonePanel/BackButton");
                 Assert.False(Competition.Instance.zonePanel.activeSelf);
@@ -430,9 +436,9 @@ namespace Tests.LegacyOther
 
                 // The entry button asks for the keys to success first, then for the competition's video, which plays in the video
                 // popup; both seen, it starts the entry.
-                foreach (var line in new[] { "click StartRoot/currentEntryButton", "click PopupCanvas/CompetitionRequireKeysPopup/closeButton",
+                foreach (var line in new[] { "click StartRoot/zonePanel/currentEntryButton", "click PopupCanvas/CompetitionRequireKeysPopup/closeButton",
                                              "click StartRoot/PopupButtons/KeysToSuccessButton", "click PopupCanvas/KeysToSuccessPopup/closeButton",
-                                             "click StartRoot/currentEntryButton", "click PopupCanvas/CompetitionRequireVideoPopup/closeButton",
+                                             "click StartRoot/zonePanel/currentEntryButton", "click PopupCanvas/CompetitionRequireVideoPopup/closeButton",
                                              "click StartRoot/PopupButtons/WatchCompetitionVideoButton" })
                 {
                     LegacyScenes.Line(line);
@@ -440,7 +446,7 @@ namespace Tests.LegacyOther
                 }
                 var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
                 Assert.Equal(server.Address + "assets/video/moon_homes.mp4", video.StreamVideoURL);
-                foreach (var line in new[] { "click PopupCanvas/UnityVideoPlayPopup/backButton", "click StartRoot/currentEntryButton" })
+                foreach (var line in new[] { "click PopupCanvas/UnityVideoPlayPopup/backButton", "click StartRoot/zonePanel/currentEntryButton" })
                 {
                     LegacyScenes.Line(line);
                     EngineLoop.RunFor(1f);
