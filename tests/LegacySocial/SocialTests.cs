@@ -172,6 +172,12 @@ namespace Tests.LegacySocial
             }
             // Its reply is kept under it; its report too.
             LegacyScenes.Line("click " + Divider() + "ReplyButton");
+            // (A reply under five letters is not sent: the popup says why.)
+            LegacyScenes.Line("type " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/TextInput Yes");
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/SendButton");
+            var tooShort = ReferenceManagerSplash.Instance.popupHighRoot.Find("PopupInfo").GetComponent<SimplePopup>();
+            Assert.Equal(("Not sent", "Your message is too short. Please write at least 5 letters."), (tooShort.titleLabel.text, tooShort.messageLabel.text));
+            LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupInfo/buttonCenter");
             LegacyScenes.Line("type " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/TextInput They are");
             LegacyScenes.Line("click " + LegacyScenes.Popups + "CommentReplyPopup/PopupRoot/SendButton");
             Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Any(c => c.text == "They are" && c.parent == 11), 300));
