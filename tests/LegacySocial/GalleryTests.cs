@@ -222,6 +222,18 @@ namespace Tests.LegacySocial
             Assert.Equal((0, false, 9), (sale.groupNotification.tokens, sale.rewardObject.activeSelf, SocialManager.Instance.tokens));
         }
 
+        // In Japanese (the profile's language list) the token's buy panel asks in Japanese.
+        [Fact]
+        public void TheBuyPanelAsksInTheUsersLanguage()
+        {
+            LegacyScenes.LoginOnline();
+            foreach (var line in new[] { "click " + LegacyScenes.TopBar + "MeTab", "click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings", "pick " + LegacyScenes.Profile + "SettingsSettings/LanguageList Japanese (日本人)" })
+                LegacyScenes.Line(line);
+            LegacyScenes.OpenFromGallery("D-3");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "costButton");
+            Assert.Equal("このデザインを 5 トークンで買いますか？", SelectedGalleryItem.Instance.buyDesignLabel.text);
+        }
+
         /// <summary>
         /// Another maker's design opened to customise is not the user's: a presentation's end offers it for its price (the buy
         /// controls); cancelled, they hide, and the next presentation's end does not offer it again.
