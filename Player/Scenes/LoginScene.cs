@@ -491,6 +491,7 @@ namespace Player
                 }
             }
 
+            // The login screen's first step, which the class login's students screen (beside it) hides.
             var loginRoot = MakeUI("LoginUI", loginCamera.transform);
             // LoginManager itself stays active when the login screen hides: replies come to it after the login too (a sync's login).
             var login = Add(Make("LoginManager", managers.transform), "CyneRa.Legacy.LoginManager");
@@ -501,6 +502,7 @@ namespace Player
             TrySet(login, "loginOrNewPanel", panels[0]);
             NewAccountPanels(login, loginRoot.transform);
             TrySet(login, "loginUserPanel", MakeUI("LoginUserPanel", loginRoot.transform, false));
+            TrySet(login, "loginStep1", loginRoot);
             TrySet(login, "createNewButton", new[] { Button("CreateNewButton", panels[0].transform, login, "CreateNewButtonPressed"), Button("CreateNewButtonSmall", panels[1].transform, login, "CreateNewButtonPressed") });
             // The login screen's buttons and inputs, as the scene wires them: "log in" opens the user panel, where the
             // name and password are typed and sent, or a single sign-on service is chosen (the large layout, and the
@@ -665,11 +667,12 @@ namespace Player
                 Resources.Register("3d_text/" + language, Make(language, prefabs.transform));
 
             // The class login screen: the class's students in a scrolled grid, one card each (the card's button picks the
-            // student named on its label).
+            // student named on its label), and its log-out, back to the login options.
             var studentType = Find("CyneRa.Legacy.StudentDetails");
             if (studentType != null)
             {
-                var mass = MakeUI("MassLoginScreen", loginRoot.transform, false);
+                var mass = MakeUI("MassLoginScreen", loginCamera.transform, false);
+                TrySet(login, "massLogoutButton", Button("LogoutButton", mass.transform, login, "LogOut"));
                 var students = MakeUI("StudentsScrollView", mass.transform);
                 students.AddComponent<UIPanel>();
                 students.AddComponent<UIScrollView>();

@@ -243,11 +243,14 @@ namespace Tests.LegacySocial
             Assert.False(HandleSocialEvents.Instance.isLoggedIn);
             Assert.Equal("2", LoginManager.Instance.numStudentsLabel.text);
             Assert.True(LoginManager.Instance.classNameLabel.isVisible);
+            // The students screen alone: the login panel it came from is hidden.
+            Assert.False(LoginManager.Instance.loginUserPanel.activeInHierarchy);
 
             // The class makes a new student from its screen's button: no name is refused, a taken one is told so, a free one
             // joins the class and its grid.
             const string create = "ReferenceManagerSplash/popupHighRoot/PopupCreateStudent/";
-            Player.Commands.Run("click " + root + "MassLoginScreen/CreateStudentButton");
+            const string mass = "Cameras/LoginScreenCamera/MassLoginScreen/";
+            Player.Commands.Run("click " + mass + "CreateStudentButton");
             EngineLoop.Frame();
             Player.Commands.Run("click " + create + "SubmitButton");
             Assert.Empty(_server.Calls("CreateAccountWithUsername"));
@@ -258,8 +261,16 @@ namespace Tests.LegacySocial
             Assert.Contains(_server.Store.Account("ben").id, ((AppServer.Class)_server.Store.Account("class7b")).students);
             Assert.False(HandleSocialEvents.Instance.isLoggedIn);
 
-            Player.Commands.Run("click " + root + "MassLoginScreen/StudentsScrollView/StudentsGrid/ada/Button");
-            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 2, 600));
+            // Its log-out goes back to the login options; the class logs in again.
+            Player.Commands.Run("click " + mass + "LogoutButton");
+            Assert.True(LoginManager.Instance.loginOrNewPanel.activeInHierarchy && !LoginManager.Instance.massLoginScreen.activeSelf);
+            Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput class7b");
+            Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput class-pw");
+            Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance.massLoginScreen.activeSelf && grid.transform.childCount == 3, 600));
+
+            Player.Commands.Run("click " + mass + "StudentsScrollView/StudentsGrid/ada/Button");
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 3, 600));
             var form = _server.Calls("LoginUser").Last().Form;
             Assert.Equal("ada", form["username"]);
             Assert.Equal("class7b", form["groupUsername"]);
