@@ -405,7 +405,7 @@ namespace Player
                                          "CyneRa.Legacy.ChallengeManager", "CyneRa.Legacy.PopulateAssets", "CyneRa.Legacy.ShapeExplorer", "CyneRa.Legacy.WarningManager",
                                          "CyneRa.Legacy.SelectedGalleryItem", "CyneRa.Legacy.Onboarding", "CyneRa.Legacy.CompleteStepsHandler",
                                          "CyneRa.Legacy.SpecialModeUIController", "CyneRa.Legacy.ColourQuantizer", "CyneRa.Legacy.DesktopInputManager",
-                                         "CyneRa.Legacy.LevelUpStinger", "CyneRa.Legacy.GenericEventHandler",
+                                         "CyneRa.Legacy.GenericEventHandler",
                                          "MCut_Dotnet.MCutController",
                                          // The gesture detector that hands the mouse's presses and drags to the desktop input manager.
                                          "IT_Gesture" })
@@ -723,32 +723,6 @@ namespace Player
             foreach (var holder in new[] { root, held })
                 foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component);
-            // The level-up stinger (3D, seen by the popups camera): its rewards button, shown with it, slides it over to its rewards; a press
-            // on its exit_button, on the Stingers layer at the top right of that camera's view, closes it (DesktopInputManager.cs:1028).
-            if (Find("CyneRa.Legacy.LevelUpStinger") is Type stingerType && root.GetComponentInChildren(stingerType) is MonoBehaviour stinger)
-            {
-                var rewards = (GameObject)Get(stinger, "rewardsButton");
-                rewards.transform.SetParent(((GameObject)Get(stinger, "rootObject")).transform, false);
-                // Its parts show with it: what its scale-in grows (the level's text, number, name and icon, the stars and the makers), the
-                // light, the money box with its count, the ends of the tokens' drop into it, the boy's bubble; the rewards button's rings.
-                Transform Part(string name) => Get(stinger, name) is GameObject go ? go.transform : ((Component)Get(stinger, name)).transform;
-                foreach (var (part, holder) in new[] { ("levelUpStingerParentObject", "rootObject"), ("text3dParent", "levelUpStingerParentObject"),
-                             ("levelNumberTextMesh", "levelUpStingerParentObject"), ("levelNameTextMesh", "levelUpStingerParentObject"),
-                             ("levelIcon", "levelUpStingerParentObject"), ("levelIconRenderer", "levelIcon"), ("leftStar", "levelUpStingerParentObject"),
-                             ("rightStar", "levelUpStingerParentObject"), ("maskedMakerBoy", "levelUpStingerParentObject"), ("maskedMakerGirl", "levelUpStingerParentObject"),
-                             ("levelUpLight", "rootObject"), ("moneyBoxObject", "rootObject"), ("moneyBoxText", "moneyBoxObject"), ("tokenstartTransform", "rootObject"),
-                             ("tokenEndTransform", "moneyBoxObject"), ("boySpeechBubble", "rootObject"), ("rewardsButtonCenter", "rewardsButton"), ("rewardsButtonOuter", "rewardsButton") })
-                    Part(part).SetParent(Part(holder), false);
-                // Those the code never shows are on (the fill's bare objects start hidden).
-                foreach (var part in new[] { "levelUpStingerParentObject", "levelIcon", "leftStar", "rightStar", "maskedMakerBoy", "maskedMakerGirl", "rewardsButtonCenter", "rewardsButtonOuter" })
-                    Part(part).gameObject.SetActive(true);
-                rewards.AddComponent<BoxCollider>();
-                rewards.AddComponent<UIButton>().onClick.Add(new EventDelegate(stinger, "SwitchToRewards"));
-                var exit = Make("exit_button", stinger.transform);
-                exit.layer = LayerMask.NameToLayer("Stingers");
-                exit.transform.localPosition = new Vector3(1.6f, 0.8f, 0f);
-                exit.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
-            }
             // The old planet and its generator.
             OldPlanet.Build(root.transform, held.transform);
         }

@@ -606,10 +606,38 @@ namespace Player
                 TrySet(references, "blockSizeSlider", blockSizeSlider);
                 TrySet(references, "blockSizeSprite", MakeUI("blockSizeSprite", blockSizePanel.transform).AddComponent<UISprite>());
             }
+            // The level-up stinger, here since Escape on the login screens asks whether it shows (LoginManager.7.cs:145).
+            Add(Make("LevelUpStinger", root.transform), "CyneRa.Legacy.LevelUpStinger");
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" } : new string[0]);
+            // The level-up stinger (3D, seen by the popups camera): its rewards button, shown with it, slides it over to its rewards; a press
+            // on its exit_button, on the Stingers layer at the top right of that camera's view, closes it (DesktopInputManager.cs:1028).
+            if (Find("CyneRa.Legacy.LevelUpStinger") is Type stingerType && root.GetComponentInChildren(stingerType) is MonoBehaviour stinger)
+            {
+                var rewards = (GameObject)Get(stinger, "rewardsButton");
+                rewards.transform.SetParent(((GameObject)Get(stinger, "rootObject")).transform, false);
+                // Its parts show with it: what its scale-in grows (the level's text, number, name and icon, the stars and the makers), the
+                // light, the money box with its count, the ends of the tokens' drop into it, the boy's bubble; the rewards button's rings.
+                Transform Part(string name) => Get(stinger, name) is GameObject go ? go.transform : ((Component)Get(stinger, name)).transform;
+                foreach (var (part, holder) in new[] { ("levelUpStingerParentObject", "rootObject"), ("text3dParent", "levelUpStingerParentObject"),
+                             ("levelNumberTextMesh", "levelUpStingerParentObject"), ("levelNameTextMesh", "levelUpStingerParentObject"),
+                             ("levelIcon", "levelUpStingerParentObject"), ("levelIconRenderer", "levelIcon"), ("leftStar", "levelUpStingerParentObject"),
+                             ("rightStar", "levelUpStingerParentObject"), ("maskedMakerBoy", "levelUpStingerParentObject"), ("maskedMakerGirl", "levelUpStingerParentObject"),
+                             ("levelUpLight", "rootObject"), ("moneyBoxObject", "rootObject"), ("moneyBoxText", "moneyBoxObject"), ("tokenstartTransform", "rootObject"),
+                             ("tokenEndTransform", "moneyBoxObject"), ("boySpeechBubble", "rootObject"), ("rewardsButtonCenter", "rewardsButton"), ("rewardsButtonOuter", "rewardsButton") })
+                    Part(part).SetParent(Part(holder), false);
+                // Those the code never shows are on (the fill's bare objects start hidden).
+                foreach (var part in new[] { "levelUpStingerParentObject", "levelIcon", "leftStar", "rightStar", "maskedMakerBoy", "maskedMakerGirl", "rewardsButtonCenter", "rewardsButtonOuter" })
+                    Part(part).gameObject.SetActive(true);
+                rewards.AddComponent<BoxCollider>();
+                rewards.AddComponent<UIButton>().onClick.Add(new EventDelegate(stinger, "SwitchToRewards"));
+                var exit = Make("exit_button", stinger.transform);
+                exit.layer = LayerMask.NameToLayer("Stingers");
+                exit.transform.localPosition = new Vector3(1.6f, 0.8f, 0f);
+                exit.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+            }
             EditorChallengePath.BuildPathList(challenges);
             EditorChallengePath.BuildPathPage(challenges);
             EditorChallengePath.BuildMissionBrowser(missionBrowser, challenges);

@@ -235,11 +235,21 @@ namespace Tests.LegacySocial
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
             // The class screen's student count and class name are not on the login screen.
             Assert.False(LoginManager.Instance.numStudentsLabel.isVisible || LoginManager.Instance.classNameLabel.isVisible);
+            // Escape on each login screen goes back nowhere and throws nothing.
+            var thrown = new System.Collections.Generic.List<string>();
+            Application.LogCallback collect = (condition, trace, type) => { if (type == LogType.Exception) thrown.Add(condition); };
+            Application.logMessageReceived += collect;
+            void Escape(GameObject screen) { Player.Commands.Run("key Escape"); EngineLoop.Frames(2); Assert.True(screen.activeInHierarchy); }
+            Escape(LoginManager.Instance.loginOrNewPanel);
             Player.Commands.Run("click " + root + "LoginOptionsPanel/LoginButton");
+            Escape(LoginManager.Instance.loginUserPanel);
             Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput class7b");
             Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput class-pw");
             var grid = LoginManager.Instance.studentsGrid;
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance.massLoginScreen.activeSelf && grid.transform.childCount == 2, 600));
+            Escape(LoginManager.Instance.massLoginScreen);
+            Application.logMessageReceived -= collect;
+            Assert.Empty(thrown);
             Assert.False(HandleSocialEvents.Instance.isLoggedIn);
             Assert.Equal("2", LoginManager.Instance.numStudentsLabel.text);
             Assert.True(LoginManager.Instance.classNameLabel.isVisible);

@@ -475,7 +475,7 @@ namespace Tests.LegacySocial
             // Once it has grown, the level's name shows.
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.levelNameTextMesh.gameObject.activeInHierarchy, 600));
             // Its rewards button slides it over to its rewards; a press on its exit (top right) closes it, and the blocker with it.
-            LegacyScenes.Line("click EditorRoot/LevelUpStinger/rootObject/rewardsButton");
+            LegacyScenes.Line("click StartRoot/LevelUpStinger/rootObject/rewardsButton");
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.rootObject.transform.position.x < -3.4f, 300));
             foreach (var line in new[] { "mouse 1824 972", "down", "up" }) LegacyScenes.Line(line);
             Assert.False(LevelUpStinger.Instance.IsVisible || UserSettings.Instance.uiBlocker.activeSelf || LevelUpStinger.Instance.moneyBoxObject.activeInHierarchy);
