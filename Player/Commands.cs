@@ -194,7 +194,7 @@ namespace Player
             Console.WriteLine("[Player] no drop-down list at " + path);
         }
 
-        /// <summary>Types text into an input field: it is selected, its text set, and the edit ended (onEndEdit, onSubmit); or a number into a slider.</summary>
+        /// <summary>Types text into an input field: it is selected, its text set, and the edit ended (onEndEdit, onSubmit); or a number into a slider or knob.</summary>
         public static void Type(string path, string text)
         {
             var go = FindPath(path);
@@ -223,6 +223,14 @@ namespace Player
                 slider.OnPointerDown(pointer);
                 slider.value = value;
                 slider.OnPointerUp(pointer);
+                return;
+            }
+            // A knob (UI Extensions): turned to the value typed (0 to 1), its change event raised.
+            var knob = go == null ? null : go.GetComponent<UnityEngine.UI.Extensions.UI_Knob>();
+            if (knob != null)
+            {
+                if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)) knob.SetKnobValue(value);
+                else Console.WriteLine("[Player] a knob takes a number: " + path);
                 return;
             }
             // An NGUI slider: its value set (0 to 1), which runs its onChange with UIProgressBar.current set to it.

@@ -356,6 +356,12 @@ namespace Player
                     input.onDeselect.AddListener(_ => workspaceType.GetMethod("DeselectedAxisInput").Invoke(workspace, new object[] { input }));
                 }
 
+            // The lighting's angle knob: a turn turns the light.
+            var lightingType = Find("CyneRa.Legacy.DesignLighting");
+            var lighting = lightingType != null ? (Component)UnityEngine.Object.FindObjectOfType(lightingType) : null;
+            if (lighting != null && Get(lighting, "angleKnob") is UnityEngine.UI.Extensions.UI_Knob knob)
+                knob.OnValueChanged.AddListener(_ => lightingType.GetMethod("AngleKnobUpdated").Invoke(lighting, null));
+
             // The UI event system the editor asks which text field is being typed in, with its input module (pointer events).
             if (UnityEngine.EventSystems.EventSystem.current == null)
                 Make("EventSystem", root.transform).AddComponent<UnityEngine.EventSystems.EventSystem>().gameObject.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();

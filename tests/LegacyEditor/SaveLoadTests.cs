@@ -11,7 +11,7 @@ namespace Tests.LegacyEditor
     public class SaveLoadTests
     {
         /// <summary>
-        /// From the Player's start: two shapes from the drawer, one coloured red and then a custom green (the background's custom red cancelled), and a text; the editor's back button leaves the editor and saves
+        /// From the Player's start: two shapes from the drawer, one coloured red and then a custom green (the background's custom red cancelled, the light turned), and a text; the editor's back button leaves the editor and saves
         /// the design on the device. In a new session on the same device, the user's designs list it, and its page's open button
         /// opens it in the editor with the same shapes where they were.
         /// </summary>
@@ -35,6 +35,9 @@ namespace Tests.LegacyEditor
             Assert.NotEqual(background, ShapeManager.Instance.GetDesign().bgColor);
             Player.Commands.Run("click " + Custom + "CancelButton");
             Assert.Equal((background, false), (ShapeManager.Instance.GetDesign().bgColor, MEColourPicker.IsColourPickerActive));
+            // The lighting's knob turned half round: the light turned with it.
+            Player.Commands.Run("type StartRoot/Gallery/lighting/angleKnob 0.5");
+            Assert.Equal(180f, ReferenceManagerEditor.Instance.directionalLighting.transform.localEulerAngles.z, 3);
             // Typed 3D text, whose mesh is not stored but built again from the text.
             Player.Commands.Run("click EditorRoot/TextPanelState/NewTextButton");
             EngineLoop.Frames(30);
@@ -61,7 +64,7 @@ namespace Tests.LegacyEditor
             Assert.Equal(places, opened.Select(s => (s.dataModelMesh.meshName, s.transform.localPosition)).OrderBy(p => p.meshName));
             Assert.Equal(Color.green, opened.Single(s => s.dataModelMesh.meshName == "Cylinder").GetColour());
             Assert.True(opened.Single(s => s.dataModelShape.modelBase.text == "Hi").meshForDisplay.vertexCount > 24);
-            Assert.Equal(design.globalUID, ShapeManager.Instance.GetDesign().globalUID);
+            Assert.Equal((design.globalUID, 180f), (ShapeManager.Instance.GetDesign().globalUID, ShapeManager.Instance.GetDesign().lightAngle));
             // A tap selects a shape opened so.
             var reopened = opened.Single(s => s.dataModelMesh.meshName == "Cylinder").gameObject;
             EditorInputTests.Tap(EditorInputTests.ScreenOf(reopened) + new Vector3(0, 30));
