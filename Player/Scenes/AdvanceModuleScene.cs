@@ -466,6 +466,13 @@ namespace Player
                 foreach (var key in new[] { "undo", "redo", "delete", "hierarchy", "visibility", "zoomin", "zoomout", "info" })
                     ToolButton(rightBar, key == "undo" || key == "redo" || key == "delete" ? "Edit" : "View", key, key, null);
                 Dictionary(rightBar, "_toolPanelsDictionary")["hierarchy"] = hierarchyPanel;
+                // The visibility button's icon, one for each display mode in turn (the default, polygons highlighted, solids alone).
+                var icons = new List<Sprite>();
+                foreach (var mode in new[] { "DefaultMode", "HighlightPolygons", "ShowSolidShapesOnly" })
+                    icons.Add(Sprite.Create(new Texture2D(1, 1) { name = "Visibility" + mode }, new Rect(0, 0, 1, 1), Vector2.zero));
+                Set(rightBar, "_visibilityIcons", icons);
+                var visibilityIcon = MakeUI("Image", ((GameObject)Dictionary(rightBar, "_toolBtnDictionary")["visibility"]).transform).AddComponent<UnityEngine.UI.Image>();
+                visibilityIcon.sprite = icons[0];
             }
             if (hierarchy != null)
             {

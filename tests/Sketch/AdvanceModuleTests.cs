@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J61: the home screen's advanced-module button opens the module on a new sketch; its exit closes it.</summary>
+    /// <summary>J61: the home screen's advanced-module button opens the module on a new sketch; its 3D view's visibility button steps through the display modes; its exit closes it.</summary>
     public class AdvanceModuleTests
     {
         [Fact]
@@ -17,6 +17,14 @@ namespace Tests.Sketch
             Assert.Equal(3, DrawingManager.LoadedSurfaces.Count);
             // The 3D view's right bar opens its first group when the view shows, the first time too.
             Assert.True(Player.Commands.FindPath(SketchHarness.Canvas + "StereoView/ToolBarRight/EditGroup").GetComponent<Custom.ExpendableButton.CustomExpendableButton>().IsExpanded);
+            // Its visibility button steps through the display modes, its icon with them.
+            SketchHarness.RightToolBarButton("visibility");
+            var icon = Player.Commands.FindPath(SketchHarness.Canvas + "StereoView/ToolBarRight/ViewGroup/Items/visibilityButton/Image").GetComponent<UnityEngine.UI.Image>();
+            Assert.Equal((SceneObjectDisplayMode.HighlightPolygons, "VisibilityHighlightPolygons"), (DrawingManager.SceneObjectDisplayMode, icon.sprite.name));
+            SketchHarness.RightToolBarButton("visibility");
+            Assert.Equal((SceneObjectDisplayMode.ShowSolidShapesOnly, "VisibilityShowSolidShapesOnly"), (DrawingManager.SceneObjectDisplayMode, icon.sprite.name));
+            // (Each tells its mode in a toast, gone after a moment.)
+            Assert.True(UnityEngine.EngineLoop.RunUntil(() => !Custom.Tool.PopupGenerator.IsPopupDisplaying, 900));
 
             // Leaving without saving asks first.
             SketchHarness.Close(false);
