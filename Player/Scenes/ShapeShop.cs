@@ -6,7 +6,7 @@ namespace Player
 {
     /// <summary>
     /// The shape shop (ShapeExplorer) as the home scene holds it: its screen (rootObject, hidden until the shop opens) with the
-    /// tabs of the editors' packs (shapes, blocks, hero parts) and the lucky dip's, and its back button; the packs' panel with its grid, where the shop
+    /// tabs of the editors' packs (shapes, blocks, hero parts) and the lucky dip's, its back button and search field; the packs' panel with its grid, where the shop
     /// puts a button per pack (shapePackPrefabObject: a CategoryButton, its picture and spinner, whose press opens the pack); the
     /// cards' panel (the pack's picture, the cards' grid, its scroll bar and spinner), where it puts a card per shape (cardPrefab:
     /// a press shows it on the display card); the display card's panel (the card, its buy and add-to-design buttons and its close
@@ -34,7 +34,18 @@ namespace Player
                 tab.onClick.Add(sort);
                 TrySet(explorer, field, tab);
             }
+            // The featured tab, which the code only deselects (a pack's show more) and never shows: hidden among the tabs.
+            var featured = Button("featuredUiButton", tabs.transform, null, null, false, selectableType);
+            Set(featured.GetComponent(selectableType), "selectableButtonRoot", tabs.transform);
+            TrySet(explorer, "featuredUiButton", featured.GetComponent(selectableType));
             Button("BackButton", screen.transform, explorer, "OnBackButtonPressed");
+            // Its search field: the words submitted are looked for among the shapes of the tab's editor (SearchForShapes).
+            var searchInput = MakeInput("searchInput", screen.transform, null, null, null);
+            var searchShapes = new EventDelegate((MonoBehaviour)explorer, "SearchForShapes");
+            searchShapes.parameters[0].obj = searchInput;
+            searchShapes.parameters[0].field = "value";
+            searchInput.onSubmit.Add(searchShapes);
+            TrySet(explorer, "searchInput", searchInput);
             var tokens = MakeUI("userTokensObject", screen.transform);
             TrySet(explorer, "userTokensObject", tokens);
             TrySet(explorer, "userTokenCountLabel", MakeUI("userTokenCountLabel", tokens.transform).AddComponent<UILabel>());

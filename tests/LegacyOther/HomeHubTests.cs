@@ -243,8 +243,9 @@ namespace Tests.LegacyOther
                 LegacyScenes.LoginOnline();
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
                 Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
-                GameObject.Find("Door_shop").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
                 var shop = ShapeExplorer.Instance;
+                Assert.False(shop.searchInput.gameObject.activeInHierarchy);
+                GameObject.Find("Door_shop").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
                 Assert.True(EngineLoop.RunUntil(() => shop.rootObject.activeInHierarchy && shop.transform.Find("rootObject/PacksPanel/PacksScrollView/Packs/pack101") != null, 900));
                 const string S = "StartRoot/ShapeExplorer/rootObject/";
                 Func<string[]> titles = () => shop.cardsGrid.GetComponentsInChildren<Card>().Select(c => c.titleLabel.text).ToArray();
@@ -261,6 +262,10 @@ namespace Tests.LegacyOther
                 Assert.False(shop.addToDesignButton.activeSelf);
                 Assert.True(EngineLoop.RunUntil(() => ada.tokens == 9, 300));
                 Assert.Equal(new[] { ada.id }, server.Store.Mesh(shop.displayCard.dataModelMesh.uniqueID).unlockedBy);
+                // The shop's search lists the shapes the server finds.
+                LegacyScenes.Line("type " + S + "searchInput crate");
+                Assert.Equal("crate", LegacyScenes.WaitForCall(server, "GetMatchingMeshes").Form["Keywords"]);
+                Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(new[] { "Crate" }), 300), string.Join(",", titles()));
                 LegacyScenes.Line("click " + S + "BackButton");
                 LegacyScenes.Line("click " + S + "BackButton");
                 Assert.False(shop.rootObject.activeSelf);
