@@ -252,7 +252,18 @@ namespace Player
                 cell.AddComponent<BoxCollider>().size = new Vector3(wrapContent.itemSize, wrapContent.itemSize, 1f);
                 cell.AddComponent<UIDragScrollView>();
                 // Its ribbon, whose sprite names a competition entry's place.
-                TrySet(Add(cell, "CyneRa.Legacy.BrowserItemClick"), "winnerRibbonObject", MakeUI("winnerRibbonObject", cell.transform, false).AddComponent<UISprite>().gameObject);
+                var item = Add(cell, "CyneRa.Legacy.BrowserItemClick");
+                TrySet(item, "winnerRibbonObject", MakeUI("winnerRibbonObject", cell.transform, false).AddComponent<UISprite>().gameObject);
+                // Its heart (shown online) with its sound: a press likes the design, or clears the like.
+                var like = Button("likeButton", cell.transform, null, null, false);
+                like.layer = cell.layer;
+                var heart = MakeUI("heartSprite", like.transform).AddComponent<UISprite>();
+                var likeClick = new EventDelegate((MonoBehaviour)item, "LikeUnlikeButtonClicked");
+                likeClick.parameters[0].value = heart;
+                like.GetComponent<UIButton>().onClick.Add(likeClick);
+                TrySet(item, "likeButton", like);
+                TrySet(item, "heartSprite", heart);
+                TrySet(item, "buttonClicker", Add(like, "CyneRa.Legacy.ButtonClicker"));
             }
 
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");

@@ -51,6 +51,14 @@ namespace Tests.LegacySocial
             // On the gallery of everyone's designs (the user's own designs are searched on the device): the stand-in's four.
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
+            // A cell's heart likes its design (the server keeps it), and pressed again clears the like.
+            BrowserItemClick cell = null;
+            Assert.True(EngineLoop.RunUntil(() => (cell = designs.wrapContent.GetComponentsInChildren<BrowserItemClick>().SingleOrDefault(c => c.designInfo?.globalUID == "D-1")) != null, 300));
+            var heart = "click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/" + cell.name + "/likeButton";
+            LegacyScenes.Line(heart);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Likes(_server.Store.Design("D-1")) == 1, 300));
+            LegacyScenes.Line(heart);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Likes(_server.Store.Design("D-1")) == 0, 300));
             LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
 
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r.Form["Keywords"] == "rocket"), 300));
