@@ -279,7 +279,7 @@ namespace DataModel
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero slots
         // 100-116 keep the one name each the first commit gives them (HeroHair to HeroSound; the serializer's names for those numbers and the hero editor's slot names are
-        // written as these), since the code reads a slot's name back (ToString: the gallery's design type, Substring(4) for the part's asset, "Hero" in it for a part);
+        // written as these; the hero editor's extended hand, the hand slot with no parts list of its own (the right hand's), is the left hand's 114, named HeroLeftHand), since the code reads a slot's name back (ToString: the gallery's design type, Substring(4) for the part's asset, "Hero" in it for a part);
         // its slot loops run from HeroHair to HeroSound, or up to background (blend7, BG: the body renderer, as the costume, past the slots); the product export's part
         // loops run from 100 to HeroAura, the last slot with a part parent (111: the pose and skin after it have none), or to HeroSound, the last slot. ThreeD and Man3DModel, the kind of 3D shape the drawer files from a category's
         // reply and the shop offers to a shaper design, are the shaper's own kind (Shaper, Imported: Polygon), as the shop's imported pack is (ShapeExplorer.cs:238).
@@ -299,7 +299,7 @@ namespace DataModel
         [ProtoEnum] HandAccessoryL = 161, [ProtoEnum] HandAccessoryR = 162,
         [ProtoEnum] HandLeft = 163, [ProtoEnum] HandRight = 164, [ProtoEnum] Hat = 165,
         [ProtoEnum] Head = 166, [ProtoEnum] Helmet = 168,
-        [ProtoEnum] HeroBody = 169, [ProtoEnum] HeroFace = 170, [ProtoEnum] HeroHandExtended = 171,
+        [ProtoEnum] HeroBody = 169, [ProtoEnum] HeroFace = 170, [ProtoEnum] HeroHandExtended = HeroLeftHand,
         [ProtoEnum] Heroes = 172, [ProtoEnum] Hole = 173,
         [ProtoEnum] Imported = Polygon, [ProtoEnum] LeftArms = 176, [ProtoEnum] LeftHand = 177,
         [ProtoEnum] LeftHandShape = 178, [ProtoEnum] LeftHandSign = 179,

@@ -5,8 +5,8 @@ using static Player.SceneBuilder;
 namespace Player
 {
     /// <summary>
-    /// The hero editor's panels (HeroEditor): the finish panel and its button, the skin colour swatches, the five
-    /// colour presets, the hair colours, the list of the open slot's parts, and the part price input with its not-for-sale mark.
+    /// The hero editor's panels (HeroEditor): its panel with the finish panel and its button, the skin colour swatches, the five
+    /// colour presets, the hair colours and the list of the open slot's parts; the made part's title panel with its price input and not-for-sale mark.
     /// </summary>
     public static class EditorHeroEditor
     {
@@ -16,8 +16,20 @@ namespace Player
             var hero = heroType != null ? (Component)UnityEngine.Object.FindObjectOfType(heroType) : null;
             if (hero == null || Get(hero, "heroFinishPanel") != null) return; // (built already, with the home scene)
 
-            // (Active: HeroEditor.Awake takes its button with GetComponentInChildren, which skips inactive objects.)
-            var finish = MakeUI("HeroFinishPanel", hero.transform);
+            // The hero editor's panel, hidden until the code shows it (HeroEditor.heroPanel, ReferenceManagerStart.heroPanel): its tabs, the
+            // open slot's header, parts, skin colours, looks and paint panels, its buttons and finish are in it.
+            var heroPanel = MakeUI("HeroPanel", hero.transform, false);
+            TrySet(hero, "heroPanel", heroPanel);
+            if (Find("CyneRa.Legacy.ReferenceManagerStart") is Type startType && UnityEngine.Object.FindObjectOfType(startType) is Component start)
+                TrySet(start, "heroPanel", heroPanel);
+            TrySet(hero, "slotHeaderLabel", MakeUI("SlotHeaderLabel", heroPanel.transform).AddComponent<UILabel>());
+            // The open slot's parts (partPanel), the skin tab's colours (skinPanel) and the looks tab's panel, one shown at a time (SlotSelected).
+            var partPanel = MakeUI("PartPanel", heroPanel.transform);
+            TrySet(hero, "partPanel", partPanel);
+            var skinPanel = MakeUI("SkinPanel", heroPanel.transform, false);
+            TrySet(hero, "skinPanel", skinPanel);
+            // (The finish panel active itself: HeroEditor.Awake takes its button with GetComponentInChildren, which skips inactive objects.)
+            var finish = MakeUI("HeroFinishPanel", heroPanel.transform);
             Button("FinishButton", finish.transform, hero, "FinishButtonPressed");
             TrySet(hero, "heroFinishPanel", finish);
             // The costume materials: the regular one (in the skin colour) and the one a custom costume's texture goes on; the see-through
@@ -25,7 +37,7 @@ namespace Player
             foreach (var field in new[] { "regularCostumeMat", "customCostumeMat", "transparentMaterial", "WhiteMaterialForSnapshot" })
                 TrySet(hero, field, new Material(Shader.Find("Standard")) { name = field });
 
-            var skins = MakeUI("SkinButtons", hero.transform).transform;
+            var skins = MakeUI("SkinButtons", skinPanel.transform).transform;
             // Six skin tones, each swatch's sprite in its colour.
             var tones = new[] { new Color(1f, 0.87f, 0.77f), new Color(0.94f, 0.76f, 0.62f), new Color(0.8f, 0.6f, 0.45f), new Color(0.63f, 0.44f, 0.3f), new Color(0.45f, 0.3f, 0.2f), new Color(0.3f, 0.2f, 0.13f) };
             // A press on one puts its colour on the hero's skin.
@@ -38,6 +50,7 @@ namespace Player
                 var select = new EventDelegate((MonoBehaviour)hero, "SetSkinColourButtonPressed");
                 select.parameters[0].value = sprite;
                 Add(swatch, "CyneRa.Legacy.UIButtonSelectable").GetComponent<UIButton>().onClick.Add(select);
+                if (i == 0) TrySet(hero, "defaultSkinColourButton", swatch.GetComponent<UIButton>());
             }
             TrySet(hero, "skinButtonParent", skins);
             TrySet(hero, "hairColours", new[] { new Color(0.2f, 0.12f, 0.05f), new Color(0.9f, 0.75f, 0.4f), new Color(0.6f, 0.2f, 0.1f), Color.black, new Color(0.8f, 0.8f, 0.8f) });
@@ -49,7 +62,7 @@ namespace Player
                 for (int i = 0; i < 5; i++)
                 {
                     // (Named "Preset (n)": the editor reads the preset's number from its name.)
-                    var preset = MakeUI("Preset (" + i + ")", hero.transform).AddComponent(presetType);
+                    var preset = MakeUI("Preset (" + i + ")", partPanel.transform).AddComponent(presetType);
                     // Each preset is a button (ColourPreset enables and disables it); a press puts its colours on the open slot's part.
                     var apply = new EventDelegate((MonoBehaviour)hero, "SetColourPreset");
                     apply.parameters[0].value = preset.gameObject;
@@ -58,6 +71,7 @@ namespace Player
                     TrySet(preset, "sprites", new[] { MakeUI("Top", preset.transform).AddComponent<UISprite>(), MakeUI("Bottom", preset.transform).AddComponent<UISprite>() });
                     SceneReferences.Fill(preset, 1);
                     presets.SetValue(preset, i);
+                    if (i == 0) TrySet(hero, "selectedPreset", preset);
                 }
                 TrySet(hero, "presetColourButtons", presets);
             }
@@ -68,10 +82,11 @@ namespace Player
             var cellType = Find("CyneRa.Legacy.HeroPartButton");
             if (scrollerType != null && cellType != null)
             {
-                var view = MakeUI("PartScrollView", hero.transform);
+                var view = MakeUI("PartScrollView", partPanel.transform);
                 var grid = MakeUI("Grid", view.transform);
                 var scroller = grid.AddComponent(scrollerType);
                 TrySet(scroller, "scrollView", view.AddComponent<UIScrollView>());
+                TrySet(hero, "partGrid", view.GetComponent<UIScrollView>());
                 TrySet(scroller, "wrapContent", grid.AddComponent<UIWrapContent>());
                 for (int i = 0; i < 8; i++)
                 {
@@ -99,22 +114,25 @@ namespace Player
                 TrySet(hero, "partScroller", scroller);
             }
 
-            // The title panel a made part's finish opens: the part's title; next saves the part, back goes on making it.
+            // The title panel a made part's finish opens (outside the hero panel, which a part made in the editor hides): the part's title
+            // and price; next saves the part, back goes on making it.
             var title = MakeUI("MeshTitlePanel", hero.transform, false);
             TrySet(hero, "meshTitlePanel", title);
             TrySet(hero, "meshTitleInput", MakeInput("MeshTitleInput", title.transform, null, null, null));
             Button("NextButton", title.transform, hero, "CompleteNewPart");
             Button("BackButton", title.transform, hero, "BackFromMeshTitlePanel");
 
-            var price = MakeUI("MeshPriceInput", hero.transform).AddComponent<UIInput>();
+            // (The price is a whole number: the field takes digits alone, PriceInputDeselected parses it.)
+            var price = MakeUI("MeshPriceInput", title.transform).AddComponent<UIInput>();
             price.label = MakeUI("Label", price.transform).AddComponent<UILabel>();
+            price.validation = UIInput.Validation.Integer;
             price.value = "0";
             TrySet(hero, "meshPriceInput", price);
             // The price's buttons: one more, one less, not for sale, and the table of what the look's parts cost.
             foreach (var (name, method) in new[] { ("PlusPriceButton", "PlusPriceButtonPressed"), ("MinusPriceButton", "MinusPriceButtonPressed"), ("NotForSaleButton", "NotForSaleButtonPressed"),
                                                    ("PriceDetailButton", "ShowMinimumPriceDetailPanel") })
             {
-                var button = MakeUI(name, hero.transform);
+                var button = MakeUI(name, title.transform);
                 button.AddComponent<BoxCollider>();
                 button.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)hero, method));
             }
@@ -123,7 +141,7 @@ namespace Player
             foreach (var (panelField, labels) in new[] { ("minimumPriceDetailPanel", "DetailParts DetailPartsPrice DetailPartsCost DetailPartsProfit DetailPartsSellPrice DetailPartsSellProfit DetailPartsYouGet"),
                                                          ("minimumPriceWarningPanel", "Warning DetailedWarning") })
             {
-                var panel = MakeUI(panelField, hero.transform, false);
+                var panel = MakeUI(panelField, title.transform, false);
                 foreach (var label in labels.Split(' '))
                     TrySet(hero, "minimumPrice" + label + "Label", MakeUI("minimumPrice" + label + "Label", panel.transform).AddComponent<UILabel>());
                 Button("CloseButton", panel.transform, hero, "CloseMinimumPricePanel");
@@ -132,7 +150,7 @@ namespace Player
 
             // The slot tabs, one per hero slot in slot order (the editor counts a tab's slot from its place): a press opens
             // the slot's parts (or the skin colours, or the saved looks).
-            var tabs = MakeUI("SlotTabs", hero.transform).transform;
+            var tabs = MakeUI("SlotTabs", heroPanel.transform).transform;
             var slots = new[] { "Hair", "Eye", "Nose", "Mouth", "Ear", "Beard", "Head", "Costume", "Back", "RightHand", "Base", "Aura", "Pose", "Skin", "LeftHand", "Look" };
             var tabButtons = new System.Collections.Generic.List<Component>();
             foreach (var slot in slots)
@@ -145,26 +163,32 @@ namespace Player
                 ((UIButton)button).onClick.Add(open);
                 TrySet(button, "selectableButtonRoot", tabs);
                 tabButtons.Add(button);
+                // (The looks and skin tabs are the ones the editor opens a hero on, a new user's at the skin: DesignManager.5.cs:194-201;
+                // the hair tab the one the hero tutorial goes on to.)
+                if (slot == "Look" || slot == "Skin") TrySet(hero, slot.ToLower() + "Button", button);
+                if (slot == "Hair") TrySet(hero, "hairSortButton", button);
             }
             TrySet(hero, "slotTabButtons", tabButtons);
             TrySet(hero, "tabButtonParent", tabs);
             // The tabs' down button shows their second row, the up button the first again.
             foreach (var (field, method) in new[] { ("upButton", "UpButtonPressed"), ("downButton", "DownButtonPressed") })
-                TrySet(hero, field, Button(field, hero.transform, hero, method, field == "downButton"));
+                TrySet(hero, field, Button(field, heroPanel.transform, hero, method, field == "downButton"));
             // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor),
             // its delete button, which shows (or hides) the parts' delete panels, and its shop button (the gallery's designs of the slot).
             foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed"),
                                                    ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons"), ("ShopButton", "ShopButtonClicked") })
-                Button(name, hero.transform, hero, method);
+                Button(name, heroPanel.transform, hero, method);
             // The clear button takes every part off the hero (undo puts them back).
-            Button("ClearButton", hero.transform, hero, "ResetHeroWithUndo");
+            Button("ClearButton", heroPanel.transform, hero, "ResetHeroWithUndo");
+            // The button that shows or hides the hero's other parts while a part is made, shown only then (DesignManager.4.cs:189, HeroEditor.5.cs:444).
+            TrySet(hero, "showHidePartsButton", Button("ShowHidePartsButton", hero.transform, hero, "ShowHidePartsButtonPressed", false, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
             // Its own undo and redo (the editor bars' camera is off while the home world shows behind the hero, IsoWorld.cs:336), each covered
             // by its shield while there is nothing to undo or redo.
             foreach (var (name, clickType) in new[] { ("UndoButton", "Undo"), ("RedoButton", "Redo") })
-                TrySet(hero, clickType.ToLower() + "ButtonShields", new[] { MakeUI("Shield", StartScene.ClickEvent(Button(name, hero.transform, null, null), clickType).transform, false) });
+                TrySet(hero, clickType.ToLower() + "ButtonShields", new[] { MakeUI("Shield", StartScene.ClickEvent(Button(name, heroPanel.transform, null, null), clickType).transform, false) });
             // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes (circle
             // chosen), the paint and sticker sub-panels, and the brush size slider.
-            var paint = MakeUI("PaintPanel", hero.transform, false);
+            var paint = MakeUI("PaintPanel", heroPanel.transform, false);
             TrySet(hero, "paintPanel", paint);
             var brushes = Make("PaintComponents", hero.transform, false);
             TrySet(hero, "paintComponentParent", brushes);
@@ -179,7 +203,7 @@ namespace Player
             size.onChange.Add(new EventDelegate((MonoBehaviour)hero, "BrushSizeChanged"));
 
             // The looks tab's panel: its button saves the look the hero wears, in the look's save panel.
-            var looks = MakeUI("LookPanel", hero.transform, false);
+            var looks = MakeUI("LookPanel", heroPanel.transform, false);
             Button("SaveLookButton", looks.transform, hero, "SaveThisLookPressed");
             TrySet(hero, "lookPanel", looks);
             HeroLookSavePanel(hero.transform);

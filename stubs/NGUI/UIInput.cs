@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIInput (NGUI): keeps the typed value, shows it on its label, and runs onChange/onSubmit (and the project's onSelect/onDeselect) delegates with UIInput.current set.
+// Stand-in for NGUI's UIInput (NGUI): keeps the typed value (with the integer validation, its digits alone, as NGUI's Validate keeps them), shows it on its label, and runs onChange/onSubmit (and the project's onSelect/onDeselect) delegates with UIInput.current set.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -55,7 +55,7 @@ public class UIInput : MonoBehaviour
     public void Set(string value, bool notify = true)
     {
         value = value ?? "";
-        value = value.Replace("\\b", "\b");
+        value = Validate(value.Replace("\\b", "\b"));
         if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
         if (mValue == value) { UpdateLabel(); return; }
         mValue = value;
@@ -63,6 +63,16 @@ public class UIInput : MonoBehaviour
         if (!string.IsNullOrEmpty(savedAs)) PlayerPrefs.SetString(savedAs, value);
         UpdateLabel();
         if (notify) ExecuteOnChange();
+    }
+
+    /// <summary>The text the field keeps of the one given: with the integer validation, its digits and a leading minus.</summary>
+    public string Validate(string val)
+    {
+        if (validation != Validation.Integer) return val;
+        var kept = new System.Text.StringBuilder(val.Length);
+        foreach (var ch in val)
+            if ((ch >= '0' && ch <= '9') || (ch == '-' && kept.Length == 0)) kept.Append(ch);
+        return kept.ToString();
     }
 
     public bool isSelected

@@ -67,27 +67,30 @@ namespace Tests.LegacyOther
         {
             EditorScenes.Open();
             var editor = HeroEditor.Instance;
-            // The user's hero, as the gallery holds the user's own designs.
-            var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero() };
-            DesignManager.Instance.ownedDesigns.Add(hero.globalUID, hero);
             // Hair another maker made (a design of theirs), among the hair the slot offers.
             var hair = Part("hair-1", MeshType.HeroHair, 10, 10, 77);
             hair.designUid = "hair-design-1";
             MeshManager.Instance.initialHeroMeshUids.Add(hair.uniqueID);
+            // (The start's login screen comes first: it hides the editor, SocialManager.3.cs:88-112.)
+            EngineLoop.RunFor(6f);
+            // The user's hero, as the gallery holds the user's own designs.
+            var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero() };
+            DesignManager.Instance.ownedDesigns.Add(hero.globalUID, hero);
 
             // The profile's hero button opens the hero in the editor; the hair tab lists the hair; a press on one wears it.
             Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
-            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), EditorScenes.Report());
-            Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 300), EditorScenes.Report());
+            var skinBefore = ReferenceManagerSplash.Instance.editorHero.skinColour;
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
             EngineLoop.Frames(5);
             var button = editor.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == "hair-1");
-            Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/" + button.name);
-            // A skin swatch pressed.
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/PartPanel/PartScrollView/Grid/" + button.name);
+            // The skin tab's swatch pressed.
             var skin = editor.skinButtonParent.GetChild(2).GetComponentInChildren<UISprite>().color;
-            Player.Commands.Run("click StartRoot/HeroEditor/SkinButtons/SkinButton2");
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/SkinTab");
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SkinPanel/SkinButtons/SkinButton2");
 
-            var part = Assert.Single(hero.heroData.parts);
-            Assert.Equal("hair-1", part.meshUID);
+            var part = Assert.Single(hero.heroData.parts, p => p.meshUID == "hair-1");
             Assert.Equal(77, part.meshUserId);
             Assert.Equal("hair-1", editor.displayedParts[0].name);
             Assert.Equal(skin, ReferenceManagerSplash.Instance.editorHero.skinColour);
@@ -96,7 +99,7 @@ namespace Tests.LegacyOther
             // Undo puts the colour back.
             ShapeManager.Instance.Undo();
             EngineLoop.Frames(5);
-            Assert.Equal(Color.white, ReferenceManagerSplash.Instance.editorHero.skinColour);
+            Assert.Equal(skinBefore, ReferenceManagerSplash.Instance.editorHero.skinColour);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
@@ -117,7 +120,7 @@ namespace Tests.LegacyOther
             Wear(Part("eye-1", MeshType.HeroEye, 5, 3, SocialManager.Instance.m_nUserID));
 
             const string Panel = "StartRoot/HeroEditor/HeroLookSavePanel/PanelRoot/";
-            foreach (var line in new[] { "click StartRoot/HeroEditor/SlotTabs/LookTab", "click StartRoot/HeroEditor/LookPanel/SaveLookButton", "click " + Panel + "DetailButton" })
+            foreach (var line in new[] { "click StartRoot/HeroEditor/HeroPanel/SlotTabs/LookTab", "click StartRoot/HeroEditor/HeroPanel/LookPanel/SaveLookButton", "click " + Panel + "DetailButton" })
                 Player.Commands.Run(line);
             // (Its buttons are its own from its first frame.)
             EngineLoop.Frames(1);
@@ -171,26 +174,24 @@ namespace Tests.LegacyOther
                     }
                     Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
                     Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300), string.Join("\n", errors));
+                    Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
                     Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 3, 300), string.Join("\n", errors));
                     if (login == 0)
                     {
                         // The app's own hair (no maker's) goes on and takes a hair colour preset.
-                        Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
                         EngineLoop.Frames(5);
                         var plain = HeroEditor.Instance.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == PlainHair);
-                        Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/" + plain.name);
+                        Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/PartPanel/PartScrollView/Grid/" + plain.name);
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.GetPartInSlot(MeshType.HeroHair)?.meshUid == PlainHair && HeroEditor.Instance.loadingParts.Count == 0, 300), string.Join("\n", errors));
-                        Player.Commands.Run("click StartRoot/HeroEditor/Preset (2)");
+                        Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/PartPanel/Preset (2)");
                         Assert.Equal(HeroEditor.Instance.hairColours[2], ReferenceManagerSplash.Instance.editorHero.hairColour);
-                        // A costume of the server's with its own texture (a custom costume) goes on, and the price table counts it.
-                        Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/CostumeTab");
+                        // A costume of the server's with its own texture (a custom costume) goes on.
+                        Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/CostumeTab");
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroCostume]?.Count == 1, 300));
                         EngineLoop.Frames(5);
-                        Player.Commands.Run("click StartRoot/HeroEditor/PartScrollView/Grid/PartButton1");
+                        Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/PartPanel/PartScrollView/Grid/PartButton1");
                         Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.displayedParts[7] != null, 300), string.Join("\n", errors));
-                        Player.Commands.Run("click StartRoot/HeroEditor/PriceDetailButton");
-                        Assert.StartsWith("Hair\nCostume", HeroEditor.Instance.minimumPriceDetailPartsLabel.text);
-                        Player.Commands.Run("click StartRoot/HeroEditor/SlotTabs/HairTab");
+                        Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
                     }
                     Player.Commands.Run("click Cameras/PopupsCamera/backButton");
                     Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 300));
@@ -206,8 +207,8 @@ namespace Tests.LegacyOther
             }
         }
 
-        /// <summary>The clear button (undone), the tabs' down and up buttons, the price's not-for-sale button, the hair slot's search and make button (the
-        /// part titled in its panel); a worn costume deleted after.</summary>
+        /// <summary>The hero editor's controls shown with its panel alone; the clear button (undone), the tabs' down and up buttons, the hand tab, the hair
+        /// slot's search and make button (the part titled and priced in its panel: letters refused, not for sale); a worn costume deleted after.</summary>
         [Fact]
         public void TheHeroEditorsButtonsMoveTheTabsMarkThePriceAndMakeAPart()
         {
@@ -215,7 +216,9 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
-                const string Editor = "StartRoot/HeroEditor/";
+                const string Editor = "StartRoot/HeroEditor/HeroPanel/", Title = "StartRoot/HeroEditor/MeshTitlePanel/";
+                // On the home screen none of the hero editor's buttons shows; its hero button opens them.
+                Assert.Empty(HeroEditor.Instance.GetComponentsInChildren<UIButton>());
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
                 var editor = HeroEditor.Instance;
@@ -237,26 +240,19 @@ namespace Tests.LegacyOther
                 Assert.Equal((108f, true), (editor.tabButtonParent.localPosition.y, editor.upButton.activeSelf));
                 LegacyScenes.Line("click " + Editor + "upButton");
                 Assert.Equal((0f, true), (editor.tabButtonParent.localPosition.y, editor.downButton.activeSelf));
-                // The price's detail shows its table, and a price under the minimum its warning; each closes by its button.
-                LegacyScenes.Line("click " + Editor + "PriceDetailButton");
-                Assert.True(editor.minimumPriceDetailPartsLabel.isVisible && editor.minimumPriceDetailPartsLabel.text.EndsWith("Parts price"));
-                LegacyScenes.Line("click " + Editor + "minimumPriceDetailPanel/CloseButton");
-                LegacyScenes.Line("type " + Editor + "MeshPriceInput -3");
-                Assert.False(editor.minimumPriceDetailPartsLabel.isVisible);
-                Assert.True(editor.minimumPriceWarningLabel.isVisible && editor.minimumPriceWarningLabel.text != "");
-                LegacyScenes.Line("click " + Editor + "minimumPriceWarningPanel/CloseButton");
-                Assert.False(editor.minimumPriceWarningLabel.isVisible);
-                LegacyScenes.Line("click " + Editor + "NotForSaleButton");
-                Assert.True(editor.notForSaleObject.activeSelf);
+                // The hand tab after the skin's is the extended hand: the hand's header over the right hand's parts.
+                LegacyScenes.Line("click " + Editor + "SlotTabs/LeftHandTab");
+                EngineLoop.RunFor(1f);
+                Assert.Equal(editor.GetFriendlySlotName(MeshType.HeroRightHand), editor.slotHeaderLabel.text);
 
                 // The hair tab's search lists the hair whose name holds the word typed; emptied, all of it again. Its make button starts a
                 // new hair in the editor.
                 LegacyScenes.Line("click " + Editor + "SlotTabs/HairTab");
                 EngineLoop.Frames(5);
                 string[] Listed() => editor.partScroller.GetComponentsInChildren<HeroPartButton>().Select(b => b.GetPartId).ToArray();
-                LegacyScenes.Line("type " + Editor + "PartScrollView/SearchInput Plain");
+                LegacyScenes.Line("type " + Editor + "PartPanel/PartScrollView/SearchInput Plain");
                 Assert.Equal(new[] { "clear", PlainHair }, Listed());
-                LegacyScenes.Line("type " + Editor + "PartScrollView/SearchInput");
+                LegacyScenes.Line("type " + Editor + "PartPanel/PartScrollView/SearchInput");
                 Assert.Equal(4, Listed().Length);
                 LegacyScenes.Line("click " + Editor + "MakeButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.designType == (EnuDesignType)MeshType.HeroHair, 300));
@@ -266,19 +262,34 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
                 EngineLoop.RunFor(1f);
                 Assert.False(ReferenceManagerStart.Instance.voxelPanelManager.gameObject.activeSelf);
-                foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "click " + Editor + "MeshTitlePanel/BackButton" })
+                foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "click " + Title + "BackButton" })
                     LegacyScenes.Line(line);
                 Assert.False(editor.meshTitlePanel.activeSelf);
-                foreach (var line in new[] { "click StartRoot/ShapePanel/FinishButton", "type " + Editor + "MeshTitlePanel/MeshTitleInput Spiky hair", "click " + Editor + "MeshTitlePanel/NextButton" })
+                LegacyScenes.Line("click StartRoot/ShapePanel/FinishButton");
+                // The price's detail shows its table, and a price the field refuses (letters: nothing kept) or one under the minimum its warning;
+                // each closes by its button.
+                LegacyScenes.Line("click " + Title + "PriceDetailButton");
+                Assert.True(editor.minimumPriceDetailPartsLabel.isVisible && editor.minimumPriceDetailPartsLabel.text.EndsWith("Parts price"));
+                LegacyScenes.Line("click " + Title + "minimumPriceDetailPanel/CloseButton");
+                foreach (var typed in new[] { "abc", "-3" })
+                {
+                    LegacyScenes.Line("type " + Title + "MeshPriceInput " + typed);
+                    Assert.True(editor.minimumPriceWarningLabel.isVisible && editor.meshPriceInput.value == "0", EditorScenes.Report());
+                    LegacyScenes.Line("click " + Title + "minimumPriceWarningPanel/CloseButton");
+                }
+                Assert.False(editor.minimumPriceWarningLabel.isVisible || editor.minimumPriceDetailPartsLabel.isVisible);
+                foreach (var line in new[] { "click " + Title + "NotForSaleButton", "type " + Title + "MeshTitleInput Spiky hair", "click " + Title + "NextButton" })
                     LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => server.Store.meshes.Any(m => m.name == "Spiky hair" && m.type == 100), 600));
                 Assert.Equal("Spiky hair", MeshManager.Instance.GetMeshData(editor.displayedParts[(int)MeshType.HeroHair - 100].name).meshName);
+                // (The hero editor again, its tabs grown back.)
+                Assert.True(EngineLoop.RunUntil(() => editor.heroPanel.activeInHierarchy && editor.slotTabButtons.All(tab => tab.transform.localScale.x == 1f), 300));
                 LegacyScenes.Line("click " + Editor + "SlotTabs/CostumeTab");
                 EngineLoop.RunFor(1f);
                 EditorScenes.Errors.Clear();
                 LegacyScenes.Line("click " + Editor + "DeletePartsButton");
                 var cell = Object.FindObjectsOfType<HeroPartButton>().Single(b => b.deletePanel.activeSelf);
-                LegacyScenes.Line("click " + Editor + "PartScrollView/Grid/" + cell.name + "/deletePanel/DeleteButton");
+                LegacyScenes.Line("click " + Editor + "PartPanel/PartScrollView/Grid/" + cell.name + "/deletePanel/DeleteButton");
                 LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupYesNo/buttonLeft");
                 EngineLoop.RunFor(1f);
                 Assert.Equal(("Base", ""), (ReferenceManagerSplash.Instance.editorHero.baseModelTransform.name, EditorScenes.Report()));
@@ -294,7 +305,7 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
-                const string Editor = "StartRoot/HeroEditor/";
+                const string Editor = "StartRoot/HeroEditor/HeroPanel/";
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
                 LegacyScenes.Line("click " + Editor + "SlotTabs/CostumeTab");
@@ -319,7 +330,7 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
-                const string Editor = "StartRoot/HeroEditor/";
+                const string Editor = "StartRoot/HeroEditor/HeroPanel/";
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
                 LegacyScenes.Line("click " + Editor + "SlotTabs/CostumeTab");
@@ -328,7 +339,7 @@ namespace Tests.LegacyOther
                 var cell = Object.FindObjectsOfType<HeroPartButton>().Single(b => b.deletePanel.activeSelf);
                 foreach (var answer in new[] { "buttonRight", "buttonLeft" })
                 {
-                    LegacyScenes.Line("click " + Editor + "PartScrollView/Grid/" + cell.name + "/deletePanel/DeleteButton");
+                    LegacyScenes.Line("click " + Editor + "PartPanel/PartScrollView/Grid/" + cell.name + "/deletePanel/DeleteButton");
                     LegacyScenes.Line("click " + LegacyScenes.Popups + "PopupYesNo/" + answer);
                     EngineLoop.RunFor(1f);
                     Assert.Equal(answer == "buttonRight", server.Store.heroMeshes.Any(m => m.name == "Rocket suit") && server.Store.Design("D-2") != null);
@@ -348,11 +359,12 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
-                const string Editor = "StartRoot/HeroEditor/";
-                LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
-                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
+                const string Editor = "StartRoot/HeroEditor/HeroPanel/";
                 foreach (var (tab, type) in new[] { ("HairTab", "100"), ("LookTab", "115") })
                 {
+                    // (The shop is the gallery's, which hides the hero editor: the hero button opens it again.)
+                    LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+                    Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && HeroEditor.Instance.heroPanel.activeInHierarchy, 300));
                     LegacyScenes.Line("click " + Editor + "SlotTabs/" + tab);
                     EngineLoop.Frames(5);
                     LegacyScenes.Line("click " + Editor + "ShopButton");
@@ -382,7 +394,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.LoginOnline();
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
-                foreach (var line in new[] { "click StartRoot/HeroEditor/SlotTabs/LookTab", "click StartRoot/HeroEditor/ShopButton" })
+                foreach (var line in new[] { "click StartRoot/HeroEditor/HeroPanel/SlotTabs/LookTab", "click StartRoot/HeroEditor/HeroPanel/ShopButton" })
                     LegacyScenes.Line(line);
                 Open("LK-1");
                 foreach (var button in new[] { "costButton", "buyDesignPanel/buyDesignYesButton" })
@@ -423,14 +435,14 @@ namespace Tests.LegacyOther
             {
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
-                LegacyScenes.Line("click StartRoot/HeroEditor/SlotTabs/LookTab");
+                LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/SlotTabs/LookTab");
                 EngineLoop.RunFor(1f);
             }
             try
             {
                 LegacyScenes.LoginOnline();
                 OpenLooks();
-                foreach (var line in new[] { "click StartRoot/HeroEditor/LookPanel/SaveLookButton", "click " + Panel + "NotForSaleButton", "type " + Panel + "DesignNameInput Moon look", "click " + Panel + "NextButton" })
+                foreach (var line in new[] { "click StartRoot/HeroEditor/HeroPanel/LookPanel/SaveLookButton", "click " + Panel + "NotForSaleButton", "type " + Panel + "DesignNameInput Moon look", "click " + Panel + "NextButton" })
                     LegacyScenes.Line(line);
                 AppServer.StoredMesh look = null;
                 Assert.True(EngineLoop.RunUntil(() => (look = server.Store.meshes.FirstOrDefault(m => m.type == 115 && m.name == "Moon look")) != null, 600));

@@ -161,7 +161,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + ui + "LoginOptionsPanel/CreateNewButton");
                 LegacyScenes.Line("click " + ui + "LetsCreatePanel/NextButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
-                LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+                LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/HeroFinishPanel/FinishButton");
                 Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
                 LegacyScenes.Line("type " + ui + "UsernamePanel/NameInput grace");
                 LegacyScenes.Line("click " + ui + "UsernamePanel/NextButton");

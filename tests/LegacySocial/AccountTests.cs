@@ -370,7 +370,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
-            LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/HeroFinishPanel/FinishButton");
             Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
             LegacyScenes.Line("type " + LegacyScenes.LoginUI + "UsernamePanel/NameInput grace");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "UsernamePanel/NextButton");
@@ -425,8 +425,8 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
-            LegacyScenes.Line("click StartRoot/HeroEditor/SkinButtons/SkinButton3");
-            LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/SkinPanel/SkinButtons/SkinButton3");
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/HeroFinishPanel/FinishButton");
             Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
 
             // No name is refused there; a name the server holds already comes back with its suggestion.
@@ -512,7 +512,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
-            LegacyScenes.Line("click StartRoot/HeroEditor/HeroFinishPanel/FinishButton");
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/HeroFinishPanel/FinishButton");
             Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
             LegacyScenes.Line("type " + LegacyScenes.LoginUI + "UsernamePanel/NameInput grace");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "UsernamePanel/NextButton");
