@@ -503,8 +503,9 @@ namespace Player
                 Set(spawner, "trackingCanvas", canvas.GetComponent<Canvas>());
                 var wheelButton = Template("ContextWheelButton", templates, "Sketch.UI.SketchContextWheelButton");
                 Set(wheelButton.GetComponent(Find("Sketch.UI.SketchContextWheelButton")), "m_button", wheelButton.AddComponent<UnityEngine.UI.Button>());
-                // The solid's wheel, a control point's (its constraint, tangent and delete actions) and a constraint's (edit, remove).
-                foreach (var kind in new[] { "Solid", "CPoint", "Constraint" })
+                // The solid's wheel, a control point's (its constraint, tangent and delete actions), a constraint's (edit, remove), an
+                // edge's (add a point, a constraint, remove) and a sketch's (a closed polygon's: info, edit, delete).
+                foreach (var kind in new[] { "Solid", "CPoint", "Constraint", "Edge", "Polygon" })
                 {
                     var wheel = MakeUI(kind + "ContextWheel", templates);
                     var wheelComponent = Add(wheel, "Sketch.UI.ContextWheel.Sketch" + kind + "ContextWheel");
@@ -542,6 +543,17 @@ namespace Player
             foreach (var action in new[] { global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.EditConstraint, global::Sketch.Data.ContextWheel.ContextWheelConstraintActionType.RemoveConstraint })
                 constraintActions.Add(Asset("Sketch.Data.ContextWheel.SketchVisualConstraintAction", action.ToString(), ("actionName", "ContextWheel" + action), ("actionType", action)));
             var constraintWheel = Asset("Sketch.Data.ContextWheel.SketchVisualConstraintContextWheelData", "VisualConstraintContextWheelData", ("type", "Constraint"), ("contextWheelName", "Constraint"), ("contextWheelActions", constraintActions));
+            var edgeActions = new List<ScriptableObject>();
+            foreach (var action in new[] { global::Sketch.Data.ContextWheel.EdgeContextWheelActionType.AddNode, global::Sketch.Data.ContextWheel.EdgeContextWheelActionType.AddConstraint,
+                                           global::Sketch.Data.ContextWheel.EdgeContextWheelActionType.RemoveEdge })
+                edgeActions.Add(Asset("Sketch.Data.ContextWheel.SketchEdgeContextWheelAction", action.ToString(), ("actionName", "ContextWheel" + action), ("actionType", action)));
+            var edgeWheel = Asset("Sketch.Data.ContextWheel.SketchEdgeContextWheelData", "EdgeContextWheelData", ("type", "Edge"), ("contextWheelName", "Edge"), ("contextWheelActions", edgeActions));
+            // In this order: the 3D view's wheel leaves out the last (delete), the 2D view's the first (info).
+            var polygonActions = new List<ScriptableObject>();
+            foreach (var action in new[] { global::Sketch.Data.ContextWheel.PolygonContextWheelActionType.ShowInfo, global::Sketch.Data.ContextWheel.PolygonContextWheelActionType.EditSketch,
+                                           global::Sketch.Data.ContextWheel.PolygonContextWheelActionType.Delete })
+                polygonActions.Add(Asset("Sketch.Data.ContextWheel.SketchPolygonContextWheelAction", action.ToString(), ("actionName", "ContextWheel" + action), ("actionType", action)));
+            var polygonWheel = Asset("Sketch.Data.ContextWheel.SketchPolygonContextWheelData", "PolygonContextWheelData", ("type", "Polygon"), ("contextWheelName", "Polygon"), ("contextWheelActions", polygonActions));
             var interactableType = Find("Custom.ContextWheel.GenericContextWheelInteractable");
             if (interactableType != null)
                 foreach (var interactable in templates.GetComponentsInChildren(interactableType, true))
@@ -550,6 +562,8 @@ namespace Player
                     if (interactable.GetType().Name == "SketchSolidInteractable") Set(interactable, "contextWheelData", solidWheel);
                     if (interactable.GetType().Name == "SketchCPointInteractable") Set(interactable, "contextWheelData", pointWheel);
                     if (interactable.GetType().Name == "SketchConstraintInteractable") Set(interactable, "contextWheelData", constraintWheel);
+                    if (interactable.GetType().Name == "SketchEdgeInteractable") Set(interactable, "contextWheelData", edgeWheel);
+                    if (interactable.GetType().Name == "SketchPolygonInteractable") Set(interactable, "contextWheelData", polygonWheel);
                 }
         }
 

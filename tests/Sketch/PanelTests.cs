@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.Sketch
 {
     /// <summary>
-    /// J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid opens its context wheel; a
+    /// J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid, an edge or a sketch opens its context wheel; a
     /// tool's first use shows its tutorial video.
     /// J27: a toolbar's group expands on its icon and closes on its hide button or when another group expands. J11: the move
     /// panel's coordinate toggles take their colours from which one is on.
@@ -65,6 +65,36 @@ namespace Tests.Sketch
             SketchHarness.ClickUI(SketchHarness.Field<Button>(wheel.SpawnedContextButtons[0], "m_button").gameObject);
             Assert.Equal(2, DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>().Length);
             Assert.True(EngineLoop.RunUntil(() => wheel == null, 120), SketchHarness.Dump());
+        }
+
+        [Fact]
+        public void AnEdgesWheelAddsAPointToItAndASketchsWheelDeletesIt()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(1, 0, 1), new Vector3(3, 0, 2), new Vector3(5, 0, 3));
+            SketchHarness.Tool2D("Move");
+            EngineLoop.Frames(2);
+            var surface = DrawingManager.CurrentSketchSurface;
+            string[] Open<T>(Vector3 at, out T wheel) where T : SketchContextWheelBase
+            {
+                SketchHarness.RightClick(at);
+                var opened = wheel = Object.FindObjectOfType<T>();
+                Assert.True(opened != null && EngineLoop.RunUntil(() => opened.HasInitialized, 120), SketchHarness.Dump());
+                return opened.SpawnedContextButtons.Select(b => b.textMesh.text).ToArray();
+            }
+            void Press(SketchContextWheelBase wheel, int button) { SketchHarness.ClickUI(SketchHarness.Field<Button>(wheel.SpawnedContextButtons[button], "m_button").gameObject); }
+
+            Assert.Equal(new[] { "Add point", "Add constraint", "Delete line" }, Open(new Vector3(3, 0, 1), out SketchEdgeContextWheel edgeWheel));
+            Press(edgeWheel, 0);
+            Assert.Equal(5, surface.GetComponentsInChildren<CPoint>().Length);
+            Assert.True(EngineLoop.RunUntil(() => edgeWheel == null, 120), SketchHarness.Dump());
+
+            Assert.Equal(new[] { "Edit sketch", "Delete" }, Open(new Vector3(3.5f, 0, 2.3f), out SketchPolygonContextWheel polygonWheel));
+            Press(polygonWheel, 1);
+            EngineLoop.Frames(5);
+            Assert.Empty(surface.GeneratedClosedPolygonShapes);
         }
 
         [Fact]
