@@ -434,6 +434,32 @@ namespace Player
                         Set(panelComponent, "_joinDepthUnitLabel", MakeUI("JoinDepthUnit", depth.transform).AddComponent<TMPro.TextMeshProUGUI>());
                         Set(panelComponent, "_cancelBtn", MakeUI("CancelButton", MakeUI("CancelRow", panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
                     }
+                    // The pattern panel: its count and spacing labels take the keys the panel gives them through their localisation; the
+                    // linear mode's section holds the axis buttons (each with its outline, fill and rings), the radial mode's the centre fields.
+                    if (tool == "Pattern3DShape")
+                    {
+                        foreach (var field in new[] { "_countLabel", "_spacingLabel" })
+                        {
+                            var label = MakeUI(field.Substring(1, 1).ToUpperInvariant() + field.Substring(2), panel.transform);
+                            Set(panelComponent, field, label.AddComponent<TMPro.TextMeshProUGUI>());
+                            Add(label, "CyneRa.Common.LocalizedTextExtension");
+                        }
+                        var axes = MakeUI("AxisSection", panel.transform);
+                        Set(panelComponent, "_axisSection", axes);
+                        foreach (var axis in new[] { "x", "y", "z" })
+                        {
+                            var button = MakeUI(axis.ToUpperInvariant() + "AxisButton", axes.transform);
+                            Set(panelComponent, "_" + axis + "AxisButton", button.AddComponent<UnityEngine.UI.Button>());
+                            foreach (var part in new[] { "Outline", "Fill" })
+                                Set(panelComponent, "_" + axis + "Axis" + part, MakeUI(part, button.transform).AddComponent<UnityEngine.UI.Image>());
+                            foreach (var ring in new[] { "ActiveRing", "InactiveRing" })
+                                Set(panelComponent, "_" + axis + "Axis" + ring, MakeUI(ring, button.transform));
+                        }
+                        var radial = MakeUI("RadialSection", panel.transform, false);
+                        Set(panelComponent, "_radialSection", radial);
+                        foreach (var axis in new[] { "X", "Y", "Z" })
+                            Set(panelComponent, "_center" + axis + "Input", MakeUI("Center" + axis + "Input", radial.transform).AddComponent<TMPro.TMP_InputField>());
+                    }
                     // The colour picker takes a typed hex colour, as the picker's prefab wires its hex field.
                     if (tool == "Change3DShapeColor")
                     {

@@ -57,6 +57,13 @@ namespace Tests.Sketch
             SketchHarness.ToolButton(SketchStateType.Pattern3DShape);
             SketchHarness.Click(new Vector3(-1, 2, 0));
             var panel = Panel<StereoView_PatternUI>();
+            // Linear: its labels and the axis buttons, not the radial mode's centre fields; radial: the other way round.
+            string Label(string field) => SketchHarness.Field<TMPro.TextMeshProUGUI>(panel, field).text;
+            bool Shown(string field) => SketchHarness.Field<Component>(panel, field).gameObject.activeInHierarchy;
+            Assert.Equal(("Count", "Spacing", true, false), (Label("_countLabel"), Label("_spacingLabel"), Shown("_xAxisButton"), Shown("_centerXInput")));
+            Press(panel, "_radialTabButton");
+            Assert.Equal(("Count", "Rotation", false, true), (Label("_countLabel"), Label("_spacingLabel"), Shown("_xAxisButton"), Shown("_centerXInput")));
+            Press(panel, "_linearTabButton");
             SketchHarness.TypeUI(SketchHarness.Field<TMPro.TMP_InputField>(panel, "_countInput"), "3");
             // The panel shows millimetres (a sketch unit is a centimetre): 30 mm apart.
             Assert.Equal(MeasurementUnit.Millimeter, DrawingManager.CurrentMeasurementUnit);
