@@ -1,7 +1,8 @@
 // Stand-in for TTFText (TTF Text asset): 3D text built from a TrueType font. RebuildMesh reads the glyph outlines of the text from the
 // font the font store holds under FontId (through SixLabors.Fonts), keeps them as outlines (one per glyph, its closed boundaries), and
 // builds the mesh: each glyph's face (filled, its holes left open) on the front and back, and its sides extruded ExtrusionDepth deep,
-// the back on z 0 and the front towards the viewer (-z): the text stands on its origin, as the editor sets a shape down.
+// the back on z 0 and the front towards the viewer (-z), the first line's baseline on y 0 (the glyphs rise up +y from it): the text stands
+// on its origin, as the editor sets a shape down and the advance module places it on its ground.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,8 +29,13 @@ public class TTFText : MonoBehaviour
         {
             var family = new FontCollection().Add(new MemoryStream(font.fontFile.bytes));
             var reader = new OutlineReader();
-            // One unit to the em; the font's y runs down, the mesh's up.
-            TextRenderer.RenderTextTo(reader, Text, new TextOptions(family.CreateFont(1f)));
+            // One unit to the em; the font's y runs down, the mesh's up. The layout starts at the first line's top, which lies the font's
+            // ascender, less half what its line height exceeds the em (the layout centres the em in the line), above the line's baseline.
+            var options = new TextOptions(family.CreateFont(1f));
+            var metrics = options.Font.FontMetrics;
+            float baseline = (metrics.HorizontalMetrics.Ascender - (metrics.HorizontalMetrics.LineHeight - metrics.UnitsPerEm) / 2f) / metrics.UnitsPerEm;
+            options.Origin = new System.Numerics.Vector2(0f, -baseline);
+            TextRenderer.RenderTextTo(reader, Text, options);
             glyphs = reader.Glyphs.Where(g => g.boundaries.Count > 0).ToList();
         }
         outlines = glyphs.ToArray();

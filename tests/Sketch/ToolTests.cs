@@ -126,6 +126,8 @@ namespace Tests.Sketch
             Assert.Equal("Hi", model.text);
             float width = text.GetComponent<MeshRenderer>().bounds.size.x;
             Assert.True(width > 1f);
+            // It stands on the ground where it was placed, the foot of its letters (their baseline) on it.
+            Assert.Equal(0f, text.GetComponent<MeshRenderer>().bounds.min.y, 2);
 
             // The placed text stays selected in the panel: what is typed next changes its glyphs.
             SketchHarness.Line("type " + panel + "_textInputField Hello");
