@@ -196,13 +196,14 @@ namespace Player
 
             // The module's popups, as Doozy's popup database holds them.
             foreach (var (popupName, typeName) in new[] { ("SketchSurfaceSelectionPopup", "Sketch.UI.SketchSurfaceSelectionPopupUI"), ("SketchMessagePopup", "Sketch.UI.SketchMessagePopupUI"),
-                                                         ("SketchExitPopup", "Sketch.UI.SketchExitPopupUI"), ("SketchBeginnerGuidePopup", "Sketch.UI.SketchBeginnerGuidePopupUI") })
+                                                         ("SketchExitPopup", "Sketch.UI.SketchExitPopupUI"), ("SketchBeginnerGuidePopup", "Sketch.UI.SketchBeginnerGuidePopupUI"),
+                                                         ("SketchTutorialPopup", "Sketch.UI.SketchTutorialPopupUI") })
             {
                 var popup = Template(popupName, templates.transform, typeName);
-                // The message, exit and guide popups' texts are localised: the exit popup's and the guide's by their keys, the
-                // message popup's set by the code that opens it.
+                // The message, exit, guide and tutorial popups' texts are localised: the exit popup's and the guide's by their keys, the
+                // message and tutorial popups' set by the code that opens them.
                 var keys = popupName == "SketchExitPopup" ? new[] { ("_headerText", "SketchExitPopupTitle"), ("_messageText", "SketchExitPopupMessage") }
-                         : popupName == "SketchMessagePopup" ? new[] { ("_headerText", (string)null), ("_messageText", null) }
+                         : popupName == "SketchMessagePopup" || popupName == "SketchTutorialPopup" ? new[] { ("_headerText", (string)null), ("_messageText", null) }
                          : popupName == "SketchBeginnerGuidePopup" ? new[] { ("_messageText", "SketchBeginnerGuideMessage") } : new (string, string)[0];
                 foreach (var (field, key) in keys)
                 {
@@ -227,6 +228,14 @@ namespace Player
                 if (popupName == "SketchMessagePopup")
                     foreach (var (holder, field) in new[] { ("OKButton", "_OKBtn"), ("YesButton", "_YesBtn"), ("NoButton", "_NoBtn") })
                         Set(popup.GetComponent(Find(typeName)), field, MakeUI(field, MakeUI(holder, popup.transform).transform).AddComponent<UnityEngine.UI.Button>());
+                // The tutorial popup's close (shown in its mode 2) and its list of measurement units.
+                if (popupName == "SketchTutorialPopup")
+                {
+                    Set(popup.GetComponent(Find(typeName)), "_CloseBtn", MakeUI("CloseButton", popup.transform).AddComponent<UnityEngine.UI.Button>());
+                    var units = MakeUI("MeasurementUnitDropdown", popup.transform).AddComponent<TMPro.TMP_Dropdown>();
+                    units.captionText = MakeUI("Label", units.transform).AddComponent<TMPro.TextMeshProUGUI>();
+                    Set(popup.GetComponent(Find(typeName)), "_measurementUnitDropdown", units);
+                }
                 // The beginner guide closes on a click beside its message.
                 if (popupName == "SketchBeginnerGuidePopup") popup.GetComponent<Doozy.Engine.UI.UIPopup>().HideOnClickOverlay = true;
                 Doozy.Engine.UI.UIPopup.RegisterPopup(popupName, popup);

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Sketch
 {
-    /// <summary>J61: the home screen's advanced-module button opens the module on a new sketch; its 3D view's visibility button steps through the display modes; its exit closes it.</summary>
+    /// <summary>J61: the home screen's advanced-module button opens the module on a new sketch; its 3D view's visibility button steps through the display modes, its info button shows the tutorial popup; its exit closes it.</summary>
     public class AdvanceModuleTests
     {
         [Fact]
@@ -25,6 +25,11 @@ namespace Tests.Sketch
             Assert.Equal((SceneObjectDisplayMode.ShowSolidShapesOnly, "VisibilityShowSolidShapesOnly"), (DrawingManager.SceneObjectDisplayMode, icon.sprite.name));
             // (Each tells its mode in a toast, gone after a moment.)
             Assert.True(UnityEngine.EngineLoop.RunUntil(() => !Custom.Tool.PopupGenerator.IsPopupDisplaying, 900));
+            // Its info button: the tutorial popup, closed by its close.
+            SketchHarness.RightToolBarButton("info");
+            Assert.True(UnityEngine.EngineLoop.RunUntil(() => Custom.Tool.PopupGenerator.IsPopupOpened("SketchTutorialPopup"), 300), SketchHarness.Dump());
+            SketchHarness.Line("click PopupCanvas/SketchTutorialPopup/CloseButton");
+            Assert.True(UnityEngine.EngineLoop.RunUntil(() => !Custom.Tool.PopupGenerator.IsPopupDisplaying, 300));
 
             // Leaving without saving asks first.
             SketchHarness.Close(false);
