@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.Sketch
 {
     /// <summary>
-    /// J66: the hierarchy panel lists the solids and renames and hides them; a right click on a solid, an edge or a sketch opens its context wheel; a
+    /// J66: the hierarchy panel lists the solids and renames, hides and deletes them; a right click on a solid, an edge or a sketch opens its context wheel; a
     /// tool's first use shows its tutorial video.
     /// J27: a toolbar's group expands on its icon and closes on its hide button or when another group expands. J11: the move
     /// panel's coordinate toggles take their colours from which one is on.
@@ -44,6 +44,16 @@ namespace Tests.Sketch
             Assert.True(box.IsHiddenByUser);
             Assert.False(box.AttachedMeshRenderer.enabled);
             Assert.True(SketchOtherDataHelper.IsShapeHidden(design.otherData, id));
+
+            // With a second solid (the panel, closed by the sketch, opened again), the first's row's delete, confirmed, takes it from the view and the list.
+            var second = SketchHarness.DrawAndExtrudeBox(new Vector3(3, 0, -1), new Vector3(5, 0, 1), 2f);
+            SketchHarness.RightToolBarButton("hierarchy");
+            item = panel.GetComponentsInChildren<HierarchyItemUI>().Single(row => row.ShapeID == id);
+            SketchHarness.ClickUI(SketchHarness.Field<Toggle>(item, "_selectToggle").gameObject);
+            SketchHarness.ClickUI(SketchHarness.Field<Button>(item, "_deleteButton").gameObject);
+            SketchHarness.Line("click PopupCanvas/SketchMessagePopup/YesButton/_YesBtn");
+            Assert.Equal(new[] { second }, DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>());
+            Assert.Equal(second.LocalSketchViewShape.dataModelShape.modelBase.shapeID, Assert.Single(panel.GetComponentsInChildren<HierarchyItemUI>()).ShapeID);
         }
 
         [Fact]
