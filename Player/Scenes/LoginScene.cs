@@ -972,16 +972,34 @@ namespace Player
                 HomeHub.HeroBody(avatar.transform);
                 Add(avatar, "CyneRa.Legacy.Hero");
                 TrySet(maze, "avatar", avatar);
-                // The maze's item buttons (start, finish, the blocks and the jumps), each with its icon; the home references hold them too.
-                var itemButtons = Make("ItemButtons", maze.transform);
-                foreach (var item in new[] { "StartPoint", "EndPoint", "IceBlock", "LavaBlock", "GrassBlock", "BrickBlock", "StoneBlock", "WoodBlock", "SingleJump", "InfiniteJump", "ZombieBlock", "PortalBlock" })
+                // The games' item buttons (the maze's start, finish, blocks, jumps and portal; the game kit's button, billboard, person,
+                // checkpoint, design display, camera places, quiz and timer), each with its icon and item type; the home references hold
+                // them too (one each). One strip, the maze's and the game kit's: each game shows the items it places (ShowCorrectButtons, by
+                // its validItemTypes), and the blocks panel's game part shows the strip (hidden until a game is made: StartScene).
+                var itemButtons = Make("ItemButtons", maze.transform, false);
+                var buttonTypes = Find("CyneRa.Legacy.SelectableButtonType");
+                foreach (var (item, type) in new[] { ("StartPoint", "StartPoint"), ("EndPoint", "EndPoint"), ("IceBlock", "IceBlock"), ("LavaBlock", "LavaBlock"), ("GrassBlock", "GrassBlock"),
+                                                     ("BrickBlock", "BrickBlock"), ("StoneBlock", "StoneBlock"), ("WoodBlock", "WoodBlock"), ("SingleJump", "SingleJump"), ("InfiniteJump", "InfiniteJump"),
+                                                     ("ZombieBlock", "Zombie"), ("PortalBlock", "Portal"), ("Button", "Button"), ("Billboard", "Billboard"), ("Person", "Person"), ("Checkpoint", "Checkpoint"),
+                                                     ("DesignDisplay", "DesignDisplay"), ("CameraPosition", "CameraPosition"), ("CameraTarget", "CameraTarget"), ("Quiz", "Quiz"), ("Timer", "Timer") })
                 {
                     var button = MakeUI("add" + item + "Button", itemButtons.transform);
                     MakeUI("Icon", button.transform).AddComponent<UISprite>();
                     button.AddComponent<BoxCollider>();
-                    TrySet(Add(button, "CyneRa.Legacy.UIButtonSelectable"), "selectableButtonRoot", itemButtons.transform);
+                    var selectable = Add(button, "CyneRa.Legacy.UIButtonSelectable");
+                    TrySet(selectable, "selectableButtonRoot", itemButtons.transform);
+                    TrySet(selectable, "buttonType", Enum.Parse(buttonTypes, type));
                 }
+                // (Its scroll view and drag collider the game kit's longer list turns on.)
+                itemButtons.AddComponent<UIScrollView>();
+                var itemDisplay = Add(itemButtons, "CyneRa.Legacy.EditorButtonDisplayHandler");
+                TrySet(itemDisplay, "buttons", itemButtons.GetComponentsInChildren<UIButton>(true));
+                TrySet(itemDisplay, "dragCollider", Make("DragCollider", itemButtons.transform, false));
                 TrySet(maze, "itemButtonParent", itemButtons.transform);
+                var itemTypes = Find("DataModel.ItemType");
+                Array ItemTypes(string names) { var types = names.Split(' '); var array = Array.CreateInstance(itemTypes, types.Length); for (int i = 0; i < types.Length; i++) array.SetValue(Enum.Parse(itemTypes, types[i]), i); return array; }
+                const string mazeItems = "StartPoint EndPoint IceBlock LavaBlock Zombie SingleJump InfiniteJump GrassBlock BrickBlock StoneBlock WoodBlock";
+                TrySet(maze, "validItemTypes", ItemTypes(mazeItems + " Portal"));
                 // Its kind (the browser's maze challenges, the user's unfinished maze) and its name.
                 TrySet(maze, "challengeType", Enum.Parse(Find("CyneRa.Legacy.Challenge+ChallengeType"), "maze"));
                 TrySet(maze, "name", "MazeMaker");
@@ -1061,7 +1079,9 @@ namespace Player
                 HomeHub.HeroBody(kitAvatar.transform);
                 Add(kitAvatar, "CyneRa.Legacy.Hero");
                 TrySet(kit, "avatar", kitAvatar);
-                TrySet(kit, "itemButtonParent", Make("ItemButtons", kit.transform).transform);
+                // Its items: those its placing counts (GameKit.GetPlacingItemType), on the games' one strip.
+                TrySet(kit, "itemButtonParent", itemButtons.transform);
+                TrySet(kit, "validItemTypes", ItemTypes(mazeItems + " Button Billboard Person Checkpoint DesignDisplay CameraPosition CameraTarget Quiz Timer"));
                 var kitPrefabHolder = Make("ItemPrefabs", kit.transform, false);
                 var itemType = Find("DataModel.ItemType");
                 var kitPrefabs = new GameObject[24];

@@ -219,9 +219,13 @@ namespace Player
             countdown.AddComponent<ParticleSystem>();
             TrySet(references, "toonCountdownPrefab", countdown);
             TrySet(references, "toonCountdownParent", MakeUI("toonCountdownParent", root.transform).transform);
-            // The maze's item buttons (the game maker's maze holds them).
-            if (Find("CyneRa.Legacy.MazeMaker") is Type mazeType && UnityEngine.Object.FindObjectOfType(mazeType) is Component maze && Get(maze, "itemButtonParent") is Transform itemButtons)
-                foreach (Transform button in itemButtons) TrySet(references, button.name, button.GetComponent<UIButton>());
+            // The games' item buttons (the game maker's maze holds them, the game kit shares them), and the strip's display of a game's own.
+            var itemButtons = Find("CyneRa.Legacy.MazeMaker") is Type mazeType && UnityEngine.Object.FindObjectOfType(mazeType) is Component maze ? Get(maze, "itemButtonParent") as Transform : null;
+            if (itemButtons != null)
+            {
+                foreach (Transform button in itemButtons) if (button.GetComponent<UIButton>() != null) TrySet(references, button.name, button.GetComponent<UIButton>());
+                TrySet(references, "editorButtonHandlers", itemButtons.GetComponents(Find("CyneRa.Legacy.EditorButtonDisplayHandler")));
+            }
             TrySet(references, "freeDesignPanel", FreeDesignPanel(root.transform));
             // The object TTF Text builds a text's mesh on (the advance module's text tool copies it).
             var text3d = Make("Text3d", root.transform);
@@ -478,8 +482,9 @@ namespace Player
             if (voxelPanel != null) ShapeShop.CategoryList(voxelPanel, "categoryButtonTexture");
             if (Find("CyneRa.Legacy.UserSettings") is Type settingsType && UnityEngine.Object.FindObjectOfType(settingsType) is Component settings)
                 TrySet(settings, "internalCategoriesVoxel", new[] { "_mine" });
-            // The game's play button is in the blocks panel's game part, which the panel shows while a game is made (SwitchVoxelPanel).
-            if (voxelPanel != null && gameMaker != null) TrySet(voxelPanel, "enableForGame", new[] { Button("PlayButton", voxelPanel.transform, gameMaker, "Play", false) });
+            // The game's play button and the games' item buttons are in the blocks panel's game part, which the panel shows while a game is made (SwitchVoxelPanel).
+            if (voxelPanel != null && gameMaker != null && itemButtons != null)
+                TrySet(voxelPanel, "enableForGame", new[] { Button("PlayButton", voxelPanel.transform, gameMaker, "Play", false), itemButtons.gameObject });
 
             // The custom colour panel (MEColourPicker, Doozy's view Editor/CustomColourPanel, inactive while hidden), which a second press
             // on the selected background or lighting swatch or on the current colour opens: its header, the HSV picker (a colour typed in

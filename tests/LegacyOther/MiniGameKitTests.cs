@@ -32,6 +32,8 @@ namespace Tests.LegacyOther
                 // ada's game (the server's D-4): a start and a button whose script, on load, adds 5 points and wins.
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
                 Application.logMessageReceived += Collect;
+                // (The games' item buttons show in a game's editor alone.)
+                Assert.False(ReferenceManagerStart.Instance.addPersonButton.gameObject.activeInHierarchy);
                 Assert.Equal(10, Tests.LegacySocial.LegacyScenes.OpenFromGallery("D-4").challengeType);
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 900));
@@ -81,6 +83,11 @@ namespace Tests.LegacyOther
                 Assert.DoesNotContain(kit.scriptEditorGrid.GetComponentsInChildren<UIPopupListEx>(), list => list.gameObject.activeInHierarchy);
                 Play();
                 Assert.Equal((0, false), (kit.GameScore, kit.endGamePanel.activeSelf));
+                // Back to making it, its items chosen in turn (a timer, a button, a person), each put on the floor: each is the one chosen last.
+                Lines("click StartRoot/gameBackToEditButton");
+                foreach (var (item, x) in new[] { ("Timer", 1000), ("Button", 1040), ("Person", 1080) })
+                    Lines("click SocialManagers/GameMaker/MazeMaker/ItemButtons/add" + item + "Button", $"mouse {x} 500", "down", "up");
+                Assert.Equal(new[] { ItemType.Timer, ItemType.Button, ItemType.Person }, ShapeManager.Instance.GetDesign().gameData.items.Skip(2).Select(i => i.itemType));
                 Assert.Empty(_exceptions);
             }
             finally
