@@ -102,7 +102,8 @@ namespace Player
             if (report != null)
             {
                 TrySet(report, "reportScreen", report.gameObject);
-                var options = Add(MakeUI("ReportOptionsScreen", report.transform), "CyneRa.Legacy.ReportOptionsScreen");
+                // Its pages start hidden: the popup shows the one its report starts on (ReportPopup.ReportRootScreen).
+                var options = Add(MakeUI("ReportOptionsScreen", report.transform, false), "CyneRa.Legacy.ReportOptionsScreen");
                 var backgrounds = new List<GameObject>(); var labels = new List<UILabel>();
                 for (int i = 1; i <= 3; i++)
                 {

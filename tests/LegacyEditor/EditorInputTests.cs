@@ -364,7 +364,8 @@ namespace Tests.LegacyEditor
             Application.logMessageReceived -= log;
             Assert.Collection(opened, help => Assert.Contains("print-check-work", help), tips => Assert.Contains("print-check-tips", tips));
             EngineLoop.Frames(5);
-            Assert.Equal(EnuReportPopupType.ReportPrintShopProblem, ReportPopup.Instance.type);
+            // It opens on its text page alone.
+            Assert.Equal((EnuReportPopupType.ReportPrintShopProblem, false), (ReportPopup.Instance.type, ReportPopup.Instance.reportOptionsScreen.gameObject.activeSelf));
             // Its Next sends nothing with no text; with a note of 8 characters or more it sends it and closes.
             var text = ReportPopup.Instance.reportTextInputScreen;
             const string page = "ReferenceManagerSplash/popupHighRoot/ReportDesignPopup/ReportTextInputScreen/";
