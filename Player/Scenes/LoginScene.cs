@@ -19,6 +19,14 @@ namespace Player
         public static string Generator;
 
 
+        /// <summary>A collider over the whole of the popups camera's view (two units high, as wide as the screen), on the popups' layer.</summary>
+        static GameObject ScreenBlocker(GameObject go)
+        {
+            go.layer = LayerMask.NameToLayer("Popups");
+            go.AddComponent<BoxCollider>().size = new Vector3(2f * Screen.width / Screen.height, 2f, 0.01f);
+            return go;
+        }
+
         static Camera MakeCamera(string name, Transform parent, bool withUICamera)
         {
             var go = Make(name, parent);
@@ -422,6 +430,9 @@ namespace Player
             TrySet(references, "home3DSceneCamera", homeCamera);
             TrySet(references, "editorShapesCamera", shapesCamera);
             TrySet(references, "objectsToTweenOnStart", new GameObject[0]);
+            // The invisible blocker the start's popups show while they are open: the whole of the popups camera's view, on its layer,
+            // where the home world (IsoWorld.IsMouseOverWalkableTerrain) and NGUI's presses meet it first.
+            TrySet(references, "uiBlockerInvisible", ScreenBlocker(MakeUI("uiBlockerInvisible", popupsCamera.transform, false)));
             // The hero shown on the home world and in the hero editor: it walks with a navigation agent that drives its
             // animator (AvatarMovement places it as the animator moves).
             var heroObject = Make("EditorHero", references.transform);
@@ -1159,7 +1170,8 @@ namespace Player
             var news = newsType != null ? managers.GetComponentInChildren(newsType) : null;
             if (news != null)
             {
-                var modal = MakeUI("NewsModal", popupsCamera.transform, false);
+                // (A modal: it holds back presses on what is behind it, as the popups' blocker does.)
+                var modal = ScreenBlocker(MakeUI("NewsModal", popupsCamera.transform, false));
                 var view = MakeUI("Scroll View", modal.transform);
                 view.AddComponent<UIPanel>();
                 var scroll = view.AddComponent<UIScrollView>();

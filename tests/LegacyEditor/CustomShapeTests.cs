@@ -179,6 +179,7 @@ namespace Tests.LegacyEditor
             try
             {
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Tests.LegacySocial.LegacyScenes.Line(Tests.LegacySocial.LegacyScenes.CloseNews);
                 DrawCircle(false, true);
                 EngineLoop.Frames(10);
                 var mesh = ShapeCapture.Instance.CurrentMesh;

@@ -92,6 +92,7 @@ namespace Tests.LegacyEditor
             try
             {
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Tests.LegacySocial.LegacyScenes.Line(Tests.LegacySocial.LegacyScenes.CloseNews);
                 Tests.LegacySocial.LegacyScenes.OpenFromGallery("D-2");
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
                 ViewShape shape = null;

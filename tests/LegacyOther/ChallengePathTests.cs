@@ -55,7 +55,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.LoginOnline();
                 EngineLoop.RunFor(5f);
                 // The curriculum door, left of the hub's middle.
-                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var scroller = ChallengeManager.Instance.challengePathScroller;
                 Assert.True(EngineLoop.RunUntil(() => scroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
                 // The path for a higher member level comes after the open ones, locked: its lock tells ada so and offers a free trial.
@@ -108,7 +108,7 @@ namespace Tests.LegacyOther
             {
                 LegacyScenes.LoginOnline();
                 EngineLoop.RunFor(5f);
-                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var manager = ChallengeManager.Instance;
                 Assert.True(EngineLoop.RunUntil(() => manager.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
                 LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
@@ -362,7 +362,7 @@ namespace Tests.LegacyOther
                 SocialManager.Instance.activeRegion = EnuRegion.UAE;
                 TeacherPasswordAccess.Instance.password = SocialManager.Instance.GetMd5Hash("4321").ToUpper();
                 EngineLoop.RunFor(5f);
-                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
                 LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
@@ -420,7 +420,7 @@ namespace Tests.LegacyOther
                 var references = ReferenceManagerStart.Instance;
                 Assert.False(references.zone_hallOfFameButton.gameObject.activeInHierarchy || references.currentEntryButton.gameObject.activeInHierarchy);
                 // The stadium door, up and left of the hub's middle.
-                foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
+                foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
                 Assert.Equal("Entries close at the end of June.", ReferenceManagerStart.Instance.competitionTermsLabel.text);
                 Assert.True(references.zone_hallOfFameButton.gameObject.activeInHierarchy && references.countdownLabelDays.gameObject.activeInHierarchy);
@@ -491,7 +491,7 @@ namespace Tests.LegacyOther
         {
             LegacyScenes.LoginOnline();
             EngineLoop.RunFor(5f);
-            foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+            foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
             Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.transform.GetChild(card).GetComponent<ChallengePathCard>().titleLabel.text != "", 900));
             LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard" + card);
         }

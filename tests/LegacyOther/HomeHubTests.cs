@@ -30,6 +30,7 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
+                LegacyScenes.Line(LegacyScenes.CloseNews);
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
                 var world = IsoWorld.Instance;
                 Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
@@ -114,7 +115,8 @@ namespace Tests.LegacyOther
             }
         }
 
-        /// <summary>J55/J82: alan (level 2) clicks the stadium's door: the hero stays, the notice tells the level that opens it, its button closes it.</summary>
+        /// <summary>J55/J82/J79: alan (level 2) clicks the stadium's door: the hero stays, the notice tells the level that opens it, its button
+        /// closes it; not while the login's news or a start popup (the input popup) is over the world.</summary>
         [Fact]
         public void ALockedBuildingsDoorTellsTheLevelThatOpensIt()
         {
@@ -126,8 +128,18 @@ namespace Tests.LegacyOther
                 var world = IsoWorld.Instance;
                 Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
                 EngineLoop.RunFor(1f);
-                ClickAt(world, GameObject.Find("Door_stadium").transform.position + Vector3.up * 5f);
+                var door = GameObject.Find("Door_stadium").transform.position + Vector3.up * 5f;
                 var notice = ChallengeManager.Instance.popupTutorialUnlockedAt;
+                ClickAt(world, door);
+                Assert.False(notice.activeInHierarchy);
+                LegacyScenes.Line(LegacyScenes.CloseNews);
+                LegacyScenes.Line("click StartRoot/PopupButtons/ChangeInputButton");
+                EngineLoop.RunFor(0.5f);
+                ClickAt(world, door);
+                Assert.False(notice.activeInHierarchy);
+                foreach (var button in new[] { "mouseButton", "mouseWheelButton" }) LegacyScenes.Line("click PopupCanvas/ChangeInputPopup/" + button);
+                EngineLoop.RunFor(0.5f);
+                ClickAt(world, door);
                 Assert.True(notice.activeInHierarchy);
                 Assert.Equal("This place opens at level 3.", notice.GetComponentInChildren<UILabel>().text);
                 LegacyScenes.Line("click StartRoot/challenge_manager/popupTutorialUnlockedAt/CloseButton");
@@ -212,7 +224,7 @@ namespace Tests.LegacyOther
                 Assert.Equal(Onboarding.Phase.WaitingForCurriculum, Onboarding.Instance.phase);
                 Assert.Equal(4, grace.onboardingStep);
                 EngineLoop.RunFor(1f);
-                foreach (var line in new[] { "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
+                foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation == ChallengeManager.ChallengeLocation.chooseYourPath, 900));
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
                 LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
@@ -241,6 +253,7 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
+                LegacyScenes.Line(LegacyScenes.CloseNews);
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
                 Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
                 var shop = ShapeExplorer.Instance;

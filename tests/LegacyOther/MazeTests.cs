@@ -48,7 +48,7 @@ namespace Tests.LegacyOther
         void LoginToTheGameDoor()
         {
             Tests.LegacySocial.LegacyScenes.LoginOnline();
-            Lines("click Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
+            Lines(Tests.LegacySocial.LegacyScenes.CloseNews + "\nclick Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
             Application.logMessageReceived += Collect;
             EnterGameDoor();

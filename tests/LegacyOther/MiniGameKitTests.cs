@@ -31,6 +31,7 @@ namespace Tests.LegacyOther
             {
                 // ada's game (the server's D-4): a start and a button whose script, on load, adds 5 points and wins.
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
+                Tests.LegacySocial.LegacyScenes.Line(Tests.LegacySocial.LegacyScenes.CloseNews);
                 Application.logMessageReceived += Collect;
                 // (The games' item buttons show in a game's editor alone.)
                 Assert.False(ReferenceManagerStart.Instance.addPersonButton.gameObject.activeInHierarchy);

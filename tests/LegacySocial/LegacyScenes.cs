@@ -79,6 +79,8 @@ namespace Tests.LegacySocial
         public const string Profile = "Cameras/PopupsCamera/ProfileMasterPanel/";
         public const string Selected = "StartRoot/Gallery/SelectedGalleryItem/";
         public const string Popups = "ReferenceManagerSplash/popupHighRoot/";
+        /// <summary>The login's news closed (while it shows, the world and the editor behind it take no press).</summary>
+        public const string CloseNews = "click Cameras/PopupsCamera/NewsModal/CloseButton";
 
         /// <summary>A line as the Player reads it on stdin (click, type, file...), then a frame.</summary>
         public static void Line(string line)
