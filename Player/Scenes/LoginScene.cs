@@ -1186,6 +1186,9 @@ namespace Player
                 SceneReferences.Fill(item, 0);
                 TrySet(news, "newsItemPrefab", item.gameObject);
             }
+            // The panel a teacher's pause shows under its popup to hold back every press (PauseManager.Pause), as the popups' blocker does.
+            var pauseType = Find("CyneRa.Legacy.PauseManager");
+            if (pauseType != null) TrySet(managers.GetComponentInChildren(pauseType), "NGUIPanel", ScreenBlocker(MakeUI("PausePanel", popupsCamera.transform, false)));
 
             // The account and social screens' own controls.
             AccountControls.Build(login, settings, popups, notifications, prefabs.transform);

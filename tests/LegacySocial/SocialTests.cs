@@ -289,7 +289,8 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").closedNews.Contains(7), 300));
         }
 
-        // A teacher's pause (the seed's, for hedy): the notification poll starts the listening for it, and the app stops with its popup.
+        // A teacher's pause (the seed's, for hedy): the notification poll starts the listening for it, and the app stops with its popup,
+        // whose panel holds back a press on the world (the stadium's door, locked for her) until the pause is over.
         [Fact]
         public void ATeachersPauseStopsTheAppWithItsPopup()
         {
@@ -298,6 +299,14 @@ namespace Tests.LegacySocial
             Assert.Equal(0f, Time.timeScale);
             var pause = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "AppPausePopup");
             Assert.Equal("Your teacher has paused the app.", ((CyneRa.UI.AppPausePopup)pause).text.text);
+            var notice = ChallengeManager.Instance.popupTutorialUnlockedAt;
+            foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
+            Assert.False(notice.activeSelf);
+            lock (_server.Store) _server.Store.notifications.Add(new AppServer.Notification { id = 903, user = 503, type = "super_pause", text = "stop", created = AppServer.Store.Now() });
+            Assert.True(EngineLoop.RunUntil(() => !PauseManager.Instance.IsPaused, 300, 0.5f));
+            EngineLoop.RunFor(1f);
+            foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
+            Assert.True(notice.activeSelf);
         }
 
         // The makers' message asking a teacher-like user (alan, who manages the school's planets) whether they teach: its banner opens the teacher trial offer.
