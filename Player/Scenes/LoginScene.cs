@@ -738,7 +738,7 @@ namespace Player
             }
 
             // The settings' drop-down lists, each with its own items: the single sign-on service to link (with the
-            // arrow it hides once linked) and who may comment.
+            // arrow it hides once linked) and who may comment (on the settings page).
             if (settings != null)
             {
                 var listExType = Find("CyneRa.Legacy.UIPopupListEx");
@@ -748,7 +748,9 @@ namespace Player
                 var linkList = link.AddComponent(listExType);
                 ((System.Collections.Generic.List<string>)Get(linkList, "items")).AddRange(new[] { "None", "Google", "Microsoft", "Apple", "Clever" });
                 TrySet(settings, "linkOAuthServicePopupList", link);
-                var comment = MakeUI("WhoCanCommentPopupList", managers.transform).AddComponent(listExType);
+                var commentList = MakeUI("WhoCanCommentPopupList", ((GameObject)Get(settings, "settingsSettings")).transform);
+                commentList.AddComponent<BoxCollider>();
+                var comment = commentList.AddComponent(listExType);
                 ((System.Collections.Generic.List<string>)Get(comment, "items")).AddRange(new[] { "Everyone", "People I follow", "Nobody" });
                 TrySet(settings, "whoCanCommentPopupList", comment);
             }

@@ -105,7 +105,8 @@ namespace AppServer
                     return Result(1);
                 case "UpdateWhoCanComment":
                     if (user == null) return Error("User cannot be found");
-                    user.whoCanComment = r["who_can_comment"];
+                    // Kept lower-case, as the login reads it back ("everyone", "followed", "nobody").
+                    user.whoCanComment = r["who_can_comment"].ToLowerInvariant();
                     return Result(1);
                 case "FollowUser":
                 case "UnfollowUser":
@@ -387,6 +388,10 @@ namespace AppServer
                     {
                         var design = Store.Design(r["DesignUID"]);
                         if (user == null || design == null) return Error("Design not found");
+                        // The maker's who-can-comment setting: nobody else, or only those the maker follows.
+                        var maker = Store.Account(design.owner);
+                        if (maker != null && maker != user && (maker.whoCanComment == "nobody" || maker.whoCanComment == "followed" && !maker.follows.Contains(user.id)))
+                            return Error("Comments are not allowed on this design");
                         var comment = new Comment { id = Store.NextId(), user = user.id, design = design.uid, text = r["Text"], date = Store.Now(), parent = r.Int("replyToId") > 0 ? r.Int("replyToId") : r.Int("parent_id") };
                         Store.comments.Add(comment);
                         if (design.owner != user.id) Store.Notify(design.owner, "design_comment", user, "commented on your design", design.uid, comment.id);

@@ -45,9 +45,21 @@ namespace Tests.LegacySocial
             EngineLoop.Frames(30);
             Assert.Single(_server.Calls("SetUserInfo"));
 
-            settings.whoCanCommentPopupList.value = "People I follow";
-            Assert.Equal("followed", LegacyScenes.WaitForCall(_server, "UpdateWhoCanComment").Form["who_can_comment"]);
-            Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").whoCanComment == "followed", 300));
+            // Who may comment, chosen on the settings page: a new device's login shows it, and her design takes no comment of alan's.
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("pick " + LegacyScenes.Profile + "SettingsSettings/WhoCanCommentPopupList Nobody");
+            Assert.Equal("Nobody", LegacyScenes.WaitForCall(_server, "UpdateWhoCanComment").Form["who_can_comment"]);
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").whoCanComment == "nobody", 300));
+            LegacyScenes.LoginOnline();
+            Assert.Equal("Nobody", UserSettings.Instance.whoCanCommentPopupList.value);
+            // (alan a member, as comments are members' own.)
+            _server.Store.Account("alan").memberLevel = 1;
+            LegacyScenes.LoginOnline("alan", "alan-pw");
+            LegacyScenes.OpenFromGallery("D-2");
+            LegacyScenes.Line("type " + LegacyScenes.Selected + "CommentInput Lovely rocket");
+            LegacyScenes.WaitForCall(_server, "AddComment");
+            EngineLoop.Frames(10);
+            Assert.DoesNotContain(_server.Store.comments, c => c.text == "Lovely rocket");
         }
 
         [Fact]
