@@ -100,8 +100,8 @@ namespace Player
         }
 
         /// <summary>
-        /// The selected design's screen: its author (whose name opens their profile), the like, report, back, open, save-picture
-        /// and save-STL buttons,
+        /// The selected design's screen: its author (whose name opens their profile), the like, more (with the report), customise, back,
+        /// open, save-picture and send (with the save-STL) buttons,
         /// the AI review button, the comment field (Return sends the comment, with the names it mentions) and a comment's delete confirm.
         /// </summary>
         static void SelectedScreen(Component selected, Transform screen)
@@ -116,9 +116,20 @@ namespace Player
             ClickEvent(like, "LikeOrUnlikeDesign");
             TrySet(selected, "likeButton", like.GetComponent<UIButton>());
             TrySet(selected, "likeButtonSprite", MakeUI("Icon", like.transform).AddComponent<UISprite>());
-            var report = Button("Button (ReportDesign)", screen, null, null, type: selectable);
+            // Another maker's design (UpdateInfo shows these): its more button opens a menu with the report button, its small customise
+            // button opens a copy in the editor.
+            var more = Button("MoreButton", screen, null, null, false);
+            var moreMenu = more.AddComponent(Find("CyneRa.Legacy.MEButtonPopout"));
+            more.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)moreMenu, "Toggle"));
+            var report = Button("Button (ReportDesign)", more.transform, null, null, false, selectable);
             ClickEvent(report, "ShowTextInputPopup");
+            TrySet(moreMenu, "buttons", new[] { report });
+            TrySet(selected, "moreButton", more);
+            TrySet(selected, "moreButtonPopout", moreMenu);
             TrySet(selected, "reportAbuseButton", report.GetComponent<UIButton>());
+            var customise = Button("CustomiseButtonSmall", screen, null, null, false);
+            ClickEvent(customise, "SwitchToEditor");
+            TrySet(selected, "customiseButtonSmall", customise);
             TrySet(selected, "backButton", Button("BackButton", screen, selected, "BackButtonPressed"));
             // The design's photo slot, empty: its plus offers to add a photo (its accept and remove buttons hidden, for a photo it shows).
             var photo = Add(MakeUI("PhotoSelector", screen), "CyneRa.Legacy.PhotoSelector");
@@ -134,13 +145,19 @@ namespace Player
             }
             // The others button of a design remade by more makers (UpdateInfo shows it) opens the attribution panel.
             TrySet(selected, "othersButton", Button("othersButton", screen, selected, "ShowAttribution", false));
-            // The design's open, save-picture and save-STL buttons (the design manager goes on editing once the design's data has
+            // The design's open and save-picture buttons (the design manager goes on editing once the design's data has
             // come, by the open button's name).
-            foreach (var (name, method) in new[] { ("Button (Edit)", "OpenDesign"), ("SaveImageButton", "SaveShareButtonPressed"), ("SaveSTLButton", "SaveSTLButtonPressed") })
+            foreach (var (name, method) in new[] { ("Button (Edit)", "OpenDesign"), ("SaveImageButton", "SaveShareButtonPressed") })
             {
                 var button = Button(name, screen, selected, method);
                 if (name == "Button (Edit)") TrySet(selected, "editButton", button);
             }
+            // The send button's menu holds the save-STL button (the STL export closes it, EventManager.ShowExportPopup).
+            var send = Button("SendButton", screen, null, null);
+            var sendMenu = send.AddComponent(Find("CyneRa.Legacy.MEButtonPopout"));
+            send.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)sendMenu, "Toggle"));
+            TrySet(sendMenu, "buttons", new[] { Button("SaveSTLButton", send.transform, selected, "SaveSTLButtonPressed", false) });
+            TrySet(selected, "sendMEButtonPopout", sendMenu);
             var review = Add(Make("AIReviewButton", screen), "CyneRa.Maker3DStartScene.AIReviewButtonHolder");
             if (review != null) Button("Button", review.transform, null, null, type: selectable);
             var comment = MakeInput("CommentInput", screen, null, null, null);
@@ -627,7 +644,9 @@ namespace Player
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" } : new string[0]);
+                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" }
+                                                   // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
+                                                   : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" } : new string[0]);
             // The level-up stinger (3D, seen by the popups camera): its rewards button, shown with it, slides it over to its rewards; a press
             // on its exit_button, on the Stingers layer at the top right of that camera's view, closes it (DesktopInputManager.cs:1028).
             if (Find("CyneRa.Legacy.LevelUpStinger") is Type stingerType && root.GetComponentInChildren(stingerType) is MonoBehaviour stinger)

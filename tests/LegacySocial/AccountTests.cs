@@ -329,10 +329,17 @@ namespace Tests.LegacySocial
         public void ADesignIsReportedWithTheChosenReasonTheTextAndTheEmail()
         {
             LegacyScenes.LoginOnline();
+            // Her own design shows no report, nor the customise button.
+            LegacyScenes.OpenFromGallery("D-2");
+            Assert.False(SelectedGalleryItem.Instance.reportAbuseButton.gameObject.activeInHierarchy || SelectedGalleryItem.Instance.customiseButtonSmall.activeInHierarchy);
             LegacyScenes.OpenFromGallery("D-1");
+            // The send button's menu: the STL's button.
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "SendButton");
+            Assert.True(SelectedGalleryItem.Instance.sendMEButtonPopout.buttons[0].activeInHierarchy);
 
-            // The selected design's report button; "Other": the reporter writes what is wrong, then may leave an e-mail.
-            LegacyScenes.Line("click " + LegacyScenes.Selected + "Button (ReportDesign)");
+            // Another maker's design: its more button's menu holds the report button; "Other": the reporter writes what is wrong, then may leave an e-mail.
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "MoreButton");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "MoreButton/Button (ReportDesign)");
             var report = PopupManager.Instance.currentReportPopup;
             const string popup = LegacyScenes.Popups + "ReportDesignPopup/";
             LegacyScenes.Line("click " + popup + "ReportOptionsScreen/Option3");
@@ -351,6 +358,9 @@ namespace Tests.LegacySocial
             Assert.Equal("parent@home.org", form["email"]);
             // The server keeps the report.
             Assert.True(EngineLoop.RunUntil(() => _server.Store.reports.Any(r => r["AssetUID"] == "D-1" && r["message"] == "It copies my design"), 300));
+            // Its customise button opens it in the editor.
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "CustomiseButtonSmall");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.parentUID == "D-1", 900));
         }
 
         [Fact]

@@ -378,11 +378,12 @@ namespace Tests.LegacySocial
         [Fact]
         public void AClassStudentsSaveStlSendsTheDesignsStlToTheAddressTyped()
         {
-            // ada, a class's student, may export: her Red rocket's save-STL button opens the get-STL popup (not the export on the
+            // ada, a class's student, may export: her Red rocket's save-STL button (in its send menu) opens the get-STL popup (not the export on the
             // device), which refuses an empty address and sends the one typed.
             LegacyScenes.LoginOnline();
             LegacyScenes.OpenFromGallery("D-2");
-            LegacyScenes.Line("click " + LegacyScenes.Selected + "SaveSTLButton");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "SendButton");
+            LegacyScenes.Line("click " + LegacyScenes.Selected + "SendButton/SaveSTLButton");
             const string popup = LegacyScenes.Popups + "PopupGetStl/PopupRoot/";
             LegacyScenes.Line("type " + popup + "EmailInput");
             LegacyScenes.Line("click " + popup + "EmailButton");
