@@ -229,7 +229,9 @@ namespace Player
             var delete = Prefab(held, "PopupDeleteAccount", "CyneRa.Legacy.PopupDeleteAccount");
             if (delete != null && settings != null)
             {
-                TrySet(delete, "passwordInput", MakeInput("PasswordInput", delete.transform, delete, "OnPasswordChanged", null));
+                var deletePassword = MakeInput("PasswordInput", delete.transform, delete, "OnPasswordChanged", null);
+                deletePassword.inputType = UIInput.InputType.Password;
+                TrySet(delete, "passwordInput", deletePassword);
                 var ok = Button("OkButton", delete.transform, delete, "DeleteAccount");
                 ok.AddComponent<UIButtonScale>();
                 TrySet(delete, "okButton", ok);
@@ -255,8 +257,12 @@ namespace Player
                 TrySet(password, "popupType", Enum.Parse(Find("CyneRa.Legacy.PopupUserPassword+PopupType"), type));
                 var content = MakeUI("ContentPanel", password.transform);
                 TrySet(password, "contentPanel", content);
-                TrySet(password, "currentPasswordInput", MakeInput("CurrentPasswordInput", content.transform, null, null, null));
-                TrySet(password, "newPasswordInput", MakeInput("NewPasswordInput", content.transform, password, "OnPasswordChanged", null));
+                // Both passwords typed hidden.
+                var current = MakeInput("CurrentPasswordInput", content.transform, null, null, null);
+                var newPassword = MakeInput("NewPasswordInput", content.transform, password, "OnPasswordChanged", null);
+                current.inputType = newPassword.inputType = UIInput.InputType.Password;
+                TrySet(password, "currentPasswordInput", current);
+                TrySet(password, "newPasswordInput", newPassword);
                 TrySet(password, "passwordSubmitButton", Button("SubmitButton", content.transform, password, "SubmitPassword"));
                 var cancel = Button("CancelButton", content.transform, popups, "ClosePopup");
                 cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = password.gameObject;

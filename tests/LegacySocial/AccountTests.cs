@@ -227,6 +227,7 @@ namespace Tests.LegacySocial
             const string delete = LegacyScenes.Popups + "PopupDeleteAccount/";
             LegacyScenes.Line("click " + delete + "NextButton");
             LegacyScenes.Line("type " + delete + "PasswordInput wrong-pw");
+            Assert.Equal("********", popup.passwordInput.label.text);
             LegacyScenes.Line("click " + delete + "OkButton");
             Assert.Equal("wrong-pw", LegacyScenes.WaitForCall(_server, "DeleteAccount").Form["inputPassword"]);
             Assert.True(EngineLoop.RunUntil(() => popup.passwordIncorrect.activeSelf, 300));
@@ -254,6 +255,8 @@ namespace Tests.LegacySocial
             foreach (var line in new[] { "type " + popup + "CurrentPasswordInput ada-pw", "type " + popup + "NewPasswordInput ab", "click " + popup + "SubmitButton" })
                 LegacyScenes.Line(line);
             Assert.Equal("Your password is too short.", UserSettings.Instance.popupPassword.errorMsg.GetComponentInChildren<UILabel>().text);
+            // Both passwords are typed hidden.
+            Assert.Equal(("******", "**"), (UserSettings.Instance.popupPassword.currentPasswordInput.label.text, UserSettings.Instance.popupPassword.newPasswordInput.label.text));
             Assert.Empty(_server.Calls("ChangePassword"));
             foreach (var line in new[] { "type " + popup + "NewPasswordInput ada-new", "click " + popup + "SubmitButton" })
                 LegacyScenes.Line(line);
