@@ -332,6 +332,16 @@ namespace Player
                     foreach (var part in new[] { "Image (Top)", "Image (Icon)", "Image (Colour)", "SelectedObject" })
                         if (swatch != null && swatch.transform.Find(part) == null)
                             MakeUI(part, swatch.transform, part != "SelectedObject").AddComponent<UnityEngine.UI.Image>();
+                // The first of each is a new design's colour (DesignInfo: background 70C1BE, light white), which opening a design marks
+                // (EventManager.cs:341-355) as the selected swatch. The code keeps no colour for the others: they stay white.
+                if (field == "backgroundColourButtons" && swatches.Length > 0 && ColorUtility.TryParseHtmlString("#70C1BE", out var newDesignBackground))
+                    swatches[0].transform.Find("Image (Top)").GetComponent<UnityEngine.UI.Image>().color = newDesignBackground;
+                var selectedField = field == "backgroundColourButtons" ? "selectedBackgroundColourButton" : "selectedLightingColourButton";
+                if (swatches.Length > 0 && Get(workspace, selectedField) is UnityEngine.UI.Button bare && Array.IndexOf(swatches, bare) < 0)
+                {
+                    UnityEngine.Object.Destroy(bare.gameObject);
+                    TrySet(workspace, selectedField, swatches[0]);
+                }
             }
 
             // Its floor switches (grid, solid, none) and design area switches (shown, hidden), one of each group on at a time: a
@@ -361,6 +371,13 @@ namespace Player
             var lighting = lightingType != null ? (Component)UnityEngine.Object.FindObjectOfType(lightingType) : null;
             if (lighting != null && Get(lighting, "angleKnob") is UnityEngine.UI.Extensions.UI_Knob knob)
                 knob.OnValueChanged.AddListener(_ => lightingType.GetMethod("AngleKnobUpdated").Invoke(lighting, null));
+            // Its default (white) swatch, whose second press opens no colour picker, is the first lighting swatch.
+            if (lighting != null && workspace != null && Get(workspace, "lightingColourButtons") is UnityEngine.UI.Button[] lights && lights.Length > 0
+                && Get(lighting, "defaultLightingButton") is UnityEngine.UI.Button filled && filled != lights[0])
+            {
+                UnityEngine.Object.Destroy(filled.gameObject);
+                TrySet(lighting, "defaultLightingButton", lights[0]);
+            }
 
             // The UI event system the editor asks which text field is being typed in, with its input module (pointer events).
             if (UnityEngine.EventSystems.EventSystem.current == null)

@@ -393,6 +393,10 @@ namespace Tests.LegacyEditor
             var workspace = DesignManager.Instance.workspace;
             Player.Commands.Run("type StartRoot/Gallery/workspace/xAxisInput 120");
             Assert.Equal(("120.0mm", 120, 120), (workspace.xAxisInput.text, Mathf.RoundToInt(workspace.GetPlatformWidth()), PlayerPrefs.GetInt("PlatformSizeX")));
+            // A new design's background and light are the first swatches, marked; the default light pressed again opens no picker.
+            Assert.True(workspace.backgroundColourButtons[0].transform.Find("SelectedObject").gameObject.activeSelf);
+            Player.Commands.Run(Workspace + "lightingColourButtons0");
+            Assert.False(MEColourPicker.IsColourPickerActive);
             // The design area hidden, then shown again, the choice kept.
             Player.Commands.Run(Workspace + "baseHideToggle");
             Assert.Equal((false, 0), (workspace.printAreaVisible, PlayerPrefs.GetInt("PlateVisibility")));
