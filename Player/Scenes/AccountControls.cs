@@ -291,7 +291,8 @@ namespace Player
         static void ParentPage(Component settings, Transform master)
         {
             var tab = Button("ButtonParent", master.Find("ProfileButtons"), settings, "OnShowParentClicked", true, Find("CyneRa.Legacy.UIButtonSelectable"));
-            TrySet(tab.GetComponent<UIButton>(), "selectableButtonRoot", master.Find("ProfileButtons"));
+            TrySet(Add(MakeUI("Label", tab.transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "LabelParent");
+            LoginScene.PageButton(tab.GetComponent<UIButton>(), settings, "OnHideParentClicked");
             TrySet(settings, "buttonParent", tab.GetComponent<UIButton>());
             var school = MakeUI("ParentSchoolPanel", master, false);
             var start = MakeUI("ParentStartPanel", master, false);

@@ -275,17 +275,28 @@ namespace Player
             }
         }
 
+        /// <summary>A page button of the profile screen: in the page buttons' group, kept selected, its deselection hides its page.</summary>
+        internal static void PageButton(UIButton button, Component settings, string hide)
+        {
+            TrySet(button, "selectableButtonRoot", button.transform.parent);
+            TrySet(button, "keepOneSelected", true);
+            ((List<EventDelegate>)Get(button, "onClickWhenDeselecting")).Add(new EventDelegate((MonoBehaviour)settings, hide));
+        }
+
         /// <summary>The me tab's profile screen with its profile and settings pages, as UserSettings shows them.</summary>
         static void ProfileScreen(Component settings, Component homeMenu, Transform parent)
         {
             var master = MakeUI("ProfileMasterPanel", parent, false);
             TrySet(settings, "profileMasterPanel", master);
             var selectable = Find("CyneRa.Legacy.UIButtonSelectable");
+            // The page buttons, one selected at a time: each shows its page, and the one it deselects hides its own.
             var pages = MakeUI("ProfileButtons", master.transform);
-            foreach (var (field, method) in new[] { ("buttonProfile", "OnShowProfileSettingsClicked"), ("buttonSettings", "OnShowSettingsClicked"), ("buttonMessages", "OnShowMessagesClicked") })
+            foreach (var (field, method, hide, key) in new[] { ("buttonProfile", "OnShowProfileSettingsClicked", "OnHideProfileSettingsClicked", "LabelProfile"),
+                ("buttonSettings", "OnShowSettingsClicked", "OnHideSettingsClicked", "LabelSettings"), ("buttonMessages", "OnShowMessagesClicked", "OnMessagesClosed", "LabelMessages") })
             {
                 var button = Button(char.ToUpper(field[0]) + field.Substring(1), pages.transform, settings, method, true, selectable);
-                MakeUI("Label", button.transform).AddComponent<UILabel>();
+                TrySet(Add(MakeUI("Label", button.transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
+                PageButton(button.GetComponent<UIButton>(), settings, hide);
                 TrySet(settings, field, button.GetComponent<UIButton>());
             }
 

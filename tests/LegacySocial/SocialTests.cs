@@ -386,7 +386,11 @@ namespace Tests.LegacySocial
             }
             LegacyScenes.LoginOnline("alan", "alan-pw");
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
-            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonMessages");
+            var settings = UserSettings.Instance;
+            // Each page button shows its page alone (the one it deselects hides its own), each with its name.
+            foreach (var page in new[] { "ButtonSettings", "ButtonParent", "ButtonMessages" }) LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/" + page);
+            Assert.Equal(new[] { false, false, false, true }, new[] { settings.profileSettings, settings.settingsSettings, settings.parentStartPanel, settings.messagesPanel }.Select(p => p.activeSelf));
+            Assert.Equal("Settings", settings.buttonSettings.GetComponentInChildren<UILabel>().text);
             var rows = NotificationsManager.Instance.messageScroller.wrapContent.GetComponentsInChildren<NotificationDisplay>(true);
             Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
             // Newest first, each with its group's icon (the code's order: the follow's group has none of its own).

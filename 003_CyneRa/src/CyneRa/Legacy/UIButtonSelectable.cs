@@ -7,7 +7,7 @@ namespace CyneRa.Legacy
 	/// An NGUI button that stays selected once clicked. Buttons under the same selectableButtonRoot
 	/// form a group: selecting one deselects the others. A click on a selected button with
 	/// keepOneSelected does not deselect it. onClickWhenSelecting runs when a click selects it, onClickWhenDeselecting when
-	/// a click deselects it.
+	/// a click deselects it (its own, or one selecting another of its group).
 	/// </summary>
 	public class UIButtonSelectable : UIButton
 	{
@@ -57,7 +57,10 @@ namespace CyneRa.Legacy
 				foreach (UIButtonSelectable other in selectableButtonRoot.GetComponentsInChildren<UIButtonSelectable>(true))
 				{
 					if (other != this && other.selectableButtonRoot == selectableButtonRoot && other.isSelected)
+					{
 						other.ChangeSelection(false);
+						EventDelegate.Execute(other.onClickWhenDeselecting);
+					}
 				}
 			}
 
