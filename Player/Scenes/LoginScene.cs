@@ -933,7 +933,7 @@ namespace Player
             var selectedMessagesType = Find("CyneRa.Legacy.InfiniteScrollSelectedMessages");
             if (notifications != null && messagesType != null && selectedMessagesType != null)
             {
-                var screen = MakeUI("MessagesScreen", popupsCamera.transform, false);
+                var screen = MakeUI("MessagesScreen", settings != null ? ((GameObject)Get(settings, "profileMasterPanel")).transform : popupsCamera.transform, false);
                 var groups = Scroller(screen.transform, "MessageScroller", messagesType);
                 var chosen = Scroller(screen.transform, "SelectedMessageScroller", selectedMessagesType);
                 TrySet(groups, "selectedMessageScroll", chosen);
@@ -966,7 +966,7 @@ namespace Player
                     metas.SetValue(meta, i);
                 }
                 TrySet(notifications, "notificationGroupMetaInfos", metas);
-                // The screen is the profile's messages page (its close button closes it); the profile's filter button picks a group (the popup's buttons are made from the groups).
+                // The screen is the profile's messages page (its close button closes it), in the profile screen, which hides with it; the profile's filter button picks a group (the popup's buttons are made from the groups).
                 if (settings != null)
                 {
                     TrySet(settings, "messagesPanel", screen);

@@ -223,7 +223,7 @@ namespace Tests.LegacySocial
             }
             var sale = Sale();
             Assert.Equal(("ada bought Moon rocket", "5", true), (sale.textLabel.text, sale.rewardLabel.text, sale.rewardObject.activeSelf));
-            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row0/rewardObject");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/MessageScroller/WrapContent/Row0/rewardObject");
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("alan").tokens == 9, 600));
             Assert.Equal(9, SocialManager.Instance.tokens);
             sale = Sale();

@@ -400,18 +400,18 @@ namespace Tests.LegacySocial
             Assert.Equal("hedy and 1 other person commented on Tower", rows[2].textLabel.text);
             Assert.True(EngineLoop.RunUntil(() => !rows[3].gameObject.activeSelf, 60));
 
-            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row1");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/MessageScroller/WrapContent/Row1");
             var message = NotificationsManager.Instance.messageScroller.selectedMessageScroll.wrapContent.GetComponentInChildren<SelectedNotificationDisplay>(true);
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.StartsWith("ada liked Tower"), 600), message.textLabel.text);
 
             // The follower's message: its follow button follows ada back.
-            const string selected = "Cameras/PopupsCamera/MessagesScreen/SelectedMessageScroller/WrapContent/";
-            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row0");
+            const string selected = "Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/SelectedMessageScroller/WrapContent/";
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/MessageScroller/WrapContent/Row0");
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.StartsWith("ada started following you") && message.followButton.activeSelf, 600), message.textLabel.text);
             LegacyScenes.Line("click " + selected + message.name + "/followButton");
             Assert.Equal("501", LegacyScenes.WaitForCall(_server, "FollowUser").Form["toFollowId"]);
             // A comment's message: its reply button opens the reply popup, whose text is sent as a reply to that comment.
-            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row2");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/MessageScroller/WrapContent/Row2");
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("commented") && message.commentButtons.activeSelf, 600), message.textLabel.text);
             // hedy's comment: its like, like again (cleared) and dislike are kept on it, its report too.
             foreach (var (button, rate) in new[] { ("LikeButton", 1), ("LikeButton", 0), ("DislikeButton", -1) })
@@ -440,23 +440,33 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
             Assert.All(rows.Take(3), r => Assert.True(r.groupNotification.read));
             // His dislike of hedy's comment is kept: her message shows it again.
-            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row2");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/MessageScroller/WrapContent/Row2");
             message = NotificationsManager.Instance.messageScroller.selectedMessageScroll.wrapContent.GetComponentInChildren<SelectedNotificationDisplay>(true);
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("Nice colours") && message.dislikeSprite.spriteName == "dislikeSpriteSolid", 600), message.dislikeSprite.spriteName);
             // Its close button closes the page, the profile still open; the messages button opens it again.
-            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/CloseButton");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/CloseButton");
             Assert.True(!UserSettings.Instance.messagesPanel.activeSelf && UserSettings.Instance.profileMasterPanel.activeSelf);
             LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonMessages");
             Assert.True(UserSettings.Instance.messagesPanel.activeSelf);
             // A press on hedy's message opens its design, the page closed; the design's back brings the page back with her message.
             Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
-            LegacyScenes.Line("click Cameras/PopupsCamera/MessagesScreen/MessageScroller/WrapContent/Row2");
+            LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/MessageScroller/WrapContent/Row2");
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("Nice colours"), 600));
             LegacyScenes.Line("click " + selected + message.name);
             Assert.True(DesignManager.Instance.selectedGalleryItemRoot.activeSelf && DesignManager.Instance.selectedDesign.globalUID == "D-1");
             Assert.False(UserSettings.Instance.messagesPanel.activeSelf);
             LegacyScenes.Line("click " + LegacyScenes.Selected + "BackButton");
             Assert.True(UserSettings.Instance.messagesPanel.activeSelf && message.textLabel.text.Contains("Nice colours"));
+            // The profile's back leaves the home world alone; the messages button opens the page again with its lists; the gallery tab leaves the gallery alone.
+            settings = UserSettings.Instance;
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "BackButton");
+            Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
+            Assert.False(settings.messagesPanel.activeInHierarchy);
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonMessages");
+            Assert.True(EngineLoop.RunUntil(() => settings.messagesPanel.activeInHierarchy && rows[2].gameObject.activeInHierarchy, 600));
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
+            Assert.False(settings.messagesPanel.activeInHierarchy);
         }
 
         // A reward's points (the gallery search's, once) are kept: the profile's bar fills with them, and they are hers on the next login.
