@@ -966,21 +966,23 @@ namespace Player
                     metas.SetValue(meta, i);
                 }
                 TrySet(notifications, "notificationGroupMetaInfos", metas);
-                // The screen is the profile's messages page (its close button closes it), in the profile screen, which hides with it; the profile's filter button picks a group (the popup's buttons are made from the groups).
+                // The screen is the profile's messages page (its close button closes it), in the profile screen, which hides with it. The
+                // page's button is its filter: pressed with the page open it opens the groups to choose from in the page (OnShowMessagesClicked;
+                // the popup's buttons are made from the groups, a press of its own opens nothing), and it shows the chosen group's icon and colour.
                 if (settings != null)
                 {
                     TrySet(settings, "messagesPanel", screen);
                     Button("CloseButton", screen.transform, settings, "OnMessagesClosed");
-                    var filter = MakeUI("MessagesFilterButton", ((GameObject)Get(settings, "profileMasterPanel")).transform);
-                    filter.AddComponent<BoxCollider>();
+                    var filter = ((Component)Get(settings, "buttonMessages")).gameObject;
                     var popup = Add(filter, "CyneRa.Legacy.ButtonPopup");
                     TrySet(popup, "isMessagesPopup", true);
+                    TrySet(popup, "manualTrigger", true);
                     TrySet(popup, "popupPanel", MakeUI("FilterPanel", screen.transform, false));
                     TrySet(popup, "buttonGrid", MakeUI("FilterGrid", screen.transform));
                     TrySet(popup, "popupButtonPrefab", PopupChoice(prefabs.transform));
                     TrySet(popup, "selectedSprite", MakeUI("SelectedIcon", filter.transform).AddComponent<UISprite>());
                     TrySet(popup, "selectedBackground", MakeUI("SelectedBackground", filter.transform).AddComponent<UISprite>());
-                    TrySet(popup, "selectedLabel", MakeUI("SelectedLabel", filter.transform).AddComponent<UILabel>());
+                    TrySet(popup, "selectedLabel", filter.GetComponentInChildren<UILabel>(true));
                     TrySet(settings, "buttonMessagesPopup", popup);
                 }
             }

@@ -386,12 +386,24 @@ namespace Tests.LegacySocial
             }
             LegacyScenes.LoginOnline("alan", "alan-pw");
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            // The messages filter, on the profile page, is the messages button: it opens the page.
             var settings = UserSettings.Instance;
+            string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+            LegacyScenes.Line("click " + PathOf(settings.buttonMessagesPopup.transform));
+            Assert.True(settings.messagesPanel.activeSelf);
             // Each page button shows its page alone (the one it deselects hides its own), each with its name.
             foreach (var page in new[] { "ButtonSettings", "ButtonParent", "ButtonMessages" }) LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/" + page);
             Assert.Equal(new[] { false, false, false, true }, new[] { settings.profileSettings, settings.settingsSettings, settings.parentStartPanel, settings.messagesPanel }.Select(p => p.activeSelf));
             Assert.Equal("Settings", settings.buttonSettings.GetComponentInChildren<UILabel>().text);
             var rows = NotificationsManager.Instance.messageScroller.wrapContent.GetComponentsInChildren<NotificationDisplay>(true);
+            Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
+            // Pressed again it offers the groups: the likes chosen list the like alone; all, every group again.
+            foreach (var group in new[] { "Likes", "All" })
+            {
+                LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonMessages");
+                LegacyScenes.Line("click " + LegacyScenes.Profile + "MessagesScreen/FilterGrid/" + group);
+                Assert.True(EngineLoop.RunUntil(() => rows[0].textLabel.text == (group == "Likes" ? "ada liked Tower" : "ada follows you") && rows[1].gameObject.activeSelf == (group == "All"), 600), group);
+            }
             Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
             // Newest first, each with its group's icon (the code's order: the follow's group has none of its own).
             Assert.Equal(("ada follows you", "notification_heart"), (rows[0].textLabel.text, rows[0].iconSprite.spriteName));
