@@ -413,8 +413,8 @@ namespace Player
             // The browsers whose designs the gallery also looks up.
             var gameBrowser = Add(Make("GameBrowser", root.transform), "CyneRa.Legacy.GameBrowser");
             // The game browser's title screen (its create button opens the templates, its tutorial button starts the game maker's
-            // tutorial, its back button goes to the home world), the template page (making one's own starts a new maze in the
-            // editor, its back button goes to the list) and the panel the tutorial's end opens for a new maker (its two steps, its next button stepping through them).
+            // tutorial, its back button goes to the home world), the template page (a template chosen or making one's own starts a new maze in
+            // the editor, its back button goes to the list) and the panel the tutorial's end opens for a new maker (its two steps, its next button stepping through them).
             if (gameBrowser != null)
             {
                 var titleScreen = Make("titleScreenPanel", gameBrowser.transform, false);
@@ -426,6 +426,17 @@ namespace Player
                 Button("MakeYourOwnButton", templates.transform, gameBrowser, "SelectTemplate");
                 Button("BackButton", templates.transform, gameBrowser, "BackFromTemplateBrowser");
                 TrySet(gameBrowser, "templatePanel", templates);
+                // Its five templates, the designs it names (shipped as DefaultAssets/Designs/MazeTemplate1 to 5): a press on one chooses it
+                // (BrowserItemClick.OnClick).
+                var templateItems = new List<Component>();
+                for (int i = 0; i < 5; i++)
+                {
+                    var templateItem = Add(MakeUI("Template" + i, templates.transform), "CyneRa.Legacy.BrowserItemClick");
+                    templateItem.gameObject.AddComponent<BoxCollider>();
+                    TrySet(templateItem, "isTemplate", true);
+                    templateItems.Add(templateItem);
+                }
+                TrySet(gameBrowser, "templateItems", templateItems);
                 var newToMazes = Make("newToMazesPanel", gameBrowser.transform, false);
                 TrySet(gameBrowser, "newToMazesSteps", new[] { Make("Step0", newToMazes.transform), Make("Step1", newToMazes.transform, false) });
                 Button("NextButton", newToMazes.transform, gameBrowser, "NextNewToMazesButtonPressed");

@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: the templates and back, made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, rated at its finish, then left before its finish (still complete, its best kept); the title screen's tutorial, after which the door opens the list (on a new device too), where a click selects a maze once and whose create button starts a new maze.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: the templates and back, a template chosen (its path in the editor) and played once its start and finish are placed, made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, rated at its finish, then left before its finish (still complete, its best kept); the title screen's tutorial, after which the door opens the list (on a new device too), where a click selects a maze once and whose create button starts a new maze.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -187,6 +187,33 @@ namespace Tests.LegacyOther
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusButtonPopup\nclick StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusChoices/Grid/complete\nwait 2");
             lock (_server.Store) Assert.Equal(("complete", design), _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.status, u.design)).Single());
             Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap" && !browser.gameScroller.noResultsObject.activeSelf, 600));
+            Assert.True(_errors.Count == 0, string.Join("\n", _errors));
+        }
+
+        [Fact]
+        public void AMazeTemplateChosenOpensWithItsMazeAndIsPlayed()
+        {
+            LoginToTheGameDoor();
+            var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
+            // Create: the game browser's five templates (the app's own) beside make your own.
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton");
+            Assert.Equal(new[] { "Straight run", "Corner", "Zigzag", "Crossroads", "Spiral" }, GameBrowser.Instance.templateItems.Select(t => t.labelTitle.text));
+            // The first chosen: the editor on a new maze with its path, three blocks wide from y 8 to 32 on the floor.
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/templatePanel/Template0");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
+            var volume = World.Instance.modifyTerrain.voxelObject;
+            Assert.Equal(75, volume.GetCurrentFrame().Voxels.Count(v => v.Active));
+            Assert.True(volume.GetVoxelAtArrayPosition(10, 20, 39).Value.Active);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return clock.ElapsedMilliseconds > 1500; }, 100000);
+            // Its start and finish placed along the path, it is played to the finish.
+            foreach (var (button, y) in new[] { ("addStartPointButton", 16), ("addEndPointButton", 22) })
+            {
+                Lines("click SocialManagers/GameMaker/MazeMaker/ItemButtons/" + button);
+                ClickAt(ReferenceManagerSplash.Instance.editorShapesCamera, volume.GetVoxelWorldPosition(10, y, 39) + Vector3.forward * 0.5f);
+            }
+            Lines("click StartRoot/VoxelPanel/PlayButton\nwait 1\nhold W 1\nwait 1");
+            Assert.True(maze.endGameUiPanel.activeSelf, string.Join("\n", _errors));
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
         }
 
