@@ -65,6 +65,18 @@ namespace Player
                 // between the back and the front camera.
                 foreach (var (button, method) in new[] { ("PhotoButton", "PhotoButtonPressed"), ("CameraFacingButton", "CameraFacingDirectionToggled") })
                     MakeUI(button, panel.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(panel, method);
+                // The panel's canvas, whose raycaster finds its buttons under the pointer: pause and photo at the screen's bottom right, and
+                // drawn over them their shield, which takes their presses while it is on: until the webcam starts (ARManager.cs:1000, 1013).
+                panel.gameObject.AddComponent<Canvas>();
+                panel.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+                TrySet(panel, "pausePhotoShield", MakeUI("PausePhotoShield", panel.transform));
+                foreach (var (part, y, height) in new[] { ("pauseButton", 200f, 100f), ("PhotoButton", 80f, 100f), ("PausePhotoShield", 140f, 220f) })
+                {
+                    var rect = (RectTransform)panel.transform.Find(part);
+                    rect.gameObject.AddComponent<UnityEngine.UI.Image>();
+                    rect.anchoredPosition = new Vector2(1800f, y);
+                    rect.sizeDelta = new Vector2(100f, height);
+                }
                 var toggleType = Find("CyneRa.Legacy.METoggle");
                 if (toggleType != null)
                 {

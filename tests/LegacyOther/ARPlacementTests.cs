@@ -25,6 +25,12 @@ namespace Tests.LegacyOther
             Assert.True(panel.gameObject.activeInHierarchy, EditorScenes.Report());
             Assert.True(panel.arFeaturesMessage.activeSelf);
             Assert.False(panel.scanButton.gameObject.activeSelf);
+            // Its pause and photo (at the screen's bottom right) take no press while no camera runs: their shield covers them.
+            void Press(int y) { foreach (var line in new[] { "mouse 1800 " + y, "down", "up" }) { Player.Commands.Run(line); EngineLoop.Frames(2); } }
+            Press(200);
+            Press(80);
+            Assert.False(ARManager.Instance.isPaused);
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
             // Its camera switch turns the AR camera to the front camera.
             Player.Commands.Run("click StartRoot/arPanel/CameraFacingButton");
             Assert.Equal(CameraFacingDirection.User, ARManager.Instance.arCamera.GetComponent<ARCameraManager>().currentFacingDirection);
@@ -44,7 +50,7 @@ namespace Tests.LegacyOther
             // Its photo button saves the design over the feed where the save dialog says.
             var photo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ar-photo-" + System.Guid.NewGuid().ToString("N") + ".jpg");
             Player.Commands.Run("file " + photo);
-            Player.Commands.Run("click StartRoot/arPanel/PhotoButton");
+            Press(80);
             Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(photo), 120), EditorScenes.Report());
             System.IO.File.Delete(photo);
             Player.Commands.Run("click StartRoot/arPanel/activeToggle");
