@@ -80,6 +80,9 @@ namespace Player
                 {
                     prefab.transform.Find("sendMessageButton").gameObject.AddComponent<Image>();
                     Set(LocalisedLabel(prefab.transform.Find("sendMessageButton"), "Text").GetComponent("LocalisedTextExtension"), "initialKey", "ButtonSend");
+                    // Its close (the popup's one Doozy button) hides it: the code hides it itself only after a send that succeeds.
+                    ((UIPopup)popup).HideOnClickAnyButton = true;
+                    ((UIPopup)popup).Data.Buttons.Add(MakeUI("closeButton", prefab.transform).AddComponent<Button>().gameObject.AddComponent<Doozy.Engine.UI.UIButton>());
                 }
                 UIPopup.RegisterPopup(name, prefab);
             }

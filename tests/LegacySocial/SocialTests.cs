@@ -328,6 +328,11 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("type " + form + "schoolName Hilltop School");
             LegacyScenes.Line("click " + form + "sendMessageButton");
             Assert.True(EngineLoop.RunUntil(() => sent.text == "Fail to create trial, please try again", 600), sent.text);
+            // Its close leaves the offer, whose own close frees the screen.
+            LegacyScenes.Line("click " + form + "closeButton");
+            Assert.Equal(new[] { "TeacherTrialPopup" }, Doozy.Engine.UI.UIPopup.VisiblePopups.Select(p => p.PopupName));
+            LegacyScenes.Line("click PopupCanvas/TeacherTrialPopup/CloseButton");
+            Assert.False(Doozy.Engine.UI.UIPopup.AnyPopupVisible || ReferenceManagerSplash.Instance.uiBlockerInvisible.activeSelf);
         }
 
         [Fact]
