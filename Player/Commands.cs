@@ -233,11 +233,11 @@ namespace Player
                 else Console.WriteLine("[Player] a knob takes a number: " + path);
                 return;
             }
-            // An NGUI slider: its value set (0 to 1), which runs its onChange with UIProgressBar.current set to it.
+            // An NGUI slider: its thumb dragged to the value (0 to 1): its onChange runs (UIProgressBar.current set to it) while it is dragged, then its drag's end.
             var nguiSlider = go == null ? null : go.GetComponent<UISlider>();
             if (nguiSlider != null)
             {
-                if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)) nguiSlider.value = value;
+                if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value)) nguiSlider.DragTo(value);
                 else Console.WriteLine("[Player] a slider takes a number: " + path);
                 return;
             }

@@ -71,8 +71,8 @@ namespace Player
             TrySet(learn, "commentNextButton", StateButton(learn, "CommentNextButton", "next", "done", "disabled"));
             TrySet(learn, "previousButton", StateButton(learn, "PreviousButton", "previous", "disabled"));
             TrySet(learn, "skipButton", StateButton(learn, "SkipButton", "skip", "disabled"));
-            // Its delete-step button takes the step shown out of the replay (kept when an admin's replay ends).
-            if (learn != null) Button("DeleteStepButton", learn.transform, learn, "OnDeleteCurrentStepClicked");
+            // Its delete-step button takes the step shown out of the replay (kept when an admin's replay ends); it is with the step's box.
+            if (learn != null) Button("DeleteStepButton", ((GameObject)Get(learn, "descriptionPanel")).transform, learn, "OnDeleteCurrentStepClicked");
             var replay = Page("ReplayUI", "CyneRa.Legacy.ReplayUIUnit", "playPauseButton", "spinButton");
             TrySet(replay, "playPauseButton", StateButton(replay, "PlayPauseButton", "play", "pause"));
             TrySet(replay, "spinButton", StateButton(replay, "SpinButton", "play", "pause"));
@@ -125,7 +125,28 @@ namespace Player
                     TrySet(finish, field, unit);
                 }
             }
-            Page("RevealUI", "CyneRa.Legacy.ReplayRevealUI");
+            var reveal = Page("RevealUI", "CyneRa.Legacy.ReplayRevealUI");
+            // Each page's parts are in the holder its page shows and hides (SetDisplay): the start page's anchorRoot, the learn page's HUD
+            // widget, the replay controls' widget (its admin's step buttons in adminButtons, which InitUI shows to an admin replaying as
+            // one; its speed slider in the popup its speed button opens), the complete and time-out panels' rootPanel, the reveal's panel.
+            void Into(Component unit, string holder, params string[] parts)
+            {
+                if (unit == null || !(Get(unit, holder) is UnityEngine.Object held)) return;
+                var into = held is GameObject go ? go.transform : ((Component)held).transform;
+                var moved = parts.Length > 0 ? parts.Select(part => ((Component)Get(unit, part)).transform) : unit.transform.Cast<Transform>().Where(part => part != into);
+                foreach (var part in moved.ToList()) part.SetParent(into, false);
+            }
+            if (replay != null) ((UIButton)Get(replay, "speedButton")).onClick.Add(new EventDelegate((MonoBehaviour)replay, "ToggleSpeedPopup"));
+            Into(replay, "adminButtons", "updateViewButton", "addCommentButton", "addColourChangeButton", "setStartButton", "saveButton", "deselectShapesButton",
+                 "closeShapeMenuButton", "deleteStepButton", "removeCommentHighlightButton", "nextStepButton", "previousStepButton");
+            Into(replay, "speedPopup", "speedSlider");
+            // The learn page's step buttons are with the step's box (descriptionPanel, which the page hides for a comment, the one thing a
+            // replay shows of it: ShowComment, ReplayLearnUIUnit.cs:361-421), the comment's next with the comment.
+            Into(learn, "descriptionPanel", "nextButton", "previousButton", "skipButton");
+            Into(learn, "commentObject", "commentNextButton", "commentAuthorLabel", "commentInput", "commentCollider", "commentTypewriter");
+            foreach (var (unit, holder) in new[] { (pages[Enum.Parse(pageType, "StartUI")] as Component, "anchorRoot"), (learn, "hubUIWidget"), (replay, "replayWidget"),
+                                                   (Get(finish, "completeUI") as Component, "rootPanel"), (Get(finish, "timeoutUI") as Component, "rootPanel"), (reveal, "revealPanel") })
+                Into(unit, holder);
             TrySet(manager, "replayerUIDictionary", pages);
             Resources.Register("Prefabs/DesignReplayerUI", prefab);
         }

@@ -47,6 +47,17 @@ namespace Tests.LegacyOther
             EngineLoop.Frames(60);
             Assert.Equal(2, Shown(replay.ReplayerShapeCanvas));
             Assert.Equal(places.OrderBy(p => p.x), replay.ReplayerShapeCanvas.ShapesInCanvas.Select(s => s.transform.localPosition).OrderBy(p => p.x));
+            // Its own controls alone (no start, learn step, finish or admin step button); its seek slider dragged to 0: back at its start;
+            // its speed button opens the speed popup, whose slider dragged to the end makes the steps fastest.
+            const string controls = "StartRoot/DesignReplayerUI(Clone)/Root/ReplayUI/replayWidget/";
+            var widget = ((ReplayUIUnit)replay.ReplayerUIManager.replayerUIDictionary[ReplayerUIPage.ReplayUI]).replayWidget.transform;
+            Assert.All(replay.ReplayerUIManager.GetComponentsInChildren<UIButton>(), button => Assert.True(button.transform.IsChildOf(widget), button.name));
+            Player.Commands.Run("type " + controls + "replaySlider 0");
+            EngineLoop.Frames(5);
+            Assert.Equal((1, 1), (replay.CurrentStep, Shown(replay.ReplayerShapeCanvas)));
+            Player.Commands.Run("click " + controls + "speedButton");
+            Player.Commands.Run("type " + controls + "speedPopup/speedSlider 1");
+            Assert.Equal(0.1f, replay.StepTimeMultiplier, 3);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
@@ -86,10 +97,12 @@ namespace Tests.LegacyOther
             Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/LearnButton");
             ReplayerStartUIUnit start = null;
             Assert.True(EngineLoop.RunUntil(() => (start = UnityEngine.Object.FindObjectOfType<ReplayerStartUIUnit>()) != null && start.anchorRoot.gameObject.activeInHierarchy, 300), EditorScenes.Report());
-            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/StartUI/startButton");
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/StartUI/anchorRoot/startButton");
             EngineLoop.Frames(5);
             Assert.True(replay.LearnModeInProgress(), EditorScenes.Report());
             Assert.Equal(1, replay.CurrentStep);
+            // Only the learn page's buttons show (no replay control, no finish).
+            Assert.All(replay.ReplayerUIManager.GetComponentsInChildren<UIButton>(), button => Assert.True(button.transform.IsChildOf(Learn().hubUIWidget.transform), button.name));
             return replay;
         }
 
@@ -116,7 +129,7 @@ namespace Tests.LegacyOther
 
             // The try-again panel's button takes the wrong shape back; the undo button then takes the learner back a step (the
             // replay with it); the right shapes end the lesson with its score and reveal.
-            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/tryAgainInfoPanel/CloseButton");
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/hubUIWidget/tryAgainInfoPanel/CloseButton");
             EngineLoop.RunFor(2f);
             Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.RunFor(1f);
@@ -150,7 +163,7 @@ namespace Tests.LegacyOther
             ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), EditorScenes.ShippedCube);
             Assert.True(EngineLoop.RunUntil(() => replay.CurrentStep == 2, 240), EditorScenes.Report());
             var steps = replay.ReplayerShapeCanvas.undoStates.Count;
-            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/DeleteStepButton");
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/hubUIWidget/descriptionPanel/DeleteStepButton");
             EngineLoop.Frames(10);
             Assert.Equal((0, steps - 2), (replay.CurrentStep, replay.ReplayerShapeCanvas.undoStates.Count));
             Assert.True(replay.alteredSteps);
@@ -167,7 +180,7 @@ namespace Tests.LegacyOther
             ShapeManager.Instance.AddAndSelectShape(new Vector3(5, 0, 0), "ball");
             EngineLoop.Frames(10);
             Assert.True(learn.tryAgainInfoPanel.activeSelf, EditorScenes.Report());
-            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/tryAgainInfoPanel/CloseButton");
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/LearnUI/hubUIWidget/tryAgainInfoPanel/CloseButton");
             EngineLoop.RunFor(2f);
             // Arrow keys with nothing selected, each a move of nothing that the lesson takes back; then the undo button.
             foreach (var line in new[] { "key LeftArrow", "key LeftArrow", "click StartRoot/uiBarsEditorScreenCamera/undoButton" })
@@ -218,7 +231,7 @@ namespace Tests.LegacyOther
             Player.Commands.Run(buttons + "restartButton");
             EngineLoop.RunFor(1f);
             Assert.Equal(3, replay.lives);
-            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/StartUI/startButton");
+            Player.Commands.Run("click StartRoot/DesignReplayerUI(Clone)/Root/StartUI/anchorRoot/startButton");
             EngineLoop.Frames(5);
             Assert.True(replay.LearnModeInProgress(), EditorScenes.Report());
             Assert.Equal(1, replay.CurrentStep);
