@@ -42,7 +42,9 @@ public class UIWrapContent : MonoBehaviour
             if (hideInactive && !t.gameObject.activeInHierarchy) continue;
             mChildren.Add(t);
         }
-        ResetChildPositions(false, true);
+        // Laid out as the project's own resets lay a list out (a new gallery): its cells cleared, no page asked for; the list's
+        // search fills them.
+        ResetChildPositions(true, false);
     }
 
     public void ResetChildPositions() { ResetChildPositions(false, true); }

@@ -171,10 +171,14 @@ namespace Tests.LegacySocial
             Assert.True(designs.isOtherUserDesigns);
             LegacyScenes.OpenFromGallery("D-1");
             LegacyScenes.Line("click " + LegacyScenes.Selected + "AuthorButton");
+            // A mission of ada's is not among his, on the list's first showing too.
+            lock (_server.Store) _server.Store.challenges.Add(new AppServer.CustomChallenge { id = 5399, type = 3, title = "Sand castle", author = 501, runs = 9 });
             LegacyScenes.Line("click " + LegacyScenes.Popups + "UserPopup/ChallengesButton");
             var missions = ChallengeBrowser.Instance.missionScroller;
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("SearchCustomChallenges").Any(c => c["authorId"] == "502") && missions.gameObject.activeInHierarchy
                                                   && missions.GetComponentsInChildren<ChallengeBrowseObject>().Count(c => c.authorLabel.text == "alan") == 2, 600));
+            EngineLoop.RunFor(2f);
+            Assert.Equal(new[] { "alan", "alan" }, missions.GetComponentsInChildren<ChallengeBrowseObject>().Select(c => c.authorLabel.text));
         }
 
         [Fact]
