@@ -351,6 +351,44 @@ namespace Player
                 TrySet(search, "searchInput", input);
                 // The clear button a search shows: the whole gallery again.
                 TrySet(designs, "buttonClearResultsObject", Button("ClearResultsButton", search.transform, search, "ClearSearch", false));
+                // The gallery's choices (scope, sort, type and, on the user's designs, owner), each a popup whose buttons are titled as the code
+                // selects them and named by a key of the language files; a button (made from the choice prefab in the popup's grid, beside the
+                // popup, which hides while open) lists the gallery by it: the scope and sort by OnSortButtonClicked, the type by
+                // OnTypeButtonSelected, the owner by OnOwnerButtonClicked, each with the name GallerySearch gives it.
+                var popupButtonType = Find("CyneRa.Legacy.PopupButton");
+                var choice = LoginScene.PopupChoice(Make("GalleryChoicePrefabs", gallery.transform, false).transform);
+                foreach (var (field, choices, method) in new[] {
+                    ("searchScopeOptions", "world:World:BrowserScopeWorld school:School:BrowserScopeSchool class:Class:BrowserScopeClass mine:Mine:BrowserScopeMine language:Language:BrowserScopeWorld", "OnSortButtonClicked"),
+                    ("searchSortOptions", "hot:Hot:BrowserSortHot new:New:BrowserSortNew", "OnSortButtonClicked"),
+                    ("searchTypeOptions", "All:All:BrowserStatusAll Shaper:Shaper:Categoryshaper Voxel:Voxel:Categoryblocker HeroLook:HeroLook:HeroTypeLooks HeroHair:HeroHair:HeroTypeHair " +
+                        "HeroEye:HeroEye:HeroTypeEyes HeroNose:HeroNose:HeroTypeNoses HeroMouth:HeroMouth:HeroTypeMouths HeroEar:HeroEar:HeroTypeEars HeroBeard:HeroBeard:HeroTypeBeardExtended " +
+                        "HeroHead:HeroHead:HeroTypeHeadExtended HeroCostume:HeroCostume:HeroTypeCostumes HeroBack:HeroBack:HeroTypeBackExtended HeroRightHand:HeroRightHand:HeroTypeHandExtended HeroBase:HeroBase:HeroTypeBases", "OnTypeButtonSelected"),
+                    ("searchOwnerOptions", "Anyone:Anyone:BrowserStatusAll Me:Me:BrowserScopeMine", "OnOwnerButtonClicked") })
+                {
+                    var go = MakeUI(field, gallery.transform, false);
+                    go.AddComponent<BoxCollider>();
+                    var popup = Add(go, "CyneRa.Legacy.ButtonPopup");
+                    TrySet(popup, "isScopePopup", field == "searchScopeOptions");
+                    TrySet(popup, "isDesignTypePopup", field == "searchTypeOptions");
+                    var titles = choices.Split(' ');
+                    var buttons = Array.CreateInstance(popupButtonType, titles.Length);
+                    for (int i = 0; i < titles.Length; i++)
+                    {
+                        var parts = titles[i].Split(':');
+                        var click = new EventDelegate((MonoBehaviour)search, method);
+                        click.parameters[0].value = parts[1];
+                        buttons.SetValue(Set(Set(Set(Activator.CreateInstance(popupButtonType), "title", parts[0]), "labelKey", parts[2]), "onClick", click), i);
+                    }
+                    TrySet(popup, "popupButtons", buttons);
+                    TrySet(popup, "popupButtonPrefab", choice);
+                    var choicesPanel = MakeUI(field.Replace("Options", "Choices"), gallery.transform, false);
+                    TrySet(popup, "popupPanel", choicesPanel);
+                    TrySet(popup, "buttonGrid", MakeUI("Grid", choicesPanel.transform));
+                    SceneReferences.Fill(popup, 0);
+                    // The owner shows on the user's designs alone (DesignManager.SetUIBarsToMyDesigns).
+                    go.SetActive(field != "searchOwnerOptions");
+                    TrySet(designs, field, popup);
+                }
             }
             // The page of the design chosen in the gallery (its author, likes, comments), and the rows its comment list
             // copies: a comment and the divider that sums up its replies.

@@ -72,6 +72,14 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click StartRoot/Gallery/GallerySearch/ClearResultsButton");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
             Assert.False(designs.buttonClearResultsObject.activeSelf);
+            // The scope's choices list the gallery by the one chosen: mine, her own two; then the type's: blocks (voxel), the one of them.
+            Func<string[]> titles = () => designs.wrapContent.GetComponentsInChildren<BrowserItemClick>().Where(c => c.designInfo != null).Select(c => c.designInfo.title).OrderBy(t => t).ToArray();
+            foreach (var (options, choice, listed) in new[] { ("searchScopeOptions", "mine", new[] { "Points game", "Red rocket" }), ("searchTypeOptions", "Voxel", new[] { "Points game" }) })
+            {
+                LegacyScenes.Line("click StartRoot/Gallery/" + options);
+                LegacyScenes.Line("click StartRoot/Gallery/" + options.Replace("Options", "Choices") + "/Grid/" + choice);
+                Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(listed), 600), string.Join(",", titles()));
+            }
         }
 
         /// <summary>The gallery of everyone's designs, with that many more in the stand-in's data, open with its first page of 30.</summary>

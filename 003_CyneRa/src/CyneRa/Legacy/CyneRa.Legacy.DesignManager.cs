@@ -53,7 +53,8 @@ namespace CyneRa.Legacy
             Regular,
             Hero,
             New,
-            Rubix
+            // The regular gallery under the name the design type popup gives it (ButtonPopup.cs:186, 417).
+            Rubix = Regular
         }
 
         public List<DesignInfo> previewedDesigns = new List<DesignInfo>(); //modified when fetching gallery items
