@@ -90,6 +90,13 @@ namespace Player
                     onToggled.AddListener(_ => toggled.Invoke(panel, null));
                 }
                 SceneReferences.Fill(panel, 1);
+                // Its size and rotation fields: a value typed sets the placed design's scale or turn.
+                foreach (var (field, method) in new[] { ("sizeInputField", "SizeInputChanged"), ("rotationInputField", "RotateInputChanged") })
+                {
+                    var input = (TMPro.TMP_InputField)Get(panel, field);
+                    var handler = panel.GetType().GetMethod(method);
+                    input.onEndEdit.AddListener(_ => handler.Invoke(panel, new object[] { input }));
+                }
                 // Doozy's view of the AR panel: hidden until the game event ShowAR shows it, HideAR hides it.
                 panel.gameObject.SetActive(false);
                 foreach (var (name, show) in new[] { ("ShowAR", true), ("HideAR", false) })

@@ -186,8 +186,9 @@ namespace Player
             // by its shield while there is nothing to undo or redo.
             foreach (var (name, clickType) in new[] { ("UndoButton", "Undo"), ("RedoButton", "Redo") })
                 TrySet(hero, clickType.ToLower() + "ButtonShields", new[] { MakeUI("Shield", StartScene.ClickEvent(Button(name, heroPanel.transform, null, null), clickType).transform, false) });
-            // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes (circle
-            // chosen), the paint and sticker sub-panels, and the brush size slider.
+            // The costume tab's paint panel (its make, edit and duplicate paint the costume on the hero): the brushes, the paint and
+            // sticker sub-panels, the brush size slider, the brushes' buttons (each chooses its brush by its name, HeroEditor.EnableBrushes;
+            // the circle chosen) and the sticker panel's stickers (each gives the sticker brush its picture).
             var paint = MakeUI("PaintPanel", heroPanel.transform, false);
             TrySet(hero, "paintPanel", paint);
             var brushes = Make("PaintComponents", hero.transform, false);
@@ -196,8 +197,21 @@ namespace Player
                 TrySet(hero, field, Make(field, brushes.transform).AddComponent(heroType.GetField(field).FieldType));
             var brushPanel = MakeUI("PaintSubPanel", paint.transform);
             TrySet(hero, "paintSubPanel", brushPanel);
-            TrySet(hero, "stickerSubPanel", MakeUI("StickerSubPanel", paint.transform, false));
-            TrySet(hero, "_selectedBrush", MakeUI("brushCircle", brushPanel.transform));
+            var stickerPanel = MakeUI("StickerSubPanel", paint.transform, false);
+            TrySet(hero, "stickerSubPanel", stickerPanel);
+            foreach (var name in new[] { "brushCircle", "brushSquare", "brushSpray", "brushSticker", "brushEraser" })
+            {
+                var brush = Button(name, paint.transform, hero, "BrushSelected");
+                brush.GetComponent<UIButton>().onClick[0].parameters[0].value = brush;
+                if (name == "brushCircle") TrySet(hero, "_selectedBrush", brush);
+            }
+            var stickers = new UITexture[3];
+            for (int i = 0; i < stickers.Length; i++)
+            {
+                var sticker = Button("Sticker" + i, stickerPanel.transform, hero, "StickerChanged");
+                sticker.GetComponent<UIButton>().onClick[0].parameters[0].value = stickers[i] = MakeUI("Picture", sticker.transform).AddComponent<UITexture>();
+            }
+            TrySet(hero, "stickerButtonTextures", stickers);
             var size = MakeUI("BrushSizeSlider", brushPanel.transform).AddComponent<UISlider>();
             size.foregroundWidget = MakeUI("Foreground", size.transform).AddComponent<UISprite>();
             size.onChange.Add(new EventDelegate((MonoBehaviour)hero, "BrushSizeChanged"));

@@ -42,6 +42,10 @@ namespace Player
                     input.inputType = UIInput.InputType.Password;
                     list.Add(input);
                 }
+                // Its show button shows both passwords as typed, or hides them again.
+                var show = Button("ShowPasswordButton", layouts[1], challenges, "CheckpointShowPasswordToggled", true, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>();
+                show.onClick[0].parameters[0].value = show;
+                TrySet(show, "selectableButtonRoot", layouts[1]);
                 var error = MakeUI("ErrorMessage", layouts[1], false);
                 MakeUI("Label", error.transform).AddComponent<UILabel>();
                 errors.Add(error);

@@ -94,6 +94,11 @@ namespace Tests.LegacyOther
                 var canvas = ShapeManager.Instance.shapeCanvas.canvas.position;
                 Assert.True(Mathf.Abs(canvas.y + 1.5f) < 1e-3f && canvas.z > 2f, canvas.ToString());
                 Assert.Equal(ARManager.ARState.Active, ar.arState);
+                // Its size field: 4 makes the design twice as large as 2; its rotation field: 90 turns it a quarter turn from 0.
+                float Scale(string size) { Player.Commands.Run("type StartRoot/arPanel/sizeInputField " + size); return ShapeManager.Instance.shapeCanvas.canvas.localScale.x; }
+                Quaternion Turn(string angle) { Player.Commands.Run("type StartRoot/arPanel/rotationInputField " + angle); return ShapeManager.Instance.shapeCanvas.canvas.rotation; }
+                Assert.True(Mathf.Abs(Scale("4") - 2f * Scale("2")) < 1e-4f);
+                Assert.True(Mathf.Abs(Quaternion.Angle(Turn("0"), Turn("90")) - 90f) < 0.1f);
                 Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
             }
             finally { ARSession.SetAvailability(ARSessionState.Unsupported); }

@@ -315,6 +315,12 @@ namespace Tests.LegacyOther
                 Assert.True(editor.paintPanel.activeSelf && editor.circleBrush.gameObject.activeSelf);
                 LegacyScenes.Line("type " + Editor + "PaintPanel/PaintSubPanel/BrushSizeSlider 0.5");
                 Assert.Equal((4.25f, 8f), (editor.circleBrush.Radius, editor.stickerBrush.Radius));
+                // The sticker brush's button shows its stickers, one of which is chosen; the spray's brings back the paint panel.
+                LegacyScenes.Line("click " + Editor + "PaintPanel/brushSticker");
+                LegacyScenes.Line("click " + Editor + "PaintPanel/StickerSubPanel/Sticker1");
+                Assert.True(editor.stickerBrush.gameObject.activeSelf && !editor.circleBrush.gameObject.activeSelf && editor.selectedSticker.name == "Sticker1");
+                LegacyScenes.Line("click " + Editor + "PaintPanel/brushSpray");
+                Assert.True(editor.sprayBrush.gameObject.activeSelf && editor.paintSubPanel.activeSelf && !editor.stickerSubPanel.activeSelf);
             }
             finally { LegacyScenes.Stop(server); LegacyScenes.Cleanup(); }
         }

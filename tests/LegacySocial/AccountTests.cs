@@ -404,6 +404,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
             LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput grace-pw");
             LegacyScenes.Line("type " + checkpoint + "PasswordPanel/PasswordInput2 grace-pw");
+            // The show button shows the passwords as typed.
+            LegacyScenes.Line("click " + checkpoint + "PasswordPanel/ShowPasswordButton");
+            Assert.Equal("grace-pw", ChallengeManager.Instance.checkpointPasswordInput2[0].label.text);
             LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SubmitButton");
             // Her school's class is offered: yes; next with no class chosen sends nothing; 7B is verified by its code.
             Assert.True(EngineLoop.RunUntil(() => login.ipDetectedPanel.activeInHierarchy, 600));
