@@ -185,16 +185,29 @@ namespace Player
                 TrySet(characters, "customButtonPrefab", custom);
             }
 
+            // The notice board, which the code shows while the hero looks at the daily challenge and hides otherwise: the day's title
+            // and description, the offline image and the button that starts the challenge (its background, icon and label).
+            // The board itself stands at the daily building (buildings[6]), its screen's colour tweened as the hero comes and goes.
+            var boardInWorld = Make("NoticeBoard", buildings[6].transform);
+            TrySet(iso, "noticeBoardAnim", boardInWorld.AddComponent<Animator>());
+            TrySet(iso, "dailyScreenTween", Make("Screen", boardInWorld.transform).AddComponent<TweenColor>());
+            var board = Make("NoticeBoardUi", hub.transform, false);
+            TrySet(iso, "noticeBoardUi", board);
+            foreach (var field in new[] { "dailyScreenTitle", "dailyScreenDescription" }) TrySet(iso, field, Make(field, board.transform).AddComponent<UILabel>());
+            TrySet(iso, "dailyOfflineImage", Make("dailyOfflineImage", board.transform, false));
+            var daily = Make("dailyIconButton", board.transform);
+            TrySet(iso, "dailyIconButton", daily);
+            daily.AddComponent<BoxCollider>();
+            daily.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)iso, "StartDailyChallengePressed"));
+            TrySet(iso, "dailyButtonBackgroundSprite", Make("Background", daily.transform).AddComponent<UISprite>());
+            TrySet(iso, "dailyButtonIconSprite", Make("Icon", daily.transform).AddComponent<UISprite>());
+            TrySet(iso, "dailyButtonLabel", Make("Label", daily.transform).AddComponent<UILabel>());
             // The daily challenge's countdown: its three labels in one widget, which the notice board moves for right-to-left languages.
-            var countdown = Make("DailyCountdown", hub.transform).AddComponent<UIWidget>();
+            var countdown = Make("DailyCountdown", board.transform).AddComponent<UIWidget>();
             foreach (var field in new[] { "dailyCounterHours", "dailyCounterMinutes", "dailyCounterSeconds" })
                 TrySet(iso, field, Make(field, countdown.transform).AddComponent<UILabel>());
 
             SceneReferences.Fill(iso);
-            // The notice board's button starts the daily challenge.
-            var daily = (GameObject)Get(iso, "dailyIconButton");
-            daily.AddComponent<BoxCollider>();
-            daily.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)iso, "StartDailyChallengePressed"));
 
             // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.
             Make("Gesture", root.transform).AddComponent<IT_Gesture>();

@@ -33,8 +33,8 @@ public abstract class UIRect : MonoBehaviour
 
     public abstract float alpha { get; set; }
 
-    /// <summary>The nearest UIRect above this one.</summary>
-    public UIRect parent { get { return transform.parent != null ? transform.parent.GetComponentInParent<UIRect>() : null; } }
+    /// <summary>The nearest UIRect above this one, shown or not (NGUI looks it up component by component).</summary>
+    public UIRect parent { get { return transform.parent != null ? System.Linq.Enumerable.FirstOrDefault(transform.parent.GetComponentsInParent<UIRect>(true)) : null; } }
 
     public bool isAnchored { get { return leftAnchor.target || rightAnchor.target || topAnchor.target || bottomAnchor.target; } }
 

@@ -320,15 +320,17 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
+                LegacyScenes.Line(LegacyScenes.CloseNews);
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
                 var world = IsoWorld.Instance;
                 Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
                 GameObject.Find("Door_daily").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
                 Assert.True(EngineLoop.RunUntil(() => world.dailyScreenTitle.text == MakerAssets.Instance.GetDailyChallenge().title, 900), world.dailyScreenTitle.text);
-                Assert.True(EngineLoop.RunUntil(() => world.dailyCounterHours.text != "", 300));
-                LegacyScenes.Line("click StartRoot/IsoWorld/dailyIconButton");
+                Assert.True(EngineLoop.RunUntil(() => world.noticeBoardUi.activeInHierarchy && world.dailyCounterHours.text != "", 300));
+                LegacyScenes.Line("click StartRoot/IsoWorld/NoticeBoardUi/dailyIconButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600));
                 Assert.False(world.isoWorldRoot.activeInHierarchy);
+                Assert.False(world.dailyIconButton.activeInHierarchy);
 
                 // Its finish shows its reward (5 tokens), which a tap at the screen's centre gives once; then the panel goes on.
                 int tokens = SocialManager.Instance.tokens;
