@@ -734,6 +734,8 @@ namespace Player
                 TrySet(gameMaker, "gameBrowserPanel", browserPanels);
             }
             HomeHub.BuildTrainingLab(challenges);
+            // The lab's rooms, the paths' page and a path's page are the challenge screen's: hidden with it when a challenge starts or a tab leaves it.
+            if (challenges != null) EditorChallengePath.Move(challenges, challengeScreen.transform, "choicePanel", "videoPanel", "advancedPanel", "advancedTagsFlow", "choosePathPanel", "challengeMap");
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);
             // The editor's undo and redo buttons undo and redo the design's last step. They are on the editor's UI bars, drawn by

@@ -61,10 +61,10 @@ namespace Tests.LegacyOther
                 // The path for a higher member level comes after the open ones, locked: its lock tells ada so and offers a free trial.
                 var mars = scroller.wrapContent.transform.GetChild(3).GetComponent<ChallengePathCard>();
                 Assert.Equal("Mars makers", mars.titleLabel.text);
-                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard3/LockedPanel");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard3/LockedPanel");
                 var popup = ReferenceManagerSplash.Instance.popupHighRoot.GetComponentsInChildren<SimplePopup>().Single();
                 Assert.Equal("Would you like to start a free trial of this course?", popup.messageLabel.text);
-                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
                 Assert.Equal("1", LegacyScenes.WaitForCall(server, "GetPathChallenges").Form["selectedCourseId"]);
@@ -87,8 +87,8 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => MakerAssets.Instance.GetLocalUserChallenge(501, third, "D-2").isSynced, 300));
                 Assert.Equal("complete", server.Store.userChallenges.Single(c => c.user == 501 && c.challenge == third).status);
                 // The map's world button leads back to the paths, theirs back to the home world.
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/WorldButton");
-                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/WorldButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/WorldButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/WorldButton");
                 Assert.True(IsoWorld.Instance.isoWorldRoot.activeInHierarchy && !ChallengeManager.Instance.choosePathPanel.activeInHierarchy);
             }
             finally
@@ -111,21 +111,22 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var manager = ChallengeManager.Instance;
                 Assert.True(EngineLoop.RunUntil(() => manager.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
-                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 Assert.True(EngineLoop.RunUntil(() => manager.path.pathCards.Count == 5, 600));
 
                 // The cup has no video: its button plays nothing; the chair's plays its video.
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge0/buttonsPanel/WatchVideoButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge0/buttonsPanel/WatchVideoButton");
                 EngineLoop.RunFor(1f);
                 Assert.DoesNotContain(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "UnityVideoPlayPopup");
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge1/buttonsPanel/WatchVideoButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge1/buttonsPanel/WatchVideoButton");
                 var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
                 Assert.Equal(server.Address + "assets/videos/advanced/530_ExtrudeToolTutorial.mp4", video.StreamVideoURL);
                 LegacyScenes.Line("click PopupCanvas/UnityVideoPlayPopup/backButton");
 
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/StartHereButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/StartHereButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() != null, 900));
                 Assert.Equal("Cup", manager.activeChallenge.title);
+                Assert.False(manager.challengeMap.activeInHierarchy);
                 // It opens on the challenge tab, whose get-started button goes on to the tools.
                 Assert.True(manager.challengeGetStartedButton.activeSelf && ReferenceManagerStart.Instance.challengePanel.activeSelf);
                 LegacyScenes.Line("click StartRoot/challenge_manager/challengeGetStartedButton");
@@ -365,9 +366,9 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.GetComponentInChildren<ChallengePathCard>().titleLabel.text != "", 900));
-                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge2/startButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge2/startButton");
                 var mark = ReferenceManagerStart.Instance.challengeMarkButton;
                 Assert.True(EngineLoop.RunUntil(() => mark.activeInHierarchy, 900));
                 Assert.Equal("D-2", ShapeManager.Instance.GetDesign().globalUID);
@@ -493,7 +494,7 @@ namespace Tests.LegacyOther
             EngineLoop.RunFor(5f);
             foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
             Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.transform.GetChild(card).GetComponent<ChallengePathCard>().titleLabel.text != "", 900));
-            LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard" + card);
+            LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard" + card);
         }
 
         /// <summary>
@@ -510,7 +511,7 @@ namespace Tests.LegacyOther
             {
                 OpenPath(1);
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 3, 600));
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge0/startButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge0/startButton");
                 const string Quiz = "StartRoot/mainUiBottomAnchor/QuizUI(Clone)/";
                 const string Answer = Quiz + "QuestionRootPanel/AnswerTable/Answer(Clone)";
                 const string Next = "click " + Quiz + "QuestionRootPanel/FeedbackPanel/NextButton";
@@ -564,10 +565,10 @@ namespace Tests.LegacyOther
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 3, 600));
                 // The passed moon base is claimed first (a reward of zero points: it has none), which readies the reward card.
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge1/startButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge1/startButton");
                 Assert.Equal("0", LegacyScenes.WaitForCall(server, "AwardPoints").Form["pointsValue"]);
                 Assert.True(EngineLoop.RunUntil(() => ((PathRewardCard)cards[2]).readyToCollectObject.activeInHierarchy, 300));
-                LegacyScenes.Line("click StartRoot/challenge_manager/challengeMap/path/Challenge2/readyToCollectObject");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge2/readyToCollectObject");
                 Assert.True(EngineLoop.RunUntil(() => server.Calls("AwardPoints").Last().Form["pointsValue"] == "150", 300));
                 Assert.True(EngineLoop.RunUntil(() => server.Store.Account("ada").points == 600, 300));
                 var reward = (PathRewardCard)cards[2];
@@ -599,7 +600,7 @@ namespace Tests.LegacyOther
                 // (Ada has played the path's quiz: the assessment after it is open to her.)
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 3, 600));
                 const string Popup = "ReferenceManagerSplash/popupHighRoot/PopupChallengePathSubmit/";
-                const string Start = "click StartRoot/challenge_manager/challengeMap/path/Challenge1/startButton";
+                const string Start = "click StartRoot/ChallengeScreen/challengeMap/path/Challenge1/startButton";
                 foreach (var line in new[] { Start, "click " + Popup + "Button (Back)", Start })
                     LegacyScenes.Line(line);
                 Assert.Equal(("Submit your design", "Send your moon base to your teacher to look at"), (Text(Popup + "Label (Title)"), Text(Popup + "Label (Message)")));

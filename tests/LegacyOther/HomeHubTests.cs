@@ -62,7 +62,7 @@ namespace Tests.LegacyOther
                 // videos (the first plays in the video popup) and the lessons (a tag shows its own alone).
                 var lab = ChallengeManager.Instance;
                 Assert.Equal(ChallengeManager.ChallengeLocation.choice, lab.currentLocation);
-                const string rooms = "StartRoot/challenge_manager/";
+                const string rooms = "StartRoot/ChallengeScreen/";
                 Func<Component, string[]> titles = list => list.GetComponentsInChildren<UILabel>().Where(l => l.name == "titleLabel").Select(l => l.text).ToArray();
                 foreach (var (doorName, room, panel, inside) in new (string, ChallengeManager.ChallengeLocation, string, Action)[] {
                     ("BasicChallengesDoor", ChallengeManager.ChallengeLocation.firstChallenges, "challengeMap", () =>
@@ -103,7 +103,7 @@ namespace Tests.LegacyOther
                     LegacyScenes.Line("click " + rooms + panel + "/WorldButton");
                     Assert.Equal(ChallengeManager.ChallengeLocation.choice, lab.currentLocation);
                 }
-                LegacyScenes.Line("click StartRoot/challenge_manager/choicePanel/WorldButton");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choicePanel/WorldButton");
                 Assert.Equal(ChallengeManager.ChallengeLocation.navigationMap, lab.currentLocation);
                 Assert.True(world.isoWorldRoot.activeInHierarchy);
                 Assert.True(world.missionMakerCharacter.transform.IsChildOf(world.isoWorldRoot.transform));
@@ -227,7 +227,7 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation == ChallengeManager.ChallengeLocation.chooseYourPath, 900));
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.challengePathScroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
-                LegacyScenes.Line("click StartRoot/challenge_manager/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count > 0 && cards[0].challenge.title == "Practice", 600));
                 Assert.Equal(new[] { "Practice", "Cup", "Chair", "Rocket", "Moon base" }, cards.Select(c => c.challenge.title));
