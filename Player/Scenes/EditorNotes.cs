@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using static Player.SceneBuilder;
 
@@ -30,7 +31,6 @@ namespace Player
             TrySet(note, "faceCameraButton", ThemedButton("FaceCameraButton", prefab.transform, "default", "faceCamera"));
             TrySet(note, "editTextButton", ThemedButton("EditTextButton", prefab.transform, "edit", "done"));
             TrySet(note, "backFaces", new GameObject[0]);
-            TrySet(note, "editButtons", new GameObject[0]);
             // The note's record and delete buttons.
             foreach (var (field, name) in new[] { ("recAudioButton", "RecAudioButton"), ("deleteButton", "DeleteButton") })
             {
@@ -38,6 +38,9 @@ namespace Player
                 button.AddComponent<UnityEngine.UI.Button>();
                 TrySet(note, field, button);
             }
+            // Its edit buttons, which the note shows as its design may be edited (NoteShape.UpdateEditableState: all of them to its
+            // maker, the record to a school user alone, the delete alone on another's note, none while presenting) and hides in a replay.
+            TrySet(note, "editButtons", new[] { "faceCameraButton", "editTextButton", "recAudioButton", "deleteButton" }.Select(field => Get(note, field) is Component c ? c.gameObject : (GameObject)Get(note, field)).ToArray());
             SceneReferences.Fill(note, 1);
             // What the prefab's buttons and text field call (kept with each copy of the note): edit, record, face the
             // camera, delete; typing shows the text on the note, the end of the edit keeps it in the design.

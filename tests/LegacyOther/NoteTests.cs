@@ -27,6 +27,8 @@ namespace Tests.LegacyOther
         public void ANoteAddedFromThePresentationTabKeepsItsTextAndARecording()
         {
             EditorScenes.Open();
+            // (A school's user: the note's record button is theirs alone, NoteShape.UpdateEditableState.)
+            UserSettings.Instance.SetProductKeyId(1);
             var design = EditorScenes.NewDesign();
             EditorScenes.AddCube(new Vector3(10, 0, 0));
 
@@ -37,6 +39,8 @@ namespace Tests.LegacyOther
             var note = AnnotationsManager.Instance.GetCurrentAnnotationViewShapes().Single();
             var bubble = note.noteShape.uIWorldNote;
             Assert.Same(note, bubble.viewShape);
+            // Its maker's edit buttons: face the camera, edit, record (a school's user) and delete.
+            Assert.Equal(new[] { "FaceCameraButton", "EditTextButton", "RecAudioButton", "DeleteButton" }, bubble.editButtons.Where(b => b.activeInHierarchy).Select(b => b.name));
             Assert.Equal(SocialManager.Instance.m_sUsername, note.dataModelShape.modelBase.username);
             // The first note colour (kept as 8-bit colour in the design).
             Assert.Equal((Color32)AnnotationsManager.Instance.annotationColours[0], (Color32)note.GetColour());
@@ -70,13 +74,16 @@ namespace Tests.LegacyOther
 
         /// <summary>
         /// A note recorded for two seconds and saved with its design (the editor's back button) is written under the device
-        /// folder, trimmed to what was recorded; in a new session on the device the reopened design's note has its bubble
-        /// and its recording stays on the device, and the presentation shows it.
+        /// folder, trimmed to what was recorded; in a new session on the device the reopened design's note has its bubble (its
+        /// edit buttons, the record a school's user's) and its recording stays on the device, and the presentation shows it (no
+        /// edit button).
         /// </summary>
         [Fact]
         public void ANoteRecordedAndSavedOpensAgainWithItsRecordingAndPresents()
         {
             EditorScenes.SignInAndStartShaper();
+            // (A school's user, who records.)
+            UserSettings.Instance.SetProductKeyId(1);
             Click("StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
             Click("StartRoot/presentationTabButton");
             Click("StartRoot/presentationPanel/addNoteButton");
@@ -94,11 +101,14 @@ namespace Tests.LegacyOther
             var saved = new Wav(file);
             Assert.InRange(saved.SampleCount / (float)saved.Frequency, 1.9f, 2.2f);
 
-            // The recording is loaded for school users only (AnnotationsManager.GetAudioClip), a licence this user has not.
+            // (The user's school licence is kept with the user on the device.)
             EditorScenes.ReopenFirstDesign(2);
             EngineLoop.Frames(10);
             var bubble = AnnotationsManager.Instance.GetCurrentAnnotationViewShapes().Single().noteShape.uIWorldNote;
             Assert.True(System.IO.File.Exists(file));
+            // (A bubble's buttons its note shows when the bubble does: hidden with the notes until they are shown.)
+            string[] EditButtons(UIWorldNote note) => note.GetComponentsInChildren<UnityEngine.UI.Button>(true).Where(b => b.gameObject.activeSelf).Select(b => b.name).ToArray();
+            Assert.Equal(new[] { "FaceCameraButton", "EditTextButton", "RecAudioButton", "DeleteButton" }, EditButtons(bubble));
 
             Click("StartRoot/presentationTabButton");
             Click("StartRoot/presentationPanel/presentButton");
@@ -106,6 +116,7 @@ namespace Tests.LegacyOther
             Assert.True(AnnotationsManager.Instance.isPresenting);
             Assert.True(bubble.gameObject.activeInHierarchy);
             Assert.Equal("Look here", bubble.noteLabel.text);
+            Assert.Empty(EditButtons(bubble));
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
