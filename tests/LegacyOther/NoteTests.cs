@@ -76,7 +76,7 @@ namespace Tests.LegacyOther
         /// A note recorded for two seconds and saved with its design (the editor's back button) is written under the device
         /// folder, trimmed to what was recorded; in a new session on the device the reopened design's note has its bubble (its
         /// edit buttons, the record a school's user's) and its recording stays on the device, and the presentation shows it (no
-        /// edit button).
+        /// edit button); the design's replay shows the note at its step (no edit button).
         /// </summary>
         [Fact]
         public void ANoteRecordedAndSavedOpensAgainWithItsRecordingAndPresents()
@@ -117,6 +117,19 @@ namespace Tests.LegacyOther
             Assert.True(bubble.gameObject.activeInHierarchy);
             Assert.Equal("Look here", bubble.noteLabel.text);
             Assert.Empty(EditButtons(bubble));
+            Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
+
+            // Replayed from its page: the note (the second step) shown on the replay's canvas, with no edit button.
+            Click("StartRoot/presentationPanel/stopButton");
+            Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+            DesignManager.Instance.ShowSelectedGalleryItem();
+            Click("StartRoot/Gallery/SelectedGalleryItem/replayButton");
+            Assert.True(EngineLoop.RunUntil(() => ReplayManager.Instance.HasLoadedAndInitialized && ReplayManager.Instance.CurrentStep == 2, 900), EditorScenes.Report());
+            EngineLoop.RunFor(2f);
+            var replayed = ReplayManager.Instance.ReplayerShapeCanvas.GetComponentsInChildren<UIWorldNote>().Single();
+            Assert.Equal(("Look here", true), (replayed.noteLabel.text, replayed.gameObject.activeInHierarchy));
+            Assert.Empty(EditButtons(replayed));
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 

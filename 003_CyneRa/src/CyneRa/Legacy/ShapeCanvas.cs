@@ -169,6 +169,7 @@ namespace CyneRa.Legacy
 				return null;
 			}
 			GameObject created = AddShapeWithDataShape(fromHistory, parentObject);
+			ConfigureNoteShape(fromHistory, created);
 			if (created != null && addedShapes != null)
 			{
 				addedShapes.Add(created);
@@ -311,11 +312,7 @@ namespace CyneRa.Legacy
 			}
 
 			GameObject shape = AddShapeWithDataShape(targetDataModelShape, parentObject, fillingCanvas, createCollision, currentTime, hidden);
-			// A note's shape gets its world note (hidden while the notes are) and its recording, as a new note gets them.
-			if (targetDataModelShape.modelBase.isAnnotation && AnnotationsManager.Instance != null)
-			{
-				AnnotationsManager.Instance.ConfigureViewShape(shape, !AnnotationsManager.Instance.notesVisible, shape.GetComponent<ViewShape>().GetColour());
-			}
+			ConfigureNoteShape(targetDataModelShape, shape);
 			if (!fillingCanvas && editCanvasSaveInfo != null)
 			{
 				editCanvasSaveInfo.lastChange = DateTime.Now.Ticks;
@@ -403,7 +400,20 @@ namespace CyneRa.Legacy
 			}
 
 			GameObject created = AddShapeWithDataShape(targetDataModelShape, null);
+			ConfigureNoteShape(targetDataModelShape, created);
 			return created != null ? created.GetComponent<ViewShape>() : null;
+		}
+
+		/// <summary>
+		/// A note's shape, filled into the canvas or rebuilt from the history (a replay's steps), gets its world note (hidden while
+		/// the notes are) and its recording, as a new note gets them.
+		/// </summary>
+		void ConfigureNoteShape(DataModelShape dataShape, GameObject shape)
+		{
+			if (shape != null && dataShape.modelBase.isAnnotation && AnnotationsManager.Instance != null)
+			{
+				AnnotationsManager.Instance.ConfigureViewShape(shape, !AnnotationsManager.Instance.notesVisible, shape.GetComponent<ViewShape>().GetColour());
+			}
 		}
 
 		public ViewShape UnDoDeletedObject(UndoRedoState shapeState)
