@@ -133,7 +133,7 @@ namespace Player
         {
             ("AddDesignGalleryView", "PlanetCollab_AddDesignGalleryViewBackButton"), ("FeedbackView", "PlanetCollab_FeedbackViewBackButton"),
             ("AddCommentView", "PlanetCollab_UIBackButtonBase"), ("ViewDesignView", "PlanetCollab_UIBackButtonBase"),
-            ("SettingsView", "PlanetCollab_UIBackButtonBase"), ("TourModeView", "PlanetCollab_UIBackButtonBase"),
+            ("SettingsView", "PlanetCollab_UIBackButtonBase"), ("TourModeView", "PlanetCollab_UIBackButtonBase"), ("AddReactionView", "PlanetCollab_UIBackButtonBase"),
         };
 
         /// <summary>
@@ -155,7 +155,18 @@ namespace Player
                 views.Add(view);
                 var template = templates.Find(name + "UI");
                 foreach (var (at, type) in BackButtons)
-                    if (at == name) FillUI(parts, Add(template.gameObject, "CyneRa.PlanetCollabScene.UI." + type), null);
+                    if (at == name)
+                    {
+                        var back = Add(template.gameObject, "CyneRa.PlanetCollabScene.UI." + type);
+                        // The reaction view's way back is its exit button; its overlay of a failed fetch shows only on a failure.
+                        if (name == "AddReactionView")
+                        {
+                            var reaction = template.GetComponent(Find("CyneRa.PlanetCollabScene.UI." + ui));
+                            Set(back, "_backButton", Get(reaction, "_exitButton"));
+                            ((GameObject)Get(reaction, "_failFetchingOverlay")).SetActive(false);
+                        }
+                        FillUI(parts, back, null);
+                    }
                 if (name == "EmoteView") EmoteView(template);
                 if (name == "AddDesignGalleryView") GalleryItem(parts, template);
                 if (name == "FeedbackView") FeedbackItem(parts, template);
@@ -419,7 +430,8 @@ namespace Player
                 }
                 // Leaving asks yes or no (yes calls TriggerLeavePlanet); the others close with their own buttons or a close button.
                 if (type == "LeavePlanetPopup") MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");
-                MakeUI(type == "LeavePlanetPopup" ? "NoButton" : "CloseButton", prefab.transform).AddComponent<UnityEngine.UI.Button>();
+                // (The feedback's success popup closes with its own button alone, which takes the player back from the view.)
+                if (type != "FeedbackAddSuccessPopup") MakeUI(type == "LeavePlanetPopup" ? "NoButton" : "CloseButton", prefab.transform).AddComponent<UnityEngine.UI.Button>();
                 // Any of its buttons closes it.
                 popup.HideOnClickAnyButton = true;
                 foreach (var button in prefab.GetComponentsInChildren<UnityEngine.UI.Button>(true))

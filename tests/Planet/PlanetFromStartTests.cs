@@ -96,15 +96,22 @@ namespace Tests.Planet
                 // Its buttons carry their captions.
                 Assert.Equal(new[] { "Comments", "React", "View", "Edit" }, new[] { "planetFeedbackButton", "planetReactionButton", "planetViewButton", "planetEditDesignButton" }
                     .Select(button => GameObject.Find(inspection + button).GetComponentInChildren<TMPro.TMP_Text>().text));
+                // The reactions (no failure shown) and their exit back to the inspection; again, the heart added, and the success
+                // popup's own close (its one button) takes the player back, the heart counted once.
+                const string reaction = Canvas + "AddReactionView/AddReactionViewUI(Clone)/";
+                Lines($"click {inspection}planetReactionButton\nwait 2");
+                Assert.Null(GameObject.Find(reaction + "failFetchingOverlay"));
+                Lines($"click {reaction}exitButton\nwait 2");
+                Assert.Equal(("PlanetGameState_DesignInspect", "DesignInspectionView"), (State, Views));
                 Lines($@"click {inspection}planetReactionButton
                          wait 2
-                         click {Canvas}AddReactionView/AddReactionViewUI(Clone)/heartToggle
-                         click {Canvas}AddReactionView/AddReactionViewUI(Clone)/addReactionButton
-                         wait 2
-                         click PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup/disableButton
-                         wait 2
-                         click {inspection}planetFeedbackButton
+                         click {reaction}heartToggle
+                         click {reaction}addReactionButton
                          wait 2");
+                Assert.Equal(new[] { "disableButton" }, GameObject.Find("PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup").GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name));
+                Lines("click PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup/disableButton\nwait 2");
+                Assert.Equal(("PlanetGameState_DesignInspect", "1"), (State, GameObject.Find(inspection + "HeartCount").GetComponent<TMPro.TMP_Text>().text));
+                Lines($"click {inspection}planetFeedbackButton\nwait 2");
                 // Each comment's row shows its author and text once the author's picture has come (ada's two rows both).
                 Func<string[], bool> rows = expected => UnityEngine.Object.FindObjectsOfType<CyneRa.PlanetCollabScene.UI.PlanetCollab_FeedbackObject>()
                     .Select(r => r.usernameTextField.text + ": " + r.feedbackTextField.text).OrderBy(r => r).SequenceEqual(expected.OrderBy(r => r));
