@@ -134,6 +134,7 @@ namespace Player
             ("AddDesignGalleryView", "PlanetCollab_AddDesignGalleryViewBackButton"), ("FeedbackView", "PlanetCollab_FeedbackViewBackButton"),
             ("AddCommentView", "PlanetCollab_UIBackButtonBase"), ("ViewDesignView", "PlanetCollab_UIBackButtonBase"),
             ("SettingsView", "PlanetCollab_UIBackButtonBase"), ("TourModeView", "PlanetCollab_UIBackButtonBase"), ("AddReactionView", "PlanetCollab_UIBackButtonBase"),
+            ("ModifyDesignView", "PlanetCollab_ModifyDesignBackButton"),
         };
 
         /// <summary>
@@ -157,7 +158,8 @@ namespace Player
                 foreach (var (at, type) in BackButtons)
                     if (at == name)
                     {
-                        var back = Add(template.gameObject, "CyneRa.PlanetCollabScene.UI." + type);
+                        // (The modify view's, which puts the design back first, is in no namespace.)
+                        var back = Add(template.gameObject, Find("CyneRa.PlanetCollabScene.UI." + type) != null ? "CyneRa.PlanetCollabScene.UI." + type : type);
                         // The reaction view's way back is its exit button; its overlay of a failed fetch shows only on a failure.
                         if (name == "AddReactionView")
                         {

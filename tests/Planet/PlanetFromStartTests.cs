@@ -144,7 +144,15 @@ namespace Tests.Planet
                          click {inspection}planetEditDesignButton
                          wait 3");
                 Assert.Equal(("PlanetGameState_ModifyDesign", "ModifyDesignView"), (State, Views));
-                Lines($"click {Canvas}ModifyDesignView/ModifyDesignViewUI(Clone)/saveExitButton\nwait 3");
+                // Moved (x typed) and its back: the rocket where it was, nothing saved; again, and saved as it is.
+                const string modify = Canvas + "ModifyDesignView/ModifyDesignViewUI(Clone)/";
+                var rocket = UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single(d => d.PlanetDesignInfo.planetDesignUID == "pd-2").transform;
+                Lines($"type {modify}xComponentValue 5\nwait 1");
+                Assert.Equal(5f, rocket.position.x, 2);
+                Lines($"click {modify}backButton\nwait 3");
+                Assert.Equal(("PlanetGameState_DesignInspect", -3f), (State, rocket.position.x));
+                Assert.Equal("-3,3.3,4_0,0,0,1_1,1,1", server.Store.planets.Single().designs.Single(d => d.uid == "pd-2").transform);
+                Lines($"click {inspection}planetEditDesignButton\nwait 3\nclick {modify}saveExitButton\nwait 3");
                 Assert.Equal("PlanetGameState_Play", State);
 
                 // A tap on the ground, the wheel's build, and alan's tower from the gallery: placed there, kept by the server, and
