@@ -118,7 +118,7 @@ namespace Player
         /// create and back buttons; the first visit's two-step intro with its next button; the selected mission's panel (its title,
         /// description, counts, author, status and five top designs, a press opening one) with its start, back and more (share, report) buttons;
         /// and the create panel: its title and description fields, its two module buttons (shaper, blocker), the empty- and custom-scene
-        /// buttons, next and back.
+        /// buttons, the message asking for a module first, next and back.
         /// </summary>
         public static void BuildMissionBrowser(Component browser, Component challenges)
         {
@@ -182,6 +182,10 @@ namespace Player
             Button("CustomSceneButton", create.transform, browser, "PressedCustomScene");
             foreach (var field in new[] { "emptySceneTypeObjects", "customSceneTypeObjects" })
                 foreach (var look in (GameObject[])Get(browser, field)) look.transform.SetParent(create.transform, false);
+            // The message a custom scene pressed before a module shows: on the panel, saying so.
+            var moduleError = (GameObject)Get(browser, "chooseModuleError");
+            moduleError.transform.SetParent(create.transform, false);
+            TrySet(Add(MakeUI("Label", moduleError.transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "ChallengeChooseModule");
             var next = (GameObject)Get(browser, "clickableNextButton");
             next.transform.SetParent(create.transform, false);
             next.AddComponent<BoxCollider>();

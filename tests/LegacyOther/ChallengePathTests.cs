@@ -238,6 +238,10 @@ namespace Tests.LegacyOther
 
                 // The create panel: a module chosen, the next button waits for a title, a description and a scene.
                 LegacyScenes.Line("click " + root + "browserPanel/CreateMissionButton");
+                // A custom scene before a module: the panel asks for one (in Spanish).
+                LegacyScenes.Line("click " + root + "createChallengePanel/CustomSceneButton");
+                Assert.True(browser.chooseModuleError.activeSelf && browser.chooseModuleError.transform.parent == browser.createChallengePanel.transform);
+                Assert.Equal("Elige primero un módulo.", browser.chooseModuleError.GetComponentInChildren<UILabel>().text);
                 LegacyScenes.Line("click " + root + "createChallengePanel/ModuleButtons/BlockerButton");
                 Assert.Equal(EnuDesignType.Voxel, browser.GetCurrentModule());
                 Assert.False(browser.clickableNextButton.activeSelf);
