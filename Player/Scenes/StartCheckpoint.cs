@@ -51,7 +51,8 @@ namespace Player
                 errors.Add(error);
                 loading.Add(MakeUI("LoadingIndicator", layouts[1], false));
                 Button("SubmitButton", layouts[1], challenges, "CheckpointPasswordSubmit");
-                backs.Add(Button("BackButton", layouts[1], challenges, "BackFromEnterPasswordPressed"));
+                // Its back, which closes the checkpoint, is shown when it opens for an account already made (ChallengeManager.cs:3391).
+                backs.Add(Button("BackButton", layouts[1], challenges, "BackFromEnterPasswordPressed", false));
                 Button("BackToDoYouUseButton", layouts[1], challenges, "BackToDoYouUse");
             }
             TrySet(challenges, "checkpointDoYouUseLabel", labels);

@@ -490,8 +490,9 @@ namespace Tests.LegacySocial
             Assert.True(challenges.moreOptionsPanel[login.visibleIdx].activeInHierarchy && !challenges.linkWithButtons[0].activeSelf);
             LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/MoreOptionsPanel/CloseButton");
             Assert.True(!challenges.moreOptionsPanel[login.visibleIdx].activeSelf && challenges.linkWithButtons[0].activeInHierarchy);
-            // Choosing a password, then back: the choices again.
+            // Choosing a password, then back: the choices again (no back that closes the checkpoint for a new account).
             LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
+            Assert.False(challenges.checkpointPasswordBackButton[login.visibleIdx].activeSelf);
             LegacyScenes.Line("click " + checkpoint + "PasswordPanel/BackToDoYouUseButton");
             Assert.True(challenges.checkpointDoYouUse.activeInHierarchy && !challenges.checkpointPassword.activeSelf);
             LegacyScenes.Line("click " + checkpoint + "DoYouUsePanel/ChoosePasswordButton");
