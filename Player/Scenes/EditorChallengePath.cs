@@ -335,6 +335,9 @@ namespace Player
             foreach (var (field, key) in new[] { ("zone_currentEntriesButton", "CompetitionCurrentEntries"), ("zone_hallOfFameButton", "CompetitionHallOfFame"), ("zone_infoPanelButton", "LabelInfo") })
                 TrySet(Add(MakeUI("Label", ((Component)Get(references, field)).transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
             foreach (var field in new[] { "zone_addEntryButton", "zone_replaceEntryButton" }) ((Component)Get(references, field)).gameObject.SetActive(false);
+            // The referee, who greets the user in the zone and speaks as its lists open (Competition.cs:376, 416, 669-689).
+            TrySet(references, "refereeSpeechBubble", ShapeShop.SpeechBubble(zone.transform, "refereeSpeechBubble", ("Enter", "RefereeEnter"), ("JustSubmit", "CompetitionThankYouBody"),
+                   ("HallOfFame", "RefereeHallOfFame"), ("CurrentEntries", "RefereeCurrentEntries")));
         }
 
         /// <summary>

@@ -55,14 +55,19 @@ namespace Player
             var author = MakeUI("authorRenderer", root.transform).AddComponent<MeshRenderer>();
             author.sharedMaterial = new Material(Shader.Find("Standard"));
             TrySet(panel, "authorRenderer", author);
-            // The fields' captions, whose colour flashes when the entry lacks what they ask for.
-            foreach (var field in new[] { "missingTitleError", "missingDescriptionError", "missingEmailError", "ageGroupError", "notAgreedError" })
+            // The fields' captions, whose colour flashes when the entry lacks what they ask for, and the speech bubble that says it
+            // (FinishPanel.cs:612-696; a competition entry's alone): a caption's text is the line said for its field.
+            var lines = new[] { ("missingTitleError", "MissingTitle", "CompMissingTitle"), ("missingDescriptionError", "MissingDescription", "CompMissingDescription"),
+                                ("missingEmailError", "InvalidEmail", "PopupMembersEmailYours"), ("ageGroupError", "MissingAgeGroup", "CompChooseAgeGroup"), ("notAgreedError", "NotAgreed", "CompNotAgreed") };
+            foreach (var (field, _, key) in lines)
             {
                 var caption = MakeUI(field, root.transform);
                 caption.AddComponent<UILabel>();
+                if (kind == "competition") TrySet(Add(caption, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
                 caption.AddComponent<TweenColor>();
                 TrySet(panel, field, caption);
             }
+            if (kind == "competition") TrySet(panel, "speechBubble", ShapeShop.SpeechBubble(root.transform, "speechBubble", System.Array.ConvertAll(lines, line => (line.Item2, line.Item3))));
             Button("EnterButton", root.transform, panel, "FinishButtonPressed");
             var cancel = Button("cancelButton", root.transform, designs, "CancelCompleteDesign");
             cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = true;

@@ -297,6 +297,10 @@ namespace Player
             TrySet(challenges, "choiceDoors", doors);
             foreach (var panel in new[] { "choicePanel", "challengeMap", "videoPanel", "advancedPanel", "choosePathPanel" })
                 Button("WorldButton", ((GameObject)Get(challenges, panel)).transform, challenges, "WorldButtonPressed");
+            // The rooms' greetings (ChallengeManager.cs:1068, 1099, 1230).
+            foreach (var (panel, field, category) in new[] { ("videoPanel", "videoRoomSpeechBubble", "EnterVideoRoom"), ("advancedPanel", "advancedTutorialSpeechBubble", "EnterAdvancedTutorials"),
+                                                            ("choosePathPanel", "challengePathSpeechBubble", "EnterChoosePath") })
+                TrySet(challenges, field, ShapeShop.SpeechBubble(((GameObject)Get(challenges, panel)).transform, field, (category, category == "EnterVideoRoom" ? "EnterVideoRoom2" : category)));
 
             // Each room's own list of its kind of challenge, which its search fills (as many as it has cells): the video room's
             // videos, a click on one plays it; the advanced room's lessons, a click on one replays its design in the editor.

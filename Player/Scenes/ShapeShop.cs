@@ -139,16 +139,7 @@ namespace Player
 
             // The shopkeeper's speech bubble; of his lines (by what he says them for) the one for a shape the user has too few
             // tokens for: how to earn more.
-            var shopkeep = Add(MakeUI("shopkeepSpeechBubble", screen.transform), "CyneRa.Legacy.SpeechBubble");
-            var bubble = MakeUI("speechBubbleObject", shopkeep.transform, false);
-            TrySet(shopkeep, "speechBubbleObject", bubble);
-            TrySet(shopkeep, "speechLabel", MakeUI("speechLabel", bubble.transform).AddComponent<UILabel>());
-            var keyType = shopkeep.GetType().GetNestedType("SpeechKey");
-            var keys = Array.CreateInstance(keyType, 1);
-            keys.SetValue(Set(Activator.CreateInstance(keyType), "category", "NotEnoughTokens"), 0);
-            Set(keys.GetValue(0), "keys", new[] { "ReportMoneySuggestion" });
-            TrySet(shopkeep, "speechKeys", keys);
-            TrySet(explorer, "shopkeepSpeechBubble", shopkeep);
+            TrySet(explorer, "shopkeepSpeechBubble", SpeechBubble(screen.transform, "shopkeepSpeechBubble", ("NotEnoughTokens", "ReportMoneySuggestion")));
 
             // The shop's own pack of shapes, the drawn ones (the code adds the imported ones'). (Not the basic shapes' pack, "_44": it
             // lists the basic shapes the code names, HandleSocialEvents.9.cs:48, whose cards need each shape, and the Player ships
@@ -212,6 +203,22 @@ namespace Player
         }
 
         /// <summary>A shape's card: its face (a renderer with the regular and rainbow materials), title, description, cost, rarity and the shape's picture.</summary>
+        /// <summary>A speech bubble (SpeechBubble) under the parent: its bubble, hidden until it speaks, with its label, and its lines by what
+        /// it says them for (a category and the language key of its line each).</summary>
+        internal static Component SpeechBubble(Transform parent, string name, params (string category, string key)[] lines)
+        {
+            var speech = Add(MakeUI(name, parent, false), "CyneRa.Legacy.SpeechBubble");
+            var bubble = MakeUI("speechBubbleObject", speech.transform, false);
+            TrySet(speech, "speechBubbleObject", bubble);
+            TrySet(speech, "speechLabel", MakeUI("speechLabel", bubble.transform).AddComponent<UILabel>());
+            var keyType = speech.GetType().GetNestedType("SpeechKey");
+            var keys = Array.CreateInstance(keyType, lines.Length);
+            for (int i = 0; i < lines.Length; i++) keys.SetValue(Set(Set(Activator.CreateInstance(keyType), "category", lines[i].category), "keys", new[] { lines[i].key }), i);
+            TrySet(speech, "speechKeys", keys);
+            speech.gameObject.SetActive(true);
+            return speech;
+        }
+
         static Component Card(string name, Transform parent)
         {
             var go = MakeUI(name, parent);

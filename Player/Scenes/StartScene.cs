@@ -288,6 +288,9 @@ namespace Player
             }
 
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
+            // The gallery's curator, who tells of a chosen design's price (SelectedGalleryItem.cs:1195-1218).
+            TrySet(designs, "curatorSpeechBubble", ShapeShop.SpeechBubble(gallery.transform, "curatorSpeechBubble", ("FreeDesign", "CuratorFreeDesign"), ("FreeForTeachers", "CuratorFreeForTeachers"),
+                   ("NotForSale", "PopupNotForSaleDescription"), ("PurchaseQuestion", "CuratorPurchaseQuestion"), ("NotEnoughTokens", "ReportMoneySuggestion")));
             TrySet(designs, "wrapContent", wrapContent);
             TrySet(designs, "gridPanel", grid);
             // The shipped designs the gallery leaves out: the old planet's home planet.

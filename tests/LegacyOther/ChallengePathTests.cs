@@ -463,18 +463,19 @@ namespace Tests.LegacyOther
                 Assert.Equal(form["design_id"], server.Store.competitions[0].entries.Single(e => e.user == 501).design);
 
                 // J79: with a shape made, the editor's Finish button opens the competition's finish panel; its enter button
-                // asks for what is missing (the stored address is not one the app takes), then sends the entry and shows the
-                // reminder, whose tick shows the thank-you.
+                // asks for what is missing (its bubble says so: the age group), then sends the entry (ada's own address taken) and
+                // shows the reminder, whose tick shows the thank-you.
                 const string panel = "StartRoot/Gallery/CompetitionFinishPanel/rootPanel/";
                 foreach (var line in new[] { "click StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton",
                                              "type " + panel + "titleInput Moon base", "type " + panel + "descriptionInput A dome on the moon",
-                                             "pick " + panel + "ageRangePopup 9-12", "click " + panel + "agreementToggle", "click " + panel + "EnterButton" })
+                                             "type " + panel + "emailInput " + SocialManager.Instance.m_sEmail, "click " + panel + "agreementToggle", "click " + panel + "EnterButton" })
                 {
                     LegacyScenes.Line(line);
                     EngineLoop.RunFor(1f);
                 }
                 Assert.False(Doozy.Engine.UI.UIPopup.AnyPopupVisible);
-                LegacyScenes.Line("type " + panel + "emailInput ada@school.org");
+                Assert.Equal("Choose your age group", Player.Commands.FindPath(panel + "speechBubble/speechBubbleObject/speechLabel").GetComponent<UILabel>().text);
+                LegacyScenes.Line("pick " + panel + "ageRangePopup 9-12");
                 LegacyScenes.Line("click " + panel + "EnterButton");
                 Assert.True(EngineLoop.RunUntil(() => server.Store.competitions[0].entries.Single(e => e.user == 501).description == "A dome on the moon", 600));
                 Assert.Equal("9-12", server.Store.competitions[0].entries.Single(e => e.user == 501).ageGroup);

@@ -76,6 +76,7 @@ namespace Tests.LegacyOther
                     {
                         // (The basic room's path cards and header stay in that room.)
                         Assert.False(lab.path.gameObject.activeInHierarchy || lab.headerLabel.isVisible);
+                        Assert.Equal("Watch the tutorial videos to learn the advanced tools.", lab.videoRoomSpeechBubble.GetComponentInChildren<UILabel>().text);
                         Assert.True(EngineLoop.RunUntil(() => titles(lab.videoScroller).SequenceEqual(new[] { "Extrude a shape", "Draw a shape" }), 300));
                         LegacyScenes.Line("click " + rooms + "videoPanel/Challenges/WrapContent/Challenge0");
                         var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();

@@ -107,7 +107,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/MemberJoinButton");
             const string popup = LegacyScenes.Popups + "popupPromisePrefab/";
             // Her e-mail; clearing it asks first, and back returns.
-            Assert.Equal("ada@school.example", Player.Commands.FindPath(popup + "EditPanel/Message").GetComponent<UILabel>().text);
+            Assert.Equal("ada@school.example.org", Player.Commands.FindPath(popup + "EditPanel/Message").GetComponent<UILabel>().text);
             LegacyScenes.Line("click " + popup + "EditPanel/ClearEmailButton");
             LegacyScenes.Line("click " + popup + "WarningRevokePanel/BackButton");
             // A new e-mail: one that is no address is refused, then one is sent and kept.

@@ -138,7 +138,7 @@ namespace Tests.LegacySocial
             Assert.True(SocialManager.IsLoggedIn);
             Assert.Equal(501, social.m_nUserID);
             Assert.Equal(_server.Store.Account("ada").session, social.m_sSessionToken);
-            Assert.Equal("ada@school.example", social.m_sEmail);
+            Assert.Equal("ada@school.example.org", social.m_sEmail);
             Assert.Equal(501, PlayerPrefs.GetInt("UserID"));
             Assert.Equal("ada", UserSettings.Instance.profileUsernameLabel.text);
             Assert.Equal("3", UserSettings.Instance.profileSettingsLevelNumLabel.text);
@@ -335,7 +335,7 @@ namespace Tests.LegacySocial
             }
             Assert.Equal(2, _server.Calls("SendForgetPasswordLink").Count());
             var mail = Assert.Single(_server.Store.mails);
-            Assert.Equal(("ada@school.example", "ada"), (mail["to"], mail["username"]));
+            Assert.Equal(("ada@school.example.org", "ada"), (mail["to"], mail["username"]));
             Assert.False(LoginManager.Instance.forgotPasswordLoadingIndicator[0].activeSelf);
         }
 
