@@ -1240,6 +1240,23 @@ namespace Player
             var madeForLogin = new List<Transform>();
             foreach (Transform child in login.transform) madeForLogin.Add(child);
             foreach (var child in madeForLogin) child.SetParent(loginRoot.transform, false);
+            // Its parts go in the panels it shows them with (the parent's follow search, the new user's name, the school and class steps,
+            // the password step, the user type, the key and the tell-me-more form, the promoted sign-in's anchor); those no code reads or
+            // shows (the C inputs, the user button's label, the student label the students screen swaps for the one picked) are hidden.
+            foreach (var (panel, parts) in new[] { ("parentCarerPanel", "parentUsernameSearchInput parentUsernameSearchButton followingUsersGrid"),
+                ("createNewUserPanel", "newUsernameStep1 newUserInputLabel newUsernameSubmitButton"), ("loginStep1_5", "inputUsernameStep1_5 messageLabelStep1_5"),
+                ("loginStep1_5_1", "step1_5_1SchoolPopup step1_5_1ClassPopup step1_5_1SchoolLabel step1_5_1ClassLabel"),
+                ("loginStep3a", "inputPasswordStep3a labelLicenceDescriptionStep3a categoryListStep3a iconLicenceTick autoLoginCheckboxes"),
+                ("userTypePanel", "userTypeHeaderLabel"), ("enterKeyPanel", "enterKeyHeaderLabel dontHaveAKeyButtonLabel enterKeyInput"),
+                ("tellMeMorePanel", "tellMeMoreNameInput tellMeMoreEmailInput tellMeMoreSchoolInput tellMeMoreYearLevelInput"), ("_promoSSOAnchor", "_promoSSOButton"),
+                (null, "usernameInputC passwordInputC userButtonLabel selectedStudentName") })
+                foreach (var part in parts.Split(' '))
+                    foreach (var item in Get(login, part) is System.Collections.IEnumerable items ? items : new[] { Get(login, part) })
+                    {
+                        var go = item is Component c ? c.gameObject : (GameObject)item;
+                        if (panel == null) go.SetActive(false);
+                        else go.transform.SetParent(((GameObject)Get(login, panel)).transform, false);
+                    }
             // The scene's cameras: the four above and the design-bounds and manipulation-controls cameras (the advance module turns off the sixth).
             TrySet(references, "sceneCameras", new List<Camera> { loginCamera, popupsCamera, homeCamera, shapesCamera,
                 (Camera)Get(references, "designBoundsCamera"), (Camera)Get(references, "manipulationControlsCamera") });

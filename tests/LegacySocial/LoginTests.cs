@@ -233,8 +233,12 @@ namespace Tests.LegacySocial
             BootToLoginScreen();
 
             const string root = "Cameras/LoginScreenCamera/LoginUI/";
-            // The class screen's student count and class name are not on the login screen.
+            // The class screen's student count and class name are not on the login screen, nor any part of the login manager's other
+            // panels (none but the message the login screen's set-up shows).
             Assert.False(LoginManager.Instance.numStudentsLabel.isVisible || LoginManager.Instance.classNameLabel.isVisible);
+            string[] BareParts() => GameObject.Find("Cameras/LoginScreenCamera").GetComponentsInChildren<Transform>().Select(t => t.name.TrimEnd('0', '1', '2'))
+                .Where(name => name != "step1Msg" && typeof(LoginManager).GetField(name) != null).ToArray();
+            Assert.Empty(BareParts());
             // Escape on each login screen goes back nowhere and throws nothing.
             var thrown = new System.Collections.Generic.List<string>();
             Application.LogCallback collect = (condition, trace, type) => { if (type == LogType.Exception) thrown.Add(condition); };
@@ -255,6 +259,7 @@ namespace Tests.LegacySocial
             Assert.True(LoginManager.Instance.classNameLabel.isVisible);
             // The students screen alone: the login panel it came from is hidden.
             Assert.False(LoginManager.Instance.loginUserPanel.activeInHierarchy);
+            Assert.Empty(BareParts());
 
             // The class makes a new student from its screen's button: no name is refused, a taken one is told so, a free one
             // joins the class and its grid.
