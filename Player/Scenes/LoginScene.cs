@@ -35,10 +35,11 @@ namespace Player
             return camera;
         }
 
-        /// <summary>The popups the popup manager, the login and the settings have open: none when the scene starts.</summary>
+        /// <summary>The popups the popup manager, the login and the settings have open: none when the scene starts (nor the password
+        /// fields the settings take from the password popup it opens, PopupUserPassword.cs:86-87, and empty only if there are any).</summary>
         static readonly string[] OpenPopups = { "currentTextPopup", "currentReportPopup", "currentPromisePopup", "currentMembersOnlyPopup", "currentUserPopup", "currentSyncUserPopup" };
         static readonly string[] OpenLoginPopups = { "popupCreateStudent", "popupPasswordAsk", "qrCodeController" };
-        static readonly string[] OpenSettingsPopups = { "popupPassword", "popupDeleteAccount" };
+        static readonly string[] OpenSettingsPopups = { "popupPassword", "popupDeleteAccount", "currentPasswordInput", "newPasswordInput", "newPasswordConfirmationInput" };
 
         /// <summary>A popup prefab under the inactive holder: its panel and one component of the type.</summary>
         static Component Prefab(Transform holder, string name, string typeName)

@@ -264,14 +264,15 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.popupPassword == null, 300));
         }
 
-        /// <summary>The settings' password and delete popups exist only once their buttons are pressed (none from the login on),
-        /// and another maker's profile popup has the block button of its menu alone.</summary>
+        /// <summary>The settings' password and delete popups exist only once their buttons are pressed (none from the login on, nor the
+        /// password fields the settings take from the password popup), and another maker's profile popup has the block button of its menu alone.</summary>
         [Fact]
         public void TheSettingsPopupsAreMadeOnlyWhenTheirButtonsArePressed()
         {
             LegacyScenes.LoginOnline();
             var settings = UserSettings.Instance;
             Assert.Null(settings.popupPassword);
+            Assert.True(settings.currentPasswordInput == null && settings.newPasswordInput == null);
             Assert.Null(settings.popupDeleteAccount);
             Assert.Null(PopupManager.Instance.userPopup.transform.Find("blockedButton"));
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
