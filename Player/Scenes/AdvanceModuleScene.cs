@@ -73,6 +73,8 @@ namespace Player
             stereoCamera.transform.LookAt(Vector3.zero);
             // Both are tagged MainCamera: the manager keeps one enabled, which Camera.main then gives.
             sketchCamera.tag = stereoCamera.tag = "MainCamera";
+            // Both draw the module's layer alone (its lines are drawn for them on "3DScene"), so their raycasters see nothing of the other scenes.
+            sketchCamera.cullingMask = stereoCamera.cullingMask = LayerMask.GetMask("3DScene");
             var uiCamera = Make("UICamera", cameras.transform).AddComponent<Camera>();
             // The gesture toolkit's detector, which turns mouse input into the gesture events the 2D tools listen to.
             Make("Gesture", root.transform).AddComponent<IT_Gesture>();

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.EventSystems.PhysicsRaycaster (Unity UI): reports the 3D colliders under a pointer in its camera's viewport, nearest first.
+// Stand-in for UnityEngine.EventSystems.PhysicsRaycaster (Unity UI): reports the 3D colliders under a pointer in its camera's viewport, nearest first,
+// on the layers both its event mask and its camera's culling mask hold (Unity's finalEventMask).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -16,7 +17,7 @@ namespace UnityEngine.EventSystems
             if (cam == null || !cam.pixelRect.Contains(eventData.position)) return;
             var ray = cam.ScreenPointToRay(eventData.position);
             int index = resultAppendList.Count;
-            foreach (var hit in Physics.RaycastAll(ray, Mathf.Infinity, eventMask).OrderBy(h => h.distance))
+            foreach (var hit in Physics.RaycastAll(ray, Mathf.Infinity, cam.cullingMask & eventMask).OrderBy(h => h.distance))
             {
                 resultAppendList.Add(new RaycastResult
                 {

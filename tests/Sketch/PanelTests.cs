@@ -83,7 +83,8 @@ namespace Tests.Sketch
             SketchHarness.OpenNewSketch();
             SketchHarness.BeginSketchOnGroundPlane();
             SketchHarness.Tool2D("Rectangle");
-            SketchHarness.Drag(new Vector3(1, 0, 1), new Vector3(3, 0, 2), new Vector3(5, 0, 3));
+            // Across the world's origin, where the module's cameras see nothing of the other scenes.
+            SketchHarness.Drag(new Vector3(-1, 0, -1), new Vector3(1, 0, 0), new Vector3(3, 0, 1));
             SketchHarness.Tool2D("Move");
             EngineLoop.Frames(2);
             var surface = DrawingManager.CurrentSketchSurface;
@@ -96,12 +97,12 @@ namespace Tests.Sketch
             }
             void Press(SketchContextWheelBase wheel, int button) { SketchHarness.ClickUI(SketchHarness.Field<Button>(wheel.SpawnedContextButtons[button], "m_button").gameObject); }
 
-            Assert.Equal(new[] { "Add point", "Add constraint", "Delete line" }, Open(new Vector3(3, 0, 1), out SketchEdgeContextWheel edgeWheel));
+            Assert.Equal(new[] { "Add point", "Add constraint", "Delete line" }, Open(new Vector3(1, 0, -1), out SketchEdgeContextWheel edgeWheel));
             Press(edgeWheel, 0);
             Assert.Equal(5, surface.GetComponentsInChildren<CPoint>().Length);
             Assert.True(EngineLoop.RunUntil(() => edgeWheel == null, 120), SketchHarness.Dump());
 
-            Assert.Equal(new[] { "Edit sketch", "Delete" }, Open(new Vector3(3.5f, 0, 2.3f), out SketchPolygonContextWheel polygonWheel));
+            Assert.Equal(new[] { "Edit sketch", "Delete" }, Open(new Vector3(0.2f, 0, 0.3f), out SketchPolygonContextWheel polygonWheel));
             Press(polygonWheel, 1);
             EngineLoop.Frames(5);
             Assert.Empty(surface.GeneratedClosedPolygonShapes);
