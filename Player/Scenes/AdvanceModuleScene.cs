@@ -466,6 +466,10 @@ namespace Player
                             foreach (var ring in new[] { "ActiveRing", "InactiveRing" })
                                 Set(panelComponent, "_" + axis + "Axis" + ring, MakeUI(ring, button.transform));
                         }
+                        // The selection screen, shown until a solid is chosen, holds its instruction.
+                        var selection = MakeUI("SelectionScreen", panel.transform);
+                        Set(panelComponent, "_selectionScreenRoot", selection);
+                        Set(panelComponent, "_selectionInstructionText", MakeUI("SelectionInstruction", selection.transform).AddComponent<TMPro.TextMeshProUGUI>());
                         var radial = MakeUI("RadialSection", panel.transform, false);
                         Set(panelComponent, "_radialSection", radial);
                         foreach (var axis in new[] { "X", "Y", "Z" })

@@ -55,11 +55,14 @@ namespace Tests.Sketch
             SketchHarness.OpenNewSketch();
             SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(0, 0, 1), 2f);
             SketchHarness.ToolButton(SketchStateType.Pattern3DShape);
-            SketchHarness.Click(new Vector3(-1, 2, 0));
             var panel = Panel<StereoView_PatternUI>();
-            // Linear: its labels and the axis buttons, not the radial mode's centre fields; radial: the other way round.
             string Label(string field) => SketchHarness.Field<TMPro.TextMeshProUGUI>(panel, field).text;
             bool Shown(string field) => SketchHarness.Field<Component>(panel, field).gameObject.activeInHierarchy;
+            // Its instruction shows until a solid is chosen.
+            Assert.Equal(("Select a design to pattern", true), (Label("_selectionInstructionText"), Shown("_selectionInstructionText")));
+            SketchHarness.Click(new Vector3(-1, 2, 0));
+            Assert.False(Shown("_selectionInstructionText"));
+            // Linear: its labels and the axis buttons, not the radial mode's centre fields; radial: the other way round.
             Assert.Equal(("Count", "Spacing", true, false), (Label("_countLabel"), Label("_spacingLabel"), Shown("_xAxisButton"), Shown("_centerXInput")));
             Press(panel, "_radialTabButton");
             Assert.Equal(("Count", "Rotation", false, true), (Label("_countLabel"), Label("_spacingLabel"), Shown("_xAxisButton"), Shown("_centerXInput")));
