@@ -128,6 +128,15 @@ namespace Player
             ("SettingsView", "PlanetCollab_SettingsViewUI", "PlanetCollab_SettingsViewUIController"),
         };
 
+        /// <summary>The texts of the planet's popups: the message each shows (a key of its own) and its buttons' captions.</summary>
+        static readonly (string popup, string child, string key)[] PopupTexts =
+        {
+            ("LeavePlanetPopup", "Message", "PlanetCollab_LeavePlanetPopup_Message"), ("LeavePlanetPopup", "YesButton", "ButtonYes"), ("LeavePlanetPopup", "NoButton", "ButtonNo"),
+            ("DeleteDesignPopup", "Message", "PlanetCollab_DeleteDesignPopup_Message"), ("DeleteDesignPopup", "confirmDeleteButton", "PlanetCollab_DesignInspection_Delete"),
+            ("DeleteDesignPopup", "CloseButton", "ButtonCancel"), ("FeedbackAddSuccessPopup", "Message", "PlanetCollab_FeedbackAddSuccessPopup_Message"),
+            ("FeedbackAddSuccessPopup", "disableButton", "ButtonOk"), ("DisconnectedPopup", "Message", "PlanetCollab_DisconnectedPopup_Message"), ("DisconnectedPopup", "CloseButton", "ButtonOk"),
+        };
+
         /// <summary>The back buttons the views hold beside their own buttons (the gallery and feedback have their own kinds).</summary>
         static readonly (string view, string type)[] BackButtons =
         {
@@ -387,6 +396,10 @@ namespace Player
         /// <summary>The feedback list's row prefab ("PlanetCollab_FeedbackObject"): a comment's author, text and picture.</summary>
         static void FeedbackItem(Parts parts, Transform view)
         {
+            // The text shown once a design proves to have no comments, localising its key.
+            var empty = view.Find("noCommentShowText").gameObject;
+            Set(Add(empty, "CyneRa.Common.LocalizedTextExtension"), "initialKey", "PlanetCollab_Feedback_NoComment");
+            empty.SetActive(false);
             var list = view.GetComponentInChildren<SuperScrollView.LoopListView2>(true);
             if (list == null) return;
             var row = MakeUI("PlanetCollab_FeedbackObject", Make("FeedbackRowPrefabs", parts.Prefabs).transform);
@@ -434,6 +447,13 @@ namespace Player
                 if (type == "LeavePlanetPopup") MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");
                 // (The feedback's success popup closes with its own button alone, which takes the player back from the view.)
                 if (type != "FeedbackAddSuccessPopup") MakeUI(type == "LeavePlanetPopup" ? "NoButton" : "CloseButton", prefab.transform).AddComponent<UnityEngine.UI.Button>();
+                // Its message and its buttons' captions, each localising its key.
+                foreach (var (at, child, key) in PopupTexts)
+                    if (at == type)
+                    {
+                        var text = MakeUI(child == "Message" ? child : "Text", child == "Message" ? prefab.transform : prefab.transform.Find(child)).AddComponent<TMPro.TextMeshProUGUI>();
+                        Set(Add(text.gameObject, "CyneRa.Common.LocalizedTextExtension"), "initialKey", key);
+                    }
                 // Any of its buttons closes it.
                 popup.HideOnClickAnyButton = true;
                 foreach (var button in prefab.GetComponentsInChildren<UnityEngine.UI.Button>(true))

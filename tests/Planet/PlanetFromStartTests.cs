@@ -34,6 +34,7 @@ namespace Tests.Planet
 
         static Player.PlanetCollabScene.Parts P => Player.PlanetCollabScene.Last;
         static string State => ((Custom.Tool.CustomStateQueueGeneric)P.GameFsm).CurrentState?.GetStateName;
+        static string Message(string popup) => GameObject.Find("PopupCanvas/PlanetCollab_" + popup + "/Message").GetComponent<TMPro.TMP_Text>().text;
         static string Views => string.Join(",", P.Views.Where(v => v.gameObject.activeSelf).Select(v => v.ViewName));
         const string Canvas = "PlanetCollabCanvas/";
         static string Text(Component ui, string field) => ((TMPro.TMP_Text)Player.SceneBuilder.Get(ui, field)).text;
@@ -43,10 +44,6 @@ namespace Tests.Planet
         public void AnAdminEntersThePlanetFromTheHomePortalUsesEachViewAndLeaves()
         {
             var server = Tests.LegacySocial.LegacyScenes.Serve();
-            // Two comments of ada's on her rocket, whose rows both take her picture.
-            lock (server.Store)
-                foreach (var (id, text) in new[] { (71, "First try"), (72, "Now with fins") })
-                    server.Store.comments.Add(new AppServer.Comment { id = id, user = 501, design = "D-2", text = text, date = "2024-03-0" + (id - 66) + " 10:00:00" });
             try
             {
                 EngineLoop.Reset();
@@ -96,6 +93,13 @@ namespace Tests.Planet
                 // Its buttons carry their captions.
                 Assert.Equal(new[] { "Comments", "React", "View", "Edit" }, new[] { "planetFeedbackButton", "planetReactionButton", "planetViewButton", "planetEditDesignButton" }
                     .Select(button => GameObject.Find(inspection + button).GetComponentInChildren<TMPro.TMP_Text>().text));
+                // With no comments yet its comments say so; then two comments of ada's on it, whose rows both take her picture.
+                Lines($"click {inspection}planetFeedbackButton\nwait 2");
+                Assert.Equal("No comments yet.", GameObject.Find(Canvas + "FeedbackView/FeedbackViewUI(Clone)/noCommentShowText").GetComponent<TMPro.TMP_Text>().text);
+                Lines($"click {Canvas}FeedbackView/FeedbackViewUI(Clone)/backButton\nwait 2");
+                lock (server.Store)
+                    foreach (var (id, text) in new[] { (71, "First try"), (72, "Now with fins") })
+                        server.Store.comments.Add(new AppServer.Comment { id = id, user = 501, design = "D-2", text = text, date = "2024-03-0" + (id - 66) + " 10:00:00" });
                 // The reactions (no failure shown) and their exit back to the inspection; again, the heart added, and the success
                 // popup's own close (its one button) takes the player back, the heart counted once.
                 const string reaction = Canvas + "AddReactionView/AddReactionViewUI(Clone)/";
@@ -109,6 +113,7 @@ namespace Tests.Planet
                          click {reaction}addReactionButton
                          wait 2");
                 Assert.Equal(new[] { "disableButton" }, GameObject.Find("PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup").GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name));
+                Assert.Equal("Thanks! Your feedback was added.", Message("FeedbackAddSuccessPopup"));
                 Lines("click PopupCanvas/PlanetCollab_FeedbackAddSuccessPopup/disableButton\nwait 2");
                 Assert.Equal(("PlanetGameState_DesignInspect", "1"), (State, GameObject.Find(inspection + "HeartCount").GetComponent<TMPro.TMP_Text>().text));
                 Lines($"click {inspection}planetFeedbackButton\nwait 2");
@@ -116,6 +121,7 @@ namespace Tests.Planet
                 Func<string[], bool> rows = expected => UnityEngine.Object.FindObjectsOfType<CyneRa.PlanetCollabScene.UI.PlanetCollab_FeedbackObject>()
                     .Select(r => r.usernameTextField.text + ": " + r.feedbackTextField.text).OrderBy(r => r).SequenceEqual(expected.OrderBy(r => r));
                 Assert.True(Answered(() => rows(new[] { "ada: Now with fins", "ada: First try" })));
+                Assert.False(GameObject.Find(Canvas + "FeedbackView/FeedbackViewUI(Clone)").transform.Find("noCommentShowText").gameObject.activeSelf);
                 Lines($@"click {Canvas}FeedbackView/FeedbackViewUI(Clone)/addCommentButton
                          wait 1
                          type {Canvas}AddCommentView/AddCommentViewUI(Clone)/commentText
@@ -152,7 +158,9 @@ namespace Tests.Planet
                 Lines($"click {modify}backButton\nwait 3");
                 Assert.Equal(("PlanetGameState_DesignInspect", -3f), (State, rocket.position.x));
                 Assert.Equal("-3,3.3,4_0,0,0,1_1,1,1", server.Store.planets.Single().designs.Single(d => d.uid == "pd-2").transform);
-                Lines($"click {inspection}planetEditDesignButton\nwait 3\nclick {modify}saveExitButton\nwait 3");
+                Lines($"click {inspection}planetDeleteDesignButton\nwait 1");
+                Assert.Equal("Delete this design from the planet?", Message("DeleteDesignPopup"));
+                Lines($"click PopupCanvas/PlanetCollab_DeleteDesignPopup/CloseButton\nwait 1\nclick {inspection}planetEditDesignButton\nwait 3\nclick {modify}saveExitButton\nwait 3");
                 Assert.Equal("PlanetGameState_Play", State);
 
                 // A tap on the ground, the wheel's build, and alan's tower from the gallery: placed there, kept by the server, and
@@ -245,7 +253,9 @@ namespace Tests.Planet
                 Assert.True((camera.position - player.position).magnitude > orbited.magnitude + 3f);
 
                 // Leaving asks first; yes takes the user home.
-                Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/leavePlanetButton\nwait 1\nclick PopupCanvas/PlanetCollab_LeavePlanetPopup/YesButton\nwait 6");
+                Lines($"click {Canvas}PlayView/PlayViewUI(Clone)/leavePlanetButton\nwait 1");
+                Assert.Equal("Leave this planet?", Message("LeavePlanetPopup"));
+                Lines("click PopupCanvas/PlanetCollab_LeavePlanetPopup/YesButton\nwait 6");
                 Assert.False(PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name));
                 Assert.True(Answered(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy));
                 // The language chosen on the planet stays.
