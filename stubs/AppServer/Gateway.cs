@@ -1083,6 +1083,8 @@ namespace AppServer
             if (r.Form.ContainsKey("OwnerUID")) found = found.Where(d => d.owner == r.Int("OwnerUID"));
             if (r["MyDesigns"] == "True") found = found.Where(d => d.owner == user?.id);
             if (r.Form.ContainsKey("competitionId")) found = found.Where(d => Store.competitions.Any(c => c.id == r.Int("competitionId") && c.entries.Any(e => e.design == d.uid)));
+            // The hall of fame: the entries of the competitions that have ended.
+            if (r["HallOfFame"] == "True") found = found.Where(d => Store.competitions.Any(c => string.CompareOrdinal(c.end, Store.Now()) <= 0 && c.entries.Any(e => e.design == d.uid)));
             if (r["IsFavorited"] == "True") found = found.Where(d => user != null && user.favorites.Contains(d.uid));
             if (r["OrderBy"] == "staffpick") found = found.Where(d => d.featured);
             Func<Design, IComparable> key = r["OrderBy"] == "views" ? d => d.views : r["OrderBy"] == "hot" ? d => Store.Likes(d) * 10 + d.views : d => d.modified;

@@ -431,6 +431,11 @@ namespace Tests.LegacyOther
                 Assert.True(references.zone_hallOfFameButton.gameObject.activeInHierarchy && references.countdownLabelDays.gameObject.activeInHierarchy);
                 Assert.Equal("Hall of fame", references.zone_hallOfFameButton.GetComponentInChildren<UILabel>().text);
                 Assert.NotEqual("", references.countdownLabelDays.text);
+                // Its hall of fame lists the entries of past competitions alone: none in the seed.
+                LegacyScenes.Line("click StartRoot/zonePanel/competitionSortButtons/zone_hallOfFameButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(c => c.Form.ContainsKey("HallOfFame")), 300));
+                EngineLoop.RunFor(2f);
+                Assert.Empty(DesignManager.Instance.searchedDesigns);
                 // Its back button leads back to the home world, and the door in again.
                 LegacyScenes.Line("click StartRoot/zonePanel/BackButton");
                 Assert.False(Competition.Instance.zonePanel.activeSelf);
