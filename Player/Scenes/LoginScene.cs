@@ -774,13 +774,14 @@ namespace Player
             }
 
             // The to-do list's panel: the task grid, the task row and padding prefabs, the completed / new task popups,
-            // the progress colours and an icon for each kind of task.
+            // the progress colours and an icon for each kind of task. It is on the profile page, where a task's reward is collected
+            // once the user is back online (PopupTODOComplete.cs:97), and lays out its tasks when shown (TODOListUI.OnEnable).
             var todoType = Find("CyneRa.Legacy.TODOList");
             var todo = todoType != null ? managers.GetComponentInChildren(todoType) : null;
             var todoUIType = Find("CyneRa.Legacy.TODOListUI");
             if (todo != null && todoUIType != null)
             {
-                var ui = MakeUI("TODOListUI", popupsCamera.transform).AddComponent(todoUIType);
+                var ui = MakeUI("TODOListUI", settings != null ? ((GameObject)Get(settings, "profileSettings")).transform : popupsCamera.transform).AddComponent(todoUIType);
                 TrySet(ui, "taskGrid", MakeUI("TaskGrid", ui.transform).transform);
                 TrySet(ui, "taskPadding", 10f);
                 foreach (var (field, typeName) in new[] { ("taskDisplayPrefab", "CyneRa.Legacy.TODOTaskDisplay"), ("taskCompletePopupPrefab", "CyneRa.Legacy.PopupTODOComplete"), ("popupNewTaskPrefab", "CyneRa.Legacy.PopupTODONew") })

@@ -33,9 +33,10 @@ namespace Tests.LegacySocial
             var design = LoginAndOpenADesign();
             var task = TODOList.Instance.tasks.Single();
             Assert.Equal(TODOList.Objective.DesignLike, task.objective);
-            // No task popup before a task is done.
+            // No task popup before a task is done, and the list itself is on the profile page alone.
             Assert.Null(TODOList.Instance.ui.currentTaskCompletePopup);
             Assert.Null(TODOList.Instance.ui.currentNewTaskPopup);
+            Assert.False(TODOList.Instance.ui.gameObject.activeInHierarchy);
 
             LegacyScenes.Line("click " + LegacyScenes.Selected + "LikeButton");
 
@@ -58,6 +59,8 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => task.done, 300));
             // Its 10 points reach her profile's bar: 460, 60 into level 3.
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSettingsPointsLabel.text == "60/200", 600), UserSettings.Instance.profileSettingsPointsLabel.text);
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            Assert.True(TODOList.Instance.ui.gameObject.activeInHierarchy);
         }
         /// <summary>A user who has not finished onboarding (as one made in the app) gets the shipped training tasks; a like, a follow and the
         /// basic training (the path's reward card calls DidBasicTraining) each bring their popup and reward, and the last brings the daily tasks.</summary>
