@@ -11,7 +11,8 @@ namespace Player
     /// of them, and each reference to a GameObject, Transform or component an object of
     /// its own under the component's object, named after the field (no art). A plain GameObject (a panel, an
     /// indicator) starts hidden, as the code shows it when needed. A reference to one of the project's own components
-    /// is the one already in the loaded scenes, or else (down to <c>depth</c> levels) a new one filled the same way.
+    /// is the one already in the loaded scenes, or else (down to <c>depth</c> levels) a new one filled the same way. A selectable
+    /// button's group root stays empty: a button in no group has none (UIButtonSelectable.cs:55), a builder sets a group's.
     /// </summary>
     public static class SceneReferences
     {
@@ -26,7 +27,7 @@ namespace Player
             {
                 foreach (var field in t.GetFields(flags))
                 {
-                    if (Array.IndexOf(skip, field.Name) >= 0 || !IsSerialized(field)) continue;
+                    if (Array.IndexOf(skip, field.Name) >= 0 || field.Name == "selectableButtonRoot" || !IsSerialized(field)) continue;
                     var current = field.GetValue(target);
                     if (current != null && !(current is UnityEngine.Object o && o == null)) continue;
                     var value = Make(field.FieldType, field.Name, target.transform, depth);

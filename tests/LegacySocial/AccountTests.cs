@@ -343,6 +343,8 @@ namespace Tests.LegacySocial
 
             // Another maker's design: its more button's menu holds the report button; "Other": the reporter writes what is wrong, then may leave an e-mail.
             LegacyScenes.Line("click " + LegacyScenes.Selected + "MoreButton");
+            // (The like and report buttons are in no group of buttons: no group root of their own shown under them.)
+            Assert.All(new[] { SelectedGalleryItem.Instance.likeButton, SelectedGalleryItem.Instance.reportAbuseButton }, b => Assert.Null(((UIButtonSelectable)b).selectableButtonRoot));
             LegacyScenes.Line("click " + LegacyScenes.Selected + "MoreButton/Button (ReportDesign)");
             var report = PopupManager.Instance.currentReportPopup;
             const string popup = LegacyScenes.Popups + "ReportDesignPopup/";
