@@ -179,6 +179,11 @@ namespace Player
                         FillUI(parts, back, null);
                     }
                 if (name == "EmoteView") EmoteView(template);
+                // The mobile controls (the touch joystick with its auto-run button, jump, crouch, the emote button and their panel), which the
+                // code uses on a phone alone and never shows: hidden on this desktop.
+                if (name == "PlayView" || name == "EmoteView")
+                    foreach (var mobile in new[] { "jumpButtonMobile", "crouchButtonMobile", "emoteButtonMobile", "planetTouchJoyStick", "mobileButtonPanel" })
+                        template.Find(mobile)?.gameObject.SetActive(false);
                 if (name == "AddDesignGalleryView") GalleryItem(parts, template);
                 if (name == "FeedbackView") FeedbackItem(parts, template);
                 // The settings' "more" tab writes the version, the planet's name and its code into its texts' localised formats;

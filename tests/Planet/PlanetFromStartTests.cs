@@ -35,6 +35,9 @@ namespace Tests.Planet
         static Player.PlanetCollabScene.Parts P => Player.PlanetCollabScene.Last;
         static string State => ((Custom.Tool.CustomStateQueueGeneric)P.GameFsm).CurrentState?.GetStateName;
         static string Message(string popup) => GameObject.Find("PopupCanvas/PlanetCollab_" + popup + "/Message").GetComponent<TMPro.TMP_Text>().text;
+        /// <summary>Whether any of the view's phone controls shows (none on this desktop).</summary>
+        static bool MobileControls(string view) => new[] { "jumpButtonMobile", "crouchButtonMobile", "emoteButtonMobile", "planetTouchJoyStick", "mobileButtonPanel" }
+            .Any(control => GameObject.Find(Canvas + view + "/" + view + "UI(Clone)/" + control) != null);
         static string Views => string.Join(",", P.Views.Where(v => v.gameObject.activeSelf).Select(v => v.ViewName));
         const string Canvas = "PlanetCollabCanvas/";
         static string Text(Component ui, string field) => ((TMPro.TMP_Text)Player.SceneBuilder.Get(ui, field)).text;
@@ -78,6 +81,7 @@ namespace Tests.Planet
                 FishNetWorld.JoinRoom(other, "3_ME_CLASS1", 30);
                 Lines("click " + Canvas + "TutorialView/TutorialViewUI(Clone)/finishButton\nwait 3");
                 Assert.Equal(("PlanetGameState_Play", "PlayView"), (State, Views));
+                Assert.False(MobileControls("PlayView"));
                 P.Board.TryGetData("PlanetCollab_LocalPlayerController", out var controller);
                 var player = ((PlanetPlayerController)controller).transform;
                 // alan's look (his hero design) is on his avatar: his hair, a design of his, on its bone.
@@ -233,6 +237,7 @@ namespace Tests.Planet
                 Assert.Equal("Version 1.0.0", settings.Find("moreTabContent/versionText").GetComponent<TMPro.TMP_Text>().text);
                 Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/emoteButton\nwait 1\nclick {Canvas}EmoteView/EmoteViewUI(Clone)/emoteContentUI/Emote2\nwait 1");
                 Assert.Equal("EmoteView", Views);
+                Assert.False(MobileControls("EmoteView"));
                 Assert.Single(other.Calls(), c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_TryDisplayPlayerDialogEmote");
                 Lines("key T\nwait 1");
                 Assert.Equal("PlayView", Views);
