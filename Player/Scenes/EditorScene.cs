@@ -647,6 +647,9 @@ namespace Player
                 TrySet(Add(info.AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
                 TrySet(snappingTool, field, info);
             }
+            // Its mode and snap point toggles, distance field and cancel button are the panel's own: they show with it.
+            SceneReferences.Fill(snappingTool, 0);
+            foreach (var part in new[] { "_modeToggle", "snapPointToggle", "_snappingDistInput", "_cancelSnapBtn" }) ((Component)Get(snappingTool, part)).transform.SetParent(snappingPanel.transform, false);
             Resources.Register("Prefabs/SnappingToolController", snapping);
             // The snapping indicator: the marker the snapping tool puts where the shape will snap, with its visual.
             var snapIndicator = Make("SnappingIndicator", held.transform);

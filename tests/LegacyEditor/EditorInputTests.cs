@@ -222,12 +222,14 @@ namespace Tests.LegacyEditor
             // Its panel says to snap; with its snap point toggle on, to choose where (off again for the snap below).
             var snapping = ShapeManager.Instance.SnappingTool;
             Assert.Equal("Snap", snapping.infoLabelSnapPointBottom.activeInHierarchy ? snapping.infoLabelSnapPointBottom.GetComponent<UILabel>().text : null);
-            Player.Commands.Run("click EditorRoot/SnappingToolController(Clone)/snapPointToggle");
+            Player.Commands.Run("click EditorRoot/SnappingToolController(Clone)/_panelRoot/snapPointToggle");
             Assert.Equal("Choose where to snap", snapping.infoLabelSnapPointChoose.activeInHierarchy ? snapping.infoLabelSnapPointChoose.GetComponent<UILabel>().text : null);
-            Player.Commands.Run("click EditorRoot/SnappingToolController(Clone)/snapPointToggle");
+            Player.Commands.Run("click EditorRoot/SnappingToolController(Clone)/_panelRoot/snapPointToggle");
             // A tap on the cube's front face snaps the copy onto it, facing out of it.
             Tap(ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(new Vector3(0, -20, -15)));
             Assert.False(ShapeManager.Instance.SnappingActive);
+            // Its controls went with its panel.
+            Assert.Empty(snapping.GetComponentsInChildren<BoxCollider>());
             Assert.Equal(-20f, copy.transform.position.y, 1);
             Assert.Equal(string.Empty, EditorScenes.Report());
         }
