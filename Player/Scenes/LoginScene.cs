@@ -725,6 +725,8 @@ namespace Player
             var userSettingsType = Find("CyneRa.Legacy.UserSettings");
             var userSettings = userSettingsType != null ? managers.GetComponentInChildren(userSettingsType) : null;
             if (userSettings != null) ProfileScreen(userSettings, homeMenu, popupsCamera.transform);
+            // The blocker the level-up stinger shows over the home world while it is up (LevelUpStinger.cs:486, 448): the popups' kind.
+            TrySet(userSettings, "uiBlocker", ScreenBlocker(MakeUI("uiBlocker", popupsCamera.transform, false)));
 
             // The profile's points bars: sliders with their fill sprite.
             var settingsType = Find("CyneRa.Legacy.UserSettings");

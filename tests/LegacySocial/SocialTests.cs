@@ -517,11 +517,19 @@ namespace Tests.LegacySocial
             Assert.Equal((4, 4), (SocialManager.Instance.tokens, _server.Store.Account("alan").tokens));
             // Once it has grown, the level's name shows.
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.levelNameTextMesh.gameObject.activeInHierarchy, 600));
+            // Over the home world it holds presses back: the portal asks nothing.
+            bool Asked() => Doozy.Engine.UI.UIPopup.VisiblePopups.Exists(p => p.PopupName == "HomeToPlanetConfirmPopup");
+            foreach (var line in new[] { LegacyScenes.CloseNews, "click " + LegacyScenes.TopBar + "ChallengeTab", "mouse 960 834", "down", "up" }) LegacyScenes.Line(line);
+            EngineLoop.RunFor(4f);
+            Assert.False(Asked());
             // Its rewards button slides it over to its rewards; a press on its exit (top right) closes it, and the blocker with it.
             LegacyScenes.Line("click StartRoot/LevelUpStinger/rootObject/rewardsButton");
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.rootObject.transform.position.x < -3.4f, 300));
             foreach (var line in new[] { "mouse 1824 972", "down", "up" }) LegacyScenes.Line(line);
             Assert.False(LevelUpStinger.Instance.IsVisible || UserSettings.Instance.uiBlocker.activeSelf || LevelUpStinger.Instance.moneyBoxObject.activeInHierarchy);
+            // Then it asks for the planet's code.
+            foreach (var line in new[] { "mouse 960 834", "down", "up" }) LegacyScenes.Line(line);
+            Assert.True(EngineLoop.RunUntil(Asked, 600));
         }
     }
 }
