@@ -323,10 +323,21 @@ namespace Player
                 })
                 {
                     var panel = ToolButton(sketchLeft, group, "SketchToolModeType." + tool, name, panelType);
-                    // The panel's title and message are localised texts, which the panel sets itself.
+                    // The panel's message, its title and text (localised texts, which the panel sets itself), in the message panel its
+                    // ShowMessage shows. A drawing panel's button panel, which its ShowButton shows, holds the delete and deselect-all
+                    // buttons it has no use for (the move and scale panels show theirs, the line and spline their finish in its row).
+                    var messagePanel = MakeUI("MessagePanel", panel.transform, false);
+                    Set(panel, "_messagePanel", messagePanel);
+                    if (tool != "None" && tool != "Scale")
+                    {
+                        var buttonPanel = MakeUI("ButtonPanel", panel.transform, false);
+                        Set(panel, "_buttonPanel", buttonPanel);
+                        Set(panel, "_deselectAllButton", MakeUI("DeselectAllButton", buttonPanel.transform).AddComponent<UnityEngine.UI.Button>());
+                        if (tool != "Line" && tool != "Spline") Set(panel, "_button", MakeUI("Button", buttonPanel.transform).AddComponent<UnityEngine.UI.Button>());
+                    }
                     foreach (var field in new[] { "_messageTitle", "_message" })
                     {
-                        var text = MakeUI(field.TrimStart('_'), panel.transform);
+                        var text = MakeUI(field.TrimStart('_'), messagePanel.transform);
                         Set(panel, field, text.AddComponent<TMPro.TextMeshProUGUI>());
                         Set(Add(text, "SmartLocalization.Editor.LocalisedTextExtension"), "ignoreKeyChanges", true);
                     }
