@@ -198,6 +198,12 @@ namespace Tests.LegacyOther
             // Create: the game browser's five templates (the app's own) beside make your own.
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton");
             Assert.Equal(new[] { "Straight run", "Corner", "Zigzag", "Crossroads", "Spiral" }, GameBrowser.Instance.templateItems.Select(t => t.labelTitle.text));
+            // Each shows its title, with no author, counts or like button (the templates are the app's own).
+            foreach (var template in GameBrowser.Instance.templateItems)
+            {
+                Assert.Equal(new[] { template.labelTitle.text }, template.GetComponentsInChildren<UILabel>().Where(l => l.text != "").Select(l => l.text));
+                Assert.DoesNotContain(template.GetComponentsInChildren<Transform>(), t => t.name == "likeButton");
+            }
             // The first chosen: the editor on a new maze with its path, three blocks wide from y 8 to 32 on the floor.
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/templatePanel/Template0");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
