@@ -212,6 +212,20 @@ namespace Player
                 sticker.GetComponent<UIButton>().onClick[0].parameters[0].value = stickers[i] = MakeUI("Picture", sticker.transform).AddComponent<UITexture>();
             }
             TrySet(hero, "stickerButtonTextures", stickers);
+            // The sticker chosen (the first, the sticker brush's own), and the paint's colour swatches, each its colour's sprite and the mark
+            // the chosen one shows: a press paints in its colour, and on the chosen one opens the custom colour picker, whose colour it then
+            // takes (HeroEditor.BrushColourChanged; ColorPicker.cs:309, MEColourPicker.cs:224); the first, white, the brushes' own, is chosen.
+            TrySet(hero, "selectedSticker", stickers[0].transform.parent);
+            var paintColours = new[] { Color.white, Color.black, Color.red, new Color(1f, 0.8f, 0f), new Color(0.1f, 0.6f, 0.2f), new Color(0.1f, 0.4f, 0.9f) };
+            for (int i = 0; i < paintColours.Length; i++)
+            {
+                var swatch = Button("PaintColour" + i, brushPanel.transform, hero, "BrushColourChanged");
+                var sprite = MakeUI("Colour", swatch.transform).AddComponent<UISprite>();
+                sprite.color = paintColours[i];
+                MakeUI("selected", swatch.transform, i == 0);
+                swatch.GetComponent<UIButton>().onClick[0].parameters[0].value = sprite;
+                if (i == 0) TrySet(hero, "selectedColour", swatch.transform);
+            }
             var size = MakeUI("BrushSizeSlider", brushPanel.transform).AddComponent<UISlider>();
             size.foregroundWidget = MakeUI("Foreground", size.transform).AddComponent<UISprite>();
             size.onChange.Add(new EventDelegate((MonoBehaviour)hero, "BrushSizeChanged"));

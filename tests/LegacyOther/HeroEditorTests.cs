@@ -315,6 +315,11 @@ namespace Tests.LegacyOther
                 Assert.True(editor.paintPanel.activeSelf && editor.circleBrush.gameObject.activeSelf);
                 LegacyScenes.Line("type " + Editor + "PaintPanel/PaintSubPanel/BrushSizeSlider 0.5");
                 Assert.Equal((4.25f, 8f), (editor.circleBrush.Radius, editor.stickerBrush.Radius));
+                // A colour swatch paints in its colour; pressed again it opens the custom colour picker for the paint.
+                LegacyScenes.Line("click " + Editor + "PaintPanel/PaintSubPanel/PaintColour2");
+                Assert.True(editor.circleBrush.Color == Color.red && editor.selectedColour.name == "PaintColour2" && !DesignManager.Instance.customColour.gameObject.activeInHierarchy);
+                LegacyScenes.Line("click " + Editor + "PaintPanel/PaintSubPanel/PaintColour2");
+                Assert.True(DesignManager.Instance.customColour.gameObject.activeInHierarchy);
                 // The sticker brush's button shows its stickers, one of which is chosen; the spray's brings back the paint panel.
                 LegacyScenes.Line("click " + Editor + "PaintPanel/brushSticker");
                 LegacyScenes.Line("click " + Editor + "PaintPanel/StickerSubPanel/Sticker1");
