@@ -36,6 +36,8 @@ namespace Player
             TrySet(ar, "arPlaneManager", planes);
             TrySet(ar, "arRaycastManager", origin.AddComponent<UnityEngine.XR.ARFoundation.ARRaycastManager>());
             TrySet(ar, "aRParent", Make("ARParent", root, false));
+            // The size knob's curve: a whole turn of the knob is a unit of scale (ARManager.SetScale sets the knob's turns and its place in a turn).
+            TrySet(ar, "sizeKnobCurve", new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(10f, 10f, 1f, 1f)));
 
             // The camera cube (the little cube that turns with the editor camera), hidden while AR is on.
             var cubeType = Find("CyneRa.Legacy.CameraCubeController");
@@ -96,6 +98,12 @@ namespace Player
                     var input = (TMPro.TMP_InputField)Get(panel, field);
                     var handler = panel.GetType().GetMethod(method);
                     input.onEndEdit.AddListener(_ => handler.Invoke(panel, new object[] { input }));
+                }
+                // Its size and rotation knobs: a turn sets the placed design's scale (by the knob's curve) or its turn.
+                foreach (var (field, method) in new[] { ("sizeKnob", "ScaleKnobTurned"), ("rotateKnob", "RotationKnobTurned") })
+                {
+                    var handler = panel.GetType().GetMethod(method);
+                    ((UnityEngine.UI.Extensions.UI_Knob)Get(panel, field)).OnValueChanged.AddListener(value => handler.Invoke(panel, new object[] { value }));
                 }
                 // Doozy's view of the AR panel: hidden until the game event ShowAR shows it, HideAR hides it.
                 panel.gameObject.SetActive(false);

@@ -245,6 +245,8 @@ namespace Player
                 var incorrect = MakeUI("PasswordIncorrect", delete.transform, false);
                 TrySet(Add(incorrect.AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "PopupSyncPasswordWrong");
                 TrySet(delete, "passwordIncorrect", incorrect);
+                // Its show button shows the password as typed, and hides it again (its line drawn while it shows).
+                TrySet(delete, "showLine", MakeUI("ShowLine", ShowPasswordButton(delete).transform, false));
                 SceneReferences.Fill(delete, 0);
                 TrySet(settings, "popupDeleteAccountPrefab", delete.gameObject);
             }
@@ -271,9 +273,22 @@ namespace Player
                 var error = MakeUI("ErrorMessage", content.transform);
                 MakeUI("Label", error.transform).AddComponent<UILabel>();
                 TrySet(password, "errorMsg", error);
+                // Its show button shows both passwords as typed, and hides them again (its line drawn while they show).
+                TrySet(password, "showLine", MakeUI("ShowLine", ShowPasswordButton(password, content.transform).transform, false));
                 SceneReferences.Fill(password, 0);
                 TrySet(settings, "popup" + name + "PasswordPrefab", password.gameObject);
             }
+        }
+
+        /// <summary>A password popup's show button (ShowHidePasswordButtonPressed, with its label where the popup's takes one), labelled Show.</summary>
+        static GameObject ShowPasswordButton(Component popup, Transform parent = null)
+        {
+            var button = Button("ShowHidePasswordButton", parent ?? popup.transform, popup, "ShowHidePasswordButtonPressed");
+            var label = MakeUI("Label", button.transform).AddComponent<UILabel>();
+            TrySet(Add(label.gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "ButtonShow");
+            var click = button.GetComponent<UIButton>().onClick[0];
+            if (click.parameters.Length > 0) click.parameters[0].value = label;
+            return button;
         }
 
         /// <summary>A page button of the profile screen: in the page buttons' group, kept selected, its deselection hides its page.</summary>

@@ -99,6 +99,14 @@ namespace Tests.LegacyOther
                 Quaternion Turn(string angle) { Player.Commands.Run("type StartRoot/arPanel/rotationInputField " + angle); return ShapeManager.Instance.shapeCanvas.canvas.rotation; }
                 Assert.True(Mathf.Abs(Scale("4") - 2f * Scale("2")) < 1e-4f);
                 Assert.True(Mathf.Abs(Quaternion.Angle(Turn("0"), Turn("90")) - 90f) < 0.1f);
+                // Its knobs: half a turn of the size knob makes it half of size 1, a quarter turn of the rotation knob turns it a quarter from 0.
+                float one = Scale("1");
+                Player.Commands.Run("type StartRoot/arPanel/sizeKnob 0.5");
+                Assert.True(Mathf.Abs(ShapeManager.Instance.shapeCanvas.canvas.localScale.x - one / 2f) < 1e-4f);
+                var start = Turn("0");
+                Player.Commands.Run("type StartRoot/arPanel/rotateKnob 0.25");
+                Assert.True(Mathf.Abs(Quaternion.Angle(start, ShapeManager.Instance.shapeCanvas.canvas.rotation) - 90f) < 0.1f);
+                Assert.Equal(("0.5", "90"), (ReferenceManagerStart.Instance.arPanel.sizeInputField.text, ReferenceManagerStart.Instance.arPanel.rotationInputField.text));
                 Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
             }
             finally { ARSession.SetAvailability(ARSessionState.Unsupported); }

@@ -228,6 +228,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + delete + "NextButton");
             LegacyScenes.Line("type " + delete + "PasswordInput wrong-pw");
             Assert.Equal("********", popup.passwordInput.label.text);
+            // Its show button shows it as typed.
+            LegacyScenes.Line("click " + delete + "ShowHidePasswordButton");
+            Assert.Equal("wrong-pw", popup.passwordInput.label.text);
             LegacyScenes.Line("click " + delete + "OkButton");
             Assert.Equal("wrong-pw", LegacyScenes.WaitForCall(_server, "DeleteAccount").Form["inputPassword"]);
             Assert.True(EngineLoop.RunUntil(() => popup.passwordIncorrect.activeSelf, 300));
@@ -257,6 +260,10 @@ namespace Tests.LegacySocial
             Assert.Equal("Your password is too short.", UserSettings.Instance.popupPassword.errorMsg.GetComponentInChildren<UILabel>().text);
             // Both passwords are typed hidden.
             Assert.Equal(("******", "**"), (UserSettings.Instance.popupPassword.currentPasswordInput.label.text, UserSettings.Instance.popupPassword.newPasswordInput.label.text));
+            // Its show button shows both as typed, and hides them again.
+            LegacyScenes.Line("click " + popup + "ShowHidePasswordButton");
+            Assert.Equal(("ada-pw", "ab"), (UserSettings.Instance.popupPassword.currentPasswordInput.label.text, UserSettings.Instance.popupPassword.newPasswordInput.label.text));
+            LegacyScenes.Line("click " + popup + "ShowHidePasswordButton");
             Assert.Empty(_server.Calls("ChangePassword"));
             foreach (var line in new[] { "type " + popup + "NewPasswordInput ada-new", "click " + popup + "SubmitButton" })
                 LegacyScenes.Line(line);
