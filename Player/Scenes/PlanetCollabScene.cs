@@ -452,6 +452,8 @@ namespace Player
                 if (type == "LeavePlanetPopup") MakeUI("YesButton", prefab.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(component, "TriggerLeavePlanet");
                 // (The feedback's success popup closes with its own button alone, which takes the player back from the view.)
                 if (type != "FeedbackAddSuccessPopup") MakeUI(type == "LeavePlanetPopup" ? "NoButton" : "CloseButton", prefab.transform).AddComponent<UnityEngine.UI.Button>();
+                // The complexity popup's close is its threshold page's: the confirm page answers with its yes or no, the notice closes itself.
+                if (type == "DesignComplexityPopup") prefab.transform.Find("CloseButton").SetParent(((GameObject)Get(component, "_thresholdOnlyPanel")).transform, false);
                 // Its message and its buttons' captions, each localising its key.
                 foreach (var (at, child, key) in PopupTexts)
                     if (at == type)

@@ -206,7 +206,7 @@ namespace Tests.Planet
                 Assert.Equal(new[] { "CloseButton" }, notice().GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name));
                 Assert.Equal("Red rocket is too complex to place on this planet.", panel.Find("contentTexts").GetComponent<TMPro.TMP_Text>().text);
                 Assert.StartsWith("Complexity: shapes ", panel.Find("scoreTexts").GetComponent<TMPro.TMP_Text>().text);
-                Player.Commands.Run("click PopupCanvas/PlanetCollab_DesignComplexityPopup/CloseButton");
+                Player.Commands.Run("click PopupCanvas/PlanetCollab_DesignComplexityPopup/thresholdOnlyPanel/CloseButton");
                 EngineLoop.RunFor(1f, 0.1f);
                 Assert.Null(notice());
                 Assert.Empty(PlanetSceneFixture.Planet(server).designs);
@@ -220,7 +220,12 @@ namespace Tests.Planet
                     Assert.True(EngineLoop.RunUntil(() => notice() != null, 600, 0.1f), PlanetSceneFixture.Errors());
                     Assert.Equal("Red rocket is very complex and may slow this planet down." + text, notice().transform.Find(page + "/contentTexts").GetComponent<TMPro.TMP_Text>().text);
                     Assert.StartsWith("Complexity: shapes ", notice().transform.Find(page + "/scoreTexts").GetComponent<TMPro.TMP_Text>().text);
-                    if (text != "") Player.Commands.Run("click PopupCanvas/PlanetCollab_DesignComplexityPopup/userConfirmPanel/userConfirmYesBtn");
+                    if (text != "")
+                    {
+                        // (The confirm page's buttons are its yes and no alone.)
+                        Assert.Equal(new[] { "userConfirmYesBtn", "userConfirmNoBtn" }, notice().GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name));
+                        Player.Commands.Run("click PopupCanvas/PlanetCollab_DesignComplexityPopup/userConfirmPanel/userConfirmYesBtn");
+                    }
                     Assert.True(EngineLoop.RunUntil(() => notice() == null, 100, 0.1f));
                 }
                 Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Planet(server).designs.Count == 2, 300, 0.1f));
