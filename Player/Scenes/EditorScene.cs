@@ -201,6 +201,8 @@ namespace Player
                         button.transform.SetParent(options, false);
                         button.onClick.Add(new EventDelegate((MonoBehaviour)shapeEditor, method));
                         if (field == "buttonPointSharp" || field == "buttonPointSmooth") { TrySet(button, "selectableButtonRoot", options); TrySet(button, "keepOneSelected", true); }
+                        // Adjusting the curves starts on, as the drawer's handles do (ShapeEditor.showControlPoints).
+                        if (field == "adjustCurvesButton") TrySet(button, "isSelected", true);
                     }
                     var snap = (UIToggle)Get(shapeEditor, "toggleSnapToGrid");
                     snap.transform.SetParent(options, false);

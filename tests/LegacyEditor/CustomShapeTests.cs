@@ -73,6 +73,10 @@ namespace Tests.LegacyEditor
             int points = RuntimeEditor.Instance.GetPointCount();
             Assert.True(points >= 20, EditorScenes.Report());
 
+            // Adjusting the curves is on with the points' handles; pressed, both go off (and on again below).
+            Assert.True(editor.adjustCurvesButton.isSelected && editor.showControlPoints);
+            Player.Commands.Run(Options + "adjustCurvesButton");
+            Assert.False(editor.adjustCurvesButton.isSelected || editor.showControlPoints);
             foreach (var line in new[] { "adjustCurvesButton", "toggleSnapToGrid", "buttonIncreaseGridSize", "buttonIncreaseGridSize", "buttonDecreaseGridSize", "buttonPointDelete" })
                 Player.Commands.Run(Options + line);
             Assert.Equal((true, true, 20), (editor.showControlPoints, editor.snapToGrid, editor.gridSize));
