@@ -598,8 +598,9 @@ namespace Player
             TrySet(login, "qrUIPanel", qrPanel);
             TrySet(login, "offlineOverlays", new[] { MakeUI("OfflineOverlay", loginRoot.transform, false) });
             // The login screen's language selector: its button (the current language's flag and name) opens a button per
-            // other language in its grid (one grid and flag for each layout, large and small). It offers the languages the
-            // app ships (the language manager's list), each by its own name.
+            // other language in its grid (one grid and flag for each layout, large and small: the small ones in the small
+            // layout's options panel, which shows on a small screen alone). It offers the languages the app ships (the
+            // language manager's list), each by its own name.
             var selectorType = Find("CyneRa.Legacy.LanguageSelector");
             var selector = selectorType != null ? MakeUI("LanguageSelector", panels[0].transform).AddComponent(selectorType) : null;
             if (selector != null)
@@ -620,10 +621,11 @@ namespace Player
                 var buttonPrefabs = MakeUI("LanguageButtonPrefabs", selector.transform, false);
                 foreach (var layout in new[] { "", "Small" })
                 {
-                    var flag = Button("FlagButton" + layout, selector.transform, selector, "PopupLanguages");
+                    var parent = layout == "" ? selector.transform : panels[1].transform;
+                    var flag = Button("FlagButton" + layout, parent, selector, "PopupLanguages");
                     flags.Add(flag.AddComponent<UISprite>());
                     languageNames.Add(MakeUI("Label", flag.transform).AddComponent<UILabel>());
-                    grids.Add(MakeUI("LanguageGrid" + layout, selector.transform).AddComponent<UIGrid>());
+                    grids.Add(MakeUI("LanguageGrid" + layout, parent).AddComponent<UIGrid>());
                     var languageButton = MakeUI("LanguageButton" + layout, buttonPrefabs.transform);
                     languageButton.AddComponent<BoxCollider>();
                     languageButton.AddComponent<UISprite>();

@@ -407,6 +407,9 @@ namespace Tests.LegacySocial
         public void ArabicChosenOnTheLoginScreenStaysThroughTheLoginAndEnglishComesBackWhenChosen()
         {
             BootToLoginScreen();
+            // One flag button shows, naming the language (the small layout's is in that layout's hidden panel).
+            var flag = Assert.Single(UnityEngine.Object.FindObjectsOfType<UIButton>(), b => b.name.StartsWith("FlagButton"));
+            Assert.NotEqual("", flag.GetComponentInChildren<UILabel>().text);
 
             ChooseLanguage("ar-AE");
             // The selector's button names the language in its own letters, right to left.
