@@ -123,6 +123,8 @@ namespace Tests.LegacyOther
             Click("StartRoot/presentationPanel/stopButton");
             Player.Commands.Run("click Cameras/PopupsCamera/backButton");
             Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
+            // (The editor's canvas keeps no bubble of the note it cleared.)
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.shapeCanvas.canvas.GetComponentsInChildren<UIWorldNote>().Length == 0, 600), EditorScenes.Report());
             DesignManager.Instance.ShowSelectedGalleryItem();
             Click("StartRoot/Gallery/SelectedGalleryItem/replayButton");
             Assert.True(EngineLoop.RunUntil(() => ReplayManager.Instance.HasLoadedAndInitialized && ReplayManager.Instance.CurrentStep == 2, 900), EditorScenes.Report());

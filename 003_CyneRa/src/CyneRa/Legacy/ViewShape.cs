@@ -105,6 +105,11 @@ namespace CyneRa.Legacy
 			{
 				dataModelMesh.onMeshChangedE -= OnMeshChanged;
 			}
+			// A note's bubble stands beside its shape on the canvas (AnnotationsManager.ConfigureViewShape): it goes with the shape.
+			if (noteShape != null && noteShape.uIWorldNote != null)
+			{
+				Destroy(noteShape.uIWorldNote.gameObject);
+			}
 		}
 
 		#region Setup
