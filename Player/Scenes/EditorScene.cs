@@ -747,10 +747,11 @@ namespace Player
             // The replayer's UI.
             EditorReplayer.Build(root.transform, held.transform);
 
-            // Every other reference the scene file sets gets a plain object of its own.
+            // Every other reference the scene file sets gets a plain object of its own (but the learn page's author character, which
+            // the page makes when the design has comments: ReplayLearnUIUnit.InitCommenter).
             foreach (var holder in new[] { root, held })
                 foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
-                    SceneReferences.Fill(component);
+                    SceneReferences.Fill(component, 1, "authorCharacter");
             // The old planet and its generator.
             OldPlanet.Build(root.transform, held.transform);
         }

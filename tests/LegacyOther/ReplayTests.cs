@@ -103,6 +103,8 @@ namespace Tests.LegacyOther
             Assert.Equal(1, replay.CurrentStep);
             // Only the learn page's buttons show (no replay control, no finish).
             Assert.All(replay.ReplayerUIManager.GetComponentsInChildren<UIButton>(), button => Assert.True(button.transform.IsChildOf(Learn().hubUIWidget.transform), button.name));
+            // No author's character either: the design has no comments.
+            Assert.Empty(Learn().GetComponentsInChildren<MECharacter>());
             return replay;
         }
 
