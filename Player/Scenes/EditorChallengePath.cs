@@ -319,7 +319,8 @@ namespace Player
         /// The competition zone's terms label, a link when the terms hold one (its collider takes the press), and its back button (to the
         /// home world). The zone (zonePanel, which the code shows and hides) holds its controls: the entry button with its flag, the
         /// countdown with its days, hours and minutes, the sort buttons (current entries, hall of fame, info) with their names, the banner
-        /// and background, and the add and replace entry buttons, which the code neither shows nor wires (hidden).
+        /// and background, its first page (the info button's) with the terms, and the add and replace entry buttons, which the code neither shows
+        /// nor wires (hidden).
         /// </summary>
         public static void BuildCompetitionZone(Component references)
         {
@@ -331,7 +332,9 @@ namespace Player
             Move(references, ((GameObject)Get(references, "competitionCountdown")).transform, "countdownLabelDays", "countdownLabelHours", "countdownLabelMins");
             Move(references, ((GameObject)Get(references, "competitionSortButtons")).transform, "zone_currentEntriesButton", "zone_hallOfFameButton", "zone_infoPanelButton");
             Move(references, zone.transform, "currentEntryButton", "competitionCountdown", "competitionSortButtons", "zone_bannerImage", "zone_backgroundTexture",
-                 "zone_bannerLoadingIndicator", "zone_addEntryButton", "zone_replaceEntryButton");
+                 "zone_bannerLoadingIndicator", "zone_addEntryButton", "zone_replaceEntryButton", "bannerPanel");
+            // The zone's first page (bannerPanel, which its info button shows and its lists hide, Competition.cs:646-648, 696-697) holds the terms.
+            Move(references, ((GameObject)Get(references, "bannerPanel")).transform, "competitionTermsLabel");
             foreach (var (field, key) in new[] { ("zone_currentEntriesButton", "CompetitionCurrentEntries"), ("zone_hallOfFameButton", "CompetitionHallOfFame"), ("zone_infoPanelButton", "LabelInfo") })
                 TrySet(Add(MakeUI("Label", ((Component)Get(references, field)).transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
             foreach (var field in new[] { "zone_addEntryButton", "zone_replaceEntryButton" }) ((Component)Get(references, field)).gameObject.SetActive(false);

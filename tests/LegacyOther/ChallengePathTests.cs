@@ -436,6 +436,13 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(c => c.Form.ContainsKey("HallOfFame")), 300));
                 EngineLoop.RunFor(2f);
                 Assert.Empty(DesignManager.Instance.searchedDesigns);
+                // Another tab leaves the zone (its terms too): the gallery alone; the challenge tab leads to the home world, and the door in again.
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
+                Assert.False(Competition.Instance.zonePanel.activeSelf || references.competitionTermsLabel.gameObject.activeInHierarchy);
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
+                EngineLoop.RunFor(3f);
+                foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
                 // Its back button leads back to the home world, and the door in again.
                 LegacyScenes.Line("click StartRoot/zonePanel/BackButton");
                 Assert.False(Competition.Instance.zonePanel.activeSelf);

@@ -324,7 +324,7 @@ public class HomeMenu : MonoBehaviour
 		}
 		if (Competition.Instance.zonePanel.activeSelf)
 		{
-			Competition.Instance.DisplayCompetitionZone();
+			Competition.Instance.DisplayCompetitionZone(visible: false);
 		}
 		// Skipped only when the iso world is showing the main square and the navigation map was
 		// asked for, because that view already is the challenge screen.
@@ -410,7 +410,7 @@ public class HomeMenu : MonoBehaviour
 		}
 		if (Competition.Instance.zonePanel.activeSelf)
 		{
-			Competition.Instance.DisplayCompetitionZone();
+			Competition.Instance.DisplayCompetitionZone(visible: false);
 		}
 		if (ReferenceManagerSplash.Instance.editorHero != null)
 		{
@@ -457,7 +457,7 @@ public class HomeMenu : MonoBehaviour
 		}
 		if (Competition.Instance.zonePanel.activeSelf)
 		{
-			Competition.Instance.DisplayCompetitionZone();
+			Competition.Instance.DisplayCompetitionZone(visible: false);
 		}
 		if (ReferenceManagerSplash.Instance.editorHero != null)
 		{
@@ -515,7 +515,7 @@ public class HomeMenu : MonoBehaviour
 		}
 		if (Competition.Instance.zonePanel.activeSelf)
 		{
-			Competition.Instance.DisplayCompetitionZone();
+			Competition.Instance.DisplayCompetitionZone(visible: false);
 		}
 		if (ReferenceManagerStart.Instance.freeDesignPanel.activeSelf)
 		{
