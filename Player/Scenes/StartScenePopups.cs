@@ -73,8 +73,14 @@ namespace Player
                     ((UIPopup)popup).HideOnClickAnyButton = true;
                     foreach (var button in new[] { "backButton", "editButton" }) ((UIPopup)popup).Data.Buttons.Add(prefab.transform.Find(button).gameObject.AddComponent<Doozy.Engine.UI.UIButton>());
                 }
-                // The pause popup's text, localised by its key.
-                if (name == "AppPausePopup") Set(Add(prefab.transform.Find("text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "AppPausePopupText");
+                // The pause popup's text, localised by its key; as it shows it holds the app back (the input blocker on, the videos paused),
+                // as it hides it lets it go on.
+                if (name == "AppPausePopup")
+                {
+                    Set(Add(prefab.transform.Find("text").gameObject, "SmartLocalization.Editor.LocalisedTextExtension"), "initialKey", "AppPausePopupText");
+                    ((UIPopup)popup).ShowBehavior.OnStart.Event.AddPersistentListener(popup, "PauseAllAppActions");
+                    ((UIPopup)popup).HideBehavior.OnStart.Event.AddPersistentListener(popup, "ResumeAllAppActions");
+                }
                 // The trial form's send button: its background and its caption (localised by its key), which the sending recolours and rewrites.
                 if (name == "TeacherAndSchoolInformationPopup")
                 {

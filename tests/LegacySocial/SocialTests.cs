@@ -302,12 +302,16 @@ namespace Tests.LegacySocial
             Assert.Equal(0f, Time.timeScale);
             var pause = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "AppPausePopup");
             Assert.Equal("Your teacher has paused the app.", ((CyneRa.UI.AppPausePopup)pause).text.text);
+            // As it shows it holds the app back with the input blocker, as it hides it frees it.
+            var blocker = ReferenceManagerSplash.Instance.uiBlockerInvisible;
+            Assert.True(blocker.activeSelf);
             var notice = ChallengeManager.Instance.popupTutorialUnlockedAt;
             foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
             Assert.False(notice.activeSelf);
             lock (_server.Store) _server.Store.notifications.Add(new AppServer.Notification { id = 903, user = 503, type = "super_pause", text = "stop", created = AppServer.Store.Now() });
             Assert.True(EngineLoop.RunUntil(() => !PauseManager.Instance.IsPaused, 300, 0.5f));
             EngineLoop.RunFor(1f);
+            Assert.False(blocker.activeSelf);
             foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
             Assert.True(notice.activeSelf);
         }

@@ -1,4 +1,4 @@
-// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), awake but hidden (their canvas off: not drawn, no clicks) until shown, shown and hidden at once (its show actions raised as it shows; a click on any of its buttons hides it when HideOnClickAnyButton is set, a click on the popup outside its buttons, its overlay, when HideOnClickOverlay is set, and it hides itself after a delay when AutoHideAfterShow is set); a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
+// Stand-in for Doozy.Engine.UI.UIPopup (Doozy UI): popups made by name from registered prefabs (RegisterPopup, stand-in only), awake but hidden (their canvas off: not drawn, no clicks) until shown, shown and hidden at once (its show actions raised as it shows, its hide actions as it hides; a click on any of its buttons hides it when HideOnClickAnyButton is set, a click on the popup outside its buttons, its overlay, when HideOnClickOverlay is set, and it hides itself after a delay when AutoHideAfterShow is set); a hidden popup is destroyed (DestroyAfterHide) and lets the next queued one show.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -15,8 +15,10 @@ namespace Doozy.Engine.UI
         public string PopupName;
         public UIPopupContentReferences Data = new UIPopupContentReferences();
         public UIContainer Container = new UIContainer();
-        /// <summary>The actions raised as the popup shows (Doozy's UIPopupBehavior, of the same shape): shown at once, its show finishes on Show.</summary>
+        /// <summary>The actions raised as the popup shows (Doozy's UIPopupBehavior, of the same shape): shown at once, its show starts and finishes on Show.</summary>
         public UIViewBehavior ShowBehavior = new UIViewBehavior();
+        /// <summary>The actions raised as the popup hides (Doozy's UIPopupBehavior): hidden at once, its hide starts and finishes on Hide.</summary>
+        public UIViewBehavior HideBehavior = new UIViewBehavior();
         public bool HideOnClickOverlay;
         public bool HideOnClickAnyButton;
         public bool DestroyAfterHide = true;
@@ -85,6 +87,7 @@ namespace Doozy.Engine.UI
             if (HideOnClickAnyButton)
                 foreach (var button in Data.Buttons)
                     if (button != null) button.Button.onClick.AddListener(() => Hide());
+            ShowBehavior.OnStart.Event.Invoke();
             ShowBehavior.OnFinished.Event.Invoke();
             if (AutoHideAfterShow) Hide(AutoHideAfterShowDelay);
         }
@@ -109,6 +112,8 @@ namespace Doozy.Engine.UI
             if (!IsVisible) return;
             IsVisible = false;
             VisiblePopups.Remove(this);
+            HideBehavior.OnStart.Event.Invoke();
+            HideBehavior.OnFinished.Event.Invoke();
             if (DestroyAfterHide) Destroy(gameObject);
             else gameObject.SetActive(false);
             UIPopupManager.OnPopupHidden(this);
