@@ -353,7 +353,12 @@ namespace Player
                 var button = MakeUI(tab, view.transform).AddComponent<UnityEngine.UI.Button>();
                 MakeUI("Shield", button.transform);
                 tabs[button] = content.gameObject;
-                if (tab == "EmoteTab") Set(ui, "_defaultDisplayTab", button);
+                // The emote tab is the default one, in place of the fill's bare button.
+                if (tab == "EmoteTab")
+                {
+                    UnityEngine.Object.Destroy(((Component)Get(ui, "_defaultDisplayTab")).gameObject);
+                    Set(ui, "_defaultDisplayTab", button);
+                }
             }
             var buttons = (System.Collections.IDictionary)Get(emotes, "_emoteButtonDict");
             for (int i = 0; i < EmoteCount; i++)

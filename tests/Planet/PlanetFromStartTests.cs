@@ -238,6 +238,8 @@ namespace Tests.Planet
                 Lines($"click {Canvas}SettingsView/SettingsViewUI(Clone)/backButton\nwait 2\nclick {Canvas}PlayView/PlayViewUI(Clone)/emoteButton\nwait 1\nclick {Canvas}EmoteView/EmoteViewUI(Clone)/emoteContentUI/Emote2\nwait 1");
                 Assert.Equal("EmoteView", Views);
                 Assert.False(MobileControls("EmoteView"));
+                // Its content and tabs alone: the emote tab is its default tab.
+                Assert.Equal("emoteContentUI,EmoteTab,AnimationTab", string.Join(",", GameObject.Find(Canvas + "EmoteView/EmoteViewUI(Clone)").transform.Cast<Transform>().Where(c => c.gameObject.activeSelf).Select(c => c.name)));
                 Assert.Single(other.Calls(), c => PlanetRPC_ContentPayload.ParseValue(c.Item1).targetMethod == "PlanetCollab_TryDisplayPlayerDialogEmote");
                 Lines("key T\nwait 1");
                 Assert.Equal("PlayView", Views);
