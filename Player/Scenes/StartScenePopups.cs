@@ -89,6 +89,8 @@ namespace Player
                     // Its close (the popup's one Doozy button) hides it: the code hides it itself only after a send that succeeds.
                     ((UIPopup)popup).HideOnClickAnyButton = true;
                     ((UIPopup)popup).Data.Buttons.Add(MakeUI("closeButton", prefab.transform).AddComponent<Button>().gameObject.AddComponent<Doozy.Engine.UI.UIButton>());
+                    // Its message of a wrong field shows with a wrong field alone.
+                    prefab.transform.Find("wrongInformationText").gameObject.SetActive(false);
                 }
                 UIPopup.RegisterPopup(name, prefab);
             }

@@ -331,8 +331,14 @@ namespace Tests.LegacySocial
             const string form = "PopupCanvas/TeacherAndSchoolInformationPopup/";
             var sent = Player.Commands.FindPath(form + "sendMessageButton/Text").GetComponent<TMPro.TextMeshProUGUI>();
             Assert.Equal("Send", sent.text);
+            // Its message of a wrong field shows only once a field is wrong (the school's left empty), until the field is typed.
+            var wrong = sent.transform.parent.parent.Find("wrongInformationText").GetComponent<TMPro.TMP_Text>();
+            Assert.False(wrong.gameObject.activeSelf);
             LegacyScenes.Line("type " + form + "teacherName Alan T");
+            LegacyScenes.Line("click " + form + "sendMessageButton");
+            Assert.Equal((true, "Please enter school name"), (wrong.gameObject.activeSelf, wrong.text));
             LegacyScenes.Line("type " + form + "schoolName Hilltop School");
+            Assert.False(wrong.gameObject.activeSelf);
             LegacyScenes.Line("click " + form + "sendMessageButton");
             Assert.True(EngineLoop.RunUntil(() => sent.text == "Fail to create trial, please try again", 600), sent.text);
             // Its close leaves the offer, whose own close frees the screen.
