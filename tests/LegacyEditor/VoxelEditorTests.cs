@@ -169,7 +169,7 @@ namespace Tests.LegacyEditor
 
         /// <summary>
         /// Online (ada), the blocks panel's category button lists the user's blocks and the server's block pack; the pack pressed shows
-        /// its block (locked) in the panel's grid and closes the list; the user's blocks again, none.
+        /// its block (locked) in the panel's grid and closes the list; the user's blocks again, none (twice).
         /// </summary>
         [Fact]
         public void TheBlocksPanelsCategoryListChoosesABlockPack()
@@ -193,6 +193,12 @@ namespace Tests.LegacyEditor
                 Player.Commands.Run("click StartRoot/VoxelPanel/categoryRootPanel/Categories/Category");
                 Assert.True(EngineLoop.RunUntil(() => grid.childCount == 0, 300), EditorScenes.Report());
                 Assert.Equal(("_mine", false), (UserSettings.Instance.currentCategoryVoxel, list.activeSelf));
+                // The pack again, then the user's blocks again (known by now to be none): the pack's block gone, the no-results sign.
+                foreach (var line in new[] { "categoryButton", "categoryRootPanel/Categories/pack103" }) Player.Commands.Run("click StartRoot/VoxelPanel/" + line);
+                Assert.True(EngineLoop.RunUntil(() => grid.childCount == 1, 300));
+                foreach (var line in new[] { "categoryButton", "categoryRootPanel/Categories/Category" }) Player.Commands.Run("click StartRoot/VoxelPanel/" + line);
+                Assert.True(EngineLoop.RunUntil(() => grid.childCount == 0, 300));
+                Assert.True(VoxelPanelManager.Instance.noResultsObject.activeSelf);
             }
             finally
             {

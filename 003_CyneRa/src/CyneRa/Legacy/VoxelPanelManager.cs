@@ -490,7 +490,7 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    PopulateAssets.Instance.ClearShapes(false);
+                    PopulateAssets.Instance.ClearShapes(false, true);
                     PopulateAssets.Instance.displayedEditorCategoryVoxel = newCategory;
                     shapesLoadingIndicator.SetActive(false);
                     // An empty "_mine" means the user has no shapes, so the no-results message is
