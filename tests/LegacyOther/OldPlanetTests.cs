@@ -225,6 +225,9 @@ namespace Tests.LegacyOther
                 EngineLoop.Frames(5);
                 Assert.DoesNotContain(manager.planetMaker.placedItems, item => item.itemData.itemType == ItemType.Character);
                 Assert.True(character.itemObject == null);
+                // The planet's design is saved without it.
+                Assert.True(saved.Deserialize(CyneRa.Legacy.ShapeManager.Instance.GetDesign().Serialize()));
+                Assert.DoesNotContain(saved.gameData.items, item => item.itemType == ItemType.Character);
             }
             finally
             {

@@ -503,6 +503,11 @@ namespace CyneRa.Legacy.OldPlanet
         
             Destroy(selectedPlacedItem.Value.itemObject);
             planetMaker.placedItems.Remove(selectedPlacedItem.Value);
+            // The planet's design loses it too, as an item added is kept in it (PlanetMaker.CompleteAddItem).
+            var design = ShapeManager.Instance.GetDesign();
+            design.lastChange = DateTime.Now.Ticks;
+            design.gameData.items.Remove(selectedPlacedItem.Value.itemData);
+            design.SaveMetadata();
             SwitchToPlanetView(false);
         }
         
