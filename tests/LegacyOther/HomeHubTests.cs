@@ -337,7 +337,6 @@ namespace Tests.LegacyOther
                 int tokens = SocialManager.Instance.tokens;
                 foreach (var line in new[] { "click StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton" }) { LegacyScenes.Line(line); EngineLoop.RunFor(2f); }
                 var steps = CompleteStepsHandler.Instance;
-                System.Console.WriteLine("reward " + steps.standardRewardPanel.activeInHierarchy + " " + steps.standardRewardObject.activeInHierarchy + " " + Tests.LegacyEditor.EditorScenes.Report());
                 foreach (var line in new[] { "mouse 960 540", "down", "up", "down", "up" }) { LegacyScenes.Line(line); EngineLoop.Frames(3); }
                 EngineLoop.RunFor(3f);
                 Assert.Equal(tokens + 5, SocialManager.Instance.tokens);
