@@ -733,6 +733,25 @@ namespace Player
             hitbox.size = new Vector3(40f, 40f, 41f);
             hitbox.gameObject.layer = LayerMask.NameToLayer("Shapes");
             TrySet(references, "hitboxCollider", hitbox);
+            // The design area's bars: the twelve edges of that volume's box over the ground (hidden until a design opens), a Shaper
+            // design's as a blocker design's; while the area is shown the camera shows those on the box's far side
+            // (CameraOrbit.HandleDesignBoundsVisibilty).
+            var bars = new GameObject[12];
+            for (int i = 0; i < bars.Length; i++)
+            {
+                int axis = i / 4, corner = i % 4;
+                var scale = Vector3.one * 0.5f;
+                scale[axis] = 40f;
+                var position = new Vector3(0f, 0f, -20f);
+                for (int other = 0, k = 0; other < 3; other++)
+                    if (other != axis) position[other] += ((corner >> k++) & 1) == 0 ? -20f : 20f;
+                bars[i] = Make("DesignAreaBar" + i, editor.transform);
+                bars[i].transform.position = position;
+                bars[i].transform.localScale = scale;
+                bars[i].SetActive(false);
+            }
+            TrySet(references, "baseBoundsBars", bars);
+            TrySet(references, "boundBarsForShaper", bars);
             // Hidden until a voxel design opens (the design manager shows it then, and hides it again on leaving).
             volume.gameObject.SetActive(false);
 

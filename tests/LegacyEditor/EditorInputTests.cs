@@ -399,11 +399,13 @@ namespace Tests.LegacyEditor
             Assert.True(workspace.backgroundColourButtons[0].transform.Find("SelectedObject").gameObject.activeSelf);
             Player.Commands.Run(Workspace + "lightingColourButtons0");
             Assert.False(MEColourPicker.IsColourPickerActive);
-            // The design area hidden, then shown again, the choice kept.
+            // The design area hidden (no bar of it shown), then shown again (its far bars), the choice kept.
             Player.Commands.Run(Workspace + "baseHideToggle");
             Assert.Equal((false, 0), (workspace.printAreaVisible, PlayerPrefs.GetInt("PlateVisibility")));
+            Assert.DoesNotContain(editor.baseBoundsBars, bar => bar.activeSelf);
             Player.Commands.Run(Workspace + "baseShowToggle");
             Assert.Equal((true, 1), (workspace.printAreaVisible, PlayerPrefs.GetInt("PlateVisibility")));
+            Assert.Contains(editor.baseBoundsBars, bar => bar.activeSelf);
         }
 }
 }
