@@ -137,6 +137,38 @@ namespace Player
             TrySet(explorer, "luckyDipRewardCard", rewardCard);
             Button("CollectButton", reward.transform, explorer, "CollectReward");
 
+            // The other parts the code keeps, each in its panel in the screen: the featured packs' drag camera with the packs (their scroll
+            // view is the featured one), the token's fly-off point in the lucky dip's panel, and the selected shape's and pack's information
+            // panels and the search tab, which the code never shows (it only asks whether the first two are open: LookingAtShape,
+            // LookingAtPack), hidden.
+            void Parts(GameObject panel, params (string field, Type type)[] parts)
+            {
+                foreach (var (field, type) in parts)
+                {
+                    var part = MakeUI(field, panel.transform);
+                    TrySet(explorer, field, type == typeof(Transform) ? part.transform : part.AddComponent(type));
+                }
+            }
+            TrySet(explorer, "featuredScrollPanel", packsView);
+            Parts(packsPanel, ("featuredDraggableCamera", typeof(UIDraggableCamera)));
+            Parts(luckyDip, ("minusTokenPositionLuckyDip", typeof(Transform)));
+            var shapeInfo = MakeUI("shapeInfoPanelObject", screen.transform, false);
+            TrySet(explorer, "shapeInfoPanelObject", shapeInfo);
+            TrySet(explorer, "rightPanelTitle", MakeInput("rightPanelTitle", shapeInfo.transform, null, null, null));
+            Parts(shapeInfo, ("titleInputCollider", typeof(BoxCollider)), ("descriptionInputCollider", typeof(BoxCollider)),
+                  ("shapeInfoUnlockCostLabel", typeof(UILabel)), ("shapeInfoImportedByLabel", typeof(UILabel)), ("attributionLabel", typeof(UILabel)), ("minusTokenPositionGeneric", typeof(Transform)));
+            var packInfo = MakeUI("packInfoPanelObject", screen.transform, false);
+            TrySet(explorer, "packInfoPanelObject", packInfo);
+            Parts(packInfo, ("packInfoTitleLabel", typeof(UILabel)), ("packInfoTexture", typeof(UITexture)), ("packInfoDescription", typeof(UILabel)),
+                  ("packInfoCostLabel", typeof(UILabel)), ("packInfoUnlockObjectParticleSystem", typeof(ParticleSystem)));
+            var search = MakeUI("searchPanel", screen.transform, false);
+            TrySet(explorer, "searchPanel", search);
+            Parts(search, ("searchGrid", typeof(UIGrid)), ("searchPanelScrollView", typeof(UIScrollView)));
+            // The rainbow card's particles, hidden until a rainbow card is won (here or at a level up: LevelUpStinger.CardRotation).
+            TrySet(explorer, "rainbowUnlockParticle", MakeUI("rainbowUnlockParticle", explorer.transform, false).AddComponent<ParticleSystem>());
+            // The tab selected before the shop first opens is the shapes' (as Awake sets it, after the scene has set the tabs).
+            TrySet(explorer, "_selectedSortButton", Get(explorer, "shaperButton"));
+
             // The shopkeeper's speech bubble; of his lines (by what he says them for) the one for a shape the user has too few
             // tokens for: how to earn more.
             TrySet(explorer, "shopkeepSpeechBubble", SpeechBubble(screen.transform, "shopkeepSpeechBubble", ("NotEnoughTokens", "ReportMoneySuggestion")));

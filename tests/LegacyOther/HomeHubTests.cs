@@ -258,7 +258,8 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
                 Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
                 var shop = ShapeExplorer.Instance;
-                Assert.False(shop.searchInput.gameObject.activeInHierarchy);
+                // Nothing of the shop shows on the hub: its parts are in its screen.
+                Assert.Empty(shop.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
                 GameObject.Find("Door_shop").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
                 Assert.True(EngineLoop.RunUntil(() => shop.rootObject.activeInHierarchy && shop.transform.Find("rootObject/PacksPanel/PacksScrollView/Packs/pack101") != null, 900));
                 const string S = "StartRoot/ShapeExplorer/rootObject/";
