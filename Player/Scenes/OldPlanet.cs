@@ -78,9 +78,9 @@ namespace Player
             PlayKit(manager, planetRoot.transform, held);
 
             // Every other reference gets a plain object of its own (the planet game's avatar has no maze avatar; the mission
-            // control is the one placed on the planet).
+            // control is the one placed on the planet; its item buttons' parent, which the planet game never reads, stays unset).
             SceneReferences.Fill(manager, 1, "currentMissionControl");
-            SceneReferences.Fill(maker, 1, "mazeAvatar");
+            SceneReferences.Fill(maker, 1, "mazeAvatar", "itemButtonParent");
             // Its jump button holds its icon and count; its title card the game's name and author.
             foreach (var (panel, parts) in new[] { ("jumpButton", new[] { "jumpIconTexture", "jumpCountLabel" }), ("titlePanel", new[] { "titleNameLabel", "titleAuthorLabel" }) })
                 foreach (var part in parts) maker.transform.Find(part).SetParent(((GameObject)Get(maker, panel)).transform, false);

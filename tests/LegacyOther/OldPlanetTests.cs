@@ -120,6 +120,7 @@ namespace Tests.LegacyOther
 
                 // The planet game makes a planet design: the planet is shown, generated from the default data, and kept in the design.
                 Assert.IsType<CyneRa.Legacy.PlanetMaker>(CyneRa.Legacy.GameMaker.Instance.ActiveGame);
+                Assert.Null(manager.planetMaker.transform.Find("itemButtonParent"));
                 var design = CyneRa.Legacy.ShapeManager.Instance.GetDesign();
                 Assert.Equal(CyneRa.Legacy.EnuDesignType.Planet, design.designType);
                 Assert.True(manager.planetRoot.activeInHierarchy);
