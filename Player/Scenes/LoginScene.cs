@@ -499,8 +499,9 @@ namespace Player
                                          "CyneRa.Legacy.AnnotationsManager",
                                          // The teacher's password (the student report asks for it).
                                          "CyneRa.Legacy.TeacherPasswordAccess" })
-                // (The user settings' object is "User Settings", the name the design loader knows it by when a design it asked for comes.)
-                Add(Make(type == "CyneRa.Legacy.UserSettings" ? "User Settings" : type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
+                // (The user settings' object is "User Settings", the competition's "competition_manager": the names the design loader knows them by when a design
+                // they asked for comes, DesignManager.4.cs:353-361.)
+                Add(Make(type == "CyneRa.Legacy.UserSettings" ? "User Settings" : type == "CyneRa.Legacy.Competition" ? "competition_manager" : type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
             // The palette's colours.
             Palette(managers);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");

@@ -414,6 +414,9 @@ namespace Tests.LegacyOther
         public void TheStadiumDoorOpensTheRunningCompetitionAndANewDesignIsTheUsersEntry()
         {
             var server = LegacyScenes.Serve();
+            // Hedy's entry, a design this device has not seen.
+            server.Store.designs.Add(new AppServer.Design { uid = "D-9", title = "Moon hut", owner = 503, created = "2024-03-01 10:00:00", modified = "2024-03-01 10:00:00", data = server.Store.Design("D-1").data });
+            server.Store.competitions[0].entries.Add(new AppServer.CompetitionEntry { id = 3102, user = 503, design = "D-9", description = "A hut for two" });
             try
             {
                 LegacyScenes.LoginOnline();
@@ -436,6 +439,14 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Any(c => c.Form.ContainsKey("HallOfFame")), 300));
                 EngineLoop.RunFor(2f);
                 Assert.Empty(DesignManager.Instance.searchedDesigns);
+                // Its current entries list hedy's, which opens in the editor with its shapes and description once its data comes; the editor's back to the zone.
+                LegacyScenes.Line("click StartRoot/zonePanel/competitionSortButtons/zone_currentEntriesButton");
+                BrowserItemClick cell = null;
+                Assert.True(EngineLoop.RunUntil(() => (cell = Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == "D-9")) != null, 600));
+                foreach (var line in new[] { "click StartRoot/Gallery/GalleryGrid/GalleryWrapContent/" + cell.name, "click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)" }) LegacyScenes.Line(line);
+                Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.shapeList.Count > 0 && references.descriptionPanel_titleLabel.text == "Moon hut", 900));
+                LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
+                Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 600));
                 // Another tab leaves the zone (its terms too): the gallery alone; the challenge tab leads to the home world, and the door in again.
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
                 Assert.False(Competition.Instance.zonePanel.activeSelf || references.competitionTermsLabel.gameObject.activeInHierarchy);
