@@ -191,6 +191,13 @@ namespace Player
                 replay.SetActive(true);
                 replay.AddComponent<BoxCollider>();
                 replay.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)selected, "OnReplay"));
+                // Its shield lies over it (a collider in front of its own), shown for a design with no steps (DesignManager.3.cs:603).
+                if (Get(selected, "replayButtonShield") is GameObject shield)
+                {
+                    shield.transform.SetParent(replay.transform, false);
+                    shield.transform.localPosition = new Vector3(0f, 0f, -1f);
+                    shield.AddComponent<BoxCollider>();
+                }
                 var learnButton = MakeUI("LearnButton", replay.transform.parent);
                 learnButton.AddComponent<BoxCollider>();
                 learnButton.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)selected, "OnLearn"));

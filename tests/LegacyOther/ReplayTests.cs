@@ -268,6 +268,9 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => server.Store.Design(uid) != null, 600));
 
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
+                // The replay button's shield lies over it, on the selected design's screen alone.
+                var page = SelectedGalleryItem.Instance;
+                Assert.Equal((false, page.replayButton.transform), (page.replayButtonShield.activeInHierarchy, page.replayButtonShield.transform.parent));
                 Tests.LegacySocial.LegacyScenes.Line("click " + Tests.LegacySocial.LegacyScenes.TopBar + "MyDesignsTab");
                 BrowserItemClick cell2 = null;
                 Assert.True(EngineLoop.RunUntil(() => (cell2 = UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == uid && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
