@@ -92,6 +92,23 @@ namespace Player
                     onToggled.AddListener(_ => toggled.Invoke(panel, null));
                 }
                 SceneReferences.Fill(panel, 1);
+                // Its other shields, drawn over what they hold back and shown, as AR starts off (ARManager.cs:293-296): scanShield over the
+                // scan, lifted as a scan starts (ARPanel.cs:58); shield over the size and rotation knobs and fields, lifted once the design
+                // is placed (ARSetupWizard.cs:117); and inside it designControlsShield, which the code shows and lifts only with shield
+                // (ARManager.cs:293-294, 598-599, 625-626; ARPanel.cs:56-57), so the placed design's controls are free once shield is lifted.
+                foreach (var (part, y, height) in new[] { ("scanButton", 320f, 100f), ("sizeKnob", 440f, 100f), ("sizeInputField", 540f, 100f), ("rotateKnob", 640f, 100f),
+                                                          ("rotationInputField", 740f, 100f), ("scanShield", 320f, 100f), ("shield", 590f, 400f), ("designControlsShield", 590f, 400f) })
+                {
+                    var go = panel.transform.Find(part).gameObject;
+                    var rect = go.transform as RectTransform ?? go.AddComponent<RectTransform>();
+                    if (go.GetComponent<UnityEngine.UI.Graphic>() == null) go.AddComponent<UnityEngine.UI.Image>();
+                    rect.anchoredPosition = new Vector2(1800f, y);
+                    rect.sizeDelta = new Vector2(100f, height);
+                    if (!part.EndsWith("hield")) continue;
+                    go.SetActive(true);
+                    rect.SetAsLastSibling();
+                }
+                panel.transform.Find("designControlsShield").SetParent(panel.transform.Find("shield"), true);
                 // Its size and rotation fields: a value typed sets the placed design's scale or turn.
                 foreach (var (field, method) in new[] { ("sizeInputField", "SizeInputChanged"), ("rotationInputField", "RotateInputChanged") })
                 {

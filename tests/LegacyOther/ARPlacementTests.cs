@@ -73,11 +73,18 @@ namespace Tests.LegacyOther
                 EngineLoop.Frames(30);
                 var ar = ARManager.Instance;
                 Assert.True(ar.isARSupported);
+                // The scan (at the screen's right, 320 up) takes no press while AR is off: its shield covers it.
+                void Press(int y) { foreach (var line in new[] { "mouse 1800 " + y, "down", "up" }) { Player.Commands.Run(line); EngineLoop.Frames(2); } }
+                Press(320);
+                Assert.Equal(ARManager.ARState.None, ar.arState);
 
-                // The AR switch opens the set-up; its cancel turns AR off again.
+                // The AR switch opens the set-up, the scan then open to a press (the set-up started again); its cancel turns AR off again.
                 Player.Commands.Run("click StartRoot/arPanel/activeToggle");
                 EngineLoop.Frames(3);
                 Assert.Equal(ARManager.ARState.UserPreparing, ar.arState);
+                var setup = ar.setupPopup;
+                Press(320);
+                Assert.True(ar.setupPopup != null && ar.setupPopup != setup);
                 Player.Commands.Run("click PopupCanvas/ARSetupPopup/CancelButton");
                 EngineLoop.Frames(3);
                 Assert.False(ar.isAREnabled);
