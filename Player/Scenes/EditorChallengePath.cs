@@ -89,8 +89,9 @@ namespace Player
             var getStarted = (GameObject)Get(manager, "challengeGetStartedButton");
             getStarted.AddComponent<BoxCollider>();
             getStarted.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)manager, "GetStartedButtonPressed"));
-            // The page holds its path of cards, its header and its background (none of them in the lab's other rooms).
-            foreach (var part in new[] { "path", "headerLabel", "backgroundSprite" }) ((Component)Get(manager, part)).transform.SetParent(map.transform, false);
+            // The page holds its path of cards, its header and its background, and the scroll view the code shows and centres on a card (none of them in the lab's
+            // other rooms; ChallengeManager.cs:1117, 2461-2469).
+            foreach (var part in new[] { "path", "headerLabel", "backgroundSprite", "scrollView", "uiCenterOnChild" }) ((Component)Get(manager, part)).transform.SetParent(map.transform, false);
             ((Component)Get(manager, "galleryTitleLabel")).transform.SetParent(gallery.transform, false);
             var polaroids = new System.Collections.Generic.List<Component>();
             var places = new System.Collections.Generic.List<Transform>();
@@ -320,7 +321,7 @@ namespace Player
         /// home world). The zone (zonePanel, which the code shows and hides) holds its controls: the entry button with its flag, the
         /// countdown with its days, hours and minutes, the sort buttons (current entries, hall of fame, info) with their names, the banner
         /// and background, its first page (the info button's) with the terms, and the add and replace entry buttons, which the code neither shows
-        /// nor wires (hidden).
+        /// nor wires (hidden). The description panel the editor shows over another's entry holds its parts.
         /// </summary>
         public static void BuildCompetitionZone(Component references)
         {
@@ -338,6 +339,13 @@ namespace Player
             foreach (var (field, key) in new[] { ("zone_currentEntriesButton", "CompetitionCurrentEntries"), ("zone_hallOfFameButton", "CompetitionHallOfFame"), ("zone_infoPanelButton", "LabelInfo") })
                 TrySet(Add(MakeUI("Label", ((Component)Get(references, field)).transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
             foreach (var field in new[] { "zone_addEntryButton", "zone_replaceEntryButton" }) ((Component)Get(references, field)).gameObject.SetActive(false);
+            // The description panel the editor shows over another's entry (Competition.SetCompetitionDescriptionPanelState, DesignManager.5.cs:238-242): its
+            // loading sign, its hall of fame tabs and the description, which holds the title, maker, like button and result the reply fills (Competition.cs:771-810).
+            Move(references, ((Component)Get(references, "descriptionPanel_likeButton")).transform, "descriptionPanel_heartSprite");
+            Move(references, ((GameObject)Get(references, "descriptionPanel_descriptionObject")).transform, "descriptionPanel_descriptionLabel", "descriptionPanel_userLabel",
+                 "descriptionPanel_titleLabel", "descriptionPanel_likeButton", "hallOfFamePanelRibbonSprite", "hallOfFameResultLabel", "hallOfFameDecisionLabel");
+            Move(references, ((GameObject)Get(references, "competitionDescriptionPanel")).transform, "descriptionPanel_descriptionObject", "descriptionPanel_loadingObject",
+                 "hallOfFameTabDescription", "hallOfFameTabDecision");
             // The referee, who greets the user in the zone and speaks as its lists open (Competition.cs:376, 416, 669-689).
             TrySet(references, "refereeSpeechBubble", ShapeShop.SpeechBubble(zone.transform, "refereeSpeechBubble", ("Enter", "RefereeEnter"), ("JustSubmit", "CompetitionThankYouBody"),
                    ("HallOfFame", "RefereeHallOfFame"), ("CurrentEntries", "RefereeCurrentEntries")));

@@ -268,7 +268,7 @@ namespace Player
         }
 
         /// <summary>
-        /// The training lab's choice room (ChallengeManager.choicePanel, seen by its choiceCamera): a door to each room, in the
+        /// The training lab's choice room (ChallengeManager.choicePanel, seen by its choiceCamera, which it holds): a door to each room, in the
         /// order choiceDoors and Door.doorType count them (0 the video room, 1 the basic challenges, 2 the advanced ones), which
         /// opens, zooms in and leads into its room when clicked; the world button of the lab and of each room (the challenge
         /// map holds the basic ones), from a room back to the lab and from the lab back to the hub; and that of the choose-your-path
@@ -280,6 +280,7 @@ namespace Player
             if (challenges == null || doorType == null) return;
             var room = ((GameObject)Get(challenges, "choicePanel")).transform;
             var camera = (Camera)Get(challenges, "choiceCamera");
+            camera.transform.SetParent(room, false);
             var names = new[] { "VideoRoomDoor", "BasicChallengesDoor", "AdvancedChallengesDoor" };
             var doors = new Component[names.Length];
             for (int i = 0; i < names.Length; i++)

@@ -1237,11 +1237,14 @@ namespace Player
             AccountControls.Build(login, settings, popups, notifications, prefabs.transform);
 
             // Every other reference the scene file sets gets a plain object of its own (the game maker's editor control panel is the start scene's blocks panel;
-            // the to-do list's open popups are none until a task shows one).
+            // the to-do list's open popups are none until a task shows one; the competition's zone and description panels are the start scene's, which
+            // ReferenceManagerStart.Start hands it, ReferenceManagerStart.cs:378-398, and its entry page's, SetDesignOnCompetitionEntryPage, nothing calls).
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : component == settings ? OpenSettingsPopups
                                                        : component == gameMaker ? new[] { "editorControlPanel" }
+                                                       : component.GetType().FullName == "CyneRa.Legacy.Competition"
+                                                       ? Array.ConvertAll(Array.FindAll(component.GetType().GetFields(), f => typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)), f => f.Name)
                                                        : component.GetType() == todoUIType ? new[] { "currentTaskCompletePopup", "currentNewTaskPopup" } : new string[0]);
             // The microphone records only when a note asks it to.
             TrySet((Component)Get(references, "micInput"), "shouldAutoRecord", false);

@@ -439,6 +439,11 @@ namespace Player
                 go.AddComponent<BoxCollider>();
                 Add(go, "CyneRa.Maker3DStartScene." + holder);
             }
+            // The video button's collider, icon and grey overlay are those the competition turns on and greys by its video (Competition.cs:205-212).
+            var videoButton = popupButtons.transform.Find("WatchCompetitionVideoButton");
+            TrySet(references, "watchVideoCompetitionCollider", videoButton.GetComponent<BoxCollider>());
+            TrySet(references, "watchVideoCompetitionSprite", MakeUI("Icon", videoButton).AddComponent<UISprite>());
+            TrySet(references, "watchVideoCompetitionGreyOverlay", MakeUI("GreyOverlay", videoButton, false));
             var changeInput = MakeUI("ChangeInputButton", popupButtons.transform, false);
             var changeInputHolder = Add(changeInput, "CyneRa.Maker3DStartScene.ChangeInputButtonHolder");
             if (changeInputHolder != null)

@@ -427,6 +427,9 @@ namespace Tests.LegacyOther
                 // The zone's controls show with the zone alone: none on the hub; in the zone the sort buttons with their names, the countdown with its days.
                 var references = ReferenceManagerStart.Instance;
                 Assert.False(references.zone_hallOfFameButton.gameObject.activeInHierarchy || references.currentEntryButton.gameObject.activeInHierarchy);
+                // Nor the entry's description panel's parts, nor any under the login's competition object; the video button's collider and icon are the competition's.
+                Assert.False(references.descriptionPanel_titleLabel.gameObject.activeInHierarchy || references.hallOfFameTabDecision.gameObject.activeInHierarchy || Competition.Instance.transform.childCount > 0);
+                Assert.Same(Player.Commands.FindPath("StartRoot/PopupButtons/WatchCompetitionVideoButton").GetComponent<Collider>(), references.watchVideoCompetitionCollider);
                 // The stadium door, up and left of the hub's middle.
                 foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));

@@ -108,6 +108,8 @@ namespace Tests.LegacyOther
                 Assert.Equal(ChallengeManager.ChallengeLocation.navigationMap, lab.currentLocation);
                 Assert.True(world.isoWorldRoot.activeInHierarchy);
                 Assert.True(world.missionMakerCharacter.transform.IsChildOf(world.isoWorldRoot.transform));
+                // (The lab's camera and the path's scroll view went with their rooms.)
+                Assert.False(lab.choiceCamera.gameObject.activeInHierarchy || lab.scrollView.gameObject.activeInHierarchy);
             }
             finally
             {
