@@ -171,8 +171,12 @@ namespace Player
                 Set(resources, "_pivotPoint", Make("PivotPointTemplate", templates.transform));
                 Set(resources, "_magnetIndicatorPrefab", Make("MagnetIndicatorTemplate", templates.transform));
                 Set(resources, "_alignmentBoundsGizmoPrefab", Template("AlignmentBoundsGizmoTemplate", templates.transform, "Sketch.Tool.AlignmentTool.AlignmentBoundsGizmo"));
+                // The arrow, picked by its tag on the module's layer: its collider stands up from the face it is put on, along its forward axis.
                 var arrow = Make("DraggableArrow", root.transform, false);
                 arrow.tag = "DraggableArrow";
+                arrow.layer = LayerMask.NameToLayer("3DScene");
+                var arrowCollider = arrow.AddComponent<BoxCollider>();
+                (arrowCollider.center, arrowCollider.size) = (new Vector3(0f, 0f, 0.5f), new Vector3(0.2f, 0.2f, 1f));
                 var draggableArrow = Add(arrow, "Sketch.Components.UI.DraggableArrow");
                 var arrowRenderer = arrow.AddComponent<MeshRenderer>();
                 arrowRenderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = "DraggableArrow" };

@@ -1,5 +1,6 @@
 using System.Linq;
 using Sketch.Components;
+using Sketch.Components.UI;
 using Sketch.Core;
 using Sketch.Core.FSM;
 using UnityEngine;
@@ -32,7 +33,9 @@ namespace Tests.Sketch
             SketchHarness.Click(new Vector3(0, 0, 0));
             var extrude = (SketchDrawingState_HeightExtrude)DrawingManager.SketchStateHandler.CurrentState;
             Assert.NotNull(extrude.TargetSolidShape);
-            // The panel's height in millimetres: 20 mm, two sketch units.
+            // The arrow dragged up raises the solid, then the panel's height in millimetres sets it: 20 mm, two sketch units.
+            SketchHarness.Drag(SketchDrawingResourceManager.DraggableArrow.transform.position + Vector3.up * 0.5f, new Vector3(0, 1.5f, 0));
+            Assert.InRange(WorldBounds(extrude.TargetSolidShape).size.y, 0.5f, 2f);
             SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/ExtrudePanel/_inputHeightField 20");
             EngineLoop.Frames(5);
 
@@ -44,11 +47,13 @@ namespace Tests.Sketch
 
             // 3D undo and redo (the shortcuts) step back through the height change and the new solid, and forward again.
             SolidShape[] Solids() => DrawingManager.SolidObjectsParentRoot.GetComponentsInChildren<SolidShape>();
-            Assert.Equal(2, DrawingManager.SketchDesignDataHandler.SketchShapeCanvas.undoStates.Count);
+            Assert.Equal(3, DrawingManager.SketchDesignDataHandler.SketchShapeCanvas.undoStates.Count);
+            Shortcut(KeyCode.Z);
             Shortcut(KeyCode.Z);
             Assert.Equal(0.01f, WorldBounds(Assert.Single(Solids())).size.y, 2);
             Shortcut(KeyCode.Z);
             Assert.Empty(Solids());
+            Shortcut(KeyCode.Y);
             Shortcut(KeyCode.Y);
             Shortcut(KeyCode.Y);
             Assert.Equal(2f, WorldBounds(Assert.Single(Solids())).size.y, 2);

@@ -197,7 +197,7 @@ namespace Sketch.Components.UI
             if (!Mathf.Approximately(targetHeight, _attachedToSolidShape.ExtrudedHeight))
             {
                 float delta = targetHeight - _attachedToSolidShape.ExtrudedHeight;
-                _attachedToSolidShape.TryToExtrudeShape(delta);
+                _attachedToSolidShape.TryToExtrudeShape(delta, false);
                 _needToSaveChangesToUndo = true;
             }
 
