@@ -461,9 +461,12 @@ namespace Player
                         Set(panelComponent, "_cancelBtn", MakeUI("CancelButton", MakeUI("CancelRow", panel.transform).transform).AddComponent<UnityEngine.UI.Button>());
                     }
                     // The pattern panel: its count and spacing labels take the keys the panel gives them through their localisation; the
-                    // linear mode's section holds the axis buttons (each with its outline, fill and rings), the radial mode's the centre fields.
+                    // linear mode's section holds the axis buttons (each with its outline, fill and rings), the radial mode's the centre fields;
+                    // the panel lays out its own rows (its fitter and layout group, which a change of mode rebuilds).
                     if (tool == "Pattern3DShape")
                     {
+                        Set(panelComponent, "_contentSizeFitter", panel.AddComponent<UnityEngine.UI.ContentSizeFitter>());
+                        Set(panelComponent, "_verticalLayoutGroup", panel.AddComponent<UnityEngine.UI.VerticalLayoutGroup>());
                         foreach (var field in new[] { "_countLabel", "_spacingLabel" })
                         {
                             var label = MakeUI(field.Substring(1, 1).ToUpperInvariant() + field.Substring(2), panel.transform);
@@ -625,7 +628,7 @@ namespace Player
 
         /// <summary>
         /// A toolbar button "{name}Button", an item of the bar's group "{group}Group" (under its "Items"), entered in the bar's
-        /// button dictionary under the key, and the panel "{name}Panel" it opens (hidden until then) under the bar, entered in
+        /// button dictionary under the key, and the panel "{name}Panel" it opens (hidden until then) in the bar's side drawer, entered in
         /// its panel dictionary; returns the panel's component.
         /// </summary>
         static Component ToolButton(Component bar, string group, string key, string name, string panelType)
@@ -646,10 +649,25 @@ namespace Player
             item.highlight = MakeUI("Highlight", button.transform, false);
             expandable.subButtons.Add(item);
             Dictionary(bar, "_toolBtnDictionary")[key] = button;
+            var drawer = SideDrawer(bar);
             if (panelType == null) return null;
-            var panel = MakeUI(name + "Panel", bar.transform, false);
+            var panel = MakeUI(name + "Panel", drawer, false);
             Dictionary(bar, "_toolPanelsDictionary")[key] = panel;
             return Add(panel, panelType);
+        }
+
+        /// <summary>
+        /// The bar's side drawer, which slides in with a tool's panel and out again (the bar hides its panels once it is out): the
+        /// panels are its content. Closed at the start; a bar with no panels has it empty and never opens it. Made on the first button.
+        /// </summary>
+        static Transform SideDrawer(Component bar)
+        {
+            var existing = bar.transform.Find("SideDrawer");
+            if (existing != null) return existing;
+            var drawer = MakeUI("SideDrawer", bar.transform, false).AddComponent<Doozy.Engine.UI.UIDrawer>();
+            drawer.Container.RectTransform = (RectTransform)drawer.transform;
+            Set(bar, "_sideDrawer", drawer);
+            return drawer.transform;
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Tests.Sketch
             SketchHarness.OpenNewSketch();
             SketchHarness.BeginSketchOnGroundPlane();
             SketchHarness.Tool2D("Line");
-            const string finish = SketchHarness.Canvas + "SketchView/ToolBarLeft/LinePanel/FinishRow/FinishButton";
+            const string finish = SketchHarness.Canvas + "SketchView/ToolBarLeft/SideDrawer/LinePanel/FinishRow/FinishButton";
             Assert.Null(Player.Commands.FindPath(finish));
             foreach (var p in new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 0, 2) })
             {
@@ -71,10 +71,10 @@ namespace Tests.Sketch
             SketchHarness.BeginSketchOnGroundPlane();
             SketchHarness.Tool2D("Polygon");
             // Its panel shows its side counts alone: no button (it has no use for one), no empty title or message.
-            var panel = Player.Commands.FindPath(SketchHarness.Canvas + "SketchView/ToolBarLeft/PolygonPanel");
+            var panel = Player.Commands.FindPath(SketchHarness.Canvas + "SketchView/ToolBarLeft/SideDrawer/PolygonPanel");
             Assert.Empty(panel.GetComponentsInChildren<UnityEngine.UI.Button>());
             Assert.Empty(panel.GetComponentsInChildren<TMPro.TMP_Text>());
-            SketchHarness.Line("pick " + SketchHarness.Canvas + "SketchView/ToolBarLeft/PolygonPanel/PropertyPanel/NumberOfSides 6");
+            SketchHarness.Line("pick " + SketchHarness.Canvas + "SketchView/ToolBarLeft/SideDrawer/PolygonPanel/PropertyPanel/NumberOfSides 6");
             SketchHarness.Drag(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0));
             var polygon = Assert.Single(DrawingManager.CurrentSketchSurface.GeneratedClosedPolygonShapes.Values);
             Assert.Equal(6, polygon.controlPoints.Count);

@@ -36,7 +36,7 @@ namespace Tests.Sketch
             // The arrow dragged up raises the solid, then the panel's height in millimetres sets it: 20 mm, two sketch units.
             SketchHarness.Drag(SketchDrawingResourceManager.DraggableArrow.transform.position + Vector3.up * 0.5f, new Vector3(0, 1.5f, 0));
             Assert.InRange(WorldBounds(extrude.TargetSolidShape).size.y, 0.5f, 2f);
-            SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/ExtrudePanel/_inputHeightField 20");
+            SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/ExtrudePanel/_inputHeightField 20");
             EngineLoop.Frames(5);
 
             var solid = extrude.TargetSolidShape;
@@ -65,8 +65,13 @@ namespace Tests.Sketch
             SketchHarness.OpenNewSketch();
             SketchHarness.ToolButton(SketchStateType.Extrude);
             Assert.Equal(SketchStateType.Extrude, DrawingManager.CurrentSketchState);
+            // The bar's side drawer slides in with the tool's panel and out again once the tool is off.
+            var drawer = SketchHarness.Field<Doozy.Engine.UI.UIDrawer>(Object.FindObjectOfType<global::Sketch.UI.StereoView_ToolBarLeftUI>(), "_sideDrawer");
+            Assert.True(drawer.Container.RectTransform.Find("ExtrudePanel").gameObject.activeInHierarchy);
             SketchHarness.ToolButton(SketchStateType.Extrude);
             Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
+            EngineLoop.RunFor(0.5f);
+            Assert.False(drawer.gameObject.activeInHierarchy);
         }
 
         static void Shortcut(KeyCode key)

@@ -181,7 +181,7 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.ToolButton(SketchStateType.Move3DShape);
-            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/Move3DShapePanel/";
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/Move3DShapePanel/";
             Color Background(string toggle) { return Player.Commands.FindPath(panel + toggle).GetComponent<Image>().color; }
             Assert.Equal(Color.white, Background("LocalCoordinateToggle"));
             Assert.NotEqual(Color.white, Background("WorldCoordinateToggle"));

@@ -19,7 +19,7 @@ namespace Tests.Sketch
             SketchHarness.OpenNewSketch();
             SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
             // Its top front edge bevelled with the bevel tool's panel.
-            string bevel = SketchHarness.Canvas + "StereoView/ToolBarLeft/BevelPanel/";
+            string bevel = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/BevelPanel/";
             SketchHarness.ToolButton(SketchStateType.Bevel);
             SketchHarness.Click(new Vector3(0, 2, 0));
             SketchHarness.Click(new Vector3(0, 2, -1));

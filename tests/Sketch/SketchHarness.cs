@@ -185,7 +185,7 @@ namespace Tests.Sketch
             var extrude = (global::Sketch.Core.FSM.SketchDrawingState_HeightExtrude)DrawingManager.SketchStateHandler.CurrentState;
             Assert.NotNull(extrude.TargetSolidShape);
             // The panel's height, in millimetres (a sketch unit is a centimetre).
-            Line("type " + Canvas + "StereoView/ToolBarLeft/ExtrudePanel/_inputHeightField " + (height * 10).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Line("type " + Canvas + "StereoView/ToolBarLeft/SideDrawer/ExtrudePanel/_inputHeightField " + (height * 10).ToString(System.Globalization.CultureInfo.InvariantCulture));
             EngineLoop.Frames(5);
             var solid = extrude.TargetSolidShape;
             // The tool is turned off again: the view goes back to moving shapes.

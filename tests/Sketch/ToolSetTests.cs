@@ -64,6 +64,8 @@ namespace Tests.Sketch
             Assert.False(Shown("_selectionInstructionText"));
             // Linear: its labels and the axis buttons, not the radial mode's centre fields; radial: the other way round.
             Assert.Equal(("Count", "Spacing", true, false), (Label("_countLabel"), Label("_spacingLabel"), Shown("_xAxisButton"), Shown("_centerXInput")));
+            // The panel's own layout group, which a change of mode rebuilds.
+            Assert.Same(panel.GetComponent<UnityEngine.UI.VerticalLayoutGroup>(), SketchHarness.Field<Component>(panel, "_verticalLayoutGroup"));
             Press(panel, "_radialTabButton");
             Assert.Equal(("Count", "Rotation", false, true), (Label("_countLabel"), Label("_spacingLabel"), Shown("_xAxisButton"), Shown("_centerXInput")));
             Press(panel, "_linearTabButton");
@@ -89,7 +91,7 @@ namespace Tests.Sketch
             SketchHarness.Click(new Vector3(-2, 2, 0));
             SketchHarness.Click(new Vector3(2, 1, 1));
             // The panel's X row is the world's Z axis (its canvas is turned); an empty offset stays naught.
-            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/AlignmentToolPanel/StepTwo/";
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/AlignmentToolPanel/StepTwo/";
             SketchHarness.Line("click " + panel + "AlignXMin");
             SketchHarness.Line("type " + panel + "OffsetX");
             Assert.Equal("0.00", GameObject.Find(panel + "OffsetX").GetComponent<TMPro.TMP_InputField>().text);
@@ -111,7 +113,7 @@ namespace Tests.Sketch
             SketchHarness.ToolButton(SketchStateType.Magnet3DShape);
             // The solid to move (joined at its bottom face's centre), then the other's top; an empty join depth is naught.
             SketchHarness.Click(new Vector3(-2, 2, 0));
-            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/Magnet3DShapePanel/";
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/Magnet3DShapePanel/";
             SketchHarness.Line("type " + panel + "JoinDepthSection/JoinDepthInput");
             Assert.Equal("0.00", GameObject.Find(panel + "JoinDepthSection/JoinDepthInput").GetComponent<TMPro.TMP_InputField>().text);
             SketchHarness.Click(new Vector3(2, 1, 0));
@@ -150,7 +152,7 @@ namespace Tests.Sketch
             SketchHarness.DrawAndExtrudeBox(new Vector3(4, 0, -1), new Vector3(6, 0, 1), 3f);
             SketchHarness.Click(new Vector3(5, 3, 0));
             SketchHarness.ToolButton(SketchStateType.Move3DShape);
-            SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/Move3DShapePanel/_inputXField 0");
+            SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/Move3DShapePanel/_inputXField 0");
             SketchHarness.ToolButton(SketchStateType.Boolean3DShape);
             var panel = Panel<StereoView_BooleanToolPanelUI>();
             SketchHarness.Click(new Vector3(0, 3, 0));

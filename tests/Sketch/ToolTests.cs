@@ -98,7 +98,7 @@ namespace Tests.Sketch
             SketchHarness.OpenNewSketch();
             SketchHarness.ToolButton(SketchStateType.AddPrimitiveSolid);
             // The panel's button of the basic cube the app ships, then a drag over the ground in front.
-            SketchHarness.Line("click " + SketchHarness.Canvas + "StereoView/ToolBarLeft/AddPrimitiveSolidPanel/Content/Mesh_b62bcad7-6f4b-4a87-a035-620fb84134bf");
+            SketchHarness.Line("click " + SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/AddPrimitiveSolidPanel/Content/Mesh_b62bcad7-6f4b-4a87-a035-620fb84134bf");
             SketchHarness.Drag(new Vector3(0, 0, 2), new Vector3(3, 0, 2));
             var cube = Solid();
             Assert.Equal("b62bcad7-6f4b-4a87-a035-620fb84134bf", cube.LocalSketchViewShape.dataModelMesh.uniqueID);
@@ -116,7 +116,7 @@ namespace Tests.Sketch
         {
             SketchHarness.OpenNewSketch();
             SketchHarness.ToolButton(SketchStateType.AddText);
-            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/AddTextPanel/";
+            const string panel = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/AddTextPanel/";
             SketchHarness.Line("type " + panel + "_textInputField Hi");
             EngineLoop.RunFor(0.5f);
             SketchHarness.Line("click " + panel + "_placeTextBtn");
