@@ -699,9 +699,10 @@ namespace Player
             // The level-up stinger, here since Escape on the login screens asks whether it shows (LoginManager.7.cs:145).
             Add(Make("LevelUpStinger", root.transform), "CyneRa.Legacy.LevelUpStinger");
             // Every other reference the scene file sets gets a plain object of its own.
-            // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene.)
+            // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene;
+            // nor the label of a back button the gallery has not, which the code checks for, DesignManager.cs:253, DesignManager.3.cs:830.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab" }
+                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
                                                    // (A maze template, the app's own, has no author, counts or like button: BrowserItemClick.cs checks them.)

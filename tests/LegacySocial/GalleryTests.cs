@@ -205,6 +205,8 @@ namespace Tests.LegacySocial
             string[] Shown() => UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().Where(c => c.transform.parent.name == "GalleryWrapContent" && c.gameObject.activeInHierarchy && c.designInfo != null)
                                                          .Select(c => c.designInfo.globalUID).OrderBy(u => u).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Shown().SequenceEqual(adas), 600), string.Join(",", Shown()));
+            // The gallery shows no label of a back button it has not.
+            Assert.DoesNotContain(designs.GetComponentsInChildren<UILabel>(), l => l.name == "backButtonLabel");
         }
     
         [Fact]
