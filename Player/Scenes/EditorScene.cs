@@ -192,6 +192,8 @@ namespace Player
                     // new outline, the grid's size up and down and snapping to it, and the point picked made sharp or smooth (one of the
                     // two selected) or deleted.
                     ((UIButton)Get(shapeEditor, "buttonAdvancedOptions")).onClick.Add(new EventDelegate((MonoBehaviour)shapeEditor, "OnAdvancedOptionsButtonClicked"));
+                    // Its label reads as the options start, off, until a press writes it (ShapeEditor.cs:104).
+                    ((UILabel)Get(shapeEditor, "advancedOptionsLabel")).text = SmartLocalization.LanguageManager.Instance.GetTextValue("DrawHidePro");
                     var options = ((GameObject)Get(shapeEditor, "advancedOptions")).transform;
                     foreach (var (field, method) in new[] { ("adjustCurvesButton", "OnAdjustCurvesToggleClicked"), ("buttonDrawNew", "OnDrawNewButtonClicked"),
                                                             ("buttonIncreaseGridSize", "OnIncreaseGridSizeButtonPressed"), ("buttonDecreaseGridSize", "OnDecreaseGridSizeButtonPresed"),

@@ -137,6 +137,10 @@ namespace Tests.LegacyEditor
             Assert.DoesNotContain(parts, part => part.activeInHierarchy);
             Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
             Assert.All(parts, part => Assert.True(part.activeInHierarchy));
+            // The advanced options' label says they are off until they are turned on.
+            Assert.Equal("Pro tools off", ShapeEditor.Instance.advancedOptionsLabel.text);
+            Player.Commands.Run("click StartRoot/ShapePanel/panelEditor/buttonAdvancedOptions");
+            Assert.Equal("Pro tools on", ShapeEditor.Instance.advancedOptionsLabel.text);
             Player.Commands.Run("click StartRoot/ShapePanel/drawButton");
             Assert.DoesNotContain(parts, part => part.activeInHierarchy);
             Assert.Equal(string.Empty, EditorScenes.Report());
