@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIInput (NGUI): keeps the typed value (with the integer validation, its digits alone, as NGUI's Validate keeps them), shows it on its label, and runs onChange/onSubmit (and the project's onSelect/onDeselect) delegates with UIInput.current set.
+// Stand-in for NGUI's UIInput (NGUI): keeps the typed value (with the integer validation, its digits alone, as NGUI's Validate keeps them), shows it on its label when it changes (a value set as it is leaves the label's text), and runs onChange/onSubmit (and the project's onSelect/onDeselect) delegates with UIInput.current set.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -57,7 +57,7 @@ public class UIInput : MonoBehaviour
         value = value ?? "";
         value = Validate(value.Replace("\\b", "\b"));
         if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
-        if (mValue == value) { UpdateLabel(); return; }
+        if (mValue == value) return;
         mValue = value;
         mSelectionStart = mSelectionEnd = value.Length;
         if (!string.IsNullOrEmpty(savedAs)) PlayerPrefs.SetString(savedAs, value);

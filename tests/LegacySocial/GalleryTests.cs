@@ -165,6 +165,8 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));
             Assert.All(designs.searchedDesigns.Where(d => d != null), d => Assert.Equal("alan", d.authorName));
             Assert.True(designs.isOtherUserDesigns);
+            // The search box names him (its label, its words empty).
+            Assert.Equal(("", "alan"), (GallerySearch.Instance.searchInput.value, GallerySearch.Instance.searchInput.label.text));
 
             // The gallery's tab: everyone's designs again.
             LegacyScenes.Line("click StartRoot/Gallery/GalleryTabs/buttonGallery");
