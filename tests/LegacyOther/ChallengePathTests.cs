@@ -567,6 +567,8 @@ namespace Tests.LegacyOther
                 Assert.Equal("Good picks for a trip to the Moon!", Text(Quiz + "QuestionRootPanel/FeedbackPanel/FeedbackLabel"));
                 LegacyScenes.Line(Next);
                 Assert.NotNull(GameObject.Find(Quiz + "TitleRootPanel"));
+                // Its end tells the tokens won (the second question's one: the first's two went with its wrong answer).
+                Assert.Equal("You won tokens in Quiz: 1!", Text(Quiz + "TitleRootPanel/TitleDescriptionLabel"));
                 // Its button then leaves the quiz for the path.
                 LegacyScenes.Line("click " + Quiz + "TitleRootPanel/TitleNextButton");
                 Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz.TrimEnd('/')) == null && !ShapeManager.Instance.isEditorEnabled, 600));
