@@ -490,6 +490,16 @@ namespace Player
             Add(managers, "CyneRa.Legacy.PerfManager");
             // Its sound events (the settings' sound toggle mutes and unmutes through them).
             managers.AddComponent<DarkTonic.MasterAudio.EventSounds>();
+            // Master Audio's sound groups: the quiz host's voice (ChallengeManager.QuizHostName), which CharacterVoice plays clip by clip
+            // as the host speaks (a variation each, its clip half a second of silence).
+            var masterAudio = Make("MasterAudio").AddComponent<DarkTonic.MasterAudio.MasterAudio>();
+            foreach (var groupName in new[] { "BokKirkNormal", "BokKirkPositive" })
+            {
+                var group = Make(groupName, masterAudio.transform).AddComponent<DarkTonic.MasterAudio.MasterAudioGroup>();
+                var variation = Make(groupName + "1", group.transform);
+                variation.AddComponent<AudioSource>().clip = AudioClip.Create(groupName + "1", 22050, 1, 44100, false);
+                group.groupVariations.Add(variation.AddComponent<DarkTonic.MasterAudio.SoundGroupVariation>());
+            }
             foreach (var type in new[] { "CyneRa.Legacy.AnalyticsManager", "CyneRa.Legacy.PopupManager", "CyneRa.Legacy.NotificationsManager",
                                          "CyneRa.Legacy.TODOList", "CyneRa.Legacy.NewsManager", "CyneRa.Legacy.UserSettings", "CyneRa.Legacy.MakerAssets",
                                          "CyneRa.Legacy.Competition", "CyneRa.Legacy.MeshManager", "CyneRa.Legacy.Colours", "CyneRa.Legacy.MaskedMakers", "CyneRa.Legacy.PauseManager",

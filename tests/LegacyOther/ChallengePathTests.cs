@@ -538,10 +538,14 @@ namespace Tests.LegacyOther
         public void APathsQuizIsPlayedToItsEnd()
         {
             var server = LegacyScenes.Serve();
+            // Nothing throws while the host speaks (its voice is the scene's Master Audio groups).
+            var thrown = new List<string>();
+            Application.LogCallback collect = (condition, trace, type) => { if (type == LogType.Exception) thrown.Add(condition + trace); };
             try
             {
                 OpenPath(1);
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 3, 600));
+                Application.logMessageReceived += collect;
                 LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge0/startButton");
                 const string Quiz = "StartRoot/mainUiBottomAnchor/QuizUI(Clone)/";
                 const string Answer = Quiz + "QuestionRootPanel/AnswerTable/Answer(Clone)";
@@ -572,11 +576,13 @@ namespace Tests.LegacyOther
                 // Its button then leaves the quiz for the path.
                 LegacyScenes.Line("click " + Quiz + "TitleRootPanel/TitleNextButton");
                 Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz.TrimEnd('/')) == null && !ShapeManager.Instance.isEditorEnabled, 600));
+                Assert.Empty(thrown);
                 Assert.Equal(new[] { 501, 501 }, server.Store.quizQuestions.SelectMany(q => q.answeredBy));
                 Assert.Equal("6421,6423", LegacyScenes.WaitForCall(server, "SubmitQuizAnswer").Form.GetValueOrDefault("answerIDString"));
             }
             finally
             {
+                Application.logMessageReceived -= collect;
                 LegacyScenes.Stop(server);
             }
         }
