@@ -985,7 +985,8 @@ namespace Player
                     foreach (var heart in new[] { "likeSprite", "dislikeSprite" }) ((UISprite)Get(message, heart)).spriteName = heart + "Outline";
                 }
                 // The message groups as the server numbers them (the code's names for them, GetGroupFromName, and a replies group,
-                // which the filter leaves out), with the code's icons in its order (GetIconNameForGroup) on placeholder colours.
+                // which the filter leaves out), with the code's icons in its order (GetIconNameForGroup) on placeholder colours; each
+                // the filter lists is named by its label key (LabelMessages and the group's name).
                 var metaType = Find("CyneRa.Legacy.NotificationGroupMetaInfo");
                 var groupNames = new[] { "CyneRa", "Teacher", "News", "Likes", "Comments", "Mentions", "Invites", "Sales", "Followers", "Replies" };
                 var groupIcons = new[] { "edit", "school", "heart", "chat", "heart", "mention", "invite", "dollar" };
@@ -995,6 +996,7 @@ namespace Player
                     var meta = Activator.CreateInstance(metaType);
                     Set(meta, "name", groupNames[i]); Set(meta, "iconName", "notification_" + (i < groupIcons.Length ? groupIcons[i] : "heart"));
                     Set(meta, "iconSize", new Vector2(64, 64)); Set(meta, "backgroundColour", Color.white);
+                    if (groupNames[i] != "Replies") Set(meta, "labelKey", "LabelMessages" + groupNames[i]);
                     metas.SetValue(meta, i);
                 }
                 TrySet(notifications, "notificationGroupMetaInfos", metas);

@@ -419,6 +419,8 @@ namespace Tests.LegacySocial
             foreach (var group in new[] { "Likes", "All" })
             {
                 LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonMessages");
+                // Each group's choice is named (not the page's 'Messages').
+                Assert.Equal(group, GameObject.Find(LegacyScenes.Profile + "MessagesScreen/FilterGrid/" + group + "/label").GetComponent<UILabel>().text);
                 LegacyScenes.Line("click " + LegacyScenes.Profile + "MessagesScreen/FilterGrid/" + group);
                 Assert.True(EngineLoop.RunUntil(() => rows[0].textLabel.text == (group == "Likes" ? "ada liked Tower" : "ada follows you") && rows[1].gameObject.activeSelf == (group == "All"), 600), group);
             }
