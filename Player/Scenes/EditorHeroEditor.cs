@@ -136,6 +136,15 @@ namespace Player
                 button.AddComponent<BoxCollider>();
                 button.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)hero, method));
             }
+            // The panel of a look's parts that are not for sale, which takes the title panel's place (HeroEditor.cs:283-289): their list, cancel
+            // and next (HeroEditor.2.cs:735-775).
+            var notForSale = MakeUI("PartNotForSalePanel", hero.transform, false);
+            TrySet(hero, "partNotForSalePanel", notForSale);
+            var notForSaleView = MakeUI("PartNotForSaleScrollView", notForSale.transform).AddComponent<UIScrollView>();
+            TrySet(hero, "partNotForSaleScrollView", notForSaleView);
+            TrySet(hero, "partNotForSaleGrid", MakeUI("PartNotForSaleGrid", notForSaleView.transform).AddComponent<UIGrid>());
+            Button("CancelButton", notForSale.transform, hero, "NotForPartsPanelCancelPressed");
+            Button("NextButton", notForSale.transform, hero, "NotForPartsPanelNextPressed");
             // The price's panels, hidden until shown, each with its labels and a close button: the table of what the look's parts
             // cost, and the warning of a price under the minimum.
             foreach (var (panelField, labels) in new[] { ("minimumPriceDetailPanel", "DetailParts DetailPartsPrice DetailPartsCost DetailPartsProfit DetailPartsSellPrice DetailPartsSellProfit DetailPartsYouGet"),
@@ -175,9 +184,16 @@ namespace Player
                 TrySet(hero, field, Button(field, heroPanel.transform, hero, method, field == "downButton"));
             // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor),
             // its delete button, which shows (or hides) the parts' delete panels, and its shop button (the gallery's designs of the slot).
-            foreach (var (name, method) in new[] { ("MakeButton", "MakeButtonPressed"), ("EditPartButton", "EditPartButtonPressed"), ("DuplicatePartButton", "DuplicatePartButtonPressed"),
-                                                   ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons"), ("ShopButton", "ShopButtonClicked") })
-                Button(name, heroPanel.transform, hero, method);
+            // The first three each with its shield, shown while the slot or the part can't be made, edited or copied (HeroEditor.4.cs:484-513).
+            foreach (var (name, method, shield) in new[] { ("MakeButton", "MakeButtonPressed", "createPartShield"), ("EditPartButton", "EditPartButtonPressed", "editPartShield"),
+                                                           ("DuplicatePartButton", "DuplicatePartButtonPressed", "duplicatePartShield"), ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons", null),
+                                                           ("ShopButton", "ShopButtonClicked", null) })
+            {
+                var button = Button(name, heroPanel.transform, hero, method);
+                if (shield != null) TrySet(hero, shield, MakeUI("Shield", button.transform, false));
+            }
+            // The worn part's name, which the code shows only as a part is loaded with its label (LoadPart, HeroEditor.3.cs:657-668; no caller asks for it).
+            TrySet(hero, "heroPartText", MakeUI("HeroPartText", heroPanel.transform, false).AddComponent<TextFx.TextFxNGUI>());
             // The clear button takes every part off the hero (undo puts them back).
             Button("ClearButton", heroPanel.transform, hero, "ResetHeroWithUndo");
             // The button that shows or hides the hero's other parts while a part is made, shown only then (DesignManager.4.cs:189, HeroEditor.5.cs:444).

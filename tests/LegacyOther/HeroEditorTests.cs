@@ -219,6 +219,8 @@ namespace Tests.LegacyOther
                 const string Editor = "StartRoot/HeroEditor/HeroPanel/", Title = "StartRoot/HeroEditor/MeshTitlePanel/";
                 // On the home screen none of the hero editor's buttons shows; its hero button opens them.
                 Assert.Empty(HeroEditor.Instance.GetComponentsInChildren<UIButton>());
+                // Nor the worn part's name, the not-for-sale parts' list or the edit button's shield, which are in their panels.
+                Assert.DoesNotContain(new Component[] { HeroEditor.Instance.heroPartText, HeroEditor.Instance.partNotForSaleGrid, HeroEditor.Instance.editPartShield.transform }, c => c.gameObject.activeInHierarchy);
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
                 var editor = HeroEditor.Instance;
@@ -249,6 +251,8 @@ namespace Tests.LegacyOther
                 // new hair in the editor.
                 LegacyScenes.Line("click " + Editor + "SlotTabs/HairTab");
                 EngineLoop.Frames(5);
+                // The hair worn is alan's: its edit button's shield covers it.
+                Assert.NotNull(GameObject.Find(Editor + "EditPartButton/Shield"));
                 string[] Listed() => editor.partScroller.GetComponentsInChildren<HeroPartButton>().Select(b => b.GetPartId).ToArray();
                 LegacyScenes.Line("type " + Editor + "PartPanel/PartScrollView/SearchInput Plain");
                 Assert.Equal(new[] { "clear", PlainHair }, Listed());
