@@ -288,9 +288,12 @@ namespace Player
             }
 
             var designs = Add(gallery, "CyneRa.Legacy.DesignManager");
-            // The gallery's curator, who tells of a chosen design's price (SelectedGalleryItem.cs:1195-1218).
+            // The gallery's curator, who tells of a chosen design's price (SelectedGalleryItem.cs:1195-1218), greets the gallery, online or not, and tells of
+            // a search, a challenge's or competition's designs and a scope or sort chosen (EventManager.cs:512-524, DesignManager.cs:401-409, GallerySearch.cs:625-669).
             TrySet(designs, "curatorSpeechBubble", ShapeShop.SpeechBubble(gallery.transform, "curatorSpeechBubble", ("FreeDesign", "CuratorFreeDesign"), ("FreeForTeachers", "CuratorFreeForTeachers"),
-                   ("NotForSale", "PopupNotForSaleDescription"), ("PurchaseQuestion", "CuratorPurchaseQuestion"), ("NotEnoughTokens", "ReportMoneySuggestion")));
+                   ("NotForSale", "PopupNotForSaleDescription"), ("PurchaseQuestion", "CuratorPurchaseQuestion"), ("NotEnoughTokens", "ReportMoneySuggestion"),
+                   ("EnterGallery", "CuratorEnterGallery"), ("Search", "CuratorSearch"), ("Challenge", "CuratorChallenge"), ("Offline", "CuratorOffline"), ("SelectWorld", "CuratorSelectWorld"),
+                   ("SelectMine", "CuratorSelectMine"), ("SelectHot", "CuratorSelectHot"), ("SelectNew", "CuratorSelectNew"), ("ShowNone", "CuratorShowNone")));
             TrySet(designs, "wrapContent", wrapContent);
             TrySet(designs, "gridPanel", grid);
             // The shipped designs the gallery leaves out: the old planet's home planet.

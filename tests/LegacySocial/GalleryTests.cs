@@ -311,6 +311,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
             LegacyScenes.Line("click StartRoot/Gallery/GallerySearch/SearchButton");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));
+            Assert.Equal("Here is what I found for rocket.", designs.curatorSpeechBubble.GetComponentInChildren<UILabel>().text);
 
             // ada's own Red rocket: its delete button asks, and yes deletes it on the server.
             LegacyScenes.OpenFromGallery("D-2");
