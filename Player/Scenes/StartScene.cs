@@ -708,9 +708,11 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
-                                                   // (A maze template, the app's own, has no author, counts or like button: BrowserItemClick.cs checks them.)
-                                                   : component.GetType().Name == "BrowserItemClick" && (bool)Get(component, "isTemplate")
-                                                   ? new[] { "labelAuthor", "labelLikes", "labelViews", "labelComments", "spriteComments", "likeButton", "heartSprite", "buttonClicker", "offlineImage" } : new string[0]);
+                                                   // (No cell reads its description, attribution parent or scroll cell's image; a maze template, the app's own, has no author,
+                                                   // counts or like button either: BrowserItemClick.cs checks them.)
+                                                   : component.GetType().Name == "BrowserItemClick" ? ((bool)Get(component, "isTemplate")
+                                                   ? new[] { "labelAuthor", "labelLikes", "labelViews", "labelComments", "spriteComments", "likeButton", "heartSprite", "buttonClicker", "offlineImage",
+                                                             "labelDescription", "attributionParent", "uiTexture" } : new[] { "labelDescription", "attributionParent", "uiTexture" }) : new string[0]);
             // The level-up stinger (3D, seen by the popups camera): its rewards button, shown with it, slides it over to its rewards; a press
             // on its exit_button, on the Stingers layer at the top right of that camera's view, closes it (DesktopInputManager.cs:1028).
             if (Find("CyneRa.Legacy.LevelUpStinger") is Type stingerType && root.GetComponentInChildren(stingerType) is MonoBehaviour stinger)

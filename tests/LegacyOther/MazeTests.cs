@@ -198,11 +198,11 @@ namespace Tests.LegacyOther
             // Create: the game browser's five templates (the app's own) beside make your own.
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton");
             Assert.Equal(new[] { "Straight run", "Corner", "Zigzag", "Crossroads", "Spiral" }, GameBrowser.Instance.templateItems.Select(t => t.labelTitle.text));
-            // Each shows its title, with no author, counts or like button (the templates are the app's own).
+            // Each shows its title, with no author, counts or like button (the templates are the app's own), nor parts no cell reads.
             foreach (var template in GameBrowser.Instance.templateItems)
             {
                 Assert.Equal(new[] { template.labelTitle.text }, template.GetComponentsInChildren<UILabel>().Where(l => l.text != "").Select(l => l.text));
-                Assert.DoesNotContain(template.GetComponentsInChildren<Transform>(), t => t.name == "likeButton");
+                Assert.DoesNotContain(template.GetComponentsInChildren<Transform>(), t => new[] { "likeButton", "labelDescription", "attributionParent", "uiTexture" }.Contains(t.name));
             }
             // The first chosen: the editor on a new maze with its path, three blocks wide from y 8 to 32 on the floor.
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/templatePanel/Template0");
