@@ -452,6 +452,10 @@ namespace Player
                 var master = MakeUI("completeMasterPanel", steps.transform, false);
                 TrySet(steps, "completeMasterPanel", master);
                 TrySet(steps, "strikethroughPublic", MakeUI("strikethroughPublic", Button("PublicButton", master.transform, steps, "PublicButtonPressed").transform, false));
+                // The regular finish panel's title, submitted, names the design at once (SubmitDesignTitle takes the submitting input's value).
+                if (Find("CyneRa.Legacy.DesignManager") is Type designsType && UnityEngine.Object.FindObjectOfType(designsType) is Component designs
+                    && Get(designs, "regularFinishPanel") is Component finish && Get(finish, "titleInput") is UIInput title)
+                    title.onSubmit.Add(new EventDelegate((MonoBehaviour)steps, "SubmitDesignTitle"));
             }
             // The palette, if it is this scene's, with its colours.
             Palette(root);

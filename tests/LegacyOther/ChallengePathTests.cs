@@ -207,7 +207,8 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy && !browser.browserPanel.activeInHierarchy, 300));
 
                 // In Spanish (the profile's language list), the browser opened again: the status choices read theirs.
-                foreach (var line in new[] { "click " + LegacyScenes.TopBar + "MeTab", "click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings", "pick " + LegacyScenes.Profile + "SettingsSettings/LanguageList Spanish (Española)" })
+                foreach (var line in new[] { "click " + LegacyScenes.TopBar + "MeTab", "click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings", "pick " + LegacyScenes.Profile + "SettingsSettings/LanguageList Spanish (Española)",
+                                             "click " + LegacyScenes.TopBar + "ChallengeTab" })
                     LegacyScenes.Line(line);
                 IsoWorld.Instance.GoToUserChallenges();
                 EngineLoop.RunFor(1f);
@@ -253,15 +254,18 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ChallengeManager.Instance.activeChallenge != null, 900));
                 Assert.Equal("Lunar lander", ChallengeManager.Instance.activeChallenge.title);
                 Assert.False(browser.selectedChallengePanel.activeInHierarchy);
-                // Made and finished, it asks for a rating: 5 stars pressed, then 4, and close keeps 4 on the server.
+                // Made, named and finished, it asks for a rating: 5 stars pressed, then 4, and close keeps 4 on the server.
                 const string rate = "StartRoot/Gallery/RegularFinishPanel/rateChallengePanel/";
-                foreach (var line in new[] { "StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "StartRoot/ShapePanel/FinishButton", "StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton",
-                                             rate + "5", rate + "4", rate + "CloseButton" }) { LegacyScenes.Line("click " + line); EngineLoop.RunFor(2f); }
+                foreach (var line in new[] { "click StartRoot/ShapePanel/shape3DInShapePanelGrid/005", "click StartRoot/ShapePanel/FinishButton", "type StartRoot/Gallery/RegularFinishPanel/rootPanel/titleInput Arch",
+                                             "click StartRoot/Gallery/RegularFinishPanel/rootPanel/EnterButton", "click " + rate + "5", "click " + rate + "4", "click " + rate + "CloseButton" }) { LegacyScenes.Line(line); EngineLoop.RunFor(2f); }
                 Assert.Equal("4", LegacyScenes.WaitForCall(server, "RateChallenge").Form["stars"]);
                 Assert.True(EngineLoop.RunUntil(() => server.Store.challenges.Single(c => c.title == "Lunar lander").ratings.TryGetValue(501, out var stars) && stars == 4, 300));
-                // Selected again, its top design (hers) pressed opens that design.
+                // The challenge page's continue: the mission again, its top design hers under her title; selected again, that design pressed opens it.
                 string made;
                 lock (server.Store) made = server.Store.userChallenges.Single(u => u.user == 501 && u.challenge == 5302).design;
+                LegacyScenes.Line("click StartRoot/challenge_manager/galleryRootObject/ContinueButton");
+                Assert.True(EngineLoop.RunUntil(() => browser.selectedChallengePanel.activeInHierarchy && browser.selectedTopDesigns[0].designInfo?.globalUID == made, 300));
+                Assert.Equal("Arch", browser.selectedTopDesigns[0].labelTitle.text);
                 IsoWorld.Instance.GoToUserChallenges();
                 Assert.True(EngineLoop.RunUntil(() => titles().Contains("Lunar lander"), 300), string.Join(",", titles()));
                 LegacyScenes.Line("click " + root + "browserPanel/Missions/WrapContent/" + browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().First(c => c.titleLabel.text == "Lunar lander").name);
