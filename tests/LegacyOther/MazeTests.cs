@@ -71,6 +71,8 @@ namespace Tests.LegacyOther
             // Create opens the templates, whose back goes to the list.
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/gameBrowserPanel/templatePanel/BackButton");
             Assert.True(GameBrowser.Instance.browserPanel.activeSelf && !GameBrowser.Instance.templatePanel.activeSelf);
+            // The list, never searched before (a new maker comes in at the title screen), is searched: no mazes yet.
+            Assert.True(EngineLoop.RunUntil(() => GameBrowser.Instance.gameScroller.noResultsObject.activeSelf, 300));
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/gameBrowserPanel/templatePanel/MakeYourOwnButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
             Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);

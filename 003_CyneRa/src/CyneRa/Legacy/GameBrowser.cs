@@ -196,6 +196,7 @@ namespace CyneRa.Legacy
 
 			templatePanel.SetActive(false);
 			browserPanel.SetActive(true);
+			gameScroller.SearchIfEmpty();
 		}
 
 		public void SelectTemplate(BrowserItemClick templateItem)
