@@ -252,7 +252,10 @@ namespace Player
             TrySet(references, "text3d", text3d);
 
             var gallery = MakeUI("Gallery", root.transform);
-            var grid = MakeUI("GalleryGrid", gallery.transform);
+            // The gallery's root, its grid and scroll bar, which the code hides while a chosen design's screen shows (and sets lower under
+            // the competition's sort buttons).
+            var galleryRoot = MakeUI("GalleryRoot", gallery.transform);
+            var grid = MakeUI("GalleryGrid", galleryRoot.transform);
             // The gallery scrolls down its rows in a view a row high (4 cells of 100); its cells, on the UI layer the home page camera
             // sees, hand the wheel turned over them to it. It stands far below the scenes' worlds, whose cameras and casts its
             // colliders would meet.
@@ -262,7 +265,7 @@ namespace Player
             gridPanel.baseClipRegion = new Vector4(150f, 0f, 400f, 100f);
             var gridView = grid.AddComponent<UIScrollView>();
             gridView.movement = UIScrollView.Movement.Vertical;
-            gridView.verticalScrollBar = MakeUI("GalleryScrollBar", gallery.transform).AddComponent<UIScrollBar>();
+            gridView.verticalScrollBar = MakeUI("GalleryScrollBar", galleryRoot.transform).AddComponent<UIScrollBar>();
             var wrap = MakeUI("GalleryWrapContent", grid.transform);
             var wrapContent = wrap.AddComponent<UIWrapContent>();
             wrapContent.columnCount = 4;
@@ -295,6 +298,7 @@ namespace Player
                    ("EnterGallery", "CuratorEnterGallery"), ("Search", "CuratorSearch"), ("Challenge", "CuratorChallenge"), ("Offline", "CuratorOffline"), ("SelectWorld", "CuratorSelectWorld"),
                    ("SelectMine", "CuratorSelectMine"), ("SelectHot", "CuratorSelectHot"), ("SelectNew", "CuratorSelectNew"), ("ShowNone", "CuratorShowNone")));
             TrySet(designs, "wrapContent", wrapContent);
+            TrySet(designs, "galleryRoot", galleryRoot);
             TrySet(designs, "gridPanel", grid);
             // The shipped designs the gallery leaves out: the old planet's home planet.
             TrySet(designs, "excludeDefaultUids", new[] { "8a1c7700-d7ae-11eb-b8bc-0242ac130003" });

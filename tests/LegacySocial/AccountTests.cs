@@ -374,6 +374,8 @@ namespace Tests.LegacySocial
             // Its customise button opens it in the editor.
             LegacyScenes.Line("click " + LegacyScenes.Selected + "CustomiseButtonSmall");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.parentUID == "D-1", 900));
+            // The gallery's grid, hidden while the design's screen showed, stays hidden under the editor.
+            Assert.False(DesignManager.Instance.wrapContent.gameObject.activeInHierarchy);
         }
 
         [Fact]

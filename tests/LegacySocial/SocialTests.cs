@@ -127,8 +127,8 @@ namespace Tests.LegacySocial
                 _server.Store.Design("D-1").created = DateTime.Now.AddDays(-40).ToString("yyyy-MM-dd HH:mm:ss");
             }
             var design = LoginAndOpenADesign();
-            // Its card in the gallery names its maker after "by"; its page says it was made a month ago.
-            var card = UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().First(c => c.designInfo?.globalUID == "D-1" && c.transform.parent.name == "GalleryWrapContent");
+            // Its card in the gallery (hidden while its page shows) names its maker after "by"; its page says it was made a month ago.
+            var card = DesignManager.Instance.wrapContent.GetComponentsInChildren<BrowserItemClick>(true).First(c => c.designInfo?.globalUID == "D-1");
             Assert.Equal(("by [c][F27B7D]alan[-][/c]", "1 month ago"), (card.labelAuthor.text, SelectedGalleryItem.Instance.creationDateLabel.text));
             Assert.Equal("D-1", LegacyScenes.WaitForCall(_server, "GetComments").Form["DesignUID"]);
             Assert.True(EngineLoop.RunUntil(() => design.commentList.Count == 2, 300));
