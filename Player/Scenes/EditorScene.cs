@@ -456,6 +456,9 @@ namespace Player
                 if (Find("CyneRa.Legacy.DesignManager") is Type designsType && UnityEngine.Object.FindObjectOfType(designsType) is Component designs
                     && Get(designs, "regularFinishPanel") is Component finish && Get(finish, "titleInput") is UIInput title)
                     title.onSubmit.Add(new EventDelegate((MonoBehaviour)steps, "SubmitDesignTitle"));
+                // Its own bubble for the regular finish's steps (CompleteStepsHandler.cs:143-152, 225; a competition's says them in its panel), no language
+                // file having a line for them.
+                TrySet(steps, "speechBubble", ShapeShop.SpeechBubble(master.transform, "speechBubble"));
             }
             // The palette, if it is this scene's, with its colours.
             Palette(root);

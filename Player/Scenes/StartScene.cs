@@ -219,6 +219,10 @@ namespace Player
             foreach (var (shapeGrid, slidePanel) in new[] { ("shape3DInShapePanelGrid", slidePanel3D), ("shape3DInVoxelGrid", slidePanelVoxel) })
                 TrySet(references, shapeGrid, MakeUI(shapeGrid, slidePanel != null ? slidePanel.transform : root.transform, slidePanel != null).AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
+            // The user's designs' own bubble, in their scene: how many there are, a sort chosen there, a design to pick (EventManager.cs:479-490,
+            // GallerySearch.cs:643-669, SocialManager.9.cs:41).
+            TrySet(references, "speechBubbleMyDesigns", ShapeShop.SpeechBubble(((GameObject)Get(references, "isoMyDesigns")).transform, "speechBubbleMyDesigns",
+                   ("ShowNone", "CuratorShowNone"), ("SelectHot", "CuratorSelectHot"), ("SelectNew", "CuratorSelectNew")));
             // The editor's tabs, and the button back to making the game being played (the game maker's).
             var tabButtons = Make("tabButtonParent", root.transform, false);
             TrySet(references, "tabButtonParent", tabButtons);
@@ -244,6 +248,8 @@ namespace Player
                 TrySet(references, "editorButtonHandlers", itemButtons.GetComponents(Find("CyneRa.Legacy.EditorButtonDisplayHandler")));
             }
             TrySet(references, "freeDesignPanel", FreeDesignPanel(root.transform));
+            // Its own bubble, whose welcome (HomeMenu.cs:476) no language file has a line for.
+            TrySet(references, "freeDesignSpeech", ShapeShop.SpeechBubble(((GameObject)Get(references, "freeDesignPanel")).transform, "freeDesignSpeech"));
             // The object TTF Text builds a text's mesh on (the advance module's text tool copies it).
             var text3d = Make("Text3d", root.transform);
             text3d.AddComponent<MeshFilter>();

@@ -209,6 +209,13 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => Shown().SequenceEqual(adas), 600), string.Join(",", Shown()));
             // The gallery shows no label of a back button it has not.
             Assert.DoesNotContain(designs.GetComponentsInChildren<UILabel>(), l => l.name == "backButtonLabel");
+            // A sort chosen there is said by the my-designs bubble, not the gallery's curator.
+            foreach (var line in new[] { "click StartRoot/Gallery/searchSortOptions", "click StartRoot/Gallery/searchSortChoices/Grid/new" }) LegacyScenes.Line(line);
+            Assert.Equal("Here are the newest designs.", ReferenceManagerStart.Instance.speechBubbleMyDesigns.GetComponentInChildren<UILabel>().text);
+            Assert.NotEqual("Here are the newest designs.", designs.curatorSpeechBubble.GetComponentInChildren<UILabel>().text);
+            // (The free design's and the finish steps' bubbles are their panels' own too.)
+            Assert.True(ReferenceManagerStart.Instance.freeDesignSpeech.transform.IsChildOf(ReferenceManagerStart.Instance.freeDesignPanel.transform));
+            Assert.True(UnityEngine.Object.FindObjectOfType<CompleteStepsHandler>().speechBubble.transform.IsChildOf(UnityEngine.Object.FindObjectOfType<CompleteStepsHandler>().completeMasterPanel.transform));
         }
     
         [Fact]
