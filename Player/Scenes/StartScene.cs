@@ -481,8 +481,13 @@ namespace Player
                 Button("TutorialButton", titleScreen.transform, gameMaker, "StartTutorial");
                 Button("BackButton", titleScreen.transform, gameBrowser, "BackButtonPressed");
                 TrySet(gameBrowser, "titleScreenPanel", titleScreen);
+                TrySet(gameBrowser, "titleScreenAnim", titleScreen.AddComponent<Animator>());
                 var templates = Make("templatePanel", gameBrowser.transform, false);
-                Button("MakeYourOwnButton", templates.transform, gameBrowser, "SelectTemplate");
+                // Make your own: its picture (the maker's unfinished maze, or an empty one), its plus (with no maze) and its label (make or keep making).
+                var makeYourOwn = Button("MakeYourOwnButton", templates.transform, gameBrowser, "SelectTemplate");
+                TrySet(gameBrowser, "templateMakeYourOwnTex", MakeUI("Picture", makeYourOwn.transform).AddComponent<UITexture>());
+                TrySet(gameBrowser, "templateOwnPlus", MakeUI("Plus", makeYourOwn.transform));
+                TrySet(gameBrowser, "templateOwnLabel", MakeUI("Label", makeYourOwn.transform).AddComponent<UILabel>());
                 Button("BackButton", templates.transform, gameBrowser, "BackFromTemplateBrowser");
                 TrySet(gameBrowser, "templatePanel", templates);
                 // Its five templates, the designs it names (shipped as DefaultAssets/Designs/MazeTemplate1 to 5): a press on one chooses it
@@ -718,6 +723,8 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
+                                                   // (The game browser's list, best times and more button are its panels', made below: EditorChallengePath.BuildGameBrowser.)
+                                                   : component == gameBrowser ? new[] { "gameScroller", "topTimeLabels", "selectedMoreButton" }
                                                    // (No cell reads its description, attribution parent or scroll cell's image; a maze template, the app's own, has no author,
                                                    // counts or like button either: BrowserItemClick.cs checks them.)
                                                    : component.GetType().Name == "BrowserItemClick" ? ((bool)Get(component, "isTemplate")

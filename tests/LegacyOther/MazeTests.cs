@@ -68,6 +68,8 @@ namespace Tests.LegacyOther
             LoginToTheGameDoor();
             var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
             Assert.True(GameBrowser.Instance.titleScreenPanel.activeSelf, string.Join("\n", _errors));
+            // The browser shows its panels alone.
+            Assert.Equal(new[] { "gameBrowserPanel" }, GameBrowser.Instance.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
             // Create opens the templates, whose back goes to the list.
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/titleScreenPanel/CreateButton\nclick StartRoot/GameBrowser/gameBrowserPanel/templatePanel/BackButton");
             Assert.True(GameBrowser.Instance.browserPanel.activeSelf && !GameBrowser.Instance.templatePanel.activeSelf);
