@@ -805,6 +805,10 @@ namespace Player
                 homePage.depth = 1f;
                 homePage.cullingMask = 1 << LayerMask.NameToLayer("UI");
                 homePage.transform.localPosition = GalleryAt + new Vector3(100f, 0f, -100f);
+                // It holds the gallery's root, whose grid (where it stood) shows with it, in the gallery and the user's designs, not on the home world or in the lab,
+                // where the code turns the camera's object off (EventManager.cs:421-425, HomeMenu.cs:471-473, Competition.cs:659-661).
+                galleryRoot.transform.SetParent(homePage.transform, false);
+                grid.transform.localPosition = GalleryAt - homePage.transform.localPosition;
             }
         }
     }

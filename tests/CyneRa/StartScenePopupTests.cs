@@ -171,7 +171,7 @@ namespace Tests.CyneRaScenes
                 Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
                 BrowserItemClick cell = null;
                 Assert.True(EngineLoop.RunUntil(() => (cell = Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == "D-3" && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
-                Player.Commands.Click("StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name);
+                Player.Commands.Click("StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name);
                 var button = DesignManager.Instance.selectedGalleryItemRoot.transform.Find("AIReviewButton/Button").gameObject;
                 Assert.True(EngineLoop.RunUntil(() => button.activeSelf, 600));
 

@@ -106,7 +106,7 @@ namespace Tests.LegacyEditor
             Errors.Clear();
             Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
             EngineLoop.RunFor(2f);
-            Player.Commands.Run("click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            Player.Commands.Run("click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
             EngineLoop.RunFor(1f);
             Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Count(s => s != null) == shapes, 600), Report());

@@ -54,7 +54,7 @@ namespace Tests.LegacyEditor
             EditorScenes.SignIn(Application.persistentDataPath);
             Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
             EngineLoop.RunFor(2f);
-            Player.Commands.Run("click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            Player.Commands.Run("click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
             EngineLoop.RunFor(1f);
             Assert.Equal(design.globalUID, DesignManager.Instance.selectedDesign.globalUID);
             Player.Commands.Run("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
@@ -80,7 +80,7 @@ namespace Tests.LegacyEditor
             Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());
             Player.Commands.Run("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
             EngineLoop.RunFor(2f);
-            Player.Commands.Run("click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            Player.Commands.Run("click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
             EngineLoop.RunFor(1f);
             EditorScenes.Errors.Clear();
             foreach (var name in new[] { "first.jpg", "second.jpg" })

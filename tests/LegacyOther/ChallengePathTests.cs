@@ -450,7 +450,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click StartRoot/zonePanel/competitionSortButtons/zone_currentEntriesButton");
                 BrowserItemClick cell = null;
                 Assert.True(EngineLoop.RunUntil(() => (cell = Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == "D-9")) != null, 600));
-                foreach (var line in new[] { "click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name, "click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)" }) LegacyScenes.Line(line);
+                foreach (var line in new[] { "click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name, "click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.shapeList.Count > 0 && references.descriptionPanel_titleLabel.text == "Moon hut", 900));
                 LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 600));

@@ -402,7 +402,7 @@ namespace Tests.LegacyOther
             {
                 BrowserItemClick cell = null;
                 Assert.True(EngineLoop.RunUntil(() => (cell = Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == uid && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
-                LegacyScenes.Line("click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name);
+                LegacyScenes.Line("click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name);
             }
             try
             {

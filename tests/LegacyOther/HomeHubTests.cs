@@ -110,6 +110,8 @@ namespace Tests.LegacyOther
                 Assert.True(world.missionMakerCharacter.transform.IsChildOf(world.isoWorldRoot.transform));
                 // (The lab's camera and the path's scroll view went with their rooms.)
                 Assert.False(lab.choiceCamera.gameObject.activeInHierarchy || lab.scrollView.gameObject.activeInHierarchy);
+                // (Nor is the gallery's grid, which the home page camera holds and is off.)
+                Assert.False(DesignManager.Instance.wrapContent.gameObject.activeInHierarchy);
             }
             finally
             {

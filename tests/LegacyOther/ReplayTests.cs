@@ -274,7 +274,7 @@ namespace Tests.LegacyOther
                 Tests.LegacySocial.LegacyScenes.Line("click " + Tests.LegacySocial.LegacyScenes.TopBar + "MyDesignsTab");
                 BrowserItemClick cell2 = null;
                 Assert.True(EngineLoop.RunUntil(() => (cell2 = UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == uid && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
-                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell2.name);
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell2.name);
                 Assert.False(SelectedGalleryItem.Instance.replayButtonShield.activeSelf);
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/replayButton");
                 Assert.True(EngineLoop.RunUntil(() => ReplayManager.Instance.HasLoadedAndInitialized && ReplayManager.Instance.TotalReplayerStep == 2, 600));

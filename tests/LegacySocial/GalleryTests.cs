@@ -54,7 +54,7 @@ namespace Tests.LegacySocial
             // A cell's heart likes its design (the server keeps it), and pressed again clears the like.
             BrowserItemClick cell = null;
             Assert.True(EngineLoop.RunUntil(() => (cell = designs.wrapContent.GetComponentsInChildren<BrowserItemClick>().SingleOrDefault(c => c.designInfo?.globalUID == "D-1")) != null, 300));
-            var heart = "click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name + "/likeButton";
+            var heart = "click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name + "/likeButton";
             LegacyScenes.Line(heart);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Likes(_server.Store.Design("D-1")) == 1, 300));
             LegacyScenes.Line(heart);

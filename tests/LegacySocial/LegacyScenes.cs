@@ -95,7 +95,7 @@ namespace Tests.LegacySocial
             Line("click " + TopBar + "GalleryTab");
             BrowserItemClick cell = null;
             Assert.True(EngineLoop.RunUntil(() => (cell = UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().FirstOrDefault(c => c.designInfo?.globalUID == uid && c.transform.parent.name == "GalleryWrapContent")) != null, 600));
-            Line("click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name);
+            Line("click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/" + cell.name);
             Assert.True(DesignManager.Instance.selectedGalleryItemRoot.activeSelf);
             return DesignManager.Instance.selectedDesign;
         }

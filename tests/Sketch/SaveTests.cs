@@ -58,7 +58,7 @@ namespace Tests.Sketch
             // The gallery's own designs, the design's card, and the open button of its page: the design opens for editing.
             SketchHarness.Line("click Cameras/PopupsCamera/HomeMenu/TopBar/MyDesignsTab");
             EngineLoop.RunFor(2f);
-            SketchHarness.Line("click StartRoot/Gallery/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
+            SketchHarness.Line("click StartRoot/homePageCamera/GalleryRoot/GalleryGrid/GalleryWrapContent/GalleryItem0");
             EngineLoop.RunFor(1f);
             Assert.Same(design, DesignManager.Instance.selectedDesign);
             SketchHarness.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
