@@ -150,10 +150,11 @@ namespace Player
                 TrySet(trainer, "playerEngageTransform", botEngage);
                 TrySet(characters, "trainingLabCharacter", trainer);
                 SceneReferences.Fill(characters, 1, "dialogueAudioReader");
-                // The dialogue text types itself out, in the dialogue box (hidden until a character speaks) under the speaker's name.
+                // The dialogue text types itself out, in the dialogue box (hidden until a character speaks) under the speaker's name, with its next sign.
                 var dialogueText = ((Component)Get(characters, "dialogueTextLabel")).gameObject;
                 dialogueText.transform.SetParent(((GameObject)Get(characters, "dialogueBox")).transform, false);
                 ((Component)Get(characters, "dialogueUsernameText")).transform.SetParent(dialogueText.transform.parent, false);
+                ((Component)Get(characters, "dialogueNextAnim")).transform.SetParent(dialogueText.transform.parent, false);
                 dialogueText.AddComponent<TypewriterEffect>();
                 // A press on the dialogue box goes on to the next line.
                 var box = (GameObject)Get(characters, "dialogueBox");
@@ -207,6 +208,8 @@ namespace Player
             foreach (var field in new[] { "dailyCounterHours", "dailyCounterMinutes", "dailyCounterSeconds" })
                 TrySet(iso, field, Make(field, countdown.transform).AddComponent<UILabel>());
 
+            // The hand that points the way to the training lab, which the code shows and hides (HomeMenu.cs:235, IsoWorld.cs:316).
+            TrySet(iso, "trainingLabPromptHand", Make("TrainingLabPromptHand", root.transform, false).AddComponent<Animator>());
             SceneReferences.Fill(iso);
 
             // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.
