@@ -61,6 +61,12 @@ namespace Player
                 var engage = Make("PlayerEngage", maker.transform).transform;
                 engage.localPosition = new Vector3(0f, 0f, 20f);
                 TrySet(missionMaker, "playerEngageTransform", engage);
+                // His talk button on its button canvas, hidden until the code offers a talk (MECharacter.ShowTalkButton).
+                var buttonCanvas = Make("ButtonCanvas", maker.transform).AddComponent<Canvas>();
+                TrySet(missionMaker, "buttonCanvas", buttonCanvas);
+                var talk = MakeUI("TalkButtonParent", buttonCanvas.transform, false);
+                TrySet(missionMaker, "talkButtonParent", talk.transform);
+                TrySet(missionMaker, "talkButton", MakeUI("TalkButton", talk.transform).AddComponent<UnityEngine.UI.Button>());
                 SceneReferences.Fill(missionMaker, 0);
                 TrySet(iso, "missionMakerCharacter", missionMaker);
             }

@@ -36,8 +36,9 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
                 var hero = world.hero.transform;
                 Assert.False(Onboarding.Instance.onboardingActive);
-                // The lab's prompt hand waits hidden, the dialogue's next sign in the dialogue box.
+                // The lab's prompt hand and the mission maker's talk button wait hidden, the dialogue's next sign in the dialogue box.
                 Assert.False(world.trainingLabPromptHand.gameObject.activeInHierarchy);
+                Assert.False(world.missionMakerCharacter.talkButton.gameObject.activeInHierarchy);
                 Assert.Equal(MECharacterManager.Instance.dialogueBox.transform, MECharacterManager.Instance.dialogueNextAnim.transform.parent);
 
                 // A click on the ground: the marker shows where, and the hero walks there.
