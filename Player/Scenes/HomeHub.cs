@@ -49,8 +49,11 @@ namespace Player
             {
                 var maker = Make("MissionMaker", root.transform);
                 maker.transform.position = new Vector3(0f, 0f, -40f);
-                maker.AddComponent<Animator>();
+                var makerAnimator = maker.AddComponent<Animator>();
                 missionMaker = maker.AddComponent(characterType);
+                // His animator and walker are his own, as the lab's character's are.
+                TrySet(missionMaker, "anim", makerAnimator);
+                TrySet(missionMaker, "navMeshAgent", maker.AddComponent<UnityEngine.AI.NavMeshAgent>());
                 HeroBody(missionMaker.transform);
                 TrySet(missionMaker, "generatesDialogue", true);
                 TrySet(missionMaker, "dialogueFileName", "MissionMaker");

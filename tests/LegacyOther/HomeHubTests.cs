@@ -39,6 +39,7 @@ namespace Tests.LegacyOther
                 // The lab's prompt hand and the mission maker's talk button wait hidden, the dialogue's next sign in the dialogue box.
                 Assert.False(world.trainingLabPromptHand.gameObject.activeInHierarchy);
                 Assert.False(world.missionMakerCharacter.talkButton.gameObject.activeInHierarchy);
+                Assert.Same(world.missionMakerCharacter.GetComponent<Animator>(), world.missionMakerCharacter.anim);
                 Assert.Equal(MECharacterManager.Instance.dialogueBox.transform, MECharacterManager.Instance.dialogueNextAnim.transform.parent);
 
                 // A click on the ground: the marker shows where, and the hero walks there.
