@@ -11,6 +11,9 @@ namespace Player
     /// </summary>
     public static class HomeHub
     {
+        /// <summary>The home world's references the scene leaves empty: the door the hero is sent to (set at run time), the speech bubble parent (read nowhere).</summary>
+        internal static readonly string[] RunTimeOrUnread = { "doorToEnter", "speechBubbleParent" };
+
         public static void Build(Transform parent)
         {
             var isoType = Find("CyneRa.Legacy.IsoWorld");
@@ -219,7 +222,7 @@ namespace Player
 
             // The hand that points the way to the training lab, which the code shows and hides (HomeMenu.cs:235, IsoWorld.cs:316).
             TrySet(iso, "trainingLabPromptHand", Make("TrainingLabPromptHand", root.transform, false).AddComponent<Animator>());
-            SceneReferences.Fill(iso);
+            SceneReferences.Fill(iso, 1, RunTimeOrUnread);
 
             // The gesture detector that turns the mouse into the clicks the hub's input handles, shown and hidden with the hub.
             Make("Gesture", root.transform).AddComponent<IT_Gesture>();

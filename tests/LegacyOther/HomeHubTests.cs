@@ -40,6 +40,7 @@ namespace Tests.LegacyOther
                 Assert.False(world.trainingLabPromptHand.gameObject.activeInHierarchy);
                 Assert.False(world.missionMakerCharacter.talkButton.gameObject.activeInHierarchy);
                 Assert.Same(world.missionMakerCharacter.GetComponent<Animator>(), world.missionMakerCharacter.anim);
+                Assert.Null(world.doorToEnter);
                 Assert.Equal(MECharacterManager.Instance.dialogueBox.transform, MECharacterManager.Instance.dialogueNextAnim.transform.parent);
 
                 // A click on the ground: the marker shows where, and the hero walks there.
