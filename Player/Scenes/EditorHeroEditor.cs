@@ -30,7 +30,8 @@ namespace Player
             TrySet(hero, "skinPanel", skinPanel);
             // (The finish panel active itself: HeroEditor.Awake takes its button with GetComponentInChildren, which skips inactive objects.)
             var finish = MakeUI("HeroFinishPanel", heroPanel.transform);
-            Button("FinishButton", finish.transform, hero, "FinishButtonPressed");
+            // (Its button's shield, shown while the hero is empty: HeroEditor.4.cs:469-474.)
+            TrySet(hero, "finishButtonShields", new[] { MakeUI("Shield", Button("FinishButton", finish.transform, hero, "FinishButtonPressed").transform, false) });
             TrySet(hero, "heroFinishPanel", finish);
             // The costume materials: the regular one (in the skin colour) and the one a custom costume's texture goes on; the see-through
             // one the hero's other parts take while a part is made, and the white one the hero takes for a new part's snapshot.
@@ -175,6 +176,8 @@ namespace Player
                 // (The looks and skin tabs are the ones the editor opens a hero on, a new user's at the skin: DesignManager.5.cs:194-201;
                 // the hair tab the one the hero tutorial goes on to.)
                 if (slot == "Look" || slot == "Skin") TrySet(hero, slot.ToLower() + "Button", button);
+                // (The looks tab's shield, shown while a new user's hero is made: HeroEditor.4.cs:482.)
+                if (slot == "Look") TrySet(hero, "looksShield", MakeUI("Shield", tab.transform, false));
                 if (slot == "Hair") TrySet(hero, "hairSortButton", button);
             }
             TrySet(hero, "slotTabButtons", tabButtons);
@@ -184,13 +187,15 @@ namespace Player
                 TrySet(hero, field, Button(field, heroPanel.transform, hero, method, field == "downButton"));
             // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor),
             // its delete button, which shows (or hides) the parts' delete panels, and its shop button (the gallery's designs of the slot).
-            // The first three each with its shield, shown while the slot or the part can't be made, edited or copied (HeroEditor.4.cs:484-513).
+            // The first three each with its shield, shown while the slot or the part can't be made, edited or copied (HeroEditor.4.cs:484-513),
+            // and the shop button with its shield, shown for a new user's hero, offline, and on the slots with no shop (:475-481).
             foreach (var (name, method, shield) in new[] { ("MakeButton", "MakeButtonPressed", "createPartShield"), ("EditPartButton", "EditPartButtonPressed", "editPartShield"),
                                                            ("DuplicatePartButton", "DuplicatePartButtonPressed", "duplicatePartShield"), ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons", null),
-                                                           ("ShopButton", "ShopButtonClicked", null) })
+                                                           ("ShopButton", "ShopButtonClicked", "shopButtonShields") })
             {
                 var button = Button(name, heroPanel.transform, hero, method);
-                if (shield != null) TrySet(hero, shield, MakeUI("Shield", button.transform, false));
+                var cover = shield != null ? MakeUI("Shield", button.transform, false) : null;
+                if (shield != null) TrySet(hero, shield, shield == "shopButtonShields" ? new[] { cover } : (object)cover);
             }
             // The worn part's name, which the code shows only as a part is loaded with its label (LoadPart, HeroEditor.3.cs:657-668; no caller asks for it).
             TrySet(hero, "heroPartText", MakeUI("HeroPartText", heroPanel.transform, false).AddComponent<TextFx.TextFxNGUI>());

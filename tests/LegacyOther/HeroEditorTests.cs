@@ -221,6 +221,8 @@ namespace Tests.LegacyOther
                 Assert.Empty(HeroEditor.Instance.GetComponentsInChildren<UIButton>());
                 // Nor the worn part's name, the not-for-sale parts' list or the edit button's shield, which are in their panels.
                 Assert.DoesNotContain(new Component[] { HeroEditor.Instance.heroPartText, HeroEditor.Instance.partNotForSaleGrid, HeroEditor.Instance.editPartShield.transform }, c => c.gameObject.activeInHierarchy);
+                // The finish button's, the shop button's and the looks tab's shields (an empty hero's; a new user's hero's, offline) lie on them.
+                Assert.Equal(new[] { "FinishButton", "ShopButton", "LookTab" }, new[] { HeroEditor.Instance.finishButtonShields.Single(), HeroEditor.Instance.shopButtonShields.Single(), HeroEditor.Instance.looksShield }.Select(shield => shield.transform.parent.name));
                 LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300));
                 var editor = HeroEditor.Instance;
