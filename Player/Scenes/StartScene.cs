@@ -811,6 +811,14 @@ namespace Player
                 // where the code turns the camera's object off (EventManager.cs:421-425, HomeMenu.cs:471-473, Competition.cs:659-661).
                 galleryRoot.transform.SetParent(homePage.transform, false);
                 grid.transform.localPosition = GalleryAt - homePage.transform.localPosition;
+                // The gallery's bars (its tabs, search and choices) are the UI bars camera's, which the code turns off on the home world, in the lab, on the
+                // free design and while a chosen design shows (EventManager.cs:391-396, 432-434, HomeMenu.cs:468-470, DesignManager.3.cs:616-622); its curator
+                // stands in the gallery's iso scene (EventManager.cs:400); the chosen design's page shows with its screen (DesignManager.3.cs:598, 706).
+                foreach (var bar in new[] { "GalleryTabs", "GalleryTabBrowser", "GallerySearch", "searchScopeOptions", "searchScopeChoices", "searchSortOptions", "searchSortChoices",
+                                            "searchTypeOptions", "searchTypeChoices", "searchOwnerOptions", "searchOwnerChoices" })
+                    gallery.transform.Find(bar)?.SetParent(((Component)Get(references, "uiBarsHomeScreenCamera")).transform, false);
+                ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
+                while (selected != null && selected.transform.childCount > 0) selected.transform.GetChild(0).SetParent(selectedScreen.transform, false);
             }
         }
     }

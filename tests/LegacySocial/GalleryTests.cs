@@ -59,7 +59,7 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Likes(_server.Store.Design("D-1")) == 1, 300));
             LegacyScenes.Line(heart);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Likes(_server.Store.Design("D-1")) == 0, 300));
-            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
+            LegacyScenes.Line("type StartRoot/uiBarsHomeScreenCamera/GallerySearch/SearchInput rocket");
 
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r.Form["Keywords"] == "rocket"), 300));
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));
@@ -69,15 +69,15 @@ namespace Tests.LegacySocial
             // The gallery's first cell shows the first design found.
             Assert.True(EngineLoop.RunUntil(() => designs.GetBrowserItemByIndex(0).designInfo?.globalUID == "D-2", 300));
             // The search's clear button: the whole gallery again, the button gone.
-            LegacyScenes.Line("click StartRoot/Gallery/GallerySearch/ClearResultsButton");
+            LegacyScenes.Line("click StartRoot/uiBarsHomeScreenCamera/GallerySearch/ClearResultsButton");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
             Assert.False(designs.buttonClearResultsObject.activeSelf);
             // The scope's choices list the gallery by the one chosen: mine, her own two; then the type's: blocks (voxel), the one of them.
             Func<string[]> titles = () => designs.wrapContent.GetComponentsInChildren<BrowserItemClick>().Where(c => c.designInfo != null).Select(c => c.designInfo.title).OrderBy(t => t).ToArray();
             foreach (var (options, choice, listed) in new[] { ("searchScopeOptions", "mine", new[] { "Points game", "Red rocket" }), ("searchTypeOptions", "Voxel", new[] { "Points game" }) })
             {
-                LegacyScenes.Line("click StartRoot/Gallery/" + options);
-                LegacyScenes.Line("click StartRoot/Gallery/" + options.Replace("Options", "Choices") + "/Grid/" + choice);
+                LegacyScenes.Line("click StartRoot/uiBarsHomeScreenCamera/" + options);
+                LegacyScenes.Line("click StartRoot/uiBarsHomeScreenCamera/" + options.Replace("Options", "Choices") + "/Grid/" + choice);
                 Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(listed), 600), string.Join(",", titles()));
             }
         }
@@ -160,7 +160,7 @@ namespace Tests.LegacySocial
             LegacyScenes.OpenFromGallery("D-1");
 
             // The author line: the other maker's tab, with alan's two designs.
-            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItemPage/BaseAuthorLabel");
+            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/BaseAuthorLabel");
             Assert.True(EngineLoop.RunUntil(() => _server.Calls("GetMatchingLevels").Any(r => r["OwnerUID"] == "502"), 300));
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));
             Assert.All(designs.searchedDesigns.Where(d => d != null), d => Assert.Equal("alan", d.authorName));
@@ -169,7 +169,7 @@ namespace Tests.LegacySocial
             Assert.Equal(("", "alan"), (GallerySearch.Instance.searchInput.value, GallerySearch.Instance.searchInput.label.text));
 
             // The gallery's tab: everyone's designs again.
-            LegacyScenes.Line("click StartRoot/Gallery/GalleryTabs/buttonGallery");
+            LegacyScenes.Line("click StartRoot/uiBarsHomeScreenCamera/GalleryTabs/buttonGallery");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 4, 600));
             Assert.False(designs.isOtherUserDesigns);
 
@@ -203,14 +203,14 @@ namespace Tests.LegacySocial
             Assert.Equal(2, adas.Length);
 
             // The gallery panel's own my-designs tab stands for the top bar's: ada's two designs, and no one else's.
-            LegacyScenes.Line("click StartRoot/Gallery/GalleryTabs/buttonMyDesigns");
+            LegacyScenes.Line("click StartRoot/uiBarsHomeScreenCamera/GalleryTabs/buttonMyDesigns");
             string[] Shown() => UnityEngine.Object.FindObjectsOfType<BrowserItemClick>().Where(c => c.transform.parent.name == "GalleryWrapContent" && c.gameObject.activeInHierarchy && c.designInfo != null)
                                                          .Select(c => c.designInfo.globalUID).OrderBy(u => u).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Shown().SequenceEqual(adas), 600), string.Join(",", Shown()));
             // The gallery shows no label of a back button it has not.
             Assert.DoesNotContain(designs.GetComponentsInChildren<UILabel>(), l => l.name == "backButtonLabel");
             // A sort chosen there is said by the my-designs bubble, not the gallery's curator.
-            foreach (var line in new[] { "click StartRoot/Gallery/searchSortOptions", "click StartRoot/Gallery/searchSortChoices/Grid/new" }) LegacyScenes.Line(line);
+            foreach (var line in new[] { "click StartRoot/uiBarsHomeScreenCamera/searchSortOptions", "click StartRoot/uiBarsHomeScreenCamera/searchSortChoices/Grid/new" }) LegacyScenes.Line(line);
             Assert.Equal("Here are the newest designs.", ReferenceManagerStart.Instance.speechBubbleMyDesigns.GetComponentInChildren<UILabel>().text);
             Assert.NotEqual("Here are the newest designs.", designs.curatorSpeechBubble.GetComponentInChildren<UILabel>().text);
             // (The free design's and the finish steps' bubbles are their panels' own too.)
@@ -315,8 +315,8 @@ namespace Tests.LegacySocial
             Assert.Equal("D-3", designs.searchedDesigns[0].globalUID);
 
             // The search button searches for the words typed.
-            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
-            LegacyScenes.Line("click StartRoot/Gallery/GallerySearch/SearchButton");
+            LegacyScenes.Line("type StartRoot/uiBarsHomeScreenCamera/GallerySearch/SearchInput rocket");
+            LegacyScenes.Line("click StartRoot/uiBarsHomeScreenCamera/GallerySearch/SearchButton");
             Assert.True(EngineLoop.RunUntil(() => designs.searchedDesigns.Count(d => d != null) == 2, 600));
             Assert.Equal("Here is what I found for rocket.", designs.curatorSpeechBubble.GetComponentInChildren<UILabel>().text);
 

@@ -150,7 +150,7 @@ namespace Tests.LegacySocial
             Assert.Contains("Nice rocket", rows);
             Assert.Contains("Cool fins", rows);
             // Her own comment's edit button: the comment she sends next replaces its text.
-            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItemPage/CommentList/CommentTable/12/EditButton");
+            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/CommentList/CommentTable/12/EditButton");
             LegacyScenes.Line("type " + LegacyScenes.Selected + "CommentInput Make it much taller");
             var update = LegacyScenes.WaitForCall(_server, "UpdateComment").Form;
             Assert.Equal(("12", "Make it much taller"), (update["comment_id"], update["updated_text"]));
@@ -159,14 +159,14 @@ namespace Tests.LegacySocial
             var logs = new List<string>();
             Application.LogCallback collect = (condition, trace, type) => logs.Add(condition);
             Application.logMessageReceived += collect;
-            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItemPage/CommentList/CommentTable/11/EditButton");
+            LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/CommentList/CommentTable/11/EditButton");
             LegacyScenes.Line("type " + LegacyScenes.Selected + "CommentInput Cool wings");
             Assert.True(EngineLoop.RunUntil(() => logs.Contains("There was an error updating comment '11' on the server"), 300));
             Application.logMessageReceived -= collect;
             Assert.Equal("Cool fins", _server.Store.comments.Single(c => c.id == 11).text);
 
             // The divider under alan's comment (which she liked): like clears her like, dislike, then like again; each rate kept.
-            const string table = "StartRoot/Gallery/SelectedGalleryItemPage/CommentList/CommentTable/";
+            const string table = "StartRoot/Gallery/SelectedGalleryItem/CommentList/CommentTable/";
             string Divider() => table + "CommentSummary(Clone)#" + (Array.FindIndex(SelectedGalleryItem.Instance.commentList.container.GetComponentsInChildren<CommentSummary>(), d => d.parentComment.commentData.id == 11) + 1) + "/";
             foreach (var (button, rate) in new[] { ("LikeButton", 0), ("DislikeButton", -1), ("LikeButton", 1) })
             {
@@ -507,7 +507,7 @@ namespace Tests.LegacySocial
         {
             LegacyScenes.LoginOnline();
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
-            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
+            LegacyScenes.Line("type StartRoot/uiBarsHomeScreenCamera/GallerySearch/SearchInput rocket");
             Assert.Equal("search_gallery", LegacyScenes.WaitForCall(_server, "AwardPoints").Form["completionName"]);
             // 450 points and 10 more: level 3 (400 to 600), the star flown to the bar.
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.profileSettingsPointsLabel.text == "60/200", 600), UserSettings.Instance.profileSettingsPointsLabel.text);
@@ -524,7 +524,7 @@ namespace Tests.LegacySocial
             lock (_server.Store) _server.Store.Account("alan").points = 390;
             LegacyScenes.LoginOnline("alan", "alan-pw");
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "GalleryTab");
-            LegacyScenes.Line("type StartRoot/Gallery/GallerySearch/SearchInput rocket");
+            LegacyScenes.Line("type StartRoot/uiBarsHomeScreenCamera/GallerySearch/SearchInput rocket");
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.levelNumberTextMesh.text == "3", 900));
             Assert.Equal((4, 4), (SocialManager.Instance.tokens, _server.Store.Account("alan").tokens));
             // Once it has grown, the level's name shows.
