@@ -334,6 +334,9 @@ namespace Player
             Move(references, ((GameObject)Get(references, "competitionSortButtons")).transform, "zone_currentEntriesButton", "zone_hallOfFameButton", "zone_infoPanelButton");
             Move(references, zone.transform, "currentEntryButton", "competitionCountdown", "competitionSortButtons", "zone_bannerImage", "zone_backgroundTexture",
                  "zone_bannerLoadingIndicator", "zone_addEntryButton", "zone_replaceEntryButton", "bannerPanel");
+            // The competition's keys to success, terms and video buttons (its entry asks for the keys and the video first, the terms popup shows its terms,
+            // its video sets the video button, Competition.cs:205-212, 516-531; TermsAndConditionsPopup.cs:62) show with the zone.
+            foreach (var button in new[] { "KeysToSuccessButton", "TermsAndConditionsButton", "WatchCompetitionVideoButton" }) references.transform.Find("PopupButtons/" + button).SetParent(zone.transform, false);
             // The zone's first page (bannerPanel, which its info button shows and its lists hide, Competition.cs:646-648, 696-697) holds the terms.
             Move(references, ((GameObject)Get(references, "bannerPanel")).transform, "competitionTermsLabel");
             foreach (var (field, key) in new[] { ("zone_currentEntriesButton", "CompetitionCurrentEntries"), ("zone_hallOfFameButton", "CompetitionHallOfFame"), ("zone_infoPanelButton", "LabelInfo") })

@@ -34,7 +34,8 @@ namespace Tests.CyneRaScenes
         public void KeysToSuccessOpensOnItsButtonPagesThroughTheKeysAndClosesOnTheTick()
         {
             var blocker = Setup();
-            Player.Commands.Click("StartRoot/PopupButtons/KeysToSuccessButton");
+            Competition.Instance.DisplayCompetitionZone();
+            Player.Commands.Click("StartRoot/zonePanel/KeysToSuccessButton");
             EngineLoop.Frames(2);
 
             var popup = UIPopup.LastShownPopup;
@@ -86,7 +87,8 @@ namespace Tests.CyneRaScenes
                 termsAndConditions = "Terms and Conditions: 1. Entries must be your own work. 2. One entry a person. Full terms: https://example.org/terms",
                 termsUrl = "https://example.org/terms",
             };
-            Player.Commands.Click("StartRoot/PopupButtons/TermsAndConditionsButton");
+            Competition.Instance.DisplayCompetitionZone();
+            Player.Commands.Click("StartRoot/zonePanel/TermsAndConditionsButton");
             EngineLoop.Frames(2);
 
             var popup = UIPopup.LastShownPopup;

@@ -433,11 +433,13 @@ namespace Tests.LegacyOther
                 Assert.False(references.zone_hallOfFameButton.gameObject.activeInHierarchy || references.currentEntryButton.gameObject.activeInHierarchy);
                 // Nor the entry's description panel's parts, nor any under the login's competition object; the video button's collider and icon are the competition's.
                 Assert.False(references.descriptionPanel_titleLabel.gameObject.activeInHierarchy || references.hallOfFameTabDecision.gameObject.activeInHierarchy || Competition.Instance.transform.childCount > 0);
-                Assert.Same(Player.Commands.FindPath("StartRoot/PopupButtons/WatchCompetitionVideoButton").GetComponent<Collider>(), references.watchVideoCompetitionCollider);
+                // Nor its video button (the competition's collider and icon), which shows in the zone.
+                Assert.False(references.watchVideoCompetitionCollider.gameObject.activeInHierarchy);
                 // The stadium door, up and left of the hub's middle.
                 foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
                 Assert.Equal("Entries close at the end of June.", ReferenceManagerStart.Instance.competitionTermsLabel.text);
+                Assert.Same(Player.Commands.FindPath("StartRoot/zonePanel/WatchCompetitionVideoButton").GetComponent<Collider>(), references.watchVideoCompetitionCollider);
                 Assert.True(references.zone_hallOfFameButton.gameObject.activeInHierarchy && references.countdownLabelDays.gameObject.activeInHierarchy);
                 Assert.Equal("Hall of fame", references.zone_hallOfFameButton.GetComponentInChildren<UILabel>().text);
                 Assert.NotEqual("", references.countdownLabelDays.text);
@@ -472,9 +474,9 @@ namespace Tests.LegacyOther
                 // The entry button asks for the keys to success first, then for the competition's video, which plays in the video
                 // popup; both seen, it starts the entry.
                 foreach (var line in new[] { "click StartRoot/zonePanel/currentEntryButton", "click PopupCanvas/CompetitionRequireKeysPopup/closeButton",
-                                             "click StartRoot/PopupButtons/KeysToSuccessButton", "click PopupCanvas/KeysToSuccessPopup/closeButton",
+                                             "click StartRoot/zonePanel/KeysToSuccessButton", "click PopupCanvas/KeysToSuccessPopup/closeButton",
                                              "click StartRoot/zonePanel/currentEntryButton", "click PopupCanvas/CompetitionRequireVideoPopup/closeButton",
-                                             "click StartRoot/PopupButtons/WatchCompetitionVideoButton" })
+                                             "click StartRoot/zonePanel/WatchCompetitionVideoButton" })
                 {
                     LegacyScenes.Line(line);
                     EngineLoop.RunFor(1f);
