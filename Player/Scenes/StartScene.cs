@@ -818,7 +818,10 @@ namespace Player
                                             "searchTypeOptions", "searchTypeChoices", "searchOwnerOptions", "searchOwnerChoices" })
                     gallery.transform.Find(bar)?.SetParent(((Component)Get(references, "uiBarsHomeScreenCamera")).transform, false);
                 ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
-                while (selected != null && selected.transform.childCount > 0) selected.transform.GetChild(0).SetParent(selectedScreen.transform, false);
+                // (Its comment scroller, whose list the code starts while the screen is hidden, stays with the page's component.)
+                var pageParts = new List<Transform>();
+                if (selected != null) foreach (Transform part in selected.transform) if (part.name != "commentScroller") pageParts.Add(part);
+                foreach (var part in pageParts) part.SetParent(selectedScreen.transform, false);
             }
         }
     }
