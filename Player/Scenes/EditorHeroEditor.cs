@@ -194,8 +194,9 @@ namespace Player
                                                            ("ShopButton", "ShopButtonClicked", "shopButtonShields") })
             {
                 var button = Button(name, heroPanel.transform, hero, method);
-                var cover = shield != null ? MakeUI("Shield", button.transform, false) : null;
-                if (shield != null) TrySet(hero, shield, shield == "shopButtonShields" ? new[] { cover } : (object)cover);
+                if (shield == null) continue;
+                var cover = MakeUI("Shield", button.transform, false);
+                TrySet(hero, shield, shield == "shopButtonShields" ? new[] { cover } : (object)cover);
             }
             // The worn part's name, which the code shows only as a part is loaded with its label (LoadPart, HeroEditor.3.cs:657-668; no caller asks for it).
             TrySet(hero, "heroPartText", MakeUI("HeroPartText", heroPanel.transform, false).AddComponent<TextFx.TextFxNGUI>());
