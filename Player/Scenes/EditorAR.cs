@@ -68,7 +68,8 @@ namespace Player
                 foreach (var (button, method) in new[] { ("PhotoButton", "PhotoButtonPressed"), ("CameraFacingButton", "CameraFacingDirectionToggled") })
                     MakeUI(button, panel.transform).AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(panel, method);
                 // The panel's canvas, whose raycaster finds its buttons under the pointer: pause and photo at the screen's bottom right, and
-                // drawn over them their shield, which takes their presses while it is on: until the webcam starts (ARManager.cs:1000, 1013).
+                // drawn over them their shield, which takes their presses while it is on: until the webcam starts (ARManager.cs:1001, 1014),
+                // on an AR device until the AR camera is wired (ARManager.cs:103).
                 panel.gameObject.AddComponent<Canvas>();
                 panel.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
                 TrySet(panel, "pausePhotoShield", MakeUI("PausePhotoShield", panel.transform));

@@ -114,6 +114,12 @@ namespace Tests.LegacyOther
                 Player.Commands.Run("type StartRoot/arPanel/rotateKnob 0.25");
                 Assert.True(Mathf.Abs(Quaternion.Angle(start, ShapeManager.Instance.shapeCanvas.canvas.rotation) - 90f) < 0.1f);
                 Assert.Equal(("0.5", "90"), (ReferenceManagerStart.Instance.arPanel.sizeInputField.text, ReferenceManagerStart.Instance.arPanel.rotationInputField.text));
+                // Its photo (no shield over it on an AR device) saves the AR camera's picture where the save dialog says.
+                var photo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ar-photo-" + System.Guid.NewGuid().ToString("N") + ".jpg");
+                Player.Commands.Run("file " + photo);
+                Press(80);
+                Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(photo), 120), EditorScenes.Report());
+                System.IO.File.Delete(photo);
                 Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
             }
             finally { ARSession.SetAvailability(ARSessionState.Unsupported); }

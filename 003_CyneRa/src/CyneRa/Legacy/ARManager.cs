@@ -96,10 +96,11 @@ namespace CyneRa.Legacy
 
             if (isARSupported)
             {
-                // Plane events and the AR camera are wired only when AR is supported; otherwise
-                // arCamera stays as the inspector value until TurnOnWebcam replaces it.
+                // Plane events and the AR camera are wired, and pause and photo freed, only when AR is
+                // supported; otherwise arCamera stays as the inspector value until TurnOnWebcam replaces it.
                 arPlaneManager.planesChanged += ArPlaneManager_planesChanged;
                 arCamera = arSessionOrigin.camera;
+                ReferenceManagerStart.Instance.arPanel.pausePhotoShield.SetActive(false);
             }
 
             // Builds the inverse of sizeKnobCurve by swapping each key's time and value, so
