@@ -332,6 +332,15 @@ namespace Player
             Move(references, ((Component)Get(references, "currentEntryButton")).transform, "currentEntryIcon");
             Move(references, ((GameObject)Get(references, "competitionCountdown")).transform, "countdownLabelDays", "countdownLabelHours", "countdownLabelMins");
             Move(references, ((GameObject)Get(references, "competitionSortButtons")).transform, "zone_currentEntriesButton", "zone_hallOfFameButton", "zone_infoPanelButton");
+            // The sort buttons are one group, one always selected: the page the zone shows (UIButtonSelectable.cs:48-79). The current entries and hall of fame
+            // buttons are the gallery's radio pair in the competition (DesignManager.UpdateDesignButtons, DesignManager.cs:325-340, DesignManager.3.cs:890).
+            foreach (var field in new[] { "zone_currentEntriesButton", "zone_hallOfFameButton", "zone_infoPanelButton" })
+            {
+                TrySet((Component)Get(references, field), "keepOneSelected", true);
+                TrySet((Component)Get(references, field), "selectableButtonRoot", ((GameObject)Get(references, "competitionSortButtons")).transform);
+            }
+            if (Find("CyneRa.Legacy.DesignManager") is Type designsType && UnityEngine.Object.FindObjectOfType(designsType) is Component designs)
+                foreach (var (button, field) in new[] { ("buttonCurrentEntries", "zone_currentEntriesButton"), ("buttonHallOfFame", "zone_hallOfFameButton") }) TrySet(designs, button, Get(references, field));
             Move(references, zone.transform, "currentEntryButton", "competitionCountdown", "competitionSortButtons", "zone_bannerImage", "zone_backgroundTexture",
                  "zone_bannerLoadingIndicator", "zone_addEntryButton", "zone_replaceEntryButton", "bannerPanel");
             // The competition's keys to success, terms and video buttons (its entry asks for the keys and the video first, the terms popup shows its terms,

@@ -718,9 +718,11 @@ namespace Player
             Add(Make("LevelUpStinger", root.transform), "CyneRa.Legacy.LevelUpStinger");
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene;
-            // nor the label of a back button the gallery has not, which the code checks for, DesignManager.cs:253, DesignManager.3.cs:830.)
+            // nor the label of a back button the gallery has not, which the code checks for, DesignManager.cs:253, DesignManager.3.cs:830; its hall of fame and current
+            // entries buttons are the competition zone's: EditorChallengePath.BuildCompetitionZone.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel" }
+                SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel",
+                                                                                  "buttonHallOfFame", "buttonCurrentEntries" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
                                                    // (The game browser's list, best times and more button are its panels', made below: EditorChallengePath.BuildGameBrowser.)

@@ -430,7 +430,8 @@ namespace Tests.LegacyOther
                 Assert.Null(competition.userSubmission);
                 // The zone's controls show with the zone alone: none on the hub; in the zone the sort buttons with their names, the countdown with its days.
                 var references = ReferenceManagerStart.Instance;
-                Assert.False(references.zone_hallOfFameButton.gameObject.activeInHierarchy || references.currentEntryButton.gameObject.activeInHierarchy);
+                Assert.False(references.zone_hallOfFameButton.gameObject.activeInHierarchy || references.currentEntryButton.gameObject.activeInHierarchy
+                             || DesignManager.Instance.buttonHallOfFame.gameObject.activeInHierarchy);
                 // Nor the entry's description panel's parts, nor any under the login's competition object; the video button's collider and icon are the competition's.
                 Assert.False(references.descriptionPanel_titleLabel.gameObject.activeInHierarchy || references.hallOfFameTabDecision.gameObject.activeInHierarchy || Competition.Instance.transform.childCount > 0);
                 // Nor its video button (the competition's collider and icon), which shows in the zone.
@@ -463,6 +464,13 @@ namespace Tests.LegacyOther
                 EngineLoop.RunFor(3f);
                 foreach (var line in new[] { "mouse 579 817", "down", "up" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => Competition.Instance.zonePanel.activeSelf, 900));
+                // Its first page again; hall of fame (the page before current entries) lists the winners again, info shows the first page.
+                Assert.True(references.bannerPanel.activeSelf);
+                int winners = server.Calls("GetMatchingLevels").Count(c => c.Form.ContainsKey("HallOfFame"));
+                LegacyScenes.Line("click StartRoot/zonePanel/competitionSortButtons/zone_hallOfFameButton");
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("GetMatchingLevels").Count(c => c.Form.ContainsKey("HallOfFame")) > winners, 300));
+                LegacyScenes.Line("click StartRoot/zonePanel/competitionSortButtons/zone_infoPanelButton");
+                Assert.True(references.bannerPanel.activeSelf);
                 // Its back button leads back to the home world, and the door in again.
                 LegacyScenes.Line("click StartRoot/zonePanel/BackButton");
                 Assert.False(Competition.Instance.zonePanel.activeSelf);
