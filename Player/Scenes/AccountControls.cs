@@ -76,6 +76,7 @@ namespace Player
                 TrySet(settings, field, panel);
             }
             var credits = Button("ButtonCredits", master.Find("ProfileButtons"), settings, "OnShowCreditsClicked", true, Find("CyneRa.Legacy.UIButtonSelectable"));
+            TrySet(Add(MakeUI("Label", credits.transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "CreditsLabel");
             TrySet(settings, "buttonCredits", credits.GetComponent<UIButton>());
             TrySet(credits.GetComponent<UIButton>(), "selectableButtonRoot", master.Find("ProfileButtons"));
 

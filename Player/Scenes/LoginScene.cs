@@ -270,7 +270,7 @@ namespace Player
                 var cancel = Button("CancelButton", content.transform, popups, "ClosePopup");
                 cancel.GetComponent<UIButton>().onClick[0].parameters[0].value = password.gameObject;
                 TrySet(password, "CancelButton", cancel);
-                var error = MakeUI("ErrorMessage", content.transform);
+                var error = MakeUI("ErrorMessage", content.transform, false);
                 MakeUI("Label", error.transform).AddComponent<UILabel>();
                 TrySet(password, "errorMsg", error);
                 // Its show button shows both passwords as typed, and hides them again (its line drawn while they show).

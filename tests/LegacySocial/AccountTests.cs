@@ -212,6 +212,11 @@ namespace Tests.LegacySocial
             string cached = System.IO.Path.Combine(Application.persistentDataPath, LegacyCreditsPageHandler.CreditPagePathName);
             Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(cached), 300));
             Assert.Equal(_server.Store.files["assets/world/credits.png"], System.IO.File.ReadAllBytes(cached));
+            // The me tab's credits button, named, shows them.
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            Assert.Equal("Credits", UserSettings.Instance.buttonCredits.GetComponentInChildren<UILabel>().text);
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonCredits");
+            Assert.Equal("Credits", GameObject.Find(LegacyScenes.Popups + "PopupInfo/titleLabel").GetComponent<UILabel>().text);
         }
 
         [Fact]
@@ -255,6 +260,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/ChangePasswordRow/AddChangePasswordButton");
             const string popup = LegacyScenes.Popups + "PopupChangePassword/ContentPanel/";
+            Assert.False(UserSettings.Instance.popupPassword.errorMsg.activeSelf);
             foreach (var line in new[] { "type " + popup + "CurrentPasswordInput ada-pw", "type " + popup + "NewPasswordInput ab", "click " + popup + "SubmitButton" })
                 LegacyScenes.Line(line);
             Assert.Equal("Your password is too short.", UserSettings.Instance.popupPassword.errorMsg.GetComponentInChildren<UILabel>().text);

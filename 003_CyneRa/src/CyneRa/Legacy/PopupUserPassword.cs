@@ -147,7 +147,7 @@ namespace CyneRa.Legacy
        				return;
        			}
 				string message = LanguageManager.Instance.GetTextValue("ErrorPasswordTooShort");
-				errorMsg.GetComponentInChildren<UILabel> ().text = message;
+				errorMsg.GetComponentInChildren<UILabel> (true).text = message;
 				errorMsg.SetActive(true);
 				return;
 			}
@@ -158,10 +158,10 @@ namespace CyneRa.Legacy
 				// Arabic text is reshaped to fit the label width before display, otherwise it
 				// would render unjoined and left to right.
 				if(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic){
-					UILabel pasUILabel = errorMsg.GetComponentInChildren<UILabel> ();
+					UILabel pasUILabel = errorMsg.GetComponentInChildren<UILabel> (true);
 					message = ArabicSupport.ArabicFixer.GetCorrectMultiLineText(message, (int)pasUILabel.width, pasUILabel.font, pasUILabel.ArabicFontSize);
 				}
-				errorMsg.GetComponentInChildren<UILabel> ().text = message;
+				errorMsg.GetComponentInChildren<UILabel> (true).text = message;
 				errorMsg.SetActive (true);
 				return;
 			}
