@@ -1000,13 +1000,15 @@ namespace Player
                     metas.SetValue(meta, i);
                 }
                 TrySet(notifications, "notificationGroupMetaInfos", metas);
-                // The screen is the profile's messages page (its close button closes it), in the profile screen, which hides with it. The
+                // The screen is the profile's messages page (its close button goes back to the profile page, as the credits' close does: the
+                // profile button's press, whose group hides the messages), in the profile screen, which hides with it. The
                 // page's button is its filter: pressed with the page open it opens the groups to choose from in the page (OnShowMessagesClicked;
-                // the popup's buttons are made from the groups, a press of its own opens nothing), and it shows the chosen group's icon and colour.
+                // the popup's buttons are made from the groups, a press of its own opens nothing), and it shows the chosen group's icon, colour and
+                // label (a label of its own, which the code writes: the button's name is the language files', written again as it shows).
                 if (settings != null)
                 {
                     TrySet(settings, "messagesPanel", screen);
-                    Button("CloseButton", screen.transform, settings, "OnMessagesClosed");
+                    Button("CloseButton", screen.transform, (Component)Get(settings, "buttonProfile"), "OnClick");
                     var filter = ((Component)Get(settings, "buttonMessages")).gameObject;
                     var popup = Add(filter, "CyneRa.Legacy.ButtonPopup");
                     TrySet(popup, "isMessagesPopup", true);
@@ -1016,7 +1018,7 @@ namespace Player
                     TrySet(popup, "popupButtonPrefab", PopupChoice(prefabs.transform));
                     TrySet(popup, "selectedSprite", MakeUI("SelectedIcon", filter.transform).AddComponent<UISprite>());
                     TrySet(popup, "selectedBackground", MakeUI("SelectedBackground", filter.transform).AddComponent<UISprite>());
-                    TrySet(popup, "selectedLabel", filter.GetComponentInChildren<UILabel>(true));
+                    TrySet(popup, "selectedLabel", MakeUI("SelectedLabel", filter.transform).AddComponent<UILabel>());
                     TrySet(settings, "buttonMessagesPopup", popup);
                 }
             }

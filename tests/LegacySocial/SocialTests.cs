@@ -424,6 +424,7 @@ namespace Tests.LegacySocial
                 LegacyScenes.Line("click " + LegacyScenes.Profile + "MessagesScreen/FilterGrid/" + group);
                 Assert.True(EngineLoop.RunUntil(() => rows[0].textLabel.text == (group == "Likes" ? "ada liked Tower" : "ada follows you") && rows[1].gameObject.activeSelf == (group == "All"), 600), group);
             }
+            Assert.Equal("All", settings.buttonMessagesPopup.selectedLabel.text);
             Assert.True(EngineLoop.RunUntil(() => rows[2].groupNotification != null, 600));
             // Newest first, each with its group's icon (the code's order: the follow's group has none of its own).
             Assert.Equal(("ada follows you", "notification_heart"), (rows[0].textLabel.text, rows[0].iconSprite.spriteName));
@@ -475,9 +476,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/MessageScroller/WrapContent/Row2");
             message = NotificationsManager.Instance.messageScroller.selectedMessageScroll.wrapContent.GetComponentInChildren<SelectedNotificationDisplay>(true);
             Assert.True(EngineLoop.RunUntil(() => message.textLabel.text.Contains("Nice colours") && message.dislikeSprite.spriteName == "dislikeSpriteSolid", 600), message.dislikeSprite.spriteName);
-            // Its close button closes the page, the profile still open; the messages button opens it again.
+            // Its close button closes the page, back on the profile page; the messages button opens it again.
             LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/MessagesScreen/CloseButton");
-            Assert.True(!UserSettings.Instance.messagesPanel.activeSelf && UserSettings.Instance.profileMasterPanel.activeSelf);
+            Assert.True(!UserSettings.Instance.messagesPanel.activeSelf && UserSettings.Instance.profileSettings.activeInHierarchy);
             LegacyScenes.Line("click Cameras/PopupsCamera/ProfileMasterPanel/ProfileButtons/ButtonMessages");
             Assert.True(UserSettings.Instance.messagesPanel.activeSelf);
             // A press on hedy's message opens its design, the page closed; the design's back brings the page back with her message.
