@@ -33,8 +33,9 @@ namespace Player
         /// <summary>The theme the app server stand-in's planet environment names: its content is art, not here, so blank.</summary>
         public const string PlaceholderTheme = "ClassPlanet";
 
-        /// <summary>Where the home world's portal to the planet stands (its trigger box is 20 wide, on the hub's ground).</summary>
-        public static readonly Vector3 PortalPosition = new Vector3(0f, 0f, 60f);
+        /// <summary>Where the home world's portal to the planet stands (its trigger box is 20 wide, on the hub's ground): off the hero's walks to
+        /// the doors (inside the ring of their entrances, 96 from the middle), between the home and the shop, in the hub's view.</summary>
+        public static readonly Vector3 PortalPosition = new Vector3(130f, 0f, 40f);
 
         /// <summary>
         /// The home-to-planet portal the planet's module loader shows on the home world (its "_homeToPlanetPortalTemplate",

@@ -342,6 +342,8 @@ namespace Tests.LegacyOther
                 GameObject.Find("Door_daily").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
                 Assert.True(EngineLoop.RunUntil(() => world.dailyScreenTitle.text == MakerAssets.Instance.GetDailyChallenge().title, 900), world.dailyScreenTitle.text);
                 Assert.True(EngineLoop.RunUntil(() => world.noticeBoardUi.activeInHierarchy && world.dailyCounterHours.text != "", 300));
+                // (ada, an admin, walked past the planet's portal, which asked nothing.)
+                Assert.DoesNotContain(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "HomeToPlanetConfirmPopup");
                 LegacyScenes.Line("click StartRoot/IsoWorld/NoticeBoardUi/dailyIconButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600));
                 Assert.False(world.isoWorldRoot.activeInHierarchy);

@@ -532,7 +532,7 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => LevelUpStinger.Instance.levelNameTextMesh.gameObject.activeInHierarchy, 600));
             // Over the home world it holds presses back: the portal asks nothing.
             bool Asked() => Doozy.Engine.UI.UIPopup.VisiblePopups.Exists(p => p.PopupName == "HomeToPlanetConfirmPopup");
-            foreach (var line in new[] { LegacyScenes.CloseNews, "click " + LegacyScenes.TopBar + "ChallengeTab", "mouse 960 834", "down", "up" }) LegacyScenes.Line(line);
+            foreach (var line in new[] { LegacyScenes.CloseNews, "click " + LegacyScenes.TopBar + "ChallengeTab", "mouse 1598 736", "down", "up" }) LegacyScenes.Line(line);
             EngineLoop.RunFor(4f);
             Assert.False(Asked());
             // Its rewards button slides it over to its rewards; a press on its exit (top right) closes it, and the blocker with it.
@@ -541,7 +541,7 @@ namespace Tests.LegacySocial
             foreach (var line in new[] { "mouse 1824 972", "down", "up" }) LegacyScenes.Line(line);
             Assert.False(LevelUpStinger.Instance.IsVisible || UserSettings.Instance.uiBlocker.activeSelf || LevelUpStinger.Instance.moneyBoxObject.activeInHierarchy);
             // Then it asks for the planet's code.
-            foreach (var line in new[] { "mouse 960 834", "down", "up" }) LegacyScenes.Line(line);
+            foreach (var line in new[] { "mouse 1598 736", "down", "up" }) LegacyScenes.Line(line);
             Assert.True(EngineLoop.RunUntil(Asked, 600));
         }
     }

@@ -63,8 +63,8 @@ namespace Tests.Planet
                         type Cameras/LoginScreenCamera/LoginUI/LoginUserPanel/DesktopSection/PasswordInput alan-pw
                         wait 10");
                 Assert.True(Answered(() => SocialManager.Instance.isAdmin && IsoWorld.Instance != null && IsoWorld.Instance.isoWorldRoot.activeInHierarchy));
-                // The hub's portal stands at the top of the screen: the login's news closed, the hero walks into it, and its popup asks for the code.
-                Lines(Tests.LegacySocial.LegacyScenes.CloseNews + "\nmouse 960 834\ndown\nwait 0.1\nup\nwait 4");
+                // The hub's portal stands at the right of the screen: the login's news closed, the hero walks into it, and its popup asks for the code.
+                Lines(Tests.LegacySocial.LegacyScenes.CloseNews + "\nmouse 1598 736\ndown\nwait 0.1\nup\nwait 4");
                 Assert.Contains(Doozy.Engine.UI.UIPopup.VisiblePopups, p => p.PopupName == "HomeToPlanetConfirmPopup");
                 Lines(@"type PopupCanvas/HomeToPlanetConfirmPopup/planetCodeInputField 3_ME_CLASS1
                         click PopupCanvas/HomeToPlanetConfirmPopup/yesButton
