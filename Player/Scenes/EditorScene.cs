@@ -776,10 +776,11 @@ namespace Player
             EditorReplayer.Build(root.transform, held.transform);
 
             // Every other reference the scene file sets gets a plain object of its own (but the learn page's author character, which
-            // the page makes when the design has comments: ReplayLearnUIUnit.InitCommenter).
+            // the page makes when the design has comments: ReplayLearnUIUnit.InitCommenter; nor the shape manager's colour picker, the start
+            // scene's, which it takes itself: ShapeManager.cs:304).
             foreach (var holder in new[] { root, held })
                 foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
-                    SceneReferences.Fill(component, 1, "authorCharacter");
+                    SceneReferences.Fill(component, 1, "authorCharacter", "shaperCustomColorPicker");
             // The old planet and its generator.
             OldPlanet.Build(root.transform, held.transform);
         }

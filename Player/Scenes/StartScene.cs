@@ -651,8 +651,11 @@ namespace Player
                 TrySet(references, "paletteSelectHighlight", highlights);
                 // The custom colour picker, the main one (by its tag): a press or drag on its colour map (a plain generated one: hue
                 // across, value up) picks the colour there for the selection and the current swatch; Return in its hex field sets
-                // the colour typed. It is drawn by the other UI camera, on its layer, at the right of the screen below its middle.
-                var pickerObject = MakeUI("colorPicker", root.transform);
+                // the colour typed. It is drawn by the other UI camera, on its layer, at the right of the screen below its middle, in the shapes
+                // panel's colours panel: shown with that panel in the shaper editor (DesignManager.4.cs:175), hidden with it elsewhere (EventManager.cs:377).
+                var colours = MakeUI("colorsPanel", slidePanel3D.transform).AddComponent<UIPanel>();
+                TrySet(shapePanel, "colorsPanel", colours);
+                var pickerObject = MakeUI("colorPicker", colours.transform);
                 pickerObject.tag = "ColorPicker";
                 pickerObject.layer = LayerMask.NameToLayer("UILayer");
                 pickerObject.transform.localPosition = new Vector3(1.4f, -0.5f, 0f);

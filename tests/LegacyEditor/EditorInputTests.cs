@@ -285,7 +285,7 @@ namespace Tests.LegacyEditor
             bool whileTyping = true;
             var hex = ReferenceManagerStart.Instance.colorPicker.hexInput;
             hex.onSubmit.Add(new EventDelegate(() => whileTyping = TextPanelState.Instance.isTextObjectSelected));
-            Player.Commands.Run("type StartRoot/colorPicker/HexInput FF0000");
+            Player.Commands.Run("type StartRoot/ShapePanel/colorsPanel/colorPicker/HexInput FF0000");
             Assert.False(whileTyping);
             Assert.True(TextPanelState.Instance.isTextObjectSelected);
             Assert.Same(text.gameObject, ShapeManager.Instance.selectedText);

@@ -109,12 +109,12 @@ namespace Tests.LegacyEditor
                 {
                     var point = ReferenceManagerStart.Instance.otherUICamera.WorldToScreenPoint(Vector3.Lerp(bounds.min, bounds.max, at));
                     Tests.LegacySocial.LegacyScenes.Line("mouse " + (int)point.x + " " + (int)point.y);
-                    Tests.LegacySocial.LegacyScenes.Line("click StartRoot/colorPicker");
+                    Tests.LegacySocial.LegacyScenes.Line("click StartRoot/ShapePanel/colorsPanel/colorPicker");
                     var mapped = (int)(at * 63);
                     Assert.True(Vector4.Distance(((Texture2D)picker.uiTex.mainTexture).GetPixel(mapped, mapped), shape.GetColour()) < 0.01f);
                 }
-                Tests.LegacySocial.LegacyScenes.Line("type StartRoot/colorPicker/HexInput #00FF00");
-                Tests.LegacySocial.LegacyScenes.Line("type StartRoot/colorPicker/HexInput");
+                Tests.LegacySocial.LegacyScenes.Line("type StartRoot/ShapePanel/colorsPanel/colorPicker/HexInput #00FF00");
+                Tests.LegacySocial.LegacyScenes.Line("type StartRoot/ShapePanel/colorsPanel/colorPicker/HexInput");
                 Assert.Equal(Color.green, shape.GetColour());
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/uiBarsEditorScreenCamera/undoButton");
                 Assert.Equal(before, shape.GetColour());
@@ -138,12 +138,12 @@ namespace Tests.LegacyEditor
             var cube = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.Single(s => s != cylinder.gameObject).GetComponent<ViewShape>();
             var before = cube.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime);
             foreach (var line in new[] { "sliderMetallic 0.9", "sliderSmoothness 0.2", "sliderSmoothness" })
-                Player.Commands.Run("type StartRoot/colorPicker/" + line);
+                Player.Commands.Run("type StartRoot/ShapePanel/colorsPanel/colorPicker/" + line);
             Assert.Equal(new Vector3(0.9f, 0.2f, before.z), cylinder.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime));
             Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(5);
             Assert.Equal(before, cylinder.dataModelShape.GetMetallicSmoothnessNormalStrength(ShapeManager.Instance.CurrentTime));
-            Player.Commands.Run("type StartRoot/colorPicker/sliderMetallic 0.6");
+            Player.Commands.Run("type StartRoot/ShapePanel/colorsPanel/colorPicker/sliderMetallic 0.6");
             var design = ShapeManager.Instance.GetDesign();
             Player.Commands.Run("click Cameras/PopupsCamera/backButton");
             Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600), EditorScenes.Report());

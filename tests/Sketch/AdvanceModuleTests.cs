@@ -15,6 +15,8 @@ namespace Tests.Sketch
             Assert.Equal("Untitled Sketch", DrawingManager.SketchDesignDataHandler.LoadedDesign.title);
             // The three default drawing planes are tracked under their ids.
             Assert.Equal(3, DrawingManager.LoadedSurfaces.Count);
+            // The legacy editor's colour picker, in its shapes panel, is not over the module (a press on it threw, HeroPart.cs:211).
+            Assert.False(CyneRa.Legacy.ReferenceManagerStart.Instance.colorPicker.gameObject.activeInHierarchy);
             // The 3D view's right bar opens its first group when the view shows, the first time too.
             Assert.True(Player.Commands.FindPath(SketchHarness.Canvas + "StereoView/ToolBarRight/EditGroup").GetComponent<Custom.ExpendableButton.CustomExpendableButton>().IsExpanded);
             // Its visibility button steps through the display modes, its icon with them.
