@@ -617,11 +617,12 @@ namespace Player
                     listener.Event.AddListener(() => { if (shown) colourView.Show(); else colourView.Hide(); });
                 }
             }
-            // The editor's colour palette: a swatch per colour (its material holds the colour), a click sets the selection's colour.
+            // The editor's colour palette: a swatch per colour (its material holds the colour), a click sets the selection's colour. It colours
+            // shapes and blocks (DesignManager.5.cs:491): it is in the editor's tabs, shown for an editable design in either editor, hidden on leaving it (EventManager.cs:330, 375).
             if (references != null && designs != null)
             {
-                var palette = MakeUI("Palette", root.transform);
-                var rings = MakeUI("PaletteHighlights", root.transform);
+                var palette = MakeUI("Palette", tabButtons.transform);
+                var rings = MakeUI("PaletteHighlights", tabButtons.transform);
                 var swatches = new List<Component>();
                 var highlights = new List<UISprite>();
                 foreach (var (name, colour) in new[] { ("Red", Color.red), ("Yellow", Color.yellow), ("Green", Color.green), ("Blue", Color.blue), ("White", Color.white), ("Black", Color.black) })

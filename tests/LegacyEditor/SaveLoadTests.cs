@@ -19,11 +19,11 @@ namespace Tests.LegacyEditor
         public void ADesignSavedOnLeavingTheEditorOpensAgainInANewSessionWithItsShapesWhereTheyWere()
         {
             var cylinder = EditorInputTests.CubeAndCylinder();
-            Player.Commands.Run("click StartRoot/Palette/Red");
+            Player.Commands.Run("click StartRoot/tabButtonParent/Palette/Red");
             EngineLoop.Frames(5);
             // Red pressed again: the custom colour panel, a green typed in its hex field and accepted.
             const string Custom = "StartRoot/Gallery/CustomColourPanel/";
-            foreach (var line in new[] { "click StartRoot/Palette/Red", "type " + Custom + "ColorPicker/HexInput 00ff00", "click " + Custom + "AcceptButton" })
+            foreach (var line in new[] { "click StartRoot/tabButtonParent/Palette/Red", "type " + Custom + "ColorPicker/HexInput 00ff00", "click " + Custom + "AcceptButton" })
                 Player.Commands.Run(line);
             Assert.Equal((Color.green, false), (cylinder.GetColour(), MEColourPicker.IsColourPickerActive));
             // The background's swatch pressed twice: the panel again; a red typed, then cancelled: the background as it was.

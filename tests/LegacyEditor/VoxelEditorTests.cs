@@ -87,9 +87,9 @@ namespace Tests.LegacyEditor
             Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
             // The add tool is on: a click on the floor puts a block on its bottom layer, a click on that block's side one beside it,
             // each in the palette colour chosen before it.
-            Tool("Palette/Yellow");
+            Tool("tabButtonParent/Palette/Yellow");
             Tap(ScreenOf(20, 20, 39));
-            Tool("Palette/Blue");
+            Tool("tabButtonParent/Palette/Blue");
             Tap(ScreenOf(21, 20, 39));
             Assert.Equal("20,20,39 21,20,39", Cells());
             Assert.Equal(new Color32(255, 235, 4, 255), Volume.PaletteColors[Volume.GetVoxelAtArrayPosition(20, 20, 39).Value.data]);

@@ -34,9 +34,9 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
                 var world = IsoWorld.Instance;
                 Assert.True(EngineLoop.RunUntil(() => world.isoWorldRoot.activeInHierarchy, 300));
-                // The gallery's search, its curator and its chosen design's page are not on the home world.
+                // The gallery's search, its curator, its chosen design's page and the editor's colour palette are not on the home world.
                 Assert.False(GallerySearch.Instance.gameObject.activeInHierarchy || DesignManager.Instance.curatorSpeechBubble.gameObject.activeInHierarchy
-                             || SelectedGalleryItem.Instance.baseAuthorLabel.gameObject.activeInHierarchy);
+                             || SelectedGalleryItem.Instance.baseAuthorLabel.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.paletteButtons[0].gameObject.activeInHierarchy);
                 var hero = world.hero.transform;
                 Assert.False(Onboarding.Instance.onboardingActive);
                 // The lab's prompt hand and the mission maker's talk button wait hidden, the dialogue's next sign in the dialogue box.
