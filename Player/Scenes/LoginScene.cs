@@ -321,7 +321,9 @@ namespace Player
             var description = MakeInput("DescriptionInput", profile.transform, null, null, null);
             Add(description.gameObject, "CyneRa.Legacy.SL_NGUIInput");
             TrySet(settings, "descriptionInput", description);
-            Button("DoneButton", profile.transform, settings, "OnHideProfileSettingsClicked");
+            // Its done button saves the description (the page's hide saves it) and shows the page again, as the credits' close does
+            // (UserSettings.CreditsClosed): the profile button stays selected, the me tab on its page.
+            Button("DoneButton", profile.transform, settings, "OnHideProfileSettingsClicked").GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)settings, "OnShowProfileSettingsClicked"));
 
             // A local user's sync button, shown while a server answers and the user is not yet on it, opens the sync popup.
             TrySet(settings, "profileSyncButton", Button("SyncButton", master.transform, settings, "SyncButtonPressed", false));

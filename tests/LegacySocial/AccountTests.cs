@@ -30,13 +30,13 @@ namespace Tests.LegacySocial
             Assert.Equal("50/200", settings.profileSettingsPointsLabel.text);
             Assert.False(settings.profileSettingsPointsLabel.isVisible);
 
-            // The me tab's profile page: the description typed there is saved when the page closes.
+            // The me tab's profile page: the description typed there is saved by its done button, the page still shown.
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonProfile");
             LegacyScenes.Line("type " + LegacyScenes.Profile + "ProfileSettings/DescriptionInput I make robots");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileSettings/DoneButton");
             var profile = LegacyScenes.WaitForCall(_server, "SetUserInfo").Form;
-            Assert.False(settings.profileSettingsLevelNameLabel.isVisible || settings.profileSettingsTokenCountLabel.isVisible);
+            Assert.True(settings.profileSettings.activeInHierarchy && settings.buttonProfile.isSelected);
             Assert.Equal("I make robots", profile["Description"]);
             Assert.Equal("3", profile["option"]);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").description == "I make robots", 300));
