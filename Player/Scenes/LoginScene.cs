@@ -260,8 +260,10 @@ namespace Player
                 TrySet(password, "popupType", Enum.Parse(Find("CyneRa.Legacy.PopupUserPassword+PopupType"), type));
                 var content = MakeUI("ContentPanel", password.transform);
                 TrySet(password, "contentPanel", content);
-                // Both passwords typed hidden.
+                // Both passwords typed hidden. The add one never reads the current password (PopupUserPassword.cs:51, 121) and has it hidden: the
+                // code shows it for the others alone (:65, 78), and wants it there for the done panel (:192).
                 var current = MakeInput("CurrentPasswordInput", content.transform, null, null, null);
+                current.gameObject.SetActive(type != "NEW");
                 var newPassword = MakeInput("NewPasswordInput", content.transform, password, "OnPasswordChanged", null);
                 current.inputType = newPassword.inputType = UIInput.InputType.Password;
                 TrySet(password, "currentPasswordInput", current);

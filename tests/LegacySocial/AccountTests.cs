@@ -275,6 +275,10 @@ namespace Tests.LegacySocial
                 LegacyScenes.Line(line);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").password == "ada-new", 300));
             Assert.True(EngineLoop.RunUntil(() => UserSettings.Instance.popupPassword == null, 300));
+            // On a password the device made (a new account's) the button opens the add popup, which asks for no current password.
+            PlayerPrefs.SetString("DefaultHumanPassword", "ada-new");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/ChangePasswordRow/AddChangePasswordButton");
+            Assert.Equal(("PopupAddPassword", false), (UserSettings.Instance.popupPassword.name, UserSettings.Instance.popupPassword.currentPasswordInput.gameObject.activeInHierarchy));
         }
 
         /// <summary>The settings' password and delete popups exist only once their buttons are pressed (none from the login on, nor the
