@@ -277,6 +277,9 @@ namespace DataModel
         [ProtoEnum] Clone = 3, [ProtoEnum] FEAR_FRONT = 3, [ProtoEnum] Quad = 3,
         [ProtoEnum] Cone = 4, [ProtoEnum] Duplicate = 4, [ProtoEnum] FEAR_TOP = 4,
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
+        // The looks tab's slot as the hero editor's look code names it (a look pressed in the tab is worn: HeroEditor.3.cs:385, 472, 677); declared here, where
+        // the slot's name read back stays HeroLook.
+        [ProtoEnum] LookSelect = HeroLook,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero slots
         // 100-116 keep the one name each the first commit gives them (HeroHair to HeroSound; the serializer's names for those numbers and the hero editor's slot names are
         // written as these; the hero editor's extended hand, the hand slot with no parts list of its own (the right hand's), is the left hand's 114, named HeroLeftHand), since the code reads a slot's name back (ToString: the gallery's design type, Substring(4) for the part's asset, "Hero" in it for a part);
@@ -303,7 +306,7 @@ namespace DataModel
         [ProtoEnum] Heroes = 172, [ProtoEnum] Hole = 173,
         [ProtoEnum] Imported = Polygon, [ProtoEnum] LeftArms = 176, [ProtoEnum] LeftHand = 177,
         [ProtoEnum] LeftHandShape = 178, [ProtoEnum] LeftHandSign = 179,
-        [ProtoEnum] LookSelect = 181, [ProtoEnum] MakerBrick = 182, [ProtoEnum] Man3DModel = Polygon,
+        [ProtoEnum] MakerBrick = 182, [ProtoEnum] Man3DModel = Polygon,
         [ProtoEnum] MeCharacterBodyShape = 184, [ProtoEnum] MeCharacterDetailPiece = 185,
         [ProtoEnum] MeCharacterHairPiece = 186, [ProtoEnum] MeCharacterHandPiece = 187,
         [ProtoEnum] MeCharacterMakeupPiece = 188, [ProtoEnum] Mesh = 189, [ProtoEnum] MeshType2D = Spline,

@@ -28,6 +28,8 @@ namespace Player
             TrySet(hero, "partPanel", partPanel);
             var skinPanel = MakeUI("SkinPanel", heroPanel.transform, false);
             TrySet(hero, "skinPanel", skinPanel);
+            var looks = MakeUI("LookPanel", heroPanel.transform, false);
+            TrySet(hero, "lookPanel", looks);
             // (The finish panel active itself: HeroEditor.Awake takes its button with GetComponentInChildren, which skips inactive objects.)
             var finish = MakeUI("HeroFinishPanel", heroPanel.transform);
             // (Its button's shield, shown while the hero is empty: HeroEditor.4.cs:469-474.)
@@ -77,21 +79,22 @@ namespace Player
                 TrySet(hero, "presetColourButtons", presets);
             }
 
-            // The open slot's parts: a scroll view whose grid is the paged list, its cells the part buttons (a border
-            // first, then the picture and its spinner); a press on one wears its part.
+            // The open slot's parts, and in the looks tab's panel the saved looks (HeroEditor.CurrentScroller): a scroll view whose grid is the
+            // paged list, its cells the part buttons (a border first, then the picture and its spinner); a press on one wears its part or look.
             var scrollerType = Find("CyneRa.Legacy.InfiniteScrollHero");
             var cellType = Find("CyneRa.Legacy.HeroPartButton");
-            if (scrollerType != null && cellType != null)
+            foreach (var (panel, kind) in new[] { (partPanel, "Part"), (looks, "Look") })
             {
-                var view = MakeUI("PartScrollView", partPanel.transform);
+                if (scrollerType == null || cellType == null) break;
+                var view = MakeUI(kind + "ScrollView", panel.transform);
                 var grid = MakeUI("Grid", view.transform);
                 var scroller = grid.AddComponent(scrollerType);
                 TrySet(scroller, "scrollView", view.AddComponent<UIScrollView>());
-                TrySet(hero, "partGrid", view.GetComponent<UIScrollView>());
+                if (panel == partPanel) TrySet(hero, "partGrid", view.GetComponent<UIScrollView>());
                 TrySet(scroller, "wrapContent", grid.AddComponent<UIWrapContent>());
                 for (int i = 0; i < 8; i++)
                 {
-                    var cell = MakeUI("PartButton" + i, grid.transform);
+                    var cell = MakeUI(kind + "Button" + i, grid.transform);
                     MakeUI("Border", cell.transform).AddComponent<UISprite>();
                     var part = cell.AddComponent(cellType);
                     cell.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)part, "SelectPart"));
@@ -101,7 +104,7 @@ namespace Player
                     Button("DeleteButton", deletePanel.transform, part, "DeletePart");
                     SceneReferences.Fill(part, 0);
                     // (The button shown as selected is one of the cells, the first one until a part is worn.)
-                    if (i == 0) TrySet(hero, "selectedPartButton", cell);
+                    if (i == 0 && panel == partPanel) TrySet(hero, "selectedPartButton", cell);
                 }
                 // Its search input (its change lists the slot's parts whose name holds the text), clear button and indicators sit beside
                 // the grid (the grid holds only cells).
@@ -112,7 +115,7 @@ namespace Player
                 TrySet(scroller, "searchClearButton", MakeUI("SearchClearButton", view.transform).AddComponent<UIButton>());
                 foreach (var indicator in new[] { "loadingIndicator", "noResultsObject", "offlineIndicator" })
                     TrySet(scroller, indicator, MakeUI(indicator, view.transform, false));
-                TrySet(hero, "partScroller", scroller);
+                TrySet(hero, kind.ToLower() + "Scroller", scroller);
             }
 
             // The title panel a made part's finish opens (outside the hero panel, which a part made in the editor hides): the part's title
@@ -253,9 +256,7 @@ namespace Player
             size.onChange.Add(new EventDelegate((MonoBehaviour)hero, "BrushSizeChanged"));
 
             // The looks tab's panel: its button saves the look the hero wears, in the look's save panel.
-            var looks = MakeUI("LookPanel", heroPanel.transform, false);
             Button("SaveLookButton", looks.transform, hero, "SaveThisLookPressed");
-            TrySet(hero, "lookPanel", looks);
             HeroLookSavePanel(hero.transform);
             // The design manager's controls over a design open in the editor: the wear-it-now button of a look the user owns (its
             // loading sign while a bought look's copy comes), and the buy controls on another maker's design (the question, buy and

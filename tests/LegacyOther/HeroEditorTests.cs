@@ -105,12 +105,14 @@ namespace Tests.LegacyOther
 
         /// <summary>
         /// The looks tab's save button opens the look's save panel (a prefab from Resources): the look's total, the table of what its
-        /// parts cost; saved not for sale under its name, it is a look design of the user's.
+        /// parts cost; saved not for sale under its name, it is a look design of the user's, listed in the looks tab, worn when pressed.
         /// </summary>
         [Fact]
         public void TheLooksTabSavesTheLookTheHeroWears()
         {
             EditorScenes.Open();
+            // (The start's login screen comes first: it hides the editor, SocialManager.3.cs:88-112.)
+            EngineLoop.RunFor(6f);
             var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero { parts = new System.Collections.Generic.List<DataHeroPartSetup>() } };
             DesignManager.Instance.ownedDesigns.Add(hero.globalUID, hero);
             Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
@@ -135,6 +137,10 @@ namespace Tests.LegacyOther
             Assert.False(panel.transform.Find("PanelRoot").gameObject.activeSelf);
             var look = Assert.Single(MeshManager.Instance.Meshes.Values, m => m.meshType == MeshType.HeroLook);
             Assert.Equal(("Space look", -1, SocialManager.Instance.m_nUserID), (look.meshName, look.cost, look.ownerID));
+            // The looks tab lists it; pressed, it is worn (its record holds no parts, as the hero's held none: the hair and eyes go).
+            var cell = HeroEditor.Instance.lookScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == look.uniqueID);
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/LookPanel/LookScrollView/Grid/" + cell.name);
+            Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.displayedParts[0] == null && HeroEditor.Instance.displayedParts[1] == null, 120), EditorScenes.Report());
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
             /// <summary>
