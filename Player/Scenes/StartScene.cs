@@ -695,6 +695,15 @@ namespace Player
                 var sphere = Make("ColourSphere", pickerObject.transform).AddComponent<MeshRenderer>();
                 sphere.material = new Material(Shader.Find("Standard"));
                 TrySet(designs, "sphereRenderer", sphere);
+                // The NGUI shield under the UGUI panels that stand over the shapes panel, shown on the AR, workspace, presentation and print
+                // shop tabs (CyneRa.Legacy.DesignManager.cs:174) and with the custom colour panel (MEColourPicker.cs:116): a collider on the
+                // other UI camera's layer in front of the picker, over the side panel's column (from left of the picker to the view's right
+                // edge), not the design beside it, whose presses (the AR floor tap) a hit on that layer would end (ShapeManager.11.cs:427-434).
+                var shield = MakeUI("presentationPanelNGUIShield", root.transform, false);
+                shield.layer = pickerObject.layer;
+                shield.transform.localPosition = new Vector3(1.45f, 0f, -1f);
+                shield.AddComponent<BoxCollider>().size = new Vector3(0.67f, 2f, 0.01f);
+                TrySet(references, "presentationPanelNGUIShield", shield);
             }
 
             EditorFinish.Build(references, designs);

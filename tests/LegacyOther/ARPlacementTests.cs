@@ -25,11 +25,14 @@ namespace Tests.LegacyOther
             Assert.True(panel.gameObject.activeInHierarchy, EditorScenes.Report());
             Assert.True(panel.arFeaturesMessage.activeSelf);
             Assert.False(panel.scanButton.gameObject.activeSelf);
-            // Its pause and photo (at the screen's bottom right) take no press while no camera runs: their shield covers them.
+            // Its pause and photo (at the screen's bottom right) take no press while no camera runs: their shield covers them; nor does
+            // the shapes panel's colour picker under the panel: the NGUI shield the tab shows covers it.
             void Press(int y) { foreach (var line in new[] { "mouse 1800 " + y, "down", "up" }) { Player.Commands.Run(line); EngineLoop.Frames(2); } }
+            var colour = ReferenceManagerStart.Instance.colorPicker.hexInput.value;
             Press(200);
             Press(80);
             Assert.False(ARManager.Instance.isPaused);
+            Assert.Equal(colour, ReferenceManagerStart.Instance.colorPicker.hexInput.value);
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
             // Its camera switch turns the AR camera to the front camera.
             Player.Commands.Run("click StartRoot/arPanel/CameraFacingButton");
