@@ -1008,7 +1008,8 @@ namespace Player
                 // profile button's press, whose group hides the messages), in the profile screen, which hides with it. The
                 // page's button is its filter: pressed with the page open it opens the groups to choose from in the page (OnShowMessagesClicked;
                 // the popup's buttons are made from the groups, a press of its own opens nothing), and it shows the chosen group's icon, colour and
-                // label (a label of its own, which the code writes: the button's name is the language files', written again as it shows).
+                // label (a label of its own, which the code writes: the button's name is the language files', written again as it shows). Its
+                // choices open over it, placed through the popups camera, which draws it (ButtonPopup.CreatePopupButton).
                 if (settings != null)
                 {
                     TrySet(settings, "messagesPanel", screen);
@@ -1023,6 +1024,7 @@ namespace Player
                     TrySet(popup, "selectedSprite", MakeUI("SelectedIcon", filter.transform).AddComponent<UISprite>());
                     TrySet(popup, "selectedBackground", MakeUI("SelectedBackground", filter.transform).AddComponent<UISprite>());
                     TrySet(popup, "selectedLabel", MakeUI("SelectedLabel", filter.transform).AddComponent<UILabel>());
+                    TrySet(popup, "cam", popupsCamera);
                     TrySet(settings, "buttonMessagesPopup", popup);
                 }
             }

@@ -421,6 +421,8 @@ namespace Tests.LegacySocial
                 LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonMessages");
                 // Each group's choice is named (not the page's 'Messages').
                 Assert.Equal(group, GameObject.Find(LegacyScenes.Profile + "MessagesScreen/FilterGrid/" + group + "/label").GetComponent<UILabel>().text);
+                // They open over the button (placed through the camera that draws it).
+                Assert.True(Vector3.Distance(settings.buttonMessagesPopup.transform.position, settings.buttonMessagesPopup.buttonGrid.transform.position) < 0.01f);
                 LegacyScenes.Line("click " + LegacyScenes.Profile + "MessagesScreen/FilterGrid/" + group);
                 Assert.True(EngineLoop.RunUntil(() => rows[0].textLabel.text == (group == "Likes" ? "ada liked Tower" : "ada follows you") && rows[1].gameObject.activeSelf == (group == "All"), 600), group);
             }
