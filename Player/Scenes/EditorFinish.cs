@@ -75,6 +75,8 @@ namespace Player
             // The rating a mission's finish asks for (a custom challenge's).
             Rating(panel, "Challenge");
             SceneReferences.Fill(panel, 1);
+            // (The polaroid's picture, overlay and author, and the recording's sliders, which the fill makes, are the root panel's too.)
+            EditorChallengePath.Move(panel, root.transform, "polaroidUITexture", "polaroidOverlaySprite", "polaroidAuthorLabel", "micSensitivitySlider", "recordingTimeSlider");
             TrySet(designs, member, panel);
         }
 

@@ -328,7 +328,7 @@ namespace Player
             // The workspace panel's colour swatches (background and lighting): each button shows its colour and a
             // selection mark.
             var workspaceType = Find("CyneRa.Legacy.WorkspacePanel");
-            var workspace = workspaceType != null ? (Component)UnityEngine.Object.FindObjectOfType(workspaceType) : null;
+            var workspace = workspaceType != null ? (Component)UnityEngine.Object.FindObjectsOfType(workspaceType, true).FirstOrDefault() : null;
             foreach (var field in new[] { "backgroundColourButtons", "lightingColourButtons" })
             {
                 if (workspace == null || !(Get(workspace, field) is UnityEngine.UI.Button[] swatches)) continue;
@@ -372,7 +372,7 @@ namespace Player
 
             // The lighting's angle knob: a turn turns the light.
             var lightingType = Find("CyneRa.Legacy.DesignLighting");
-            var lighting = lightingType != null ? (Component)UnityEngine.Object.FindObjectOfType(lightingType) : null;
+            var lighting = lightingType != null ? (Component)UnityEngine.Object.FindObjectsOfType(lightingType, true).FirstOrDefault() : null;
             if (lighting != null && Get(lighting, "angleKnob") is UnityEngine.UI.Extensions.UI_Knob knob)
                 knob.OnValueChanged.AddListener(_ => lightingType.GetMethod("AngleKnobUpdated").Invoke(lighting, null));
             // Its default (white) swatch, whose second press opens no colour picker, is the first lighting swatch.

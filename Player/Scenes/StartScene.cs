@@ -365,6 +365,8 @@ namespace Player
                 var input = MakeInput("SearchInput", search.transform, null, null, null);
                 input.onSubmit.Add(new EventDelegate((MonoBehaviour)search, "OnInputSubmit"));
                 TrySet(search, "searchInput", input);
+                // It is the search box the code shows with the gallery's choices, online (DesignManager.cs:356, DesignManager.4.cs:36).
+                TrySet(designs, "searchBox", search.gameObject);
                 // The clear button a search shows: the whole gallery again.
                 TrySet(designs, "buttonClearResultsObject", Button("ClearResultsButton", search.transform, search, "ClearSearch", false));
                 // The gallery's choices (scope, sort, type and, on the user's designs, owner), each a popup whose buttons are titled as the code
@@ -617,6 +619,24 @@ namespace Player
                     listener.Event.AddListener(() => { if (shown) colourView.Show(); else colourView.Hide(); });
                 }
             }
+            // The workspace panel (its swatches, floor, design area and size) with the lighting's knob, Doozy's view Editor/WorkspacePanel
+            // (ShapeManager.3.cs:272), inactive while hidden: the graph shows it on ShowWorkspace (the workspace tab) and hides it on HideWorkspace
+            // and on ShowCustomColour (the custom colour panel shown in its place, MEColourPicker.cs:373). Its fields are filled below.
+            if (designs != null && Find("CyneRa.Legacy.WorkspacePanel") is Type workspaceType)
+            {
+                var workspaceView = MakeUI("workspace", gallery.transform, false).AddComponent<Doozy.Engine.UI.UIView>();
+                workspaceView.ViewCategory = "Editor";
+                workspaceView.ViewName = "WorkspacePanel";
+                workspaceView.DisableGameObjectWhenHidden = true;
+                TrySet(designs, "workspace", workspaceView.gameObject.AddComponent(workspaceType));
+                TrySet(designs, "lighting", Add(MakeUI("lighting", workspaceView.transform), "CyneRa.Legacy.DesignLighting"));
+                foreach (var (gameEvent, shown) in new[] { ("ShowWorkspace", true), ("HideWorkspace", false), ("ShowCustomColour", false) })
+                {
+                    var listener = gallery.AddComponent<Doozy.Engine.GameEventListener>();
+                    listener.GameEvent = gameEvent;
+                    listener.Event.AddListener(() => { if (shown) workspaceView.Show(); else workspaceView.Hide(); });
+                }
+            }
             // The editor's colour palette: a swatch per colour (its material holds the colour), a click sets the selection's colour. It colours
             // shapes and blocks (DesignManager.5.cs:491): it is in the editor's tabs, shown for an editable design in either editor, hidden on leaving it (EventManager.cs:330, 375).
             if (references != null && designs != null)
@@ -732,10 +752,12 @@ namespace Player
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene;
             // nor the label of a back button the gallery has not, which the code checks for, DesignManager.cs:253, DesignManager.3.cs:830; its hall of fame and current
-            // entries buttons are the competition zone's: EditorChallengePath.BuildCompetitionZone.)
+            // entries buttons are the competition zone's: EditorChallengePath.BuildCompetitionZone; its tab grid is the editor's tabs', made below; no code
+            // reads its matcap buttons, special mode label, home screen panel or recording sliders, DesignManager.cs:25, 33, 92, 119-120.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel",
-                                                                                  "buttonHallOfFame", "buttonCurrentEntries" }
+                                                                                  "buttonHallOfFame", "buttonCurrentEntries", "tabButtonGrid",
+                                                                                  "matcapButtons", "specialModeLabel", "mainHomeScreenPanel", "micSensitivitySlider", "recordingTimeSlider" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
                                                    // (The game browser's list, best times and more button are its panels', made below: EditorChallengePath.BuildGameBrowser.)
@@ -802,15 +824,21 @@ namespace Player
                     ClickEvent(go, clickType);
                 }
             }
-            // The editor's tab buttons each show their tab (tools, workspace, AR, presentation, challenge, print shop).
+            // The editor's tab buttons each show their tab (tools, workspace, AR, presentation, challenge, print shop). They are in the editor's tabs
+            // (tabButtonParent, EventManager.cs:326-330), in the grid the design manager lays out again as it shows those a design has (DesignManager.4.cs:269-278).
             if (references != null && designs != null)
+            {
+                var tabGrid = MakeUI("tabButtonGrid", tabButtons.transform).AddComponent<UIGrid>();
+                TrySet(designs, "tabButtonGrid", tabGrid);
                 foreach (var (button, tab) in new[] { ("toolsTabButton", "Tools"), ("workspaceTabButton", "Workspace"), ("arTabButton", "AR"),
                                                       ("presentationTabButton", "Presentation"), ("challengeTabButton", "Challenge"), ("printShopTab", "PrintShop") })
                 {
                     var show = new EventDelegate((MonoBehaviour)designs, "EditorTabButtonPressed");
                     show.parameters[0].value = tab;
                     ((UIButton)Get(references, button)).onClick.Add(show);
+                    ((UIButton)Get(references, button)).transform.SetParent(tabGrid.transform, false);
                 }
+            }
             // The home page camera draws the NGUI home page, the UI bars camera its top and bottom bars. The home page camera looks at
             // the UI layer a pixel a unit, the gallery's first row across the middle of the screen (its second cell in the centre).
             if (references != null)
@@ -830,8 +858,11 @@ namespace Player
                 // free design and while a chosen design shows (EventManager.cs:391-396, 432-434, HomeMenu.cs:468-470, DesignManager.3.cs:616-622); its curator
                 // stands in the gallery's iso scene (EventManager.cs:400); the chosen design's page shows with its screen (DesignManager.3.cs:598, 706).
                 foreach (var bar in new[] { "GalleryTabs", "GalleryTabBrowser", "GallerySearch", "searchScopeOptions", "searchScopeChoices", "searchSortOptions", "searchSortChoices",
-                                            "searchTypeOptions", "searchTypeChoices", "searchOwnerOptions", "searchOwnerChoices" })
+                                            "searchTypeOptions", "searchTypeChoices", "searchOwnerOptions", "searchOwnerChoices", "scopeDividers0", "scopeDividers1", "scopeDividers2" })
                     gallery.transform.Find(bar)?.SetParent(((Component)Get(references, "uiBarsHomeScreenCamera")).transform, false);
+                // The class buttons' parent is the class popup's, the new design note's label its panel's (DesignManager.3.cs:908, 972-999).
+                EditorChallengePath.Move(designs, ((GameObject)Get(designs, "multiClassPopup")).transform, "popupMultipleClassButtonParent");
+                EditorChallengePath.Move(designs, ((GameObject)Get(designs, "createNewDesignInfoPanel")).transform, "createNewDesignInfoLabel");
                 ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
                 // (Its comment scroller, whose list the code starts while the screen is hidden, stays with the page's component.)
                 var pageParts = new List<Transform>();

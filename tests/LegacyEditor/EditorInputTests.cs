@@ -300,7 +300,7 @@ namespace Tests.LegacyEditor
             {
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
                 EditorScenes.StartShaper();
-                Player.Commands.Run("click StartRoot/printShopTab");
+                Player.Commands.Run("click StartRoot/tabButtonParent/tabButtonGrid/printShopTab");
                 EngineLoop.Frames(5);
                 Assert.Equal(new[] { true, false, false }, new[] { "uncheckedObject/uncheckedWaitingPanel", "uncheckedObject/uncheckedFailedPanel", "isCheckedObject" }
                     .Select(part => Player.Commands.FindPath("EditorRoot/PrintCheckFSM/PrintShopPanel/" + part) != null));
@@ -327,7 +327,7 @@ namespace Tests.LegacyEditor
             // Raised clear of the cube, it floats.
             var raise = ScreenOf(Icon(ShapeUIType.RaiseIcon));
             Drag(raise, raise + new Vector3(0, 60, 0));
-            Player.Commands.Run("click StartRoot/printShopTab");
+            Player.Commands.Run("click StartRoot/tabButtonParent/tabButtonGrid/printShopTab");
             EngineLoop.Frames(5);
             Player.Commands.Run("click EditorRoot/PrintCheckFSM/PrintShopPanel/checkButton");
             Assert.True(EngineLoop.RunUntil(() => CyneRa.PrintCheck.PrintCheckFSM.Instance.CurrentPrintCheckState == CyneRa.PrintCheck.PrintCheckStateType.Complete, 900), EditorScenes.Report());
@@ -385,6 +385,7 @@ namespace Tests.LegacyEditor
             EditorScenes.NewDesign();
             var editor = ReferenceManagerEditor.Instance;
             const string Workspace = "click StartRoot/Gallery/workspace/";
+            Player.Commands.Run("click StartRoot/tabButtonParent/tabButtonGrid/workspaceTabButton");
             Player.Commands.Run(Workspace + "floorNoneToggle");
             Assert.False(editor.platformObject.activeSelf);
             Player.Commands.Run(Workspace + "floorSolidToggle");

@@ -27,8 +27,9 @@ namespace Tests.LegacyEditor
                 Player.Commands.Run(line);
             Assert.Equal((Color.green, false), (cylinder.GetColour(), MEColourPicker.IsColourPickerActive));
             // The background's swatch pressed twice: the panel again; a red typed, then cancelled: the background as it was.
-            foreach (var line in new[] { "click StartRoot/workspaceTabButton", "click StartRoot/Gallery/workspace/backgroundColourButtons1" })
-                Player.Commands.Run(line);
+            Player.Commands.Run("click StartRoot/tabButtonParent/tabButtonGrid/workspaceTabButton");
+            EngineLoop.Frames(1);
+            Player.Commands.Run("click StartRoot/Gallery/workspace/backgroundColourButtons1");
             var background = ShapeManager.Instance.GetDesign().bgColor;
             foreach (var line in new[] { "click StartRoot/Gallery/workspace/backgroundColourButtons1", "type " + Custom + "ColorPicker/HexInput ff0000" })
                 Player.Commands.Run(line);
@@ -36,7 +37,7 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("click " + Custom + "CancelButton");
             Assert.Equal((background, false), (ShapeManager.Instance.GetDesign().bgColor, MEColourPicker.IsColourPickerActive));
             // The lighting's knob turned half round: the light turned with it.
-            Player.Commands.Run("type StartRoot/Gallery/lighting/angleKnob 0.5");
+            Player.Commands.Run("type StartRoot/Gallery/workspace/lighting/angleKnob 0.5");
             Assert.Equal(180f, ReferenceManagerEditor.Instance.directionalLighting.transform.localEulerAngles.z, 3);
             // Typed 3D text, whose mesh is not stored but built again from the text.
             Player.Commands.Run("click EditorRoot/TextPanelState/NewTextButton");

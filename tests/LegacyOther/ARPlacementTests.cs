@@ -19,7 +19,7 @@ namespace Tests.LegacyOther
             EditorScenes.NewDesign();
 
             // The editor's AR tab shows the AR panel, which says AR isn't available here and offers no scan.
-            Player.Commands.Run("click StartRoot/arTabButton");
+            Player.Commands.Run("click StartRoot/tabButtonParent/tabButtonGrid/arTabButton");
             EngineLoop.Frames(2);
             var panel = ReferenceManagerStart.Instance.arPanel;
             Assert.True(panel.gameObject.activeInHierarchy, EditorScenes.Report());
@@ -72,7 +72,7 @@ namespace Tests.LegacyOther
             {
                 EditorScenes.SignInAndStartShaper();
                 Player.Commands.Run("click StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
-                Player.Commands.Run("click StartRoot/arTabButton");
+                Player.Commands.Run("click StartRoot/tabButtonParent/tabButtonGrid/arTabButton");
                 EngineLoop.Frames(30);
                 var ar = ARManager.Instance;
                 Assert.True(ar.isARSupported);

@@ -37,6 +37,10 @@ namespace Tests.LegacyOther
                 // The gallery's search, its curator, its chosen design's page and the editor's colour palette are not on the home world.
                 Assert.False(GallerySearch.Instance.gameObject.activeInHierarchy || DesignManager.Instance.curatorSpeechBubble.gameObject.activeInHierarchy
                              || SelectedGalleryItem.Instance.baseAuthorLabel.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.paletteButtons[0].gameObject.activeInHierarchy);
+                // Nor the editor's tabs and workspace, nor a bare part of the gallery's: it shows its page's and finish panels' objects alone.
+                Assert.False(ReferenceManagerStart.Instance.toolsTabButton.gameObject.activeInHierarchy || DesignManager.Instance.workspace.gameObject.activeInHierarchy);
+                Assert.Equal(new[] { "SelectedGalleryItemPage", "RegularFinishPanel", "CompetitionFinishPanel" },
+                             DesignManager.Instance.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
                 var hero = world.hero.transform;
                 Assert.False(Onboarding.Instance.onboardingActive);
                 // The lab's prompt hand and the mission maker's talk button wait hidden, the dialogue's next sign in the dialogue box.

@@ -32,7 +32,7 @@ namespace Tests.LegacyOther
             var design = EditorScenes.NewDesign();
             EditorScenes.AddCube(new Vector3(10, 0, 0));
 
-            Click("StartRoot/presentationTabButton");
+            Click("StartRoot/tabButtonParent/tabButtonGrid/presentationTabButton");
             Click("StartRoot/presentationPanel/addNoteButton");
             EngineLoop.Frames(30);
 
@@ -85,7 +85,7 @@ namespace Tests.LegacyOther
             // (A school's user, who records.)
             UserSettings.Instance.SetProductKeyId(1);
             Click("StartRoot/ShapePanel/shape3DInShapePanelGrid/005");
-            Click("StartRoot/presentationTabButton");
+            Click("StartRoot/tabButtonParent/tabButtonGrid/presentationTabButton");
             Click("StartRoot/presentationPanel/addNoteButton");
             EngineLoop.Frames(30);
             const string path = "EditorRoot/ShapeManager/ShapesCanvas/UIWorldNote(Clone)/";
@@ -110,7 +110,7 @@ namespace Tests.LegacyOther
             string[] EditButtons(UIWorldNote note) => note.GetComponentsInChildren<UnityEngine.UI.Button>(true).Where(b => b.gameObject.activeSelf).Select(b => b.name).ToArray();
             Assert.Equal(new[] { "FaceCameraButton", "EditTextButton", "RecAudioButton", "DeleteButton" }, EditButtons(bubble));
 
-            Click("StartRoot/presentationTabButton");
+            Click("StartRoot/tabButtonParent/tabButtonGrid/presentationTabButton");
             Click("StartRoot/presentationPanel/presentButton");
             EngineLoop.RunFor(1f);
             Assert.True(AnnotationsManager.Instance.isPresenting);

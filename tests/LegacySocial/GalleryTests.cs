@@ -279,8 +279,10 @@ namespace Tests.LegacySocial
             EngineLoop.RunFor(1f);
             var designs = DesignManager.Instance;
             Assert.False(designs.ownerOfCurrentDesign);
-            foreach (var line in new[] { "click StartRoot/presentationTabButton", "click StartRoot/presentationPanel/presentButton" })
-                LegacyScenes.Line(line);
+            // The editor's tabs are the owner's alone (EventManager.cs:326-330): the presentation tab's choice is made as its press makes it.
+            Assert.False(ReferenceManagerStart.Instance.tabButtonParent.activeSelf);
+            designs.EditorTabButtonPressed("Presentation");
+            LegacyScenes.Line("click StartRoot/presentationPanel/presentButton");
             Assert.True(designs.buyDesignControls.activeSelf);
             Assert.Equal("This design costs 5 tokens. Would you like to buy it?", designs.buyDesignLabel.text);
             LegacyScenes.Line("click StartRoot/Gallery/BuyDesignControls/CancelButton");
