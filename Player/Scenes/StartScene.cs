@@ -758,6 +758,11 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel",
                                                                                   "buttonHallOfFame", "buttonCurrentEntries", "tabButtonGrid",
                                                                                   "matcapButtons", "specialModeLabel", "mainHomeScreenPanel", "micSensitivitySlider", "recordingTimeSlider" }
+                                                   // (No code reads these references' parts; the blocks editor's tools are its scene's: EditorScene.cs.)
+                                                   : component == references ? new[] { "cameraFadeImage", "platformStateSlider", "resizeToggle", "viewportColorOptions", "shape2DGridScrollBar",
+                                                             "colourColliders", "singleColours", "collidersToLockForShaperTutorial", "previewCamera", "invertImageCheckbox", "invertImageLabel",
+                                                             "blockSizeUpButton", "blockSizeDownButton", "blockerUndoButton", "scaleModeButton", "polaroidUITexture", "polaroidOverlaySprite",
+                                                             "polaroidAuthorLabel", "drawnPolaroidTitleLabel", "drawnPolaroidAuthorLabel", "allBlockerModeButtons" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
                                                    // (The game browser's list, best times and more button are its panels', made below: EditorChallengePath.BuildGameBrowser.)
@@ -863,6 +868,15 @@ namespace Player
                 // The class buttons' parent is the class popup's, the new design note's label its panel's (DesignManager.3.cs:908, 972-999).
                 EditorChallengePath.Move(designs, ((GameObject)Get(designs, "multiClassPopup")).transform, "popupMultipleClassButtonParent");
                 EditorChallengePath.Move(designs, ((GameObject)Get(designs, "createNewDesignInfoPanel")).transform, "createNewDesignInfoLabel");
+                // A challenge's gallery title and sprite are its section's (EventManager.cs:440), the challenge's title and description the challenge tab's
+                // panel's (CyneRa.Legacy.DesignManager.cs:133), the block size's icons and label its panel's; the blocks editor's tools and redo are the blocks
+                // panel's, the shape manager's group, ungroup, 3D view and layer count (ReferenceManagerEditor.cs:124-129) the shapes panel's.
+                EditorChallengePath.Move(references, ((GameObject)Get(references, "challengeGallerySection")).transform, "challengeGalleryLabel", "challengeSprite");
+                EditorChallengePath.Move(references, ((GameObject)Get(references, "challengePanel")).transform, "challengeTitleLabel", "challengeDescriptionLabel");
+                EditorChallengePath.Move(references, ((GameObject)Get(references, "blockSizePanel")).transform, "blockSizeIcons", "blockSizeLabel");
+                EditorChallengePath.Move(references, slidePanelVoxel.transform, "selectableCamera", "selectableAdd", "selectableBoxAdd", "selectableFace", "selectableFillPaint",
+                                         "selectableSubtract", "selectableBoxPaint", "selectablePaint", "selectableBoxSubtract", "blockerRedoButton");
+                EditorChallengePath.Move(references, slidePanel3D.transform, "groupButton", "ungroupButton", "button3DView", "labelLayerCount");
                 ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
                 // (Its comment scroller, whose list the code starts while the screen is hidden, stays with the page's component.)
                 var pageParts = new List<Transform>();

@@ -74,7 +74,7 @@ namespace Tests.LegacyEditor
             Tap(ScreenOf(20, 20, 39));
             Tap(ScreenOf(21, 20, 39));
             Tap(ScreenOf(21, 21, 39));
-            Tool("selectableCamera");
+            Tool("VoxelPanel/selectableCamera");
             Tap(ScreenOf(21, 20, 39));
         }
 
@@ -102,7 +102,7 @@ namespace Tests.LegacyEditor
             EngineLoop.Frames(5);
             Assert.Equal("20,20,39 21,20,39", Cells());
 
-            Tool("selectableSubtract");
+            Tool("VoxelPanel/selectableSubtract");
             Assert.False(ReferenceManagerStart.Instance.selectableAdd.isSelected);
             Tap(ScreenOf(20, 20, 39));
             Assert.Equal("21,20,39", Cells());
@@ -114,7 +114,7 @@ namespace Tests.LegacyEditor
             Assert.Equal("20,20,39 21,20,39", Cells());
 
             // The block size slider at its middle adds a block of 3 (a cube of 27 on the floor), at its end one of 5; back to 1.
-            Tool("selectableAdd");
+            Tool("VoxelPanel/selectableAdd");
             Player.Commands.Run("type StartRoot/blockSizePanel/blockSizeSlider 0.5");
             Tap(ScreenOf(10, 10, 39));
             Assert.Equal(2 + 27, Volume.GetCurrentFrame().GetNumActiveVoxels());

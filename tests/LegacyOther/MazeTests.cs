@@ -244,7 +244,7 @@ namespace Tests.LegacyOther
             // Its button goes to the editor, turned to the bridge; the add tool, then the bridge built block by block.
             Lines("click SocialManagers/GameMaker/MazeMaker/tutorialPanel0/KeepMakingButton\nwait 3");
             Assert.True(maze.tutorialPanels[1].activeSelf && GameMaker.Instance.gameState == GameState.Editing);
-            Lines("click StartRoot/selectableAdd");
+            Lines("click StartRoot/VoxelPanel/selectableAdd");
             Assert.True(maze.tutorialPanels[2].activeSelf);
             var volume = World.Instance.modifyTerrain.voxelObject;
             for (int y = 17; y <= 23; y++) ClickAt(ReferenceManagerSplash.Instance.editorShapesCamera, volume.GetVoxelWorldPosition(10, y, 39) + Vector3.forward * 0.5f);
