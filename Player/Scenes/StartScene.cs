@@ -558,8 +558,12 @@ namespace Player
             Add(Make("AudioListener"), "CyneRa.Legacy.AudioListenerTarget");
 
             // The notes and presentation of a design viewed from the home screen (AnnotationsManager, in the login scene): the view-design buttons call them.
+            // The notes button shows for a design with notes (AnnotationsManager.cs:373, 579), the presentation's in their root, shown with the notes (:381-386).
+            var presentationButtons = MakeUI("viewDesignPresentationButtonRoot", root.transform, false);
+            TrySet(references, "viewDesignPresentationButtonRoot", presentationButtons);
             foreach (var button in new[] { "viewDesignToggleNotesButton", "viewDesignPresentButton", "viewDesignStopButton", "viewDesignPresentNextButton", "viewDesignPresentPreviousButton" })
-                TrySet(references, button, EditorNotes.ThemedButton(button, root.transform, "default"));
+                TrySet(references, button, EditorNotes.ThemedButton(button, button == "viewDesignToggleNotesButton" ? root.transform : presentationButtons.transform, "default"));
+            if (references != null) ((Component)Get(references, "viewDesignToggleNotesButton")).gameObject.SetActive(false);
             // The shapes panel (its clear button found by name) and the blocks panel, whose no-results sprites keep their anchors: each is its
             // sliding panel's own object, which the hero button and a customise hide and the editor's slide shows again.
             var shapePanel = Add(slidePanel3D.gameObject, "CyneRa.Legacy.ShapePanelManager");
@@ -877,6 +881,13 @@ namespace Player
                 EditorChallengePath.Move(references, slidePanelVoxel.transform, "selectableCamera", "selectableAdd", "selectableBoxAdd", "selectableFace", "selectableFillPaint",
                                          "selectableSubtract", "selectableBoxPaint", "selectablePaint", "selectableBoxSubtract", "blockerRedoButton");
                 EditorChallengePath.Move(references, slidePanel3D.transform, "groupButton", "ungroupButton", "button3DView", "labelLayerCount");
+                // The shapes' and blocks' scroll views and the shapes' scroll bar and drag area are their panels' (PopulateAssets.cs:177-246, DesignManager.4.cs:102);
+                // the presentation's progress fill is its object's, the token award's message its panel's, the polaroid's title and description the polaroid's.
+                EditorChallengePath.Move(references, slidePanel3D.transform, "shape3DInShapePanelDraggablePanel", "shape3DGridScrollBar", "shape3DDragCollider");
+                EditorChallengePath.Move(references, slidePanelVoxel.transform, "shape3DInVoxelDraggablePanel");
+                EditorChallengePath.Move(references, ((GameObject)Get(references, "viewDesignProgressFillObject")).transform, "viewDesignProgressFillImage");
+                EditorChallengePath.Move(references, ((GameObject)Get(references, "tokenAwardPanel")).transform, "tokenPanelMessageLabel");
+                EditorChallengePath.Move(references, ((GameObject)Get(references, "polaroidObject")).transform, "polaroidTitleInput", "polaroidDescriptionInput");
                 ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
                 // (Its comment scroller, whose list the code starts while the screen is hidden, stays with the page's component.)
                 var pageParts = new List<Transform>();

@@ -39,7 +39,8 @@ namespace Tests.LegacyOther
                              || SelectedGalleryItem.Instance.baseAuthorLabel.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.paletteButtons[0].gameObject.activeInHierarchy);
                 // Nor the editor's tabs and workspace, nor a bare part of the gallery's: it shows its page's and finish panels' objects alone.
                 Assert.False(ReferenceManagerStart.Instance.toolsTabButton.gameObject.activeInHierarchy || DesignManager.Instance.workspace.gameObject.activeInHierarchy
-                             || ReferenceManagerStart.Instance.selectableAdd.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.challengeGalleryLabel.gameObject.activeInHierarchy);
+                             || ReferenceManagerStart.Instance.selectableAdd.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.challengeGalleryLabel.gameObject.activeInHierarchy
+                             || ReferenceManagerStart.Instance.viewDesignPresentButton.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.polaroidTitleInput.gameObject.activeInHierarchy);
                 Assert.Equal(new[] { "SelectedGalleryItemPage", "RegularFinishPanel", "CompetitionFinishPanel" },
                              DesignManager.Instance.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
                 var hero = world.hero.transform;
