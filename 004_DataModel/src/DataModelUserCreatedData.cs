@@ -277,9 +277,9 @@ namespace DataModel
         [ProtoEnum] Clone = 3, [ProtoEnum] FEAR_FRONT = 3, [ProtoEnum] Quad = 3,
         [ProtoEnum] Cone = 4, [ProtoEnum] Duplicate = 4, [ProtoEnum] FEAR_TOP = 4,
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
-        // The looks tab's slot as the hero editor's look code names it (a look pressed in the tab is worn: HeroEditor.3.cs:385, 472, 677); declared here, where
-        // the slot's name read back stays HeroLook.
-        [ProtoEnum] LookSelect = HeroLook,
+        // The looks, poses and sounds tabs' slots as the hero editor's code names them (a look pressed in its tab is worn, a pose struck, a sound voiced:
+        // HeroEditor.3.cs:371, 385, 472, 501-505, 673-682); declared here (SoundSelect after _01_body), where the slots' names read back stay HeroPose, HeroLook and HeroSound.
+        [ProtoEnum] PoseSelect = HeroPose, [ProtoEnum] LookSelect = HeroLook,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero slots
         // 100-116 keep the one name each the first commit gives them (HeroHair to HeroSound; the serializer's names for those numbers and the hero editor's slot names are
         // written as these; the hero editor's extended hand, the hand slot with no parts list of its own (the right hand's), is the left hand's 114, named HeroLeftHand), since the code reads a slot's name back (ToString: the gallery's design type, Substring(4) for the part's asset, "Hero" in it for a part);
@@ -314,17 +314,17 @@ namespace DataModel
         [ProtoEnum] Nose = 194, [ProtoEnum] OnlineSchoolboyCube = 195,
         [ProtoEnum] OnlineSchoolboySpline = 196, [ProtoEnum] POLYGON = Polygon,
         [ProtoEnum] PackEffect = 198, [ProtoEnum] Plugin = 200,
-        [ProtoEnum] PoseSelect = 201, [ProtoEnum] Primitive = 203,
+        [ProtoEnum] Primitive = 203,
         [ProtoEnum] RAGE_CURVE = Spline, [ProtoEnum] Regular = Polygon, [ProtoEnum] RightArms = 206,
         [ProtoEnum] RightHand = 207, [ProtoEnum] RightHandShape = 208,
         [ProtoEnum] SHAPE2D = Polygon,
         [ProtoEnum] Shape = 217,
         [ProtoEnum] Shaper = Polygon, [ProtoEnum] Shoes = 219,
-        [ProtoEnum] SoundSelect = 222, [ProtoEnum] StructureCreator = 223,
+        [ProtoEnum] StructureCreator = 223,
         [ProtoEnum] Text = 224, [ProtoEnum] ThreeD = Polygon, [ProtoEnum] UNDEFINED = 226,
         [ProtoEnum] UNKNOWN = 227, [ProtoEnum] User = Polygon,
         [ProtoEnum] VOXEL = Voxel, [ProtoEnum] VoxelModel = 231, [ProtoEnum] Woman3DModel = 232,
-        [ProtoEnum] _01_body = 233,
+        [ProtoEnum] _01_body = 233, [ProtoEnum] SoundSelect = HeroSound,
         [ProtoEnum] background = MeshTypeMax, [ProtoEnum] blend7 = MeshTypeMax,
         [ProtoEnum] cpet1 = 240, [ProtoEnum] eyes = 241,
         [ProtoEnum] generated = Sketch, [ProtoEnum] glasses1 = 243, [ProtoEnum] hair = 244,

@@ -164,7 +164,7 @@ namespace Player
             // The slot tabs, one per hero slot in slot order (the editor counts a tab's slot from its place): a press opens
             // the slot's parts (or the skin colours, or the saved looks).
             var tabs = MakeUI("SlotTabs", heroPanel.transform).transform;
-            var slots = new[] { "Hair", "Eye", "Nose", "Mouth", "Ear", "Beard", "Head", "Costume", "Back", "RightHand", "Base", "Aura", "Pose", "Skin", "LeftHand", "Look" };
+            var slots = new[] { "Hair", "Eye", "Nose", "Mouth", "Ear", "Beard", "Head", "Costume", "Back", "RightHand", "Base", "Aura", "Pose", "Skin", "LeftHand", "Look", "Sound" };
             var tabButtons = new System.Collections.Generic.List<Component>();
             foreach (var slot in slots)
             {

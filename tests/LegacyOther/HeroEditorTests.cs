@@ -71,6 +71,7 @@ namespace Tests.LegacyOther
             var hair = Part("hair-1", MeshType.HeroHair, 10, 10, 77);
             hair.designUid = "hair-design-1";
             MeshManager.Instance.initialHeroMeshUids.Add(hair.uniqueID);
+            MeshManager.Instance.initialHeroMeshUids.Add(Part("voice-1", MeshType.HeroSound, 0, 0, -1).uniqueID);
             // (The start's login screen comes first: it hides the editor, SocialManager.3.cs:88-112.)
             EngineLoop.RunFor(6f);
             // The user's hero, as the gallery holds the user's own designs.
@@ -100,6 +101,11 @@ namespace Tests.LegacyOther
             ShapeManager.Instance.Undo();
             EngineLoop.Frames(5);
             Assert.Equal(skinBefore, ReferenceManagerSplash.Instance.editorHero.skinColour);
+            // The sounds tab's voice pressed: the hero speaks with it, and its record holds it.
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/SoundTab");
+            EngineLoop.Frames(5);
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/PartPanel/PartScrollView/Grid/" + editor.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == "voice-1").name);
+            Assert.Equal(("voice-1", "voice-1"), (ReferenceManagerSplash.Instance.editorHero.voiceName, hero.heroData.parts.Last().meshUID));
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
