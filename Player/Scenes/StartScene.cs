@@ -742,8 +742,9 @@ namespace Player
                 TrySet(references, "messagePanel", messagePanel);
                 TrySet(references, "messageLabel", MakeUI("messageLabel", messagePanel.transform).AddComponent<UILabel>());
                 TrySet(references, "messageSprite", MakeUI("messageSprite", messagePanel.transform).AddComponent<UISprite>());
-                // The voxel editor's block size panel: its slider (at size 1) sets the block size, its sprite shows it.
-                var blockSizePanel = MakeUI("blockSizePanel", references.transform, false);
+                // The voxel editor's block size panel: its slider (at size 1) sets the block size, its sprite shows it. It is the blocks panel's, which it
+                // follows (ShapeManager.4.cs:238-241, VoxelPanelManager.cs:207, 278, 590): hidden with it on leaving the editor, whose tools tab it shows (DesignManager.6.cs:184).
+                var blockSizePanel = MakeUI("blockSizePanel", slidePanelVoxel.transform, false);
                 TrySet(references, "blockSizePanel", blockSizePanel);
                 var blockSizeSlider = MakeUI("blockSizeSlider", blockSizePanel.transform).AddComponent<UISlider>();
                 blockSizeSlider.value = 0f;

@@ -115,16 +115,20 @@ namespace Tests.LegacyEditor
 
             // The block size slider at its middle adds a block of 3 (a cube of 27 on the floor), at its end one of 5; back to 1.
             Tool("VoxelPanel/selectableAdd");
-            Player.Commands.Run("type StartRoot/blockSizePanel/blockSizeSlider 0.5");
+            Player.Commands.Run("type StartRoot/VoxelPanel/blockSizePanel/blockSizeSlider 0.5");
             Tap(ScreenOf(10, 10, 39));
             Assert.Equal(2 + 27, Volume.GetCurrentFrame().GetNumActiveVoxels());
-            Player.Commands.Run("type StartRoot/blockSizePanel/blockSizeSlider 1");
+            Player.Commands.Run("type StartRoot/VoxelPanel/blockSizePanel/blockSizeSlider 1");
             Tap(ScreenOf(30, 10, 39));
             Assert.Equal(2 + 27 + 125, Volume.GetCurrentFrame().GetNumActiveVoxels());
-            Player.Commands.Run("type StartRoot/blockSizePanel/blockSizeSlider 0");
+            Player.Commands.Run("type StartRoot/VoxelPanel/blockSizePanel/blockSizeSlider 0");
             Tap(ScreenOf(12, 25, 39));
             Assert.Equal(2 + 27 + 125 + 1, Volume.GetCurrentFrame().GetNumActiveVoxels());
             Assert.Equal(string.Empty, EditorScenes.Report());
+            // The editor left: the block size panel is hidden with the blocks panel.
+            Player.Commands.Run("click Cameras/PopupsCamera/backButton");
+            Assert.True(EngineLoop.RunUntil(() => !ShapeManager.Instance.isEditorEnabled, 600));
+            Assert.False(ReferenceManagerStart.Instance.blockSizePanel.activeInHierarchy);
         }
 
         [Fact]
