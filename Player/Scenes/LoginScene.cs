@@ -324,8 +324,10 @@ namespace Player
             Add(description.gameObject, "CyneRa.Legacy.SL_NGUIInput");
             TrySet(settings, "descriptionInput", description);
             // Its done button saves the description (the page's hide saves it) and shows the page again, as the credits' close does
-            // (UserSettings.CreditsClosed): the profile button stays selected, the me tab on its page.
-            Button("DoneButton", profile.transform, settings, "OnHideProfileSettingsClicked").GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)settings, "OnShowProfileSettingsClicked"));
+            // (UserSettings.CreditsClosed): the profile button stays selected, the me tab on its page. It reads Done (ButtonDone).
+            var done = Button("DoneButton", profile.transform, settings, "OnHideProfileSettingsClicked");
+            done.GetComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)settings, "OnShowProfileSettingsClicked"));
+            TrySet(Add(MakeUI("Label", done.transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", "ButtonDone");
 
             // A local user's sync button, shown while a server answers and the user is not yet on it, opens the sync popup.
             TrySet(settings, "profileSyncButton", Button("SyncButton", master.transform, settings, "SyncButtonPressed", false));

@@ -37,6 +37,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileSettings/DoneButton");
             var profile = LegacyScenes.WaitForCall(_server, "SetUserInfo").Form;
             Assert.True(settings.profileSettings.activeInHierarchy && settings.buttonProfile.isSelected);
+            Assert.Equal("Done", Player.Commands.FindPath(LegacyScenes.Profile + "ProfileSettings/DoneButton/Label").GetComponent<UILabel>().text);
             Assert.Equal("I make robots", profile["Description"]);
             Assert.Equal("3", profile["option"]);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").description == "I make robots", 300));
