@@ -280,6 +280,9 @@ namespace Tests.LegacySocial
             PlayerPrefs.SetString("DefaultHumanPassword", "ada-new");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/ChangePasswordRow/AddChangePasswordButton");
             Assert.Equal(("PopupAddPassword", false), (UserSettings.Instance.popupPassword.name, UserSettings.Instance.popupPassword.currentPasswordInput.gameObject.activeInHierarchy));
+            // Its current password's label hidden with its field, its border the new password's.
+            Assert.False(UserSettings.Instance.popupPassword.currentPasswordLabel.gameObject.activeInHierarchy);
+            Assert.Same(UserSettings.Instance.popupPassword.newPasswordInput.transform, UserSettings.Instance.popupPassword.passwordUIInputBorder.transform.parent);
         }
 
         /// <summary>The settings' password and delete popups exist only once their buttons are pressed (none from the login on, nor the
