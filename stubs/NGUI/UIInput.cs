@@ -39,9 +39,9 @@ public class UIInput : MonoBehaviour
     protected Color mDefaultColor = Color.white;
     protected int mSelectionStart = 0;
     protected int mSelectionEnd = 0;
-    bool mStarted;
+    bool mStarted, mDoInit = true;
 
-    public string defaultText { get { return mDefaultText; } set { mDefaultText = value ?? ""; UpdateLabel(); } }
+    public string defaultText { get { return mDefaultText; } set { Init(); mDefaultText = value ?? ""; UpdateLabel(); } }
     public Color defaultColor { get { return mDefaultColor; } set { mDefaultColor = value; } }
 
     public string text { get { return value; } set { this.value = value; } }
@@ -54,6 +54,7 @@ public class UIInput : MonoBehaviour
 
     public void Set(string value, bool notify = true)
     {
+        Init();
         value = value ?? "";
         value = Validate(value.Replace("\\b", "\b"));
         if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
@@ -93,9 +94,18 @@ public class UIInput : MonoBehaviour
     {
         if (mStarted) return;
         mStarted = true;
-        if (label != null && string.IsNullOrEmpty(mDefaultText)) { mDefaultText = label.text; mDefaultColor = label.color; }
+        Init();
         if (!string.IsNullOrEmpty(savedAs) && PlayerPrefs.HasKey(savedAs)) Set(PlayerPrefs.GetString(savedAs), false);
         UpdateLabel();
+    }
+
+    /// <summary>Takes the label's text and colour as the default text, once, before a value is first shown on it (as NGUI's Init).</summary>
+    void Init()
+    {
+        if (!mDoInit || label == null) return;
+        mDoInit = false;
+        mDefaultText = label.text;
+        mDefaultColor = label.color;
     }
 
     protected virtual void OnSelect(bool isSelected)

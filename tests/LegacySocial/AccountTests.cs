@@ -45,6 +45,9 @@ namespace Tests.LegacySocial
             settings.SaveProfileSettings();
             EngineLoop.Frames(30);
             Assert.Single(_server.Calls("SetUserInfo"));
+            // Emptied, the field reads no description (not the one the login filled in).
+            LegacyScenes.Line("type " + LegacyScenes.Profile + "ProfileSettings/DescriptionInput");
+            Assert.Equal("", settings.descriptionInput.label.text);
 
             // Who may comment, chosen on the settings page: a new device's login shows it, and her design takes no comment of alan's.
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
