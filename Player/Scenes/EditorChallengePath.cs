@@ -144,7 +144,8 @@ namespace Player
             Button("NextButton", intro.transform, browser, "NextNewToUserChallengesButtonPressed");
 
             Move(browser, selected.transform, "selectedTitleLabel", "selectedDescriptionLabel", "selectedStatsRatingLabel", "selectedStatsSharesLabel", "selectedStatsCompletesLabel",
-                 "selectedTimespanLabel", "selectedAuthorName", "label_By", "selectedStatusLabel", "selectedStatusIcon", "selectedLoading");
+                 "selectedTimespanLabel", "selectedAuthorName", "label_By", "selectedStatusLabel", "selectedStatusIcon", "selectedLoading", "selectedStatusBackground", "selectedAuthorTex",
+                 "labelDescrHeader", "labelTop5");
             // Its five top designs (the mission's most liked).
             var top = new System.Collections.Generic.List<Component>();
             for (int i = 0; i < 5; i++)
@@ -179,6 +180,8 @@ namespace Player
                 moduleButtons.Add(button);
             }
             TrySet(browser, "challengeModuleButtons", moduleButtons);
+            // The locked switch (ChallengeBrowser.cs:599-600, 645) and the template pictures (:651) are the create panel's.
+            Move(browser, create.transform, "createLockedToggle", "designTemplateTextures");
             Button("EmptySceneButton", create.transform, browser, "PressedEmptyScene");
             Button("CustomSceneButton", create.transform, browser, "PressedCustomScene");
             foreach (var field in new[] { "emptySceneTypeObjects", "customSceneTypeObjects" })

@@ -772,6 +772,8 @@ namespace Player
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
                                                    // (The game browser's list, best times and more button are its panels', made below: EditorChallengePath.BuildGameBrowser.)
                                                    : component == gameBrowser ? new[] { "gameScroller", "topTimeLabels", "selectedMoreButton" }
+                                                   // (The mission browser's list, module buttons and more button too: EditorChallengePath.BuildMissionBrowser.)
+                                                   : component == missionBrowser ? new[] { "missionScroller", "challengeModuleButtons", "selectedMoreButton" }
                                                    // (The home world's references the scene leaves empty: HomeHub.RunTimeOrUnread.)
                                                    : component.GetType().Name == "IsoWorld" ? HomeHub.RunTimeOrUnread
                                                    // (No cell reads its description, attribution parent or scroll cell's image; a maze template, the app's own, has no author,

@@ -40,7 +40,8 @@ namespace Tests.LegacyOther
                 // Nor the editor's tabs and workspace, nor a bare part of the gallery's: it shows its page's and finish panels' objects alone.
                 Assert.False(ReferenceManagerStart.Instance.toolsTabButton.gameObject.activeInHierarchy || DesignManager.Instance.workspace.gameObject.activeInHierarchy
                              || ReferenceManagerStart.Instance.selectableAdd.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.challengeGalleryLabel.gameObject.activeInHierarchy
-                             || ReferenceManagerStart.Instance.viewDesignPresentButton.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.polaroidTitleInput.gameObject.activeInHierarchy);
+                             || ReferenceManagerStart.Instance.viewDesignPresentButton.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.polaroidTitleInput.gameObject.activeInHierarchy
+                             || ChallengeBrowser.Instance.labelTop5.gameObject.activeInHierarchy || ChallengeBrowser.Instance.transform.Find("missionScroller") != null);
                 Assert.Equal(new[] { "SelectedGalleryItemPage", "RegularFinishPanel", "CompetitionFinishPanel" },
                              DesignManager.Instance.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
                 var hero = world.hero.transform;
