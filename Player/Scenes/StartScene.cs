@@ -774,6 +774,8 @@ namespace Player
                                                    : component == gameBrowser ? new[] { "gameScroller", "topTimeLabels", "selectedMoreButton" }
                                                    // (The mission browser's list, module buttons and more button too: EditorChallengePath.BuildMissionBrowser.)
                                                    : component == missionBrowser ? new[] { "missionScroller", "challengeModuleButtons", "selectedMoreButton" }
+                                                   // (No code reads the chosen design's comment scroller, SelectedGalleryItem.cs:145; its comments are the comment list's.)
+                                                   : component == selected ? new[] { "commentScroller" }
                                                    // (The home world's references the scene leaves empty: HomeHub.RunTimeOrUnread.)
                                                    : component.GetType().Name == "IsoWorld" ? HomeHub.RunTimeOrUnread
                                                    // (No cell reads its description, attribution parent or scroll cell's image; a maze template, the app's own, has no author,
@@ -892,9 +894,8 @@ namespace Player
                 EditorChallengePath.Move(references, ((GameObject)Get(references, "tokenAwardPanel")).transform, "tokenPanelMessageLabel");
                 EditorChallengePath.Move(references, ((GameObject)Get(references, "polaroidObject")).transform, "polaroidTitleInput", "polaroidDescriptionInput");
                 ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
-                // (Its comment scroller, whose list the code starts while the screen is hidden, stays with the page's component.)
                 var pageParts = new List<Transform>();
-                if (selected != null) foreach (Transform part in selected.transform) if (part.name != "commentScroller") pageParts.Add(part);
+                if (selected != null) foreach (Transform part in selected.transform) pageParts.Add(part);
                 foreach (var part in pageParts) part.SetParent(selectedScreen.transform, false);
             }
         }

@@ -41,7 +41,8 @@ namespace Tests.LegacyOther
                 Assert.False(ReferenceManagerStart.Instance.toolsTabButton.gameObject.activeInHierarchy || DesignManager.Instance.workspace.gameObject.activeInHierarchy
                              || ReferenceManagerStart.Instance.selectableAdd.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.challengeGalleryLabel.gameObject.activeInHierarchy
                              || ReferenceManagerStart.Instance.viewDesignPresentButton.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.polaroidTitleInput.gameObject.activeInHierarchy
-                             || ChallengeBrowser.Instance.labelTop5.gameObject.activeInHierarchy || ChallengeBrowser.Instance.transform.Find("missionScroller") != null);
+                             || ChallengeBrowser.Instance.labelTop5.gameObject.activeInHierarchy || ChallengeBrowser.Instance.transform.Find("missionScroller") != null
+                             || SelectedGalleryItem.Instance.transform.childCount > 0);
                 Assert.Equal(new[] { "SelectedGalleryItemPage", "RegularFinishPanel", "CompetitionFinishPanel" },
                              DesignManager.Instance.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
                 var hero = world.hero.transform;
