@@ -557,12 +557,13 @@ namespace Player
             // The audio listener that follows the hero, a root of its own (the planet module finds it after hiding the home screen, and hides it while open).
             Add(Make("AudioListener"), "CyneRa.Legacy.AudioListenerTarget");
 
-            // The notes and presentation of a design viewed from the home screen (AnnotationsManager, in the login scene): the view-design buttons call them.
+            // The notes and presentation of a design viewed from the home screen (AnnotationsManager, in the login scene): the view-design buttons call them,
+            // with the presentation panel's themes (EditorNotes), which the notes and the presentation set on them (AnnotationsManager.cs:379-390, 547-825).
             // The notes button shows for a design with notes (AnnotationsManager.cs:373, 579), the presentation's in their root, shown with the notes (:381-386).
             var presentationButtons = MakeUI("viewDesignPresentationButtonRoot", root.transform, false);
             TrySet(references, "viewDesignPresentationButtonRoot", presentationButtons);
             foreach (var button in new[] { "viewDesignToggleNotesButton", "viewDesignPresentButton", "viewDesignStopButton", "viewDesignPresentNextButton", "viewDesignPresentPreviousButton" })
-                TrySet(references, button, EditorNotes.ThemedButton(button, button == "viewDesignToggleNotesButton" ? root.transform : presentationButtons.transform, "default"));
+                TrySet(references, button, EditorNotes.ThemedButton(button, button == "viewDesignToggleNotesButton" ? root.transform : presentationButtons.transform, "enabled", "disabled", "play", "pause"));
             if (references != null) ((Component)Get(references, "viewDesignToggleNotesButton")).gameObject.SetActive(false);
             // The shapes panel (its clear button found by name) and the blocks panel, whose no-results sprites keep their anchors: each is its
             // sliding panel's own object, which the hero button and a customise hide and the editor's slide shows again.
