@@ -764,11 +764,11 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel",
                                                                                   "buttonHallOfFame", "buttonCurrentEntries", "tabButtonGrid",
                                                                                   "matcapButtons", "specialModeLabel", "mainHomeScreenPanel", "micSensitivitySlider", "recordingTimeSlider" }
-                                                   // (No code reads these references' parts; the blocks editor's tools are its scene's: EditorScene.cs.)
+                                                   // (No code reads these references' parts; the blocks editor's tools are its scene's: EditorScene.cs; the tab shields are the tab buttons', below.)
                                                    : component == references ? new[] { "cameraFadeImage", "platformStateSlider", "resizeToggle", "viewportColorOptions", "shape2DGridScrollBar",
                                                              "colourColliders", "singleColours", "collidersToLockForShaperTutorial", "previewCamera", "invertImageCheckbox", "invertImageLabel",
                                                              "blockSizeUpButton", "blockSizeDownButton", "blockerUndoButton", "scaleModeButton", "polaroidUITexture", "polaroidOverlaySprite",
-                                                             "polaroidAuthorLabel", "drawnPolaroidTitleLabel", "drawnPolaroidAuthorLabel", "allBlockerModeButtons" }
+                                                             "polaroidAuthorLabel", "drawnPolaroidTitleLabel", "drawnPolaroidAuthorLabel", "allBlockerModeButtons", "tabShields", "dynamicTabShields" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
                                                    // (The game browser's list, best times and more button are its panels', made below: EditorChallengePath.BuildGameBrowser.)
@@ -845,6 +845,8 @@ namespace Player
             {
                 var tabGrid = MakeUI("tabButtonGrid", tabButtons.transform).AddComponent<UIGrid>();
                 TrySet(designs, "tabButtonGrid", tabGrid);
+                var tabShields = new List<GameObject>();
+                var dynamicTabShields = new List<GameObject>();
                 foreach (var (button, tab) in new[] { ("toolsTabButton", "Tools"), ("workspaceTabButton", "Workspace"), ("arTabButton", "AR"),
                                                       ("presentationTabButton", "Presentation"), ("challengeTabButton", "Challenge"), ("printShopTab", "PrintShop") })
                 {
@@ -852,7 +854,13 @@ namespace Player
                     show.parameters[0].value = tab;
                     ((UIButton)Get(references, button)).onClick.Add(show);
                     ((UIButton)Get(references, button)).transform.SetParent(tabGrid.transform, false);
+                    // Its shield, under it (the code tells a tab by its shield's parent, CyneRa.Legacy.DesignManager.cs:201-206), hidden until the code shields the tabs
+                    // (ToggleShieldOnTabButtons); the AR, presentation and print shop tabs' own, shown while the design can't use them (DesignManager.5.cs:405-424, the print's by its name).
+                    tabShields.Add(MakeUI("Shield", ((UIButton)Get(references, button)).transform, false));
+                    if (tab == "AR" || tab == "Presentation" || tab == "PrintShop") dynamicTabShields.Add(MakeUI(tab + "Shield", ((UIButton)Get(references, button)).transform, false));
                 }
+                TrySet(references, "tabShields", tabShields.ToArray());
+                TrySet(references, "dynamicTabShields", dynamicTabShields.ToArray());
             }
             // The home page camera draws the NGUI home page, the UI bars camera its top and bottom bars. The home page camera looks at
             // the UI layer a pixel a unit, the gallery's first row across the middle of the screen (its second cell in the centre).

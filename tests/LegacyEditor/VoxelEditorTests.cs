@@ -85,6 +85,8 @@ namespace Tests.LegacyEditor
         {
             EditorScenes.SignInAndStartShaper("VoxelButton");
             Assert.Equal(EnuDesignType.Voxel, ShapeManager.Instance.GetDesign().designType);
+            // The empty design's AR tab is shielded by its own shield, under it; no tab shield stands at StartRoot.
+            Assert.True(Player.Commands.FindPath("StartRoot/tabButtonParent/tabButtonGrid/arTabButton/ARShield") != null && Player.Commands.FindPath("StartRoot/dynamicTabShields0") == null);
             // The add tool is on: a click on the floor puts a block on its bottom layer, a click on that block's side one beside it,
             // each in the palette colour chosen before it.
             Tool("tabButtonParent/Palette/Yellow");
