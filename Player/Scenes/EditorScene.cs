@@ -777,10 +777,10 @@ namespace Player
 
             // Every other reference the scene file sets gets a plain object of its own (but the learn page's author character, which
             // the page makes when the design has comments: ReplayLearnUIUnit.InitCommenter; nor the shape manager's colour picker, the start
-            // scene's, which it takes itself: ShapeManager.cs:304).
+            // scene's, which it takes itself: ShapeManager.cs:304; nor the world's block size slider, read by no code it runs: World.cs:1007).
             foreach (var holder in new[] { root, held })
                 foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
-                    SceneReferences.Fill(component, 1, "authorCharacter", "shaperCustomColorPicker");
+                    SceneReferences.Fill(component, 1, "authorCharacter", "shaperCustomColorPicker", "blockSizeSlider");
             // The old planet and its generator.
             OldPlanet.Build(root.transform, held.transform);
         }

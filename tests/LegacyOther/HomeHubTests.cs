@@ -45,6 +45,8 @@ namespace Tests.LegacyOther
                              || SelectedGalleryItem.Instance.transform.childCount > 0);
                 Assert.Equal(new[] { "SelectedGalleryItemPage", "RegularFinishPanel", "CompetitionFinishPanel" },
                              DesignManager.Instance.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
+                // Nor the voxel world's block size slider, which no code it runs reads.
+                Assert.Null(Player.Commands.FindPath("EditorRoot/WorldParent/World/blockSizeSlider"));
                 var hero = world.hero.transform;
                 Assert.False(Onboarding.Instance.onboardingActive);
                 // The lab's prompt hand and the mission maker's talk button wait hidden, the dialogue's next sign in the dialogue box.
