@@ -777,6 +777,9 @@ namespace Player
                                                    : component == missionBrowser ? new[] { "missionScroller", "challengeModuleButtons", "selectedMoreButton" }
                                                    // (No code reads the chosen design's comment scroller, SelectedGalleryItem.cs:145; its comments are the comment list's.)
                                                    : component == selected ? new[] { "commentScroller" }
+                                                   // (Nor the challenges' countdown label, offline label or advanced tag table, ChallengeManager.cs:118, 259, 303; the video and
+                                                   // advanced rooms' lists are their rooms': HomeHub.BuildTrainingLab.)
+                                                   : component == challenges ? new[] { "countdownTimeLabel", "offlineLabel", "advancedChallengeTagTable", "videoScroller", "advancedScroller" }
                                                    // (The home world's references the scene leaves empty: HomeHub.RunTimeOrUnread.)
                                                    : component.GetType().Name == "IsoWorld" ? HomeHub.RunTimeOrUnread
                                                    // (No cell reads its description, attribution parent or scroll cell's image; a maze template, the app's own, has no author,
@@ -824,6 +827,9 @@ namespace Player
             HomeHub.BuildTrainingLab(challenges);
             // The lab's rooms, the paths' page and a path's page are the challenge screen's: hidden with it when a challenge starts or a tab leaves it.
             if (challenges != null) EditorChallengePath.Move(challenges, challengeScreen.transform, "choicePanel", "videoPanel", "advancedPanel", "advancedTagsFlow", "choosePathPanel", "challengeMap");
+            // The lab's poster is its choice room's (ChallengeManager.cs:1041-1044), the advanced tags' more overlay their overlay panel's (:745-747).
+            if (challenges != null) ((Component)Get(Get(challenges, "choicePosterTextureLoader"), "uiTexture")).transform.SetParent(((GameObject)Get(challenges, "choicePanel")).transform, false);
+            if (challenges != null) EditorChallengePath.Move(challenges, ((GameObject)Get(challenges, "advancedTagsOverlayPanel")).transform, "advancedTagsMoreOverlay");
             EditorChallengePath.BuildCompetitionZone(references);
             EditorChallengePath.BuildLocalAssessment(references);
             // The editor's undo and redo buttons undo and redo the design's last step. They are on the editor's UI bars, drawn by
