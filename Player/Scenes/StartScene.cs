@@ -909,6 +909,8 @@ namespace Player
                 EditorChallengePath.Move(references, ((GameObject)Get(references, "tokenAwardPanel")).transform, "tokenPanelMessageLabel");
                 EditorChallengePath.Move(references, ((GameObject)Get(references, "polaroidObject")).transform, "polaroidTitleInput", "polaroidDescriptionInput");
                 ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
+                // So does its light (whose turn a maker's profile takes, UserPopup.cs:85).
+                ((Component)Get(references, "isoGalleryLight")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
                 var pageParts = new List<Transform>();
                 if (selected != null) foreach (Transform part in selected.transform) pageParts.Add(part);
                 foreach (var part in pageParts) part.SetParent(selectedScreen.transform, false);

@@ -43,7 +43,7 @@ namespace Tests.LegacyOther
                              || ReferenceManagerStart.Instance.viewDesignPresentButton.gameObject.activeInHierarchy || ReferenceManagerStart.Instance.polaroidTitleInput.gameObject.activeInHierarchy
                              || ChallengeBrowser.Instance.labelTop5.gameObject.activeInHierarchy || ChallengeBrowser.Instance.transform.Find("missionScroller") != null
                              || SelectedGalleryItem.Instance.transform.childCount > 0 || ChallengeManager.Instance.advancedTagsMoreOverlay.gameObject.activeInHierarchy
-                             || ChallengeManager.Instance.transform.Find("videoScroller") != null);
+                             || ChallengeManager.Instance.transform.Find("videoScroller") != null || ReferenceManagerStart.Instance.isoGalleryLight.gameObject.activeInHierarchy);
                 Assert.Equal(new[] { "SelectedGalleryItemPage", "RegularFinishPanel", "CompetitionFinishPanel" },
                              DesignManager.Instance.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
                 // Nor the voxel world's block size slider, which no code it runs reads.
