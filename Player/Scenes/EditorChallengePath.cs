@@ -240,6 +240,8 @@ namespace Player
                 var choices = MakeUI(field.Replace("ButtonPopup", "Choices"), list.transform, false);
                 TrySet(popup, "popupPanel", choices);
                 TrySet(popup, "buttonGrid", MakeUI("Grid", choices.transform));
+                // They open over it, placed through the camera that draws it (the challenge screen's; ButtonPopup.CreatePopupButton).
+                TrySet(popup, "cam", list.GetComponentInParent<Camera>(true));
                 SceneReferences.Fill(popup, 0);
                 go.SetActive(true);
                 TrySet(browser, field, popup);

@@ -402,7 +402,8 @@ namespace Player
                     var choicesPanel = MakeUI(field.Replace("Options", "Choices"), gallery.transform, false);
                     TrySet(popup, "popupPanel", choicesPanel);
                     TrySet(popup, "buttonGrid", MakeUI("Grid", choicesPanel.transform));
-                    SceneReferences.Fill(popup, 0);
+                    // (Its cam, the camera that draws it, is the UI bars camera, set with the bars.)
+                    SceneReferences.Fill(popup, 0, "cam");
                     // The owner shows on the user's designs alone (DesignManager.SetUIBarsToMyDesigns).
                     go.SetActive(field != "searchOwnerOptions");
                     TrySet(designs, field, popup);
@@ -512,9 +513,10 @@ namespace Player
             // The challenges and the onboarding steps, which the login reply sets up (replies wait for this scene). (Named as
             // the design loader knows it: a challenge's design comes back to it to be edited.)
             var challenges = Add(Make("challenge_manager", root.transform), "CyneRa.Legacy.ChallengeManager");
-            // The challenge screen: its own NGUI camera, off until the challenge tab shows it.
+            // The challenge screen: its own NGUI camera (a 2D one, as NGUI sets one up: the mission browser's choices are placed through it),
+            // off until the challenge tab shows it.
             var challengeScreen = Make("ChallengeScreen", root.transform, false);
-            challengeScreen.AddComponent<Camera>();
+            UIView(challengeScreen.AddComponent<Camera>(), "Default");
             Add(challengeScreen, "UICamera");
             TrySet(challenges, "rootObject", challengeScreen);
             // The checkpoint a new account passes (its password).
@@ -780,6 +782,8 @@ namespace Player
                                                    // (Nor the challenges' countdown label, offline label or advanced tag table, ChallengeManager.cs:118, 259, 303; the video and
                                                    // advanced rooms' lists are their rooms': HomeHub.BuildTrainingLab.)
                                                    : component == challenges ? new[] { "countdownTimeLabel", "offlineLabel", "advancedChallengeTagTable", "videoScroller", "advancedScroller" }
+                                                   // (The gallery's choices' cam is the UI bars camera, set below with the bars.)
+                                                   : component.GetType().Name == "ButtonPopup" ? new[] { "cam" }
                                                    // (The home world's references the scene leaves empty: HomeHub.RunTimeOrUnread.)
                                                    : component.GetType().Name == "IsoWorld" ? HomeHub.RunTimeOrUnread
                                                    // (No cell reads its description, attribution parent or scroll cell's image; a maze template, the app's own, has no author,
@@ -889,6 +893,9 @@ namespace Player
                 foreach (var bar in new[] { "GalleryTabs", "GalleryTabBrowser", "GallerySearch", "searchScopeOptions", "searchScopeChoices", "searchSortOptions", "searchSortChoices",
                                             "searchTypeOptions", "searchTypeChoices", "searchOwnerOptions", "searchOwnerChoices", "scopeDividers0", "scopeDividers1", "scopeDividers2" })
                     gallery.transform.Find(bar)?.SetParent(((Component)Get(references, "uiBarsHomeScreenCamera")).transform, false);
+                // Its choices open over their popup's button, placed through the camera that draws it (ButtonPopup.CreatePopupButton).
+                foreach (var field in new[] { "searchScopeOptions", "searchSortOptions", "searchTypeOptions", "searchOwnerOptions" })
+                    TrySet((Component)Get(designs, field), "cam", Get(references, "uiBarsHomeScreenCamera"));
                 // The class buttons' parent is the class popup's, the new design note's label its panel's (DesignManager.3.cs:908, 972-999).
                 EditorChallengePath.Move(designs, ((GameObject)Get(designs, "multiClassPopup")).transform, "popupMultipleClassButtonParent");
                 EditorChallengePath.Move(designs, ((GameObject)Get(designs, "createNewDesignInfoPanel")).transform, "createNewDesignInfoLabel");

@@ -192,6 +192,9 @@ namespace Tests.LegacyOther
                 {
                     LegacyScenes.Line("click " + root + "browserPanel/" + popup + "ButtonPopup");
                     Assert.Equal(shown, labels(popup));
+                    // (They open over the popup's button, placed through the camera that draws it.)
+                    var buttonPopup = popup == "sort" ? browser.sortButtonPopup : browser.scopeButtonPopup;
+                    Assert.True(Vector3.Distance(buttonPopup.transform.position, buttonPopup.buttonGrid.transform.position) < 0.01f);
                     LegacyScenes.Line("click " + root + "browserPanel/" + popup + "Choices/Grid/" + choice);
                     Assert.Equal(shown.Split(',').Single(n => n.ToLower() == choice), GameObject.Find(root + "browserPanel/" + popup + "ButtonPopup/selectedLabel").GetComponent<UILabel>().text);
                     Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(order) && browser.missionScroller.noResultsObject.activeSelf == (order.Length == 0), 600), string.Join(",", titles()));

@@ -211,6 +211,8 @@ namespace Tests.LegacySocial
             Assert.DoesNotContain(designs.GetComponentsInChildren<UILabel>(), l => l.name == "backButtonLabel");
             // A sort chosen there is said by the my-designs bubble, not the gallery's curator.
             foreach (var line in new[] { "click StartRoot/uiBarsHomeScreenCamera/searchSortOptions", "click StartRoot/uiBarsHomeScreenCamera/searchSortChoices/Grid/new" }) LegacyScenes.Line(line);
+            // (Its choices opened over it, placed through the camera that draws it.)
+            Assert.True(Vector3.Distance(designs.searchSortOptions.transform.position, designs.searchSortOptions.buttonGrid.transform.position) < 0.01f);
             Assert.Equal("Here are the newest designs.", ReferenceManagerStart.Instance.speechBubbleMyDesigns.GetComponentInChildren<UILabel>().text);
             Assert.NotEqual("Here are the newest designs.", designs.curatorSpeechBubble.GetComponentInChildren<UILabel>().text);
             // (The free design's and the finish steps' bubbles are their panels' own too.)
