@@ -48,6 +48,8 @@ namespace Tests.LegacyOther
                              DesignManager.Instance.transform.Cast<Transform>().Where(part => part.gameObject.activeSelf).Select(part => part.name));
                 // Nor the voxel world's block size slider, which no code it runs reads.
                 Assert.Null(Player.Commands.FindPath("EditorRoot/WorldParent/World/blockSizeSlider"));
+                // Nor the hero colour presets' bare sprites, which no code it runs reads.
+                Assert.Null(Player.Commands.FindPath("StartRoot/heroColorPresets0"));
                 var hero = world.hero.transform;
                 Assert.False(Onboarding.Instance.onboardingActive);
                 // The lab's prompt hand and the mission maker's talk button wait hidden, the dialogue's next sign in the dialogue box.
