@@ -766,13 +766,14 @@ namespace Player
                 SceneReferences.Fill(component, 1, component == designs ? new[] { "selectedGalleryItem", "currentGallery", "previousGallery", "_designBrowserPrefab", "backButtonLabel",
                                                                                   "buttonHallOfFame", "buttonCurrentEntries", "tabButtonGrid",
                                                                                   "matcapButtons", "specialModeLabel", "mainHomeScreenPanel", "micSensitivitySlider", "recordingTimeSlider" }
-                                                   // (No code reads these references' parts; the blocks editor's tools are its scene's: EditorScene.cs; the tab shields are the tab buttons', below;
+                                                   // (No code reads these references' parts (the board overlays but to hand them to the shape manager, which reads them nowhere: ReferenceManagerEditor.cs:122);
+                                                   // the blocks editor's tools are its scene's: EditorScene.cs; the tab shields are the tab buttons', below;
                                                    // the hero colour presets are read for a part from a bundle alone, AssetBundleLoader.cs:204-226, and no bundle is served here: :138.)
                                                    : component == references ? new[] { "cameraFadeImage", "platformStateSlider", "resizeToggle", "viewportColorOptions", "shape2DGridScrollBar",
                                                              "colourColliders", "singleColours", "collidersToLockForShaperTutorial", "previewCamera", "invertImageCheckbox", "invertImageLabel",
                                                              "blockSizeUpButton", "blockSizeDownButton", "blockerUndoButton", "scaleModeButton", "polaroidUITexture", "polaroidOverlaySprite",
                                                              "polaroidAuthorLabel", "drawnPolaroidTitleLabel", "drawnPolaroidAuthorLabel", "allBlockerModeButtons", "tabShields", "dynamicTabShields",
-                                                             "heroColorPresets" }
+                                                             "heroColorPresets", "boardOverlays" }
                                                    // (A button menu's panel and shifted button are optional: MEButtonPopout.cs checks them.)
                                                    : component.GetType().Name == "MEButtonPopout" ? new[] { "panel", "shiftTransform" }
                                                    // (The game browser's list, best times and more button are its panels', made below: EditorChallengePath.BuildGameBrowser.)
