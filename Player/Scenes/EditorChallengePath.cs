@@ -240,9 +240,10 @@ namespace Player
                 var choices = MakeUI(field.Replace("ButtonPopup", "Choices"), list.transform, false);
                 TrySet(popup, "popupPanel", choices);
                 TrySet(popup, "buttonGrid", MakeUI("Grid", choices.transform));
-                // They open over it, placed through the camera that draws it (the challenge screen's; ButtonPopup.CreatePopupButton).
+                // They open over it, placed through the camera that draws it (the challenge screen's; ButtonPopup.CreatePopupButton; the game
+                // browser's, under no camera, is set by the start scene's builder).
                 TrySet(popup, "cam", list.GetComponentInParent<Camera>(true));
-                SceneReferences.Fill(popup, 0);
+                SceneReferences.Fill(popup, 0, "cam");
                 go.SetActive(true);
                 TrySet(browser, field, popup);
             }

@@ -824,6 +824,9 @@ namespace Player
             EditorChallengePath.BuildPathPage(challenges);
             EditorChallengePath.BuildMissionBrowser(missionBrowser, challenges);
             EditorChallengePath.BuildGameBrowser(gameBrowser);
+            // Its choices open over their buttons, placed through the challenge screen's camera, which draws its widgets (on with the home world, whose door opens it).
+            if (gameBrowser != null)
+                foreach (var field in new[] { "scopeButtonPopup", "sortButtonPopup", "statusButtonPopup" }) TrySet((Component)Get(gameBrowser, field), "cam", challengeScreen.GetComponent<Camera>());
             // The panel the game maker shows and hides with the game browser (its own object stays on: its coroutines, the fade's message) holds the browser's panels.
             if (gameBrowser != null && gameMaker != null)
             {

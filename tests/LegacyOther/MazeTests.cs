@@ -188,7 +188,10 @@ namespace Tests.LegacyOther
             Lines("wait 0.1\nclick Cameras/PopupsCamera/backButton\nwait 5\nclick StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/BackButton");
             Assert.Contains(_server.Calls("UpdateUserChallenge"), c => c.Form["challengeId"] == id && c.Form["status"] == "" && c.Form.ContainsKey("timeMs"));
             lock (_server.Store) Assert.Equal(best, _server.Store.userChallenges.Single(u => u.challenge.ToString() == id && u.user == 501).best);
-            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusButtonPopup\nclick StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusChoices/Grid/complete\nwait 2");
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusButtonPopup");
+            // (Its choices open over it, placed through the camera that draws it.)
+            Assert.True(Vector3.Distance(browser.statusButtonPopup.transform.position, browser.statusButtonPopup.buttonGrid.transform.position) < 0.01f);
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusChoices/Grid/complete\nwait 2");
             lock (_server.Store) Assert.Equal(("complete", design), _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.status, u.design)).Single());
             Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap" && !browser.gameScroller.noResultsObject.activeSelf, 600));
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
