@@ -95,12 +95,12 @@ namespace Player
                 foreach (Component character in UnityEngine.Object.FindObjectsOfType(characterType, true))
                     if (Get(character, "talkButtonParent") is Transform talk && talk.GetComponent(faceType) == null) talk.gameObject.AddComponent(faceType);
 
-            // The challenge browser's button that makes a new planet.
+            // The challenge browser's button that makes a new planet, on its list's panel beside its create button (the press hides that panel: ChallengeBrowser.CreateChallengeButtonPressed).
             var browserType = Find("CyneRa.Legacy.ChallengeBrowser");
             var browser = browserType != null ? (Component)UnityEngine.Object.FindObjectOfType(browserType) : null;
             if (browser != null)
             {
-                var button = MakeUI("CreatePlanetButton", browser.transform);
+                var button = MakeUI("CreatePlanetButton", ((GameObject)Get(browser, "browserPanel")).transform);
                 button.AddComponent<BoxCollider>();
                 var create = new EventDelegate((MonoBehaviour)browser, "CreateChallengeButtonPressed");
                 create.parameters[0].value = true;

@@ -113,7 +113,10 @@ namespace Tests.LegacyOther
             try
             {
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
-                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/ChallengeBrowser/CreatePlanetButton");
+                // (On the mission browser's list, which the rocket's launch opens.)
+                CyneRa.Legacy.IsoWorld.Instance.GoToUserChallenges();
+                Assert.True(EngineLoop.RunUntil(() => CyneRa.Legacy.ChallengeBrowser.Instance.browserPanel.activeInHierarchy, 300));
+                Tests.LegacySocial.LegacyScenes.Line("click StartRoot/ChallengeScreen/browserPanel/CreatePlanetButton");
                 var manager = PlanetManager.Instance;
                 Assert.True(EngineLoop.RunUntil(() => manager.generatedPlanet != null && manager.generatedPlanet.HasGenerated()
                                                       && manager.generatedPlanet.name == "ada's Planet", 600));
