@@ -99,7 +99,7 @@ public class UIInput : MonoBehaviour
         UpdateLabel();
     }
 
-    /// <summary>Takes the label's text and colour as the default text, once, before a value is first shown on it (as NGUI's Init).</summary>
+    /// <summary>Takes the label's text and colour as the default text, once, before a value is first shown on it: an emptied field shows that text again (UserSettings.cs:652 empties the description so).</summary>
     void Init()
     {
         if (!mDoInit || label == null) return;
