@@ -778,13 +778,13 @@ namespace Player
             // Every other reference the scene file sets gets a plain object of its own (but the learn page's author character, which
             // the page makes when the design has comments: ReplayLearnUIUnit.InitCommenter; nor the shape manager's colour picker, the start
             // scene's, which it takes itself: ShapeManager.cs:304; nor the world's block size slider, read by no code it runs: World.cs:1007; nor the
-            // shape manager's parts the start and splash scenes' references hand it: ReferenceManagerEditor.cs:118-131).
+            // shape manager's parts the start and splash scenes' references hand it, its canvas's 3D text with them: ReferenceManagerEditor.cs:118-131).
             foreach (var holder in new[] { root, held })
                 foreach (var component in holder.GetComponentsInChildren<MonoBehaviour>(true))
                     SceneReferences.Fill(component, 1, component.GetType().Name == "ShapeManager"
                                          ? new[] { "shaperCustomColorPicker", "saveIcon", "messagePanel", "messageLabel", "messageSprite", "boardOverlays", "trucksCheckbox", "button3DView",
                                                    "labelLayerCount", "undoButton", "redoButton", "groupButton", "ungroupButton", "ButtonMaximise", "Maker3DInput" }
-                                         : new[] { "authorCharacter", "blockSizeSlider" });
+                                         : component.GetType().Name == "ShapeCanvas" ? new[] { "Text3d" } : new[] { "authorCharacter", "blockSizeSlider" });
             // The old planet and its generator.
             OldPlanet.Build(root.transform, held.transform);
         }

@@ -51,7 +51,8 @@ namespace Tests.LegacyOther
                 // Nor the hero colour presets' bare sprites, which no code it runs reads.
                 Assert.Null(Player.Commands.FindPath("StartRoot/heroColorPresets0"));
                 // Nor bare twins of the shape manager's parts that the start scene's references hand it, nor the planet's create button (the mission browser's).
-                Assert.Null(ShapeManager.Instance.transform.Find("groupButton") ?? ChallengeBrowser.Instance.transform.Find("CreatePlanetButton"));
+                Assert.Null(ShapeManager.Instance.transform.Find("groupButton") ?? ChallengeBrowser.Instance.transform.Find("CreatePlanetButton")
+                            ?? ShapeManager.Instance.shapeCanvas.transform.Find("Text3d"));
                 var hero = world.hero.transform;
                 Assert.False(Onboarding.Instance.onboardingActive);
                 // The lab's prompt hand and the mission maker's talk button wait hidden, the dialogue's next sign in the dialogue box.
