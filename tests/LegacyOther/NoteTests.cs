@@ -140,6 +140,12 @@ namespace Tests.LegacyOther
         {
             // A user logged in, on the home world (the login opens the challenge tab).
             _server = Tests.LegacySocial.LegacyScenes.Serve();
+            // (The mission maker's hair is made of alan's Tower, here with a note: checked below.)
+            var tower = _server.Store.designs.Single(d => d.uid == "D-1");
+            var towerInfo = new DesignInfo();
+            towerInfo.ReadShapesFromByteArray(System.Convert.FromBase64String(tower.data));
+            towerInfo.shapeList[0].modelBase.isAnnotation = true;
+            tower.data = System.Convert.ToBase64String(towerInfo.ShapesToByteArray());
             Tests.LegacySocial.LegacyScenes.LoginOnline();
             Click("Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
@@ -219,6 +225,8 @@ namespace Tests.LegacyOther
             Tests.LegacySocial.LegacyScenes.LoginOnline();
             Click("Cameras/PopupsCamera/HomeMenu/TopBar/ChallengeTab");
             Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.visible && IsoWorld.Instance.RocketPad.design.state == DesignDisplay.State.Ready, 900));
+            // His hair's display, on no editor's canvas, gives its note no bubble (which knew no design of its own).
+            Assert.Empty(GameObject.Find("Mission Maker").GetComponentsInChildren<UIWorldNote>(true));
             Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(MakerAssets.PATH_DIALOGUES + language + "_MissionMaker_600.txt"), 900));
             GameObject.Find("Door_userChallenges").GetComponent<DoorEnterTrigger>().MoveHeroToDoorAndEnter();
             Assert.True(EngineLoop.RunUntil(() => MECharacterManager.Instance.dialogueTextLabel.text == "The mission board is new!", 900), MECharacterManager.Instance.dialogueTextLabel.text);

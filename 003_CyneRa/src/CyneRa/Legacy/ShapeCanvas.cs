@@ -405,12 +405,14 @@ namespace CyneRa.Legacy
 		}
 
 		/// <summary>
-		/// A note's shape, filled into the canvas or rebuilt from the history (a replay's steps), gets its world note (hidden while
-		/// the notes are) and its recording, as a new note gets them.
+		/// A note's shape, filled into the editor's canvas or the replay's (rebuilt from the history, a replay's steps), gets its world
+		/// note (hidden while the notes are) and its recording, as a new note gets them; a design display's canvas (a costume part, a
+		/// design on show) gets none, as its note knows the design of those two canvases alone (UIWorldNote.InitValues).
 		/// </summary>
 		void ConfigureNoteShape(DataModelShape dataShape, GameObject shape)
 		{
-			if (shape != null && dataShape.modelBase.isAnnotation && AnnotationsManager.Instance != null)
+			if (shape != null && dataShape.modelBase.isAnnotation && AnnotationsManager.Instance != null
+				&& (this == ShapeManager.Instance.shapeCanvas || this == ReplayManager.Instance.ReplayerShapeCanvas))
 			{
 				AnnotationsManager.Instance.ConfigureViewShape(shape, !AnnotationsManager.Instance.notesVisible, shape.GetComponent<ViewShape>().GetColour());
 			}
