@@ -145,6 +145,32 @@ namespace Tests.LegacyOther
             }
         }
 
+        /// <summary>The lab's first lesson, Tower, replays its design's steps (the seed's design holds them).</summary>
+        [Fact]
+        public void TheLabsFirstLessonReplaysItsDesignsSteps()
+        {
+            var server = LegacyScenes.Serve();
+            try
+            {
+                LegacyScenes.LoginOnline();
+                LegacyScenes.Line(LegacyScenes.CloseNews);
+                LegacyScenes.Line("click " + LegacyScenes.TopBar + "ChallengeTab");
+                Assert.True(EngineLoop.RunUntil(() => IsoWorld.Instance.isoWorldRoot.activeInHierarchy, 300));
+                ClickAt(IsoWorld.Instance, GameObject.Find("Door_academy").transform.position + Vector3.up * 5f);
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation == ChallengeManager.ChallengeLocation.choice, 600));
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/choicePanel/AdvancedChallengesDoor");
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.advancedScroller.GetComponentsInChildren<UILabel>().Any(l => l.text == "Tower"), 300));
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/advancedPanel/Challenges/WrapContent/Challenge0");
+                Assert.True(EngineLoop.RunUntil(() => ReplayManager.Instance.TotalReplayerStep > 0, 600));
+                Assert.Equal(4, ReplayManager.Instance.TotalReplayerStep);
+            }
+            finally
+            {
+                LegacyScenes.Stop(server);
+                LegacyScenes.Cleanup();
+            }
+        }
+
         /// <summary>J55/J82/J79: alan (level 2) clicks the stadium's door: the hero stays, the notice tells the level that opens it, its button
         /// closes it; not while the login's news or a start popup (the input popup) is over the world.</summary>
         [Fact]
