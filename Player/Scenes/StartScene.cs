@@ -868,12 +868,13 @@ namespace Player
                 {
                     var show = new EventDelegate((MonoBehaviour)designs, "EditorTabButtonPressed");
                     show.parameters[0].value = tab;
-                    ((UIButton)Get(references, button)).onClick.Add(show);
-                    ((UIButton)Get(references, button)).transform.SetParent(tabGrid.transform, false);
+                    var tabButton = (UIButton)Get(references, button);
+                    tabButton.onClick.Add(show);
+                    tabButton.transform.SetParent(tabGrid.transform, false);
                     // Its shield, under it (the code tells a tab by its shield's parent, CyneRa.Legacy.DesignManager.cs:201-206), hidden until the code shields the tabs
                     // (ToggleShieldOnTabButtons); the AR, presentation and print shop tabs' own, shown while the design can't use them (DesignManager.5.cs:405-424, the print's by its name).
-                    tabShields.Add(MakeUI("Shield", ((UIButton)Get(references, button)).transform, false));
-                    if (tab == "AR" || tab == "Presentation" || tab == "PrintShop") dynamicTabShields.Add(MakeUI(tab + "Shield", ((UIButton)Get(references, button)).transform, false));
+                    tabShields.Add(MakeUI("Shield", tabButton.transform, false));
+                    if (tab == "AR" || tab == "Presentation" || tab == "PrintShop") dynamicTabShields.Add(MakeUI(tab + "Shield", tabButton.transform, false));
                 }
                 TrySet(references, "tabShields", tabShields.ToArray());
                 TrySet(references, "dynamicTabShields", dynamicTabShields.ToArray());
