@@ -661,8 +661,8 @@ namespace Player
             }
             TrySet(login, "languageSelectors", selector != null ? new List<Component> { selector } : new List<Component>());
             // The makers logo (a quad with its material) fades out, and the main panel with it, when the login screen
-            // hides; both tweens wait, disabled, until then.
-            var logo = Make("MakersLogo", loginRoot.transform);
+            // hides; both tweens wait, disabled, until then. The logo is beside the first step, which the students screen hides.
+            var logo = Make("MakersLogo", loginCamera.transform);
             logo.AddComponent<MeshFilter>();
             logo.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent")) { name = "MakersLogo", color = Color.white };
             var logoTween = logo.AddComponent<TweenColor>();

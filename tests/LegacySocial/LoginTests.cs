@@ -290,6 +290,8 @@ namespace Tests.LegacySocial
             Assert.Equal("ada", form["username"]);
             Assert.Equal("class7b", form["groupUsername"]);
             Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance.isLoggedIn && SocialManager.Instance.m_nUserID == 501, 600));
+            // She enters the app: the students screen gives way to the top bar.
+            Assert.True(EngineLoop.RunUntil(() => HomeMenu.Instance.topBar.activeInHierarchy && !LoginManager.Instance.massLoginScreen.activeSelf, 600));
         }
 
         [Fact]
