@@ -203,8 +203,10 @@ namespace Player
             }
             // The worn part's name, which the code shows only as a part is loaded with its label (LoadPart, HeroEditor.3.cs:657-668; no caller asks for it).
             TrySet(hero, "heroPartText", MakeUI("HeroPartText", heroPanel.transform, false).AddComponent<TextFx.TextFxNGUI>());
-            // The clear button takes every part off the hero (undo puts them back).
-            Button("ClearButton", heroPanel.transform, hero, "ResetHeroWithUndo");
+            // The clear button takes every part off the hero (undo puts them back); its shield shows while the hero is empty (HeroEditor.4.cs:466-470).
+            TrySet(hero, "clearButtonShields", new[] { MakeUI("Shield", Button("ClearButton", heroPanel.transform, hero, "ResetHeroWithUndo").transform, false) });
+            // (No buy button is made, as no code reads buyButtonObject: so no locks, which DesignManager.5.cs:225-232 shows while a new user's hero is made.)
+            TrySet(hero, "buyButtonLocks", new GameObject[0]);
             // The button that shows or hides the hero's other parts while a part is made, shown only then (DesignManager.4.cs:189, HeroEditor.5.cs:444).
             TrySet(hero, "showHidePartsButton", Button("ShowHidePartsButton", hero.transform, hero, "ShowHidePartsButtonPressed", false, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
             // Its own undo and redo (the editor bars' camera is off while the home world shows behind the hero, IsoWorld.cs:336), each covered

@@ -229,6 +229,9 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + ui + "LoginOptionsPanel/CreateNewButton");
                 LegacyScenes.Line("click " + ui + "LetsCreatePanel/NextButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+                // The new hero is empty: the clear button's shield shows on it, and no bare shield or lock beside the editor's panel.
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find("StartRoot/HeroEditor/HeroPanel/ClearButton/Shield") != null, 300));
+                Assert.DoesNotContain(HeroEditor.Instance.transform.Cast<Transform>(), t => t.gameObject.activeSelf && (t.name.StartsWith("clearButtonShields") || t.name.StartsWith("buyButtonLocks")));
                 LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/HeroFinishPanel/FinishButton");
                 Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
                 LegacyScenes.Line("type " + ui + "UsernamePanel/NameInput grace");
