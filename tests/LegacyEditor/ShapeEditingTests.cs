@@ -81,7 +81,7 @@ namespace Tests.LegacyEditor
         }
 
         /// <summary>
-        /// ada's design from the server (D-2), opened from the gallery with no history: a tap selects its shape, a press on the colour
+        /// ada's design from the server (D-5), opened from the gallery with no history: a tap selects its shape, a press on the colour
         /// picker's map colours it with the map's colour under the pointer (two far-apart presses, two colours), Return in the picker's
         /// hex field sets the colour typed (an empty field changes nothing), undo takes it back.
         /// </summary>
@@ -89,11 +89,13 @@ namespace Tests.LegacyEditor
         public void TheColourPickerAndItsHexFieldColourAShapeOfADesignWithNoHistory()
         {
             var server = Tests.LegacySocial.LegacyScenes.Serve();
+            // ada's Block: one cube, saved with no steps.
+            server.Store.designs.Add(new AppServer.Design { uid = "D-5", title = "Block", owner = 501, created = "2024-03-03 09:00:00", modified = "2024-03-03 09:00:00", data = "CuEBCqUBLQAAAEA1AAAAQEoMCMgBEMgBGMgBIP8BUgkIZBBkGGQg/wFaCQgoECgYKCD/AWIDIP8BagwI/wEQ/wEY/wEg/wF1AAAAP30AAAA/hQHNzEw+jQHNzEw+lQEAAIA/tQEAAABA5QHD9Sg+7QEzM7M+9QEAAEA/+gEVDQAAgD81AACAP10AAIA/hQEAAIA/ggIVDQAAgD81AACAP10AAIA/hQEAAIA/EiRiNjJiY2FkNy02ZjRiLTRhODctYTAzNS02MjBmYjg0MTM0YmYaAFIAiAECkAH///////////8BGhQfiwgAaOYeawD/AwAAAAAAAAAAAA==" });
             try
             {
                 Tests.LegacySocial.LegacyScenes.LoginOnline();
                 Tests.LegacySocial.LegacyScenes.Line(Tests.LegacySocial.LegacyScenes.CloseNews);
-                Tests.LegacySocial.LegacyScenes.OpenFromGallery("D-2");
+                Tests.LegacySocial.LegacyScenes.OpenFromGallery("D-5");
                 Tests.LegacySocial.LegacyScenes.Line("click StartRoot/Gallery/SelectedGalleryItem/Button (Edit)");
                 ViewShape shape = null;
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && (shape = ShapeManager.Instance.shapeCanvas.ShapesInCanvas.FirstOrDefault()?.GetComponent<ViewShape>()) != null, 900));

@@ -145,7 +145,7 @@ namespace Tests.LegacyOther
             }
         }
 
-        /// <summary>The lab's first lesson, Tower, replays its design's steps (the seed's design holds them).</summary>
+        /// <summary>The lab's lessons, Tower and Red rocket, replay their designs' steps (the seed's designs hold them).</summary>
         [Fact]
         public void TheLabsFirstLessonReplaysItsDesignsSteps()
         {
@@ -162,6 +162,14 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.advancedScroller.GetComponentsInChildren<UILabel>().Any(l => l.text == "Tower"), 300));
                 LegacyScenes.Line("click StartRoot/ChallengeScreen/advancedPanel/Challenges/WrapContent/Challenge0");
                 Assert.True(EngineLoop.RunUntil(() => ReplayManager.Instance.TotalReplayerStep > 0, 600));
+                Assert.Equal(4, ReplayManager.Instance.TotalReplayerStep);
+                // Back to the lessons: the second, Red rocket, replays its own steps (its 2-Cube).
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Cameras/PopupsCamera/backButton") != null, 600));
+                LegacyScenes.Line("click Cameras/PopupsCamera/backButton");
+                const string second = "StartRoot/ChallengeScreen/advancedPanel/Challenges/WrapContent/Challenge1";
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(second) != null, 600));
+                LegacyScenes.Line("click " + second);
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Design Replayer/2-Cube") != null && ReplayManager.Instance.TotalReplayerStep > 0, 600));
                 Assert.Equal(4, ReplayManager.Instance.TotalReplayerStep);
             }
             finally
