@@ -925,6 +925,15 @@ namespace Player
                 ((Component)Get(designs, "curatorSpeechBubble")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
                 // So does its light (whose turn a maker's profile takes, UserPopup.cs:85).
                 ((Component)Get(references, "isoGalleryLight")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
+                // The buyer's price and its free and not-for-sale marks are the token button's, shown on another maker's design alone; the owner's price
+                // and the set-price panel (its field and not-for-sale mark; the code only hides the panel, DesignManager.3.cs:649) are his ownerCost's
+                // (SelectedGalleryItem.cs:850, 864-865, 1152-1172).
+                if (selected != null)
+                {
+                    EditorChallengePath.Move(selected, ((GameObject)Get(selected, "costButton")).transform, "costLabel", "costFreeObject", "costNotForSaleSprite");
+                    EditorChallengePath.Move(selected, ((GameObject)Get(selected, "ownerCost")).transform, "ownerCostLabel", "setPricePanel");
+                    EditorChallengePath.Move(selected, ((GameObject)Get(selected, "setPricePanel")).transform, "setPriceInput", "setPriceNotForSale");
+                }
                 var pageParts = new List<Transform>();
                 if (selected != null) foreach (Transform part in selected.transform) pageParts.Add(part);
                 foreach (var part in pageParts) part.SetParent(selectedScreen.transform, false);

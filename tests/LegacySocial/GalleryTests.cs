@@ -225,6 +225,10 @@ namespace Tests.LegacySocial
         {
             LegacyScenes.LoginOnline();
             LegacyScenes.OpenFromGallery("D-3");
+            // Its price is on the token button; the owner's price and set-price field are not listed.
+            var page = SelectedGalleryItem.Instance;
+            Assert.Equal(("5", false, false), (Player.Commands.FindPath(LegacyScenes.Selected + "costButton/costLabel")?.GetComponent<UILabel>().text,
+                                               page.ownerCostLabel.gameObject.activeInHierarchy, page.setPriceInput.gameObject.activeInHierarchy));
 
             // alan's Moon rocket costs 5 of ada's 12 tokens: the buy panel asks, and its yes buys it (a copy of it is hers).
             LegacyScenes.Line("click " + LegacyScenes.Selected + "costButton");
