@@ -39,6 +39,11 @@ namespace Player
         /// fields the settings take from the password popup it opens, PopupUserPassword.cs:86-87, and empty only if there are any).</summary>
         static readonly string[] OpenPopups = { "currentTextPopup", "currentReportPopup", "currentPromisePopup", "currentMembersOnlyPopup", "currentUserPopup", "currentSyncUserPopup" };
         static readonly string[] OpenLoginPopups = { "popupCreateStudent", "popupPasswordAsk", "qrCodeController" };
+        /// <summary>The info popup's parts its info, yes/no and three-button layouts don't use, not made: the bottom buttons (the five buttons'
+        /// prefab), the inputs (the mesh edit's), the design cards (the submission's), the incorrect password's labels (ShowIncorrectPasswordPopup,
+        /// which no code calls) and the license and border parts (which no code reads).</summary>
+        static readonly string[] InfoPopupOthers = { "buttonBottomLeft", "buttonBottomRight", "buttonBottomCenter", "titleInput", "descriptionInput", "currentSubmission",
+                                                     "newSubmission", "clickLabel", "linkLabel", "licenseInput", "licenseTick", "titleImage", "borderTransform" };
         static readonly string[] OpenSettingsPopups = { "popupPassword", "popupDeleteAccount", "currentPasswordInput", "newPasswordInput", "newPasswordConfirmationInput" };
 
         /// <summary>A popup prefab under the inactive holder: its panel and one component of the type.</summary>
@@ -864,17 +869,18 @@ namespace Player
             var popupsType = Find("CyneRa.Legacy.PopupManager");
             var popups = popupsType != null ? managers.GetComponentInChildren(popupsType) : null;
             var simplePopupType = Find("CyneRa.Legacy.SimplePopup");
+            Component infoPopup = null;
             if (popups != null && simplePopupType != null)
             {
                 var info = MakeUI("PopupInfo", prefabs.transform);
                 info.AddComponent<UIPanel>();
-                var popup = info.AddComponent(simplePopupType);
+                var popup = infoPopup = info.AddComponent(simplePopupType);
                 foreach (var (field, method) in new[] { ("buttonCenter", "OnCenterButtonClicked"), ("buttonLeft", "OnLeftButtonClicked"), ("buttonRight", "OnRightButtonClicked") })
                 {
                     var button = Button(field, info.transform, popup, method, true, Find("CyneRa.Legacy.UIButtonSelectable"));
                     TrySet(popup, field, button.GetComponent<UIButton>());
                 }
-                SceneReferences.Fill(popup, 0);
+                SceneReferences.Fill(popup, 0, InfoPopupOthers);
                 // Its check box (a shown, unticked one holds the yes button) is hidden until a popup asks for it.
                 ((Component)Get(popup, "toggle")).gameObject.SetActive(false);
                 TrySet(popups, "popupInfoPrefab", info);
@@ -1267,7 +1273,7 @@ namespace Player
             // ReferenceManagerStart.Start hands it, ReferenceManagerStart.cs:378-398, and its entry page's, SetDesignOnCompetitionEntryPage, nothing calls).
             foreach (var root in new[] { references.gameObject, cameras, managers, loginRoot, prefabs })
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
-                    SceneReferences.Fill(component, 1, component == popups ? OpenPopups : component == login ? OpenLoginPopups : component == settings ? OpenSettingsPopups
+                    SceneReferences.Fill(component, 1, component == infoPopup ? InfoPopupOthers : component == popups ? OpenPopups : component == login ? OpenLoginPopups : component == settings ? OpenSettingsPopups
                                                        : component == gameMaker ? new[] { "editorControlPanel" }
                                                        : component.GetType().FullName == "CyneRa.Legacy.Competition"
                                                        ? Array.ConvertAll(Array.FindAll(component.GetType().GetFields(), f => typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)), f => f.Name)

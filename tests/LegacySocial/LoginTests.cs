@@ -307,6 +307,8 @@ namespace Tests.LegacySocial
             var popups = ReferenceManagerSplash.Instance.popupHighRoot;
             Assert.True(EngineLoop.RunUntil(() => popups.Find("PopupInfo") != null, 600));
             Assert.Equal("There is no user with that name.", popups.Find("PopupInfo").GetComponent<SimplePopup>().messageLabel.text);
+            // What it shows to press is its button and its body, no bare parts of the popup's other layouts (bottom buttons, inputs, cards).
+            Assert.Equal("buttonCenter Body", string.Join(" ", popups.Find("PopupInfo").GetComponentsInChildren<Collider>().Select(c => c.name)));
 
             Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/UsernameInput ada");
             Player.Commands.Run("type " + root + "LoginUserPanel/DesktopSection/PasswordInput wrong-pw");
