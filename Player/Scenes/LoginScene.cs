@@ -697,10 +697,11 @@ namespace Player
             var prefabs = Make("Prefabs", null, false);
             // The QR scanner the QR login copies (the webcam's scanner).
             var qrScanner = Make("QRScanner", prefabs.transform);
-            Make("Decoder", qrScanner.transform).AddComponent<QRCodeDecodeController>();
-            // Its device camera with the plane that shows the feed (AR's webcam view uses the copy's camera alone).
+            var decoder = Make("Decoder", qrScanner.transform).AddComponent<QRCodeDecodeController>();
+            // Its device camera with the plane that shows the feed (AR's webcam view uses the copy's camera alone), which the decoder reads.
             var deviceCamera = Make("DeviceCamera", qrScanner.transform).AddComponent<DeviceCameraController>();
             deviceCamera.e_CameraPlaneObj = Make("CameraPlane", deviceCamera.transform);
+            decoder.e_DeviceController = deviceCamera;
             TrySet(login, "qrPefab", qrScanner);
             var staging = Make("StagingIndicator", prefabs.transform);
             Add(staging, "CyneRa.Legacy.StagingServerIndicatorUI");

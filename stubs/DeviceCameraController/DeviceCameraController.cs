@@ -1,4 +1,5 @@
-// Stand-in for DeviceCameraController (Device Camera asset): shows the device camera on a plane; this machine has no camera, so the texture never plays.
+// Stand-in for DeviceCameraController (Device Camera asset): starts the device camera and shows it on a plane (the camera is the
+// picture the Player's file line names, WebCamTexture).
 using UnityEngine;
 
 public class DeviceCameraController : MonoBehaviour
@@ -15,6 +16,8 @@ public class DeviceCameraController : MonoBehaviour
             return _cameraTexture;
         }
     }
+
+    void Start() { cameraTexture.Play(); }
 
     public void StopWork()
     {

@@ -1,6 +1,7 @@
 // Stand-in for QRCodeDecodeController (QR Code/Barcode Scanner asset): the webcam scanner. The camera is the picture the Player
-// points it at (WebCamTexture.NextPicture); while working, the scanner reads it and, when ZXing.Net (the library the asset is
-// built on) finds a QR code in it, ends the scan with its text. A still picture is decoded the same way.
+// points it at (WebCamTexture.NextPicture); while working, once its device camera has started and gives frames, the scanner reads
+// it and, when ZXing.Net (the library the asset is built on) finds a QR code in it, ends the scan with its text. A still picture
+// is decoded the same way.
 using UnityEngine;
 
 public class QRCodeDecodeController : MonoBehaviour
@@ -8,6 +9,8 @@ public class QRCodeDecodeController : MonoBehaviour
     public delegate void QRScanFinished(string str);
 
     public event QRScanFinished onQRScanFinished;
+
+    public DeviceCameraController e_DeviceController;
 
     bool m_Stopped;
 
@@ -17,7 +20,7 @@ public class QRCodeDecodeController : MonoBehaviour
 
     void Update()
     {
-        if (m_Stopped) return;
+        if (m_Stopped || !e_DeviceController.cameraTexture.didUpdateThisFrame) return;
         var picture = WebCamTexture.TakePicture();
         if (picture == null) return;
         var text = DecodeByStaticPic(picture);

@@ -157,6 +157,8 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("pick " + checkpoint + "RealNamePanel/GradeList Year 7");
             LegacyScenes.Line("click " + checkpoint + "RealNamePanel/SubmitButton");
             Assert.True(EngineLoop.RunUntil(() => !challenges.checkpointRoot.activeSelf, 300));
+            // The scanner's view (the login camera) closed with the scan.
+            Assert.False(ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf);
             Assert.Equal(("Hedy L", "Year 7"), (_server.Store.Account("hedy").realName, _server.Store.Account("hedy").grade));
             Assert.True(UserSettings.Instance.IsSchoolUser);
             Assert.Equal("7B", UserSettings.Instance.classNameLabel.text);

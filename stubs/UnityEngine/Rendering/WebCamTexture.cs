@@ -14,9 +14,12 @@ namespace UnityEngine
 
         public string deviceName { get; set; }
         public bool isPlaying { get; private set; }
+        /// <summary>A started camera's frames come from the frame after its start on.</summary>
+        public bool didUpdateThisFrame => isPlaying && Time.frameCount > m_StartFrame;
+        int m_StartFrame;
         public static WebCamDevice[] devices => new WebCamDevice[0];
-        public void Play() { }
-        public void Stop() { }
+        public void Play() { isPlaying = true; m_StartFrame = Time.frameCount; }
+        public void Stop() { isPlaying = false; }
         public void Pause() { }
 
         /// <summary>Stand-in only: the picture the camera sees, read once (null when it sees none or cannot read it).</summary>
