@@ -527,6 +527,9 @@ namespace Player
                 // (The user settings' object is "User Settings", the competition's "competition_manager": the names the design loader knows them by when a design
                 // they asked for comes, DesignManager.4.cs:353-361.)
                 Add(Make(type == "CyneRa.Legacy.UserSettings" ? "User Settings" : type == "CyneRa.Legacy.Competition" ? "competition_manager" : type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
+            // The hero's initial parts, the app's own (a new hero's, and offline every tab's): the hair, aura and pose the Player ships (Resources/DefaultAssets/Meshes).
+            TrySet(managers.transform.Find("MeshManager").GetComponent(Find("CyneRa.Legacy.MeshManager")), "initialHeroMeshUids",
+                   new List<string> { "06a77818-0d97-4918-973d-c7167a227926", "3927db9d-43c1-408f-990c-c06071a75683", "eb18d047-dcb1-4f39-b7fe-604a21492cea" });
             // The palette's colours.
             Palette(managers);
             var social = Add(Make("SocialManager", managers.transform), "CyneRa.Legacy.SocialManager");

@@ -306,8 +306,8 @@ namespace Player
             TrySet(designs, "wrapContent", wrapContent);
             TrySet(designs, "galleryRoot", galleryRoot);
             TrySet(designs, "gridPanel", grid);
-            // The shipped designs the gallery leaves out: the old planet's home planet.
-            TrySet(designs, "excludeDefaultUids", new[] { "8a1c7700-d7ae-11eb-b8bc-0242ac130003" });
+            // The shipped designs the gallery leaves out: the old planet's home planet, the hero's initial hair and aura.
+            TrySet(designs, "excludeDefaultUids", new[] { "8a1c7700-d7ae-11eb-b8bc-0242ac130003", "752b5b1a-a6b1-483c-91fb-6f6b2c24bec9", "961d114c-007a-4843-b1cd-e66bcda8db60" });
             // The selected design's screen, shown while a design chosen in the gallery is open.
             var selectedScreen = Make("SelectedGalleryItem", gallery.transform, false);
             TrySet(designs, "selectedGalleryItemRoot", selectedScreen);

@@ -136,8 +136,8 @@ namespace AppServer
         public List<PlanetDesign> designs = new List<PlanetDesign>();
     }
 
-    /// <summary>A hero part a maker made from one of their designs: its slot (a mesh type), the design, its price and maker.</summary>
-    public class HeroMesh { public string uid, name, design = ""; public int type, cost, originalCost, owner = -1; public bool initial = true; }
+    /// <summary>A hero part a maker made from one of their designs: its slot (a mesh type), the design, its price and maker; or one of the hero's initial parts, which the app ships.</summary>
+    public class HeroMesh { public string uid, name, design = ""; public int type, cost, originalCost, owner = -1; public bool initial; }
 
     /// <summary>A character of the app's own (its scenes show it by its user id): its name, its hero design, the hero meshes it wears and when its look last changed.</summary>
     public class Character { public int id; public string name, hero, updated; public List<string> parts = new List<string>(); }

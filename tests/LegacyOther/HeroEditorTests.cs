@@ -187,7 +187,7 @@ namespace Tests.LegacyOther
                     Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
                     Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign()?.designType == EnuDesignType.Hero, 300), string.Join("\n", errors));
                     Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
-                    Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 3, 300), string.Join("\n", errors));
+                    Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.meshesBySlot[MeshType.HeroHair]?.Count == 4, 300), string.Join("\n", errors));
                     if (login == 0)
                     {
                         // The app's own hair (no maker's) goes on and takes a hair colour preset.
@@ -260,6 +260,10 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + Editor + "SlotTabs/LeftHandTab");
                 EngineLoop.RunFor(1f);
                 Assert.Equal(editor.GetFriendlySlotName(MeshType.HeroRightHand), editor.slotHeaderLabel.text);
+                // The poses tab lists the app's own pose: pressed, the hero strikes it; the auras tab's aura goes on.
+                foreach (var tab in new[] { "PoseTab", "AuraTab" })
+                    foreach (var line in new[] { "SlotTabs/" + tab, "PartPanel/PartScrollView/Grid/PartButton1" }) LegacyScenes.Line("click " + Editor + line);
+                Assert.Equal(("chickenDance", "3927db9d-43c1-408f-990c-c06071a75683"), (ReferenceManagerSplash.Instance.editorHero.animationName, editor.GetPartInSlot(MeshType.HeroAura)?.meshUid));
 
                 // The hair tab's search lists the hair whose name holds the word typed; emptied, all of it again. Its make button starts a
                 // new hair in the editor.
@@ -271,7 +275,7 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("type " + Editor + "PartPanel/PartScrollView/SearchInput Plain");
                 Assert.Equal(new[] { "clear", PlainHair }, Listed());
                 LegacyScenes.Line("type " + Editor + "PartPanel/PartScrollView/SearchInput");
-                Assert.Equal(4, Listed().Length);
+                Assert.Equal(5, Listed().Length);
                 LegacyScenes.Line("click " + Editor + "MakeButton");
                 Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.GetDesign()?.designType == (EnuDesignType)MeshType.HeroHair, 300));
                 // A cube and the shapes panel's finish (the panel the hero button hid is shown again, the blocks panel not) open its title

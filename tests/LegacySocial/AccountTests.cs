@@ -484,6 +484,10 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+            // The hair tab lists the app's own hair (the hero's initial parts, shipped): pressed, the hero wears it.
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/PartPanel/PartScrollView/Grid/PartButton1");
+            Assert.Equal(ShortHair, HeroEditor.Instance.GetPartInSlot(DataModel.MeshType.HeroHair)?.meshUid);
             LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/SkinPanel/SkinButtons/SkinButton3");
             LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/HeroFinishPanel/FinishButton");
             Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
@@ -546,9 +550,10 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + checkpoint + "PasswordPanel/SubmitButton");
             Assert.True(EngineLoop.RunUntil(() => login.welcomeUserNextButton[login.visibleIdx].gameObject.activeInHierarchy, 600));
             Assert.Equal("grace-pw", _server.Store.Account("grace").password);
-            // Her hero, made before the account, is uploaded to it with its data (a login on a new device gets it back).
+            // Her hero, made before the account, is uploaded to it with its data, its hair with it (a login on a new device gets it back).
             string hero = DesignManager.Instance.GetUserHero().globalUID;
-            Assert.True(EngineLoop.RunUntil(() => { lock (_server.Store) return _server.Store.designs.Any(d => d.uid == hero && d.owner == _server.Store.Account("grace").id && d.data != ""); }, 600));
+            Assert.True(EngineLoop.RunUntil(() => { lock (_server.Store) return _server.Store.designs.Any(d => d.uid == hero && d.owner == _server.Store.Account("grace").id
+                                                                                                 && System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(d.data)).Contains(ShortHair)); }, 600));
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "WelcomeUserPanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => HomeMenu.Instance.topBar.activeInHierarchy && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
 
@@ -592,7 +597,14 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "WelcomeUserPanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => SocialManager.IsLoggedIn && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf, 600));
             Assert.Equal(SocialManager.Instance.GetMd5Hash("grace-pw"), PlayerPrefs.GetString("PasswordHash"));
+            // Offline, the hero's hair tab lists the app's own hair.
+            LegacyScenes.Line("click SocialManagers/User Settings/buttonHero");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && HeroEditor.Instance.heroPanel.activeInHierarchy, 300));
+            LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
+            Assert.Contains(ShortHair, HeroEditor.Instance.partScroller.GetComponentsInChildren<HeroPartButton>().Select(b => b.GetPartId));
         }
+
+        const string ShortHair = "06a77818-0d97-4918-973d-c7167a227926";
 
         /// <summary>With the server down at first (nothing answers on its port), the name typed on the login screen becomes a
         /// local user; once the server is back and the connection tests pass, the profile's sync button opens the sync popup.</summary>
