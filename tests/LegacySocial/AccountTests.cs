@@ -481,9 +481,12 @@ namespace Tests.LegacySocial
             const string username = LegacyScenes.LoginUI + "UsernamePanel/";
 
             // "Create new", then "next": the new user's hero opens in the editor (a skin chosen); its finish button leads on to the name.
+            // The server names its initial parts (here without the aura), which replace the app's own list.
+            lock (_server.Store) _server.Store.heroMeshes.Single(m => m.uid == "3927db9d-43c1-408f-990c-c06071a75683").initial = false;
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
+            Assert.True(EngineLoop.RunUntil(() => !MeshManager.Instance.initialHeroMeshUids.Contains("3927db9d-43c1-408f-990c-c06071a75683"), 300));
             // The hair tab lists the app's own hair (the hero's initial parts, shipped): pressed, the hero wears it.
             LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
             LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/PartPanel/PartScrollView/Grid/PartButton1");

@@ -320,6 +320,8 @@ namespace CyneRa.Legacy
 			}
 
 			ShowLoadingIndicator();
+			HandleSocialEvents.Instance.isFetchingInitialHeroMeshUids = true;
+			SocialManager.Instance.GetInitialHeroMeshUids(HandleSocialEvents.Instance.gameObject);
 			StartCoroutine("EditTempHero");
 			AnalyticsManager.Instance.LogEvent("User:Create:StartHeroPressed");
 		}
