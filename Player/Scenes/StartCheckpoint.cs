@@ -73,8 +73,9 @@ namespace Player
         /// account to (each refused here: no such service on this machine), its more-options button, whose panel lists the login's
         /// other services (the server names them; each refused too) below its first place, with its close button, and its prompt,
         /// which shows after a moment; on the password panel the skip button, which leads to the no-password panel (confirm, or
-        /// back to the password); the class code panel (its code, sent with Return or the submit button, its spinner, the QR
-        /// button, skip and back); and the real name panel that a class's code leads to (the student's name and grade, submit and
+        /// back to the password); the class code panel (its code, sent with Return or the submit button, the QR
+        /// button, skip and back) and its spinner beside it (with the QR scan's back); and the real name panel that a class's
+        /// code leads to (the student's name and grade, submit and
         /// back).
         /// </summary>
         static void Panels(Component challenges, Transform root, Transform doYouUse, Transform password)
@@ -112,7 +113,9 @@ namespace Player
                 codeHeaders.Add(MakeUI("HeaderLabel", layouts[2]).AddComponent<UILabel>());
                 codeSubHeaders.Add(MakeUI("SubHeaderLabel", layouts[2]).AddComponent<UILabel>());
                 codes.Add(MakeInput("ClassCodeInput", layouts[2], challenges, null, "CheckpointSubmitClassCode"));
-                codeLoading.Add(MakeUI("LoadingPanel", layouts[2], false));
+                // Its spinner is beside it: the QR scan shows it in the panel's place, with the scan's back (ChallengeManager.cs:3657-3658).
+                codeLoading.Add(MakeUI(small ? "LoadingPanelSmall" : "LoadingPanel", root, false));
+                Button("BackButton", codeLoading[codeLoading.Count - 1].transform, challenges, "BackFromQrButtonPressed");
                 Button("SubmitButton", layouts[2], challenges, "CheckpointSubmitClassCode");
                 Button("QRButton", layouts[2], challenges, "CheckpointQrCodePressed");
                 skips.Add(Button("SkipButton", layouts[2], challenges, "DontHaveProductKeyPressed"));

@@ -144,6 +144,13 @@ namespace Tests.LegacySocial
             // The class's login card shown to the camera from the QR button: she joins the class and gives her name and grade
             // (none refused first).
             var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "qr-card-" + Guid.NewGuid().ToString("N") + ".png");
+            // A picture with no code: the scan's spinner, whose back returns to the code with the camera off.
+            System.IO.File.WriteAllBytes(picture, new Texture2D(200, 200).EncodeToPNG());
+            LegacyScenes.Line("file " + picture);
+            LegacyScenes.Line("click " + checkpoint + "ClassCodePanel/QRButton");
+            Assert.True(EngineLoop.RunUntil(() => challenges.checkpointClassCodeLoadingPanel[0].activeInHierarchy, 300));
+            LegacyScenes.Line("click " + checkpoint + "LoadingPanel/BackButton");
+            Assert.True(challenges.checkpointClassCode.activeInHierarchy && !ReferenceManagerSplash.Instance.loginScreenCamera.gameObject.activeSelf);
             System.IO.File.WriteAllBytes(picture, Tests.LegacyOther.QRCodeTests.QrPicture("class7b-login-card", 200).EncodeToPNG());
             LegacyScenes.Line("file " + picture);
             LegacyScenes.Line("click " + checkpoint + "ClassCodePanel/QRButton");
