@@ -437,6 +437,11 @@ namespace Player
                                          // The gesture detector that hands the mouse's presses and drags to the desktop input manager.
                                          "IT_Gesture" })
                 AddOnce(root.transform, type);
+            // The new hero's popup tutorial, which the editor starts on a temp hero and takes to its last step when the hero comes back
+            // with parts (PopupTutorials "hero", DesignManager.5.cs:213-222): its one step's panel, blank (no language file has its text).
+            if (Find("CyneRa.Legacy.PopupTutorials") is Type tutorialsType && UnityEngine.Object.FindObjectOfType(tutorialsType) is Component tutorials)
+                ((System.Collections.IList)Get(tutorials, "popupTutorials")).Add(Set(Set(Activator.CreateInstance(Find("CyneRa.Legacy.PopupTutorial")), "name", "hero"),
+                    "steps", new[] { Set(Activator.CreateInstance(Find("CyneRa.Legacy.Step")), "panel", MakeUI("HeroTutorialStep", tutorials.transform, false)) }));
             // A finish's reward in its panel, with its token and points meshes: a tap takes it where the popups camera's ray meets
             // its collider (on the DropDown layer, named a reward) at the screen's centre.
             if (Find("CyneRa.Legacy.CompleteStepsHandler") is Type stepsType && UnityEngine.Object.FindObjectOfType(stepsType) is Component steps && Get(steps, "standardRewardPanel") == null)

@@ -240,6 +240,12 @@ namespace Tests.LegacyOther
                 // The new hero is empty: the clear button's shield shows on it, and no bare shield or lock beside the editor's panel.
                 Assert.True(EngineLoop.RunUntil(() => GameObject.Find("StartRoot/HeroEditor/HeroPanel/ClearButton/Shield") != null, 300));
                 Assert.DoesNotContain(HeroEditor.Instance.transform.Cast<Transform>(), t => t.gameObject.activeSelf && (t.name.StartsWith("clearButtonShields") || t.name.StartsWith("buyButtonLocks")));
+                // With the shipped hair on, the name's back returns to the hero: its popup tutorial (the finish ended it) on its last step.
+                foreach (var tab in new[] { "SlotTabs/HairTab", "PartPanel/PartScrollView/Grid/PartButton1", "HeroFinishPanel/FinishButton" })
+                    LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/" + tab);
+                Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
+                LegacyScenes.Line("click " + ui + "UsernamePanel/BackButton");
+                Assert.True(EngineLoop.RunUntil(() => PopupTutorials.Instance.ActiveTutorialName == "hero" && login.TempHeroHasData, 600));
                 LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/HeroFinishPanel/FinishButton");
                 Assert.True(EngineLoop.RunUntil(() => login.usernamePanel.activeInHierarchy, 600));
                 LegacyScenes.Line("type " + ui + "UsernamePanel/NameInput grace");
