@@ -885,7 +885,7 @@ namespace AppServer
         /// <summary>A user's progress on a challenge, if any.</summary>
         UserChallenge Progress(User u, int challenge) { return Store.userChallenges.FirstOrDefault(c => c.user == u.id && c.challenge == challenge); }
 
-        /// <summary>The login reply: the account, its session, levels, policies, news and to-do tasks (a class's students, a student's class).</summary>
+        /// <summary>The login reply: the account, its session, levels, policies, news and to-do tasks (and a class's students).</summary>
         JsonObject Profile(User u)
         {
             var reply = new JsonObject
@@ -944,13 +944,6 @@ namespace AppServer
                 reply["ValidCompetition"] = valid;
             }
             AddShapePacks(reply, u);
-            // A class's student: the class's licence, its category and names, as its class code's reply tells them (VerifyClassCode).
-            var of = Store.classes.FirstOrDefault(c => c.students.Contains(u.id));
-            if (of != null)
-            {
-                reply["UnlockCode"] = of.id.ToString(); reply["CodeDescription"] = of.description; reply["CategoryUID"] = "1";
-                reply["Categories"] = new JsonArray(new JsonObject { ["CategoryUID"] = "1", ["CategoryName"] = of.category, ["friendly_code"] = of.code });
-            }
             if (u is Class group && group.students.Length > 0)
                 reply["UserInfos"] = new JsonArray(group.students.Select(Store.Account).Where(s => s != null).Select(s => (JsonNode)new JsonObject
                 {

@@ -58,12 +58,12 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { LegacyScenes.CloseNews, "mouse 489 540", "down", "up" }) LegacyScenes.Line(line);
                 var scroller = ChallengeManager.Instance.challengePathScroller;
                 Assert.True(EngineLoop.RunUntil(() => scroller.wrapContent.transform.GetChild(0).GetComponent<ChallengePathCard>().titleLabel.text == "Space makers", 900));
-                // The path for a higher member level comes after the open ones, locked: its lock tells ada, a class's student, to ask her teacher.
+                // The path for a higher member level comes after the open ones, locked: its lock tells ada so and offers a free trial.
                 var mars = scroller.wrapContent.transform.GetChild(3).GetComponent<ChallengePathCard>();
                 Assert.Equal("Mars makers", mars.titleLabel.text);
                 LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard3/LockedPanel");
                 var popup = ReferenceManagerSplash.Instance.popupHighRoot.GetComponentsInChildren<SimplePopup>().Single();
-                Assert.Equal("Ask your teacher to add your class to this course.", popup.messageLabel.text);
+                Assert.Equal("Would you like to start a free trial of this course?", popup.messageLabel.text);
                 LegacyScenes.Line("click StartRoot/ChallengeScreen/choosePathPanel/challengePathScroller/wrapContent/PathCard0");
                 var cards = ChallengeManager.Instance.path.pathCards;
                 Assert.True(EngineLoop.RunUntil(() => cards.Count == 5, 600));
@@ -184,11 +184,11 @@ namespace Tests.LegacyOther
                 Assert.False(browser.newToUserChallengesPanel.activeSelf);
                 System.Func<string[]> titles = () => browser.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().Select(c => c.titleLabel.text).Where(t => t != "").ToArray();
                 Assert.True(EngineLoop.RunUntil(() => titles().SequenceEqual(new[] { "Bridge", "Lunar lander" }), 300), string.Join(",", titles()));
-                // The choices list them again: newest first, the user's own (none), her school's (a class's student's: no world), the most run first. Each choice
+                // The choices list them again: newest first, the user's own (none), everyone's, the most run first. Each choice
                 // reads its name, the selected one first, and the popup's label follows the press.
                 System.Func<string, string> labels = popup => string.Join(",", GameObject.Find(root + "browserPanel/" + popup + "Choices/Grid").GetComponentsInChildren<UILabel>().Select(l => l.text));
-                foreach (var (popup, choice, shown, order) in new[] { ("sort", "new", "Hot,New", new[] { "Lunar lander", "Bridge" }), ("scope", "mine", "World,School,Class,Mine,Teacher", new string[0]),
-                                                                       ("scope", "school", "Mine,School,Class,Teacher", new[] { "Lunar lander", "Bridge" }), ("sort", "hot", "New,Hot", new[] { "Bridge", "Lunar lander" }) })
+                foreach (var (popup, choice, shown, order) in new[] { ("sort", "new", "Hot,New", new[] { "Lunar lander", "Bridge" }), ("scope", "mine", "World,Mine,Teacher", new string[0]),
+                                                                       ("scope", "world", "Mine,World,Teacher", new[] { "Lunar lander", "Bridge" }), ("sort", "hot", "New,Hot", new[] { "Bridge", "Lunar lander" }) })
                 {
                     LegacyScenes.Line("click " + root + "browserPanel/" + popup + "ButtonPopup");
                     Assert.Equal(shown, labels(popup));

@@ -292,8 +292,6 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => HandleSocialEvents.Instance.isLoggedIn && SocialManager.Instance.m_nUserID == 501, 600));
             // She enters the app: the students screen gives way to the top bar.
             Assert.True(EngineLoop.RunUntil(() => HomeMenu.Instance.topBar.activeInHierarchy && !LoginManager.Instance.massLoginScreen.activeSelf, 600));
-            // Her settings name her class, which her login told.
-            Assert.Equal("7B", UserSettings.Instance.classNameLabel.text);
         }
 
         [Fact]
@@ -394,7 +392,7 @@ namespace Tests.LegacySocial
 
             LegacyScenes.Line("pick " + master + "SettingsSettings/LanguageList Spanish (Española)");
             Assert.Equal("es", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
-            Assert.Equal("Miembro del colegio", UserSettings.Instance.memberStatusLabel.text);
+            Assert.Equal("Miembro verificado", UserSettings.Instance.memberStatusLabel.text);
             Assert.Equal("v1.0.0.0000", UserSettings.Instance.versionLabel.text);
             // Her level's title in Spanish, from the server.
             Assert.Equal("es", LegacyScenes.WaitForCall(_server, "GetUserLevelTitle").Form["languageCode"]);
