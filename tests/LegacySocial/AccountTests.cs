@@ -489,11 +489,11 @@ namespace Tests.LegacySocial
 
             // "Create new", then "next": the new user's hero opens in the editor (a skin chosen); its finish button leads on to the name.
             // The server names its initial parts (here without the aura), which replace the app's own list.
-            lock (_server.Store) _server.Store.heroMeshes.Single(m => m.uid == "3927db9d-43c1-408f-990c-c06071a75683").initial = false;
+            lock (_server.Store) _server.Store.heroMeshes.Single(m => m.uid == Glow).initial = false;
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LoginOptionsPanel/CreateNewButton");
             LegacyScenes.Line("click " + LegacyScenes.LoginUI + "LetsCreatePanel/NextButton");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && login.EditingTempHero, 600));
-            Assert.True(EngineLoop.RunUntil(() => !MeshManager.Instance.initialHeroMeshUids.Contains("3927db9d-43c1-408f-990c-c06071a75683"), 300));
+            Assert.True(EngineLoop.RunUntil(() => !MeshManager.Instance.initialHeroMeshUids.Contains(Glow), 300));
             // The hair tab lists the app's own hair (the hero's initial parts, shipped): pressed, the hero wears it.
             LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
             LegacyScenes.Line("click StartRoot/HeroEditor/HeroPanel/PartPanel/PartScrollView/Grid/PartButton1");
@@ -615,6 +615,7 @@ namespace Tests.LegacySocial
         }
 
         const string ShortHair = "06a77818-0d97-4918-973d-c7167a227926";
+        const string Glow = "3927db9d-43c1-408f-990c-c06071a75683";
 
         /// <summary>With the server down at first (nothing answers on its port), the name typed on the login screen becomes a
         /// local user; once the server is back and the connection tests pass, the profile's sync button opens the sync popup.</summary>
