@@ -95,8 +95,11 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
             else
             {
                 Vector3 camAngles = _mainCamera.transform.eulerAngles;
-                // The camera's Euler Y is stored as the pitch here and the yaw is left as it was.
-                _currentYAngle = camAngles.y;
+                // The camera's Euler Y is stored as the yaw and its signed Euler X as the pitch,
+                // clamped to the profile's vertical limits.
+                _currentXAngle = camAngles.y;
+                _currentYAngle = Mathf.Clamp(Mathf.DeltaAngle(0f, camAngles.x),
+                    -_currentSettingProfile.lowerVerticalLimit, _currentSettingProfile.upperVerticalLimit);
             }
 
             _enableCameraInput = true;
@@ -198,7 +201,7 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
 
         private void AddControlYawInput(float value)
         {
-            // Yaw is clamped to ±180 rather than wrapped.
+            // Over the whole ±180 range ClampAngle wraps the yaw, so the camera can orbit a full turn.
             _currentXAngle = CameraFSMHelper.ClampAngle(_currentXAngle + value, -180f, 180f);
         }
 
