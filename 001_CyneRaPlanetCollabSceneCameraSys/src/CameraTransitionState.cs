@@ -74,6 +74,7 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
                         // camera pose is passed on unchanged.
                         if (_nextStateSetting.isKeepPreviousAngle)
                         {
+                            _targetCameraRotate = _mainCamera.transform.localRotation;
                             SetValueToNextState();
                             _localEventNotifier.NotifyEvent(CameraFSMHelper.FSM_EVENT_ON_CAMERA_TRANSITION_FINISH, (target, _nextStateSetting.cameraType));
                             break;

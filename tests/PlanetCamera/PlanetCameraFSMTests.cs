@@ -59,6 +59,24 @@ namespace Tests.PlanetCamera
         }
 
         [Fact]
+        public void TopDownKeepingTheAngle_AfterAnEarlierKeptAngle_StartsFromTheCamerasTurnNow()
+        {
+            var s = PlanetCameraScene.Load();
+            s.ChangeCameraAndWait(ChooseType.OrbitalFollow);
+            Input.SetMouseButton(1, true);
+            PlanetCameraScene.MouseMove(new Vector2(100f, 0f));
+            // An orbit keeping that angle, then the camera turned on by 20 degrees more.
+            s.ChangeCameraAndWait(ChooseType.OrbitalFollow, keepAngle: true);
+            PlanetCameraScene.MouseMove(new Vector2(100f, 0f));
+            Input.SetMouseButton(1, false);
+            Vector3 forward = s.Camera.transform.forward;
+
+            s.ChangeCamera(ChooseType.TopDown, keepAngle: true);
+            EngineLoop.Frame();
+            Assert.True(Vector3.Angle(forward, s.Camera.transform.forward) < 1f);
+        }
+
+        [Fact]
         public void Sensitivity_ScalesOrbitInput_AndUiOnScreenMutesIt()
         {
             var s = PlanetCameraScene.Load();
