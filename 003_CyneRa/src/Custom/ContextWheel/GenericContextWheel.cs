@@ -127,10 +127,11 @@ namespace Custom.ContextWheel
                     //Lerp root's rotation to face center camera
                     Quaternion endValue = Quaternion.LookRotation(rootCanvasGroup.transform.position - ParentSpawner.TrackingSceneCamera.transform.position, transform.up);
 
-                    // A new turn starts only when none is running. Nothing visible here sets this
-                    // flag to true, so a new turn can start every frame.
+                    // A new turn starts only when none is running. The flag is set here and
+                    // cleared when the turn ends.
                     if (!IsSceneSpaceItemFaceLerping)
                     {
+                        IsSceneSpaceItemFaceLerping = true;
                         _sceneSapceLerpingCoroutine = StartCoroutine(LerpRootRotationSceneSpace(endValue, sceneSpaceItemFacingLerpDuration));
                     }
 
@@ -228,9 +229,13 @@ namespace Custom.ContextWheel
 
         public virtual void ReDisplay()
         {
-            if (HasInitialized)
+            rootFadeTweener.ShowUI();
+            // The buttons OnHide drew into the centre fan out again.
+            for (int btnIndex = 0; btnIndex < SpawnedContextButtons.Count; btnIndex++)
+                SpawnedContextButtons[btnIndex].LerpToLocalPos(GetBtnLerpPos(displayType, btnIndex), expandDuration, expandDelayGap * btnIndex);
+            if (!HasInitialized)
             {
-                rootFadeTweener.ShowUI();
+                DelayInitialize(delayInitializeTime);
             }
         }
 
