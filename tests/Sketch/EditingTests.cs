@@ -92,8 +92,8 @@ namespace Tests.Sketch
             }
             Edit("");
             Assert.Equal(4f, constraint.ConstraintValue, 2);
-            // A press where the last wheel was opened toggles it off (the spawner's toggle), so the label is pressed twice.
-            Edit("50", 2);
+            // The last wheel gone, a press where it was opened opens the wheel again.
+            Edit("50");
             Assert.Equal(global::Sketch.Components.VisualConstraintState.Confirmed, constraint.CurrentState);
             Assert.Equal(5f, constraint.ConstraintValue, 2);
         }

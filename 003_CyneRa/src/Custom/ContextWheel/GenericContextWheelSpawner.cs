@@ -499,10 +499,8 @@ namespace Custom.ContextWheel
             else if (!float.IsInfinity(this.TrackingPosition.x))
             {
                 // In this branch the parent's scene position is infinite, so the spawner's own
-                // finite TrackingPosition is overwritten with infinity, which makes the
-                // pre-initialize step below return null.
+                // finite TrackingPosition is kept and used for the new wheel.
                 needToSetAnchoringPos = true;
-                TrackingPosition    = parentContextWheelCore.FollowScenePosition;
                 TrackingSceneObj    = null;
             }
             else
@@ -604,9 +602,10 @@ namespace Custom.ContextWheel
 
                 contextWheel.Hide(true);
 
-                // Clears the tracked object so the next tap on the same target opens a wheel
-                // instead of toggling it off.
+                // Clears the tracked object and position so the next tap on the same target opens
+                // a wheel instead of toggling it off.
                 TrackingSceneObj = null;
+                TrackingPosition = Vector3.positiveInfinity;
 
                 return true;
             }
@@ -624,6 +623,9 @@ namespace Custom.ContextWheel
             {
                 return;
             }
+
+            TrackingSceneObj = null;
+            TrackingPosition = Vector3.positiveInfinity;
 
             if (ContextWheelDisplayed.Count == 0)
             {
