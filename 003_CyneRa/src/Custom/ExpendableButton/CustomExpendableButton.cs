@@ -106,9 +106,9 @@ namespace Custom.ExpendableButton
                 hideButton.onClick.AddListener(OnHideButtonClickedInternal);
 
             // The serialized preferredHeight is read once, here, as the collapsed slot height; a
-            // negative value is treated as 0 (-1 means unset in LayoutElement).
+            // negative value is kept as is (-1 means unset in LayoutElement).
             if (iconLayoutElement != null)
-                _iconNaturalHeight = Mathf.Max(0.0f, iconLayoutElement.preferredHeight);
+                _iconNaturalHeight = iconLayoutElement.preferredHeight;
 
             for (int i = 0; i < subButtons.Count; i++)
             {
@@ -377,7 +377,7 @@ namespace Custom.ExpendableButton
             }
 
             // Shrink the icon's layout slot in parallel with the content growth.
-            if (iconLayoutElement != null && iconLayoutElement.preferredHeight > 0.0001f)
+            if (iconLayoutElement != null && Mathf.Abs(iconLayoutElement.preferredHeight) > 0.0001f)
             {
                 if (heightDur > 0.0001f)
                 {
