@@ -48,7 +48,7 @@ namespace Custom.Tool
 		{
 			if (IsSlerpAnimating)
 			{
-				SlerpTimer += Time.deltaTime;
+				SlerpTimer += DeltaTime;
 
 				float slerpAngleX = OrbitAngles.x;
 				float slerpAngleY = OrbitAngles.y;

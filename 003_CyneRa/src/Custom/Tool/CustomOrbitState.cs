@@ -4,7 +4,7 @@ namespace Custom.Tool
 {
     public class CustomOrbitState : CustomCameraState
     {
-        public CustomOrbitSettingProfile SettingProfile { get; protected set; }
+        public CustomOrbitSettingProfile SettingProfile { get => base.SettingProfile as CustomOrbitSettingProfile; protected set => base.SettingProfile = value; }
         protected Vector3 _lateTargetPosition;
         protected Vector3 _previousTargetPosition;
 
