@@ -332,7 +332,7 @@ namespace Custom.Tool
             if (delta.x < -Mathf.Epsilon || delta.x > Mathf.Epsilon || delta.y < -Mathf.Epsilon || delta.y > Mathf.Epsilon)
             {
                 OrbitAngles += SettingProfile.OrbitSpeed * DeltaTime * delta;
-                _lastRotationTime = DeltaTime;
+                _lastRotationTime = SettingProfile.UseUnscaledTime ? Time.unscaledTime : Time.time;
                 return true;
             }
             return false;
@@ -340,7 +340,7 @@ namespace Custom.Tool
 
         protected bool CalculateNextFrameOrbitBehind()
         {
-            if (DeltaTime - _lastRotationTime < SettingProfile.StayBehindDelay)
+            if ((SettingProfile.UseUnscaledTime ? Time.unscaledTime : Time.time) - _lastRotationTime < SettingProfile.StayBehindDelay)
             {
                 return false;
             }
