@@ -26,6 +26,8 @@ namespace Custom.Tool
 
         public ConcurrentDictionary<int, CancellationTokenSource> CancellationTracker { get; private set; } = new ConcurrentDictionary<int, CancellationTokenSource>();
 
+        private readonly object actionLock = new object();
+
 
         private void Awake()
         {
@@ -57,7 +59,7 @@ namespace Custom.Tool
                 var token = cancellationSource.Token;
                 if (CancellationTracker.TryAdd(trackingKey, cancellationSource) == true)
                 {
-                    ActionTracker.Add(trackingKey, ToDo);
+                    lock (actionLock) ActionTracker.Add(trackingKey, ToDo);
                     ThreadPool.QueueUserWorkItem((object s) => { nativeJob.CustomJob(s, trackingKey, this); }, token);
                     return true;
                 }
@@ -106,7 +108,9 @@ namespace Custom.Tool
                     {
                         if (nativeJobData.state == true)
                         {
-                            ActionTracker[key]?.Invoke(JobState.Completed, nativeJobData.job);
+                            Action<JobState, CustomNativeJob> doneAction;
+                            lock (actionLock) doneAction = ActionTracker[key];
+                            doneAction?.Invoke(JobState.Completed, nativeJobData.job);
                             keysToRemove.Add(key);
                         }
                     }
@@ -114,8 +118,11 @@ namespace Custom.Tool
 
                 foreach (var key in keysToRemove)
                 {
-                    ActionTracker.Remove(key);
-                    CancellationTracker.TryRemove(key, out _);
+                    lock (actionLock) ActionTracker.Remove(key);
+                    if (CancellationTracker.TryRemove(key, out CancellationTokenSource doneSource))
+                    {
+                        doneSource.Dispose();
+                    }
                     JobTracker.TryRemove(key, out _);
                 }
             }
@@ -145,8 +152,12 @@ namespace Custom.Tool
                     cancellationSource.Dispose();
                 }
 
-                ActionTracker.TryGetValue(key, out Action<JobState, CustomNativeJob> cancelAction);
-                ActionTracker.Remove(key);
+                Action<JobState, CustomNativeJob> cancelAction;
+                lock (actionLock)
+                {
+                    ActionTracker.TryGetValue(key, out cancelAction);
+                    ActionTracker.Remove(key);
+                }
                 JobTracker.TryRemove(key, out JobContainer nativeJobData);
                 CancellationTracker.TryRemove(key, out cancellationSource);
 
