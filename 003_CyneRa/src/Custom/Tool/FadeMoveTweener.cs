@@ -167,6 +167,7 @@ namespace Custom.Tool
             {
                 StopCoroutine(_alphaFadeCoroutine);
                 _alphaFadeCoroutine = null;
+                RootCanvasGroup.interactable = true;
             }
 
             // Alpha is forced to 0 and OnHideCompleted raised before deactivation, whatever
