@@ -152,6 +152,7 @@ namespace Custom.Tool
         {
             DisposeInternalTweener();
             ResetUI();
+            this._tweenTarget.gameObject.SetActive( true );
 
             this._internalTweener = this._tweenTarget.transform
                 .DOScale( this._endScaleValue, this._duration )
