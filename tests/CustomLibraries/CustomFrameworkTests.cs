@@ -424,6 +424,20 @@ namespace Tests.CustomLibraries
         }
 
         [Fact]
+        public void ObjTextWrittenWhereTheCultureUsesADecimalCommaStillHasPoints()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                string obj = MeshToObjHelper.ExportToObjStr(new List<Vector3> { new Vector3(0.5f, 1.25f, 2f), new Vector3(1, 0, 0), new Vector3(0, 1, 0) }, new List<int> { 0, 1, 2 }, "Tri");
+                Assert.Contains("v -0.5 1.25 2", obj);
+                Assert.Equal(new Vector3(0.5f, 1.25f, 2f), ObjToMeshHelper.LoadFromString(obj).MeshVertices[0]);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void ObjTextWithCommentsNormalsAndSlashedFacesReadsOnlyPositionsAndCorners()
         {
             string obj = "# cube corner\nmtllib a.mtl\no Part\nv 1 2 3\nv 4 5 6\r\nv 7 8\nvn 0 1 0\nvt 0.5 0.5\nusemtl red\nf 1/1/1 2/1/1 3/1/1\n";

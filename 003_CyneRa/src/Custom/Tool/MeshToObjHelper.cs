@@ -1,6 +1,7 @@
 using MCut_Dotnet;
 using CyneRa.Geometry3Sharp;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -94,7 +95,7 @@ namespace Custom.Tool
                 if(ConvertLeftRightHandCoord)
                     globalVertPos.x *= -1;
 
-                mStringBuilder.AppendLine("v " + globalVertPos.x.ToString() + " " + globalVertPos.y.ToString() + " " + globalVertPos.z.ToString());
+                mStringBuilder.AppendLine("v " + globalVertPos.x.ToString(CultureInfo.InvariantCulture) + " " + globalVertPos.y.ToString(CultureInfo.InvariantCulture) + " " + globalVertPos.z.ToString(CultureInfo.InvariantCulture));
             }
 
 
