@@ -445,5 +445,19 @@ namespace Tests.CustomLibraries
             Assert.Equal(new[] { new Vector3(-1, 2, 3), new Vector3(-4, 5, 6), new Vector3(-7, 8, 0) }, result.MeshVertices);
             Assert.Equal(new[] { 0, 1, 2 }, result.MeshIndices.Single());
         }
+
+        [Fact]
+        public void ACubeOfQuadFacesReadFromObjTextRebuildsIntoTwelveTriangles()
+        {
+            string obj = "v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nv 0 0 1\nv 1 0 1\nv 1 1 1\nv 0 1 1\n" +
+                         "f 1 4 3 2\nf 5 6 7 8\nf 1 2 6 5\nf 4 8 7 3\nf 1 5 8 4\nf 2 3 7 6\n";
+            var result = ObjToMeshHelper.LoadFromString(obj);
+            ObjToMeshHelper.RebuildMesh(ref result);
+            Assert.NotNull(result.TriangulatedMesh);
+            Assert.Equal(36, result.TriangulatedMesh.triangles.Length);
+            Assert.Equal(Vector3.one, result.TriangulatedMesh.bounds.size);
+            // The faces as read stay whole.
+            Assert.All(result.MeshIndices, f => Assert.Equal(4, f.Count));
+        }
     }
 }

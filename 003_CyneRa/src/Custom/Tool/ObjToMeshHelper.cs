@@ -181,7 +181,18 @@ namespace Custom.Tool
         // Rebuild Mesh.. always in world space
         public static void RebuildMesh(ref TriangleMeshResult meshResult)
         {
-            WindOrderType polyWindingOrder = MCutHelper.GetMeshWindingOrder(meshResult.MeshVertices.ToArray(), meshResult.MeshIndices);
+            // Polygons are fan-split into triangles so the winding is read from, and the flattened
+            // list holds, whole triangles.
+            var triangles = new List<List<int>>();
+            foreach (var poly in meshResult.MeshIndices)
+            {
+                for (int i = 1; i + 1 < poly.Count; i++)
+                {
+                    triangles.Add(new List<int> { poly[0], poly[i], poly[i + 1] });
+                }
+            }
+
+            WindOrderType polyWindingOrder = MCutHelper.GetMeshWindingOrder(meshResult.MeshVertices.ToArray(), triangles);
             if (polyWindingOrder == WindOrderType.None)
             {
                 Debug.LogError("RebuildMesh: Get winding order error...");
@@ -190,9 +201,10 @@ namespace Custom.Tool
             if (polyWindingOrder != WindOrderType.CW)
             {
                 meshResult.MeshIndices = MCutHelper.ReverseWindingOrder(meshResult.MeshIndices);
+                triangles = MCutHelper.ReverseWindingOrder(triangles);
             }
 
-            var finalIndices = ConversionHelper.ConvertToList(meshResult.MeshIndices);
+            var finalIndices = ConversionHelper.ConvertToList(triangles);
 
             // UInt16 holds indices up to 65535; with 65536 vertices or more the format must be
             // UInt32, and it is set before any triangles are assigned.
