@@ -67,7 +67,10 @@ namespace Custom.Tool
             // popup with the same rank.
             if (uiPopupExtension == null)
             {
-                return QueuePopup(prefabTypeName, queueRank);
+                popupUi.QueueRank = queueRank;
+                popupUi.AddToPopupQueue = true;
+                UIPopupManager.ShowPopup(popupUi, popupUi.AddToPopupQueue);
+                return popupUi;
             }
 
             uiPopupExtension.SetData(data);
