@@ -27,8 +27,10 @@ namespace CyneRa.Actions {
             {
                 // The old scale is read before the buffer is applied; after that the data model
                 // holds the flipped values.
-                Vector3 tempInitalScale = LocalShapeCanvas
-                    .GetExistingShapeFromCanvasById(tempShapeState.shapeID)
+                var tempExistingShape = LocalShapeCanvas.GetExistingShapeFromCanvasById(tempShapeState.shapeID);
+                if (tempExistingShape == null)
+                    continue;
+                Vector3 tempInitalScale = tempExistingShape
                     .GetComponent<ViewShape>().dataModelShape.GetScale();
 
                 var tempTargetShape = tempShapeState.ExtractBufferInfoToShapesInCanvas(WithTransition);
