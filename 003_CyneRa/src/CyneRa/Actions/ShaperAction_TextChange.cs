@@ -66,9 +66,21 @@ namespace CyneRa.Actions
                         text3DComp.Text = newText;
                         text3DComp.RebuildMesh();
 
-                        // The indexer is used here with no existence check. UnExecute, by
-                        // contrast, creates the entry when it is missing.
-                        var meshData = MeshManager.Instance.Meshes[shapeInfo.modelBase.meshUID];
+                        // A missing mesh entry is created under the same UID, as in UnExecute.
+                        var meshData = MeshManager.Instance.GetMeshData(shapeInfo.modelBase.meshUID);
+                        if (meshData == null)
+                        {
+                            meshData = new DataModelMesh
+                            {
+                                meshName = "Text"
+                            };
+                            meshData.SetLocalisedName("Text");
+                            meshData.uniqueID = shapeInfo.modelBase.meshUID;
+                            meshData.tagDatas = new List<DataModelTag>();
+                            meshData.isText = true;
+                            meshData.isGenerated = true;
+                            MeshManager.Instance.AddMeshData(meshData);
+                        }
                         var cachedMesh = LocalShapeCanvas.Text3d.GetComponent<MeshFilter>().sharedMesh;
                         cachedMesh.name = "Text3d " + newText;
                         meshData.isBaseDataLoaded = true;
