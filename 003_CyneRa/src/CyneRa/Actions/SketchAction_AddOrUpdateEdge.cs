@@ -190,11 +190,10 @@ namespace CyneRa.Actions
                 tempTargetSurface.SurfaceData.SurfaceConstraintGraph, (tempStartNode, tempEndNode));
 
             SketchSceneEdge tempEdge = null;
-            // Unlike the create path, an entry stored here as null would be passed to BuildEdge as
-            // is.
-            if (tempTargetSurface.PaintedEdges.ContainsKey(tempEdgeInfo.RefEdgeId))
+            // As in the create path, a stored entry that is null is treated as missing.
+            if (tempTargetSurface.PaintedEdges.TryGetValue(tempEdgeInfo.RefEdgeId, out var temp) && temp != null)
             {
-                tempEdge = tempTargetSurface.PaintedEdges[tempEdgeInfo.RefEdgeId];
+                tempEdge = temp;
             }
             else
             {
@@ -203,8 +202,8 @@ namespace CyneRa.Actions
                     Quaternion.identity);
                 tempEdge = tempEdgeObj.GetComponent<SketchSceneEdge>();
                 tempEdgeObj.transform.parent = tempTargetSurface.EdgeRoot;
-                // Adding by key is safe here because this branch only runs when the key is absent.
-                tempTargetSurface.PaintedEdges.Add(tempEdgeInfo.RefEdgeId, tempEdge);
+                // Assigning by key overwrites a null entry left for this line.
+                tempTargetSurface.PaintedEdges[tempEdgeInfo.RefEdgeId] = tempEdge;
             }
 
 
