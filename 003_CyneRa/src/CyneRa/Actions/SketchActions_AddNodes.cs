@@ -54,10 +54,9 @@ public class SketchAction_AddClosedNodesCycle : SketchAction
                     AddedNewGraphNodes.Add(addNodeAction.ResultGraphNodePair.nodeValue);
                     ActionRecords.AddRange(addNodeAction.ActionRecords);
 
-                    // i counts candidate positions, not accepted nodes, so if the first position
-                    // is rejected, the second accepted node has no earlier node; Count-2 is then
-                    // -1 and the index throws.
-                    if (i != 0)
+                    // Once at least two nodes are accepted, the newest is joined to the one
+                    // accepted before it.
+                    if (AddedNewGraphNodes.Count > 1)
                     {
                         SketchAction_AddOrUpdateEdge addEdgeAction = new SketchAction_AddOrUpdateEdge(
                             targetSurface: TargetSurface,
@@ -66,21 +65,21 @@ public class SketchAction_AddClosedNodesCycle : SketchAction
                         addEdgeAction.InstantExecute();
 
                         ActionRecords.AddRange(addEdgeAction.ActionRecords);
-
-                        // The closing edge is added only when the last candidate is accepted; if
-                        // it is rejected, the loop is left open.
-                        if (i == CandidateWorldPositionsToAdd.Count-1)
-                        {
-                            SketchAction_AddOrUpdateEdge addEdgeAction2 = new SketchAction_AddOrUpdateEdge(
-                            targetSurface: TargetSurface,
-                            startNodeId: AddedNewGraphNodes[AddedNewGraphNodes.Count-1].UniqueID,
-                            endNodeId: AddedNewGraphNodes[0].UniqueID);
-
-                            addEdgeAction2.InstantExecute();
-                            ActionRecords.AddRange(addEdgeAction2.ActionRecords);
-                        }
                     }
                 }
+            }
+
+            // The closing edge joins the last accepted node back to the first once at least
+            // three nodes were accepted.
+            if (AddedNewGraphNodes.Count > 2)
+            {
+                SketchAction_AddOrUpdateEdge addEdgeAction2 = new SketchAction_AddOrUpdateEdge(
+                targetSurface: TargetSurface,
+                startNodeId: AddedNewGraphNodes[AddedNewGraphNodes.Count-1].UniqueID,
+                endNodeId: AddedNewGraphNodes[0].UniqueID);
+
+                addEdgeAction2.InstantExecute();
+                ActionRecords.AddRange(addEdgeAction2.ActionRecords);
             }
             onExecuteComplete?.Invoke(true, AddedNewGraphNodes);
         }
