@@ -173,7 +173,7 @@ namespace CyneRa.Actions
 
                 Transform targetShapeTransform = targetShape.transform;
                 Vector3 cachedScale = targetShapeTransform.localScale;
-                Vector3 cachedPosition = targetShapeTransform.position;
+                Vector3 cachedPosition = targetShapeTransform.localPosition;
 
                 //2.x scale item to smaller
                 targetShapeTransform.localScale *= 0.8f;
