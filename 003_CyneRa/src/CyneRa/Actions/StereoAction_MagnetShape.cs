@@ -105,15 +105,15 @@ namespace CyneRa.Actions
                 return false;
             }
 
-            // Restores the recorded shape states first, then captures a clone of the result as the
-            // undo record.
+            // Captures a clone of the current shape states as the undo record first, then restores
+            // the recorded shape states.
+            DesignEditorState cloned = CloneRecord(LocalDesignEditorState);
+            UndoRecords.Add(cloned);
+
             foreach (UndoRedoState state in LocalDesignEditorState.shapeStatesList)
             {
                 state.ExtractBufferInfoToShapesInCanvas();
             }
-
-            DesignEditorState cloned = CloneRecord(LocalDesignEditorState);
-            UndoRecords.Add(cloned);
 
             return true;
         }
@@ -173,13 +173,15 @@ namespace CyneRa.Actions
             {
                 if (shape == null) continue;
 
+                Quaternion originalRot = shape.transform.rotation;
+
                 // Orbits the shape about the anchor point only by the yaw part of the delta, which
                 // moves its position around the anchor.
                 shape.transform.RotateAround(AnchorPosition, deltaRot * Vector3.up, deltaRot.eulerAngles.y);
 
-                // The full delta is then applied to the orientation; the orbit above has already
-                // turned it by the yaw, so this line turns it again.
-                Quaternion newWorldRot = deltaRot * shape.transform.rotation;
+                // The full delta is then applied to the orientation held before the orbit, so it
+                // is turned only once.
+                Quaternion newWorldRot = deltaRot * originalRot;
                 shape.transform.rotation = newWorldRot;
             }
 
