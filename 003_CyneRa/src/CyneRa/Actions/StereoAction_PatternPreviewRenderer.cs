@@ -165,6 +165,11 @@ namespace CyneRa.Actions
 
                         foreach (SolidShape sourceShape in sourceShapes)
                         {
+                            if (sourceShape == null)
+                            {
+                                continue;
+                            }
+
                             CreateGhostMeshObject(
                                 sourceShape,
                                 sourceShape.transform.position + offset,
@@ -252,9 +257,9 @@ namespace CyneRa.Actions
             rotationAxis = Vector3.zero;
             referencePosition = Vector3.zero;
 
-            // The ?? operator bypasses Unity's overloaded null check, so a destroyed reference
-            // shape is still picked over the source list here.
-            SolidShape firstSourceShape = referenceShape ?? sourceShapes?.Find(shape => shape != null);
+            // Unity's overloaded null check is used, so a destroyed reference shape falls back to
+            // the source list here.
+            SolidShape firstSourceShape = referenceShape != null ? referenceShape : sourceShapes?.Find(shape => shape != null);
             if (firstSourceShape == null)
             {
                 return false;
