@@ -118,9 +118,10 @@ namespace CyneRa.Actions
             {
                 // Overwrites any group the source shapes had before.
                 ss.LocalSketchViewShape.dataModelShape.modelBase.groupUID = copyGroupUid;
+                ss.LocalSketchViewShape.dataModelShape.modelBase.isGroupKing = false;
             }
-            // The first source shape becomes group king; the other sources keep their isGroupKing
-            // flag as it was.
+            // The first source shape becomes group king; the other sources have their isGroupKing
+            // flag cleared.
             shapesToArray[0].LocalSketchViewShape.dataModelShape.modelBase.isGroupKing = true;
 
             List<GameObject> copiedLinear = new List<GameObject>();
