@@ -27,8 +27,7 @@ namespace CyneRa.Common
         /// <summary>
         /// Pulls split-character shapes out of the candidate list so the caller does not build them
         /// the normal way, then regenerates each parent text and re-adds the characters as split
-        /// meshes. If no parent can be matched, the split shapes are still removed from the list
-        /// and nothing is added.
+        /// meshes. Split shapes whose parent cannot be matched are put back in the list.
         /// </summary>
         public static void RuntimeGenerateSplitTextShapes(
             ref List<DataModelShape> candidateShapesForRuntimeGenerate, in DesignInfo targetDesign,
@@ -51,9 +50,11 @@ namespace CyneRa.Common
                     out List<DataModelShape> candidateShapesFailToMatch);
             if (!mapToChildSuccess)
             {
+                candidateShapesForRuntimeGenerate.AddRange(foundSplitTextDataModelShapes);
                 return;
             }
 
+            candidateShapesForRuntimeGenerate.AddRange(candidateShapesFailToMatch);
             RegenerateAndAddSplitTextShapes(parentToSplitChildTextShapeDictionary, targetCanvas);
         }
 
@@ -79,9 +80,11 @@ namespace CyneRa.Common
                     out List<DataModelShape> candidateShapesFailToMatch);
             if (!mapToChildSuccess)
             {
+                candidateShapesForRuntimeGenerate.AddRange(foundSplitTextDataModelShapes);
                 return;
             }
 
+            candidateShapesForRuntimeGenerate.AddRange(candidateShapesFailToMatch);
             RegenerateParentAndRemoveChildShapes(parentToSplitChildTextShapeDictionary, targetCanvas);
         }
 
@@ -286,8 +289,9 @@ namespace CyneRa.Common
                 GameObject tempParentViewShape = targetCanvas.AddShapeWithDataShape(tempParentDataShape, null, false,
                     true, 0, true);
 
-                // The view is used here without a null check, unlike in
-                // RegenerateParentAndRemoveChildShapes.
+                // As in RegenerateParentAndRemoveChildShapes, a parent without a view is skipped.
+                if (tempParentViewShape == null)
+                    continue;
                 MCut_Dotnet.MCutInput[] tempFoundSplits =
                     tempParentViewShape.GetComponent<ViewShape>().GetMCutObjs();
                 if (tempFoundSplits == null)
@@ -458,9 +462,8 @@ namespace CyneRa.Common
             }
             else
             {
-                // Reads the mesh from the shared canvas's Text3d rather than targetTextObject, so
-                // both must be the same generator for the copy to match.
-                Mesh generatedMesh = ShapeManager.Instance.shapeCanvas.Text3d.GetComponent<MeshFilter>().mesh;
+                // Reads the mesh from the generator that was just rebuilt.
+                Mesh generatedMesh = targetTextObject.GetComponent<MeshFilter>().mesh;
                 generatedMesh.name = "Text3d " + userText;
 
                 meshData.isBaseDataLoaded = true;
