@@ -285,7 +285,10 @@ namespace CyneRa.Common.ColorPresets
             // Renderer.material returns an instance of the material for this renderer, so the
             // recolour does not touch the shared asset.
             _activeMaterial = renderer.material;
-            _originalTexture = _activeMaterial.mainTexture;
+            if (_adjustedTexture == null || _activeMaterial.mainTexture != _adjustedTexture)
+            {
+                _originalTexture = _activeMaterial.mainTexture;
+            }
             if (_originalTexture == null)
             {
                 _adjustedTexture = null;
