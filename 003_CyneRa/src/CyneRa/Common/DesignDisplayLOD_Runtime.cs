@@ -209,6 +209,7 @@ namespace CyneRa.Common
                     if (tempSimplifiedMeshes == null || tempSimplifiedMeshes.Length != tempLODCount)
                     {
                         Debug.LogError($"[{nameof(DesignDisplayLOD_Runtime)}]: simplifier returned {(tempSimplifiedMeshes == null ? -1 : tempSimplifiedMeshes.Length)} LOD levels, expected {tempLODCount}...");
+                        DestroySimplifiedMeshes(tempSimplifiedMeshes, tempRuntimeMesh);
                         return false;
                     }
 
@@ -218,6 +219,7 @@ namespace CyneRa.Common
                         if (tempLodMesh == null)
                         {
                             Debug.LogError($"[{nameof(DesignDisplayLOD_Runtime)}]: simplifier returned a NULL mesh at LOD level {lodLevelIndex} of {tempLODCount} for source '{tempRuntimeMesh.name}' (verts={tempRuntimeMesh.vertexCount})...");
+                            DestroySimplifiedMeshes(tempSimplifiedMeshes, tempRuntimeMesh);
                             return false;
                         }
 
@@ -244,6 +246,18 @@ namespace CyneRa.Common
             }
 
             return true;
+        }
+
+        private void DestroySimplifiedMeshes(Mesh[] meshes, Mesh sourceMesh)
+        {
+            if (meshes == null)
+                return;
+
+            foreach (Mesh tempMesh in meshes)
+            {
+                if (tempMesh != null && tempMesh != sourceMesh)
+                    Destroy(tempMesh);
+            }
         }
 
         protected List<Mesh> GetGeneratedLODMeshes()
@@ -719,6 +733,10 @@ namespace CyneRa.Common
 
             // DETAILED LOD STATUS LOGIC
             if (expectLevel == _currentLODLevel)
+                return;
+
+            // A visual update already started this evaluation; the new level is picked up next time.
+            if (_status != Status.Idle)
                 return;
 
             // UPDATE THE DISPLAY STATUS
