@@ -915,7 +915,7 @@ namespace CyneRa.Common
             }
 
             // Shift the origin to the geometry origin unless the settings disable it.
-            if(!_localSettings.disableOriginShift)
+            if(_localSettings == null || !_localSettings.disableOriginShift)
             {
                 DesignDisplayFSMHelper.ShiftOriginToGeometryOrigin(holderMeshFilter.sharedMesh);
             }
@@ -1076,6 +1076,10 @@ namespace CyneRa.Common
                 vertexStarts.Dispose();
                 objectToWorldNative.Dispose();
 
+                ResetCachedParentTransforms(tempValidParents, cachedTransforms.Item1, cachedTransforms.Item2, cachedTransforms.Item3, cachedTransforms.Item4);
+                Destroy(newObj);
+                _combinerRoot = null;
+
                 onComplete?.Invoke(false);
                 yield break;
             }
@@ -1115,6 +1119,10 @@ namespace CyneRa.Common
             {
                 vertexStarts.Dispose();
                 objectToWorldNative.Dispose();
+
+                ResetCachedParentTransforms(tempValidParents, cachedTransforms.Item1, cachedTransforms.Item2, cachedTransforms.Item3, cachedTransforms.Item4);
+                Destroy(newObj);
+                _combinerRoot = null;
 
                 onComplete?.Invoke(false);
                 yield break;
@@ -1226,7 +1234,7 @@ namespace CyneRa.Common
             holderMeshRenderer.sharedMaterials = materialOrder.ToArray();
 
             // Shift the origin to the geometry origin unless the settings disable it.
-            if(!_localSettings.disableOriginShift)
+            if(_localSettings == null || !_localSettings.disableOriginShift)
             {
                 DesignDisplayFSMHelper.ShiftOriginToGeometryOrigin(holderMeshFilter.sharedMesh);
             }
