@@ -209,7 +209,6 @@ namespace CyneRa.Common
                 if(!InitCanvas())
                 {
                     Debug.LogError($"[DesignDisplayFSM]: design {designID} data not found...");
-                    _localEventNotifier.NotifyEvent("OnStateComplete", false);
                     return;
                 }
 
