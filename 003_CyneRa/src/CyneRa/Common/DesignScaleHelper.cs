@@ -21,7 +21,7 @@ namespace CyneRa.Common
         /// </summary>
         public static Vector3 LimitObjectScaleWithReferenceObjectWithStandardScale(MeshFilter scaleObject, SkinnedMeshRenderer referenceObject, float minScale = 0, float maxScale = 0)
         {
-            if (scaleObject == null || referenceObject == null || minScale > maxScale || minScale < 0 || maxScale < 0)
+            if (scaleObject == null || referenceObject == null || (maxScale > 0 && minScale > maxScale) || minScale < 0 || maxScale < 0)
             {
                 if (IsDebugMode)
                 {
@@ -46,17 +46,18 @@ namespace CyneRa.Common
             var scaleObjectSize = Vector3.Scale(scaleObject.sharedMesh.bounds.size, new Vector3(0.1f, 0.1f, 0.1f));
             var standardObjectSize = Vector3.Scale(referenceObject.sharedMesh.bounds.size, referenceObject.transform.lossyScale);
 
-            // Sizes within 0.01 on each axis count as equal. For example, reference (1,1,1) with
-            // max 10 gives (10,10,10); against a design size of (2,4,5) the smallest ratio is 10/5
-            // = 2.
-            if (!AreVectorsEqual(standardObjectSize * maxScale, scaleObjectSize))
+            // A design larger than the maximum on any axis is shrunk to fit, and one smaller than the
+            // minimum on every axis is enlarged until it reaches it; otherwise its scale is kept.
+            // For example, reference (1,1,1) with max 10 gives (10,10,10); against a design size
+            // of (2,4,5) the smallest ratio is 10/5 = 2.
+            if (GetMinmumScalePoint(standardObjectSize * maxScale, scaleObjectSize) < 1f)
             {
                 var scalePoint = GetMinmumScalePoint(standardObjectSize * maxScale, scaleObjectSize);
                 return new Vector3(scalePoint, scalePoint, scalePoint);
             }
-            else if(AreVectorsEqual(standardObjectSize * minScale, scaleObjectSize))
+            else if(GetMinmumScalePoint(standardObjectSize * minScale, scaleObjectSize) > 1f)
             {
-                var scalePoint = GetMaximumScalePoint(standardObjectSize * minScale, scaleObjectSize);
+                var scalePoint = GetMinmumScalePoint(standardObjectSize * minScale, scaleObjectSize);
                 return new Vector3(scalePoint, scalePoint, scalePoint);
             }
 
