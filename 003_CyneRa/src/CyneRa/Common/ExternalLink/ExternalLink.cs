@@ -180,8 +180,8 @@ namespace CyneRa.Common.ExternalLink
         
         private static void OpenVerifyAdultLinkInternal(int userId, string clientSessionToken)
         {
-            // Values are inserted into the query without escaping.
-            Application.OpenURL($"https://dash.vendor.example/parents?user_id={userId}&client_token={clientSessionToken}");
+            // Values are escaped before they are inserted into the query.
+            Application.OpenURL($"https://dash.vendor.example/parents?user_id={userId}&client_token={Uri.EscapeDataString(clientSessionToken ?? string.Empty)}");
         }
 
         private static void OpenSchoolSubscriptionLinkInternal(bool platformIsOsx)
