@@ -60,6 +60,7 @@ public class LocalizedTextExtension : MonoBehaviour
     private void Start()
     {
         GetCacheData();
+        this._started = true;
 
         LanguageManager.Instance.OnChangeLanguage += this.OnChangeLanguage;
         this.LocaliseAndFormatToCurrentLanguage();
@@ -137,6 +138,10 @@ public class LocalizedTextExtension : MonoBehaviour
             return;
         }
         this._textObject.text = textValue;
+        if (this._started)
+        {
+            this.LocaliseAndFormatToCurrentLanguage();
+        }
     }
 
     private void OnChangeLanguage(LanguageManager languageManager)
@@ -253,6 +258,9 @@ public class LocalizedTextExtension : MonoBehaviour
     {
         this._languageChanged = true;
         this._textObject.font = FontManager.instance.UkrainianBoldTMPFont;
+        this._textObject.fontSize = this._originalFontSize;
+        this._textObject.fontStyle = this._originalFontStyle;
+        this._textObject.enableAutoSizing = this._originalResizeSetting;
         this._textObject.text = newText;
         this._textObject.lineSpacing = this._ukrainianLineSize;
     }
@@ -350,7 +358,7 @@ public class LocalizedTextExtension : MonoBehaviour
 
         if (!this._alwaysKeepAlignment)
         {
-            this._textObject.alignment = (TextAlignmentOptions.Right | TextAlignmentOptions.Midline);
+            this._textObject.alignment = TextAlignmentOptions.MidlineRight;
         }
     }
 
@@ -461,6 +469,7 @@ public class LocalizedTextExtension : MonoBehaviour
 
     private TextAlignmentOptions _originalAlignment;
     private bool _languageChanged;
+    private bool _started;
     private TMP_Text _textObject;
     private Rect _originalTextRect;
     private TMP_FontAsset _originalFont;
