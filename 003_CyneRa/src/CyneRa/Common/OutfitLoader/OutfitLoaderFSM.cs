@@ -229,7 +229,8 @@ namespace CyneRa.Common.OutfitLoader
             string targetMeshTypeString = _meshTypeToStringDict[meshType];
             // Needs a loaded outfit whose part keys are filled in; otherwise the error is logged
             // and nothing is hidden.
-            if (!_outfitPartKeys_Runtime.partNamesToTransformDict.ContainsKey(targetMeshTypeString))
+            if (_outfitPartKeys_Runtime == null ||
+                !_outfitPartKeys_Runtime.partNamesToTransformDict.ContainsKey(targetMeshTypeString))
             {
                 Debug.LogError($"[OutfitLoaderFSM]: part name ({targetMeshTypeString}) to transform  not found...");
                 return;
