@@ -465,7 +465,7 @@ namespace CyneRa.Common.SocialEvents {
                         // PrepareReply runs on its own thread, and Update hands the result over
                         // once complete is set.
                         ReplyToProcess rtp = new ReplyToProcess(requestId, requestMethodName, tempResponseText, callBackReceiver, clientData, request == null, false);
-                        this._repliesPending.Add(requestId, rtp);
+                        lock (this._repliesPending) { this._repliesPending.Add(requestId, rtp); }
 
                         new Thread(delegate () {
                             PrepareReply(requestId);
@@ -482,7 +482,7 @@ namespace CyneRa.Common.SocialEvents {
                 // this thread. The receiver still gets a HandleReplies message with result 0.
                 if (aborted) {
                     ReplyToProcess rtp = new ReplyToProcess(requestId, requestMethodName, null, callBackReceiver, clientData, true, true);
-                    this._repliesPending.Add(requestId, rtp);
+                    lock (this._repliesPending) { this._repliesPending.Add(requestId, rtp); }
                     PrepareReply(requestId);
                 }
 
@@ -578,7 +578,7 @@ namespace CyneRa.Common.SocialEvents {
                 }
 
                 var tempRequestError = GetRequestError(request);
-                // The request is not disposed on this path, only closed when it is native.
+                // The request is disposed on this path, and also closed when it is native.
                 if (timedOut || !string.IsNullOrEmpty(tempRequestError)) {
                     if (connectionAttempts <= retries + _allowedErrorAttempts) {
                         yield return Timing.WaitForSeconds(1);
@@ -586,6 +586,7 @@ namespace CyneRa.Common.SocialEvents {
                         aborted = true;
                     }
                     Debug.LogError("[SocialQueryHelper]: LoadTexturePerformQuery request error | " + tempRequestError + " |");
+                    DisposeRequest(request);
                     CloseNativeRequest(request);
                     continue;
                 }
@@ -625,6 +626,7 @@ namespace CyneRa.Common.SocialEvents {
                 }
 
                 connected = true;
+                DisposeRequest(request);
                 CloseNativeRequest(request);
             }
 
@@ -718,7 +720,7 @@ namespace CyneRa.Common.SocialEvents {
                     // The wwwIsNull argument is false here; PrepareReply parses the response off
                     // the main thread.
                     ReplyToProcess rtp = new ReplyToProcess(requestId, sMethod, tempResponseText, callBackReceiver, string.Empty, request == null, false);
-                    this._repliesPending.Add(requestId, rtp);
+                    lock (this._repliesPending) { this._repliesPending.Add(requestId, rtp); }
 
                     new Thread(delegate () {
                         PrepareReply(requestId);
@@ -731,7 +733,7 @@ namespace CyneRa.Common.SocialEvents {
 
             if (aborted) {
                 ReplyToProcess rtp = new ReplyToProcess(requestId, sMethod, null, callBackReceiver, string.Empty, true, true);
-                this._repliesPending.Add(requestId, rtp);
+                lock (this._repliesPending) { this._repliesPending.Add(requestId, rtp); }
                 PrepareReply(requestId);
             }
 
@@ -740,8 +742,8 @@ namespace CyneRa.Common.SocialEvents {
 
         /// <summary>
         /// Downloads a mesh to MakerAssets.PATH_MESHES and tells every registered requester whether
-        /// it succeeded. A timeout alone counts as a failure only when the request also reports an
-        /// error, because hasAborted is never read before the cache write.
+        /// it succeeded. A timeout or a request error counts as a failure, and nothing is written
+        /// to the cache then.
         /// </summary>
         private IEnumerator<float> GetMeshFileIEum(string requestId, string meshUid, string url, float wwwTimeout = 120)
         {
@@ -788,7 +790,7 @@ namespace CyneRa.Common.SocialEvents {
             }
 
             var tempRequestError = GetRequestError(request);
-            if (!string.IsNullOrEmpty(tempRequestError))
+            if (hasAborted || !string.IsNullOrEmpty(tempRequestError))
             {
                 hasAborted = true;
                 Debug.LogError("[SocialQueryHelper]: | GetMeshInfo = " + meshUid + " | request error = " + tempRequestError + " |");
@@ -919,7 +921,7 @@ namespace CyneRa.Common.SocialEvents {
                     return;
                 }
 
-                this._repliesPending.Remove(rtpKey);
+                lock (this._repliesPending) { this._repliesPending.Remove(rtpKey); }
             }
         }
 
@@ -960,14 +962,14 @@ namespace CyneRa.Common.SocialEvents {
             int result;
             if (int.TryParse(aData["result"].ToString(), out result) && result == 0)
             {
-                // The dictionary keys must not already exist. Add throws if the server JSON
-                // already contained "rawResponseData" or "clientData".
-                aData.Add("rawResponseData", rtp.responseData);
+                // A "rawResponseData" or "clientData" key already in the server JSON is
+                // overwritten.
+                aData["rawResponseData"] = rtp.responseData;
             }
 
             if (clientData != null)
             {
-                aData.Add("clientData", clientData);
+                aData["clientData"] = clientData;
             }
 
             if (pReceiver != null)
@@ -1035,12 +1037,14 @@ namespace CyneRa.Common.SocialEvents {
                 return;
             }
 
-            if (!this._repliesPending.ContainsKey(rtpID))
+            ReplyToProcess rtp;
+            lock (this._repliesPending)
             {
-                return;
+                if (!this._repliesPending.TryGetValue(rtpID, out rtp))
+                {
+                    return;
+                }
             }
-
-            var rtp = this._repliesPending[rtpID];
             if (rtp == null)
             {
                 Debug.LogError("[SocialQueryHelper]: reply null in PrepareReply for id " + rtpID);
@@ -1137,9 +1141,9 @@ namespace CyneRa.Common.SocialEvents {
                         rtp.aData.Add("msg", errorMsg);
                         rtp.aData.Add("result", 0);
                     } else {
-                        // A "request_type" key already in the server JSON makes this Add throw on
-                        // the worker thread, so complete would never be set.
-                        rtp.aData.Add("request_type", rtp.sMethod);
+                        // A "request_type" key already in the server JSON is replaced by the
+                        // method name.
+                        rtp.aData["request_type"] = rtp.sMethod;
                         if (!rtp.aData.ContainsKey("result")) {
                             rtp.aData.Add("result", 0);
                         }
