@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 namespace CyneRa.Common.Util.Coroutine
@@ -31,25 +32,36 @@ namespace CyneRa.Common.Util.Coroutine
         public WaitForSendMessage()
         {
             TargetGameObject = new GameObject("SendMessageTargetDummy");
-            TargetGameObject.AddComponent<SendMessageReceiverInternal>().messageWaiter = this;
+            TargetGameObject.AddComponent<SendMessageReceiverInternal>().messageWaiter = new WeakReference<WaitForSendMessage>(this);
         }
 
         /// <summary>
-        /// The finaliser runs on the garbage collector thread; the dummy object otherwise lives
-        /// until the scene unloads.
+        /// The finaliser runs on the garbage collector thread, so it makes no engine calls; the
+        /// receiver destroys the dummy object on the main thread once this instance is collected.
         /// </summary>
         ~WaitForSendMessage()
         {
-            UnityEngine.Object.Destroy(TargetGameObject);
+            // Engine objects may only be destroyed on the main thread.
         }
 
         private class SendMessageReceiverInternal : MonoBehaviour
         {
-            internal WaitForSendMessage messageWaiter;
+            internal WeakReference<WaitForSendMessage> messageWaiter;
+
+            private void Update()
+            {
+                if (!messageWaiter.TryGetTarget(out _))
+                {
+                    Destroy(gameObject);
+                }
+            }
 
             internal void SendMessageTargetMethod()
             {
-                messageWaiter._waiting = false;
+                if (messageWaiter.TryGetTarget(out var waiter))
+                {
+                    waiter._waiting = false;
+                }
             }
         }
     }
