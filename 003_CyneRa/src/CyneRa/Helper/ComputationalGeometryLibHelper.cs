@@ -52,7 +52,7 @@ namespace CyneRa.Helper
             // Looking along the negative normal puts the plane on the local XY axes, so x and y
             // are the 2D coordinates.
             var tempPlaneRotation = Quaternion.LookRotation(-tempPlaneNormal, tempProjectedForward);
-            var tempPlaneMatrix = Matrix4x4.TRS(referencedPlanePoints[0], tempPlaneRotation, Vector3.one);
+            var tempPlaneMatrix = Matrix4x4.TRS(Vector3.zero, tempPlaneRotation, Vector3.one);
             var tempProjectedCoord = tempPlaneMatrix.inverse.MultiplyPoint3x4(tempProjectedPoint);
 
             return tempProjectedCoord;
