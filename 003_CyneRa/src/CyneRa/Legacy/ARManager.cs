@@ -455,6 +455,12 @@ namespace CyneRa.Legacy
                 else if (!isForSharing)
                 {
                     arPausedImageTexture.gameObject.SetActive(true);
+                    RenderTexture previousPausedTexture = arPausedImageTexture.mainTexture as RenderTexture;
+                    if (previousPausedTexture != null && previousPausedTexture != renderTexture)
+                    {
+                        previousPausedTexture.Release();
+                        Destroy(previousPausedTexture);
+                    }
                     arPausedImageTexture.mainTexture = renderTexture;
 
                     // Ownership passes to the paused-image widget; clearing the field makes the
