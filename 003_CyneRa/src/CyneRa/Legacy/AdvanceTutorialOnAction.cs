@@ -286,10 +286,11 @@ namespace CyneRa.Legacy
             {
                 foreach (string meshUID in meshUIDs)
                 {
-                    // NextPressed can be called once for each matching UID in the same frame.
+                    // NextPressed is called at most once per frame, for the first matching UID.
                     if (Singleton<World>.Instance.meshesUsed.Contains(meshUID))
                     {
                         PopupTutorials.Instance.NextPressed(false);
+                        break;
                     }
                 }
             }
@@ -330,9 +331,12 @@ namespace CyneRa.Legacy
                             return;
                     if (action == ActionType.DragShapeIntoArea)
                     {
-                        // This can fire once for each shape inside the box in the same frame.
+                        // This fires at most once per frame, for the first shape inside the box.
                         if (GetComponent<BoxCollider>().bounds.Contains(shape.transform.position))
+                        {
                             PopupTutorials.Instance.NextPressed(false);
+                            break;
+                        }
                     }
                 }
                 if (action == ActionType.DragAllShapesIntoArea)
