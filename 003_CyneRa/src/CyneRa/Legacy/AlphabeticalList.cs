@@ -81,6 +81,10 @@ namespace CyneRa.Legacy
 		}
 		
 		void Start () {
+			// without a navigation collider there is no letter bar to measure
+			if(navigationCollider == null){
+				return;
+			}
 			// find camera of navigation list to identify top and bottom of letter navigation bar
 			// must have to do this because colliders are in worldspace but mouse position is in screen space.
 			Camera cam = NGUITools.FindCameraForLayer(navigationCollider.layer);			// based on layer of the collider and not camera
