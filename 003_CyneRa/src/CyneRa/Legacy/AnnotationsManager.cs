@@ -1104,9 +1104,8 @@ namespace CyneRa.Legacy
             var viewShapes = GetCurrentAnnotationViewShapes();
             for (int i = 0; i < idx; i++)
             {
-                // Counts only typewriter time with delays, not audio. With audio, the restarted
-                // fill can start behind the overall total.
-                totalTime += viewShapes[i].noteShape.GetTypewriterTime();
+                // Counts each note's longest duration, the same measure the overall total uses.
+                totalTime += GetLongestDuration(viewShapes[i]);
             }
             return totalTime;
         }
