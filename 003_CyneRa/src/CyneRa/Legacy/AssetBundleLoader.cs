@@ -127,10 +127,17 @@ namespace CyneRa.Legacy
         public IEnumerator InstantiateGameObjectAsync(string bundleKey, string assetName, string uid, Transform parentTransform, int slotIndex, Hero heroToUse, DataHeroPartSetup existingPart = null, bool editorHero = true, bool suppressColourButtons = false)
         {
             AssetBundleLoadAssetOperation request = AssetBundleManager.LoadAssetAsync(bundleKey + "_" + assetName, assetName, typeof(GameObject));
-            // A load that cannot start ends here, without clearing the loading key or reporting
+            // A load that cannot start ends here, after clearing the loading key and reporting
             // the part.
             if (request == null)
             {
+                if (editorHero)
+                {
+                    HeroEditor.Instance.loadingParts.Remove(bundleKey + uid);
+                    HeroEditor.Instance.RefreshUndoRedoClearButtons();
+                }
+
+                heroToUse.PartLoaded(uid);
                 yield break;
             }
             yield return (StartCoroutine(request));
@@ -188,6 +195,13 @@ namespace CyneRa.Legacy
                 // check catches that.
                 if (partObject == null || parentTransform == null)
                 {
+                    if (editorHero)
+                    {
+                        HeroEditor.Instance.loadingParts.Remove(bundleKey + uid);
+                        HeroEditor.Instance.RefreshUndoRedoClearButtons();
+                    }
+
+                    heroToUse.PartLoaded(uid);
                     yield break;
                 }
 
@@ -312,13 +326,12 @@ namespace CyneRa.Legacy
                 heroPart.meshUid = HeroEditor.Instance.GetPartMeshUID(MeshType.Costume, assetName);
                 request = AssetBundleManager.LoadAssetAsync(bundleKey + "_" + assetName, assetName + "_hex_codes", typeof(TextAsset));
 
-                if (request == null)
+                TextAsset asset = null;
+                if (request != null)
                 {
-                    yield break;
+                    yield return (StartCoroutine(request));
+                    asset = request.GetAsset<TextAsset>();
                 }
-
-                yield return (StartCoroutine(request));
-                TextAsset asset = request.GetAsset<TextAsset>();
 
                 if (existingPart == null & editorHero)
                 {
@@ -329,7 +342,7 @@ namespace CyneRa.Legacy
                 rend.material.mainTexture = tex;
 
                 rend.gameObject.name = uid;
-                ParseHexCodes(asset.text, rend.gameObject, bundleKey, editorHero, heroToUse, existingPart);
+                ParseHexCodes(asset != null ? asset.text : string.Empty, rend.gameObject, bundleKey, editorHero, heroToUse, existingPart);
             }
 
             if (editorHero)
