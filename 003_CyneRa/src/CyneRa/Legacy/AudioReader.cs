@@ -73,12 +73,13 @@ namespace CyneRa.Legacy
                 return;
             }
 
-            // A second click while playing acts as a stop; the master volume stays lowered because
-            // StopTalking is cancelled and not run.
+            // A second click while playing acts as a stop; the pending StopTalking is cancelled and
+            // run at once so the master volume is restored.
             if (_source.isPlaying) // if audio is playing on the clicked button, stop the audio
             {
                 _source.Stop();
                 CancelInvoke("StopTalking");
+                StopTalking();
                 return;
             }
 
@@ -339,18 +340,19 @@ namespace CyneRa.Legacy
                 SocialManager.Instance.GetTextToSpeech(ShortCode, text, _languageCode, HandleSocialEvents.Instance.gameObject);
                 loadingIndicator.SetActive(true);
                 _fetchingClip = true;
-                // The handler is added on every request, so repeated requests stack up copies
-                // unless Reset or OnDisable removes them.
+                // Any earlier copy of the handler is removed before adding it, so repeated requests
+                // keep a single subscription.
+                HandleSocialEvents.Instance.audioReceivedEvent -= AudioReceived;
                 HandleSocialEvents.Instance.audioReceivedEvent += AudioReceived;
             }
         }
 
         public void AudioReceived(string shortCode) // Fetched with text to speech
         {
-            _fetchingClip = false;
             // Audio arriving for older text is ignored, so only the latest request is spoken.
             if (shortCode == ShortCode) // Continue talking if the received audio shortcode matches the current shortcode
             {
+                _fetchingClip = false;
                 Read();
             }
         }
@@ -371,7 +373,10 @@ namespace CyneRa.Legacy
 
         public void Reset()
         {
-            loadingIndicator.SetActive(false);
+            if (loadingIndicator != null)
+            {
+                loadingIndicator.SetActive(false);
+            }
             _fetchingClip = false;
             if (_source)
             {
@@ -396,6 +401,11 @@ namespace CyneRa.Legacy
             if (_textToSpeech != null)
             {
                 StopCoroutine(_textToSpeech);
+                System.IDisposable running = _textToSpeech as System.IDisposable;
+                if (running != null)
+                {
+                    running.Dispose();
+                }
             }
 
             // MasterAudio may already be destroyed during scene teardown.
