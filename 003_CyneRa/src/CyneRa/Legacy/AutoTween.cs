@@ -43,12 +43,14 @@ namespace CyneRa.Legacy
 
         private void Awake()
         {
-            // Destroy only takes effect at the end of the frame, so the trigger check below still
-            // runs; a FadeIn set to Awake would then hit the null canvasGroup.
+            // Destroy only takes effect at the end of the frame, so the component is also disabled
+            // and Awake returns early; no trigger then reaches the null canvasGroup.
             if (tweenType == TweenType.FadeIn && canvasGroup == null)
             {
                 Debug.LogError($"Auto tween on {transform.name} needs a canvasGroup (neccessary for FadeIn type tweens)");
                 Destroy(this);
+                enabled = false;
+                return;
             }
             if (trigger == Trigger.Awake)
             {
@@ -76,9 +78,13 @@ namespace CyneRa.Legacy
         {
             if (killOnDisable)
             {
-                // Kills only tweens whose target is the transform and completes them first; the
-                // FadeIn tween targets the canvas group and keeps running.
+                // Kills tweens whose target is the transform or the canvas group and completes
+                // them first.
                 transform.DOKill(true);
+                if (canvasGroup != null)
+                {
+                    canvasGroup.DOKill(true);
+                }
             }
         }
 
