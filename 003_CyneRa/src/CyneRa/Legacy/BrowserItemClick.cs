@@ -299,7 +299,7 @@ namespace CyneRa.Legacy
 							float itemTop = itemY + 0.5f * base.transform.parent.GetComponent<UIWrapContent>().itemSize;
 							// Visible when the item's vertical extent, half an itemSize each way
 							// from its centre, overlaps the clip window.
-							isVisible = itemY - 0.5f * base.transform.parent.GetComponent<UIWrapContent>().itemSize < clipCenterY + 0.5f * clipHeight && itemTop > clipOffsetY - 0.5f * clipHeight;
+							isVisible = itemY - 0.5f * base.transform.parent.GetComponent<UIWrapContent>().itemSize < clipCenterY + 0.5f * clipHeight && itemTop > clipCenterY - 0.5f * clipHeight;
 						}
 						// The pop-in sound plays only for a visible tile with a shown loading
 						// indicator strictly inside the current gallery index range, or for a
@@ -345,8 +345,12 @@ namespace CyneRa.Legacy
 
 		public void SetDesignInfo(DesignInfo canvasInfo)
 		{
+			if (designInfo != null)
+			{
+				designInfo.onDesignChangedE -= OnDesignChanged;
+			}
 			designInfo = canvasInfo;
-			// Subscribes without removing an earlier handler; OnDestroy unsubscribes only from the
+			// Removes the handler from the previous design first; OnDestroy unsubscribes from the
 			// design held at that time.
 			designInfo.onDesignChangedE += OnDesignChanged;
 		}
@@ -571,8 +575,11 @@ namespace CyneRa.Legacy
 			if ((bool)tapMe)
 			{
 				tapMe.SetActive(true);
-				// Assumes myLoadingIndicator exists whenever tapMe is set.
-				myLoadingIndicator.gameObject.SetActive(false);
+				// Hides the loading indicator when one has been created.
+				if ((bool)myLoadingIndicator)
+				{
+					myLoadingIndicator.gameObject.SetActive(false);
+				}
 				if ((bool)loadingParent)
 				{
 					loadingParent.SetActive(false);
@@ -635,8 +642,12 @@ namespace CyneRa.Legacy
 			{
 				labelComments.text = "";
 			}
-			// designInfo is cleared after ResetImage, which needs it to free textures, but the
-			// design change handler stays subscribed.
+			// designInfo is cleared after ResetImage, which needs it to free textures, and the
+			// design change handler is removed first.
+			if (designInfo != null)
+			{
+				designInfo.onDesignChangedE -= OnDesignChanged;
+			}
 			designInfo = null;
 			if ((bool)_heartParticle)
 			{
