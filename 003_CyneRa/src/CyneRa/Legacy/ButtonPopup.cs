@@ -46,24 +46,23 @@ namespace CyneRa.Legacy {
         private void Start() {
             if (isMessagesPopup) {
                 // The array is sized to the full group count, so slot 0 stays reserved for "All"
-                // and each kept group goes one slot up; a skipped "Replies" group leaves the last
-                // slot null.
+                // and each kept group goes one slot up, into the room the skipped "Replies" group
+                // leaves.
                 popupButtons = new PopupButton[NotificationsManager.Instance.notificationGroupMetaInfos.Length];
 
                 int j = 0;
                 for (int i = 0; i < NotificationsManager.Instance.notificationGroupMetaInfos.Length; i++) {
-                    // Indexing uses j, not i, so once "Replies" is skipped j stops advancing and
-                    // the same entry is checked again on every later pass.
-                    if (NotificationsManager.Instance.notificationGroupMetaInfos[j].name == "Replies") {
+                    // Indexing uses i, while j counts only the kept groups.
+                    if (NotificationsManager.Instance.notificationGroupMetaInfos[i].name == "Replies") {
                         continue;
                     }
 
                     PopupButton messageTypePopupButton = new PopupButton();
-                    messageTypePopupButton.title = NotificationsManager.Instance.notificationGroupMetaInfos[j].name;
+                    messageTypePopupButton.title = NotificationsManager.Instance.notificationGroupMetaInfos[i].name;
                     messageTypePopupButton.labelKey = "LabelMessages";
-                    messageTypePopupButton.extendedLabelKey = NotificationsManager.Instance.notificationGroupMetaInfos[j].labelKey;
-                    messageTypePopupButton.iconName = NotificationsManager.Instance.notificationGroupMetaInfos[j].iconName;
-                    messageTypePopupButton.innerColour = NotificationsManager.Instance.notificationGroupMetaInfos[j].backgroundColour;
+                    messageTypePopupButton.extendedLabelKey = NotificationsManager.Instance.notificationGroupMetaInfos[i].labelKey;
+                    messageTypePopupButton.iconName = NotificationsManager.Instance.notificationGroupMetaInfos[i].iconName;
+                    messageTypePopupButton.innerColour = NotificationsManager.Instance.notificationGroupMetaInfos[i].backgroundColour;
                     EventDelegate del = new EventDelegate();
                     del.Set(NotificationsManager.Instance.messageScroller, (nameof(InfiniteScrollMessages.SelectedFilter)));
                     del.parameters[0].value = messageTypePopupButton.title;
@@ -385,7 +384,7 @@ namespace CyneRa.Legacy {
                     // Matches case-insensitively, treats any two titles starting with "top" as the
                     // same, or compares against the title with its spaces removed; the first match
                     // wins.
-                    if (popupButton.title.ToLower() == title.ToLower() || (title.StartsWith("top") && popupButton.title.StartsWith("top")) || title.ToLower() == popupButton.title.Replace(" ", "")) {
+                    if (popupButton.title.ToLower() == title.ToLower() || (title.StartsWith("top") && popupButton.title.StartsWith("top")) || title.ToLower() == popupButton.title.Replace(" ", "").ToLower()) {
                         SetSelected(popupButton);
                         break;
                     }
