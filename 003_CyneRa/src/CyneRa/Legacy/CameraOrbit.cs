@@ -205,8 +205,9 @@ namespace CyneRa.Legacy
                         constantRotationCurrentDuration = constantRotationDuration;
                     }
 
-                    // A new relative, infinitely looping tween is started every 0.2 s while the
-                    // spin speeds up; each one adds one full turn about -Z per period.
+                    // A new relative, infinitely looping tween replaces the previous one every 0.2 s
+                    // while the spin speeds up; it makes one full turn about -Z per period.
+                    constantRotationParent.transform.DOKill();
                     constantRotationParent.transform.DORotate(-Vector3.forward * 360, constantRotationCurrentDuration,
                             RotateMode.FastBeyond360)
                         .SetLoops(-1, LoopType.Incremental)
@@ -455,6 +456,7 @@ namespace CyneRa.Legacy
                     // The user's orbit cancels any move or rotate tween in progress on this
                     // transform.
                     transform.DOKill();
+                    tweening = false;
                 }
 
                 if (GameMaker.Instance && GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame.cameraLocked)
