@@ -43,7 +43,7 @@ namespace CyneRa.Legacy
 
         private void OnDisable()
         {
-            iTween.Stop(gameObject);
+            iTween.Stop(parentElement.gameObject);
             // Snaps back at once, because a tween stopped mid-slide would otherwise leave the
             // panel shifted the next time it is enabled.
             parentElement.localPosition = new Vector3(parentElement.localPosition.x, _localY, parentElement.localPosition.z);
