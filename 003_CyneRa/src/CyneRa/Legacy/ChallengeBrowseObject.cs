@@ -195,7 +195,7 @@ namespace CyneRa.Legacy
 
                 // Tests whether the item's vertical extent, at half itemSize above and below its
                 // centre, overlaps the panel's clip area, so off-screen cards stay silent.
-                visible = posMinY < (panelTopY + 0.5f * panelHeight) && posMaxY > (clipOffsetTopY - 0.5f * panelHeight);
+                visible = posMinY < (panelTopY + 0.5f * panelHeight) && posMaxY > (panelTopY - 0.5f * panelHeight);
             }
 
             if (visible)
