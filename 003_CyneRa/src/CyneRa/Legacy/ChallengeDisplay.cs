@@ -85,6 +85,13 @@ namespace CyneRa.Legacy
 
 		public void RunChallenge(bool forceTemplate = false)
 		{
+			// The template branch below needs the template to be held locally; until its fetch
+			// has finished, nothing is torn down.
+			if ((int)challenge.challengeType != 0 && (forceTemplate || design.displayedDesign == null || design.displayedDesign.globalUID == challenge.templateDesignUID) && challenge.templateDesignUID != "" && DesignManager.Instance.GetDesign(challenge.templateDesignUID) == null)
+			{
+				Debug.LogWarning("CHALLENGE: Template design is not loaded yet.");
+				return;
+			}
 			if ((bool)Singleton<World>.Instance)
 			{
 				Singleton<World>.Instance.isActive = false;
