@@ -2055,9 +2055,8 @@ namespace CyneRa.Legacy
                         {
                             localChallenge.isSynced = true;
                             localChallenge.updatedAt = date;
-                            // The status comes from challenge.Status, not from the parsed data, so
-                            // it follows whatever the Challenge currently reports.
-                            localChallenge.status = challenge.Status;
+                            // The status comes from the parsed server data.
+                            localChallenge.status = status;
                             localChallenge.Save();
                         }
 
@@ -3446,21 +3445,21 @@ namespace CyneRa.Legacy
                         switch (LoginManager.Instance.PromoSSOLabel)
                         {
                             case "uaemoe":
-                                // The handler is added to onClick on every open, so repeat opens
-                                // add more handlers.
-                                _promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick.Add(new EventDelegate(this, "LinkToUAEMOEPressed"));
+                                // EventDelegate.Add skips a handler already in onClick, so repeat
+                                // opens keep a single handler.
+                                EventDelegate.Add(_promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick, new EventDelegate(this, "LinkToUAEMOEPressed"));
                                 break;
 
                             case "uaeese":
-                                _promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick.Add(new EventDelegate(LoginManager.Instance, "LoginWithUAEESE"));
+                                EventDelegate.Add(_promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick, new EventDelegate(LoginManager.Instance, "LoginWithUAEESE"));
                                 break;
 
                             case "sadept":
-                                _promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick.Add(new EventDelegate(this, "LinkToSADoEPressed"));
+                                EventDelegate.Add(_promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick, new EventDelegate(this, "LinkToSADoEPressed"));
                                 break;
 
                             case "nswdept":
-                                _promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick.Add(new EventDelegate(this, "LinkToMicrosoftPressed"));
+                                EventDelegate.Add(_promoSSOButton[LoginManager.Instance.visibleIdx].GetComponent<UIButton>().onClick, new EventDelegate(this, "LinkToMicrosoftPressed"));
                                 break;
                         }
                     }
