@@ -81,7 +81,12 @@ namespace CyneRa.Legacy
 			while (Time.time - _timeStartedSpeaking < duration)
 			{
 				PlaySoundResult pSR = MasterAudio.PlaySound(text);
-				float length = MasterAudio.GrabGroup(text, logIfMissing: true).groupVariations.Find((SoundGroupVariation obj) => obj.name == pSR.ActingVariation.name).VarAudio.clip.length;
+				MasterAudioGroup group = MasterAudio.GrabGroup(text, logIfMissing: true);
+				if (group == null)
+				{
+					break;
+				}
+				float length = group.groupVariations.Find((SoundGroupVariation obj) => obj.name == pSR.ActingVariation.name).VarAudio.clip.length;
 				// Waiting for the clip length minus the overlap starts the next clip early: a 1.2
 				// s clip with 0.2 overlap is followed after 1.0 s.
 				yield return new WaitForSeconds(length - clipOverlap);
@@ -122,6 +127,10 @@ namespace CyneRa.Legacy
 						}
 						float length = soundGroupVariation.VarAudio.clip.length;
 						yield return new WaitForSeconds(length - clipOverlap);
+					}
+					else
+					{
+						break;
 					}
 					text = voice + "Normal";
 				}
