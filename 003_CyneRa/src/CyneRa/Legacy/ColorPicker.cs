@@ -18,6 +18,7 @@ namespace CyneRa.Legacy
 		public MaterialColorPicker materialColorPicker;
 
 		Texture2D textureMap;
+		Texture2D generatedTexture;
 
 		public ColorPicker mainPicker = null;
 		public UITexture uiTex;
@@ -282,10 +283,12 @@ namespace CyneRa.Legacy
 
 						UIButtonSelectable button = HeroEditor.Instance.GetSelectedSkinButton();
 						if (button)
+						{
 							button.transform.GetChild(0).GetComponent<UISprite>().color = activeColor;
 
-						string name = HeroEditor.Instance.GetSelectedSkinButton().name;
-						PlayerPrefs.SetInt("HeroSkinColour_" + name, ColorToInt(activeColor));
+							string name = HeroEditor.Instance.GetSelectedSkinButton().name;
+							PlayerPrefs.SetInt("HeroSkinColour_" + name, ColorToInt(activeColor));
+						}
 					}
 					else if (HeroEditor.Instance.GetSelectedTab() == HeroPartsConstants.HAIR || HeroEditor.Instance.GetSelectedTab() == HeroPartsConstants.FACIALHAIR)
 					{
@@ -394,7 +397,7 @@ namespace CyneRa.Legacy
 		static void ApplyActiveColorToShapes()
 		{
 			Color activeColor = Instance.activeColor;
-			if (ShapeManager.Instance.selectedShapes.Count > 0)
+			if (ShapeManager.Instance.selectedShapes.Count > 0 && ReferenceManagerStart.Instance.currentColor != null)
 			{
 				ShapeManager.Instance.AddToUndo(ShapeManager.Instance.selectedShapes, DataModel.UndoRedoType.Color, "", null, true);
 
@@ -458,6 +461,11 @@ namespace CyneRa.Legacy
 				}
 			}
 			texture.Apply();
+
+			if (generatedTexture != null)
+				Destroy(generatedTexture);
+			generatedTexture = texture;
+			textureMap = texture;
 
 			if (isEyeDropperEnabled == false)
 			{
@@ -546,7 +554,7 @@ namespace CyneRa.Legacy
 						bool bPickedFromShape = false;
 
 						//first pick a shape from the editor camera. get a valid color from the shape material
-						if (ShapeManager.Instance.GetDesign().designType != EnuDesignType.Voxel)
+						if (ShapeManager.Instance.GetDesign() == null || ShapeManager.Instance.GetDesign().designType != EnuDesignType.Voxel)
 						{
 							if (ReferenceManagerStart.Instance.currentColor != null)
 							{
@@ -595,10 +603,12 @@ namespace CyneRa.Legacy
 
 												UIButtonSelectable button = HeroEditor.Instance.GetSelectedSkinButton();
 												if (button)
+												{
 													button.transform.GetChild(0).GetComponent<UISprite>().color = Instance.activeColor;
 
-												string name = HeroEditor.Instance.GetSelectedSkinButton().name;
-												PlayerPrefs.SetInt("HeroSkinColour_" + name, ColorToInt(Instance.activeColor));
+													string name = HeroEditor.Instance.GetSelectedSkinButton().name;
+													PlayerPrefs.SetInt("HeroSkinColour_" + name, ColorToInt(Instance.activeColor));
+												}
 											}
 											else if (HeroEditor.Instance.GetSelectedTab() == HeroPartsConstants.HAIR || HeroEditor.Instance.GetSelectedTab() == HeroPartsConstants.FACIALHAIR)
 											{
@@ -662,7 +672,7 @@ namespace CyneRa.Legacy
 
 							ApplyActiveColorToShapes();
 
-							if (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel)
+							if (ShapeManager.Instance.GetDesign() != null && ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel)
 							{
 								if (ReferenceManagerStart.Instance.currentColor != null)
 								{
