@@ -124,10 +124,10 @@ namespace CyneRa.Legacy
 		{
 			List<Color32> list = new List<Color32>();
 			List<KeyValuePair<int, int>> list2 = IEnumerableExtension.ToList<KeyValuePair<int, int>>(this.slotIndexCounts);
-			// Sorted by ascending count, so the truncation below keeps the least used cells. Each
+			// Sorted by descending count, so the truncation below keeps the most used cells. Each
 			// cell's colour comes from the per-channel slot averages, not from averages within the
 			// cell.
-			list2.Sort((KeyValuePair<int, int> x, KeyValuePair<int, int> y) => x.Value.CompareTo(y.Value));
+			list2.Sort((KeyValuePair<int, int> x, KeyValuePair<int, int> y) => y.Value.CompareTo(x.Value));
 			foreach (KeyValuePair<int, int> keyValuePair in list2)
 			{
 				int num2 = keyValuePair.Key / (this.redSlots.Length * this.greenSlots.Length);
