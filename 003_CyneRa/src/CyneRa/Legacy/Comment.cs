@@ -41,6 +41,8 @@ namespace CyneRa.Legacy {
         }
         public void SetCommentData(CommentData newData)
         {
+            if (commentData != null)
+                commentData.onCommentDataChangedE -= OnCommentDataChanged;
             commentData = newData;
 
             // Arabic text is reshaped before display; other text is shown as is.
@@ -56,9 +58,10 @@ namespace CyneRa.Legacy {
             authorLabel.text = newData.username;
             timespanLabel.text = DesignManager.Instance.GetRelativeTimespan(newData.date);
             OnCommentDataChanged();
-            // Subscribes here as well as in OnEnable, so an enable after this call adds a second
-            // handler.
-            commentData.onCommentDataChangedE += OnCommentDataChanged;
+            // Subscribes here only while enabled; otherwise OnEnable subscribes when the row is
+            // enabled.
+            if (isActiveAndEnabled)
+                commentData.onCommentDataChangedE += OnCommentDataChanged;
         }
 
         public void GetUserImage()
@@ -114,8 +117,9 @@ namespace CyneRa.Legacy {
             if (DesignManager.Instance.selectedDesign.authorID == SocialManager.Instance.m_nUserID || commentData.userId == SocialManager.Instance.m_nUserID)
             {
                 deleteButton.SetActive(true);
-                // Uses += each time data changes, so repeated calls stack more delete handlers on
+                // Removes any earlier delete handler first, so repeated calls keep only one on
                 // the same button.
+                UIEventListener.Get(deleteButton).onClick -= SelectedGalleryItem.Instance.DeleteComment;
                 UIEventListener.Get(deleteButton).onClick += SelectedGalleryItem.Instance.DeleteComment;
             }
             else
