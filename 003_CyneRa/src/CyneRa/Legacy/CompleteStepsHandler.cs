@@ -112,9 +112,8 @@ namespace CyneRa.Legacy
 						_tapShown = false;
 						tappingFinger.SetActive(false);
 						pointsRewardMesh.SetActive(ChallengeManager.Instance.activeChallenge.rewardType == Challenge.RewardType.points);
-						// The token mesh shows for any reward other than none, so it also appears
-						// alongside the points mesh for points rewards.
-						tokenRewardMesh.SetActive(ChallengeManager.Instance.activeChallenge.rewardType != Challenge.RewardType.none);
+						// The token mesh shows only for token rewards.
+						tokenRewardMesh.SetActive(ChallengeManager.Instance.activeChallenge.rewardType == Challenge.RewardType.tokens);
 						standardRewardObject.SetActive(true);
 						standardRewardObject.GetComponent<BoxCollider>().enabled = true;
 					}
@@ -180,7 +179,7 @@ namespace CyneRa.Legacy
 				standardRewardObject.SetActive(false);
 				UnityEngine.Object.Instantiate(rewardExplosionParticlePrefab, standardRewardObject.transform.position, pointsRewardParticlePrefab.transform.rotation);
 				iTween.ShakePosition(standardMasterPanel, iTween.Hash("x", 10f, "islocal", true, "time", 1f));
-				if (ChallengeManager.Instance.activeChallenge.rewardType == Challenge.RewardType.none)
+				if (ChallengeManager.Instance.activeChallenge.rewardType == Challenge.RewardType.points)
 				{
 					UnityEngine.Object.Instantiate(pointsRewardParticlePrefab, standardRewardObject.transform.position, pointsRewardParticlePrefab.transform.rotation);
 				}
