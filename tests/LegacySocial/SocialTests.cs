@@ -205,6 +205,9 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + table + "13/deleteButton");
             LegacyScenes.Line("click " + confirm + "YesButton");
             Assert.True(EngineLoop.RunUntil(() => !_server.Store.comments.Any(c => c.id == 13), 300));
+            // A comment that ends in an email address is sent too.
+            LegacyScenes.Line("type " + LegacyScenes.Selected + "CommentInput Write to me at ada@mail.com");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.comments.Any(c => c.text.StartsWith("Write to me at ada")), 300));
         }
         [Fact]
         public void FollowingTheAuthorFromTheirProfileSendsTheFollow()

@@ -103,6 +103,9 @@ namespace CyneRa.Legacy
 		{
             if (string.IsNullOrEmpty(_input.value))
             {
+                _previousLength = 0;
+                _previousString = string.Empty;
+                CloseSuggestions ();
                 return;
             }
 			for (int i = 0; i < _validAts.Count; i++) {
@@ -273,6 +276,7 @@ namespace CyneRa.Legacy
 						}
 					} else {
 						string wordAtIndex = GetWordAtIndex (scanString, atIdx);
+						wordAtIndex = wordAtIndex.Substring (wordAtIndex.LastIndexOf ('@'));
 						newInput = newInput.Insert (atIdx + wordAtIndex.Length, "[-][/c]");
 						newInput = newInput.Insert (atIdx, "[c][9E58A2]");
 						validAtNames.Add (wordAtIndex.TrimStart ('@'));
@@ -339,8 +343,8 @@ namespace CyneRa.Legacy
 		string GetWordAtIndex (string input, int cursorPosition)
 		{
 			foreach (ValidAt validAtPos in _validAts) {
-				// Uses the live cursor, not the cursorPosition argument, to find a mention.
-				if (_input.cursorPosition > validAtPos.startIndex && _input.cursorPosition < validAtPos.endIndex) {
+				// Uses the cursorPosition argument to find a mention.
+				if (cursorPosition > validAtPos.startIndex && cursorPosition < validAtPos.endIndex) {
 					return validAtPos.text;
 				}
 			}
@@ -466,11 +470,17 @@ namespace CyneRa.Legacy
 			}
 			string newString = _input.value.Remove (wordStartIdx, word.Length);
 			newString = newString.Insert (wordStartIdx, (suggestion.StartsWith ("@") ? "" : "@") + suggestion + (pressedSpace ? "" : " "));
+			int shift = newString.Length - _input.value.Length;
 
 			if (!pressedSpace) {
 				_ignoreSpace = true;
 			}
 			_input.value = newString;
+			for (int i = 0; i < _validAts.Count; i++) {
+				if (_validAts [i].startIndex > wordStartIdx) {
+					_validAts [i].startIndex += shift;
+				}
+			}
 			_validAts.Add (new ValidAt (wordStartIdx, (suggestion.StartsWith ("@") ? "" : "@") + suggestion, false));
 			_input.isSelected = true;
 			// The cursor goes to the end of the text, not to the end of the inserted name.
