@@ -59,8 +59,8 @@ namespace CyneRa.Legacy
 				Vector3 scale = buttonBackgrounds [i].localScale;
 				// Scale falls by a third of the x distance; with maxYScale 200, a button 230 away
 				// gets about 46.7.
-				scale.y = maxYScale - distance / 1.5f;
-				scale.x = maxYScale - distance / 1.5f;
+				scale.y = Mathf.Max (minYScale, maxYScale - distance / 1.5f);
+				scale.x = Mathf.Max (minYScale, maxYScale - distance / 1.5f);
 				buttonBackgrounds [i].localScale = scale;
 			}
 		}
