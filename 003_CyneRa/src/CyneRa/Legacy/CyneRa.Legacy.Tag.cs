@@ -108,8 +108,8 @@ namespace CyneRa.Legacy
 				SetActive ();
 			}
 
-			// Resize sets width again from the label, so the 25 added to width above does not
-			// remain in it.
+			// Resize sets width again from the label, keeping the 25 of room for a shown delete
+			// cross.
 			Resize ();
 		}
 
@@ -118,12 +118,13 @@ namespace CyneRa.Legacy
 			UISprite sprite = tagBackground.GetComponent<UISprite> ();
 
 			float actualWidth = tagLabel.width;
-			// Width is the label plus padding each side; e.g. a 100 label gives 130, capped at the
-			// row's maximum with the label clipped to fit.
-			width = actualWidth + padding * 2;
+			int crossRoom = deleteCross.activeSelf ? 25 : 0;
+			// Width is the label plus padding each side, plus room for a shown delete cross; e.g.
+			// a 100 label gives 130, capped at the row's maximum with the label clipped to fit.
+			width = actualWidth + padding * 2 + crossRoom;
 			if (width > container.rowMaxWidth) {
 				tagLabel.overflowMethod = UILabel.Overflow.ClampContent;
-				tagLabel.width = ((int)container.rowMaxWidth) - padding * 2;
+				tagLabel.width = ((int)container.rowMaxWidth) - padding * 2 - crossRoom;
 				width = container.rowMaxWidth;
 			}
 
