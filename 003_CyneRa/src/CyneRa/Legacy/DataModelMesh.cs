@@ -114,6 +114,10 @@ namespace CyneRa.Legacy
             }
             else
             {
+                if (vertices.Length > 0)
+                {
+                    cachedBounds = new Bounds(vertices[0], Vector3.zero);
+                }
                 foreach (var vertex in vertices)
                 {
                     cachedBounds.Encapsulate(vertex);
@@ -400,6 +404,9 @@ namespace CyneRa.Legacy
             }
 
             newMesh.initialScale = this.initialScale;
+            newMesh.controls = this.controls != null ? (Vector3[])this.controls.Clone() : null;
+            newMesh.natural = this.natural != null ? (bool[])this.natural.Clone() : null;
+            newMesh.isFilled = this.isFilled;
 
             return newMesh;
         }
@@ -755,6 +762,7 @@ namespace CyneRa.Legacy
                 if (n != Vector3.zero && normal != Vector3.zero && Mathf.Abs(Vector3.Angle(normal, n)) < 30)
                 {
                     splitTriangles[triangleArrayIndex] = splitTriangles[vertexTriangleArrayIndices[vertIndex][j]];
+                    vertIndex = splitTriangles[triangleArrayIndex];
                     share = true;
                     break;
                 }
@@ -1106,7 +1114,7 @@ namespace CyneRa.Legacy
                     frame.ZSize = 2;
                     frame.GenerateNewFrame();
                     frame.SaveForSerialize();
-                    voxelData = frame.bserializedVoxels;
+                    meshBase.voxelData = frame.bserializedVoxels;
                 }
                 else if (meshType == MeshType.RAGE_CURVE)
                 {
@@ -1139,6 +1147,7 @@ namespace CyneRa.Legacy
 
                     vertices = new Vector3[meshBase.vertices.Length];
                     uv = new Vector2[meshBase.vertices.Length];
+                    normals = null;
                     if (meshBase.normals != null)
                     {
                         normals = new Vector3[meshBase.vertices.Length];
