@@ -267,6 +267,12 @@ namespace CyneRa.Legacy
                 kf.gradRamp = Mathf.Lerp(this.modelBase.keyframes[nIndex - 1].gradRamp, this.modelBase.keyframes[nIndex].gradRamp, fLerp);
                 kf.gradTexRamp = Mathf.Lerp(this.modelBase.keyframes[nIndex - 1].gradTexRamp, this.modelBase.keyframes[nIndex].gradTexRamp, fLerp);
                 kf.outlineWidth = Mathf.Lerp(this.modelBase.keyframes[nIndex - 1].outlineWidth, this.modelBase.keyframes[nIndex].outlineWidth, fLerp);
+                kf.metallic = Mathf.Lerp(this.modelBase.keyframes[nIndex - 1].metallic, this.modelBase.keyframes[nIndex].metallic, fLerp);
+                kf.smoothness = Mathf.Lerp(this.modelBase.keyframes[nIndex - 1].smoothness, this.modelBase.keyframes[nIndex].smoothness, fLerp);
+                kf.normalStrength = Mathf.Lerp(this.modelBase.keyframes[nIndex - 1].normalStrength, this.modelBase.keyframes[nIndex].normalStrength, fLerp);
+                kf.matcap = this.modelBase.keyframes[nIndex].matcap;
+                kf.extraTransformMatrix = Matrix4x4ToSerializableMatrix(SerializableMatrixToMatrix4x4(this.modelBase.keyframes[nIndex].extraTransformMatrix));
+                kf.totalTransformMatrix = Matrix4x4ToSerializableMatrix(SerializableMatrixToMatrix4x4(this.modelBase.keyframes[nIndex].totalTransformMatrix));
 
                 // The snap Z offset is reset here rather than blended from the neighbours.
                 kf.snapOffsetZ = 0;
