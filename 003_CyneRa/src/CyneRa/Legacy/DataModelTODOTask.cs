@@ -75,13 +75,15 @@ namespace CyneRa.Legacy
             // The per-language folder is not created here, unlike in SaveAs. Id 7 writes
             // "7.task.bytes".
             FileInfo fi = new FileInfo(MakerAssets.PATH_TODO_TASKS + LanguageManager.Instance.CurrentlyLoadedCulture.languageCode + Path.DirectorySeparatorChar + id.ToString() + ".task.bytes");
-            FileStream fs = fi.OpenWrite();
-            // OpenWrite does not truncate, so without this a shorter file would keep trailing
-            // bytes from the old one.
-            fs.SetLength(0);
-            fs.Flush();
-            fs.Write(data, 0, data.Length);
-            fs.Close();
+            using (FileStream fs = fi.OpenWrite())
+            {
+                // OpenWrite does not truncate, so without this a shorter file would keep trailing
+                // bytes from the old one.
+                fs.SetLength(0);
+                fs.Flush();
+                fs.Write(data, 0, data.Length);
+                fs.Close();
+            }
         }
 
         public void SaveAs(string path)
@@ -95,11 +97,13 @@ namespace CyneRa.Legacy
             // path is joined directly to the name, so it must end with a separator.
             FileInfo fi = new FileInfo(path + id.ToString() + ".task.bytes");
             Debug.Log("Saving file: " + path + id.ToString() + ".task.bytes");
-            FileStream fs = fi.OpenWrite();
-            fs.SetLength(0);
-            fs.Flush();
-            fs.Write(data, 0, data.Length);
-            fs.Close();
+            using (FileStream fs = fi.OpenWrite())
+            {
+                fs.SetLength(0);
+                fs.Flush();
+                fs.Write(data, 0, data.Length);
+                fs.Close();
+            }
         }
     }
 }
