@@ -61,11 +61,17 @@ namespace CyneRa.Legacy
             // same file.
             FileInfo fi = new FileInfo(MakerAssets.PATH_USER_TODO_TASKS + userId.ToString() + "_" + taskId.ToString()+".utask");
 			FileStream fs = fi.OpenWrite();
-			// OpenWrite does not truncate, so old trailing bytes are cut off first.
-			fs.SetLength(0);
-			fs.Flush();
-			fs.Write(data, 0, data.Length);
-			fs.Close();
+			try
+			{
+				// OpenWrite does not truncate, so old trailing bytes are cut off first.
+				fs.SetLength(0);
+				fs.Flush();
+				fs.Write(data, 0, data.Length);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 	}
 }
