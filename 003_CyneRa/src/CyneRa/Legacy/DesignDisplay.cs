@@ -145,6 +145,10 @@ namespace CyneRa.Legacy
       collisionEnabled = enableCollision;
       // Resets the retry budget, because a failed earlier load may have used it up.
       loadTimeout = 20;
+      if (state == State.Loading || (state == State.Filling && displayedDesign != null && displayedDesign.designType != EnuDesignType.HeroCostume))
+      {
+        loadingIds.Remove(displayUid);
+      }
       loadingIds.Add(uid);
       canv = ((Component)this).gameObject.GetComponent<ShapeCanvas>();
       if ((Object)(object)canv == (Object)null)
@@ -163,6 +167,7 @@ namespace CyneRa.Legacy
         }
       }
       displayUid = uid;
+      _savedSerializedDesignData = null;
       displayedDesign = DesignManager.Instance.GetDesign(uid);
       if (displayedDesign == null)
       {
@@ -323,6 +328,14 @@ namespace CyneRa.Legacy
           yield break;
         }
       }
+      if (displayedDesign == null)
+      {
+        if ((Object)(object)component != (Object)null)
+        {
+          ((Behaviour)component).enabled = true;
+        }
+        yield break;
+      }
       canv.SetDesign(displayedDesign);
       if (separateDMS)
       {
@@ -340,7 +353,7 @@ namespace CyneRa.Legacy
       ((Component)this).gameObject.transform.localScale = Vector3.one;
       yield return ((MonoBehaviour)this).StartCoroutine(canv.FillCanvas(((Component)this).gameObject, collisionEnabled, editCanvasSaveInfo));
       // Design types of 100 or more are failed and destroyed when the object had no parent.
-      if ((Object)(object)oldParent == (Object)null && (int)displayedDesign.designType >= 100)
+      if ((Object)(object)oldParent == (Object)null && displayedDesign != null && (int)displayedDesign.designType >= 100)
       {
         SetState(State.Failed);
         Object.Destroy((Object)(object)((Component)this).gameObject);
@@ -350,6 +363,14 @@ namespace CyneRa.Legacy
       ((Component)this).gameObject.transform.localPosition = oldPos;
       ((Component)this).gameObject.transform.localScale = oldScale;
       ((Component)this).gameObject.transform.SetParent(oldParent, false);
+      if (displayedDesign == null)
+      {
+        if ((Object)(object)component != (Object)null)
+        {
+          ((Behaviour)component).enabled = true;
+        }
+        yield break;
+      }
       if (correctForRotation)
       {
         ((Component)this).gameObject.transform.localEulerAngles = new Vector3(90f, 180f, 0f);
@@ -404,7 +425,7 @@ namespace CyneRa.Legacy
       }
       // Scales the largest extent to 1.5 units, with depth weighted by 1/1.2; e.g. a size of
       // 3×2×2.4 gives max(3,2,2) = 3 and scale 0.5.
-      if (autoScale)
+      if (autoScale && maxSize.x >= minSize.x)
       {
         Vector3 val4 = maxSize - minSize;
         float num = Mathf.Max(new float[3]
