@@ -251,7 +251,7 @@ namespace CyneRa.Legacy
 				// selected design is used.
 				DesignInfo designInfo = (thisDesign ?? (((ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign().designType == EnuDesignType.Hero && ((Behaviour)ReferenceManagerStart.Instance.homePageCamera).enabled) ? selectedDesign : ((!(ShapeManager.Instance != null) || !ShapeManager.Instance.isEditorEnabled) ? selectedDesign : ShapeManager.Instance.GetDesign()))));
 				designInfo.isDeleted = true;
-				if (ShapeManager.Instance.lastEditedDesignId == designInfo.globalUID)
+				if (ShapeManager.Instance != null && ShapeManager.Instance.lastEditedDesignId == designInfo.globalUID)
 				{
 					ShapeManager.Instance.lastEditedDesignId = "";
 				}
