@@ -417,7 +417,7 @@ public partial class DesignManager : MonoBehaviour
 		{
 			if (delta < 1 * minute)
 			{
-				fullString = (ts.Seconds <= 10 ? lm.GetTextValue("TimeSecond") : lm.GetTextValue("TimeSeconds")) + " " + ts.Seconds.ToString() + " " + timeAgo;
+				fullString = (ts.Seconds <= 10 ? lm.GetTextValue("TimeSeconds") : lm.GetTextValue("TimeSecond")) + " " + ts.Seconds.ToString() + " " + timeAgo;
 			}
 			else if (delta < 2 * minute)
 			{
@@ -656,7 +656,7 @@ public partial class DesignManager : MonoBehaviour
 
 		// Home screen cameras come back outside competitions unless the caller asks to skip them.
 		// They also come back whenever the my designs tab is selected, even in a competition.
-		if ((!isCompetition && ReferenceManagerStart.Instance.uiBarsHomeScreenCamera != null && ignoreHomeScreenCameras == false) || HomeMenu.Instance.myDesignsTab.isSelected)
+		if (ReferenceManagerStart.Instance.uiBarsHomeScreenCamera != null && ((!isCompetition && ignoreHomeScreenCameras == false) || HomeMenu.Instance.myDesignsTab.isSelected))
 		{
 			// switch home cameras back on			
 			ReferenceManagerStart.Instance.uiBarsHomeScreenCamera.enabled = true;
@@ -980,9 +980,8 @@ public partial class DesignManager : MonoBehaviour
 			GameObject mainClassButton = NGUITools.AddChild(popupMultipleClassButtonParent.gameObject, classButtonPrefab);
 			mainClassButton.GetComponent<UISprite>().spriteName = "MAK_Gallery Buttons-Class";
 			mainClassButton.GetComponentInChildren<UILabel>().text = UserSettings.Instance.classNameLabel.text;
-			DebugLogUtils.LogErrorRelease("Trying to set delegate target to \"SelectClass\" in DesignManager.this when no such method exists.");
-			EventDelegate ed = new EventDelegate(this, "SelectClass");
-			ed.parameters[0] = new EventDelegate.Parameter(null);
+			EventDelegate ed = new EventDelegate(this, "SelectOAuthClass");
+			ed.parameters[0] = new EventDelegate.Parameter(SocialManager.Instance.GetActiveOAuthClass().title);
 			mainClassButton.GetComponent<UIButton>().onClick.Add(ed);
 			// The main class button tweens to x = 84, the first slot, so the other classes are
 			// placed to its right.
@@ -997,9 +996,8 @@ public partial class DesignManager : MonoBehaviour
 			if(SocialManager.Instance.GetActiveOAuthClass() != oauthClasse)
 			{
 				GameObject classButton = NGUITools.AddChild(popupMultipleClassButtonParent.gameObject, classButtonPrefab);
-				DebugLogUtils.LogErrorRelease("Trying to set delegate target to \"SelectClass\" in DesignManager.this when no such method exists.");
-				EventDelegate ed = new EventDelegate(this, "SelectClass");
-				ed.parameters[0] = new EventDelegate.Parameter(oauthClasse);
+				EventDelegate ed = new EventDelegate(this, "SelectOAuthClass");
+				ed.parameters[0] = new EventDelegate.Parameter(oauthClasse.title);
 				classButton.GetComponent<UIButton>().onClick.Add(ed);
 				// Buttons for non-active classes are laid out in steps of 84 units, after slot 84
 				// when a main class button exists. With a main class, the first other class lands
