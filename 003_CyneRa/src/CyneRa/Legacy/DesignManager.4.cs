@@ -521,7 +521,7 @@ namespace CyneRa.Legacy
             {
                 Challenge linkedChallenge = null;
 
-                if (selectedDesign.challengeType == 3)
+                if (selectedDesign != null && selectedDesign.challengeType == 3)
                 {
                     yield return StartCoroutine(ChallengeManager.Instance.GetCustomChallenge(selectedDesign.linkedId));
                     if (ChallengeManager.Instance.customChallenges.ContainsKey(selectedDesign.linkedId))
@@ -529,7 +529,7 @@ namespace CyneRa.Legacy
                         linkedChallenge = ChallengeManager.Instance.customChallenges[selectedDesign.linkedId];
                     }
                 }
-                else
+                else if (selectedDesign != null)
                 {
                     linkedChallenge = ChallengeManager.Instance.GetChallengeByDesignId(selectedDesign.globalUID);
                     if (linkedChallenge == null)
@@ -543,10 +543,10 @@ namespace CyneRa.Legacy
                     ChallengeManager.Instance.activeChallenge = linkedChallenge;
                 }
 
-                // GetDesign is called twice for the same id. A null result would throw on either
-                // line.
+                // GetDesign is called more than once for the same id. A null result would throw
+                // on any of these lines.
                 designType = GetDesign(ShapeManager.Instance.lastEditedDesignId).designType;
-                isDesignOwner = GetDesign(ShapeManager.Instance.lastEditedDesignId).authorID == SocialManager.Instance.m_nUserID && (action == "Customise" || !selectedDesign.locked);
+                isDesignOwner = GetDesign(ShapeManager.Instance.lastEditedDesignId).authorID == SocialManager.Instance.m_nUserID && (action == "Customise" || !(selectedDesign ?? GetDesign(ShapeManager.Instance.lastEditedDesignId)).locked);
             }
             else
             {
