@@ -523,9 +523,10 @@ namespace CyneRa.Legacy
             this.ClearDesignDictionary(this.previewedDesigns, false);
             this.ClearFeaturedDesigns();
             // After the other lists have been pushed into the recent cache, clearing the cache
-            // itself destroys nothing. It only empties the list, and the keys list is left as it
-            // is.
+            // itself destroys nothing. It only empties the list, and the keys list is emptied
+            // with it.
             this.ClearDesignDictionary(this.recentlyUsedDesigns, false);
+            this.recentlyUsedDesignKeys.Clear();
             this.currentGallery = (UIButtonSelectable)null;
             this.previousGallery = (UIButtonSelectable)null;
             this.currentModule = EnuDesignType.Normal;
@@ -607,7 +608,9 @@ namespace CyneRa.Legacy
             if (design == null)
                 design = Enumerable.FirstOrDefault(Enumerable.Where(this.recentlyUsedDesigns, (x => x.meshUid == meshUid)));
             if (design == null)
-                design = Enumerable.FirstOrDefault(Enumerable.Where(this.ownedDesigns.Values, (x => x.meshUid == meshUid)));
+                design = Enumerable.FirstOrDefault(Enumerable.Where(MakerAssets.Instance.defaultDesigns, (x => x.meshUid == meshUid)));
+            if (design == null)
+                design = Enumerable.FirstOrDefault(Enumerable.Where(GameBrowser.Instance.templateDesigns, (x => x.meshUid == meshUid)));
             return design;
         }
 
