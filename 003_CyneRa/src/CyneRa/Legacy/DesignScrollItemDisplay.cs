@@ -23,6 +23,7 @@ namespace CyneRa.Legacy
         public UITexture snapshotTexture;
 
         private DesignInfo _designData;
+        private Texture2D _loadedTexture;
 
         public override void SetData(ISearchable iSearchable)
         {
@@ -107,7 +108,9 @@ namespace CyneRa.Legacy
                     {
                         // The 4x4 size is a placeholder; LoadImage resizes the texture to the
                         // decoded image.
+                        if (_loadedTexture != null) Destroy(_loadedTexture);
                         Texture2D tex = new Texture2D(4, 4);
+                        _loadedTexture = tex;
                         FileStream file = f.OpenRead();
                         byte[] bytes = new byte[f.Length];
                         file.Read(bytes, 0, (int) f.Length);
@@ -120,7 +123,7 @@ namespace CyneRa.Legacy
                 }
             }
             
-            if (!hasThumbnail)
+            if (!hasThumbnail && _designData != null)
             {
                 loadingIndicator.SetActive(true);
                 // LOAD FROM SERVER
@@ -167,7 +170,7 @@ namespace CyneRa.Legacy
 
                     // Checks the row against the panel clip region so the pop-in sound plays only
                     // for rows on screen.
-                    isVisible = (bottom < minClipRange + 0.5f * clipRange) && (top > clipOffset - 0.5f * clipRange);
+                    isVisible = (bottom < minClipRange + 0.5f * clipRange) && (top > minClipRange - 0.5f * clipRange);
                 }
                 
                 if (isVisible)
