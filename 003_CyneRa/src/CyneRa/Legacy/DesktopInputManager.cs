@@ -622,6 +622,7 @@ namespace CyneRa.Legacy
                                         {
                                             if (PlanetManager.Instance != null && PlanetManager.Instance.planetRoot.activeSelf)
                                             {
+                                                ProgressKeyStates();
                                                 return;
                                             }
 
@@ -660,6 +661,7 @@ namespace CyneRa.Legacy
                                     {
                                         if (PlanetManager.Instance != null && PlanetManager.Instance.planetRoot.activeSelf)
                                         {
+                                            ProgressKeyStates();
                                             return;
                                         }
 
@@ -856,7 +858,7 @@ namespace CyneRa.Legacy
                     {
                         // Double click does nothing while precise move, snapping, moving the
                         // camera to a note, or AR is active.
-                        if (ShapeManager.Instance.IsPreciseMoveUIOn || ShapeManager.Instance.SnappingActive || AnnotationsManager.Instance.isMovingCameraToNote || ARManager.Instance.isAREnabled)
+                        if (ShapeManager.Instance.IsPreciseMoveUIOn || ShapeManager.Instance.SnappingActive || AnnotationsManager.Instance.isMovingCameraToNote || (ARManager.Instance != null && ARManager.Instance.isAREnabled))
                         {
                             return;
                         }
@@ -2471,7 +2473,7 @@ namespace CyneRa.Legacy
             {
                 if (!isDragStarted)
                 {
-                    if ((mouseDownLocation - position).sqrMagnitude > MAX_DRAG_THRESHOLD_FOR_TAP * MAX_DRAG_THRESHOLD_FOR_TAP)
+                    if ((mouseDownLocation - position).sqrMagnitude >= MAX_DRAG_THRESHOLD_FOR_TAP * MAX_DRAG_THRESHOLD_FOR_TAP)
                     {
                         isDragStarted = true;
                         if (MeshImporter.Instance.panel != null && !MeshImporter.Instance.panel.activeSelf)
