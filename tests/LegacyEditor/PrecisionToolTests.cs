@@ -39,6 +39,11 @@ namespace Tests.LegacyEditor
             Type(InSceneUIType.Width, "2");
 
             Assert.Equal(50.8f, view.GetWorldBounds().size.x, 1);
+
+            // A turn is in degrees in either unit.
+            Type(InSceneUIType.Rotate, "30");
+
+            Assert.Equal(30f, view.transform.localEulerAngles.z, 1);
         }
 
         [Fact]

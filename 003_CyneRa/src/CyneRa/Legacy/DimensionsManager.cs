@@ -220,11 +220,8 @@ namespace CyneRa.Legacy
 
         private void SetMeasurementLabel()
         {
-            // The toggle is only written in imperial mode. Metric mode leaves it as it is.
-            if (UsingImperialSystem)
-            {
-                UserSettings.Instance.measurementSystemToggle.value = false;
-            }
+            // The toggle is off in imperial mode and on in metric mode.
+            UserSettings.Instance.measurementSystemToggle.value = !UsingImperialSystem;
         }
 
         /// <summary>
@@ -489,16 +486,15 @@ namespace CyneRa.Legacy
 
             if (float.TryParse(value, out output))
             {
-                // The clamp is applied to the number as typed, before the inch conversion that
-                // follows it.
+                // Shapes are sized in millimetres. For example, typing 2 in imperial mode passes
+                // 50.8. Rotation angles are not converted.
+                if (UsingImperialSystem && GetDimensionUITypeByName(UIInput.current.name) != InSceneUIType.Rotate)
+                    output *= INCH_TO_MM;
+                // The clamp is applied after the inch conversion, so it compares millimetres.
                 if (output > ShapeManager.Instance.maximumShapeScale)
                 {
                     output = ShapeManager.Instance.maximumShapeScale;
                 }
-                // Shapes are sized in millimetres. For example, typing 2 in imperial mode passes
-                // 50.8.
-                if (UsingImperialSystem)
-                    output *= INCH_TO_MM;
 
                 // The Move entry must already exist, because this cast and call run after every
                 // successful parse.
