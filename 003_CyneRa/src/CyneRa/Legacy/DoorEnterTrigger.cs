@@ -107,7 +107,7 @@ namespace CyneRa.Legacy
             BoxCollider col = gameObject.GetComponent<BoxCollider>();
             if (col && col.ClosestPoint(ReferenceManagerSplash.Instance.editorHero.transform.position) == ReferenceManagerSplash.Instance.editorHero.transform.position)
             {
-                EnterDoor();
+                EnterDoorIfNotChanged();
             }
             else
             {
