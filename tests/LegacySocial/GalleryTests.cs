@@ -364,6 +364,13 @@ namespace Tests.LegacySocial
                 LegacyScenes.Line(line);
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Design("D-2").cost == -1, 300));
             Assert.True(SelectedGalleryItem.Instance.notForSaleMark.activeSelf);
+
+            // Opened once more with a new title, a price shown with plus and then not for sale again: saved not for sale.
+            foreach (var line in new[] { "click " + LegacyScenes.Selected + "editDetailsButton", "type " + details + "titleInput Red rocket three",
+                                         "click " + details + "CostPlusButton", "click " + details + "NotForSaleButton", "click " + details + "CloseButton" })
+                LegacyScenes.Line(line);
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("SaveDesign").Any(r => r["DisplayName"] == "Red rocket three"), 300));
+            Assert.Equal("-1", _server.Calls("SaveDesign").Last(r => r["DisplayName"] == "Red rocket three")["Cost"]);
         }
 
         [Fact]

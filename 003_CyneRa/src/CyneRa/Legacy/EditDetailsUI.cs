@@ -150,7 +150,8 @@ namespace CyneRa.Legacy
             // A change counts only if neither the shown text nor the raw text matches, so reshaped
             // Arabic alone is not a change.
             if (titleInput.value.Trim() != DesignManager.Instance.selectedDesign.title &&
-                titleInput.GetComponent<SL_NGUIInput>().textBeforeFixes.Trim() != DesignManager.Instance.selectedDesign.title)
+                (!titleInput.GetComponent<SL_NGUIInput>() ||
+                 titleInput.GetComponent<SL_NGUIInput>().textBeforeFixes.Trim() != DesignManager.Instance.selectedDesign.title))
             {
                 changed = true;
 
@@ -165,7 +166,8 @@ namespace CyneRa.Legacy
             }
 
             if (descriptionInput.value.Trim() != DesignManager.Instance.selectedDesign.description && 
-                descriptionInput.GetComponent<SL_NGUIInput>().textBeforeFixes.Trim() != DesignManager.Instance.selectedDesign.description)
+                (!descriptionInput.GetComponent<SL_NGUIInput>() ||
+                 descriptionInput.GetComponent<SL_NGUIInput>().textBeforeFixes.Trim() != DesignManager.Instance.selectedDesign.description))
             {
                 changed = true;
 
@@ -348,8 +350,8 @@ namespace CyneRa.Legacy
 
         public void SetDesignNotForSale()
         {
-            // Has no effect when the saved cost is already -1.
-            if (DesignManager.Instance.selectedDesign.cost != -1)
+            // Has no effect when not for sale is already shown.
+            if (!notForSale.activeSelf)
             {
                 costInput.label.gameObject.SetActive(false);
                 notForSale.SetActive(true);
