@@ -1408,7 +1408,7 @@ namespace CyneRa.Legacy
                     // The timestamp is UTC with millisecond precision in a fixed "yyyy-MM-dd
                     // HH:mm:ss.fff" pattern, for example "2020-03-04 17:05:09.123". The format
                     // does not depend on the device's culture settings.
-                    string serverDateTime = System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    string serverDateTime = System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
                     // A new comment is parented to the first entry of the design's comment list,
                     // or to 0 when the list is empty. This relies on the list order that the
                     // comment loader produces.
