@@ -290,6 +290,7 @@ namespace CyneRa.Legacy
             // An empty author hides the label; Arabic puts the name before the "created by" text.
             if (authorName != "")
             {
+                polaroidAuthorLabel.gameObject.SetActive(true);
                 string createdBy = LanguageManager.Instance.GetTextValue("DetailsPanel1");
                 if (ArabicSupport.ArabicFixer.IsCurrentLanguageArabic)
                 {
@@ -612,9 +613,9 @@ namespace CyneRa.Legacy
             var regex = new Regex(@"^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\.)+(?:[A-Z]{2,4}|museum)$", RegexOptions.IgnoreCase);
             bool isEmailValid = regex.IsMatch(emailInput.value.Trim());
             
-            // A title is required only when both the saved title and the input are empty; the
-            // inner non-empty branch can never run under that test.
-            if (ShapeManager.Instance.GetDesign().title.Trim() == string.Empty && titleInput.value.Trim() == string.Empty)
+            // A title is required whenever the title input is empty; the inner non-empty branch
+            // can never run under that test.
+            if (titleInput.value.Trim() == string.Empty)
             {
                 if (titleInput.value.Trim() != string.Empty)
                 {
