@@ -43,6 +43,10 @@ namespace CyneRa.Legacy
                     if (targetCamera.gameObject != target)
                     {
                         targetCamera = target.GetComponent<Camera>();
+                        if (!targetCamera)
+                        {
+                            return;
+                        }
                     }
                     if (matchEnabledState)
                     {
