@@ -392,6 +392,10 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
+                // (The gallery's own scope set to mine first: the shop keeps the hero gallery's scope, and still asks the server.)
+                foreach (var line in new[] { "click " + LegacyScenes.TopBar + "GalleryTab", "click StartRoot/uiBarsHomeScreenCamera/searchScopeOptions", "click StartRoot/uiBarsHomeScreenCamera/searchScopeChoices/Grid/mine" })
+                    LegacyScenes.Line(line);
+                Assert.Equal("Mine", GallerySearch.Instance.CurrentSelectedScope);
                 const string Editor = "StartRoot/HeroEditor/HeroPanel/";
                 foreach (var (tab, type) in new[] { ("HairTab", "100"), ("LookTab", "115") })
                 {

@@ -344,7 +344,7 @@ namespace CyneRa.Legacy
             {
                 // My Designs and the Mine scope filter local owned designs and never reach the
                 // server unless forceSearch is set.
-                if (DesignManager.Instance.currentGallery == DesignManager.Instance.buttonMyDesigns || _selectedScope == MineScopeName)
+                if (DesignManager.Instance.currentGallery == DesignManager.Instance.buttonMyDesigns || CurrentSelectedScope == MineScopeName)
                 {
                     DesignManager.Instance.ShowFilteredOwnedDesigns(sMyDesignsOrderBy, doubleSpaceRemovedSearchInput);
 
@@ -393,7 +393,7 @@ namespace CyneRa.Legacy
                 }
             }
 
-            var currentScope = _selectedScope;
+            var currentScope = CurrentSelectedScope;
             string orderByKeyword;
 
             //Use top filter in competition mode
@@ -561,6 +561,7 @@ namespace CyneRa.Legacy
                 }
             }
 
+            _previousOAuthClass = oAuthClass;
             DoSpeechBubble(buttonName);
 
 
