@@ -146,6 +146,8 @@ namespace Tests.LegacyOther
             int kept;
             lock (_server.Store) kept = Assert.Single(_server.Store.userChallenges, u => u.challenge.ToString() == id && u.user == 501).best;
             Assert.Equal(browser.FormatMilliseconds(kept) + " ada", browser.topTimeLabels[0].text);
+            // (A time of 83.995 s shows its hundredths carried into the seconds.)
+            Assert.Equal("01:24.00", browser.FormatMilliseconds(83995));
             Assert.False(browser.myTimePanel.activeSelf);
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/selectedGamePanel/PlayButton\nwait 5");
             Assert.Equal("Leap", browser.selectedTitleLabel.text);

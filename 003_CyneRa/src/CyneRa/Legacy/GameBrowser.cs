@@ -540,7 +540,7 @@ namespace CyneRa.Legacy
 
 		public string FormatMilliseconds(int milliseconds)
 		{
-			System.TimeSpan t = System.TimeSpan.FromMilliseconds(milliseconds);
+			System.TimeSpan t = System.TimeSpan.FromMilliseconds(System.Math.Round(milliseconds / 10.0, System.MidpointRounding.AwayFromZero) * 10);
 			// The third field shows hundredths, e.g. 83456 ms gives 01:23.46. Hours are dropped,
 			// so 3,600,000 ms shows as 00:00.00.
 			string answer = string.Format(@"{0:00}:{1:00}.{2:00}",
