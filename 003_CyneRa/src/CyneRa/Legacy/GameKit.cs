@@ -1663,7 +1663,7 @@ namespace CyneRa.Legacy
                                                 // skipped, so a speech bubble is not shown again.
                                                 foreach (PicaVoxel.PicaVoxelPoint point in triggeredItems)
                                                 {
-                                                    if (point == displayChallengeCommand.link)
+                                                    if (point == trigger.commands[0].link)
                                                     {
                                                         canTrigger = false;
                                                     }
@@ -1671,9 +1671,9 @@ namespace CyneRa.Legacy
                                                 if (canTrigger)
                                                 {
                                                     script.TriggerEventAfterDelay(Script.OnItemComplete, 0.5f);
-                                                    if (displayChallengeCommand.commandType.name == "Say")
+                                                    if (trigger.commands[0].commandType.name == "Say")
                                                     {
-                                                        triggeredItems.Add(displayChallengeCommand.link);
+                                                        triggeredItems.Add(trigger.commands[0].link);
                                                     }
                                                 }
                                             }
@@ -2231,10 +2231,9 @@ namespace CyneRa.Legacy
             avatar.SetActive(true);
 
             Vector3 dir = Vector3.zero;
-            if (_endMarker != null)
+            if (_endMarker != null && _startMarker != null)
             {
-                // This dereferences _startMarker whenever an end marker exists, so it assumes
-                // every level with an end marker also has a start marker.
+                // The direction from start to end is used only when both markers exist.
                 dir = _endMarker.transform.position - _startMarker.transform.position;
             }
             else if(_startMarker != null)
@@ -2420,6 +2419,9 @@ namespace CyneRa.Legacy
             f.GenerateMeshColliders();
 
             GameMaker.Instance.ActiveGame.cameraLocked = true;
+
+            _cacheCamPos = null;
+            _cacheCamTargetPos = null;
 
             foreach (DataModel.Item item in design.gameData.items)
             {
