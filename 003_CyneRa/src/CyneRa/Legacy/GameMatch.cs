@@ -156,7 +156,7 @@ namespace CyneRa.Legacy
 
 			var shape = ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>();
 			if(VectorsWithinThreshold(shape.transform.position, _ghost.transform.position, matchThreshold) &&
-				VectorsWithinThreshold(shape.transform.eulerAngles, _ghost.transform.eulerAngles, matchThreshold) &&
+				AnglesWithinThreshold(shape.transform.eulerAngles, _ghost.transform.eulerAngles, matchThreshold) &&
 				VectorsWithinThreshold(shape.currentScale, _ghost.currentScale, matchThreshold))
 			{
 				Match();
@@ -170,6 +170,11 @@ namespace CyneRa.Legacy
 		bool VectorsWithinThreshold(Vector3 a, Vector3 b, float threshold)
 		{
 			return Mathf.Abs(a.x - b.x) < threshold && Mathf.Abs(a.y - b.y) < threshold && Mathf.Abs(a.z - b.z) < threshold;
+		}
+
+		bool AnglesWithinThreshold(Vector3 a, Vector3 b, float threshold)
+		{
+			return Mathf.Abs(Mathf.DeltaAngle(a.x, b.x)) < threshold && Mathf.Abs(Mathf.DeltaAngle(a.y, b.y)) < threshold && Mathf.Abs(Mathf.DeltaAngle(a.z, b.z)) < threshold;
 		}
 	}
 }
