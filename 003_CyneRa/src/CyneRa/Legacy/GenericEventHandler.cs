@@ -21,6 +21,10 @@ namespace CyneRa.Legacy {
 			UICamera.onClick += OnClick;
 		}
 		
+		void OnDestroy () {
+			UICamera.onClick -= OnClick;
+		}
+		
 		void OnClick (GameObject go) {
 			
 			// Buttons in buttonsToSkip and objects on the Popups layer never close the panel.
