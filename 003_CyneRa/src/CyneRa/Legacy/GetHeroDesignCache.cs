@@ -320,7 +320,14 @@ namespace CyneRa.Legacy
             yield return new WaitWhile(() => String.IsNullOrEmpty(SocialManager.Instance.m_sAssetRootUrl));
             yield return SocialManager.Instance.DownloadCoroutine(SocialManager.Instance.m_sAssetRootUrl + dataPath, savePath);
 
-            GenerateCache(savePath, extractDir, characterID);
+            try
+            {
+                GenerateCache(savePath, extractDir, characterID);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("[GetHeroDesignCache]: " + e.Message);
+            }
             coroutines.Remove(characterID);
         }
 
