@@ -55,8 +55,8 @@ namespace CyneRa.Legacy {
 				resultWidth += 2 * offsetY;
 				resultHeight += 2 * offsetY;
 
-				offsetY -= offsetY;
 				offsetX -= offsetY;
+				offsetY -= offsetY;
 			}
 
 			// Width and height are capped at the screen size, but offset plus size is not checked
@@ -72,6 +72,7 @@ namespace CyneRa.Legacy {
 			}
  
 			// panelsToHide
+			List<GameObject> hiddenPanels = new List<GameObject>();
 			if (!SocialManager.Instance.isImageMaker)
 			{
 				foreach (var panel in panelsToHide)
@@ -79,6 +80,7 @@ namespace CyneRa.Legacy {
 					if (panel != null && panel.activeSelf)
 					{
 						panel.SetActive(false);
+						hiddenPanels.Add(panel);
 					}
 				}
 			}
@@ -118,11 +120,10 @@ namespace CyneRa.Legacy {
 			screenCap.name = $"snapshot {resultWidth} x {resultHeight}";
 			snapShotTexture = screenCap;
 
-			// Every non-null panel in panelsToHide is turned on again, including panels that were
-			// already hidden before.
+			// Only the panels hidden by this capture are turned on again.
 			if (!SocialManager.Instance.isImageMaker)
 			{
-				foreach (var panel in panelsToHide)
+				foreach (var panel in hiddenPanels)
 				{
 					if (panel != null)
 					{
