@@ -544,9 +544,9 @@ namespace CyneRa.Legacy
                 int aCategoryUidIn = int.Parse((string)aData["CategoryUID"]);
                 UserSettings.Instance.UpdateUserCategorySettings(aCategoryUidIn);
                 int int32 = int.Parse((string)aData["SharingPolicy"]);
-                SocialManager.Instance.m_eSharingPolicy = int32 >= 0 && int32 <= Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)int32 : EnuPolicyScope.Class;
+                SocialManager.Instance.m_eSharingPolicy = int32 >= 0 && int32 < Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)int32 : EnuPolicyScope.Class;
                 int result = int.Parse((string)aData["ViewingPolicy"]);
-                SocialManager.Instance.m_eViewingPolicy = result >= 0 && result <= Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)result : EnuPolicyScope.Class;
+                SocialManager.Instance.m_eViewingPolicy = result >= 0 && result < Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)result : EnuPolicyScope.Class;
 
                 if ((UnityEngine.Object)Competition.Instance != (UnityEngine.Object)null && aData.ContainsKey("ValidCompetition"))
                 {
