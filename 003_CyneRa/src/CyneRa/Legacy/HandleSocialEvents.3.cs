@@ -81,7 +81,9 @@ namespace CyneRa.Legacy {
                 UserSettings.Instance.popupDeleteAccount.passwordInput.value = "";
             }
             UserSettings.Instance.isWaitingForServerResponse = false;
-            UserSettings.Instance.popupDeleteAccount.HidePasswordInputLoadingIndicator((int)aData["result"] != 0);
+            if (UserSettings.Instance.popupDeleteAccount != null) {
+                UserSettings.Instance.popupDeleteAccount.HidePasswordInputLoadingIndicator((int)aData["result"] != 0);
+            }
         }
 
         void SendParentPINReply(Dictionary<string, object> aData) {
@@ -371,7 +373,10 @@ namespace CyneRa.Legacy {
                         {
                             HeroEditor.Instance.LoadHeroDataOnHero(PopupManager.Instance.currentUserPopup.hero, design.heroData, false);
                         }
-                        PopupManager.Instance.currentUserPopup.HeroLoaded();
+                        if (PopupManager.Instance.currentUserPopup != null)
+                        {
+                            PopupManager.Instance.currentUserPopup.HeroLoaded();
+                        }
                         PopupManager.Instance.loadingHeroesForUserPopup.Remove(design.globalUID);
                     }
                     else if (isLoggedIn)
