@@ -731,7 +731,7 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    OnDesignDataReceived?.Invoke(false, designWithData);
+                    succeeded = false;
                 }
             }
             else
