@@ -137,12 +137,12 @@ using Pathfinding.Serialization.JsonFx;
                 int nSharingPolicy = int.Parse( (string)aData[ "SharingPolicy" ] );
                 // A negative or too-large policy value falls back to Class rather than casting an
                 // unknown enum value.
-                if ( nSharingPolicy >= 0 && nSharingPolicy <= System.Enum.GetNames( typeof( EnuPolicyScope ) ).Length )
+                if ( nSharingPolicy >= 0 && nSharingPolicy < System.Enum.GetNames( typeof( EnuPolicyScope ) ).Length )
                     SocialManager.Instance.m_eSharingPolicy = (EnuPolicyScope)nSharingPolicy;
                 else
                     SocialManager.Instance.m_eSharingPolicy = EnuPolicyScope.Class; // default
                 int nViewingPolicy = int.Parse( (string)aData[ "ViewingPolicy" ] );
-                if ( nViewingPolicy >= 0 && nViewingPolicy <= System.Enum.GetNames( typeof( EnuPolicyScope ) ).Length )
+                if ( nViewingPolicy >= 0 && nViewingPolicy < System.Enum.GetNames( typeof( EnuPolicyScope ) ).Length )
                     SocialManager.Instance.m_eViewingPolicy = (EnuPolicyScope)nViewingPolicy;
                 else
                     SocialManager.Instance.m_eViewingPolicy = EnuPolicyScope.Class; // default
@@ -263,12 +263,12 @@ using Pathfinding.Serialization.JsonFx;
                 int nCategoryType = int.Parse((string)aData["CategoryUID"]);
 
                 int nSharingPolicy = int.Parse((string)aData["SharingPolicy"]);
-                if (nSharingPolicy >= 0 && nSharingPolicy <= System.Enum.GetNames(typeof(EnuPolicyScope)).Length)
+                if (nSharingPolicy >= 0 && nSharingPolicy < System.Enum.GetNames(typeof(EnuPolicyScope)).Length)
                     SocialManager.Instance.m_eSharingPolicy = (EnuPolicyScope)nSharingPolicy;
                 else
                     SocialManager.Instance.m_eSharingPolicy = EnuPolicyScope.Class; // default
                 int nViewingPolicy = int.Parse((string)aData["ViewingPolicy"]);
-                if (nViewingPolicy >= 0 && nViewingPolicy <= System.Enum.GetNames(typeof(EnuPolicyScope)).Length)
+                if (nViewingPolicy >= 0 && nViewingPolicy < System.Enum.GetNames(typeof(EnuPolicyScope)).Length)
                     SocialManager.Instance.m_eViewingPolicy = (EnuPolicyScope)nViewingPolicy;
                 else
                     SocialManager.Instance.m_eViewingPolicy = EnuPolicyScope.Class; // default
@@ -478,6 +478,8 @@ using Pathfinding.Serialization.JsonFx;
                             DateTime lPostDate = DateTime.Now;
                             if ( DateTime.TryParse( (string)lComment[ "Date" ], out lPostDate ) )
                                 lPostDate = DateTime.SpecifyKind( lPostDate, DateTimeKind.Utc ).ToLocalTime();
+                            else
+                                lPostDate = DateTime.Now;
 
                             int nLikes = int.Parse( (string)lComment[ "Likes" ] );
                             int nDislikes = int.Parse( (string)lComment[ "Dislikes" ] );
