@@ -501,9 +501,9 @@ namespace CyneRa.Legacy
 
 
 			Debug.Log("Local: GetUserChallengesReply 3");
-			// Read before the result check, so a reply without a challenges key throws here even
-			// when result is 0.
-			Dictionary<string, object>[] challenges = (Dictionary<string, object>[])aData["challenges"];
+			// Read before the result check; a reply without a challenges list is treated as empty
+			// here.
+			Dictionary<string, object>[] challenges = aData.ContainsKey("challenges") && aData["challenges"] != null ? (Dictionary<string, object>[])aData["challenges"] : new Dictionary<string, object>[0];
 			Debug.Log("Challenges returned: " + challenges.Count().ToString());
 
 			foreach (var c in challenges)
