@@ -527,7 +527,7 @@ namespace CyneRa.Legacy
                                 if (!dataModelMesh.unlocked)
                                 {
                                     dataModelMesh.unlocked = true;
-                                    dataModelMesh.modificationDate = DateTime.UtcNow.ToLocalTime();
+                                    dataModelMesh.unlockedOn = DateTime.UtcNow.ToLocalTime();
                                     dataModelMesh.SaveMetadata(false);
                                 }
 
@@ -730,14 +730,16 @@ namespace CyneRa.Legacy
                     for (var index = 0; index < ShapeExplorer.Instance.onDragShapeRelatedMeshes.Length; index++)
                     {
                         OnDragShape onDragShape = ShapeExplorer.Instance.onDragShapeRelatedMeshes[index];
+                        if (onDragShape.GetMesh != null)
+                            onDragShape.GetMesh.onTextureChangedE -= onDragShape.OnTextureChanged;
                         if (index < meshArray.Length)
                         {
                             string meshUid = (string) meshArray[index]["MeshUID"];
                             DataModelMesh mesh = MeshManager.Instance.GetMeshData(meshUid);
 
                             UITexture tex = onDragShape.iconTexture;
-                            // The handler is added on each reply and never removed here, so
-                            // showing the same mesh again adds another subscription.
+                            // The handler from the slot's previous mesh is removed above, so each
+                            // slot listens to one mesh only.
                             mesh.onTextureChangedE += onDragShape.OnTextureChanged;
                             tex.mainTexture = mesh.GetTexture();
 
@@ -928,9 +930,10 @@ namespace CyneRa.Legacy
 
             if ((int) aData["result"] != 0)
             {
-                // On success the popup is used without a null check, unlike the failure path
+                // On success the popup is used only if it is still open, like the failure path
                 // below.
-                PopupManager.Instance.currentSyncUserPopup.TestOfflineCredentialsReply(true, startSync, "");
+                if (PopupManager.Instance.currentSyncUserPopup != null)
+                    PopupManager.Instance.currentSyncUserPopup.TestOfflineCredentialsReply(true, startSync, "");
             }
             else
             {
