@@ -587,12 +587,11 @@ namespace CyneRa.Legacy
                                 if (strDisplayName != mesh.meshName)
                                 {
                                     mesh.meshName = strDisplayName;
-                                    // This branch reads "localisedName", while the new-mesh branch
-                                    // above reads "localised_name". A reply carrying only one of
-                                    // these falls back to the display name with underscores turned
-                                    // into spaces.
-                                    if (data.ContainsKey("localisedName"))
-                                        mesh.SetLocalisedName((string)data["localisedName"]);
+                                    // This branch reads "localised_name", like the new-mesh branch
+                                    // above. A reply without it falls back to the display name
+                                    // with underscores turned into spaces.
+                                    if (data.ContainsKey("localised_name"))
+                                        mesh.SetLocalisedName((string)data["localised_name"]);
                                     else
                                         mesh.SetLocalisedName(mesh.meshName.Replace('_', ' '));
                                     mesh.languageCode = data.ContainsKey("language_code") ? (string)data["language_code"]:"";
