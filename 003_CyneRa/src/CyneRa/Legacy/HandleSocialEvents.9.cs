@@ -105,15 +105,14 @@ namespace CyneRa.Legacy
 				}
 				if (mesh1.drawerID == 0 && mesh2.drawerID == 0)
 				{
-					// Equal useCounts return 1 both ways round, so Compare(a,b) and Compare(b,a)
-					// disagree for ties; sort results among equal counts are not stable.
-					return mesh1.useCount <= mesh2.useCount ? 1 : -1; 
+					// Equal useCounts compare as equal; sort results among equal counts are not stable.
+					return mesh2.useCount.CompareTo(mesh1.useCount); 
 				}
 				else
 				{
 					// This branch also runs when only one drawerID is 0, so a mesh with drawerID 0
 					// sorts after any mesh with a positive drawerID.
-					return mesh1.drawerID > mesh2.drawerID ? -1 : 1; 
+					return mesh2.drawerID.CompareTo(mesh1.drawerID); 
 				}
 			}
 		}
