@@ -350,7 +350,8 @@ namespace CyneRa.Legacy
 
 					RemoveDeletedDesigns();
 
-					ChallengeManager.Instance.UpdateBuildingEnabledStates();
+					if (ChallengeManager.Instance != null)
+						ChallengeManager.Instance.UpdateBuildingEnabledStates();
 
 					isWaitingForChallenges = true;
 					isFetchingCompletedChallenges = true;
