@@ -161,6 +161,7 @@ namespace CyneRa.Legacy
         {
             foreach (var part in partTransforms)
             {
+                if (part == null) continue;
                 Renderer[] renderers = part.GetComponentsInChildren<MeshRenderer>();
                 foreach (var renderer in renderers)
                 {
@@ -274,10 +275,13 @@ namespace CyneRa.Legacy
             if (slotLoadingIndicatorParents[(int)meshType - 100] == null) return null;
             
             // Keeps at most one indicator per slot by dropping the existing one. Destroy is
-            // deferred, so the old one remains a child until the end of the frame.
+            // deferred, so the old one is hidden and detached at once.
             if (slotLoadingIndicatorParents[(int)meshType - 100].childCount > 0)
             {
-                Destroy(slotLoadingIndicatorParents[(int)meshType - 100].GetChild(0).gameObject);
+                var oldIndicator = slotLoadingIndicatorParents[(int)meshType - 100].GetChild(0);
+                oldIndicator.gameObject.SetActive(false);
+                oldIndicator.SetParent(null);
+                Destroy(oldIndicator.gameObject);
             }
             var parent = slotLoadingIndicatorParents[(int)meshType - 100];
             // Depends on HeroEditor.Instance and DesignManager.Instance existing.
