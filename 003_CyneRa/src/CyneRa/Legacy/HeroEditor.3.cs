@@ -225,13 +225,12 @@ namespace CyneRa.Legacy
             {
                 DataHeroPartSetup hpsGenericLoop = lookDesignData.parts[partIndex];
 
-                // This throws if there is no user hero, and also if a part's mesh data is not
-                // loaded yet.
+                // This throws if there is no user hero.
                 if (WearingPart(DesignManager.Instance.GetUserHero().heroData, hpsGenericLoop.meshUID))
                 {
                     DataModelMesh meshData = MeshManager.Instance.GetMeshData(hpsGenericLoop.meshUID);
 
-                    if (meshData.readOnly)
+                    if (meshData != null && meshData.readOnly)
                     {
                         readOnly.Add(meshData);
                     }
