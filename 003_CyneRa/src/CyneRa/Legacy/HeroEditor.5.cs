@@ -458,8 +458,8 @@ namespace CyneRa.Legacy
     		}
     		heroToUse.GetComponent<Hero>().UpdateAnimation();
     		yield return new WaitForSeconds(0.5f);
-    		// Bakes the editor hero's mesh even when the active game's avatar was animated.
-    		BakeHeroMesh(ReferenceManagerSplash.Instance.editorHero.baseModelTransform.gameObject);
+    		// Bakes the mesh of the hero that was animated.
+    		BakeHeroMesh(heroToUse.baseModelTransform.gameObject);
     	}
 
     	private void BakeHeroMesh(GameObject gobj)
