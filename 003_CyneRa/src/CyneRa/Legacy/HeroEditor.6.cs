@@ -620,7 +620,7 @@ namespace CyneRa.Legacy {
                 modelTransform.localScale = new Vector3(
                     60 * modelTransform.localScale.x / parentTransform.lossyScale.x,
                     60 * modelTransform.localScale.y / parentTransform.lossyScale.y,
-                    60 * modelTransform.lossyScale.z / parentTransform.lossyScale.z);
+                    60 * modelTransform.localScale.z / parentTransform.lossyScale.z);
                 modelTransform.rotation *= Quaternion.Inverse(hero.transform.rotation);
                 modelTransform.rotation *= Quaternion.Euler(-90, 0, 0);
                 modelTransform.position -= parentTransform.position;
