@@ -518,7 +518,7 @@ namespace CyneRa.Legacy
 			// part with lossy scale 2 on a hero of local scale 1 gives a new scale of 30.
 			h.localScale = new Vector3(Mathf.Abs(60 * h.localScale.x / t.lossyScale.x),
 				Mathf.Abs(60 * h.localScale.y / t.lossyScale.y),
-				Mathf.Abs(60 * h.lossyScale.z / t.lossyScale.z));
+				Mathf.Abs(60 * h.localScale.z / t.lossyScale.z));
 			
 			// Make floors align, then center on editor camera.
 			h.rotation *= Quaternion.Inverse(tempHero.transform.rotation);
