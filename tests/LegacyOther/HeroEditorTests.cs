@@ -109,6 +109,20 @@ namespace Tests.LegacyOther
             Assert.True(string.IsNullOrEmpty(EditorScenes.Report()), EditorScenes.Report());
         }
 
+        /// <summary>A part's second colour preset chosen: its red-keyed (hue-shifted) colour is saved as that preset's, not the first's.</summary>
+        [Fact]
+        public void APartsColourPresetIsTheColourItSaves()
+        {
+            EditorScenes.Open();
+            var part = new GameObject("hair-1").AddComponent<HeroPart>();
+            part.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+            var key = new Color(1f, 0f, 0f);
+            var presets = new System.Collections.Generic.List<ColorPreset> { new ColorPreset { replacements = new[] { Color.red } }, new ColorPreset { replacements = new[] { Color.green } } };
+            part.UpdateTexture(new System.Collections.Generic.List<Color> { key }, presets, "hair", false, ReferenceManagerSplash.Instance.editorHero);
+            part.SetColourPreset(1);
+            Assert.Equal(Color.green, part.GetColorReplacements()[key]);
+        }
+
         /// <summary>
         /// The looks tab's save button opens the look's save panel (a prefab from Resources): the look's total, the table of what its
         /// parts cost; saved not for sale under its name, it is a look design of the user's, listed in the looks tab, worn when pressed.

@@ -210,11 +210,12 @@ namespace CyneRa.Legacy
 
             for (int i = colours.Count - 1; i >= 0; i--)
             {
-                if (colours[i].r != 0 || colours[i].g != 0) //if it's red or green then use hue saturation
+                if (colours[i].r > 0.016f || colours[i].g > 0.016f) //if it's red or green then use hue saturation
                 {
                     hu++;
 
                     Adjust_HueSaturateLightness preset = hue[hu];
+                    hueTargets[hu] = presets[index].replacements[i];
 
                     HSLColor initial = HSLColor.FromRGBA(colours[i]);
                     HSLColor final = HSLColor.FromRGBA(presets[index].replacements[i]);
@@ -254,7 +255,7 @@ namespace CyneRa.Legacy
             {
                 for (int i = colours.Count - 1; i >= 0; i--)
                 {
-                    if (colours[i].r == 0 && colours[i].g == 0)
+                    if (colours[i].r <= 0.016f && colours[i].g <= 0.016f)
                     {
                         cr++;
 
