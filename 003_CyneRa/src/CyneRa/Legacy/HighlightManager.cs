@@ -110,7 +110,7 @@ namespace CyneRa.Legacy
                 highlightUi.transform.localRotation = Quaternion.identity;
                 highlightUi.transform.localPosition = Vector3.zero;
               
-                highlight = highlight3d;
+                highlight = highlightUi;
             }
 
             if (highlightUi)
@@ -205,6 +205,8 @@ namespace CyneRa.Legacy
 
             _currentHighlight = null;
 
+            bool wasShapeHighlightActive = highlightShape3d.activeSelf;
+
             if (highlightShape3d.activeSelf == false)
             {
                 highlightShape3d.SetActive(true);
@@ -215,7 +217,7 @@ namespace CyneRa.Legacy
             if (targetHandPos != null)
             {
                 // if it was off screen before, just snap to it
-                if (highlightShape3d.activeSelf == false)
+                if (wasShapeHighlightActive == false)
                 {
                     highlightShape3d.transform.localPosition = (Vector3) targetHandPos;
                     highlightShape3d.SetActive(true);
