@@ -253,8 +253,13 @@ public class HomeMenu : MonoBehaviour
 		if (heroOnly)
 		{
 			// The added panel and depths 51 to 54 draw the me tab and its parts above the rest.
-			// Each call in hero-only mode adds another UIPanel.
-			meTab.gameObject.AddComponent<UIPanel>().depth = 51;
+			// An existing panel is reused, so repeated calls in hero-only mode add only one UIPanel.
+			UIPanel mePanel = meTab.gameObject.GetComponent<UIPanel>();
+			if (mePanel == null)
+			{
+				mePanel = meTab.gameObject.AddComponent<UIPanel>();
+			}
+			mePanel.depth = 51;
 			meShadowPanel.depth = 52;
 			mePicturePanel.depth = 53;
 			meShieldObject.GetComponent<UIPanel>().depth = 54;
