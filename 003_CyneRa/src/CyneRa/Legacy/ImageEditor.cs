@@ -341,11 +341,11 @@ namespace CyneRa.Legacy
                 // BottomRight
 
                 // Making constrain if widget size < minimal size
-                if (delta.x < 0 && mousePosition.x > go.transform.localPosition.x + halfOfControlSize)
+                if (delta.x > 0 && mousePosition.x < go.transform.localPosition.x - halfOfControlSize)
                 {
                     delta = new Vector2(0, delta.y);
                 }
-                if (delta.y > 0 && mousePosition.y < go.transform.localPosition.y - halfOfControlSize)
+                if (delta.y < 0 && mousePosition.y > go.transform.localPosition.y + halfOfControlSize)
                 {
                     delta = new Vector2(delta.x, 0);
                 }
@@ -498,10 +498,10 @@ namespace CyneRa.Legacy
                 SocialManager.Instance.AwardPoints("add_design_photo", null);
             }
 
-            // The name is reassigned just before the texture is destroyed.
+            // The name is reassigned just before the texture is destroyed or kept by the design.
             tempTexture.name = "CroppedPhoto  size: " + tempTexture.width + "x" + tempTexture.height;
 
-            if (tempTexture)
+            if (tempTexture && design == null)
             {
                 Destroy(tempTexture);
             }
