@@ -290,7 +290,7 @@ namespace CyneRa.Legacy
 			// offset 4.
 			_searchOffset = startIndex % _searchLimit;
 			_currentStartIndex = startIndex;
-			_currentEndIndex = startIndex + _wrapObjects.Length;
+			_currentEndIndex = startIndex + _wrapObjects.Length - 1;
 			wrapContent.startIdx = _currentStartIndex;
 			wrapContent.endIdx = _currentEndIndex;
 		}
@@ -399,7 +399,7 @@ namespace CyneRa.Legacy
 					{
 						WrapObject wrapObject = GetWrapObjectByIndex(startIndex + i);
 
-						if (wrapObject == null || searchableList[i].GetValue() == null)
+						if (wrapObject == null || searchableList[i] == null || searchableList[i].GetValue() == null)
 						{
 							continue;
 						}
