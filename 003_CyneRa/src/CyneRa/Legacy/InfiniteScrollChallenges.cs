@@ -39,6 +39,11 @@ namespace CyneRa.Legacy
 					Clear();
 				}
 
+				_selectedScope = scope;
+				_selectedSort = sort;
+				_selectedStatus = status;
+				_previousAuthorId = authorId;
+
 				noResultsObject.SetActive(false);
 				// The count of wrap children is passed along with the offset, so the request
 				// depends on how many rows the list has built.
