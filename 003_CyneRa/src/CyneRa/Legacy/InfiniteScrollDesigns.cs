@@ -40,10 +40,10 @@ namespace CyneRa.Legacy
 			Clear();
 			HideWrapObjects();
 			loadingIndicator.SetActive(true);
-			// The gallery type is set to "All" while the filter runs and put back afterwards, so
-			// the owned-design filter doesn't apply the gallery's type.
+			// The gallery type is set to the chosen filter ("All" by default) while the filter runs
+			// and put back afterwards, so the owned-design filter doesn't apply the gallery's type.
 			string selectedType = GallerySearch.Instance.CurrentSelectedType;
-			GallerySearch.Instance.CurrentSelectedType = "All";
+			GallerySearch.Instance.CurrentSelectedType = scope;
 
 			List<DesignInfo> designInfos = DesignManager.Instance.GetFilteredOwnedDesigns(_selectedSort, "");
 			List<ISearchable> results = new List<ISearchable>();
