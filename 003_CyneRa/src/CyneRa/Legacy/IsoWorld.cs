@@ -111,6 +111,7 @@ namespace CyneRa.Legacy
         private float _nextWave;
         private Animator _clickAnim;
         private bool _updatingNoticeBoard = false;
+        private DateTime _nextChallengeDay;
         private NGUIText.Alignment originalTitleLabelAlignment;
         private NGUIText.Alignment originalSubtitleLabelAlignment;
         private float originalCountdownXPosition;
@@ -147,16 +148,17 @@ namespace CyneRa.Legacy
 				// it shows 02:44:30.
 				DateTime now = System.DateTime.Now;
 				DateTime offset = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0);
-                DateTime nextChallengeDay = offset.AddHours(24.0);
+                if (_nextChallengeDay == default(DateTime))
+                    _nextChallengeDay = offset.AddHours(24.0);
+                DateTime nextChallengeDay = _nextChallengeDay;
 				TimeSpan ts = nextChallengeDay - System.DateTime.Now;
 
                 dailyCounterHours.text = ts.Hours.ToString("00");
                 dailyCounterMinutes.text = ts.Minutes.ToString("00");
                 dailyCounterSeconds.text = ts.Seconds.ToString("00");
 
-                // Since the target is always the next midnight, ts stays positive here;
-                // UpdateNoticeBoard is not reached from this branch in practice, and the flag only
-                // guards against re-entry.
+                // The target is kept until the board refreshes, so ts turns negative once midnight
+                // passes and UpdateNoticeBoard runs; the flag only guards against re-entry.
                 if (ts < System.TimeSpan.Zero && !_updatingNoticeBoard)
                 {
                     UpdateNoticeBoard();
@@ -222,6 +224,7 @@ namespace CyneRa.Legacy
         public void UpdateNoticeBoard()
         {
             _updatingNoticeBoard = true;
+            _nextChallengeDay = DateTime.Today.AddDays(1);
             Challenge dailyChallenge = MakerAssets.Instance.GetDailyChallenge();
 
             string title = dailyChallenge.title;
