@@ -102,7 +102,7 @@ namespace CyneRa.Legacy
                             p.to.x = positionX - (width - panel.width) - 20;
                         }
                         // Duration keeps speed constant: 120 pixels at 10 px/s takes 12 s.
-                        p.duration = Mathf.Abs(p.to.x-positionX)/pixelsPerSecond;
+                        p.duration = Mathf.Abs(p.to.x-(centerAligned ? p.from.x : positionX))/pixelsPerSecond;
 
                         // Arabic text plays reversed so it scrolls the other way.
                         if (arabicText)
