@@ -417,6 +417,7 @@ namespace CyneRa.Legacy
 
 		public void ResetLuckyDip()
 		{
+			StopCoroutine("GiveReward");
 			iTween.Stop(gumballMachine, true);
 			if (_card != null)
 				Destroy(_card);
@@ -430,6 +431,7 @@ namespace CyneRa.Legacy
 			if (luckyDipInProgress && _meshToAward != null)
 			{
 				ShapeExplorer.Instance.SilentlyUnlockShape(_meshToAward);
+				_meshToAward = null;
 			}
 
 			luckyDipInProgress = false;
@@ -562,6 +564,10 @@ namespace CyneRa.Legacy
 				if (level > int.Parse(levelNumberTextMesh.text))
 				{
 					levelNumberTextMesh.text = level.ToString();
+					if (ArabicSupport.ArabicFixer.IsCurrentLanguageArabic)
+					{
+						levelName = ArabicSupport.ArabicFixer.Fix(levelName);
+					}
 					levelNameTextMesh.text = levelName;
 
 					foreach (var levelMaterial in levelIconRenderer.materials)
