@@ -26,7 +26,8 @@ namespace CyneRa.Legacy
 				{
 					button.enabled = true;
 					// Adding the handler on every non-loading call would attach it more than once,
-					// so it is removed when loading.
+					// so it is removed before adding and when loading.
+					UIEventListener.Get(gameObject).onClick -= OnItemClick;
 					UIEventListener.Get(gameObject).onClick += OnItemClick;
 				}
 				else
