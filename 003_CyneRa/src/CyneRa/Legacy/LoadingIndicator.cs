@@ -41,7 +41,7 @@ namespace CyneRa.Legacy
 			// Leaves a 20-unit margin: for a 100x60 parent the spinner is limited to 40.
 			fDim = fDim - 20;
 
-			if (fDim < spinner.transform.localScale.x)
+			if (fDim < spinner.width)
 				spinner.SetDimensions((int)fDim, (int)fDim);
 
 			iTween.RotateBy(spinner.gameObject, iTween.Hash("z", -1, "time", 3f, "easetype", "easeInOutQuad", "looptype", "loop"));
