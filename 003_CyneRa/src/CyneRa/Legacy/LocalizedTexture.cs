@@ -34,6 +34,14 @@ namespace CyneRa.Legacy
             }
         }
 
+        void OnDestroy()
+        {
+            if (LanguageManager.HasInstance)
+            {
+                LanguageManager.Instance.OnChangeLanguage -= LanguageUpdated;
+            }
+        }
+
         void LanguageUpdated(LanguageManager languageManager)
         {
             // Uses the first two letters of the language code. Codes outside en, zh, ar, uk and es
