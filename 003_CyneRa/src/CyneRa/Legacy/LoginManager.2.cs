@@ -151,7 +151,7 @@ namespace CyneRa.Legacy
 					_promoSSOButton.SetTexture(texture);
 				}
 			}
-
+			request.Dispose();
 		}
 
 
@@ -673,6 +673,7 @@ namespace CyneRa.Legacy
 			offlineOverlays[visibleIdx].SetActive(!SocialManager.Instance.m_bIsConnectedToInternet);
 			loginUserPanel.SetActive(true);
 			ReferenceManagerSplash.Instance.home3DSceneCamera.transform.position = ReferenceManagerSplash.Instance.home3DSceneTransformDefault.position;
+			ReferenceManagerSplash.Instance.home3DSceneCamera.transform.rotation = ReferenceManagerSplash.Instance.home3DSceneTransformDefault.rotation;
 			// Restores the default camera framing (orthographic size 60) that the welcome step
 			// changed.
 			ReferenceManagerSplash.Instance.home3DSceneCamera.orthographicSize = 60f;
