@@ -241,6 +241,7 @@ namespace CyneRa.Legacy
 
             if (classesPopup.value == classesPopup.items[0])
             {
+                numStudentsLabel.text = SocialManager.Instance.studentDetailsList.Count.ToString();
                 LoadGrid(SocialManager.Instance.studentDetailsList);
             }
             else
