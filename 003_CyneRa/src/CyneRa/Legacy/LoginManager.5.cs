@@ -177,7 +177,7 @@ namespace CyneRa.Legacy
 				Instance.classNamesList = new List<string>();
 				foreach (var userInfo in userInfos)
 				{
-					string className = userInfo.ContainsKey("CategoryName") ? (string)userInfo["CategoryName"] : SocialManager.Instance.studentDetailsList[0].className;
+					string className = userInfo.ContainsKey("CategoryName") ? (string)userInfo["CategoryName"] : (SocialManager.Instance.studentDetailsList.Count > 0 ? SocialManager.Instance.studentDetailsList[0].className : string.Empty);
 
 					if (!string.IsNullOrEmpty(className) && !Instance.classNamesList.Contains(className))
 					{
@@ -324,7 +324,7 @@ namespace CyneRa.Legacy
 			if (aData.ContainsKey("SharingPolicy"))
 			{
 				int sharingPolicy = Int32.Parse((string)aData["SharingPolicy"]);
-				if (sharingPolicy >= 0 && sharingPolicy <= Enum.GetNames(typeof(EnuPolicyScope)).Length)
+				if (sharingPolicy >= 0 && sharingPolicy < Enum.GetNames(typeof(EnuPolicyScope)).Length)
 				{
 					SocialManager.Instance.m_eSharingPolicy = (EnuPolicyScope)sharingPolicy;
 				}
@@ -343,7 +343,7 @@ namespace CyneRa.Legacy
 			if (aData.ContainsKey("ViewingPolicy"))
 			{
 				int viewingPolicy = Int32.Parse((string)aData["ViewingPolicy"]);
-				if (viewingPolicy >= 0 && viewingPolicy <= Enum.GetNames(typeof(EnuPolicyScope)).Length)
+				if (viewingPolicy >= 0 && viewingPolicy < Enum.GetNames(typeof(EnuPolicyScope)).Length)
 				{
 					SocialManager.Instance.m_eViewingPolicy = (EnuPolicyScope)viewingPolicy;
 				}
@@ -419,7 +419,7 @@ namespace CyneRa.Legacy
 			if (aData.ContainsKey("level_info"))
 			{
 				Dictionary<string, object> level_info_data = (Dictionary<string, object>)aData["level_info"];
-				SocialManager.Instance.tokens = aData.ContainsKey("tokens") ? int.Parse((string)level_info_data["tokens"]) : 0;
+				SocialManager.Instance.tokens = level_info_data.ContainsKey("tokens") ? int.Parse((string)level_info_data["tokens"]) : 0;
 				int levelNumber = int.Parse((string)level_info_data["level"]);
 				int currentPoints = level_info_data.ContainsKey("current_points") ? int.Parse((string)level_info_data["current_points"]) : 0;
 				int nextLevelPoints = int.Parse((string)level_info_data["level_end"]);
@@ -695,7 +695,7 @@ namespace CyneRa.Legacy
 				}
 
 
-				if (!UserSettings.Instance.IsSchoolUser || !UserSettings.Instance.IsAssignedToAnyClass)
+				if (SocialManager.Instance.oAuthClasses.Count > 0 && (!UserSettings.Instance.IsSchoolUser || !UserSettings.Instance.IsAssignedToAnyClass))
 				{
 					SocialManager.Instance.oAuthClasses[0].isActive = true;
 				}
