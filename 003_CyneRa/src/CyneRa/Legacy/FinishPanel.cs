@@ -610,7 +610,7 @@ namespace CyneRa.Legacy
             GameObject errorWarning = null;
             string thingInQuestion = string.Empty;
             
-            var regex = new Regex(@"^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\.)+(?:[A-Z]{2,4}|museum)$", RegexOptions.IgnoreCase);
+            var regex = new Regex(@"^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\.)+(?:[A-Z]{2,}|museum)$", RegexOptions.IgnoreCase);
             bool isEmailValid = regex.IsMatch(emailInput.value.Trim());
             
             // A title is required whenever the title input is empty; the inner non-empty branch

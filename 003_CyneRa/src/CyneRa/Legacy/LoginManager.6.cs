@@ -94,7 +94,7 @@ namespace CyneRa.Legacy
 						string pictureUrl = (string)userInfo["PictureUrl"];
 						string level = (string)userInfo["Level"];
 						string numDesigns = (string)userInfo["NumDesigns"];
-						string className = userInfo.ContainsKey("CategoryName") ? (string)userInfo["CategoryName"] : SocialManager.Instance.studentDetailsList[0].className;
+						string className = userInfo.ContainsKey("CategoryName") ? (string)userInfo["CategoryName"] : (SocialManager.Instance.studentDetailsList.Count > 0 ? SocialManager.Instance.studentDetailsList[0].className : string.Empty);
 						StudentDetails details = new StudentDetails(userUid, userName, pictureUrl, level, numDesigns, className);
 						SocialManager.Instance.studentDetailsList.Add(details);
 						if (!string.IsNullOrEmpty(className) && !classNamesList.Contains(className))
@@ -457,7 +457,7 @@ namespace CyneRa.Legacy
 				tellMeMoreErrorName[visibleIdx].SetActive(true);
 				return;
 			}
-			if (tellMeMoreEmailInput[visibleIdx].value.Trim() == string.Empty || !Regex.IsMatch(tellMeMoreEmailInput[visibleIdx].value, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,4}|museum)$", RegexOptions.IgnoreCase))
+			if (tellMeMoreEmailInput[visibleIdx].value.Trim() == string.Empty || !Regex.IsMatch(tellMeMoreEmailInput[visibleIdx].value, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,}|museum)$", RegexOptions.IgnoreCase))
 			{
 				iTween.Stop(tellMeMoreErrorEmail[visibleIdx]);
 				tellMeMoreErrorEmail[visibleIdx].transform.localScale = Vector3.zero;
