@@ -283,6 +283,7 @@ namespace CyneRa.Legacy
 		{
 			//Set culture to en-AU by default
 			//https://docs.microsoft.com/en-us/dotnet/api/system.timezoneinfo.id
+			visibleIdx = PerfManager.Instance.isSmallScreen ? 1 : 0;
 			if (System.TimeZoneInfo.Local.Id.Contains("Australia") == false)
 			{
 				LanguageManager.Instance.ChangeLanguage("en-US");
