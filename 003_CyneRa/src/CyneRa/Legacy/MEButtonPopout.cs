@@ -60,11 +60,11 @@ namespace CyneRa.Legacy {
                 buttons[i].SetActive(true);
 
                 // because the popped out buttons start rendering from the bottom, to make them start from the top, we reverse the list by inverting the index
-                int invertedIndex = dontBlockPopoutButton ? i+1 : i;
+                int invertedIndex = dontBlockPopoutButton ? i-1 : i;
 
                 if (direction == Direction.Left || direction == Direction.Right) {
                     // Example: 3 buttons, gap 50, no offset gives 100, 50 and 0 for i = 0, 1, 2.
-                    // With the offset it gives 50, 0 and -50.
+                    // With the offset it gives 150, 100 and 50.
                     float shiftAmt = (buttons.Length - invertedIndex) * gap - gap;
                     buttons [i].transform.DOLocalMoveX (direction == Direction.Left ? -shiftAmt : shiftAmt, duration, false).SetEase (easeType).SetDelay (delay);
                 }
