@@ -30,7 +30,12 @@ namespace CyneRa.Legacy
         public void SetTheme(string themeName)
         {
             // FirstOrDefault on a struct array gives a default theme with null arrays when no name
-            // matches, so Apply below then throws.
+            // matches, so an unknown name leaves the button as it is.
+            if (!colourThemes.Any(x => x.name == themeName))
+            {
+                Debug.LogWarning("No colour theme named " + themeName);
+                return;
+            }
             var currentColours = colourThemes.Where(x => x.name == themeName).FirstOrDefault();
 
             // Every other theme's objects are turned off before the chosen one is applied, so
