@@ -332,6 +332,7 @@ namespace CyneRa.Legacy
 				SetDialogues();
 				// Registered only on this path, so dialogue is rebuilt on language change only for
 				// characters that generate dialogue.
+				LanguageManager.Instance.OnChangeLanguage -= new ChangeLanguageEventHandler(OnLanguageChanged);
 				LanguageManager.Instance.OnChangeLanguage += new ChangeLanguageEventHandler(OnLanguageChanged);
 			}
 			design = DesignManager.Instance.GetDesign(lookUid);
@@ -1034,6 +1035,10 @@ namespace CyneRa.Legacy
 		private void OnDestroy()
 		{
 			MECharacterManager.Instance.UnregisterCharacter(this);
+			if (LanguageManager.HasInstance)
+			{
+				LanguageManager.Instance.OnChangeLanguage -= new ChangeLanguageEventHandler(OnLanguageChanged);
+			}
 		}
 
 		public void PlayAnimation(string animName, float delay = 0f)
