@@ -253,9 +253,10 @@ namespace CyneRa.Legacy
                     DateTime heroUpdatedAt = DateTime.MaxValue;
                     if (aData.ContainsKey("heroUpdatedAt"))
                     {
-                        if (DateTime.TryParse((string)aData["heroUpdatedAt"], out heroUpdatedAt))
+                        DateTime parsedUpdatedAt;
+                        if (DateTime.TryParse((string)aData["heroUpdatedAt"], out parsedUpdatedAt))
                         {
-                            heroUpdatedAt = DateTime.SpecifyKind(heroUpdatedAt, DateTimeKind.Utc);
+                            heroUpdatedAt = DateTime.SpecifyKind(parsedUpdatedAt, DateTimeKind.Utc);
                         }
                     }
                     
