@@ -200,10 +200,11 @@ namespace CyneRa.Legacy
 					skinButton.transform.GetChild(0).GetComponent<UISprite>().color = customPicker.CurrentColor;
 				}
 
-				// Unlike the null check above, this reads the selected skin button again with no
-				// check.
-				string skinButtonName = HeroEditor.Instance.GetSelectedSkinButton().name;
-				PlayerPrefs.SetInt("HeroSkinColour_" + skinButtonName, customPicker.CurrentColor.ColorToInt());
+				// The colour is saved under the selected skin button's name, when one is selected.
+				if (skinButton) {
+					string skinButtonName = skinButton.name;
+					PlayerPrefs.SetInt("HeroSkinColour_" + skinButtonName, customPicker.CurrentColor.ColorToInt());
+				}
 			}
 			else if (activeColourType == CustomColourType.AvatarHair) {
 				selectedSphere.material.color = customPicker.CurrentColor;
@@ -484,7 +485,7 @@ namespace CyneRa.Legacy
 		/// pixel is read.
 		/// </summary>
 		public IEnumerator GetColorSample(Vector2 vMousePos) {
-			if (EventSystem.current.gameObject != eyedropButton.gameObject && vMousePos.x >= 0f
+			if (EventSystem.current.currentSelectedGameObject != eyedropButton.gameObject && vMousePos.x >= 0f
 				&& vMousePos.y >= 0f && vMousePos.x < Screen.width && vMousePos.y < Screen.height) {
 				bool hitShape = false;
 				if (activeColourType == CustomColourType.Shape) {
@@ -557,11 +558,14 @@ namespace CyneRa.Legacy
 					Texture2D texture2D = new Texture2D(1, 1);
 					texture2D.ReadPixels(new Rect(vMousePos.x, vMousePos.y, 1f, 1f), 0, 0);
 					Color color = texture2D.GetPixel(0, 0);
+					Destroy(texture2D);
 					
 					customPicker.CurrentColor = color;
 					DisableEyedrop();
 					// With no current palette swatch, the matcap defaults to 0.
-					ApplyColourToShapes(customPicker.CurrentColor, ReferenceManagerStart.Instance.currentColor != null ? ReferenceManagerStart.Instance.currentColor.GetComponent<PaletteColor>().matcap : 0);
+					if (activeColourType == CustomColourType.Shape || activeColourType == CustomColourType.Blocks) {
+						ApplyColourToShapes(customPicker.CurrentColor, ReferenceManagerStart.Instance.currentColor != null ? ReferenceManagerStart.Instance.currentColor.GetComponent<PaletteColor>().matcap : 0);
+					}
 					if (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel && ReferenceManagerStart.Instance.currentColor != null) {
 						ReferenceManagerStart.Instance.currentColor.GetComponent<Renderer>().material.color = color;
 						ShapeManager.Instance.SaveLocalColour();
