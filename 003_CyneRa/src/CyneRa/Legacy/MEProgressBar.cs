@@ -20,12 +20,17 @@ namespace CyneRa.Legacy
 
 		private UnityEngine.Events.UnityAction _onComplete;
 		private Tweener _fadeTween;
+		private Tweener _fillTween;
 
 		public void FillBar(float target, float duration, UnityEngine.Events.UnityAction onComplete = null)
 		{
 			// Tweens a normalised fill from its current value to target, so a later call continues
 			// from wherever the previous fill reached.
-			DOTween.To(() => _fillTarget, x => _fillTarget = x, target, duration).OnUpdate(UpdateFill).SetEase(Ease.OutCubic).OnComplete(EndFill);
+			if (_fillTween != null)
+			{
+				_fillTween.Kill(false);
+			}
+			_fillTween = DOTween.To(() => _fillTarget, x => _fillTarget = x, target, duration).OnUpdate(UpdateFill).SetEase(Ease.OutCubic).OnComplete(EndFill);
 			_onComplete = onComplete;
 		}
 
@@ -64,6 +69,7 @@ namespace CyneRa.Legacy
 			if (duration == 0f)
 			{
 				faderWidget.alpha = target;
+				_widgetAlpha = target;
 				return;
 			}
 			_fadeTween = DOTween.To(() => _widgetAlpha, x => _widgetAlpha = x, target, 0.33f).OnUpdate(SetWidgetAlpha);
@@ -78,6 +84,10 @@ namespace CyneRa.Legacy
 		{
 			// Zero alpha is applied before the reset, and root starts with zero Y scale while the
 			// GameObject is switched on.
+			if (_fillTween != null)
+			{
+				_fillTween.Kill(false);
+			}
 			SetWidgetAlpha(0f, 0f);
 			barRoot.localPosition = Vector2.zero;
 			fillSprite.width = 0;
