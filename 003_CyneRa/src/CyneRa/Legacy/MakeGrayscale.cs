@@ -36,6 +36,10 @@ namespace CyneRa.Legacy
         {
             gameObject.GetComponent<Renderer>().sharedMaterial.mainTexture = newTexture;
             originalTexture = newTexture;
+            if(grayscale.isEnabled && adjustments != null)
+            {
+                UpdateTexture();
+            }
         }
 
         public void SetEnabled(bool enabled)
