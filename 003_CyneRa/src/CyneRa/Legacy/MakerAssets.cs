@@ -164,6 +164,10 @@ namespace CyneRa.Legacy
                     continue;
                 }
                 int secondLastDashIndex = directory.Name.LastIndexOf('_', lastDashIndex - 1);
+                if (secondLastDashIndex < 0)
+                {
+                    continue;
+                }
 
                 userList.Add(new LocalUser(
                     directory.Name.Substring(0, secondLastDashIndex),
@@ -453,6 +457,7 @@ namespace CyneRa.Legacy
 
             SetPaths();
 
+            bool copyFailed = false;
             var designsDir = new DirectoryInfo(oldPath_Designs);
             foreach (var file in designsDir.GetFiles())
             {
@@ -462,6 +467,7 @@ namespace CyneRa.Legacy
                 }
                 catch
                 {
+                    copyFailed = true;
                     Debug.LogError("failed copying file " + PATH_DESIGNS + file.Name);
                 }
             }
@@ -475,6 +481,7 @@ namespace CyneRa.Legacy
                 }
                 catch
                 {
+                    copyFailed = true;
                     Debug.LogError("failed copying file " + PATH_MESHES + file.Name);
                 }
             }
@@ -488,6 +495,7 @@ namespace CyneRa.Legacy
                 }
                 catch
                 {
+                    copyFailed = true;
                     Debug.LogError("failed copying file " + PATH_ASSESSMENTS + file.Name);
                 }
             }
@@ -511,7 +519,8 @@ namespace CyneRa.Legacy
             }
 
             DirectoryInfo oldRoot = new DirectoryInfo(oldPath_Root);
-            oldRoot.Delete(true);
+            if (!copyFailed)
+                oldRoot.Delete(true);
         }
 
         #region Debug 
@@ -868,6 +877,14 @@ namespace CyneRa.Legacy
 
             Debug.Log("Attempting to get local daily challenge.");
             TextAsset[] dailyChallenges = Resources.LoadAll<TextAsset>(path);
+            if (dailyChallenges.Length == 0 && prefix != "en")
+            {
+                dailyChallenges = Resources.LoadAll<TextAsset>("challenges/en/daily/");
+            }
+            if (dailyChallenges.Length == 0)
+            {
+                return null;
+            }
             int index = (int)(DateTime.Now - DateTime.Parse("2021-01-02")).TotalDays % dailyChallenges.Length;
             Challenge challenge = new Challenge();
             challenge.Deserialize(dailyChallenges[index].bytes);
@@ -1262,7 +1279,6 @@ namespace CyneRa.Legacy
                     path = path.Replace("%20", " ");
                     file = new FileInfo(path);
                 }
-                AnalyticsManager.Instance.LogEvent("Shaper:Import:Success");
                 if (file.Exists)
                 {
                     if (file.Length > 1048576)
@@ -1272,6 +1288,7 @@ namespace CyneRa.Legacy
                         return;
                     }
 
+                    AnalyticsManager.Instance.LogEvent("Shaper:Import:Success");
                     FileStream svgFile = file.OpenRead();
                     var svgData = new byte[file.Length];
                     svgFile.Read(svgData, 0, svgData.Length);
@@ -1285,6 +1302,7 @@ namespace CyneRa.Legacy
                     SvgImporterHelper.TryImportSvg(ref svgData, fileName, new string[] { "shaper" }, true);
                     return;
                 }
+                PopupManager.Instance.ShowInfoPopup(LanguageManager.Instance.GetTextValue("PopupTitle50"), LanguageManager.Instance.GetTextValue("PopupContent68"), LanguageManager.Instance.GetTextValue("ButtonOk"), null, "", PopupType.message);
             }
             else
             {
