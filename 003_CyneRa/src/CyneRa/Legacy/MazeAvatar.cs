@@ -247,7 +247,7 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    if (!_playedSlip)
+                    if (!_playedSlip && isOnFloor)
                     {
                         MasterAudio.PlaySoundAndForget(SlipLoopCharacterSoundName);
                         _playedSlip = true;
@@ -302,8 +302,8 @@ namespace CyneRa.Legacy
                         // step ahead.
                         Vector3 origin = base.transform.position + new Vector3(0f, 0f, -0.3f);
                         int direction = (_m_velocity[i] >= 0f) ? 1 : 0;
-                        Vector3 min = origin = origin + new Vector3(-0.29f, -0.29f, -0.29f);
-                        Vector3 max = origin = origin + new Vector3(0.29f, 0.29f, 0.29f);
+                        Vector3 min = origin + new Vector3(-0.29f, -0.29f, -0.29f);
+                        Vector3 max = origin + new Vector3(0.29f, 0.29f, 0.29f);
                         min[i] = origin[i] + 0f;
                         max[i] = origin[i] + ((direction == 0) ? (-0.3f + step) : (0.3f + step));
                         hitVoxel = ClipCheck(min, max, i, out distance);
@@ -429,8 +429,8 @@ namespace CyneRa.Legacy
                     MasterAudio.PlaySoundAndForget(DieFallCharacterSoundName);
                     _playedDieFall = true;
                 }
-                // At z = 20 below, the fall counts as a death. This cast assumes the active game
-                // is a MazeMaker.
+                // At z = 20 below, the fall counts as a death. Only a MazeMaker active game is
+                // restarted here.
                 if (base.transform.position.z > 20f)
                 {
                     _m_velocity = Vector3.zero;
@@ -440,14 +440,14 @@ namespace CyneRa.Legacy
                     _anim.SetFloat("vely", 0f);
                     MasterAudio.StopAllOfSound("Falling");
                     _playedDieFall = false;
-                    (GameMaker.Instance.ActiveGame as MazeMaker).RestartMaze();
+                    (GameMaker.Instance.ActiveGame as MazeMaker)?.RestartMaze();
                 }
                 // Exponential smoothing of horizontal speed: with 0.98, each frame adds 2% of the
                 // current speed, so brief bursts barely move it.
                 _smoothedSpeed = _smoothedSpeed * speedSmoothingCoeff + (1f - speedSmoothingCoeff) * new Vector2(_m_velocity.x, _m_velocity.y).magnitude;
                 if (_smoothedSpeed > breathingSoundSpeedThreshold)
                 {
-                    float breathingVolume = ((_smoothedSpeed > breathingSoundMaxThreshold) ? 1f : ((_smoothedSpeed - breathingSoundSpeedThreshold) / breathingSoundMaxThreshold));
+                    float breathingVolume = ((_smoothedSpeed > breathingSoundMaxThreshold) ? 1f : ((_smoothedSpeed - breathingSoundSpeedThreshold) / (breathingSoundMaxThreshold - breathingSoundSpeedThreshold)));
                     if (_breathingSound == null)
                     {
                         _breathingSound = MasterAudio.PlaySound(BreathingLoopCharacterSoundName, breathingVolume);
