@@ -1475,6 +1475,7 @@ namespace CyneRa.Legacy
 			MasterAudio.StopAllOfSound("CountdownFull");
 			MasterAudio.StopAllOfSound("MazeReveal");
 
+			CancelInvoke(nameof(CreateCountdown));
 			CancelInvoke(nameof(CountdownEnded));
 			if (ReferenceManagerStart.Instance.toonCountdownObject != null)
 			{
@@ -1694,6 +1695,7 @@ namespace CyneRa.Legacy
 				}
 			}
 			
+			CancelInvoke(nameof(CreateCountdown));
 			CancelInvoke(nameof(CountdownEnded));
 			isCountdownActive = false;
 			_counting = false;
@@ -1705,8 +1707,9 @@ namespace CyneRa.Legacy
 
 			Physics.gravity = new Vector3(0, -9.8f, 0);
 			avatar.SetActive(false);
-			// Only the lava cache is cleared here. StartPlaying rebuilds whichever cache is null.
+			// Both caches are cleared here. StartPlaying rebuilds whichever cache is null.
 			_lavaPoints = null;
+			_icePoints = null;
 			
 			resetButton.SetActive(false);
 
