@@ -433,7 +433,8 @@ namespace CyneRa.Legacy
 
 			_currentMeshObject = null;
 
-			AnalyticsManager.Instance.LogEvent("MeshImport:Cancelled");
+			if (!completed)
+				AnalyticsManager.Instance.LogEvent("MeshImport:Cancelled");
 		}
 		
 		public void NextButtonPressed()
@@ -582,6 +583,7 @@ namespace CyneRa.Legacy
 			
 			// The last tab's button reads Done and the others read Next.
 			string buttonText = LanguageManager.Instance.GetTextValue((stage == tabButtons.Length) ? "ButtonDone" : "ButtonNext").ToUpper();
+			okayButtonText.text = buttonText;
 			
 			if (!okayButtonObject.activeSelf)
 				okayButtonObject.SetActive(true);
@@ -638,9 +640,9 @@ namespace CyneRa.Legacy
 
 		public void CostSliderMoved(UISlider slider)
 		{
-			// The 0..1 slider value maps to 1..25. For example, 0.5 gives 12.5, which
+			// The 0..1 slider value maps to 1..50, as in CompleteMesh. For example, 0.25 gives 12.5, which
 			// Mathf.RoundToInt rounds to even, giving 12. A value of 0 still gives 1.
-			int value = Mathf.Clamp(Mathf.RoundToInt(slider.value * 25f), 1, 25);
+			int value = Mathf.Clamp(Mathf.RoundToInt(slider.value * 50f), 1, 50);
 			selectedTokenCostLabel.text = value.ToString();
 		}
 
@@ -721,6 +723,7 @@ namespace CyneRa.Legacy
 			byte[] bytes = _snappedIcon.EncodeToPNG();
 
 			shadowCamera.gameObject.GetComponent<Blur>().blurSpread = 0.1f;
+			float originalFieldOfView = modelCamera.fieldOfView;
 			float distance = modelCamera.transform.position.magnitude;
 			// Converts FOV to visible height and makes that height 4 times larger, so the mesh
 			// appears at a quarter size for the small thumbnail.
@@ -740,7 +743,7 @@ namespace CyneRa.Legacy
 
 			byte[] bytesIcon = iconTexture.EncodeToPNG();
 
-			modelCamera.fieldOfView = modelCamera.fieldOfView / 4;
+			modelCamera.fieldOfView = originalFieldOfView;
 
 			// Saves the thumbnail as <uid>.png and the large icon as <uid>_lrg.png.
 			File.WriteAllBytes(MakerAssets.PATH_MESHES + _currentDataModelMesh.uniqueID + ".png", bytesIcon);
@@ -857,7 +860,7 @@ namespace CyneRa.Legacy
 					_currentDataModelMesh.SaveMetadata();
 				}
 				AnalyticsManager.Instance.LogEvent("MeshImport:Completed");
-				// Also logs "MeshImport:Cancelled", since closing always logs that event.
+				// Closing with completed set does not log "MeshImport:Cancelled".
 				CloseMeshImporter(true);
 			}
 			else
