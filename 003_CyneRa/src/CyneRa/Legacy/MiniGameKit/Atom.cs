@@ -58,11 +58,12 @@ namespace CyneRa.Legacy.MiniGameKit
                 v1 = new Vector3(floats[3], floats[4], floats[5]);
 
             // Outside deserialisation, an edit writes the whole script back to the item at the
-            // script's voxel position. This requires that parent is set, so an Atom owned by a
-            // Condition would fail here.
+            // script's voxel position. Robot scripts are not written back to a world item.
             if (!Script.deserialising)
             {
-                var p = parent.parent.parent;
+                var p = conditionParent != null ? conditionParent.parent
+                    : parent.parent != null ? parent.parent.parent : parent.conditionParent.parent;
+                if (p.isRobot) return;
                 var vp = Singleton<World>.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(p.transform.position);
                 GameMaker.Instance.ActiveGame.GetItemAtPoint(vp).itemAtoms = p.Serialise();
             }
@@ -160,7 +161,8 @@ namespace CyneRa.Legacy.MiniGameKit
         /// </summary>
         public void Change()
         {
-            List<CommandType> type = parent.parent.isRobot ? Script.RobotCommandTypes : Script.CommandTypes;
+            Script s = parent != null ? parent.parent : conditionParent.parent;
+            List<CommandType> type = s.isRobot ? Script.RobotCommandTypes : Script.CommandTypes;
             for (int i = 0; i < type.Count; i++)
             {
                 if (type[i].name == UIPopupListEx.current.value && commandType != type[i])
@@ -170,7 +172,12 @@ namespace CyneRa.Legacy.MiniGameKit
                     parameters.Clear();
                     foreach (DataType d in type[i].parameters)
                         parameters.Add(new Atom(this, d));
-                    parent.parent.UpdateUI();
+                    s.UpdateUI();
+                    if (!Script.deserialising && !s.isRobot)
+                    {
+                        var vp = Singleton<World>.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(s.transform.position);
+                        GameMaker.Instance.ActiveGame.GetItemAtPoint(vp).itemAtoms = s.Serialise();
+                    }
 
                     return;
                 }
