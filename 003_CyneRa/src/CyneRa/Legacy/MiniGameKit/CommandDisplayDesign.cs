@@ -31,8 +31,14 @@ namespace CyneRa.Legacy.MiniGameKit
             
             if (existing == null || refreshExisting)
             {
-                // When refreshing, the old child is not removed, so the sender ends up holding two
-                // children with the same name.
+                // When refreshing, the old child is dropped from the game's list and destroyed
+                // before the new one is made.
+                if (refreshExisting)
+                {
+                    var oldDisplay = existing.gameObject.GetComponent<DesignDisplay>();
+                    GameMaker.Instance.ActiveGame.displayedDesigns.Remove(oldDisplay);
+                    Destroy(existing.gameObject);
+                }
                 GameObject newDesignDisplay = new GameObject(displayName);
                 newDesignDisplay.transform.position = sender.transform.position;
                 // worldPositionStays is true, so the child stays on the sender's world position
@@ -60,8 +66,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     LayerMask.NameToLayer("Shapes"),
                     false, s.OnDesignLoaded, true, true);
 
-                // Every display made here is recorded on the active game, including refreshed
-                // duplicates.
+                // Every display made here is recorded on the active game.
                 GameMaker.Instance.ActiveGame.displayedDesigns.Add(designDisplay);
             }
         }
