@@ -17,19 +17,19 @@ namespace CyneRa.Legacy.MiniGameKit
             var ease1 = DG.Tweening.Ease.Linear;
             var ease2 = DG.Tweening.Ease.Linear;
             // parameters[2] reads as "ease1,ease2,flags", or as a single ease name. An ease that
-            // fails to parse falls back to Linear, the default of Enum.TryParse.
+            // fails to parse falls back to Linear.
             var paramStr = parameters[2].str;
             var split = paramStr.Split(',');
             if (split.Length == 3)
             {
-                Enum.TryParse(split[0], out ease1);
-                Enum.TryParse(split[1], out ease2);
+                if (!Enum.TryParse(split[0], out ease1)) ease1 = DG.Tweening.Ease.Linear;
+                if (!Enum.TryParse(split[1], out ease2)) ease2 = DG.Tweening.Ease.Linear;
                 if (split[2].Contains("Path")) path = true;
                 if (split[2].Contains("TweenFirst")) tweenFirst = true;
             }
             else
             {
-                Enum.TryParse(split[0], out ease1);
+                if (!Enum.TryParse(split[0], out ease1)) ease1 = DG.Tweening.Ease.Linear;
             }
             
             
