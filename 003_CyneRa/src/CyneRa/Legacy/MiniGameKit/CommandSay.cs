@@ -14,7 +14,7 @@ namespace CyneRa.Legacy.MiniGameKit
             foreach (var line in parameters)
             {
                 // Each parameter becomes one line, and the trailing newline is kept.
-                toSay += line.str + "\n";
+                toSay += line.str.Replace(":", "") + "\n";
             }
 
             // The dialogue string is wrapped in the "End:{anim|...}...:0:0" form with a wave
