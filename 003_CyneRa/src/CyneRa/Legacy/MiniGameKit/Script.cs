@@ -88,8 +88,8 @@ namespace CyneRa.Legacy.MiniGameKit
         public static CommandType CommandAddForce = new CommandType("Add Force", new List<DataType> { DataType.Int, DataType.OneVector }, false);
 
         /// <summary>
-        /// Commands are loaded back by name only from this list. CommandRotate and the robot
-        /// commands are not in it, so a saved atom naming them makes First() throw during load.
+        /// Commands are loaded back by name from this list, and event commands also from
+        /// RobotCommandTypes. CommandRotate is in neither, so a saved atom naming it makes First() throw during load.
         /// </summary>
         public static List<CommandType> CommandTypes = new List<CommandType> { CommandNOP, CommandDestoyColour, CommandAddPoints, CommandSay,CommandSayOnPress, CommandCheckpoint, CommandWin, CommandLose, CommandLoadDesign, CommandImage, CommandDisplayDesign, CommandDisplayChallenge, CommandGotoChallenge, CommandHide, CommandReveal, CommandNewDesign, CommandShowQuizQuestion, CommandMove, CommandMoveCamera, CommandSetTransform, CommandPlayAnimation, CommandSpawnItem, CommandGhostMovement, CommandFollow, CommandAddForce };
         /// <summary>
@@ -113,7 +113,7 @@ namespace CyneRa.Legacy.MiniGameKit
 
         /// <summary>
         /// This is the only event a robot's panel shows. Its name is not in EventTypes, so the
-        /// event loader cannot resolve it by name.
+        /// event loader also searches RobotEventTypes to resolve it by name.
         /// </summary>
         public static EventType OnRun = new EventType("Program");
         public static List<EventType> RobotEventTypes = new List<EventType> { OnRun };
@@ -736,10 +736,11 @@ namespace CyneRa.Legacy.MiniGameKit
                         atomAtom.str = parameter.str;
                         atomAtom.i = parameter.i;
                         atomAtom.f = parameter.f;
-                        // Only v0 and v1 are written for parameters. The loaders also read v2,
-                        // which therefore never comes back from this output.
+                        // v0, v1 and v2 are written for command parameters, matching what the
+                        // loaders read.
                         atomAtom.v0 = new SerializableVector3(parameter.v0.x, parameter.v0.y, parameter.v0.z);
                         atomAtom.v1 = new SerializableVector3(parameter.v1.x, parameter.v1.y, parameter.v1.z);
+                        atomAtom.v2 = new SerializableVector3(parameter.v2.x, parameter.v2.y, parameter.v2.z);
                         atomList.Add(atomAtom);
                     }
                 }
@@ -791,6 +792,7 @@ namespace CyneRa.Legacy.MiniGameKit
                         atomAtom.f = parameter.f;
                         atomAtom.v0 = new SerializableVector3(parameter.v0.x, parameter.v0.y, parameter.v0.z);
                         atomAtom.v1 = new SerializableVector3(parameter.v1.x, parameter.v1.y, parameter.v1.z);
+                        atomAtom.v2 = new SerializableVector3(parameter.v2.x, parameter.v2.y, parameter.v2.z);
                         atomList.Add(atomAtom);
                     }
                 }
@@ -819,15 +821,23 @@ namespace CyneRa.Legacy.MiniGameKit
 
             deserialising = true;
 
-            eventTriggers.Clear();
+            try
+            {
+                List<Event> newEvents = GetEventTriggersFromAtoms(list);
+                List<Condition> newConditions = GetConditionsFromAtoms(list);
 
-            eventTriggers = GetEventTriggersFromAtoms(list);
+                eventTriggers.Clear();
 
-            conditions.Clear();
+                eventTriggers = newEvents;
 
-            conditions = GetConditionsFromAtoms(list);
+                conditions.Clear();
 
-            deserialising = false;
+                conditions = newConditions;
+            }
+            finally
+            {
+                deserialising = false;
+            }
         }
 
         public void DeserialiseStates(List<ItemState> list)
@@ -840,26 +850,33 @@ namespace CyneRa.Legacy.MiniGameKit
 
             deserialising = true;
 
-            states.Clear();
-
-            // Each saved state becomes a new State. A state with null atoms keeps whatever lists
-            // the State constructor gives it.
-            foreach (ItemState s in list)
+            List<State> newStates = new List<State>();
+            try
             {
-                State state = new State(this);
-                state.title = s.title;
-                state.description = s.description;
-
-                if (s.itemAtoms != null)
+                // Each saved state becomes a new State. A state with null atoms keeps whatever lists
+                // the State constructor gives it.
+                foreach (ItemState s in list)
                 {
-                    state.eventTriggers = GetEventTriggersFromAtoms(s.itemAtoms);
-                    state.conditionTriggers = GetConditionsFromAtoms(s.itemAtoms);
-                }
+                    State state = new State(this);
+                    state.title = s.title;
+                    state.description = s.description;
 
-                states.Add(state);
+                    if (s.itemAtoms != null)
+                    {
+                        state.eventTriggers = GetEventTriggersFromAtoms(s.itemAtoms);
+                        state.conditionTriggers = GetConditionsFromAtoms(s.itemAtoms);
+                    }
+
+                    newStates.Add(state);
+                }
+            }
+            finally
+            {
+                deserialising = false;
             }
 
-            deserialising = false;
+            states.Clear();
+            states.AddRange(newStates);
 
             // The first state becomes current, matching ResetStates.
             if (states.Count > 0)
@@ -957,9 +974,9 @@ namespace CyneRa.Legacy.MiniGameKit
 
             for (int i = 0; i < eventIndexes.Count; i++)
             {
-                // Event names are looked up only in EventTypes, and an unknown name makes First()
-                // throw.
-                Event newEvent = new Event(this, EventTypes.Where(x => x.name == list[eventIndexes[i]].str).First());
+                // Event names are looked up in EventTypes and RobotEventTypes, and an unknown name
+                // makes First() throw.
+                Event newEvent = new Event(this, EventTypes.Concat(RobotEventTypes).Where(x => x.name == list[eventIndexes[i]].str).First());
 
                 Command command = null;
                 for (int j = eventIndexes[i] + 1; j < list.Count; j++)
@@ -973,7 +990,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     }
                     else if (atom.type == DataModelGameKitDataType.COMMAND)
                     {
-                        command = new Command(newEvent, CommandTypes.Where(x => x.name == atom.str).First());
+                        command = new Command(newEvent, CommandTypes.Concat(RobotCommandTypes).Where(x => x.name == atom.str).First());
                         // link it up
                         if (atom.v0 != null)
                         {
