@@ -48,8 +48,8 @@ namespace CyneRa.Legacy
 
         void OnApplicationPause(bool pause)
         {
-            // The flag is true when the app pauses and false when it resumes.
-            hasFocusAfterPause = pause;
+            // The flag is true when the app resumes and false when it pauses.
+            hasFocusAfterPause = !pause;
         }
 
         public string TriggerTimeSpanNotification(string title, string body, string group, TimeSpan timeSpan, bool repeat)
