@@ -50,6 +50,11 @@ namespace CyneRa.Legacy
 				// the next history step store the palette so undo can put it back.
 				if (Volume.PaletteRefCount[leastUsedIndex] != 0)
 				{
+					if (this._paletteBeforeChange == null)
+					{
+						this._paletteBeforeChange = new ModifyTerrain.EditedBox();
+						this._paletteBeforeChange.FillPaletteArrays();
+					}
 					this._paletteChanged = true;
 				}
 				selectedIndex = leastUsedIndex;
@@ -552,7 +557,7 @@ namespace CyneRa.Legacy
 						// mode keeps the solid voxel it hit, unless it was on the boundary.
 						if (!ReferenceManagerStart.Instance.selectableFace.isSelected || onTopBoundary || outsideBounds)
 						{
-							rayPoint += mainAxis;
+							rayPoint += mainAxis * this.voxelObject.VoxelSize;
 							voxelArrayPosition += axisStep;
 							voxelAtArrayPosition = neighbourVoxel;
 						}
@@ -1107,7 +1112,7 @@ namespace CyneRa.Legacy
 								}
 								else
 								{
-									if (missRotation.x != 90f || missRotation.y != 0f || missRotation.z != 0f)
+									if (missRotation.x != quarterTurn || missRotation.y != 0f || missRotation.z != 0f)
 									{
 										particlesObject.transform.Find("ShatteredGround").GetComponent<ParticleSystem>().startRotation3D = missRotation;
 									}
@@ -1160,17 +1165,20 @@ namespace CyneRa.Legacy
 											if (ReferenceManagerStart.Instance.selectableAdd.isSelected || ReferenceManagerStart.Instance.selectableSubtract.isSelected)
 											{
 												bool unobstructed = true;
-												// Walks back along the current ray in tenth-voxel
+												// Walks back from this fill point toward the ray
+												// origin in tenth-voxel
 												// steps. If another solid voxel lies between the
-												// camera and this hit, the fill step is skipped so
+												// camera and this fill point, the fill step is skipped so
 												// the drag does not edit through geometry. The walk
 												// stops when it leaves the volume.
-												float backtrackDistance = distance - this.voxelObject.VoxelSize * 0.1f;
+												Ray fillRay = new Ray(ray.origin, fillPosition - ray.origin);
+												PicaVoxelPoint fillCell = this.voxelObject.GetVoxelArrayPosition(fillPosition);
+												float backtrackDistance = Vector3.Distance(ray.origin, fillPosition) - this.voxelObject.VoxelSize * 0.1f;
 												while (backtrackDistance > 0f)
 												{
-													Vector3 backtrackPoint = ray.GetPoint(backtrackDistance);
+													Vector3 backtrackPoint = fillRay.GetPoint(backtrackDistance);
 													PicaVoxelPoint backtrackPosition = this.voxelObject.GetVoxelArrayPosition(backtrackPoint);
-													if (backtrackPosition != voxelArrayPosition && this.voxelObject.GetCurrentFrame().IsVoxelAtArrayPosition(backtrackPosition))
+													if (backtrackPosition != fillCell && this.voxelObject.GetCurrentFrame().IsVoxelAtArrayPosition(backtrackPosition))
 													{
 														unobstructed = false;
 														break;
@@ -1910,7 +1918,10 @@ namespace CyneRa.Legacy
 			this.SetAllEditingVoxels();
 			this.SetSelection(this.SelectBlocksOfColour(color), true, true);
 			this.TakeSelectedVoxelsIntoBrush();
+			// The held brush keeps its source bounds so the stroke can be committed.
+			PicaVoxelBox brushBounds = VoxelPersistance.BrushSourceBounds;
 			this.ClearSelection();
+			VoxelPersistance.BrushSourceBounds = brushBounds;
 			this.voxelObject.GetCurrentFrame().UpdateAllChunks();
 		}
 
@@ -2432,11 +2443,20 @@ namespace CyneRa.Legacy
 						editedBox.selectionPoints = selectionPoints;
 					}
 				}
-				// A palette slot was reused since the last step, so the whole palette is stored.
-				// Undo can then bring back the old colours.
+				// A palette slot was reused since the last step, so the whole palette from before
+				// the reuse is stored. Undo can then bring back the old colours.
 				if (this._paletteChanged)
 				{
-					editedBox.FillPaletteArrays();
+					if (this._paletteBeforeChange != null)
+					{
+						editedBox.paletteColours = this._paletteBeforeChange.paletteColours;
+						editedBox.paletteMetallic = this._paletteBeforeChange.paletteMetallic;
+						editedBox.paletteSmoothness = this._paletteBeforeChange.paletteSmoothness;
+					}
+					else
+					{
+						editedBox.FillPaletteArrays();
+					}
 				}
 				PicaVoxel.Helper.CopyVoxelsInBox(ref sourceVoxels, ref editedBox.voxels, sourceBox, targetBox, sourceSize, new PicaVoxelPoint(size.X, size.Y, size.Z), false);
 				hasChanges = true;
@@ -2463,6 +2483,7 @@ namespace CyneRa.Legacy
 				}
 				// The palette flag is cleared only when a step is actually pushed.
 				this._paletteChanged = false;
+				this._paletteBeforeChange = null;
 			}
 		}
 
@@ -2493,6 +2514,7 @@ namespace CyneRa.Legacy
 			ModifyTerrain.EditedBox editedBox = this._undoBoxes[this._undoBoxes.Count - 1];
 			if (addToRedo)
 			{
+				this._paletteBeforeChange = null;
 				if (editedBox.paletteColours != null)
 				{
 					this._paletteChanged = true;
@@ -2600,6 +2622,7 @@ namespace CyneRa.Legacy
 				return;
 			}
 			ModifyTerrain.EditedBox editedBox = this._redoBoxes[this._redoBoxes.Count - 1];
+			this._paletteBeforeChange = null;
 			if (editedBox.paletteColours != null)
 			{
 				this._paletteChanged = true;
@@ -3238,6 +3261,8 @@ namespace CyneRa.Legacy
 		public Voxel? _currentHitVoxel;
 
 		public bool _paletteChanged;
+
+		private ModifyTerrain.EditedBox _paletteBeforeChange;
 
 		public bool mouseDownWithAction;
 
