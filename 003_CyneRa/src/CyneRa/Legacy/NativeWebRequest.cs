@@ -58,6 +58,11 @@ namespace CyneRa.Legacy
 
         public void Dispose()
         {
+            if (responsedMessage != null)
+            {
+                responsedMessage.Dispose();
+                responsedMessage = null;
+            }
         } // Dispose()
     } // class UnifiedHttpRequest
 }
