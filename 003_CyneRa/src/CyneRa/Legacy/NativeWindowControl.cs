@@ -14,9 +14,9 @@ namespace CyneRa.Legacy
         /// lookup fails.
         /// </summary>
         static string title = Application.productName;
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern bool SetWindowText(IntPtr hwnd, String lpString);
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr FindWindow(string className, string windowName);
         public static void SetTitle(string newTitle)
         {
