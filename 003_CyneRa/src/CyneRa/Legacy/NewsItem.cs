@@ -18,6 +18,13 @@ namespace CyneRa.Legacy
         public GameObject playSprite;
         public string linkUrl;
         private NewsData _newsData;
+        private Texture2D _loadedTexture;
+
+        private void OnDestroy()
+        {
+            if (_loadedTexture != null)
+                Destroy(_loadedTexture);
+        }
 
         public void OnClick()
         {
@@ -74,11 +81,21 @@ namespace CyneRa.Legacy
         {
             var www = new WWW(url);
             yield return www;
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                Debug.LogWarning("News item image failed to load: " + www.error);
+                www.Dispose();
+                yield break;
+            }
             var texture2d = new Texture2D(4, 4);
             www.LoadImageIntoTexture(texture2d);
+            www.Dispose();
             // The URL goes into the name so the texture can be told apart when inspecting loaded
             // textures.
             texture2d.name = "News item "+url;
+            if (_loadedTexture != null)
+                Destroy(_loadedTexture);
+            _loadedTexture = texture2d;
             texture.mainTexture = texture2d;
         }
 
