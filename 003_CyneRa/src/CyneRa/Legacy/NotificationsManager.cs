@@ -607,7 +607,7 @@ namespace CyneRa.Legacy
                             {
                                 string name = item.ContainsKey("name") ? ((string)item["name"]) : string.Empty;
                                 string question = item.ContainsKey("question") ? ((string)item["question"]) : string.Empty;
-                                InAppNotification addedNotification = AddInAppNotification(id, type, (string)item["image_url"], (string)item["text"], (string)item["text_argument"], item.ContainsKey("design_id") && !String.IsNullOrEmpty((string)item["design_id"]) ? (string)item["design_id"] : "", (string)item["message"], (string)item["message_argument"], (string)item["message_argument_2"], int.Parse((string)item["tokens"]), (string)item["is_localized"] == "t", "", name, question);
+                                InAppNotification addedNotification = AddInAppNotification(id, type, (string)item["image_url"], (string)item["text"], (string)item["text_argument"], item.ContainsKey("design_id") && !String.IsNullOrEmpty((string)item["design_id"]) ? (string)item["design_id"] : "", (string)item["message"], (string)item["message_argument"], (string)item["message_argument_2"], int.Parse((string)item["tokens"]), (string)item["is_localized"] == "t", "", name, question, false, item.ContainsKey("created_at") ? (string)item["created_at"] : "");
                                 // While the question panel is open, chatbot replies skip the
                                 // banner and go to the panel. The continue also keeps them from
                                 // counting as unseen.
@@ -754,7 +754,7 @@ namespace CyneRa.Legacy
         public InAppNotification AddInAppNotification(int id, string type, string icon_url, string text, string text_argument = "", string target_design_uid = "", string message = "", string message_argument = "", string message_argument_2 = "", int tokens = 0, bool isLocalized = false, string location = "", string nName = "", string question = "", bool localAssessment = false, string createdAt = "")
         {
             // Returns null for duplicates. Callers treat null as "nothing new to show".
-            if (InAppNotificationExists(id))
+            if (InAppNotificationExists(id) || queuedNotifications.Exists(n => n.id == id))
                 return null;
             // Handled as a command: the out-of-date popup is shown, and the id is closed both
             // locally and on the server.
@@ -1943,9 +1943,10 @@ namespace CyneRa.Legacy
             List<InAppNotification> chatbotNotifications = new List<InAppNotification>();
             foreach (InAppNotification notification in inAppNotifications)
             {
-                // Every current notification is handed over, not only chatbot ones, and each is
-                // closed by AddChatbotResponses.
-                chatbotNotifications.Add(notification);
+                // Only chatbot notifications are handed over, and each is closed by
+                // AddChatbotResponses.
+                if (notification.chatbotResponse)
+                    chatbotNotifications.Add(notification);
             }
             StartCoroutine(AddChatbotResponses(chatbotNotifications));
         }
