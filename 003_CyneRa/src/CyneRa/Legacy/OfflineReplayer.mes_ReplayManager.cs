@@ -53,8 +53,12 @@ namespace CyneRa.Legacy
 					}
 					else
 					{
-						HighlightManager.Instance.Highlight(prefixName + "Left", false, isForwardAnim,
-							actionType == UndoRedoType.scale);
+						if (ShapeManager.Instance.selectionControlsRightNormalised.x > 0)
+							HighlightManager.Instance.Highlight(prefixName + "Left", false, isForwardAnim,
+								actionType == UndoRedoType.scale);
+						else
+							HighlightManager.Instance.Highlight(prefixName + "Right", false, isForwardAnim,
+								actionType == UndoRedoType.scale);
 					}
 				}
 				else if (ShapeManager.Instance.selectionControlsUpNormalised.x != 0)
@@ -499,9 +503,9 @@ namespace CyneRa.Legacy
 							bool meshesMatch = myShape.dataModelShape.modelBase.meshUID ==
 							                   replayShape.dataModelShape.modelBase.meshUID;
 
-							// Two text shapes count as a match on an addShape step even when their
+							// Two text shapes count as a match on an addText step even when their
 							// mesh IDs differ.
-							bool isTextStep = CurrentReplayerState.actionType == UndoRedoType.addShape;
+							bool isTextStep = CurrentReplayerState.actionType == UndoRedoType.addText;
 							bool isBothTextShapes = isTextStep && myShape.dataModelShape.modelBase.isText &&
 							                        replayShape.dataModelShape.modelBase.isText;
 
