@@ -53,9 +53,9 @@ namespace CyneRa.Legacy.OldPlanet
 
         private void KillTweens()
         {
-            // Kills tweens on this transform and the two images; tweens on the circle text
-            // transform are not killed.
+            // Kills tweens on this transform, the circle text transform and the two images.
             transform.DOKill();
+            textProOnACircle.transform.DOKill();
             backgroundImage.DOKill();
             stripeImage.DOKill();
         }
