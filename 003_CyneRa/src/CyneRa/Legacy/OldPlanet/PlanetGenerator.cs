@@ -77,6 +77,7 @@ namespace CyneRa.Legacy.OldPlanet
 
                 generatedPlanets.Add(planet);
                 PlanetManager.Instance.EnterPlanetOrbit(PlanetManager.Instance.avatarMovement, planet);
+                planet = null;
             }
 
             // Holds every tracked planet, not only those made by this call.
