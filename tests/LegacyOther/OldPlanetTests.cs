@@ -218,6 +218,13 @@ namespace Tests.LegacyOther
                 EngineLoop.Frames(5);
                 Assert.Equal("Play Animation", manager.playPanel.onStateStartActionGroup.actionParent.GetComponentInChildren<PlayActionDisplay>().titleText.text);
                 Assert.Contains(character.itemData.itemStates[0].itemAtoms, atom => atom.str == CyneRa.Legacy.MiniGameKit.Script.CommandPlayAnimation.name);
+                // A second action is added after it: the state keeps both.
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/SelectedStatePanel/onStateStartActionGroup/AddButton");
+                actions = manager.playPanel.addActionParent.GetComponentsInChildren<PlayActionDisplay>();
+                var hide = actions.First(a => a.commandType == CyneRa.Legacy.MiniGameKit.Script.CommandHide);
+                Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/addActionParent/" + hide.name + "#" + (hide.transform.GetSiblingIndex() + 1));
+                Assert.Equal(new[] { CyneRa.Legacy.MiniGameKit.Script.CommandPlayAnimation.name, CyneRa.Legacy.MiniGameKit.Script.CommandHide.name },
+                    character.itemData.itemStates[0].itemAtoms.Where(atom => atom.type == DataModelGameKitDataType.CommandType).Select(atom => atom.str));
                 Tests.LegacySocial.LegacyScenes.Line("click " + root + "PlayPanel/CharacterItemRoot/SetAnimationButton");
                 Assert.Equal(CyneRa.Legacy.PlanetMaker.characterAnimations, manager.playPanel.choiceLayoutParent.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
                 // The second sets Spinning, shown with its name; clear takes it off. Deleted, the character is gone from the planet.

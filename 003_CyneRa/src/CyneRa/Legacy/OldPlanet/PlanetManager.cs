@@ -151,6 +151,7 @@ namespace CyneRa.Legacy.OldPlanet
                         }
                     }
                     _mouseDownAt = Time.unscaledTime;
+                    _mouseDownPos = Input.mousePosition;
                     _mouseIsDown = true;
                 }
 
@@ -547,19 +548,20 @@ namespace CyneRa.Legacy.OldPlanet
                 selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms = new List<DataModel.DataModelGameKitAtom>();
             }
 
+            var firstNew = selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.Count;
             selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.Add(new DataModelGameKitAtom());
             // The three atoms are written as an event, command and option triple, in that order.
             // The option is fixed to the "Wave" animation.
-            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[0].type = DataModelGameKitDataType.EventType;
-            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[0].str = eventType.name;
+            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[firstNew].type = DataModelGameKitDataType.EventType;
+            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[firstNew].str = eventType.name;
                 
             selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.Add(new DataModelGameKitAtom());
-            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[1].type = DataModelGameKitDataType.CommandType;
-            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[1].str = commandType.name;
+            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[firstNew + 1].type = DataModelGameKitDataType.CommandType;
+            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[firstNew + 1].str = commandType.name;
                 
             selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.Add(new DataModelGameKitAtom());
-            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[2].type = DataModelGameKitDataType.Option;
-            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[2].str = "Wave"; //Animation option
+            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[firstNew + 2].type = DataModelGameKitDataType.Option;
+            selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[firstNew + 2].str = "Wave"; //Animation option
             
             // Deserialise the edited Item States for use in MakerGameKit
             selectedPlacedItem.Value.itemObject.GetComponent<Script>().DeserialiseStates(selectedPlacedItem.Value.itemData.itemStates);
@@ -592,7 +594,7 @@ namespace CyneRa.Legacy.OldPlanet
             // atom. Example: for [Event, Condition, Command, Option, Event] the condition is at 1
             // and the next Event at 4, so atoms 1 to 3 are removed.
             var startClear = selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.IndexOf(conditionAtom);
-            var endClear = selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.Count - 1;
+            var endClear = selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.Count;
 
             for (int a = startClear+1; a < selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms.Count; a++)
             {
@@ -628,7 +630,7 @@ namespace CyneRa.Legacy.OldPlanet
                 var atom = selectedPlacedItem.Value.itemData.itemStates[stateIndex].itemAtoms[a];
                 if(atom.type == DataModelGameKitDataType.EventType || atom.type == DataModelGameKitDataType.ConditionType)
                 {
-                    endClear = a;
+                    endClear = a - 1;
                     break;
                 }
             }
