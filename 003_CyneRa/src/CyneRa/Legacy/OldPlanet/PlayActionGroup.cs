@@ -66,9 +66,9 @@ namespace CyneRa.Legacy.OldPlanet
                         {
                             PlayActionDisplay pad = Instantiate(playPanel.actionPrefab, actionParent.transform).GetComponent<PlayActionDisplay>();
                             pad.SetCommand(c.commandType, PlayActionDisplay.DisplayState.Editable);
-                            // Repeat over Length - 1 never picks the last scheme: with 4 schemes
-                            // indices cycle 0, 1, 2.
-                            int index = (int)Mathf.Repeat(count, playPanel.actionColourSchemes.Length - 1);
+                            // Repeat over Length cycles through every scheme: with 4 schemes
+                            // indices cycle 0, 1, 2, 3.
+                            int index = (int)Mathf.Repeat(count, playPanel.actionColourSchemes.Length);
                             pad.SetColours(playPanel.actionColourSchemes[index]);
                             count++;
                         }
