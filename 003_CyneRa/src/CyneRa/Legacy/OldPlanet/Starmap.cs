@@ -187,6 +187,9 @@ namespace CyneRa.Legacy.OldPlanet
             {
                 if (p == planet)
                 {
+                    // A return tween still running is completed first, so the planet is back at its
+                    // origin and its completion callback has already run.
+                    p.transform.DOKill(true);
                     _selectedPlanetOrigin = p.transform.position;
                     // The orbit script is disabled so its Update does not fight the move tween.
                     // The origin is kept for the return.
