@@ -30,7 +30,7 @@ namespace CyneRa.Legacy
 		{
 			get
 			{
-				if( isShape )
+				if( isShape && dataModelMesh != null )
 				{
 					return dataModelMesh.uniqueID;
 				}
@@ -172,7 +172,7 @@ namespace CyneRa.Legacy
 				{
 					// Returns early so that no tap state is recorded while the shape editor is
 					// open.
-					mouseDownLocation = UICamera.currentTouch.pos;
+					mouseDownLocation = UICamera.currentTouch != null ? UICamera.currentTouch.pos : Vector2.zero;
 					return;
 				}
             }
