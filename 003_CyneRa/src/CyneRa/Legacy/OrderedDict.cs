@@ -39,7 +39,7 @@ namespace CyneRa.Legacy
 		public TValue this[TKey i]
 		{
 			get { return dict[i]; }
-			set { dict[i] = value; vallistNeedsUpdate = true; }
+			set { if (!dict.ContainsKey(i)) list.Add(i); dict[i] = value; vallistNeedsUpdate = true; }
 		}
 
 		public bool ContainsKey(TKey k)
@@ -69,10 +69,10 @@ namespace CyneRa.Legacy
 		
 		public void Add(TKey k, TValue v)
 		{
-			list.Add(k);
-			// A duplicate key is already in list when dict.Add throws, so the two collections then
-			// disagree.
+			// dict.Add throws on a duplicate key before list changes, so the two collections stay
+			// in step.
 			dict.Add(k, v);
+			list.Add(k);
 			CheckSanity();
 			vallistNeedsUpdate = true;
 		}
@@ -80,7 +80,7 @@ namespace CyneRa.Legacy
 		public void Insert(int n, TKey k, TValue v)
 		{
 			list.Insert(n, k);
-			dict.Add(k, v);
+			try { dict.Add(k, v); } catch { list.RemoveAt(n); throw; }
 			CheckSanity();
 			vallistNeedsUpdate = true;
 		}
