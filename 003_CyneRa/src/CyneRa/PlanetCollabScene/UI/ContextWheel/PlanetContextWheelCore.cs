@@ -63,6 +63,7 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 					// sampled once per lerp rather than every frame.
 					if (!IsSceneSpaceItemFaceLerping)
 					{
+						IsSceneSpaceItemFaceLerping = true;
 						_sceneSapceLerpingCoroutine = ((MonoBehaviour)this).StartCoroutine(LerpRootRotationSceneSpace(targetSceneSpaceFacingRotation, sceneSpaceItemFacingLerpDuration));
 					}
 					return;
