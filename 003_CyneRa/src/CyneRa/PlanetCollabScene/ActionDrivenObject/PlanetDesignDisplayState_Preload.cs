@@ -34,7 +34,6 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                     if (!this.InitCanvas())
                     {
                         Debug.LogError((object)("[DesignDisplayFSM]: design " + designID + " data not found..."));
-                        this._localEventNotifier.NotifyEvent("OnStateComplete", (object)false);
                     }
                     else
                     {
