@@ -163,6 +163,7 @@ namespace Tests.CustomLibraries
             go.SetActive(true);
             EngineLoop.Frame();
             Assert.Equal("OK", label.text);
+            float size = label.fontSize;
 
             localised.LocalisedKey = "Missing";
             Assert.Equal("Missing", label.text);
@@ -177,6 +178,10 @@ namespace Tests.CustomLibraries
 
             LanguageManager.Instance.ChangeLanguage("fr");
             Assert.Equal("ar-AE", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+            // Ukrainian after Arabic: its own font, at the label's own size again.
+            LanguageManager.Instance.ChangeLanguage("uk-UA");
+            Assert.Same(FontManager.instance.UkrainianBoldTMPFont, label.font);
+            Assert.Equal(size, label.fontSize);
             LanguageManager.Instance.ChangeLanguage("en-US");
             Assert.Equal("That QR code is not a login code.", label.text);
             Assert.False(ArabicSupport.ArabicFixer.IsCurrentLanguageArabic);

@@ -316,8 +316,10 @@ namespace SmartLocalization.Editor
         {
             languageChanged = true;
             textObject.font = FontManager.instance.UkrainianBoldTMPFont;
+            textObject.fontSize = originalFontSize;
+            textObject.fontStyle = originalFontStyle;
+            textObject.enableAutoSizing = originalResizeSetting;
             textObject.text = newText;
-            // Ukrainian changes font and spacing only. Size and auto-sizing stay as they are.
             textObject.lineSpacing = ukrainianLineSize;
         }
 
