@@ -451,7 +451,7 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    foundReply.aData.Add("request_type", foundReply.sMethod);
+                    foundReply.aData["request_type"] = foundReply.sMethod;
 
                     if (foundReply.aData.ContainsKey("result") == false)
                     {
