@@ -750,6 +750,7 @@ namespace CyneRa.Legacy {
                         connected = true;
                     }
 
+                    DisposeRequest(request);
                     CloseNativeRequest(request);
                 } else {
                     DebugLogUtils.LogErrorRelease("BestHTTP removed");
