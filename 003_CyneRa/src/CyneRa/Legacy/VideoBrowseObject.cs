@@ -99,7 +99,7 @@ namespace CyneRa.Legacy
 				// and bottom is 0.
 				float itemTop = itemCenterY + 0.5f * base.transform.parent.GetComponent<UIWrapContent>().itemSize;
 				float itemBottom = itemCenterY - 0.5f * base.transform.parent.GetComponent<UIWrapContent>().itemSize;
-				isVisible = (itemBottom < clipCenterY + 0.5f * clipHeight && itemTop > clipOffsetY - 0.5f * clipHeight);
+				isVisible = (itemBottom < clipCenterY + 0.5f * clipHeight && itemTop > clipCenterY - 0.5f * clipHeight);
 			}
 			if (isVisible)
 			{
