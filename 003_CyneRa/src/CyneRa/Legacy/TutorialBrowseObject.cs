@@ -148,7 +148,7 @@ namespace CyneRa.Legacy
                     float objectHeight = transform.parent.GetComponent<UIWrapContent>().itemSize;
                     float posTop = posY + 0.5f * objectHeight;
                     float posBottom = posY - 0.5f * objectHeight;
-                    visible = posBottom < clipCenterY + 0.5f * clipHeight && posTop > panelOffsetY - 0.5f * clipHeight;
+                    visible = posBottom < clipCenterY + 0.5f * clipHeight && posTop > clipCenterY - 0.5f * clipHeight;
                 }
                 // The pop sound plays only for items inside the clip area so offscreen items
                 // loaded in bulk stay silent.
