@@ -115,7 +115,7 @@ namespace CyneRa.Legacy
 
             // The pop sound plays only when the tile overlaps the clipped panel area by at least
             // half an edge, so tiles that load off screen stay silent.
-            if (tileCurrentYMax - 0.5f * transform.parent.GetComponent<UIWrapContent>().itemSize < visibleClipYMin + 0.5f * tileEdge && tileCurrentYMin > visibleClipYMax - 0.5f * tileEdge)
+            if (tileCurrentYMax - 0.5f * transform.parent.GetComponent<UIWrapContent>().itemSize < visibleClipYMin + 0.5f * tileEdge && tileCurrentYMin > visibleClipYMin - 0.5f * tileEdge)
             {
                 MasterAudio.PlaySoundAndForget("ItemPopIn", 1f, pitch: HelperExtension.GetRandomMusicalPitch());
             }
