@@ -386,7 +386,7 @@ namespace CyneRa.Legacy
 					}
 					// The timestamp is UTC with milliseconds, for example "2024-01-31
 					// 13:05:09.123".
-					SocialManager.Instance.AddComment(targetId, DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff"), comment, 0, HandleSocialEvents.Instance.gameObject, -1, "", parentCommentId, replyId);
+					SocialManager.Instance.AddComment(targetId, DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), comment, 0, HandleSocialEvents.Instance.gameObject, -1, "", parentCommentId, replyId);
 					break;
 				}
 				}
