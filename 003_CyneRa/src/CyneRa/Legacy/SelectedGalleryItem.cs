@@ -477,7 +477,7 @@ namespace CyneRa.Legacy
                     // One UTC timestamp is formatted to milliseconds and used both for the server
                     // request and for the local copy, so the two agree.
                     var utcTime = DateTime.UtcNow;
-                    var commentTimeString = utcTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    var commentTimeString = utcTime.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
 
                     // given an good parentId, this comment will be a reply comment.
                     int parentIdToUse = currentCommentParentId > 0 ? currentCommentParentId : 0;
@@ -497,7 +497,7 @@ namespace CyneRa.Legacy
                         tempComment.text = commentText;
                     }
 
-                    if (DateTime.TryParse(commentTimeString, out tempComment.date))
+                    if (DateTime.TryParse(commentTimeString, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out tempComment.date))
                     {
                         tempComment.date = DateTime.SpecifyKind(tempComment.date, DateTimeKind.Utc);
                         tempComment.date = tempComment.date.ToLocalTime();
