@@ -195,6 +195,10 @@ namespace CyneRa.PlanetCollabScene.UI
                         // The parsed server time is treated as UTC and shown in local time.
                         tempDate = DateTime.SpecifyKind(tempDate, DateTimeKind.Utc).ToLocalTime();
                     }
+                    else
+                    {
+                        tempDate = DateTime.Now;
+                    }
 
                     tempCommentPackage.datetime = tempDate;
 
