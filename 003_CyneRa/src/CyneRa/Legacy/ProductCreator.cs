@@ -1746,8 +1746,7 @@ namespace CyneRa.Legacy
 			{
 				var eyePartTransform = HeroEditor.Instance.GetPartParentTransform((DataModel.MeshType)currentDesign.designType, ReferenceManagerSplash.Instance.editorHero);
 				var heroTransform = ReferenceManagerSplash.Instance.editorHero.transform;
-				// The z term uses lossyScale where x and y use localScale.
-				heroTransform.localScale = new Vector3(Mathf.Abs(60f * heroTransform.localScale.x / eyePartTransform.lossyScale.x), Mathf.Abs(60f * heroTransform.localScale.y / eyePartTransform.lossyScale.y), Mathf.Abs(60f * heroTransform.lossyScale.z / eyePartTransform.lossyScale.z));
+				heroTransform.localScale = new Vector3(Mathf.Abs(60f * heroTransform.localScale.x / eyePartTransform.lossyScale.x), Mathf.Abs(60f * heroTransform.localScale.y / eyePartTransform.lossyScale.y), Mathf.Abs(60f * heroTransform.localScale.z / eyePartTransform.lossyScale.z));
 				heroTransform.rotation *= Quaternion.Inverse(ReferenceManagerSplash.Instance.editorHero.transform.rotation);
 				heroTransform.rotation *= Quaternion.Euler(-90f, 0f, 0f);
 				heroTransform.position -= eyePartTransform.position;
