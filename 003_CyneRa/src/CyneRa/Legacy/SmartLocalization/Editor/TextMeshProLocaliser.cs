@@ -70,6 +70,14 @@ namespace SmartLocalization.Editor
             }
         }
 
+        private void OnDestroy()
+        {
+            if (LanguageManager.HasInstance)
+            {
+                LanguageManager.Instance.OnChangeLanguage -= OnChangeLanguage;
+            }
+        }
+
         #endregion
 
         #region Private methods
