@@ -77,7 +77,7 @@ namespace CyneRa.Legacy
                         {
                             p.to.x = startX - (totalWidth - panel.width) - 20;
                         }
-                        p.duration = Mathf.Abs(p.to.x - startX) / pixelsPerSecond;
+                        p.duration = Mathf.Abs(p.to.x - (centerAligned ? p.from.x : startX)) / pixelsPerSecond;
                         p.PlayForward();
                     }
                 }
