@@ -175,7 +175,7 @@ namespace CyneRa.Legacy
 			type = eType;
 			// The account e-mail is prefilled only when it passes the same pattern that
 			// OnLeftButtonClicked applies, so a bad stored address is never offered.
-			if (eType == EnuTextInputPopupType.SendSTLEmail && SocialManager.IsLoggedIn && !SocialManager.IsDefaultUser && Regex.IsMatch(SocialManager.Instance.m_sEmail, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,4}|museum)$", RegexOptions.IgnoreCase))
+			if (eType == EnuTextInputPopupType.SendSTLEmail && SocialManager.IsLoggedIn && !SocialManager.IsDefaultUser && Regex.IsMatch(SocialManager.Instance.m_sEmail, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,}|museum)$", RegexOptions.IgnoreCase))
 			{
 				emailInput.value = SocialManager.Instance.m_sEmail;
 			}
@@ -255,7 +255,7 @@ namespace CyneRa.Legacy
 					{
 						email = emailInput.value.Trim();
 						emailInput.value = email;
-						if (email == "" || !Regex.IsMatch(email, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,4}|museum)$", RegexOptions.IgnoreCase))
+						if (email == "" || !Regex.IsMatch(email, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,}|museum)$", RegexOptions.IgnoreCase))
 						{
 							AnalyticsManager.Instance.LogEvent("Popup:Fail:Email", (int)type);
 							ShowEmailError();
@@ -338,7 +338,7 @@ namespace CyneRa.Legacy
 					}
 					email = emailInput.value.Trim();
 					emailInput.value = email;
-					if (!Regex.IsMatch(email, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,4}|museum)$", RegexOptions.IgnoreCase))
+					if (!Regex.IsMatch(email, "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,}|museum)$", RegexOptions.IgnoreCase))
 					{
 						incorrectEmailError.transform.localScale = Vector3.zero;
 						incorrectEmailError.SetActive(value: true);
