@@ -127,6 +127,20 @@ namespace Tests.LegacySocial
         }
 
         [Fact]
+        public void AnEmailWhoseTopLevelDomainHasFiveOrMoreLettersIsTakenByTheMembersOnlyPopup()
+        {
+            LegacyScenes.LoginOnline();
+            LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
+            LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/MemberJoinButton");
+            const string popup = LegacyScenes.Popups + "popupPromisePrefab/";
+            LegacyScenes.Line("click " + popup + "EditPanel/NextButton");
+            LegacyScenes.Line("type " + popup + "EnterEmailPanel/EmailInput ada@makers.academy");
+            LegacyScenes.Line("click " + popup + "EnterEmailPanel/NextButton");
+            Assert.Equal("ada@makers.academy", LegacyScenes.WaitForCall(_server, "SendMemberEmail").Form["Email"]);
+        }
+
+        [Fact]
         public void AClassCodeAddedFromTheSettingsJoinsTheClass()
         {
             LegacyScenes.LoginOnline("hedy", "hedy-pw");

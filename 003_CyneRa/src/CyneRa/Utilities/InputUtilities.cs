@@ -6,9 +6,9 @@ namespace CyneRa.Utilities
     {
         /// <summary>
         /// Case-insensitive matching lets the upper-case classes accept lower-case addresses;
-        /// top-level parts must be 2 to 4 letters or "museum".
+        /// top-level parts must be 2 or more letters.
         /// </summary>
-        public const string emailValidationRegex = "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,4}|museum)$";
+        public const string emailValidationRegex = "^[A-Z0-9._%+-]+@(?:[A-Z0-9-]+\\.)+(?:[A-Z]{2,}|museum)$";
         public const string usernameValidationRegex = @"[^!@#$%^&*()<>?/|~`;:""'\,+=]";
 
 
