@@ -189,7 +189,7 @@ namespace Player
             TrySet(state, "descriptionText", MakeUI("Description", state.transform).AddComponent<TMPro.TextMeshProUGUI>());
             TrySet(state, "titleBar", MakeUI("TitleBar", state.transform).AddComponent<UnityEngine.UI.Image>());
             TrySet(playPanel, "statePrefab", state.gameObject);
-            // The colours the add-action and choice lists cycle through (all but the last, as the panel counts them).
+            // The colours the add-action and choice lists cycle through.
             var schemeType = playPanel.GetType().GetNestedType("ActionColourScheme");
             var schemes = Array.CreateInstance(schemeType, 3);
             for (int i = 0; i < 3; i++)

@@ -351,10 +351,9 @@ namespace CyneRa.Legacy.OldPlanet
                     GameObject action = Instantiate(actionPrefab, addActionParent.transform);
                     PlayActionDisplay display = action.GetComponent<PlayActionDisplay>();
                     display.SetCommand(commandType, PlayActionDisplay.DisplayState.Visual);
-                    // Mathf.Repeat over Length - 1 cycles through all schemes except the last;
-                    // with 4 schemes the indices run 0,1,2,0,1,2. A single scheme makes the range
-                    // zero, and Mathf.Repeat returns NaN, so at least two schemes are needed.
-                    int colourSchemeIndex = (int) Mathf.Repeat(colourSchemeCount, actionColourSchemes.Length - 1);
+                    // Mathf.Repeat over Length cycles through every scheme; with 4 schemes the
+                    // indices run 0,1,2,3,0,1.
+                    int colourSchemeIndex = (int) Mathf.Repeat(colourSchemeCount, actionColourSchemes.Length);
                     display.SetColours(actionColourSchemes[colourSchemeIndex]);
                     display.titleText.text = commandType.name;
                     colourSchemeCount++;
@@ -367,7 +366,7 @@ namespace CyneRa.Legacy.OldPlanet
                     GameObject action = Instantiate(actionPrefab, addActionParent.transform);
                     PlayActionDisplay display = action.GetComponent<PlayActionDisplay>();
                     display.SetCondition(conditionType, PlayActionDisplay.DisplayState.Visual);
-                    int colourSchemeIndex = (int) Mathf.Repeat(colourSchemeCount, actionColourSchemes.Length - 1);
+                    int colourSchemeIndex = (int) Mathf.Repeat(colourSchemeCount, actionColourSchemes.Length);
                     display.SetColours(actionColourSchemes[colourSchemeIndex]);
                     display.titleText.text = conditionType.name;
                     colourSchemeCount++;
@@ -574,7 +573,7 @@ namespace CyneRa.Legacy.OldPlanet
                 string animation = anim;
                 action.GetComponent<Button>().onClick.AddListener(()
                     => SetCharacterAnimation(animation));
-                int colourSchemeIndex = (int) Mathf.Repeat(buttonCount, actionColourSchemes.Length - 1);
+                int colourSchemeIndex = (int) Mathf.Repeat(buttonCount, actionColourSchemes.Length);
                 action.GetComponent<Image>().color = actionColourSchemes[colourSchemeIndex].bgColour;
                 action.GetComponentInChildren<TextMeshProUGUI>().color = actionColourSchemes[colourSchemeIndex].textColour;
                 buttonCount++;
