@@ -66,21 +66,8 @@ namespace CyneRa.Actions
                         text3DComp.Text = newText;
                         text3DComp.RebuildMesh();
 
-                        // A missing mesh entry is created under the same UID, as in UnExecute.
-                        var meshData = MeshManager.Instance.GetMeshData(shapeInfo.modelBase.meshUID);
-                        if (meshData == null)
-                        {
-                            meshData = new DataModelMesh
-                            {
-                                meshName = "Text"
-                            };
-                            meshData.SetLocalisedName("Text");
-                            meshData.uniqueID = shapeInfo.modelBase.meshUID;
-                            meshData.tagDatas = new List<DataModelTag>();
-                            meshData.isText = true;
-                            meshData.isGenerated = true;
-                            MeshManager.Instance.AddMeshData(meshData);
-                        }
+                        // A missing mesh entry is created under the same UID.
+                        var meshData = GetOrAddTextMeshData(shapeInfo.modelBase.meshUID);
                         var cachedMesh = LocalShapeCanvas.Text3d.GetComponent<MeshFilter>().sharedMesh;
                         cachedMesh.name = "Text3d " + newText;
                         meshData.isBaseDataLoaded = true;
@@ -135,23 +122,9 @@ namespace CyneRa.Actions
                         text3DComp.RebuildMesh();
 
                         //Update Mesh
-                        var meshData = MeshManager.Instance.GetMeshData(shapeInfo.modelBase.meshUID);
                         // A missing mesh entry is recreated under the same UID as a generated text
                         // mesh.
-                        if (meshData == null)
-                        {
-                            // Cannot rely on the meshData to generate the text anymore because user can modfiy it via json data.
-                            meshData = new DataModelMesh
-                            {
-                                meshName = "Text"
-                            };
-                            meshData.SetLocalisedName("Text");
-                            meshData.uniqueID = shapeInfo.modelBase.meshUID;
-                            meshData.tagDatas = new List<DataModelTag>();
-                            meshData.isText = true;
-                            meshData.isGenerated = true;
-                            MeshManager.Instance.AddMeshData(meshData);
-                        }
+                        var meshData = GetOrAddTextMeshData(shapeInfo.modelBase.meshUID);
 
                         // A non-text mesh found under this UID is left unchanged and an error is
                         // logged.
@@ -181,6 +154,26 @@ namespace CyneRa.Actions
                 }
             }
             onUnExecuteComplete?.Invoke(true, null);
+        }
+
+        private static DataModelMesh GetOrAddTextMeshData(string meshUid)
+        {
+            var meshData = MeshManager.Instance.GetMeshData(meshUid);
+            if (meshData == null)
+            {
+                // Cannot rely on the meshData to generate the text anymore because user can modfiy it via json data.
+                meshData = new DataModelMesh
+                {
+                    meshName = "Text"
+                };
+                meshData.SetLocalisedName("Text");
+                meshData.uniqueID = meshUid;
+                meshData.tagDatas = new List<DataModelTag>();
+                meshData.isText = true;
+                meshData.isGenerated = true;
+                MeshManager.Instance.AddMeshData(meshData);
+            }
+            return meshData;
         }
     }
 }

@@ -286,7 +286,7 @@ namespace CyneRa.Legacy
 						{
 							button.transform.GetChild(0).GetComponent<UISprite>().color = activeColor;
 
-							string name = HeroEditor.Instance.GetSelectedSkinButton().name;
+							string name = button.name;
 							PlayerPrefs.SetInt("HeroSkinColour_" + name, ColorToInt(activeColor));
 						}
 					}
@@ -606,7 +606,7 @@ namespace CyneRa.Legacy
 												{
 													button.transform.GetChild(0).GetComponent<UISprite>().color = Instance.activeColor;
 
-													string name = HeroEditor.Instance.GetSelectedSkinButton().name;
+													string name = button.name;
 													PlayerPrefs.SetInt("HeroSkinColour_" + name, ColorToInt(Instance.activeColor));
 												}
 											}
