@@ -71,8 +71,7 @@ namespace CyneRa.Legacy
 		{
 			string result = "";
 
-			// With no objects assigned, only the first root object found is dumped, because the
-			// loop breaks after it.
+			// With no objects assigned, every root object found is dumped.
 			if (objectsToOutput.Length > 0)
 			{
 				foreach (GameObject pObject in objectsToOutput)
@@ -90,7 +89,7 @@ namespace CyneRa.Legacy
 					if (obj.transform.parent == null)
 					{
 						BuildDebugString(obj, ref result);
-						break;
+						continue;
 					}
 				}
 			}
@@ -179,7 +178,7 @@ namespace CyneRa.Legacy
 			Component[] components = pObject.GetComponents<Component>();
 
 			// Sort components by name for easier tracking
-			Array.Sort(components, delegate (Component c1, Component c2) { return c1.name.CompareTo(c2.name); });
+			Array.Sort(components, delegate (Component c1, Component c2) { if (c1 == null || c2 == null) { return (c1 == null).CompareTo(c2 == null); } return c1.name.CompareTo(c2.name); });
 
 			for (int i = 0; i < components.Length; ++i)
 			{
@@ -188,9 +187,8 @@ namespace CyneRa.Legacy
 				// A missing script shows up as a null component.
 				if (component == null)
 				{
-					// This entry has no trailing newline, so the next one continues on the same
-					// line.
-					debugString += tab + pObject.name + " has an empty script attached in position: " + i;
+					// This entry ends with a newline, so the next one starts on its own line.
+					debugString += tab + pObject.name + " has an empty script attached in position: " + i + "\n";
 					continue;
 				}
 
