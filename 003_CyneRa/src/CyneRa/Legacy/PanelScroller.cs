@@ -104,7 +104,7 @@ namespace CyneRa.Legacy
 						-vPanelSize.y + vPanelClipRegion.w : vPanelEndPosition.y - vPanelClipRegion.w - additionalShift;
 					// When near the end, lets the receiver add more content, then recomputes the
 					// limit with the new bounds.
-					if (null != eventReceiver && fCorrectedY - vPanelEndPosition.x < vPanelClipRegion.z + additionalShift)
+					if (null != eventReceiver && vPanelEndPosition.y - fCorrectedY < vPanelClipRegion.w + additionalShift)
 					{
 						eventReceiver.SendMessage(functionName, SendMessageOptions.DontRequireReceiver);
 						panelToScroll.InvalidateBounds();
