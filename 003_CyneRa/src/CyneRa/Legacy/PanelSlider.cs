@@ -50,9 +50,8 @@ namespace CyneRa.Legacy
             else
             {
                 targetLocalPositionHidden = transform.localPosition;
-                // targetLocalPositionHidden was just set from the current position, so this offset
-                // applies only when the panel starts at the local origin.
-                if (targetLocalPositionHidden == Vector3.zero) targetLocalPositionHidden = transform.localPosition - new Vector3(NGUIMath.CalculateRelativeWidgetBounds(ReferenceManagerStart.Instance.slidePanel3D.transform).size.x, 0, 0);
+                // The showing end is derived only when it was not set in the inspector.
+                if (targetLocalPositionShowing == Vector3.zero) targetLocalPositionShowing = transform.localPosition - new Vector3(NGUIMath.CalculateRelativeWidgetBounds(ReferenceManagerStart.Instance.slidePanel3D.transform).size.x, 0, 0);
             }
         }
 
@@ -109,7 +108,7 @@ namespace CyneRa.Legacy
             // handler.
             if (hideButton != null)
             {
-                if (!IsVisible)
+                if (!WillBeVisible)
                 {
                     GenericEventHandler.Instance.visiblePanel = this;
                 }
