@@ -37,8 +37,10 @@ namespace CyneRa.Legacy
 
         public void CostInputDeselected()
         {
-            // int.Parse throws on empty or non-numeric input; that exception is not caught here.
-            int cost = int.Parse(costInput.value);
+            // Empty or non-numeric input falls back to the model's stored cost before clamping.
+            int cost;
+            if (!int.TryParse(costInput.value, out cost))
+                cost = _dataModelMesh != null ? _dataModelMesh.cost : 0;
 
             if (cost > 50)
             {
