@@ -69,6 +69,7 @@ namespace CyneRa.Legacy
                 planetCollabIcon.SetActive(false);
                 proTrainingIcon.SetActive(false);
                 quizIcon.SetActive(false);
+                talkShowIcon.SetActive(false);
                 lockedPanel.SetActive(false);
                 iconShields.SetActive(false);
 
