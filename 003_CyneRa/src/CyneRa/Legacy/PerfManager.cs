@@ -464,7 +464,7 @@ namespace CyneRa.Legacy
 
             }
 
-            if (Screen.dpi >= 200 && currentScreenWidth == 1024 && currentScreenHeight == 768)
+            if (!SocialManager.Instance.isImageMaker && Screen.dpi >= 200 && currentScreenWidth == 1024 && currentScreenHeight == 768)
             {
                 Screen.SetResolution(fullScreenWidth, (int)(1.0f * fullScreenWidth * fullScreenHeight / fullScreenWidth), false);
             }
