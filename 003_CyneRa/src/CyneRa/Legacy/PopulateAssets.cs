@@ -493,7 +493,10 @@ namespace CyneRa.Legacy
                         }
                     }
             
-                    displayedEditorCategoryVoxel = category;
+                    if (!shapeExplorer)
+                    {
+                        displayedEditorCategoryVoxel = category;
+                    }
                     if (VoxelPanelManager.Instance && VoxelPanelManager.Instance.shapesLoadingIndicator.activeSelf)
                     {
                         VoxelPanelManager.Instance.shapesLoadingIndicator.SetActive(false);
