@@ -38,9 +38,9 @@ namespace CyneRa.Legacy
             {
                 usernameTakenObj.SetActive(false);
             }
-            // An empty name marks the border red and sends nothing; a name of only spaces passes
-            // this check and is trimmed to empty below.
-            if (string.IsNullOrEmpty(usernameUIInput.value))
+            // An empty name marks the border red and sends nothing; a name of only spaces is
+            // treated the same way.
+            if (string.IsNullOrEmpty(usernameUIInput.value) || usernameUIInput.value.Trim().Length == 0)
             {
                 usernameUIInput.gameObject.GetComponentInChildren<UISprite>().color = Color.red;
                 return;
