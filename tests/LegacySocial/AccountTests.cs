@@ -109,7 +109,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/MemberJoinButton");
-            const string popup = LegacyScenes.Popups + "popupPromisePrefab/";
+            const string popup = LegacyScenes.Popups + "PopupMembersOnly/";
             // Her e-mail; clearing it asks first, and back returns.
             Assert.Equal("ada@school.example.org", Player.Commands.FindPath(popup + "EditPanel/Message").GetComponent<UILabel>().text);
             LegacyScenes.Line("click " + popup + "EditPanel/ClearEmailButton");
@@ -133,7 +133,7 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "ProfileButtons/ButtonSettings");
             LegacyScenes.Line("click " + LegacyScenes.Profile + "SettingsSettings/MemberJoinButton");
-            const string popup = LegacyScenes.Popups + "popupPromisePrefab/";
+            const string popup = LegacyScenes.Popups + "PopupMembersOnly/";
             LegacyScenes.Line("click " + popup + "EditPanel/NextButton");
             LegacyScenes.Line("type " + popup + "EnterEmailPanel/EmailInput ada@makers.academy");
             LegacyScenes.Line("click " + popup + "EnterEmailPanel/NextButton");

@@ -62,7 +62,7 @@ namespace CyneRa.Legacy
             get => this.currentPopup;
             set
             {
-                this.currentPopup = null;
+                this.currentPopup = value;
             }
         }
 
@@ -106,7 +106,13 @@ namespace CyneRa.Legacy
         /// </summary>
         public void ShortcutPressed(bool escape)
         {
-            if (currentPopup == null && !escape && UIInput.selection.onSubmit.Count > 0)
+            if (currentPopup == null && !escape && UIInput.selection != null && UIInput.selection.onSubmit.Count > 0)
+            {
+                return;
+            }
+
+            // With no popup at all there is no button to press.
+            if (currentPopup == null && currentTextPopup == null)
             {
                 return;
             }
@@ -169,6 +175,12 @@ namespace CyneRa.Legacy
         IEnumerator ButtonPress(bool left)
         {
             yield return new WaitForSeconds(0.25f);
+
+            if (currentPopup == null && currentTextPopup == null)
+            {
+                processingShortcut = false;
+                yield break;
+            }
 
             // Falls back to the text input popup when no simple popup is current. This mirrors the
             // choice made in ShortcutPressed.
@@ -1341,7 +1353,7 @@ namespace CyneRa.Legacy
                 popup.transform.localPosition = Vector3.zero;
                 popup.transform.localRotation = Quaternion.identity;
                 popup.transform.localScale = Vector3.one;
-                popup.name = popupPromisePrefab.name;
+                popup.name = prefab.name;
 
                 currentMembersOnlyPopup = popup.GetComponent<PopupMembersOnly>();
             }
