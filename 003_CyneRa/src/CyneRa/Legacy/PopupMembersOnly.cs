@@ -369,6 +369,7 @@ namespace CyneRa.Legacy
                 }
 
                 SocialManager.Instance.SendMemberEmail(email, HandleSocialEvents.Instance.gameObject);
+                _sentEmail = true;
 
                 Panel openPanel = GetOpenPanel();
                 // Loading is null-checked here because not every panel has a spinner.
