@@ -702,13 +702,15 @@ namespace CyneRa.Legacy
 		}
 
 		/// <summary>
-		/// Destroys the countdown object and stops its sound. Pending Invoke calls are not
-		/// cancelled here, so StartCountdown or CountdownEnded can still fire later.
+		/// Destroys the countdown object and stops its sound. Pending StartCountdown and
+		/// CountdownEnded calls are cancelled as well.
 		/// </summary>
 		public void CancelCountdown()
 		{
 			if (isCountingDown)
 			{
+				CancelInvoke("StartCountdown");
+				CancelInvoke("CountdownEnded");
 				if (ReferenceManagerStart.Instance.toonCountdownObject != null)
 				{
 					Destroy(ReferenceManagerStart.Instance.toonCountdownObject);
