@@ -187,18 +187,24 @@ namespace CyneRa.Legacy
 				passwordInputLoadingIndicator = null;
 			}
 
-			// On failure the content panel stays hidden and the load panel stays shown; only
+			// On failure the load panel is hidden and the content panel shown again; only
 			// success switches to the done panel.
-			if(hasSucceeded && currentPasswordInput) {
-				currentPasswordInput.value = "";
-				currentPasswordInput.enabled = true;
-				currentPasswordInput.gameObject.SetActive(true);
+			if(hasSucceeded) {
+				if(currentPasswordInput) {
+					currentPasswordInput.value = "";
+					currentPasswordInput.enabled = true;
+					currentPasswordInput.gameObject.SetActive(true);
+					currentPasswordLabel.enabled = true;
+				}
 				newPasswordInput.value = "";
-				currentPasswordLabel.enabled = true;
 				loadPanel.SetActive(false);
 				donePanel.SetActive(true);
 				// The tick scales up to full size over half a second as the done confirmation.
 				iTween.ScaleTo(tick, iTween.Hash("scale", Vector3.one, "time", 0.5f ,"easetype", "easeOutBack"));
+			}
+			else {
+				loadPanel.SetActive(false);
+				contentPanel.SetActive(true);
 			}
 		}
 
