@@ -218,9 +218,9 @@ namespace CyneRa.Legacy
 
                     // A field that has focus is left alone, so the user's typing is not
                     // overwritten while they edit.
-                    if (!_inputX.isSelected) _inputX.value = value.x.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType);
-                    if (!_inputY.isSelected) _inputY.value = value.y.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType);
-                    if (!_inputZ.isSelected) _inputZ.value = value.z.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType);
+                    if (!_inputX.isSelected) _inputX.value = value.x.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture);
+                    if (!_inputY.isSelected) _inputY.value = value.y.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture);
+                    if (!_inputZ.isSelected) _inputZ.value = value.z.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -231,9 +231,9 @@ namespace CyneRa.Legacy
 
                     value.z = -value.z;
 
-                    if (!_inputX.isSelected) _inputX.value = value.x.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType);
-                    if (!_inputY.isSelected) _inputY.value = value.y.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType);
-                    if (!_inputZ.isSelected) _inputZ.value = value.z.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType);
+                    if (!_inputX.isSelected) _inputX.value = value.x.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture);
+                    if (!_inputY.isSelected) _inputY.value = value.y.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture);
+                    if (!_inputZ.isSelected) _inputZ.value = value.z.ToString(DimensionsManager.Instance.UsingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture);
                 }
 
                 _platformOriginMaker.transform.parent = ShapeManager.Instance.shapeCanvas.canvas.transform;
@@ -384,6 +384,12 @@ namespace CyneRa.Legacy
                 _cachedStepMoveUI = DimensionsManager.Instance.InSceneUIDictionary[InSceneUIType.Move] as StepMoveUI;
             }
 
+            if (string.IsNullOrEmpty(_moveUnitInput.value))
+            {
+                UpdateUnitStepInputLabel();
+                return;
+            }
+
             bool parseSuccess = float.TryParse(Regex.Match(_moveUnitInput.value, @"(-?(\d+(\.\d+)?)|(\.\d+))|(-?(\.\d+))").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out float value);
             if (!parseSuccess || value < _stepMinMaxRange.x || value > _stepMinMaxRange.y)
             {
@@ -391,7 +397,7 @@ namespace CyneRa.Legacy
                 string message = LanguageManager.Instance.GetTextValue("PrecisionInputErrorRange");
                 PopupManager.Instance.ShowInfoPopup(header, message, "OK");
 
-                _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (_cachedStepMoveUI.CurrentStepLength / 25.4f).ToString(DimensionsManager.Instance.ISDecimalType) + " \"" : _cachedStepMoveUI.CurrentStepLength.ToString(DimensionsManager.Instance.MetricDecimalType) + " [sup]mm";
+                _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (_cachedStepMoveUI.CurrentStepLength / 25.4f).ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"" : _cachedStepMoveUI.CurrentStepLength.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " [sup]mm";
                 _moveUnitInput.isSelected = false;
                 _moveUnitInput.label.supportEncoding = true;
                 return;
@@ -424,7 +430,7 @@ namespace CyneRa.Legacy
                 readValue = _cachedStepMoveUI.CurrentStepLength;
             }
 
-            _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (readValue * 0.03937008f).ToString(DimensionsManager.Instance.ISDecimalType) + " \"" : readValue.ToString(DimensionsManager.Instance.MetricDecimalType) + " [sup]mm";
+            _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (readValue * 0.03937008f).ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"" : readValue.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " [sup]mm";
             _moveUnitInput.isSelected = false;
             _moveUnitInput.label.supportEncoding = true;
         }
