@@ -143,6 +143,10 @@ namespace Tests.LegacyEditor
             Player.Commands.Run("type EditorRoot/PrecisionToolUIManager/PrecisionAnchor/RotationPanel/AnchorRoot/_inputZ 45");
             EngineLoop.Frames(5);
             Assert.Equal(45f, cylinder.transform.eulerAngles.z, 1);
+            // An angle that is not a number is refused, and the shape keeps its turn.
+            Player.Commands.Run("type EditorRoot/PrecisionToolUIManager/PrecisionAnchor/RotationPanel/AnchorRoot/_inputZ abc");
+            EngineLoop.Frames(5);
+            Assert.Equal(45f, cylinder.transform.eulerAngles.z, 1);
             Player.Commands.Run("click StartRoot/uiBarsEditorScreenCamera/undoButton");
             EngineLoop.Frames(10);
             Assert.Equal(Quaternion.identity, cylinder.transform.rotation);

@@ -27,6 +27,8 @@ namespace CyneRa.Legacy
 
         string _valueOnSelect;
 
+        bool _lastParseSucceeded;
+
         float _stepUnit = 1f;
 
         public UIInput RotationStepInput
@@ -177,6 +179,7 @@ namespace CyneRa.Legacy
             bool parseXSuccess = float.TryParse(valueX, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out _cachedEulerAngles.x);
             bool parseYSuccess = float.TryParse(valueY, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out _cachedEulerAngles.y);
             bool parseZSuccess = float.TryParse(valueZ, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out _cachedEulerAngles.z);
+            _lastParseSucceeded = parseXSuccess && parseYSuccess && parseZSuccess;
 
             if (!parseXSuccess || !parseYSuccess || !parseZSuccess)
             {
@@ -202,7 +205,15 @@ namespace CyneRa.Legacy
         /// </summary>
         void SetRotation(string valueX, string valueY, string valueZ, bool actionMade = true, PrecisionType inputType = PrecisionType.YawAll)
         {
+            Vector3 previousEulerAngles = _cachedEulerAngles;
             ParseRotationValues(valueX, valueY, valueZ, true);
+
+            if (!_lastParseSucceeded)
+            {
+                _cachedEulerAngles = previousEulerAngles;
+                UpdateUIDisplay();
+                return;
+            }
 
             Quaternion globalRot = ShapeManager.Instance.shapeCanvas.canvas.transform.rotation;
             Quaternion globalRotInput = Quaternion.Euler(_cachedEulerAngles);
@@ -243,15 +254,15 @@ namespace CyneRa.Legacy
 
             if (Quaternion.Angle(inputRotInWorld, groupKingRotInCanvasSpace) <= _anglePrecisionThreshold)
             {
-                if (!_inputX.isSelected) _inputX.value = groupKing ? eulerAngles.x.ToString(DimensionsManager.Instance.MetricDecimalType) + " °" : "-";
-                if (!_inputY.isSelected) _inputY.value = groupKing ? eulerAngles.y.ToString(DimensionsManager.Instance.MetricDecimalType) + " °" : "-";
-                if (!_inputZ.isSelected) _inputZ.value = groupKing ? eulerAngles.z.ToString(DimensionsManager.Instance.MetricDecimalType) + " °" : "-";
+                if (!_inputX.isSelected) _inputX.value = groupKing ? eulerAngles.x.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " °" : "-";
+                if (!_inputY.isSelected) _inputY.value = groupKing ? eulerAngles.y.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " °" : "-";
+                if (!_inputZ.isSelected) _inputZ.value = groupKing ? eulerAngles.z.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " °" : "-";
             }
             else
             {
-                if (!_inputX.isSelected) _inputX.value = groupKing ? groupKingRotInCanvasSpace.eulerAngles.x.ToString(DimensionsManager.Instance.MetricDecimalType) + " °" : "-";
-                if (!_inputY.isSelected) _inputY.value = groupKing ? groupKingRotInCanvasSpace.eulerAngles.y.ToString(DimensionsManager.Instance.MetricDecimalType) + " °" : "-";
-                if (!_inputZ.isSelected) _inputZ.value = groupKing ? groupKingRotInCanvasSpace.eulerAngles.z.ToString(DimensionsManager.Instance.MetricDecimalType) + " °" : "-";
+                if (!_inputX.isSelected) _inputX.value = groupKing ? groupKingRotInCanvasSpace.eulerAngles.x.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " °" : "-";
+                if (!_inputY.isSelected) _inputY.value = groupKing ? groupKingRotInCanvasSpace.eulerAngles.y.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " °" : "-";
+                if (!_inputZ.isSelected) _inputZ.value = groupKing ? groupKingRotInCanvasSpace.eulerAngles.z.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " °" : "-";
             }
 
             if (UIInput.current != null)
@@ -278,7 +289,7 @@ namespace CyneRa.Legacy
                 PopupManager.Instance.ShowInfoPopup(header, message, "OK");
 
                 // Restores the text with the default format and without the " °" suffix.
-                _rotationStepUnitInput.value = _stepUnit.ToString();
+                _rotationStepUnitInput.value = _stepUnit.ToString(CultureInfo.GetCultureInfo("en-US"));
                 return;
             }
 
@@ -295,7 +306,7 @@ namespace CyneRa.Legacy
 
         void UpdateUnitStepInputLabel()
         {
-            _rotationStepUnitInput.value = _stepUnit.ToString(DimensionsManager.Instance.MetricDecimalType) + " °";
+            _rotationStepUnitInput.value = _stepUnit.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + " °";
         }
 
         void OnImperialSystemStateChangeListener(bool to)
