@@ -149,17 +149,17 @@ namespace CyneRa.Legacy
 
                 if (!_inputX.isSelected)
                 {
-                    _inputX.value = xSize.ToString(imperial ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType) + (imperial ? " \"" : " [sup]mm");
+                    _inputX.value = xSize.ToString(imperial ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + (imperial ? " \"" : " [sup]mm");
                 }
 
                 if (!_inputY.isSelected)
                 {
-                    _inputY.value = ySize.ToString(imperial ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType) + (imperial ? " \"" : " [sup]mm");
+                    _inputY.value = ySize.ToString(imperial ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + (imperial ? " \"" : " [sup]mm");
                 }
 
                 if (!_inputZ.isSelected)
                 {
-                    _inputZ.value = zSize.ToString(imperial ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType) + (imperial ? " \"" : " [sup]mm");
+                    _inputZ.value = zSize.ToString(imperial ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + (imperial ? " \"" : " [sup]mm");
                 }
 
                 if (UIInput.current != null)
@@ -271,6 +271,12 @@ namespace CyneRa.Legacy
                 _cachedScaleArrowUI = DimensionsManager.Instance.InSceneUIDictionary[InSceneUIType.ScaleArrow] as ScaleArrowUI;
             }
 
+            if (string.IsNullOrEmpty(_moveUnitInput.value))
+            {
+                UpdateUnitStepInputLabel();
+                return;
+            }
+
             // Unlike the size fields this pattern keeps a leading minus, so negative steps get to
             // the range check and are rejected there.
             var match = Regex.Match(_moveUnitInput.value, @"(-?(\d+(\.\d+)?)|(\.\d+))|(-?(\.\d+))");
@@ -291,7 +297,7 @@ namespace CyneRa.Legacy
                 PopupManager.Instance.ShowInfoPopup(header, body, "OK");
 
                 //Reset the text value
-                _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (_cachedScaleArrowUI.CurrentStepLength / DesignProperties.InchToMm).ToString(DimensionsManager.Instance.ISDecimalType) + " \"" : _cachedScaleArrowUI.CurrentStepLength.ToString(DimensionsManager.Instance.MetricDecimalType) + " [sup]mm";
+                _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (_cachedScaleArrowUI.CurrentStepLength / DesignProperties.InchToMm).ToString(DimensionsManager.Instance.ISDecimalType, System.Globalization.CultureInfo.InvariantCulture) + " \"" : _cachedScaleArrowUI.CurrentStepLength.ToString(DimensionsManager.Instance.MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + " [sup]mm";
                 _moveUnitInput.isSelected = false;
                 _moveUnitInput.label.supportEncoding = true;
                 return;
@@ -329,7 +335,7 @@ namespace CyneRa.Legacy
             }
 
             // The stored step is in millimetres and is converted to inches only for display.
-            _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (readValue * DesignProperties.MmToInch).ToString(DimensionsManager.Instance.ISDecimalType) + " \"" : readValue.ToString(DimensionsManager.Instance.MetricDecimalType) + " [sup]mm";
+            _moveUnitInput.value = DimensionsManager.Instance.UsingImperialSystem ? (readValue * DesignProperties.MmToInch).ToString(DimensionsManager.Instance.ISDecimalType, System.Globalization.CultureInfo.InvariantCulture) + " \"" : readValue.ToString(DimensionsManager.Instance.MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + " [sup]mm";
             _moveUnitInput.isSelected = false;
             _moveUnitInput.label.supportEncoding = true;
         }
