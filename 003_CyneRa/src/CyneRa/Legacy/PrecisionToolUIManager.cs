@@ -17,9 +17,9 @@ namespace CyneRa.Legacy
         [SerializeField] private Material _ScaleIndicatorMat;
         public Material RotationIndicatorMat => _RotationIndicatorMat;
         /// <summary>
-        /// This getter returns the rotation material field as it stands.
+        /// This getter returns the scale material field as it stands.
         /// </summary>
-        public Material ScaleIndicatorMat => _RotationIndicatorMat;
+        public Material ScaleIndicatorMat => _ScaleIndicatorMat;
 
         [SerializeField] private RotationFloatingUI _rotationFloatingUIPrefab;
         private RotationFloatingUI _rotationFloatingUI;
