@@ -771,9 +771,13 @@ namespace CyneRa.Legacy
 			do
 			{
 				// Reads one uid per line. The "- 1" drops a trailing carriage return, so the file
-				// is expected to have CRLF line endings. If the last line has no newline, IndexOf
-				// returns -1 and Substring throws.
+				// is expected to have CRLF line endings. When IndexOf finds no further newline the
+				// loop stops, so a last line without one is skipped.
 				eol = meshes.IndexOf("\n", fileIndex);
+				if (eol == -1)
+				{
+					break;
+				}
 
 				string uid = meshes.Substring(fileIndex, eol - fileIndex - 1);
 
@@ -1031,6 +1035,7 @@ namespace CyneRa.Legacy
 				int exitCode = myProcess.ExitCode;
 
 				Debug.Log("Process exit code " + exitCode);
+				myProcess.Dispose();
 			}
 			catch (Exception e)
 			{
@@ -1079,6 +1084,7 @@ namespace CyneRa.Legacy
 					else
 					{
 						Debug.LogError("Invalid file type");
+						SkipCurrentDesign("ProcessSTL", "Invalid file type " + currentProduct.filename);
 					}
 				}
 			}
@@ -1434,6 +1440,7 @@ namespace CyneRa.Legacy
 				Debug.Log("Quitting due to grey image generation");
 				onActionComplete?.Invoke(false);
 				Application.Quit();
+				yield break;
 			}
 			else if(sendResult)
 			{
@@ -1794,6 +1801,7 @@ namespace CyneRa.Legacy
 			}
 
 			int exitCode = myProcess.ExitCode;
+			myProcess.Dispose();
 		}
 
 		private IEnumerator GetSnapshotForLegacyModulars()
@@ -2466,7 +2474,7 @@ namespace CyneRa.Legacy
 				meshRenderer.material.shader = Shader.Find("Standard");
 
 				// Child objects are detached so only the shape's own mesh is exported.
-				foreach (Transform child in gobj)
+				foreach (Transform child in gobj.Cast<Transform>().ToList())
 				{
 					child.parent = null;
 				}
@@ -2726,10 +2734,14 @@ namespace CyneRa.Legacy
 
 				case EnuDesignType.Voxel:
 					yield return ExportBlockerDesign();
+					Destroy(tempBakedHeroParentGameObject);
+					Destroy(tempMeshParentGameOject);
 					break;
 
 				case EnuDesignType.Sketch:
 					yield return ExportAdvancedModularDesign(SocialManager.Instance.productCreatorType);
+					Destroy(tempBakedHeroParentGameObject);
+					Destroy(tempMeshParentGameOject);
 					break;
 
 				case EnuDesignType.HeroHair:
@@ -2891,7 +2903,7 @@ namespace CyneRa.Legacy
 
 													meshRenderer.material.shader = Shader.Find("Standard");
 
-													foreach (Transform child2 in gobj)
+													foreach (Transform child2 in gobj.Cast<Transform>().ToList())
 													{
 														child2.parent = null;
 													}
@@ -3091,7 +3103,7 @@ namespace CyneRa.Legacy
 
 					meshRenderer.material.shader = Shader.Find("Standard");
 
-					foreach (Transform child in gobj)
+					foreach (Transform child in gobj.Cast<Transform>().ToList())
 					{
 						child.parent = null;
 					}
