@@ -15,6 +15,7 @@ namespace CyneRa.Legacy
         public string animIdleName;
         
         bool _active = false;
+        bool _paused = false;
         float _timer = 0;
 
         /// <summary>
@@ -34,7 +35,7 @@ namespace CyneRa.Legacy
         {
             // The timer only runs while the prompt is hidden, so it is not shown again while
             // visible.
-            if(!_active)
+            if(!_active && !_paused)
             {
                 _timer += Time.deltaTime;
                 if(_timer > delay)
@@ -46,14 +47,14 @@ namespace CyneRa.Legacy
 
         public void ManualPause()
         {
-            _active = false;
+            _paused = true;
         }
 
         public void ManualResume()
         {
-            // Resuming on an inactive object leaves _active false, so Update keeps counting once
-            // the object is enabled.
-            _active = gameObject.activeSelf;
+            // Resuming lets Update count again while the prompt is hidden, including once the
+            // object is enabled.
+            _paused = false;
         }
 
         void Show()
