@@ -604,6 +604,40 @@ namespace Tests.LegacyOther
             }
         }
 
+        /// <summary>
+        /// A quiz question in Arabic with three answers shows all three: the pair read right to left is swapped (Venus before
+        /// Mercury), the last answer stays in place.
+        /// </summary>
+        [Fact]
+        public void AnArabicQuizQuestionWithThreeAnswersShowsThemAll()
+        {
+            var server = LegacyScenes.Serve();
+            var thrown = new List<string>();
+            Application.LogCallback collect = (condition, trace, type) => { if (type == LogType.Exception) thrown.Add(condition + trace); };
+            try
+            {
+                var question = server.Store.quizQuestions.Single(q => q.id == 641);
+                question.question = "\u0623\u064A \u0643\u0648\u0643\u0628 \u0647\u0648 \u0627\u0644\u0623\u0642\u0631\u0628\u061F";
+                question.answers.RemoveAt(3);
+                OpenPath(1);
+                Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.path.pathCards.Count == 3, 600));
+                Application.logMessageReceived += collect;
+                LegacyScenes.Line("click StartRoot/ChallengeScreen/challengeMap/path/Challenge0/startButton");
+                const string Quiz = "StartRoot/mainUiBottomAnchor/QuizUI(Clone)/";
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "TitleRootPanel") != null, 1200));
+                LegacyScenes.Line("click " + Quiz + "TitleRootPanel/TitleNextButton");
+                Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Quiz + "QuestionRootPanel/AnswerTable")?.transform.childCount == 3, 600), string.Join("\n", thrown));
+                var table = GameObject.Find(Quiz + "QuestionRootPanel/AnswerTable").transform;
+                Assert.Equal(new[] { 6412, 6411, 6413 }, Enumerable.Range(0, 3).Select(i => table.GetChild(i).GetComponent<QuizAnswerUIUnit>().answerID));
+                Assert.Empty(thrown);
+            }
+            finally
+            {
+                Application.logMessageReceived -= collect;
+                LegacyScenes.Stop(server);
+            }
+        }
+
         static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 
         /// <summary>

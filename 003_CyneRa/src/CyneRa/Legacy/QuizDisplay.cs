@@ -342,10 +342,10 @@ namespace CyneRa.Legacy
                         if (twoAnswers == false && ArabicSupport.ArabicFixer.HasArabicCharacters(_questions[currentQuestionIndex].question))
                         {
                             // Swaps answers in pairs so each row reads right to left: with four
-                            // answers the order becomes 1,0,3,2. This expects an even number of
-                            // answers, since index i+1 must exist. The swap is made in the stored
+                            // answers the order becomes 1,0,3,2. With an odd number of answers the
+                            // last one stays in place. The swap is made in the stored
                             // answer list itself.
-                            for (var i = 0; i < _questions[currentQuestionIndex].answers.Count; i += 2)
+                            for (var i = 0; i + 1 < _questions[currentQuestionIndex].answers.Count; i += 2)
                             {
                                 var oldAnswerOne = _questions[currentQuestionIndex].answers[i];
                                 _questions[currentQuestionIndex].answers[i] = _questions[currentQuestionIndex].answers[i + 1];
@@ -416,7 +416,7 @@ namespace CyneRa.Legacy
                             // Tokens start 100 above the counter but never lower than y 240.
                             var tokenY = Mathf.Clamp(tokenCounter.transform.localPosition.y + 100, 240f, float.PositiveInfinity);
                             var newToken = NGUITools.AddChild(dropTokenParent.gameObject, dropTokenPrefab);
-                            var dir = i % 1 == 0 ? -1 : 1;
+                            var dir = i % 2 == 0 ? -1 : 1;
                             var tokenZ = i * 7 * dir;
                             newToken.transform.localPosition = new Vector3(0f, tokenY, tokenZ);
                             newToken.transform.DOScale(Vector3.one * 3200, 0.5f);
@@ -496,6 +496,7 @@ namespace CyneRa.Legacy
             // again.
             _stage = Stage.WaitingForAnswer;
             _stageProgressTime = Time.time;
+            _selectedAnswers = null;
             
             MasterAudio.PlaySoundAndForget("QuizThinking", 1, null, 0, "QuizThinking");
             gameKit.avatarAnimator.CrossFadeInFixedTime("nervous", 0.2f);
@@ -908,7 +909,8 @@ namespace CyneRa.Legacy
             if (_hasEnded) return;
             MasterAudio.StopBus("QuizBus");
             MasterAudio.StopPlaylist("Crowd");
-            var completedStatus = currentQuestionIndex >= ChallengeManager.Instance.activeChallenge.quizRegularQuestions 
+            var completedStatus = (ChallengeManager.Instance.activeChallenge != null
+                && currentQuestionIndex >= ChallengeManager.Instance.activeChallenge.quizRegularQuestions)
                 || _isBonusRound;
             var completedString = completedStatus ? "complete" : "started";
                 
