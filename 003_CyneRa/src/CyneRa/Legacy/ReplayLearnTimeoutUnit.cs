@@ -362,6 +362,10 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 
 	public void UseLifeButtonClickListener()
 	{
+		if (ReplayManager.Instance.lives <= 0)
+		{
+			return;
+		}
 		// Stops Update from pinning the button and dolls, otherwise the doll tweens to
 		// lifeDollsShow would be overwritten each frame.
 		_doneMove = false;
