@@ -243,7 +243,7 @@ namespace CyneRa.Legacy
 				{
 					boxPunchParent.transform.DOLocalMove(rightPivotOfMyUIPos + new Vector3(-225, 164, 0), boxResizeTweenDuration);
 				}
-				else if (PrecisionToolUIManager.Instance.IsPrecisionOpen && rai.text != null && rai.text.StartsWith("Tap the button to open"))
+				else if (PrecisionToolUIManager.Instance != null && PrecisionToolUIManager.Instance.IsPrecisionOpen && rai.text != null && rai.text.StartsWith("Tap the button to open"))
 				{
 					boxPunchParent.transform.DOLocalMove(rightPivotOfMyUIPos + new Vector3(-185, 634, 0), boxResizeTweenDuration);
 				}
@@ -251,7 +251,7 @@ namespace CyneRa.Legacy
 				{
 					boxPunchParent.transform.DOLocalMove(rightPivotOfMyUIPos + new Vector3(-185, 350, 0), boxResizeTweenDuration);
 				}
-				else if (rai.undoRedoType == UndoRedoType.ShapeAdd || rai.text == LanguageManager.Instance.GetTextValue("PromptGroupConfirm") || PrecisionToolUIManager.Instance.IsPrecisionOpen && rai.text != null && rai.text.StartsWith("Write"))
+				else if (rai.undoRedoType == UndoRedoType.ShapeAdd || rai.text == LanguageManager.Instance.GetTextValue("PromptGroupConfirm") || PrecisionToolUIManager.Instance != null && PrecisionToolUIManager.Instance.IsPrecisionOpen && rai.text != null && rai.text.StartsWith("Write"))
 				{
 					boxPunchParent.transform.DOLocalMove(rightPivotOfMyUIPos + new Vector3(-185, 488, 0), boxResizeTweenDuration);
 				}
