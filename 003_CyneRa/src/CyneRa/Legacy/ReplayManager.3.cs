@@ -100,6 +100,7 @@ namespace CyneRa.Legacy
             if (GetNumberOfSplits() <= 1)
             {
                 // Hide split label as there's only one (or none) so nothing to move between
+                show = false;
             }
             else if (forward)
             {
@@ -372,7 +373,7 @@ namespace CyneRa.Legacy
             DesignEditorState latestTextState = targetCanvas.redoStates[currentIndex];
 
             // Nothing is removed unless the last redo state is a text edit.
-            if (latestTextState.actionType != UndoRedoType.editText)
+            if (latestTextState.actionType != UndoRedoType.editText || latestTextState.shapeStatesList.Count == 0)
             {
                 return;
             }
