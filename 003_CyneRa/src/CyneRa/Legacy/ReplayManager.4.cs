@@ -35,8 +35,8 @@ namespace CyneRa.Legacy
 
             // LastShape is the recorded shape state from the session, and currentShape is the
             // matching live shape on the user's canvas. Both stay null when no link or canvas
-            // object is found, and the ROTATE and TEXTCHANGE branches below dereference them
-            // without checking.
+            // object is found; the ROTATE branch below then gives the plain rotate prompt, and
+            // the TEXTCHANGE branch skips the step.
             DataModelShape LastShape = null;
             DataModelShape currentShape = null;
 
@@ -279,7 +279,7 @@ namespace CyneRa.Legacy
 
                     case UndoRedoType.ROTATE:
 
-                        if (thisDesignEditorState.precisionType == PrecisionType.NUMERICAL || thisDesignEditorState.precisionType == PrecisionType.POSITION_X || thisDesignEditorState.precisionType == PrecisionType.POSITION_Y || thisDesignEditorState.precisionType == PrecisionType.POSITION_Z)
+                        if (currentShape != null && LastShape != null && (thisDesignEditorState.precisionType == PrecisionType.NUMERICAL || thisDesignEditorState.precisionType == PrecisionType.POSITION_X || thisDesignEditorState.precisionType == PrecisionType.POSITION_Y || thisDesignEditorState.precisionType == PrecisionType.POSITION_Z))
                         {
                             if (thisDesignEditorState.precisionType == PrecisionType.NUMERICAL)
                             {
@@ -302,7 +302,7 @@ namespace CyneRa.Legacy
                                 thisReplayInfo.arabicUnfixedText = LanguageManager.Instance.GetTextValue("PromptPrecisionInput", false).Replace("<arg>", GetRotationInAxis(currentShape, LastShape, _axis)).Replace("<arg2>", GetAxisStringWithColour(_axis));
                             }
                         }
-                        else if (thisDesignEditorState.precisionType == PrecisionType.HANDLE)
+                        else if (currentShape != null && LastShape != null && thisDesignEditorState.precisionType == PrecisionType.HANDLE)
                         {
                             // The relative rotation is new times the inverse of old. Its axis is
                             // mapped back through the inverse old rotation, so the chosen handle
@@ -593,9 +593,10 @@ namespace CyneRa.Legacy
 
                             if (tempLastDataModelShape != null)
                             {
-                                _booleanType = tempLastDataModelShape.GetCSGType();
-                                if (_booleanType != ModifierType.NONE)
+                                ModifierType tempBooleanType = tempLastDataModelShape.GetCSGType();
+                                if (tempBooleanType != ModifierType.NONE)
                                 {
+                                    _booleanType = tempBooleanType;
                                     break;
                                 }
                             }
@@ -625,7 +626,7 @@ namespace CyneRa.Legacy
                     // A font change is reported only if some text shape on the canvas has the same
                     // text, ignoring case, but still uses a different font from the new one. That
                     // shape is the one the learner must retype.
-                    if (currentShape.modelBase.fontName != LastShape.modelBase.fontName)
+                    if (currentShape != null && LastShape != null && currentShape.modelBase.fontName != LastShape.modelBase.fontName)
                     {
                         foreach (var pair in ShapeManager.Instance.shapeCanvas.ShapesDict)
                         {
@@ -648,7 +649,7 @@ namespace CyneRa.Legacy
                             }
                         }
                     }
-                    else if (currentShape.modelBase.text.ToLower() != LastShape.modelBase.text.ToLower())
+                    else if (currentShape != null && LastShape != null && currentShape.modelBase.text.ToLower() != LastShape.modelBase.text.ToLower())
                     {
                         var oldText = LastShape.modelBase.text;
 
