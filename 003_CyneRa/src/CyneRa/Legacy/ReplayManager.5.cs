@@ -485,10 +485,10 @@ namespace CyneRa.Legacy
 		{
 			var s = string.Format ("{0:0.00}", myNumber);
 
-			// Whole values lose their decimals. Example: 2.00 becomes 2. The (int) cast truncates,
-			// so 1.999 rounds to "2.00" and then prints as 1.
+			// Whole values lose their decimals. Example: 2.00 becomes 2. The value is rounded to
+			// the nearest whole number, so 1.999 rounds to "2.00" and then prints as 2.
 			if (s.EndsWith ("00")) {
-				return ((int)myNumber).ToString ();
+				return ((int)Math.Round (myNumber)).ToString ();
 			} else {
 				return s;
 			}
