@@ -607,7 +607,7 @@ namespace CyneRa.Legacy {
 								}
 								else
 								{
-									bool userShapeIsPartofGroupWihoutReplayCounterpart = true;
+									bool userShapeIsPartofGroupWihoutReplayCounterpart = false;
 
 									foreach (var shapeStateTemp in CurrentReplayerState.shapeStatesList)
 									{
