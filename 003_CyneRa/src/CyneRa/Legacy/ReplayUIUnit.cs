@@ -138,8 +138,8 @@ namespace CyneRa.Legacy
             currentStepEnd = Mathf.Clamp(currentStepEnd, 0, total);
             var animationTime = previousStepEnd + ReplayManager.Instance.AnimationTime;
             animationTime = Mathf.Clamp(animationTime, 0, currentStepEnd);
-            // A TotalReplayerStep of 0 makes total 0, so this divides by zero.
-            replaySlider.value = animationTime / total;
+            // A TotalReplayerStep of 0 makes total 0, so the slider stays at the start.
+            replaySlider.value = total > 0f ? animationTime / total : 0f;
         }
 
         public void ReplaySliderOnChange()
