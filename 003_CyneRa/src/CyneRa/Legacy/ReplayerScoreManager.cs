@@ -352,9 +352,6 @@ namespace CyneRa.Legacy
                                     float scoreIC = 0;
                                     score += GetScoreBasedOnActionForSingleShape(actionType, shapeViewShape, matchedShapeViewShape, out scoreIC);
                                     scoreIgnoringColour += scoreIC;
-                                    // This overwrites the running total with the colour-free sum,
-                                    // so colour is dropped from the default score.
-                                    score = scoreIgnoringColour;
                                     numMatches++;
                                 }
                             }
