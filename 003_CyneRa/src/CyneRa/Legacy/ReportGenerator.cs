@@ -161,7 +161,7 @@ namespace CyneRa.Legacy
             }
             // Opens Explorer on the output folder. Forward slashes are turned into backslashes
             // because Explorer's /root switch needs Windows separators.
-            System.Diagnostics.Process.Start("explorer.exe", ("/root,\"" + path + "\"").Replace('/', '\\'));
+            System.Diagnostics.Process.Start("explorer.exe", "/root,\"" + path.Replace('/', '\\') + "\"");
             Loading.SetActive(false);
             NotLoading.SetActive(true);
             Application.runInBackground = false;
