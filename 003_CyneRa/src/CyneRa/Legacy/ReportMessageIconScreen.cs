@@ -45,8 +45,12 @@ namespace CyneRa.Legacy
             this.message.text = languageManager.GetTextValue(message);
             this.suggestion.text = languageManager.GetTextValue(suggestion);
             
-            // Icons are only switched on, never off, so an icon from an earlier call stays visible
+            // Icons from an earlier call are switched off first, so only the icon for this type is visible
             // if this object is reused.
+            iconLikeMind.SetActive(false);
+            iconHard.SetActive(false);
+            iconMissionStar.SetActive(false);
+            iconBrokenHeart.SetActive(false);
             switch(type)
             {
                 case EnuMessageIconScreenType.LikeMind:
