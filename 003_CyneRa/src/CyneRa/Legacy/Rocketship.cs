@@ -127,10 +127,12 @@ namespace CyneRa.Legacy
             {
                 _launchTimer += Time.deltaTime;
                 // t is clamped to 0..1, so after launchDuration the curve's last value keeps the
-                // rocket moving. Translation is per frame, not scaled by deltaTime.
+                // rocket moving. launchMagnitude is a distance per frame at the 30 fps the app
+                // runs at (PerfManager), so the step is scaled by deltaTime * 30 to keep that
+                // speed at any frame rate.
                 float t = Mathf.InverseLerp(0f, launchDuration, _launchTimer);
                 var velocity = launchVelocityCurve.Evaluate(t) * launchMagnitude;
-                transform.Translate(Vector3.back * velocity, Space.Self);
+                transform.Translate(Vector3.back * (velocity * Time.deltaTime * 30f), Space.Self);
             }
 
             if (launchActive)
