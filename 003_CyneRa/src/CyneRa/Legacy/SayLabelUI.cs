@@ -48,7 +48,8 @@ namespace CyneRa.Legacy
 			_hiding = true;
 			// Shrinks to zero over half a second, then Delete destroys the label.
 			iTween.ScaleTo(gameObject, iTween.Hash("scale", Vector3.zero, "time", 0.5f, "easetype", "easeInQuad", "oncomplete", "Delete", "oncompletetarget", gameObject));
-			(GameMaker.Instance.ActiveGame as GameKit).sayLabels.Remove(this);
+			var kit = GameMaker.Instance.ActiveGame as GameKit;
+			if(kit != null) kit.sayLabels.Remove(this);
 		}
 
 		void Delete(){
