@@ -513,6 +513,7 @@ namespace CyneRa.Legacy
                     }
                     // The new comment goes to the front of the list and the count goes up before
                     // the server replies, so it appears at once.
+                    var lastCommentId = selectedDesign.commentList.Count > 0 ? selectedDesign.commentList[0].id : 0;
                     selectedDesign.commentList.Insert(0, tempComment);
                     selectedDesign.comments++;
                     commentList.UpdateComments(-1, tempComment);
@@ -521,14 +522,14 @@ namespace CyneRa.Legacy
                     if (arabicFixedText != "")
                     {
                         SocialManager.Instance.AddComment(selectedDesign.globalUID, commentTimeString, arabicFixedText,
-                            selectedDesign.commentList.Count > 0 ? selectedDesign.commentList[0].id : 0,
+                            lastCommentId,
                             HandleSocialEvents.Instance.gameObject,
                             parentIdToUse, mentionsDataToServer);
                     }
                     else
                     {
                         SocialManager.Instance.AddComment(selectedDesign.globalUID, commentTimeString, commentText,
-                            selectedDesign.commentList.Count > 0 ? selectedDesign.commentList[0].id : 0,
+                            lastCommentId,
                             HandleSocialEvents.Instance.gameObject,
                             parentIdToUse, mentionsDataToServer);
                     }
@@ -942,11 +943,10 @@ namespace CyneRa.Legacy
             // ToggleItemsOnSelectedGalleryScreen.
             if (!commentsBanned)
             {
-                // TimeSpan.Minutes is only the minutes component, from -59 to 59, not the total. A
-                // list fetched more than a minute ago refetches, but one fetched exactly an hour
-                // ago reads 0 here and is reused.
+                // TimeSpan.TotalMinutes is the whole elapsed span, so any list fetched more than a
+                // minute ago refetches, however many hours or days have passed.
                 if (selectedDesign.commentList.Count == 0 ||
-                    (selectedDesign.lastGetCommentDate - DateTime.Now).Minutes <= -1)
+                    (selectedDesign.lastGetCommentDate - DateTime.Now).TotalMinutes <= -1)
                 {
                     if (SocialManager.IsConnectedToInternet && selectedDesign.globalUID != string.Empty)
                     {
@@ -1403,8 +1403,8 @@ namespace CyneRa.Legacy
             // In Arabic the word order is reversed so the two labels read right to left.
             if (ArabicFixer.IsCurrentLanguageArabic)
             {
-                immediateAuthorLabel.text = $"{authorString} {myPanel1}";
-                baseAuthorLabel.text = "[c][F27B7D]" + selectedDesign.authorName + "[-][/c] و ";
+                baseAuthorLabel.text = $"{authorString} {myPanel1}";
+                immediateAuthorLabel.text = "[c][F27B7D]" + selectedDesign.authorName + "[-][/c] و ";
             }
             else
             {
@@ -1808,7 +1808,7 @@ namespace CyneRa.Legacy
                 }
             }
 
-            titleLabel.text = submittedText;
+            titleLabel.text = ArabicFixer.HasArabicCharacters(submittedText) ? ArabicFixer.Fix(submittedText, true) : submittedText;
 
             // From here submittedText is display text, used for the gallery tile label.
             if (ArabicFixer.IsCurrentLanguageArabic || ArabicFixer.HasArabicCharacters(submittedText))
