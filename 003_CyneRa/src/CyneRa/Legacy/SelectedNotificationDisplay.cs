@@ -148,7 +148,7 @@ public class SelectedNotificationDisplay : WrapObject
                 hasBeenInArabic = false;
 
                 textLabel.pivot = org_labelPivot;
-                textLabel.transform.localPosition = originalLabelPosition;
+                originalLabelPosition = textLabel.transform.localPosition;
             
                 authorImage.transform.localPosition = originalPicPosition;            
                 followButton.transform.localPosition = originalFollowPosition;
@@ -220,7 +220,7 @@ public class SelectedNotificationDisplay : WrapObject
     {
         // Stops a pending picture download so a late result cannot overwrite the picture of the
         // next notification.
-        if (_authorCoroutine != null) StopCoroutine(_authorCoroutine);
+        if (_authorCoroutine != null) SocialManager.Instance.StopCoroutine(_authorCoroutine);
         authorTex.mainTexture = null;
         authorLoading.SetActive(true);
     }
