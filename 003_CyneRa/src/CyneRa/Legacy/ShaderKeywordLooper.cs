@@ -27,5 +27,13 @@ namespace CyneRa.Legacy
             _currentValue = Mathf.Sin(Time.time * speed1) * speed2;
             _material.SetFloat(shaderKeyword, _currentValue);
         }
+
+        void OnDestroy()
+        {
+            if (_material != null)
+            {
+                Destroy(_material);
+            }
+        }
     }
 }
