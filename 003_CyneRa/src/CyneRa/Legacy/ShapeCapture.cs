@@ -454,6 +454,7 @@ namespace CyneRa.Legacy
 			byte[] pngForIcon = _snappedIcon.EncodeToPNG();
 			shadowCamera.gameObject.GetComponent<Blur>().blurSpread = 0.1f;
 			float magnitude = CurrentCamera.transform.position.magnitude;
+			float originalFieldOfView = CurrentCamera.fieldOfView;
 			// This is the view width at the camera's distance. Making it 4 times wider and turning
 			// it back into an angle means the middle quarter of the view shows what the full view
 			// showed. For example, a 30 degree view becomes about 94 degrees.
@@ -476,7 +477,7 @@ namespace CyneRa.Legacy
 			}
 			else
 			{
-				CurrentCamera.fieldOfView /= 4f;
+				CurrentCamera.fieldOfView = originalFieldOfView;
 			}
 			// The small picture is saved as "<id>.png" and the large one as "<id>_lrg.png".
 			File.WriteAllBytes(MakerAssets.PATH_MESHES + CurrentMesh.uniqueID + ".png", bytes);
