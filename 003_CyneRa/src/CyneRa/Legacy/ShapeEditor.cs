@@ -187,11 +187,11 @@ namespace CyneRa.Legacy
             {
                 if (gridSize > 10)
                 {
-                    gridSize -= 10;
+                    gridSize = Mathf.Max(gridSize - 10, 2);
                 }
                 else
                 {
-                    gridSize -= 2;
+                    gridSize = Mathf.Max(gridSize - 2, 2);
                 }
                 gridSizeInput.value = gridSize.ToString();
                 RuntimeEditor.Instance.RefreshGrid();
@@ -207,7 +207,7 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    gridSize += 10;
+                    gridSize = Mathf.Min(gridSize + 10, 90);
                 }
                 gridSizeInput.value = gridSize.ToString();
                 RuntimeEditor.Instance.RefreshGrid();
@@ -354,7 +354,8 @@ namespace CyneRa.Legacy
                         }
                     }
                     
-                    createdMesh.OnMeshChanged();
+                    if (createdMesh != null)
+                        createdMesh.OnMeshChanged();
                 }
 
                 // Capture opens only for a new shape or a single edited shape, and only when the
@@ -422,6 +423,15 @@ namespace CyneRa.Legacy
             meshCreator.SetActive(false);
             if (editorBackground)
                 editorBackground.SetActive(false);
+
+            if (!bCreatingNewShape && ShapeManager.Instance.selectedShapes.Count == 1)
+            {
+                Renderer rendShape = ShapeManager.Instance.selectedShapes[0].GetComponent<Renderer>();
+                if (rendShape != null)
+                {
+                    rendShape.enabled = true;
+                }
+            }
 
             undoStates.Clear();
             redoStates.Clear();
