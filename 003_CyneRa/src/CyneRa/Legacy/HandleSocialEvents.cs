@@ -359,8 +359,8 @@ namespace CyneRa.Legacy
 
 					if (!PerfManager.Instance.IsLowMemoryDevice())
 					{
-						ShapeExplorer.Instance.GetSmallShapePackImages();
 						isFetchingShapePackSmallImages = true;
+						ShapeExplorer.Instance.GetSmallShapePackImages();
 					}
 				}
 

@@ -520,17 +520,17 @@ namespace CyneRa.Legacy
             {
                 MeshType meshType = MeshManager.Instance.GetMeshData(uid).meshType;
                 
-                // If no hero pack has this mesh type, relevantPack is null and the next line
-                // fails.
+                // If no hero pack has this mesh type, relevantPack is null and the grid opens
+                // empty.
                 relevantPack = UserSettings.Instance.heroPackDatas.FirstOrDefault(x => x.meshType == meshType);
                 
-                SetHeroImageFromDisk(relevantPack.packId);
+                SetHeroImageFromDisk(relevantPack != null ? relevantPack.packId : -1);
             }
 
             selectedPackObject.SetActive(true);
             searchResultsLabel.gameObject.SetActive(false); //Its not search based
             noResultsLabelObject.SetActive(false);
-            CreateCards(relevantPack.meshIdsInPack);
+            CreateCards(relevantPack != null ? relevantPack.meshIdsInPack : new List<string>());
 
             _currentlyDisplayedShapePack = relevantPack;
             _packsPanelGameobject.SetActive(false); //Packs panel off
@@ -885,6 +885,7 @@ namespace CyneRa.Legacy
                 //Set Category Object
                 CategoryButton categoryObject = newPackObject.GetComponent<CategoryButton>();
                 categoryObject.packId = packData.packId;
+                categoryObject.module = type;
 
                 //As the pack data gets updated image gets downloaded for the 1st time
                 categoryObject.shopPack = true;
@@ -982,6 +983,7 @@ namespace CyneRa.Legacy
             //Coroutine requires active gameobject to start
             if (!gameObject.activeInHierarchy)
             {
+                HandleSocialEvents.Instance.isFetchingShapePackSmallImages = false;
                 return;
             }
 
@@ -1113,6 +1115,10 @@ namespace CyneRa.Legacy
             // the ids are stored for the next SelectPack.
             if (cardsPanel.activeSelf && _currentlyDisplayedShapePack != null && _currentlyDisplayedShapePack.packId == packData.packId) //If the cards panel is open and on this category, trigger a refresh
             {
+                for (var i = cardsGrid.transform.childCount - 1; i >= 0; i--)
+                {
+                    Destroy(cardsGrid.transform.GetChild(i).gameObject);
+                }
                 CreateCards(packData.meshIdsInPack);
                 if (cardsGrid.gameObject.activeSelf)
                 {
@@ -1409,6 +1415,7 @@ namespace CyneRa.Legacy
             if (!rootObject.activeSelf || !luckyDipPanel.activeSelf || !luckyDipInProgress)
             {
                 SilentlyUnlockShape(dataModelMesh);
+                luckyDipInProgress = false;
             }
             else
             {
