@@ -156,7 +156,7 @@ namespace CyneRa.Legacy
                             "Position Line Z");
                     }
                 }
-                else
+                else if (boundsTransform != null)
                 {
                     // In local mode the same three-part path is worked out in the box's local
                     // space, with the canvas position as the origin. It is then mapped back to
