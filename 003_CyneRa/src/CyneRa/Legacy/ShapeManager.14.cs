@@ -173,13 +173,12 @@ namespace CyneRa.Legacy
             SpecialModeUIController.Instance.InitUI(page);
 
             // If the challenge panel was open, click the "Get Started" button after the modal has already been initialized.
-            if (ReferenceManagerStart.Instance.challengePanel.activeSelf)
+            if (ReferenceManagerStart.Instance && ReferenceManagerStart.Instance.challengePanel.activeSelf)
             {
                 ChallengeManager.Instance.GetStartedButtonPressed();
             }
 
-            // This null check comes after challengePanel has already been read through the same
-            // Instance, so it only guards the tab bar and colour panel steps.
+            // This null check guards the tab bar and colour panel steps.
             if (ReferenceManagerStart.Instance)
             {
                 ReferenceManagerStart.Instance.tabButtonParent.SetActive(false);
@@ -227,11 +226,11 @@ namespace CyneRa.Legacy
                             }
                             else
                             {
-                                // The material is assigned only when it differs, since reading and
-                                // setting MeshRenderer.material works on a per-renderer instance.
-                                if (vs.wireframeObject.GetComponent<MeshRenderer>().material != selectedMaterial)
+                                // The material is assigned only when it differs; sharedMaterial is
+                                // used so no per-renderer material instance is created.
+                                if (vs.wireframeObject.GetComponent<MeshRenderer>().sharedMaterial != selectedMaterial)
                                 {
-                                    vs.wireframeObject.GetComponent<MeshRenderer>().material = selectedMaterial;
+                                    vs.wireframeObject.GetComponent<MeshRenderer>().sharedMaterial = selectedMaterial;
                                 }
 
                                 vs.wireframeObject.SetActive(true);
