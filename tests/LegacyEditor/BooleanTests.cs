@@ -60,6 +60,18 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
+        public void ADesignFromAppVersion4Point10TakesMCutAsOneFrom4Point8Does()
+        {
+            EditorScenes.Open();
+            var design = EditorScenes.NewDesign();
+
+            design.appVersion = "v4.8.0.100";
+            Assert.True(ShapeManager.Instance.ShouldUseMCut(design), EditorScenes.Report());
+            design.appVersion = "v4.10.0.100";
+            Assert.True(ShapeManager.Instance.ShouldUseMCut(design));
+        }
+
+        [Fact]
         public void ABooleanOfAShapeThatOverlapsNoneTellsTheUserAndCancelTakesItOff()
         {
             EditorScenes.SignInAndStartShaper();

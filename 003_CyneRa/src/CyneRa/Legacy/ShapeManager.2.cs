@@ -413,8 +413,8 @@ namespace CyneRa.Legacy
 
         /// <summary>
         /// MCut is used only when it has initialised, the design version is at least "v4.8", and
-        /// the design does not use the legacy CSG. The version check is an ordinal string
-        /// comparison. Example: "v4.10" sorts below "v4.8", so it fails this check.
+        /// the design does not use the legacy CSG. The version check compares the dotted parts
+        /// numerically. Example: "v4.10" sorts above "v4.8", so it passes this check.
         /// </summary>
         public bool ShouldUseMCut(DesignInfo targetDesign)
         {
@@ -422,13 +422,28 @@ namespace CyneRa.Legacy
                 return false;
             if (MCutController.HasInitialized == false)
                 return false;
-            if (string.CompareOrdinal(targetDesign.appVersion, "v4.8") < 0)
+            if (CompareAppVersion(targetDesign.appVersion, "v4.8") < 0)
                 return false;
             // This validation presumably sets hasCSGUsed for designs not yet checked, and the
             // result is read right after.
             if (!targetDesign.hasValidatedBoolean)
                 CanvasHelper.ValidateUsedLibraries(targetDesign);
             return !targetDesign.hasCSGUsed;
+        }
+
+        private static int CompareAppVersion(string a, string b)
+        {
+            if (a == null || b == null) return string.CompareOrdinal(a, b);
+            var pa = a.TrimStart('v', 'V').Split('.');
+            var pb = b.TrimStart('v', 'V').Split('.');
+            for (int i = 0; i < Mathf.Max(pa.Length, pb.Length); i++)
+            {
+                int x = 0, y = 0;
+                if (i < pa.Length && !int.TryParse(pa[i], out x)) return string.CompareOrdinal(a, b);
+                if (i < pb.Length && !int.TryParse(pb[i], out y)) return string.CompareOrdinal(a, b);
+                if (x != y) return x.CompareTo(y);
+            }
+            return 0;
         }
 
         /// <summary>
