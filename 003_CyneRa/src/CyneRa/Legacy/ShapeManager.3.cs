@@ -399,7 +399,7 @@ namespace CyneRa.Legacy
 
 			int defaultval = 0;
 			
-			if (DesignInfo.IsShaperEditor(designType))
+			if (DesignInfo.IsShaperEditor(designType) || designType == EnuDesignType.Unknown)
 			{
 				designType = EnuDesignType.Shaper;
 			}
@@ -810,9 +810,12 @@ namespace CyneRa.Legacy
 							}
 							else
 							{
-								if (thisViewShape.wireframeObject.GetComponent<MeshRenderer>().material != wireframeMat)
+								MeshRenderer wireRenderer = thisViewShape.wireframeObject.GetComponent<MeshRenderer>();
+								Material oldMat = wireRenderer.sharedMaterial;
+								wireRenderer.sharedMaterial = wireframeMat;
+								if (oldMat != null && oldMat != wireframeInsideObject && oldMat.name == wireframeInsideObject.name)
 								{
-									thisViewShape.wireframeObject.GetComponent<MeshRenderer>().material = wireframeMat;
+									Destroy(oldMat);
 								}
 								thisViewShape.wireframeObject.SetActive(true);
 								shape.GetComponent<Renderer>().enabled = false;
