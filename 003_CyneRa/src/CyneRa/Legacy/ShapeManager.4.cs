@@ -152,9 +152,13 @@ namespace CyneRa.Legacy
 
 			IsRotationHandlesOn = false;
 
-			// Undo is skipped while applying a boolean. The shape AddShape returns is used without
-			// a null check here.
+			// Undo is skipped while applying a boolean. Nothing is selected when AddShape returns
+			// null.
 			GameObject newShape = AddShape("", uniqueID, pos, false, "", "", !applyingBoolean, scaleOverride, false, animate);
+			if (newShape == null)
+			{
+				return null;
+			}
 
 			ViewShape viewShape = newShape.GetComponent<ViewShape>();
 			if (rotationSourceShape != null)
@@ -347,8 +351,9 @@ namespace CyneRa.Legacy
 					i.PlayForward();
 				}
 
-				// Hides itself after 3 seconds. A second call within that time schedules a second
-				// hide.
+				// Hides itself after 3 seconds. A second call within that time restarts the
+				// countdown.
+				CancelInvoke("HideSaveIcon");
 				Invoke("HideSaveIcon", 3f);
 			}
 		}
