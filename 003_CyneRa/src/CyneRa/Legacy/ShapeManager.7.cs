@@ -629,8 +629,13 @@ namespace CyneRa.Legacy
                 }
             }
 
-            // If no shape in the group is flagged as leader, the first selected shape is made
-            // leader, which changes the data model as a side effect.
+            // If no shape in the group is flagged as leader, the first selected shape, if any, is
+            // made leader, which changes the data model as a side effect.
+            if (selectedShapes.Count == 0)
+            {
+                return null;
+            }
+
             selectedShapes[0].GetComponent<ViewShape>().dataModelShape.modelBase.isGroupKing = true;
             return selectedShapes[0];
         }
