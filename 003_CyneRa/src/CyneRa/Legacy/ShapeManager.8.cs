@@ -670,6 +670,7 @@ namespace CyneRa.Legacy
 				// The second ray goes from the camera along the same line, skipping the shape
 				// itself, its group and its children, to find the surface behind it. The move
 				// delta is that surface point minus the shape's own surface point.
+				hasHit = true;
 				ray = new Ray(editorCamera.transform.position, dirToCameraNorm);
 				if (Physics.Raycast(ray, out hit, float.PositiveInfinity, layer))
 				{
