@@ -2,6 +2,7 @@ using Custom.Tool;
 using DataModel;
 using Shapes;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -96,6 +97,7 @@ namespace CyneRa.Legacy
 
                 //Move all the selected shapes using the delta, except for any design displays, because DesignDisplayManager will need to
                 //know it if the currently selected designdisplay moves so it can update the modelbase's xform as well.
+                List<GameObject> movedShapes = new List<GameObject>();
                 foreach (GameObject shapeParentInSelected in selectedShapes)
                 {
                     if (shapeParentInSelected != null)
@@ -118,9 +120,14 @@ namespace CyneRa.Legacy
                         }
                     }
 
-                    // A null entry skips the ancestor check and reaches this call, which needs a
-                    // live object.
+                    // A null or destroyed entry has nothing to move and is skipped.
+                    if (shapeParentInSelected == null)
+                    {
+                        continue;
+                    }
+
                     shapeParentInSelected.GetComponent<ViewShape>().Move(mouseDelta, currentTime);
+                    movedShapes.Add(shapeParentInSelected);
                 }
 
                 // if we want to snap, Snap, else 
@@ -128,7 +135,7 @@ namespace CyneRa.Legacy
                 {
                     if (mode == EnuManipulationMode.Attachment || (SnappingTool && SnappingTool.IsAttaching)) // feature: annotation dragging
                     {
-                        foreach (GameObject viewShape in selectedShapes)
+                        foreach (GameObject viewShape in movedShapes)
                         {
                             viewShape.GetComponent<ViewShape>().Move(-mouseDelta, currentTime);
                         }
@@ -157,6 +164,11 @@ namespace CyneRa.Legacy
                         {
                             continue;
                         }
+                    }
+
+                    if (shapeParentInMoving == null)
+                    {
+                        continue;
                     }
 
                     ViewShape parentViewShape = shapeParentInMoving.GetComponent<ViewShape>();
@@ -430,6 +442,7 @@ namespace CyneRa.Legacy
                 //Move all the selected shapes using the delta
                 foreach (GameObject go in selectedShapes)
                 {
+                    if (go == null) continue;
                     go.GetComponent<ViewShape>().Move(mouseDelta, currentTime);
                 }
 
@@ -439,6 +452,7 @@ namespace CyneRa.Legacy
                     {
                         foreach (GameObject go in selectedShapes)
                         {
+                            if (go == null) continue;
                             go.GetComponent<ViewShape>().Move(-mouseDelta, currentTime);
                         }
                     }
@@ -448,8 +462,12 @@ namespace CyneRa.Legacy
             {
                 foreach (GameObject shapeParentInMoving in unselectedObjectsMoving)
                 {
-                    // Here a null entry in unselectedObjectsMoving fails at once, since there is
-                    // no null check as in the drag path.
+                    // A null or destroyed entry has nothing to move and is skipped.
+                    if (shapeParentInMoving == null)
+                    {
+                        continue;
+                    }
+
                     ViewShape parentViewShape = shapeParentInMoving.GetComponent<ViewShape>();
 
                     if (PopupTutorials.Instance.ActiveTutorial != null && !PopupTutorials.Instance.ActiveTutorial.unlocked)
