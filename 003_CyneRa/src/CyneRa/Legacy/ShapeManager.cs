@@ -436,12 +436,13 @@ namespace CyneRa.Legacy
 
         public static void SetVectorLineCamera(Camera cam, bool destroy)
         {
-            // With destroy set, this destroys the camera just passed in, because GetCamera returns
-            // what SetCamera stored; VectorLine is then left pointing at a destroyed camera.
+            // With destroy set, the camera VectorLine used before this call is destroyed once the
+            // new one is stored.
+            Camera oldCam = VectorLine.GetCamera();
             VectorLine.SetCamera(cam);
-            if (destroy)
+            if (destroy && oldCam != null && oldCam != cam)
             {
-                Destroy(VectorLine.GetCamera().gameObject);
+                Destroy(oldCam.gameObject);
             }
         }        
 
@@ -467,7 +468,7 @@ namespace CyneRa.Legacy
 
             // Turns the overlay black but keeps its alpha, and removes the spinner child. This
             // runs even when the call above made no indicator because one already existed.
-            if (blackWithNoSpinner)
+            if (blackWithNoSpinner && loadingIndicator)
             {
                 UISprite bgSprite = loadingIndicator.transform.Find("Background (Overlay)").GetComponent<UISprite>();
                 bgSprite.color = new Color(0f, 0f, 0f, bgSprite.color.a);
