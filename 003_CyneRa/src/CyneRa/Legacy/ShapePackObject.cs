@@ -58,6 +58,7 @@ namespace CyneRa.Legacy
         {
             transform.localRotation = Quaternion.identity;
             frontTexture.gameObject.SetActive(true);
+            _isFlipped = false;
         }
 
         /// <summary>
