@@ -72,6 +72,8 @@ namespace CyneRa.Legacy
 
         private Sequence _appearSequence;
 
+        private Texture2D _loadedCategoryTexture;
+
         private void Awake()
         {
             Instance = this;
@@ -205,6 +207,8 @@ namespace CyneRa.Legacy
                     categoryImage.LoadImage(allBytes);
                     categoryImage.name = "ShapePanelManager category button";
                     editorCategoryButtonTexture.mainTexture = categoryImage;
+                    if (_loadedCategoryTexture != null) Destroy(_loadedCategoryTexture);
+                    _loadedCategoryTexture = categoryImage;
                     categoryButtonLoadingObject.SetActive(false);
                 }
                 else
@@ -366,11 +370,11 @@ namespace CyneRa.Legacy
                     {
                         companionString = "_chinese";
                     }
-                    else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("uk"))
+                    else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("uk") && (UserSettings.Instance.currentCategory != "Learn"))
                     {
                         companionString = "_uk";
                     }
-                    else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("es"))
+                    else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("es") && (UserSettings.Instance.currentCategory != "Learn"))
                     {
                         companionString = "_es";
                     }
@@ -404,6 +408,8 @@ namespace CyneRa.Legacy
                     categoryImage.LoadImage(allBytes);
                     categoryImage.name = "ShapePanelManager category button";
                     editorCategoryButtonTexture.mainTexture = categoryImage;
+                    if (_loadedCategoryTexture != null) Destroy(_loadedCategoryTexture);
+                    _loadedCategoryTexture = categoryImage;
                     categoryButtonLoadingObject.SetActive(false);
                 }
                 else
@@ -458,11 +464,11 @@ namespace CyneRa.Legacy
                 {
                     companionString = "_chinese";
                 }
-                else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("uk"))
+                else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("uk") && (newCategory != "Learn"))
                 {
                     companionString = "_uk";
                 }
-                else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("es"))
+                else if (LanguageManager.Instance.CurrentlyLoadedCulture != null && LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("es") && (newCategory != "Learn"))
                 {
                     companionString = "_es";
                 }
@@ -494,6 +500,8 @@ namespace CyneRa.Legacy
                     categoryImage.LoadImage(allBytes);
                     categoryImage.name = "ShapePanelManager category button";
                     editorCategoryButtonTexture.mainTexture = categoryImage;
+                    if (_loadedCategoryTexture != null) Destroy(_loadedCategoryTexture);
+                    _loadedCategoryTexture = categoryImage;
                     categoryButtonLoadingObject.SetActive(false);
                 }
                 else
