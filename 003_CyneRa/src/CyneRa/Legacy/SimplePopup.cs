@@ -364,7 +364,7 @@ namespace CyneRa.Legacy
 			clickLabel.text = languageManager.GetTextValue("PopupContent79");
 			linkLabel.text = languageManager.GetTextValue("PopupContent80");
 
-			if (clickLabel.text.Contains(linkLabel.text + 1))
+			if (clickLabel.text.Contains(linkLabel.text))
 			{
 				var originalLinkText = linkLabel.text;
 				linkLabel.text = clickLabel.text.Remove(clickLabel.text.IndexOf(linkLabel.text));
