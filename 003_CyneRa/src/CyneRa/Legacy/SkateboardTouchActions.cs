@@ -129,7 +129,8 @@ namespace CyneRa.Legacy
                 spinAngle += -speed * spinVelocity;
 
             if (rotateYAxis)
-                pitchAngle += delta.y * speed * (transform.right.x > 0 ? 1 : -1);
+                pitchAngle = Mathf.Clamp(pitchAngle + delta.y * speed * (transform.right.x > 0 ? 1 : -1),
+                    -maxPitch, maxPitch);
         }
 
         public void ZoomEvent(bool zoomAtTouchPosition)
