@@ -30,6 +30,7 @@ namespace SmartLocalization.Editor
         private TextAlignmentOptions _alignmentOriginal;
         private FontStyles _fontStyleOriginal;
         private float _lineSpacingOriginal;
+        private float _fontSizeOriginal;
 
         private const float ArabicConstantLineSpacingOffset = -107f;
         private const float UkrainianConstantLineSpacingOffset = -20f;
@@ -61,6 +62,7 @@ namespace SmartLocalization.Editor
             _alignmentOriginal = _textDisplay.alignment;
             _fontStyleOriginal = _textDisplay.fontStyle;
             _lineSpacingOriginal = _textDisplay.lineSpacing;
+            _fontSizeOriginal = _textDisplay.fontSize;
 
             LanguageManager.Instance.OnChangeLanguage += OnChangeLanguage;
 
@@ -151,6 +153,7 @@ namespace SmartLocalization.Editor
             _textDisplay.alignment = _alignmentOriginal;
             _textDisplay.fontStyle = _fontStyleOriginal;
             _textDisplay.lineSpacing = _lineSpacingOriginal;
+            _textDisplay.fontSize = _fontSizeOriginal;
         }
 
         private void OnChangeLanguage(LanguageManager languageManagerInstance)
