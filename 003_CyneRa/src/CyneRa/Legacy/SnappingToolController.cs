@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
 using SmartLocalization;
@@ -183,7 +184,7 @@ namespace CyneRa.Legacy
 			// Only the first number found in the text is used, so unit suffixes such as " mm" are
 			// ignored. Values outside _minMaxRange (0 to 10 inclusive) show an error popup and
 			// keep the previous _snapDist.
-			if (!float.TryParse(Regex.Match(_snappingDistInput.value, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value, out num) || num < _minMaxRange.x || num > _minMaxRange.y)
+			if (!float.TryParse(Regex.Match(_snappingDistInput.value, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out num) || num < _minMaxRange.x || num > _minMaxRange.y)
 			{
 				string textValue = LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch", true, null);
 				string textValue2 = LanguageManager.Instance.GetTextValue("SnapInputRangeError", true, null);
@@ -200,7 +201,7 @@ namespace CyneRa.Legacy
 			bool usingImperialSystem = DimensionsManager.Instance.UsingImperialSystem;
 			// The displayed text carries a unit suffix. SelectedSnapDistInput strips it while
 			// editing, and ReadSnapDistInput ignores it on submit.
-			_snappingDistInput.value = _snapDist.ToString(usingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType) + (usingImperialSystem ? " \"" : " [sup]mm");
+			_snappingDistInput.value = _snapDist.ToString(usingImperialSystem ? DimensionsManager.Instance.ISDecimalType : DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + (usingImperialSystem ? " \"" : " [sup]mm");
 			_snappingDistInput.label.supportEncoding = true;
 		}
 
