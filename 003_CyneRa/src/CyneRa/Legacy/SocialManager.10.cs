@@ -224,9 +224,10 @@ namespace CyneRa.Legacy
                     ChallengeManager.Instance.checkpointRealNameLoadingIndicator[LoginManager.Instance.visibleIdx].SetActive(false);
                 }
                 ChallengeManager.Instance.currentLocation = ChallengeManager.ChallengeLocation.navigationMap;
-                // IsoWorld.Instance is used here without a null check. Earlier code only logs a
+                // IsoWorld.Instance is null-checked here. Earlier code only logs a
                 // warning when IsoWorld is null.
-                IsoWorld.Instance.heroLocation = DoorType.academy;
+                if (IsoWorld.Instance != null)
+                    IsoWorld.Instance.heroLocation = DoorType.academy;
             }
             if(ReplayManager.Instance != null)
             {
@@ -399,7 +400,7 @@ namespace CyneRa.Legacy
 			{
 				startIndex = textStore.IndexOf(@"\u", startIndex + 1);
 				var endIndex = startIndex + 6;
-				if (startIndex <= -1 || endIndex <= startIndex || endIndex >= textStore.Length) break;
+				if (startIndex <= -1 || endIndex <= startIndex || endIndex > textStore.Length) break;
 
 				var substr1Start = startIndex + 2;
 				var substr1End = endIndex - startIndex - 2;
