@@ -386,8 +386,10 @@ namespace CyneRa.Legacy {
 
 						// Retries add a connectionAttempt field holding the send time, so the
 						// server sees a different form for each attempt.
-						sQuery.AddField("connectionAttempt" + connectionAttempts.ToString(), Time.time.ToString());
-						DebugLogUtils.LogRelease(DateTime.Now.ToString("HH:mm:ss") + " - Retry " + (connectionAttempts - 1) + " - " + connection + " - PerformQuery: method " + sMethod + (sMethod == "PreviewDesign" ? System.Text.Encoding.UTF8.GetString(sQuery.data) : ""));
+						if (sQuery != null) {
+							sQuery.AddField("connectionAttempt" + connectionAttempts.ToString(), Time.time.ToString());
+						}
+						DebugLogUtils.LogRelease(DateTime.Now.ToString("HH:mm:ss") + " - Retry " + (connectionAttempts - 1) + " - " + connection + " - PerformQuery: method " + sMethod + (sMethod == "PreviewDesign" && sQuery != null ? System.Text.Encoding.UTF8.GetString(sQuery.data) : ""));
 					}
 
 					m_fLastQueryTime = Time.time;
@@ -420,6 +422,7 @@ namespace CyneRa.Legacy {
 							if (cancelSTLUpload && sMethod == "UploadMeshForValidation") {
 								DisposeRequest(request);
 								cancelSTLUpload = false;
+								requestInProgress = false;
 								yield break;
 							}
 
@@ -431,6 +434,9 @@ namespace CyneRa.Legacy {
 
 									DebugLogUtils.LogRelease("Aborting method " + sMethod + " due to user changing from " + currentUserID + " to " + m_nUserID);
 									aborted = true;
+									DisposeRequest(request);
+									CloseNativeRequest(request);
+									requestInProgress = false;
 									yield break;
 								}
 							}
@@ -460,13 +466,13 @@ namespace CyneRa.Legacy {
 						} else if (timedOut) {
 							DisposeRequest(request);
 							// Each timeout doubles the limit for the next attempt, for example 20,
-							// 40 then 80 seconds; with retries of -1 the limit stays fixed, but
-							// the request is abandoned after its first timeout.
+							// 40 then 80 seconds; with retries of -1 the limit stays fixed and
+							// the request is retried without end.
 							if (retries != -1) { // ignore time out for infinite retries
 								wwwTimeout *= 2f;
 							}
 
-							if (connectionAttempts <= retries) {
+							if (retries == -1 || connectionAttempts <= retries) {
 								yield return null;
 							} else {
 								aborted = true;
@@ -740,7 +746,10 @@ namespace CyneRa.Legacy {
 							}
 						} else {
 							tex = new Texture2D(1, 1, TextureFormat.ARGB32, false);
-							tex.LoadImage(GetRequestBytes(request));
+							if (!tex.LoadImage(GetRequestBytes(request))) {
+								Destroy(tex);
+								tex = null;
+							}
 							if (tex != null) {
 								tex.name = "image " + sLocation;
 							} else {
