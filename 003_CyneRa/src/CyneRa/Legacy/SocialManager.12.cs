@@ -475,6 +475,7 @@ namespace CyneRa.Legacy {
                     connected = true;
                 }
                 CloseNativeRequest(request);
+                DisposeRequest(request);
             }
         }
 
@@ -507,15 +508,17 @@ namespace CyneRa.Legacy {
                 {
                     try
                     {
-                        WebClient wc = new WebClient();
+                        using WebClient wc = new WebClient();
                         wc.DownloadFile(requestUri, filePath);
                     }
                     catch (Exception ex)
                     {
                         DebugLogUtils.LogErrorRelease("Exception in DownloadCoroutine at WebClient.DownloadFile: " + ex.Message);
+                        aborted = connectionAttempts > retries + 1;
+                        continue;
                     }
-                    // This is set even when DownloadFile threw, so the attempt is still treated as
-                    // connected and is not retried.
+                    // This is reached only when DownloadFile did not throw. A failed attempt is
+                    // retried, or aborted after the last try, above.
                     isWebClientDownloadFile = true;
                     wroteFileDirectly = true;
                 }
