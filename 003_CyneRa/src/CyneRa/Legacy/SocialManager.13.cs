@@ -210,6 +210,7 @@ namespace CyneRa.Legacy
           Debug.Log("Disabling web pipe due to registry key DisableWebPipe");
 					usingNativeRequest = false;
 				}
+				key.Close();
 			}
 			else
 			{
@@ -250,10 +251,10 @@ namespace CyneRa.Legacy
 
 					if (configLines[i].Contains(":"))
 					{
-						// Only the text between the first and second colon is kept, so "queueurl:
-						// host:8080" yields just "host".
+						// Everything after the first colon is kept, so "queueurl:
+						// host:8080" yields "host:8080".
 						string property = configLines[i].Split(':')[0].Trim().ToLower();
-						string value = configLines[i].Split(':')[1].Trim();
+						string value = configLines[i].Substring(configLines[i].IndexOf(':') + 1).Trim();
 						if (property == "region")
 						{
 							// Each region also fixes the curriculum: China 5, UAE and API staging
