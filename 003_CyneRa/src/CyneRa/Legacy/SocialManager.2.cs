@@ -493,7 +493,7 @@ namespace CyneRa.Legacy
 
         public static bool IsEmail(string text)
         {
-            Regex theEmailPattern = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            Regex theEmailPattern = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
             return theEmailPattern.Match(text).Success;
         }
 
@@ -943,6 +943,8 @@ namespace CyneRa.Legacy
                         pacFileAddress = pacTokens[0].Replace("\"", "");
                 }
             }
+
+            www.Dispose();
 
         }
 
