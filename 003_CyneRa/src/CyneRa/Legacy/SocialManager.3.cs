@@ -15,8 +15,11 @@ namespace CyneRa.Legacy
 {
 	public partial class SocialManager : MonoBehaviour
 	{
+        private int connectionManagerRun;
+
         IEnumerator InternetConnectionManager()
         {
+            int run = ++connectionManagerRun;
             initialConnectionTestInProgress = true;
             m_bAbortConnectionTest = false;
 
@@ -27,6 +30,11 @@ namespace CyneRa.Legacy
             while (initialConnectionTestInProgress || !LoginManager.Instance.hasStarted)
             {
                 yield return null;
+            }
+
+            if (run != connectionManagerRun)
+            {
+                yield break;
             }
 
             bool bAutoLogIn = PlayerPrefs.GetInt("AutoLogin", 0) == 1;
@@ -112,11 +120,16 @@ namespace CyneRa.Legacy
                 LoginManager.Instance.ShowLoginScreen(freshLogin);
             }
 
-            while (true)
+            while (run == connectionManagerRun)
             {
                 while ((Time.time - m_fLastQueryTime) < (m_bIsConnectedToInternet ? m_nTestExistingInternetConnectionInterval : m_nTestMissingInternetConnectionInterval))
                 {
                     yield return null;
+                }
+
+                if (run != connectionManagerRun)
+                {
+                    yield break;
                 }
 
                 m_fLastQueryTime = Time.time;
