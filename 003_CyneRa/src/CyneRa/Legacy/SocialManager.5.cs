@@ -10,6 +10,7 @@ using ICSharpCode.SharpZipLib.Tar;
 using Action = System.Action;
 
 using System.Security.Cryptography;
+using System.Globalization;
 using Obvious.Soap;
 
 namespace CyneRa.Legacy
@@ -844,13 +845,13 @@ namespace CyneRa.Legacy
                 // Volume is sent only when positive, so zero or negative values leave the field
                 // out.
                 if (totalVolume > 0)
-                    form.AddField("TotalVolume", totalVolume.ToString());
+                    form.AddField("TotalVolume", totalVolume.ToString(CultureInfo.InvariantCulture));
 
-                // float.ToString uses the current culture, so on some locales the decimal
-                // separator is a comma.
-                form.AddField("SizeX", x.ToString());
-                form.AddField("SizeY", y.ToString());
-                form.AddField("SizeZ", z.ToString());
+                // Sizes are formatted with the invariant culture, so the decimal separator is
+                // always a point.
+                form.AddField("SizeX", x.ToString(CultureInfo.InvariantCulture));
+                form.AddField("SizeY", y.ToString(CultureInfo.InvariantCulture));
+                form.AddField("SizeZ", z.ToString(CultureInfo.InvariantCulture));
 
                 if (!String.IsNullOrEmpty(notes))
                 {
