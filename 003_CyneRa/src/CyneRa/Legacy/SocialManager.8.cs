@@ -862,7 +862,7 @@ namespace CyneRa.Legacy
             if (!File.Exists(filePath))
             {
                 Debug.LogError("Error loading audio file. Path doesn't exist!");
-                yield return null;
+                yield break;
             }
 
             using (UnityWebRequest www = UnityWebRequestMultimedia.GetAudioClip(filePath, AudioType.OGGVORBIS))
