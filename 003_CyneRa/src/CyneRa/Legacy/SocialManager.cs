@@ -50,9 +50,9 @@ namespace CyneRa.Legacy
         /// </summary>
         public bool IsZip
         {
-            // The comparison uses the current culture, so the casing rules follow the device
+            // The comparison is ordinal, so the casing rules do not depend on the device
             // locale.
-            get { return param2.EndsWith("zip", true, CultureInfo.CurrentCulture); }
+            get { return param2.EndsWith("zip", StringComparison.OrdinalIgnoreCase); }
         }
     }
 
