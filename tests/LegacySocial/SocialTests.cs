@@ -62,6 +62,26 @@ namespace Tests.LegacySocial
             LegacyScenes.Line("click " + LegacyScenes.TopBar + "MeTab");
             Assert.True(TODOList.Instance.ui.gameObject.activeInHierarchy);
         }
+        /// <summary>A language change while the daily tasks are listed (the training tasks done) leaves them listed.</summary>
+        [Fact]
+        public void ALanguageChangeKeepsTheDailyTasksListed()
+        {
+            LegacyScenes.LoginOnline();
+            var todo = TODOList.Instance;
+            Assert.True(EngineLoop.RunUntil(() => todo.tasks != null, 300));
+            var task = todo.tasks.Single();
+            Assert.True(todo.ui.IsTaskActive(task));
+            var language = SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
+            SmartLocalization.LanguageManager.Instance.ChangeLanguage("en-US");
+            try
+            {
+                Assert.True(todo.ui.IsTaskActive(task));
+            }
+            finally
+            {
+                SmartLocalization.LanguageManager.Instance.ChangeLanguage(language);
+            }
+        }
         /// <summary>A user who has not finished onboarding (as one made in the app) gets the shipped training tasks; a like, a follow and the
         /// basic training (the path's reward card calls DidBasicTraining) each bring their popup and reward, and the last brings the daily tasks.</summary>
         [Fact]

@@ -68,6 +68,14 @@ namespace CyneRa.Legacy
             SmartLocalization.LanguageManager.Instance.OnChangeLanguage += OnLanguageChanged;
         }
 
+        void OnDestroy()
+        {
+            if (SmartLocalization.LanguageManager.HasInstance)
+            {
+                SmartLocalization.LanguageManager.Instance.OnChangeLanguage -= OnLanguageChanged;
+            }
+        }
+
         void Update()
         {
             // Runs only while logged in with timed tasks that carry an expiry; hasExpiry is
@@ -102,8 +110,26 @@ namespace CyneRa.Legacy
             // GetOnboardingTasks to fetch localized text again.
             if (_onboardingTaskData != null)
             {
+                var previousTasks = onboardingTasks;
                 _onboardingTaskData = null;
-                LoadOnboardingTasksForUser(true);
+                LoadOnboardingTasksForUser();
+                if (previousTasks != null)
+                {
+                    foreach (var task in onboardingTasks)
+                    {
+                        var previous = previousTasks.FirstOrDefault(x => x != null && x.TODOTaskId == task.TODOTaskId);
+                        if (previous != null)
+                        {
+                            task.progress = previous.progress;
+                            task.done = previous.done;
+                            task.isCompleting = previous.isCompleting;
+                        }
+                    }
+                    if (!hasCompletedOnboardingTasks || tasks != null)
+                    {
+                        ui.RefillTasks();
+                    }
+                }
             }
         }
 
@@ -136,7 +162,7 @@ namespace CyneRa.Legacy
                 i++;
             }
             // After onboarding the UI shows timed tasks, so onboarding tasks are only pushed to it
-            // when forced, as on a language change.
+            // when forced.
             if (!hasCompletedOnboardingTasks || forceFillTasks)
             {
                 ui.FillTasks(onboardingTasks);
