@@ -188,8 +188,16 @@ namespace CyneRa.Legacy
 				{
 					TODOList.Instance.StartCoroutine(TODOList.Instance.ShowNewTasksWhenClear(childTasks));
 				}
-				// Newly added child displays need layout, done the next time the list is enabled.
-				_repositionNow = true;
+				// Newly added child displays need layout, done now if the grid is active, otherwise
+				// the next time the list is enabled.
+				if (taskGrid.gameObject.activeInHierarchy)
+				{
+					StartCoroutine("RepositionTasks");
+				}
+				else
+				{
+					_repositionNow = true;
+				}
 			}
 		}
 
@@ -221,7 +229,7 @@ namespace CyneRa.Legacy
 			popup.transform.localRotation = Quaternion.identity;
 			popup.transform.localScale = Vector3.one;
 
-			popup.name = taskCompletePopupPrefab.name;
+			popup.name = popupNewTaskPrefab.name;
 			currentNewTaskPopup = popup.GetComponent<PopupTODONew>();
 			currentNewTaskPopup.AddTasks(tasks);
 		}
