@@ -14,14 +14,13 @@ namespace CyneRa.Legacy {
     public bool moreButton;
 
     /// <summary>
-    /// The selected icon is switched on only when this tag is the current filter and the icon was
-    /// off. If it was already on, it is switched off.
+    /// The selected icon is switched on only when this tag is the current filter.
     /// </summary>
     public void SetData(Color color, string tag) {
       this.tag = tag;
       background.color = color;
       label.text = tag;
-      selectedIcon.gameObject.SetActive(tag == ChallengeManager.Instance.advancedScroller.tag && !selectedIcon.gameObject.activeSelf);
+      selectedIcon.gameObject.SetActive(tag == ChallengeManager.Instance.advancedScroller.tag);
       Resize();
     }
 
