@@ -125,6 +125,11 @@ namespace CyneRa.Legacy
                     foreach (Transform trans in row.content.GetChildList())
                     {
                         TagButton tagButton = trans.GetComponent<TagButton>();
+                        if (tagButton == null)
+                        {
+                            continue;
+                        }
+
                         if (tagButton.tag == mustShowTag)
                         {
                             found = true;
@@ -193,8 +198,14 @@ namespace CyneRa.Legacy
 
                 if (AddTagButton != null)
                 {
-                    currentRow.width -= (AddTagButton.GetComponent<Collider>() as BoxCollider).size.x +
-                                        tagPadding.x * 2;
+                    foreach (FlowRow aRow in flowRows)
+                    {
+                        if (aRow.content.transform == AddTagButton.transform.parent)
+                        {
+                            aRow.width -= (AddTagButton.GetComponent<Collider>() as BoxCollider).size.x +
+                                          tagPadding.x * 2;
+                        }
+                    }
                     AddTagButton.transform.parent = parentObject.transform;
                 }
 
@@ -244,6 +255,7 @@ namespace CyneRa.Legacy
                     {
                         if (maxRowCount != 0 && flowRows.Count >= maxRowCount)
                         {
+                            tagList.Add(tapButton);
                             return false;
                         }
                         else
@@ -281,6 +293,7 @@ namespace CyneRa.Legacy
         public void RemoveTag(TagButton tagToRemove)
         {
             GameObject rowToRemove = tagToRemove.transform.parent.gameObject;
+            bool wasFirstInRow = tagToRemove.transform.GetSiblingIndex() == 0;
             tagToRemove.transform.parent = tagToRemove.transform.parent.parent;
 
             for (int idx = 0; idx < flowRows.Count; idx++)
@@ -304,7 +317,7 @@ namespace CyneRa.Legacy
                             idx--;
                         }
                     }
-                    else if (idx > 0 && currentRow.content.GetChildList()[0] == tagToRemove.transform)
+                    else if (idx > 0 && wasFirstInRow)
                     {
                         FlowRow previousRow = flowRows[idx - 1];
 
