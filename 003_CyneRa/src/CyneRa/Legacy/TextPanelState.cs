@@ -105,8 +105,8 @@ namespace CyneRa.Legacy
                         {
                             theseFonts.Add(thisFont.fontid);
                         }
-                        if (fontPopupEx.items.Count == 2)
-                            fontName = thisFont.fontid;
+                        if (theseFonts.Count == 2 && string.IsNullOrEmpty(fontName))
+                            fontName = theseFonts[1];
                     }
                 }
                 // Sorted once after filtering, so the popup order does not depend on the store's
