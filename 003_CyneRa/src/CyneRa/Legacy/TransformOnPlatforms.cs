@@ -73,7 +73,7 @@ namespace CyneRa.Legacy
 
 #endif
 
-#if UNITY_IOS || UNITY_ANDROID
+#if UNITY_STANDALONE_OSX
             
             if (mac)
             {
@@ -159,9 +159,9 @@ namespace CyneRa.Legacy
 #if UNITY_WEBGL
 
 
-            if (windows && skipChromebook)
+            if (windows)
             {
-                if (!isChromeBook)
+                if (!skipChromebook || !isChromeBook)
                 {
                     if (disable)
                     {
