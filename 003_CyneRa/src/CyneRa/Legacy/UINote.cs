@@ -95,11 +95,12 @@ namespace CyneRa.Legacy
             {
                 noteInput.fontAsset = originalFontAsset;
             }
-            // Every frame the input is set back to the saved text, so only changes written to the
-            // model stay.
-            if(noteInput.text != _noteData.text)
+            // Every frame the input is set back to the saved text (or the hint when it is empty), so
+            // only changes written to the model stay.
+            string shownText = string.IsNullOrEmpty(_noteData.text) ? LanguageManager.Instance.GetTextValue(KeyReference.Instance.finish_adding_a_note) : _noteData.text;
+            if(noteInput.text != shownText)
             {
-                noteInput.text = _noteData.text; 
+                noteInput.text = shownText; 
             }
             // Text with Arabic characters is aligned right; empty text is aligned left.
             noteInput.textComponent.alignment = noteInput.text.Count() > 0 && ArabicFixer.HasArabicCharacters(noteInput.text) ? TextAlignmentOptions.Right : TextAlignmentOptions.Left;
