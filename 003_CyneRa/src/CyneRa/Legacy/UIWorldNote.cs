@@ -592,9 +592,9 @@ namespace CyneRa.Legacy
                 ReferenceManagerSplash.Instance.micInput.shouldAutoRecord = false;
                 ReferenceManagerSplash.Instance.micInput.enabled = true;
                 
-                // Buffer length uses maxRecordingTime rounded up, not GetMaxTime, so a longer
-                // typewriter time exceeds the buffer.
-                ReferenceManagerSplash.Instance.micInput.clipDuration = (int)Mathf.Ceil(maxRecordingTime);
+                // Buffer length uses GetMaxTime rounded up, so it covers the whole allowed
+                // recording time, including a longer typewriter time.
+                ReferenceManagerSplash.Instance.micInput.clipDuration = (int)Mathf.Ceil(GetMaxTime());
                 // This value is overwritten in ShowRecordUI once the mic actually starts, so the
                 // timeout counts from the real recording start.
                 startRecTime = DateTime.Now;
