@@ -24,6 +24,9 @@ namespace CyneRa.Legacy
         /// </summary>
         public override string ToString()
         {
+            if (bufferDataModelShape == null)
+                return "UndoRedoState. Shape ID is: " + shapeID + ", no buffer data";
+
             var dms = new DataModelShape();
             dms.DoDeserialize(bufferDataModelShape);
 
