@@ -115,6 +115,8 @@ namespace Tests.CyneRaScenes
             EngineLoop.RunFor(2f);
             Assert.False(Application.QuitRequested);
             Assert.Equal("Waiting For Upload", GameObject.Find("PopupYesNo").GetComponent<SimplePopup>().titleLabel.text);
+            // The other cameras are off meanwhile; the popups camera, which shows the prompt, stays on.
+            Assert.True(ReferenceManagerSplash.Instance.popupsCamera.enabled);
             Line("click ReferenceManagerSplash/popupHighRoot/PopupYesNo/buttonLeft");
             Assert.True(Application.QuitRequested);
         }

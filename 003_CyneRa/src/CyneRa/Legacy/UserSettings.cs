@@ -603,9 +603,8 @@ namespace CyneRa.Legacy
             if (ReferenceManagerSplash.Instance.home3DSceneCamera != null) ReferenceManagerSplash.Instance.home3DSceneCamera.enabled = false;
             if (ReferenceManagerSplash.Instance.loginScreenCamera != null) ReferenceManagerSplash.Instance.loginScreenCamera.enabled = false;
             if (ReferenceManagerSplash.Instance.designBoundsCamera != null) ReferenceManagerSplash.Instance.designBoundsCamera.enabled = false;
-            // This does disable the popups camera, although the method comment says the popup
-            // camera is kept.
-            if (ReferenceManagerSplash.Instance.popupsCamera != null) ReferenceManagerSplash.Instance.popupsCamera.enabled = false;
+            // The popups camera is kept on so the exit prompt can be seen.
+            if (ReferenceManagerSplash.Instance.popupsCamera != null) ReferenceManagerSplash.Instance.popupsCamera.enabled = true;
             if (ReferenceManagerStart.Instance.otherUICamera != null) ReferenceManagerStart.Instance.otherUICamera.enabled = false;
             if (ReferenceManagerStart.Instance.uiBarsEditorScreenCamera != null) ReferenceManagerStart.Instance.uiBarsEditorScreenCamera.enabled = false;
             if (ReferenceManagerStart.Instance.homePageCamera != null) ReferenceManagerStart.Instance.homePageCamera.enabled = false;
@@ -778,20 +777,20 @@ namespace CyneRa.Legacy
         }
 
         /// <summary>
-        /// Walks the list backwards so RemoveAt does not skip entries. Every queued award is
+        /// Walks the list oldest first and clears it afterwards. Every queued award is
         /// removed, but only those for the current user id are played. Awards queued for another
         /// account are dropped.
         /// </summary>
         public void ProcessIncomingPoints()
         {
-            for (int i = incomingPointsAwards.Count - 1; i >= 0; i--)
+            for (int i = 0; i < incomingPointsAwards.Count; i++)
             {
                 if (SocialManager.Instance.m_nUserID == incomingPointsAwards[i].userId)
                 {
                     AwardPoints(incomingPointsAwards[i].pointsValue, incomingPointsAwards[i].currentPoints, incomingPointsAwards[i].levelPointsStart, incomingPointsAwards[i].levelPointsEnd, incomingPointsAwards[i].userLevel, incomingPointsAwards[i].levelName, incomingPointsAwards[i].tokens, false);
                 }
-                incomingPointsAwards.RemoveAt(i);
             }
+            incomingPointsAwards.Clear();
         }
 
         /// <summary>
