@@ -307,6 +307,14 @@ namespace CyneRa.Legacy
         // Keep a list of all objects instantiated for this task so they can be destroyed at the end
         public List<GameObject> objsToCleanUp = new List<GameObject>();
 
+        // Meshes baked for this task, destroyed together with the objects above
+        private List<Mesh> meshesToCleanUp = new List<Mesh>();
+
+        private void TrackClone(ShapeDetails sd) {
+            if (sd.go != null) objsToCleanUp.Add(sd.go);
+            foreach (ShapeDetails child in sd.children) TrackClone(child);
+        }
+
         // Root of our hierarchy, starting with the Generated Model shape
         private ShapeDetails root = new ShapeDetails(null, null);
 
@@ -331,6 +339,7 @@ namespace CyneRa.Legacy
             
             // Don't forget to clean up after it!
             objsToCleanUp.AddRange(other.objsToCleanUp);
+            meshesToCleanUp.AddRange(other.meshesToCleanUp);
         }
 
         public void AddShape(GameObject shape) {
@@ -365,12 +374,14 @@ namespace CyneRa.Legacy
                     else {
                         // A source shape used by a second combined shape is cloned, because a node
                         // cannot sit in two parents and each parent repositions its children.
-                        sd.children.Add(shapesInGroups[id].Clone());
+                        ShapeDetails clone = shapesInGroups[id].Clone();
+                        sd.children.Add(clone);
+                        TrackClone(clone);
                     }
                     // There's also a scenario in the app where group shapes are added to other shapes
                     // so I think we need to handle that too
                     for (int i = root.children.Count-1; i >= 0; i--) {
-                        if (root.children[i].viewShape.dataModelShape.modelBase.shapeID == id) {
+                        if (root.children[i].viewShape != null && root.children[i].viewShape.dataModelShape.modelBase.shapeID == id) {
                             sd.children.Add(root.children[i]);
                             root.children.RemoveAt(i);
                         }
@@ -395,6 +406,7 @@ namespace CyneRa.Legacy
             ShapeDetails sd = new ShapeDetails(go, null);
             root.children.Add(sd);
             objsToCleanUp.Add(go);
+            meshesToCleanUp.Add(m);
         }
 
 
@@ -415,6 +427,7 @@ namespace CyneRa.Legacy
                 ShapeDetails sd = new ShapeDetails(go, null);
                 root.children.Add(sd);
                 objsToCleanUp.Add(go);
+                meshesToCleanUp.Add(m);
 
             }
             else {
@@ -546,6 +559,12 @@ namespace CyneRa.Legacy
             }
 
             objsToCleanUp.Clear();
+
+            foreach (Mesh m in meshesToCleanUp) {
+                Object.Destroy(m);
+            }
+
+            meshesToCleanUp.Clear();
         }
     }
 }
