@@ -86,6 +86,8 @@ namespace CyneRa.Legacy
         
         private bool wasArabic = false;
 
+        private Texture2D _loadedCategoryTexture;
+
 
         void Awake()
         {
@@ -382,6 +384,8 @@ namespace CyneRa.Legacy
                     tex2d.LoadImage(readBinaryData);
                     tex2d.name = "VoxelPanelManager category button";
                     categoryButtonTexture.mainTexture = tex2d;
+                    if (_loadedCategoryTexture != null) Destroy(_loadedCategoryTexture);
+                    _loadedCategoryTexture = tex2d;
                     categoryButtonLoadingObject.SetActive(false);
                 }
                 else
@@ -468,6 +472,8 @@ namespace CyneRa.Legacy
                     tex2d.LoadImage(readBinaryData);
                     tex2d.name = "VoxelPanelManager category button";
                     categoryButtonTexture.mainTexture = tex2d;
+                    if (_loadedCategoryTexture != null) Destroy(_loadedCategoryTexture);
+                    _loadedCategoryTexture = tex2d;
                     categoryButtonLoadingObject.SetActive(false);
                 }
                 else
