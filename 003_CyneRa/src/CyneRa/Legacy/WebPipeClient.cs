@@ -170,6 +170,7 @@ namespace CyneRa.Legacy
             // On this path isDone stays false; the reset is what later marks the request as
             // killed.
             if( !responseStream.IsConnected && myWatch.ElapsedMilliseconds >= timeout * 1000 ) {
+                responseStream.Close();
                 RequestPipeReset();
                 return;
             }
@@ -241,6 +242,8 @@ namespace CyneRa.Legacy
                     request.error  = "timed out " + myWatch.ElapsedMilliseconds;
                     request.isDone = true;
                 }
+
+                responseStream.Close();
             }
         }
 
@@ -261,8 +264,13 @@ namespace CyneRa.Legacy
             string logPath = "";
             
             //Send the log, and kill the pipe
-            if (myProcess.HasExited == false) {
-                myProcess.Kill ();
+            try {
+                if (myProcess.HasExited == false) {
+                    myProcess.Kill ();
+                }
+            }
+            catch (Exception e) {
+                Debug.LogError( e.ToString() );
             }
             
             //if the webpipe died, send the error logs
@@ -332,8 +340,11 @@ namespace CyneRa.Legacy
                 clientRequests = null;
             }
 
-            //Mark everything as done - we failed
-            foreach( KeyValuePair<string, NativeWebRequest> kvp in nativeWebRequests ) {
+            //Mark everything still pending as done - we failed
+            foreach( KeyValuePair<int, NativeWebRequest> kvp in httpWebRequests ) {
+                if( kvp.Value.isDone ) {
+                    continue;
+                }
                 kvp.Value.error  = "Killed";
                 kvp.Value.isDone = true;
             }
