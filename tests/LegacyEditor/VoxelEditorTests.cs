@@ -39,6 +39,18 @@ namespace Tests.LegacyEditor
             Assert.Equal(2, Volume.GetCurrentFrame().GetNumActiveVoxels());
         }
 
+        [Fact]
+        public void TheWorkspacesDepthFieldEmptiedKeepsTheBlockVolumesDepth()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign(EnuDesignType.Voxel);
+            var workspace = DesignManager.Instance.workspace;
+            Player.Commands.Run("click StartRoot/tabButtonParent/tabButtonGrid/workspaceTabButton");
+            var depth = (workspace.zAxisInput.text, Volume.ZSize);
+            Player.Commands.Run("type StartRoot/Gallery/workspace/zAxisInputParent/zAxisInput");
+            Assert.Equal(depth, (workspace.zAxisInput.text, Volume.ZSize));
+        }
+
         static Vector3 ScreenOf(int x, int y, int z) { return ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(CellCentre(x, y, z)); }
 
         static void Tap(Vector3 at)

@@ -49,6 +49,8 @@ namespace CyneRa.Legacy
 
 		private Vector3 _resizeInput;
 
+		private float _platformDepth = -1f;
+
 		public float fancySaturationMultiplier = 1.2f;
 
 		public float fancyBrightnessMultiplier = 0.8f;
@@ -382,9 +384,12 @@ namespace CyneRa.Legacy
 			string text4 = (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel) ? "BlockerEditingSize" : "PlatformSize";
 			// Stored truncated to whole mm. Voxel designs use a separate key set from other
 			// designs.
-			PlayerPrefs.SetInt(text4 + "X", (int)num);
-			PlayerPrefs.SetInt(text4 + "Y", (int)num2);
-			PlayerPrefs.SetInt(text4 + "Z", (int)num3);
+			if (num4)
+			{
+				PlayerPrefs.SetInt(text4 + "X", (int)num);
+				PlayerPrefs.SetInt(text4 + "Y", (int)num2);
+				PlayerPrefs.SetInt(text4 + "Z", (int)num3);
+			}
 			if (num4 && GameMaker.Instance.ActiveGame != null)
 			{
 				GameMaker.Instance.ActiveGame.PlatformResized();
@@ -415,14 +420,15 @@ namespace CyneRa.Legacy
 			float num = DimensionsManager.Instance.UsingImperialSystem ? (width * 0.03937008f) : width;
 			float num2 = DimensionsManager.Instance.UsingImperialSystem ? (height * 0.03937008f) : height;
 			float num3 = DimensionsManager.Instance.UsingImperialSystem ? (depth * 0.03937008f) : depth;
-			this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num.ToString(DimensionsManager.Instance.ISDecimalType) + " \"") : (num.ToString(DimensionsManager.Instance.MetricDecimalType) + "mm"));
-			this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num2.ToString(DimensionsManager.Instance.ISDecimalType) + " \"") : (num2.ToString(DimensionsManager.Instance.MetricDecimalType) + "mm"));
-			this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num3.ToString(DimensionsManager.Instance.ISDecimalType) + " \"") : (num3.ToString(DimensionsManager.Instance.MetricDecimalType) + "mm"));
+			this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (num.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+			this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num2.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (num2.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+			this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num3.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (num3.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
 			// 0.034375 is 2.75 / 80, so a 160 mm width gives a scale of 5.5. The Get methods
 			// reverse this by multiplying by 80 / 2.75. The Y scale is fixed at 0.5.
 			Vector3 localScale = new Vector3(0.034375f * width, 2.75f, 0.034375f * height);
 			localScale.y = 0.5f;
 			ReferenceManagerEditor.Instance.simplePlatformObject.transform.localScale = localScale;
+			this._platformDepth = depth;
 			// This equals height / 5, so the grid texture repeats once every 5 mm. For example, 80
 			// mm gives 16 repeats.
 			ReferenceManagerEditor.Instance.CachedSimplePlatformObjectMeshRenderer.material.mainTextureScale = new Vector2(16f / (80f / height), 16f / (80f / width));
@@ -448,6 +454,10 @@ namespace CyneRa.Legacy
 			{
 				// force skips the data-loss check, so the popup does not show again.
 				this.SetPlatformSize(this._resizeInput.y, this._resizeInput.x, this._resizeInput.z, ShapeManager.Instance.GetDesign().designType, false, true);
+				string text4 = (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel) ? "BlockerEditingSize" : "PlatformSize";
+				PlayerPrefs.SetInt(text4 + "X", (int)this._resizeInput.x);
+				PlayerPrefs.SetInt(text4 + "Y", (int)this._resizeInput.y);
+				PlayerPrefs.SetInt(text4 + "Z", (int)this._resizeInput.z);
 				if (GameMaker.Instance.ActiveGame != null)
 				{
 					GameMaker.Instance.ActiveGame.PlatformResized();
@@ -464,9 +474,9 @@ namespace CyneRa.Legacy
 				float num = DimensionsManager.Instance.UsingImperialSystem ? (platformWidth * 0.03937008f) : platformWidth;
 				float num2 = DimensionsManager.Instance.UsingImperialSystem ? (platformHeight * 0.03937008f) : platformHeight;
 				float num3 = DimensionsManager.Instance.UsingImperialSystem ? (platformDepth * 0.03937008f) : platformDepth;
-				this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num.ToString(DimensionsManager.Instance.ISDecimalType) + "\"") : (num.ToString(DimensionsManager.Instance.MetricDecimalType) + "mm"));
-				this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num2.ToString(DimensionsManager.Instance.ISDecimalType) + "\"") : (num2.ToString(DimensionsManager.Instance.MetricDecimalType) + "mm"));
-				this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num3.ToString(DimensionsManager.Instance.ISDecimalType) + "\"") : (num3.ToString(DimensionsManager.Instance.MetricDecimalType) + "mm"));
+				this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (num.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+				this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num2.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (num2.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+				this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num3.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (num3.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
 			}
 		}
 
@@ -482,6 +492,10 @@ namespace CyneRa.Legacy
 
 		public float GetPlatformDepth()
 		{
+			if (this._platformDepth >= 0f)
+			{
+				return this._platformDepth;
+			}
 			return ReferenceManagerEditor.Instance.platformObject.transform.localScale.y * 80f / 2.75f;
 		}
 
