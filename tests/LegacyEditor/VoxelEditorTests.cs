@@ -40,6 +40,22 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
+        public void AnOldDenseDesignWithBlocksOfTwoLoadsItsBlocksIntoTheHalvedVolume()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign(EnuDesignType.Voxel);
+            // The old dense layout: one byte a cell, x, then height, then z (120 x 40 x 120); the size index (2: blocks of
+            // two) in the top bits of the fourth byte, the colour in the low bits.
+            var bytes = new byte[576000];
+            bytes[3] = 2 << 5;
+            bytes[10 * 40 * 120 + 0 * 120 + 10] = 5;
+            Assert.True(World.Instance.LoadData(System.Convert.ToBase64String(bytes)), EditorScenes.Report());
+            Assert.Equal(40, Volume.ZSize);
+            Assert.Equal(1, Volume.GetCurrentFrame().GetNumActiveVoxels());
+            Assert.Equal(6, Volume.GetVoxelAtArrayPosition(5, 5, 39).Value.data);
+        }
+
+        [Fact]
         public void TheWorkspacesDepthFieldEmptiedKeepsTheBlockVolumesDepth()
         {
             EditorScenes.Open();

@@ -218,7 +218,7 @@ namespace CyneRa.Legacy
             // must already be valid.
             modifyTerrain.voxelObject.GetCurrentFrame().SetBoundsValues(ref _minBounds, ref _maxBounds);
 
-            return GetDimensions().x >= _minBounds.x && GetDimensions().x <= _maxBounds.x && GetDimensions().y >= _minBounds.y && GetDimensions().y <=_maxBounds.y && GetDimensions().z >= _minBounds.z && GetDimensions().z <= _maxBounds.z;
+            return point.X >= _minBounds.x && point.X <= _maxBounds.x && point.Y >= _minBounds.y && point.Y <= _maxBounds.y && point.Z >= _minBounds.z && point.Z <= _maxBounds.z;
         }
 
         public int GetNumBlocksInBounds(Vector3 min, Vector3 max)
@@ -366,6 +366,7 @@ namespace CyneRa.Legacy
 
             //This needs to wait till it is complete before saving
             yield return StartCoroutine(AddShape(frame));
+            UnityEngine.Object.Destroy(frame.gameObject);
         }
 
         public IEnumerator AddShape(PicaVoxel.Frame frame)
@@ -598,7 +599,7 @@ namespace CyneRa.Legacy
                                                     {
                                                         for (int n = 0; n > -blockActiveSize; n--)
                                                         {
-                                                            PicaVoxel.PicaVoxelPoint arrayPos = new PicaVoxel.PicaVoxelPoint(xPos + l, zPos + m, yFlipped + n);
+                                                            PicaVoxel.PicaVoxelPoint arrayPos = new PicaVoxel.PicaVoxelPoint(xPos + l, zPos + m, (blockSize == 1 ? yFlipped : yFlipped / 2) + n);
                                                             modifyTerrain.voxelObject.SetVoxelAtArrayPosition(arrayPos, new PicaVoxel.Voxel {data = (byte) (colourIndex + 1)}, true);
                                                         }
                                                     }
@@ -687,7 +688,7 @@ namespace CyneRa.Legacy
                                                     {
                                                         for (int n = 0; n > -blockActiveSize; n--)
                                                         {
-                                                            PicaVoxel.PicaVoxelPoint arrayPos = new PicaVoxel.PicaVoxelPoint(xPos + l, zPos + m, yFlipped + n);
+                                                            PicaVoxel.PicaVoxelPoint arrayPos = new PicaVoxel.PicaVoxelPoint(xPos + l, zPos + m, (blockSize == 1 ? yFlipped : yFlipped / 2) + n);
                                                             modifyTerrain.voxelObject.SetVoxelAtArrayPosition(arrayPos, new PicaVoxel.Voxel {data = (byte) (colour + 1)}, true);
                                                         }
                                                     }
