@@ -37,6 +37,7 @@ namespace CyneRa.Legacy {
 		void Awake () {
 			_anim = GetComponentInChildren<Animator>();
 			_mazeMaker = GameMaker.Instance.ActiveGame as MazeMaker;
+			_rot = model.transform.localRotation;
 		}
 		
 		Vector3 SpherePos {
@@ -170,7 +171,7 @@ namespace CyneRa.Legacy {
 		
 		void SawHero() {
 			// Stores the rotation at the moment of sighting; Reset restores it, so a zombie reset
-			// before ever seeing the hero gets the default rotation.
+			// before ever seeing the hero gets the rotation it had at Awake.
 			_rot = model.transform.localRotation;
 			
 			exclamation.transform.localScale = Vector3.zero;
