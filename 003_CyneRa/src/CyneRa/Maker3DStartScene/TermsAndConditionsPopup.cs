@@ -34,8 +34,9 @@ namespace CyneRa.Maker3DStartScene
 
             if (_closeButton != null)
             {
-                // Listeners are added each time SetData runs, so reopening the same instance
-                // stacks extra Close calls.
+                // Any earlier listener is removed first, so reopening the same instance keeps a
+                // single Close call.
+                _closeButton.onClick.RemoveListener(Close);
                 _closeButton.onClick.AddListener(Close);
             }
 
@@ -160,6 +161,11 @@ namespace CyneRa.Maker3DStartScene
             // (1) One term per line: strip any leading "N." / "N)" marker.
             if (lines.Count > 1)
             {
+                if (!Regex.IsMatch(lines[0], @"^\d+\s*[\.\)]") && Regex.IsMatch(lines[1], @"^\d+\s*[\.\)]"))
+                {
+                    preamble = lines[0];
+                    lines.RemoveAt(0);
+                }
                 for (int i = 0; i < lines.Count; i++)
                 {
                     lines[i] = Regex.Replace(lines[i], @"^\d+\s*[\.\)]\s*", "");
