@@ -284,6 +284,7 @@ namespace CyneRa.MeshImportScene
         {
             base.CleanUpRuntimeDatas();
             
+            if (_takeScreenShotCoroutine != null) { ResetAndCleanupSnapshotSettings(); }
             ResetExistingCoroutine();
         }
 
@@ -319,6 +320,7 @@ namespace CyneRa.MeshImportScene
             _takeScreenShotCoroutine = StartCoroutine(TakeScreenshotSection(targetCam, x, y, width, height,
                 (tempResult) =>
                 {
+                    _takeScreenShotCoroutine = null;
                     _meshImporterBlackboard.AddVariable("MeshImport_SnapshotTexture", tempResult);
                     _stateProcessingStatus = Internal_StateStatusType.Uninitialized;
 
@@ -413,9 +415,9 @@ namespace CyneRa.MeshImportScene
                 srcHeight = Screen.height;
             }
 
-            Texture2D tempResultScreenShotTex = new Texture2D(srcWidth, srcHeight, TextureFormat.ARGB32, false);
-
             yield return new WaitForEndOfFrame();
+
+            Texture2D tempResultScreenShotTex = new Texture2D(srcWidth, srcHeight, TextureFormat.ARGB32, false);
 
             //Use a render texture to capture the screen shot in this state. Ignore the depth buffer entirely.
 #if UNITY_IOS && !UNITY_EDITOR
