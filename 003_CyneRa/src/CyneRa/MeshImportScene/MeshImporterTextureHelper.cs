@@ -19,6 +19,10 @@ namespace CyneRa.MeshImportScene
             // two calls must run in this order.
             result.Reinitialize(width, height);
             result.ReadPixels(texR,0,0,true);
+            result.Apply(true);
+            RenderTexture rtt = RenderTexture.active;
+            RenderTexture.active = null;
+            RenderTexture.ReleaseTemporary(rtt);
             return result;
         }
         
@@ -31,7 +35,7 @@ namespace CyneRa.MeshImportScene
             src.Apply(true);
 			
             //Using RTT for best quality and performance. Thanks, Unity 5
-            RenderTexture rtt = new RenderTexture(width, height, 32);
+            RenderTexture rtt = RenderTexture.GetTemporary(width, height, 32);
 			
             //Set the RTT in order to render to it
             Graphics.SetRenderTarget(rtt);
