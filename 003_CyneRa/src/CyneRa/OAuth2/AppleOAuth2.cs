@@ -36,6 +36,7 @@ namespace CyneRa.OAuth2
         /// </summary>
         static string currentState = null;
         static bool isLogInProcess = false;
+        static HttpListener activeListener = null;
         #endregion
 
         public static void LoginWithAppleOAuth2(bool isLoggingIn = false)
@@ -107,7 +108,12 @@ namespace CyneRa.OAuth2
             var codeVerifier = OAuth2Utils.base64urlencodeNoPadding(OAuth2Utils.sha256(OAuth2Utils.randomDataBase64url(32)));
 
             var currentWindow = StandaloneForeGrounder.StandaloneGetActiveWindow();
+            if (activeListener != null)
+            {
+                activeListener.Close();
+            }
             var http = new HttpListener();
+            activeListener = http;
             var port = OAuth2Utils.GetRandomUnusedPort(0, 0);
             // The local port is written into the state so the response can be routed back to this
             // listener.
@@ -125,8 +131,25 @@ namespace CyneRa.OAuth2
             }
 
             // Waits for the one redirect request, with no timeout. If the user leaves the browser,
-            // this await never finishes.
-            var context = await http.GetContextAsync();
+            // this await ends only when a later login closes the listener.
+            HttpListenerContext context;
+            try
+            {
+                context = await http.GetContextAsync();
+            }
+            catch (Exception)
+            {
+                if (activeListener != http)
+                {
+                    return;
+                }
+                throw;
+            }
+
+            if (activeListener == http)
+            {
+                activeListener = null;
+            }
 
             OAuth2Utils.StopHttpListener(currentWindow, http, context);
             
