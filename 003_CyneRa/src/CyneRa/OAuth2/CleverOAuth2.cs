@@ -22,6 +22,7 @@ namespace CyneRa.OAuth2
        
         private static string currentState = null;
         private static bool isLogInProcess = false;
+        private static HttpListener pendingListener = null;
 
         public const string serviceName = "clever";
         public const int serviceEnum = 1;
@@ -85,7 +86,14 @@ namespace CyneRa.OAuth2
             // StopHttpListener receives it.
             IntPtr currentWindow = StandaloneForeGrounder.StandaloneGetActiveWindow();
 
+            // A listener left by an earlier sign-in that never got a reply is closed here.
+            if (pendingListener != null)
+            {
+                pendingListener.Close();
+            }
+
             HttpListener http = new HttpListener();
+            pendingListener = http;
             int localPort = OAuth2Utils.GetRandomUnusedPort(0, 0);
             // Started before the browser opens, so the reply cannot arrive before anything is
             // listening on the port.
@@ -104,8 +112,24 @@ namespace CyneRa.OAuth2
             }
 
             // Waits for a single request, and the listener is stopped after it whatever it holds.
-            // If no reply ever comes, this never completes.
-            HttpListenerContext context = await http.GetContextAsync();
+            // If no reply ever comes, this completes only when a later sign-in closes the listener.
+            HttpListenerContext context;
+            try
+            {
+                context = await http.GetContextAsync();
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (HttpListenerException)
+            {
+                return;
+            }
+            if (pendingListener == http)
+            {
+                pendingListener = null;
+            }
             OAuth2Utils.StopHttpListener(currentWindow, http, context);
 
             if (SelectedGalleryItem.Instance != null)
