@@ -37,6 +37,10 @@ namespace CyneRa.OAuth2
         /// </summary>
         static string currentState = null;
         static bool isLogInProcess = false;
+        /// <summary>
+        /// The loopback listener still waiting for a reply, if any; a new sign-in attempt closes it.
+        /// </summary>
+        static HttpListener activeListener = null;
 
         public const string oAuthMethod = "LoginWithMicrosoftOAuth";
 
@@ -112,7 +116,12 @@ namespace CyneRa.OAuth2
             // Taken before the browser opens, so the app window can be brought back to the front
             // once the reply comes in.
             nint currentWindow = StandaloneForeGrounder.StandaloneGetActiveWindow();
+            if (activeListener != null)
+            {
+                activeListener.Close();
+            }
             HttpListener http = new HttpListener();
+            activeListener = http;
             // The listener must be running before the browser opens, or the redirect could reach a
             // closed port.
             string redirectURI = OAuth2Utils.StartHttpListener(http);
@@ -123,9 +132,18 @@ namespace CyneRa.OAuth2
                 SelectedGalleryItem.Instance.HideFullScreenLoadingIndicator();
             }
 
-            // Waits with no timeout; if the user closes the browser, this call and the listener
-            // stay open.
-            var context = await http.GetContextAsync();
+            // Waits with no timeout; if the user closes the browser, the listener stays open until
+            // the next sign-in attempt closes it.
+            HttpListenerContext context;
+            try
+            {
+                context = await http.GetContextAsync();
+            }
+            catch (System.Exception) when (activeListener != http)
+            {
+                return;
+            }
+            activeListener = null;
             // Redirects the browser to the success page and stops the listener before the code is
             // checked, so even an error reply shuts the port.
             OAuth2Utils.StopHttpListener(currentWindow, http, context);
