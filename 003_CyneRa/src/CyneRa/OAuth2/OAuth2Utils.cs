@@ -77,6 +77,7 @@ namespace CyneRa.OAuth2
             // The redirect must be set before Stop; once the listener stops, the response cannot
             // be sent.
             context.Response.Redirect(loginSuccessURI);
+            context.Response.Close();
             http.Stop();
             
             StandaloneForeGrounder.StandaloneBringAppToForeground(currentWindow);
@@ -109,9 +110,10 @@ namespace CyneRa.OAuth2
                         continue;
                     }
                 }
+                port = 0;
             }
-            // If no port in the range can be opened, port is now minPort - 1; an out-of-range
-            // value makes Start throw.
+            // If no port in the range can be opened, port is now 0 and the system chooses
+            // one.
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             int usePort = ((IPEndPoint)listener.LocalEndpoint).Port;
