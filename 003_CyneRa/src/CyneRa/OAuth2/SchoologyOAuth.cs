@@ -22,6 +22,8 @@ namespace CyneRa.OAuth2
         private static string authorizationScope = string.Empty;
         private const string codeChallengeMethod = "S256";
         private static bool isLogInProcess = false;
+        private static string pendingRequestToken = null;
+        private static HttpListener pendingListener = null;
 
         public static void LoginWithSchoologyOAuth(bool isLoggingIn)
         {
@@ -81,7 +83,14 @@ namespace CyneRa.OAuth2
 
             int loopbackPort = 0;
 
+            // A listener left by an earlier sign-in that never got a reply is closed here.
+            if (pendingListener != null)
+            {
+                pendingListener.Close();
+            }
+
             var http = new HttpListener();
+            pendingListener = http;
 
             string state = OAuth2Utils.GenarateStateWithLocalPort(loopbackPort);
 
@@ -94,7 +103,23 @@ namespace CyneRa.OAuth2
                 SelectedGalleryItem.Instance.HideFullScreenLoadingIndicator();
             }
 
-            HttpListenerContext context = await http.GetContextAsync();
+            HttpListenerContext context;
+            try
+            {
+                context = await http.GetContextAsync();
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (HttpListenerException)
+            {
+                return;
+            }
+            if (pendingListener == http)
+            {
+                pendingListener = null;
+            }
             OAuth2Utils.StopHttpListener(currentWindow, http, context);
 
             if (SelectedGalleryItem.Instance != null)
@@ -144,6 +169,7 @@ namespace CyneRa.OAuth2
                 registeredCustomSchemeURI);
 
             isLogInProcess = isLoggingIn;
+            pendingRequestToken = authorizationToken;
 
             WebViewUtilities.OpenURL(urlString);
 
@@ -172,7 +198,7 @@ namespace CyneRa.OAuth2
             }
 
             string token = urlParams != null && urlParams.ContainsKey("oauth_token") ? urlParams["oauth_token"] : null;
-            if (token == null)
+            if (token == null || token != pendingRequestToken)
             {
                 OAuth2Utils.ShowErrorPopup("PopupMessageOAuth2MalformedRes", serviceName, linkActivationUri);
                 isLogInProcess = false;
@@ -183,6 +209,7 @@ namespace CyneRa.OAuth2
                 string.Empty);
 
             isLogInProcess = false;
+            pendingRequestToken = null;
         }
 
         private static async Task<string> GetRequestToken(string url)
