@@ -25,6 +25,7 @@ namespace CyneRa.OAuth2
         private static string authorizationScope = string.Empty;
         public static string currentState = null;
         private static bool isLogInProcess = false;
+        private static HttpListener activeListener = null;
 
         public static void LoginWithUAEESEOAuth2(bool isLoggingIn = false)
         {
@@ -84,7 +85,13 @@ namespace CyneRa.OAuth2
 
             var currentWindow = StandaloneForeGrounder.StandaloneGetActiveWindow();
             
+            if (activeListener != null)
+            {
+                activeListener.Close();
+            }
+
             var http = new HttpListener();
+            activeListener = http;
 
             int localHttpPort = OAuth2Utils.GetRandomUnusedPort();
             string portString = localHttpPort.ToString();
@@ -100,7 +107,19 @@ namespace CyneRa.OAuth2
                 SelectedGalleryItem.Instance.HideFullScreenLoadingIndicator();
             }
 
-            HttpListenerContext context = await http.GetContextAsync();
+            HttpListenerContext context;
+            try
+            {
+                context = await http.GetContextAsync();
+            }
+            catch (Exception) when (activeListener != http)
+            {
+                return;
+            }
+            if (activeListener == http)
+            {
+                activeListener = null;
+            }
             OAuth2Utils.StopHttpListener(currentWindow, http, context);
             
             if (SelectedGalleryItem.Instance != null)
