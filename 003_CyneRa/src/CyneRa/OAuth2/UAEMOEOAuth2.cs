@@ -26,6 +26,7 @@ namespace CyneRa.OAuth2
         public static string currentState = null;
         public static bool fromUAEESELogin = false;
         private static bool isLogInProcess = false;
+        private static HttpListener activeListener = null;
 
         public static void LoginWithUAEMOEOAuth2(bool isLoggingIn = false)
         {
@@ -85,7 +86,14 @@ namespace CyneRa.OAuth2
 
             var currentWindow = StandaloneForeGrounder.StandaloneGetActiveWindow();
             
+            if (activeListener != null)
+            {
+                activeListener.Close();
+                activeListener = null;
+            }
+
             var http = new HttpListener();
+            activeListener = http;
 
             int localHttpPort = OAuth2Utils.GetRandomUnusedPort();
             string portString = localHttpPort.ToString();
@@ -101,7 +109,24 @@ namespace CyneRa.OAuth2
                 SelectedGalleryItem.Instance.HideFullScreenLoadingIndicator();
             }
 
-            HttpListenerContext context = await http.GetContextAsync();
+            HttpListenerContext context;
+            try
+            {
+                context = await http.GetContextAsync();
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (HttpListenerException)
+            {
+                return;
+            }
+
+            if (activeListener == http)
+            {
+                activeListener = null;
+            }
             OAuth2Utils.StopHttpListener(currentWindow, http, context);
             
             if (SelectedGalleryItem.Instance != null)
