@@ -122,7 +122,11 @@ namespace CyneRa.PersistentScene
             }
 
             Application.logMessageReceived -= HandleLog;
-            // Messages still queued at shutdown are not written before the writer closes.
+            // Messages still queued at shutdown are written before the writer closes.
+            while (_logWriter != null && _logQueue.TryDequeue(out var line))
+            {
+                _logWriter.WriteLine(line);
+            }
             _logWriter?.Close();
         }
 
