@@ -88,7 +88,7 @@ namespace MEC
             return s_Routines.FindAll(r => !r.Done && tag != null && r.Tag == tag);
         }
 
-        internal static bool IsRunning(CoroutineHandle handle)
+        public static bool IsRunning(CoroutineHandle handle)
         {
             return handle.m_Key != 0 && s_ByKey.TryGetValue(handle.m_Key, out var r) && !r.Done;
         }

@@ -88,6 +88,7 @@ namespace CyneRa.PersistentScene
             // The status is checked and set before the coroutine starts, so a second request for
             // the same scene in the same frame is rejected.
             if (!ValidateSceneLoadingStatus(sceneChangeConfig.sceneName, SceneStatusType.Loading)) return; //Don't proceed if its already loading or loaded
+            if (sceneChangeConfig.sceneLoadMode == LoadSceneMode.Single && Timing.IsRunning(_sceneLoadHandle)) return; //Don't proceed while another Single load is running
 
             SetSceneLoadingStatus(sceneChangeConfig.sceneName, SceneStatusType.Loading);
 
@@ -95,9 +96,8 @@ namespace CyneRa.PersistentScene
             {
                 case LoadSceneMode.Single:
                     {
-                        // Only one Single-mode load runs at a time, and a newer one aborts the
-                        // older one. Its scene then stays marked Loading, and later requests for
-                        // that scene are refused.
+                        // Only one Single-mode load runs at a time; a request made while one is
+                        // running is dropped above, before its scene is marked Loading.
                         _sceneLoadHandle = Timing.RunCoroutineSingleton(_LoadScene(sceneChangeConfig), _sceneLoadHandle, SingletonBehavior.Abort);
                         break;
                     }
