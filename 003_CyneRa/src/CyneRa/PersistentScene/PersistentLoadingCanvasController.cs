@@ -59,6 +59,7 @@ namespace CyneRa.PersistentScene
             if (_loadingSceneName != receivedData.CustomStringData) return;
 
             // The hide waits one second so the full bar stays on screen briefly.
+            _loadingSceneName = string.Empty;
             _delayCanvasEnableCoroutine = Timing.RunCoroutineSingleton(_DelayCanvasToggle(), _delayCanvasEnableCoroutine, SingletonBehavior.Abort);
         }
 
@@ -66,8 +67,8 @@ namespace CyneRa.PersistentScene
         {
             yield return Timing.WaitForSeconds(1);
 
-            // The owning scene is cleared only when the canvas hides, so a new request in between
-            // is refused.
+            // The owning scene is cleared when the load completes, so a new request in between
+            // is accepted and stops this hide.
             _loadingSceneName = string.Empty;
             this.gameObject.SetActive(setActive);
         }
