@@ -168,7 +168,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             var tempRootScale = tempRootTransform.localScale;
 
             // Parents are moved to the origin for the combine and must be restored by
-            // ResetCachedParentTransforms; the early exits after this point leave them moved.
+            // ResetCachedParentTransforms; the early exits after this point restore them as well.
             var tempCachedParentTransformDetails = GetCachedParentTransformAndSetToOrigin(tempValidParents);
             var originalTransformsBackup = tempCachedParentTransformDetails.Item1;
             var originalPositionsBackup = tempCachedParentTransformDetails.Item2;
@@ -249,6 +249,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
 
             if (materialOrder.Count == 0)
             {
+                ResetCachedParentTransforms(tempValidParents, in originalTransformsBackup, in originalPositionsBackup, in originalRotationsBackup, in originalScalesBackup);
                 onComplete?.Invoke(false);
                 yield break;
             }
@@ -288,6 +289,8 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             {
                 jobVertexStarts.Dispose();
                 jobObjectToWorld.Dispose();
+                Destroy(combinerRootCached);
+                ResetCachedParentTransforms(tempValidParents, in originalTransformsBackup, in originalPositionsBackup, in originalRotationsBackup, in originalScalesBackup);
                 onComplete?.Invoke(false);
                 yield break;
             }
@@ -327,6 +330,8 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             {
                 jobVertexStarts.Dispose();
                 jobObjectToWorld.Dispose();
+                Destroy(combinerRootCached);
+                ResetCachedParentTransforms(tempValidParents, in originalTransformsBackup, in originalPositionsBackup, in originalRotationsBackup, in originalScalesBackup);
                 onComplete?.Invoke(false);
                 yield break;
             }
@@ -447,7 +452,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
 
             // The origin shift runs on the assigned shared mesh, after simplification, so it acts
             // on the final geometry.
-            if (!_localSettings.disableOriginShift) DesignDisplayFSMHelper.ShiftOriginToGeometryOrigin(holderMeshFilter.sharedMesh);
+            if (_localSettings == null || !_localSettings.disableOriginShift) DesignDisplayFSMHelper.ShiftOriginToGeometryOrigin(holderMeshFilter.sharedMesh);
 
             // set to original
             _combinerRoot.position = tempRootPosition;
@@ -704,7 +709,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 }
             }
 
-            if (!_localSettings.disableOriginShift) DesignDisplayFSMHelper.ShiftOriginToGeometryOrigin(holderMeshFilter.sharedMesh);
+            if (_localSettings == null || !_localSettings.disableOriginShift) DesignDisplayFSMHelper.ShiftOriginToGeometryOrigin(holderMeshFilter.sharedMesh);
 
             // set to original
             _combinerRoot.position = tempRootPosition;
