@@ -113,6 +113,8 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         {
             base.Dispose();
             
+            ResetTweenCoroutine();
+            
             // The unsubscribe runs again on purpose. Removing a handler that is not attached does
             // nothing, so calling it twice is harmless.
             InitExternalComponents(isAdd: false);
