@@ -157,6 +157,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                     // Set queue.
                     _queueState = PlanetDesignObjectLoadingStateQueueType.ErrorOut;
 
+                    _localEventNotifier.NotifyEvent("OnStateComplete", false);
                     return;
                 }
 
@@ -200,6 +201,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             _currentAttempt = 0;
             _currentLoadingTimer = 0.0f;
             _loadedRuntimeLOD = null;
+            _queueState = PlanetDesignObjectLoadingStateQueueType.Initialized;
         }
 
         // ----------------------------------------------------------------
