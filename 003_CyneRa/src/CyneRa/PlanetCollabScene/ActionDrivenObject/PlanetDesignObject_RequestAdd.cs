@@ -222,9 +222,10 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
 				// Update outdated planet_design_id.
 				if (replyDatas.TryGetValue("planet_design_id", out object planetId))
 				{
-					// The id is stored as JSON text, so a string value keeps its surrounding
-					// quotes.
-					_planetDesignInfo.planetDesignId = JsonConvert.SerializeObject(planetId);
+					// A string id is stored as is; any other value is stored as JSON text.
+					_planetDesignInfo.planetDesignId = planetId is string planetIdText
+						? planetIdText
+						: JsonConvert.SerializeObject(planetId);
 
 					// Update planet design info locally for future client reference.
 					_localDataBlackBoard.TryAddData(
