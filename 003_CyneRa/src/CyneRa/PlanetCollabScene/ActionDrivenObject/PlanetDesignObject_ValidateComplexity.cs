@@ -515,16 +515,16 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                     // The reply is routed by "clientData", which OnPrewviewDesignReplyListener
                     // compares with _planetDesignInfo.designId; any other value is ignored and
                     // this state keeps waiting.
-                    OnPrewviewDesignReplyListener((string)aData["clientData"], true);
+                    OnPrewviewDesignReplyListener(clientData, true);
                 }
                 else
                 {
-                    OnPrewviewDesignReplyListener((string)aData["clientData"], false);
+                    OnPrewviewDesignReplyListener(clientData, false);
                 }
             }
             else
             {
-                OnPrewviewDesignReplyListener((string)aData["clientData"], false);
+                OnPrewviewDesignReplyListener(clientData, false);
             }
         }
     }
