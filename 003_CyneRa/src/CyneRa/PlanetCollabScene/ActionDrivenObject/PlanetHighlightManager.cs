@@ -304,9 +304,9 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         bool newSelectedState = forceSelection || !isPrevSelected;
         if (newSelectedState != isPrevSelected)
         {
-          // Under single selection, all current selections are cleared before the selection
+          // Under single selection, selecting clears all current selections before the selection
           // handlers run, even if a handler then vetoes this change.
-          if (_singleSelection)
+          if (_singleSelection && newSelectedState)
           {
             Internal_DeselectAll();
           }
@@ -473,6 +473,8 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
               return;
             }
 
+            _lastHitPoint = transform.position;
+            SetLastHitPointColliderTrigger(transform.GetComponentInChildren<Collider>());
             ToggleSelection(transform, true);
             break;
           }
@@ -558,9 +560,12 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             {
               return;
             }
-            // A PlanetDesignObject parent is assumed here; without one, designObject is null and
-            // the next line throws.
+            // Colliders without a PlanetDesignObject parent are ignored.
             PlanetDesignObject designObject = meshCollider.GetComponentInParent<PlanetDesignObject>();
+            if (designObject == null)
+            {
+              return;
+            }
             ToggleHighlight(designObject.transform, true);
             break;
           }
@@ -588,6 +593,10 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
               return;
             }
             PlanetDesignObject designObject = meshCollider.GetComponentInParent<PlanetDesignObject>();
+            if (designObject == null)
+            {
+              return;
+            }
             ToggleHighlight(designObject.transform, false);
             break;
           }
