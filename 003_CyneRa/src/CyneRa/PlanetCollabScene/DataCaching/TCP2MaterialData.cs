@@ -41,9 +41,9 @@ namespace CyneRa.PlanetCollabScene.DataCaching
         public TCP2MaterialData(Material mat)
         {
             shaderName = mat.shader.name;
-            // The texture is read whenever the property exists, so a material with an empty matcap
-            // slot throws here.
-            matCapName = mat.HasProperty("_MatCap") ? mat.GetTexture("_MatCap").name : string.Empty;
+            // The texture is read only when the property exists and a texture is assigned, so a
+            // material with an empty matcap slot stores an empty name.
+            matCapName = mat.HasProperty("_MatCap") && mat.GetTexture("_MatCap") != null ? mat.GetTexture("_MatCap").name : string.Empty;
             color = mat.GetColor("_Color");
             highlightColor = mat.GetColor("_HColor");
             shadowColor = mat.GetColor("_SColor");
