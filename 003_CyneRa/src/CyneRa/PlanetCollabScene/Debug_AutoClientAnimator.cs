@@ -36,9 +36,12 @@ namespace CyneRa.PlanetCollabScene
                 // cannot face.
                 var localRotationDirection = (transform.position - _lastWorldPosition).normalized;
                 localRotationDirection.y = 0;
-                var rotationValue = Quaternion.LookRotation(localRotationDirection);
-                
-                transform.rotation = rotationValue;
+                if (localRotationDirection != Vector3.zero)
+                {
+                    var rotationValue = Quaternion.LookRotation(localRotationDirection);
+                    
+                    transform.rotation = rotationValue;
+                }
                 _localAnimator.SetFloat(AnimatorParameter_Forward, 1);
                 
                 //Then cache the transform position
