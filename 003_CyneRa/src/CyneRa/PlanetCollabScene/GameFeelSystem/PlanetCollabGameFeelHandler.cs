@@ -29,12 +29,12 @@ namespace CyneRa.PlanetCollabScene.GameFeelSystem
                     break;
                 case "PlanetCollab_OnLocalPlayerCrouched":
                     // crouched feel is overrided by OnPlayerInGhostMode target 
-                    if(_feedbackCandidateDict["PlanetCollab_MMF_OnPlayerInGhostMode"].IsPlaying) break;
+                    if(_feedbackCandidateDict.ContainsKey("PlanetCollab_MMF_OnPlayerInGhostMode") && _feedbackCandidateDict["PlanetCollab_MMF_OnPlayerInGhostMode"].IsPlaying) break;
                     PlayFeedBack("PlanetCollab_MMF_OnPlayerCrouched");
                     break;
                 case "PlanetCollab_OnLocalPlayerUnCrouched":
                     // crouched feel is overrided by OnPlayerInGhostMode target 
-                    if(_feedbackCandidateDict["PlanetCollab_MMF_OnPlayerInGhostMode"].IsPlaying) break;
+                    if(_feedbackCandidateDict.ContainsKey("PlanetCollab_MMF_OnPlayerInGhostMode") && _feedbackCandidateDict["PlanetCollab_MMF_OnPlayerInGhostMode"].IsPlaying) break;
                     CancelFeedback("PlanetCollab_MMF_OnPlayerCrouched");
                     break;
                 case "PlanetCollab_OnLocalPlayerRemoveDesign":
