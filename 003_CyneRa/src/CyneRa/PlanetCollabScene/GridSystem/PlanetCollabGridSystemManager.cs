@@ -112,9 +112,11 @@ namespace CyneRa.PlanetCollabScene.GridSystem
 
         private void DisposeGridSystem(CustomEventData eventData)
         {
-            // The blackboard entry stays set and _gridManager is not cleared, so mode events sent
-            // after this use the destroyed system.
+            // Removes the blackboard entry and stops Update publishing. _gridManager is not
+            // cleared, so mode events sent after this use the destroyed system.
             Destroy(this._cacheGridSystem);
+            this.InitDataBlackBoardVariable(false);
+            this._isBuildObjectExist = false;
         }
 
 
