@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace CyneRa.PlanetCollabScene.GridSystem
@@ -20,6 +21,9 @@ namespace CyneRa.PlanetCollabScene.GridSystem
         /// </summary>
         private Vector3 finalScale = Vector3.one * 0.1f;
         private Renderer[] renderers;
+        // Blend settings the fade overrides, put back once the object is fully shown.
+        private readonly List<(Material mat, int srcBlend, int dstBlend, int zWrite, bool alphaTest, bool alphaPremultiply)> fadeOverrides
+            = new List<(Material, int, int, int, bool, bool)>();
 
         void Start()
         {
@@ -42,7 +46,14 @@ namespace CyneRa.PlanetCollabScene.GridSystem
                             mat.color = c;
 
                             // Force เป็น Transparent Blend
+                            fadeOverrides.Add((mat, mat.GetInt("_SrcBlend"), mat.GetInt("_DstBlend"), mat.GetInt("_ZWrite"),
+                                mat.IsKeywordEnabled("_ALPHATEST_ON"), mat.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON")));
                             mat.SetFloat("_Mode", 2);                  // 2 = Fade
+                            mat.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+                            mat.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+                            mat.SetInt("_ZWrite", 0);
+                            mat.DisableKeyword("_ALPHATEST_ON");
+                            mat.DisableKeyword("_ALPHAPREMULTIPLY_ON");
                             mat.EnableKeyword("_ALPHABLEND_ON");
                             mat.renderQueue = 3000;                   // Transparent Queue
                         }
@@ -102,6 +113,17 @@ namespace CyneRa.PlanetCollabScene.GridSystem
                             mat.color = c;
                         }
                     }
+                }
+
+                // The blending and depth writing the fade needed are undone, so the shown object
+                // draws as before.
+                foreach (var o in fadeOverrides)
+                {
+                    o.mat.SetInt("_SrcBlend", o.srcBlend);
+                    o.mat.SetInt("_DstBlend", o.dstBlend);
+                    o.mat.SetInt("_ZWrite", o.zWrite);
+                    if (o.alphaTest) o.mat.EnableKeyword("_ALPHATEST_ON");
+                    if (o.alphaPremultiply) o.mat.EnableKeyword("_ALPHAPREMULTIPLY_ON");
                 }
             }
 
