@@ -79,8 +79,8 @@ namespace CyneRa.PlanetCollabScene
 
             if (_isDebugMode)
             {
-                // This log reports the untyped event count, not _typedEvents.
-                Debug.Log($"[<color=blue>PlanetCollabEventService</color>] <color=green>removed typed listener {listener.Method.Name}, {_events.Count} in total in the queue.</color>");
+                // This log reports the typed event count from _typedEvents.
+                Debug.Log($"[<color=blue>PlanetCollabEventService</color>] <color=green>removed typed listener {listener.Method.Name}, {_typedEvents.Count} in total in the queue.</color>");
             }
         }
 
