@@ -120,6 +120,21 @@ namespace Tests.Planet
             Assert.Equal("pd-2", UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single().PlanetDesignInfo.planetDesignUID);
         }
 
+        // J70: a placement the planet's list holds with fractional values (as another player's device stored it) reads back
+        // the same on a device whose culture writes a comma for the decimal point.
+        [Fact]
+        public void AListedFractionalPlacementReadsBackTheSameUnderACommaDecimalCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(CyneRa.PlanetCollabScene.PlanetCollabSocialReplyHelper.TryParseTransform("1.5,2,-0.25_0,0,0,1_0.5,0.5,0.5", out var position, out _, out var scale));
+                Assert.Equal((new Vector3(1.5f, 2f, -0.25f), new Vector3(0.5f, 0.5f, 0.5f)), (position, scale));
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
         // J68/J70: in play, a tap on the ground, the wheel's build action and a design picked in the gallery place that
         // design where the tap hit: its object checks the design's complexity, asks the planet's server to add it, and
         // once confirmed tells the room and shows it.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -106,9 +107,9 @@ namespace CyneRa.PlanetCollabScene
             if (values.Length != 3)
                 return false;
 
-            return float.TryParse(values[0], out vec.x) &&
-                   float.TryParse(values[1], out vec.y) &&
-                   float.TryParse(values[2], out vec.z);
+            return float.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out vec.x) &&
+                   float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out vec.y) &&
+                   float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out vec.z);
         }
 
         private static bool TryParseQuaternion(string input, out Quaternion quat)
@@ -118,10 +119,10 @@ namespace CyneRa.PlanetCollabScene
             if (values.Length != 4)
                 return false;
 
-            return float.TryParse(values[0], out quat.x) &&
-                   float.TryParse(values[1], out quat.y) &&
-                   float.TryParse(values[2], out quat.z) &&
-                   float.TryParse(values[3], out quat.w);
+            return float.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out quat.x) &&
+                   float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out quat.y) &&
+                   float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out quat.z) &&
+                   float.TryParse(values[3], NumberStyles.Float, CultureInfo.InvariantCulture, out quat.w);
         }
     }
 }
