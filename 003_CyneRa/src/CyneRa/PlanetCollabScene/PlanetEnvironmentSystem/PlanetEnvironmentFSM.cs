@@ -177,16 +177,17 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
             //Clean up everything
             AddressableCommonLoader.UnloadAssets();
             // Detach object from memory
-            if(!_localDataBlackBoard.TryGetData("PlanetEnvironmentFSM_ChunksTransforms", out var transformData)) return;
-            
-            // Meshes created at runtime are not freed together with their GameObjects, so they are
-            // destroyed here explicitly.
-            var transforms = transformData as List<Transform>;
-            foreach (var trans in transforms)
+            if(_localDataBlackBoard.TryGetData("PlanetEnvironmentFSM_ChunksTransforms", out var transformData))
             {
-                var t = (Component) trans;
-                Destroy(t.GetComponent<MeshFilter>().mesh);
-                Destroy(t.GetComponent<MeshCollider>().sharedMesh);
+                // Meshes created at runtime are not freed together with their GameObjects, so they are
+                // destroyed here explicitly.
+                var transforms = transformData as List<Transform>;
+                foreach (var trans in transforms)
+                {
+                    var t = (Component) trans;
+                    Destroy(t.GetComponent<MeshFilter>().mesh);
+                    Destroy(t.GetComponent<MeshCollider>().sharedMesh);
+                }
             }
             
             this.CleanUpBlackBoard();
