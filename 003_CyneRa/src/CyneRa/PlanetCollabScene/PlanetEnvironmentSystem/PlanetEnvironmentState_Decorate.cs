@@ -25,6 +25,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
         private List<GameObject> _addressableDecoration = new List<GameObject>();
 
         private List<Vector2> _poissonVerticePoints = new List<Vector2>();
+        private List<Vector2> _sampledPoints = new List<Vector2>();
 
 
         /// <summary>
@@ -67,6 +68,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
             // so the noise makes density uneven across the map. The 30 is passed as the last
             // argument to the sampler.
             _poissonVerticePoints = PoissonDiskSampling.GeneratePoints(MinDistance, noiseMap, new Vector2(terrainSize, terrainSize), environmentConfig.seed, 30);
+            _sampledPoints = new List<Vector2>(_poissonVerticePoints);
 
             Debug.Log("Poisson Count: " + _poissonVerticePoints.Count);
 
@@ -101,9 +103,8 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 }
                 else
                 {
-                    // The jitter adds to the same shared point list each time, so every procedural
-                    // prefab after the first sees points displaced by the sum of earlier jitters,
-                    // not fresh ones.
+                    // The jitter is applied afresh to the originally sampled points each time, so
+                    // every procedural prefab sees its own displacement, not a sum of earlier ones.
                     JitterPoints();
                     // Treats the design zone size as a radius around the terrain centre in
                     // sampling coordinates; no procedural decoration lands inside it.
@@ -161,7 +162,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
 
             for (int i = 0; i < _poissonVerticePoints.Count; i++)
             {
-                _poissonVerticePoints[i] += new Vector2(Random.Range(-jitterVal, jitterVal), Random.Range(-jitterVal, jitterVal));
+                _poissonVerticePoints[i] = _sampledPoints[i] + new Vector2(Random.Range(-jitterVal, jitterVal), Random.Range(-jitterVal, jitterVal));
             }
         }
 
