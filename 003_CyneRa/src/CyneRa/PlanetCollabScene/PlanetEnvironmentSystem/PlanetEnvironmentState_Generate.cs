@@ -52,11 +52,11 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
 
         public override void Execute(object dataObj)
         {
-            // Completion fires at 15 finished chunks out of 16, so the state can complete before
-            // the last chunk is built. The notify also repeats on every Execute until the state
-            // exits.
-            if (chunkCounter >= 15)
+            // Completion fires once all 16 chunks are finished; the counter is then moved past 16
+            // so the notify is sent only once.
+            if (chunkCounter == 16)
             {
+                chunkCounter++;
                 _localEventNotifier.NotifyEvent("OnStateComplete", true);
             }
         }
@@ -64,10 +64,9 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
         public override void Exit(object dataObj)
         {
             base.Exit(dataObj);
-            _chunkTransforms.Clear();
-            // Setting capacity to zero after clearing releases the backing array. The blackboard
-            // entry points at this same list and now sees it empty.
-            _chunkTransforms.Capacity = 0;
+            // The state drops its reference by taking a fresh list; the blackboard entry keeps
+            // the published list with its chunk transforms.
+            _chunkTransforms = new List<Transform>();
             Debug.Log("[PLANET_ENVIRONMENT_FSM] - Exit " + GetStateName);
         }
 
