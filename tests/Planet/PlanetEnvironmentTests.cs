@@ -84,6 +84,19 @@ namespace Tests.Planet
         }
 
         [Fact]
+        public void OnALaterVisitWithTheConfigCachedAndNoEnvironmentListAnsweringTheBuilderUsesTheCachedConfig()
+        {
+            var scene = PlanetSceneFixture.Load();
+            string cache = Path.Combine(Application.persistentDataPath, "PlanetEnvironmentConfigs");
+            Directory.CreateDirectory(cache);
+            File.WriteAllText(Path.Combine(cache, Key + "_Config.enviro"), Config("1.0.0"));
+
+            scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "1.2.0" });
+            Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_OnComplete"), 600));
+            Assert.Equal(16, Object.FindObjectsOfType<MeshCollider>().Count(c => c.name.StartsWith("Chunk: ")));
+        }
+
+        [Fact]
         public void WithNoEnvironmentStorageAnsweringTheBuilderStopsBeforeShapingTheTerrain()
         {
             var scene = PlanetSceneFixture.Load();

@@ -139,6 +139,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 request.result == UnityWebRequest.Result.DataProcessingError)
             {
                 Debug.LogError("ERROR GETTING JSON GLB LIST " + _configURL + " Error: " + request.error);
+                request.Dispose();
             }
             else
             {
@@ -223,6 +224,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 request.result == UnityWebRequest.Result.DataProcessingError)
             {
                 Debug.LogError("ERROR GETTING ENVIRONMENT DATA " + _dataURL + " Error: " + request.error);
+                request.Dispose();
             }
             else
             {
@@ -241,6 +243,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                         streamWriter.Write(request.downloadHandler.text);
                     }
                 }
+                request.Dispose();
 
                 _localDataBlackBoard.TryAddData("PlanetEnvironmentFSM_DataPath", _dataPath);
                 _localEventNotifier.NotifyEvent("PlanetEnvironmentFSM_SetUpNewQueue", _customStateQueue);
@@ -282,8 +285,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
 
         /// <summary>
         /// Fetches the environment list and compares this key's updated_at to the cached config. If
-        /// the key is not in the list, or the request fails, neither branch runs and loading
-        /// stalls.
+        /// the key is not in the list, or the request fails, the cached config is used as is.
         /// </summary>
         IEnumerator CheckCacheConfig()
         {
@@ -309,12 +311,15 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 request.result == UnityWebRequest.Result.DataProcessingError)
             {
                 Debug.LogError("ERROR GETTING ENVIRONMENT CONFIG LISTError: " + request.error);
+                request.Dispose();
+                LoadCachedConfig();
             }
             else
             {
                 // The list arrives as a bare JSON array, so it is wrapped in an object with the
                 // environments field to match the wrapper type.
                 string v = "{ \"environments\": " + request.downloadHandler.text + " }";
+                request.Dispose();
 
                 var environmentList = JsonConvert.DeserializeObject<EnvironmentListWrapper>(v);
 
@@ -328,15 +333,16 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                         if (IsNewConfigRequired(System.DateTime.Parse(chunkysues.updated_at)))
                         {
                             StartCoroutine(DownloadJSON());
-                            break;
+                            yield break;
                         }
                         else
                         {
                             LoadCachedConfig();
-                            break;
+                            yield break;
                         }
                     }
                 }
+                LoadCachedConfig();
             }
         }
 
@@ -358,8 +364,13 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
             _localDataBlackBoard.TryAddData("PlanetEnvironmentFSM_Config", config);
             if (config.customTerrainData)
             {
-                // Assumes the data file is still cached alongside the config; unlike the download
-                // path, its time is not checked here.
+                // Downloads the data file if it is not cached alongside the config; unlike the
+                // download path, its time is not checked here.
+                if (!DataIsCachedLocally())
+                {
+                    StartCoroutine(DownloadAndCacheData());
+                    return;
+                }
                 _localDataBlackBoard.TryAddData("PlanetEnvironmentFSM_DataPath", _dataPath);
                 _localEventNotifier.NotifyEvent("PlanetEnvironmentFSM_SetUpNewQueue", _customStateQueue);
                 return;
