@@ -84,6 +84,19 @@ namespace Tests.Planet
         }
 
         [Fact]
+        public void AThemeWhoseBundleHoldsNoContentReportsTheBuildAsFailedAndBuildsNothing()
+        {
+            var scene = PlanetSceneFixture.Load();
+            scene.WriteEnvironmentConfig(Key, Config("1.0.0").Replace(Theme, "EmptyTheme"));
+
+            scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "1.2.0" });
+            Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_BuildingFailed"), 300));
+            EngineLoop.Frames(120);
+            Assert.False(scene.Saw("PlanetEnvironmentFSM_OnComplete"));
+            Assert.DoesNotContain(Object.FindObjectsOfType<MeshCollider>(), c => c.name.StartsWith("Chunk: "));
+        }
+
+        [Fact]
         public void OnALaterVisitWithTheConfigCachedAndNoEnvironmentListAnsweringTheBuilderUsesTheCachedConfig()
         {
             var scene = PlanetSceneFixture.Load();

@@ -75,11 +75,12 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
             var loadTask = AddressableCommonLoader.LoadAllThemeContent(_assetKey, _targetVersion, _lowLoad);
             yield return new WaitUntil(() => loadTask.IsCompleted);
 
-            // The faulted case still goes on to spawn whatever prefabs the loader holds and then
-            // reports completion.
+            // The faulted case reports failure and stops without spawning prefabs or
+            // reporting completion.
             if (loadTask.IsFaulted)
             {
                 _localEventNotifier.NotifyEvent("PlanetEnvironmentFSM_BuildingFailed", null);
+                yield break;
             }
 
             foreach (GameObject prefab in AddressableCommonLoader.GetThemePrefabs())
