@@ -103,8 +103,8 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
 
             for (int aIndex = 0; aIndex < edgeA.Count - 1; aIndex++)
             {
-                // Snap every B vertex lying between the current and the next A vertex onto the current A vertex
-                while (edgeA[aIndex].Value <= edgeB[bIndex].Value && edgeA[aIndex + 1].Value > edgeB[bIndex].Value)
+                // Snap every remaining B vertex lying below the next A vertex onto the current A vertex
+                while (edgeA[aIndex + 1].Value > edgeB[bIndex].Value)
                 {
                     chunkB.chunkVertices[edgeB[bIndex++].Key] = chunkA.chunkVertices[edgeA[aIndex].Key];
 
@@ -119,11 +119,16 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 {
                     // When no B vertex fell in the interval, A vertices below the current B vertex
                     // are overwritten with it while aIndex advances.
-                    while (edgeB[bIndex].Value > edgeA[aIndex].Value)
+                    int swapStart = aIndex;
+                    while (aIndex < edgeA.Count && edgeB[bIndex].Value > edgeA[aIndex].Value)
                     {
                         chunkA.chunkVertices[edgeA[aIndex].Key] = chunkB.chunkVertices[edgeB[bIndex].Key];
                         aIndex++;
                     }
+
+                    // Step back so the for increment resumes at the first A vertex not below the current B vertex
+                    if (aIndex > swapStart)
+                        aIndex--;
                 }
 
                 if (bIndex >= edgeB.Count)
