@@ -321,6 +321,7 @@ namespace CyneRa.PlanetCollabScene
             _internalDesignLoadingTimer = 0;
             _internalPlayerOutfitTimer = 0;
             _internalTimer = 0;
+            _isFinishInit = false;
         }
 
         /// <summary>
