@@ -117,11 +117,13 @@ namespace CyneRa.PlanetCollabScene.PlanetParticleSystem
                     if (this._runtimeParticleCoroutines.ContainsKey(requestData.requestId))
                         return;
 
+                    // Registered with a placeholder before StartCoroutine. A coroutine that
+                    // finishes synchronously has already removed its entry, so the handle is
+                    // stored only while the entry still exists.
+                    this._runtimeParticleCoroutines.Add(requestData.requestId, null);
                     var spawnEffectCoroutine = this.StartCoroutine(this.SpawnParticlesSequentially(collectionPlanetParticleEffect, requestData));
-                    // Registered after StartCoroutine, so the first spawn runs before the entry
-                    // exists. A coroutine that finishes synchronously would call Remove before
-                    // this Add.
-                    this._runtimeParticleCoroutines.Add(requestData.requestId, spawnEffectCoroutine);
+                    if (this._runtimeParticleCoroutines.ContainsKey(requestData.requestId))
+                        this._runtimeParticleCoroutines[requestData.requestId] = spawnEffectCoroutine;
 
                     return;
                 }
@@ -216,7 +218,8 @@ namespace CyneRa.PlanetCollabScene.PlanetParticleSystem
             if (this._runtimeParticleCoroutines.ContainsKey(requestData.CustomStringData))
             {
                 var particleEffectCoroutine = this._runtimeParticleCoroutines[requestData.CustomStringData];
-                this.StopCoroutine(particleEffectCoroutine);
+                if (particleEffectCoroutine != null)
+                    this.StopCoroutine(particleEffectCoroutine);
                 this._runtimeParticleCoroutines.Remove(requestData.CustomStringData);
             }
 
