@@ -62,8 +62,12 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem
             {
                 // Flying follows the full camera forward, so looking up or down also moves up or
                 // down.
-                Vector3 cameraForwardDirection = _playerController.cameraTransform.forward.normalized;
-                Vector3 cameraRightDirection = _playerController.cameraTransform.right.normalized;
+                Vector3 cameraForwardDirection = _playerController.cameraTransform
+                    ? _playerController.cameraTransform.forward.normalized
+                    : Vector3.forward;
+                Vector3 cameraRightDirection = _playerController.cameraTransform
+                    ? _playerController.cameraTransform.right.normalized
+                    : Vector3.right;
 
                 playerMovementDirection += cameraForwardDirection * input.y;
                 playerMovementDirection += cameraRightDirection * input.x;
