@@ -62,7 +62,7 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem {
                     break;
                 case "PlanetCollab_TryDespawnLocalPlayer":
                     // Only the tracked local player is despawned; if none has spawned yet the
-                    // field is null and the call dereferences it.
+                    // field is null and the call does nothing.
                     TryDespawnPlayerObjects(_localPlayerNetworkObject);
                     break;
             }
@@ -80,10 +80,17 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem {
         }
 
         private void TryDespawnPlayerObjects(FN_ClientNetworkObject despawnedNetworkObject) {
+            if (despawnedNetworkObject == null) {
+                return;
+            }
             // The controller is only destroyed for the tracked local object, because the owner's
             // character is parented to this manager rather than under the network object.
             if (_localPlayerNetworkObject == despawnedNetworkObject && _localPlayerController != null) {
                 Destroy(_localPlayerController.gameObject);
+            }
+            if (_localPlayerNetworkObject == despawnedNetworkObject) {
+                _localPlayerNetworkObject = null;
+                _localPlayerController = null;
             }
             // Remote characters are children of the network object, so destroying it removes them
             // too.
