@@ -31,8 +31,8 @@ namespace CyneRa.PlanetCollabScene.UI
 			{
 				return;
 			}
-			// Reads the texture before the failure check, so a null texture here throws.
-			Debug.Log($"textureSize: {obj.Value.profilePicture.texelSize}");
+			// Reads the texture before the failure check; a null texture logs an empty size.
+			Debug.Log($"textureSize: {obj.Value.profilePicture?.texelSize}");
 			if (obj.Value.itemType == 3)
 			{
 				Debug.LogError("[FeedbackView]: View Object get texture from server failed...");
