@@ -25,7 +25,10 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 			base.OnHide();
 			// Hiding destroys the follow target's GameObject, so the wheel owns that transform.
 			// Never pass a shared object as the target.
-			Object.Destroy(FollowTarget.gameObject);
+			if (FollowTarget != null)
+			{
+				Object.Destroy(FollowTarget.gameObject);
+			}
 		}
 
 		protected override void OnDisplay()
