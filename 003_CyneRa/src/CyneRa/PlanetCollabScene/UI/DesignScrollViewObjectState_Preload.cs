@@ -93,7 +93,7 @@ namespace CyneRa.PlanetCollabScene.UI
 			string item = valueTuple.Value.Item1;
 			int item2 = valueTuple.Value.Item2;
 			Texture2D item3 = valueTuple.Value.Item3;
-			Debug.Log(string.Format("textureSize: {0}", item3.texelSize));
+			Debug.Log(string.Format("textureSize: {0}", (item3 != null) ? item3.texelSize.ToString() : "null"));
 			if (item2 != 3)
 			{
 				object obj;
@@ -108,7 +108,6 @@ namespace CyneRa.PlanetCollabScene.UI
 				if (!this._tempDesignScrollViewObjectReference.IsCurrentUIDMatch(item) || designInfo.globalUID != item)
 				{
 					Debug.Log("[DesignScrollViewObjectFSM]: design scroll view object get wrong match data");
-					this._localEventNotifier.NotifyEvent("OnStateComplete", false);
 					return;
 				}
 				this._localDataBlackBoard.TryAddData("DesignScrollViewObjectFSM_DesignInfo", this._tempDesignInfoSave);
@@ -122,6 +121,12 @@ namespace CyneRa.PlanetCollabScene.UI
 			}
 			else
 			{
+				// A failed reply for a recycled item's earlier uid is dropped too.
+				if (!this._tempDesignScrollViewObjectReference.IsCurrentUIDMatch(item))
+				{
+					Debug.Log("[DesignScrollViewObjectFSM]: design scroll view object get wrong match data");
+					return;
+				}
 				Debug.LogError("[DesignScrollViewObjectFSM]: design scroll view object get data from server failed...");
 				this._localEventNotifier.NotifyEvent("OnStateComplete", false);
 			}
