@@ -97,9 +97,10 @@ namespace CyneRa.PlanetCollabScene.UI
             _designOrderDict =  (Dictionary<string, DesignInfo>)designOrderDictData;
             var orderedDesignDict = _designOrderDict.OrderByDescending(x => x.Value.creationDate).ToList();
 
+            _designList.Clear();
             for (int i = 0; i < orderedDesignDict.Count; i++)
             {
-                // Appends without clearing first, so a second init adds the designs again.
+                // The list is cleared first, so a second init does not add the designs again.
                 _designList.Add(orderedDesignDict[i].Value);
             }
             mTotalDataCount = _designList.Count;
