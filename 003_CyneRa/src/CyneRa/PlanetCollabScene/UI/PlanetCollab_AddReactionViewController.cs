@@ -21,7 +21,7 @@ namespace CyneRa.PlanetCollabScene.UI
         private Dictionary<int, int> _reactionCount = new Dictionary<int, int>();
         /// <summary>
         /// Server counts per slot, filled in by the GetPlanetDesignReactions reply. It stays null
-        /// until that reply arrives.
+        /// until that reply arrives or a submit fills it with zero counts.
         /// </summary>
         private Dictionary<int, int> _tempReactionCount;
         private PlanetDesignObject _tempPlanetDesignObject;
@@ -155,11 +155,23 @@ namespace CyneRa.PlanetCollabScene.UI
             }
             
             var reactionString = string.Empty;
+            if (_tempReactionCount == null)
+            {
+                _tempReactionCount = new Dictionary<int, int>()
+                {
+                    { 0, 0 },
+                    { 1, 0 },
+                    { 2, 0 },
+                    { 3, 0 },
+                    { 4, 0 },
+                    { 5, 0 },
+                };
+            }
             foreach (var value in _reactionCount)
             {
                 // A slot is sent when its toggle is on, whatever the server count. For example,
-                // toggles 0 and 3 on give "0,3". This indexes _tempReactionCount, so a reactions
-                // reply must have arrived first.
+                // toggles 0 and 3 on give "0,3". Without a reactions reply every server count
+                // reads as zero.
                 if ((_tempReactionCount[value.Key] == 0 && value.Value == 1) || (_tempReactionCount[value.Key] == 1 && _reactionCount[value.Key] == 1))
                 {
                     reactionString += value.Key.ToString() + ",";
