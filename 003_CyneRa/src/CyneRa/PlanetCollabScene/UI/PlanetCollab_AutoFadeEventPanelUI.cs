@@ -76,6 +76,7 @@ namespace CyneRa.PlanetCollabScene.UI
         private EventTextObjectRequest _currentDisplayedRequest;
 
         private Coroutine _scrollTweenCoroutine;
+        private float _scrollTargetY;
         private RectTransform _itemRootRect;
 
         private List<Coroutine> _candidateCoroutines = new List<Coroutine>();
@@ -122,6 +123,7 @@ namespace CyneRa.PlanetCollabScene.UI
             {
                 StopCoroutine(_scrollTweenCoroutine);
                 _scrollTweenCoroutine = null;
+                _itemRootRect.anchoredPosition = new Vector2(_itemRootRect.anchoredPosition.x, _scrollTargetY);
             }
             if (_candidateCoroutines != null && _candidateCoroutines.Count > 0)
             {
@@ -251,6 +253,7 @@ namespace CyneRa.PlanetCollabScene.UI
             // position, so overlapping rows do not stack offsets.
             if (_scrollTweenCoroutine != null)
                 StopCoroutine(_scrollTweenCoroutine);
+            _scrollTargetY = newPos.y;
             _scrollTweenCoroutine = StartCoroutine(TweenContentPosition(newPos.y));
         }
         private IEnumerator TweenContentPosition(float targetY)
