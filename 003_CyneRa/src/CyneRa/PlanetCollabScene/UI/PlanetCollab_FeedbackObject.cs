@@ -11,6 +11,15 @@ namespace CyneRa.PlanetCollabScene.UI
         public TextMeshProUGUI feedbackTextField;
         public Image feedbackUserProfilePhotoField;
         private float _minContentFillterSize = 100f;
+        private Sprite _createdSprite;
+
+        private void OnDestroy()
+        {
+            if(_createdSprite != null)
+            {
+                Destroy(_createdSprite);
+            }
+        }
         /// <summary>
         /// Fills one feedback entry and sizes it to its text. A null texture leaves the whole entry
         /// unchanged, text included.
@@ -24,7 +33,12 @@ namespace CyneRa.PlanetCollabScene.UI
             usernameTextField.text = username;
             feedbackTextField.text = feedback;
 
+            if(_createdSprite != null)
+            {
+                Destroy(_createdSprite);
+            }
             Sprite tempSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(.5f, .5f) );
+            _createdSprite = tempSprite;
             feedbackUserProfilePhotoField.sprite = tempSprite;
 
             // Forces the text's vertical fit now so its rect height is current before it is read.
