@@ -95,7 +95,11 @@ namespace CyneRa.PlanetCollabScene.UI
                     CustomEventData tempData = (CustomEventData)objData;
                     _tempDesignObject = tempData.GenericData as PlanetDesignObject;
 
-                    // Old packages are dropped from the list here without being destroyed.
+                    // Old packages are destroyed and dropped from the list here.
+                    foreach (var comment in commentsData)
+                    {
+                        if (comment != null) Destroy(comment.gameObject);
+                    }
                     commentsData.Clear();
                     // A fresh request ID makes replies to earlier requests fail the check in
                     // OnQueryReplied.
@@ -111,8 +115,8 @@ namespace CyneRa.PlanetCollabScene.UI
                         var data = objData as (string, Dictionary<string, object>)?;
                         if (data == null) break;
                         OnQueryReplied(data.Value.Item1, data.Value.Item2);
-                        // Any reply stops the timeout, even one whose ID is for another request.
-                        if (_fetchTimeoutCoroutine != null)
+                        // Only a reply for the current request stops the timeout.
+                        if (data.Value.Item1 == _tempRequestID && _fetchTimeoutCoroutine != null)
                         {
                             StopCoroutine(_fetchTimeoutCoroutine);
                             _fetchTimeoutCoroutine = null;
@@ -190,10 +194,10 @@ namespace CyneRa.PlanetCollabScene.UI
                     string tempPictureUrl = (string)aComment["PictureUrl"];
                     // If the date does not parse, the comment keeps the current local time.
                     DateTime tempDate = DateTime.Now;
-                    if (DateTime.TryParse((string)aComment["Date"], out tempDate))
+                    if (DateTime.TryParse((string)aComment["Date"], out var tempParsedDate))
                     {
                         // The parsed server time is treated as UTC and shown in local time.
-                        tempDate = DateTime.SpecifyKind(tempDate, DateTimeKind.Utc).ToLocalTime();
+                        tempDate = DateTime.SpecifyKind(tempParsedDate, DateTimeKind.Utc).ToLocalTime();
                     }
                     else
                     {
