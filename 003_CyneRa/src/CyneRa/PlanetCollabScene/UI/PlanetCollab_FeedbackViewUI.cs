@@ -93,6 +93,7 @@ namespace CyneRa.PlanetCollabScene.UI
             if (_externalDataBlackboard.TryGetData("PlanetCollab_CurrentPlanetConfigSettings", out var configDataBoard))
             {
                 var configData = configDataBoard as PlanetCollabConfigSettings;
+                _addCommentButton.interactable = true;
 
                 switch (configData.DesignSetting_CommentStrategy)
                 {
