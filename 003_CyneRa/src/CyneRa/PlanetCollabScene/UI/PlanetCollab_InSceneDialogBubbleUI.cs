@@ -214,6 +214,7 @@ namespace CyneRa.PlanetCollabScene.UI
             
             // The delay is captured when the coroutine starts; later changes to
             // _autoCloseDelayTime do not affect a timer that is already running.
+            this._autoCloseTimer = 0;
             this._autoCloseCoroutine = this.StartCoroutine(this.WaitUntilAutoClose(this._autoCloseDelayTime));
         }
 
@@ -225,8 +226,7 @@ namespace CyneRa.PlanetCollabScene.UI
             
             while (true)
             {
-                // _autoCloseTimer is never reset, so time from an earlier run still counts toward
-                // a restarted timer.
+                // _autoCloseTimer is reset when the timer starts, so each run counts from zero.
                 this._autoCloseTimer += Time.deltaTime;
                 
                 if (this._autoCloseTimer >= delayTime)
