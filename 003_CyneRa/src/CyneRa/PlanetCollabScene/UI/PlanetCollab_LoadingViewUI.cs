@@ -57,6 +57,8 @@ namespace CyneRa.PlanetCollabScene.UI
         
         [SerializeField] private Image _failOverlay;
 
+        private bool _failStarted;
+
         private void Awake()
         {
             photoPlayer.BeginPlay();
@@ -95,6 +97,8 @@ namespace CyneRa.PlanetCollabScene.UI
         private void OnDestroy()
         {
             _localEventNotifier.OnEventNotified -= OnLocalEventReceived;
+
+            _planetCharacterBounce?.Kill();
 
             // Killing the final sequence fires its OnKill, which also clears the field.
             DOTween.Kill(_finalSequence);
@@ -257,6 +261,8 @@ namespace CyneRa.PlanetCollabScene.UI
         private void OnFailCondition()
         {
             // The failure is reported only after the overlay has fully faded in over 3 seconds.
+            if (_failStarted) return;
+            _failStarted = true;
             _failOverlay.DOFade(1f, 3f)
                 .OnComplete(() =>
                 {
