@@ -95,7 +95,7 @@ namespace CyneRa.PlanetCollabScene.UI
         /// </summary>
         public void InitSelector(int i)
         {
-            index = i;
+            index = _loopable ? i : Mathf.Clamp(i, 0, _displayList.Count - 1);
             ValidateNavigation();
         }
 
