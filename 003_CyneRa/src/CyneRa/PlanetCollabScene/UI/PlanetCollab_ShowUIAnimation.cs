@@ -104,7 +104,8 @@ namespace CyneRa.PlanetCollabScene.UI
 				// The CanvasGroup is disabled when the tween finishes if
 				// disableCanvasGroupOnFinish is set, which removes its alpha and interaction
 				// control.
-				targetTransform.enabled = false;
+				if (disableCanvasGroupOnFinish)
+					targetTransform.enabled = false;
 				_cacheSequence = null;
 			});
 			
