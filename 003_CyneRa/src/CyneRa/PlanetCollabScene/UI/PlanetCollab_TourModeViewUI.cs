@@ -181,7 +181,7 @@ namespace CyneRa.PlanetCollabScene.UI
                 DOTween.Kill(savePanel.transform.GetChild(i).gameObject);
                 Destroy(savePanel.transform.GetChild(i).gameObject);
             }
-            planetIDS.Clear();
+            planetIDS = new List<string>();
 
         }
         private void UpdateSlider()
