@@ -466,8 +466,8 @@ namespace CyneRa.PlanetCollabScene.UI
             }
         }
         /// <summary>
-        /// Looks up the planet by the given ID and destroys its textures whatever the tracking
-        /// lists hold.
+        /// Looks up the planet whose design globalUID matches the given ID and destroys its
+        /// textures whatever the tracking lists hold.
         /// </summary>
         private void FullClearTexture(string planetID)
         {
@@ -484,6 +484,12 @@ namespace CyneRa.PlanetCollabScene.UI
                 return;
             }
             Dictionary<string, PlanetDesignObject> activePlanets = tableData as Dictionary<string, PlanetDesignObject>;
+            string uid = planetID;
+            planetID = activePlanets.FirstOrDefault(p => p.Value != null && p.Value.DesignInfo != null && p.Value.DesignInfo.globalUID == uid).Key;
+            if (string.IsNullOrEmpty(planetID))
+            {
+                return;
+            }
 
             if (!activePlanets.ContainsKey(planetID))
             {
