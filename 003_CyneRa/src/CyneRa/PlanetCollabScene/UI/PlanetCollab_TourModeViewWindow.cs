@@ -126,7 +126,7 @@ namespace CyneRa.PlanetCollabScene.UI
         public void Delete()
         {
             // Tweens are stopped before Destroy so the fade does not run on a destroyed object.
-            DOTween.Kill(gameObject);
+            DOTween.Kill(alphaGrouped);
             ReleaseTexture();
             Destroy(gameObject);
         }
