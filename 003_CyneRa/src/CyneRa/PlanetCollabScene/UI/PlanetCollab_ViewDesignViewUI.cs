@@ -24,10 +24,14 @@ namespace CyneRa.PlanetCollabScene.UI
             // The panel starts hidden on every enable until the show animation runs.
             _designPanel.alpha = 0;
             _rt = _designPanel.GetComponent<RectTransform>();
-            // This is added on every enable but removed only in OnDestroy, so each enable after a
-            // disable adds one more handler.
+            // This is added on every enable and removed again on disable.
             _localEventNotifier.OnEventNotified += OnLocalEventReceived;
             
+        }
+
+        private void OnDisable()
+        {
+            _localEventNotifier.OnEventNotified -= OnLocalEventReceived;
         }
 
         private void OnDestroy()
