@@ -63,7 +63,7 @@ namespace CyneRa.PlanetCollabScene.UI
             {
                 // Flipping parity on wrap-around keeps slots alternating when the list length is
                 // odd; otherwise photo 0 would land in the slot still showing the last photo.
-                _oddOffset = _oddOffset == 0 ? 1 : 0;
+                _oddOffset = (_oddOffset + _photoList.Count) % 2;
                 _photoIndex = 0;
             }
             
