@@ -14,7 +14,10 @@ namespace CyneRa.PlatformPermissions
         /// </summary>
         public static void RequestWindowsCameraPersmission()
         {
-            if (new WebCamTexture().deviceName != "no camera available.")
+            WebCamTexture cameraTexture = new WebCamTexture();
+            string deviceName = cameraTexture.deviceName;
+            UnityEngine.Object.Destroy(cameraTexture);
+            if (deviceName != "no camera available.")
             {
                 isCameraAvailable = true;
                 isCameraAllowed = true;
