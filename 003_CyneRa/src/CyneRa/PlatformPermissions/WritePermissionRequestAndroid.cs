@@ -49,9 +49,10 @@ namespace CyneRa.PlatformPermissions
             {
                 yield return ShowPopup("Notification", WriteAccessHowToPopupMessage, "OK");
                 NativeFilePicker.OpenSettings();
-                // Waits a single frame after opening settings before checking the permission
-                // again.
-                yield return null;
+                // Waits until the user has left for the settings screen and returned to the
+                // application before checking the permission again.
+                yield return new WaitUntil(() => !Application.isFocused);
+                yield return new WaitUntil(() => Application.isFocused);
 
                 permission = NativeFilePicker.CheckPermission();
                 if (permission != NativeFilePicker.Permission.Granted)
