@@ -24,6 +24,8 @@ namespace CyneRa.PrintCheck.FSM
         // The union and platform-cut stages run as MEC coroutines; `Execute` polls them and changes state once both finish.
         private MEC.CoroutineHandle _unionProcessHandle;
         private MEC.CoroutineHandle _platformCutProcessHandle;
+        // Progress handler currently subscribed to the static union progress event, if any.
+        private Action<float> _activeUnionProgressHandler;
 
         public override void Enter(object dataObj)
         {
@@ -76,6 +78,11 @@ namespace CyneRa.PrintCheck.FSM
             // Stop both pipeline stages if we leave the state early (e.g. cancel / restart the print check).
             Timing.KillCoroutines(_unionProcessHandle);
             Timing.KillCoroutines(_platformCutProcessHandle);
+            if (_activeUnionProgressHandler != null)
+            {
+                MCutController.OnMutiCCUnionProgressChanged -= _activeUnionProgressHandler;
+                _activeUnionProgressHandler = null;
+            }
         }
 
         private void OnSingleShapeCase(IntersectShapeGroupInfo targetShapeGroupInfo)
@@ -215,6 +222,7 @@ namespace CyneRa.PrintCheck.FSM
                     // removed right after the wait. Otherwise a later group's reports would also
                     // drive this group's slice.
                     MCutController.OnMutiCCUnionProgressChanged += tempOnUnionProgress;
+                    _activeUnionProgressHandler = tempOnUnionProgress;
 
                     // Yielding WaitUntilDone suspends this coroutine until the native union
                     // coroutine ends. The callback only records the error, and the mesh is read
@@ -226,6 +234,7 @@ namespace CyneRa.PrintCheck.FSM
                         }));
 
                     MCutController.OnMutiCCUnionProgressChanged -= tempOnUnionProgress;
+                    _activeUnionProgressHandler = null;
 
                     // A clean union must yield exactly one result mesh. An error, a null list,
                     // zero results or several disconnected pieces all fall back to the combined
