@@ -129,7 +129,7 @@ namespace CyneRa.SplashOnlyScene
         
         private bool IsSkipButtonPressed()
         {
-            return Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Escape) || Input.GetMouseButton(0);
+            return Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Escape) || Input.GetMouseButtonDown(0);
         }
     }
 }
