@@ -123,6 +123,19 @@ namespace Tests.CyneRaScenes
         }
 
         [Fact]
+        public void PiecesOfTwoColoursEachTakeTheCallersTags()
+        {
+            OpenEditor();
+            var data = Encoding.UTF8.GetBytes("<svg xmlns='http://www.w3.org/2000/svg'><rect width='10' height='10' fill='#f00'/><circle cx='30' cy='5' r='5' fill='#00f'/></svg>");
+            SvgImporterHelper.ImportSvg(ref data, "drawing", new[] { "imported" }, false);
+            EngineLoop.Frames(2);
+            // Each piece's shape carries the tags given with the file, as a single shape does.
+            var shapes = Object.FindObjectsOfType<ViewShape>();
+            Assert.Equal(2, shapes.Length);
+            Assert.All(shapes, s => Assert.Contains(s.dataModelMesh.tagDatas, t => t.text == "imported"));
+        }
+
+        [Fact]
         public void AFileThatIsNotSvgOrEmbedsAnImageIsRefusedWithAPopup()
         {
             OpenEditor();

@@ -432,6 +432,7 @@ namespace CyneRa.SvgImporter
 								// Only the first piece carries the import-count tag, so one file
 								// counts once against the allowance.
 								StampSvgShapeForShapePack(dataModelMesh, importUID, l == 0);
+								AddSvgTags(dataModelMesh, aTags);
 								MeshManager.Instance.AddMeshData(dataModelMesh);
 								RageSpline rageSpline2 = list[l];
 								StampSvgColorsForShapePack(dataModelMesh, rageSpline2);
