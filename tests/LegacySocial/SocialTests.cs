@@ -315,6 +315,23 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => _server.Store.Account("ada").closedNews.Contains(7), 300));
         }
 
+        // A video streamed from a url with no file extension (as a challenge's video opens the popup): closing its popup still
+        // tells the server it was played.
+        [Fact]
+        public void AVideoWhoseUrlHasNoExtensionIsRecordedWhenClosed()
+        {
+            _server.Store.files["assets/video/space_week"] = _server.Store.files["assets/video/space_week.mp4"];
+            LegacyScenes.LoginOnline();
+            Custom.Tool.PopupGenerator.ShowViewPopup("UnityVideoPlayPopup", _server.Address + "assets/video/space_week");
+            EngineLoop.Frames(2);
+            var video = Doozy.Engine.UI.UIPopup.VisiblePopups.Single(p => p.PopupName == "UnityVideoPlayPopup").GetComponent<CyneRa.UI.UnityVideoPlayPopup>();
+            Assert.True(EngineLoop.RunUntil(() => video.HasInit, 300));
+            LegacyScenes.Line("click PopupCanvas/UnityVideoPlayPopup/backButton");
+            Assert.False(Doozy.Engine.UI.UIPopup.AnyPopupVisible);
+            LegacyScenes.WaitForCall(_server, "UserPlayedVideo");
+            Assert.True(EngineLoop.RunUntil(() => _server.Store.videosPlayed.Count == 1, 300));
+        }
+
         // A teacher's pause (the seed's, for hedy): the notification poll starts the listening for it, and the app stops with its popup,
         // whose panel holds back a press on the world (the stadium's door, locked for her) until the pause is over.
         [Fact]

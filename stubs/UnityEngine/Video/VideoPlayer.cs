@@ -33,6 +33,8 @@ namespace UnityEngine.Video
         public ulong frameCount { get; private set; }
         public double length { get; private set; }
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
+        /// <summary>The stand-in plays no sound, so a video has no audio tracks.</summary>
+        public ushort audioTrackCount { get { return 0; } }
         public RenderTexture targetTexture { get; set; }
 
         public double time

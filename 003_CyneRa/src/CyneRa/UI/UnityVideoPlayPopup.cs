@@ -411,7 +411,7 @@ namespace CyneRa.UI
             var splits = StreamVideoURL.Split('/');
             if (splits.Length > 0)
             {
-                videoName = splits[^1].Replace(extension, "");
+                videoName = string.IsNullOrEmpty(extension) ? splits[^1] : splits[^1].Replace(extension, "");
             }
             
             if (SocialManager.Instance.m_bIsConnectedToInternet)
@@ -510,7 +510,7 @@ namespace CyneRa.UI
             // Mute this video if only its output type is Direct Sound
             if (unityVideoPlayer.audioOutputMode == VideoAudioOutputMode.Direct)
             {
-                for (ushort i=0; i<unityVideoPlayer.length; i++)
+                for (ushort i=0; i<unityVideoPlayer.audioTrackCount; i++)
                 {
                     unityVideoPlayer.SetDirectAudioMute(i, HasMuted);
                 }
