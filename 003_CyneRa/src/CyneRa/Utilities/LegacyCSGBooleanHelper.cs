@@ -618,7 +618,7 @@ namespace CyneRa.Utilities
                         }
 
                         // fix positions if scene loaded is of an old version that didn't have sphere boolean fine-tuning 
-                        if (targetDesign.appVersion.StartsWith("v3"))
+                        if (targetDesign.appVersion != null && targetDesign.appVersion.StartsWith("v3"))
                         {
                             // Builds a float from the version string. For example, "v3.8.5" gives
                             // "3" + "." + "85" = 3.85, which is below 3.86 and is corrected;
@@ -657,8 +657,8 @@ namespace CyneRa.Utilities
                         unionMaster = null;
                     }
                     
-                    // This is set even if the build failed. The candidate is removed only when an
-                    // object was created as well.
+                    // This is set even if the build failed, and the candidate is then removed
+                    // from the list after the pass.
                     generated = tempTargetDataModelShapeCreatedByBoolean;
                     if (createdShape)
                     {
@@ -678,28 +678,28 @@ namespace CyneRa.Utilities
                     {
                         break;
                     }
-                    // The failure is recorded and the pass ends right away. The shape is not
-                    // removed from the list, so the same shape can be added to failedShapes on
-                    // several passes.
+                    // The failure is recorded and the pass ends right away. The shape is removed
+                    // from the list after the pass, so the remaining candidates are tried on
+                    // later passes.
                     failedShapes.Add(tempTargetDataModelShapeCreatedByBoolean);
                     break;
                 }
 
-                if (generated != null && generatedObject != null)
+                if (generated != null)
                 {
                     shapeCandidatesCreatedByBoolean.Remove(generated);
                     
-                    // We've successfully generated a shape, so we don't need to look at this one anymore.
+                    // This shape was settled, whether built or failed, so we don't need to look at this one anymore.
                     // We keep the retryIndices data for any shapes in the group that may have failed in future passes.
                 }
                 else
                 {
                     // Check if any retries are still pending
                     var hasRetriesRemaining = false;
-                    // A shape still has a retry left while its index is below Length - 1. Shapes
+                    // A shape still has a retry left while its index is below Length. Shapes
                     // that never failed in MCut have no entry, so if none did, a pass with no
                     // result ends the whole loop.
-                    foreach (var retry in retryIndices.Where(retry => retry.Value < retryOffsets.Length - 1))
+                    foreach (var retry in retryIndices.Where(retry => retry.Value < retryOffsets.Length))
                     {
                         hasRetriesRemaining = true;
                         break;
