@@ -281,7 +281,7 @@ namespace CyneRa.Legacy {
                 }
                 // Precision panel already open: if the step uses precision, the learner is pointed
                 // to the matching tab. Otherwise the panel is in the way and must be closed.
-                if (newInterimDisplay == string.Empty && PrecisionToolUIManager.Instance.IsPrecisionOpen) {
+                if (newInterimDisplay == string.Empty && PrecisionToolUIManager.Instance != null && PrecisionToolUIManager.Instance.IsPrecisionOpen) {
                     if (CurrentReplayerState.precisionType != DataModel.PrecisionType.None) {
                         // Each line is true unless this action's own precision UI is already
                         // showing. When that UI is showing, no prompt is needed and the step goes
@@ -605,7 +605,7 @@ namespace CyneRa.Legacy {
             } else if (_interimDisplay == "PressUndo") {
                 // With a precision panel open, the undo button inside the active panel is
                 // highlighted instead of the main one. Rotate is the remaining case.
-                if (PrecisionToolUIManager.Instance.IsPrecisionOpen) {
+                if (PrecisionToolUIManager.Instance != null && PrecisionToolUIManager.Instance.IsPrecisionOpen) {
                     if (ShapeManager.Instance.IsPreciseMoveUIOn) {
                         HighlightManager.Instance.Highlight("UndoPrecisionPosition", true);
                     } else if (ShapeManager.Instance.IsPreciseScaleUIOn) {
@@ -654,7 +654,7 @@ namespace CyneRa.Legacy {
             } else if (_interimDisplay.StartsWith("OpenPrecision")) {
                 hideEditorPanel = true;
                 if (ShapeManager.Instance.selectedShapes.Count > 0) {
-                    if (PrecisionToolUIManager.Instance.IsPrecisionOpen) {
+                    if (PrecisionToolUIManager.Instance != null && PrecisionToolUIManager.Instance.IsPrecisionOpen) {
                         if (_interimDisplay.Contains("Move")) {
                             HighlightManager.Instance.Highlight("PrecisionMoveTab", true);
                         } else if (_interimDisplay.Contains("Scale")) {
