@@ -613,10 +613,13 @@ namespace CyneRa.Common.SocialEvents {
                         Debug.LogError("[SocialQueryHelper]: LoadTexturePerformQuery only impelements WWW/Unity Web Request for PVR files");
                     }
                 } else {
-                    // LoadImage resizes the 1×1 placeholder to the decoded image. A constructed
-                    // Texture2D is never null, so the else branch cannot run.
+                    // LoadImage resizes the 1×1 placeholder to the decoded image. Bytes that are
+                    // no image leave no texture.
                     outTexResult = new Texture2D(1, 1, TextureFormat.ARGB32, false);
-                    outTexResult.LoadImage(this.GetRequestBytes(request)); 
+                    if (!outTexResult.LoadImage(this.GetRequestBytes(request))) {
+                        Destroy(outTexResult);
+                        outTexResult = null;
+                    }
 
                     if (outTexResult != null) {
                         outTexResult.name = "image " + sLocation;
