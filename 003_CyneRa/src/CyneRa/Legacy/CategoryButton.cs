@@ -44,10 +44,10 @@ public class CategoryButton : MonoBehaviour {
 			if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.Contains("zh")) {
 				text2 = "_chinese";
 			}
-			else if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("uk")) {
+			else if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("uk") && category != "Learn") {
 				text2 = "_uk";
 			}
-			else if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("es")) {
+			else if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("es") && category != "Learn") {
 				text2 = "_es";
 			}
 			packTexture.mainTexture = Resources.Load("internal_shape_packs/" + category + "_" + text + "_small" + text2) as Texture2D;
