@@ -47,6 +47,28 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
+        public void UnderACommaDecimalCultureATypedDecimalWidthIsReadAsTyped()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                EditorScenes.Open();
+                EditorScenes.NewDesign();
+                var view = EditorScenes.AddCube();
+                DimensionsManager.Instance.UsingImperialSystem = false;
+
+                Type(InSceneUIType.Width, "75.5mm");
+
+                Assert.Equal(75.5f, view.GetWorldBounds().size.x, 1);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ASizeThatIsNotANumberChangesNothing()
         {
             EditorScenes.Open();

@@ -484,7 +484,7 @@ namespace CyneRa.Legacy
 
             float output = 0f;
 
-            if (float.TryParse(value, out output))
+            if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out output))
             {
                 // Shapes are sized in millimetres. For example, typing 2 in imperial mode passes
                 // 50.8. Rotation angles are not converted.
@@ -745,7 +745,7 @@ namespace CyneRa.Legacy
 
                     // Text is not overwritten while the user is typing in the field.
                     if (!InSceneUIDictionary[dimensionUIType].uiInput.isSelected)
-                        InSceneUIDictionary[dimensionUIType].uiInput.value = width.ToString(UsingImperialSystem ? ISDecimalType : MetricDecimalType) + (UsingImperialSystem ? @" """ : " [sup]mm");
+                        InSceneUIDictionary[dimensionUIType].uiInput.value = width.ToString(UsingImperialSystem ? ISDecimalType : MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + (UsingImperialSystem ? @" """ : " [sup]mm");
                     InSceneUIDictionary[dimensionUIType].UpdateBackgroundColor();
 
                     break;
@@ -765,7 +765,7 @@ namespace CyneRa.Legacy
                         height *= MM_TO_INCH;
 
                     if (!InSceneUIDictionary[dimensionUIType].uiInput.isSelected)
-                        InSceneUIDictionary[dimensionUIType].uiInput.value = height.ToString(UsingImperialSystem ? ISDecimalType : MetricDecimalType) + (UsingImperialSystem ? @" """ : " [sup]mm");
+                        InSceneUIDictionary[dimensionUIType].uiInput.value = height.ToString(UsingImperialSystem ? ISDecimalType : MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + (UsingImperialSystem ? @" """ : " [sup]mm");
 
                     InSceneUIDictionary[dimensionUIType].UpdateBackgroundColor();
 
@@ -782,7 +782,7 @@ namespace CyneRa.Legacy
                     // Only the magnitude is shown, so a delta of -30 displays as "30.0 °".
                     float rotation = Mathf.Abs(ShapeManager.Instance.CachedRotationDelta);
 
-                    InSceneUIDictionary[dimensionUIType].uiLabel.text = rotation.ToString(MetricDecimalType) + @" °";
+                    InSceneUIDictionary[dimensionUIType].uiLabel.text = rotation.ToString(MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + @" °";
                     InSceneUIDictionary[dimensionUIType].uiInput.Set(InSceneUIDictionary[dimensionUIType].uiLabel.text, false);
 
                     InSceneUIDictionary[dimensionUIType].UpdateBackgroundColor();
