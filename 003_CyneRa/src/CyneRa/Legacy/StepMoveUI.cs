@@ -183,8 +183,8 @@ namespace CyneRa.Legacy {
       // text instead of superscript.
       uiLabel.supportEncoding = true;
       uiInput.value = DimensionsManager.Instance.UsingImperialSystem
-          ? moveLength.ToString(DimensionsManager.Instance.ISDecimalType) + " \""
-          : moveLength.ToString(DimensionsManager.Instance.MetricDecimalType) + " [sup]mm";
+          ? moveLength.ToString(DimensionsManager.Instance.ISDecimalType, System.Globalization.CultureInfo.InvariantCulture) + " \""
+          : moveLength.ToString(DimensionsManager.Instance.MetricDecimalType, System.Globalization.CultureInfo.InvariantCulture) + " [sup]mm";
     }
     /// <summary>
     /// Places each arrow at the midpoint between the two control icons on its side, pushed outward
