@@ -549,6 +549,7 @@ namespace CyneRa.Legacy.PatchUpdater
                 {
                     autoUpdate = false;
                 }
+                key.Close();
             }
             if (autoUpdate)
             {
