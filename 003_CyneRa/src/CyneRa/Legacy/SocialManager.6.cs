@@ -3,6 +3,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Security.Cryptography;
+using System.Globalization;
 using SmartLocalization;
 using System.Collections.Generic;
 using DataModel;
@@ -763,10 +764,10 @@ namespace CyneRa.Legacy
 			pForm.AddField("printScore", printSlotSubmission.printScore);
 			pForm.AddField("floatingShapes", printSlotSubmission.floatingShapes);
 			pForm.AddField("isCutOff", printSlotSubmission.isCutOff.ToString());
-			pForm.AddField("x", printSlotSubmission.bounds.x.ToString());
-			pForm.AddField("y", printSlotSubmission.bounds.y.ToString());
-			pForm.AddField("z", printSlotSubmission.bounds.z.ToString());
-			pForm.AddField("volume", printSlotSubmission.volume.ToString());
+			pForm.AddField("x", printSlotSubmission.bounds.x.ToString(CultureInfo.InvariantCulture));
+			pForm.AddField("y", printSlotSubmission.bounds.y.ToString(CultureInfo.InvariantCulture));
+			pForm.AddField("z", printSlotSubmission.bounds.z.ToString(CultureInfo.InvariantCulture));
+			pForm.AddField("volume", printSlotSubmission.volume.ToString(CultureInfo.InvariantCulture));
 		}
         
 		pForm.AddField("method", "SaveDesign");
