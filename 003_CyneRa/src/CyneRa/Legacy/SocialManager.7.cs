@@ -3,6 +3,7 @@ using System.IO;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -76,13 +77,13 @@ namespace CyneRa.Legacy
 
             form.AddField("printScore", printScore);
             form.AddField("floatingShapes", floatingShapes);
-            // Bounds and volume are sent as text through ToString. The server must parse the same
-            // format.
+            // Bounds and volume are sent as text in the invariant culture, so the decimal
+            // separator is always a point.
             form.AddField("isCutOff", isCutOff.ToString());
-            form.AddField("x", bounds.x.ToString());
-            form.AddField("y", bounds.y.ToString());
-            form.AddField("z", bounds.z.ToString());
-            form.AddField("volume", volume.ToString());
+            form.AddField("x", bounds.x.ToString(CultureInfo.InvariantCulture));
+            form.AddField("y", bounds.y.ToString(CultureInfo.InvariantCulture));
+            form.AddField("z", bounds.z.ToString(CultureInfo.InvariantCulture));
+            form.AddField("volume", volume.ToString(CultureInfo.InvariantCulture));
 
             form.AddField("method", "AddDesignToPrintQueue");
             StartCoroutine(PerformQuery(m_sServiceUrl, form, "AddDesignToPrintQueue", pReceiver, retries: 3));
