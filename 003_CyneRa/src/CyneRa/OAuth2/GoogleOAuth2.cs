@@ -30,6 +30,7 @@ namespace CyneRa.OAuth2
         private static string currentState = null;
         private static string currentCodeVerifier = null;
         private static bool isLogInProcess = false;
+        private static HttpListener pendingListener = null;
 
         private const string codeChallengeMethod = "S256";
         private const string userInfoEndpoint = "https://www.googleapis.com/oauth2/v3/userinfo";
@@ -117,7 +118,14 @@ namespace CyneRa.OAuth2
             // StopHttpListener receives it.
             IntPtr currentWindow = StandaloneForeGrounder.StandaloneGetActiveWindow();
 
+            // A listener left by an earlier sign-in that never got a reply is closed here.
+            if (pendingListener != null)
+            {
+                pendingListener.Close();
+            }
+
             HttpListener http = new HttpListener();
+            pendingListener = http;
             int localPort = 0;
             // Port 0 leaves the choice of port to StartHttpListener. The redirect URI it returns
             // must reach the token request unchanged, because OAuth requires the exchange to
@@ -134,8 +142,24 @@ namespace CyneRa.OAuth2
             }
 
             // Waits for a single request, and the listener is stopped after it whatever it holds.
-            // If no reply ever comes, this never completes.
-            HttpListenerContext context = await http.GetContextAsync();
+            // If no reply ever comes, this completes only when a later sign-in closes the listener.
+            HttpListenerContext context;
+            try
+            {
+                context = await http.GetContextAsync();
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            catch (HttpListenerException)
+            {
+                return;
+            }
+            if (pendingListener == http)
+            {
+                pendingListener = null;
+            }
             OAuth2Utils.StopHttpListener(currentWindow, http, context);
 
             if (SelectedGalleryItem.Instance != null)
