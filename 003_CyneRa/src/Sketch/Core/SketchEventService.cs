@@ -70,9 +70,7 @@ namespace Sketch.Core
 
             if (_isDebugMode)
             {
-                // The count logged here is from the untyped queue, not the typed one, so it can
-                // differ from the add log.
-                Debug.Log($"[<color=blue>SketchEventService</color>] <color=green>removed typed listener {(listener.Method).Name}, {PriorityEventServiceGeneric<SketchEventService>._events.Count} in total in the queue.</color>");
+                Debug.Log($"[<color=blue>SketchEventService</color>] <color=green>removed typed listener {(listener.Method).Name}, {PriorityEventServiceGeneric<SketchEventService>._typedEvents.Count} in total in the queue.</color>");
             }
         }
         public static void TriggerEvent(string eventName, CustomEventData data)
