@@ -27,6 +27,8 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem
         /// same object are reported once.
         /// </summary>
         private List<IDetectable> _nearbyDetectableObject = new List<IDetectable>();
+        // Number of colliders of each detectable currently inside the trigger.
+        private Dictionary<IDetectable, int> _insideColliderCounts = new Dictionary<IDetectable, int>();
         
         #region MyRegion - Components
         
@@ -220,6 +222,8 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem
 
             // An object with several colliders fires several enters; only the first one is
             // forwarded.
+            _insideColliderCounts.TryGetValue(detectableCo, out int count);
+            _insideColliderCounts[detectableCo] = count + 1;
             if (_nearbyDetectableObject.Contains(detectableCo))
             {
                 return;
@@ -256,7 +260,14 @@ namespace CyneRa.PlanetCollabScene.PlanetPlayerControlSystem
             }
             
             // Only objects recorded on enter produce an exit, so exits for filtered or untracked
-            // colliders are dropped.
+            // colliders are dropped; the exit waits for the object's last collider to leave.
+            _insideColliderCounts.TryGetValue(detectableCo, out int count);
+            if (count > 1)
+            {
+                _insideColliderCounts[detectableCo] = count - 1;
+                return;
+            }
+            _insideColliderCounts.Remove(detectableCo);
             if (!_nearbyDetectableObject.Contains(detectableCo))
             {
                 return;
