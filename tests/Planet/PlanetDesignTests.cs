@@ -135,6 +135,23 @@ namespace Tests.Planet
             finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         }
 
+        // J70: a turned placement written as the planet's server is sent it (Rails_QueryHandler.AddOrUpdatePlanetDesign) on a
+        // device whose culture writes a comma for the decimal point reads back with its rotation.
+        [Fact]
+        public void ATurnedPlacementWrittenUnderACommaDecimalCultureReadsBack()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var turn = Quaternion.Euler(0f, 90f, 0f);
+                var written = $"{new Vector3(1.5f, 0f, 2f).ToSerializeVec3().ToValueString()}_{(SerializableQuaternion)turn}_{Vector3.one.ToSerializeVec3().ToValueString()}";
+                Assert.True(CyneRa.PlanetCollabScene.PlanetCollabSocialReplyHelper.TryParseTransform(written, out _, out var rotation, out _));
+                Assert.Equal(turn, rotation);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
         // J68/J70: in play, a tap on the ground, the wheel's build action and a design picked in the gallery place that
         // design where the tap hit: its object checks the design's complexity, asks the planet's server to add it, and
         // once confirmed tells the room and shows it.

@@ -63,8 +63,9 @@ namespace CyneRa.Common
 
         public override string ToString()
         {
-            // Comma-separated with no brackets, unlike SerializableColor's format.
-            return $"{x},{y},{z},{w}";
+            // Comma-separated with no brackets, unlike SerializableColor's format. Numbers use the
+            // invariant culture, as the transform reader (PlanetCollabSocialReplyHelper) parses them.
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", x, y, z, w);
         }
 
         public static implicit operator Quaternion(SerializableQuaternion rValue)
@@ -102,9 +103,9 @@ namespace CyneRa.Common
         
         public static string ToValueString(this SerializableVector3 serializedVec3)
         {
-            // Comma-separated with no spaces, for example "1,2.5,0". Number formatting follows the
-            // current culture, so a comma decimal separator would make the text ambiguous.
-            return $"{serializedVec3.x},{serializedVec3.y},{serializedVec3.z}";
+            // Comma-separated with no spaces, for example "1,2.5,0". Numbers use the invariant
+            // culture, as the reader (PlanetCollabSocialReplyHelper) parses them.
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", serializedVec3.x, serializedVec3.y, serializedVec3.z);
         }
 
         public static string ToValueString(this SerializableVector2 serializedVec2)
