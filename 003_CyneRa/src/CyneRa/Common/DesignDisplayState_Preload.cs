@@ -450,11 +450,11 @@ namespace CyneRa.Common
 
                 // "clientData" carries the requested design ID, which the listener compares
                 // against _targetDesignID.
-                OnPrewviewDesignReplyListener((string) aData["clientData"], true);
+                OnPrewviewDesignReplyListener(errorMsg, true);
             }
             else
             {
-                OnPrewviewDesignReplyListener((string)aData["clientData"], false);
+                OnPrewviewDesignReplyListener(errorMsg, false);
             }
         }
     }
