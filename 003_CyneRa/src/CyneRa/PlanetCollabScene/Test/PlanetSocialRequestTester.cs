@@ -158,7 +158,7 @@ namespace CyneRa.PlanetCollabScene.Test
 			(string, int, Texture2D)? obj = data as (string, int, Texture2D)?;
 			if (obj.HasValue)
 			{
-				Debug.Log((object)$"textureSize: {obj.Value.Item3.texelSize}");
+				Debug.Log((object)$"textureSize: {obj.Value.Item3?.texelSize}");
 				if (obj.Value.Item3 != null)
 				{
 					UnityEngine.Object.Destroy(obj.Value.Item3);
