@@ -321,7 +321,7 @@ namespace CyneRa.PrintCheck
                 // the bounds of the measured meshes, so the two sizes can differ.
                 var bounds = _targetCanvas.GetDesignWorldBounds();
                 var printScore = GetCurrentPrintScore();
-                ExternalLink.OpenUriLink(new System.Uri($"{SocialManager.Instance.activeWebServerAddress}/print_shop/user?token={clientSessionToken}&design_uid={shapeUID}&x={bounds.size.x}&y={bounds.size.y}&z={bounds.size.z}&volume={tempTotalVolume}&print_score={printScore}"));
+                ExternalLink.OpenUriLink(new System.Uri(System.FormattableString.Invariant($"{SocialManager.Instance.activeWebServerAddress}/print_shop/user?token={clientSessionToken}&design_uid={shapeUID}&x={bounds.size.x}&y={bounds.size.y}&z={bounds.size.z}&volume={tempTotalVolume}&print_score={printScore}")));
                 return;
             }
 
