@@ -443,11 +443,11 @@ namespace CyneRa.Common.OutfitLoader
                 }
                 // Answers using the clientData echo, which has to match _targetDesignID for the
                 // listener to act on it.
-                OnPrewviewDesignReplyListener((string)aData["clientData"], true);
+                OnPrewviewDesignReplyListener(callBack, true);
             }
             else
             {
-                OnPrewviewDesignReplyListener((string)aData["clientData"], false);
+                OnPrewviewDesignReplyListener(callBack, false);
             }
         }
     }
