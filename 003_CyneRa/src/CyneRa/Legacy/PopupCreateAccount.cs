@@ -40,7 +40,7 @@ namespace CyneRa.Legacy
             }
             // An empty name marks the border red and sends nothing; a name of only spaces is
             // treated the same way.
-            if (string.IsNullOrEmpty(usernameUIInput.value) || usernameUIInput.value.Trim().Length == 0)
+            if (string.IsNullOrWhiteSpace(usernameUIInput.value))
             {
                 usernameUIInput.gameObject.GetComponentInChildren<UISprite>().color = Color.red;
                 return;

@@ -381,14 +381,9 @@ namespace CyneRa.Legacy
 			{
 				ShapeManager.Instance.HideMessageAtTop();
 			}
-			string text4 = (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel) ? "BlockerEditingSize" : "PlatformSize";
-			// Stored truncated to whole mm. Voxel designs use a separate key set from other
-			// designs.
 			if (num4)
 			{
-				PlayerPrefs.SetInt(text4 + "X", (int)num);
-				PlayerPrefs.SetInt(text4 + "Y", (int)num2);
-				PlayerPrefs.SetInt(text4 + "Z", (int)num3);
+				this.SavePlatformSize(num, num2, num3);
 			}
 			if (num4 && GameMaker.Instance.ActiveGame != null)
 			{
@@ -448,16 +443,23 @@ namespace CyneRa.Legacy
 			return true;
 		}
 
+		// Stored truncated to whole mm. Voxel designs use a separate key set from other
+		// designs.
+		private void SavePlatformSize(float x, float y, float z)
+		{
+			string text4 = (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel) ? "BlockerEditingSize" : "PlatformSize";
+			PlayerPrefs.SetInt(text4 + "X", (int)x);
+			PlayerPrefs.SetInt(text4 + "Y", (int)y);
+			PlayerPrefs.SetInt(text4 + "Z", (int)z);
+		}
+
 		public void ConfirmPlatformResize(bool confirm)
 		{
 			if (confirm)
 			{
 				// force skips the data-loss check, so the popup does not show again.
 				this.SetPlatformSize(this._resizeInput.y, this._resizeInput.x, this._resizeInput.z, ShapeManager.Instance.GetDesign().designType, false, true);
-				string text4 = (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel) ? "BlockerEditingSize" : "PlatformSize";
-				PlayerPrefs.SetInt(text4 + "X", (int)this._resizeInput.x);
-				PlayerPrefs.SetInt(text4 + "Y", (int)this._resizeInput.y);
-				PlayerPrefs.SetInt(text4 + "Z", (int)this._resizeInput.z);
+				this.SavePlatformSize(this._resizeInput.x, this._resizeInput.y, this._resizeInput.z);
 				if (GameMaker.Instance.ActiveGame != null)
 				{
 					GameMaker.Instance.ActiveGame.PlatformResized();

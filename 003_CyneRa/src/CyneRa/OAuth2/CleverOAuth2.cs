@@ -113,16 +113,8 @@ namespace CyneRa.OAuth2
 
             // Waits for a single request, and the listener is stopped after it whatever it holds.
             // If no reply ever comes, this completes only when a later sign-in closes the listener.
-            HttpListenerContext context;
-            try
-            {
-                context = await http.GetContextAsync();
-            }
-            catch (ObjectDisposedException)
-            {
-                return;
-            }
-            catch (HttpListenerException)
+            HttpListenerContext context = await OAuth2Utils.GetContextUnlessClosed(http);
+            if (context == null)
             {
                 return;
             }

@@ -64,6 +64,25 @@ namespace CyneRa.OAuth2
             http.Start();
             return redirectURI;
         }
+        /// <summary>
+        /// Waits for the browser's single request on the listener; null once the listener was
+        /// closed, as a later sign-in closes one that never got a reply.
+        /// </summary>
+        public async static Task<HttpListenerContext> GetContextUnlessClosed(HttpListener http)
+        {
+            try
+            {
+                return await http.GetContextAsync();
+            }
+            catch (ObjectDisposedException)
+            {
+                return null;
+            }
+            catch (HttpListenerException)
+            {
+                return null;
+            }
+        }
         public static void StopHttpListener(nint currentWindow, HttpListener http, HttpListenerContext context)
         {
             // Builds the success page address on first use and keeps it for later calls.

@@ -103,16 +103,8 @@ namespace CyneRa.OAuth2
                 SelectedGalleryItem.Instance.HideFullScreenLoadingIndicator();
             }
 
-            HttpListenerContext context;
-            try
-            {
-                context = await http.GetContextAsync();
-            }
-            catch (ObjectDisposedException)
-            {
-                return;
-            }
-            catch (HttpListenerException)
+            HttpListenerContext context = await OAuth2Utils.GetContextUnlessClosed(http);
+            if (context == null)
             {
                 return;
             }
