@@ -41,7 +41,7 @@ namespace CyneRa.Utilities
                 string startsWithUni = textStore.Substring(startIndex, lengthOfIndex);
 
                 //check if the control sequence text store (startsWithUni) is unicode charecters only
-                if (Regex.IsMatch(startsWithUni, @"[a-f0-9][a-f0-9][a-f0-9][a-f0-9]"))
+                if (Regex.IsMatch(startsWithUni, @"[a-fA-F0-9][a-fA-F0-9][a-fA-F0-9][a-fA-F0-9]"))
                 {
                     //add to store to cross check later
                     matchedStore.Add(startsWithUni);
