@@ -272,6 +272,7 @@ namespace CyneRa.Utilities
             {
                 UpdateMeshFromBevelResult(tempOutputDataMesh, tempNewUnityMesh);
             }
+            UnityEngine.Object.Destroy(tempNewUnityMesh);
 
             // Add regenerated bevel result to canvas
             var tempResultGO = targetCanvas.AddShapeWithDataShape(
@@ -608,7 +609,7 @@ namespace CyneRa.Utilities
             var tempResult = new DataModelMesh();
             // An empty uid makes a new GUID; otherwise the given UID is reused, so the mesh
             // replaces any stored data under that UID.
-            tempResult.uniqueID = uid != "" ? uid : SocialManager.Instance.GenerateGUID();
+            tempResult.uniqueID = !string.IsNullOrEmpty(uid) ? uid : SocialManager.Instance.GenerateGUID();
             tempResult.ownerID = SocialManager.Instance.m_nUserID;
             tempResult.ownerName = SocialManager.Instance.m_sUsername;
             tempResult.meshName = name;
