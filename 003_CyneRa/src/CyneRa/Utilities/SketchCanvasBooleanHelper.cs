@@ -204,7 +204,7 @@ namespace CyneRa.Utilities
             mesh = mesh ?? new DataModelMesh();
 
             // An empty uid gets a fresh GUID.
-            mesh.uniqueID = uid != "" ? uid : SocialManager.Instance.GenerateGUID();
+            mesh.uniqueID = !string.IsNullOrEmpty(uid) ? uid : SocialManager.Instance.GenerateGUID();
             mesh.ownerID = SocialManager.Instance.m_nUserID;
             mesh.ownerName = SocialManager.Instance.m_sUsername;
             mesh.meshName = name;
