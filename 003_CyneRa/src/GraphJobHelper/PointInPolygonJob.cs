@@ -21,9 +21,9 @@ namespace GraphJobHelper
         {
             // This is executed by the Unity main thread when the job is finished
 
-            for (int i = 0; i < InData.Length; i++)
+            for (int i = 0; i < OutData.Length; i++)
             {
-                Debug.Log("Results(" + i + "): " + InData[i]);
+                Debug.Log("Results(" + i + "): " + OutData[i]);
             }
         }
     }
