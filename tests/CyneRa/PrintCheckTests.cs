@@ -49,5 +49,18 @@ namespace Tests.CyneRaScenes
             Assert.Equal(0, check.GetCurrentFloatingShapeCount());
             Assert.Equal(100, check.GetCurrentPrintScore());
         }
+
+        [Fact]
+        public void ACheckCancelledDuringItsUnionJoinsTheShapesWhenRunAgain()
+        {
+            var check = OpenWithCubesAt(Vector3.zero, new Vector3(10, 0, 0));
+            check.RunPrintCheck(ShapeManager.Instance.shapeCanvas);
+            Assert.True(EngineLoop.RunUntil(() => MCut_Dotnet.MCutController.IsMultiCCUnionActive, 600));
+            // A second press while it runs cancels the check.
+            check.RunPrintCheck(ShapeManager.Instance.shapeCanvas);
+            Assert.True(EngineLoop.RunUntil(() => MCut_Dotnet.MCutController.IsCancellingMultiCCUnion, 600));
+            Run(check);
+            Assert.InRange(check.CurrentPrintCheckUnionResult.UnionedGroupInfos.Values.Single().UnionedShapeVolume, 79900f, 80100f);
+        }
     }
 }

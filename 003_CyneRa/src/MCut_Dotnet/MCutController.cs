@@ -165,6 +165,7 @@ namespace MCut_Dotnet
             }
 
             coroutineError = string.Empty;
+            string tempFailedPairError = string.Empty;
 
             List<MCutInput> currentSourceInputQueue = new List<MCutInput>();
             List<MCutInput> nextSourceInputQueue = new List<MCutInput>();
@@ -211,6 +212,7 @@ namespace MCut_Dotnet
                     {
                         case InOutQueryResultType.StandardIntersection:
 
+                            coroutineError = string.Empty;
                             AsyncBoolean(tempCurrentSourceInput, tempCurrentCutInput, doAction,
                             OnBooleanSuccessInternal,
                             OnBooleanFailedInternal,
@@ -263,6 +265,11 @@ namespace MCut_Dotnet
                                         }
                                     }
                                 }
+                            }
+                            else
+                            {
+                                // Kept for the batch, as the next pair resets coroutineError.
+                                tempFailedPairError = coroutineError;
                             }
                             break;
                         case InOutQueryResultType.SourceInsideCut:
@@ -440,7 +447,8 @@ namespace MCut_Dotnet
             }
 
             // Return results
-            onMultiCCBooleanComplete?.Invoke(ProcessedMeshResults, string.Empty);
+            coroutineError = tempFailedPairError;
+            onMultiCCBooleanComplete?.Invoke(ProcessedMeshResults, coroutineError);
         }
 
 
@@ -585,6 +593,7 @@ namespace MCut_Dotnet
         public CoroutineHandle MultiCCUnion (List<MCutInput> srcMCutInputs, McutVersionType mcutVersionType, Action<List<TriangleMeshResult>,string> onMultiCCUnionComplete)
         {
             IsCancelling = false;
+            IsCancellingMultiCCUnion = false;
 
             // Overwrite kills any union already running under this tag, and its completion
             // callback is never invoked.
