@@ -479,6 +479,8 @@ namespace MCut_Dotnet
                 return false;
 
             outMCutInput = GetMCutInputFromGameObject(targetShape);
+            if (outMCutInput == null)
+                return false;
 
             // If the mesh is already one connected component, it is returned as it stands.
             // Otherwise it is rebuilt through a DMesh and checked again.
@@ -499,6 +501,7 @@ namespace MCut_Dotnet
             ConversionHelper.ConvertToListList(dMeshDataRet.newTriangles, 3, out var dMeshTriangleIndices);
 
             outMCutInput.Verts = dMeshVertices;
+            outMCutInput.DoubleVerts = ConversionHelper.ConvertToDoubleList(dMeshVertices);
             outMCutInput.PolygonIndices = dMeshTriangleIndices;
             outMCutInput.IsWorldSpace = true;
 
