@@ -40,20 +40,20 @@ namespace MCut_Dotnet
             this.ShapeTransform = targetInput.ShapeTransform;
             this.Verts = new List<Vector3>(targetInput.Verts);
             this.DoubleVerts = new List<double>(targetInput.DoubleVerts);
-            // Only the outer list is new; the inner index rows are shared with the source, and
-            // ReferredLossyScale is not copied.
+            // Only the outer list is new; the inner index rows are shared with the source.
             this.PolygonIndices = new List<List<int>>(targetInput.PolygonIndices);
+            this.ReferredLossyScale = targetInput.ReferredLossyScale;
             this.ObjString = targetInput.ObjString;
             this.IsWorldSpace = targetInput.IsWorldSpace;
             this.WindOrderType = targetInput.WindOrderType;
         }
 
         /// <summary>
-        /// The lists are taken by reference from the mesh result, not copied, and UniqueId stays
-        /// null here.
+        /// The lists are taken by reference from the mesh result, not copied.
         /// </summary>
         public MCutInput(Custom.Tool.TriangleMeshResult meshResult, bool isWorldSpace = true, WindOrderType facingType = MCut_Dotnet.WindOrderType.CW)
         {
+            this.UniqueId = Guid.NewGuid().ToString();
             this.TargetName = meshResult.meshName;
             this.Verts = meshResult.MeshVertices;
             this.DoubleVerts = meshResult.MeshDoubleVerts;
