@@ -113,7 +113,7 @@ namespace MCut_Dotnet
                 //get the objs output from native code + parse into a string
                 MCutHelper.MarshalUnmananagedStrArray2ManagedStrArray(unPtrStr, strCount, out arrStr);
 
-                int arrStrCount = arrStr.Length;
+                int arrStrCount = arrStr?.Length ?? 0;
 
                 if (arrStr == null)
                 {
