@@ -24,9 +24,9 @@ namespace RuntimeGizmos
             resultsBuffer.Add(pyramidBase.topLeft);
             resultsBuffer.Add(pyramidBase.topRight);
             
-            resultsBuffer.Add(pyramidBase.topLeft);
-            resultsBuffer.Add(pyramidBase.bottomRight);
+            resultsBuffer.Add(pyramidBase.bottomLeft);
             resultsBuffer.Add(pyramidBase.topRight);
+            resultsBuffer.Add(pyramidBase.bottomRight);
 
             // i + 1 reaches 4 on the last pass, so the fourth side closes only if the Square
             // indexer maps 4 back to the first corner.
