@@ -91,9 +91,9 @@ namespace Sketch.Components
                 return false;
             }
 
-            // Unregisters from the surface named by the new id, not from the one stored before, so
-            // a move to another surface leaves the old registration in place.
-            if (!string.IsNullOrEmpty(refSurfaceId) && DrawingManager.LoadedSurfaces.TryGetValue(refSurfaceId, out var previousSurface))
+            // Unregisters from the surface stored before, so a move to another surface drops the
+            // old registration.
+            if (!string.IsNullOrEmpty(SurfaceId) && DrawingManager.LoadedSurfaces.TryGetValue(SurfaceId, out var previousSurface))
             {
                 previousSurface.UnregisterGeneratedPolygonShape(this);
             }
@@ -232,7 +232,7 @@ namespace Sketch.Components
             }
             
             // Destroys the filter's current mesh before swapping it.
-            if (targetMeshFilter.mesh != null)
+            if (targetMeshFilter.sharedMesh != null && targetMeshFilter.sharedMesh != newMeshToUpdate)
                 Destroy(targetMeshFilter.sharedMesh);
 
             targetMeshFilter.sharedMesh = newMeshToUpdate;
