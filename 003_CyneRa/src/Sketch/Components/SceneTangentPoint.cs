@@ -24,8 +24,8 @@ namespace Sketch.Components
 
         void DebugDragHandle()
         {
-            // Clicks over UI never start or end a drag.
-            if (UICanvasHelper.IsPointerOnUI("UI")) return;
+            // Clicks over UI never start a drag; releasing over UI still ends an active one.
+            if (UICanvasHelper.IsPointerOnUI("UI") && !(IsDragging && Input.GetMouseButtonUp(0))) return;
             
             //--detect down event
             if (Input.GetMouseButtonDown(0))
