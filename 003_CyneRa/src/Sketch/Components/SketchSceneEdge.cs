@@ -180,6 +180,16 @@ namespace Sketch.Components
                 // -1 is never a valid slot, so the next zoom switch always reassigns a mesh once
                 // the edge has real length again.
                 _zoomColliderMeshIndex = -1;
+                // The baked meshes are emptied as well, so a zoom switch while collapsed leaves the
+                // collider without a hit area.
+                foreach (var mesh in _meshColliderResolutions)
+                {
+                    if (mesh != null)
+                    {
+                        mesh.Clear();
+                    }
+                }
+
                 return;
             }
 
