@@ -315,6 +315,12 @@ namespace Sketch.Components
                 {
                     editCanvasSaveInfo = tempDesign;
                 }
+                else
+                {
+                    onFillCanvasComplete?.Invoke(false);
+                    Debug.LogError("SketchCanvas - Loading failed: design is no longer available...");
+                    yield break;
+                }
 
                 yield return null;
             }
@@ -488,6 +494,11 @@ namespace Sketch.Components
 
         protected virtual void CheckSketchContent(DesignInfo editCanvasSaveInfo)
         {
+            if (editCanvasSaveInfo.SketchSurfaceMeshes == null)
+            {
+                return;
+            }
+
             foreach (var surfaceMesh in editCanvasSaveInfo.SketchSurfaceMeshes)
             {
                 if(!string.IsNullOrEmpty(surfaceMesh.Key))
