@@ -298,11 +298,11 @@ namespace Sketch.Components
 
         public override bool BBIntersects(GameObject obj, Bounds bounds)
         {
-            // Maps this shape's local space into obj's local space, then fits a box around the
+            // Maps obj's local space into world space, then fits a box around the
             // eight corners of bounds.
-            var matrix4X = obj.transform.worldToLocalMatrix * base.transform.localToWorldMatrix;
+            var matrix4X = obj.transform.localToWorldMatrix;
             var bounds1 = ParentSolidShape.AttachedMeshRenderer.bounds;
-            var bounds2 = new Bounds(matrix4X.MultiplyPoint(bounds1.center), Vector3.zero);
+            var bounds2 = new Bounds(matrix4X.MultiplyPoint(bounds.center), Vector3.zero);
             bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, bounds.extents.y, bounds.extents.z)));
             bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, bounds.extents.y, -bounds.extents.z)));
             bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, -bounds.extents.y, bounds.extents.z)));
@@ -311,8 +311,8 @@ namespace Sketch.Components
             bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, bounds.extents.y, -bounds.extents.z)));
             bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, -bounds.extents.y, bounds.extents.z)));
             bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, -bounds.extents.y, -bounds.extents.z)));
-            // Compares against the renderer's world-space bounds, while bounds2 lies in obj's
-            // local space.
+            // Compares against the renderer's world-space bounds; bounds2 also lies in world
+            // space.
             return bounds1.Intersects(bounds2);
         }
 
