@@ -95,6 +95,7 @@ namespace Sketch.Components
         {
             if (!IsExtrudedShape) return;
 
+            if (_bakedBaseFaceSource != null) Destroy(_bakedBaseFaceSource);
             _bakedBaseFaceSource = new Mesh();
 
             Vector3[] srcVertices = BaseFaceSourceMesh.vertices;
