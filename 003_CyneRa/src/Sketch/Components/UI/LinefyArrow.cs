@@ -32,5 +32,14 @@ namespace Sketch.Components.UI
             int layer = LayerMask.NameToLayer("3DScene");
             lines.Draw(Matrix4x4.identity, SketchCameraManager.Instance.StereoCamera, layer);
         }
+
+        void OnDisable()
+        {
+            if (lines != null)
+            {
+                lines.Dispose();
+                lines = null;
+            }
+        }
     }
 }
