@@ -226,14 +226,13 @@ namespace Sketch.Components
             // Each half of the dimension line stops (oriDist - verticalOffsetDist) / 2 short of
             // the middle, leaving a gap of verticalOffsetDist for the label. Example: oriDist 5,
             // orthographicSize 4 gives a gap of 0.35*4+0.2 = 1.6 and halves of 1.7. When
-            // verticalOffsetDist exceeds oriDist the halves go negative and the mid points cross
-            // over.
+            // verticalOffsetDist exceeds oriDist the single-line layout below is used instead.
             var offseteMidStartPoint = startWorldPos + normDir * ((oriDist - verticalOffsetDist) / 2) + perDir * offsetDist * sign;
             var offseteMidEndPoint = endWorldPos - normDir * ((oriDist - verticalOffsetDist) / 2) + perDir * offsetDist * sign;
             var offseteEndPoint = endWorldPos + perDir * offsetDist * sign;
 
             // if the length of the dimension can fit the name inside,              
-            bool centerLabelFit = oriDist - textBorderSizeRect.x > 0;
+            bool centerLabelFit = oriDist - textBorderSizeRect.x > 0 && oriDist - verticalOffsetDist > 0;
 
             // offsetStartLine
             _startOffsetLine.Start = _startOffsetLine.transform.InverseTransformPoint(startWorldPos);
