@@ -112,5 +112,31 @@ namespace Tests.Sketch
             Assert.True(label != null && label.gameObject.activeInHierarchy, SketchHarness.Dump());
             Assert.Equal("40.00<sub>mm</sub>", label.GetComponent<TMPro.TMP_Text>().text);
         }
+
+        [Fact]
+        public void AnEdgesLengthOpensForEditingInTheUnitItShows()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+            SketchHarness.Tool2D("Move");
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(0, 0, -1)));
+            EngineLoop.Frames(3);
+
+            // A press on the length's label opens it for editing, filled with the 40 mm it shows, which submitted as it is stays 4 units.
+            var dimension = Object.FindObjectOfType<global::Sketch.Components.VisualLineEditableDimensions>();
+            Assert.True(dimension != null, SketchHarness.Dump());
+            var press = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, position = Input.mousePosition };
+            UnityEngine.EventSystems.ExecuteEvents.Execute(dimension.transform.Find("LabelBorders").gameObject, press, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            EngineLoop.Frames(2);
+            Assert.Equal(global::Sketch.Components.VisualLineEditableDimensions.VisualDimensionState.Editing, dimension.CurrentState);
+            var field = dimension.transform.Find("InSceneCanvas/ValueInput").GetComponent<TMPro.TMP_InputField>();
+            Assert.Equal(40f, float.Parse(field.text), 2);
+            SketchHarness.Line("type AdvanceModule/Managers/VisualDimensionsManager/VisualLineEditableDimensions(Clone)/InSceneCanvas/ValueInput " + field.text);
+            EngineLoop.Frames(2);
+            Assert.Equal(global::Sketch.Components.VisualLineEditableDimensions.VisualDimensionState.Confirmed, dimension.CurrentState);
+            Assert.Equal(4f, dimension.DimensionValue, 2);
+        }
     }
 }

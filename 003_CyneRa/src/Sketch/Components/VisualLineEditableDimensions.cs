@@ -429,7 +429,7 @@ namespace Sketch.Components
                 {
                     //update the overlap canvas to right there
                     UpdateEditingInputTransform();
-                    _sceneInputField.text = DimensionValue.ToString();
+                    _sceneInputField.text = ImperialUnitHelper.ToDisplayValue(DimensionValue).ToString();
                 }
 
                 _sceneInputField.gameObject.SetActive(to);
