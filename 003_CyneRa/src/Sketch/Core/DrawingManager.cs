@@ -275,11 +275,16 @@ namespace Sketch.Core
         }
 
         /// <summary>
-        /// This runs even on a duplicate destroyed in Awake, so it also resets the shared state
-        /// machine and clears the static LoadedSurfaces.
+        /// This runs even on a duplicate destroyed in Awake, so only the live instance resets the
+        /// shared state machine and clears the static LoadedSurfaces.
         /// </summary>
         private void OnDestroy()
         {
+            if (Instance != this)
+            {
+                return;
+            }
+
             _sketchStateHandler.DisposeAndResetStateMachine();
 
             if (_sketchAutoSaveHandler != null)
