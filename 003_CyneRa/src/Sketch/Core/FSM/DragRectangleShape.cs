@@ -302,9 +302,9 @@ namespace Sketch.Core.FSM
             var perpendicular2D = Vector2.Perpendicular(edgeDir2D);
             var perpendicularDir = new Vector3(perpendicular2D.x, 0f, perpendicular2D.y);
 
-            // The third point is made local through FocusedSurface, while the other corners use
-            // the current sketch surface.
-            var draggingPoint = FocusedSurface.transform.InverseTransformPoint(thirdPointWorldPos);
+            // The third point is made local through the current sketch surface, like the other
+            // corners.
+            var draggingPoint = localTransform.InverseTransformPoint(thirdPointWorldPos);
 
             // Project point to the perpendicular line passing through pos2
             var projected = Vector3.Project(draggingPoint - Pos2, perpendicularDir);
