@@ -48,6 +48,33 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void TheScaleToolsPointDragAndTheGizmoMoveAfterItAreUndoneOneByOne()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+
+            // The scale tool: the corner is pressed and dragged, then, still selected, dragged on by the gizmo it now holds.
+            SketchHarness.Tool2D("Scale");
+            EngineLoop.Frames(2);
+            SketchHarness.Drag(new Vector3(2, 0, 1), new Vector3(3, 0, 2));
+            Assert.Equal((-2f, -1f, 3f, 2f), Outline());
+            SketchHarness.Drag(new Vector3(3, 0, 2), new Vector3(4, 0, 2));
+            var moved = Outline();
+            Assert.InRange(moved.Item3, 3.5f, 4f);
+
+            Shortcut(KeyCode.Z);
+            Assert.Equal((-2f, -1f, 3f, 2f), Outline());
+            Shortcut(KeyCode.Z);
+            Assert.Equal((-2f, -1f, 2f, 1f), Outline());
+            Shortcut(KeyCode.Y);
+            Assert.Equal((-2f, -1f, 3f, 2f), Outline());
+            Shortcut(KeyCode.Y);
+            Assert.Equal(moved, Outline());
+        }
+
+        [Fact]
         public void ACornersWheelConstrainsItsDistanceToTheNextCornerClicked()
         {
             SketchHarness.OpenNewSketch();

@@ -482,9 +482,7 @@ namespace Sketch.Core.FSM
                     // Coordinates are reported only when exactly one point is being dragged.
                     if (_nodeDragPosDict.Count == 1)
                     {
-                        Vector3 localPos =
-                            SketchCameraManager.Instance.SketchCamera.transform.InverseTransformPoint(
-                                CurrentMovingCPoint.transform.position);
+                        Vector2 localPos = CurrentMovingCPoint.RefNodeData.ToVec2;
                         OnSet2DCoordinates?.Invoke(CurrentMovingCPoint.RefNodeData.UniqueID, localPos.x, localPos.y);
                     }
                 }
@@ -498,9 +496,7 @@ namespace Sketch.Core.FSM
 
                     if (result == SketchNodeMoveStatusType.Success)
                     {
-                        Vector3 localPos =
-                            SketchCameraManager.Instance.SketchCamera.transform.InverseTransformPoint(
-                                CurrentMovingCPoint.transform.position);
+                        Vector2 localPos = CurrentMovingCPoint.RefNodeData.ToVec2;
                         OnSet2DCoordinates?.Invoke(CurrentMovingCPoint.RefNodeData.UniqueID, localPos.x, localPos.y);
 
                         IsDraggingCPoint = true;
@@ -546,6 +542,10 @@ namespace Sketch.Core.FSM
                         planeConstraintGraph,
                         FocusedSurface.PaintedEdges,
                         FocusedSurface.PaintedCPoints);
+
+                    // Tracking restarts from the positions the drag left behind, with new
+                    // containers, so a following gizmo move cannot change the recorded ones.
+                    RestartNodesDragPositionTracking();
                 }
 
                 // The polygon mesh is rebuilt even when nothing moved.
