@@ -284,10 +284,17 @@ namespace Sketch.Core.FSM
 
             if (spawned != null)
             {
-                // Rotation and scale are set directly on the transform after the undoable
-                // creation, so they are not part of that history step.
+                // Rotation and scale are set on the transform after the undoable creation and
+                // then recorded as history steps of their own so the data model keeps them.
+                bool transformChanged = spawned.transform.rotation != rotation
+                    || spawned.transform.localScale != localScale;
                 spawned.transform.rotation = rotation;
                 spawned.transform.localScale = localScale;
+                if (transformChanged)
+                {
+                    spawned.UseCurrentTransformWithUndo(DataModel.UndoRedoType.Rotate);
+                    spawned.UseCurrentTransformWithUndo(DataModel.UndoRedoType.Scale);
+                }
             }
 
             return spawned;
