@@ -672,7 +672,7 @@ namespace Sketch.Core.FSM {
             HashSet<int> ids = new HashSet<int>();
             foreach (SolidShape solid in _selectedShapes) {
                 SketchViewShape view = solid != null ? solid.LocalSketchViewShape : null;
-                if (view != null) {
+                if (view != null && view.dataModelShape?.modelBase != null) {
                     // A HashSet is used because several selected shapes can map to the same ID.
                     ids.Add(view.dataModelShape.modelBase.shapeID);
                 }
