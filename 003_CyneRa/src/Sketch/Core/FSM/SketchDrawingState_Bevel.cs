@@ -104,6 +104,7 @@ namespace Sketch.Core.FSM
         {
             // Cancelling first stops a running bevel from finishing after the state has been left.
             _cts?.Cancel();
+            _cts = null;
             VisualEntity.OnSelectionChanged -= OnHandleSolidShapeSelectionChange;
             ResetAllShapeVisuals();
             CleanUpHighlights();
@@ -332,9 +333,9 @@ namespace Sketch.Core.FSM
         async void ProcessBevelAsync(BevelParams parameters)
         {
             // A fresh token source is made per run; Exit and ResetStateVariables cancel whichever
-            // run is current, which lands in the cancellation branch and returns to shape
-            // selection.
-            _cts = new CancellationTokenSource();
+            // run is current, which lands in the cancellation branch; that returns to shape
+            // selection only while the run is still the current one, not after Exit.
+            CancellationTokenSource cts = _cts = new CancellationTokenSource();
             PopupGenerator.ShowViewPopup("LoadingIconPopup");
             Mesh tempPreprocessedMesh =
                 SketchCanvasBevelHelper.PreprocessMeshForBevel(_selectedShape.AttachedMeshFilter.sharedMesh, 0.0001f);
@@ -362,7 +363,7 @@ namespace Sketch.Core.FSM
             catch (OperationCanceledException)
             {
                 PopupGenerator.HidePopup("LoadingIconPopup", false);
-                ResetToShapeSelection();
+                if (_cts == cts) ResetToShapeSelection();
                 return;
             }
             finally
@@ -501,7 +502,7 @@ namespace Sketch.Core.FSM
         {
             // Uses the filter's mesh vertices with the shape's transform, so edge indices must
             // index this mesh's vertex array.
-            Vector3[] vertices = _selectedShape.AttachedMeshFilter.mesh.vertices;
+            Vector3[] vertices = _selectedShape.AttachedMeshFilter.sharedMesh.vertices;
             Transform t = _selectedShape.transform;
 
             return (t.TransformPoint(vertices[edge.VertexA]),
