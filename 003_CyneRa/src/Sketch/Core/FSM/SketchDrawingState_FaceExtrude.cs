@@ -118,7 +118,7 @@ namespace Sketch.Core.FSM
             // swapping them turns the arrowhead around.
             dimensionArrowPolyline.SetTextureOffset(0, 1f);
             dimensionArrowPolyline.SetTextureOffset(1, 0f);
-            dimensionArrowPolyline.Draw(_selection.mesh.transform.localToWorldMatrix, SketchCameraManager.Instance.StereoCamera,
+            dimensionArrowPolyline.Draw(Matrix4x4.identity, SketchCameraManager.Instance.StereoCamera,
                 LayerMask.NameToLayer("3DScene"));
             // A new polyline is built every frame, so each one is freed a frame after it is drawn
             // to keep them from piling up.
@@ -198,10 +198,9 @@ namespace Sketch.Core.FSM
 
         void EndFaceDrag()
         {
+            _dragState.active = false;
             if (!_solidShape || _selection.mesh == null || _selection.face == null)
                 return;
-
-            _dragState.active = false;
         }
 
         void UpdateFaceDrag()
