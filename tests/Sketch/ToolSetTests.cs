@@ -50,6 +50,27 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void MergingAnotherGroupByItsKingLeavesOneKing()
+        {
+            SketchHarness.OpenNewSketch();
+            var boxes = new[] { -4f, -2f, 1f, 3f }.Select(x => SketchHarness.DrawAndExtrudeBox(new Vector3(x, 0, -1), new Vector3(x + 1, 0, 1), 2f)).ToArray();
+            void Group(params float[] xs)
+            {
+                SketchHarness.ToolButton(SketchStateType.Group3DShape);
+                foreach (float x in xs) SketchHarness.Click(new Vector3(x + 0.5f, 2, 0));
+                Press(Panel<StereoView_GroupToolPanelUI>(), "_confirmBtn");
+            }
+            Group(-4, -2);
+            Group(1, 3);
+            // The first group's member, then the second group's king: the second group joins the first.
+            Group(-4, 1);
+
+            var models = boxes.Select(s => s.LocalSketchViewShape.dataModelShape.modelBase).ToArray();
+            Assert.Single(models.Select(m => m.groupUID).Distinct());
+            Assert.Single(models, m => m.isGroupKing);
+        }
+
+        [Fact]
         public void ALinearPatternOfThreeMakesCopiesAlongXAndUndoRemovesThem()
         {
             SketchHarness.OpenNewSketch();

@@ -144,6 +144,7 @@ namespace Sketch.Core.FSM
             SketchSolidInteractable.AllowHovering = false;
 
             RestartGroupSelection();
+            OnGroupingModeChanged?.Invoke(true);
         }
 
         /// <summary>
@@ -163,6 +164,7 @@ namespace Sketch.Core.FSM
 
             // Reset state
             GroupSelectionState = SketchDrawingGroupStateType.None;
+            OnGroupingModeChanged?.Invoke(false);
 
             CompleteToolToMoveState(selectedShapes, true);
         }
@@ -373,7 +375,7 @@ namespace Sketch.Core.FSM
                         }
                     }
 
-                    if (string.IsNullOrEmpty(sampleFinalGroupUID) && !string.IsNullOrEmpty(currentUID))
+                    if (string.IsNullOrEmpty(sampleFinalGroupUID) && !string.IsNullOrEmpty(currentUID) && changedShapes.Contains(viewShape.ParentSolidShape))
                     {
                         sampleFinalGroupUID = currentUID;
                     }
@@ -542,6 +544,7 @@ namespace Sketch.Core.FSM
             if (!string.IsNullOrEmpty(existingGroupUID) && existingGroupUID != currentGroupUID)
             {
                 var existingMembers = SketchGroupHelper.GetAllShapesInGroup(existingGroupUID);
+                viewShape.dataModelShape.modelBase.isGroupKing = false;
                 foreach (SolidShape existingMember in existingMembers)
                 {
                     if (!shapesToAdd.Contains(existingMember))
@@ -627,8 +630,8 @@ namespace Sketch.Core.FSM
 
         private void RestartGroupSelection()
         {
-            SketchInteractableElement.SetSelectedObjects(null, false);
             EnterGroupingMode();
+            SketchInteractableElement.SetSelectedObjects(null, false);
 
             GroupSelectionState = SketchDrawingGroupStateType.SelectingAnchorShape;
         }
