@@ -501,7 +501,7 @@ namespace Sketch.Core.FSM
                     // A null source is snapshotted as positiveInfinity, so this detects a shape
                     // that was null at snapshot time but has since been replaced, or one that
                     // became null after a real position was recorded.
-                    if (_lastSourcePositions[copyIndex] != Vector3.positiveInfinity)
+                    if (!_lastSourcePositions[copyIndex].Equals(Vector3.positiveInfinity))
                     {
                         return true;
                     }
@@ -622,6 +622,7 @@ namespace Sketch.Core.FSM
 
             if (_radialCenterHandle != null)
             {
+                UnityEngine.Object.Destroy(_radialCenterHandle.GetComponent<MeshFilter>().sharedMesh);
                 UnityEngine.Object.Destroy(_radialCenterHandle);
                 _radialCenterHandle = null;
                 _radialCenterVisual = null;
