@@ -104,9 +104,9 @@ namespace Sketch.Core.FSM
                     UnityEngine.LayerMask.GetMask("3DScene")))
                 {
                     var snapInfo = SnapToGrid(hit.point);
-                    if (DrawingManager.SnapToGrid)
-                        UnityEngine.Physics.Raycast(new Ray(snapInfo.position - ray.direction * 2, ray.direction), out hit, UnityEngine.Mathf.Infinity,
-                            UnityEngine.LayerMask.GetMask("3DScene"));
+                    if (DrawingManager.SnapToGrid && !UnityEngine.Physics.Raycast(new Ray(snapInfo.position - ray.direction * 2, ray.direction), out hit, UnityEngine.Mathf.Infinity,
+                            UnityEngine.LayerMask.GetMask("3DScene")))
+                        return;
 
                     if (hit.collider.gameObject.CompareTag("DrawingSurface"))
                     {
@@ -232,11 +232,11 @@ namespace Sketch.Core.FSM
                         "DrawingSurface", out UnityEngine.RaycastHit hit))
                     {
                         var snapInfo = SnapToGrid(hit.point);
-                        if (CachedLastAddedCPoint != null)
+                        if (CachedSecondLastAddedCPoint != null)
                         {
                             GraphDimensionManager.Instance.DrawLineByPosition_Frame(LastAddedCPoint.transform.position, snapInfo.position);
                             GraphDimensionManager.Instance.DrawLineDimensionByPositions_Frame(LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform, 1f);
-                            GraphDimensionManager.Instance.DrawLineAngles_Frame(CachedLastAddedCPoint.transform.position, LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform);
+                            GraphDimensionManager.Instance.DrawLineAngles_Frame(CachedSecondLastAddedCPoint.transform.position, LastAddedCPoint.transform.position, snapInfo.position, DrawingManager.CurrentSketchSurface.transform);
                         }
                         else
                         {
