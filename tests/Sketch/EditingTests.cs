@@ -48,6 +48,36 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void TheMoveToolsGizmoMovesTheSelectedCornerAsFarAsThePointer()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+
+            // The move tool: the corner is pressed and dragged; then the gizmo it now holds is pulled past its start distance
+            // and on in one move, which is the gizmo's first movement.
+            SketchHarness.Tool2D("Move");
+            EngineLoop.Frames(2);
+            SketchHarness.Drag(new Vector3(2, 0, 1), new Vector3(3, 0, 2));
+            Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(3, 0, 2)));
+            EngineLoop.Frame();
+            Input.SetMouseButton(0, true);
+            EngineLoop.Frames(2);
+            foreach (float x in new[] { 3.1f, 4f })
+            {
+                Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(x, 0, 2)));
+                EngineLoop.Frames(2);
+            }
+            Input.SetMouseButton(0, false);
+            EngineLoop.Frames(2);
+            // The gizmo measures from where it started, a little past 3.
+            var moved = Outline();
+            Assert.Equal(2f, moved.Item4);
+            Assert.InRange(moved.Item3, 3.9f, 4f);
+        }
+
+        [Fact]
         public void TheScaleToolsPointDragAndTheGizmoMoveAfterItAreUndoneOneByOne()
         {
             SketchHarness.OpenNewSketch();

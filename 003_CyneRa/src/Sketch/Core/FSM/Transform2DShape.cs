@@ -473,7 +473,7 @@ namespace Sketch.Core.FSM
 
                                 if (_nodeDragPosDict.Count == 1)
                                 {
-                                    Vector3 updatedPos = SketchCameraManager.Instance.SketchCamera.transform.InverseTransformPoint(CurrentMovingCPoint.transform.position);
+                                    Vector2 updatedPos = CurrentMovingCPoint.RefNodeData.ToVec2;
                                     OnSet2DCoordinates?.Invoke(
                                         CurrentMovingCPoint.RefNodeData.UniqueID,
                                         updatedPos.x, updatedPos.y);
@@ -486,7 +486,7 @@ namespace Sketch.Core.FSM
                                 if (GraphNodeConstraintManager.Instance.TryMoveNode(
                                         CurrentMovingCPoint.RefNodeData.UniqueID, _endDragPos) == SketchNodeMoveStatusType.Success)
                                 {
-                                    Vector3 updatedPos = SketchCameraManager.Instance.SketchCamera.transform.InverseTransformPoint(CurrentMovingCPoint.transform.position);
+                                    Vector2 updatedPos = CurrentMovingCPoint.RefNodeData.ToVec2;
                                     OnSet2DCoordinates?.Invoke(
                                         CurrentMovingCPoint.RefNodeData.UniqueID,
                                         updatedPos.x, updatedPos.y);
@@ -540,6 +540,10 @@ namespace Sketch.Core.FSM
                             constraintGraph,
                             FocusedSurface.PaintedEdges,
                             FocusedSurface.PaintedCPoints);
+
+                        // Tracking restarts from the positions the drag left behind, with new
+                        // containers, so a following gizmo move cannot change the recorded ones.
+                        RestartNodesDragPositionTracking();
                     }
                 }
 
@@ -701,15 +705,15 @@ namespace Sketch.Core.FSM
         {
             if (movementAmount.magnitude > 0f)
             {
-                // The first non-zero movement only copies the dictionary and does not move any
-                // nodes. Nodes start moving from the second movement onward.
+                // The first non-zero movement copies the dictionary before the nodes are moved
+                // by that same movement.
                 if (_gizmoDragPosDict.Count == 0)
                 {
                     // The copy is a new dictionary but shares the same PositionChangeContainer
                     // objects, so the ToPos writes below also show up in _nodeDragPosDict.
                     _gizmoDragPosDict = new Dictionary<string, PositionChangeContainer>(_nodeDragPosDict);
                 }
-                else
+                if (_gizmoDragPosDict.Count > 0)
                 {
                     Vector3 localMoveAmount = DrawingManager.CurrentSketchSurface.transform.InverseTransformVector(movementAmount);
                     Vector2 deltaAmt = new Vector2(localMoveAmount.x, localMoveAmount.z);
