@@ -563,9 +563,10 @@ namespace Sketch.Core
                 float angle2 = 180 + rightToTipAngle;
                 
                 bool reverseAngle = false;
-                // The arc can run from angle1 or from angle1-360. The span that is shorter is
-                // used, and smallestDiff is that span in degrees, shown as the label.
-                float firstCheck = angle1 - 360;
+                // The arc can run from angle1 or from angle1 shifted a full turn towards angle2.
+                // The span that is shorter is used, and smallestDiff is that span in degrees,
+                // shown as the label.
+                float firstCheck = angle1 > angle2 ? angle1 - 360 : angle1 + 360;
                 float smallestDiff = Mathf.Abs(firstCheck - angle2);
                 
                
