@@ -97,5 +97,16 @@ namespace Tests.Sketch
             Assert.False(graph.TryAddConstraint("a", "c", PointConstraintType.Dist_X, 1f));
             Assert.False(graph.TryAddConstraint("a", "a", PointConstraintType.Dist_Y, 1f));
         }
+
+        [Fact]
+        public void AnXDistanceIsAddedToAPairThatAlreadyKeepsItsYDistance()
+        {
+            var graph = Graph(("a", 2, 0), ("b", 5, 3));
+
+            Assert.True(graph.TryAddConstraint("a", "b", PointConstraintType.Dist_Y, 3f));
+            Assert.True(graph.TryAddConstraint("a", "b", PointConstraintType.Dist_X, 4f));
+            Assert.True(((SketchPlanePoint)graph.NodePoints["b"]).ConfirmPreparedMove(out var moved));
+            Assert.Equal(new Vector2(6, 3), moved);
+        }
     }
 }

@@ -207,6 +207,8 @@ namespace Sketch.Core
                 nodePointToRemove.RemoveNeighbor(connectedNode.UniqueID); 
             }
 
+            foreach (string constraintKey in new List<string>(nodePointToRemove.LocalConstraints.Keys))
+                TryRemoveConstraint(nodeIdToRemove, constraintKey);
             this.NodePoints.Remove(nodeIdToRemove);
             return true;
         }
@@ -416,6 +418,13 @@ namespace Sketch.Core
                             refAngleRightPoint.LocalConstraints.Remove(constraintUniqueId);
                     }
 
+                    foreach (SketchPlanePoint anglePoint in NodePoints.Values)
+                    {
+                        if (anglePoint.LocalConstraints.ContainsKey(constraintUniqueId)
+                            && ReferenceEquals(anglePoint.LocalConstraints[constraintUniqueId], angleConstraint))
+                            anglePoint.LocalConstraints.Remove(constraintUniqueId);
+                    }
+
 
                     break;
                 default:
@@ -499,9 +508,11 @@ namespace Sketch.Core
                 switch (constraint)
                 {
                     case PointConstraint pointConstraint:
-                        // Reaching a prefix node (the source of a constraint being added) fails
-                        // the whole move.
-                        if (prefixNodes != null && prefixNodes.Contains(pointConstraint.ReferencedPointId))
+                        // Reaching a prefix node (the source of a constraint being added) through a
+                        // constraint that would pass on a non-zero move fails the whole move.
+                        if (prefixNodes != null && prefixNodes.Contains(pointConstraint.ReferencedPointId)
+                            && !(pointConstraint.ConstraintType == PointConstraintType.Dist_X && moveDir.x == 0f)
+                            && !(pointConstraint.ConstraintType == PointConstraintType.Dist_Y && moveDir.y == 0f))
                             return SketchNodeMoveStatusType.Fail;
                         switch (pointConstraint.ConstraintType)
                         {
