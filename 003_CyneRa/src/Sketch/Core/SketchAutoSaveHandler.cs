@@ -31,9 +31,10 @@ namespace Sketch.Core
                 _currentCancellationToken = null;
             }
             _currentCancellationToken = new CancellationTokenSource();
+            CancellationToken token = _currentCancellationToken.Token;
             // The loop runs on the thread pool and the token is attached outside it too, so
             // cancelling stops the await even if the loop is between checks.
-            _currentRunningTask = UniTask.RunOnThreadPool(RunAutoSavingScheduler).AttachExternalCancellation(_currentCancellationToken.Token);
+            _currentRunningTask = UniTask.RunOnThreadPool(() => RunAutoSavingScheduler(token)).AttachExternalCancellation(token);
         }
         /// <summary>
         /// Safe to call repeatedly: a null token source means no loop is registered.
@@ -48,11 +49,10 @@ namespace Sketch.Core
         }
 
         // Major logic component
-        private async UniTask RunAutoSavingScheduler()
+        private async UniTask RunAutoSavingScheduler(CancellationToken _token)
         {
-            // The token is captured once here, so later registrations that replace the source do
+            // The token is captured at registration, so later registrations that replace the source do
             // not affect this loop's own cancellation.
-            CancellationToken _token = _currentCancellationToken.Token;
             _internalTaskCounter++;
             while (true)
             {
