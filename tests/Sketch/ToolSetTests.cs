@@ -165,6 +165,23 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void AFailedBooleanOfSolidsThatDoNotMeetLeavesTheCuttersModifiersAsTheyWere()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.DrawAndExtrudeBox(new Vector3(-3, 0, -1), new Vector3(-1, 0, 1), 2f);
+            var cutter = SketchHarness.DrawAndExtrudeBox(new Vector3(1, 0, -1), new Vector3(3, 0, 1), 2f);
+            var modifiers = cutter.LocalSketchViewShape.dataModelShape.modelBase.modifiers.ToList();
+            SketchHarness.ToolButton(SketchStateType.Boolean3DShape);
+            var panel = Panel<StereoView_BooleanToolPanelUI>();
+            SketchHarness.Click(new Vector3(2, 2, 0));
+            Press(panel, "_confirmBtn");
+            SketchHarness.Click(new Vector3(-2, 2, 0));
+            Press(panel, "_confirmBtn");
+            Assert.True(EngineLoop.RunUntil(() => Doozy.Engine.UI.UIPopup.VisiblePopups.Any(p => p.PopupName == "SketchMessagePopup"), 300), SketchHarness.Dump());
+            Assert.Equal(modifiers, cutter.LocalSketchViewShape.dataModelShape.modelBase.modifiers);
+        }
+
+        [Fact]
         public void ABoxMinusASmallerBoxThroughItIsASolidWithAHoleWhichUndoAndRedoTakeBackAndRedo()
         {
             SketchHarness.OpenNewSketch();

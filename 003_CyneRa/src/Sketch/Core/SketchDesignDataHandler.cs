@@ -143,6 +143,7 @@ namespace Sketch.Core {
                         _sketchShapeCanvas.ValidateAndFillCanvas(LoadedDesign, _cachedOnLoadingCompleteAction);
                     } else {
                         LoadedDesign.waitingForResponse = false;
+                        _cachedOnLoadingCompleteAction?.Invoke(false);
 
                         //Show a generic error and do not save
                         var advanceConfig = new AdvanceModuleConfig {
@@ -175,7 +176,7 @@ namespace Sketch.Core {
 
                     // Default planes are reset but kept. Every other surface is removed from the
                     // dictionary and destroyed.
-                    if (!planeSurface.IsDefaultPlane) {
+                    if (planeSurface != null && !planeSurface.IsDefaultPlane) {
                         DrawingManager.LoadedSurfaces.Remove(surfaceUID);
                         Destroy(planeSurface.gameObject);
                     }
@@ -1053,6 +1054,19 @@ namespace Sketch.Core {
                 DeleteGivenShapesInternal(errorCachedViewShapes);
                 yield return null;
 
+                foreach (var errorCutShape in cutShapes) {
+                    if (errorCutShape == null || booleanQueueDictionary.ContainsKey(errorCutShape.gameObject))
+                        continue;
+
+                    var errorCutViewShape = errorCutShape.GetComponent<ViewShape>();
+                    if (errorCutViewShape == null)
+                        continue;
+
+                    errorCutViewShape.dataModelShape.RemoveModifier(ModifierType.BooleanSubtract);
+                    errorCutViewShape.dataModelShape.RemoveModifier(ModifierType.BooleanIntersect);
+                    errorCutViewShape.dataModelShape.RemoveModifier(ModifierType.BooleanResult);
+                }
+
                 //revert temp state of all affected source and cut objects
                 foreach (var cutOrSourceShapeKeyValuePair in booleanQueueDictionary) {
                     var cutShape = cutOrSourceShapeKeyValuePair.Key;
@@ -1062,11 +1076,14 @@ namespace Sketch.Core {
                     var cutViewShape = cutShape.GetComponent<ViewShape>();
                     cutViewShape.dataModelShape.RemoveModifier(ModifierType.BooleanSubtract);
                     cutViewShape.dataModelShape.RemoveModifier(ModifierType.BooleanIntersect);
+                    cutViewShape.dataModelShape.RemoveModifier(ModifierType.BooleanResult);
                     cutViewShape.dataModelShape.modelBase.wasMergedByBoolean = false;
                     cutViewShape.gameObject.SetActive(true);
 
                     foreach (var sourceShape in cutOrSourceShapeKeyValuePair.Value) {
                         var sourceViewShape = sourceShape != null ? sourceShape.GetComponent<ViewShape>() : null;
+                        if (sourceViewShape == null)
+                            continue;
                         sourceViewShape.dataModelShape.modelBase.wasMergedByBoolean = false;
                         sourceShape.SetActive(true);
                     }
