@@ -416,7 +416,7 @@ namespace Sketch.Core
 
                 // The outgoing king is skipped by reference, so it can stay in the dictionary
                 // while a replacement is picked.
-                if (svs.ParentSolidShape == excludeShape)
+                if (svs.ParentSolidShape == null || svs.ParentSolidShape == excludeShape)
                     continue;
 
                 // These are local mesh bounds; the comparison ignores each shape's scale and
