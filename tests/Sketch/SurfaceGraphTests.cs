@@ -108,5 +108,16 @@ namespace Tests.Sketch
             Assert.True(((SketchPlanePoint)graph.NodePoints["b"]).ConfirmPreparedMove(out var moved));
             Assert.Equal(new Vector2(6, 3), moved);
         }
+
+        [Fact]
+        public void AMoveRefusedOnItsYAxisPreparesNoPartOfIt()
+        {
+            var point = (SketchPlanePoint)Graph(("a", 0, 0)).NodePoints["a"];
+
+            Assert.True(point.TryPrepareMove(new Vector2(0, 2)));
+            Assert.False(point.TryPrepareMove(new Vector2(3, 1)));
+            Assert.True(point.ConfirmPreparedMove(out var moved));
+            Assert.Equal(new Vector2(0, 2), moved);
+        }
     }
 }

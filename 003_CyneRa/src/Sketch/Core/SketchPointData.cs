@@ -101,6 +101,9 @@ namespace Sketch.Core
         /// </summary>
         public bool TryPrepareMove(Vector2 moveDelta)
         {
+            if (moveDelta.y != 0f && !float.IsNaN(PrepareY) && !Mathf.Approximately(Y + moveDelta.y, PrepareY))
+                return false;
+
             if (moveDelta.x != 0f)
             {
                 if (!float.IsNaN(PrepareX))
