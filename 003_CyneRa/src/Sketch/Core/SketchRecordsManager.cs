@@ -709,10 +709,15 @@ namespace Sketch.Core
             {
                 return;
             }
-            // When both stacks are empty, this returns early and the surface keeps whatever
-            // records it already had.
+            // When both stacks are empty, the loaded surface's records are cleared and this
+            // returns early.
             if (LoadedUndoActions.Count == 0 && LoadedRedoActions.Count == 0)
             {
+                if (LoadedSurfaceData != null)
+                {
+                    LoadedSurfaceData.CurrentActionIndex = 0;
+                    LoadedSurfaceData.SurfaceActionRecords.Clear();
+                }
                 return;
             }
 
