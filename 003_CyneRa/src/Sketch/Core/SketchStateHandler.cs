@@ -130,6 +130,7 @@ namespace Sketch.Core
                 case SketchStateType.Magnet3DShape:
                 case SketchStateType.Pattern3DShape:
                 case SketchStateType.AlignmentTool:
+                case SketchStateType.OrientWorld:
                     return true;
                 default:
                     // The slerp camera transitions count as stereo only when the caller asks for
