@@ -60,6 +60,23 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void TheExportsDummyCopiesLeaveTheSolidItsMesh()
+        {
+            SketchHarness.OpenNewSketch();
+            var solid = SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
+            int triangles = solid.AttachedMeshFilter.sharedMesh.triangles.Length;
+
+            // The STL export's temporary copies of the visible shapes, written and then cleaned up.
+            var dummies = global::Sketch.Helper.AdvanceModuleHelper.CreateDummyAdvancedModularShapes(DrawingManager.ExtractAdvancedModularVisibleShapes(), new Vector3(90, 0, 180));
+            global::Sketch.Helper.AdvanceModuleHelper.CleanUpDummyShapes(dummies.root);
+            EngineLoop.Frames(2);
+
+            Assert.True(solid.AttachedMeshFilter.sharedMesh != null);
+            Assert.Equal(triangles, solid.AttachedMeshFilter.sharedMesh.triangles.Length);
+            Assert.Equal(2f, WorldBounds(solid).size.y, 2);
+        }
+
+        [Fact]
         public void TurningAToolOffGoesBackToMovingShapes()
         {
             SketchHarness.OpenNewSketch();

@@ -97,6 +97,7 @@ namespace Sketch.Helper
                 // Destroys the whole instance on failure so that no empty polygon is left under
                 // the parent root.
                 UnityEngine.Object.Destroy(go);
+                UnityEngine.Object.Destroy(meshFromPoly);
                 return null;
             }
 			
@@ -176,6 +177,7 @@ namespace Sketch.Helper
             if (!shape.BuildPolygon(meshFromPoly, surfaceId, listOfNodeIds, mapKey))
             {
                 UnityEngine.Object.Destroy(go);
+                UnityEngine.Object.Destroy(meshFromPoly);
                 return null;
             }
 
@@ -792,9 +794,9 @@ namespace Sketch.Helper
                 var newMaterial = new Material(std);
                 newMaterial.color = meshRenderer.sharedMaterial.color;
 
-                // Reading MeshFilter.mesh instantiates a per-object copy of the source mesh, and
-                // the cleanup destroys that copy.
-                modTempMeshFilter.mesh = meshFilter.mesh;
+                // A separate copy of the source's shared mesh is made for the dummy, and the
+                // cleanup destroys that copy.
+                modTempMeshFilter.mesh = UnityEngine.Object.Instantiate(meshFilter.sharedMesh);
                 modTempMeshRenderer.material = newMaterial;
                 newMeshFilters.Add(modTempMeshFilter);
             }
