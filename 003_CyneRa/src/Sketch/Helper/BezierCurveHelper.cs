@@ -23,16 +23,18 @@ namespace Sketch.Helper
         {
             // Set up the polynomial for intersection calculation
             // This finds where the Bezier curve intersects with the line by solving polynomial equations
+            float nx = lineSegEnd.z - lineSegStart.z;
+            float nz = lineSegStart.x - lineSegEnd.x;
             float[] coefficients = {
-                lineSegStart.x - bCurve.P0.x + 3 * bCurve.P1.x - 3 * bCurve.P2.x + bCurve.P3.x,
-                3 * bCurve.P0.x - 6 * bCurve.P1.x + 3 * bCurve.P2.x,
-                -3 * bCurve.P0.x + 3 * bCurve.P1.x,
-                bCurve.P0.x - lineSegStart.x
+                nx * (-bCurve.P0.x + 3 * bCurve.P1.x - 3 * bCurve.P2.x + bCurve.P3.x) + nz * (-bCurve.P0.z + 3 * bCurve.P1.z - 3 * bCurve.P2.z + bCurve.P3.z),
+                nx * (3 * bCurve.P0.x - 6 * bCurve.P1.x + 3 * bCurve.P2.x) + nz * (3 * bCurve.P0.z - 6 * bCurve.P1.z + 3 * bCurve.P2.z),
+                nx * (-3 * bCurve.P0.x + 3 * bCurve.P1.x) + nz * (-3 * bCurve.P0.z + 3 * bCurve.P1.z),
+                nx * (bCurve.P0.x - lineSegStart.x) + nz * (bCurve.P0.z - lineSegStart.z)
             };
 
             // The root array keeps NaN in its unused slots. NaN fails both range comparisons
             // below, so those slots are skipped without a separate check.
-            float[] roots = PolynomialRoots(coefficients);
+            float[] roots = CubicRoots(coefficients);
 
             foreach (float root in roots)
             {
@@ -77,8 +79,8 @@ namespace Sketch.Helper
                 if (root >= 0 && root <= 1)
                 {
                     Vector3 possibleIntersection = BezierCurvePoint(root, p.P0, p.P1, p.P2, p.P3);
-                    // Confirmation against q uses IsOnCurve, which only accepts points within
-                    // 0.001 of one of q's 11 sample points.
+                    // Confirmation against q uses IsOnCurve, which accepts points within
+                    // 0.001 of q.
                     if (IsOnCurve(possibleIntersection, q.P0, q.P1, q.P2, q.P3))
                     {
                         return possibleIntersection;
@@ -132,20 +134,21 @@ namespace Sketch.Helper
         /// <returns>True if the point is on the curve (within tolerance), false otherwise</returns>
         public static bool IsOnCurve(Vector3 point, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
         {
-            // The curve is tested only at the 11 parameters 0, 0.1, ... 1.0, not continuously.
+            // The curve is first tested at the 11 parameters 0, 0.1, ... 1.0.
             float step = 0.1f;
             for (int i = 0; i <= 10; i++)
             {
                 float t = i * step;
                 Vector3 curvePoint = BezierCurvePoint(t, p0, p1, p2, p3);
-                // A point lying on the curve between two samples, farther than 0.001 from both,
-                // reports false.
+                // A point lying on the curve between two samples is checked against the nearest
+                // curve point below.
                 if ((point - curvePoint).magnitude < 0.001f) // Small epsilon for floating point errors
                 {
                     return true;
                 }
             }
-            return false;
+            float nearestT = FindBezierParameter(point, p0, p1, p2, p3);
+            return (point - BezierCurvePoint(nearestT, p0, p1, p2, p3)).magnitude < 0.001f;
         }
 
         /// <summary>
@@ -746,6 +749,49 @@ namespace Sketch.Helper
                 roots[2] = float.NaN;
             }
 
+            return roots;
+        }
+
+        /// <summary>
+        /// Finds the real roots of the cubic at^3 + bt^2 + ct + d given as [a, b, c, d].
+        /// Unused slots of the returned array are NaN.
+        /// </summary>
+        private static float[] CubicRoots(float[] coefficients)
+        {
+            float[] roots = { float.NaN, float.NaN, float.NaN };
+            double a = coefficients[0], b = coefficients[1], c = coefficients[2], d = coefficients[3];
+            if (a == 0.0 && b == 0.0)
+            {
+                roots[0] = (float)(-d / c);
+                return roots;
+            }
+            if (a == 0.0)
+                return PolynomialRoots(new float[] { (float)d, (float)c, (float)b });
+            double A = b / a, B = c / a, C = d / a;
+            double p = B - A * A / 3.0;
+            double q = 2.0 * A * A * A / 27.0 - A * B / 3.0 + C;
+            double disc = q * q / 4.0 + p * p * p / 27.0;
+            double shift = -A / 3.0;
+            if (disc > 0.0)
+            {
+                double s = System.Math.Sqrt(disc);
+                double u = -q / 2.0 + s;
+                double v = -q / 2.0 - s;
+                u = System.Math.Sign(u) * System.Math.Pow(System.Math.Abs(u), 1.0 / 3.0);
+                v = System.Math.Sign(v) * System.Math.Pow(System.Math.Abs(v), 1.0 / 3.0);
+                roots[0] = (float)(u + v + shift);
+            }
+            else if (p == 0.0)
+            {
+                roots[0] = (float)shift;
+            }
+            else
+            {
+                double r = 2.0 * System.Math.Sqrt(-p / 3.0);
+                double phi = System.Math.Acos(System.Math.Max(-1.0, System.Math.Min(1.0, 3.0 * q / (2.0 * p) * System.Math.Sqrt(-3.0 / p))));
+                for (int k = 0; k < 3; k++)
+                    roots[k] = (float)(r * System.Math.Cos(phi / 3.0 - 2.0 * System.Math.PI * k / 3.0) + shift);
+            }
             return roots;
         }
     }
