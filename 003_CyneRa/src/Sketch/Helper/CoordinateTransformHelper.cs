@@ -56,7 +56,7 @@ public static class CoordinateTransformHelper
         /// </summary>
         /// <param name="planeMatrix">The 3x4 transformation matrix defining the plane's orientation and position</param>
         /// <param name="pointToCheck">The world coordinate point to test for plane membership</param>
-        /// <returns>True if the point's local Z-coordinate is exactly zero, false otherwise</returns>
+        /// <returns>True if the point's local Z-coordinate is zero within float tolerance, false otherwise</returns>
         public static bool IsPointWintinPlane(Matrix4x4 planeMatrix, Vector3 pointToCheck)
         {
             // The matrix is inverted on every call, and the local Z is the signed distance from
@@ -64,9 +64,9 @@ public static class CoordinateTransformHelper
             var point = planeMatrix.inverse.MultiplyPoint3x4(pointToCheck);
             Debug.Log("IsPointWintinPlane: " + pointToCheck.ToString() + " to " + point.ToString());
 
-            // Only an exactly zero local Z counts as inside. Points off by rounding error report
-            // false.
-            return point.z == 0;
+            // A local Z within float tolerance of zero counts as inside, so rounding error from
+            // the inverse transform does not exclude points on the plane.
+            return Mathf.Abs(point.z) < Vector3.kEpsilon;
             
         }
         
