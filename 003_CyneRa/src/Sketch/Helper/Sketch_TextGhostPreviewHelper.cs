@@ -30,6 +30,9 @@ namespace Sketch.Helper
         /// </summary>
         public static Transform CreateOrReplaceGhost(Mesh displayMesh, Vector3 position, float uniformScale)
         {
+            // Handing back the mesh the current ghost already owns keeps it alive.
+            if (_ownedMesh == displayMesh)
+                _ownedMesh = null;
             ClearGhost();
             if (displayMesh == null)
                 return null;
