@@ -115,7 +115,7 @@ namespace Sketch.UI.ContextWheel
                 {
                     // Fire event so as to open context window
                     _localEventNotifier.NotifyEvent("ContextWheelEvent_OnSpawnContextWheel_Position", (
-                            contextWheelData, eventData.pointerCurrentRaycast.worldPosition, parentCPoint
+                            contextWheelData, eventData.pointerPressRaycast.worldPosition, parentCPoint
                         )
                     );
                 }
@@ -252,6 +252,12 @@ namespace Sketch.UI.ContextWheel
 
         private void OnDisplayModeChanged(bool to)
         {
+            // Selected points keep their look while they stay in the selection.
+            if (CurrentState == InteractableFocusStateType.Selected)
+            {
+                return;
+            }
+
             SetSelectionMode(to ? InteractableFocusStateType.Displaying : InteractableFocusStateType.None);
         }
     }
