@@ -19,6 +19,7 @@ namespace Sketch.UI.ContextWheel
         {
             base.OnDestroy();
             InitEventListeners(false);
+            InitAdvanceModuleListeners(false);
         }
 
         private void InitEventListeners(bool isAdd)
