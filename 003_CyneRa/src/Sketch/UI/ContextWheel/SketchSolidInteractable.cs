@@ -170,7 +170,7 @@ namespace Sketch.UI.ContextWheel {
             SketchOnSurface.LastClickHitNormal  = eventData.pointerPressRaycast.worldNormal;
             SketchOnSurface.LastClickedPolygon  = parentSolidShape.transform;
             Debug.Log($"[<color=blue>{nameof(SketchSolidInteractable)}</color>]: <color=green>clicked on interactable object | {gameObject.name} | at position | {eventData.pointerPressRaycast.worldPosition} |</color>");
-            _localEventNotifier.NotifyEvent("ContextWheelEvent_OnSpawnContextWheel_Position", (contextWheelData, eventData.pointerCurrentRaycast.worldPosition, parentSolidShape));
+            _localEventNotifier.NotifyEvent("ContextWheelEvent_OnSpawnContextWheel_Position", (contextWheelData, eventData.pointerPressRaycast.worldPosition, parentSolidShape));
         }
 
     }
