@@ -112,6 +112,7 @@ namespace Sketch.UI
                     ViewportPosition.y * rect.sizeDelta.y - rect.sizeDelta.y * 0.5f);
 
                 uiElement.anchoredPosition = pos;
+                uiElement.gameObject.SetActive(true);
             }
             else
             {
