@@ -112,7 +112,7 @@ namespace Sketch.UI
                 {
                     ResetAllPlanes(-1);
                     DrawingManager.DefaultPlaneSurfaces[0].VisualDrawingSurface.SetActive(true);
-                    DrawingManager.DefaultPlaneSurfaces[index].ToggleSurfaceHighlight(true);
+                    DrawingManager.DefaultPlaneSurfaces[index].ToggleSurfaceHighlight(false);
                 }
             }
         }
