@@ -78,6 +78,34 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void LeavingTheMovePanelsFieldsUneditedLeavesThePointWhereItIs()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(-2, 0, -1), new Vector3(0, 0, 0), new Vector3(2, 0, 1));
+            SketchHarness.Tool2D("Move");
+            EngineLoop.Frames(2);
+            SketchHarness.Drag(new Vector3(2, 0, 1), new Vector3(3.3337f, 0, 2.1234f));
+            var node = GraphNodeConstraintManager.Instance.CurrentConstraintGraph.NodePoints.Values.OrderBy(n => n.X).Last();
+            var (x, y) = (node.X, node.Y);
+            int records = SketchRecordsManager.Instance.LoadedUndoActions.Count;
+
+            // The panel shows the selected corner rounded to two decimals; its X field is clicked and left, then Y.
+            var panel = Object.FindObjectOfType<global::Sketch.UI.SketchView_MoveToolPanelUI>();
+            foreach (var name in new[] { "_xMovement", "_yMovement" })
+            {
+                var field = SketchHarness.Field<TMPro.TMP_InputField>(panel, name);
+                field.ActivateInputField();
+                field.DeactivateInputField();
+                EngineLoop.Frame();
+            }
+
+            Assert.Equal((x, y), (node.X, node.Y));
+            Assert.Equal(records, SketchRecordsManager.Instance.LoadedUndoActions.Count);
+        }
+
+        [Fact]
         public void TheScaleToolsPointDragAndTheGizmoMoveAfterItAreUndoneOneByOne()
         {
             SketchHarness.OpenNewSketch();

@@ -272,10 +272,16 @@ namespace Sketch.UI
         {
             if (_currentFocusPoint == null) return;
 
-            // Both fields are read and applied together, so editing one axis also re-commits the
-            // other axis's current text.
+            // Both fields are read and applied together; an axis whose text still matches the
+            // shown value keeps the node's exact stored value.
             if (TryReadInputPosition(out Vector2 enteredPosition))
             {
+                GraphSketchNode currentNode = _currentFocusPoint.RefNodeData;
+                if (currentNode != null)
+                {
+                    if (_xMovement.text == ImperialUnitHelper.ToDisplayValue(currentNode.X).ToString("F2")) enteredPosition.x = currentNode.X;
+                    if (_yMovement.text == ImperialUnitHelper.ToDisplayValue(currentNode.Y).ToString("F2")) enteredPosition.y = currentNode.Y;
+                }
                 TryApplyPointPosition(enteredPosition);
             }
             else
