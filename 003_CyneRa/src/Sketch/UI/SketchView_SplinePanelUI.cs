@@ -98,6 +98,11 @@ namespace Sketch.UI
         /// </summary>
         public override void ShowButton(bool isOn)
         {
+            if (_button == null)
+            {
+                return;
+            }
+
             _button.transform.parent.gameObject.SetActive(isOn);
         }
     }
