@@ -115,6 +115,11 @@ namespace Sketch.UI
             {
                 foreach (var item in _toolPanelsDictionary)
                 {
+                    if (item.Value == null)
+                    {
+                        continue;
+                    }
+
                     if (item.Key == key && toOpen != false)
                     {
                         item.Value.SetActive(true);
@@ -189,6 +194,7 @@ namespace Sketch.UI
                     {
                         //Simply proceed
                         SketchRecordsManager.Instance.TryUndoAction();
+                        DrawingManager.SketchStateHandler.CurrentState.ResetStateVariables();
                         return;
                     }
 
