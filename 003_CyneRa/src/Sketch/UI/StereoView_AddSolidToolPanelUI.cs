@@ -32,6 +32,20 @@ namespace Sketch.UI
         {
             InitComponents();
         }
+
+        private void OnEnable()
+        {
+            // Restarts the poller that deactivation stopped, for ids still waiting for base data.
+            if (_pendingMeshDataIds.Count > 0 && _pendingMeshDataCoroutine == null)
+                _pendingMeshDataCoroutine = StartCoroutine(WaitForPendingMeshData());
+        }
+
+        private void OnDisable()
+        {
+            // Deactivation stops running coroutines, so the handle is cleared to let the next
+            // request start the poller again.
+            _pendingMeshDataCoroutine = null;
+        }
         
         private void OnDestroy()
         {
@@ -184,7 +198,7 @@ namespace Sketch.UI
                 if (_pendingMeshInfoIds.Count == 0)
                     break;
 
-                yield return new WaitForSeconds(0.25f);
+                yield return new WaitForSecondsRealtime(0.25f);
             }
 
             if (_pendingMeshInfoIds.Count > 0)
@@ -272,7 +286,7 @@ namespace Sketch.UI
                 if (_pendingMeshDataIds.Count == 0)
                     break;
 
-                yield return new WaitForSeconds(0.25f);
+                yield return new WaitForSecondsRealtime(0.25f);
             }
 
             if (_pendingMeshDataIds.Count > 0)
