@@ -276,7 +276,7 @@ namespace Sketch.UI
             float z = Mathf.Abs(Vector3.Dot(forward, Vector3.forward));
 
             if (x >= y && x >= z) return AlignmentAxis.X;
-            if (z >= x && z >= y) return AlignmentAxis.Y;
+            if (y >= x && y >= z) return AlignmentAxis.Y;
             return AlignmentAxis.Z;
         }
 
