@@ -86,8 +86,8 @@ namespace Sketch.UI
 
         protected override void InitUI()
         {
-            // The change-shape button is optional. Only its listener is guarded here, but
-            // OnPhaseChanged uses it without a null check.
+            // The change-shape button is optional. Its listener is guarded here, and
+            // OnPhaseChanged guards it the same way.
             _applyButton.onClick.AddListener(OnApplyClicked);
             if (_changeShapeButton != null)
                 _changeShapeButton.onClick.AddListener(OnChangeShapeClicked);
@@ -110,7 +110,8 @@ namespace Sketch.UI
             _step1_instruction.SetActive(false);
             _step2_instruction.SetActive(false);
             _applyButton.transform.parent.gameObject.SetActive(false);
-            _changeShapeButton.transform.parent.gameObject.SetActive(false);
+            if (_changeShapeButton != null)
+                _changeShapeButton.transform.parent.gameObject.SetActive(false);
 
             switch (phase)
             {
@@ -138,7 +139,8 @@ namespace Sketch.UI
                     _edgeSelectionRoot.SetActive(true);
                     _step2_instruction.SetActive(true);
                     _applyButton.transform.parent.gameObject.SetActive(true);
-                    _changeShapeButton.transform.parent.gameObject.SetActive(true);
+                    if (_changeShapeButton != null)
+                        _changeShapeButton.transform.parent.gameObject.SetActive(true);
                     // A new edge selection starts at zero. OnEdgeCountChanged replaces this text
                     // once edges are picked.
                     _edgeCountText.text = "0";
