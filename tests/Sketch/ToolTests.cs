@@ -93,6 +93,22 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void TheColourToolOpenedOnASelectedSolidShowsItsColourSoApplyKeepsIt()
+        {
+            var solid = Box();
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            Assert.True(solid.IsSelected);
+            Color before = solid.LocalSketchViewShape.GetColour();
+            SketchHarness.ToolButton(SketchStateType.Change3DShapeColor);
+            var panel = Object.FindObjectOfType<StereoView_ColorToolPanelUI>();
+            Assert.Same(solid, panel.SelectedSolidShape);
+            EngineLoop.Frames(2);
+
+            SketchHarness.ClickUI(SketchHarness.Field<Button>(panel, "_applyBtn").gameObject);
+            Assert.Equal(before, solid.LocalSketchViewShape.GetColour());
+        }
+
+        [Fact]
         public void ThePrimitivesPanelsCubeStandsOnTheGroundWhereItIsDragged()
         {
             SketchHarness.OpenNewSketch();

@@ -64,6 +64,7 @@ namespace Sketch.UI
             // Picking state is static, so it is cleared on disable; otherwise the custom cursor
             // and blocker would outlive the panel.
             StopMouseColorPicking();
+            _isSamplingColor = false;
             SelectedSolidShape = null;
             SketchDrawingState_Change3DShapeColor.OnShapeSelectionChanged -= OnShapeSelectedListener;
         }
@@ -134,6 +135,7 @@ namespace Sketch.UI
             {
                 _localColorPicker.ChangeMode(FlexibleColorPicker.MainPickingMode.HS);
                 _localColorPicker.SetColor(Color.white);
+                SyncPresentValues();
             }
 
             EnsureColorPickButton();
