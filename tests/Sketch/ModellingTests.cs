@@ -77,6 +77,21 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void ANegativeHeightTypedInTheExtrudePanelIsRefusedAndLeavesTheSolidAsItWas()
+        {
+            SketchHarness.OpenNewSketch();
+            var solid = SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(2, 0, 1), 2f);
+            SketchHarness.ToolButton(SketchStateType.Extrude);
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            Assert.Same(solid, ((SketchDrawingState_HeightExtrude)DrawingManager.SketchStateHandler.CurrentState).TargetSolidShape);
+
+            SketchHarness.Line("type " + SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/ExtrudePanel/_inputHeightField -50");
+            EngineLoop.Frames(5);
+            Assert.Equal(2f, WorldBounds(solid).size.y, 2);
+            Assert.Equal("20.00", SketchHarness.Field<TMPro.TMP_InputField>(Object.FindObjectOfType<global::Sketch.UI.StereoView_ExtrudeToolPanelUI>(), "_inputHeightField").text);
+        }
+
+        [Fact]
         public void TurningAToolOffGoesBackToMovingShapes()
         {
             SketchHarness.OpenNewSketch();

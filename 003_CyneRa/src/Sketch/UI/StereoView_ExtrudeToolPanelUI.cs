@@ -55,6 +55,14 @@ namespace Sketch.UI
             DrawingManager.OnMeasurementUnitChanged -= OnMeasurementUnitChanged;
             DrawingManager.OnMeasurementUnitChanged += OnMeasurementUnitChanged;
 
+            if (SelectedGenericShape is SolidShape heldSolidShape)
+            {
+                heldSolidShape.OnSolidShapeTransformChanged -= OnTransformChangedListener;
+                heldSolidShape.OnSolidShapeTransformChanged += OnTransformChangedListener;
+                heldSolidShape.OnExtrudeHeightChanged -= OnExtrudeHeightChangedListener;
+                heldSolidShape.OnExtrudeHeightChanged += OnExtrudeHeightChangedListener;
+            }
+
             // Refreshes the panel at once, because any selection or unit change made while the
             // panel was disabled raised no event here.
             SyncPresentValues();
@@ -71,6 +79,12 @@ namespace Sketch.UI
             SketchDrawingState.OnStateReset -= HandleStateReset;
             SketchDrawingState_HeightExtrude.OnTargetSolidShapeChange -= OnStateTargetSolidChangeListener;
             DrawingManager.OnMeasurementUnitChanged -= OnMeasurementUnitChanged;
+
+            if (SelectedGenericShape is SolidShape heldSolidShape)
+            {
+                heldSolidShape.OnSolidShapeTransformChanged -= OnTransformChangedListener;
+                heldSolidShape.OnExtrudeHeightChanged -= OnExtrudeHeightChangedListener;
+            }
         }
 
         private void OnMeasurementUnitChanged(MeasurementUnit unit)
@@ -191,8 +205,8 @@ namespace Sketch.UI
                 var targetHeight = parseOk ? displayHeight.FromDisplayValue() : float.NaN;
 
                 // A parse failure gives NaN, and NaN fails this comparison, so bad text falls
-                // through to the toast. Negative values down to -20 pass this check.
-                if (Mathf.Abs(targetHeight) <= 20)
+                // through to the toast. Only values from 0.01 to 20 pass this check.
+                if (targetHeight >= 0.01f && targetHeight <= 20)
                 {
                     if (SelectedGenericShape is SolidShape targetSolidShape)
                     {
