@@ -73,6 +73,21 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void ClickingIntoAMovePanelFieldAndAwayLeavesTheSolidWhereItIs()
+        {
+            var solid = Box();
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            // The field shows two decimals (millimetres) of a position that has more.
+            const string move = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/Move3DShapePanel/_inputXField";
+            SketchHarness.Line("type " + move + " 1.234");
+            var field = Player.Commands.FindPath(move).GetComponent<TMPro.TMP_InputField>();
+            Assert.Equal("1.23", field.text);
+            float x = solid.transform.position.x;
+            SketchHarness.TypeUI(field, field.text);
+            Assert.Equal(x, solid.transform.position.x, 6);
+        }
+
+        [Fact]
         public void TheColourToolRecoloursThePickedSolidAndUndoPutsTheColourBack()
         {
             var solid = Box();

@@ -92,6 +92,11 @@ namespace Sketch.UI
             VisualEntity.OnSelectionChanged -= OnShapeSelectedListener;
             SketchEventService.RemoveListener("SketchEvent_RulerCoordinateSpaceChanged", OnExternalReferenceModeChanged);
             DrawingManager.OnMeasurementUnitChanged -= OnMeasurementUnitChanged;
+            if (SelectedSolidShape != null)
+            {
+                SelectedSolidShape.OnSolidShapeTransformChanged -= OnTransformChangedListener;
+                SelectedSolidShape = null;
+            }
         }
 
         protected override void InitUI()
@@ -99,8 +104,8 @@ namespace Sketch.UI
             //Submit When typing done
             _inputXField.onSubmit.AddListener(delegate (string intputStr) { OnPositionInputSubmit(intputStr, 0); });
             // Deselect also submits, so clicking away commits the value just like pressing Enter.
-            // It can submit the same value twice, which only works because an unchanged value
-            // gives a zero delta.
+            // It can submit the same value twice, which is harmless because text matching the
+            // shown value is skipped.
             _inputXField.onDeselect.AddListener(delegate (string intputStr) { OnPositionInputSubmit(intputStr, 0); });
 
             _inputYField.onSubmit.AddListener(delegate (string intputStr) { OnPositionInputSubmit(intputStr, 1); });
@@ -165,6 +170,10 @@ namespace Sketch.UI
                 {
                     List<SolidShape> targetShapes = GetTargetShapes();
                     Vector3 displayedPos = GetDisplayedPosition(targetShapes);
+                    if (input == ImperialUnitHelper.ToDisplayValue(displayedPos[axis]).ToString("F2"))
+                    {
+                        return;
+                    }
                     Vector3 targetDisplayedPos = displayedPos;
 
                     switch (axis)
