@@ -71,6 +71,34 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void AnAngleTypedForAGroupTurnsTheSolidToThatAngle()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.DrawAndExtrudeBox(new Vector3(-2, 0, -1), new Vector3(0, 0, 1), 2f);
+            SketchHarness.DrawAndExtrudeBox(new Vector3(1, 0, -1), new Vector3(3, 0, 1), 2f);
+            SketchHarness.ToolButton(SketchStateType.Group3DShape);
+            SketchHarness.Click(new Vector3(-1, 2, 0));
+            SketchHarness.Click(new Vector3(2, 2, 0));
+            Press(Panel<StereoView_GroupToolPanelUI>(), "_confirmBtn");
+
+            SketchHarness.Click(new Vector3(-1, 2, 0));
+            SketchHarness.ToolButton(SketchStateType.Rotate3DShape);
+            var panel = Panel<StereoView_RotateToolPanelUI>();
+            Assert.NotNull(panel.SelectedSolidShape);
+            // Y first, then X: the solid ends at both angles, and the Enter that commits X (before the click away) keeps it there.
+            SketchHarness.TypeUI(SketchHarness.Field<TMPro.TMP_InputField>(panel, "_inputYField"), "30");
+            var x = SketchHarness.Field<TMPro.TMP_InputField>(panel, "_inputXField");
+            x.ActivateInputField();
+            x.text = "20";
+            x.onSubmit.Invoke(x.text);
+            SketchHarness.TypeUI(x, x.text);
+            Vector3 euler = panel.SelectedSolidShape.transform.rotation.eulerAngles;
+            Assert.Equal(20f, euler.x, 2);
+            Assert.Equal(30f, euler.y, 2);
+            Assert.Equal(0f, euler.z, 2);
+        }
+
+        [Fact]
         public void ALinearPatternOfThreeMakesCopiesAlongXAndUndoRemovesThem()
         {
             SketchHarness.OpenNewSketch();

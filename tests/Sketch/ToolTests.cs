@@ -124,6 +124,22 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void ClickingIntoARotatePanelFieldAndAwayLeavesTheSolidsAngle()
+        {
+            var solid = Box();
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            SketchHarness.ToolButton(SketchStateType.Rotate3DShape);
+            // The field shows two decimals of an angle that has more.
+            const string rotate = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/Rotate3DShapePanel/_inputYField";
+            SketchHarness.Line("type " + rotate + " 30.234");
+            var field = Player.Commands.FindPath(rotate).GetComponent<TMPro.TMP_InputField>();
+            Assert.Equal("30.23", field.text);
+            float y = solid.transform.rotation.eulerAngles.y;
+            SketchHarness.TypeUI(field, field.text);
+            Assert.Equal(y, solid.transform.rotation.eulerAngles.y, 4);
+        }
+
+        [Fact]
         public void ThePrimitivesPanelsCubeStandsOnTheGroundWhereItIsDragged()
         {
             SketchHarness.OpenNewSketch();

@@ -79,18 +79,23 @@ namespace Sketch.UI
 
         private void OnDisable()
         {
-            // Only the static selection event is released here. The per-shape transform
-            // subscription stays until the selection changes.
+            // The static selection event and the per-shape transform subscription are released
+            // here. OnEnable rebinds to the current selection.
             VisualEntity.OnSelectionChanged -= OnShapeSelectedListener;
+            if (SelectedSolidShape != null)
+            {
+                SelectedSolidShape.OnSolidShapeTransformChanged -= OnTransformChangedListener;
+                SelectedSolidShape = null;
+            }
         }
         #endregion
 
         #region Initialization
         protected override void InitUI()
         {
-            // Submit and deselect both commit, so pressing Enter and then clicking away applies
-            // the same value twice. Absolute values for a single shape make this harmless. For a
-            // group the delta is recomputed against the rotation that has already been applied.
+            // Submit and deselect both commit, so pressing Enter and then clicking away can submit
+            // the same value twice. Text matching the shown angle is skipped, and for a group the
+            // delta is recomputed against the rotation that has already been applied.
             _inputXField.onSubmit.AddListener((string intputStr) => { OnRotationInputSubmit(intputStr, 0); });
             _inputXField.onDeselect.AddListener((string intputStr) => { OnRotationInputSubmit(intputStr, 0); });
             _inputYField.onSubmit.AddListener((string intputStr) => { OnRotationInputSubmit(intputStr, 1); });
@@ -139,6 +144,10 @@ namespace Sketch.UI
                 if (InputHelper.TryGetFloatValue(input, out float _newAxisValue) &&
                     Mathf.Abs(_newAxisValue) <= 360)
                 {
+                    if (input == SelectedSolidShape.transform.rotation.eulerAngles[axis].ToString("F2"))
+                    {
+                        return;
+                    }
                     ApplyAxisRotation(axis, _newAxisValue);
                 }
                 else
@@ -185,8 +194,8 @@ namespace Sketch.UI
                 return;
             }
 
-            // Zero is passed through the same path as typed input. For a group it becomes a delta
-            // of minus the anchor's current angle on that axis.
+            // Zero is passed through the same path as typed input. For a group it becomes the
+            // delta that takes the anchor's angle on that axis to zero.
             ApplyAxisRotation(axis, 0f);
             // The refresh runs even if the shape's transform event already updated the fields.
             // This keeps the panel correct when no event is raised.
@@ -197,9 +206,10 @@ namespace Sketch.UI
         /// Applies a single-axis rotation update.
         ///
         /// When the selected solid belongs to a group of several shapes, the change is treated
-        /// as a DELTA around the world axis and applied to every member, rotating around the
-        /// centre of the group's combined bounds. A single shape gets the absolute target
-        /// rotation via <see cref="SolidShape.RotateShapeWithUndo(Quaternion)"/>.
+        /// as a world-space DELTA that takes the selected shape to the target rotation and is
+        /// applied to every member, rotating around the centre of the group's combined bounds.
+        /// A single shape gets the absolute target rotation via
+        /// <see cref="SolidShape.RotateShapeWithUndo(Quaternion)"/>.
         /// </summary>
         private void ApplyAxisRotation(int axis, float newAxisValue)
         {
@@ -220,23 +230,13 @@ namespace Sketch.UI
             // A group of one, or a shape that is not in a group, uses the absolute path below.
             if (targetShapes.Count > 1)
             {
-                // Multi-shape: convert to a per-axis delta and rotate every member of the group
-                // by that delta around the group's pivot.
-                Vector3 _anchorCurrentEuler = SelectedSolidShape.transform.rotation.eulerAngles;
-                // This is the signed difference between the typed value and the anchor's current
-                // euler angle on that axis. No wrapping is applied, so typing 350 when the angle
-                // reads 10 rotates the group +340°, not -20°.
-                float _axisDelta = _targetEuler[axis] - _anchorCurrentEuler[axis];
-
-                // The rotation axis is the world axis, not the shape's local axis. For a group,
-                // the X field turns everything about world right, even when the anchor is tilted.
-                Vector3 _localAxisWS;
-                switch (axis)
-                {
-                    case 0: _localAxisWS = Vector3.right; break;
-                    case 1: _localAxisWS = Vector3.up; break;
-                    default: _localAxisWS = Vector3.forward; break;
-                }
+                // Multi-shape: convert to a delta and rotate every member of the group by that
+                // delta around the group's pivot.
+                // This is the world-space rotation that takes the anchor from its current
+                // orientation to the target orientation, as an angle about an axis, so the anchor
+                // ends exactly at the target rotation.
+                Quaternion _deltaRotation = Quaternion.Euler(_targetEuler) * Quaternion.Inverse(SelectedSolidShape.transform.rotation);
+                _deltaRotation.ToAngleAxis(out float _axisDelta, out Vector3 _deltaAxisWS);
 
                 // The pivot is taken once, before any member moves. Computing it inside the loop
                 // would shift the centre part-way through and give a skewed group turn.
@@ -250,7 +250,7 @@ namespace Sketch.UI
                     }
 
                     // RotateAround applies the world-space delta on top of each shape's current rotation.
-                    _shape.transform.RotateAround(_pivot, _localAxisWS, _axisDelta);
+                    _shape.transform.RotateAround(_pivot, _deltaAxisWS, _axisDelta);
                     _shape.UseCurrentTransformWithUndo(UndoRedoType.AddDataModel);
                 }
             }
