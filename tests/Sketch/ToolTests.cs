@@ -88,6 +88,22 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void ClickingIntoAScalePanelFieldAndAwayLeavesTheSolidsSize()
+        {
+            var solid = Box();
+            SketchHarness.Click(new Vector3(0, 2, 0));
+            SketchHarness.ToolButton(SketchStateType.Scale3DShape);
+            // The field shows two decimals (millimetres) of a size that has more.
+            const string scale = SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/Scale3DShapePanel/_inputXField";
+            SketchHarness.Line("type " + scale + " 41.234");
+            var field = Player.Commands.FindPath(scale).GetComponent<TMPro.TMP_InputField>();
+            Assert.Equal("41.23", field.text);
+            float size = solid.transform.localScale.x;
+            SketchHarness.TypeUI(field, field.text);
+            Assert.Equal(size, solid.transform.localScale.x, 6);
+        }
+
+        [Fact]
         public void TheColourToolRecoloursThePickedSolidAndUndoPutsTheColourBack()
         {
             var solid = Box();

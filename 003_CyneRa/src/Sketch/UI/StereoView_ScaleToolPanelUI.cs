@@ -99,17 +99,33 @@ namespace Sketch.UI
         {
             VisualEntity.OnSelectionChanged -= OnShapeSelectedListener;
             DrawingManager.OnMeasurementUnitChanged -= OnMeasurementUnitChanged;
+            if (SelectedSolidShape != null)
+            {
+                SelectedSolidShape.OnSolidShapeTransformChanged -= OnTransformChangedListener;
+            }
+        }
+
+        private bool IsUnchangedDisplayValue(string input, int axis)
+        {
+            if (SelectedSolidShape == null)
+            {
+                return false;
+            }
+
+            Vector3 dimensions = GetDisplayedDimensions(GetTargetShapes());
+            return input == ImperialUnitHelper.ToDisplayValue(GetAxisValue(dimensions, axis)).ToString("F2");
         }
 
         protected override void InitUI()
         {
-            // Both submit and deselect apply the typed value, so clicking away also commits it.
+            // Both submit and deselect apply the typed value, so clicking away also commits an edited value.
             _inputXField.onSubmit.AddListener((string intputStr) =>
             {
                 OnScaleInputSubmit(intputStr, 0);
             });
             _inputXField.onDeselect.AddListener((string intputStr) =>
             {
+                if (IsUnchangedDisplayValue(intputStr, 0)) return;
                 OnScaleInputSubmit(intputStr, 0);
             });
 
@@ -119,6 +135,7 @@ namespace Sketch.UI
             });
             _inputYField.onDeselect.AddListener((string intputStr) =>
             {
+                if (IsUnchangedDisplayValue(intputStr, 1)) return;
                 OnScaleInputSubmit(intputStr, 1);
             });
 
@@ -128,6 +145,7 @@ namespace Sketch.UI
             });
             _inputZField.onDeselect.AddListener((string intputStr) =>
             {
+                if (IsUnchangedDisplayValue(intputStr, 2)) return;
                 OnScaleInputSubmit(intputStr, 2);
             });
 
