@@ -341,6 +341,11 @@ namespace Sketch.UI
 
             foreach (KeyValuePair<string, GameObject> tempPanelPair in _toolPanelsDictionary)
             {
+                if (tempPanelPair.Value == null)
+                {
+                    continue;
+                }
+
                 if (tempPanelPair.Key == key)
                 {
                     tempPanelPair.Value.SetActive(true);
