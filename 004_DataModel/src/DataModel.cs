@@ -719,6 +719,7 @@ namespace DataModel
             normalStrength = other.normalStrength;
             extraTransformMatrix =  new SerializableMatrix(other.extraTransformMatrix);
             totalTransformMatrix = new SerializableMatrix(other.totalTransformMatrix);
+            matcap = other.matcap;
         }
 	}
 
