@@ -13,8 +13,14 @@ namespace CyneRa.FishNetModule.Client.Demo
         [Header("Components")] [SerializeField]
         private FN_ClientNetworkAnimator _clientNetworkAnimator;
 
+        private bool _isDampingFloat;
+        private int _dampFloatHash;
+        private float _dampFloatTarget;
+
         private void Update()
         {
+            if (_isDampingFloat && _clientNetworkAnimator != null && _clientNetworkAnimator.TargetAnimator != null)
+                _clientNetworkAnimator.TargetAnimator.SetFloat(_dampFloatHash, _dampFloatTarget, 1f, Time.deltaTime);
             // The lookup runs each frame only until a parent animator is found, so a component
             // added to a parent later is still picked up.
             if (_clientNetworkAnimator != null) return;
@@ -69,11 +75,14 @@ namespace CyneRa.FishNetModule.Client.Demo
             // when it is false.
             if (boolValue)
             {
-                clientAnimator.SetFloat(floatParamHash, floatValue, 1f, 1f);
+                _dampFloatHash = floatParamHash;
+                _dampFloatTarget = floatValue;
+                _isDampingFloat = true;
                 _clientNetworkAnimator.SetFloat(floatParamHash, floatValue);
             }
             else
             {
+                _isDampingFloat = false;
                 clientAnimator.SetFloat(floatParamHash, floatValue, 0f, 0f);
                 _clientNetworkAnimator.SetFloat(floatParamHash, floatValue);
             }
