@@ -73,9 +73,9 @@ namespace CyneRa.FishNetModule.Client.Demo
             // Get the old values
             var oldAddress = _lobbyAddress;
             ushort oldPort;
-            // If the port text does not parse, oldPort stays 0 and that 0 is what goes with an
-            // address change.
-            ushort.TryParse(_serverPortText, out oldPort);
+            // If the port text does not parse, oldPort stays 0 and an address change waits until
+            // the port text parses again.
+            var oldPortValid = ushort.TryParse(_serverPortText, out oldPort);
 
             // Draw the new widget
             _textValue = GUI.TextField(_inputTextRect, _textValue);
@@ -83,7 +83,7 @@ namespace CyneRa.FishNetModule.Client.Demo
             _serverPortText = GUI.TextField(_inputServerPortRect, _serverPortText);
 
             // Address was modified
-            if (oldAddress != _lobbyAddress)
+            if (oldAddress != _lobbyAddress && oldPortValid)
             {
                 Debug.Log("[FN_ClientDebug_Inputs]: modified the lobby server address.");
                 // The address type is always IPv6 here, whatever the text holds.
