@@ -58,6 +58,14 @@ namespace CyneRa.DesignExport
             // Yields until the save task completes, whether it succeeded or failed, so callers can
             // run this as a coroutine and wait for the file.
             yield return new WaitUntil(() => task.IsCompleted);
+            if (task.IsFaulted)
+            {
+                Debug.LogException(task.Exception);
+            }
+            else if (task.IsCanceled || !task.Result)
+            {
+                Debug.LogError("glTF export failed: " + filepath);
+            }
         }
 
         static IEnumerable<SkinnedMeshRenderer> DisableSkinnedMeshRenderers(IEnumerable<Transform> parentTransforms)
