@@ -86,9 +86,9 @@ namespace CyneRa.FishNetModule.Common
 
         private void OnGUI()
         {
-            // Runs every GUI event, and throws if no debug object is assigned, even when the label
-            // is off.
-            _debugVisualObject.SetActive(this._showDebugGizmo);
+            // Runs every GUI event; the debug object is toggled only when one is assigned.
+            if (_debugVisualObject != null)
+                _debugVisualObject.SetActive(this._showDebugGizmo);
             if (this._showDebugGizmo == false)
             {
                 return;
@@ -100,7 +100,7 @@ namespace CyneRa.FishNetModule.Common
 
             // Screen y is flipped because GUI space starts at the top. Example: at y 300 on a 1080
             // screen with a 20-pixel label, the top sits at 1080 - 300 - 10 = 770.
-            GUI.Label(new Rect(targetPos.x - this._gizmoLabelWidth / 2, Screen.height - targetPos.y - this._gizmoLabelHeight / 2, this._gizmoLabelWidth, this._gizmoLabelHeight), (string.IsNullOrEmpty(LocalData.objectId) == true) ? "Not Initialized" : LocalData.objectId);
+            GUI.Label(new Rect(targetPos.x - this._gizmoLabelWidth / 2, Screen.height - targetPos.y - this._gizmoLabelHeight / 2, this._gizmoLabelWidth, this._gizmoLabelHeight), (LocalData == null || string.IsNullOrEmpty(LocalData.objectId) == true) ? "Not Initialized" : LocalData.objectId);
         }
     }
 }
