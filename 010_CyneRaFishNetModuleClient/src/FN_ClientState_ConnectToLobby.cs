@@ -26,6 +26,7 @@ namespace CyneRa.FishNetModule.Client
             // throws.
             _defaultLobbyServerInfo = dataObj as ServerInfo;
 
+            if (_localTransporter == null || _localClientManager == null) return;
             InitLobbyServerConnection();
         }
 
