@@ -94,7 +94,8 @@ namespace CyneRa.FishNetModule.Client
             {
                 Debug.LogError($"[FN_ClientFSM]: server info not found...");
 
-                _localDataBlackBoard.TryAddData(FN_ClientConstants.FN_ClientKey_RequestErrorCode, 8);
+                _errorCode = 8;
+                _localDataBlackBoard.TryAddData(FN_ClientConstants.FN_ClientKey_RequestErrorCode, _errorCode);
                 _localEventNotifier.NotifyEvent(EventConstants.OnStateComplete, false);
                 return;
             }
