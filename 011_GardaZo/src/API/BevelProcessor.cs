@@ -78,7 +78,17 @@ namespace GardaZo.API
 
             // Resolution runs on the calling thread against its own welded copy, separate from the
             // worker's copy.
-            var (positionPairs, error) = ResolveHandlesToEdgePairs(snapshot, selectedEdges, resolveOptions);
+            List<EdgePair> positionPairs;
+            string error;
+            try
+            {
+                (positionPairs, error) = ResolveHandlesToEdgePairs(snapshot, selectedEdges, resolveOptions);
+            }
+            catch (Exception ex)
+            {
+                return BevelResult.CreateError("Failed to resolve edge handles: " + ex.Message,
+                    snapshot.VertexCount, snapshot.TriangleCount);
+            }
             // A null pair list is the failure signal; the error string is only set in that case.
             if (positionPairs == null)
                 return BevelResult.CreateError(error, snapshot.VertexCount, snapshot.TriangleCount);
