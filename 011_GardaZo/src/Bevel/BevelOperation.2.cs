@@ -828,41 +828,6 @@ namespace GardaZo.Bevel
                             }
                         }
                     }
-                    else if (bv.MeshKind == MeshKind.None
-                             && bv.BoundVertCount == 2 && parameters.Mode == BevelMode.Vertices)
-                    {
-                        // Two-BoundVert terminal: add profile vertices between the pair.
-                        var bva = allBoundVerts[bv.FirstBoundVertIndex];
-                        // This step reads the bound vert after the first without checking its
-                        // index. It relies on the ring holding exactly the two verts required
-                        // above.
-                        var bvb = allBoundVerts[bva.NextIndex];
-
-                        if (parameters.Segments > 1 && bva.MeshVertex.IsValid && bvb.MeshVertex.IsValid)
-                        {
-                            Vector3 A = bva.Position;
-                            Vector3 B = bvb.Position;
-                            Vector3 J = bv.Position;
-
-                            // Additional profile vertices along section curve (S column)
-                            var currVertSide = new List<VertexHandle>();
-                            currVertSide.Add(bva.MeshVertex);
-
-                            for (int s = 1; s < parameters.Segments; s++)
-                            {
-                                float prof = s / (float)parameters.Segments;
-                                var sp = profileCurve.Evaluate(prof);
-                                Vector3 dirAB = (A - J).normalized;
-                                Vector3 dirBB = (B - J).normalized;
-                                // The profile width is the mean distance of A and B from the
-                                // junction. For example, distances 2 and 4 give halfW = 3.
-                                float halfW = ((A - J).magnitude + (B - J).magnitude) * 0.5f;
-                                Vector3 newp = ProfileCurve.MapToWorld(sp, J, dirAB, dirBB, halfW);
-                                currVertSide.Add(mesh.AddVertex(newp, Vector3.zero));
-                            }
-                            currVertSide.Add(bvb.MeshVertex);
-                        }
-                    }
                 }
             }
 
