@@ -247,7 +247,7 @@ namespace GardaZo.Bevel
             if (poly.Count > 1 && poly[0] == poly[poly.Count - 1])
                 poly.RemoveAt(poly.Count - 1);
 
-            // This pass runs after the closing-copy removal. It scans from the end, so the first
+            // This pass runs after the closing-copy removal. It scans from the start, so the first
             // occurrence of each index is kept; for example [a,b,c,b] becomes [a,b,c].
             RemoveNonConsecutiveDuplicates(poly);
 
@@ -362,7 +362,7 @@ namespace GardaZo.Bevel
 
                 // This mirrors the forward case: the start moves to the next bound vert, and the
                 // walk resumes at the outgoing edge's ProfileIndex.
-                if (ehOut.ProfileIndex > 0)
+                if (ehOut.ProfileIndex > 0 && x0 >= 0)
                 {
                     x0 = globalBoundVerts[x0].NextIndex;
                     isTerminalStart = true;
@@ -633,10 +633,12 @@ namespace GardaZo.Bevel
         private static void RemoveNonConsecutiveDuplicates(List<VertexHandle> polygon)
         {
             var seen = new HashSet<int>();
-            for (int i = polygon.Count - 1; i >= 0; i--)
+            for (int i = 0; i < polygon.Count; )
             {
                 if (!seen.Add(polygon[i].Index))
                     polygon.RemoveAt(i);
+                else
+                    i++;
             }
         }
 
