@@ -315,9 +315,9 @@ namespace GardaZo.Bevel
                 List<VertexHandle> quadPoly;
                 if (windingFlipped)
                 {
-                    // The flipped order keeps quadP0 first, so the index positions of perVertFaces
-                    // and perVertOutgoingHE still mean the same corners.
-                    quadPoly = new List<VertexHandle> { quadP0, quadP3, quadP2, quadP1 };
+                    // The flipped order keeps row i at positions 0 and 1 and row i + 1 at 2 and 3,
+                    // so the index positions of perVertFaces and perVertOutgoingHE still mean the same rows.
+                    quadPoly = new List<VertexHandle> { quadP1, quadP0, quadP3, quadP2 };
                 }
                 else
                 {
