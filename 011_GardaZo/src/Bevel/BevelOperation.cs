@@ -342,8 +342,7 @@ namespace GardaZo.Bevel
                 // is unsigned, so every contribution is non-negative.
                 float tanHalf = crossLen / denom;
                 weights[i] += tanHalf / ds[i];
-                int next = (i + 1) % n;
-                weights[next] += tanHalf / ds[next];
+                weights[prev] += tanHalf / ds[prev];
             }
 
             for (int i = 0; i < n; i++)
