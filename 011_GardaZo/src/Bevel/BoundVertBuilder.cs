@@ -681,8 +681,10 @@ namespace GardaZo.Bevel
                     // still points into this vertex's ring.
                     if (rightIdx >= 0 && rightIdx < globalBoundVerts.Count)
                     {
-                        bool runMiter = (outerMiterInner != 0 && inTerp == 1) ||
+                        bool runMiter = (outerMiterInner != 0 && emiterInvert < 0 && inTerp == 1) ||
                                         (innerMiterInner != 0 && inTerp == -1);
+                        if (runMiter && inTerp == 1)
+                            emiterInvert = ehIdx;
 
                         if (runMiter)
                         {
