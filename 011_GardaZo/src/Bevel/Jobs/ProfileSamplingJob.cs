@@ -132,9 +132,9 @@ namespace GardaZo.Bevel.Jobs
             if (Exponent < 0.0001f)
             {
                 if (theta / (math.PI * 0.5f) < 0.5f)
-                    return new float2(1.0f, 0.0f);
-                else
                     return new float2(0.0f, 1.0f);
+                else
+                    return new float2(1.0f, 0.0f);
             }
 
             float ct = math.cos(theta);
@@ -143,7 +143,7 @@ namespace GardaZo.Bevel.Jobs
             float x;
             float y;
 
-            if (Exponent <= 1.0f)
+            if (Exponent < 1.0f)
             {
                 float invE = 1.0f / Exponent;
                 float p = 2.0f * invE;
