@@ -99,6 +99,53 @@ namespace Tests.Bevel
                 Assert.Equal(parameters.Amount, new Vector2(p.y - 0.4f, p.z + 0.4f).magnitude, 3);
         }
 
+        /// <summary>The corners of a regular tetrahedron with edges of length 1.</summary>
+        static readonly Vector3[] TetrahedronCorners =
+        {
+            new Vector3(0f, 0f, 0f), new Vector3(1f, 0f, 0f), new Vector3(0.5f, 0f, Mathf.Sqrt(3f) / 2f),
+            new Vector3(0.5f, Mathf.Sqrt(2f / 3f), Mathf.Sqrt(3f) / 6f)
+        };
+
+        /// <summary>The regular tetrahedron as Unity builds one: 3 vertices a face, wound as the cube's faces are.</summary>
+        static Mesh Tetrahedron()
+        {
+            var c = TetrahedronCorners;
+            var centre = (c[0] + c[1] + c[2] + c[3]) / 4f;
+            var verts = new List<Vector3>();
+            foreach (var (i, j, k) in new[] { (0, 1, 2), (0, 3, 1), (1, 3, 2), (2, 3, 0) })
+                verts.AddRange(Vector3.Dot(Vector3.Cross(c[j] - c[i], c[k] - c[i]), c[i] - centre) > 0f
+                    ? new[] { c[i], c[j], c[k] } : new[] { c[i], c[k], c[j] });
+            var mesh = new Mesh { vertices = verts.ToArray(), triangles = Enumerable.Range(0, verts.Count).ToArray() };
+            mesh.RecalculateNormals();
+            return mesh;
+        }
+
+        [Fact]
+        public async Task Two_edges_at_any_corner_of_a_regular_tetrahedron_are_clamped_alike()
+        {
+            var mesh = Tetrahedron();
+            var parameters = BevelParams.DefaultChamfer;
+            parameters.Amount = 0.6f;
+
+            // The corners are alike, so a chamfer too wide for two edges meeting at 60 degrees is clamped alike at each.
+            var offsets = new List<float>();
+            for (int s = 0; s < 4; s++)
+            {
+                var corner = TetrahedronCorners[s];
+                var edges = new[]
+                {
+                    new EdgePair(IndexAt(mesh, corner), IndexAt(mesh, TetrahedronCorners[(s + 1) % 4])),
+                    new EdgePair(IndexAt(mesh, TetrahedronCorners[(s + 2) % 4]), IndexAt(mesh, corner))
+                };
+                var result = await BevelProcessor.ProcessAsync(mesh, StableEdgeHandleFactory.MintMany(mesh, edges), parameters);
+                Assert.True(result.Success, result.ErrorMessage);
+                Assert.True(result.OffsetsWereClamped);
+                offsets.Add(result.EffectiveOffset);
+            }
+            Assert.All(offsets, o => Assert.Equal(offsets[0], o, 2));
+            Assert.True(offsets[0] < parameters.Amount);
+        }
+
         [Fact]
         public async Task Edge_handles_resolve_to_the_same_edge_after_the_mesh_is_rebuilt()
         {

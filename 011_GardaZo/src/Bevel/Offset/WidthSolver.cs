@@ -139,7 +139,7 @@ namespace GardaZo.Bevel.Offset
                     float dVal = (offL10 + cosLstart * offL) / sinLstart;
 
                     // Also consider other bevel edges at V1
-                    if (edgesAtV1 != null)
+                    if (edgesAtV1 != null && edgesAtV1.Count > 1)
                     {
                         foreach (int v1AdjIdx in edgesAtV1)
                         {
