@@ -60,9 +60,9 @@ namespace GardaZo.Bevel.Profile
                 // Height of the step's flat run; with steps=2 the runs sit at y=1/3 and y=2/3.
                 float inset = (i + 1f) / (steps + 1f);
                 // Each step starts at the x where the previous step ended, so x falls by
-                // 1/(steps+1) per step.
-                float x     = 1f - (float)i       / (steps + 1f);
-                float y     = 1f - (i + 1f)       / (steps + 1f);
+                // 1/steps per step and the last step's run ends at x=0.
+                float x     = 1f - (float)i       / steps;
+                float y     = 1f - (i + 1f)       / steps;
                 // The two points of a step share the same Y, giving a level run; the next step's
                 // first point shares its X, giving the vertical rise.
                 pts[j++] = new CurveProfilePoint(new Vector2(x, inset),   HandleType.Vector);
