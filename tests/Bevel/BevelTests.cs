@@ -147,6 +147,24 @@ namespace Tests.Bevel
         }
 
         [Fact]
+        public async Task Fillet_with_the_step_profile_cuts_a_stair_of_square_faces()
+        {
+            var parameters = BevelParams.DefaultFillet;
+            parameters.Profile = 0f;
+            var mesh = await Bevel(Cube(), TopFrontEdge(Cube()), parameters);
+
+            // Profile 0 steps in to the line 0.1 inside both faces and out again, so every face stays square to an axis.
+            var v = mesh.vertices;
+            var t = mesh.triangles;
+            for (int i = 0; i < t.Length; i += 3)
+            {
+                var n = Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]).normalized;
+                Assert.Equal(1f, Mathf.Max(Mathf.Abs(n.x), Mathf.Abs(n.y), Mathf.Abs(n.z)), 3);
+            }
+            Assert.Contains(Distinct(v), p => (p - new Vector3(-0.5f, 0.4f, -0.4f)).sqrMagnitude < Eps * Eps);
+        }
+
+        [Fact]
         public async Task Edge_handles_resolve_to_the_same_edge_after_the_mesh_is_rebuilt()
         {
             var cube = Cube();

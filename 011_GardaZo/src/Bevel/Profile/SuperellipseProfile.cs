@@ -42,14 +42,14 @@ namespace GardaZo.Bevel.Profile
             float s = Mathf.Sin(theta);
 
             float x, y;
-            // For exponents up to 1 the roles of cos and sin swap, so x rises from zero as theta
-            // grows.
+            // For exponents up to 1 the same X-axis-first convention applies, so x falls from one
+            // as theta grows.
             if (exponent <= 1f)
             {
                 float pwr = 1f / exponent;
                 float e = 2f * pwr; // exponent applied to cos/sin raised to power
-                y = Mathf.Pow(Mathf.Abs(c), e);
-                x = Mathf.Pow(Mathf.Abs(s), e);
+                x = Mathf.Pow(Mathf.Abs(c), e);
+                y = Mathf.Pow(Mathf.Abs(s), e);
             }
             else // rbig: exponent > 1, arc outside chord
             {
@@ -158,9 +158,9 @@ namespace GardaZo.Bevel.Profile
                 {
                     for (int i = 0; i <= half; i++)
                     {
-                        // Endpoints here run from (0,1) to (1,0), overwriting the fixed endpoints
-                        // set above in reverse order.
-                        points[i]             = new Vector2(0, 1f - i / (float)half);
+                        // Endpoints here run from (1,0) to (0,1), matching the fixed endpoints
+                        // set above.
+                        points[i]             = new Vector2(1f - i / (float)half, 0);
                         // The second half mirrors the first across the diagonal by swapping X and
                         // Y.
                         points[segments - i]  = new Vector2(points[i].y, points[i].x);
@@ -173,7 +173,7 @@ namespace GardaZo.Bevel.Profile
                     float d = 1f / (half + Mathf.Sqrt(2f) / 2f);
                     for (int i = 0; i <= half; i++)
                     {
-                        points[i]            = new Vector2(0, 1f - i * d);
+                        points[i]            = new Vector2(1f - i * d, 0);
                         points[segments - i] = new Vector2(points[i].y, points[i].x);
                     }
                 }
