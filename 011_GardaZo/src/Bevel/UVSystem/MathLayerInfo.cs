@@ -139,7 +139,7 @@ namespace GardaZo.Bevel.UVSystem
                 // The first swap moved the component previously numbered 0 to maxZComponent's old
                 // id, so the min-z id is redirected to follow it.
                 if (minZComponent == 0) minZComponent = maxZComponent;
-                SwapFaceComponents(info.FaceComponent, totalFaces, info.FaceComponent[1], minZComponent);
+                SwapFaceComponents(info.FaceComponent, totalFaces, 1, minZComponent);
             }
 
             return info;
