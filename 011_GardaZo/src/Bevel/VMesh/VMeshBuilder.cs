@@ -3775,8 +3775,10 @@ namespace GardaZo.Bevel.VMesh
                 foreach (var q in vmesh.Quads)
                 {
                     // A polygon with RingCount indices shows a centre N-gon is already among the
-                    // quads, so none is added below.
-                    if (q != null && q.Length == vmesh.RingCount)
+                    // quads, so none is added below. A fan from the centre vertex across a whole
+                    // profile (Segments + 2 indices) also closes the middle.
+                    if (q != null && (q.Length == vmesh.RingCount ||
+                        (q.Length == vmesh.Segments + 2 && vmesh.CenterVertexIndex >= 0 && q[0] == vmesh.CenterVertexIndex)))
                     {
                         isEvenEdgeVMesh = true;
                         break;
