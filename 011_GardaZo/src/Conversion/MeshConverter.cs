@@ -142,6 +142,7 @@ namespace GardaZo.Conversion
                         if (vertices[originalVertexOffset] < colors.Length)
                             heMesh.SetLoopColor(halfEdge, ch, colors[vertices[originalVertexOffset]]);
                     }
+                    heMesh.SetLoopNormal(halfEdge, snapshot.Normals[vertices[originalVertexOffset]]);
                     originalVertexOffset++;
                 }
             }
@@ -163,11 +164,11 @@ namespace GardaZo.Conversion
                 bool allVertexNormalsMatchFace = true;
                 foreach (var he in heMesh.GetFaceHalfEdges(face))
                 {
-                    var v = heMesh.GetVertex(heMesh.GetHalfEdge(he).Origin);
-                    // Near-zero vertex normals are ignored, so they never mark a face smooth. A
+                    var loopNormal = heMesh.GetLoopNormal(he);
+                    // Near-zero loop normals are ignored, so they never mark a face smooth. A
                     // dot below 0.9999 means roughly more than 0.8 degrees apart.
-                    if (v.Normal.sqrMagnitude > 0.001f &&
-                        Vector3.Dot(v.Normal.normalized, faceData.Normal.normalized) < 0.9999f)
+                    if (loopNormal.sqrMagnitude > 0.001f &&
+                        Vector3.Dot(loopNormal.normalized, faceData.Normal.normalized) < 0.9999f)
                     {
                         allVertexNormalsMatchFace = false;
                         break;
@@ -332,6 +333,9 @@ namespace GardaZo.Conversion
         public static void ApplyToMesh(MeshDataSnapshot snapshot, Mesh targetMesh)
         {
             targetMesh.Clear();
+            targetMesh.indexFormat = snapshot.Vertices.Length > 65535
+                ? UnityEngine.Rendering.IndexFormat.UInt32
+                : UnityEngine.Rendering.IndexFormat.UInt16;
             // Vertices must be set before triangles, so that index validation sees the new vertex
             // count.
             targetMesh.vertices = snapshot.Vertices;
