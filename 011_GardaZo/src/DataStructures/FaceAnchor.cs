@@ -21,8 +21,8 @@ namespace GardaZo.DataStructures
             if (IsNull != other.IsNull) return false;
             // Any two null anchors compare equal whatever their other fields hold.
             if (IsNull) return true;
-            // Exact float comparison on Vector3, so anchors only match when centroid and normal
-            // are identical to the stored values.
+            // Vector3 == compares within a tolerance of 1e-5, so centroid and normal need only lie
+            // that close to the stored values.
             return VertexCount == other.VertexCount && Centroid == other.Centroid && Normal == other.Normal;
         }
 
@@ -37,9 +37,9 @@ namespace GardaZo.DataStructures
             if (IsNull) return 0;
             unchecked
             {
-                // Shifting the normal hash keeps equal centroid and normal vectors from cancelling
-                // each other out in the XOR.
-                return Centroid.GetHashCode() ^ (Normal.GetHashCode() << 2) ^ (VertexCount * 397);
+                // Centroid and normal are compared with a tolerance in Equals, so only the
+                // vertex count takes part in the hash to keep it consistent with Equals.
+                return VertexCount * 397;
             }
         }
 
