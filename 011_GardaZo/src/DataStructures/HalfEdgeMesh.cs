@@ -824,21 +824,22 @@ namespace GardaZo.DataStructures
             if (!first.IsValid) yield break;
 
             var current = first;
+            bool hitBoundary = false;
             do
             {
                 yield return current;
 
                 var prev = _halfEdges[current.Index].Prev;
-                if (!prev.IsValid) break;
+                if (!prev.IsValid) { hitBoundary = true; break; }
                 var twin = _halfEdges[prev.Index].Twin;
-                if (!twin.IsValid) break;
+                if (!twin.IsValid) { hitBoundary = true; break; }
                 current = twin;
             }
             while (current != first);
 
-            // Leaving the loop with current != first means a boundary was hit and not that the fan
+            // Leaving the loop through a break means a boundary was hit and not that the fan
             // closed.
-            if (current != first)
+            if (hitBoundary)
             {
                 current = first;
                 var twinOfFirst = _halfEdges[current.Index].Twin;
