@@ -37,8 +37,8 @@ namespace GardaZo.DataStructures
         public bool Equals(StableEdgeHandle other)
         {
             return SchemaVersion == other.SchemaVersion
-                && PositionA == other.PositionA
-                && PositionB == other.PositionB
+                && PositionA.Equals(other.PositionA)
+                && PositionB.Equals(other.PositionB)
                 && FaceLeft.Equals(other.FaceLeft)
                 && FaceRight.Equals(other.FaceRight);
         }
