@@ -353,14 +353,14 @@ namespace CyneRa.PlanetCollabScene.InputSystem
             else
             {
                 // Positions one frame earlier, reconstructed from the current deltas.
-                Vector2 prevMid = p1 - d1;
-                Vector2 prevMid2 = p2 - d2;
+                Vector2 prevMid = p1 - touches[0].deltaPosition;
+                Vector2 prevMid2 = p2 - touches[1].deltaPosition;
 
                 float prevDist = (prevMid - prevMid2).magnitude;
                 float currDist = (p1 - p2).magnitude;
 
                 // Positive when the fingers move together (distance shrinks), negative when they
-                // spread. This divides by PixelScale again after d1/d2 were already scaled.
+                // spread. Dividing by PixelScale brings the raw pixel distance change to scaled units.
                 float pinch = (prevDist - currDist) / PixelScale();
                 // Clamping limits a single frame's jump, e.g. from a missed frame, to
                 // ±maxPinchPerFrame.
@@ -430,7 +430,8 @@ namespace CyneRa.PlanetCollabScene.InputSystem
                 // Check double tap
                 bool isDoubleTap =
                     _lastTouchTime > 0f &&
-                    timeDiff <= _doubleClickThreshold;
+                    timeDiff <= _doubleClickThreshold &&
+                    (touch.position - _lastTouchPos).sqrMagnitude <= _tapMaxMovePixels * _tapMaxMovePixels;
 
                 if (isDoubleTap)
                 {

@@ -92,7 +92,7 @@ namespace Tests.PlanetCamera
             Input.SetTouches(PlanetCameraScene.Finger(0, a - Vector2.right, -Vector2.right, TouchPhase.Moved), PlanetCameraScene.Finger(1, b + Vector2.right, Vector2.right, TouchPhase.Moved));
             Assert.True(s.Reader.TryGetMultiTouchGesture(out int gesture, out float pinch, out _));
             Assert.Equal(2, gesture);
-            Assert.Equal(-18f, pinch, 2);
+            Assert.Equal(-6f, pinch, 2);
 
             Input.SetTouches(PlanetCameraScene.Finger(0, a + Vector2.up * 10f, Vector2.up * 10f, TouchPhase.Moved), PlanetCameraScene.Finger(1, b + Vector2.up * 10f, Vector2.up * 10f, TouchPhase.Moved));
             Assert.True(s.Reader.TryGetMultiTouchGesture(out gesture, out _, out Vector2 pan));
