@@ -12,6 +12,8 @@ namespace Custom.Tool
         [SerializeField]
         protected List<ScriptableStateGeneric> _candidateStateTemplates = new List<ScriptableStateGeneric>();
 
+        private bool _currentStateIsClone;
+
         /// <summary>
         /// Returns the first template whose name matches; with duplicate names, later ones are
         /// never reached. Null or empty lists give null.
@@ -59,8 +61,14 @@ namespace Custom.Tool
             // Cloning by default gives each entry its own copy, so runtime changes never leak into
             // the shared template.
             ScriptableStateGeneric _newState = _castedState == null ? null : cloneState ? Instantiate(_castedState) : _castedState;
+            ScriptableStateGeneric _previousState = this.currentState;
             this.currentState?.Exit(exitData);
+            if (this._currentStateIsClone && _previousState != null && _previousState != _newState)
+            {
+                Destroy(_previousState);
+            }
             this.currentState = _newState;
+            this._currentStateIsClone = cloneState && _newState != null;
             this.currentState?.Init(this);
             this.currentState?.Enter(enterData);
         }
