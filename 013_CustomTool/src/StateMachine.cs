@@ -466,9 +466,9 @@ namespace Custom.Tool
                 // The default state is looked up first in the queue and then among all runtime
                 // states. If neither has it, ChangeState(null) leaves the machine with no current
                 // state.
-                CustomEventStateGeneric defaultState =  _runtimeStateQueue.Where(x => x.GetStateName == _defaultStateTemplate.GetStateName).FirstOrDefault();
+                CustomEventStateGeneric defaultState = _defaultStateTemplate == null ? null : _runtimeStateQueue.Where(x => x.GetStateName == _defaultStateTemplate.GetStateName).FirstOrDefault();
 
-                if(defaultState == null && _runtimeStateDictionary.ContainsKey(_defaultStateTemplate.GetStateName))
+                if(defaultState == null && _defaultStateTemplate != null && _runtimeStateDictionary.ContainsKey(_defaultStateTemplate.GetStateName))
                 {
                     defaultState = _runtimeStateDictionary[_defaultStateTemplate.GetStateName];
                 }
@@ -479,7 +479,7 @@ namespace Custom.Tool
 
             // On failure, if no runtime state carries the error template's name, the current state
             // is exited and the machine goes idle.
-            if(!_runtimeStateDictionary.ContainsKey(_errorStateTemplate.GetStateName))
+            if(_errorStateTemplate == null || !_runtimeStateDictionary.ContainsKey(_errorStateTemplate.GetStateName))
             {
                 ChangeState(null, null, null, false);
                 return;
