@@ -405,7 +405,7 @@ namespace CyneRa.Legacy
 				var substr1Start = startIndex + 2;
 				var substr1End = endIndex - startIndex - 2;
 				var match = textStore.Substring(substr1Start, substr1End);
-				if (Regex.IsMatch(match, "[a-f0-9][a-f0-9][a-f0-9][a-f0-9]"))
+				if (Regex.IsMatch(match, "[a-fA-F0-9][a-fA-F0-9][a-fA-F0-9][a-fA-F0-9]"))
 				{
 					matches.Add(match);
 				}
