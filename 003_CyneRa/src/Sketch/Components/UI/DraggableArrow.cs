@@ -60,9 +60,9 @@ namespace Sketch.Components.UI
 
         private void Update()
         {
-            // Pointer over UI or an open popup pauses dragging and hover colouring entirely, so a
-            // release over UI does not end the drag until the pointer returns.
-            if (UICanvasHelper.IsPointerOnUI("UI"))
+            // Pointer over UI or an open popup pauses dragging and hover colouring entirely; a
+            // release over UI still ends an active drag.
+            if (UICanvasHelper.IsPointerOnUI("UI") && !(IsDragging && Input.GetMouseButtonUp(0)))
                 return;
 
             if (PopupGenerator.IsPopupDisplaying)
