@@ -71,7 +71,7 @@ namespace Sketch.UI.ContextWheel {
             // can read them.
             SketchOnSurface.LastClickHitPoint  = eventData.pointerPressRaycast.worldPosition;
             SketchOnSurface.LastClickedPolygon = parentPolygon.transform;
-            _localEventNotifier.NotifyEvent("ContextWheelEvent_OnSpawnContextWheel_Position", (contextWheelData, eventData.pointerCurrentRaycast.worldPosition, parentPolygon));
+            _localEventNotifier.NotifyEvent("ContextWheelEvent_OnSpawnContextWheel_Position", (contextWheelData, eventData.pointerPressRaycast.worldPosition, parentPolygon));
         }
 
         public override void OnPointerDown(PointerEventData eventData) {
