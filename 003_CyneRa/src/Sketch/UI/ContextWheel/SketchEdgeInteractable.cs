@@ -66,7 +66,7 @@ namespace Sketch.UI.ContextWheel
             // Fire event so as to open context window
             SketchOnSurface.LastClickHitPoint = eventData.pointerPressRaycast.worldPosition;
             _localEventNotifier.NotifyEvent("ContextWheelEvent_OnSpawnContextWheel_Position", (
-                    contextWheelData, eventData.pointerCurrentRaycast.worldPosition, parentEdge
+                    contextWheelData, eventData.pointerPressRaycast.worldPosition, parentEdge
                 )
             );
         }
