@@ -61,6 +61,7 @@ namespace Sketch.UI
         public override void ShowButton(bool isOn)
         {
             // Hides the button's parent container, not the inherited button panel.
+            if (_button == null) return;
             _button.transform.parent.gameObject.SetActive(isOn);
         }
 
