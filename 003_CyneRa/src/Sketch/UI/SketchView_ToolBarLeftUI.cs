@@ -113,6 +113,8 @@ namespace Sketch.UI
             {
                 foreach (var item in _toolPanelsDictionary)
                 {
+                    if (item.Value == null) continue;
+
                     // Only the panel whose key matches stays active; all others are hidden.
                     if (item.Key == key && toOpen != false)
                     {
