@@ -124,7 +124,7 @@ namespace Sketch.UI
             {
                 if (_toolPanelsDictionary != null)
                 {
-                    if (_toolPanelsDictionary.ContainsKey(lastkey))
+                    if (_toolPanelsDictionary.ContainsKey(lastkey) && _toolPanelsDictionary[lastkey] != null)
                     {
                         _toolPanelsDictionary[lastkey].SetActive(false);
                     }
@@ -223,6 +223,11 @@ namespace Sketch.UI
                 {
                     foreach (KeyValuePair<string, GameObject> tempPanelPair in _toolPanelsDictionary)
                     {
+                        if (tempPanelPair.Value == null)
+                        {
+                            continue;
+                        }
+
                         if (tempPanelPair.Key == key && isActive != false)
                         {
                             tempPanelPair.Value.SetActive(true);
