@@ -162,6 +162,11 @@ namespace Sketch.UI
                 {
                     foreach (KeyValuePair<string, GameObject> tempPanelPair in _toolPanelsDictionary)
                     {
+                        if (tempPanelPair.Value == null)
+                        {
+                            continue;
+                        }
+
                         if (tempPanelPair.Key == key && isActive != false)
                         {
                             tempPanelPair.Value.SetActive(true);
