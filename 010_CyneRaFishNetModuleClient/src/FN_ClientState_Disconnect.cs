@@ -20,6 +20,7 @@ namespace CyneRa.FishNetModule.Client
             base.Enter(dataObj);
 
             Debug.Log($"[<color=blue>FN_ClientFSM</color>]: <color=green>entering FN_ClientState_Disconnect</color>");
+            if (_localTransporter == null || _localClientManager == null) return;
             TryDisconnect();
         }
 
