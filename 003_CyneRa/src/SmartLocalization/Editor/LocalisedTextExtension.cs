@@ -90,6 +90,8 @@ namespace SmartLocalization.Editor
 
         private bool languageChanged;
 
+        private bool originalsCaptured;
+
         [SerializeField]
         private float originalFontSize;
 
@@ -141,6 +143,7 @@ namespace SmartLocalization.Editor
             originalTextRect = textObject.rectTransform.rect;
             originalResizeSetting = textObject.enableAutoSizing;
             originalLineSize = textObject.lineSpacing;
+            originalsCaptured = true;
 
             // Originals are captured before this subscription and the first formatting, so
             // DoOriginalFormatting always has values to restore.
@@ -197,6 +200,10 @@ namespace SmartLocalization.Editor
                 return;
             }
             textObject.text = newText;
+            if (originalsCaptured)
+            {
+                LocaliseAndFormatToCurrentLanguage();
+            }
         }
 
         private void OnChangeLanguage(LanguageManager languageManager)
@@ -315,11 +322,9 @@ namespace SmartLocalization.Editor
         private void DoUkrainianFormatting(string newText)
         {
             languageChanged = true;
+            // Ukrainian starts from the original look and changes font and spacing only.
+            DoOriginalFormatting(newText);
             textObject.font = FontManager.instance.UkrainianBoldTMPFont;
-            textObject.fontSize = originalFontSize;
-            textObject.fontStyle = originalFontStyle;
-            textObject.enableAutoSizing = originalResizeSetting;
-            textObject.text = newText;
             textObject.lineSpacing = ukrainianLineSize;
         }
 
