@@ -257,11 +257,9 @@ public class LocalizedTextExtension : MonoBehaviour
     private void DoUkrainianFormatting(string newText)
     {
         this._languageChanged = true;
+        // Ukrainian starts from the original look and changes font and spacing only.
+        this.DoOriginalFormatting(newText);
         this._textObject.font = FontManager.instance.UkrainianBoldTMPFont;
-        this._textObject.fontSize = this._originalFontSize;
-        this._textObject.fontStyle = this._originalFontStyle;
-        this._textObject.enableAutoSizing = this._originalResizeSetting;
-        this._textObject.text = newText;
         this._textObject.lineSpacing = this._ukrainianLineSize;
     }
 
