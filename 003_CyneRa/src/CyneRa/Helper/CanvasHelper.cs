@@ -24,7 +24,7 @@ namespace CyneRa.Helper
         {
             DataModelMesh tempDataMesh = new DataModelMesh();
 
-            tempDataMesh.uniqueID = uid != "" ? uid : SocialManager.Instance.GenerateGUID();
+            tempDataMesh.uniqueID = !string.IsNullOrEmpty(uid) ? uid : SocialManager.Instance.GenerateGUID();
             tempDataMesh.ownerID = SocialManager.Instance.m_nUserID;
             tempDataMesh.ownerName = SocialManager.Instance.m_sUsername;
             tempDataMesh.meshName = name;
