@@ -839,7 +839,7 @@ namespace CyneRa.Utilities
                 createdByPos += tempId + "-";
             }
             var dataModelMesh = new DataModelMesh();
-            dataModelMesh.uniqueID = (uid != "") ? uid : SocialManager.Instance.GenerateGUID();
+            dataModelMesh.uniqueID = !string.IsNullOrEmpty(uid) ? uid : SocialManager.Instance.GenerateGUID();
             dataModelMesh.ownerID = SocialManager.Instance.m_nUserID;
             dataModelMesh.ownerName = SocialManager.Instance.m_sUsername;
             dataModelMesh.meshName = createdByPos;
