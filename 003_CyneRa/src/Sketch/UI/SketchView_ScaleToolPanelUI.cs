@@ -225,6 +225,12 @@ namespace Sketch.UI
                 return;
             }
 
+            // Text that still matches the shown size was not edited, so the exact size is kept.
+            if (input == ImperialUnitHelper.ToDisplayValue(isWidth ? _lastRawWidth : _lastRawHeight).ToString("F2"))
+            {
+                return;
+            }
+
             // Input is read in the display unit and converted back to raw cm before clamping, so
             // the minimum applies in cm whatever unit is shown.
             float rawValue = ImperialUnitHelper.FromDisplayValue(inputValue);
