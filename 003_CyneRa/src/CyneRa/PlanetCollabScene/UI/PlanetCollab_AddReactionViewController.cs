@@ -157,15 +157,7 @@ namespace CyneRa.PlanetCollabScene.UI
             var reactionString = string.Empty;
             if (_tempReactionCount == null)
             {
-                _tempReactionCount = new Dictionary<int, int>()
-                {
-                    { 0, 0 },
-                    { 1, 0 },
-                    { 2, 0 },
-                    { 3, 0 },
-                    { 4, 0 },
-                    { 5, 0 },
-                };
+                _tempReactionCount = ZeroCountPerSlot();
             }
             foreach (var value in _reactionCount)
             {
@@ -193,6 +185,20 @@ namespace CyneRa.PlanetCollabScene.UI
                 _externalEventNotifier.NotifyEvent(NotifyEventName.PlanetCollab_Request_UpdateDesignReactions,
                     (requestID, k2_DesignID, reactionString));
             }
+        }
+
+        /// <summary>A count of zero for each of the six reaction slots.</summary>
+        private static Dictionary<int, int> ZeroCountPerSlot()
+        {
+            return new Dictionary<int, int>()
+            {
+                { 0, 0 },
+                { 1, 0 },
+                { 2, 0 },
+                { 3, 0 },
+                { 4, 0 },
+                { 5, 0 },
+            };
         }
 
         private void GetDesignReactions()
@@ -235,15 +241,7 @@ namespace CyneRa.PlanetCollabScene.UI
             
                         // Holds the change per slot: +1 when a reaction was newly turned on, and
                         // -1 when one was turned off, compared with the fetched counts.
-                        var updatedCountMemory = new Dictionary<int, int>()
-                        {
-                            { 0, 0 },
-                            { 1, 0 },
-                            { 2, 0 },
-                            { 3, 0 },
-                            { 4, 0 },
-                            { 5, 0 },
-                        };
+                        var updatedCountMemory = ZeroCountPerSlot();
                         foreach (var key in updatedCountMemory.Keys.ToList())
                         {
                             if (_reactionCount.ContainsKey(key) && _tempReactionCount.ContainsKey(key))
@@ -285,15 +283,7 @@ namespace CyneRa.PlanetCollabScene.UI
                                 {
                                     // The counts are reset to zero on every fetch, so slots
                                     // missing from the reply read as zero.
-                                    _tempReactionCount = new Dictionary<int, int>()
-                                        {
-                                            { 0, 0 },
-                                            { 1, 0 },
-                                            { 2, 0 },
-                                            { 3, 0 },
-                                            { 4, 0 },
-                                            { 5, 0 },
-                                        };
+                                    _tempReactionCount = ZeroCountPerSlot();
                                 
                                     foreach (var reactionPair in reactionsData)
                                     {
