@@ -20,7 +20,7 @@ namespace DataModel
         [ProtoBuf.ProtoMember(5)]
         public MEPlanetPopulation population;
         [ProtoBuf.ProtoMember(6)]
-        public IxmeLixtars stars;
+        public MEPlanetStars stars;
 
         [ProtoBuf.ProtoMember(7)]
         public int octaves;                     // required
@@ -101,7 +101,7 @@ namespace DataModel
     /// starGradientIndex picks a gradient by its position.
     /// </summary>
     [ProtoBuf.ProtoContract()]
-    public class IxmeLixtars
+    public class MEPlanetStars
     {
         [ProtoBuf.ProtoMember(1)]
         public int starCount;

@@ -310,7 +310,7 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
 			Write(population, dest);
 			ProtoWriter.EndSubItem(token, dest);
 		}
-		global::DataModel.IxmeLixtars stars = instanceValue.stars;
+		global::DataModel.MEPlanetStars stars = instanceValue.stars;
 		if (stars != null) {
 			ProtoWriter.WriteFieldHeader(6, WireType.String, dest);
 			SubItemToken token = ProtoWriter.StartSubItem(stars, dest);
@@ -448,9 +448,9 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
 					ProtoReader.NoteObject(instanceValue, source);
 				}
 				global::DataModel.MEPlanet obj = instanceValue;
-				global::DataModel.IxmeLixtars stars = instanceValue.stars;
+				global::DataModel.MEPlanetStars stars = instanceValue.stars;
 				SubItemToken token = ProtoReader.StartSubItem(source);
-				global::DataModel.IxmeLixtars val = Read(stars, source);
+				global::DataModel.MEPlanetStars val = Read(stars, source);
 				ProtoReader.EndSubItem(token, source);
 				if (val != null) {
 					obj.stars = val;
@@ -737,9 +737,9 @@ public sealed partial class DataModelSerializer : global::ProtoBuf.Meta.TypeMode
 	/// starCount and starGradientIndex are written only when non-zero, and starSquash only when not
 	/// 0f. The background colour is written as a nested message only when non-null.
 	/// </summary>
-	private static void Write(global::DataModel.IxmeLixtars instanceValue, ProtoWriter dest) {
-		if (((object)instanceValue).GetType() != typeof(global::DataModel.IxmeLixtars)) {
-			TypeModel.ThrowUnexpectedSubtype(typeof(global::DataModel.IxmeLixtars), ((object)instanceValue).GetType());
+	private static void Write(global::DataModel.MEPlanetStars instanceValue, ProtoWriter dest) {
+		if (((object)instanceValue).GetType() != typeof(global::DataModel.MEPlanetStars)) {
+			TypeModel.ThrowUnexpectedSubtype(typeof(global::DataModel.MEPlanetStars), ((object)instanceValue).GetType());
 		}
 		int starCount = instanceValue.starCount;
 		if (starCount != 0) {

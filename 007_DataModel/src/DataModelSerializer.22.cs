@@ -67,7 +67,7 @@ public sealed partial class DataModelSerializer : TypeModel
             typeof(DataModel.MEPlanet),
             typeof(DataModel.MEPlanetOcean),
             typeof(DataModel.MEPlanetPopulation),
-            typeof(DataModel.IxmeLixtars),
+            typeof(DataModel.MEPlanetStars),
             typeof(DataModel.ShaderColourOption),
             typeof(DataModel.InPlacePopulation),
             typeof(DataModel.SerializableSurfaceData),
@@ -259,7 +259,7 @@ public sealed partial class DataModelSerializer : TypeModel
                 Write((DataModel.MEPlanetPopulation)value, dest);
                 break;
             case 46:
-                Write((DataModel.IxmeLixtars)value, dest);
+                Write((DataModel.MEPlanetStars)value, dest);
                 break;
             case 47:
                 Write((DataModel.ShaderColourOption)value, dest);
@@ -477,7 +477,7 @@ public sealed partial class DataModelSerializer : TypeModel
             case 45:
                 return Read((DataModel.MEPlanetPopulation)value, source);
             case 46:
-                return Read((DataModel.IxmeLixtars)value, source);
+                return Read((DataModel.MEPlanetStars)value, source);
             case 47:
                 return Read((DataModel.ShaderColourOption)value, source);
             case 48:

@@ -5,21 +5,21 @@ using DataModel;
 /// Reads the star backdrop settings. The object is created on the first field of any kind, unknown
 /// fields included, so even an empty message gives a non-null result.
 /// </summary>
-private static IxmeLixtars Read(IxmeLixtars __type, global::ProtoBuf.ProtoReader reader) {
+private static MEPlanetStars Read(MEPlanetStars __type, global::ProtoBuf.ProtoReader reader) {
   int fieldNumber;
   while((fieldNumber = reader.ReadFieldHeader()) > 0) { switch(fieldNumber) {
     case 1:
       // NoteObject registers the new instance with the reader before any nested content is read,
       // which reference tracking needs.
-      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new IxmeLixtars(), reader);
+      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new MEPlanetStars(), reader);
       __type.starCount = reader.ReadInt32();
       break;
     case 2:
-      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new IxmeLixtars(), reader);
+      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new MEPlanetStars(), reader);
       __type.starSquash = reader.ReadSingle();
       break;
     case 3:
-      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new IxmeLixtars(), reader);
+      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new MEPlanetStars(), reader);
       var __tmp1 = __type;
       // SerializableColor
       var __val2 = __type.backgroundColour;
@@ -32,15 +32,15 @@ private static IxmeLixtars Read(IxmeLixtars __type, global::ProtoBuf.ProtoReader
       if(__newobj4 is not null) __tmp1.backgroundColour = __newobj4;
       break;
     case 4:
-      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new IxmeLixtars(), reader);
+      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new MEPlanetStars(), reader);
       __type.starGradientIndex = reader.ReadInt32();
       break;
     default:
-      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new IxmeLixtars(), reader);
+      if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new MEPlanetStars(), reader);
       reader.SkipField();
       break;
   }}
-  if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new IxmeLixtars(), reader);
+  if(__type is null) global::ProtoBuf.ProtoReader.NoteObject(__type = new MEPlanetStars(), reader);
   return __type;
 }
 private static void Write(ShaderColourOption __type, global::ProtoBuf.ProtoWriter writer) {

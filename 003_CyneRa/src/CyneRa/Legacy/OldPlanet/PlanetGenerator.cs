@@ -265,7 +265,7 @@ namespace CyneRa.Legacy.OldPlanet
                 heightMulti = generatedPlanets[0].generationVars.heightMulti,
                 scale = generatedPlanets[0].generationVars.scale,
                 invert = generatedPlanets[0].generationVars.invert,
-                stars = new IxmeLixtars()
+                stars = new MEPlanetStars()
                 {
                     backgroundColour = ((Color32)backdropCamera.backgroundColor).Color32ToSerializableColor(),
                     starGradientIndex = System.Array.IndexOf(settings.starOptions.starGradients, starBackdrop.StarColors),
