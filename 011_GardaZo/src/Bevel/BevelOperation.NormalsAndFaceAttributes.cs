@@ -85,14 +85,14 @@ private static bool EdgesFaceConnectedAtVert(HalfEdgeMesh mesh, HalfEdgeHandle h
     VertexHandle vertex, int edgeIdx,
     HalfEdgeMesh mesh, BevelParams parameters)
 {
-    if (!vertexEdgeIndices.TryGetValue(vertex.Index, out var list))
+    if (!vertexEdgeIndices.TryGetValue(vertex.Index, out var edgeIndices))
     {
-        list = new List<int>();
-        vertexEdgeIndices[vertex.Index] = list;
+        edgeIndices = new List<int>();
+        vertexEdgeIndices[vertex.Index] = edgeIndices;
     }
     // An edge index is added on every call, so an edge that touches the same vertex twice is
     // listed twice.
-    list.Add(edgeIdx);
+    edgeIndices.Add(edgeIdx);
 
     // The first registration creates the record with a count of 1; later ones only raise the
     // count, so position and miter types come from the first call.
