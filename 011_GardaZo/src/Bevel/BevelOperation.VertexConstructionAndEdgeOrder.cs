@@ -480,11 +480,11 @@ namespace GardaZo.Bevel
                     for (int i = 0; i < n; i++)
                     {
                         int cur = offset + i;
-                        var tmp = globalEdgeHalfs[cur];
-                        tmp.NextIndex = offset + (i + 1) % n;
-                        tmp.PrevIndex = offset + (i + n - 1) % n;
-                        tmp.GlobalIndex = cur;
-                        globalEdgeHalfs[cur] = tmp;
+                        var edgeHalf = globalEdgeHalfs[cur];
+                        edgeHalf.NextIndex = offset + (i + 1) % n;
+                        edgeHalf.PrevIndex = offset + (i + n - 1) % n;
+                        edgeHalf.GlobalIndex = cur;
+                        globalEdgeHalfs[cur] = edgeHalf;
                     }
                 }
             }
