@@ -635,14 +635,14 @@ namespace GardaZo.Bevel
             do
             {
                 var bvData = globalBoundVerts[v];
-                double val = x[i];
+                double solvedOffset = x[i];
 
                 if (isCycle || i < numv - 1)
                 {
                     if (bvData.EfirstIndex >= 0)
                     {
                         var eh = edgeHalfs[bvData.EfirstIndex];
-                        eh.OffsetR = (float)val;
+                        eh.OffsetR = (float)solvedOffset;
                         edgeHalfs[bvData.EfirstIndex] = eh;
                     }
                     // The left offset is scaled by sinRatio so that it matches the right offset
@@ -650,14 +650,14 @@ namespace GardaZo.Bevel
                     if ((isCycle || v != vstartIdx) && bvData.ElastIndex >= 0)
                     {
                         var eh = edgeHalfs[bvData.ElastIndex];
-                        eh.OffsetL = (float)(bvData.SinRatio * val);
+                        eh.OffsetL = (float)(bvData.SinRatio * solvedOffset);
                         edgeHalfs[bvData.ElastIndex] = eh;
                     }
                 }
                 else if (bvData.ElastIndex >= 0)
                 {
                     var eh = edgeHalfs[bvData.ElastIndex];
-                    eh.OffsetL = (float)val;
+                    eh.OffsetL = (float)solvedOffset;
                     edgeHalfs[bvData.ElastIndex] = eh;
                 }
 
