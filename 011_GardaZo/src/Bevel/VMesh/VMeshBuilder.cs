@@ -1654,14 +1654,14 @@ namespace GardaZo.Bevel.VMesh
             int nseg = origSeg * 2;
             int N = src.N;
 
-            var tmp = new VMeshGrid(N, nseg);
-            int ns2 = tmp.Ns2;
+            var subdivided = new VMeshGrid(N, nseg);
+            int ns2 = subdivided.Ns2;
 
             // Step A: first row sawtooth
             for (int i = 0; i < N; i++)
             {
-                tmp.Positions[tmp.Index(i, 0, 0)] = src.Positions[src.CanonIndex(i, 0, 0)];
-                tmp.Positions[tmp.Index(i, 0, nseg)] =
+                subdivided.Positions[subdivided.Index(i, 0, 0)] = src.Positions[src.CanonIndex(i, 0, 0)];
+                subdivided.Positions[subdivided.Index(i, 0, nseg)] =
                     src.Positions[src.CanonIndex(i, 0, origSeg)];
 
                 for (int j = 1; j < origSeg; j++)
@@ -1675,7 +1675,7 @@ namespace GardaZo.Bevel.VMesh
                     // pinned.
                     Vector3 r0 = b + c - 2f * a;
                     Vector3 r = a - r0 * (1f / 6f);
-                    tmp.Positions[tmp.Index(i, 0, j * 2)] = r;
+                    subdivided.Positions[subdivided.Index(i, 0, j * 2)] = r;
                 }
             }
 
@@ -1683,8 +1683,8 @@ namespace GardaZo.Bevel.VMesh
             {
                 for (int j = 1; j < nseg; j += 2)
                 {
-                    Vector3 prev = tmp.Positions[tmp.CanonIndex(i, 0, j - 1)];
-                    Vector3 next = tmp.Positions[tmp.CanonIndex(i, 0, j + 1)];
+                    Vector3 prev = subdivided.Positions[subdivided.CanonIndex(i, 0, j - 1)];
+                    Vector3 next = subdivided.Positions[subdivided.CanonIndex(i, 0, j + 1)];
                     Vector3 avg = (prev + next) * 0.5f;
 
                     // avg is the mean of prev and next, so r is always zero here and this
@@ -1692,7 +1692,7 @@ namespace GardaZo.Bevel.VMesh
                     Vector3 r = prev + next - 2f * avg;
                     avg = avg - r * (1f / 6f);
 
-                    tmp.Positions[tmp.CanonIndex(i, 0, j)] = avg;
+                    subdivided.Positions[subdivided.CanonIndex(i, 0, j)] = avg;
                 }
             }
 
@@ -1705,7 +1705,7 @@ namespace GardaZo.Bevel.VMesh
                     {
                         if (src.IsCanon(i, row, col))
                         {
-                            tmp.Positions[tmp.Index(i, row * 2, col * 2)] =
+                            subdivided.Positions[subdivided.Index(i, row * 2, col * 2)] =
                                 src.Positions[src.Index(i, row, col)];
                         }
                     }
@@ -1714,7 +1714,7 @@ namespace GardaZo.Bevel.VMesh
 
             // Step C: CatmullClark
             // Pass 1: odd-odd (interior) vertices
-            tmp.CopyEquivVerts();
+            subdivided.CopyEquivVerts();
             // The passes must run in this order. Each later pass reads the face and edge points
             // written by the earlier ones, and CopyEquivVerts runs between passes so shared slots
             // read the latest values.
@@ -1726,21 +1726,21 @@ namespace GardaZo.Bevel.VMesh
                     {
                         int j = 2 * rowp + 1;
                         int k = 2 * colp + 1;
-                        if (tmp.IsCanon(i, j, k))
+                        if (subdivided.IsCanon(i, j, k))
                         {
                             Vector3 avg =
-                                (tmp.Positions[tmp.CanonIndex(i, 2 * rowp, 2 * colp)] +
-                                 tmp.Positions[tmp.CanonIndex(i, 2 * rowp, 2 * (colp + 1))] +
-                                 tmp.Positions[tmp.CanonIndex(i, 2 * (rowp + 1), 2 * colp)] +
-                                 tmp.Positions[tmp.CanonIndex(i, 2 * (rowp + 1), 2 * (colp + 1))]) * 0.25f;
-                            tmp.Positions[tmp.Index(i, j, k)] = avg;
+                                (subdivided.Positions[subdivided.CanonIndex(i, 2 * rowp, 2 * colp)] +
+                                 subdivided.Positions[subdivided.CanonIndex(i, 2 * rowp, 2 * (colp + 1))] +
+                                 subdivided.Positions[subdivided.CanonIndex(i, 2 * (rowp + 1), 2 * colp)] +
+                                 subdivided.Positions[subdivided.CanonIndex(i, 2 * (rowp + 1), 2 * (colp + 1))]) * 0.25f;
+                            subdivided.Positions[subdivided.Index(i, j, k)] = avg;
                         }
                     }
                 }
             }
 
             // Pass 2: odd-even vertices
-            tmp.CopyEquivVerts();
+            subdivided.CopyEquivVerts();
             for (int i = 0; i < N; i++)
             {
                 for (int rowp = 0; rowp < origNs2; rowp++)
@@ -1749,14 +1749,14 @@ namespace GardaZo.Bevel.VMesh
                     {
                         int j = 2 * rowp + 1;
                         int k = 2 * colp;
-                        if (tmp.IsCanon(i, j, k))
+                        if (subdivided.IsCanon(i, j, k))
                         {
                             Vector3 avg =
-                                (tmp.Positions[tmp.CanonIndex(i, 2 * rowp, k)] +         // original left
-                                 tmp.Positions[tmp.CanonIndex(i, 2 * (rowp + 1), k)] +     // original right
-                                 tmp.Positions[tmp.CanonIndex(i, j, k - 1)] +              // updated left
-                                 tmp.Positions[tmp.CanonIndex(i, j, k + 1)]) * 0.25f;      // updated right
-                            tmp.Positions[tmp.Index(i, j, k)] = avg;
+                                (subdivided.Positions[subdivided.CanonIndex(i, 2 * rowp, k)] +         // original left
+                                 subdivided.Positions[subdivided.CanonIndex(i, 2 * (rowp + 1), k)] +     // original right
+                                 subdivided.Positions[subdivided.CanonIndex(i, j, k - 1)] +              // updated left
+                                 subdivided.Positions[subdivided.CanonIndex(i, j, k + 1)]) * 0.25f;      // updated right
+                            subdivided.Positions[subdivided.Index(i, j, k)] = avg;
                         }
                     }
                 }
@@ -1771,21 +1771,21 @@ namespace GardaZo.Bevel.VMesh
                     {
                         int j = 2 * rowp;
                         int k = 2 * colp + 1;
-                        if (tmp.IsCanon(i, j, k))
+                        if (subdivided.IsCanon(i, j, k))
                         {
                             Vector3 avg =
-                                (tmp.Positions[tmp.CanonIndex(i, j, 2 * colp)] +         // original left
-                                 tmp.Positions[tmp.CanonIndex(i, j, 2 * (colp + 1))] +     // original right
-                                 tmp.Positions[tmp.CanonIndex(i, j - 1, k)] +              // updated below
-                                 tmp.Positions[tmp.CanonIndex(i, j + 1, k)]) * 0.25f;      // updated above
-                            tmp.Positions[tmp.Index(i, j, k)] = avg;
+                                (subdivided.Positions[subdivided.CanonIndex(i, j, 2 * colp)] +         // original left
+                                 subdivided.Positions[subdivided.CanonIndex(i, j, 2 * (colp + 1))] +     // original right
+                                 subdivided.Positions[subdivided.CanonIndex(i, j - 1, k)] +              // updated below
+                                 subdivided.Positions[subdivided.CanonIndex(i, j + 1, k)]) * 0.25f;      // updated above
+                            subdivided.Positions[subdivided.Index(i, j, k)] = avg;
                         }
                     }
                 }
             }
 
             // Pass 4: even-even vertices (neighbor means and the source mesh)
-            tmp.CopyEquivVerts();
+            subdivided.CopyEquivVerts();
             float fac1 = 0.25f;
             float fac2 = -fac1;
             for (int i = 0; i < N; i++)
@@ -1796,23 +1796,23 @@ namespace GardaZo.Bevel.VMesh
                     {
                         int j = 2 * rowp;
                         int k = 2 * colp;
-                        if (tmp.IsCanon(i, j, k))
+                        if (subdivided.IsCanon(i, j, k))
                         {
                             Vector3 val1 =
-                                (tmp.Positions[tmp.CanonIndex(i, j, k - 1)] +   // left
-                                 tmp.Positions[tmp.CanonIndex(i, j, k + 1)] +   // right
-                                 tmp.Positions[tmp.CanonIndex(i, j - 1, k)] +   // up
-                                 tmp.Positions[tmp.CanonIndex(i, j + 1, k)]) * 0.25f;
+                                (subdivided.Positions[subdivided.CanonIndex(i, j, k - 1)] +   // left
+                                 subdivided.Positions[subdivided.CanonIndex(i, j, k + 1)] +   // right
+                                 subdivided.Positions[subdivided.CanonIndex(i, j - 1, k)] +   // up
+                                 subdivided.Positions[subdivided.CanonIndex(i, j + 1, k)]) * 0.25f;
 
                             Vector3 val2 =
-                                (tmp.Positions[tmp.CanonIndex(i, j - 1, k - 1)] +
-                                 tmp.Positions[tmp.CanonIndex(i, j + 1, k - 1)] +
-                                 tmp.Positions[tmp.CanonIndex(i, j - 1, k + 1)] +
-                                 tmp.Positions[tmp.CanonIndex(i, j + 1, k + 1)]) * 0.25f;
+                                (subdivided.Positions[subdivided.CanonIndex(i, j - 1, k - 1)] +
+                                 subdivided.Positions[subdivided.CanonIndex(i, j + 1, k - 1)] +
+                                 subdivided.Positions[subdivided.CanonIndex(i, j - 1, k + 1)] +
+                                 subdivided.Positions[subdivided.CanonIndex(i, j + 1, k + 1)]) * 0.25f;
 
                             // Same even-even weights as in CubicSubdiv: 1 for the edge mean, -0.25
                             // for the diagonal mean, +0.25 for the source vertex.
-                            tmp.Positions[tmp.Index(i, j, k)] =
+                            subdivided.Positions[subdivided.Index(i, j, k)] =
                                 val1 + fac2 * val2 + fac1 * src.Positions[src.CanonIndex(i, rowp, colp)];
                         }
                     }
@@ -1826,25 +1826,25 @@ namespace GardaZo.Bevel.VMesh
             Vector3 diagSum = Vector3.zero;
             for (int i = 0; i < N; i++)
             {
-                edgeSum += tmp.Positions[tmp.CanonIndex(i, origSeg, origSeg - 1)];
-                diagSum += tmp.Positions[tmp.CanonIndex(i, origSeg - 1, origSeg - 1)];
+                edgeSum += subdivided.Positions[subdivided.CanonIndex(i, origSeg, origSeg - 1)];
+                diagSum += subdivided.Positions[subdivided.CanonIndex(i, origSeg - 1, origSeg - 1)];
                 // Whether column origSeg + 1 exists depends on the doubled width. When it is out
                 // of range, only one diagonal per section is summed.
                 if (origSeg + 1 <= nseg)
                 {
-                    diagSum += tmp.Positions[tmp.CanonIndex(i, origSeg - 1, origSeg + 1)];
+                    diagSum += subdivided.Positions[subdivided.CanonIndex(i, origSeg - 1, origSeg + 1)];
                 }
 
             }
             // Sabin centre update: uses the source grid's centre, read from section 0, because
             // every section shares one canonical centre.
             Vector3 cornerSrc = src.Positions[src.CanonIndex(0, origNs2, origNs2)];
-            Vector3 val = edgeSum * (1f / N) + diagSum * (ggamma / (2f * N)) + cornerSrc * gamma;
-            tmp.Positions[tmp.Index(0, ns2, ns2)] = val;
+            Vector3 centre = edgeSum * (1f / N) + diagSum * (ggamma / (2f * N)) + cornerSrc * gamma;
+            subdivided.Positions[subdivided.Index(0, ns2, ns2)] = centre;
 
-            tmp.CopyEquivVerts();
+            subdivided.CopyEquivVerts();
 
-            return tmp;
+            return subdivided;
         }
 
         /// <summary>
@@ -2486,12 +2486,12 @@ namespace GardaZo.Bevel.VMesh
             int origNs2 = origSeg / 2;
             int nseg = origSeg * 2;
 
-            var tmp = new VMeshGrid(N, nseg);
+            var subdivided = new VMeshGrid(N, nseg);
 
             // Step 1: sawtooth — copy original row-0 as even vertices
             for (int i = 0; i < N; i++)
             {
-                tmp.Positions[tmp.Index(i, 0, 0)] = gridIn.Positions[gridIn.Index(i, 0, 0)];
+                subdivided.Positions[subdivided.Index(i, 0, 0)] = gridIn.Positions[gridIn.Index(i, 0, 0)];
                 for (int j = 1; j < origSeg; j++)
                 {
                     Vector3 a = gridIn.Positions[gridIn.Index(i, 0, j)];
@@ -2502,7 +2502,7 @@ namespace GardaZo.Bevel.VMesh
                     // second difference. For example, a = 1, b = 0, c = 0 gives r = -2 and a new
                     // value of 1.333.
                     a = a - 1f / 6f * r;
-                    tmp.Positions[tmp.CanonIndex(i, 0, j * 2)] = a;
+                    subdivided.Positions[subdivided.CanonIndex(i, 0, j * 2)] = a;
                 }
             }
 
@@ -2536,24 +2536,24 @@ namespace GardaZo.Bevel.VMesh
                     else
                     {
                         // Simple linear interpolation between adjacent boundary points.
-                        Vector3 v1 = tmp.Positions[tmp.CanonIndex(i, 0, j - 1)];
-                        Vector3 v2 = tmp.Positions[tmp.CanonIndex(i, 0, j + 1)];
+                        Vector3 v1 = subdivided.Positions[subdivided.CanonIndex(i, 0, j - 1)];
+                        Vector3 v2 = subdivided.Positions[subdivided.CanonIndex(i, 0, j + 1)];
                         pos = (v1 + v2) * 0.5f;
                     }
 
-                    Vector3 a = tmp.Positions[tmp.CanonIndex(i, 0, j - 1)];
-                    Vector3 b = tmp.Positions[tmp.CanonIndex(i, 0, j + 1)];
+                    Vector3 a = subdivided.Positions[subdivided.CanonIndex(i, 0, j - 1)];
+                    Vector3 b = subdivided.Positions[subdivided.CanonIndex(i, 0, j + 1)];
                     // The odd boundary points get the same one-sixth second-difference correction
                     // as the even points, so the whole refined boundary is smoothed evenly.
                     Vector3 r = a + b - 2f * pos;
                     pos -= 1f / 6f * r;
 
-                    tmp.Positions[tmp.CanonIndex(i, 0, j)] = pos;
+                    subdivided.Positions[subdivided.CanonIndex(i, 0, j)] = pos;
                 }
             }
 
             // Copy finished boundary points back into the source grid
-            tmp.CopyEquivVerts();
+            subdivided.CopyEquivVerts();
             // The smoothed boundary is written back into the source grid before the Catmull-Clark
             // passes, so face and edge points average against the resampled boundary, not the
             // coarse one.
@@ -2561,7 +2561,7 @@ namespace GardaZo.Bevel.VMesh
             {
                 for (int colBorder = 0; colBorder <= origSeg; colBorder++)
                 {
-                    gridIn.Positions[gridIn.Index(i, 0, colBorder)] = tmp.Positions[tmp.CanonIndex(i, 0, colBorder * 2)];
+                    gridIn.Positions[gridIn.Index(i, 0, colBorder)] = subdivided.Positions[subdivided.CanonIndex(i, 0, colBorder * 2)];
                 }
             }
             gridIn.CopyEquivVerts();
@@ -2586,7 +2586,7 @@ namespace GardaZo.Bevel.VMesh
                              gridIn.GetCanon(i, rowp, colp + 1) +
                              gridIn.GetCanon(i, rowp + 1, colp) +
                              gridIn.GetCanon(i, rowp + 1, colp + 1)) * 0.25f;
-                        tmp.Positions[tmp.Index(i, 2 * rowp + 1, 2 * colp + 1)] = avg;
+                        subdivided.Positions[subdivided.Index(i, 2 * rowp + 1, 2 * colp + 1)] = avg;
                     }
                 }
             }
@@ -2603,9 +2603,9 @@ namespace GardaZo.Bevel.VMesh
                         Vector3 avg =
                             (gridIn.GetCanon(i, rowp, colp) +                       // original below
                              gridIn.GetCanon(i, rowp + 1, colp) +                   // original above
-                             tmp.Positions[tmp.CanonIndex(i, j, k - 1)] +           // face left
-                             tmp.Positions[tmp.CanonIndex(i, j, k + 1)]) * 0.25f;   // face right
-                        tmp.Positions[tmp.Index(i, j, k)] = avg;
+                             subdivided.Positions[subdivided.CanonIndex(i, j, k - 1)] +           // face left
+                             subdivided.Positions[subdivided.CanonIndex(i, j, k + 1)]) * 0.25f;   // face right
+                        subdivided.Positions[subdivided.Index(i, j, k)] = avg;
                     }
                 }
             }
@@ -2622,9 +2622,9 @@ namespace GardaZo.Bevel.VMesh
                         Vector3 avg =
                             (gridIn.GetCanon(i, rowp, colp) +                       // original left
                              gridIn.GetCanon(i, rowp, colp + 1) +                   // original right
-                             tmp.Positions[tmp.CanonIndex(i, j - 1, k)] +           // face below
-                             tmp.Positions[tmp.CanonIndex(i, j + 1, k)]) * 0.25f;   // face above
-                        tmp.Positions[tmp.Index(i, j, k)] = avg;
+                             subdivided.Positions[subdivided.CanonIndex(i, j - 1, k)] +           // face below
+                             subdivided.Positions[subdivided.CanonIndex(i, j + 1, k)]) * 0.25f;   // face above
+                        subdivided.Positions[subdivided.Index(i, j, k)] = avg;
                     }
                 }
             }
@@ -2642,26 +2642,26 @@ namespace GardaZo.Bevel.VMesh
                         int j = 2 * rowp;
                         int k = 2 * colp;
                         Vector3 val1 =
-                            (tmp.Positions[tmp.CanonIndex(i, j, k - 1)] +    // left
-                             tmp.Positions[tmp.CanonIndex(i, j, k + 1)] +    // right
-                             tmp.Positions[tmp.CanonIndex(i, j - 1, k)] +    // down
-                             tmp.Positions[tmp.CanonIndex(i, j + 1, k)]) * 0.25f;
+                            (subdivided.Positions[subdivided.CanonIndex(i, j, k - 1)] +    // left
+                             subdivided.Positions[subdivided.CanonIndex(i, j, k + 1)] +    // right
+                             subdivided.Positions[subdivided.CanonIndex(i, j - 1, k)] +    // down
+                             subdivided.Positions[subdivided.CanonIndex(i, j + 1, k)]) * 0.25f;
 
                         Vector3 val2 =
-                            (tmp.Positions[tmp.CanonIndex(i, j - 1, k - 1)] +
-                             tmp.Positions[tmp.CanonIndex(i, j + 1, k - 1)] +
-                             tmp.Positions[tmp.CanonIndex(i, j - 1, k + 1)] +
-                             tmp.Positions[tmp.CanonIndex(i, j + 1, k + 1)]) * 0.25f;
+                            (subdivided.Positions[subdivided.CanonIndex(i, j - 1, k - 1)] +
+                             subdivided.Positions[subdivided.CanonIndex(i, j + 1, k - 1)] +
+                             subdivided.Positions[subdivided.CanonIndex(i, j - 1, k + 1)] +
+                             subdivided.Positions[subdivided.CanonIndex(i, j + 1, k + 1)]) * 0.25f;
 
                         // Even-even update: the edge mean, minus a quarter of the diagonal mean,
                         // plus a quarter of the old vertex. The weights sum to 1 (1 - 0.25 +
                         // 0.25), so a flat grid stays flat.
-                        tmp.Positions[tmp.Index(i, j, k)] =
+                        subdivided.Positions[subdivided.Index(i, j, k)] =
                             val1 + fac2 * val2 + fac1 * gridIn.GetCanon(i, rowp, colp);
                     }
                 }
             }
-            tmp.CopyEquivVerts();
+            subdivided.CopyEquivVerts();
 
             // Step 3: Sabin corner handling
             float gamma = SabinGamma(N);
@@ -2671,17 +2671,17 @@ namespace GardaZo.Bevel.VMesh
 
             for (int i = 0; i < N; i++)
             {
-                edgeSum += tmp.Positions[tmp.Index(i, origSeg, origSeg - 1)];
-                diagSum += tmp.Positions[tmp.Index(i, origSeg - 1, origSeg - 1)];
-                diagSum += tmp.Positions[tmp.Index(i, origSeg - 1, origSeg + 1)];
+                edgeSum += subdivided.Positions[subdivided.Index(i, origSeg, origSeg - 1)];
+                diagSum += subdivided.Positions[subdivided.Index(i, origSeg - 1, origSeg - 1)];
+                diagSum += subdivided.Positions[subdivided.Index(i, origSeg - 1, origSeg + 1)];
             }
             Vector3 gridCorner = gridIn.Positions[gridIn.Index(0, origNs2, origNs2)];
-            Vector3 val = edgeSum / N + ggamma / (2f * N) * diagSum + gamma * gridCorner;
+            Vector3 centre = edgeSum / N + ggamma / (2f * N) * diagSum + gamma * gridCorner;
             for (int i = 0; i < N; i++)
             {
                 // Every section stores the same centre value; the grid is rebuilt from this point
                 // onward, so each slot must hold it and no equivalence copy runs after this step.
-                tmp.Positions[tmp.Index(i, origSeg, origSeg)] = val;
+                subdivided.Positions[subdivided.Index(i, origSeg, origSeg)] = centre;
             }
 
             // Resample the boundary onto the section arcs at the new resolution.
@@ -2711,7 +2711,7 @@ namespace GardaZo.Bevel.VMesh
                                     arc.StartDir,
                                     arc.EndDir,
                                     arc.Radius);
-                            tmp.Positions[tmp.Index(i, 0, bordcol)] = pos;
+                            subdivided.Positions[subdivided.Index(i, 0, bordcol)] = pos;
                             int nextI = (i + 1) % N;
                             
                             // Only the second half of a section's boundary is shared with the next
@@ -2719,14 +2719,14 @@ namespace GardaZo.Bevel.VMesh
                             // two sections' seam vertices identical.
                             if (bordcol >= origSeg && bordcol < nseg)
                             {
-                                tmp.Positions[tmp.Index(nextI, nseg - bordcol, 0)] = pos;
+                                subdivided.Positions[subdivided.Index(nextI, nseg - bordcol, 0)] = pos;
                             }
                         }
                     }
                 }
             }
 
-            return tmp;
+            return subdivided;
         }
 
         /// <summary>
@@ -4065,8 +4065,8 @@ namespace GardaZo.Bevel.VMesh
         private static int CeilLog2(int n)
         {
             int lg = 0;
-            int val = 1;
-            while (val < n) { val <<= 1; lg++; }
+            int power = 1;
+            while (power < n) { power <<= 1; lg++; }
             return lg;
         }
 
