@@ -1117,8 +1117,8 @@ namespace GardaZo.Bevel
             for (int i = fbvIdx; i < fbvEnd; i++)
             {
                 var v = globalBoundVerts[i];
-                int val = isSeamFlag ? v.SeamLen : v.SharpLen;
-                if (val > 0) { allZero = false; break; }
+                int runLength = isSeamFlag ? v.SeamLen : v.SharpLen;
+                if (runLength > 0) { allZero = false; break; }
             }
             if (allZero)
             {
@@ -1837,12 +1837,12 @@ namespace GardaZo.Bevel
                 if (!bv.IsWire && bv.EdgeIndex >= 0 && bv.AdjacentFace.IsValid)
                 {
                     int groupKey = bv.AdjacentFace.Index;
-                    if (!sectorBVs.TryGetValue(groupKey, out var list))
+                    if (!sectorBVs.TryGetValue(groupKey, out var sectorBvIndices))
                     {
-                        list = new List<int>();
-                        sectorBVs[groupKey] = list;
+                        sectorBvIndices = new List<int>();
+                        sectorBVs[groupKey] = sectorBvIndices;
                     }
-                    list.Add(curIdx);
+                    sectorBvIndices.Add(curIdx);
                 }
                 curIdx = globalBoundVerts[curIdx].NextIndex;
             }
@@ -1878,11 +1878,11 @@ namespace GardaZo.Bevel
             var processedEdgePairs = new HashSet<long>();
             foreach (var kv in sectorBVs)
             {
-                var list = kv.Value;
-                if (list.Count != 2) continue;
+                var sectorBvIndices = kv.Value;
+                if (sectorBvIndices.Count != 2) continue;
 
-                var bvA = globalBoundVerts[list[0]];
-                var bvB = globalBoundVerts[list[1]];
+                var bvA = globalBoundVerts[sectorBvIndices[0]];
+                var bvB = globalBoundVerts[sectorBvIndices[1]];
 
                 if (bvA.EdgeIndex == bvB.EdgeIndex) continue;
                 long pairKey = PairKey(bvA.EdgeIndex, bvB.EdgeIndex);
@@ -1915,13 +1915,13 @@ namespace GardaZo.Bevel
                                                  dirTo, beTo.Offset, faceNormal,
                                                  faceCenter, out var adjustedPos))
                 {
-                    var a = globalBoundVerts[list[0]];
+                    var a = globalBoundVerts[sectorBvIndices[0]];
                     a.Position = adjustedPos;
-                    globalBoundVerts[list[0]] = a;
+                    globalBoundVerts[sectorBvIndices[0]] = a;
 
-                    var b = globalBoundVerts[list[1]];
+                    var b = globalBoundVerts[sectorBvIndices[1]];
                     b.Position = adjustedPos;
-                    globalBoundVerts[list[1]] = b;
+                    globalBoundVerts[sectorBvIndices[1]] = b;
                 }
             }
         }
