@@ -700,12 +700,12 @@ namespace GardaZo.Bevel
                 if (vertIdx >= 0 && bv.AdjacentFace.IsValid)
                 {
                     long key = VertFaceKey(vertIdx, bv.AdjacentFace.Index);
-                    if (!lookup.TryGetValue(key, out var list))
+                    if (!lookup.TryGetValue(key, out var boundVertIndices))
                     {
-                        list = new List<int>();
-                        lookup[key] = list;
+                        boundVertIndices = new List<int>();
+                        lookup[key] = boundVertIndices;
                     }
-                    list.Add(i);
+                    boundVertIndices.Add(i);
                 }
             }
 
