@@ -660,12 +660,12 @@ namespace GardaZo.Bevel.Offset
         private static void AddToVertexEdges(
             Dictionary<int, List<int>> map, int vertIdx, int edgeIdx)
         {
-            if (!map.TryGetValue(vertIdx, out var list))
+            if (!map.TryGetValue(vertIdx, out var edges))
             {
-                list = new List<int>();
-                map[vertIdx] = list;
+                edges = new List<int>();
+                map[vertIdx] = edges;
             }
-            list.Add(edgeIdx);
+            edges.Add(edgeIdx);
         }
 
         private static long PairKey(int a, int b)
