@@ -26,12 +26,12 @@ namespace GardaZo.Resolution
             foreach (var v in mesh.AllVertices())
             {
                 var key = HashPosition(mesh.GetVertex(v).Position);
-                if (!_buckets.TryGetValue(key, out var list))
+                if (!_buckets.TryGetValue(key, out var bucket))
                 {
-                    list = new List<VertexHandle>();
-                    _buckets[key] = list;
+                    bucket = new List<VertexHandle>();
+                    _buckets[key] = bucket;
                 }
-                list.Add(v);
+                bucket.Add(v);
             }
         }
 
