@@ -30,35 +30,35 @@ namespace CyneRa.Legacy
 				if (ReferenceManagerSplash.Instance.editorHero != null)
 				{
 					// Painting frames the spine, every other hero capture frames the head.
-					Transform transform = (HeroEditor.Instance._painting ? ReferenceManagerSplash.Instance.editorHero.spineTransform : ReferenceManagerSplash.Instance.editorHero.headTransform);
+					Transform focusTransform = (HeroEditor.Instance._painting ? ReferenceManagerSplash.Instance.editorHero.spineTransform : ReferenceManagerSplash.Instance.editorHero.headTransform);
 					if (HeroEditor.Instance._painting)
 					{
 						// The camera sits along the part's up axis and looks back at it, with
 						// Vector3.back as the up vector.
-						ReferenceManagerSplash.Instance.editorShapesCamera.transform.position = transform.position + DesignInfo.heroCostumePictureAngleTweak * transform.up * DesignInfo.heroCostumeForwardDistance;
-						Vector3 forward = transform.position - ReferenceManagerSplash.Instance.editorShapesCamera.transform.position;
+						ReferenceManagerSplash.Instance.editorShapesCamera.transform.position = focusTransform.position + DesignInfo.heroCostumePictureAngleTweak * focusTransform.up * DesignInfo.heroCostumeForwardDistance;
+						Vector3 forward = focusTransform.position - ReferenceManagerSplash.Instance.editorShapesCamera.transform.position;
 						ReferenceManagerSplash.Instance.editorShapesCamera.transform.rotation = Quaternion.LookRotation(Vector3.Normalize(forward), Vector3.back);
 						ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = DesignInfo.heroPictureCameraFOV;
 					}
 					else if (HeroEditor.Instance.inPartSubedit)
 					{
 						DataModel.MeshType heroPartEditingType = HeroEditor.Instance.heroPartEditingType;
-						CameraOrbit component = ReferenceManagerSplash.Instance.editorShapesCamera.gameObject.GetComponent<CameraOrbit>();
+						CameraOrbit cameraOrbit = ReferenceManagerSplash.Instance.editorShapesCamera.gameObject.GetComponent<CameraOrbit>();
 						// Part mesh types start at 100, so subtracting 100 indexes
 						// partCameraPositions and partCameraOffset. A type below 100 would give a
 						// negative index.
 						int partIndex = (int)heroPartEditingType - 100;
 						// The orbit is turned 180° around the stored part angle.
-						component.x = HeroEditor.Instance.partCameraPositions[partIndex].x + 180f;
-						component.y = HeroEditor.Instance.partCameraPositions[partIndex].y;
-						component.distance = HeroEditor.Instance.partCameraPositions[partIndex].z + MinRadialScaleStartDistPx;
-						component.totalPositionShift = HeroEditor.Instance.GetPartParentTransform(heroPartEditingType).position + HeroEditor.Instance.partCameraOffset[partIndex];
-						component.UpdateExternalValues();
+						cameraOrbit.x = HeroEditor.Instance.partCameraPositions[partIndex].x + 180f;
+						cameraOrbit.y = HeroEditor.Instance.partCameraPositions[partIndex].y;
+						cameraOrbit.distance = HeroEditor.Instance.partCameraPositions[partIndex].z + MinRadialScaleStartDistPx;
+						cameraOrbit.totalPositionShift = HeroEditor.Instance.GetPartParentTransform(heroPartEditingType).position + HeroEditor.Instance.partCameraOffset[partIndex];
+						cameraOrbit.UpdateExternalValues();
 						ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = DesignInfo.heroPartCameraFOV;
 					}
 					else if (editCanvasSaveInfo.designType == EnuDesignType.Hero || _mesh != null)
 					{
-						ReferenceManagerSplash.Instance.editorShapesCamera.transform.position = transform.position + DesignInfo.heroPictureAngleTweak * transform.forward * 120f;
+						ReferenceManagerSplash.Instance.editorShapesCamera.transform.position = focusTransform.position + DesignInfo.heroPictureAngleTweak * focusTransform.forward * 120f;
 						Vector3 lookDirection = transform.position - ReferenceManagerSplash.Instance.editorShapesCamera.transform.position;
 						ReferenceManagerSplash.Instance.editorShapesCamera.transform.rotation = Quaternion.LookRotation(Vector3.Normalize(lookDirection), Vector3.back);
 					}
@@ -94,11 +94,11 @@ namespace CyneRa.Legacy
 			ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<UIViewport>().bottomRight = ReferenceManagerSplash.Instance.fullScreenBottomRight;
 			DeselectAllShapes();
 			GameObject[] baseBoundsBars = ReferenceManagerEditor.Instance.baseBoundsBars;
-			foreach (GameObject gameObject in baseBoundsBars)
+			foreach (GameObject boundsBar in baseBoundsBars)
 			{
-				if (!(gameObject == null))
+				if (!(boundsBar == null))
 				{
-					gameObject.SetActive(false);
+					boundsBar.SetActive(false);
 				}
 			}
 			HideManipulationControls(false);
@@ -147,9 +147,9 @@ namespace CyneRa.Legacy
 			int sectionY = (int)(0.5f * (float)(Screen.height - textureHeight));
 			if (flash)
 			{
-				Color color = Color.white;
-				color.a = 0f;
-				ReferenceManagerStart.Instance.flashObject.GetComponent<Renderer>().material.color = color;
+				Color flashColor = Color.white;
+				flashColor.a = 0f;
+				ReferenceManagerStart.Instance.flashObject.GetComponent<Renderer>().material.color = flashColor;
 				ReferenceManagerStart.Instance.flashObject.SetActive(true);
 				MasterAudio.PlaySoundAndForget("Snapshot");
 				// Starts the flash chain: fade in over 0.1s, then FadedIn fades out over 1s, then
@@ -190,7 +190,7 @@ namespace CyneRa.Legacy
 				{
 					_customDesign.snapshotThumbnail = GetSnapShot.Instance.snapShotTexture;
 				}
-				else if (HeroEditor.Instance._painting || HeroEditor.Instance.inPartSubedit || HeroEditor.Instance.savingLook || (_mesh != null && _mesh.meshType == (DataModel.MeshType)115))
+				else if (HeroEditor.Instance._painting || HeroEditor.Instance.inPartSubedit || HeroEditor.Instance.savingLook || (_mesh != null && _mesh.meshType == DataModel.MeshType.HeroLook))
 				{
 					_mesh.texture = GetSnapShot.Instance.snapShotTexture;
 				}
@@ -227,12 +227,12 @@ namespace CyneRa.Legacy
 				fileStream.Close();
 				// The large snapshot goes next to the thumbnail under the same uniqueID, with the
 				// "_lrg" suffix.
-				FileStream fileStream2 = new FileInfo(MakerAssets.PATH_MESHES + _mesh.uniqueID + "_lrg.png").OpenWrite();
+				FileStream largeFileStream = new FileInfo(MakerAssets.PATH_MESHES + _mesh.uniqueID + "_lrg.png").OpenWrite();
 				pngBytes = _mesh.largeTexture.EncodeToPNG();
-				fileStream2.SetLength(0L);
-				fileStream2.Flush();
-				fileStream2.Write(pngBytes, 0, pngBytes.Length);
-				fileStream2.Close();
+				largeFileStream.SetLength(0L);
+				largeFileStream.Flush();
+				largeFileStream.Write(pngBytes, 0, pngBytes.Length);
+				largeFileStream.Close();
 				// After a mesh capture, the camera's local pose is put back from the values stored
 				// at the start. The orbit is then resynced to it.
 				ReferenceManagerSplash.Instance.editorShapesCamera.transform.localPosition = editCanvasSaveInfo.cameraPosition;
@@ -269,7 +269,7 @@ namespace CyneRa.Legacy
 				if (leaveEditor)
 				{
 					lastEditedDesignId = editCanvasSaveInfo.globalUID;
-					if (!SocialManager.Instance.isImageMaker && (bool)scrollViewShapes3DPanel)
+					if (!SocialManager.Instance.isImageMaker && scrollViewShapes3DPanel)
 					{
 						scrollViewShapes3DPanel.SetActive(false);
 					}
@@ -469,8 +469,8 @@ namespace CyneRa.Legacy
 					ReferenceManagerSplash.Instance.editorShapesCamera.transform.localRotation = Quaternion.Euler(target.cameraRotation);
 					ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = target.cameraFOV;
 				}
-				CameraOrbit component = ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>();
-				component.UpdateInternalValues();
+				CameraOrbit cameraOrbit = ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>();
+				cameraOrbit.UpdateInternalValues();
 				// The editor camera is normalised to a 60° FOV after every load. Any other stored
 				// FOV is turned into a distance change instead.
 				if (ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView != 60f)
@@ -478,12 +478,12 @@ namespace CyneRa.Legacy
 					// Keeps the apparent framing while forcing FOV to 60°. Distance scales by
 					// tan(fov/2)/tan(30°), since π/6 is half of 60°. For example, fov 40 at
 					// distance 10 gives 0.364/0.577·10 ≈ 6.3.
-					float adjustedDistance = Mathf.Tan((float)Math.PI / 180f * ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView * 0.5f) * component.distance / Mathf.Tan((float)Math.PI / 6f);
-					component.distance = adjustedDistance;
+					float adjustedDistance = Mathf.Tan((float)Math.PI / 180f * ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView * 0.5f) * cameraOrbit.distance / Mathf.Tan((float)Math.PI / 6f);
+					cameraOrbit.distance = adjustedDistance;
 					ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = 60f;
-					component.UpdateExternalValues();
+					cameraOrbit.UpdateExternalValues();
 				}
-				component.ResetDefaultPosition();
+				cameraOrbit.ResetDefaultPosition();
 			}
 			if (target.designType == EnuDesignType.Voxel)
 			{
@@ -519,7 +519,7 @@ namespace CyneRa.Legacy
 			}
 			else if (target.designType == EnuDesignType.HeroCostume && SocialManager.Instance.isImageMaker && !string.IsNullOrEmpty(canvasInfo.meshUid))
 			{
-				HeroEditor.Instance.SelectPart((DataModel.MeshType)107, canvasInfo.meshUid, null, true, ReferenceManagerSplash.Instance.editorHero, false, false, true, "", false);
+				HeroEditor.Instance.SelectPart(DataModel.MeshType.HeroCostume, canvasInfo.meshUid, null, true, ReferenceManagerSplash.Instance.editorHero, false, false, true, "", false);
 			}
 			shapeCanvas.dataShapes = target.shapeList;
 			lastChangeSaveTime = target.lastChange;
@@ -545,10 +545,10 @@ namespace CyneRa.Legacy
 		{
 			// Platform visibility is updated only after the canvas fill has finished.
 			yield return shapeCanvas.FillCanvasAndGoToEditor(parentObject, caller, goToEditor, editCanvasSaveInfo, true, isNew);
-			CameraOrbit component = ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>();
-			if ((bool)component)
+			CameraOrbit cameraOrbit = ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>();
+			if (cameraOrbit)
 			{
-				component.UpdatePlatformVisibility();
+				cameraOrbit.UpdatePlatformVisibility();
 			}
 		}
 
@@ -598,9 +598,9 @@ namespace CyneRa.Legacy
 		public PicaVoxel.Volume GenerateVoxelObjectFromShapes(GameObject receiverObject, GameObject styleMasterShape, GameObject[] shapes)
 		{
 			VoxelExporter voxelExporter = new VoxelExporter();
-			foreach (GameObject obj in shapes)
+			foreach (GameObject shape in shapes)
 			{
-				voxelExporter.AddShape(obj);
+				voxelExporter.AddShape(shape);
 			}
 			voxelExporter.PrintTree();
 			PicaVoxel.Volume volume = voxelExporter.ProcessVoxels(voxelSizes);
