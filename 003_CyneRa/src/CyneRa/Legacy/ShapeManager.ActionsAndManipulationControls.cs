@@ -683,9 +683,9 @@ namespace CyneRa.Legacy
 
 			if(_attachmentPoints != null)
             {
-				foreach (GameObject obj in _attachmentPoints)
+				foreach (GameObject attachmentPoint in _attachmentPoints)
 				{
-                    obj.SetActive(false);
+                    attachmentPoint.SetActive(false);
                 }
             }
         }
