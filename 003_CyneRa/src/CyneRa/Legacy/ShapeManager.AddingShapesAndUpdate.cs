@@ -400,19 +400,19 @@ namespace CyneRa.Legacy
 		{
 			foreach (KeyValuePair<int, GameObject> shape in shapeCanvas.ShapesDict)
 			{
-				GameObject obj = shape.Value;
+				GameObject shapeObject = shape.Value;
 
 				// Shapes destroyed while still in the dictionary throw MissingReferenceException
 				// and are skipped.
 				try
 				{
-					ViewShape viewShape = obj.GetComponent<ViewShape>();
+					ViewShape viewShape = shapeObject.GetComponent<ViewShape>();
 					if (viewShape)
 					{
 						// Unless we're keeping the shape displaying, remove the colour on every shape in the scene
 						if (!viewShape.isSelected)
 						{
-							if (obj != objToKeepDisplaying)
+							if (shapeObject != objToKeepDisplaying)
 							{
 								if (viewShape.meshForDisplay)
 								{
