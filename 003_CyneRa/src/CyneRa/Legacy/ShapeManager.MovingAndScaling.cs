@@ -545,8 +545,8 @@ namespace CyneRa.Legacy
                             ? groupKing.transform.localEulerAngles + Vector3.Scale(groupKing.transform.localEulerAngles, selectionControlsForwardNormalised)
                             : groupKing.transform.localEulerAngles - Vector3.Scale(groupKing.transform.localEulerAngles, selectionControlsForwardNormalised);
 
-                        Vector3 vector = scale + value * valueToActAs;
-                        this.RotateShapeByEuler(vector, groupKing);
+                        Vector3 targetEulers = scale + value * valueToActAs;
+                        this.RotateShapeByEuler(targetEulers, groupKing);
                         break;
                     }
             }
