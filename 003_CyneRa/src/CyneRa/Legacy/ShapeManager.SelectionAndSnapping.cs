@@ -435,19 +435,19 @@ namespace CyneRa.Legacy
 				return null;
 			}
 
-			Transform transform = go.transform;
+			Transform shapeTransform = go.transform;
 
 			Vector3 center = meshFilter.mesh.bounds.center;
 			Vector3 extents = meshFilter.mesh.bounds.extents;
 
-			points[0] = transform.TransformPoint(new Vector3(center.x - extents.x, center.y + extents.y, center.z - extents.z));
-			points[1] = transform.TransformPoint(new Vector3(center.x + extents.x, center.y + extents.y, center.z - extents.z));
-			points[2] = transform.TransformPoint(new Vector3(center.x - extents.x, center.y - extents.y, center.z - extents.z));
-			points[3] = transform.TransformPoint(new Vector3(center.x + extents.x, center.y - extents.y, center.z - extents.z));
-			points[4] = transform.TransformPoint(new Vector3(center.x - extents.x, center.y + extents.y, center.z + extents.z));
-			points[5] = transform.TransformPoint(new Vector3(center.x + extents.x, center.y + extents.y, center.z + extents.z));
-			points[6] = transform.TransformPoint(new Vector3(center.x - extents.x, center.y - extents.y, center.z + extents.z));
-			points[7] = transform.TransformPoint(new Vector3(center.x + extents.x, center.y - extents.y, center.z + extents.z));
+			points[0] = shapeTransform.TransformPoint(new Vector3(center.x - extents.x, center.y + extents.y, center.z - extents.z));
+			points[1] = shapeTransform.TransformPoint(new Vector3(center.x + extents.x, center.y + extents.y, center.z - extents.z));
+			points[2] = shapeTransform.TransformPoint(new Vector3(center.x - extents.x, center.y - extents.y, center.z - extents.z));
+			points[3] = shapeTransform.TransformPoint(new Vector3(center.x + extents.x, center.y - extents.y, center.z - extents.z));
+			points[4] = shapeTransform.TransformPoint(new Vector3(center.x - extents.x, center.y + extents.y, center.z + extents.z));
+			points[5] = shapeTransform.TransformPoint(new Vector3(center.x + extents.x, center.y + extents.y, center.z + extents.z));
+			points[6] = shapeTransform.TransformPoint(new Vector3(center.x - extents.x, center.y - extents.y, center.z + extents.z));
+			points[7] = shapeTransform.TransformPoint(new Vector3(center.x + extents.x, center.y - extents.y, center.z + extents.z));
 
 			return points;
 		}
