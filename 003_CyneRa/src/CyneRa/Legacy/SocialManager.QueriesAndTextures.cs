@@ -42,7 +42,7 @@ namespace CyneRa.Legacy {
 				object request;
 
 				if (usingNativeRequest) {
-					request = SendNativeRequest(timedURL, null, null, "GET", (int)20);
+					request = SendNativeRequest(timedURL, null, null, "GET", 20);
 				} else if (usingUnifiedHttpClient) {
 					request = SendUnifiedHttpRequest(timedURL);
 				} else {
@@ -663,7 +663,7 @@ namespace CyneRa.Legacy {
                 if (_useWWW) {
                     object request;
                     if (usingNativeRequest) {
-                        request = SendNativeRequest(location, null, null, "GET", (int)20);
+                        request = SendNativeRequest(location, null, null, "GET", 20);
                     } else if (usingUnifiedHttpClient && location.StartsWith("http")) {
                         request = SendUnifiedHttpRequest(location);
                     } else {
