@@ -529,7 +529,7 @@ namespace CyneRa.Legacy
 			StartCoroutine(PerformQuery(m_sServiceUrl, form, "SubmitDesignToCompetition", pReceiver, 20.0f, 3));
 		}
 
-		public void GetCompetitionEntries(int cId, int num, GameObject pReceiver)
+		public void GetCompetitionEntries(int cId, int entryCount, GameObject pReceiver)
 		{
 			string token = GetToken(false);
 			string password = m_sSessionToken;
@@ -540,7 +540,7 @@ namespace CyneRa.Legacy
 			form.AddField("token", token);
 
 			form.AddField("competition_id", cId);
-			form.AddField("num_to_return", num);
+			form.AddField("num_to_return", entryCount);
 
 			form.AddField("method", "GetCompetitionEntries");
 
