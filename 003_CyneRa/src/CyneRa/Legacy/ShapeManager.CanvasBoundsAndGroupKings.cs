@@ -415,23 +415,23 @@ namespace CyneRa.Legacy
                             Bounds meshBounds = selectedObject.GetComponent<ViewShape>().meshForDisplay.bounds;
                             // Corners are taken into canvas space, so the box is axis-aligned to
                             // the canvas and its rotation is the canvas rotation.
-                            Matrix4x4 transformation2 = shapeCanvas.canvas.worldToLocalMatrix * selectedObject.transform.localToWorldMatrix;
+                            Matrix4x4 meshToCanvas = shapeCanvas.canvas.worldToLocalMatrix * selectedObject.transform.localToWorldMatrix;
 
                             if (firstPass)
                             {
-                                currentSelectionBounds.center = transformation2.MultiplyPoint(meshBounds.center);
+                                currentSelectionBounds.center = meshToCanvas.MultiplyPoint(meshBounds.center);
                                 currentSelectionWorldRotation = shapeCanvas.canvas.rotation;
                                 firstPass = false;
                             }
 
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + meshBounds.extents));
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center - meshBounds.extents));
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y, meshBounds.extents.z)));
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y, -meshBounds.extents.z)));
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, -meshBounds.extents.y, meshBounds.extents.z)));
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y, meshBounds.extents.z)));
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y, -meshBounds.extents.z)));
-                            currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, meshBounds.extents.y, -meshBounds.extents.z)));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center + meshBounds.extents));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center - meshBounds.extents));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y, meshBounds.extents.z)));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y, -meshBounds.extents.z)));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, -meshBounds.extents.y, meshBounds.extents.z)));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y, meshBounds.extents.z)));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y, -meshBounds.extents.z)));
+                            currentSelectionBounds.Encapsulate(meshToCanvas.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, meshBounds.extents.y, -meshBounds.extents.z)));
                         }
                     }
 
@@ -486,32 +486,32 @@ namespace CyneRa.Legacy
                             {
                                 Bounds meshBounds = selObj.GetComponent<ViewShape>().meshForDisplay.bounds;
 
-                                Matrix4x4 transformation2;
+                                Matrix4x4 meshToBoundsSpace;
                                 if (IsGlobalPosition)
                                 {
-                                    transformation2 = selObj.transform.localToWorldMatrix;
+                                    meshToBoundsSpace = selObj.transform.localToWorldMatrix;
                                 }
                                 else
                                 {
                                     // Maps each shape's mesh-space corners into the leader's local
                                     // space, so the box shares the leader's rotation.
-                                    transformation2 =
+                                    meshToBoundsSpace =
                                         vs.transform.worldToLocalMatrix * selObj.transform.localToWorldMatrix;
                                 }
 
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + meshBounds.extents));
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center - meshBounds.extents));
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y,
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center + meshBounds.extents));
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center - meshBounds.extents));
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y,
                                     meshBounds.extents.z)));
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y,
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, meshBounds.extents.y,
                                     -meshBounds.extents.z)));
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, -meshBounds.extents.y,
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center + new Vector3(-meshBounds.extents.x, -meshBounds.extents.y,
                                     meshBounds.extents.z)));
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y,
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y,
                                     meshBounds.extents.z)));
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y,
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, -meshBounds.extents.y,
                                     -meshBounds.extents.z)));
-                                currentSelectionBounds.Encapsulate(transformation2.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, meshBounds.extents.y,
+                                currentSelectionBounds.Encapsulate(meshToBoundsSpace.MultiplyPoint(meshBounds.center + new Vector3(meshBounds.extents.x, meshBounds.extents.y,
                                     -meshBounds.extents.z)));
                             }
                         }
@@ -896,9 +896,9 @@ namespace CyneRa.Legacy
                     GameObject go = entry.Value;
                     if (go.GetComponent<ViewShape>().dataModelShape.modelBase.groupUID == vs.dataModelShape.modelBase.groupUID)
                     {
-                        Bounds temp = go.GetComponent<Collider>().bounds;
-                        bounds.Encapsulate(temp.min);
-                        bounds.Encapsulate(temp.max);
+                        Bounds groupShapeBounds = go.GetComponent<Collider>().bounds;
+                        bounds.Encapsulate(groupShapeBounds.min);
+                        bounds.Encapsulate(groupShapeBounds.max);
                     }
                 }
             }
