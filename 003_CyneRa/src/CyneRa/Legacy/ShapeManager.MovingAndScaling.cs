@@ -596,7 +596,7 @@ namespace CyneRa.Legacy
             {
                 case DimensionType.X:
                     // Example: a width of 4 set to 6 gives a ratio of (1.5,1,1).
-                    scaleRatio = new Vector3(((float)setToValue) / currentSelectionBounds.size.x, 1f, 1f);
+                    scaleRatio = new Vector3(setToValue / currentSelectionBounds.size.x, 1f, 1f);
                     break;
                 case DimensionType.Y:
                     scaleRatio = new Vector3(1f, setToValue / currentSelectionBounds.size.y, 1f);
