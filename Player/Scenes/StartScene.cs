@@ -220,7 +220,7 @@ namespace Player
                 TrySet(references, shapeGrid, MakeUI(shapeGrid, slidePanel != null ? slidePanel.transform : root.transform, slidePanel != null).AddComponent<UIGrid>().gameObject);
             TrySet(references, "isoMyDesigns", Make("IsoMyDesigns", root.transform, false));
             // The user's designs' own bubble, in their scene: how many there are, a sort chosen there, a design to pick (EventManager.cs:479-490,
-            // GallerySearch.cs:643-669, SocialManager.9.cs:41).
+            // GallerySearch.cs:643-669, SocialManager.ChallengesAndNotifications.cs:41).
             TrySet(references, "speechBubbleMyDesigns", ShapeShop.SpeechBubble(((GameObject)Get(references, "isoMyDesigns")).transform, "speechBubbleMyDesigns",
                    ("ShowNone", "CuratorShowNone"), ("SelectHot", "CuratorSelectHot"), ("SelectNew", "CuratorSelectNew")));
             // The editor's tabs, and the button back to making the game being played (the game maker's).
@@ -627,7 +627,7 @@ namespace Player
                 }
             }
             // The workspace panel (its swatches, floor, design area and size) with the lighting's knob, Doozy's view Editor/WorkspacePanel
-            // (ShapeManager.3.cs:272), inactive while hidden: the graph shows it on ShowWorkspace (the workspace tab) and hides it on HideWorkspace
+            // (ShapeManager.SpecialModesAndZoom.cs:272), inactive while hidden: the graph shows it on ShowWorkspace (the workspace tab) and hides it on HideWorkspace
             // and on ShowCustomColour (the custom colour panel shown in its place, MEColourPicker.cs:373). Its fields are filled below.
             if (designs != null && Find("CyneRa.Legacy.WorkspacePanel") is Type workspaceType)
             {
@@ -725,7 +725,7 @@ namespace Player
                 // The NGUI shield under the UGUI panels that stand over the shapes panel, shown on the AR, workspace, presentation and print
                 // shop tabs (CyneRa.Legacy.DesignManager.cs:174) and with the custom colour panel (MEColourPicker.cs:116): a collider on the
                 // other UI camera's layer in front of the picker, over the side panel's column (from left of the picker to the view's right
-                // edge), not the design beside it, whose presses (the AR floor tap) a hit on that layer would end (ShapeManager.11.cs:427-434).
+                // edge), not the design beside it, whose presses (the AR floor tap) a hit on that layer would end (ShapeManager.ActionsAndManipulationControls.cs:427-434).
                 var shield = MakeUI("presentationPanelNGUIShield", root.transform, false);
                 shield.layer = pickerObject.layer;
                 shield.transform.localPosition = new Vector3(1.45f, 0f, -1f);
@@ -746,7 +746,7 @@ namespace Player
                 TrySet(references, "messageLabel", MakeUI("messageLabel", messagePanel.transform).AddComponent<UILabel>());
                 TrySet(references, "messageSprite", MakeUI("messageSprite", messagePanel.transform).AddComponent<UISprite>());
                 // The voxel editor's block size panel: its slider (at size 1) sets the block size, its sprite shows it. It is the blocks panel's, which it
-                // follows (ShapeManager.4.cs:238-241, VoxelPanelManager.cs:207, 278, 590): hidden with it on leaving the editor, whose tools tab it shows (DesignManager.6.cs:184).
+                // follows (ShapeManager.AddingShapesAndUpdate.cs:238-241, VoxelPanelManager.cs:207, 278, 590): hidden with it on leaving the editor, whose tools tab it shows (DesignManager.6.cs:184).
                 var blockSizePanel = MakeUI("blockSizePanel", slidePanelVoxel.transform, false);
                 TrySet(references, "blockSizePanel", blockSizePanel);
                 var blockSizeSlider = MakeUI("blockSizeSlider", blockSizePanel.transform).AddComponent<UISlider>();

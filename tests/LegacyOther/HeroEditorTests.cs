@@ -72,7 +72,7 @@ namespace Tests.LegacyOther
             hair.designUid = "hair-design-1";
             MeshManager.Instance.initialHeroMeshUids.Add(hair.uniqueID);
             MeshManager.Instance.initialHeroMeshUids.Add(Part("voice-1", MeshType.HeroSound, 0, 0, -1).uniqueID);
-            // (The start's login screen comes first: it hides the editor, SocialManager.3.cs:88-112.)
+            // (The start's login screen comes first: it hides the editor, SocialManager.ConnectionAndAccounts.cs:88-112.)
             EngineLoop.RunFor(6f);
             // The user's hero, as the gallery holds the user's own designs.
             var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero() };
@@ -131,7 +131,7 @@ namespace Tests.LegacyOther
         public void TheLooksTabSavesTheLookTheHeroWears()
         {
             EditorScenes.Open();
-            // (The start's login screen comes first: it hides the editor, SocialManager.3.cs:88-112.)
+            // (The start's login screen comes first: it hides the editor, SocialManager.ConnectionAndAccounts.cs:88-112.)
             EngineLoop.RunFor(6f);
             var hero = new DesignInfo { globalUID = "hero-1", designType = EnuDesignType.Hero, authorID = SocialManager.Instance.m_nUserID, heroData = new DataModelHero { parts = new System.Collections.Generic.List<DataHeroPartSetup>() } };
             DesignManager.Instance.ownedDesigns.Add(hero.globalUID, hero);
