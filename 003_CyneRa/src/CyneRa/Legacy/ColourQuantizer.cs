@@ -89,10 +89,10 @@ namespace CyneRa.Legacy
 			if (this.UniqueColors.ContainsKey(key))
 			{
 				Dictionary<int, short> uniqueColors = this.UniqueColors;
-				int key2 = key;
+				int colorKey = key;
 				// The count is a short, so it wraps past 32767 repeats of one colour.
-				short value = (short)(uniqueColors[key2] + 1);
-				uniqueColors[key2] = value;
+				short value = (short)(uniqueColors[colorKey] + 1);
+				uniqueColors[colorKey] = value;
 			}
 			else
 			{
@@ -100,50 +100,50 @@ namespace CyneRa.Legacy
 			}
 			// Top 3 bits select one of 8 red or green slots, and the top 2 bits select one of 4
 			// blue slots. For example, r=200 falls in slot 6.
-			int num = color.r >> 5;
-			int num2 = color.g >> 5;
-			int num3 = color.b >> 6;
-			this.redSlots[num].AddValue((int)color.r);
-			this.greenSlots[num2].AddValue((int)color.g);
-			this.blueSlots[num3].AddValue((int)color.b);
+			int redSlot = color.r >> 5;
+			int greenSlot = color.g >> 5;
+			int blueSlot = color.b >> 6;
+			this.redSlots[redSlot].AddValue((int)color.r);
+			this.greenSlots[greenSlot].AddValue((int)color.g);
+			this.blueSlots[blueSlot].AddValue((int)color.b);
 			// Packs the cell as r + g*8 + b*64, giving a range of 0 to 255. OnGetPalette unpacks
 			// it in the same order.
-			int key3 = num + num2 * this.redSlots.Length + num3 * this.redSlots.Length * this.greenSlots.Length;
-			if (this.slotIndexCounts.ContainsKey(key3))
+			int cellIndex = redSlot + greenSlot * this.redSlots.Length + blueSlot * this.redSlots.Length * this.greenSlots.Length;
+			if (this.slotIndexCounts.ContainsKey(cellIndex))
 			{
-				Dictionary<int, int> dictionary = this.slotIndexCounts;
-				int key2 = key3;
-				int value = dictionary[key2] + 1;
-				dictionary[key2] = value;
+				Dictionary<int, int> cellCounts = this.slotIndexCounts;
+				int cellKey = cellIndex;
+				int value = cellCounts[cellKey] + 1;
+				cellCounts[cellKey] = value;
 				return;
 			}
-			this.slotIndexCounts.Add(key3, 1);
+			this.slotIndexCounts.Add(cellIndex, 1);
 		}
 
 		public List<Color32> OnGetPalette(int colorCount)
 		{
-			List<Color32> list = new List<Color32>();
-			List<KeyValuePair<int, int>> list2 = IEnumerableExtension.ToList<KeyValuePair<int, int>>(this.slotIndexCounts);
+			List<Color32> palette = new List<Color32>();
+			List<KeyValuePair<int, int>> sortedCells = IEnumerableExtension.ToList<KeyValuePair<int, int>>(this.slotIndexCounts);
 			// Sorted by descending count, so the truncation below keeps the most used cells. Each
 			// cell's colour comes from the per-channel slot averages, not from averages within the
 			// cell.
-			list2.Sort((KeyValuePair<int, int> x, KeyValuePair<int, int> y) => y.Value.CompareTo(x.Value));
-			foreach (KeyValuePair<int, int> keyValuePair in list2)
+			sortedCells.Sort((KeyValuePair<int, int> x, KeyValuePair<int, int> y) => y.Value.CompareTo(x.Value));
+			foreach (KeyValuePair<int, int> cell in sortedCells)
 			{
-				int num2 = keyValuePair.Key / (this.redSlots.Length * this.greenSlots.Length);
-				int num3 = keyValuePair.Key / this.redSlots.Length % this.greenSlots.Length;
-				int num4 = keyValuePair.Key % this.redSlots.Length;
-				int average = this.redSlots[num4].GetAverage();
-				int average2 = this.greenSlots[num3].GetAverage();
-				int average3 = this.blueSlots[num2].GetAverage();
-				Color32 item = new Color32((byte)average, (byte)average2, (byte)average3, byte.MaxValue);
-				list.Add(item);
+				int blueSlot = cell.Key / (this.redSlots.Length * this.greenSlots.Length);
+				int greenSlot = cell.Key / this.redSlots.Length % this.greenSlots.Length;
+				int redSlot = cell.Key % this.redSlots.Length;
+				int redAverage = this.redSlots[redSlot].GetAverage();
+				int greenAverage = this.greenSlots[greenSlot].GetAverage();
+				int blueAverage = this.blueSlots[blueSlot].GetAverage();
+				Color32 paletteColour = new Color32((byte)redAverage, (byte)greenAverage, (byte)blueAverage, byte.MaxValue);
+				palette.Add(paletteColour);
 			}
-			if (list.Count > colorCount)
+			if (palette.Count > colorCount)
 			{
-				list.RemoveRange(colorCount, list.Count - colorCount);
+				palette.RemoveRange(colorCount, palette.Count - colorCount);
 			}
-			return list;
+			return palette;
 		}
 
 		/// <summary>
@@ -155,12 +155,12 @@ namespace CyneRa.Legacy
 			Color32 result = color;
 			if (color.a < 255)
 			{
-				double num = this.Factors[(int)color.a];
-				double num2 = this.Factors[(int)(255 - color.a)];
-				int num3 = (int)((double)color.r * num + (double)this.BackgroundColor.r * num2);
-				int num4 = (int)((double)color.g * num + (double)this.BackgroundColor.g * num2);
-				int num5 = (int)((double)color.b * num + (double)this.BackgroundColor.b * num2);
-				argb = (num3 << 16 | num4 << 8 | num5);
+				double colourWeight = this.Factors[(int)color.a];
+				double backgroundWeight = this.Factors[(int)(255 - color.a)];
+				int red = (int)((double)color.r * colourWeight + (double)this.BackgroundColor.r * backgroundWeight);
+				int green = (int)((double)color.g * colourWeight + (double)this.BackgroundColor.g * backgroundWeight);
+				int blue = (int)((double)color.b * colourWeight + (double)this.BackgroundColor.b * backgroundWeight);
+				argb = (red << 16 | green << 8 | blue);
 				return result;
 			}
 			argb = ((int)color.r << 16 | (int)color.g << 8 | (int)color.b);
@@ -173,13 +173,13 @@ namespace CyneRa.Legacy
 		/// </summary>
 		public Color32 GetClosestColour(Color32 colour)
 		{
-			int num = colour.r >> 5;
-			int num2 = colour.g >> 5;
-			int num3 = colour.b >> 6;
-			int average = this.redSlots[num].GetAverage();
-			int average2 = this.greenSlots[num2].GetAverage();
-			int average3 = this.blueSlots[num3].GetAverage();
-			return new Color32((byte)average, (byte)average2, (byte)average3, byte.MaxValue);
+			int redSlot = colour.r >> 5;
+			int greenSlot = colour.g >> 5;
+			int blueSlot = colour.b >> 6;
+			int redAverage = this.redSlots[redSlot].GetAverage();
+			int greenAverage = this.greenSlots[greenSlot].GetAverage();
+			int blueAverage = this.blueSlots[blueSlot].GetAverage();
+			return new Color32((byte)redAverage, (byte)greenAverage, (byte)blueAverage, byte.MaxValue);
 		}
 	}
 }
