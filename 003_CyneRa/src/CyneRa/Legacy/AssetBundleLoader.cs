@@ -55,72 +55,72 @@ namespace CyneRa.Legacy
         {
             if (text != string.Empty && partObject != null)
             {
-                HeroPart component = partObject.GetComponent<HeroPart>();
+                HeroPart heroPart = partObject.GetComponent<HeroPart>();
                 // "\r\n" is listed before "\n" so Windows line endings split without leaving a
                 // trailing '\r'.
-                string[] array = text.Split(new string[2]
+                string[] lines = text.Split(new string[2]
                 {
             "\r\n",
             "\n"
                 }, StringSplitOptions.None);
                 // An EXCLUDES first line drops the whole text, so UpdateTexture is not called.
-                if (array[0].Contains("EXCLUDES"))
+                if (lines[0].Contains("EXCLUDES"))
                 {
                     return;
                 }
 
-                string[] array2 = array[0].Split(',');
-                List<Color> list = new List<Color>();
-                string[] array3 = array2;
-                foreach (string s in array3)
+                string[] lineCodes = lines[0].Split(',');
+                List<Color> baseColours = new List<Color>();
+                string[] baseCodes = lineCodes;
+                foreach (string baseCode in baseCodes)
                 {
                     // The parse result is not checked. Every token adds one entry, so list
                     // positions match token positions.
-                    Color color2 = default(Color);
-                    ColorUtility.TryParseHtmlString("#" + s, out color2);
-                    list.Add(color2);
+                    Color baseColour = default(Color);
+                    ColorUtility.TryParseHtmlString("#" + baseCode, out baseColour);
+                    baseColours.Add(baseColour);
                 }
 
-                List<ColorPreset> list2 = new List<ColorPreset>();
+                List<ColorPreset> presets = new List<ColorPreset>();
                 ColorPreset colorPreset = null;
-                for (int j = 1; j < array.Length; j++)
+                for (int j = 1; j < lines.Length; j++)
                 {
                     // Blank and EXCLUDES lines are skipped but still count toward the odd/even
                     // pairing of j.
-                    if (!(array[j] == ""))
+                    if (!(lines[j] == ""))
                     {
-                        if (array[j].Contains("EXCLUDES"))
+                        if (lines[j].Contains("EXCLUDES"))
                         {
                             continue;
                         }
 
-                        array2 = array[j].Split(',');
+                        lineCodes = lines[j].Split(',');
                         if (j % 2 == 1)
                         {
                             colorPreset = new ColorPreset();
-                            Color color3 = default(Color);
-                            ColorUtility.TryParseHtmlString("#" + array2[0], out color3);
-                            colorPreset.primary = color3;
-                            Color color4 = default(Color);
-                            ColorUtility.TryParseHtmlString("#" + array2[1], out color4);
-                            colorPreset.secondary = color4;
+                            Color primary = default(Color);
+                            ColorUtility.TryParseHtmlString("#" + lineCodes[0], out primary);
+                            colorPreset.primary = primary;
+                            Color secondary = default(Color);
+                            ColorUtility.TryParseHtmlString("#" + lineCodes[1], out secondary);
+                            colorPreset.secondary = secondary;
                             continue;
                         }
 
-                        colorPreset.replacements = new Color[array2.Length];
-                        for (int k = 0; k < array2.Length; k++)
+                        colorPreset.replacements = new Color[lineCodes.Length];
+                        for (int k = 0; k < lineCodes.Length; k++)
                         {
-                            string s2 = array2[k];
-                            Color color5 = default(Color);
-                            ColorUtility.TryParseHtmlString("#" + s2, out color5);
-                            colorPreset.replacements[k] = color5;
+                            string replacementCode = lineCodes[k];
+                            Color replacement = default(Color);
+                            ColorUtility.TryParseHtmlString("#" + replacementCode, out replacement);
+                            colorPreset.replacements[k] = replacement;
                         }
 
-                        list2.Add(colorPreset);
+                        presets.Add(colorPreset);
                     }
                 }
 
-                component.UpdateTexture(list, list2, bundleKey, isEditorHero, heroToUse, existingPart, suppressColourButtons);
+                heroPart.UpdateTexture(baseColours, presets, bundleKey, isEditorHero, heroToUse, existingPart, suppressColourButtons);
             }
         }
 
@@ -183,10 +183,10 @@ namespace CyneRa.Legacy
                     if (request != null)
                     {
                         yield return (StartCoroutine(request));
-                        TextAsset asset2 = request.GetAsset<TextAsset>();
-                        if ((bool)asset2)
+                        TextAsset hexAsset = request.GetAsset<TextAsset>();
+                        if ((bool)hexAsset)
                         {
-                            hexText = asset2.text;
+                            hexText = hexAsset.text;
                         }
                     }
                 }
@@ -254,18 +254,18 @@ namespace CyneRa.Legacy
                 // start size and speed shrink by 40, so a start size of 2 becomes 0.05.
                 if (slotIndex + 100 == 111 && SocialManager.Instance.syncInProgress && PopupManager.Instance.currentSyncUserPopup != null && PopupManager.Instance.currentSyncUserPopup.multiHeroPanel.activeSelf)
                 {
-                    ParticleSystem[] componentsInChildren = partObject.GetComponentsInChildren<ParticleSystem>();
-                    if (componentsInChildren != null && componentsInChildren.Length != 0)
+                    ParticleSystem[] particleSystems = partObject.GetComponentsInChildren<ParticleSystem>();
+                    if (particleSystems != null && particleSystems.Length != 0)
                     {
-                        ParticleSystem[] array = componentsInChildren;
-                        foreach (ParticleSystem obj in array)
+                        ParticleSystem[] shrinkingSystems = particleSystems;
+                        foreach (ParticleSystem particles in shrinkingSystems)
                         {
-                            ParticleSystem.MainModule main = obj.main;
+                            ParticleSystem.MainModule main = particles.main;
                             ParticleSystem.MinMaxCurve startSize = main.startSize;
                             startSize.constantMin = startSize.constantMin / 40f;
                             startSize.constantMax = startSize.constantMax / 40f;
                             main.startSize = startSize;
-                            ParticleSystem.VelocityOverLifetimeModule velocityOverLifetime = obj.velocityOverLifetime;
+                            ParticleSystem.VelocityOverLifetimeModule velocityOverLifetime = particles.velocityOverLifetime;
                             if (velocityOverLifetime.enabled)
                             {
                                 velocityOverLifetime.speedModifierMultiplier = velocityOverLifetime.speedModifierMultiplier / 40f;
