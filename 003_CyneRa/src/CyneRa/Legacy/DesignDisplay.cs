@@ -104,7 +104,7 @@ namespace CyneRa.Legacy
       }
       else
       {
-        Debug.LogWarning((object)("Display on " + ((Object)((Component)this).gameObject).name + " didn't have a canvas?"));
+        Debug.LogWarning("Display on " + gameObject.name + " didn't have a canvas?");
       }
     }
 
@@ -150,20 +150,20 @@ namespace CyneRa.Legacy
         loadingIds.Remove(displayUid);
       }
       loadingIds.Add(uid);
-      canv = ((Component)this).gameObject.GetComponent<ShapeCanvas>();
-      if ((Object)(object)canv == (Object)null)
+      canv = gameObject.GetComponent<ShapeCanvas>();
+      if (canv == null)
       {
-        canv = ((Component)this).gameObject.AddComponent<ShapeCanvas>();
+        canv = gameObject.AddComponent<ShapeCanvas>();
       }
       canv.designDisplay = this;
       // Object.Destroy runs at the end of the frame, so old children still exist while this call
       // continues.
       if (state != State.Unassigned || displayedDesign != null)
       {
-        foreach (Transform item in ((Component)this).gameObject.transform)
+        foreach (Transform item in gameObject.transform)
         {
-          Transform val = item;
-          Object.Destroy((Object)(object)((Component)val).gameObject);
+          Transform child = item;
+          Object.Destroy(child.gameObject);
         }
       }
       displayUid = uid;
@@ -186,7 +186,7 @@ namespace CyneRa.Legacy
         {
           PopupManager.Instance.loadingPartsForUserPopup.Add(displayUid);
         }
-        DesignManager.Instance.StartCoroutine(SocialManager.Instance.PreviewDesign(displayUid, updatedAt, ((Component)HandleSocialEvents.Instance).gameObject));
+        DesignManager.Instance.StartCoroutine(SocialManager.Instance.PreviewDesign(displayUid, updatedAt, HandleSocialEvents.Instance.gameObject));
       }
       if (displayedDesign != null)
       {
@@ -228,11 +228,11 @@ namespace CyneRa.Legacy
         {
           if (SocialManager.Instance.isImageMaker)
           {
-            Debug.LogError((object)("Design Display " + displayUid + " design load failed"));
+            Debug.LogError("Design Display " + displayUid + " design load failed");
           }
           else
           {
-            Debug.LogError((object)("Design Display " + displayUid + " design load failed"));
+            Debug.LogError("Design Display " + displayUid + " design load failed");
           }
           SetState(State.Failed);
         }
@@ -243,14 +243,14 @@ namespace CyneRa.Legacy
         // earlier auto-scale.
         if (autoScale)
         {
-          ((Component)this).transform.localScale = new Vector3(1f, 1f, 1f);
+          transform.localScale = new Vector3(1f, 1f, 1f);
         }
         if (canv.editCanvasSaveInfo == null)
         {
           canv.SetDesign(displayedDesign);
         }
         SyncSerializedDesigndataWithLatest();
-        ((MonoBehaviour)this).StartCoroutine(LoadDesign(true));
+        StartCoroutine(LoadDesign(true));
         // Moving to Filling stops Update from starting LoadDesign a second time.
         state = State.Filling;
       }
@@ -290,7 +290,7 @@ namespace CyneRa.Legacy
       state = newState;
       if (loadCompleteCallback != null && (state == State.Ready || state == State.Failed))
       {
-        loadCompleteCallback(((Component)this).gameObject);
+        loadCompleteCallback(gameObject);
       }
       if (loadingIds.Contains(displayUid))
       {
@@ -304,35 +304,35 @@ namespace CyneRa.Legacy
       {
         yield return null;
       }
-      rocket_flight component = ((Component)this).GetComponent<rocket_flight>();
-      if ((Object)(object)component != (Object)null)
+      rocket_flight rocketFlight = GetComponent<rocket_flight>();
+      if (rocketFlight != null)
       {
-        ((Behaviour)component).enabled = false;
+        rocketFlight.enabled = false;
       }
       if (correctForRotation)
       {
-        ((Component)this).gameObject.transform.localRotation = Quaternion.identity;
+        gameObject.transform.localRotation = Quaternion.identity;
       }
       canv.PrepareToLoadDesign(displayedDesign);
-      yield return ((MonoBehaviour)this).StartCoroutine(canv.FillCanvasAndGoToEditor(((Component)this).gameObject, ((Component)this).gameObject, false, editCanvasSaveInfo, collisionEnabled));
+      yield return StartCoroutine(canv.FillCanvasAndGoToEditor(gameObject, gameObject, false, editCanvasSaveInfo, collisionEnabled));
       // Counts 0.1 s waits, so 200 gives about 20 s; LoadFailed sets it to 0 to end the wait
       // early.
       _addShapeTimeout = 200f;
       while (canv.isWaitingForMissingMeshes)
       {
-        yield return (object)new WaitForSeconds(0.1f);
+        yield return new WaitForSeconds(0.1f);
         if (_addShapeTimeout-- <= 0f)
         {
-          Debug.LogError((object)("Design display " + displayUid + " timed out waiting for meshes"));
+          Debug.LogError("Design display " + displayUid + " timed out waiting for meshes");
           SetState(State.Failed);
           yield break;
         }
       }
       if (displayedDesign == null)
       {
-        if ((Object)(object)component != (Object)null)
+        if (rocketFlight != null)
         {
-          ((Behaviour)component).enabled = true;
+          rocketFlight.enabled = true;
         }
         yield break;
       }
@@ -343,83 +343,83 @@ namespace CyneRa.Legacy
       }
       // The canvas is filled at the origin with no parent and unit scale, then the old transform
       // is put back so shapes are built in clean local space.
-      Vector3 oldPos = ((Component)this).gameObject.transform.localPosition;
-      Quaternion oldRot = ((Component)this).gameObject.transform.localRotation;
-      Vector3 oldScale = ((Component)this).gameObject.transform.localScale;
-      Transform oldParent = ((Component)this).gameObject.transform.parent;
-      ((Component)this).gameObject.transform.SetParent((Transform)null, false);
-      ((Component)this).gameObject.transform.localRotation = Quaternion.identity;
-      ((Component)this).gameObject.transform.localPosition = Vector3.zero;
-      ((Component)this).gameObject.transform.localScale = Vector3.one;
-      yield return ((MonoBehaviour)this).StartCoroutine(canv.FillCanvas(((Component)this).gameObject, collisionEnabled, editCanvasSaveInfo));
+      Vector3 oldPos = gameObject.transform.localPosition;
+      Quaternion oldRot = gameObject.transform.localRotation;
+      Vector3 oldScale = gameObject.transform.localScale;
+      Transform oldParent = gameObject.transform.parent;
+      gameObject.transform.SetParent((Transform)null, false);
+      gameObject.transform.localRotation = Quaternion.identity;
+      gameObject.transform.localPosition = Vector3.zero;
+      gameObject.transform.localScale = Vector3.one;
+      yield return StartCoroutine(canv.FillCanvas(gameObject, collisionEnabled, editCanvasSaveInfo));
       // Design types of 100 or more are failed and destroyed when the object had no parent.
-      if ((Object)(object)oldParent == (Object)null && displayedDesign != null && (int)displayedDesign.designType >= 100)
+      if (oldParent == null && displayedDesign != null && (int)displayedDesign.designType >= 100)
       {
         SetState(State.Failed);
-        Object.Destroy((Object)(object)((Component)this).gameObject);
+        Object.Destroy(gameObject);
         yield break;
       }
-      ((Component)this).gameObject.transform.localRotation = oldRot;
-      ((Component)this).gameObject.transform.localPosition = oldPos;
-      ((Component)this).gameObject.transform.localScale = oldScale;
-      ((Component)this).gameObject.transform.SetParent(oldParent, false);
+      gameObject.transform.localRotation = oldRot;
+      gameObject.transform.localPosition = oldPos;
+      gameObject.transform.localScale = oldScale;
+      gameObject.transform.SetParent(oldParent, false);
       if (displayedDesign == null)
       {
-        if ((Object)(object)component != (Object)null)
+        if (rocketFlight != null)
         {
-          ((Behaviour)component).enabled = true;
+          rocketFlight.enabled = true;
         }
         yield break;
       }
       if (correctForRotation)
       {
-        ((Component)this).gameObject.transform.localEulerAngles = new Vector3(90f, 180f, 0f);
+        gameObject.transform.localEulerAngles = new Vector3(90f, 180f, 0f);
       }
       // Starts from the extreme values so the first vertex sets both ends; with no vertices these
       // stay the extremes and the bounds are meaningless.
       Vector3 minSize = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
       Vector3 maxSize = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-      foreach (Transform item in ((Component)this).gameObject.transform)
+      foreach (Transform item in gameObject.transform)
       {
-        Transform val = item;
+        Transform child = item;
         // Particle objects are left out of the bounds, the layer change and tagging.
-        if (!((Object)(object)((Component)val).gameObject.GetComponent<ParticleSystem>() != (Object)null))
+        if (!(child.gameObject.GetComponent<ParticleSystem>() != null))
         {
-          GameObject gameObject = ((Component)val).gameObject;
+          GameObject childObject = child.gameObject;
           if (layer > 0)
           {
-            gameObject.layer = layer;
+            childObject.layer = layer;
           }
-          else if ((Object)(object)gameObject != (Object)null && (Object)(object)gameObject.transform.parent != (Object)null && (Object)(object)gameObject.transform.parent.parent != (Object)null)
+          else if (childObject != null && childObject.transform.parent != null && childObject.transform.parent.parent != null)
           {
-            gameObject.layer = ((Component)gameObject.transform.parent.parent).gameObject.layer;
+            childObject.layer = childObject.transform.parent.parent.gameObject.layer;
           }
-          ViewShape component2 = gameObject.GetComponent<ViewShape>();
-          if ((Object)(object)component2 != (Object)null && component2.dataModelMesh != null && component2.dataModelMesh.vertices != null)
+          ViewShape viewShape = childObject.GetComponent<ViewShape>();
+          if (viewShape != null && viewShape.dataModelMesh != null && viewShape.dataModelMesh.vertices != null)
           {
             // Moves each vertex, after the shape's own scale, from shape space into this object's
             // local space.
-            Matrix4x4 val2 = ((Component)this).transform.worldToLocalMatrix * gameObject.transform.localToWorldMatrix;
-            Vector3[] vertices = component2.dataModelMesh.vertices;
-            foreach (Vector3 vector in vertices)
+            Matrix4x4 shapeToLocal = transform.worldToLocalMatrix * childObject.transform.localToWorldMatrix;
+            Vector3[] vertices = viewShape.dataModelMesh.vertices;
+            foreach (Vector3 vertex in vertices)
             {
-              Vector3 val3 = val2.MultiplyPoint(Vector3.Scale(vector, component2.currentScale));
+              Vector3 localVertex = shapeToLocal.MultiplyPoint(Vector3.Scale(vertex, viewShape.currentScale));
               for (int j = 0; j < 3; j++)
               {
-                if (val3[j] > maxSize[j])
+                if (localVertex[j] > maxSize[j])
                 {
-                  maxSize[j] = val3[j];
+                  maxSize[j] = localVertex[j];
                 }
-                if (val3[j] < minSize[j])
+                if (localVertex[j] < minSize[j])
                 {
-                  minSize[j] = val3[j];
+                  minSize[j] = localVertex[j];
                 }
               }
             }
           }
           if (planetDesign)
           {
-            ((Component)val).tag = "PlanetItem";
+            child.tag = "PlanetItem";
           }
         }
       }
@@ -427,24 +427,24 @@ namespace CyneRa.Legacy
       // 3×2×2.4 gives max(3,2,2) = 3 and scale 0.5.
       if (autoScale && maxSize.x >= minSize.x)
       {
-        Vector3 val4 = maxSize - minSize;
-        float num = Mathf.Max(new float[3]
+        Vector3 size = maxSize - minSize;
+        float largestExtent = Mathf.Max(new float[3]
         {
-          val4.x,
-          val4.y,
-          val4.z / 1.2f
+          size.x,
+          size.y,
+          size.z / 1.2f
         });
-        float num2 = 1.5f;
-        ((Component)this).transform.localScale = new Vector3(num2 / num, num2 / num, num2 / num);
+        float targetSize = 1.5f;
+        transform.localScale = new Vector3(targetSize / largestExtent, targetSize / largestExtent, targetSize / largestExtent);
       }
-      if ((Object)(object)component != (Object)null)
+      if (rocketFlight != null)
       {
-        ((Behaviour)component).enabled = true;
+        rocketFlight.enabled = true;
       }
       _bounds = new Bounds(0.5f * (maxSize + minSize), maxSize - minSize);
       if (loadCompleteCallback != null)
       {
-        loadCompleteCallback(((Component)this).gameObject);
+        loadCompleteCallback(gameObject);
       }
       if (displayedDesign != null && loadingIds.Contains(displayedDesign.globalUID))
       {
