@@ -806,22 +806,22 @@ namespace CyneRa.Legacy
 
         public Quaternion GetSnapRotation(float fTime = 0f)
         {
-            int num;
+            int keyframeIndex;
             bool bEnclosed;
-            GetKeyframeIndex(fTime, false, out num, out bEnclosed);
+            GetKeyframeIndex(fTime, false, out keyframeIndex, out bEnclosed);
             if (modelBase.keyframes.Count > 0)
             {
                 if (bEnclosed)
                 {
-                    float t = (fTime - modelBase.keyframes[num - 1].time) / (modelBase.keyframes[num].time - modelBase.keyframes[num - 1].time);
-                    Quaternion q1 = Quaternion.Euler(new Vector3(modelBase.keyframes[num - 1].snapRotationX, modelBase.keyframes[num - 1].snapRotationY, modelBase.keyframes[num - 1].snapRotationZ));
-                    Quaternion q2 = Quaternion.Euler(new Vector3(modelBase.keyframes[num].snapRotationX, modelBase.keyframes[num].snapRotationY, modelBase.keyframes[num].snapRotationZ));
+                    float t = (fTime - modelBase.keyframes[keyframeIndex - 1].time) / (modelBase.keyframes[keyframeIndex].time - modelBase.keyframes[keyframeIndex - 1].time);
+                    Quaternion q1 = Quaternion.Euler(new Vector3(modelBase.keyframes[keyframeIndex - 1].snapRotationX, modelBase.keyframes[keyframeIndex - 1].snapRotationY, modelBase.keyframes[keyframeIndex - 1].snapRotationZ));
+                    Quaternion q2 = Quaternion.Euler(new Vector3(modelBase.keyframes[keyframeIndex].snapRotationX, modelBase.keyframes[keyframeIndex].snapRotationY, modelBase.keyframes[keyframeIndex].snapRotationZ));
                     snapRotation = Quaternion.Slerp(q1, q2, t);
 
                 }
                 else
                 {
-                    snapRotation = Quaternion.Euler(new Vector3(modelBase.keyframes[num].snapRotationX, modelBase.keyframes[num].snapRotationY, modelBase.keyframes[num].snapRotationZ));
+                    snapRotation = Quaternion.Euler(new Vector3(modelBase.keyframes[keyframeIndex].snapRotationX, modelBase.keyframes[keyframeIndex].snapRotationY, modelBase.keyframes[keyframeIndex].snapRotationZ));
                 }
             }
             else
@@ -916,11 +916,11 @@ namespace CyneRa.Legacy
             // Order matters: the extra transform is applied first, then shear, then scale,
             // rotation and translation. SetComponentsFromMatrix depends on this order when it
             // splits a matrix.
-            Matrix4x4 matrix4x = Matrix4x4.TRS(new Vector3(vPosition.x, vPosition.y, vPosition.z), QubeRotation * Quaternion.AngleAxis(rotation, - Vector3.forward), new Vector3(vScale.x, vScale.y, vScale.z)) * mShearTransform *mExtraTransformMatrix;
+            Matrix4x4 totalMatrix = Matrix4x4.TRS(new Vector3(vPosition.x, vPosition.y, vPosition.z), QubeRotation * Quaternion.AngleAxis(rotation, - Vector3.forward), new Vector3(vScale.x, vScale.y, vScale.z)) * mShearTransform *mExtraTransformMatrix;
             // The result of this comparison is discarded; the stored total matrix does not affect
             // the returned matrix.
-            _ = mTotalTransformMatrix != matrix4x;
-            return matrix4x;
+            _ = mTotalTransformMatrix != totalMatrix;
+            return totalMatrix;
         }
 
         public void SetComponentsFromMatrix(float fTime, Matrix4x4 matrix)
@@ -961,8 +961,8 @@ namespace CyneRa.Legacy
             // The stored Z rotation is taken back out of the full rotation, so the snap rotation
             // holds only the remaining part and snap * AngleAxis(rotation, -forward) gives the
             // full rotation again.
-            Quaternion rotation2 = Quaternion.AngleAxis(fRotation, -Vector3.forward);
-            rotation *= Quaternion.Inverse(rotation2);
+            Quaternion zRotation = Quaternion.AngleAxis(fRotation, -Vector3.forward);
+            rotation *= Quaternion.Inverse(zRotation);
             this.SetSnapRotation(rotation, fTime);
         }
 
@@ -994,10 +994,10 @@ namespace CyneRa.Legacy
 
         static Vector3 GetPositionFromMatrix(ref Matrix4x4 matrix)
         {
-            float num = matrix.m03;
-            float num2 = matrix.m13;
-            float num3 = matrix.m23;
-            return new Vector3(num, num2, num3);
+            float x = matrix.m03;
+            float y = matrix.m13;
+            float z = matrix.m23;
+            return new Vector3(x, y, z);
         }
 
         /// <summary>
@@ -1006,11 +1006,11 @@ namespace CyneRa.Legacy
         /// </summary>
         public static Vector3 GetScaleFromMatrix(ref Matrix4x4 matrix)
         {
-            Vector3 vector;
-            vector.x = new Vector4(matrix.m00, matrix.m10, matrix.m20, matrix.m30).magnitude;
-            vector.y = new Vector4(matrix.m01, matrix.m11, matrix.m21, matrix.m31).magnitude;
-            vector.z = new Vector4(matrix.m02, matrix.m12, matrix.m22, matrix.m32).magnitude;
-            return vector;
+            Vector3 scale;
+            scale.x = new Vector4(matrix.m00, matrix.m10, matrix.m20, matrix.m30).magnitude;
+            scale.y = new Vector4(matrix.m01, matrix.m11, matrix.m21, matrix.m31).magnitude;
+            scale.z = new Vector4(matrix.m02, matrix.m12, matrix.m22, matrix.m32).magnitude;
+            return scale;
         }
 
         /// <summary>
