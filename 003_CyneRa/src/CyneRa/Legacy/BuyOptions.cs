@@ -43,8 +43,8 @@ public class BuyOptions : MonoBehaviour {
 	void Start() {
 		RefreshLists();
 		if (ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled) {
-			var obj = GameObject.Find("Button (Buy)");
-			if (obj != null) buyButton = obj.GetComponent<UIButtonSelectable>();
+			var buyButtonObject = GameObject.Find("Button (Buy)");
+			if (buyButtonObject != null) buyButton = buyButtonObject.GetComponent<UIButtonSelectable>();
 		}
 	}
 	/// <summary>
@@ -74,8 +74,8 @@ public class BuyOptions : MonoBehaviour {
 	void AddDropdownListItems(UIPopupList popupList, Dictionary<string, object>[] listItems) {
 		popupList.items.Clear();
 		if (listItems != null) {
-			foreach (Dictionary<string, object> item in listItems) {
-				popupList.items.Add((string)item["name"]);
+			foreach (Dictionary<string, object> priceEntry in listItems) {
+				popupList.items.Add((string)priceEntry["name"]);
 			}
 		}
 	}
@@ -84,32 +84,32 @@ public class BuyOptions : MonoBehaviour {
 	/// narrower. The collider center moves to half that width so it stays left-aligned.
 	/// </summary>
 	public void OnDropdownClicked() {
-		UIPopupList uIPopupList = null;
-		UISprite uISprite = null;
+		UIPopupList clickedList = null;
+		UISprite listSprite = null;
 		if (UIPopupList.current != null) {
 			if (UIPopupList.current == listWidths) {
-				uIPopupList = listWidths;
-				uISprite = spriteListWidth;
+				clickedList = listWidths;
+				listSprite = spriteListWidth;
 			}
 			else if (UIPopupList.current == listShipment) {
-				uIPopupList = listShipment;
-				uISprite = spriteListShipment;
+				clickedList = listShipment;
+				listSprite = spriteListShipment;
 			}
 			else if (UIPopupList.current == listTrucks) {
-				uIPopupList = listTrucks;
-				uISprite = spriteListTruck;
+				clickedList = listTrucks;
+				listSprite = spriteListTruck;
 			}
 			else if (UIPopupList.current == listWheels) {
-				uIPopupList = listWheels;
-				uISprite = spriteListWheel;
+				clickedList = listWheels;
+				listSprite = spriteListWheel;
 			}
 		}
-		// uISprite is set whenever uIPopupList is, so it is only read when non-null.
-		if (uIPopupList != null && uISprite.transform.localScale.x < (float)uIPopupList.backgroundWidth) {
-			uISprite.transform.localScale = new Vector3(uIPopupList.backgroundWidth, uISprite.transform.localScale.y, uISprite.transform.localScale.z);
-			BoxCollider boxCollider = (BoxCollider)uIPopupList.GetComponent<Collider>();
-			boxCollider.size = new Vector3(uIPopupList.backgroundWidth, boxCollider.size.y, boxCollider.size.z);
-			boxCollider.center = new Vector3((float)uIPopupList.backgroundWidth / 2f, boxCollider.center.y, boxCollider.center.z);
+		// listSprite is set whenever clickedList is, so it is only read when non-null.
+		if (clickedList != null && listSprite.transform.localScale.x < (float)clickedList.backgroundWidth) {
+			listSprite.transform.localScale = new Vector3(clickedList.backgroundWidth, listSprite.transform.localScale.y, listSprite.transform.localScale.z);
+			BoxCollider boxCollider = (BoxCollider)clickedList.GetComponent<Collider>();
+			boxCollider.size = new Vector3(clickedList.backgroundWidth, boxCollider.size.y, boxCollider.size.z);
+			boxCollider.center = new Vector3((float)clickedList.backgroundWidth / 2f, boxCollider.center.y, boxCollider.center.z);
 		}
 	}
 	/// <summary>
@@ -166,9 +166,9 @@ public class BuyOptions : MonoBehaviour {
 	Dictionary<string, object> FindCurrentSelection(string selectedItem, Dictionary<string, object>[] listItems) {
 		Dictionary<string, object> result = null;
 		if (listItems != null) {
-			foreach (Dictionary<string, object> dictionary in listItems) {
-				if ((string)dictionary["name"] == selectedItem) {
-					result = dictionary;
+			foreach (Dictionary<string, object> priceEntry in listItems) {
+				if ((string)priceEntry["name"] == selectedItem) {
+					result = priceEntry;
 					break;
 				}
 			}
@@ -180,19 +180,19 @@ public class BuyOptions : MonoBehaviour {
 	/// long or double throws. Example: width 50, shipment 10, trucks 20, wheels 15 gives "$95".
 	/// </summary>
 	void RefreshPrice() {
-		int num = 0;
+		int total = 0;
 		if (currentWidth != null) {
-			num += (int)currentWidth["price"];
+			total += (int)currentWidth["price"];
 		}
 		if (currentShipmentLocation != null) {
-			num += (int)currentShipmentLocation["price"];
+			total += (int)currentShipmentLocation["price"];
 		}
 		if (currentTrucks != null) {
-			num += (int)currentTrucks["price"];
+			total += (int)currentTrucks["price"];
 		}
 		if (currentWheels != null) {
-			num += (int)currentWheels["price"];
+			total += (int)currentWheels["price"];
 		}
-		totalPrice.text = "$" + num.ToString();
+		totalPrice.text = "$" + total.ToString();
 	}
 }}
