@@ -150,12 +150,12 @@ public class Card : MonoBehaviour {
 				shapeImagePath = MakerAssets.PATH_MESHES + fetchingMeshId + "_lrg.png";
 			}
 			FileStream fileStream = new FileInfo(shapeImagePath).OpenWrite();
-			byte[] array = texture.EncodeToPNG();
+			byte[] pngBytes = texture.EncodeToPNG();
 			// The length is truncated first, because OpenWrite does not shorten an existing longer
 			// file.
 			fileStream.SetLength(0L);
 			fileStream.Flush();
-			fileStream.Write(array, 0, array.Length);
+			fileStream.Write(pngBytes, 0, pngBytes.Length);
 			fileStream.Close();
 			// The image is shown only if the card still holds the same mesh. false prevents a
 			// second fetch loop.
@@ -172,13 +172,13 @@ public class Card : MonoBehaviour {
 		iTween.Stop(base.gameObject);
 		// Face up uses 165 degrees with aestheticRotation, so the ping-pong sway runs between 165
 		// and 195.
-		float num = faceUp ? (aestheticRotation ? 165f : 180f) : 0f;
+		float yAngle = faceUp ? (aestheticRotation ? 165f : 180f) : 0f;
 		if (instant) {
-			base.transform.localEulerAngles = new Vector2(0f, num);
+			base.transform.localEulerAngles = new Vector2(0f, yAngle);
 			AestheticRotation();
 		}
 		else {
-			iTween.RotateTo(base.gameObject, iTween.Hash("y", num, "time", 0.75f, "easetype", iTween.EaseType.easeOutCubic, "oncomplete", "AestheticRotation", "oncompletetarget", base.gameObject));
+			iTween.RotateTo(base.gameObject, iTween.Hash("y", yAngle, "time", 0.75f, "easetype", iTween.EaseType.easeOutCubic, "oncomplete", "AestheticRotation", "oncompletetarget", base.gameObject));
 		}
 		_faceDown = !faceUp;
 	}
