@@ -39,18 +39,18 @@ public class CategoryButton : MonoBehaviour {
 		// Internal and offline packs use bundled art picked by design type and language suffix,
 		// and never use packId.
 		if (ShapeExplorer.Instance.IsInternalCategory(category) || category == "_offline") {
-			string text = ((ShapeManager.Instance.GetDesign().designType != EnuDesignType.Voxel) ? "shaper" : "blocker");
-			string text2 = "";
+			string designKind = ((ShapeManager.Instance.GetDesign().designType != EnuDesignType.Voxel) ? "shaper" : "blocker");
+			string languageSuffix = "";
 			if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.Contains("zh")) {
-				text2 = "_chinese";
+				languageSuffix = "_chinese";
 			}
 			else if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("uk") && category != "Learn") {
-				text2 = "_uk";
+				languageSuffix = "_uk";
 			}
 			else if (global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture != null && global::SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode.StartsWith("es") && category != "Learn") {
-				text2 = "_es";
+				languageSuffix = "_es";
 			}
-			packTexture.mainTexture = Resources.Load("internal_shape_packs/" + category + "_" + text + "_small" + text2) as Texture2D;
+			packTexture.mainTexture = Resources.Load("internal_shape_packs/" + category + "_" + designKind + "_small" + languageSuffix) as Texture2D;
 			loadingIndicator.SetActive(value: false);
 			return;
 		}
@@ -67,8 +67,8 @@ public class CategoryButton : MonoBehaviour {
 		StartCoroutine("FlipSelectedTexture");
 	}
 	public void SetImageFromDisk() {
-		string arg = ((ShapeManager.Instance.GetDesign().designType != EnuDesignType.Voxel) ? "shape" : "block");
-		string path = MakerAssets.PATH_UI_TEXTURES + arg + "_pack_small_" + packId + ".png";
+		string packKind = ((ShapeManager.Instance.GetDesign().designType != EnuDesignType.Voxel) ? "shape" : "block");
+		string path = MakerAssets.PATH_UI_TEXTURES + packKind + "_pack_small_" + packId + ".png";
 		FileInfo fileInfo = new FileInfo(path);
 		// It tries .png first, then the same name with .jpg.
 		if (!fileInfo.Exists) {
@@ -77,14 +77,14 @@ public class CategoryButton : MonoBehaviour {
 		if (fileInfo.Exists) {
 			loadingIndicator.SetActive(value: false);
 			FileStream fileStream = fileInfo.OpenRead();
-			byte[] array = new byte[fileInfo.Length];
-			fileStream.Read(array, 0, (int)fileInfo.Length);
+			byte[] imageBytes = new byte[fileInfo.Length];
+			fileStream.Read(imageBytes, 0, (int)fileInfo.Length);
 			fileStream.Close();
 			// The 4x4 size is a placeholder, because LoadImage resizes the texture to the image.
-			Texture2D texture2D = new Texture2D(4, 4);
-			texture2D.LoadImage(array);
-			texture2D.name = "CategoryButton " + packId;
-			packTexture.mainTexture = texture2D;
+			Texture2D packImage = new Texture2D(4, 4);
+			packImage.LoadImage(imageBytes);
+			packImage.name = "CategoryButton " + packId;
+			packTexture.mainTexture = packImage;
 			loadingIndicator.SetActive(value: false);
 		}
 	}
