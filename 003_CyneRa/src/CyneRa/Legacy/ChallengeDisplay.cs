@@ -33,9 +33,9 @@ namespace CyneRa.Legacy
 			// A nonzero result is treated as success. Only the first challenge entry is used.
 			if ((int)data["result"] != 0)
 			{
-				Dictionary<string, object>[] array = (Dictionary<string, object>[])data["challenge"];
-				challenge = ChallengeManager.Instance.ParseChallenge(array[0]);
-				ChallengeManager.Instance.ParseUserChallenges(array[0], challenge);
+				Dictionary<string, object>[] challengeEntries = (Dictionary<string, object>[])data["challenge"];
+				challenge = ChallengeManager.Instance.ParseChallenge(challengeEntries[0]);
+				ChallengeManager.Instance.ParseUserChallenges(challengeEntries[0], challenge);
 				SetupGotChallengeData();
 			}
 			else
