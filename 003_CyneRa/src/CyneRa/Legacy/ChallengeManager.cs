@@ -632,10 +632,10 @@ namespace CyneRa.Legacy
             // also whenever the current curriculum has no local challenges.
             if (!SocialManager.Instance.m_bIsConnectedToInternet && !UserSettings.Instance.IsSchoolUser && SocialManager.Instance.activeRegion != EnuRegion.UAE && SocialManager.Instance.activeRegion != EnuRegion.UAEStaging || !SocialManager.Instance.m_bIsConnectedToInternet && !PathChallengesExist(SocialManager.Instance.curriculum))
             {
-                string str = LanguageManager.Instance.GetTextValue("PopupContentOfflineLocation");
-                str = str.Replace("<arg>", LanguageManager.Instance.GetTextValue("WorldLocationCurriculum"));
+                string offlineMessage = LanguageManager.Instance.GetTextValue("PopupContentOfflineLocation");
+                offlineMessage = offlineMessage.Replace("<arg>", LanguageManager.Instance.GetTextValue("WorldLocationCurriculum"));
                 PopupManager.Instance.ShowInfoPopup(LanguageManager.Instance.GetTextValue("TitleOhNo"),
-                    str,
+                    offlineMessage,
                     LanguageManager.Instance.GetTextValue("ButtonOk"));
             }
             else
@@ -2856,13 +2856,13 @@ namespace CyneRa.Legacy
                     }
                     else if (designUID != "")
                     {
-                        DesignInfo design3 = DesignManager.Instance.GetDesign(designUID);
+                        DesignInfo savedDesign = DesignManager.Instance.GetDesign(designUID);
 
                         if (activeChallenge.module == EnuDesignType.Sketch)
                         {
                             // A Sketch design without loaded data is fetched first.
                             // PreviewAndCustomiseDesign then opens the Sketch module.
-                            if (design3 == null || (design3 != null && !design3.isDataLoaded))
+                            if (savedDesign == null || (savedDesign != null && !savedDesign.isDataLoaded))
                             {
                                 ShapeManager.Instance.ShowLoadingIndicator();
                                 StartCoroutine(PreviewAndCustomiseDesign(designUID));
@@ -2873,7 +2873,7 @@ namespace CyneRa.Legacy
                                 {
                                     isEnable = true,
                                     entryType = SketchModularEntryType.FromChallengePath,
-                                    targetDesign = design3
+                                    targetDesign = savedDesign
                                 };
 
                                 SubModuleConfigs subModuleConfigs =
@@ -2897,14 +2897,14 @@ namespace CyneRa.Legacy
 
                             DesignManager.Instance.StartGoToEditor("Create", null, true);
                         }
-                        else if (design3 != null && design3.authorID == SocialManager.Instance.m_nUserID && !design3.locked && !designFilledFromQuiz)
+                        else if (savedDesign != null && savedDesign.authorID == SocialManager.Instance.m_nUserID && !savedDesign.locked && !designFilledFromQuiz)
                         {
-                            DesignManager.Instance.selectedDesign = design3;
+                            DesignManager.Instance.selectedDesign = savedDesign;
                             DesignManager.Instance.StartGoToEditor("Edit", gameObject);
                         }
-                        else if (design3 != null)
+                        else if (savedDesign != null)
                         {
-                            DesignManager.Instance.selectedDesign = design3;
+                            DesignManager.Instance.selectedDesign = savedDesign;
                             DesignManager.Instance.StartGoToEditor("Customise", gameObject);
                         }
                         else
@@ -4052,13 +4052,13 @@ namespace CyneRa.Legacy
             Vector3 offset = new Vector3(0, 62, 0);
             Vector3 pos = moreOptionsPanel[LoginManager.Instance.visibleIdx].transform.GetChild(0).localPosition;
 
-            foreach (KeyValuePair<string, OAuthButtonTemplate> v in LoginManager.Instance.moreOAuthServicesSpawnedButtons)
+            foreach (KeyValuePair<string, OAuthButtonTemplate> spawnedButton in LoginManager.Instance.moreOAuthServicesSpawnedButtons)
             {
-                v.Value.transform.SetParent(moreOptionsPanel[LoginManager.Instance.visibleIdx].transform);
-                v.Value.transform.localPosition = pos - offset * (count);
-                NGUITools.SetChildLayer(v.Value.transform, LayerMask.NameToLayer("Popups"));
+                spawnedButton.Value.transform.SetParent(moreOptionsPanel[LoginManager.Instance.visibleIdx].transform);
+                spawnedButton.Value.transform.localPosition = pos - offset * (count);
+                NGUITools.SetChildLayer(spawnedButton.Value.transform, LayerMask.NameToLayer("Popups"));
                 // The depth and Popups layer keep the moved buttons above the panel.
-                v.Value.labelScrollerPanel.depth = 51;
+                spawnedButton.Value.labelScrollerPanel.depth = 51;
                 count++;
             }
 
