@@ -85,10 +85,10 @@ namespace CyneRa.Legacy
 
 		public void SetShieldVisibility(bool show)
 		{
-			GameObject[] array = buttonShields;
-			foreach (GameObject gameObject in array)
+			GameObject[] shields = buttonShields;
+			foreach (GameObject shield in shields)
 			{
-				gameObject.SetActive(show);
+				shield.SetActive(show);
 			}
 		}
 
@@ -208,19 +208,19 @@ namespace CyneRa.Legacy
 			{
 				strikethroughPublic.SetActive(!strikethroughPublic.activeSelf);
 				// The strikethrough means private, so shared is the inverse of its new state.
-				bool flag = !strikethroughPublic.activeSelf;
-				design.isShared = flag;
+				bool isShared = !strikethroughPublic.activeSelf;
+				design.isShared = isShared;
 				design.SaveMetadata(true);
 				if (SocialManager.Instance.m_bIsConnectedToInternet)
 				{
-					SocialManager.Instance.ShareDesign(design.globalUID, flag, HandleSocialEvents.Instance.gameObject);
+					SocialManager.Instance.ShareDesign(design.globalUID, isShared, HandleSocialEvents.Instance.gameObject);
 				}
 				else
 				{
 					// Offline changes are marked unsynced so the share state can be sent later.
 					design.isSynced = false;
 				}
-				string stepType = (flag ? "PublicOn" : "PublicOff");
+				string stepType = (isShared ? "PublicOn" : "PublicOff");
 				speechBubble.SaySomething(stepType, "");
 			}
 		}
