@@ -213,9 +213,9 @@ public class HomeMenu : MonoBehaviour
 		{
 			collider.enabled = enabled;
 		}
-		foreach (GameObject gameObject in enableObjectsWhenLocked)
+		foreach (GameObject lockedObject in enableObjectsWhenLocked)
 		{
-			gameObject.SetActive(!enabled);
+			lockedObject.SetActive(!enabled);
 		}
 		foreach (UITexture texture in makeGreyscaleWhenLocked)
 		{
