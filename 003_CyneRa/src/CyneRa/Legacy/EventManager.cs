@@ -1397,10 +1397,10 @@ namespace CyneRa.Legacy
                     return;
                 }
 
-                var text = objectToUse.GetComponent<UIInput>();
+                var commentInput = objectToUse.GetComponent<UIInput>();
                 // The input is trimmed before checking, so a comment made only of spaces counts as
                 // empty. It is rejected with a popup instead of being sent.
-                var value = text.value.Trim();
+                var value = commentInput.value.Trim();
 
                 if (value != "")
                 {
@@ -1418,7 +1418,7 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    text.value = "";
+                    commentInput.value = "";
 
                     var data = LanguageManager.Instance;
                     PopupManager.Instance.ShowInfoPopup(data.GetTextValue("PopupTitle7"), data.GetTextValue("PopupContent9"), data.GetTextValue("ButtonOk"));
@@ -1755,7 +1755,7 @@ namespace CyneRa.Legacy
         /// <summary>
         /// Merges the child meshes into the mesh on the given text object.
         /// </summary>
-        Transform CombineTextMeshes(GameObject text)
+        Transform CombineTextMeshes(GameObject textObject)
         {
             // Every MeshFilter under this object is baked into world space, and the sources are
             // hidden, so only the combined mesh on the text object stays visible.
@@ -1769,11 +1769,11 @@ namespace CyneRa.Legacy
                 meshFilters[i].gameObject.SetActive(false);
             }
 
-            text.transform.GetComponent<MeshFilter>().mesh = null;
-            text.transform.GetComponent<MeshFilter>().mesh.CombineMeshes(combine);
-            text.transform.gameObject.SetActive(true);
+            textObject.transform.GetComponent<MeshFilter>().mesh = null;
+            textObject.transform.GetComponent<MeshFilter>().mesh.CombineMeshes(combine);
+            textObject.transform.gameObject.SetActive(true);
 
-            return text.transform;
+            return textObject.transform;
         }
 
         public static void ShowModulePurchasePopup(EnuDesignType type)
@@ -1839,11 +1839,11 @@ namespace CyneRa.Legacy
             rt.type = BooleanRTLib.BooleanType.Union;
             rt.obj1 = parent.transform;
 
-            foreach (GameObject obj in gol)
+            foreach (GameObject meshObject in gol)
             {
-                if (obj != parent)
+                if (meshObject != parent)
                 {
-                    rt.obj2 = obj.transform;
+                    rt.obj2 = meshObject.transform;
                     rt.ExecuteNow();
                 }
             }
