@@ -76,12 +76,12 @@ namespace CyneRa.Legacy
 			{
 				MasterAudio.PlaySoundAndForget(voice + "Chirp");
 			}
-			string text = voice + (positive ? "Positive" : "Normal");
+			string soundGroup = voice + (positive ? "Positive" : "Normal");
 			// Checked only between clips, so the last clip can run past the duration.
 			while (Time.time - _timeStartedSpeaking < duration)
 			{
-				PlaySoundResult pSR = MasterAudio.PlaySound(text);
-				MasterAudioGroup group = MasterAudio.GrabGroup(text, logIfMissing: true);
+				PlaySoundResult pSR = MasterAudio.PlaySound(soundGroup);
+				MasterAudioGroup group = MasterAudio.GrabGroup(soundGroup, logIfMissing: true);
 				if (group == null)
 				{
 					break;
@@ -91,7 +91,7 @@ namespace CyneRa.Legacy
 				// s clip with 0.2 overlap is followed after 1.0 s.
 				yield return new WaitForSeconds(length - clipOverlap);
 				// Only the first clip can be Positive. Later clips are Normal.
-				text = voice + "Normal";
+				soundGroup = voice + "Normal";
 			}
 			if ((bool)MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
 			{
@@ -108,14 +108,14 @@ namespace CyneRa.Legacy
 				// Random 0.2–0.5 s pause between the chirp and the talking.
 				yield return new WaitForSeconds(Random.Range(0.2f, 0.5f));
 			}
-			string text = voice + (positive ? "Positive" : "Normal");
+			string soundGroup = voice + (positive ? "Positive" : "Normal");
 			// Without a matching group, the talking is skipped but the closing chirp still plays.
-			if ((bool)MasterAudio.GrabGroup(text, logIfMissing: false))
+			if ((bool)MasterAudio.GrabGroup(soundGroup, logIfMissing: false))
 			{
 				while (typewriterEffect.isActive)
 				{
-					PlaySoundResult pSR = MasterAudio.PlaySound(text);
-					MasterAudioGroup group = MasterAudio.GrabGroup(text, logIfMissing: true);
+					PlaySoundResult pSR = MasterAudio.PlaySound(soundGroup);
+					MasterAudioGroup group = MasterAudio.GrabGroup(soundGroup, logIfMissing: true);
 					if (group != null && group.groupVariations != null)
 					{
 						SoundGroupVariation soundGroupVariation = group.groupVariations.Find((SoundGroupVariation obj) => obj.name == pSR.ActingVariation.name);
@@ -132,7 +132,7 @@ namespace CyneRa.Legacy
 					{
 						break;
 					}
-					text = voice + "Normal";
+					soundGroup = voice + "Normal";
 				}
 			}
 			if ((bool)MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
