@@ -105,18 +105,18 @@ public bool FadedOut{get{return _fadedToBlack;}
 	public void ZoomCamera(Camera cam, Transform zoomTarget, float time, float fromSize, float toSize, string onComplete = "", GameObject onCompleteTarget = null, Object onCompleteParams = null, bool perspective = false) {
 		_zoomingCamera = cam;
 		_zoomingTarget = zoomTarget;
-		string text = "SetCameraOrthoSize";
+		string updateMethod = "SetCameraOrthoSize";
 		if (perspective) {
-			text = "SetCameraFOV";
+			updateMethod = "SetCameraFOV";
 		}
 		if (string.IsNullOrEmpty(onComplete)) {
-			iTween.ValueTo(base.gameObject, iTween.Hash("from", fromSize, "to", toSize, "time", time, "easetype", iTween.EaseType.easeOutQuad, "onupdate", text));
+			iTween.ValueTo(base.gameObject, iTween.Hash("from", fromSize, "to", toSize, "time", time, "easetype", iTween.EaseType.easeOutQuad, "onupdate", updateMethod));
 		}
 		else if (onCompleteParams) {
-			iTween.ValueTo(base.gameObject, iTween.Hash("from", fromSize, "to", toSize, "time", time, "easetype", iTween.EaseType.easeOutQuad, "onupdate", text, "oncomplete", onComplete, "oncompletetarget", onCompleteTarget, "oncompleteparams", onCompleteParams));
+			iTween.ValueTo(base.gameObject, iTween.Hash("from", fromSize, "to", toSize, "time", time, "easetype", iTween.EaseType.easeOutQuad, "onupdate", updateMethod, "oncomplete", onComplete, "oncompletetarget", onCompleteTarget, "oncompleteparams", onCompleteParams));
 		}
 		else {
-			iTween.ValueTo(base.gameObject, iTween.Hash("from", fromSize, "to", toSize, "time", time, "easetype", iTween.EaseType.easeOutQuad, "onupdate", text, "oncomplete", onComplete, "oncompletetarget", onCompleteTarget));
+			iTween.ValueTo(base.gameObject, iTween.Hash("from", fromSize, "to", toSize, "time", time, "easetype", iTween.EaseType.easeOutQuad, "onupdate", updateMethod, "oncomplete", onComplete, "oncompletetarget", onCompleteTarget));
 		}
 		if (cam == IsoWorld.Instance.isoWorldCamera) {
 			iTween.MoveTo(IsoWorld.Instance.cameraTarget, iTween.Hash("position", zoomTarget.position, "time", time - 1f, "easetype", iTween.EaseType.easeOutQuad));
