@@ -553,7 +553,7 @@ namespace CyneRa.Legacy
                                             {
                                                 ShapeManager.Instance.AddSelectedAndChildrenToUndo(UndoRedoType.MovementUndo);
 
-                                                var quaternion = ReferenceManagerSplash.Instance.editorShapesCamera.transform.rotation;
+                                                var cameraRotation = ReferenceManagerSplash.Instance.editorShapesCamera.transform.rotation;
                                                 var direction = Vector3.zero;
 
                                                 if (GetKeyDown(KeyCode.LeftArrow))
@@ -573,7 +573,7 @@ namespace CyneRa.Legacy
                                                     direction = new Vector3(0, ShapeManager.Instance.shapeArrowMoveAmount, 0);
                                                 }
 
-                                                var rotatedMove = quaternion * direction;
+                                                var rotatedMove = cameraRotation * direction;
                                                 var maxIndex = 0;
 
                                                 // Only the world axis that most of the
@@ -1964,9 +1964,9 @@ namespace CyneRa.Legacy
                 }
             }
 
-            DesignInfo design1 = ShapeManager.Instance.GetDesign();
+            DesignInfo currentDesign = ShapeManager.Instance.GetDesign();
 
-            if (design1 != null && design1.designType != EnuDesignType.Voxel)
+            if (currentDesign != null && currentDesign.designType != EnuDesignType.Voxel)
             {
                 if (ShapeManager.Instance.currentShapeAction == ShapeManager.ShapeActionType.Scale ||
                     ShapeManager.Instance.currentShapeAction == ShapeManager.ShapeActionType.Shear)
@@ -1996,7 +1996,7 @@ namespace CyneRa.Legacy
                     {
                         if (!_mouseDownOnUI)
                         {
-                            if (DesignManager.Instance.ShouldBeEditable() && design1 != null && DesignInfo.IsShaperEditor(design1.designType) && ShapePanelManager.Instance && ShapePanelManager.Instance.categoryRootPanel.activeSelf)
+                            if (DesignManager.Instance.ShouldBeEditable() && currentDesign != null && DesignInfo.IsShaperEditor(currentDesign.designType) && ShapePanelManager.Instance && ShapePanelManager.Instance.categoryRootPanel.activeSelf)
                             {
                                 ShapePanelManager.Instance.CloseCategoryPanel();
                             }
@@ -3083,11 +3083,11 @@ namespace CyneRa.Legacy
         /// Zoom from a pinch, the wheel, the trackpad or an Alt-drag. Positive values are passed on
         /// as they are; the image editor gets the negated value.
         /// </summary>
-        void OnPinch(float val)
+        void OnPinch(float pinchAmount)
         {
             if (ImageEditor.Instance != null)
             {
-                ImageEditor.Instance.OnPinchOccurred(-val * zoomMultiplier);
+                ImageEditor.Instance.OnPinchOccurred(-pinchAmount * zoomMultiplier);
                 return;
             }
             
@@ -3112,7 +3112,7 @@ namespace CyneRa.Legacy
             {
                 if (ShapeManager.Instance != null)
                 {
-                    ShapeManager.Instance.OnPinchOccurred(val, zoomMultiplier);
+                    ShapeManager.Instance.OnPinchOccurred(pinchAmount, zoomMultiplier);
                 }
 
                 if (ShapeManager.Instance.GetDesign() != null && ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel)
@@ -3125,11 +3125,11 @@ namespace CyneRa.Legacy
             }
             else if (isMouse1DownOn3DView && SkateboardTouchActions.Instance != null)
             {
-                SkateboardTouchActions.Instance.OnPinchOccurred(val * 10);
+                SkateboardTouchActions.Instance.OnPinchOccurred(pinchAmount * 10);
             }
         }
 
-        void OnRotate(float val)
+        void OnRotate(float twistAmount)
         {
             if (PopupTutorials.Instance.ActiveTutorial != null && PopupTutorials.Instance.ActiveTutorial.lockCameraRotate)
             {
@@ -3146,9 +3146,9 @@ namespace CyneRa.Legacy
                 ShapeManager.Instance.currentShapeAction = ShapeManager.ShapeActionType.None;
             }
 
-            // A twist of val turns into a horizontal orbit of -8 times val. Example: 2 becomes
+            // A twist of twistAmount turns into a horizontal orbit of -8 times twistAmount. Example: 2 becomes
             // (-16, 0).
-            var delta = new Vector2(-1 * 8 * val, 0);
+            var delta = new Vector2(-1 * 8 * twistAmount, 0);
             if (!GameMaker.Instance.ActiveGame || !GameMaker.Instance.ActiveGame.cameraLocked)
             {
                 if (MeshImporter.Instance.CurrentObject != null)
