@@ -24,11 +24,11 @@ namespace CyneRa.Legacy
             Instance = this;
         }
 
-        public void StartCountDownFrom(int num, System.Action toDoAfter = null)
+        public void StartCountDownFrom(int startNumber, System.Action toDoAfter = null)
         {
             // Values from 0 to Count minus 3 are accepted. With 12 particle systems the allowed
             // range is 0 to 9, whatever the message says.
-            if (num > _partsList.Count - 3 || num < 0)
+            if (startNumber > _partsList.Count - 3 || startNumber < 0)
             {
                 Debug.LogError("Please Input Valid Num: from 1 to 9");
                 return;
@@ -41,7 +41,7 @@ namespace CyneRa.Legacy
                 _countDownCoroutine = null;
             }
 
-            _countDownCoroutine = StartCoroutine(CountDownEnumerator(num, toDoAfter));
+            _countDownCoroutine = StartCoroutine(CountDownEnumerator(startNumber, toDoAfter));
         }
 
         IEnumerator CountDownEnumerator(int index, System.Action toDoAfter)
