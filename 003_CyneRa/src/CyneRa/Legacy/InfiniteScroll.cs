@@ -98,14 +98,14 @@ namespace CyneRa.Legacy
 		/// <summary>
 		/// The method called when a UIWrapContent item is wrapped.
 		/// </summary>
-		private void WrapObjectWrapped(GameObject gameObject, int index, int realIndex, bool changingGallery, bool down) 
+		private void WrapObjectWrapped(GameObject cellObject, int index, int realIndex, bool changingGallery, bool down) 
 		{
-			if (gameObject == null || wrapContent == null)
+			if (cellObject == null || wrapContent == null)
 			{
 				return;
 			}
 
-			WrapObject wrapObject = gameObject.GetComponent<WrapObject>();
+			WrapObject wrapObject = cellObject.GetComponent<WrapObject>();
 
 			if (wrapObject == null)
 			{
