@@ -609,8 +609,8 @@ namespace CyneRa.Legacy
 
                 // The rect is centred in UV space. For example, a 200 px widget on a 400 px
                 // texture gives a scale of 0.5 and an offset of 0.25, which crops the middle.
-                entry_designPicture.uvRect = new Rect(((float)0.5 * (1 - xScale)),
-                    ((float)0.5 * (1 - yScale)), xScale, yScale);
+                entry_designPicture.uvRect = new Rect((0.5f * (1 - xScale)),
+                    (0.5f * (1 - yScale)), xScale, yScale);
             }
         }
 
