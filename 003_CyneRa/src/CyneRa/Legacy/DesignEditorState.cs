@@ -99,12 +99,12 @@ namespace CyneRa.Legacy
 				GameObject relatedShapeGameObjectFromCanvas = shapeState.GetRelatedShapeGameObjectFromCanvas();
 				if (relatedShapeGameObjectFromCanvas != null)
 				{
-					ViewShape component = relatedShapeGameObjectFromCanvas.GetComponent<ViewShape>();
-					if (component != null)
+					ViewShape viewShape = relatedShapeGameObjectFromCanvas.GetComponent<ViewShape>();
+					if (viewShape != null)
 					{
 						// Builds a fresh snapshot by shape ID, so the state stored is what the
 						// replay canvas holds now, not the passed-in state.
-						UndoRedoState undoRedoState = new UndoRedoState(ReplayManager.Instance.ReplayerShapeCanvas, component.dataModelShape.modelBase.shapeID);
+						UndoRedoState undoRedoState = new UndoRedoState(ReplayManager.Instance.ReplayerShapeCanvas, viewShape.dataModelShape.modelBase.shapeID);
 						// A snapshot whose buffered shape is null is dropped, so shapeStatesList
 						// can end up shorter than the input, or empty.
 						if (undoRedoState.bufferDataModelShape != null)
@@ -130,10 +130,10 @@ namespace CyneRa.Legacy
 		{
 			actionType = type;
 			modificationTime = time;
-			ViewShape component = shape.GetComponent<ViewShape>();
-			if (component != null)
+			ViewShape viewShape = shape.GetComponent<ViewShape>();
+			if (viewShape != null)
 			{
-				shapeStatesList.Add(new UndoRedoState(canvas, component.dataModelShape.modelBase.shapeID));
+				shapeStatesList.Add(new UndoRedoState(canvas, viewShape.dataModelShape.modelBase.shapeID));
 			}
 			else
 			{
@@ -161,10 +161,10 @@ namespace CyneRa.Legacy
 				{
 					continue;
 				}
-				ViewShape component = shape.GetComponent<ViewShape>();
-				if (component != null)
+				ViewShape viewShape = shape.GetComponent<ViewShape>();
+				if (viewShape != null)
 				{
-					UndoRedoState undoRedoState = new UndoRedoState(canvas, component.dataModelShape.modelBase.shapeID);
+					UndoRedoState undoRedoState = new UndoRedoState(canvas, viewShape.dataModelShape.modelBase.shapeID);
 					if (undoRedoState.bufferDataModelShape != null)
 					{
 						shapeStatesList.Add(undoRedoState);
@@ -188,10 +188,10 @@ namespace CyneRa.Legacy
 			username = authorName;
 			if (targetShapeGO != null)
 			{
-				ViewShape component = targetShapeGO.GetComponent<ViewShape>();
-				if (component != null)
+				ViewShape viewShape = targetShapeGO.GetComponent<ViewShape>();
+				if (viewShape != null)
 				{
-					UndoRedoState undoRedoState = new UndoRedoState(canvas, component.dataModelShape.modelBase.shapeID);
+					UndoRedoState undoRedoState = new UndoRedoState(canvas, viewShape.dataModelShape.modelBase.shapeID);
 					if (undoRedoState.bufferDataModelShape != null)
 					{
 						shapeStatesList.Add(undoRedoState);
