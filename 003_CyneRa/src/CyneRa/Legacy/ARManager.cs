@@ -115,11 +115,11 @@ namespace CyneRa.Legacy
             }
         }
 
-        void ArPlaneManager_planesChanged(ARPlanesChangedEventArgs obj)
+        void ArPlaneManager_planesChanged(ARPlanesChangedEventArgs changes)
         {
             // Keeps every plane ever added, never removing any; destroyed planes stay as null
             // entries, which the loops skip. ResetARSystem is the only place the list is cleared.
-            _planeList.AddRange(obj.added);
+            _planeList.AddRange(changes.added);
 
             if (setupPopup != null)
             {
