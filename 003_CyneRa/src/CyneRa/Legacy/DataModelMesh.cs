@@ -486,11 +486,11 @@ namespace CyneRa.Legacy
                     m.localisationsDescription.Add(pair.Key, pair.Value);
                 }
             }
-            var serializer1 = new DataModelSerializer();
-            MemoryStream stream1 = new MemoryStream();
-            serializer1.Serialize(stream1, m);
-            byte[] data = stream1.ToArray();
-            stream1.Close();
+            var serializer = new DataModelSerializer();
+            MemoryStream stream = new MemoryStream();
+            serializer.Serialize(stream, m);
+            byte[] data = stream.ToArray();
+            stream.Close();
 
             return data;
         }
@@ -609,13 +609,13 @@ namespace CyneRa.Legacy
                     meshBase.SerializableSurfaceData = SerializableSurfaceData;
                 }
             }
-            var serializer2 = new DataModelSerializer();
-            MemoryStream stream2 = new MemoryStream();
-            serializer2.Serialize(stream2, meshBase);
-            byte[] data2 = stream2.ToArray();
-            stream2.Close();
+            var serializer = new DataModelSerializer();
+            MemoryStream stream = new MemoryStream();
+            serializer.Serialize(stream, meshBase);
+            byte[] data = stream.ToArray();
+            stream.Close();
 
-            return data2;
+            return data;
         }
 
         public void DoDeserializeMetadata(byte[] data)
@@ -1633,7 +1633,7 @@ namespace CyneRa.Legacy
                 return;
             }
 
-            Texture2D texture2D = null;
+            Texture2D textureToSave = null;
             string path = null;
 
             if (isThumbnail)
@@ -1652,7 +1652,7 @@ namespace CyneRa.Legacy
                 {
                     path = MakerAssets.PATH_MESHES + uniqueID;
                 }
-                texture2D = texture;
+                textureToSave = texture;
             }
             else if (isExtra)
             {
@@ -1662,15 +1662,15 @@ namespace CyneRa.Legacy
                     dir.Create();
                 }
                 path = MakerAssets.PATH_MESHES + "Extra/" + uniqueID + "_extra";
-                texture2D = extraTexture;
+                textureToSave = extraTexture;
             }
             else
             {
                 path = MakerAssets.PATH_MESHES + uniqueID + "_lrg";
-                texture2D = largeTexture;
+                textureToSave = largeTexture;
             }
 
-            ImageCompression.EncodePNGToFile_Legacy(texture2D, path);
+            ImageCompression.EncodePNGToFile_Legacy(textureToSave, path);
         }
 
         public void DeleteTexture()
