@@ -168,11 +168,11 @@ namespace CyneRa.Legacy
 		{
 			// Each cast assumes every wrap object matches the challenge type; a wrong cast gives
 			// null and the ChallengeId read throws. Only the first match is updated.
-			foreach(var obj in _wrapObjects)
+			foreach(var wrapObject in _wrapObjects)
 			{
 				if(challengeType == Challenge.ChallengeType.maze)
 				{
-					GameBrowseObject gObj = obj as GameBrowseObject;
+					GameBrowseObject gObj = wrapObject as GameBrowseObject;
 					if(gObj.ChallengeId == challengeId)
 					{
 						gObj.sharesLabel.text = amt.ToString();
@@ -181,7 +181,7 @@ namespace CyneRa.Legacy
 				}
 				else if(challengeType == Challenge.ChallengeType.custom)
 				{
-					ChallengeBrowseObject cObj = obj as ChallengeBrowseObject;
+					ChallengeBrowseObject cObj = wrapObject as ChallengeBrowseObject;
 					if(cObj.ChallengeId == challengeId)
 					{
 						cObj.sharesLabel.text = amt.ToString();
