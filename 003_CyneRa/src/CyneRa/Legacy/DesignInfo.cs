@@ -485,11 +485,11 @@ namespace CyneRa.Legacy
 
             Dictionary<string, SerializableSurfaceData> sketchMeshes = new Dictionary<string, SerializableSurfaceData>();
 
-            foreach (KeyValuePair<string, DataModelMesh> keyValuePair in SketchSurfaceMeshes)
+            foreach (KeyValuePair<string, DataModelMesh> surfaceMesh in SketchSurfaceMeshes)
             {
                 // Every SketchSurfaceMeshes value must be non-null, because
                 // SerializableSurfaceData is read from it with no check.
-                sketchMeshes.Add(keyValuePair.Key, keyValuePair.Value.SerializableSurfaceData);
+                sketchMeshes.Add(surfaceMesh.Key, surfaceMesh.Value.SerializableSurfaceData);
             }
 
             dataModelDesign.data.SketchMeshes = sketchMeshes;
@@ -834,9 +834,9 @@ namespace CyneRa.Legacy
             {
                 Dictionary<string, SerializableSurfaceData> sketchMeshes = new Dictionary<string, SerializableSurfaceData>();
 
-                foreach (KeyValuePair<string, DataModelMesh> keyValuePair in SketchSurfaceMeshes)
+                foreach (KeyValuePair<string, DataModelMesh> surfaceMesh in SketchSurfaceMeshes)
                 {
-                    sketchMeshes.Add(keyValuePair.Key, keyValuePair.Value.SerializableSurfaceData);
+                    sketchMeshes.Add(surfaceMesh.Key, surfaceMesh.Value.SerializableSurfaceData);
                 }
 
                 dataModelShapeList.SketchMeshes = sketchMeshes;
