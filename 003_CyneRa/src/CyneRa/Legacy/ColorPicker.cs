@@ -496,12 +496,12 @@ namespace CyneRa.Legacy
 			}
 		}
 
-		public void OnOutWidthChange(float val)
+		public void OnOutWidthChange(float outlineWidth)
 		{
 			if (ShapeManager.Instance.selectedShapes.Count > 0)
 			{
-				ShapeManager.Instance.selectedShapes[0].GetComponent<Renderer>().material.SetFloat("_Outline", RuntimeEditor.ConvertRange(0f, 1f, 0f, 0.24f, val));
-				ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>().SetOutlineWidth(val, ShapeManager.Instance.CurrentTime);
+				ShapeManager.Instance.selectedShapes[0].GetComponent<Renderer>().material.SetFloat("_Outline", RuntimeEditor.ConvertRange(0f, 1f, 0f, 0.24f, outlineWidth));
+				ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>().SetOutlineWidth(outlineWidth, ShapeManager.Instance.CurrentTime);
 			}
 		}
 
