@@ -43,7 +43,7 @@ namespace CyneRa.Legacy
 			{
 				titleTMP.font = FontManager.instance.UkrainianBoldTMPFont;
 			}
-			((Component)nextButton).gameObject.SetActive(false);
+			nextButton.gameObject.SetActive(false);
 			// Auto-enable mode, or an opt-out saved earlier below, skips the disclaimer by
 			// advancing at once.
 			if (ARManager.Instance.arMode == ARManager.ARMode.NoEditingAutoEnableWithTab || PlayerPrefs.HasKey("DisableARDisclaimer"))
@@ -79,7 +79,7 @@ namespace CyneRa.Legacy
 				}
 				banner.SetActive(true);
 				cameraPanningHolder.SetActive(true);
-				((Component)nextButton).gameObject.SetActive(false);
+				nextButton.gameObject.SetActive(false);
 				ARManager.Instance.StartDetectingPlanes();
 			}
 			else
