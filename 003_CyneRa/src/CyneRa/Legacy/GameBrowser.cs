@@ -161,10 +161,10 @@ namespace CyneRa.Legacy
 			DesignManager.Instance.designLoadReason = DesignManager.DesignLoadReason.playGame;
 			// A locally cached design opens directly. Otherwise, it is downloaded and previewed
 			// first.
-			DesignInfo design1 = DesignManager.Instance.GetDesign(_selectedGame.templateDesignUID);
-			if (design1 != null)
+			DesignInfo templateDesign = DesignManager.Instance.GetDesign(_selectedGame.templateDesignUID);
+			if (templateDesign != null)
 			{
-				DesignManager.Instance.selectedDesign = design1;
+				DesignManager.Instance.selectedDesign = templateDesign;
 				DesignManager.Instance.StartGoToEditor("Edit", gameObject, false);
 			}
 			else
