@@ -173,14 +173,14 @@ namespace CyneRa.Legacy
                     continue;
                 }
 
-                byte[] serialisedDesign3 = tDesign.Serialize();
+                byte[] serialisedDesign = tDesign.Serialize();
 
-                FileStream outfs3 = new FileInfo(psvPath).OpenWrite();
+                FileStream designFile = new FileInfo(psvPath).OpenWrite();
                 // Truncation is needed because OpenWrite keeps any old bytes past the new length.
-                outfs3.SetLength(0);
-                outfs3.Flush();
-                outfs3.Write(serialisedDesign3, 0, serialisedDesign3.Length);
-                outfs3.Close();
+                designFile.SetLength(0);
+                designFile.Flush();
+                designFile.Write(serialisedDesign, 0, serialisedDesign.Length);
+                designFile.Close();
             }
         }
 
