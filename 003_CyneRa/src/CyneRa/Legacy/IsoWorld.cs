@@ -406,8 +406,8 @@ namespace CyneRa.Legacy
                 // don't move the hero.
                 int uiLayer = 1 << LayerMask.NameToLayer("UILayer") | 1 << LayerMask.NameToLayer("UIBars") |
                           1 << LayerMask.NameToLayer("PopupLoadDrawerItems") | 1 << LayerMask.NameToLayer("MoviePlayer") | 1 << LayerMask.NameToLayer("Popups");
-                RaycastHit hit0;
-                if (Physics.Raycast(ReferenceManagerStart.Instance.otherUICamera.ScreenPointToRay(currentMousePixels), out hit0, Mathf.Infinity, uiLayer))
+                RaycastHit uiHit;
+                if (Physics.Raycast(ReferenceManagerStart.Instance.otherUICamera.ScreenPointToRay(currentMousePixels), out uiHit, Mathf.Infinity, uiLayer))
                 {
                     hitTransform = null;
                     mousePositionOnCanvas = Vector3.zero;
