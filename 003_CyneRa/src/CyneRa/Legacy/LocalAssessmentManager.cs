@@ -75,10 +75,10 @@ namespace CyneRa.Legacy
 				foreach (string file in directoryEntries)
 				{
 					var serializer = new DataModelSerializer();
-					MemoryStream ms2 = new MemoryStream(File.ReadAllBytes(file));
+					MemoryStream assessmentStream = new MemoryStream(File.ReadAllBytes(file));
 					DataModelAssessment assessment = new DataModelAssessment();
-					serializer.Deserialize(ms2, assessment, typeof(DataModelAssessment));
-					ms2.Close();
+					serializer.Deserialize(assessmentStream, assessment, typeof(DataModelAssessment));
+					assessmentStream.Close();
 					// Keeps Assessments to at most one entry per ChallengeId.
 					if (GetAssessment(assessment.ChallengeId) == null)
 					{
