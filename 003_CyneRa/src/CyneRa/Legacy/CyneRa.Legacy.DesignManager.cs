@@ -235,7 +235,7 @@ namespace CyneRa.Legacy
             // undo is not recorded here.
             if (!ShapeManager.Instance.groupingActive)
             {
-                ShapeManager.Instance.AddToUndo(ShapeManager.Instance.shapeCanvas.ShapesInCanvas, (UndoRedoType)13);
+                ShapeManager.Instance.AddToUndo(ShapeManager.Instance.shapeCanvas.ShapesInCanvas, UndoRedoType.Group);
             }
 
             foreach (GameObject go in ShapeManager.Instance.shapeCanvas.ShapesInCanvas)
@@ -262,7 +262,7 @@ namespace CyneRa.Legacy
 
             if (!ShapeManager.Instance.groupingActive)
             {
-                ShapeManager.Instance.AddToUndo(ShapeManager.Instance.shapeCanvas.ShapesInCanvas, (UndoRedoType)13);
+                ShapeManager.Instance.AddToUndo(ShapeManager.Instance.shapeCanvas.ShapesInCanvas, UndoRedoType.Group);
             }
 
             foreach (GameObject go in ShapeManager.Instance.shapeCanvas.ShapesInCanvas)
