@@ -256,9 +256,9 @@ namespace CyneRa.Legacy {
 
                         if (i > 0)
                         {
-                            Comment.CommentData cometData0 = commentList[i];
+                            Comment.CommentData focusedComment = commentList[i];
                             commentList.RemoveAt(i);
-                            commentList.Insert(0, cometData0);
+                            commentList.Insert(0, focusedComment);
                         }
                         break;
                     }
@@ -275,9 +275,9 @@ namespace CyneRa.Legacy {
                             {
                                 parentComment = commentList.Where(x => x.id == repliesCommentList[i].parentId).ElementAt(0);
                                 var index = commentList.IndexOf(parentComment);
-                                var cometData0 = commentList[index];
+                                var focusedComment = commentList[index];
                                 commentList.RemoveAt(index);
-                                commentList.Insert(0, cometData0);
+                                commentList.Insert(0, focusedComment);
                                 break;
                             }
                         }
