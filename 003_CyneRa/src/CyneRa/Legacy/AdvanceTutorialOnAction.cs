@@ -366,8 +366,8 @@ namespace CyneRa.Legacy
 
             // The challenge is identified by its title string, so renaming the challenge disables
             // the highlight.
-            bool challenge4 = ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.title == "Fancy shapes";
-            if (challenge4 && viewShape.highlight == null)
+            bool isFancyShapesChallenge = ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.title == "Fancy shapes";
+            if (isFancyShapesChallenge && viewShape.highlight == null)
             {
                 viewShape.HighlightShape(ReplayManager.Instance.outlineOnlyMat, true);
             }
@@ -397,7 +397,7 @@ namespace CyneRa.Legacy
                     var fwd = ShapeManager.Instance.GetViewShapeByID(shapeId);
                     var center = fwd.GetBound().center;
                     Instantiate(onSeeObject, center, ShapeManager.Instance.GetShapeById(shapeId).transform.rotation);
-                    if (challenge4)
+                    if (isFancyShapesChallenge)
                     {
                         viewShape.RemoveHighlight();
                     }
