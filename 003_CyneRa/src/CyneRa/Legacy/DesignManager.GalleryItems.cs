@@ -19,37 +19,37 @@ namespace CyneRa.Legacy
 		{
 			if (galleryObject == null || wrapContent == null)
 			{
-				UnityEngine.Debug.LogError((object)("GalleryItemWrapped with null galleryObject " + galleryObject + " or wrapContent " + ((object)wrapContent)?.ToString()));
+				UnityEngine.Debug.LogError("GalleryItemWrapped with null galleryObject " + galleryObject + " or wrapContent " + wrapContent?.ToString());
 				return;
 			}
-			BrowserItemClick component = galleryObject.GetComponent<BrowserItemClick>();
-			if (component == null)
+			BrowserItemClick browserItem = galleryObject.GetComponent<BrowserItemClick>();
+			if (browserItem == null)
 			{
-				UnityEngine.Debug.LogError((object)"GalleryItemWrapped with null browserItem");
+				UnityEngine.Debug.LogError("GalleryItemWrapped with null browserItem");
 				return;
 			}
-			component.realIndex = realIndex;
+			browserItem.realIndex = realIndex;
 			// The recycled cell is cleared first so it never shows its previous design while the
 			// new one is filled in.
-			component.Clear(true);
+			browserItem.Clear(true);
 			if (changingGallery)
 			{
 				return;
 			}
-			bool flag = false;
-			List<DesignInfo> list = new List<DesignInfo>();
+			bool hasDesign = false;
+			List<DesignInfo> offlineDesigns = new List<DesignInfo>();
 			if (!SocialManager.Instance.m_bIsConnectedToInternet)
 			{
-				list.AddRange((currentGallery == buttonMyDesigns) ? GetFilteredOwnedDesigns(GallerySearch.Instance.CurrentSelectedSort) : GetFilteredDefaultDesigns());
+				offlineDesigns.AddRange((currentGallery == buttonMyDesigns) ? GetFilteredOwnedDesigns(GallerySearch.Instance.CurrentSelectedSort) : GetFilteredDefaultDesigns());
 				if (GallerySearch.Instance.CurrentSelectedType != "All")
 				{
 					// The loop goes backwards so RemoveAt does not skip the element after each
 					// removal.
-					for (int num = list.Count - 1; num >= 0; num--)
+					for (int i = offlineDesigns.Count - 1; i >= 0; i--)
 					{
-						if (!GallerySearch.Instance.DoesDesignMatchType(list[num]))
+						if (!GallerySearch.Instance.DoesDesignMatchType(offlineDesigns[i]))
 						{
-							list.RemoveAt(num);
+							offlineDesigns.RemoveAt(i);
 						}
 					}
 				}
@@ -57,77 +57,77 @@ namespace CyneRa.Legacy
 			// Offline, the list built above is used. Online, search results are used unless the
 			// scope is "Mine", and owned designs are used for My Designs. Null means no source
 			// fits the current gallery.
-			List<DesignInfo> list2 = (!SocialManager.Instance.m_bIsConnectedToInternet) ? list : (((currentGallery == buttonGallery || currentGallery == buttonOtherUsersDesigns || buttonClearResultsObject.gameObject.activeSelf) && GallerySearch.Instance.CurrentSelectedScope != "Mine") ? searchedDesigns : ((currentGallery == buttonMyDesigns || GallerySearch.Instance.CurrentSelectedScope == "Mine") ? GetFilteredOwnedDesigns(GallerySearch.Instance.CurrentSelectedSort) : null));
-			if (list2 == null)
+			List<DesignInfo> sourceDesigns = (!SocialManager.Instance.m_bIsConnectedToInternet) ? offlineDesigns : (((currentGallery == buttonGallery || currentGallery == buttonOtherUsersDesigns || buttonClearResultsObject.gameObject.activeSelf) && GallerySearch.Instance.CurrentSelectedScope != "Mine") ? searchedDesigns : ((currentGallery == buttonMyDesigns || GallerySearch.Instance.CurrentSelectedScope == "Mine") ? GetFilteredOwnedDesigns(GallerySearch.Instance.CurrentSelectedSort) : null));
+			if (sourceDesigns == null)
 			{
-				UnityEngine.Debug.LogWarning((object)"listTemplate is null in GalleryItemWrapped - aborting");
+				UnityEngine.Debug.LogWarning("listTemplate is null in GalleryItemWrapped - aborting");
 				return;
 			}
 			// The source list is copied so the indexing below works on a fixed snapshot.
-			List<DesignInfo> list3 = new List<DesignInfo>(list2);
-			if (!currentlyResettingGallery && realIndex >= 0 && realIndex < list3.Count)
+			List<DesignInfo> sortedDesigns = new List<DesignInfo>(sourceDesigns);
+			if (!currentlyResettingGallery && realIndex >= 0 && realIndex < sortedDesigns.Count)
 			{
-				if (realIndex >= list3.Count)
+				if (realIndex >= sortedDesigns.Count)
 				{
-					UnityEngine.Debug.LogError((object)("Sorted list doesn't match list template - child index - " + realIndex + " list has " + list3.Count));
+					UnityEngine.Debug.LogError("Sorted list doesn't match list template - child index - " + realIndex + " list has " + sortedDesigns.Count);
 				}
 				else
 				{
-					DesignInfo designInfo = list3[realIndex];
+					DesignInfo designInfo = sortedDesigns[realIndex];
 					if (designInfo != null)
 					{
-						if (!((Component)component).gameObject.activeSelf)
+						if (!browserItem.gameObject.activeSelf)
 						{
-							((Component)component).gameObject.SetActive(true);
+							browserItem.gameObject.SetActive(true);
 						}
-						component.SetDesignInfo(designInfo);
-						component.RefreshDesignInfo(false);
+						browserItem.SetDesignInfo(designInfo);
+						browserItem.RefreshDesignInfo(false);
 						if (!designInfo.waitingForResponse)
 						{
-							if ((UnityEngine.Object)designInfo.GetThumbnailSnapshot() != (UnityEngine.Object)null)
+							if (designInfo.GetThumbnailSnapshot() != null)
 							{
-								component.OnImageReceived();
+								browserItem.OnImageReceived();
 							}
-							else if (((UnityEngine.Object)designInfo.GetThumbnailSnapshot() == (UnityEngine.Object)null && designInfo.thumbnailUrl != "") && SocialManager.IsConnectedToInternet)
+							else if ((designInfo.GetThumbnailSnapshot() == null && designInfo.thumbnailUrl != "") && SocialManager.IsConnectedToInternet)
 							{
-								((MonoBehaviour)this).StartCoroutine(SocialManager.Instance.GetCoverPicture(designInfo, true, true, ((Component)component).gameObject, "", realIndex));
+								StartCoroutine(SocialManager.Instance.GetCoverPicture(designInfo, true, true, browserItem.gameObject, "", realIndex));
 							}
 						}
 						// This marks that the cell got a design. Below, it decides between
 						// fetching more and hiding the cell.
-						flag = true;
+						hasDesign = true;
 					}
 					else
 					{
-						UnityEngine.Debug.LogWarning((object)"Trying to set gallery item with null designInfo in searchedList (probably filled with null because we received later results first)");
-						for (int num2 = 0; num2 < list3.Count; num2++)
+						UnityEngine.Debug.LogWarning("Trying to set gallery item with null designInfo in searchedList (probably filled with null because we received later results first)");
+						for (int i = 0; i < sortedDesigns.Count; i++)
 						{
-							if (list3[num2] == null)
+							if (sortedDesigns[i] == null)
 							{
-								UnityEngine.Debug.LogWarning((object)("idx " + num2 + " - is null"));
+								UnityEngine.Debug.LogWarning("idx " + i + " - is null");
 							}
 						}
 					}
 				}
 			}
-			else if (realIndex < 0 || realIndex >= list3.Count)
+			else if (realIndex < 0 || realIndex >= sortedDesigns.Count)
 			{
-				UnityEngine.Debug.LogWarning((object)string.Format("Gallery index out of range: {0} out of {1}. realIndex {2}", childIndex, list3.Count, realIndex));
+				UnityEngine.Debug.LogWarning(string.Format("Gallery index out of range: {0} out of {1}. realIndex {2}", childIndex, sortedDesigns.Count, realIndex));
 			}
 			// The visible window is only tracked on the first column of each row. With columnCount
 			// 4 and window 0 to 19, wrapping realIndex 20 moves the end to 23 and the start to 4.
 			if (realIndex % wrapContent.columnCount == 0)
 			{
-				int num3 = realIndex;
-				int num4 = num3 + wrapContent.columnCount - 1;
-				if (num3 < currentGalleryStartIndex)
+				int rowStart = realIndex;
+				int rowEnd = rowStart + wrapContent.columnCount - 1;
+				if (rowStart < currentGalleryStartIndex)
 				{
-					currentGalleryStartIndex = num3;
+					currentGalleryStartIndex = rowStart;
 					currentGalleryEndIndex -= wrapContent.columnCount;
 				}
-				else if (num4 > currentGalleryEndIndex)
+				else if (rowEnd > currentGalleryEndIndex)
 				{
-					currentGalleryEndIndex = num4;
+					currentGalleryEndIndex = rowEnd;
 					currentGalleryStartIndex += wrapContent.columnCount;
 				}
 				// A scroll analytics event is logged each time the window start moves more than 30
@@ -146,15 +146,15 @@ namespace CyneRa.Legacy
 			// A cell that got no data at a page boundary (realIndex is a multiple of
 			// gallerySearchLimit) requests the next page while online. This happens while the
 			// total is unknown (-1) or not yet reached.
-			if (realIndex % gallerySearchLimit == 0 && SocialManager.Instance.m_bIsConnectedToInternet && !flag && (realIndex < thisGalleryCompleteItemCount || thisGalleryCompleteItemCount == -1))
+			if (realIndex % gallerySearchLimit == 0 && SocialManager.Instance.m_bIsConnectedToInternet && !hasDesign && (realIndex < thisGalleryCompleteItemCount || thisGalleryCompleteItemCount == -1))
 			{
 				// The request starts at the first index of the last visible row.
-				int num5 = currentGalleryEndIndex - wrapContent.columnCount + 1;
-				GallerySearch.Instance.OnSubmit(GallerySearch.Instance.sPreviousInputText, false, num5, false);
+				int requestStartIndex = currentGalleryEndIndex - wrapContent.columnCount + 1;
+				GallerySearch.Instance.OnSubmit(GallerySearch.Instance.sPreviousInputText, false, requestStartIndex, false);
 			}
-			else if (!flag && thisGalleryCompleteItemCount != -1 && realIndex >= thisGalleryCompleteItemCount - 1)
+			else if (!hasDesign && thisGalleryCompleteItemCount != -1 && realIndex >= thisGalleryCompleteItemCount - 1)
 			{
-				((Component)component).gameObject.SetActive(false);
+				browserItem.gameObject.SetActive(false);
 			}
 		}
 
@@ -217,7 +217,7 @@ namespace CyneRa.Legacy
 			}
 			else
 			{
-				PopupManager.Instance.ShowYesNoPopup(language.GetTextValue("DialogTitle7"), language.GetTextValue("DialogContent8"), language.GetTextValue("ButtonYes"), language.GetTextValue("ButtonNo"), ((Component)this).gameObject, "ConfirmDeleteDesignFromPopup", PopupType.delete, 10, false, false);
+				PopupManager.Instance.ShowYesNoPopup(language.GetTextValue("DialogTitle7"), language.GetTextValue("DialogContent8"), language.GetTextValue("ButtonYes"), language.GetTextValue("ButtonNo"), gameObject, "ConfirmDeleteDesignFromPopup", PopupType.delete, 10, false, false);
 			}
 		}
 
@@ -249,7 +249,7 @@ namespace CyneRa.Legacy
 				// An explicit design wins. Otherwise the editor's design is used while the editor
 				// is on, except for a Hero design while the home page camera is enabled, where the
 				// selected design is used.
-				DesignInfo designInfo = (thisDesign ?? (((ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign().designType == EnuDesignType.Hero && ((Behaviour)ReferenceManagerStart.Instance.homePageCamera).enabled) ? selectedDesign : ((!(ShapeManager.Instance != null) || !ShapeManager.Instance.isEditorEnabled) ? selectedDesign : ShapeManager.Instance.GetDesign()))));
+				DesignInfo designInfo = (thisDesign ?? (((ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign().designType == EnuDesignType.Hero && ReferenceManagerStart.Instance.homePageCamera.enabled) ? selectedDesign : ((!(ShapeManager.Instance != null) || !ShapeManager.Instance.isEditorEnabled) ? selectedDesign : ShapeManager.Instance.GetDesign()))));
 				designInfo.isDeleted = true;
 				if (ShapeManager.Instance != null && ShapeManager.Instance.lastEditedDesignId == designInfo.globalUID)
 				{
@@ -266,7 +266,7 @@ namespace CyneRa.Legacy
 					}
 					if (SocialManager.IsLoggedIn && SocialManager.IsConnectedToInternet)
 					{
-						SocialManager.Instance.DeleteLevel(designInfo.globalUID, ((Component)HandleSocialEvents.Instance).gameObject);
+						SocialManager.Instance.DeleteLevel(designInfo.globalUID, HandleSocialEvents.Instance.gameObject);
 					}
 					if (HomeMenu.Instance.myDesignsTab.isSelected)
 					{
@@ -332,9 +332,9 @@ namespace CyneRa.Legacy
 		{
 			if (SocialManager.Instance.worldAvailableForUser)
 			{
-				foreach (DesignInfo current in ownedDesigns.Values)
+				foreach (DesignInfo ownedDesign in ownedDesigns.Values)
 				{
-					if (!current.isDeleted && current.isNew)
+					if (!ownedDesign.isDeleted && ownedDesign.isNew)
 					{
 						HomeMenu.Instance.newDesignsBadge.SetActive(true);
 						return;
@@ -376,14 +376,14 @@ namespace CyneRa.Legacy
 		public void UpdateFeaturedDesigns(List<DesignInfo> searchResults, bool showResults = true, int startIndex = 0, EnuDesignType module = EnuDesignType.NoModule)
 		{
 			string searchText = GallerySearch.Instance.sPreviousInputText.ToLower();
-			List<DesignInfo> list = new List<DesignInfo>();
+			List<DesignInfo> newFeaturedDesigns = new List<DesignInfo>();
 			if (searchResults != null)
 			{
 				foreach (DesignInfo searchResult in searchResults)
 				{
 					if (!DesignInfo.ListContains(featuredDesigns, searchResult))
 					{
-						list.Add(searchResult);
+						newFeaturedDesigns.Add(searchResult);
 						featuredDesigns.Add(searchResult);
 					}
 				}
@@ -391,8 +391,8 @@ namespace CyneRa.Legacy
 				// The first page expects nLimit results and later pages expect one row. If fewer
 				// arrive with an empty search, the featured list is complete. For example, with
 				// nLimit 20, getting 12 results marks the end.
-				int num = ((startIndex != 0) ? wrapContent.columnCount : GallerySearch.Instance.nLimit);
-				if (searchResults.Count < num && searchText == "")
+				int expectedCount = ((startIndex != 0) ? wrapContent.columnCount : GallerySearch.Instance.nLimit);
+				if (searchResults.Count < expectedCount && searchText == "")
 				{
 					allFeaturedDesignsReceived = true;
 					SetEndOfGallery(featuredDesigns.Count);
@@ -408,56 +408,56 @@ namespace CyneRa.Legacy
 				{
 					// With no new results, all featured designs are shown. Otherwise only the
 					// newly added ones are shown at startIndex.
-					StartShowDesigns((searchResults == null) ? featuredDesigns : list, startIndex);
+					StartShowDesigns((searchResults == null) ? featuredDesigns : newFeaturedDesigns, startIndex);
 					return;
 				}
 				if (searchText == "" && module != EnuDesignType.NoModule)
 				{
-					List<DesignInfo> list2 = new List<DesignInfo>();
-					foreach (DesignInfo item in new List<DesignInfo>(featuredDesigns))
+					List<DesignInfo> moduleDesigns = new List<DesignInfo>();
+					foreach (DesignInfo featuredDesign in new List<DesignInfo>(featuredDesigns))
 					{
-						if (item.designType == module)
+						if (featuredDesign.designType == module)
 						{
-							list2.Add(item);
+							moduleDesigns.Add(featuredDesign);
 						}
 					}
-					StartShowDesigns(list2);
+					StartShowDesigns(moduleDesigns);
 					return;
 				}
 				List<string> words = new List<string>(searchText.Replace(',', ' ').Split(new char[1]
 				{
 					' '
 				}, StringSplitOptions.RemoveEmptyEntries));
-				List<DesignInfo> list3;
+				List<DesignInfo> matchingDesigns;
 				if (words.Count == 0)
 				{
-					list3 = featuredDesigns;
+					matchingDesigns = featuredDesigns;
 				}
 				else
 				{
-					list3 = new List<DesignInfo>();
-					foreach (DesignInfo item2 in new List<DesignInfo>(featuredDesigns))
+					matchingDesigns = new List<DesignInfo>();
+					foreach (DesignInfo featuredDesign in new List<DesignInfo>(featuredDesigns))
 					{
 						// The title must contain the whole search text, while a tag must equal one
 						// of the separate words.
-						if (item2.title.ToLower().Contains(searchText))
+						if (featuredDesign.title.ToLower().Contains(searchText))
 						{
-							list3.Add(item2);
+							matchingDesigns.Add(featuredDesign);
 						}
 						else
 						{
-							foreach (DataModelTag tagData in item2.tagDatas)
+							foreach (DataModelTag tagData in featuredDesign.tagDatas)
 							{
 								if (words.Contains(tagData.text))
 								{
-									list3.Add(item2);
+									matchingDesigns.Add(featuredDesign);
 									break;
 								}
 							}
 						}
 					}
 				}
-				StartShowDesigns(list3);
+				StartShowDesigns(matchingDesigns);
 			}
 		}
 
@@ -469,65 +469,65 @@ namespace CyneRa.Legacy
 		/// </summary>
 		public void AddSearchResults(List<DesignInfo> searchResults, int startIndex, bool showDesigns = true)
 		{
-			int num = 0;
-			int num2 = 0;
+			int placedCount = 0;
+			int pageOffset = 0;
 			foreach (DesignInfo searchResult in searchResults)
 			{
-				int num3 = startIndex + num2;
+				int slotIndex = startIndex + pageOffset;
 				int indexOfDesignInList = GetIndexOfDesignInList(searchedDesigns, searchResult.globalUID);
-				if (indexOfDesignInList == num3)
+				if (indexOfDesignInList == slotIndex)
 				{
-					searchedDesigns[num3] = searchResult;
-					num++;
+					searchedDesigns[slotIndex] = searchResult;
+					placedCount++;
 				}
 				else if (indexOfDesignInList >= 0)
 				{
 					// The design already sits at a different slot, so that slot is nulled first.
 					// This keeps one design from appearing twice in the grid.
 					searchedDesigns[indexOfDesignInList] = null;
-					while (searchedDesigns.Count < num3)
+					while (searchedDesigns.Count < slotIndex)
 					{
 						searchedDesigns.Add(null);
 					}
-					if (searchedDesigns.Count > num3)
+					if (searchedDesigns.Count > slotIndex)
 					{
-						searchedDesigns[num3] = searchResult;
+						searchedDesigns[slotIndex] = searchResult;
 					}
 					else
 					{
 						searchedDesigns.Add(searchResult);
 					}
-					num++;
+					placedCount++;
 				}
 				else
 				{
-					while (searchedDesigns.Count < num3)
+					while (searchedDesigns.Count < slotIndex)
 					{
 						searchedDesigns.Add(null);
 					}
-					if (searchedDesigns.Count > num3)
+					if (searchedDesigns.Count > slotIndex)
 					{
-						searchedDesigns[num3] = searchResult;
+						searchedDesigns[slotIndex] = searchResult;
 					}
 					else
 					{
 						searchedDesigns.Add(searchResult);
 					}
-					num++;
+					placedCount++;
 				}
 				if (ListContainsDesign(previewedDesigns, searchResult.globalUID))
 				{
-					int num4 = GetIndexOfDesignInList(previewedDesigns, searchResult.globalUID);
-					if (num4 >= 0)
+					int previewedIndex = GetIndexOfDesignInList(previewedDesigns, searchResult.globalUID);
+					if (previewedIndex >= 0)
 					{
-						previewedDesigns[num4] = searchResult;
+						previewedDesigns[previewedIndex] = searchResult;
 					}
 				}
-				num2++;
+				pageOffset++;
 			}
 			// The page is only drawn if it overlaps the visible window. With a window of 0 to 20,
 			// a page at startIndex 40 is stored but not shown.
-			if (showDesigns && startIndex + num >= currentGalleryStartIndex && startIndex <= currentGalleryEndIndex)
+			if (showDesigns && startIndex + placedCount >= currentGalleryStartIndex && startIndex <= currentGalleryEndIndex)
 			{
 				StartShowDesigns(searchResults, startIndex);
 			}
@@ -544,13 +544,13 @@ namespace CyneRa.Legacy
 				SetCurrentGalleryItem(null, dontShowHero);
 			}
 			gridPanel.GetComponent<UIScrollView>().ResetPosition();
-			foreach (Transform item in wrapContent.transform)
+			foreach (Transform child in wrapContent.transform)
 			{
-				if (!keepSelectedDesign || item != selectedGalleryItem)
+				if (!keepSelectedDesign || child != selectedGalleryItem)
 				{
-					item.GetComponent<BrowserItemClick>().Clear(showItems);
+					child.GetComponent<BrowserItemClick>().Clear(showItems);
 				}
-				((Component)item).gameObject.SetActive(showItems);
+				child.gameObject.SetActive(showItems);
 			}
 			// realIndex is reassigned to match child order before positions are reset.
 			for (int i = 0; i < wrapContent.transform.childCount; i++)
@@ -579,47 +579,47 @@ namespace CyneRa.Legacy
 		{
 			if (totalDesigns != thisGalleryCompleteItemCount)
 			{
-				int num = totalDesigns - 1;
-				if (num <= 0)
+				int lastIndex = totalDesigns - 1;
+				if (lastIndex <= 0)
 				{
-					num = 1;
+					lastIndex = 1;
 				}
-				wrapContent.maxIndex = num;
+				wrapContent.maxIndex = lastIndex;
 				thisGalleryCompleteItemCount = totalDesigns;
-				int num2 = currentGalleryEndIndex / wrapContent.columnCount;
-				int num3 = num / wrapContent.columnCount;
+				int windowEndRow = currentGalleryEndIndex / wrapContent.columnCount;
+				int lastRow = lastIndex / wrapContent.columnCount;
 				// If the window reaches beyond the last row, the scrollbar is pulled back in
 				// proportion. Window end 40 with 4 columns is row 10. A total of 21 gives last
 				// index 20, which is row 5, so the value is 0.5.
-				if (num2 > num3)
+				if (windowEndRow > lastRow)
 				{
-					float value = (float)num3 / (float)num2;
+					float scrollValue = (float)lastRow / (float)windowEndRow;
 					gridPanel.GetComponent<UIScrollView>().currentMomentum = Vector3.zero;
-					gridPanel.GetComponent<UIScrollView>().verticalScrollBar.Set(value, true);
-					foreach (Transform item in wrapContent.transform)
+					gridPanel.GetComponent<UIScrollView>().verticalScrollBar.Set(scrollValue, true);
+					foreach (Transform child in wrapContent.transform)
 					{
-						if (item.GetComponent<BrowserItemClick>().realIndex >= totalDesigns)
+						if (child.GetComponent<BrowserItemClick>().realIndex >= totalDesigns)
 						{
-							((Component)item).gameObject.SetActive(false);
+							child.gameObject.SetActive(false);
 						}
 					}
-					wrapContent.minContent.y = (float)(-num) * wrapContent.itemSize + 620f;
+					wrapContent.minContent.y = (float)(-lastIndex) * wrapContent.itemSize + 620f;
 				}
 			}
 		}
 
 		public void SetMultipleClassesAvailable(bool multiple)
 		{
-			UnityEngine.Debug.LogError((object)"TODO: multi class scope popups");
+			UnityEngine.Debug.LogError("TODO: multi class scope popups");
 		}
 
 		public BrowserItemClick GetBrowserItemByIndex(int index)
 		{
-			foreach (Transform item in wrapContent.transform)
+			foreach (Transform child in wrapContent.transform)
 			{
-				if (item.GetComponent<BrowserItemClick>().realIndex == index)
+				if (child.GetComponent<BrowserItemClick>().realIndex == index)
 				{
-					return item.GetComponent<BrowserItemClick>();
+					return child.GetComponent<BrowserItemClick>();
 				}
 			}
 			return null;
@@ -627,12 +627,12 @@ namespace CyneRa.Legacy
 
 		public BrowserItemClick GetBrowserItemByDesignUid(string designUID)
 		{
-			foreach (Transform item in wrapContent.transform)
+			foreach (Transform child in wrapContent.transform)
 			{
-				BrowserItemClick component = item.GetComponent<BrowserItemClick>();
-				if (component.designInfo != null && component.designInfo.globalUID == designUID)
+				BrowserItemClick browserItem = child.GetComponent<BrowserItemClick>();
+				if (browserItem.designInfo != null && browserItem.designInfo.globalUID == designUID)
 				{
-					return component;
+					return browserItem;
 				}
 			}
 			return null;
@@ -659,12 +659,12 @@ namespace CyneRa.Legacy
 						if (dataModelTag != null)
 						{
 							// int.Parse throws if the text after "_challenge" is not a number.
-							int num = int.Parse(dataModelTag.text.Substring("_challenge".Length));
-							Challenge tutorialWithId = MakerAssets.Instance.GetTutorialWithId(num);
+							int challengeId = int.Parse(dataModelTag.text.Substring("_challenge".Length));
+							Challenge tutorialWithId = MakerAssets.Instance.GetTutorialWithId(challengeId);
 							if (tutorialWithId != null && tutorialWithId.module == receivedOwnedDesign.designType)
 							{
 								receivedOwnedDesign.challengeType = (int)tutorialWithId.challengeType;
-								receivedOwnedDesign.linkedId = num;
+								receivedOwnedDesign.linkedId = challengeId;
 								receivedOwnedDesign.linkedTitle = tutorialWithId.title;
 							}
 						}
@@ -675,53 +675,53 @@ namespace CyneRa.Legacy
 					searchedDesigns[GetIndexOfDesignInList(searchedDesigns, receivedOwnedDesign.globalUID)] = receivedOwnedDesign;
 				}
 			}
-			List<DesignInfo> list = ownedDesigns.Values.ToList();
+			List<DesignInfo> localDesigns = ownedDesigns.Values.ToList();
 			// Synced local designs missing from the received list are deleted locally, and
 			// unsynced ones are kept. The loop runs backwards over a copy because DeleteDesign
 			// removes entries from ownedDesigns.
-			for (int num2 = list.Count - 1; num2 >= 0; num2--)
+			for (int i = localDesigns.Count - 1; i >= 0; i--)
 			{
-				if (!DesignInfo.ListContains(receivedOwnedDesigns, list[num2]) && list[num2].isSynced)
+				if (!DesignInfo.ListContains(receivedOwnedDesigns, localDesigns[i]) && localDesigns[i].isSynced)
 				{
 					UnityEngine.Debug.LogFormat("local design {0} not returned in GetOwnedDesigns... deleting local copy", new object[1]
 					{
-						list[num2].globalUID
+						localDesigns[i].globalUID
 					});
-					DeleteDesign(list[num2]);
+					DeleteDesign(localDesigns[i]);
 				}
 			}
 		}
 
 		public List<DesignInfo> GetFilteredOwnedDesigns(string sort, string keywords = "")
 		{
-			List<DesignInfo> list = ownedDesigns.Where((DesignInfo s) => !s.isDeleted && GallerySearch.Instance.DoesDesignMatchType(s) && (keywords == "" || s.title.ToLower().Contains(keywords.ToLower()))).ToList();
-			list = list.Where((DesignInfo s) => !s.readOnly).ToList();
+			List<DesignInfo> filteredDesigns = ownedDesigns.Where((DesignInfo s) => !s.isDeleted && GallerySearch.Instance.DoesDesignMatchType(s) && (keywords == "" || s.title.ToLower().Contains(keywords.ToLower()))).ToList();
+			filteredDesigns = filteredDesigns.Where((DesignInfo s) => !s.readOnly).ToList();
 			if (sort.StartsWith("Top") && sort != "TopAllTime")
 			{
 				// "Top...1Month" keeps 1 month, "3Months" keeps 3, and any other "Top" sort except
 				// TopAllTime keeps 12.
-				int num = (sort.Contains("1Month") ? 1 : (sort.Contains("3Months") ? 3 : 12));
-				DateTime cutoff = DateTime.Now.AddMonths(-num);
-				list = list.Where((DesignInfo x) => x.creationDate > cutoff).ToList();
+				int monthsToKeep = (sort.Contains("1Month") ? 1 : (sort.Contains("3Months") ? 3 : 12));
+				DateTime cutoff = DateTime.Now.AddMonths(-monthsToKeep);
+				filteredDesigns = filteredDesigns.Where((DesignInfo x) => x.creationDate > cutoff).ToList();
 			}
 			if (GallerySearch.Instance.CurrentSelectedOwner == "Me")
 			{
-				list = list.Where((DesignInfo x) => x.baseParentAuthorID == 0 || x.baseParentAuthorID == SocialManager.Instance.m_nUserID).ToList();
+				filteredDesigns = filteredDesigns.Where((DesignInfo x) => x.baseParentAuthorID == 0 || x.baseParentAuthorID == SocialManager.Instance.m_nUserID).ToList();
 			}
-			return list;
+			return filteredDesigns;
 		}
 
 		private List<DesignInfo> GetFilteredDefaultDesigns()
 		{
-			List<DesignInfo> list = new List<DesignInfo>();
+			List<DesignInfo> filteredDesigns = new List<DesignInfo>();
 			foreach (DesignInfo defaultDesign in MakerAssets.Instance.defaultDesigns)
 			{
 				if (!excludeDefaultUids.Contains(defaultDesign.globalUID))
 				{
-					list.Add(defaultDesign);
+					filteredDesigns.Add(defaultDesign);
 				}
 			}
-			return list;
+			return filteredDesigns;
 		}
 
 		private List<DesignInfo> GetFilteredFeaturedDesigns()
@@ -792,7 +792,7 @@ namespace CyneRa.Legacy
 			{
 				return null;
 			}
-			List<ButtonPopup> list = new List<ButtonPopup>
+			List<ButtonPopup> popups = new List<ButtonPopup>
 			{
 				searchScopeOptions,
 				searchSortOptions,
@@ -804,11 +804,11 @@ namespace CyneRa.Legacy
 				GameBrowser.Instance.sortButtonPopup,
 				GameBrowser.Instance.statusButtonPopup
 			};
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < popups.Count; i++)
 			{
-				if (list[i]._open)
+				if (popups[i]._open)
 				{
-					return list[i];
+					return popups[i];
 				}
 			}
 			return null;
@@ -816,10 +816,10 @@ namespace CyneRa.Legacy
 
 		public void StartShowDesigns(List<DesignInfo> designList, int startIndex = 0)
 		{
-			IEnumerator item = ShowDesigns(designList, startIndex);
-			((MonoBehaviour)this).StartCoroutine(item);
+			IEnumerator showDesignsEnumerator = ShowDesigns(designList, startIndex);
+			StartCoroutine(showDesignsEnumerator);
 			// The enumerator is kept in _showDesignsIEnumerators alongside the running coroutine.
-			_showDesignsIEnumerators.Add(item);
+			_showDesignsIEnumerators.Add(showDesignsEnumerator);
 		}
 	}
 }
