@@ -20,7 +20,7 @@ namespace CyneRa.Legacy {
 			// loading key prefix; HeroRightHand is spelled out as "hand". The same prefix plus
 			// meshUid must be removed from loadingParts on every exit path, or LoadingPartInSlot
 			// keeps reporting the slot as busy.
-			var text = (meshType != MeshType.HeroRightHand ? meshType.ToString().Substring(4).ToLower() : "hand");
+			var loadingKeyPrefix = (meshType != MeshType.HeroRightHand ? meshType.ToString().Substring(4).ToLower() : "hand");
 			var result = string.Empty;
 			// In the editor the editor hero shares _heroMat and its own renderer; any other hero
 			// is dressed through its first child renderer.
@@ -35,11 +35,11 @@ namespace CyneRa.Legacy {
 					result = heroToUse.GetComponentInChildren<Renderer>(true).gameObject.name;
 					// Index 7 of displayedParts holds the costume's design display;
 					// OnCostumeLoaded reads the same index.
-					var num = 7;
-					if (displayedParts[num] != null)
+					var costumeSlotIndex = 7;
+					if (displayedParts[costumeSlotIndex] != null)
 					{
-						Destroy(displayedParts[num]);
-						displayedParts[num] = null;
+						Destroy(displayedParts[costumeSlotIndex]);
+						displayedParts[costumeSlotIndex] = null;
 					}
 					if (isInEditor)
 					{
@@ -68,28 +68,28 @@ namespace CyneRa.Legacy {
 				renderer.gameObject.name = meshUid;
 				SocialManager.Instance.GetBasicMeshInfo(new List<string> { meshUid }, HandleSocialEvents.Instance.gameObject);
 				QueueHeroPartFetch(meshUid, heroToUse, MeshType.UNDEFINED);
-                loadingParts.Remove(text + meshUid);
+                loadingParts.Remove(loadingKeyPrefix + meshUid);
             }
 			else
 			{
 				var extraTexture = mesh.GetExtraTexture();
 				if (extraTexture != null || !string.IsNullOrEmpty(mesh.extraTextureUrl))
 				{
-					var heroPart2 = renderer.gameObject.GetComponent<HeroPart>();
-					if (heroPart2 == null)
+					var customHeroPart = renderer.gameObject.GetComponent<HeroPart>();
+					if (customHeroPart == null)
 					{
-						heroPart2 = renderer.gameObject.AddComponent<HeroPart>();
+						customHeroPart = renderer.gameObject.AddComponent<HeroPart>();
 					}
-					heroPart2.meshUid = meshUid;
+					customHeroPart.meshUid = meshUid;
 					SwitchToCustomCostumeMaterials(heroToUse, renderer);
 					renderer.gameObject.name = meshUid;
 					if (!string.IsNullOrEmpty(mesh.designUid))
 					{
 						var designUid = mesh.designUid;
 						var partParentTransform = GetPartParentTransform(meshType, heroToUse);
-						var gameObject = new GameObject(meshUid);
-						gameObject.transform.parent = partParentTransform;
-						var designDisplay = gameObject.gameObject.AddComponent<DesignDisplay>();
+						var designObject = new GameObject(meshUid);
+						designObject.transform.parent = partParentTransform;
+						var designDisplay = designObject.AddComponent<DesignDisplay>();
 						var showButtons = PopupManager.Instance.currentUserPopup != null && PopupManager.Instance.currentUserPopup.hero == heroToUse;
 						var modificationDate = mesh.modificationDate;
 						var heroPartLoadingState = new HeroPartLoadingState(heroToUse, meshType, string.Empty, null);
@@ -98,9 +98,9 @@ namespace CyneRa.Legacy {
 						// the mesh.
 						designDisplay.DisplayDesign(designUid, modificationDate, -1, showButtons, new DesignDisplay.DesignLoadCallback(heroPartLoadingState.LoadCompleteCallback), mesh.ownerID == SocialManager.Instance.m_nUserID, true);
 						designDisplay.relatedMesh = mesh;
-						gameObject.gameObject.AddComponent<HeroPart>().meshUid = meshUid;
-						var num = 7;
-						displayedParts[num] = gameObject;
+						designObject.AddComponent<HeroPart>().meshUid = meshUid;
+						var costumeSlotIndex = 7;
+						displayedParts[costumeSlotIndex] = designObject;
 					}
 					// Custom costumes have no preset tints, so all five preset buttons are greyed
 					// out and disabled.
@@ -119,7 +119,7 @@ namespace CyneRa.Legacy {
 					// is started and the loading indicator stays until it ends.
 					if (extraTexture != null)
 					{
-                        loadingParts.Remove(text + meshUid);
+                        loadingParts.Remove(loadingKeyPrefix + meshUid);
                         renderer.material.mainTexture = extraTexture;
 						heroToUse.PartLoaded(meshUid);
 						OnCostumeLoaded(true);
@@ -134,7 +134,7 @@ namespace CyneRa.Legacy {
 				{
 					SwitchToRegularCostumeMaterial(heroToUse, renderer);
                     AssetBundles.AssetBundleManager.SetSourceAssetBundleDirectoryBase();
-                    StartCoroutine(assetBundleLoader.LoadTextureAsync(text, mesh.meshName, meshUid, renderer, heroToUse, existingPart, isEditorHero));
+                    StartCoroutine(assetBundleLoader.LoadTextureAsync(loadingKeyPrefix, mesh.meshName, meshUid, renderer, heroToUse, existingPart, isEditorHero));
 					// Marked loaded right after the async texture load starts, before it finishes.
 					heroToUse.PartLoaded(meshUid);
 				}
@@ -147,10 +147,10 @@ namespace CyneRa.Legacy {
 		/// </summary>
 		public void OnCostumeLoaded(bool succeeded)
 		{
-			var num = 7;
-			if (displayedParts[num] != null)
+			var costumeSlotIndex = 7;
+			if (displayedParts[costumeSlotIndex] != null)
 			{
-				displayedParts[num].GetComponent<DesignDisplay>().SetState(succeeded ? DesignDisplay.State.Activated : DesignDisplay.State.Deactivated);
+				displayedParts[costumeSlotIndex].GetComponent<DesignDisplay>().SetState(succeeded ? DesignDisplay.State.Activated : DesignDisplay.State.Deactivated);
 			}
 		}
 		/// <summary>
@@ -165,12 +165,12 @@ namespace CyneRa.Legacy {
 			var mesh = MeshManager.Instance.GetMeshData(meshUid);
 			if (mesh == null)
 			{
-				foreach (var mesh2 in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.HeroPose))
+				foreach (var poseMesh in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.HeroPose))
 				{
 					// No break, so when several names match the last one wins.
-					if (meshUid == mesh2.meshName)
+					if (meshUid == poseMesh.meshName)
 					{
-						mesh = mesh2;
+						mesh = poseMesh;
 					}
 				}
 			}
@@ -227,11 +227,11 @@ namespace CyneRa.Legacy {
 			var mesh = MeshManager.Instance.GetMeshData(meshUid);
 			if (mesh == null)
 			{
-				foreach (var mesh2 in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.HeroSound))
+				foreach (var soundMesh in MeshManager.Instance.GetHeroMeshesForSlot(MeshType.HeroSound))
 				{
-					if (meshUid == mesh2.meshName)
+					if (meshUid == soundMesh.meshName)
 					{
-						mesh = mesh2;
+						mesh = soundMesh;
 					}
 				}
 			}
@@ -281,9 +281,9 @@ namespace CyneRa.Legacy {
 			while (design == null || design.heroData == null)
 			{
 				// Starts at 0, so the first pass sends the request at once.
-				var num = timeSinceDataRequest - 1;
-				timeSinceDataRequest = num;
-				if (num <= 0)
+				var remaining = timeSinceDataRequest - 1;
+				timeSinceDataRequest = remaining;
+				if (remaining <= 0)
 				{
 					if (!activeLookRequests.Contains(designId))
 					{
@@ -292,9 +292,9 @@ namespace CyneRa.Legacy {
 					}
 					timeSinceDataRequest = 50;
 				}
-				num = timeout - 1;
-				timeout = num;
-				if (num <= 0)
+				remaining = timeout - 1;
+				timeout = remaining;
+				if (remaining <= 0)
 				{
 					Debug.LogError("Could not fetch look design: " + designId);
 					activeLookRequests.Remove(designId);
@@ -442,9 +442,9 @@ namespace CyneRa.Legacy {
 		/// </summary>
 		public void SetSelectedParentsActiveState(bool isActive)
 		{
-			foreach (var gameObject in presetSelectedParents)
+			foreach (var selectedMarker in presetSelectedParents)
 			{
-				gameObject.SetActive(isActive);
+				selectedMarker.SetActive(isActive);
 			}
 		}
 		/// <summary>
@@ -455,29 +455,29 @@ namespace CyneRa.Legacy {
 		{
 			if (ShapeManager.Instance != null)
 			{
-				foreach (var gameObject in undoButtonShields)
+				foreach (var undoShield in undoButtonShields)
 				{
-					gameObject.SetActive(ShapeManager.Instance.shapeCanvas.undoStates.Count == 0);
+					undoShield.SetActive(ShapeManager.Instance.shapeCanvas.undoStates.Count == 0);
 				}
-				foreach (var gameObject2 in redoButtonShields)
+				foreach (var redoShield in redoButtonShields)
 				{
-					gameObject2.SetActive(ShapeManager.Instance.shapeCanvas.redoStates.Count == 0);
+					redoShield.SetActive(ShapeManager.Instance.shapeCanvas.redoStates.Count == 0);
 				}
-				var flag = IsHeroEmpty();
-				foreach (var gameObject3 in clearButtonShields)
+				var heroIsEmpty = IsHeroEmpty();
+				foreach (var clearShield in clearButtonShields)
 				{
-					gameObject3.SetActive(flag);
+					clearShield.SetActive(heroIsEmpty);
 				}
-				foreach (var gameObject4 in finishButtonShields)
+				foreach (var finishShield in finishButtonShields)
 				{
-					gameObject4.SetActive(flag);
+					finishShield.SetActive(heroIsEmpty);
 				}
 				// The shop is blocked for temp heroes, offline, during the first challenge's
 				// tutorial popup, and for pose, aura and voice slots.
-				var   flag2 = LoginManager.Instance.EditingTempHero || !SocialManager.Instance.m_bIsConnectedToInternet || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.idx == 0 && PopupTutorials.Instance.PopupTutorialActive) || selectedSlot == MeshType.HeroPose || selectedSlot == MeshType.HeroAura || selectedSlot == MeshType.HeroSound;
-				foreach (var gameObject5 in shopButtonShields)
+				var shopBlocked = LoginManager.Instance.EditingTempHero || !SocialManager.Instance.m_bIsConnectedToInternet || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.idx == 0 && PopupTutorials.Instance.PopupTutorialActive) || selectedSlot == MeshType.HeroPose || selectedSlot == MeshType.HeroAura || selectedSlot == MeshType.HeroSound;
+				foreach (var shopShield in shopButtonShields)
 				{
-					gameObject5.SetActive(flag2);
+					shopShield.SetActive(shopBlocked);
 				}
 				looksShield.SetActive(LoginManager.Instance.EditingTempHero);
 				// Those slots and states have no custom parts, so create, edit and duplicate are
@@ -492,8 +492,8 @@ namespace CyneRa.Legacy {
 				createPartShield.SetActive(false);
 				if (selectedSlot == MeshType.HeroCostume)
 				{
-					var name = ReferenceManagerSplash.Instance.editorHero.baseModelTransform.name;
-					var meshData = MeshManager.Instance.GetMeshData(name);
+					var costumeUid = ReferenceManagerSplash.Instance.editorHero.baseModelTransform.name;
+					var meshData = MeshManager.Instance.GetMeshData(costumeUid);
 					// Costumes are matched by the base model's object name, which LoadCostume sets
 					// to the mesh uid. Only the owner may edit; any known mesh may be duplicated.
 					editPartShield.SetActive(meshData == null || meshData.ownerID != SocialManager.Instance.m_nUserID);
@@ -502,13 +502,13 @@ namespace CyneRa.Legacy {
 				}
 				// The slot's MeshType value minus 100 is its displayedParts index (HeroCostume gives 7
 				// above).
-				var num3 = (int)(selectedSlot - 100);
+				var slotIndex = (int)(selectedSlot - 100);
 				duplicatePartShield.SetActive(true);
 				editPartShield.SetActive(true);
-				if (displayedParts[num3] != null && displayedParts[num3].GetComponent<DesignDisplay>() != null && !IsRewardedPart(displayedParts[num3].GetComponent<DesignDisplay>().displayUid))
+				if (displayedParts[slotIndex] != null && displayedParts[slotIndex].GetComponent<DesignDisplay>() != null && !IsRewardedPart(displayedParts[slotIndex].GetComponent<DesignDisplay>().displayUid))
 				{
 					duplicatePartShield.SetActive(false);
-					if (displayedParts[num3].GetComponent<DesignDisplay>().displayedDesign != null && displayedParts[num3].GetComponent<DesignDisplay>().displayedDesign.authorID == SocialManager.Instance.m_nUserID)
+					if (displayedParts[slotIndex].GetComponent<DesignDisplay>().displayedDesign != null && displayedParts[slotIndex].GetComponent<DesignDisplay>().displayedDesign.authorID == SocialManager.Instance.m_nUserID)
 					{
 						editPartShield.SetActive(false);
 					}
@@ -526,9 +526,9 @@ namespace CyneRa.Legacy {
 		private bool LoadingPartInSlot(string assetKey)
 		{
 			var result = false;
-			foreach (var text in loadingParts)
+			foreach (var loadingKey in loadingParts)
 			{
-				if (text.StartsWith(assetKey))
+				if (loadingKey.StartsWith(assetKey))
 				{
 					result = true;
 					break;
@@ -640,39 +640,39 @@ namespace CyneRa.Legacy {
 				return;
 			}
 			SelectColourPreset(button.GetComponent<ColourPreset>());
-			var flag = false;
-			var componentsInChildren = ReferenceManagerSplash.Instance.editorHero.GetComponentsInChildren<HeroPart>();
-			foreach (var heroPart in componentsInChildren)
+			var hasMedusaPart = false;
+			var editorHeroParts = ReferenceManagerSplash.Instance.editorHero.GetComponentsInChildren<HeroPart>();
+			foreach (var heroPart in editorHeroParts)
 			{
 				// A "medusa" part owns its hair colour, so hair presets then tint the selected
 				// part like any other slot.
 				if (heroPart.gameObject.name.Contains("medusa"))
 				{
-					flag = true;
+					hasMedusaPart = true;
 				}
 			}
 			var partInSlot = GetPartInSlot(selectedSlot);
-			if (partInSlot != null || (selectedSlot == MeshType.HeroHair && !flag) || selectedSlot == MeshType.HeroBeard)
+			if (partInSlot != null || (selectedSlot == MeshType.HeroHair && !hasMedusaPart) || selectedSlot == MeshType.HeroBeard)
 			{
 				// The preset index is the single digit right after '(' in the button name, e.g.
 				// "Preset (3)" gives 3; it must be 0 to 9.
-				var num = int.Parse(button.name.Substring(button.name.IndexOf('(') + 1, 1));
-				if ((selectedSlot == MeshType.HeroHair && !flag) || selectedSlot == MeshType.HeroBeard)
+				var presetIndex = int.Parse(button.name.Substring(button.name.IndexOf('(') + 1, 1));
+				if ((selectedSlot == MeshType.HeroHair && !hasMedusaPart) || selectedSlot == MeshType.HeroBeard)
 				{
 					// Hair and beard share one hair colour, and both are stored under the hair
 					// undo slot.
 					ShapeManager.Instance.AddToUndo(MeshType.HeroHair, selectedHairColour);
-					selectedHairColour = hairColours[num];
-					foreach (var heroPart2 in ReferenceManagerSplash.Instance.editorHero.GetComponentsInChildren<HeroPart>())
+					selectedHairColour = hairColours[presetIndex];
+					foreach (var hairPart in ReferenceManagerSplash.Instance.editorHero.GetComponentsInChildren<HeroPart>())
 					{
-						heroPart2.SetColourSkinHair(hairColours[num], false);
+						hairPart.SetColourSkinHair(hairColours[presetIndex], false);
 					}
 					var userHero = DesignManager.Instance.GetUserHero();
 					if (userHero != null && userHero.heroData != null)
 					{
 						userHero.heroData.hairColor = DataModelShape.Color32ToSerializableColor(selectedHairColour);
 					}
-					ReferenceManagerSplash.Instance.editorHero.hairColour = hairColours[num];
+					ReferenceManagerSplash.Instance.editorHero.hairColour = hairColours[presetIndex];
 				}
 				else
 				{
@@ -680,28 +680,28 @@ namespace CyneRa.Legacy {
 					// the part's earlier tint can be brought back.
 					if (!ignoreUndo)
 					{
-						var array = new Color[partInSlot.crep.Length];
-						for (var j = 0; j < array.Length; j++)
+						var undoTargetColours = new Color[partInSlot.crep.Length];
+						for (var j = 0; j < undoTargetColours.Length; j++)
 						{
-							array[j] = partInSlot.crep[j].targetColor;
+							undoTargetColours[j] = partInSlot.crep[j].targetColor;
 						}
-						var array2 = new VacuumShaders.TextureAdjustments.Adjust_HueSaturateLightness[partInSlot.hue.Length];
-						for (var k = 0; k < array2.Length; k++)
+						var undoHueAdjustments = new VacuumShaders.TextureAdjustments.Adjust_HueSaturateLightness[partInSlot.hue.Length];
+						for (var k = 0; k < undoHueAdjustments.Length; k++)
 						{
-							array2[k] = new VacuumShaders.TextureAdjustments.Adjust_HueSaturateLightness(partInSlot.hue[k]);
+							undoHueAdjustments[k] = new VacuumShaders.TextureAdjustments.Adjust_HueSaturateLightness(partInSlot.hue[k]);
 						}
-						ShapeManager.Instance.AddToUndo(selectedSlot, array, array2);
+						ShapeManager.Instance.AddToUndo(selectedSlot, undoTargetColours, undoHueAdjustments);
 					}
 					
-					partInSlot.SetColourPreset(num);
+					partInSlot.SetColourPreset(presetIndex);
 					RefreshUndoRedoClearButtons();
 				}
 			}
-			var userHero2 = DesignManager.Instance.GetUserHero();
-			if (userHero2 != null)
+			var heroDesign = DesignManager.Instance.GetUserHero();
+			if (heroDesign != null)
 			{
 				// Stamps the user hero's last change time in ticks.
-				userHero2.lastChange = DateTime.Now.Ticks;
+				heroDesign.lastChange = DateTime.Now.Ticks;
 			}
 			DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("SetColour", 1f, null, 0f, null, null);
 		}
@@ -719,12 +719,12 @@ namespace CyneRa.Legacy {
 		}
 		public UIButtonSelectable GetSelectedSkinButton()
 		{
-			foreach (var transform in skinButtonParent)
+			foreach (Transform skinButtonTransform in skinButtonParent)
 			{
-				var component = ((Transform)transform).GetComponent<UIButtonSelectable>();
-				if (component.isSelected)
+				var skinButtonSelectable = skinButtonTransform.GetComponent<UIButtonSelectable>();
+				if (skinButtonSelectable.isSelected)
 				{
-					return component;
+					return skinButtonSelectable;
 				}
 			}
 			return null;
@@ -773,8 +773,8 @@ namespace CyneRa.Legacy {
 			selectedSkinColour = colour;
 			if (processParts)
 			{
-				var componentsInChildren = editorHero.GetComponentsInChildren<HeroPart>();
-				foreach (var heroPart in componentsInChildren)
+				var heroParts = editorHero.GetComponentsInChildren<HeroPart>();
+				foreach (var heroPart in heroParts)
 				{
 					heroPart.SetColourSkinHair(colour, true);
 				}
@@ -805,8 +805,8 @@ namespace CyneRa.Legacy {
 			{
 				editorHero = GameMaker.Instance.ActiveGame.avatar.GetComponent<Hero>();
 			}
-			var componentsInChildren = editorHero.GetComponentsInChildren<HeroPart>();
-			foreach (var heroPart in componentsInChildren)
+			var heroParts = editorHero.GetComponentsInChildren<HeroPart>();
+			foreach (var heroPart in heroParts)
 			{
 				heroPart.SetColourSkinHair(colour, false);
 			}
