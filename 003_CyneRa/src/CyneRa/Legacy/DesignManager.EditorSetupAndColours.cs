@@ -69,12 +69,12 @@ namespace CyneRa.Legacy
                 ReferenceManagerStart.Instance.watchChallengeVideoEditorButton.SetActive(ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.url != null && ChallengeManager.Instance.activeChallenge.url != string.Empty);
                 if (ChallengeManager.Instance.activeChallenge != null)
                 {
-                    string text = ChallengeManager.Instance.activeChallenge.title;
+                    string challengeTitle = ChallengeManager.Instance.activeChallenge.title;
                     // A literal backslash-n in the description becomes a real line break. When
                     // there is no description, the subtitle is used instead.
-                    string text2 = ((!string.IsNullOrEmpty(ChallengeManager.Instance.activeChallenge.description)) ? ChallengeManager.Instance.activeChallenge.description.Replace("\\n", "\n") : ChallengeManager.Instance.activeChallenge.subtitle);
-                    string text3 = text;
-                    string text4 = text2;
+                    string challengeDescription = ((!string.IsNullOrEmpty(ChallengeManager.Instance.activeChallenge.description)) ? ChallengeManager.Instance.activeChallenge.description.Replace("\\n", "\n") : ChallengeManager.Instance.activeChallenge.subtitle);
+                    string shownTitle = challengeTitle;
+                    string shownDescription = challengeDescription;
                     // Only text that contains Arabic characters is reshaped and split into lines
                     // for its label's width. The labels are right-aligned only while Arabic is the
                     // active language. The raw text is kept in textBeforeFixes.
@@ -83,17 +83,17 @@ namespace CyneRa.Legacy
                         hasBeenArabic = true;
                         UILabel challengeTitleLabel = ReferenceManagerStart.Instance.challengeTitleLabel;
                         UILabel challengeDescriptionLabel = ReferenceManagerStart.Instance.challengeDescriptionLabel;
-                        challengeTitleLabel.textBeforeFixes = text;
-                        challengeDescriptionLabel.textBeforeFixes = text2;
-                        if (ArabicFixer.HasArabicCharacters(text))
+                        challengeTitleLabel.textBeforeFixes = challengeTitle;
+                        challengeDescriptionLabel.textBeforeFixes = challengeDescription;
+                        if (ArabicFixer.HasArabicCharacters(challengeTitle))
                         {
-                            text = ArabicFixer.Fix(text, showTashkeel: true);
-                            text3 = ArabicFixer.GetCorrectMultiLineText(text, challengeTitleLabel.width, challengeTitleLabel.font, challengeTitleLabel.ArabicFontSize);
+                            challengeTitle = ArabicFixer.Fix(challengeTitle, showTashkeel: true);
+                            shownTitle = ArabicFixer.GetCorrectMultiLineText(challengeTitle, challengeTitleLabel.width, challengeTitleLabel.font, challengeTitleLabel.ArabicFontSize);
                         }
-                        if (ArabicFixer.HasArabicCharacters(text2))
+                        if (ArabicFixer.HasArabicCharacters(challengeDescription))
                         {
-                            text2 = ArabicFixer.Fix(text2, showTashkeel: true);
-                            text4 = ArabicFixer.GetCorrectMultiLineText(text2, challengeDescriptionLabel.overflowWidth, challengeDescriptionLabel.font, challengeDescriptionLabel.ArabicFontSize);
+                            challengeDescription = ArabicFixer.Fix(challengeDescription, showTashkeel: true);
+                            shownDescription = ArabicFixer.GetCorrectMultiLineText(challengeDescription, challengeDescriptionLabel.overflowWidth, challengeDescriptionLabel.font, challengeDescriptionLabel.ArabicFontSize);
                         }
                         ReferenceManagerStart.Instance.challengeTitleLabel.alignment = NGUIText.Alignment.Right;
                         ReferenceManagerStart.Instance.challengeDescriptionLabel.alignment = NGUIText.Alignment.Right;
@@ -104,8 +104,8 @@ namespace CyneRa.Legacy
                         ReferenceManagerStart.Instance.challengeTitleLabel.alignment = originalTitleAlignment;
                         ReferenceManagerStart.Instance.challengeDescriptionLabel.alignment = originaleDescriptionAlignment;
                     }
-                    ReferenceManagerStart.Instance.challengeTitleLabel.text = text3;
-                    ReferenceManagerStart.Instance.challengeDescriptionLabel.text = text4;
+                    ReferenceManagerStart.Instance.challengeTitleLabel.text = shownTitle;
+                    ReferenceManagerStart.Instance.challengeDescriptionLabel.text = shownDescription;
                     ReferenceManagerStart.Instance.challengeMarkButton.SetActive(ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.curriculum && ChallengeManager.Instance.activeChallenge.Status == "waiting" && LocalAssessmentManager.Instance.LocalAssessmentActive());
                     ChallengeManager.Instance.pressFinishWhenDonePrompt.SetActive(Onboarding.Instance.ShouldShowFinishPrompt());
 
@@ -114,8 +114,8 @@ namespace CyneRa.Legacy
                     // opening further down.
                     if (ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.autoPass && DesignIsEmpty(ShapeManager.Instance.GetDesign()))
                     {
-                        string description = text2 + "\n\n" + LanguageManager.Instance.GetTextValue("ChallengePostIntro");
-                        PopupManager.Instance.ShowInfoPopup(text, description, LanguageManager.Instance.GetTextValue("ChallengeGetStarted"));
+                        string description = challengeDescription + "\n\n" + LanguageManager.Instance.GetTextValue("ChallengePostIntro");
+                        PopupManager.Instance.ShowInfoPopup(challengeTitle, description, LanguageManager.Instance.GetTextValue("ChallengeGetStarted"));
                         showingArabicTutorial = true;
                     }
                     if (ChallengeManager.Instance.fadedOutMission && (ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.custom || ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.daily))
@@ -125,9 +125,9 @@ namespace CyneRa.Legacy
                         ChallengeManager.Instance.fadedOutMission = false;
                     }
                 }
-                // flag is true when the active challenge has a popup tutorial, matched by its
+                // hasPopupTutorial is true when the active challenge has a popup tutorial, matched by its
                 // English title.
-                bool flag = ChallengeManager.Instance.activeChallenge != null && PopupTutorials.Instance.PopupTutorialExists(ChallengeManager.Instance.activeChallenge.englishTitle);
+                bool hasPopupTutorial = ChallengeManager.Instance.activeChallenge != null && PopupTutorials.Instance.PopupTutorialExists(ChallengeManager.Instance.activeChallenge.englishTitle);
                 if (PerfManager.Instance != null )
                 {
                     // On devices low on memory, gallery and game browser items are cleared before
@@ -233,25 +233,25 @@ namespace CyneRa.Legacy
                     }
                 }
                 ShapeManager.Instance.EvaluateMode();
-                // flag2 is true when the design is a competition entry that cannot be edited.
-                bool flag2 = currentModule == EnuDesignType.Competition && !Competition.Instance.CanEditSelectedDesign();
+                // isLockedCompetitionEntry is true when the design is a competition entry that cannot be edited.
+                bool isLockedCompetitionEntry = currentModule == EnuDesignType.Competition && !Competition.Instance.CanEditSelectedDesign();
                  if(currentModule == EnuDesignType.Competition && Competition.Instance.zonePanel.activeSelf)
                 {
                     Competition.Instance.zonePanel.SetActive(false);
                 }
-                Competition.Instance.SetCompetitionDescriptionPanelState(flag2, enuDesignType);
-                // flag3 is true when the open design is the user's own entry in the current
+                Competition.Instance.SetCompetitionDescriptionPanelState(isLockedCompetitionEntry, enuDesignType);
+                // isOwnCompetitionEntry is true when the open design is the user's own entry in the current
                 // competition. In that case, the finish buttons read "Enter" and turn green
                 // instead of purple.
-                bool flag3 = ShapeManager.Instance.GetDesign() != null && Competition.Instance.currentCompetitionDetails != null && Competition.Instance.currentCompetitionDetails.userSubmission != null && Competition.Instance.currentCompetitionDetails.userSubmission.design_id == ShapeManager.Instance.GetDesign().globalUID;
+                bool isOwnCompetitionEntry = ShapeManager.Instance.GetDesign() != null && Competition.Instance.currentCompetitionDetails != null && Competition.Instance.currentCompetitionDetails.userSubmission != null && Competition.Instance.currentCompetitionDetails.userSubmission.design_id == ShapeManager.Instance.GetDesign().globalUID;
 
                 foreach (UILabel fl in ReferenceManagerStart.Instance.finishLabels)
                 {
-                    fl.text = LanguageManager.Instance.GetTextValue((flag3) ? "ButtonEnter" : "ButtonFinish");
+                    fl.text = LanguageManager.Instance.GetTextValue((isOwnCompetitionEntry) ? "ButtonEnter" : "ButtonFinish");
                 }
                 foreach (UISprite fs in ReferenceManagerStart.Instance.finishSprites)
                 {
-                    fs.color = (flag3 ? new Color(130f / 255f, 188f / 255f, 0f / 255f) : new Color(158f / 255f, 88f / 255f, 162f / 255f));
+                    fs.color = (isOwnCompetitionEntry ? new Color(130f / 255f, 188f / 255f, 0f / 255f) : new Color(158f / 255f, 88f / 255f, 162f / 255f));
                 }
 
                 if (!ownerOfCurrentDesign)
@@ -262,7 +262,7 @@ namespace CyneRa.Legacy
                         // else, it is bought automatically with tokens. Other designs only show
                         // the buy controls, and only when the user can afford them or is a
                         // teacher.
-                        if (flag || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.templateDesignUID == selectedDesign.globalUID) || (GameMaker.Instance.ActiveGame != null && designLoadReason != DesignLoadReason.playGame))
+                        if (hasPopupTutorial || (ChallengeManager.Instance.activeChallenge != null && ChallengeManager.Instance.activeChallenge.templateDesignUID == selectedDesign.globalUID) || (GameMaker.Instance.ActiveGame != null && designLoadReason != DesignLoadReason.playGame))
                         {
                             if (PopupTutorials.Instance.ActiveTutorial == null || !PopupTutorials.Instance.ActiveTutorial.challenge.IsCameraTutorial)
                             {
@@ -286,7 +286,7 @@ namespace CyneRa.Legacy
                     // The Challenge tab opens first only for the owner's own non-Hero design in a
                     // challenge with an id above 4. It also requires no tutorial, no replay and no
                     // intro popup. Otherwise, the Tools tab opens.
-                    if (ChallengeManager.Instance.activeChallenge != null && enuDesignType != EnuDesignType.Hero && enuDesignType < EnuDesignType.LoadedHero && ChallengeManager.Instance.activeChallenge.id > 4 && !flag && ownerOfCurrentDesign && designLoadReason != DesignLoadReason.matchReplay && !showingArabicTutorial)
+                    if (ChallengeManager.Instance.activeChallenge != null && enuDesignType != EnuDesignType.Hero && enuDesignType < EnuDesignType.LoadedHero && ChallengeManager.Instance.activeChallenge.id > 4 && !hasPopupTutorial && ownerOfCurrentDesign && designLoadReason != DesignLoadReason.matchReplay && !showingArabicTutorial)
                     {
                         ChallengeManager.Instance.challengeGetStartedButton.SetActive(true);
                         SetVisibleTab(TabType.Challenge);
@@ -303,11 +303,11 @@ namespace CyneRa.Legacy
                 }
                 // An empty design or a tutorial gets the default platform when plate visibility is
                 // unset. A Shaper tutorial also switches the shape category to "_44".
-                if ((DesignIsEmpty(ShapeManager.Instance.GetDesign()) || flag) && enuDesignType != EnuDesignType.Planet)
+                if ((DesignIsEmpty(ShapeManager.Instance.GetDesign()) || hasPopupTutorial) && enuDesignType != EnuDesignType.Planet)
                 {
                     if (PlayerPrefs.GetInt("PlateVisibility") == 0)
                         Instance.workspace.SetDefaultPlatform();
-                    if (flag && currentModule == EnuDesignType.Shaper)
+                    if (hasPopupTutorial && currentModule == EnuDesignType.Shaper)
                     {
                         if (UserSettings.Instance.currentCategory != "_44")
                         {
@@ -327,13 +327,13 @@ namespace CyneRa.Legacy
                 }
                 if (designLoadReason == DesignLoadReason.showReplay)
                 {
-                    CameraOrbit component = ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>();
+                    CameraOrbit cameraOrbit = ReferenceManagerSplash.Instance.editorShapesCamera.GetComponent<CameraOrbit>();
                     if (ReplayManager.Instance.isSpinEnabled)
-                        component.ActivateConstantRotation();
+                        cameraOrbit.ActivateConstantRotation();
                 }
                 // A duplicated design from another user refreshes the undo, redo and clear
                 // buttons, so they match the new copy.
-                if (!creatingNewDesign && ownerOfCurrentDesign && !flag)
+                if (!creatingNewDesign && ownerOfCurrentDesign && !hasPopupTutorial)
                 {
                     AnalyticsManager.Instance.LogEvent("Designs:EditMyDesign", (int)enuDesignType);
                 }
@@ -362,10 +362,10 @@ namespace CyneRa.Legacy
                 actions = 0;
                 if (GameMaker.Instance.ActiveGame != null)
                 {
-                    bool flag4 = ChallengeManager.Instance.activeChallenge != null && (ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.quiz || ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.talkShow);
+                    bool isQuizOrTalkShow = ChallengeManager.Instance.activeChallenge != null && (ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.quiz || ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.talkShow);
                     // Quiz and talk-show challenges, and tutorial games, are always reported as
                     // loaded, even when new.
-                    if (isNew && !flag4 && !GameMaker.Instance.ActiveGame.tutorial)
+                    if (isNew && !isQuizOrTalkShow && !GameMaker.Instance.ActiveGame.tutorial)
                     {
                         GameMaker.Instance.ActiveGame.DesignCreated(enuDesignType);
                     }
@@ -401,31 +401,31 @@ namespace CyneRa.Legacy
             {
                 // A shield covers a tab. Tabs are shielded for an empty design, for a design type
                 // that has no AR, during an active popup tutorial, and during a match replay.
-                bool flag = DesignIsEmpty(ShapeManager.Instance.GetDesign()) || !ARManager.DoesDesignTypeShowAR(ShapeManager.Instance.GetDesign().designType);
-                if (!flag && (PopupTutorials.Instance.ActiveTutorial != null || designLoadReason == DesignLoadReason.matchReplay))
+                bool shieldTabs = DesignIsEmpty(ShapeManager.Instance.GetDesign()) || !ARManager.DoesDesignTypeShowAR(ShapeManager.Instance.GetDesign().designType);
+                if (!shieldTabs && (PopupTutorials.Instance.ActiveTutorial != null || designLoadReason == DesignLoadReason.matchReplay))
                 {
-                    flag = true;
+                    shieldTabs = true;
                 }
-                foreach (GameObject item in ReferenceManagerStart.Instance.dynamicTabShields)
+                foreach (GameObject tabShield in ReferenceManagerStart.Instance.dynamicTabShields)
                 {
                     // A shield whose name contains "Print" is forced on in two cases: for
                     // non-Shaper designs, and for school users with no print slots. In those cases
                     // it skips the shared flag.
-                    if (item.name.Contains("Print"))
+                    if (tabShield.name.Contains("Print"))
                     {
                         if (PrintCheckFSM.Instance.maxPrintSlots == 0 && UserSettings.Instance.IsSchoolUser || ShapeManager.Instance.GetDesign().designType != EnuDesignType.Shaper)
                         {
-                            item.SetActive(true);
+                            tabShield.SetActive(true);
                             continue;
                         }
                     }
 
-                    item.SetActive(flag);
+                    tabShield.SetActive(shieldTabs);
                 }
 
                 // If the panel being shown is now shielded, the view falls back to the Tools tab,
                 // so the user is not left on a tab they cannot use.
-                if (flag && (UIView.IsViewVisible("Editor", "PrintCheckPanel") || UIView.IsViewVisible("Editor", "ARPanel")))
+                if (shieldTabs && (UIView.IsViewVisible("Editor", "PrintCheckPanel") || UIView.IsViewVisible("Editor", "ARPanel")))
                 {
                     SetVisibleTab(TabType.Tools);
                 }
@@ -457,14 +457,14 @@ namespace CyneRa.Legacy
         public DesignInfo GetNewestUnfinishedDesign(int challengeType)
         {
             DesignInfo designInfo = null;
-            foreach (DesignInfo value in ownedDesigns.Values)
+            foreach (DesignInfo ownedDesign in ownedDesigns.Values)
             {
                 // An unfinished design here is one with this challenge type, no linked id (-1),
                 // and no parent UID. Among those, the newest by creationDate wins. The method
                 // returns null when nothing matches.
-                if (value.challengeType == challengeType && value.linkedId == -1 && string.IsNullOrEmpty(value.parentUID) && (designInfo == null || value.creationDate > designInfo.creationDate))
+                if (ownedDesign.challengeType == challengeType && ownedDesign.linkedId == -1 && string.IsNullOrEmpty(ownedDesign.parentUID) && (designInfo == null || ownedDesign.creationDate > designInfo.creationDate))
                 {
-                    designInfo = value;
+                    designInfo = ownedDesign;
                 }
             }
 
@@ -473,19 +473,19 @@ namespace CyneRa.Legacy
 
         public List<DesignInfo> GetOwnedDesignsMatchingSearch(string searchTerm)
         {
-            List<DesignInfo> list = new List<DesignInfo>();
-            foreach (DesignInfo value in ownedDesigns.Values)
+            List<DesignInfo> matchingDesigns = new List<DesignInfo>();
+            foreach (DesignInfo ownedDesign in ownedDesigns.Values)
             {
                 // The title match ignores case by lower-casing both sides. The design must also
                 // pass the gallery's current type filter. An empty search term matches every
                 // title.
-                if (value.title.ToLower().Contains(searchTerm.ToLower()) && GallerySearch.Instance.DoesDesignMatchType(value))
+                if (ownedDesign.title.ToLower().Contains(searchTerm.ToLower()) && GallerySearch.Instance.DoesDesignMatchType(ownedDesign))
                 {
-                    list.Add(value);
+                    matchingDesigns.Add(ownedDesign);
                 }
             }
 
-            return list;
+            return matchingDesigns;
         }
 
         public void ChangeColour(PaletteColor paletteColor)
