@@ -319,7 +319,7 @@ namespace CyneRa.Legacy
 			designLoadReason = DesignLoadReason.normal;
 			// An override design is applied only when it has a UID and is a different object from
 			// the current design. It is consumed once, because it is set back to null.
-			if (!HeroEditor.Instance.goToEditHero && leaveEditorDesignOverride != null && !string.IsNullOrEmpty(leaveEditorDesignOverride.globalUID) && (object)leaveEditorDesignOverride != (object)designInEditor)
+			if (!HeroEditor.Instance.goToEditHero && leaveEditorDesignOverride != null && !string.IsNullOrEmpty(leaveEditorDesignOverride.globalUID) && leaveEditorDesignOverride != designInEditor)
 			{
 				ShapeManager.Instance.SetDesign(leaveEditorDesignOverride);
 				selectedDesign = leaveEditorDesignOverride;
