@@ -155,15 +155,15 @@ namespace CyneRa.Legacy
             // Creation is lazy: the prefab is loaded from Resources only once, then instantiated
             // under the splash popup root. When shouldCreateIfNotExist is false and no browser
             // exists yet, this returns null and does not show the overlay or run a search.
-            if (!(bool)(UnityEngine.Object)this._designBrowser && shouldCreateIfNotExist)
+            if (!(bool)this._designBrowser && shouldCreateIfNotExist)
             {
-                if (!(bool)(UnityEngine.Object)this._designBrowserPrefab)
+                if (!(bool)this._designBrowserPrefab)
                     this._designBrowserPrefab = Resources.Load("Prefabs/DesignBrowser") as GameObject;
                 this._designBrowser = UnityEngine.Object.Instantiate<GameObject>(this._designBrowserPrefab, ReferenceManagerSplash.Instance.popupHighRoot.transform).transform.Find("scrollPanel").GetComponentInChildren<InfiniteScrollDesigns>();
             }
             // Stop here when the browser is still missing, so the overlay is never turned on
             // without a browser behind it.
-            if (!(bool)(UnityEngine.Object)this._designBrowser)
+            if (!(bool)this._designBrowser)
                 return this._designBrowser;
             ReferenceManagerSplash.Instance.overlayPanel.SetActive(true);
             this._designBrowser.Search();
@@ -183,7 +183,7 @@ namespace CyneRa.Legacy
             // Every case that is not editable is fullscreen, as are recording, fullscreen game
             // play, editAsNew during play, and tutorial games. HeroLook designs are fullscreen
             // even though they are never editable.
-            if (!this.ShouldBeEditable() || this.designLoadReason == DesignManager.DesignLoadReason.recordVideo || (this.designLoadReason == DesignManager.DesignLoadReason.playGame && (UnityEngine.Object)GameMaker.Instance.ActiveGame != (UnityEngine.Object)null && GameMaker.Instance.ActiveGame.fullScreenPlayMode || this.designLoadReason == DesignManager.DesignLoadReason.editAsNew && GameMaker.Instance.gameState == GameState.Playing || (UnityEngine.Object)GameMaker.Instance.ActiveGame != (UnityEngine.Object)null && GameMaker.Instance.ActiveGame.tutorial))
+            if (!this.ShouldBeEditable() || this.designLoadReason == DesignManager.DesignLoadReason.recordVideo || (this.designLoadReason == DesignManager.DesignLoadReason.playGame && GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame.fullScreenPlayMode || this.designLoadReason == DesignManager.DesignLoadReason.editAsNew && GameMaker.Instance.gameState == GameState.Playing || GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame.tutorial))
                 return true;
             return this.selectedDesign != null && this.selectedDesign.designType == EnuDesignType.HeroLook;
         }
@@ -193,9 +193,9 @@ namespace CyneRa.Legacy
             // In the start and editor scenes this component relies on the splash references.
             // Without them the object is destroyed before it can claim Instance or hook the wrap
             // callback.
-            if ((UnityEngine.Object)ReferenceManagerSplash.Instance == (UnityEngine.Object)null && (SceneManager.GetActiveScene().name == "Maker3DStart" || SceneManager.GetActiveScene().name == "Maker3DEditor"))
+            if (ReferenceManagerSplash.Instance == null && (SceneManager.GetActiveScene().name == "Maker3DStart" || SceneManager.GetActiveScene().name == "Maker3DEditor"))
             {
-                UnityEngine.Object.Destroy((UnityEngine.Object)this.gameObject);
+                UnityEngine.Object.Destroy(this.gameObject);
             }
             else
             {
@@ -212,22 +212,22 @@ namespace CyneRa.Legacy
         {
             // This mirrors the Awake guard, because Start still runs in the same frame that
             // Destroy was requested.
-            if ((UnityEngine.Object)ReferenceManagerSplash.Instance == (UnityEngine.Object)null && (SceneManager.GetActiveScene().name == "Maker3DStart" || SceneManager.GetActiveScene().name == "Maker3DEditor"))
+            if (ReferenceManagerSplash.Instance == null && (SceneManager.GetActiveScene().name == "Maker3DStart" || SceneManager.GetActiveScene().name == "Maker3DEditor"))
                 return;
-            this.currentGallery = (UIButtonSelectable)null;
+            this.currentGallery = null;
             // Start resets the gallery to Normal designs with no tab chosen. The current search
             // options are snapshotted so that they can be restored when galleries are switched.
             this.currentModule = EnuDesignType.Normal;
             this.buttonMyDesigns = HomeMenu.Instance.myDesignsTab;
             this.selectedGalleryItemRoot.SetActive(false);
             this.searchOptionsWhenSwitchingGalleries = GallerySearch.Instance.GetCurrentSearchOptions(false);
-            LanguageManager instance = LanguageManager.Instance;
-            instance.OnChangeLanguage += new ChangeLanguageEventHandler(this.OnChangeLanguage);
+            LanguageManager languageManager = LanguageManager.Instance;
+            languageManager.OnChangeLanguage += new ChangeLanguageEventHandler(this.OnChangeLanguage);
             // This is called once by hand so that the labels and scopes match the language already
             // active before any change event arrives.
-            this.OnChangeLanguage(instance);
+            this.OnChangeLanguage(languageManager);
             foreach (GameObject go in this.objectsToTweenOnStart)
-                iTween.RotateBy(go, iTween.Hash((object)"z", (object)-1f, (object)"time", (object)7f, (object)"easetype", (object)"linear", (object)"looptype", (object)"loop"));
+                iTween.RotateBy(go, iTween.Hash("z", -1f, "time", 7f, "easetype", "linear", "looptype", "loop"));
             // The original alignments are kept so the challenge labels can be restored after they
             // have been realigned for Arabic.
             this.originalTitleAlignment = ReferenceManagerStart.Instance.challengeTitleLabel.alignment;
@@ -250,9 +250,9 @@ namespace CyneRa.Legacy
             this.FinishChangingTheGallery(this.wrapContent.GetActiveChildCount() > 0);
             this.ResetScopes();
             this.UpdateDesignButtons();
-            if (!(bool)(UnityEngine.Object)this.backButtonLabel)
+            if (!(bool)this.backButtonLabel)
                 return;
-            if ((UnityEngine.Object)this.currentGallery == (UnityEngine.Object)this.buttonMyDesigns)
+            if (this.currentGallery == this.buttonMyDesigns)
                 this.backButtonLabel.text = LanguageManager.Instance.GetTextValue("GalleryPanel2");
             else
             {
@@ -282,7 +282,7 @@ namespace CyneRa.Legacy
             // Wait until the shape editor closes before switching tabs, so the gallery is never
             // driven while editing.
             while (ShapeManager.Instance.isEditorEnabled)
-                yield return (object)null;
+                yield return null;
             HomeMenu.Instance.SilentlySelectTab(HomeMenu.Instance.galleryTab);
             this.SetGalleryType(DesignManager.GalleryType.Regular);
             this.currentModule = EnuDesignType.Normal;
@@ -295,7 +295,7 @@ namespace CyneRa.Legacy
         {
             // Only the non-My-Designs tabs use the scope popup. Here the sort and type popups are
             // shifted right to make room for it.
-            if ((UnityEngine.Object)HomeMenu.Instance.CurrentTab != (UnityEngine.Object)HomeMenu.Instance.myDesignsTab)
+            if (HomeMenu.Instance.CurrentTab != HomeMenu.Instance.myDesignsTab)
             {
                 this.searchScopeOptions.gameObject.SetActive(true);
                 this.searchSortOptions.transform.localPosition = new Vector3(138f, 0.0f, 0.0f);
@@ -306,9 +306,9 @@ namespace CyneRa.Legacy
             }
             // With ignoreChallengeBrowser set, both the challenge browser and the game browser are
             // skipped, not only the challenge browser.
-            if ((bool)(UnityEngine.Object)ChallengeBrowser.Instance && !ignoreChallengeBrowser)
+            if ((bool)ChallengeBrowser.Instance && !ignoreChallengeBrowser)
                 ChallengeBrowser.Instance.SetVisibleScopes(viewingPolicy);
-            if (!(bool)(UnityEngine.Object)GameBrowser.Instance || ignoreChallengeBrowser)
+            if (!(bool)GameBrowser.Instance || ignoreChallengeBrowser)
                 return;
             GameBrowser.Instance.SetVisibleScopes(viewingPolicy);
         }
@@ -420,7 +420,7 @@ namespace CyneRa.Legacy
             if (SocialManager.IsConnectedToInternet && this.currentResultsForText != "")
                 this.ConfigureGalleryForSearch(this.currentResultsForText, this.currentSearchDescription);
             // The scope and sort popups are hidden only when offline outside My Designs.
-            if (SocialManager.IsConnectedToInternet || !((UnityEngine.Object)HomeMenu.Instance.CurrentTab != (UnityEngine.Object)HomeMenu.Instance.myDesignsTab))
+            if (SocialManager.IsConnectedToInternet || !(HomeMenu.Instance.CurrentTab != HomeMenu.Instance.myDesignsTab))
                 return;
             this.searchScopeOptions.gameObject.SetActive(false);
             this.searchSortOptions.gameObject.SetActive(false);
@@ -458,7 +458,7 @@ namespace CyneRa.Legacy
                 if (designInfo != null && designInfo.globalUID == designId)
                     return designInfo;
             }
-            return (DesignInfo)null;
+            return null;
         }
 
         public void ClearSearchedDesigns() => this.ClearDesignDictionary(this.searchedDesigns, true);
@@ -475,7 +475,7 @@ namespace CyneRa.Legacy
             // On low-memory devices, or when memory is below the threshold, textures are freed
             // outright and nothing is moved into the recent cache. With keepSelectedDesign set,
             // the selected design keeps its textures.
-            if ((UnityEngine.Object)PerfManager.Instance != (UnityEngine.Object)null && (PerfManager.Instance.IsLowMemoryDevice() || PerfManager.Instance.IsInLowMemoryState(15728640L)))
+            if (PerfManager.Instance != null && (PerfManager.Instance.IsLowMemoryDevice() || PerfManager.Instance.IsInLowMemoryState(15728640L)))
             {
                 foreach (DesignInfo design in designs)
                 {
@@ -527,8 +527,8 @@ namespace CyneRa.Legacy
             // with it.
             this.ClearDesignDictionary(this.recentlyUsedDesigns, false);
             this.recentlyUsedDesignKeys.Clear();
-            this.currentGallery = (UIButtonSelectable)null;
-            this.previousGallery = (UIButtonSelectable)null;
+            this.currentGallery = null;
+            this.previousGallery = null;
             this.currentModule = EnuDesignType.Normal;
             this.ResetGallery(false);
         }
@@ -542,25 +542,25 @@ namespace CyneRa.Legacy
             this.StartCoroutine("OnGalleryEndReachedDelay");
             // Warn about memory only when browsing featured designs that are not yet fully
             // received and memory is low. The popup is shown only if no other popup is open.
-            if (this.buttonMyDesigns.isSelected || this.allFeaturedDesignsReceived || !((UnityEngine.Object)PerfManager.Instance != (UnityEngine.Object)null) || !PerfManager.Instance.IsInLowMemoryState(15728640L))
+            if (this.buttonMyDesigns.isSelected || this.allFeaturedDesignsReceived || !(PerfManager.Instance != null) || !PerfManager.Instance.IsInLowMemoryState(15728640L))
                 return;
-            if ((UnityEngine.Object)PopupManager.Instance.CurrentPopup == (UnityEngine.Object)null)
+            if (PopupManager.Instance.CurrentPopup == null)
             {
-                LanguageManager instance = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle1"), instance.GetTextValue("PopupContent1"), instance.GetTextValue("ButtonOk"), (GameObject)null, "", PopupType.message, "", "", false);
+                LanguageManager languageManager = LanguageManager.Instance;
+                PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle1"), languageManager.GetTextValue("PopupContent1"), languageManager.GetTextValue("ButtonOk"), (GameObject)null, "", PopupType.message, "", "", false);
             }
         }
 
         private IEnumerator OnGalleryEndReachedDelay()
         {
             this._galleryEndReachedRunning = true;
-            yield return (object)new WaitForSeconds(1f);
+            yield return new WaitForSeconds(1f);
             this._galleryEndReachedRunning = false;
         }
 
         public DesignInfo GetDesign(string uid)
         {
-            DesignInfo designInfo = (DesignInfo)null;
+            DesignInfo designInfo = null;
             if (this.ownedDesigns.ContainsKey(uid))
                 designInfo = this.ownedDesigns[uid];
             else if (this.ListContainsDesign(this.featuredDesigns, uid))
@@ -586,7 +586,7 @@ namespace CyneRa.Legacy
             // list matched.
             for (int index = 0; index < ChallengeBrowser.Instance.selectedTopDesigns.Length; ++index)
             {
-                if ((UnityEngine.Object)ChallengeBrowser.Instance.selectedTopDesigns[index] != (UnityEngine.Object)null && ChallengeBrowser.Instance.selectedTopDesigns[index].designInfo != null && ChallengeBrowser.Instance.selectedTopDesigns[index].designInfo.globalUID == uid)
+                if (ChallengeBrowser.Instance.selectedTopDesigns[index] != null && ChallengeBrowser.Instance.selectedTopDesigns[index].designInfo != null && ChallengeBrowser.Instance.selectedTopDesigns[index].designInfo.globalUID == uid)
                     return ChallengeBrowser.Instance.selectedTopDesigns[index].designInfo;
             }
             return designInfo;
@@ -642,7 +642,7 @@ namespace CyneRa.Legacy
                 this.ownedDesigns.Remove(designInfo.globalUID);
             // The design open in the editor gets the same author claim, but only its id is changed
             // and nothing is saved.
-            if ((UnityEngine.Object)ShapeManager.Instance != (UnityEngine.Object)null && ShapeManager.Instance.isEditorEnabled)
+            if (ShapeManager.Instance != null && ShapeManager.Instance.isEditorEnabled)
             {
                 DesignInfo design = ShapeManager.Instance.GetDesign();
                 if (design != null && (design.authorID == 0 || design.authorID == SocialManager.Instance.m_nDefaultUserID && SocialManager.Instance.m_nUserID != SocialManager.Instance.m_nDefaultUserID))
@@ -657,7 +657,7 @@ namespace CyneRa.Legacy
             // MakerAssets fills localDesignList during the awaited coroutine. It is cleared before
             // and after so that stale entries are never merged.
             this.localDesignList.Clear();
-            yield return (object)this.StartCoroutine((IEnumerator)MakerAssets.Instance.LoadLocalDesigns());
+            yield return this.StartCoroutine(MakerAssets.Instance.LoadLocalDesigns());
             foreach (DesignInfo designInfo in this.localDesignList)
             {
                 // Entries with no uid, or already owned, are skipped. This avoids a duplicate-key
