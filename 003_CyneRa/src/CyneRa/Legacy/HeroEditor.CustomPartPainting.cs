@@ -21,19 +21,19 @@ namespace CyneRa.Legacy
     		// and the data model stay untouched.
     		if (_painting)
     		{
-    			P3dPaintableTexture component = editorHero.baseModelTransform.gameObject.GetComponent<P3dPaintableTexture>();
+    			P3dPaintableTexture paintableTexture = editorHero.baseModelTransform.gameObject.GetComponent<P3dPaintableTexture>();
     			// Outside Create the texture may not be activated yet; activating it marks the
     			// costume as drawn so leaving paint mode saves it instead of cancelling.
-    			if (_currentEditType != EditType.Create && !component.Activated)
+    			if (_currentEditType != EditType.Create && !paintableTexture.Activated)
     			{
-    				component.Activate();
+    				paintableTexture.Activate();
     				hasDrawn = true;
     			}
-    			Color color = selectedSkinColour;
+    			Color clearColour = selectedSkinColour;
     			// The clear colour keeps the skin RGB but has zero alpha, so the costume layer
     			// becomes fully transparent over the skin.
-    			color.a = 0f;
-    			component.Clear(color);
+    			clearColour.a = 0f;
+    			paintableTexture.Clear(clearColour);
     			return;
     		}
     		DesignInfo userHero = DesignManager.Instance.GetUserHero();
@@ -95,20 +95,20 @@ namespace CyneRa.Legacy
     	{
     		bool result = false;
     		// Checks every mesh type from HeroHair up to but not including blend7.
-    		for (DataModel.MeshType meshType = DataModel.MeshType.HeroHair; meshType < DataModel.MeshType.blend7; meshType = (DataModel.MeshType)(meshType + 1))
+    		for (DataModel.MeshType meshType = DataModel.MeshType.HeroHair; meshType < DataModel.MeshType.blend7; meshType = meshType + 1)
     		{
     			Transform partParentTransform = GetPartParentTransform(meshType, null);
     			if (!(partParentTransform != null))
     			{
     				continue;
     			}
-    			DesignDisplay[] componentsInChildren = partParentTransform.GetComponentsInChildren<DesignDisplay>();
-    			if (componentsInChildren == null)
+    			DesignDisplay[] designDisplays = partParentTransform.GetComponentsInChildren<DesignDisplay>();
+    			if (designDisplays == null)
     			{
     				continue;
     			}
-    			DesignDisplay[] array = componentsInChildren;
-    			foreach (DesignDisplay designDisplay in array)
+
+    			foreach (DesignDisplay designDisplay in designDisplays)
     			{
     				// Both Loading and Filling count as busy; the break only leaves the current
     				// slot's loop, but the result stays true.
@@ -274,25 +274,25 @@ namespace CyneRa.Legacy
     		}
     		else
     		{
-    			HeroPart partInSlot2 = GetPartInSlot(DataModel.MeshType.HeroCostume);
-    			if (partInSlot2 != null)
+    			HeroPart partInSlot = GetPartInSlot(DataModel.MeshType.HeroCostume);
+    			if (partInSlot != null)
     			{
-    				_removedPartUid = partInSlot2.meshUid;
+    				_removedPartUid = partInSlot.meshUid;
     			}
     			else
     			{
     				_removedPartUid = "clear";
     			}
     		}
-    		GameObject[] array = undoButtonShields;
-    		foreach (GameObject gameObject in array)
+
+    		foreach (GameObject undoShield in undoButtonShields)
     		{
-    			gameObject.SetActive(true);
+    			undoShield.SetActive(true);
     		}
-    		GameObject[] array2 = redoButtonShields;
-    		foreach (GameObject gameObject2 in array2)
+
+    		foreach (GameObject redoShield in redoButtonShields)
     		{
-    			gameObject2.SetActive(true);
+    			redoShield.SetActive(true);
     		}
     		if (editType == EditType.Create)
     		{
@@ -325,9 +325,9 @@ namespace CyneRa.Legacy
     		paintComponentParent.SetActive(true);
     		if (editType == EditType.Create)
     		{
-    			Color color = selectedSkinColour;
-    			color.a = 0f;
-    			p3dPaintableTexture.Color = color;
+    			Color clearColour = selectedSkinColour;
+    			clearColour.a = 0f;
+    			p3dPaintableTexture.Color = clearColour;
     			p3dPaintableTexture.Activate();
     		}
     		else
@@ -367,16 +367,16 @@ namespace CyneRa.Legacy
     			// hair colour, costume) are never toggled here.
     			if (meshType != selectedSlot && meshType != DataModel.MeshType.headTexture && meshType != DataModel.MeshType.randomizedHairColor && meshType != DataModel.MeshType.HeroCostume)
     			{
-    				int num = i - 100;
-    				if (!(displayedParts[num] != null))
+    				int slotIndex = i - 100;
+    				if (!(displayedParts[slotIndex] != null))
     				{
     					continue;
     				}
-    				DesignDisplay component = displayedParts[num].GetComponent<DesignDisplay>();
-    				if (component != null)
+    				DesignDisplay designDisplay = displayedParts[slotIndex].GetComponent<DesignDisplay>();
+    				if (designDisplay != null)
     				{
-    					Collider[] componentsInChildren = component.transform.GetComponentsInChildren<Collider>();
-    					foreach (Collider collider in componentsInChildren)
+    					Collider[] colliders = designDisplay.transform.GetComponentsInChildren<Collider>();
+    					foreach (Collider collider in colliders)
     					{
     						collider.enabled = enable;
     					}
@@ -478,10 +478,10 @@ namespace CyneRa.Legacy
     		Vector3[] vertices = mesh.vertices;
     		// The baked vertices are scaled by 1/60 (0.016666668 × 60 = 1) before use as the
     		// collider mesh; a vertex at x = 120 becomes x = 2.
-    		float num = 0.016666668f;
+    		float scale = 0.016666668f;
     		for (int i = 0; i < vertices.Length; i++)
     		{
-    			vertices[i] *= num;
+    			vertices[i] *= scale;
     		}
     		mesh.vertices = vertices;
     		mesh.RecalculateBounds();
@@ -615,9 +615,9 @@ namespace CyneRa.Legacy
     		}
     		editorHero.SetPartsVisibility(true);
     		SetPartColliderStates(true);
-    		P3dPaintableTexture component = editorHero.baseModelTransform.gameObject.GetComponent<P3dPaintableTexture>();
+    		P3dPaintableTexture paintableTexture = editorHero.baseModelTransform.gameObject.GetComponent<P3dPaintableTexture>();
     		StartCoroutine(ResumeAnimation());
-    		UnityEngine.Object.Destroy(component);
+    		UnityEngine.Object.Destroy(paintableTexture);
     		// The paintable texture's static bookkeeping is adjusted by hand alongside Destroy,
     		// which only takes effect at the end of the frame.
     		P3dPaintableTexture.InstanceCount--;
@@ -657,18 +657,18 @@ namespace CyneRa.Legacy
     		}
     		if (selectedSlot == DataModel.MeshType.HeroCostume)
     		{
-    			P3dPaintableTexture component = editorHero.baseModelTransform.gameObject.GetComponent<P3dPaintableTexture>();
-    			Texture2D texture2D = new Texture2D(component.Current.width, component.Current.height);
+    			P3dPaintableTexture paintableTexture = editorHero.baseModelTransform.gameObject.GetComponent<P3dPaintableTexture>();
+    			Texture2D paintedTexture = new Texture2D(paintableTexture.Current.width, paintableTexture.Current.height);
     			// The painted render texture is made active so ReadPixels copies it into a
     			// readable Texture2D for the mesh.
-    			RenderTexture.active = component.Current;
-    			texture2D.ReadPixels(new Rect(0f, 0f, component.Current.width, component.Current.height), 0, 0);
-    			texture2D.Apply();
+    			RenderTexture.active = paintableTexture.Current;
+    			paintedTexture.ReadPixels(new Rect(0f, 0f, paintableTexture.Current.width, paintableTexture.Current.height), 0, 0);
+    			paintedTexture.Apply();
     			if (_currentEditType == EditType.Create)
     			{
     				_currentPartMesh = CreateNewCostume("new costume");
     			}
-    			_currentPartMesh.SetTexture(texture2D, false, true, false);
+    			_currentPartMesh.SetTexture(paintedTexture, false, true, false);
     			editorHero.SetPartsVisibility(false);
     			if (_currentEditType == EditType.Create || _currentEditType == EditType.Duplicate)
     			{
@@ -702,26 +702,26 @@ namespace CyneRa.Legacy
     			// exactly one for the current challenge.
     			if (ChallengeManager.Instance.activeChallenge != null && selectedSlot == DataModel.MeshType.eyes)
     			{
-    				List<DataModel.DataModelTag> list = new List<DataModel.DataModelTag>();
+    				List<DataModel.DataModelTag> tags = new List<DataModel.DataModelTag>();
     				foreach (DataModel.DataModelTag tagData in ShapeManager.Instance.GetDesign().tagDatas)
     				{
     					if (!tagData.text.StartsWith("_challenge"))
     					{
-    						list.Add(tagData);
+    						tags.Add(tagData);
     					}
     				}
-    				DataModel.DataModelTag item = new DataModel.DataModelTag
+    				DataModel.DataModelTag challengeTag = new DataModel.DataModelTag
     				{
     					text = "_challenge" + ChallengeManager.Instance.activeChallenge.id,
     					userID = SocialManager.Instance.m_nUserID,
     					languageCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode
     				};
-    				list.Add(item);
-    				ShapeManager.Instance.GetDesign().tagDatas = list;
+    				tags.Add(challengeTag);
+    				ShapeManager.Instance.GetDesign().tagDatas = tags;
     			}
     			editorHero.SetPartsVisibility(false);
-    			Renderer componentInChildren = editorHero.GetComponentInChildren<Renderer>();
-    			Material[] materials = componentInChildren.materials;
+    			Renderer heroRenderer = editorHero.GetComponentInChildren<Renderer>();
+    			Material[] materials = heroRenderer.materials;
     			// Materials are stored in _tempMat and replaced with a white material for the
     			// snapshot, so _tempMat must be at least as long as the renderer's material list.
     			for (int i = 0; i < materials.Length; i++)
@@ -729,7 +729,7 @@ namespace CyneRa.Legacy
     				_tempMat[i] = materials[i];
     				materials[i] = WhiteMaterialForSnapshot;
     			}
-    			componentInChildren.materials = materials;
+    			heroRenderer.materials = materials;
     			StartCoroutine(TakeCustomPartSnapshots(selectedSlot));
     		}
     	}
