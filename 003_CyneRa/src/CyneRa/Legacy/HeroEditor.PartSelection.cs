@@ -14,17 +14,17 @@ namespace CyneRa.Legacy
     {
         public void UpdateSelectedSkinButton(Color targetColour)
         {
-            foreach (Transform obj in skinButtonParent)
+            foreach (Transform skinButtonTransform in skinButtonParent)
             {
-                if (targetColour == obj.GetChild(0).GetComponent<UISprite>().color)
+                if (targetColour == skinButtonTransform.GetChild(0).GetComponent<UISprite>().color)
                 {
-                    obj.GetComponent<UIButtonSelectable>().ChangeSelection(true);
-                    obj.GetComponent<UIButtonSelectable>().UpdateColor(true, true);
+                    skinButtonTransform.GetComponent<UIButtonSelectable>().ChangeSelection(true);
+                    skinButtonTransform.GetComponent<UIButtonSelectable>().UpdateColor(true, true);
                 }
                 else
                 {
-                    obj.GetComponent<UIButtonSelectable>().ChangeSelection(false);
-                    obj.GetComponent<UIButtonSelectable>().UpdateColor(false, true);
+                    skinButtonTransform.GetComponent<UIButtonSelectable>().ChangeSelection(false);
+                    skinButtonTransform.GetComponent<UIButtonSelectable>().UpdateColor(false, true);
                 }
             }
         }
@@ -386,23 +386,23 @@ namespace CyneRa.Legacy
                 DesignInfo designInfo = DesignManager.Instance.GetUserHero();
                 if (designInfo != null)
                 {
-                    DataModelHero d = designInfo.heroData;
+                    DataModelHero heroData = designInfo.heroData;
                     DataModelHero undoHeroData = new DataModelHero();
-                    undoHeroData.animationFrame = d.animationFrame;
-                    undoHeroData.animationName = d.animationName;
-                    undoHeroData.hairColor = d.hairColor;
-                    undoHeroData.parts = new List<DataHeroPartSetup>(d.parts != null ? d.parts : new List<DataHeroPartSetup>());
-                    undoHeroData.skinColor = d.skinColor;
+                    undoHeroData.animationFrame = heroData.animationFrame;
+                    undoHeroData.animationName = heroData.animationName;
+                    undoHeroData.hairColor = heroData.hairColor;
+                    undoHeroData.parts = new List<DataHeroPartSetup>(heroData.parts != null ? heroData.parts : new List<DataHeroPartSetup>());
+                    undoHeroData.skinColor = heroData.skinColor;
 
                     ShapeManager.Instance.AddToUndo(undoHeroData);
                 }
             }
 
-            string str = string.Empty;
+            string previousPartName = string.Empty;
             if (meshUid == "clear")
             {
                 loadingParts.Remove(partName + meshUid);
-                str = ClearPart(heroToUse, isInEditor, isEditorHero, meshType);
+                previousPartName = ClearPart(heroToUse, isInEditor, isEditorHero, meshType);
                 RefreshUndoRedoClearButtons();
                 heroToUse.RemoveLoadingIndicator(meshType);
                 heroToUse.PartLoaded(meshUid);
@@ -425,7 +425,7 @@ namespace CyneRa.Legacy
                     loadingParts.Add(partName + meshUid);
                 }
                 
-                str = LoadPart(heroToUse, isInEditor, isEditorHero, meshType, meshUid, existingPart, loadingLook, designUid, showLabel);
+                previousPartName = LoadPart(heroToUse, isInEditor, isEditorHero, meshType, meshUid, existingPart, loadingLook, designUid, showLabel);
             }
 
             if (existingPart == null && isInEditor && !ignoreUndo)
@@ -476,7 +476,7 @@ namespace CyneRa.Legacy
                         // lastChange is set in ticks. The undo entry stores the previous part name
                         // returned by the clear or load, so undo can restore it.
                         designInfo.lastChange = DateTime.Now.Ticks;
-                        ShapeManager.Instance.AddToUndo(meshType, meshUid, str);
+                        ShapeManager.Instance.AddToUndo(meshType, meshUid, previousPartName);
                     }
                 }
             }
@@ -489,10 +489,10 @@ namespace CyneRa.Legacy
 
         public string ClearPart(Hero heroToUse, bool isInEditor, bool isEditorHero, MeshType meshType)
         {
-            string empty = string.Empty;
+            string removedPartName = string.Empty;
             // The slot index is the mount point minus 100. Costume, pose and sound return before
             // it is used.
-            int num = (int)meshType - 100;
+            int slotIndex = (int)meshType - 100;
             if (meshType == MeshType.HeroCostume)
             {
                 return ClearCostume(heroToUse, isInEditor, isEditorHero);
@@ -505,29 +505,29 @@ namespace CyneRa.Legacy
             {
                 return ClearSound(heroToUse, isInEditor, isEditorHero);
             }
-            if (isEditorHero && displayedParts[num] != null)
+            if (isEditorHero && displayedParts[slotIndex] != null)
             {
-                empty = displayedParts[num].name;
+                removedPartName = displayedParts[slotIndex].name;
                 if (isInEditor)
                 {
                     RemoveFromDataModel(meshType);
                 }
                 // Destroy is deferred to the end of the frame, so the slot is set to null at once
                 // to stop later code from seeing the dying object.
-                Destroy(displayedParts[num]);
-                displayedParts[num] = null;
+                Destroy(displayedParts[slotIndex]);
+                displayedParts[slotIndex] = null;
             }
             Transform partParentTransform = GetPartParentTransform(meshType, heroToUse);
             if (partParentTransform != null)
             {
                 // Anything still under the mount transform is removed as well, including parts on
                 // heroes that are not tracked in displayedParts.
-                foreach (object obj in partParentTransform)
+                foreach (Transform child in partParentTransform)
                 {
-                    Destroy(((Transform)obj).gameObject);
+                    Destroy(child.gameObject);
                 }
             }
-            return empty;
+            return removedPartName;
         }
 
         string ClearCostume(Hero heroToUse, bool isInEditor, bool isEditorHero)
@@ -539,17 +539,17 @@ namespace CyneRa.Legacy
 
             if (isEditorHero)
             {
-                bool texture = false;
+                bool hasTexture = false;
                 // A costume only counts as worn if some material has a texture. Otherwise the
                 // previous value reported for undo is "clear".
                 foreach (Material mat in heroToUse.GetComponentInChildren<Renderer>(true).materials)
                 {
                     if(mat.mainTexture != null)
                     {
-                        texture = true;
+                        hasTexture = true;
                     }
                 }
-                if (texture)
+                if (hasTexture)
                 {
                     name = heroToUse.GetComponentInChildren<Renderer>(true).gameObject.name;
                     if (isInEditor)
@@ -651,18 +651,18 @@ namespace CyneRa.Legacy
         {
             DataModelMesh meshData = MeshManager.Instance.GetMeshData(meshUid);
             string partName = meshType == MeshType.HandLeft || meshType == MeshType.HandRight ? "hand" : meshType.ToString().Substring(4).ToLower();
-            string str = string.Empty;
-            int num = (int)meshType - 100;
+            string previousPartName = string.Empty;
+            int slotIndex = (int)meshType - 100;
             if (showLabel)
             {
                 // A blank mesh name falls back to a localised placeholder label.
-                string text = meshData.meshName.Trim();
-                if (text == string.Empty)
+                string labelText = meshData.meshName.Trim();
+                if (labelText == string.Empty)
                 {
-                    text = LanguageManager.Instance.GetTextValue("DetailsPanel31");
+                    labelText = LanguageManager.Instance.GetTextValue("DetailsPanel31");
                 }
                 heroPartText.gameObject.SetActive(true);
-                heroPartText.SetText(text);
+                heroPartText.SetText(labelText);
                 heroPartText.AnimationManager.PlayAnimation(0f, 0);
             }
             if (meshType == MeshType.HeroCostume)
@@ -682,21 +682,21 @@ namespace CyneRa.Legacy
             {
                 return LoadSound(heroToUse, isInEditor, isEditorHero, meshUid, existingPart);
             }
-            if (displayedParts[num] != null && isEditorHero)
+            if (displayedParts[slotIndex] != null && isEditorHero)
             {
-                str = displayedParts[num].name;
+                previousPartName = displayedParts[slotIndex].name;
                 if (isInEditor)
                 {
                     RemoveFromDataModel(meshType);
                 }
-                Destroy(displayedParts[num]);
+                Destroy(displayedParts[slotIndex]);
             }
             Transform partParentTransform = GetPartParentTransform(meshType, heroToUse);
             if (partParentTransform != null)
             {
-                foreach (object obj in partParentTransform)
+                foreach (Transform child in partParentTransform)
                 {
-                    Destroy(((Transform)obj).gameObject);
+                    Destroy(child.gameObject);
                 }
             }
 
@@ -764,7 +764,7 @@ namespace CyneRa.Legacy
 
                 if (heroToUse == ReferenceManagerSplash.Instance.editorHero || isEditorHero || SocialManager.Instance.isImageMaker)
                 {
-                    displayedParts[num] = display;
+                    displayedParts[slotIndex] = display;
                 }
                 // The loading entry is removed right away, even though DisplayDesign finishes
                 // later through the loading-state callback.
@@ -782,10 +782,10 @@ namespace CyneRa.Legacy
                 // the slot assignment.
                 heroToUse.RemoveLoadingIndicator(meshType);
                 AssetBundleManager.SetSourceAssetBundleDirectoryBase();
-                StartCoroutine(assetBundleLoader.InstantiateGameObjectAsync(partName, meshData.meshName, meshUid, GetPartParentTransform(meshType, heroToUse), num, heroToUse, existingPart, isEditorHero, loadingLook));
+                StartCoroutine(assetBundleLoader.InstantiateGameObjectAsync(partName, meshData.meshName, meshUid, GetPartParentTransform(meshType, heroToUse), slotIndex, heroToUse, existingPart, isEditorHero, loadingLook));
             }
 
-            return str;
+            return previousPartName;
         }
 
         public void HeroPartReceived(string meshUid)
