@@ -317,7 +317,7 @@ namespace CyneRa.Legacy
 						// Slot enum values 100 to 116 map onto slotTabButtons by subtracting 100,
 						// so tab index 0 is slot 100; the tab list must stay in that same order
 						// and hold at least 17 entries.
-						for (MeshType mt = (MeshType) 100; mt <= (MeshType) 116; mt++)
+						for (MeshType mt = MeshType.HeroHair; mt <= MeshType.HeroSound; mt++)
 						{
 							if (root == GetPartParentTransform(mt))
 							{
