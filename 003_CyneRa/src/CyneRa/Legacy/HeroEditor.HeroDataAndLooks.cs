@@ -750,9 +750,9 @@ namespace CyneRa.Legacy
 		public void NotForPartsPanelCancelPressed()
 		{
 			// Children are destroyed from last to first so the indices stay valid.
-			for (int index2 = partNotForSaleGrid.GetChildList().Count - 1; index2 >= 0; index2--)
+			for (int index = partNotForSaleGrid.GetChildList().Count - 1; index >= 0; index--)
 			{
-				Destroy(partNotForSaleGrid.GetChild(index2).gameObject);
+				Destroy(partNotForSaleGrid.GetChild(index).gameObject);
 			}
 			partNotForSalePanel.SetActive(false);
 			meshTitlePanel.SetActive(true);
