@@ -590,8 +590,8 @@ namespace CyneRa.Legacy {
             minimumPriceDetailPartsSellPriceLabel.text = sellPrice.ToString();
             minimumPriceDetailPartsSellProfitLabel.text = sellProfit.ToString();
 
-            var totalProfit2 = totalProfit + sellProfit;
-            minimumPriceDetailPartsYouGetLabel.text = totalProfit2.ToString();
+            var youGetTotal = totalProfit + sellProfit;
+            minimumPriceDetailPartsYouGetLabel.text = youGetTotal.ToString();
         }
 
         public void CloseMinimumPricePanel() {
