@@ -278,7 +278,7 @@ namespace DataModel
         [ProtoEnum] Cone = 4, [ProtoEnum] Duplicate = 4, [ProtoEnum] FEAR_TOP = 4,
         [ProtoEnum] EighthSphere = 117, [ProtoEnum] Lamp = 117, [ProtoEnum] MARK_R1 = 117,
         // The looks, poses and sounds tabs' slots as the hero editor's code names them (a look pressed in its tab is worn, a pose struck, a sound voiced:
-        // HeroEditor.3.cs:371, 385, 472, 501-505, 673-682); declared here (SoundSelect after _01_body), where the slots' names read back stay HeroPose, HeroLook and HeroSound.
+        // HeroEditor.PartSelection.cs:371, 385, 472, 501-505, 673-682); declared here (SoundSelect after _01_body), where the slots' names read back stay HeroPose, HeroLook and HeroSound.
         [ProtoEnum] PoseSelect = HeroPose, [ProtoEnum] LookSelect = HeroLook,
         // Names the 003 code uses: those it records are set to the mapped values they mean; the rest (only compared) are not mapped, and saving one throws. The hero slots
         // 100-116 keep the one name each the first commit gives them (HeroHair to HeroSound; the serializer's names for those numbers and the hero editor's slot names are

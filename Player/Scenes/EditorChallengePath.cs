@@ -85,7 +85,7 @@ namespace Player
         {
             if (manager == null || !(Get(manager, "challengeMap") is GameObject map) || !(Get(manager, "galleryRootObject") is GameObject gallery)) return;
             Button("StartHereButton", map.transform, manager, "StartHereButtonPressed");
-            // The get-started button over the user's own design for a path challenge (DesignManager.5.cs:291): on to the tools.
+            // The get-started button over the user's own design for a path challenge (DesignManager.EditorSetupAndColours.cs:291): on to the tools.
             var getStarted = (GameObject)Get(manager, "challengeGetStartedButton");
             getStarted.AddComponent<BoxCollider>();
             getStarted.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)manager, "GetStartedButtonPressed"));
@@ -339,7 +339,7 @@ namespace Player
             Move(references, ((GameObject)Get(references, "competitionCountdown")).transform, "countdownLabelDays", "countdownLabelHours", "countdownLabelMins");
             Move(references, ((GameObject)Get(references, "competitionSortButtons")).transform, "zone_currentEntriesButton", "zone_hallOfFameButton", "zone_infoPanelButton");
             // The sort buttons are one group, one always selected: the page the zone shows (UIButtonSelectable.cs:48-79). The current entries and hall of fame
-            // buttons are the gallery's radio pair in the competition (DesignManager.UpdateDesignButtons, DesignManager.cs:325-340, DesignManager.3.cs:890).
+            // buttons are the gallery's radio pair in the competition (DesignManager.UpdateDesignButtons, DesignManager.cs:325-340, DesignManager.SelectedDesignAndGalleries.cs:890).
             foreach (var field in new[] { "zone_currentEntriesButton", "zone_hallOfFameButton", "zone_infoPanelButton" })
             {
                 TrySet((Component)Get(references, field), "keepOneSelected", true);
@@ -357,7 +357,7 @@ namespace Player
             foreach (var (field, key) in new[] { ("zone_currentEntriesButton", "CompetitionCurrentEntries"), ("zone_hallOfFameButton", "CompetitionHallOfFame"), ("zone_infoPanelButton", "LabelInfo") })
                 TrySet(Add(MakeUI("Label", ((Component)Get(references, field)).transform).AddComponent<UILabel>().gameObject, "CyneRa.Legacy.SL_NGUILabel"), "localizedKey", key);
             foreach (var field in new[] { "zone_addEntryButton", "zone_replaceEntryButton" }) ((Component)Get(references, field)).gameObject.SetActive(false);
-            // The description panel the editor shows over another's entry (Competition.SetCompetitionDescriptionPanelState, DesignManager.5.cs:238-242): its
+            // The description panel the editor shows over another's entry (Competition.SetCompetitionDescriptionPanelState, DesignManager.EditorSetupAndColours.cs:238-242): its
             // loading sign, its hall of fame tabs and the description, which holds the title, maker, like button and result the reply fills (Competition.cs:771-810).
             Move(references, ((Component)Get(references, "descriptionPanel_likeButton")).transform, "descriptionPanel_heartSprite");
             Move(references, ((GameObject)Get(references, "descriptionPanel_descriptionObject")).transform, "descriptionPanel_descriptionLabel", "descriptionPanel_userLabel",

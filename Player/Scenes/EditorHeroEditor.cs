@@ -32,7 +32,7 @@ namespace Player
             TrySet(hero, "lookPanel", looks);
             // (The finish panel active itself: HeroEditor.Awake takes its button with GetComponentInChildren, which skips inactive objects.)
             var finish = MakeUI("HeroFinishPanel", heroPanel.transform);
-            // (Its button's shield, shown while the hero is empty: HeroEditor.4.cs:469-474.)
+            // (Its button's shield, shown while the hero is empty: HeroEditor.PartLoadingAndColours.cs:469-474.)
             TrySet(hero, "finishButtonShields", new[] { MakeUI("Shield", Button("FinishButton", finish.transform, hero, "FinishButtonPressed").transform, false) });
             TrySet(hero, "heroFinishPanel", finish);
             // The costume materials: the regular one (in the skin colour) and the one a custom costume's texture goes on; the see-through
@@ -141,7 +141,7 @@ namespace Player
                 button.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)hero, method));
             }
             // The panel of a look's parts that are not for sale, which takes the title panel's place (HeroEditor.cs:283-289): their list, cancel
-            // and next (HeroEditor.2.cs:735-775).
+            // and next (HeroEditor.HeroDataAndLooks.cs:735-775).
             var notForSale = MakeUI("PartNotForSalePanel", hero.transform, false);
             TrySet(hero, "partNotForSalePanel", notForSale);
             var notForSaleView = MakeUI("PartNotForSaleScrollView", notForSale.transform).AddComponent<UIScrollView>();
@@ -176,10 +176,10 @@ namespace Player
                 ((UIButton)button).onClick.Add(open);
                 TrySet(button, "selectableButtonRoot", tabs);
                 tabButtons.Add(button);
-                // (The looks and skin tabs are the ones the editor opens a hero on, a new user's at the skin: DesignManager.5.cs:194-201;
+                // (The looks and skin tabs are the ones the editor opens a hero on, a new user's at the skin: DesignManager.EditorSetupAndColours.cs:194-201;
                 // the hair tab the one the hero tutorial goes on to.)
                 if (slot == "Look" || slot == "Skin") TrySet(hero, slot.ToLower() + "Button", button);
-                // (The looks tab's shield, shown while a new user's hero is made: HeroEditor.4.cs:482.)
+                // (The looks tab's shield, shown while a new user's hero is made: HeroEditor.PartLoadingAndColours.cs:482.)
                 if (slot == "Look") TrySet(hero, "looksShield", MakeUI("Shield", tab.transform, false));
                 if (slot == "Hair") TrySet(hero, "hairSortButton", button);
             }
@@ -190,7 +190,7 @@ namespace Player
                 TrySet(hero, field, Button(field, heroPanel.transform, hero, method, field == "downButton"));
             // The open slot's make, edit and duplicate buttons (a new part of the slot, the worn one, or a copy of it, made in the editor),
             // its delete button, which shows (or hides) the parts' delete panels, and its shop button (the gallery's designs of the slot).
-            // The first three each with its shield, shown while the slot or the part can't be made, edited or copied (HeroEditor.4.cs:484-513),
+            // The first three each with its shield, shown while the slot or the part can't be made, edited or copied (HeroEditor.PartLoadingAndColours.cs:484-513),
             // and the shop button with its shield, shown for a new user's hero, offline, and on the slots with no shop (:475-481).
             foreach (var (name, method, shield) in new[] { ("MakeButton", "MakeButtonPressed", "createPartShield"), ("EditPartButton", "EditPartButtonPressed", "editPartShield"),
                                                            ("DuplicatePartButton", "DuplicatePartButtonPressed", "duplicatePartShield"), ("DeletePartsButton", "ToggleDeleteOnHeroPartButtons", null),
@@ -201,13 +201,13 @@ namespace Player
                 var cover = MakeUI("Shield", button.transform, false);
                 TrySet(hero, shield, shield == "shopButtonShields" ? new[] { cover } : (object)cover);
             }
-            // The worn part's name, which the code shows only as a part is loaded with its label (LoadPart, HeroEditor.3.cs:657-668; no caller asks for it).
+            // The worn part's name, which the code shows only as a part is loaded with its label (LoadPart, HeroEditor.PartSelection.cs:657-668; no caller asks for it).
             TrySet(hero, "heroPartText", MakeUI("HeroPartText", heroPanel.transform, false).AddComponent<TextFx.TextFxNGUI>());
-            // The clear button takes every part off the hero (undo puts them back); its shield shows while the hero is empty (HeroEditor.4.cs:466-470).
+            // The clear button takes every part off the hero (undo puts them back); its shield shows while the hero is empty (HeroEditor.PartLoadingAndColours.cs:466-470).
             TrySet(hero, "clearButtonShields", new[] { MakeUI("Shield", Button("ClearButton", heroPanel.transform, hero, "ResetHeroWithUndo").transform, false) });
-            // (No buy button is made, as no code reads buyButtonObject: so no locks, which DesignManager.5.cs:225-232 shows while a new user's hero is made.)
+            // (No buy button is made, as no code reads buyButtonObject: so no locks, which DesignManager.EditorSetupAndColours.cs:225-232 shows while a new user's hero is made.)
             TrySet(hero, "buyButtonLocks", new GameObject[0]);
-            // The button that shows or hides the hero's other parts while a part is made, shown only then (DesignManager.4.cs:189, HeroEditor.5.cs:444).
+            // The button that shows or hides the hero's other parts while a part is made, shown only then (DesignManager.GoToEditor.cs:189, HeroEditor.CustomPartPainting.cs:441).
             TrySet(hero, "showHidePartsButton", Button("ShowHidePartsButton", hero.transform, hero, "ShowHidePartsButtonPressed", false, Find("CyneRa.Legacy.UIButtonSelectable")).GetComponent<UIButton>());
             // Its own undo and redo (the editor bars' camera is off while the home world shows behind the hero, IsoWorld.cs:336), each covered
             // by its shield while there is nothing to undo or redo.

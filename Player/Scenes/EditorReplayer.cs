@@ -191,7 +191,7 @@ namespace Player
                 replay.SetActive(true);
                 replay.AddComponent<BoxCollider>();
                 replay.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)selected, "OnReplay"));
-                // Its shield lies over it (a collider in front of its own), shown for a design with no steps (DesignManager.3.cs:603).
+                // Its shield lies over it (a collider in front of its own), shown for a design with no steps (DesignManager.SelectedDesignAndGalleries.cs:603).
                 if (Get(selected, "replayButtonShield") is GameObject shield)
                 {
                     shield.transform.SetParent(replay.transform, false);

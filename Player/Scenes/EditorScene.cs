@@ -438,7 +438,7 @@ namespace Player
                                          "IT_Gesture" })
                 AddOnce(root.transform, type);
             // The new hero's popup tutorial, which the editor starts on a temp hero and takes to its last step when the hero comes back
-            // with parts (PopupTutorials "hero", DesignManager.5.cs:213-222): its one step's panel, blank (no language file has its text).
+            // with parts (PopupTutorials "hero", DesignManager.EditorSetupAndColours.cs:213-222): its one step's panel, blank (no language file has its text).
             if (Find("CyneRa.Legacy.PopupTutorials") is Type tutorialsType && UnityEngine.Object.FindObjectOfType(tutorialsType) is Component tutorials)
                 ((System.Collections.IList)Get(tutorials, "popupTutorials")).Add(Set(Set(Activator.CreateInstance(Find("CyneRa.Legacy.PopupTutorial")), "name", "hero"),
                     "steps", new[] { Set(Activator.CreateInstance(Find("CyneRa.Legacy.Step")), "panel", MakeUI("HeroTutorialStep", tutorials.transform, false)) }));

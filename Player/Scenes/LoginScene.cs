@@ -525,7 +525,7 @@ namespace Player
                                          // The teacher's password (the student report asks for it).
                                          "CyneRa.Legacy.TeacherPasswordAccess" })
                 // (The user settings' object is "User Settings", the competition's "competition_manager": the names the design loader knows them by when a design
-                // they asked for comes, DesignManager.4.cs:353-361.)
+                // they asked for comes, DesignManager.GoToEditor.cs:353-361.)
                 Add(Make(type == "CyneRa.Legacy.UserSettings" ? "User Settings" : type == "CyneRa.Legacy.Competition" ? "competition_manager" : type.Substring(type.LastIndexOf('.') + 1), managers.transform), type);
             // The hero's initial parts, the app's own (a new hero's, and offline every tab's): the hair, aura and pose the Player ships (Resources/DefaultAssets/Meshes).
             TrySet(managers.transform.Find("MeshManager").GetComponent(Find("CyneRa.Legacy.MeshManager")), "initialHeroMeshUids",

@@ -365,7 +365,7 @@ namespace Player
                 var input = MakeInput("SearchInput", search.transform, null, null, null);
                 input.onSubmit.Add(new EventDelegate((MonoBehaviour)search, "OnInputSubmit"));
                 TrySet(search, "searchInput", input);
-                // It is the search box the code shows with the gallery's choices, online (DesignManager.cs:356, DesignManager.4.cs:36).
+                // It is the search box the code shows with the gallery's choices, online (DesignManager.cs:356, DesignManager.GoToEditor.cs:36).
                 TrySet(designs, "searchBox", search.gameObject);
                 // The clear button a search shows: the whole gallery again.
                 TrySet(designs, "buttonClearResultsObject", Button("ClearResultsButton", search.transform, search, "ClearSearch", false));
@@ -645,7 +645,7 @@ namespace Player
                 }
             }
             // The editor's colour palette: a swatch per colour (its material holds the colour), a click sets the selection's colour. It colours
-            // shapes and blocks (DesignManager.5.cs:491): it is in the editor's tabs, shown for an editable design in either editor, hidden on leaving it (EventManager.cs:330, 375).
+            // shapes and blocks (DesignManager.EditorSetupAndColours.cs:491): it is in the editor's tabs, shown for an editable design in either editor, hidden on leaving it (EventManager.cs:330, 375).
             if (references != null && designs != null)
             {
                 var palette = MakeUI("Palette", tabButtons.transform);
@@ -680,7 +680,7 @@ namespace Player
                 // The custom colour picker, the main one (by its tag): a press or drag on its colour map (a plain generated one: hue
                 // across, value up) picks the colour there for the selection and the current swatch; Return in its hex field sets
                 // the colour typed. It is drawn by the other UI camera, on its layer, at the right of the screen below its middle, in the shapes
-                // panel's colours panel: shown with that panel in the shaper editor (DesignManager.4.cs:175), hidden with it elsewhere (EventManager.cs:377).
+                // panel's colours panel: shown with that panel in the shaper editor (DesignManager.GoToEditor.cs:175), hidden with it elsewhere (EventManager.cs:377).
                 var colours = MakeUI("colorsPanel", slidePanel3D.transform).AddComponent<UIPanel>();
                 TrySet(shapePanel, "colorsPanel", colours);
                 var pickerObject = MakeUI("colorPicker", colours.transform);
@@ -746,7 +746,7 @@ namespace Player
                 TrySet(references, "messageLabel", MakeUI("messageLabel", messagePanel.transform).AddComponent<UILabel>());
                 TrySet(references, "messageSprite", MakeUI("messageSprite", messagePanel.transform).AddComponent<UISprite>());
                 // The voxel editor's block size panel: its slider (at size 1) sets the block size, its sprite shows it. It is the blocks panel's, which it
-                // follows (ShapeManager.AddingShapesAndUpdate.cs:238-241, VoxelPanelManager.cs:207, 278, 590): hidden with it on leaving the editor, whose tools tab it shows (DesignManager.6.cs:184).
+                // follows (ShapeManager.AddingShapesAndUpdate.cs:238-241, VoxelPanelManager.cs:207, 278, 590): hidden with it on leaving the editor, whose tools tab it shows (DesignManager.LeavingEditor.cs:184).
                 var blockSizePanel = MakeUI("blockSizePanel", slidePanelVoxel.transform, false);
                 TrySet(references, "blockSizePanel", blockSizePanel);
                 var blockSizeSlider = MakeUI("blockSizeSlider", blockSizePanel.transform).AddComponent<UISlider>();
@@ -759,7 +759,7 @@ namespace Player
             Add(Make("LevelUpStinger", root.transform), "CyneRa.Legacy.LevelUpStinger");
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene;
-            // nor the label of a back button the gallery has not, which the code checks for, DesignManager.cs:253, DesignManager.3.cs:830; its hall of fame and current
+            // nor the label of a back button the gallery has not, which the code checks for, DesignManager.cs:253, DesignManager.SelectedDesignAndGalleries.cs:830; its hall of fame and current
             // entries buttons are the competition zone's: EditorChallengePath.BuildCompetitionZone; its tab grid is the editor's tabs', made below; no code
             // reads its matcap buttons, special mode label, home screen panel or recording sliders, DesignManager.cs:25, 33, 92, 119-120.)
             foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -856,7 +856,7 @@ namespace Player
                 }
             }
             // The editor's tab buttons each show their tab (tools, workspace, AR, presentation, challenge, print shop). They are in the editor's tabs
-            // (tabButtonParent, EventManager.cs:326-330), in the grid the design manager lays out again as it shows those a design has (DesignManager.4.cs:269-278).
+            // (tabButtonParent, EventManager.cs:326-330), in the grid the design manager lays out again as it shows those a design has (DesignManager.GoToEditor.cs:269-278).
             if (references != null && designs != null)
             {
                 var tabGrid = MakeUI("tabButtonGrid", tabButtons.transform).AddComponent<UIGrid>();
@@ -872,7 +872,7 @@ namespace Player
                     tabButton.onClick.Add(show);
                     tabButton.transform.SetParent(tabGrid.transform, false);
                     // Its shield, under it (the code tells a tab by its shield's parent, CyneRa.Legacy.DesignManager.cs:201-206), hidden until the code shields the tabs
-                    // (ToggleShieldOnTabButtons); the AR, presentation and print shop tabs' own, shown while the design can't use them (DesignManager.5.cs:405-424, the print's by its name).
+                    // (ToggleShieldOnTabButtons); the AR, presentation and print shop tabs' own, shown while the design can't use them (DesignManager.EditorSetupAndColours.cs:405-424, the print's by its name).
                     tabShields.Add(MakeUI("Shield", tabButton.transform, false));
                     if (tab == "AR" || tab == "Presentation" || tab == "PrintShop") dynamicTabShields.Add(MakeUI(tab + "Shield", tabButton.transform, false));
                 }
@@ -895,15 +895,15 @@ namespace Player
                 galleryRoot.transform.SetParent(homePage.transform, false);
                 grid.transform.localPosition = GalleryAt - homePage.transform.localPosition;
                 // The gallery's bars (its tabs, search and choices) are the UI bars camera's, which the code turns off on the home world, in the lab, on the
-                // free design and while a chosen design shows (EventManager.cs:391-396, 432-434, HomeMenu.cs:468-470, DesignManager.3.cs:616-622); its curator
-                // stands in the gallery's iso scene (EventManager.cs:400); the chosen design's page shows with its screen (DesignManager.3.cs:598, 706).
+                // free design and while a chosen design shows (EventManager.cs:391-396, 432-434, HomeMenu.cs:468-470, DesignManager.SelectedDesignAndGalleries.cs:616-622); its curator
+                // stands in the gallery's iso scene (EventManager.cs:400); the chosen design's page shows with its screen (DesignManager.SelectedDesignAndGalleries.cs:598, 706).
                 foreach (var bar in new[] { "GalleryTabs", "GalleryTabBrowser", "GallerySearch", "searchScopeOptions", "searchScopeChoices", "searchSortOptions", "searchSortChoices",
                                             "searchTypeOptions", "searchTypeChoices", "searchOwnerOptions", "searchOwnerChoices", "scopeDividers0", "scopeDividers1", "scopeDividers2" })
                     gallery.transform.Find(bar)?.SetParent(((Component)Get(references, "uiBarsHomeScreenCamera")).transform, false);
                 // Its choices open over their popup's button, placed through the camera that draws it (ButtonPopup.CreatePopupButton).
                 foreach (var field in new[] { "searchScopeOptions", "searchSortOptions", "searchTypeOptions", "searchOwnerOptions" })
                     TrySet((Component)Get(designs, field), "cam", Get(references, "uiBarsHomeScreenCamera"));
-                // The class buttons' parent is the class popup's, the new design note's label its panel's (DesignManager.3.cs:908, 972-999).
+                // The class buttons' parent is the class popup's, the new design note's label its panel's (DesignManager.SelectedDesignAndGalleries.cs:908, 972-999).
                 EditorChallengePath.Move(designs, ((GameObject)Get(designs, "multiClassPopup")).transform, "popupMultipleClassButtonParent");
                 EditorChallengePath.Move(designs, ((GameObject)Get(designs, "createNewDesignInfoPanel")).transform, "createNewDesignInfoLabel");
                 // A challenge's gallery title and sprite are its section's (EventManager.cs:440), the challenge's title and description the challenge tab's
@@ -915,7 +915,7 @@ namespace Player
                 EditorChallengePath.Move(references, slidePanelVoxel.transform, "selectableCamera", "selectableAdd", "selectableBoxAdd", "selectableFace", "selectableFillPaint",
                                          "selectableSubtract", "selectableBoxPaint", "selectablePaint", "selectableBoxSubtract", "blockerRedoButton");
                 EditorChallengePath.Move(references, slidePanel3D.transform, "groupButton", "ungroupButton", "button3DView", "labelLayerCount");
-                // The shapes' and blocks' scroll views and the shapes' scroll bar and drag area are their panels' (PopulateAssets.cs:177-246, DesignManager.4.cs:102);
+                // The shapes' and blocks' scroll views and the shapes' scroll bar and drag area are their panels' (PopulateAssets.cs:177-246, DesignManager.GoToEditor.cs:102);
                 // the presentation's progress fill is its object's, the token award's message its panel's, the polaroid's title and description the polaroid's.
                 EditorChallengePath.Move(references, slidePanel3D.transform, "shape3DInShapePanelDraggablePanel", "shape3DGridScrollBar", "shape3DDragCollider");
                 EditorChallengePath.Move(references, slidePanelVoxel.transform, "shape3DInVoxelDraggablePanel");
@@ -926,7 +926,7 @@ namespace Player
                 // So does its light (whose turn a maker's profile takes, UserPopup.cs:85).
                 ((Component)Get(references, "isoGalleryLight")).transform.SetParent(((GameObject)Get(references, "isoGalleryScene")).transform, false);
                 // The buyer's price and its free and not-for-sale marks are the token button's, shown on another maker's design alone; the owner's price
-                // and the set-price panel (its field and not-for-sale mark; the code only hides the panel, DesignManager.3.cs:649) are his ownerCost's
+                // and the set-price panel (its field and not-for-sale mark; the code only hides the panel, DesignManager.SelectedDesignAndGalleries.cs:649) are his ownerCost's
                 // (SelectedGalleryItem.cs:850, 864-865, 1152-1172).
                 if (selected != null)
                 {

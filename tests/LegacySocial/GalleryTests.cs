@@ -295,7 +295,7 @@ namespace Tests.LegacySocial
             Assert.False(designs.buyDesignControls.activeSelf);
             LegacyScenes.Line("click StartRoot/presentationPanel/presentButton");
             Assert.False(designs.buyDesignControls.activeSelf);
-            // The view-design present (shown with a design's notes alone, DesignManager.5.cs:276), as its press makes it: with no notes it ends at once, the offer hidden.
+            // The view-design present (shown with a design's notes alone, DesignManager.EditorSetupAndColours.cs:276), as its press makes it: with no notes it ends at once, the offer hidden.
             AnnotationsManager.Instance.PresentButtonPressed();
             Assert.False(AnnotationsManager.Instance.isPresenting || designs.buyDesignControls.activeSelf);
         }

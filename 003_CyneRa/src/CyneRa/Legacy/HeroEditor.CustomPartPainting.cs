@@ -107,7 +107,6 @@ namespace CyneRa.Legacy
     			{
     				continue;
     			}
-
     			foreach (DesignDisplay designDisplay in designDisplays)
     			{
     				// Both Loading and Filling count as busy; the break only leaves the current
@@ -284,12 +283,10 @@ namespace CyneRa.Legacy
     				_removedPartUid = "clear";
     			}
     		}
-
     		foreach (GameObject undoShield in undoButtonShields)
     		{
     			undoShield.SetActive(true);
     		}
-
     		foreach (GameObject redoShield in redoButtonShields)
     		{
     			redoShield.SetActive(true);
