@@ -245,9 +245,9 @@ namespace CyneRa.SvgImporter
 				return;
 			}
 			UnityEngine.Debug.Log((object)("SVG import: " + drawablePieces + " subpath(s) across " + drawableElements + " element(s)"));
-			GameObject gameObject = new GameObject(fileName);
-			gameObject.transform.localScale = Vector3.one;
-			RageSvgIn rageSvgIn = gameObject.AddComponent<RageSvgIn>();
+			GameObject svgRoot = new GameObject(fileName);
+			svgRoot.transform.localScale = Vector3.one;
+			RageSvgIn rageSvgIn = svgRoot.AddComponent<RageSvgIn>();
 			rageSvgIn.AntialiasWidth = 0f;
 			rageSvgIn.CreateHoles = false;
 			// A second subpath anywhere means the per-spline meshes are not generated at import.
@@ -260,40 +260,40 @@ namespace CyneRa.SvgImporter
 				rageSvgIn.SkipMeshRefresh = true;
 			}
 			bool useEvenOddFill = SvgUsesEvenOddFill(xmlData);
-			bool flag;
+			bool imported;
 			try
 			{
-				flag = rageSvgIn.ImportData(ref xmlData);
+				imported = rageSvgIn.ImportData(ref xmlData);
 			}
 			catch (Exception ex)
 			{
 				UnityEngine.Debug.LogWarning((object)("SVG import: the parser threw on this file - " + ex));
 				ShowSvgImportFailure(SvgImportError.ParserThrew, ex.Message);
-				UnityEngine.Object.Destroy(gameObject);
+				UnityEngine.Object.Destroy(svgRoot);
 				return;
 			}
-			if (flag)
+			if (imported)
 			{
-				PopupManager.SetLayer(gameObject, 1);
+				PopupManager.SetLayer(svgRoot, 1);
 				// Only splines with a visible fill or stroke take part. Fully transparent pieces
 				// are dropped before choosing a path.
-				RageSpline[] source = Array.FindAll(gameObject.GetComponentsInChildren<RageSpline>(), IsSvgSplineRenderable);
+				RageSpline[] splines = Array.FindAll(svgRoot.GetComponentsInChildren<RageSpline>(), IsSvgSplineRenderable);
 				// Each piece kept as a spline is a solid of the editor's depth, as MeshManager extrudes drawn splines (a flat one is deleted).
-				foreach (RageSpline spline in source) { spline.SetExtrustionDepth(MeshManager.Instance.extrudeDepth); if (!rageSvgIn.SkipMeshRefresh) spline.RefreshMesh(); }
+				foreach (RageSpline spline in splines) { spline.SetExtrustionDepth(MeshManager.Instance.extrudeDepth); if (!rageSvgIn.SkipMeshRefresh) spline.RefreshMesh(); }
 				string importUID = SocialManager.Instance.GenerateGUID();
-				if (source.Length != 0)
+				if (splines.Length != 0)
 				{
 					// A single gradient piece becomes one solid in its midpoint colour. A single
 					// stroke-only piece becomes a ribbon solid. Any other single piece keeps its
 					// spline data. Several pieces are first tried as one merged solid.
-					if (source.Length == 1 && source[0].GetFill() == RageSpline.Fill.Gradient)
+					if (splines.Length == 1 && splines[0].GetFill() == RageSpline.Fill.Gradient)
 					{
 						Vector3[] meshVertices;
 						int[] meshTriangles;
 						Vector2[] meshUVs;
 						Color fallbackColor;
 						string failureReason;
-						if (TryBuildSvgGradientFallback(source[0], out meshVertices, out meshTriangles, out meshUVs, out fallbackColor, out failureReason))
+						if (TryBuildSvgGradientFallback(splines[0], out meshVertices, out meshTriangles, out meshUVs, out fallbackColor, out failureReason))
 						{
 							UnityEngine.Debug.Log((object)"SVG import: gradient fill converted to its midpoint colour because Shaper does not support gradient materials");
 							AddSvgSolidShape(fileName, meshVertices, meshTriangles, meshUVs, fallbackColor, aTags, bIsInDrawer);
@@ -303,14 +303,14 @@ namespace CyneRa.SvgImporter
 							ShowSvgImportFailure(SvgImportError.GradientNotSolid, failureReason);
 						}
 					}
-					else if (source.Length == 1 && IsSvgStrokeOnly(source[0]))
+					else if (splines.Length == 1 && IsSvgStrokeOnly(splines[0]))
 					{
 						Vector3[] meshVertices2;
 						int[] meshTriangles2;
 						Vector2[] meshUVs2;
 						Color strokeColor;
 						string failureReason2;
-						if (TryBuildSvgStrokeSolid(source[0], out meshVertices2, out meshTriangles2, out meshUVs2, out strokeColor, out failureReason2))
+						if (TryBuildSvgStrokeSolid(splines[0], out meshVertices2, out meshTriangles2, out meshUVs2, out strokeColor, out failureReason2))
 						{
 							AddSvgSolidShape(fileName, meshVertices2, meshTriangles2, meshUVs2, strokeColor, aTags, bIsInDrawer);
 						}
@@ -319,16 +319,16 @@ namespace CyneRa.SvgImporter
 							ShowSvgImportFailure(SvgImportError.StrokeNotSolid, failureReason2);
 						}
 					}
-					else if (source.Length == 1)
+					else if (splines.Length == 1)
 					{
-						RageSpline rageSpline = source[0];
+						RageSpline rageSpline = splines[0];
 						// With mesh refresh skipped, the spline has no mesh yet, so one is
 						// generated before its vertices are read.
 						if (rageSvgIn.SkipMeshRefresh)
 						{
-							RefreshSvgMeshesForFallback(source);
+							RefreshSvgMeshesForFallback(splines);
 						}
-						DataModelMesh data2 = new DataModelMesh
+						DataModelMesh meshData = new DataModelMesh
 						{
 							isOnServer = false,
 							isInDrawer = bIsInDrawer,
@@ -337,49 +337,49 @@ namespace CyneRa.SvgImporter
 							isBaseDataLoaded = true,
 							modificationDate = DateTime.Now
 						};
-						StampSvgShapeForShapePack(data2, importUID, countsAsImport: true);
-						StampSvgColorsForShapePack(data2, rageSpline);
-						AddSvgTags(data2, aTags);
-						MeshManager.Instance.AddMeshData(data2);
-						data2.isFilled = rageSpline.GetFill() != RageSpline.Fill.Hollow;
-						data2.vertexCount = rageSpline.GetVertexCount();
-						data2.vertices = new Vector3[rageSpline.rageMeshVerts.Length];
+						StampSvgShapeForShapePack(meshData, importUID, countsAsImport: true);
+						StampSvgColorsForShapePack(meshData, rageSpline);
+						AddSvgTags(meshData, aTags);
+						MeshManager.Instance.AddMeshData(meshData);
+						meshData.isFilled = rageSpline.GetFill() != RageSpline.Fill.Hollow;
+						meshData.vertexCount = rageSpline.GetVertexCount();
+						meshData.vertices = new Vector3[rageSpline.rageMeshVerts.Length];
 						for (int i = 0; i < rageSpline.rageMeshVerts.Length; i++)
 						{
 							// Vertices are taken in world space so the parent transforms applied
 							// by the parser are baked in.
-							data2.vertices[i] = rageSpline.transform.TransformPoint(rageSpline.rageMeshVerts[i]);
+							meshData.vertices[i] = rageSpline.transform.TransformPoint(rageSpline.rageMeshVerts[i]);
 						}
-						data2.uv = new Vector2[data2.vertices.Length];
-						data2.triangles = new int[rageSpline.rageMeshTris.Length];
+						meshData.uv = new Vector2[meshData.vertices.Length];
+						meshData.triangles = new int[rageSpline.rageMeshTris.Length];
 						for (int j = 0; j < rageSpline.rageMeshTris.Length; j++)
 						{
-							data2.triangles[j] = rageSpline.rageMeshTris[j];
+							meshData.triangles[j] = rageSpline.rageMeshTris[j];
 						}
 						RageSplinePoint[] points = rageSpline.spline.points;
-						data2.points = new Vector3[points.Length];
+						meshData.points = new Vector3[points.Length];
 						// Controls hold two entries per point: in-control at 2k and out-control at
 						// 2k+1.
-						data2.controls = new Vector3[points.Length * 2];
-						data2.natural = new bool[points.Length];
+						meshData.controls = new Vector3[points.Length * 2];
+						meshData.natural = new bool[points.Length];
 						for (int k = 0; k < points.Length; k++)
 						{
 							RageSplinePoint rageSplinePoint = points[k];
-							data2.points[k] = rageSplinePoint.point;
-							data2.controls[k * 2] = rageSplinePoint.inCtrl;
-							data2.controls[k * 2 + 1] = rageSplinePoint.outCtrl;
-							data2.natural[k] = rageSplinePoint.natural;
+							meshData.points[k] = rageSplinePoint.point;
+							meshData.controls[k * 2] = rageSplinePoint.inCtrl;
+							meshData.controls[k * 2 + 1] = rageSplinePoint.outCtrl;
+							meshData.natural[k] = rageSplinePoint.natural;
 						}
-						RuntimeEditor.UVGeneratingAndMeshShrink(ref data2.vertices, ref data2.uv, rageSpline.extrudeDepth > 0f);
-						data2.GenerateSmoothSplitMesh();
-						data2.ExtractOutlinePoints();
-						data2.Save();
+						RuntimeEditor.UVGeneratingAndMeshShrink(ref meshData.vertices, ref meshData.uv, rageSpline.extrudeDepth > 0f);
+						meshData.GenerateSmoothSplitMesh();
+						meshData.ExtractOutlinePoints();
+						meshData.Save();
 						if (bIsInDrawer)
 						{
-							AddSvgShapeToShapePack(data2.uniqueID);
+							AddSvgShapeToShapePack(meshData.uniqueID);
 						}
 						MarkNextCanvasStepAsDrawnShape(bIsInDrawer);
-						ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(Vector3.zero, data2.uniqueID, true, true, false, false, -1f, false, null);
+						ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(Vector3.zero, meshData.uniqueID, true, true, false, false, -1f, false, null);
 						ApplySvgSplineColors(viewShape, rageSpline);
 						ShapeExplorer.Instance.Close();
 						LanguageManager instance = LanguageManager.Instance;
@@ -392,7 +392,7 @@ namespace CyneRa.SvgImporter
 						Vector2[] meshUVs3;
 						Color fillColor;
 						string failureReason3;
-						if (TryBuildSvgSolid(source, useEvenOddFill, out meshVertices3, out meshTriangles3, out meshUVs3, out fillColor, out failureReason3))
+						if (TryBuildSvgSolid(splines, useEvenOddFill, out meshVertices3, out meshTriangles3, out meshUVs3, out fillColor, out failureReason3))
 						{
 							AddSvgSolidShape(fileName, meshVertices3, meshTriangles3, meshUVs3, fillColor, aTags, bIsInDrawer);
 						}
@@ -400,28 +400,28 @@ namespace CyneRa.SvgImporter
 						{
 							// More than 32 pieces would become that many canvas shapes, so the
 							// import is refused instead.
-							if (source.Length > 32)
+							if (splines.Length > 32)
 							{
-								ShowSvgImportFailure(SvgImportError.TooManyPieces, failureReason3 + " - refusing to create " + source.Length + " separate shapes");
-								UnityEngine.Object.Destroy(gameObject);
+								ShowSvgImportFailure(SvgImportError.TooManyPieces, failureReason3 + " - refusing to create " + splines.Length + " separate shapes");
+								UnityEngine.Object.Destroy(svgRoot);
 								return;
 							}
 							UnityEngine.Debug.LogWarning((object)("SVG import: " + failureReason3 + " - falling back to one shape per subpath"));
 							if (rageSvgIn.SkipMeshRefresh)
 							{
-								RefreshSvgMeshesForFallback(source);
+								RefreshSvgMeshesForFallback(splines);
 							}
-							List<RageSpline> list = new List<RageSpline>(source);
+							List<RageSpline> orderedSplines = new List<RageSpline>(splines);
 							// Sorted by descending z so pieces further back are created first and
 							// piece order follows the SVG's stacking.
-							list.Sort((RageSpline g1, RageSpline g2) => g2.transform.position.z.CompareTo(g1.transform.position.z));
+							orderedSplines.Sort((RageSpline g1, RageSpline g2) => g2.transform.position.z.CompareTo(g1.transform.position.z));
 							ShapeManager.Instance.selectedShapes.Clear();
-							List<GameObject> list2 = new List<GameObject>();
-							List<Bounds> list3 = new List<Bounds>(source.Length);
+							List<GameObject> pieceObjects = new List<GameObject>();
+							List<Bounds> pieceBoundsList = new List<Bounds>(splines.Length);
 							Vector3 spawnPosition = Vector3.zero;
-							for (int l = 0; l < list.Count; l++)
+							for (int l = 0; l < orderedSplines.Count; l++)
 							{
-								DataModelMesh dataModelMesh = new DataModelMesh
+								DataModelMesh pieceMesh = new DataModelMesh
 								{
 									isOnServer = false,
 									uniqueID = SocialManager.Instance.GenerateGUID(),
@@ -431,43 +431,43 @@ namespace CyneRa.SvgImporter
 								};
 								// Only the first piece carries the import-count tag, so one file
 								// counts once against the allowance.
-								StampSvgShapeForShapePack(dataModelMesh, importUID, l == 0);
-								AddSvgTags(dataModelMesh, aTags);
-								MeshManager.Instance.AddMeshData(dataModelMesh);
-								RageSpline rageSpline2 = list[l];
-								StampSvgColorsForShapePack(dataModelMesh, rageSpline2);
-								dataModelMesh.isFilled = rageSpline2.GetFill() != RageSpline.Fill.Hollow;
-								dataModelMesh.vertexCount = rageSpline2.GetVertexCount();
-								dataModelMesh.vertices = new Vector3[rageSpline2.rageMeshVerts.Length];
-								for (int m = 0; m < rageSpline2.rageMeshVerts.Length; m++)
+								StampSvgShapeForShapePack(pieceMesh, importUID, l == 0);
+								AddSvgTags(pieceMesh, aTags);
+								MeshManager.Instance.AddMeshData(pieceMesh);
+								RageSpline pieceSpline = orderedSplines[l];
+								StampSvgColorsForShapePack(pieceMesh, pieceSpline);
+								pieceMesh.isFilled = pieceSpline.GetFill() != RageSpline.Fill.Hollow;
+								pieceMesh.vertexCount = pieceSpline.GetVertexCount();
+								pieceMesh.vertices = new Vector3[pieceSpline.rageMeshVerts.Length];
+								for (int m = 0; m < pieceSpline.rageMeshVerts.Length; m++)
 								{
-									dataModelMesh.vertices[m] = rageSpline2.transform.TransformPoint(rageSpline2.rageMeshVerts[m]);
+									pieceMesh.vertices[m] = pieceSpline.transform.TransformPoint(pieceSpline.rageMeshVerts[m]);
 								}
-								dataModelMesh.uv = new Vector2[dataModelMesh.vertices.Length];
-								dataModelMesh.triangles = new int[rageSpline2.rageMeshTris.Length];
-								for (int n = 0; n < rageSpline2.rageMeshTris.Length; n++)
+								pieceMesh.uv = new Vector2[pieceMesh.vertices.Length];
+								pieceMesh.triangles = new int[pieceSpline.rageMeshTris.Length];
+								for (int n = 0; n < pieceSpline.rageMeshTris.Length; n++)
 								{
-									dataModelMesh.triangles[n] = rageSpline2.rageMeshTris[n];
+									pieceMesh.triangles[n] = pieceSpline.rageMeshTris[n];
 								}
-								RageSplinePoint[] points2 = rageSpline2.spline.points;
-								dataModelMesh.points = new Vector3[points2.Length];
-								dataModelMesh.controls = new Vector3[points2.Length * 2];
-								dataModelMesh.natural = new bool[points2.Length];
-								for (int num = 0; num < points2.Length; num++)
+								RageSplinePoint[] piecePoints = pieceSpline.spline.points;
+								pieceMesh.points = new Vector3[piecePoints.Length];
+								pieceMesh.controls = new Vector3[piecePoints.Length * 2];
+								pieceMesh.natural = new bool[piecePoints.Length];
+								for (int pointIndex = 0; pointIndex < piecePoints.Length; pointIndex++)
 								{
-									RageSplinePoint rageSplinePoint2 = points2[num];
-									dataModelMesh.points[num] = rageSplinePoint2.point;
-									dataModelMesh.controls[num * 2] = rageSplinePoint2.inCtrl;
-									dataModelMesh.controls[num * 2 + 1] = rageSplinePoint2.outCtrl;
-									dataModelMesh.natural[num] = rageSplinePoint2.natural;
+									RageSplinePoint piecePoint = piecePoints[pointIndex];
+									pieceMesh.points[pointIndex] = piecePoint.point;
+									pieceMesh.controls[pointIndex * 2] = piecePoint.inCtrl;
+									pieceMesh.controls[pointIndex * 2 + 1] = piecePoint.outCtrl;
+									pieceMesh.natural[pointIndex] = piecePoint.natural;
 								}
-								Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline2.extrudeDepth > 0f);
-								dataModelMesh.GenerateSmoothSplitMesh();
-								dataModelMesh.ExtractOutlinePoints();
-								dataModelMesh.Save();
+								Bounds meshBounds = RuntimeEditor.UVGeneratingAndMeshShrink(ref pieceMesh.vertices, ref pieceMesh.uv, pieceSpline.extrudeDepth > 0f);
+								pieceMesh.GenerateSmoothSplitMesh();
+								pieceMesh.ExtractOutlinePoints();
+								pieceMesh.Save();
 								MarkNextCanvasStepAsDrawnShape(bIsInDrawer);
-								ViewShape viewShape2 = ShapeManager.Instance.AddAndSelectShape(spawnPosition, dataModelMesh.uniqueID, true, true, false, false, -1f, false, null);
-								if (viewShape2 == null)
+								ViewShape pieceViewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, pieceMesh.uniqueID, true, true, false, false, -1f, false, null);
+								if (pieceViewShape == null)
 								{
 									UnityEngine.Debug.LogWarning((object)("SVG import: subpath " + l + " could not be added to the canvas"));
 								}
@@ -475,65 +475,65 @@ namespace CyneRa.SvgImporter
 								{
 									if (bIsInDrawer)
 									{
-										AddSvgShapeToShapePack(dataModelMesh.uniqueID);
+										AddSvgShapeToShapePack(pieceMesh.uniqueID);
 									}
-									GameObject gameObject2 = viewShape2.gameObject;
-									list2.Add(gameObject2);
-									list3.Add(item);
-									ApplySvgSplineColors(viewShape2, rageSpline2);
+									GameObject pieceObject = pieceViewShape.gameObject;
+									pieceObjects.Add(pieceObject);
+									pieceBoundsList.Add(meshBounds);
+									ApplySvgSplineColors(pieceViewShape, pieceSpline);
 								}
 							}
-							if (list2.Count == 0)
+							if (pieceObjects.Count == 0)
 							{
-								ShowSvgImportFailure(SvgImportError.NoShapeCreated, "none of the " + source.Length + " pieces reached the canvas");
-								UnityEngine.Object.Destroy(gameObject);
+								ShowSvgImportFailure(SvgImportError.NoShapeCreated, "none of the " + splines.Length + " pieces reached the canvas");
+								UnityEngine.Object.Destroy(svgRoot);
 								return;
 							}
-							Bounds bounds = list3[0];
-							for (int num2 = 1; num2 < list3.Count; num2++)
+							Bounds unionBounds = pieceBoundsList[0];
+							for (int boundsIndex = 1; boundsIndex < pieceBoundsList.Count; boundsIndex++)
 							{
-								bounds.Encapsulate(list3[num2]);
+								unionBounds.Encapsulate(pieceBoundsList[boundsIndex]);
 							}
 							// Layout is normalised by the largest side of the union of all piece
 							// bounds. For example, a piece whose centre is 5 units right of the
 							// group centre in a 50-unit drawing moves 20*5/50 = 2 canvas units.
 							// Its scale is its own largest side divided by 50.
-							float num3 = Mathf.Max(bounds.size.x, bounds.size.y);
-							for (int num4 = 0; num4 < list2.Count; num4++)
+							float drawingSize = Mathf.Max(unionBounds.size.x, unionBounds.size.y);
+							for (int pieceIndex = 0; pieceIndex < pieceObjects.Count; pieceIndex++)
 							{
-								Bounds bounds2 = list3[num4];
-								float num5 = Mathf.Max(bounds2.size.x, bounds2.size.y) / num3;
-								float num6 = 20f * ((bounds2.center.x - bounds.center.x) / num3);
-								float num7 = 20f * (bounds2.center.y - bounds.center.y) / num3;
-								ViewShape component3 = list2[num4].GetComponent<ViewShape>();
+								Bounds pieceBounds = pieceBoundsList[pieceIndex];
+								float pieceScale = Mathf.Max(pieceBounds.size.x, pieceBounds.size.y) / drawingSize;
+								float offsetX = 20f * ((pieceBounds.center.x - unionBounds.center.x) / drawingSize);
+								float offsetY = 20f * (pieceBounds.center.y - unionBounds.center.y) / drawingSize;
+								ViewShape pieceShape = pieceObjects[pieceIndex].GetComponent<ViewShape>();
 								// A zero-size union makes the ratio NaN, so such pieces keep their
 								// spawn size and position.
-								if (!float.IsNaN(num5))
+								if (!float.IsNaN(pieceScale))
 								{
-									component3.Scale(spawnPosition, new Vector3(num5, num5, 1f), absolute: true, ShapeManager.Instance.CurrentTime);
-									component3.Move(new Vector3(num6, num7, 0f) - spawnPosition, ShapeManager.Instance.CurrentTime, true, true);
+									pieceShape.Scale(spawnPosition, new Vector3(pieceScale, pieceScale, 1f), absolute: true, ShapeManager.Instance.CurrentTime);
+									pieceShape.Move(new Vector3(offsetX, offsetY, 0f) - spawnPosition, ShapeManager.Instance.CurrentTime, true, true);
 								}
-								PlaceSvgShapeOnGridPlane(component3);
+								PlaceSvgShapeOnGridPlane(pieceShape);
 							}
 							// A group shares one GUID, and the first piece becomes the group king.
-							if (list2.Count > 1)
+							if (pieceObjects.Count > 1)
 							{
 								string guid = SocialManager.Instance.GenerateGUID();
-								for (int num8 = 0; num8 < list2.Count; num8++)
+								for (int pieceIndex = 0; pieceIndex < pieceObjects.Count; pieceIndex++)
 								{
-									ViewShape component4 = list2[num8].GetComponent<ViewShape>();
-									component4.dataModelShape.modelBase.groupUID = guid;
-									component4.dataModelShape.modelBase.isGroupKing = num8 == 0;
+									ViewShape pieceShape = pieceObjects[pieceIndex].GetComponent<ViewShape>();
+									pieceShape.dataModelShape.modelBase.groupUID = guid;
+									pieceShape.dataModelShape.modelBase.isGroupKing = pieceIndex == 0;
 								}
 							}
 							ShapeManager.Instance.selectedShapes.Clear();
-							foreach (GameObject item2 in list2)
+							foreach (GameObject selectedPiece in pieceObjects)
 							{
-								ShapeManager.Instance.selectedShapes.Add(item2);
+								ShapeManager.Instance.selectedShapes.Add(selectedPiece);
 							}
 							ShapeExplorer.Instance.Close();
-							LanguageManager instance2 = LanguageManager.Instance;
-							PopupManager.Instance.ShowInfoPopup(instance2.GetTextValue("PopupTitle52"), instance2.GetTextValue("PopupContent37"), instance2.GetTextValue("ButtonOk"), null, "");
+							LanguageManager languageManager = LanguageManager.Instance;
+							PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle52"), languageManager.GetTextValue("PopupContent37"), languageManager.GetTextValue("ButtonOk"), null, "");
 						}
 					}
 				}
@@ -544,7 +544,7 @@ namespace CyneRa.SvgImporter
 			}
 			// The parser's temporary object is destroyed on every path that reaches here. Early
 			// returns destroy it themselves once it exists.
-			UnityEngine.Object.Destroy(gameObject);
+			UnityEngine.Object.Destroy(svgRoot);
 		}
 
 		private static bool TryGetUnsupportedSvgReason(string xmlData, out SvgImportError code, out string detail)
