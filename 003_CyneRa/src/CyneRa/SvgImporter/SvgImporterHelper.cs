@@ -558,52 +558,52 @@ namespace CyneRa.SvgImporter
 				detail = "the file embeds a raster image";
 				return true;
 			}
-			MatchCollection matchCollection = Regex.Matches(xmlData, "<path\\b[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			MatchCollection pathTags = Regex.Matches(xmlData, "<path\\b[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 			// The colour-trace test only runs with at least 64 paths and 16 distinct visible
 			// fills.
-			if (matchCollection.Count < 64)
+			if (pathTags.Count < 64)
 			{
 				return false;
 			}
-			HashSet<string> hashSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-			for (int i = 0; i < matchCollection.Count; i++)
+			HashSet<string> visibleFills = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			for (int i = 0; i < pathTags.Count; i++)
 			{
-				string value = matchCollection[i].Value;
-				string svgAttribute = GetSvgAttribute(value, "fill");
-				if (string.IsNullOrEmpty(svgAttribute))
+				string pathTag = pathTags[i].Value;
+				string fill = GetSvgAttribute(pathTag, "fill");
+				if (string.IsNullOrEmpty(fill))
 				{
-					Match match = Regex.Match(GetSvgAttribute(value, "style") ?? string.Empty, "(?:^|;)\\s*fill\\s*:\\s*(?<value>[^;]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-					if (match.Success)
+					Match styleFill = Regex.Match(GetSvgAttribute(pathTag, "style") ?? string.Empty, "(?:^|;)\\s*fill\\s*:\\s*(?<value>[^;]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+					if (styleFill.Success)
 					{
-						svgAttribute = match.Groups["value"].Value;
+						fill = styleFill.Groups["value"].Value;
 					}
 				}
-				if (string.IsNullOrEmpty(svgAttribute))
+				if (string.IsNullOrEmpty(fill))
 				{
 					// A path with no fill attribute or style fill counts as black, which follows
 					// the SVG default.
-					svgAttribute = "#000000";
+					fill = "#000000";
 				}
-				svgAttribute = svgAttribute.Trim();
-				if (!svgAttribute.Equals("none", StringComparison.OrdinalIgnoreCase) && !svgAttribute.Equals("transparent", StringComparison.OrdinalIgnoreCase))
+				fill = fill.Trim();
+				if (!fill.Equals("none", StringComparison.OrdinalIgnoreCase) && !fill.Equals("transparent", StringComparison.OrdinalIgnoreCase))
 				{
-					hashSet.Add(svgAttribute);
+					visibleFills.Add(fill);
 				}
 			}
-			if (hashSet.Count < 16 || !TryGetSvgCanvas(xmlData, out var minX, out var minY, out var width, out var height))
+			if (visibleFills.Count < 16 || !TryGetSvgCanvas(xmlData, out var minX, out var minY, out var width, out var height))
 			{
 				return false;
 			}
 			// Only the first four paths are checked for a full-canvas background rectangle, which
 			// traced art puts first.
-			int num = Math.Min(4, matchCollection.Count);
-			for (int j = 0; j < num; j++)
+			int pathsToCheck = Math.Min(4, pathTags.Count);
+			for (int j = 0; j < pathsToCheck; j++)
 			{
-				string value2 = matchCollection[j].Value;
-				if (IsFullCanvasSvgPath(GetSvgAttribute(value2, "d"), GetSvgAttribute(value2, "transform"), minX, minY, width, height))
+				string candidateTag = pathTags[j].Value;
+				if (IsFullCanvasSvgPath(GetSvgAttribute(candidateTag, "d"), GetSvgAttribute(candidateTag, "transform"), minX, minY, width, height))
 				{
 					code = SvgImportError.ColourTrace;
-					detail = matchCollection.Count + " paths, " + hashSet.Count + " distinct fills";
+					detail = pathTags.Count + " paths, " + visibleFills.Count + " distinct fills";
 					return true;
 				}
 			}
@@ -631,19 +631,19 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			string value = match.Value;
-			List<double> list = ParseSvgNumbers(GetSvgAttribute(value, "viewBox"));
+			string svgTag = match.Value;
+			List<double> viewBox = ParseSvgNumbers(GetSvgAttribute(svgTag, "viewBox"));
 			// The viewBox wins when it has four numbers with positive size. Otherwise the leading
 			// number of width and height is used, ignoring units.
-			if (list.Count >= 4 && list[2] > 0.0 && list[3] > 0.0)
+			if (viewBox.Count >= 4 && viewBox[2] > 0.0 && viewBox[3] > 0.0)
 			{
-				minX = list[0];
-				minY = list[1];
-				width = list[2];
-				height = list[3];
+				minX = viewBox[0];
+				minY = viewBox[1];
+				width = viewBox[2];
+				height = viewBox[3];
 				return true;
 			}
-			return TryParseSvgLength(GetSvgAttribute(value, "width"), out width) && TryParseSvgLength(GetSvgAttribute(value, "height"), out height) && width > 0.0 && height > 0.0;
+			return TryParseSvgLength(GetSvgAttribute(svgTag, "width"), out width) && TryParseSvgLength(GetSvgAttribute(svgTag, "height"), out height) && width > 0.0 && height > 0.0;
 		}
 
 		private static bool TryParseSvgLength(string value, out double result)
@@ -659,20 +659,20 @@ namespace CyneRa.SvgImporter
 
 		private static List<double> ParseSvgNumbers(string value)
 		{
-			List<double> list = new List<double>();
+			List<double> numbers = new List<double>();
 			if (string.IsNullOrEmpty(value))
 			{
-				return list;
+				return numbers;
 			}
-			MatchCollection matchCollection = Regex.Matches(value, "[-+]?(?:\\d+\\.?\\d*|\\.\\d+)(?:[eE][-+]?\\d+)?");
-			for (int i = 0; i < matchCollection.Count; i++)
+			MatchCollection matches = Regex.Matches(value, "[-+]?(?:\\d+\\.?\\d*|\\.\\d+)(?:[eE][-+]?\\d+)?");
+			for (int i = 0; i < matches.Count; i++)
 			{
-				if (double.TryParse(matchCollection[i].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
+				if (double.TryParse(matches[i].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
 				{
-					list.Add(result);
+					numbers.Add(result);
 				}
 			}
-			return list;
+			return numbers;
 		}
 
 		private static bool IsFullCanvasSvgPath(string pathData, string transform, double minX, double minY, double width, double height)
@@ -686,39 +686,39 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			List<double> list = ParseSvgNumbers(pathData);
+			List<double> numbers = ParseSvgNumbers(pathData);
 			// The numbers must form at least four x,y pairs.
-			if (list.Count < 8 || (list.Count & 1) != 0)
+			if (numbers.Count < 8 || (numbers.Count & 1) != 0)
 			{
 				return false;
 			}
-			double num = double.MaxValue;
-			double num2 = double.MaxValue;
-			double num3 = double.MinValue;
-			double num4 = double.MinValue;
-			for (int i = 0; i < list.Count; i += 2)
+			double pathMinX = double.MaxValue;
+			double pathMinY = double.MaxValue;
+			double pathMaxX = double.MinValue;
+			double pathMaxY = double.MinValue;
+			for (int i = 0; i < numbers.Count; i += 2)
 			{
-				num = Math.Min(num, list[i]);
-				num3 = Math.Max(num3, list[i]);
-				num2 = Math.Min(num2, list[i + 1]);
-				num4 = Math.Max(num4, list[i + 1]);
+				pathMinX = Math.Min(pathMinX, numbers[i]);
+				pathMaxX = Math.Max(pathMaxX, numbers[i]);
+				pathMinY = Math.Min(pathMinY, numbers[i + 1]);
+				pathMaxY = Math.Max(pathMaxY, numbers[i + 1]);
 			}
-			double num5 = minX + width;
-			double num6 = minY + height;
+			double canvasMaxX = minX + width;
+			double canvasMaxY = minY + height;
 			// The tolerance is 0.5% of the larger canvas side. For example, a 400 x 300 viewBox
 			// allows 2 units.
-			double num7 = Math.Max(width, height) * 0.005;
-			if (Math.Abs(num - minX) > num7 || Math.Abs(num3 - num5) > num7 || Math.Abs(num2 - minY) > num7 || Math.Abs(num4 - num6) > num7)
+			double tolerance = Math.Max(width, height) * 0.005;
+			if (Math.Abs(pathMinX - minX) > tolerance || Math.Abs(pathMaxX - canvasMaxX) > tolerance || Math.Abs(pathMinY - minY) > tolerance || Math.Abs(pathMaxY - canvasMaxY) > tolerance)
 			{
 				return false;
 			}
-			for (int j = 0; j < list.Count; j += 2)
+			for (int j = 0; j < numbers.Count; j += 2)
 			{
-				double num8 = list[j];
-				double num9 = list[j + 1];
+				double pointX = numbers[j];
+				double pointY = numbers[j + 1];
 				// Every point must lie on some canvas edge, so the path is a border rectangle
 				// rather than a shape that merely spans the canvas.
-				if (!(Math.Abs(num8 - minX) <= num7 || Math.Abs(num8 - num5) <= num7 || Math.Abs(num9 - minY) <= num7 || Math.Abs(num9 - num6) <= num7))
+				if (!(Math.Abs(pointX - minX) <= tolerance || Math.Abs(pointX - canvasMaxX) <= tolerance || Math.Abs(pointY - minY) <= tolerance || Math.Abs(pointY - canvasMaxY) <= tolerance))
 				{
 					return false;
 				}
@@ -729,19 +729,19 @@ namespace CyneRa.SvgImporter
 		private static void CountSvgDrawablePieces(string xmlData, out int elementCount, out int subpathCount)
 		{
 			// Comments and defs are stripped so templates that are never drawn are not counted.
-			string text = Regex.Replace(xmlData, "<!--.*?-->", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-			text = Regex.Replace(text, "<defs\\b.*?</defs\\s*>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-			elementCount = Regex.Matches(text, "<(?:rect|circle|ellipse|line|polyline|polygon|use)\\b", RegexOptions.IgnoreCase | RegexOptions.Singleline).Count;
+			string drawnXml = Regex.Replace(xmlData, "<!--.*?-->", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			drawnXml = Regex.Replace(drawnXml, "<defs\\b.*?</defs\\s*>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			elementCount = Regex.Matches(drawnXml, "<(?:rect|circle|ellipse|line|polyline|polygon|use)\\b", RegexOptions.IgnoreCase | RegexOptions.Singleline).Count;
 			// Each basic shape counts as one subpath. Each M/m in a path's d attribute starts
 			// another, so a path with none adds an element but no subpath.
 			subpathCount = elementCount;
-			foreach (Match item in Regex.Matches(text, "<path\\b[^>]*\\bd\\s*=\\s*(?<quote>[\"'])(?<data>.*?)\\k<quote>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
+			foreach (Match pathMatch in Regex.Matches(drawnXml, "<path\\b[^>]*\\bd\\s*=\\s*(?<quote>[\"'])(?<data>.*?)\\k<quote>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
 			{
 				elementCount++;
-				string value = item.Groups["data"].Value;
-				for (int i = 0; i < value.Length; i++)
+				string pathData = pathMatch.Groups["data"].Value;
+				for (int i = 0; i < pathData.Length; i++)
 				{
-					if (value[i] == 'M' || value[i] == 'm')
+					if (pathData[i] == 'M' || pathData[i] == 'm')
 					{
 						subpathCount++;
 					}
@@ -751,17 +751,17 @@ namespace CyneRa.SvgImporter
 
 		private static bool SvgContainsCompoundPath(string xmlData)
 		{
-			MatchCollection matchCollection = Regex.Matches(xmlData, "<path\\b[^>]*\\bd\\s*=\\s*(?<quote>[\"'])(?<data>.*?)\\k<quote>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-			int num = 0;
-			foreach (Match item in matchCollection)
+			MatchCollection pathMatches = Regex.Matches(xmlData, "<path\\b[^>]*\\bd\\s*=\\s*(?<quote>[\"'])(?<data>.*?)\\k<quote>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			int subpathCount = 0;
+			foreach (Match pathMatch in pathMatches)
 			{
-				string value = item.Groups["data"].Value;
-				for (int i = 0; i < value.Length; i++)
+				string pathData = pathMatch.Groups["data"].Value;
+				for (int i = 0; i < pathData.Length; i++)
 				{
-					if (value[i] == 'M' || value[i] == 'm')
+					if (pathData[i] == 'M' || pathData[i] == 'm')
 					{
-						num++;
-						if (num > 1)
+						subpathCount++;
+						if (subpathCount > 1)
 						{
 							return true;
 						}
@@ -793,24 +793,24 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			List<SvgContour> list = FlattenSvgContours(splines);
-			if (list.Count == 0)
+			List<SvgContour> contours = FlattenSvgContours(splines);
+			if (contours.Count == 0)
 			{
 				failureReason = "no usable contours";
 				return false;
 			}
-			NormaliseSvgContours(list);
-			SimplifySvgContours(list);
-			if (list.Count == 0)
+			NormaliseSvgContours(contours);
+			SimplifySvgContours(contours);
+			if (contours.Count == 0)
 			{
 				failureReason = "contours collapsed while simplifying";
 				return false;
 			}
-			if (!ResolveSvgFillContours(list, useEvenOddFill, out failureReason))
+			if (!ResolveSvgFillContours(contours, useEvenOddFill, out failureReason))
 			{
 				return false;
 			}
-			return TryBuildSvgMesh(list, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
+			return TryBuildSvgMesh(contours, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
 		}
 
 		private static bool TryBuildSvgGradientFallback(RageSpline spline, out Vector3[] meshVertices, out int[] meshTriangles, out Vector2[] meshUVs, out Color fallbackColor, out string failureReason)
@@ -825,25 +825,25 @@ namespace CyneRa.SvgImporter
 				failureReason = "no gradient fill was found";
 				return false;
 			}
-			List<SvgContour> list = FlattenSvgContours(new RageSpline[1] { spline });
-			if (list.Count == 0)
+			List<SvgContour> contours = FlattenSvgContours(new RageSpline[1] { spline });
+			if (contours.Count == 0)
 			{
 				failureReason = "the gradient path has no usable contour";
 				return false;
 			}
-			NormaliseSvgContours(list);
-			SimplifySvgContours(list);
-			if (list.Count == 0)
+			NormaliseSvgContours(contours);
+			SimplifySvgContours(contours);
+			if (contours.Count == 0)
 			{
 				failureReason = "the gradient contour collapsed while simplifying";
 				return false;
 			}
-			if (!ResolveSvgFillContours(list, useEvenOddFill: false, out failureReason))
+			if (!ResolveSvgFillContours(contours, useEvenOddFill: false, out failureReason))
 			{
 				return false;
 			}
 			fallbackColor = Color.Lerp(spline.GetFillColor1(), spline.GetFillColor2(), 0.5f);
-			return TryBuildSvgMesh(list, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
+			return TryBuildSvgMesh(contours, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
 		}
 
 		private static bool TryBuildSvgStrokeSolid(RageSpline spline, out Vector3[] meshVertices, out int[] meshTriangles, out Vector2[] meshUVs, out Color strokeColor, out string failureReason)
@@ -858,93 +858,93 @@ namespace CyneRa.SvgImporter
 				failureReason = "no visible stroke was found";
 				return false;
 			}
-			int num = spline.spline.points.Length;
-			bool flag = spline.GetOutline() == RageSpline.Outline.Closed;
+			int pointCount = spline.spline.points.Length;
+			bool isClosed = spline.GetOutline() == RageSpline.Outline.Closed;
 			// The sampling density falls as point count rises: 8 samples per point under 30
 			// points, 2 under 100, then 1. The total is capped at 4096, with at least 3 samples
 			// for a closed outline and 2 for an open one.
-			int num2 = ((num >= 100) ? 1 : ((num >= 30) ? 2 : 8));
-			int num3 = Mathf.Clamp(num * num2, flag ? 3 : 2, 4096);
-			Path64 centreLine = new Path64(num3);
-			for (int i = 0; i < num3; i++)
+			int samplesPerPoint = ((pointCount >= 100) ? 1 : ((pointCount >= 30) ? 2 : 8));
+			int sampleCount = Mathf.Clamp(pointCount * samplesPerPoint, isClosed ? 3 : 2, 4096);
+			Path64 centreLine = new Path64(sampleCount);
+			for (int i = 0; i < sampleCount; i++)
 			{
 				// Closed outlines sample t in [0,1) so the start point is not repeated. Open
 				// outlines include t=1 so the far end is reached.
-				float num4 = (flag ? ((float)i / (float)num3) : ((float)i / (float)(num3 - 1)));
-				Vector3 vector = spline.transform.TransformPoint(spline.spline.GetPoint(num4));
-				Point64 point = new Point64((long)Math.Round((double)(vector.x * 1000000f)), (long)Math.Round((double)(vector.y * 1000000f)));
+				float t = (isClosed ? ((float)i / (float)sampleCount) : ((float)i / (float)(sampleCount - 1)));
+				Vector3 worldPoint = spline.transform.TransformPoint(spline.spline.GetPoint(t));
+				Point64 point = new Point64((long)Math.Round((double)(worldPoint.x * 1000000f)), (long)Math.Round((double)(worldPoint.y * 1000000f)));
 				if (centreLine.Count == 0 || centreLine[centreLine.Count - 1] != point)
 				{
 					centreLine.Add(point);
 				}
 			}
-			if (centreLine.Count < (flag ? 3 : 2))
+			if (centreLine.Count < (isClosed ? 3 : 2))
 			{
 				failureReason = "the stroke collapsed while sampling";
 				return false;
 			}
-			float magnitude = spline.transform.TransformVector(Vector3.right).magnitude;
-			float magnitude2 = spline.transform.TransformVector(Vector3.up).magnitude;
+			float scaleX = spline.transform.TransformVector(Vector3.right).magnitude;
+			float scaleY = spline.transform.TransformVector(Vector3.up).magnitude;
 			// The stroke width is scaled by the larger axis of the spline transform, then
 			// converted to Clipper units. Clipper offsets by this amount, so the result covers a
 			// total thickness of twice the stored width.
-			double num5 = spline.GetOutlineWidth() * Mathf.Max(magnitude, magnitude2) * 1000000f;
+			double offsetDelta = spline.GetOutlineWidth() * Mathf.Max(scaleX, scaleY) * 1000000f;
 			// Under 1 Clipper unit (1e-6 world units) the offset would round to nothing.
-			if (num5 < 1.0)
+			if (offsetDelta < 1.0)
 			{
 				failureReason = "the stroke is too thin to import";
 				return false;
 			}
 			// Miter limit 2. The arc tolerance is 0.25% of the offset with a floor of 1 unit,
 			// which keeps round joins smooth without exploding point counts on wide strokes.
-			ClipperOffset clipperOffset = new ClipperOffset(2.0, Math.Max(1.0, num5 * 0.0025));
+			ClipperOffset clipperOffset = new ClipperOffset(2.0, Math.Max(1.0, offsetDelta * 0.0025));
 			// Closed strokes join their ends into a loop, giving an outer ring and an inner hole.
 			// Open strokes get round caps.
-			clipperOffset.AddPath(centreLine, JoinType.Round, flag ? EndType.Joined : EndType.Round);
-			Paths64 paths64 = new Paths64();
-			clipperOffset.Execute(num5, paths64);
-			if (paths64.Count == 0)
+			clipperOffset.AddPath(centreLine, JoinType.Round, isClosed ? EndType.Joined : EndType.Round);
+			Paths64 ribbonPaths = new Paths64();
+			clipperOffset.Execute(offsetDelta, ribbonPaths);
+			if (ribbonPaths.Count == 0)
 			{
 				failureReason = "the stroke produced no filled ribbon";
 				return false;
 			}
-			float num6 = 1E-06f;
-			List<SvgContour> list = new List<SvgContour>(paths64.Count);
-			for (int j = 0; j < paths64.Count; j++)
+			float clipperToWorld = 1E-06f;
+			List<SvgContour> contours = new List<SvgContour>(ribbonPaths.Count);
+			for (int j = 0; j < ribbonPaths.Count; j++)
 			{
-				Path64 path = paths64[j];
+				Path64 path = ribbonPaths[j];
 				if (path.Count >= 3)
 				{
-					List<Vector3> list2 = new List<Vector3>(path.Count);
+					List<Vector3> ribbonPoints = new List<Vector3>(path.Count);
 					for (int k = 0; k < path.Count; k++)
 					{
-						Point64 point2 = path[k];
-						list2.Add(new Vector3((float)point2.X * num6, (float)point2.Y * num6, 0f));
+						Point64 clipperPoint = path[k];
+						ribbonPoints.Add(new Vector3((float)clipperPoint.X * clipperToWorld, (float)clipperPoint.Y * clipperToWorld, 0f));
 					}
-					list.Add(new SvgContour
+					contours.Add(new SvgContour
 					{
-						points = list2
+						points = ribbonPoints
 					});
 				}
 			}
-			if (list.Count == 0)
+			if (contours.Count == 0)
 			{
 				failureReason = "the stroke ribbon collapsed while cleaning";
 				return false;
 			}
-			NormaliseSvgContours(list);
-			SimplifySvgContours(list);
-			if (list.Count == 0)
+			NormaliseSvgContours(contours);
+			SimplifySvgContours(contours);
+			if (contours.Count == 0)
 			{
 				failureReason = "the stroke ribbon collapsed while simplifying";
 				return false;
 			}
-			if (!ResolveSvgFillContours(list, useEvenOddFill: false, out failureReason))
+			if (!ResolveSvgFillContours(contours, useEvenOddFill: false, out failureReason))
 			{
 				return false;
 			}
 			strokeColor = spline.GetOutlineColor1();
-			return TryBuildSvgMesh(list, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
+			return TryBuildSvgMesh(contours, out meshVertices, out meshTriangles, out meshUVs, out failureReason);
 		}
 
 		private static bool TryBuildSvgMesh(List<SvgContour> contours, out Vector3[] meshVertices, out int[] meshTriangles, out Vector2[] meshUVs, out string failureReason)
@@ -953,24 +953,24 @@ namespace CyneRa.SvgImporter
 			meshTriangles = null;
 			meshUVs = null;
 			failureReason = null;
-			int num = 0;
+			int pointCount = 0;
 			for (int i = 0; i < contours.Count; i++)
 			{
-				num += contours[i].points.Count;
+				pointCount += contours[i].points.Count;
 			}
 			// The 6000-point check is repeated here because Clipper output after union can hold
 			// more points than the simplified input.
-			if (num > 6000)
+			if (pointCount > 6000)
 			{
-				failureReason = num + " resolved contour points is over the mesh budget";
+				failureReason = pointCount + " resolved contour points is over the mesh budget";
 				return false;
 			}
 			// The solid is centred on z=0 with a total thickness equal to the manager's extrude
 			// depth, or 0.02 when no manager exists.
-			float num2 = 0.5f * ((MeshManager.Instance != null) ? MeshManager.Instance.extrudeDepth : 0.02f);
-			List<Vector3> list = new List<Vector3>(num * 4);
-			List<int> list2 = new List<int>(num * 12);
-			List<SvgContour>[] array = new List<SvgContour>[contours.Count];
+			float halfDepth = 0.5f * ((MeshManager.Instance != null) ? MeshManager.Instance.extrudeDepth : 0.02f);
+			List<Vector3> vertices = new List<Vector3>(pointCount * 4);
+			List<int> triangles = new List<int>(pointCount * 12);
+			List<SvgContour>[] holesByParent = new List<SvgContour>[contours.Count];
 			for (int j = 0; j < contours.Count; j++)
 			{
 				SvgContour svgContour = contours[j];
@@ -979,48 +979,48 @@ namespace CyneRa.SvgImporter
 				// separate solids with their own parent chains.
 				if (svgContour.isHole && svgContour.parent >= 0)
 				{
-					if (array[svgContour.parent] == null)
+					if (holesByParent[svgContour.parent] == null)
 					{
-						array[svgContour.parent] = new List<SvgContour>();
+						holesByParent[svgContour.parent] = new List<SvgContour>();
 					}
-					array[svgContour.parent].Add(svgContour);
+					holesByParent[svgContour.parent].Add(svgContour);
 				}
 			}
-			int num3 = 0;
-			int num4 = 0;
+			int solidCount = 0;
+			int holeCount = 0;
 			for (int k = 0; k < contours.Count; k++)
 			{
 				if (!contours[k].isHole)
 				{
-					List<SvgContour> holes = array[k];
-					if (!AppendSvgSolid(contours[k], holes, num2, list, list2))
+					List<SvgContour> holes = holesByParent[k];
+					if (!AppendSvgSolid(contours[k], holes, halfDepth, vertices, triangles))
 					{
 						failureReason = "solid contour " + k + " could not be triangulated";
 						return false;
 					}
-					num3++;
-					num4 += ((holes != null) ? holes.Count : 0);
+					solidCount++;
+					holeCount += ((holes != null) ? holes.Count : 0);
 				}
 			}
-			if (list.Count == 0)
+			if (vertices.Count == 0)
 			{
 				failureReason = "none of the " + contours.Count + " contours could be triangulated";
 				return false;
 			}
 			// The vertex and triangle budgets apply after capping and walls. Every contour point
 			// adds two wall vertices on top of the cap vertices.
-			if (list.Count > 30000)
+			if (vertices.Count > 30000)
 			{
-				failureReason = list.Count + " vertices is over the runtime mesh budget";
+				failureReason = vertices.Count + " vertices is over the runtime mesh budget";
 				return false;
 			}
-			if (list2.Count / 3 > 30000)
+			if (triangles.Count / 3 > 30000)
 			{
-				failureReason = list2.Count / 3 + " triangles is over the runtime mesh budget";
+				failureReason = triangles.Count / 3 + " triangles is over the runtime mesh budget";
 				return false;
 			}
-			meshVertices = list.ToArray();
-			meshTriangles = list2.ToArray();
+			meshVertices = vertices.ToArray();
+			meshTriangles = triangles.ToArray();
 			meshUVs = new Vector2[meshVertices.Length];
 			for (int l = 0; l < meshVertices.Length; l++)
 			{
@@ -1028,13 +1028,13 @@ namespace CyneRa.SvgImporter
 				// 0..1.
 				meshUVs[l] = new Vector2(meshVertices[l].x + 0.5f, meshVertices[l].y + 0.5f);
 			}
-			UnityEngine.Debug.Log((object)("SVG import: " + contours.Count + " contours resolved to " + num3 + " solid area(s) and " + num4 + " hole(s), " + meshVertices.Length + " verts"));
+			UnityEngine.Debug.Log((object)("SVG import: " + contours.Count + " contours resolved to " + solidCount + " solid area(s) and " + holeCount + " hole(s), " + meshVertices.Length + " verts"));
 			return true;
 		}
 
 		private static List<SvgContour> FlattenSvgContours(RageSpline[] splines)
 		{
-			List<SvgContour> list = new List<SvgContour>(splines.Length);
+			List<SvgContour> contours = new List<SvgContour>(splines.Length);
 			for (int i = 0; i < splines.Length; i++)
 			{
 				RageSpline rageSpline = splines[i];
@@ -1042,24 +1042,24 @@ namespace CyneRa.SvgImporter
 				{
 					continue;
 				}
-				int num = rageSpline.spline.points.Length;
-				if (num >= 3)
+				int pointCount = rageSpline.spline.points.Length;
+				if (pointCount >= 3)
 				{
-					int num2 = ((num >= 100) ? 1 : ((num < 30) ? 4 : 2));
-					int num3 = num * num2;
-					List<Vector3> list2 = new List<Vector3>(num3);
-					for (int j = 0; j < num3; j++)
+					int samplesPerPoint = ((pointCount >= 100) ? 1 : ((pointCount < 30) ? 4 : 2));
+					int sampleCount = pointCount * samplesPerPoint;
+					List<Vector3> samples = new List<Vector3>(sampleCount);
+					for (int j = 0; j < sampleCount; j++)
 					{
-						Vector3 vector = rageSpline.transform.TransformPoint(rageSpline.spline.GetPoint((float)j / (float)num3));
-						list2.Add(new Vector3(vector.x, vector.y, 0f));
+						Vector3 worldPoint = rageSpline.transform.TransformPoint(rageSpline.spline.GetPoint((float)j / (float)sampleCount));
+						samples.Add(new Vector3(worldPoint.x, worldPoint.y, 0f));
 					}
-					list.Add(new SvgContour
+					contours.Add(new SvgContour
 					{
-						points = list2
+						points = samples
 					});
 				}
 			}
-			return list;
+			return contours;
 		}
 
 		private static void NormaliseSvgContours(List<SvgContour> contours)
