@@ -1064,88 +1064,88 @@ namespace CyneRa.SvgImporter
 
 		private static void NormaliseSvgContours(List<SvgContour> contours)
 		{
-			float num = float.MaxValue;
-			float num2 = float.MaxValue;
-			float num3 = float.MinValue;
-			float num4 = float.MinValue;
+			float minX = float.MaxValue;
+			float minY = float.MaxValue;
+			float maxX = float.MinValue;
+			float maxY = float.MinValue;
 			for (int i = 0; i < contours.Count; i++)
 			{
 				for (int j = 0; j < contours[i].points.Count; j++)
 				{
-					Vector3 vector = contours[i].points[j];
-					if (vector.x < num)
+					Vector3 point = contours[i].points[j];
+					if (point.x < minX)
 					{
-						num = vector.x;
+						minX = point.x;
 					}
-					if (vector.x > num3)
+					if (point.x > maxX)
 					{
-						num3 = vector.x;
+						maxX = point.x;
 					}
-					if (vector.y < num2)
+					if (point.y < minY)
 					{
-						num2 = vector.y;
+						minY = point.y;
 					}
-					if (vector.y > num4)
+					if (point.y > maxY)
 					{
-						num4 = vector.y;
+						maxY = point.y;
 					}
 				}
 			}
 			// Scales by the larger extent so the drawing fits a unit square centred on the origin.
 			// For example, a 200 x 100 drawing gets a scale of 0.005 and spans x -0.5..0.5 and y
 			// -0.25..0.25. All-identical or empty input gives Infinity, which falls back to 1.
-			float num5 = 1f / Mathf.Max(num3 - num, num4 - num2);
-			if (float.IsNaN(num5) || float.IsInfinity(num5))
+			float scale = 1f / Mathf.Max(maxX - minX, maxY - minY);
+			if (float.IsNaN(scale) || float.IsInfinity(scale))
 			{
-				num5 = 1f;
+				scale = 1f;
 			}
-			float num6 = 0.5f * (num + num3);
-			float num7 = 0.5f * (num2 + num4);
+			float centreX = 0.5f * (minX + maxX);
+			float centreY = 0.5f * (minY + maxY);
 			for (int k = 0; k < contours.Count; k++)
 			{
-				List<Vector3> list = contours[k].points;
-				for (int l = 0; l < list.Count; l++)
+				List<Vector3> points = contours[k].points;
+				for (int l = 0; l < points.Count; l++)
 				{
-					list[l] = new Vector3((list[l].x - num6) * num5, (list[l].y - num7) * num5, 0f);
+					points[l] = new Vector3((points[l].x - centreX) * scale, (points[l].y - centreY) * scale, 0f);
 				}
 			}
 		}
 
 		private static void SimplifySvgContours(List<SvgContour> contours)
 		{
-			List<List<Vector3>> list = new List<List<Vector3>>(contours.Count);
+			List<List<Vector3>> originalPoints = new List<List<Vector3>>(contours.Count);
 			for (int i = 0; i < contours.Count; i++)
 			{
-				list.Add(contours[i].points);
+				originalPoints.Add(contours[i].points);
 			}
-			float num = 0.0004f;
-			int num2 = 0;
+			float tolerance = 0.0004f;
+			int doublings = 0;
 			while (true)
 			{
-				int num3 = 0;
+				int totalPoints = 0;
 				for (int j = 0; j < contours.Count; j++)
 				{
-					contours[j].points = SimplifySvgContour(list[j], num);
-					num3 += contours[j].points.Count;
+					contours[j].points = SimplifySvgContour(originalPoints[j], tolerance);
+					totalPoints += contours[j].points.Count;
 				}
 				// The tolerance starts at 0.0004 in the normalised unit square and doubles up to
 				// 10 times, to at most about 0.41, until the total is within 6000 points. Each
 				// pass re-simplifies from the original points held in the list, not from the
 				// previous result.
-				if (num3 <= 6000 || num2 >= 10)
+				if (totalPoints <= 6000 || doublings >= 10)
 				{
 					break;
 				}
-				num *= 2f;
-				num2++;
+				tolerance *= 2f;
+				doublings++;
 			}
 			// Contours under 3 points or with area below 1e-5 of the unit square are removed. This
 			// runs after the budget loop because a coarse tolerance can flatten small rings.
-			for (int num4 = contours.Count - 1; num4 >= 0; num4--)
+			for (int contourIndex = contours.Count - 1; contourIndex >= 0; contourIndex--)
 			{
-				if (contours[num4].points.Count < 3 || Mathf.Abs(SignedSvgArea(contours[num4].points)) < 1E-05f)
+				if (contours[contourIndex].points.Count < 3 || Mathf.Abs(SignedSvgArea(contours[contourIndex].points)) < 1E-05f)
 				{
-					contours.RemoveAt(num4);
+					contours.RemoveAt(contourIndex);
 				}
 			}
 		}
@@ -1157,45 +1157,45 @@ namespace CyneRa.SvgImporter
 			{
 				return new List<Vector3>(points);
 			}
-			int num = 1;
-			float num2 = 0f;
+			int farIndex = 1;
+			float farSqrDistance = 0f;
 			for (int i = 1; i < count; i++)
 			{
 				float sqrMagnitude = (points[i] - points[0]).sqrMagnitude;
-				if (sqrMagnitude > num2)
+				if (sqrMagnitude > farSqrDistance)
 				{
-					num2 = sqrMagnitude;
-					num = i;
+					farSqrDistance = sqrMagnitude;
+					farIndex = i;
 				}
 			}
 			// The ring is split at the point farthest from point 0, and each half is simplified as
 			// an open line. Both halves keep their ends, so point 0 and the far point always
 			// survive.
-			List<Vector3> list = points.GetRange(0, num + 1);
-			List<Vector3> list2 = points.GetRange(num, count - num);
+			List<Vector3> firstHalf = points.GetRange(0, farIndex + 1);
+			List<Vector3> secondHalf = points.GetRange(farIndex, count - farIndex);
 			// The second half is closed back to point 0 so its chord spans the wrap-around. Its
 			// first and last points repeat the ends of the first half and are skipped when
 			// joining.
-			list2.Add(points[0]);
-			list = SimplifyOpenSvgContour(list, tolerance);
-			list2 = SimplifyOpenSvgContour(list2, tolerance);
-			List<Vector3> list3 = new List<Vector3>(list.Count + list2.Count - 2);
-			list3.AddRange(list);
-			for (int j = 1; j < list2.Count - 1; j++)
+			secondHalf.Add(points[0]);
+			firstHalf = SimplifyOpenSvgContour(firstHalf, tolerance);
+			secondHalf = SimplifyOpenSvgContour(secondHalf, tolerance);
+			List<Vector3> simplified = new List<Vector3>(firstHalf.Count + secondHalf.Count - 2);
+			simplified.AddRange(firstHalf);
+			for (int j = 1; j < secondHalf.Count - 1; j++)
 			{
-				list3.Add(list2[j]);
+				simplified.Add(secondHalf[j]);
 			}
 			// If simplification leaves fewer than 3 points, three points spread at thirds of the
 			// original ring are used instead. The contour stays a polygon, and the area check
 			// later decides whether it is kept.
-			if (list3.Count < 3)
+			if (simplified.Count < 3)
 			{
-				list3.Clear();
-				list3.Add(points[0]);
-				list3.Add(points[count / 3]);
-				list3.Add(points[2 * count / 3]);
+				simplified.Clear();
+				simplified.Add(points[0]);
+				simplified.Add(points[count / 3]);
+				simplified.Add(points[2 * count / 3]);
 			}
-			return list3;
+			return simplified;
 		}
 
 		private static List<Vector3> SimplifyOpenSvgContour(List<Vector3> points, float tolerance)
@@ -1205,85 +1205,85 @@ namespace CyneRa.SvgImporter
 			{
 				return new List<Vector3>(points);
 			}
-			bool[] array = new bool[count];
-			array[0] = true;
-			array[count - 1] = true;
-			float num = tolerance * tolerance;
+			bool[] keep = new bool[count];
+			keep[0] = true;
+			keep[count - 1] = true;
+			float sqrTolerance = tolerance * tolerance;
 			Stack<int> stack = new Stack<int>();
 			stack.Push(0);
 			stack.Push(count - 1);
 			while (stack.Count > 0)
 			{
-				int num2 = stack.Pop();
-				int num3 = stack.Pop();
+				int end = stack.Pop();
+				int start = stack.Pop();
 				// The stack holds (start, end) pairs pushed start first, so end pops first. Any
 				// range with no interior point needs no further split.
-				if (num2 <= num3 + 1)
+				if (end <= start + 1)
 				{
 					continue;
 				}
-				float num4 = 0f;
-				int num5 = -1;
-				for (int i = num3 + 1; i < num2; i++)
+				float maxSqrDistance = 0f;
+				int farIndex = -1;
+				for (int i = start + 1; i < end; i++)
 				{
-					float num6 = SqrDistanceToSvgSegment(points[i], points[num3], points[num2]);
-					if (!(num6 <= num4))
+					float sqrDistance = SqrDistanceToSvgSegment(points[i], points[start], points[end]);
+					if (!(sqrDistance <= maxSqrDistance))
 					{
-						num4 = num6;
-						num5 = i;
+						maxSqrDistance = sqrDistance;
+						farIndex = i;
 					}
 				}
 				// Points within the tolerance of the chord are dropped. Otherwise the farthest
 				// point is kept and both halves are queued, which is iterative Douglas-Peucker
 				// with no recursion depth limit.
-				if (num5 >= 0 && !(num4 < num))
+				if (farIndex >= 0 && !(maxSqrDistance < sqrTolerance))
 				{
-					array[num5] = true;
-					stack.Push(num3);
-					stack.Push(num5);
-					stack.Push(num5);
-					stack.Push(num2);
+					keep[farIndex] = true;
+					stack.Push(start);
+					stack.Push(farIndex);
+					stack.Push(farIndex);
+					stack.Push(end);
 				}
 			}
-			List<Vector3> list = new List<Vector3>(count);
+			List<Vector3> kept = new List<Vector3>(count);
 			for (int j = 0; j < count; j++)
 			{
-				if (!array[j])
+				if (!keep[j])
 				{
 					continue;
 				}
-				if (list.Count > 0 && (points[j] - list[list.Count - 1]).sqrMagnitude < 1E-10f)
+				if (kept.Count > 0 && (points[j] - kept[kept.Count - 1]).sqrMagnitude < 1E-10f)
 				{
 					continue;
 				}
-				list.Add(points[j]);
+				kept.Add(points[j]);
 			}
-			return list;
+			return kept;
 		}
 
 		private static float SqrDistanceToSvgSegment(Vector3 point, Vector3 start, Vector3 end)
 		{
-			float num = end.x - start.x;
-			float num2 = end.y - start.y;
-			float num3 = point.x - start.x;
-			float num4 = point.y - start.y;
-			float num5 = num * num + num2 * num2;
-			if (num5 < 1E-12f)
+			float segmentX = end.x - start.x;
+			float segmentY = end.y - start.y;
+			float relativeX = point.x - start.x;
+			float relativeY = point.y - start.y;
+			float segmentSqrLength = segmentX * segmentX + segmentY * segmentY;
+			if (segmentSqrLength < 1E-12f)
 			{
-				return num3 * num3 + num4 * num4;
+				return relativeX * relativeX + relativeY * relativeY;
 			}
-			float num6 = Mathf.Clamp01((num3 * num + num4 * num2) / num5);
-			float num7 = num3 - num6 * num;
-			float num8 = num4 - num6 * num2;
-			return num7 * num7 + num8 * num8;
+			float t = Mathf.Clamp01((relativeX * segmentX + relativeY * segmentY) / segmentSqrLength);
+			float dx = relativeX - t * segmentX;
+			float dy = relativeY - t * segmentY;
+			return dx * dx + dy * dy;
 		}
 
 		private static bool TryGetSvgSolidFillColor(RageSpline[] splines, out Color fillColor, out string failureReason)
 		{
 			fillColor = Color.white;
 			failureReason = null;
-			bool flag = false;
-			bool flag2 = false;
+			bool foundFill = false;
+			bool hasMixedColours = false;
 			for (int i = 0; i < splines.Length; i++)
 			{
 				RageSpline rageSpline = splines[i];
@@ -1298,25 +1298,25 @@ namespace CyneRa.SvgImporter
 					failureReason = "mixed fills, gradients, or outlines must remain separate shapes";
 					return false;
 				}
-				Color fillColor2 = rageSpline.GetFillColor1();
-				if (!flag)
+				Color splineColor = rageSpline.GetFillColor1();
+				if (!foundFill)
 				{
-					fillColor = fillColor2;
+					fillColor = splineColor;
 					// Colours differing by more than one 8-bit step in any channel count as
 					// distinct.
-					flag = true;
+					foundFill = true;
 				}
-				else if (Mathf.Abs(fillColor2.r - fillColor.r) > 1f / 255f || Mathf.Abs(fillColor2.g - fillColor.g) > 1f / 255f || Mathf.Abs(fillColor2.b - fillColor.b) > 1f / 255f || Mathf.Abs(fillColor2.a - fillColor.a) > 1f / 255f)
+				else if (Mathf.Abs(splineColor.r - fillColor.r) > 1f / 255f || Mathf.Abs(splineColor.g - fillColor.g) > 1f / 255f || Mathf.Abs(splineColor.b - fillColor.b) > 1f / 255f || Mathf.Abs(splineColor.a - fillColor.a) > 1f / 255f)
 				{
-					flag2 = true;
+					hasMixedColours = true;
 				}
 			}
-			if (!flag)
+			if (!foundFill)
 			{
 				failureReason = "no solid fill was found";
 				return false;
 			}
-			if (flag2)
+			if (hasMixedColours)
 			{
 				// With 32 or fewer pieces, differing colours refuse the merge so the per-piece
 				// fallback can keep them. Above 32 pieces that fallback is refused, so the pieces
@@ -1350,7 +1350,7 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			bool flag = spline.GetFill() switch
+			bool fillVisible = spline.GetFill() switch
 			{
 				RageSpline.Fill.Solid => spline.GetFillColor1().a > 0.003921569f, 
 				RageSpline.Fill.Hollow => false, 
@@ -1358,7 +1358,7 @@ namespace CyneRa.SvgImporter
 			};
 			// The stroke is visible only with an outline, a width over 1e-5 and alpha above one
 			// 8-bit step.
-			return flag | (spline.GetOutline() != RageSpline.Outline.None && spline.GetOutlineWidth() > 1E-05f && spline.GetOutlineColor1().a > 0.003921569f);
+			return fillVisible | (spline.GetOutline() != RageSpline.Outline.None && spline.GetOutlineWidth() > 1E-05f && spline.GetOutlineColor1().a > 0.003921569f);
 		}
 
 		private static bool IsSvgStrokeOnly(RageSpline spline)
@@ -1398,17 +1398,17 @@ namespace CyneRa.SvgImporter
 		private static bool ResolveSvgFillContours(List<SvgContour> contours, bool useEvenOddFill, out string failureReason)
 		{
 			failureReason = null;
-			Paths64 paths64 = new Paths64(contours.Count);
+			Paths64 subjects = new Paths64(contours.Count);
 			for (int i = 0; i < contours.Count; i++)
 			{
-				List<Vector3> list = contours[i].points;
-				Path64 path = new Path64(list.Count);
-				for (int j = 0; j < list.Count; j++)
+				List<Vector3> points = contours[i].points;
+				Path64 path = new Path64(points.Count);
+				for (int j = 0; j < points.Count; j++)
 				{
 					// Clipper works in integers, so coordinates are scaled by 1e6. In the
 					// normalised -0.5..0.5 range this keeps about a millionth of the drawing size
 					// as resolution with no overflow risk.
-					Point64 pt = new Point64((long)Math.Round((double)(list[j].x * 1000000f)), (long)Math.Round((double)(list[j].y * 1000000f)));
+					Point64 pt = new Point64((long)Math.Round((double)(points[j].x * 1000000f)), (long)Math.Round((double)(points[j].y * 1000000f)));
 					if (path.Count <= 0 || !(path[path.Count - 1] == pt))
 					{
 						path.Add(pt);
@@ -1425,17 +1425,17 @@ namespace CyneRa.SvgImporter
 					path = Clipper.TrimCollinear(path);
 					if (path.Count >= 3)
 					{
-						paths64.Add(path);
+						subjects.Add(path);
 					}
 				}
 			}
-			if (paths64.Count == 0)
+			if (subjects.Count == 0)
 			{
 				failureReason = "all contours collapsed while cleaning";
 				return false;
 			}
 			Clipper64 clipper = new Clipper64();
-			clipper.AddSubject(paths64);
+			clipper.AddSubject(subjects);
 			PolyTree64 polytree = new PolyTree64();
 			FillRule fillRule = (useEvenOddFill ? FillRule.EvenOdd : FillRule.NonZero);
 			// The union with the file's fill rule merges overlaps and turns even-odd or winding
@@ -1445,12 +1445,12 @@ namespace CyneRa.SvgImporter
 				failureReason = "the SVG fill could not be resolved";
 				return false;
 			}
-			List<SvgContour> list2 = new List<SvgContour>(paths64.Count);
+			List<SvgContour> resolved = new List<SvgContour>(subjects.Count);
 			for (int k = 0; k < polytree.Count; k++)
 			{
-				AddSvgPolyTreeContour(polytree[k], -1, list2);
+				AddSvgPolyTreeContour(polytree[k], -1, resolved);
 			}
-			if (list2.Count == 0)
+			if (resolved.Count == 0)
 			{
 				failureReason = "the SVG fill resolved to no solid areas";
 				return false;
@@ -1458,7 +1458,7 @@ namespace CyneRa.SvgImporter
 			// Contours are replaced in place only on success, so on failure the caller's list
 			// keeps its earlier contents.
 			contours.Clear();
-			contours.AddRange(list2);
+			contours.AddRange(resolved);
 			return true;
 		}
 
@@ -1469,18 +1469,18 @@ namespace CyneRa.SvgImporter
 			{
 				return;
 			}
-			float num = 1E-06f;
-			List<Vector3> list = new List<Vector3>(polygon.Count);
+			float clipperToWorld = 1E-06f;
+			List<Vector3> points = new List<Vector3>(polygon.Count);
 			for (int i = 0; i < polygon.Count; i++)
 			{
-				list.Add(new Vector3((float)polygon[i].X * num, (float)polygon[i].Y * num, 0f));
+				points.Add(new Vector3((float)polygon[i].X * clipperToWorld, (float)polygon[i].Y * clipperToWorld, 0f));
 			}
 			SvgContour svgContour = new SvgContour
 			{
-				points = list,
+				points = points,
 				isHole = node.IsHole,
 				parent = parent,
-				signedArea = SignedSvgArea(list)
+				signedArea = SignedSvgArea(points)
 			};
 			// Clipper reports hole status through the tree, but the winding of its output can
 			// disagree with it. Outer rings are made counter-clockwise (positive area) and holes
@@ -1492,25 +1492,25 @@ namespace CyneRa.SvgImporter
 			}
 			// The node's own index is recorded before recursion, so children point at it as their
 			// parent. Because of depth-first order, a parent always comes before its children.
-			int count = contours.Count;
+			int nodeIndex = contours.Count;
 			contours.Add(svgContour);
 			for (int j = 0; j < node.Count; j++)
 			{
-				AddSvgPolyTreeContour(node[j], count, contours);
+				AddSvgPolyTreeContour(node[j], nodeIndex, contours);
 			}
 		}
 
 		private static float SignedSvgArea(List<Vector3> points)
 		{
-			float num = 0f;
+			float twiceArea = 0f;
 			int index = 0;
-			int index2 = points.Count - 1;
+			int previousIndex = points.Count - 1;
 			for (; index < points.Count; index++)
 			{
-				num += points[index2].x * points[index].y - points[index].x * points[index2].y;
-				index2 = index;
+				twiceArea += points[previousIndex].x * points[index].y - points[index].x * points[previousIndex].y;
+				previousIndex = index;
 			}
-			return 0.5f * num;
+			return 0.5f * twiceArea;
 		}
 
 		private static bool AppendSvgSolid(SvgContour solid, List<SvgContour> holes, float halfDepth, List<Vector3> vertices, List<int> triangles)
@@ -1523,42 +1523,42 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			int count = vertices.Count;
+			int backStart = vertices.Count;
 			for (int i = 0; i < capVertices.Length; i++)
 			{
 				vertices.Add(new Vector3(capVertices[i].x, capVertices[i].y, 0f - halfDepth));
 			}
-			int count2 = vertices.Count;
+			int frontStart = vertices.Count;
 			for (int j = 0; j < capVertices.Length; j++)
 			{
 				vertices.Add(new Vector3(capVertices[j].x, capVertices[j].y, halfDepth));
 			}
 			for (int k = 0; k + 2 < capTriangles.Length; k += 3)
 			{
-				int num = capTriangles[k];
-				int num2 = capTriangles[k + 1];
-				int num3 = capTriangles[k + 2];
-				Vector3 vector = capVertices[num];
-				Vector3 vector2 = capVertices[num2];
-				Vector3 vector3 = capVertices[num3];
+				int corner0 = capTriangles[k];
+				int corner1 = capTriangles[k + 1];
+				int corner2 = capTriangles[k + 2];
+				Vector3 p0 = capVertices[corner0];
+				Vector3 p1 = capVertices[corner1];
+				Vector3 p2 = capVertices[corner2];
 				// The cap triangles come back from the triangulator in either winding. A positive
 				// cross product means counter-clockwise, so two corners are swapped to make every
 				// back-cap triangle clockwise. The front cap is then emitted in the reverse order
 				// so each cap faces outward.
-				if ((vector2.x - vector.x) * (vector3.y - vector.y) - (vector3.x - vector.x) * (vector2.y - vector.y) > 0f)
+				if ((p1.x - p0.x) * (p2.y - p0.y) - (p2.x - p0.x) * (p1.y - p0.y) > 0f)
 				{
-					int num4 = num2;
-					num2 = num3;
-					num3 = num4;
+					int swap = corner1;
+					corner1 = corner2;
+					corner2 = swap;
 				}
-				triangles.Add(count + num);
-				triangles.Add(count + num2);
-				triangles.Add(count + num3);
+				triangles.Add(backStart + corner0);
+				triangles.Add(backStart + corner1);
+				triangles.Add(backStart + corner2);
 				// The front cap (at +halfDepth) uses the reversed order of the back cap, so the
 				// two caps face opposite ways.
-				triangles.Add(count2 + num);
-				triangles.Add(count2 + num3);
-				triangles.Add(count2 + num2);
+				triangles.Add(frontStart + corner0);
+				triangles.Add(frontStart + corner2);
+				triangles.Add(frontStart + corner1);
 			}
 			AppendSvgWall(solid, halfDepth, vertices, triangles);
 			if (holes != null)
@@ -1585,34 +1585,34 @@ namespace CyneRa.SvgImporter
 						polygon.AddHole(new Polygon(ToPoly2TriPoints(holes[i].points)));
 					}
 				}
-				DTSweepContext dTSweepContext = new DTSweepContext();
-				dTSweepContext.PrepareTriangulation(polygon);
-				DTSweep.Triangulate(dTSweepContext);
+				DTSweepContext sweepContext = new DTSweepContext();
+				sweepContext.PrepareTriangulation(polygon);
+				DTSweep.Triangulate(sweepContext);
 				// Poly2Tri shares point objects between triangles, so the vertex code deduplicates
 				// them into one indexed vertex each. The 1e4 scale applied before triangulation is
 				// undone here.
-				Dictionary<uint, int> dictionary = new Dictionary<uint, int>();
-				List<Vector3> list = new List<Vector3>();
+				Dictionary<uint, int> vertexIndexByCode = new Dictionary<uint, int>();
+				List<Vector3> vertices = new List<Vector3>();
 				foreach (DelaunayTriangle triangle in polygon.Triangles)
 				{
 					foreach (TriangulationPoint point in triangle.Points)
 					{
-						if (!dictionary.ContainsKey(point.VertexCode))
+						if (!vertexIndexByCode.ContainsKey(point.VertexCode))
 						{
-							dictionary[point.VertexCode] = list.Count;
-							list.Add(new Vector3(point.Xf * 0.0001f, point.Yf * 0.0001f, 0f));
+							vertexIndexByCode[point.VertexCode] = vertices.Count;
+							vertices.Add(new Vector3(point.Xf * 0.0001f, point.Yf * 0.0001f, 0f));
 						}
 					}
 				}
-				List<int> list2 = new List<int>(polygon.Triangles.Count * 3);
-				foreach (DelaunayTriangle triangle2 in polygon.Triangles)
+				List<int> triangles = new List<int>(polygon.Triangles.Count * 3);
+				foreach (DelaunayTriangle triangle in polygon.Triangles)
 				{
-					list2.Add(dictionary[triangle2.Points[0].VertexCode]);
-					list2.Add(dictionary[triangle2.Points[1].VertexCode]);
-					list2.Add(dictionary[triangle2.Points[2].VertexCode]);
+					triangles.Add(vertexIndexByCode[triangle.Points[0].VertexCode]);
+					triangles.Add(vertexIndexByCode[triangle.Points[1].VertexCode]);
+					triangles.Add(vertexIndexByCode[triangle.Points[2].VertexCode]);
 				}
-				capVertices = list.ToArray();
-				capTriangles = list2.ToArray();
+				capVertices = vertices.ToArray();
+				capTriangles = triangles.ToArray();
 				return capVertices.Length != 0 && capTriangles.Length != 0;
 			}
 			catch (Exception ex)
@@ -1624,44 +1624,44 @@ namespace CyneRa.SvgImporter
 
 		private static List<PolygonPoint> ToPoly2TriPoints(List<Vector3> points)
 		{
-			List<PolygonPoint> list = new List<PolygonPoint>(points.Count);
+			List<PolygonPoint> polygonPoints = new List<PolygonPoint>(points.Count);
 			for (int i = 0; i < points.Count; i++)
 			{
 				// Scaled by 1e4 before triangulating, so the sweep does not work on very small
 				// normalised coordinates. The inverse 0.0001 is applied to the output.
-				list.Add(new PolygonPoint(points[i].x * 10000f, points[i].y * 10000f));
+				polygonPoints.Add(new PolygonPoint(points[i].x * 10000f, points[i].y * 10000f));
 			}
-			return list;
+			return polygonPoints;
 		}
 
 		private static void AppendSvgWall(SvgContour contour, float halfDepth, List<Vector3> vertices, List<int> triangles)
 		{
-			int count = contour.points.Count;
-			if (count < 3)
+			int pointCount = contour.points.Count;
+			if (pointCount < 3)
 			{
 				return;
 			}
-			int count2 = vertices.Count;
-			for (int i = 0; i < count; i++)
+			int firstVertex = vertices.Count;
+			for (int i = 0; i < pointCount; i++)
 			{
-				Vector3 vector = contour.points[i];
-				vertices.Add(new Vector3(vector.x, vector.y, 0f - halfDepth));
-				vertices.Add(new Vector3(vector.x, vector.y, halfDepth));
+				Vector3 point = contour.points[i];
+				vertices.Add(new Vector3(point.x, point.y, 0f - halfDepth));
+				vertices.Add(new Vector3(point.x, point.y, halfDepth));
 			}
 			// Each contour point has two vertices, back at 2*j and front at 2*j+1, so each edge j
 			// to j+1 becomes a quad of two triangles. The modulo closes the ring from the last
 			// point back to the first.
-			for (int j = 0; j < count; j++)
+			for (int j = 0; j < pointCount; j++)
 			{
-				int num = (j + 1) % count;
-				int num2 = count2 + 2 * j;
-				int num3 = count2 + 2 * num;
-				triangles.Add(num2);
-				triangles.Add(num3);
-				triangles.Add(num3 + 1);
-				triangles.Add(num2);
-				triangles.Add(num3 + 1);
-				triangles.Add(num2 + 1);
+				int next = (j + 1) % pointCount;
+				int backVertex = firstVertex + 2 * j;
+				int nextBackVertex = firstVertex + 2 * next;
+				triangles.Add(backVertex);
+				triangles.Add(nextBackVertex);
+				triangles.Add(nextBackVertex + 1);
+				triangles.Add(backVertex);
+				triangles.Add(nextBackVertex + 1);
+				triangles.Add(backVertex + 1);
 			}
 		}
 
