@@ -1744,7 +1744,7 @@ namespace CyneRa.SvgImporter
 		{
 			if (!(viewShape == null) && IsImportedSvgShape(meshData) && (TryGetStoredSvgColor(meshData, "svg-color:", out var color) || TryGetLegacySvgIconColor(meshData, out color)))
 			{
-				ApplySvgShapeColor(viewShape, color, TryGetStoredSvgColor(meshData, "svg-color2:", out var color2) ? new Color?(color2) : ((Color?)null));
+				ApplySvgShapeColor(viewShape, color, TryGetStoredSvgColor(meshData, "svg-color2:", out var secondaryColor) ? new Color?(secondaryColor) : ((Color?)null));
 			}
 		}
 
@@ -1753,11 +1753,11 @@ namespace CyneRa.SvgImporter
 			if (!(viewShape == null) && !(viewShape.meshForDisplay == null))
 			{
 				Bounds bounds = viewShape.meshForDisplay.bounds;
-				Vector3 vector = viewShape.transform.localToWorldMatrix.MultiplyPoint(bounds.center + Vector3.forward * bounds.extents.z);
+				Vector3 backCentre = viewShape.transform.localToWorldMatrix.MultiplyPoint(bounds.center + Vector3.forward * bounds.extents.z);
 				// Moves the shape so its back face rests on z=0.
-				if (!Mathf.Approximately(vector.z, 0f))
+				if (!Mathf.Approximately(backCentre.z, 0f))
 				{
-					viewShape.Move(new Vector3(0f, 0f, 0f - vector.z), ShapeManager.Instance.CurrentTime, true, true);
+					viewShape.Move(new Vector3(0f, 0f, 0f - backCentre.z), ShapeManager.Instance.CurrentTime, true, true);
 				}
 			}
 		}
@@ -1785,19 +1785,19 @@ namespace CyneRa.SvgImporter
 		private static bool TryGetLegacySvgIconColor(DataModelMesh meshData, out Color color)
 		{
 			color = Color.white;
-			Texture2D texture2D = meshData.GetLargeTexture();
-			if (texture2D == null || !texture2D.isReadable)
+			Texture2D icon = meshData.GetLargeTexture();
+			if (icon == null || !icon.isReadable)
 			{
-				texture2D = meshData.GetTexture();
+				icon = meshData.GetTexture();
 			}
-			if (texture2D == null || !texture2D.isReadable)
+			if (icon == null || !icon.isReadable)
 			{
 				return false;
 			}
 			Color32[] pixels;
 			try
 			{
-				pixels = texture2D.GetPixels32();
+				pixels = icon.GetPixels32();
 			}
 			catch (UnityException)
 			{
@@ -1810,22 +1810,22 @@ namespace CyneRa.SvgImporter
 			// The pixel farthest in RGB from the first pixel, assumed to be background, is taken
 			// as the shape colour. A squared distance under 64 (about 8 levels) means a flat image
 			// with no usable colour.
-			Color32 color2 = pixels[0];
-			Color32 result = color2;
-			int num = 0;
+			Color32 background = pixels[0];
+			Color32 result = background;
+			int maxSqrDistance = 0;
 			for (int i = 1; i < pixels.Length; i++)
 			{
-				int num2 = pixels[i].r - color2.r;
-				int num3 = pixels[i].g - color2.g;
-				int num4 = pixels[i].b - color2.b;
-				int num5 = num2 * num2 + num3 * num3 + num4 * num4;
-				if (num5 > num)
+				int dr = pixels[i].r - background.r;
+				int dg = pixels[i].g - background.g;
+				int db = pixels[i].b - background.b;
+				int sqrDistance = dr * dr + dg * dg + db * db;
+				if (sqrDistance > maxSqrDistance)
 				{
-					num = num5;
+					maxSqrDistance = sqrDistance;
 					result = pixels[i];
 				}
 			}
-			if (num < 64)
+			if (maxSqrDistance < 64)
 			{
 				return false;
 			}
@@ -1844,7 +1844,7 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			bool flag = false;
+			bool hasImportIdTag = false;
 			for (int i = 0; i < meshData.tagDatas.Count; i++)
 			{
 				string text = meshData.tagDatas[i].text;
@@ -1854,12 +1854,12 @@ namespace CyneRa.SvgImporter
 				}
 				if (!string.IsNullOrEmpty(text) && text.StartsWith("svg-import:", StringComparison.OrdinalIgnoreCase))
 				{
-					flag = true;
+					hasImportIdTag = true;
 				}
 			}
 			// Shapes with the count tag always count. Shapes with only an import-id tag do not.
 			// Shapes with neither count, and none count while the limit is ignored.
-			return !flag;
+			return !hasImportIdTag;
 		}
 
 		private static void MarkNextCanvasStepAsDrawnShape(bool bIsInDrawer)
@@ -1900,14 +1900,14 @@ namespace CyneRa.SvgImporter
 				UnityEngine.Debug.LogWarning((object)("SVG import: could not paint a drawer thumbnail for " + newMesh.meshName));
 				return;
 			}
-			Texture2D texture2D = new Texture2D(256, 256, TextureFormat.ARGB32, mipChain: false);
-			texture2D.SetPixels32(largeIcon.GetPixels32());
-			texture2D.Apply();
+			Texture2D thumbnail = new Texture2D(256, 256, TextureFormat.ARGB32, mipChain: false);
+			thumbnail.SetPixels32(largeIcon.GetPixels32());
+			thumbnail.Apply();
 			// The small thumbnail is a bilinear downscale of a copy, so the large icon is left
 			// untouched.
-			TextureScale.Bilinear(texture2D, 64, 64);
+			TextureScale.Bilinear(thumbnail, 64, 64);
 			newMesh.largeTexture = largeIcon;
-			newMesh.texture = texture2D;
+			newMesh.texture = thumbnail;
 			// The small and the large icon are both saved.
 			newMesh.SaveTexture(isThumbnail: true, isExtra: false);
 			newMesh.SaveTexture(isThumbnail: false, isExtra: false);
@@ -1919,167 +1919,167 @@ namespace CyneRa.SvgImporter
 			{
 				return null;
 			}
-			float num = float.MaxValue;
-			float num2 = float.MaxValue;
-			float num3 = float.MinValue;
-			float num4 = float.MinValue;
+			float minX = float.MaxValue;
+			float minY = float.MaxValue;
+			float maxX = float.MinValue;
+			float maxY = float.MinValue;
 			for (int i = 0; i < vertices.Length; i++)
 			{
-				Vector3 vector = vertices[i];
-				if (vector.x < num)
+				Vector3 vertex = vertices[i];
+				if (vertex.x < minX)
 				{
-					num = vector.x;
+					minX = vertex.x;
 				}
-				if (vector.x > num3)
+				if (vertex.x > maxX)
 				{
-					num3 = vector.x;
+					maxX = vertex.x;
 				}
-				if (vector.y < num2)
+				if (vertex.y < minY)
 				{
-					num2 = vector.y;
+					minY = vertex.y;
 				}
-				if (vector.y > num4)
+				if (vertex.y > maxY)
 				{
-					num4 = vector.y;
+					maxY = vertex.y;
 				}
 			}
-			float num5 = Mathf.Max(num3 - num, num4 - num2);
-			if (num5 <= 0f || float.IsNaN(num5) || float.IsInfinity(num5))
+			float extent = Mathf.Max(maxX - minX, maxY - minY);
+			if (extent <= 0f || float.IsNaN(extent) || float.IsInfinity(extent))
 			{
 				return null;
 			}
 			// The drawing fills 88% of the icon and is centred. For example, at size 256 with
 			// extent 2, the scale is 112.64.
-			float scale = (float)size * 0.88f / num5;
-			float offsetX = 0.5f * ((float)size - (num + num3) * scale);
-			float offsetY = 0.5f * ((float)size - (num2 + num4) * scale);
+			float scale = (float)size * 0.88f / extent;
+			float offsetX = 0.5f * ((float)size - (minX + maxX) * scale);
+			float offsetY = 0.5f * ((float)size - (minY + maxY) * scale);
 			bool[] covered = new bool[size * size];
 			for (int j = 0; j + 2 < triangles.Length; j += 3)
 			{
 				FillSvgIconTriangle(covered, size, vertices[triangles[j]], vertices[triangles[j + 1]], vertices[triangles[j + 2]], scale, offsetX, offsetY);
 			}
-			Color32 color = fillColor;
-			color.a = byte.MaxValue;
-			Color32 color2 = GetSvgIconBackground(fillColor);
-			Color32[] array = new Color32[covered.Length];
-			bool flag = false;
-			for (int k = 0; k < array.Length; k++)
+			Color32 shapeColor = fillColor;
+			shapeColor.a = byte.MaxValue;
+			Color32 backgroundColor = GetSvgIconBackground(fillColor);
+			Color32[] pixels = new Color32[covered.Length];
+			bool anyCovered = false;
+			for (int k = 0; k < pixels.Length; k++)
 			{
-				array[k] = (covered[k] ? color : color2);
-				flag |= covered[k];
+				pixels[k] = (covered[k] ? shapeColor : backgroundColor);
+				anyCovered |= covered[k];
 			}
-			if (!flag)
+			if (!anyCovered)
 			{
 				return null;
 			}
-			Texture2D texture2D = new Texture2D(size, size, TextureFormat.ARGB32, mipChain: false);
-			texture2D.SetPixels32(array);
-			texture2D.Apply();
-			texture2D.name = "SVG import icon";
-			return texture2D;
+			Texture2D icon = new Texture2D(size, size, TextureFormat.ARGB32, mipChain: false);
+			icon.SetPixels32(pixels);
+			icon.Apply();
+			icon.name = "SVG import icon";
+			return icon;
 		}
 
 		private static Texture2D RasterizeSvgGroupIcon(List<DataModelMesh> pieces, List<Color> colors, List<Vector3> layouts, int size)
 		{
-			float num = float.MaxValue;
-			float num2 = float.MaxValue;
-			float num3 = float.MinValue;
-			float num4 = float.MinValue;
+			float minX = float.MaxValue;
+			float minY = float.MaxValue;
+			float maxX = float.MinValue;
+			float maxY = float.MinValue;
 			for (int i = 0; i < pieces.Count; i++)
 			{
-				Vector3[] array = pieces[i].vertices;
-				if (array == null)
+				Vector3[] pieceVertices = pieces[i].vertices;
+				if (pieceVertices == null)
 				{
 					continue;
 				}
-				for (int j = 0; j < array.Length; j++)
+				for (int j = 0; j < pieceVertices.Length; j++)
 				{
-					float num5 = array[j].x * layouts[i].z + layouts[i].x;
-					float num6 = array[j].y * layouts[i].z + layouts[i].y;
-					if (num5 < num)
+					float x = pieceVertices[j].x * layouts[i].z + layouts[i].x;
+					float y = pieceVertices[j].y * layouts[i].z + layouts[i].y;
+					if (x < minX)
 					{
-						num = num5;
+						minX = x;
 					}
-					if (num5 > num3)
+					if (x > maxX)
 					{
-						num3 = num5;
+						maxX = x;
 					}
-					if (num6 < num2)
+					if (y < minY)
 					{
-						num2 = num6;
+						minY = y;
 					}
-					if (num6 > num4)
+					if (y > maxY)
 					{
-						num4 = num6;
+						maxY = y;
 					}
 				}
 			}
-			float num7 = Mathf.Max(num3 - num, num4 - num2);
-			if (num7 <= 0f || float.IsNaN(num7) || float.IsInfinity(num7))
+			float extent = Mathf.Max(maxX - minX, maxY - minY);
+			if (extent <= 0f || float.IsNaN(extent) || float.IsInfinity(extent))
 			{
 				return null;
 			}
-			float scale = (float)size * 0.88f / num7;
-			float offsetX = 0.5f * ((float)size - (num + num3) * scale);
-			float offsetY = 0.5f * ((float)size - (num2 + num4) * scale);
+			float scale = (float)size * 0.88f / extent;
+			float offsetX = 0.5f * ((float)size - (minX + maxX) * scale);
+			float offsetY = 0.5f * ((float)size - (minY + maxY) * scale);
 			Color32 background = GetSvgIconBackground(colors[0]);
-			Color32[] array2 = new Color32[size * size];
-			for (int k = 0; k < array2.Length; k++)
+			Color32[] pixels = new Color32[size * size];
+			for (int k = 0; k < pixels.Length; k++)
 			{
-				array2[k] = background;
+				pixels[k] = background;
 			}
-			bool[] array3 = new bool[size * size];
-			bool flag = false;
+			bool[] pieceCoverage = new bool[size * size];
+			bool anyCovered = false;
 			// Pieces are painted from last to first, so piece 0 ends on top. Each piece gets its
 			// own coverage mask so colours overwrite rather than mix.
-			for (int num8 = pieces.Count - 1; num8 >= 0; num8--)
+			for (int pieceIndex = pieces.Count - 1; pieceIndex >= 0; pieceIndex--)
 			{
-				Vector3[] array4 = pieces[num8].vertices;
-				int[] array5 = pieces[num8].triangles;
-				if (array4 == null || array5 == null || array4.Length < 3 || array5.Length < 3)
+				Vector3[] pieceVertices = pieces[pieceIndex].vertices;
+				int[] pieceTriangles = pieces[pieceIndex].triangles;
+				if (pieceVertices == null || pieceTriangles == null || pieceVertices.Length < 3 || pieceTriangles.Length < 3)
 				{
 					continue;
 				}
 				// The layouts store offsets and scale relative to the group's largest side,
 				// matching the placement used on the canvas.
-				float scale2 = scale * layouts[num8].z;
-				float offsetX2 = offsetX + layouts[num8].x * scale;
-				float offsetY2 = offsetY + layouts[num8].y * scale;
-				Array.Clear(array3, 0, array3.Length);
-				for (int l = 0; l + 2 < array5.Length; l += 3)
+				float pieceScale = scale * layouts[pieceIndex].z;
+				float pieceOffsetX = offsetX + layouts[pieceIndex].x * scale;
+				float pieceOffsetY = offsetY + layouts[pieceIndex].y * scale;
+				Array.Clear(pieceCoverage, 0, pieceCoverage.Length);
+				for (int l = 0; l + 2 < pieceTriangles.Length; l += 3)
 				{
-					FillSvgIconTriangle(array3, size, array4[array5[l]], array4[array5[l + 1]], array4[array5[l + 2]], scale2, offsetX2, offsetY2);
+					FillSvgIconTriangle(pieceCoverage, size, pieceVertices[pieceTriangles[l]], pieceVertices[pieceTriangles[l + 1]], pieceVertices[pieceTriangles[l + 2]], pieceScale, pieceOffsetX, pieceOffsetY);
 				}
-				Color32 color = colors[num8];
-				color.a = byte.MaxValue;
-				for (int m = 0; m < array3.Length; m++)
+				Color32 pieceColor = colors[pieceIndex];
+				pieceColor.a = byte.MaxValue;
+				for (int m = 0; m < pieceCoverage.Length; m++)
 				{
-					if (array3[m])
+					if (pieceCoverage[m])
 					{
-						array2[m] = color;
-						flag = true;
+						pixels[m] = pieceColor;
+						anyCovered = true;
 					}
 				}
 			}
-			if (!flag)
+			if (!anyCovered)
 			{
 				return null;
 			}
-			Texture2D texture2D = new Texture2D(size, size, TextureFormat.ARGB32, mipChain: false);
-			texture2D.SetPixels32(array2);
-			texture2D.Apply();
-			texture2D.name = "SVG import group icon";
-			return texture2D;
+			Texture2D icon = new Texture2D(size, size, TextureFormat.ARGB32, mipChain: false);
+			icon.SetPixels32(pixels);
+			icon.Apply();
+			icon.name = "SVG import group icon";
+			return icon;
 		}
 
 		private static Color32 GetSvgIconBackground(Color fillColor)
 		{
-			float num = fillColor.r - (float)SVG_ICON_BACKGROUND.r / 255f;
-			float num2 = fillColor.g - (float)SVG_ICON_BACKGROUND.g / 255f;
-			float num3 = fillColor.b - (float)SVG_ICON_BACKGROUND.b / 255f;
+			float dr = fillColor.r - (float)SVG_ICON_BACKGROUND.r / 255f;
+			float dg = fillColor.g - (float)SVG_ICON_BACKGROUND.g / 255f;
+			float db = fillColor.b - (float)SVG_ICON_BACKGROUND.b / 255f;
 			// When the fill is close to the teal background (squared distance under 0.02), the
 			// icon background switches to white so the shape stays visible.
-			if (num * num + num2 * num2 + num3 * num3 < 0.02f)
+			if (dr * dr + dg * dg + db * db < 0.02f)
 			{
 				return new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
 			}
@@ -2088,39 +2088,39 @@ namespace CyneRa.SvgImporter
 
 		private static void FillSvgIconTriangle(bool[] covered, int size, Vector3 a, Vector3 b, Vector3 c, float scale, float offsetX, float offsetY)
 		{
-			float num = a.x * scale + offsetX;
-			float num2 = a.y * scale + offsetY;
-			float num3 = b.x * scale + offsetX;
-			float num4 = b.y * scale + offsetY;
-			float num5 = c.x * scale + offsetX;
-			float num6 = c.y * scale + offsetY;
-			float num7 = (num3 - num) * (num6 - num2) - (num5 - num) * (num4 - num2);
-			if (Mathf.Abs(num7) < 1E-06f)
+			float ax = a.x * scale + offsetX;
+			float ay = a.y * scale + offsetY;
+			float bx = b.x * scale + offsetX;
+			float by = b.y * scale + offsetY;
+			float cx = c.x * scale + offsetX;
+			float cy = c.y * scale + offsetY;
+			float twiceArea = (bx - ax) * (cy - ay) - (cx - ax) * (by - ay);
+			if (Mathf.Abs(twiceArea) < 1E-06f)
 			{
 				return;
 			}
 			// Only the pixel box around the triangle is scanned, clamped to the icon.
-			int num8 = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(num, Mathf.Min(num3, num5))));
-			int num9 = Mathf.Min(size - 1, Mathf.CeilToInt(Mathf.Max(num, Mathf.Max(num3, num5))));
-			int num10 = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(num2, Mathf.Min(num4, num6))));
-			int num11 = Mathf.Min(size - 1, Mathf.CeilToInt(Mathf.Max(num2, Mathf.Max(num4, num6))));
-			float num12 = 1f / num7;
-			for (int i = num10; i <= num11; i++)
+			int minPixelX = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(ax, Mathf.Min(bx, cx))));
+			int maxPixelX = Mathf.Min(size - 1, Mathf.CeilToInt(Mathf.Max(ax, Mathf.Max(bx, cx))));
+			int minPixelY = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(ay, Mathf.Min(by, cy))));
+			int maxPixelY = Mathf.Min(size - 1, Mathf.CeilToInt(Mathf.Max(ay, Mathf.Max(by, cy))));
+			float inverseTwiceArea = 1f / twiceArea;
+			for (int i = minPixelY; i <= maxPixelY; i++)
 			{
-				float num13 = (float)i + 0.5f;
-				int num14 = i * size;
-				for (int j = num8; j <= num9; j++)
+				float pixelY = (float)i + 0.5f;
+				int rowStart = i * size;
+				for (int j = minPixelX; j <= maxPixelX; j++)
 				{
-					float num15 = (float)j + 0.5f;
+					float pixelX = (float)j + 0.5f;
 					// Barycentric weights are normalised by the signed area, so either winding
 					// works. A pixel centre is covered when all three weights are non-negative.
-					float num16 = ((num3 - num15) * (num6 - num13) - (num5 - num15) * (num4 - num13)) * num12;
-					if (!(num16 < 0f))
+					float weightA = ((bx - pixelX) * (cy - pixelY) - (cx - pixelX) * (by - pixelY)) * inverseTwiceArea;
+					if (!(weightA < 0f))
 					{
-						float num17 = ((num5 - num15) * (num2 - num13) - (num - num15) * (num6 - num13)) * num12;
-						if (!(num17 < 0f) && !(1f - num16 - num17 < 0f))
+						float weightB = ((cx - pixelX) * (ay - pixelY) - (ax - pixelX) * (cy - pixelY)) * inverseTwiceArea;
+						if (!(weightB < 0f) && !(1f - weightA - weightB < 0f))
 						{
-							covered[num14 + j] = true;
+							covered[rowStart + j] = true;
 						}
 					}
 				}
@@ -2131,8 +2131,8 @@ namespace CyneRa.SvgImporter
 		{
 			if (HandleSocialEvents.Instance != null && HandleSocialEvents.Instance.meshInCategoriesIds.ContainsKey("_drawn"))
 			{
-				ShapeExplorer.ShapePackData[] array = ShapeExplorer.Instance.shaperInternalPackDatas ?? new ShapeExplorer.ShapePackData[0];
-				foreach (ShapeExplorer.ShapePackData shapePackData in array)
+				ShapeExplorer.ShapePackData[] packs = ShapeExplorer.Instance.shaperInternalPackDatas ?? new ShapeExplorer.ShapePackData[0];
+				foreach (ShapeExplorer.ShapePackData shapePackData in packs)
 				{
 					if (!(shapePackData.packCategory != "_drawn") && shapePackData.meshIdsInPack.Count > 0)
 					{
@@ -2174,11 +2174,11 @@ namespace CyneRa.SvgImporter
 		{
 			// The pending id is taken and cleared first, so a repeated or cancelled reply cannot
 			// delete twice.
-			string text = pendingShapeDeleteUid;
+			string pendingUid = pendingShapeDeleteUid;
 			pendingShapeDeleteUid = null;
-			if (confirmed && !string.IsNullOrEmpty(text))
+			if (confirmed && !string.IsNullOrEmpty(pendingUid))
 			{
-				DeleteDrawerShape(MeshManager.Instance.GetMeshData(text));
+				DeleteDrawerShape(MeshManager.Instance.GetMeshData(pendingUid));
 			}
 		}
 
