@@ -106,7 +106,7 @@ namespace CyneRa.SvgImporter
 			// this check.
 			if (data != null && data.Length > 1048576)
 			{
-				UnityEngine.Debug.Log((object)("SVG import: refused - " + data.Length + " bytes is over the " + SVG_MAX_FILE_BYTES + " byte limit"));
+				UnityEngine.Debug.Log("SVG import: refused - " + data.Length + " bytes is over the " + SVG_MAX_FILE_BYTES + " byte limit");
 				HitSvgImportFunnelEvent("Fail:File too large");
 				PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle45"), instance.GetTextValue("PopupContentSvgFileSize"), instance.GetTextValue("ButtonOk"), null, "");
 				return;
@@ -167,7 +167,7 @@ namespace CyneRa.SvgImporter
 			if (!answered)
 			{
 				SvgImportPolicy.AbandonPendingCheck();
-				UnityEngine.Debug.Log((object)("SVG import: no allowance answer within " + 5f + "s"));
+				UnityEngine.Debug.Log("SVG import: no allowance answer within " + 5f + "s");
 			}
 			// Any answer other than the first enum value, which means allowed here, refuses the
 			// import.
@@ -200,7 +200,7 @@ namespace CyneRa.SvgImporter
 		private static void RefuseImportNotAllowed(string blockedReason)
 		{
 			LanguageManager instance = LanguageManager.Instance;
-			UnityEngine.Debug.Log((object)("SVG import: refused by the server" + ((!string.IsNullOrEmpty(blockedReason)) ? (" - " + blockedReason) : "")));
+			UnityEngine.Debug.Log("SVG import: refused by the server" + ((!string.IsNullOrEmpty(blockedReason)) ? (" - " + blockedReason) : ""));
 			HitSvgImportFunnelEvent("Fail:Import limit reached");
 			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitleSvgLimit"), instance.GetTextValue("PopupContentSvgLimit"), instance.GetTextValue("ButtonOk"), null, "");
 		}
@@ -208,7 +208,7 @@ namespace CyneRa.SvgImporter
 		private static void RefuseImportAllowanceUnavailable()
 		{
 			LanguageManager instance = LanguageManager.Instance;
-			UnityEngine.Debug.Log((object)"SVG import: could not confirm the import allowance - asking the user to retry");
+			UnityEngine.Debug.Log("SVG import: could not confirm the import allowance - asking the user to retry");
 			HitSvgImportFunnelEvent("Fail:No server answer");
 			PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("ConnectionErrorTitle"), instance.GetTextValue("ConnectionErrorTryAgain"), instance.GetTextValue("ButtonOk"), null, "");
 		}
@@ -244,7 +244,7 @@ namespace CyneRa.SvgImporter
 				ShowSvgImportFailure(SvgImportError.NothingDrawable, "no subpaths across " + drawableElements + " drawable element(s)");
 				return;
 			}
-			UnityEngine.Debug.Log((object)("SVG import: " + drawablePieces + " subpath(s) across " + drawableElements + " element(s)"));
+			UnityEngine.Debug.Log("SVG import: " + drawablePieces + " subpath(s) across " + drawableElements + " element(s)");
 			GameObject svgRoot = new GameObject(fileName);
 			svgRoot.transform.localScale = Vector3.one;
 			RageSvgIn rageSvgIn = svgRoot.AddComponent<RageSvgIn>();
@@ -267,7 +267,7 @@ namespace CyneRa.SvgImporter
 			}
 			catch (Exception ex)
 			{
-				UnityEngine.Debug.LogWarning((object)("SVG import: the parser threw on this file - " + ex));
+				UnityEngine.Debug.LogWarning("SVG import: the parser threw on this file - " + ex);
 				ShowSvgImportFailure(SvgImportError.ParserThrew, ex.Message);
 				UnityEngine.Object.Destroy(svgRoot);
 				return;
@@ -295,7 +295,7 @@ namespace CyneRa.SvgImporter
 						string failureReason;
 						if (TryBuildSvgGradientFallback(splines[0], out meshVertices, out meshTriangles, out meshUVs, out fallbackColor, out failureReason))
 						{
-							UnityEngine.Debug.Log((object)"SVG import: gradient fill converted to its midpoint colour because Shaper does not support gradient materials");
+							UnityEngine.Debug.Log("SVG import: gradient fill converted to its midpoint colour because Shaper does not support gradient materials");
 							AddSvgSolidShape(fileName, meshVertices, meshTriangles, meshUVs, fallbackColor, aTags, bIsInDrawer);
 						}
 						else
@@ -406,7 +406,7 @@ namespace CyneRa.SvgImporter
 								UnityEngine.Object.Destroy(svgRoot);
 								return;
 							}
-							UnityEngine.Debug.LogWarning((object)("SVG import: " + failureReason3 + " - falling back to one shape per subpath"));
+							UnityEngine.Debug.LogWarning("SVG import: " + failureReason3 + " - falling back to one shape per subpath");
 							if (rageSvgIn.SkipMeshRefresh)
 							{
 								RefreshSvgMeshesForFallback(splines);
@@ -469,7 +469,7 @@ namespace CyneRa.SvgImporter
 								ViewShape pieceViewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, pieceMesh.uniqueID, true, true, false, false, -1f, false, null);
 								if (pieceViewShape == null)
 								{
-									UnityEngine.Debug.LogWarning((object)("SVG import: subpath " + l + " could not be added to the canvas"));
+									UnityEngine.Debug.LogWarning("SVG import: subpath " + l + " could not be added to the canvas");
 								}
 								else
 								{
@@ -1028,7 +1028,7 @@ namespace CyneRa.SvgImporter
 				// 0..1.
 				meshUVs[l] = new Vector2(meshVertices[l].x + 0.5f, meshVertices[l].y + 0.5f);
 			}
-			UnityEngine.Debug.Log((object)("SVG import: " + contours.Count + " contours resolved to " + solidCount + " solid area(s) and " + holeCount + " hole(s), " + meshVertices.Length + " verts"));
+			UnityEngine.Debug.Log("SVG import: " + contours.Count + " contours resolved to " + solidCount + " solid area(s) and " + holeCount + " hole(s), " + meshVertices.Length + " verts");
 			return true;
 		}
 
@@ -1326,7 +1326,7 @@ namespace CyneRa.SvgImporter
 					failureReason = "multiple fill colours must remain separate grouped parts";
 					return false;
 				}
-				UnityEngine.Debug.Log((object)"SVG import: multiple fill colours combined using the first fill colour");
+				UnityEngine.Debug.Log("SVG import: multiple fill colours combined using the first fill colour");
 			}
 			return true;
 		}
@@ -1617,7 +1617,7 @@ namespace CyneRa.SvgImporter
 			}
 			catch (Exception ex)
 			{
-				UnityEngine.Debug.LogWarning((object)("SVG import: contour skipped - " + ex.GetType().Name + ": " + ex.Message));
+				UnityEngine.Debug.LogWarning("SVG import: contour skipped - " + ex.GetType().Name + ": " + ex.Message);
 				return false;
 			}
 		}
@@ -1897,7 +1897,7 @@ namespace CyneRa.SvgImporter
 		{
 			if (largeIcon == null)
 			{
-				UnityEngine.Debug.LogWarning((object)("SVG import: could not paint a drawer thumbnail for " + newMesh.meshName));
+				UnityEngine.Debug.LogWarning("SVG import: could not paint a drawer thumbnail for " + newMesh.meshName);
 				return;
 			}
 			Texture2D thumbnail = new Texture2D(256, 256, TextureFormat.ARGB32, mipChain: false);
@@ -2214,25 +2214,25 @@ namespace CyneRa.SvgImporter
 
 		private static void AddSvgSplineGroup(RageSpline[] splines, string fileName, string importUID, string[] aTags, bool bIsInDrawer)
 		{
-			List<RageSpline> list = new List<RageSpline>(splines);
-			list.Sort((RageSpline g1, RageSpline g2) => g2.transform.position.z.CompareTo(g1.transform.position.z));
+			List<RageSpline> orderedSplines = new List<RageSpline>(splines);
+			orderedSplines.Sort((RageSpline g1, RageSpline g2) => g2.transform.position.z.CompareTo(g1.transform.position.z));
 			ShapeManager.Instance.selectedShapes.Clear();
-			List<GameObject> list2 = new List<GameObject>();
-			List<Bounds> list3 = new List<Bounds>(splines.Length);
-			List<DataModelMesh> list4 = new List<DataModelMesh>(splines.Length);
-			List<Color> list5 = new List<Color>(splines.Length);
+			List<GameObject> pieceObjects = new List<GameObject>();
+			List<Bounds> pieceBoundsList = new List<Bounds>(splines.Length);
+			List<DataModelMesh> pieceMeshes = new List<DataModelMesh>(splines.Length);
+			List<Color> pieceColors = new List<Color>(splines.Length);
 			Vector3 spawnPosition = Vector3.zero;
-			int num = 0;
+			int skippedCount = 0;
 			bool countsAsImport = false;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < orderedSplines.Count; i++)
 			{
-				RageSpline rageSpline = list[i];
+				RageSpline rageSpline = orderedSplines[i];
 				if (!TryGetImportableSvgSpline(rageSpline))
 				{
-					num++;
+					skippedCount++;
 					continue;
 				}
-				DataModelMesh dataModelMesh = new DataModelMesh
+				DataModelMesh pieceMesh = new DataModelMesh
 				{
 					isOnServer = false,
 					isInDrawer = bIsInDrawer,
@@ -2243,103 +2243,103 @@ namespace CyneRa.SvgImporter
 				};
 				// Only the first importable piece counts toward the allowance. Skipped pieces do
 				// not take the tag.
-				StampSvgShapeForShapePack(dataModelMesh, importUID, !countsAsImport);
+				StampSvgShapeForShapePack(pieceMesh, importUID, !countsAsImport);
 				countsAsImport = true;
-				StampSvgColorsForShapePack(dataModelMesh, rageSpline);
-				AddSvgTags(dataModelMesh, aTags);
-				MeshManager.Instance.AddMeshData(dataModelMesh);
-				dataModelMesh.isFilled = rageSpline.GetFill() != RageSpline.Fill.Hollow;
-				dataModelMesh.vertexCount = rageSpline.GetVertexCount();
-				dataModelMesh.vertices = new Vector3[rageSpline.rageMeshVerts.Length];
+				StampSvgColorsForShapePack(pieceMesh, rageSpline);
+				AddSvgTags(pieceMesh, aTags);
+				MeshManager.Instance.AddMeshData(pieceMesh);
+				pieceMesh.isFilled = rageSpline.GetFill() != RageSpline.Fill.Hollow;
+				pieceMesh.vertexCount = rageSpline.GetVertexCount();
+				pieceMesh.vertices = new Vector3[rageSpline.rageMeshVerts.Length];
 				for (int j = 0; j < rageSpline.rageMeshVerts.Length; j++)
 				{
-					dataModelMesh.vertices[j] = rageSpline.transform.TransformPoint(rageSpline.rageMeshVerts[j]);
+					pieceMesh.vertices[j] = rageSpline.transform.TransformPoint(rageSpline.rageMeshVerts[j]);
 				}
-				dataModelMesh.uv = new Vector2[dataModelMesh.vertices.Length];
-				dataModelMesh.triangles = new int[rageSpline.rageMeshTris.Length];
+				pieceMesh.uv = new Vector2[pieceMesh.vertices.Length];
+				pieceMesh.triangles = new int[rageSpline.rageMeshTris.Length];
 				for (int k = 0; k < rageSpline.rageMeshTris.Length; k++)
 				{
-					dataModelMesh.triangles[k] = rageSpline.rageMeshTris[k];
+					pieceMesh.triangles[k] = rageSpline.rageMeshTris[k];
 				}
 				RageSplinePoint[] points = rageSpline.spline.points;
-				dataModelMesh.points = new Vector3[points.Length];
-				dataModelMesh.controls = new Vector3[points.Length * 2];
-				dataModelMesh.natural = new bool[points.Length];
+				pieceMesh.points = new Vector3[points.Length];
+				pieceMesh.controls = new Vector3[points.Length * 2];
+				pieceMesh.natural = new bool[points.Length];
 				for (int l = 0; l < points.Length; l++)
 				{
 					RageSplinePoint rageSplinePoint = points[l];
-					dataModelMesh.points[l] = rageSplinePoint.point;
-					dataModelMesh.controls[l * 2] = rageSplinePoint.inCtrl;
-					dataModelMesh.controls[l * 2 + 1] = rageSplinePoint.outCtrl;
-					dataModelMesh.natural[l] = rageSplinePoint.natural;
+					pieceMesh.points[l] = rageSplinePoint.point;
+					pieceMesh.controls[l * 2] = rageSplinePoint.inCtrl;
+					pieceMesh.controls[l * 2 + 1] = rageSplinePoint.outCtrl;
+					pieceMesh.natural[l] = rageSplinePoint.natural;
 				}
-				Bounds item = RuntimeEditor.UVGeneratingAndMeshShrink(ref dataModelMesh.vertices, ref dataModelMesh.uv, rageSpline.extrudeDepth > 0f);
-				dataModelMesh.GenerateSmoothSplitMesh();
-				dataModelMesh.ExtractOutlinePoints();
-				GenerateSvgShapeIcon(dataModelMesh, GetSvgSplineIconColor(rageSpline));
-				ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, dataModelMesh.uniqueID, true, true, true, false, -1f, false, null);
+				Bounds meshBounds = RuntimeEditor.UVGeneratingAndMeshShrink(ref pieceMesh.vertices, ref pieceMesh.uv, rageSpline.extrudeDepth > 0f);
+				pieceMesh.GenerateSmoothSplitMesh();
+				pieceMesh.ExtractOutlinePoints();
+				GenerateSvgShapeIcon(pieceMesh, GetSvgSplineIconColor(rageSpline));
+				ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, pieceMesh.uniqueID, true, true, true, false, -1f, false, null);
 				if (viewShape == null)
 				{
-					UnityEngine.Debug.LogWarning((object)("SVG import: piece " + i + " could not be added to the canvas"));
-					num++;
+					UnityEngine.Debug.LogWarning("SVG import: piece " + i + " could not be added to the canvas");
+					skippedCount++;
 					continue;
 				}
-				list2.Add(viewShape.gameObject);
-				list3.Add(item);
-				list4.Add(dataModelMesh);
-				list5.Add(GetSvgSplineIconColor(rageSpline));
+				pieceObjects.Add(viewShape.gameObject);
+				pieceBoundsList.Add(meshBounds);
+				pieceMeshes.Add(pieceMesh);
+				pieceColors.Add(GetSvgSplineIconColor(rageSpline));
 				ApplySvgSplineColors(viewShape, rageSpline);
 			}
-			if (list2.Count == 0)
+			if (pieceObjects.Count == 0)
 			{
 				ShowSvgImportFailure(SvgImportError.NoPieceUsable, "none of the " + splines.Length + " pieces could be made into a shape");
 				return;
 			}
-			if (num > 0)
+			if (skippedCount > 0)
 			{
-				UnityEngine.Debug.LogWarning((object)("SVG import: " + num + " of " + splines.Length + " pieces were skipped because they could not be filled"));
+				UnityEngine.Debug.LogWarning("SVG import: " + skippedCount + " of " + splines.Length + " pieces were skipped because they could not be filled");
 			}
-			Bounds bounds = list3[0];
-			for (int m = 1; m < list3.Count; m++)
+			Bounds unionBounds = pieceBoundsList[0];
+			for (int m = 1; m < pieceBoundsList.Count; m++)
 			{
-				bounds.Encapsulate(list3[m]);
+				unionBounds.Encapsulate(pieceBoundsList[m]);
 			}
-			float num2 = Mathf.Max(bounds.size.x, bounds.size.y);
-			List<Vector3> list6 = new List<Vector3>(list2.Count);
-			for (int n = 0; n < list2.Count; n++)
+			float drawingSize = Mathf.Max(unionBounds.size.x, unionBounds.size.y);
+			List<Vector3> layouts = new List<Vector3>(pieceObjects.Count);
+			for (int n = 0; n < pieceObjects.Count; n++)
 			{
-				Bounds bounds2 = list3[n];
-				float num3 = Mathf.Max(bounds2.size.x, bounds2.size.y) / num2;
-				float num4 = (bounds2.center.x - bounds.center.x) / num2;
-				float num5 = (bounds2.center.y - bounds.center.y) / num2;
-				list6.Add(new Vector3(num4, num5, num3));
-				ViewShape component2 = list2[n].GetComponent<ViewShape>();
-				if (!float.IsNaN(num3))
+				Bounds pieceBounds = pieceBoundsList[n];
+				float pieceScale = Mathf.Max(pieceBounds.size.x, pieceBounds.size.y) / drawingSize;
+				float offsetX = (pieceBounds.center.x - unionBounds.center.x) / drawingSize;
+				float offsetY = (pieceBounds.center.y - unionBounds.center.y) / drawingSize;
+				layouts.Add(new Vector3(offsetX, offsetY, pieceScale));
+				ViewShape pieceShape = pieceObjects[n].GetComponent<ViewShape>();
+				if (!float.IsNaN(pieceScale))
 				{
-					PlaceSvgGroupPiece(component2, spawnPosition, num4, num5, num3);
+					PlaceSvgGroupPiece(pieceShape, spawnPosition, offsetX, offsetY, pieceScale);
 				}
 			}
-			GroupSvgShapes(list2);
+			GroupSvgShapes(pieceObjects);
 			if (bIsInDrawer)
 			{
-				StampSvgGroupAsOneDrawerShape(list4, list5, list6);
+				StampSvgGroupAsOneDrawerShape(pieceMeshes, pieceColors, layouts);
 			}
 			// Member pieces are saved before the tile so the tile's piece tags never point at
 			// unsaved meshes.
-			for (int num6 = 1; num6 < list4.Count; num6++)
+			for (int pieceIndex = 1; pieceIndex < pieceMeshes.Count; pieceIndex++)
 			{
-				list4[num6].Save();
+				pieceMeshes[pieceIndex].Save();
 			}
-			list4[0].Save();
+			pieceMeshes[0].Save();
 			if (bIsInDrawer)
 			{
-				AddSvgShapeToShapePack(list4[0].uniqueID);
+				AddSvgShapeToShapePack(pieceMeshes[0].uniqueID);
 			}
-			ShapeManager.Instance.AddToUndo(list2, (!bIsInDrawer) ? DataModel.UndoRedoType.Add : DataModel.UndoRedoType.DuplicateDrawerMesh);
+			ShapeManager.Instance.AddToUndo(pieceObjects, (!bIsInDrawer) ? DataModel.UndoRedoType.Add : DataModel.UndoRedoType.DuplicateDrawerMesh);
 			ShapeManager.Instance.selectedShapes.Clear();
-			foreach (GameObject item2 in list2)
+			foreach (GameObject selectedPiece in pieceObjects)
 			{
-				ShapeManager.Instance.selectedShapes.Add(item2);
+				ShapeManager.Instance.selectedShapes.Add(selectedPiece);
 			}
 			ShapeExplorer.Instance.Close();
 			LanguageManager instance = LanguageManager.Instance;
@@ -2362,9 +2362,9 @@ namespace CyneRa.SvgImporter
 			string guid = SocialManager.Instance.GenerateGUID();
 			for (int i = 0; i < shapes.Count; i++)
 			{
-				ViewShape component = shapes[i].GetComponent<ViewShape>();
-				component.dataModelShape.modelBase.groupUID = guid;
-				component.dataModelShape.modelBase.isGroupKing = i == 0;
+				ViewShape viewShape = shapes[i].GetComponent<ViewShape>();
+				viewShape.dataModelShape.modelBase.groupUID = guid;
+				viewShape.dataModelShape.modelBase.isGroupKing = i == 0;
 			}
 		}
 
@@ -2396,7 +2396,7 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			List<DataModelMesh> list = new List<DataModelMesh>(pieceIDs.Count);
+			List<DataModelMesh> pieces = new List<DataModelMesh>(pieceIDs.Count);
 			for (int i = 0; i < pieceIDs.Count; i++)
 			{
 				DataModelMesh meshData = MeshManager.Instance.GetMeshData(pieceIDs[i]);
@@ -2404,33 +2404,33 @@ namespace CyneRa.SvgImporter
 				// the missing pieces and try again.
 				if (meshData == null || (!meshData.isBaseDataLoaded && !meshData.GetBaseData()))
 				{
-					UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + uniqueID + ": piece " + pieceIDs[i] + " is not on this device"));
+					UnityEngine.Debug.LogWarning("SVG drawer tile " + uniqueID + ": piece " + pieceIDs[i] + " is not on this device");
 					return false;
 				}
-				list.Add(meshData);
+				pieces.Add(meshData);
 			}
 			ShapeManager.Instance.selectedShapes.Clear();
-			List<GameObject> list2 = new List<GameObject>(list.Count);
-			for (int j = 0; j < list.Count; j++)
+			List<GameObject> pieceObjects = new List<GameObject>(pieces.Count);
+			for (int j = 0; j < pieces.Count; j++)
 			{
-				ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, list[j].uniqueID, true, false, true, false, -1f, false, null);
+				ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(spawnPosition, pieces[j].uniqueID, true, false, true, false, -1f, false, null);
 				if (!(viewShape == null))
 				{
 					PlaceSvgGroupPiece(viewShape, spawnPosition, layouts[j].x, layouts[j].y, layouts[j].z);
-					ApplyStoredSvgColors(viewShape, list[j]);
-					list2.Add(viewShape.gameObject);
+					ApplyStoredSvgColors(viewShape, pieces[j]);
+					pieceObjects.Add(viewShape.gameObject);
 				}
 			}
-			if (list2.Count == 0)
+			if (pieceObjects.Count == 0)
 			{
 				return false;
 			}
-			GroupSvgShapes(list2);
-			ShapeManager.Instance.AddToUndo(list2, DataModel.UndoRedoType.Add);
+			GroupSvgShapes(pieceObjects);
+			ShapeManager.Instance.AddToUndo(pieceObjects, DataModel.UndoRedoType.Add);
 			ShapeManager.Instance.selectedShapes.Clear();
-			foreach (GameObject item in list2)
+			foreach (GameObject pieceObject in pieceObjects)
 			{
-				ShapeManager.Instance.selectedShapes.Add(item);
+				ShapeManager.Instance.selectedShapes.Add(pieceObject);
 			}
 			return true;
 		}
@@ -2496,7 +2496,7 @@ namespace CyneRa.SvgImporter
 				DataModelMesh meshData = MeshManager.Instance.GetMeshData(pieceIDs[j]);
 				if (meshData == null)
 				{
-					UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + uniqueID + ": piece " + pieceIDs[j] + " metadata is unavailable after download"));
+					UnityEngine.Debug.LogWarning("SVG drawer tile " + uniqueID + ": piece " + pieceIDs[j] + " metadata is unavailable after download");
 					StopSvgGroupLoadingWithError();
 					yield break;
 				}
@@ -2519,17 +2519,17 @@ namespace CyneRa.SvgImporter
 				float deadline = Time.realtimeSinceStartup + 60f;
 				while (Time.realtimeSinceStartup < deadline)
 				{
-					bool flag = true;
+					bool dataLoaded = true;
 					for (int l = 0; l < missingDataIDs.Count; l++)
 					{
-						DataModelMesh dataModelMesh = MeshManager.Instance.GetMeshData(missingDataIDs[l]);
-						if (dataModelMesh == null || !dataModelMesh.isBaseDataLoaded)
+						DataModelMesh pieceMesh = MeshManager.Instance.GetMeshData(missingDataIDs[l]);
+						if (pieceMesh == null || !pieceMesh.isBaseDataLoaded)
 						{
-							flag = false;
+							dataLoaded = false;
 							break;
 						}
 					}
-					if (flag)
+					if (dataLoaded)
 					{
 						break;
 					}
@@ -2540,7 +2540,7 @@ namespace CyneRa.SvgImporter
 			// arrived.
 			if (!TryAddSvgImportGroup(uniqueID, spawnPosition))
 			{
-				UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + uniqueID + ": not all group pieces were available after download"));
+				UnityEngine.Debug.LogWarning("SVG drawer tile " + uniqueID + ": not all group pieces were available after download");
 				StopSvgGroupLoadingWithError();
 			}
 			else
@@ -2580,10 +2580,10 @@ namespace CyneRa.SvgImporter
 				{
 					continue;
 				}
-				string[] array = text.Substring("svg-piece:".Length).Split('|');
-				if (array.Length != 4 || string.IsNullOrEmpty(array[0]) || !TryParseSvgLayoutNumber(array[1], out var value) || !TryParseSvgLayoutNumber(array[2], out var value2) || !TryParseSvgLayoutNumber(array[3], out var value3))
+				string[] fields = text.Substring("svg-piece:".Length).Split('|');
+				if (fields.Length != 4 || string.IsNullOrEmpty(fields[0]) || !TryParseSvgLayoutNumber(fields[1], out var layoutX) || !TryParseSvgLayoutNumber(fields[2], out var layoutY) || !TryParseSvgLayoutNumber(fields[3], out var layoutScale))
 				{
-					UnityEngine.Debug.LogWarning((object)("SVG drawer tile " + meshData.uniqueID + ": ignoring a piece tag it cannot read - " + text));
+					UnityEngine.Debug.LogWarning("SVG drawer tile " + meshData.uniqueID + ": ignoring a piece tag it cannot read - " + text);
 					continue;
 				}
 				if (pieceIDs == null)
@@ -2591,8 +2591,8 @@ namespace CyneRa.SvgImporter
 					pieceIDs = new List<string>();
 					layouts = new List<Vector3>();
 				}
-				pieceIDs.Add(array[0]);
-				layouts.Add(new Vector3(value, value2, value3));
+				pieceIDs.Add(fields[0]);
+				layouts.Add(new Vector3(layoutX, layoutY, layoutScale));
 			}
 			// One readable piece is not a group. Unreadable tags are skipped rather than failing
 			// the tile.
@@ -2646,17 +2646,17 @@ namespace CyneRa.SvgImporter
 			}
 			if (spline.GetFill() == RageSpline.Fill.Hollow)
 			{
-				UnityEngine.Debug.LogWarning((object)"SVG import: refused - the artwork is a stroke with no fill, and an imported shape is a solid");
+				UnityEngine.Debug.LogWarning("SVG import: refused - the artwork is a stroke with no fill, and an imported shape is a solid");
 				return false;
 			}
 			if (!CanSvgSplineBeFilled(spline, out var failureReason))
 			{
 				if (TryRepairSvgSplineOutline(spline) && CanSvgSplineBeFilled(spline, out failureReason))
 				{
-					UnityEngine.Debug.Log((object)"SVG import: the outline was rebuilt from its corners so the fill completes");
+					UnityEngine.Debug.Log("SVG import: the outline was rebuilt from its corners so the fill completes");
 					return true;
 				}
-				UnityEngine.Debug.LogWarning((object)("SVG import: refused - " + failureReason));
+				UnityEngine.Debug.LogWarning("SVG import: refused - " + failureReason);
 				return false;
 			}
 			return true;
@@ -2669,7 +2669,7 @@ namespace CyneRa.SvgImporter
 			spline.SetFillColor1(color);
 			spline.SetFillColor2(color);
 			spline.RefreshMeshInEditor();
-			UnityEngine.Debug.Log((object)"SVG import: gradient fill converted to its midpoint colour because Shaper does not support gradient materials");
+			UnityEngine.Debug.Log("SVG import: gradient fill converted to its midpoint colour because Shaper does not support gradient materials");
 		}
 
 		private static bool CanSvgSplineBeFilled(RageSpline spline, out string failureReason)
@@ -2690,38 +2690,38 @@ namespace CyneRa.SvgImporter
 				failureReason = "the outline has fewer than two control points";
 				return false;
 			}
-			Vector2[] array = SampleSvgSplineOutline(spline);
-			if (array.Length < 3)
+			Vector2[] outline = SampleSvgSplineOutline(spline);
+			if (outline.Length < 3)
 			{
 				failureReason = "the outline collapsed when it was sampled";
 				return false;
 			}
-			int[] array2 = spline.Triangulator.Triangulate(array);
+			int[] triangles = spline.Triangulator.Triangulate(outline);
 			// A simple polygon of n points triangulates into n-2 triangles. Fewer triangles means
 			// the outline touches or crosses itself.
-			int num = array.Length - 2;
-			if (array2.Length < num * 3)
+			int expectedTriangles = outline.Length - 2;
+			if (triangles.Length < expectedTriangles * 3)
 			{
-				failureReason = "the fill stopped at " + array2.Length / 3 + " of " + num + " triangles, so the outline crosses or touches itself";
+				failureReason = "the fill stopped at " + triangles.Length / 3 + " of " + expectedTriangles + " triangles, so the outline crosses or touches itself";
 				return false;
 			}
-			float num2 = Mathf.Abs(SvgPolygonArea(array));
-			if (num2 <= Mathf.Epsilon)
+			float enclosedArea = Mathf.Abs(SvgPolygonArea(outline));
+			if (enclosedArea <= Mathf.Epsilon)
 			{
 				failureReason = "the outline encloses no area";
 				return false;
 			}
-			float num3 = 0f;
-			for (int i = 0; i + 2 < array2.Length; i += 3)
+			float triangleArea = 0f;
+			for (int i = 0; i + 2 < triangles.Length; i += 3)
 			{
-				num3 += Mathf.Abs(SvgTriangleArea(array[array2[i]], array[array2[i + 1]], array[array2[i + 2]]));
+				triangleArea += Mathf.Abs(SvgTriangleArea(outline[triangles[i]], outline[triangles[i + 1]], outline[triangles[i + 2]]));
 			}
-			float num4 = num3 / num2;
+			float coverage = triangleArea / enclosedArea;
 			// The triangle areas must match the enclosed area within 1%. A larger total means
 			// triangles overlap.
-			if (num4 < 0.99f || num4 > 1.01f)
+			if (coverage < 0.99f || coverage > 1.01f)
 			{
-				failureReason = "the fill covers " + num4.ToString("0.00") + " of the area the outline encloses, so it overlaps itself";
+				failureReason = "the fill covers " + coverage.ToString("0.00") + " of the area the outline encloses, so it overlaps itself";
 				return false;
 			}
 			return true;
@@ -2740,31 +2740,31 @@ namespace CyneRa.SvgImporter
 				failureReason = "the built mesh has " + meshTriangles.Length + " indices, which is not a whole number of triangles";
 				return false;
 			}
-			Vector3[] array = new Vector3[meshVertices.Length];
-			Dictionary<ValueTuple<long, long, long>, int> dictionary = new Dictionary<ValueTuple<long, long, long>, int>(meshVertices.Length);
-			int[] array2 = new int[meshVertices.Length];
-			int num = 0;
+			Vector3[] canvasVertices = new Vector3[meshVertices.Length];
+			Dictionary<ValueTuple<long, long, long>, int> weldedIndexByKey = new Dictionary<ValueTuple<long, long, long>, int>(meshVertices.Length);
+			int[] weldedIndices = new int[meshVertices.Length];
+			int weldedCount = 0;
 			for (int i = 0; i < meshVertices.Length; i++)
 			{
-				Vector3 vector = meshVertices[i];
-				if (float.IsNaN(vector.x) || float.IsNaN(vector.y) || float.IsNaN(vector.z) || float.IsInfinity(vector.x) || float.IsInfinity(vector.y) || float.IsInfinity(vector.z))
+				Vector3 vertex = meshVertices[i];
+				if (float.IsNaN(vertex.x) || float.IsNaN(vertex.y) || float.IsNaN(vertex.z) || float.IsInfinity(vertex.x) || float.IsInfinity(vertex.y) || float.IsInfinity(vertex.z))
 				{
 					failureReason = "vertex " + i + " is not a finite position";
 					return false;
 				}
 				// The check runs at canvas scale (x20), welding vertices on a 1e-5 grid, so it
 				// sees the mesh as cutting will.
-				Vector3 vector2 = vector * 20f;
-				array[i] = vector2;
-				ValueTuple<long, long, long> key = new ValueTuple<long, long, long>((long)Math.Round(vector2.x / 1E-05f), (long)Math.Round(vector2.y / 1E-05f), (long)Math.Round(vector2.z / 1E-05f));
-				if (!dictionary.TryGetValue(key, out var value))
+				Vector3 canvasVertex = vertex * 20f;
+				canvasVertices[i] = canvasVertex;
+				ValueTuple<long, long, long> key = new ValueTuple<long, long, long>((long)Math.Round(canvasVertex.x / 1E-05f), (long)Math.Round(canvasVertex.y / 1E-05f), (long)Math.Round(canvasVertex.z / 1E-05f));
+				if (!weldedIndexByKey.TryGetValue(key, out var weldedIndex))
 				{
-					value = num++;
-					dictionary.Add(key, value);
+					weldedIndex = weldedCount++;
+					weldedIndexByKey.Add(key, weldedIndex);
 				}
-				array2[i] = value;
+				weldedIndices[i] = weldedIndex;
 			}
-			int[] componentParents = new int[num];
+			int[] componentParents = new int[weldedCount];
 			int FindComponentRoot(int node)
 			{
 				while (componentParents[node] != node)
@@ -2783,57 +2783,57 @@ namespace CyneRa.SvgImporter
 					componentParents[rightRoot] = leftRoot;
 				}
 			}
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < weldedCount; j++)
 			{
 				componentParents[j] = j;
 			}
-			List<int> list = new List<int>(meshTriangles.Length / 3);
+			List<int> keptTriangleCorners = new List<int>(meshTriangles.Length / 3);
 			for (int k = 0; k < meshTriangles.Length; k += 3)
 			{
-				int num2 = meshTriangles[k];
-				int num3 = meshTriangles[k + 1];
-				int num4 = meshTriangles[k + 2];
-				if (num2 < 0 || num2 >= meshVertices.Length || num3 < 0 || num3 >= meshVertices.Length || num4 < 0 || num4 >= meshVertices.Length)
+				int corner0 = meshTriangles[k];
+				int corner1 = meshTriangles[k + 1];
+				int corner2 = meshTriangles[k + 2];
+				if (corner0 < 0 || corner0 >= meshVertices.Length || corner1 < 0 || corner1 >= meshVertices.Length || corner2 < 0 || corner2 >= meshVertices.Length)
 				{
 					failureReason = "triangle " + k / 3 + " indexes a vertex that does not exist";
 					return false;
 				}
-				int num5 = array2[num2];
-				int num6 = array2[num3];
-				int num7 = array2[num4];
+				int welded0 = weldedIndices[corner0];
+				int welded1 = weldedIndices[corner1];
+				int welded2 = weldedIndices[corner2];
 				// Triangles that collapse after welding add no connectivity and are ignored.
-				if (num5 != num6 && num6 != num7 && num5 != num7)
+				if (welded0 != welded1 && welded1 != welded2 && welded0 != welded2)
 				{
-					list.Add(num5);
-					JoinComponents(num5, num6);
-					JoinComponents(num6, num7);
+					keptTriangleCorners.Add(welded0);
+					JoinComponents(welded0, welded1);
+					JoinComponents(welded1, welded2);
 				}
 			}
-			if (list.Count == 0)
+			if (keptTriangleCorners.Count == 0)
 			{
 				failureReason = "all " + meshTriangles.Length / 3 + " triangles collapse to nothing once vertices are welded";
 				return false;
 			}
-			HashSet<int> hashSet = new HashSet<int>();
-			for (int l = 0; l < list.Count; l++)
+			HashSet<int> componentRoots = new HashSet<int>();
+			for (int l = 0; l < keptTriangleCorners.Count; l++)
 			{
-				hashSet.Add(FindComponentRoot(list[l]));
+				componentRoots.Add(FindComponentRoot(keptTriangleCorners[l]));
 			}
-			UnityEngine.Debug.Log((object)("SVG import: at canvas scale the built solid welds to " + num + " vertices and " + list.Count + " triangles with area, forming " + hashSet.Count + " connected components"));
-			MCutController instance = MCutController.Instance;
+			UnityEngine.Debug.Log("SVG import: at canvas scale the built solid welds to " + weldedCount + " vertices and " + keptTriangleCorners.Count + " triangles with area, forming " + componentRoots.Count + " connected components");
+			MCutController mCut = MCutController.Instance;
 			// One connected component is accepted directly. Otherwise the mesh must at least split
 			// into pieces that can each be cut.
-			if (instance != null && instance.IsSingleConnectedComponent_Triangulated(meshVertices, meshTriangles))
+			if (mCut != null && mCut.IsSingleConnectedComponent_Triangulated(meshVertices, meshTriangles))
 			{
-				UnityEngine.Debug.Log((object)"SVG import: MCut reads the built solid as a single connected component");
+				UnityEngine.Debug.Log("SVG import: MCut reads the built solid as a single connected component");
 				return true;
 			}
-			if (!Geometry3SharpLibHelper.ConvertMeshDataToDMeshes(new List<Vector3>(array), new List<int>(meshTriangles), out var pieces) || pieces == null || pieces.Count == 0)
+			if (!Geometry3SharpLibHelper.ConvertMeshDataToDMeshes(new List<Vector3>(canvasVertices), new List<int>(meshTriangles), out var pieces) || pieces == null || pieces.Count == 0)
 			{
 				failureReason = "MCut cannot read it as one connected component and it cannot be split into pieces either, so every cut on it would silently do nothing";
 				return false;
 			}
-			UnityEngine.Debug.Log((object)("SVG import: the built solid splits into " + pieces.Count + " pieces - MCut will treat it as that many cut inputs"));
+			UnityEngine.Debug.Log("SVG import: the built solid splits into " + pieces.Count + " pieces - MCut will treat it as that many cut inputs");
 			return true;
 		}
 
@@ -2846,7 +2846,7 @@ namespace CyneRa.SvgImporter
 				ShowSvgImportFailure((SvgImportError)306, failureReason + " - " + vertexCount + " verts, " + triangleCount + " tris");
 				return;
 			}
-			DataModelMesh dataModelMesh = new DataModelMesh
+			DataModelMesh newMesh = new DataModelMesh
 			{
 				isOnServer = false,
 				isInDrawer = bIsInDrawer,
@@ -2855,49 +2855,49 @@ namespace CyneRa.SvgImporter
 				isBaseDataLoaded = true,
 				modificationDate = DateTime.Now
 			};
-			dataModelMesh.SetLocalisedName(fileName);
+			newMesh.SetLocalisedName(fileName);
 			// Solid shapes use their own id as import id and always count once.
-			StampSvgShapeForShapePack(dataModelMesh, dataModelMesh.uniqueID, countsAsImport: true);
-			StampSvgColorsForShapePack(dataModelMesh, fillColor);
-			dataModelMesh.isFilled = true;
-			dataModelMesh.points = new Vector3[0];
-			dataModelMesh.controls = new Vector3[0];
-			dataModelMesh.natural = new bool[0];
-			dataModelMesh.attachmentPoints = new Vector3[0];
-			dataModelMesh.attachmentRotations = new Vector3[0];
+			StampSvgShapeForShapePack(newMesh, newMesh.uniqueID, countsAsImport: true);
+			StampSvgColorsForShapePack(newMesh, fillColor);
+			newMesh.isFilled = true;
+			newMesh.points = new Vector3[0];
+			newMesh.controls = new Vector3[0];
+			newMesh.natural = new bool[0];
+			newMesh.attachmentPoints = new Vector3[0];
+			newMesh.attachmentRotations = new Vector3[0];
 			if (aTags != null)
 			{
-				string[] array = aTags;
-				foreach (string text in array)
+				string[] tags = aTags;
+				foreach (string text in tags)
 				{
 					DataModel.DataModelTag dataModelTag = new DataModel.DataModelTag();
 					dataModelTag.text = text;
 					dataModelTag.userID = SocialManager.Instance.m_nUserID;
 					dataModelTag.languageCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
-					if (!CyneRa.Helper.DesignActionHelper.TagExists(in dataModelMesh.tagDatas, in dataModelTag))
+					if (!CyneRa.Helper.DesignActionHelper.TagExists(in newMesh.tagDatas, in dataModelTag))
 					{
-						dataModelMesh.tagDatas.Add(dataModelTag);
+						newMesh.tagDatas.Add(dataModelTag);
 					}
 				}
 			}
-			MeshManager.Instance.AddMeshData(dataModelMesh);
-			dataModelMesh.vertices = meshVertices;
-			dataModelMesh.triangles = meshTriangles;
+			MeshManager.Instance.AddMeshData(newMesh);
+			newMesh.vertices = meshVertices;
+			newMesh.triangles = meshTriangles;
 			// The welded and split copies start as clones of the built mesh, so later edits to one
 			// array do not change the others.
-			dataModelMesh.trianglesWeldedVerts = (int[])meshTriangles.Clone();
-			dataModelMesh.uv = meshUVs;
-			dataModelMesh.vertexCount = meshVertices.Length;
-			dataModelMesh.splitVertices = (Vector3[])meshVertices.Clone();
-			dataModelMesh.splitTriangles = (int[])meshTriangles.Clone();
-			dataModelMesh.splitUVs = (Vector2[])meshUVs.Clone();
-			dataModelMesh.Save();
+			newMesh.trianglesWeldedVerts = (int[])meshTriangles.Clone();
+			newMesh.uv = meshUVs;
+			newMesh.vertexCount = meshVertices.Length;
+			newMesh.splitVertices = (Vector3[])meshVertices.Clone();
+			newMesh.splitTriangles = (int[])meshTriangles.Clone();
+			newMesh.splitUVs = (Vector2[])meshUVs.Clone();
+			newMesh.Save();
 			if (bIsInDrawer)
 			{
-				AddSvgShapeToShapePack(dataModelMesh.uniqueID);
+				AddSvgShapeToShapePack(newMesh.uniqueID);
 			}
 			MarkNextCanvasStepAsDrawnShape(bIsInDrawer);
-			ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(Vector3.zero, dataModelMesh.uniqueID, true, false, false, false, -1f, false, null);
+			ViewShape viewShape = ShapeManager.Instance.AddAndSelectShape(Vector3.zero, newMesh.uniqueID, true, false, false, false, -1f, false, null);
 			if (viewShape != null)
 			{
 				ApplySvgShapeColor(viewShape, fillColor);
@@ -2914,112 +2914,112 @@ namespace CyneRa.SvgImporter
 			{
 				return false;
 			}
-			Vector2[] array = SampleSvgSplineOutline(spline);
-			if (array.Length < 3)
+			Vector2[] outline = SampleSvgSplineOutline(spline);
+			if (outline.Length < 3)
 			{
 				return false;
 			}
-			List<Vector2> list = ReduceSvgOutlineToCorners(array);
-			if (list.Count < 3)
+			List<Vector2> corners = ReduceSvgOutlineToCorners(outline);
+			if (corners.Count < 3)
 			{
 				return false;
 			}
 			// An outline that is already all corners would rebuild to the same spline, so no
 			// repair is attempted.
-			if (list.Count == spline.spline.points.Length && SvgSplineHasNoCurves(spline))
+			if (corners.Count == spline.spline.points.Length && SvgSplineHasNoCurves(spline))
 			{
 				return false;
 			}
-			Vector3[] array2 = new Vector3[list.Count];
-			Vector3[] array3 = new Vector3[list.Count * 2];
-			bool[] array4 = new bool[list.Count];
-			float[] array5 = new float[list.Count];
-			for (int num = 0; num < list.Count; num++)
+			Vector3[] cornerPoints = new Vector3[corners.Count];
+			Vector3[] controls = new Vector3[corners.Count * 2];
+			bool[] natural = new bool[corners.Count];
+			float[] widths = new float[corners.Count];
+			for (int cornerIndex = 0; cornerIndex < corners.Count; cornerIndex++)
 			{
-				array2[num] = new Vector3(list[num].x, list[num].y, 0f);
-				array3[num * 2] = Vector3.zero;
-				array3[num * 2 + 1] = Vector3.zero;
-				array4[num] = false;
-				array5[num] = 1f;
+				cornerPoints[cornerIndex] = new Vector3(corners[cornerIndex].x, corners[cornerIndex].y, 0f);
+				controls[cornerIndex * 2] = Vector3.zero;
+				controls[cornerIndex * 2 + 1] = Vector3.zero;
+				natural[cornerIndex] = false;
+				widths[cornerIndex] = 1f;
 			}
-			spline.spline = new RageCurve(array2, array3, array4, array5);
+			spline.spline = new RageCurve(cornerPoints, controls, natural, widths);
 			spline.styleLocalVertexCount = true;
-			spline.SetVertexCount(array2.Length);
+			spline.SetVertexCount(cornerPoints.Length);
 			spline.RefreshMesh();
 			return true;
 		}
 
 		private static List<Vector2> ReduceSvgOutlineToCorners(Vector2[] outline)
 		{
-			float num = float.MaxValue;
-			float num2 = float.MaxValue;
-			float num3 = float.MinValue;
-			float num4 = float.MinValue;
+			float minX = float.MaxValue;
+			float minY = float.MaxValue;
+			float maxX = float.MinValue;
+			float maxY = float.MinValue;
 			for (int i = 0; i < outline.Length; i++)
 			{
-				if (outline[i].x < num)
+				if (outline[i].x < minX)
 				{
-					num = outline[i].x;
+					minX = outline[i].x;
 				}
-				if (outline[i].x > num3)
+				if (outline[i].x > maxX)
 				{
-					num3 = outline[i].x;
+					maxX = outline[i].x;
 				}
-				if (outline[i].y < num2)
+				if (outline[i].y < minY)
 				{
-					num2 = outline[i].y;
+					minY = outline[i].y;
 				}
-				if (outline[i].y > num4)
+				if (outline[i].y > maxY)
 				{
-					num4 = outline[i].y;
+					maxY = outline[i].y;
 				}
 			}
-			float magnitude = new Vector2(num3 - num, num4 - num2).magnitude;
-			if (magnitude <= Mathf.Epsilon)
+			float diagonal = new Vector2(maxX - minX, maxY - minY).magnitude;
+			if (diagonal <= Mathf.Epsilon)
 			{
 				return new List<Vector2>();
 			}
-			float num5 = magnitude * 0.0001f;
-			List<Vector2> list = new List<Vector2>(outline.Length);
+			float tolerance = diagonal * 0.0001f;
+			List<Vector2> corners = new List<Vector2>(outline.Length);
 			for (int j = 0; j < outline.Length; j++)
 			{
-				if (list.Count == 0 || !((outline[j] - list[list.Count - 1]).sqrMagnitude <= num5 * num5))
+				if (corners.Count == 0 || !((outline[j] - corners[corners.Count - 1]).sqrMagnitude <= tolerance * tolerance))
 				{
-					list.Add(outline[j]);
+					corners.Add(outline[j]);
 				}
 			}
 			// Trailing points that duplicate the start are dropped so the ring does not close on
 			// itself.
-			while (list.Count > 3 && (list[list.Count - 1] - list[0]).sqrMagnitude <= num5 * num5)
+			while (corners.Count > 3 && (corners[corners.Count - 1] - corners[0]).sqrMagnitude <= tolerance * tolerance)
 			{
-				list.RemoveAt(list.Count - 1);
+				corners.RemoveAt(corners.Count - 1);
 			}
-			bool flag = true;
-			while (flag && list.Count > 3)
+			bool removedAny = true;
+			while (removedAny && corners.Count > 3)
 			{
-				flag = false;
-				int num6 = 0;
-				while (num6 < list.Count && list.Count > 3)
+				removedAny = false;
+				int index = 0;
+				while (index < corners.Count && corners.Count > 3)
 				{
-					Vector2 vector = list[(num6 - 1 + list.Count) % list.Count];
-					Vector2 vector2 = list[num6];
-					Vector2 vector3 = list[(num6 + 1) % list.Count] - vector;
-					float magnitude2 = vector3.magnitude;
+					Vector2 previous = corners[(index - 1 + corners.Count) % corners.Count];
+					Vector2 current = corners[index];
+					Vector2 chord = corners[(index + 1) % corners.Count] - previous;
+					float chordLength = chord.magnitude;
 					// A point whose distance from the line through its neighbours is within 0.01%
 					// of the bounding diagonal is removed. Passes repeat until no point is
 					// removed, keeping at least 3.
-					if (!(magnitude2 <= num5) && !(Mathf.Abs(vector3.x * (vector2.y - vector.y) - vector3.y * (vector2.x - vector.x)) / magnitude2 > num5))
+					if (!(chordLength <= tolerance) && !(Mathf.Abs(chord.x * (current.y - previous.y) - chord.y * (current.x - previous.x)) / chordLength > tolerance))
 					{
-						list.RemoveAt(num6);
-						flag = true;
+						corners.RemoveAt(index);
+						removedAny = true;
 					}
 					else
 					{
-						num6++;
+						index++;
 					}
 				}
 			}
-			return list;
+			return corners;
 		}
 
 		private static bool SvgSplineHasNoCurves(RageSpline spline)
@@ -3039,31 +3039,31 @@ namespace CyneRa.SvgImporter
 		{
 			// Straight outlines are sampled once per control point. Curved ones are sampled at the
 			// spline's vertex count.
-			int num = (SvgSplineHasNoCurves(spline) ? spline.spline.points.Length : spline.GetVertexCount());
-			if (num < 3)
+			int sampleCount = (SvgSplineHasNoCurves(spline) ? spline.spline.points.Length : spline.GetVertexCount());
+			if (sampleCount < 3)
 			{
 				return new Vector2[0];
 			}
-			Vector2[] array = new Vector2[num];
-			for (int i = 0; i < num; i++)
+			Vector2[] samples = new Vector2[sampleCount];
+			for (int i = 0; i < sampleCount; i++)
 			{
-				Vector3 point = spline.spline.GetPoint((float)i / (float)num);
-				array[i] = new Vector2(point.x, point.y);
+				Vector3 point = spline.spline.GetPoint((float)i / (float)sampleCount);
+				samples[i] = new Vector2(point.x, point.y);
 			}
-			return array;
+			return samples;
 		}
 
 		private static float SvgPolygonArea(Vector2[] points)
 		{
-			float num = 0f;
+			float twiceArea = 0f;
 			int index = 0;
-			int index2 = points.Length - 1;
+			int previousIndex = points.Length - 1;
 			for (; index < points.Length; index++)
 			{
-				num += points[index2].x * points[index].y - points[index].x * points[index2].y;
-				index2 = index;
+				twiceArea += points[previousIndex].x * points[index].y - points[index].x * points[previousIndex].y;
+				previousIndex = index;
 			}
-			return num * 0.5f;
+			return twiceArea * 0.5f;
 		}
 
 		private static float SvgTriangleArea(Vector2 a, Vector2 b, Vector2 c)
@@ -3081,7 +3081,7 @@ namespace CyneRa.SvgImporter
 
 		private static void ShowSvgImportFailure(SvgImportError code, string detail)
 		{
-			UnityEngine.Debug.Log((object)("SVG import failed - code " + (int)code + " (" + code.ToString() + "): " + detail));
+			UnityEngine.Debug.Log("SVG import failed - code " + (int)code + " (" + code.ToString() + "): " + detail);
 			_svgImportFailureReported = true;
 			HitSvgImportFunnelEvent("Fail:" + code);
 			LanguageManager instance = LanguageManager.Instance;
