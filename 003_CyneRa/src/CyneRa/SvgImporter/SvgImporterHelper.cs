@@ -104,7 +104,7 @@ namespace CyneRa.SvgImporter
 			LanguageManager instance = LanguageManager.Instance;
 			// A 1 MiB cap on raw bytes is applied before decoding or parsing. Null data passes
 			// this check.
-			if (data != null && data.Length > 1048576)
+			if (data != null && data.Length > SVG_MAX_FILE_BYTES)
 			{
 				UnityEngine.Debug.Log("SVG import: refused - " + data.Length + " bytes is over the " + SVG_MAX_FILE_BYTES + " byte limit");
 				HitSvgImportFunnelEvent("Fail:File too large");
@@ -157,7 +157,7 @@ namespace CyneRa.SvgImporter
 			float waitedSeconds = 0f;
 			// Waits at most 5 seconds of unscaled time, so a paused timescale cannot stall the
 			// check.
-			while (!answered && waitedSeconds < 5f)
+			while (!answered && waitedSeconds < SVG_ALLOWANCE_REPLY_TIMEOUT_SECONDS)
 			{
 				waitedSeconds += Time.unscaledDeltaTime;
 				yield return null;
@@ -167,11 +167,11 @@ namespace CyneRa.SvgImporter
 			if (!answered)
 			{
 				SvgImportPolicy.AbandonPendingCheck();
-				UnityEngine.Debug.Log("SVG import: no allowance answer within " + 5f + "s");
+				UnityEngine.Debug.Log("SVG import: no allowance answer within " + SVG_ALLOWANCE_REPLY_TIMEOUT_SECONDS + "s");
 			}
 			// Any answer other than the first enum value, which means allowed here, refuses the
 			// import.
-			if (answer != 0)
+			if (answer != SvgAllowanceAnswer.Allowed)
 			{
 				ShapeManager.Instance.HideLoadingIndicator();
 				if (answer == SvgAllowanceAnswer.Blocked)
@@ -400,7 +400,7 @@ namespace CyneRa.SvgImporter
 						{
 							// More than 32 pieces would become that many canvas shapes, so the
 							// import is refused instead.
-							if (splines.Length > 32)
+							if (splines.Length > SVG_MAX_SEPARATE_SPLINE_FALLBACK)
 							{
 								ShowSvgImportFailure(SvgImportError.TooManyPieces, failureReason3 + " - refusing to create " + splines.Length + " separate shapes");
 								UnityEngine.Object.Destroy(svgRoot);
@@ -561,7 +561,7 @@ namespace CyneRa.SvgImporter
 			MatchCollection pathTags = Regex.Matches(xmlData, "<path\\b[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 			// The colour-trace test only runs with at least 64 paths and 16 distinct visible
 			// fills.
-			if (pathTags.Count < 64)
+			if (pathTags.Count < SVG_COLOUR_TRACE_MIN_PATHS)
 			{
 				return false;
 			}
@@ -590,7 +590,7 @@ namespace CyneRa.SvgImporter
 					visibleFills.Add(fill);
 				}
 			}
-			if (visibleFills.Count < 16 || !TryGetSvgCanvas(xmlData, out var minX, out var minY, out var width, out var height))
+			if (visibleFills.Count < SVG_COLOUR_TRACE_MIN_FILLS || !TryGetSvgCanvas(xmlData, out var minX, out var minY, out var width, out var height))
 			{
 				return false;
 			}
@@ -960,7 +960,7 @@ namespace CyneRa.SvgImporter
 			}
 			// The 6000-point check is repeated here because Clipper output after union can hold
 			// more points than the simplified input.
-			if (pointCount > 6000)
+			if (pointCount > SVG_MAX_CONTOUR_POINTS)
 			{
 				failureReason = pointCount + " resolved contour points is over the mesh budget";
 				return false;
@@ -1009,12 +1009,12 @@ namespace CyneRa.SvgImporter
 			}
 			// The vertex and triangle budgets apply after capping and walls. Every contour point
 			// adds two wall vertices on top of the cap vertices.
-			if (vertices.Count > 30000)
+			if (vertices.Count > SVG_MAX_MESH_VERTICES)
 			{
 				failureReason = vertices.Count + " vertices is over the runtime mesh budget";
 				return false;
 			}
-			if (triangles.Count / 3 > 30000)
+			if (triangles.Count / 3 > SVG_MAX_MESH_TRIANGLES)
 			{
 				failureReason = triangles.Count / 3 + " triangles is over the runtime mesh budget";
 				return false;
@@ -1132,7 +1132,7 @@ namespace CyneRa.SvgImporter
 				// 10 times, to at most about 0.41, until the total is within 6000 points. Each
 				// pass re-simplifies from the original points held in the list, not from the
 				// previous result.
-				if (totalPoints <= 6000 || doublings >= 10)
+				if (totalPoints <= SVG_MAX_CONTOUR_POINTS || doublings >= 10)
 				{
 					break;
 				}
@@ -1143,7 +1143,7 @@ namespace CyneRa.SvgImporter
 			// runs after the budget loop because a coarse tolerance can flatten small rings.
 			for (int contourIndex = contours.Count - 1; contourIndex >= 0; contourIndex--)
 			{
-				if (contours[contourIndex].points.Count < 3 || Mathf.Abs(SignedSvgArea(contours[contourIndex].points)) < 1E-05f)
+				if (contours[contourIndex].points.Count < 3 || Mathf.Abs(SignedSvgArea(contours[contourIndex].points)) < SVG_MIN_CONTOUR_AREA)
 				{
 					contours.RemoveAt(contourIndex);
 				}
@@ -1321,7 +1321,7 @@ namespace CyneRa.SvgImporter
 				// With 32 or fewer pieces, differing colours refuse the merge so the per-piece
 				// fallback can keep them. Above 32 pieces that fallback is refused, so the pieces
 				// are merged in the first colour instead.
-				if (splines.Length <= 32)
+				if (splines.Length <= SVG_MAX_SEPARATE_SPLINE_FALLBACK)
 				{
 					failureReason = "multiple fill colours must remain separate grouped parts";
 					return false;
@@ -1600,7 +1600,7 @@ namespace CyneRa.SvgImporter
 						if (!vertexIndexByCode.ContainsKey(point.VertexCode))
 						{
 							vertexIndexByCode[point.VertexCode] = vertices.Count;
-							vertices.Add(new Vector3(point.Xf * 0.0001f, point.Yf * 0.0001f, 0f));
+							vertices.Add(new Vector3(point.Xf * SVG_TRIANGULATION_INVERSE_SCALE, point.Yf * SVG_TRIANGULATION_INVERSE_SCALE, 0f));
 						}
 					}
 				}
@@ -1629,7 +1629,7 @@ namespace CyneRa.SvgImporter
 			{
 				// Scaled by 1e4 before triangulating, so the sweep does not work on very small
 				// normalised coordinates. The inverse 0.0001 is applied to the output.
-				polygonPoints.Add(new PolygonPoint(points[i].x * 10000f, points[i].y * 10000f));
+				polygonPoints.Add(new PolygonPoint(points[i].x * SVG_TRIANGULATION_SCALE, points[i].y * SVG_TRIANGULATION_SCALE));
 			}
 			return polygonPoints;
 		}
@@ -1681,7 +1681,7 @@ namespace CyneRa.SvgImporter
 			if (!(spline == null))
 			{
 				AddSvgMetadataTag(newMesh, "svg-color:" + ColorUtility.ToHtmlStringRGBA(GetSvgSplineIconColor(spline)));
-				if (spline.GetFill() != 0 && spline.GetFill() != RageSpline.Fill.Solid)
+				if (spline.GetFill() != RageSpline.Fill.Hollow && spline.GetFill() != RageSpline.Fill.Solid)
 				{
 					AddSvgMetadataTag(newMesh, "svg-color2:" + ColorUtility.ToHtmlStringRGBA(spline.GetFillColor2()));
 				}
@@ -1876,7 +1876,7 @@ namespace CyneRa.SvgImporter
 			{
 				return Color.white;
 			}
-			if (spline.GetFill() != 0)
+			if (spline.GetFill() != RageSpline.Fill.Hollow)
 			{
 				return spline.GetFillColor1();
 			}
@@ -1885,12 +1885,12 @@ namespace CyneRa.SvgImporter
 
 		private static void GenerateSvgShapeIcon(DataModelMesh newMesh, Color fillColor)
 		{
-			SaveSvgShapeIcon(newMesh, RasterizeSvgShapeIcon(newMesh.vertices, newMesh.triangles, fillColor, 256));
+			SaveSvgShapeIcon(newMesh, RasterizeSvgShapeIcon(newMesh.vertices, newMesh.triangles, fillColor, SVG_ICON_SIZE));
 		}
 
 		private static void RepaintSvgTileIconFromGroup(DataModelMesh tile, List<DataModelMesh> pieces, List<Color> colors, List<Vector3> layouts)
 		{
-			SaveSvgShapeIcon(tile, RasterizeSvgGroupIcon(pieces, colors, layouts, 256));
+			SaveSvgShapeIcon(tile, RasterizeSvgGroupIcon(pieces, colors, layouts, SVG_ICON_SIZE));
 		}
 
 		private static void SaveSvgShapeIcon(DataModelMesh newMesh, Texture2D largeIcon)
@@ -1900,12 +1900,12 @@ namespace CyneRa.SvgImporter
 				UnityEngine.Debug.LogWarning("SVG import: could not paint a drawer thumbnail for " + newMesh.meshName);
 				return;
 			}
-			Texture2D thumbnail = new Texture2D(256, 256, TextureFormat.ARGB32, mipChain: false);
+			Texture2D thumbnail = new Texture2D(SVG_ICON_SIZE, SVG_ICON_SIZE, TextureFormat.ARGB32, mipChain: false);
 			thumbnail.SetPixels32(largeIcon.GetPixels32());
 			thumbnail.Apply();
 			// The small thumbnail is a bilinear downscale of a copy, so the large icon is left
 			// untouched.
-			TextureScale.Bilinear(thumbnail, 64, 64);
+			TextureScale.Bilinear(thumbnail, SVG_ICON_THUMB_SIZE, SVG_ICON_THUMB_SIZE);
 			newMesh.largeTexture = largeIcon;
 			newMesh.texture = thumbnail;
 			// The small and the large icon are both saved.
@@ -2147,7 +2147,7 @@ namespace CyneRa.SvgImporter
 
 		public static bool IsDeletableDrawerShape(DataModelMesh meshData)
 		{
-			if (meshData == null || meshData.readOnly || meshData.wasDeleted || meshData.meshType != 0 || meshData.category != "_drawn" || meshData.ownerID != SocialManager.Instance.m_nUserID)
+			if (meshData == null || meshData.readOnly || meshData.wasDeleted || meshData.meshType != DataModel.MeshType.Drawn || meshData.category != "_drawn" || meshData.ownerID != SocialManager.Instance.m_nUserID)
 			{
 				return false;
 			}
@@ -2471,7 +2471,7 @@ namespace CyneRa.SvgImporter
 					yield break;
 				}
 				SocialManager.Instance.GetBasicMeshInfo(missingMetadataIDs, HandleSocialEvents.Instance.gameObject);
-				float deadline = Time.realtimeSinceStartup + 60f;
+				float deadline = Time.realtimeSinceStartup + SVG_GROUP_DOWNLOAD_TIMEOUT_SECONDS;
 				while (Time.realtimeSinceStartup < deadline)
 				{
 					bool metadataLoaded = true;
@@ -2516,7 +2516,7 @@ namespace CyneRa.SvgImporter
 				{
 					SocialManager.Instance.GetMeshData(missingDataIDs[k], HandleSocialEvents.Instance.gameObject);
 				}
-				float deadline = Time.realtimeSinceStartup + 60f;
+				float deadline = Time.realtimeSinceStartup + SVG_GROUP_DOWNLOAD_TIMEOUT_SECONDS;
 				while (Time.realtimeSinceStartup < deadline)
 				{
 					bool dataLoaded = true;
@@ -2719,7 +2719,7 @@ namespace CyneRa.SvgImporter
 			float coverage = triangleArea / enclosedArea;
 			// The triangle areas must match the enclosed area within 1%. A larger total means
 			// triangles overlap.
-			if (coverage < 0.99f || coverage > 1.01f)
+			if (coverage < SVG_MIN_FILL_COVERAGE || coverage > SVG_MAX_FILL_COVERAGE)
 			{
 				failureReason = "the fill covers " + coverage.ToString("0.00") + " of the area the outline encloses, so it overlaps itself";
 				return false;
@@ -2754,9 +2754,9 @@ namespace CyneRa.SvgImporter
 				}
 				// The check runs at canvas scale (x20), welding vertices on a 1e-5 grid, so it
 				// sees the mesh as cutting will.
-				Vector3 canvasVertex = vertex * 20f;
+				Vector3 canvasVertex = vertex * SVG_MCUT_CANVAS_SCALE;
 				canvasVertices[i] = canvasVertex;
-				ValueTuple<long, long, long> key = new ValueTuple<long, long, long>((long)Math.Round(canvasVertex.x / 1E-05f), (long)Math.Round(canvasVertex.y / 1E-05f), (long)Math.Round(canvasVertex.z / 1E-05f));
+				ValueTuple<long, long, long> key = new ValueTuple<long, long, long>((long)Math.Round(canvasVertex.x / SVG_MCUT_WELD_GRID), (long)Math.Round(canvasVertex.y / SVG_MCUT_WELD_GRID), (long)Math.Round(canvasVertex.z / SVG_MCUT_WELD_GRID));
 				if (!weldedIndexByKey.TryGetValue(key, out var weldedIndex))
 				{
 					weldedIndex = weldedCount++;
