@@ -305,18 +305,18 @@ namespace CyneRa.SvgImporter
 					}
 					else if (splines.Length == 1 && IsSvgStrokeOnly(splines[0]))
 					{
-						Vector3[] meshVertices2;
-						int[] meshTriangles2;
-						Vector2[] meshUVs2;
+						Vector3[] strokeVertices;
+						int[] strokeTriangles;
+						Vector2[] strokeUVs;
 						Color strokeColor;
-						string failureReason2;
-						if (TryBuildSvgStrokeSolid(splines[0], out meshVertices2, out meshTriangles2, out meshUVs2, out strokeColor, out failureReason2))
+						string strokeFailureReason;
+						if (TryBuildSvgStrokeSolid(splines[0], out strokeVertices, out strokeTriangles, out strokeUVs, out strokeColor, out strokeFailureReason))
 						{
-							AddSvgSolidShape(fileName, meshVertices2, meshTriangles2, meshUVs2, strokeColor, aTags, bIsInDrawer);
+							AddSvgSolidShape(fileName, strokeVertices, strokeTriangles, strokeUVs, strokeColor, aTags, bIsInDrawer);
 						}
 						else
 						{
-							ShowSvgImportFailure(SvgImportError.StrokeNotSolid, failureReason2);
+							ShowSvgImportFailure(SvgImportError.StrokeNotSolid, strokeFailureReason);
 						}
 					}
 					else if (splines.Length == 1)
@@ -387,14 +387,14 @@ namespace CyneRa.SvgImporter
 					}
 					else
 					{
-						Vector3[] meshVertices3;
-						int[] meshTriangles3;
-						Vector2[] meshUVs3;
+						Vector3[] solidVertices;
+						int[] solidTriangles;
+						Vector2[] solidUVs;
 						Color fillColor;
-						string failureReason3;
-						if (TryBuildSvgSolid(splines, useEvenOddFill, out meshVertices3, out meshTriangles3, out meshUVs3, out fillColor, out failureReason3))
+						string solidFailureReason;
+						if (TryBuildSvgSolid(splines, useEvenOddFill, out solidVertices, out solidTriangles, out solidUVs, out fillColor, out solidFailureReason))
 						{
-							AddSvgSolidShape(fileName, meshVertices3, meshTriangles3, meshUVs3, fillColor, aTags, bIsInDrawer);
+							AddSvgSolidShape(fileName, solidVertices, solidTriangles, solidUVs, fillColor, aTags, bIsInDrawer);
 						}
 						else
 						{
@@ -402,11 +402,11 @@ namespace CyneRa.SvgImporter
 							// import is refused instead.
 							if (splines.Length > SVG_MAX_SEPARATE_SPLINE_FALLBACK)
 							{
-								ShowSvgImportFailure(SvgImportError.TooManyPieces, failureReason3 + " - refusing to create " + splines.Length + " separate shapes");
+								ShowSvgImportFailure(SvgImportError.TooManyPieces, solidFailureReason + " - refusing to create " + splines.Length + " separate shapes");
 								UnityEngine.Object.Destroy(svgRoot);
 								return;
 							}
-							UnityEngine.Debug.LogWarning("SVG import: " + failureReason3 + " - falling back to one shape per subpath");
+							UnityEngine.Debug.LogWarning("SVG import: " + solidFailureReason + " - falling back to one shape per subpath");
 							if (rageSvgIn.SkipMeshRefresh)
 							{
 								RefreshSvgMeshesForFallback(splines);
