@@ -44,21 +44,21 @@ namespace CyneRa.Utilities
                 path = path + ext;
             }
 
-            bool flag = false;
+            bool usesReadableCopy = false;
             Texture2D readableTex = null;
             if (IsNotReadable(in texture, out readableTex))
             {
-                flag = true;
+                usesReadableCopy = true;
             }
-            Texture2D texture2D = texture;
-            if (flag)
+            Texture2D textureToEncode = texture;
+            if (usesReadableCopy)
             {
-                texture2D = readableTex;
+                textureToEncode = readableTex;
             }
             FileStream output = new FileInfo(path).OpenWrite();
             try
             {
-                var bytes = texture2D.EncodeToJPG(quality);
+                var bytes = textureToEncode.EncodeToJPG(quality);
                 // OpenWrite does not truncate, so the length is reset to stop a longer old file
                 // leaving trailing bytes.
                 output.SetLength(0);
@@ -83,21 +83,21 @@ namespace CyneRa.Utilities
             // Appends ".png" or ".jpg" to the path, yet the content is always PNG.
             FileInfo file = new FileInfo(path += pngExtension ? ".png" : ".jpg");
 
-            bool flag = false;
+            bool usesReadableCopy = false;
             Texture2D readableTex = null;
             if (IsNotReadable(in texture, out readableTex))
             {
-                flag = true;
+                usesReadableCopy = true;
             }
-            Texture2D texture2D = texture;
-            if (flag)
+            Texture2D textureToEncode = texture;
+            if (usesReadableCopy)
             {
-                texture2D = readableTex;
+                textureToEncode = readableTex;
             }
             FileStream output = file.OpenWrite();
             try
             {
-                var bytes = texture2D.EncodeToPNG();
+                var bytes = textureToEncode.EncodeToPNG();
                 output.SetLength(0);
                 output.Flush();
                 output.Write(bytes, 0, bytes.Length);
@@ -121,21 +121,21 @@ namespace CyneRa.Utilities
 
             FileInfo file = new FileInfo(outputPathWithFileName);
 
-            bool flag = false;
+            bool usesReadableCopy = false;
             Texture2D readableTex = null;
             if (IsNotReadable(in texture, out readableTex))
             {
-                flag = true;
+                usesReadableCopy = true;
             }
-            Texture2D texture2D = texture;
-            if (flag)
+            Texture2D textureToEncode = texture;
+            if (usesReadableCopy)
             {
-                texture2D = readableTex;
+                textureToEncode = readableTex;
             }
             FileStream output = file.OpenWrite();
             try
             {
-                var bytes = texture2D.EncodeToPNG();
+                var bytes = textureToEncode.EncodeToPNG();
                 output.SetLength(0);
                 output.Flush();
                 output.Write(bytes, 0, bytes.Length);
