@@ -870,10 +870,10 @@ namespace CyneRa.Common.OutfitLoader
                 return null;
             }
 
-            var list = avaliableMeshList.Where(x => x.meshType == slot).ToList();
-            if (list.Count > 0)
+            var slotMeshes = avaliableMeshList.Where(x => x.meshType == slot).ToList();
+            if (slotMeshes.Count > 0)
             {
-                var randomMesh = list[UnityEngine.Random.Range(0, list.Count)];
+                var randomMesh = slotMeshes[UnityEngine.Random.Range(0, slotMeshes.Count)];
                 return randomMesh;
             }
 
@@ -887,10 +887,10 @@ namespace CyneRa.Common.OutfitLoader
                 return string.Empty;
             }
 
-            var list = avaliableMeshList.Where(x => x.meshType == slot).ToList();
-            if (list.Count > 0)
+            var slotMeshes = avaliableMeshList.Where(x => x.meshType == slot).ToList();
+            if (slotMeshes.Count > 0)
             {
-                var randomMesh = list[UnityEngine.Random.Range(0, list.Count)];
+                var randomMesh = slotMeshes[UnityEngine.Random.Range(0, slotMeshes.Count)];
                 return randomMesh.uniqueID;
             }
 
@@ -1121,9 +1121,9 @@ namespace CyneRa.Common.OutfitLoader
                 this._isRequestingMissingMeshes = false;
                 return;
             }
-            foreach (Dictionary<string, object> dictionary in (Dictionary<string, object>[])aData["meshes"])
+            foreach (Dictionary<string, object> meshInfo in (Dictionary<string, object>[])aData["meshes"])
             {
-                DataModelMesh dataModelMesh = HandleSocialEvents.Instance.ParseMesh(dictionary);
+                DataModelMesh dataModelMesh = HandleSocialEvents.Instance.ParseMesh(meshInfo);
                 if (dataModelMesh != null)
                 {
                     MeshManager.Instance.AddMeshData(dataModelMesh);
@@ -1131,10 +1131,10 @@ namespace CyneRa.Common.OutfitLoader
                     {
                         // A non-empty drawer ID is parsed as an int, which throws on text that is
                         // not a number; a missing or empty ID becomes 0.
-                        string text = dictionary.ContainsKey("hmd_id") ? (string)dictionary["hmd_id"] : "";
-                        if (text != null && !(text == ""))
+                        string drawerIdText = meshInfo.ContainsKey("hmd_id") ? (string)meshInfo["hmd_id"] : "";
+                        if (drawerIdText != null && !(drawerIdText == ""))
                         {
-                            dataModelMesh.drawerID = int.Parse((string)dictionary["hmd_id"]);
+                            dataModelMesh.drawerID = int.Parse((string)meshInfo["hmd_id"]);
                         }
                         else
                         {
