@@ -182,9 +182,9 @@ namespace CyneRa.Actions
                         interactables.Add(originalShape.AttachedSketchInteractable);
                     }
                 }
-                foreach (GameObject obj in objectsToUndo)
+                foreach (GameObject undoObject in objectsToUndo)
                 {
-                    SolidShape solidShape = obj.GetComponentInChildren<SolidShape>();
+                    SolidShape solidShape = undoObject.GetComponentInChildren<SolidShape>();
                     if (solidShape != null && solidShape.AttachedSketchInteractable != null)
                     {
                         interactables.Add(solidShape.AttachedSketchInteractable);
