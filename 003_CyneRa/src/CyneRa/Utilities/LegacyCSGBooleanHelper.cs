@@ -749,10 +749,10 @@ namespace CyneRa.Utilities
                         // their merged flag and modifier are cleared and they are re-evaluated.
                         if (!SocialManager.Instance.isImageMaker)
                         {
-                            var obj = targetCanvas.GetExistingShapeFromCanvasById(tempId);
-                            if (obj != null)
+                            var sourceObject = targetCanvas.GetExistingShapeFromCanvasById(tempId);
+                            if (sourceObject != null)
                             {
-                                var viewShape = obj.GetComponent<ViewShape>();
+                                var viewShape = sourceObject.GetComponent<ViewShape>();
                                 viewShape.dataModelShape.modelBase.wasMergedByBoolean = false;
                                 viewShape.dataModelShape.RemoveModifier(viewShape.dataModelShape.GetCSGType());
                                 viewShape.EvaluateShape(currentTime, false, false);
