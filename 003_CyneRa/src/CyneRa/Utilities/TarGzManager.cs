@@ -71,11 +71,11 @@ namespace CyneRa.Utilities
                 {
                     if (insideOutputDir)
                     {
-                        using (var str = File.Open(outputFile, FileMode.OpenOrCreate, FileAccess.Write))
+                        using (var outputStream = File.Open(outputFile, FileMode.OpenOrCreate, FileAccess.Write))
                         {
                             var contents = new byte[size];
                             currentStreamPosition += ReadFully(stream, contents, contents.Length);
-                            str.Write(contents, 0, contents.Length);
+                            outputStream.Write(contents, 0, contents.Length);
                         }
                     }
                     else
