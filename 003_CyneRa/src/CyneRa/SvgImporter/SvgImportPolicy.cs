@@ -154,9 +154,9 @@ namespace CyneRa.SvgImporter
 		//	The server can answer 1 or 0 as a number or as true or false as text.
 		private static bool ParseServerFlag(object value)
 		{
-			if (value is bool flag)
+			if (value is bool boolValue)
 			{
-				return flag;
+				return boolValue;
 			}
 			if (value is long)
 			{
