@@ -21,11 +21,11 @@ namespace CyneRa.Extensions
         public static float GetRandomMusicalPitch()
         {
             // Fixed pitch multipliers, each picked with equal chance.
-            float[] list = new float[]
+            float[] pitches = new float[]
                 {0.667438483f, 0.7491657f, 0.840904534f, 0.8909283f, 1f, 1.12248862f, 1.25992644f, 1.33487702f};
 
             // Random.Range with int arguments excludes the upper bound, so every index is valid.
-            return list[Random.Range(0, list.Length)];
+            return pitches[Random.Range(0, pitches.Length)];
         }
         public static bool AreRoughlyEqual(float a, float b)
         {
