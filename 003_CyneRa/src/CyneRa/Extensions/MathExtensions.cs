@@ -4,10 +4,10 @@ namespace CyneRa.Extensions
 {
     public static class MathExtensions
     {
-        public static bool IsSameSign(this float num1, float num2)
+        public static bool IsSameSign(this float value, float other)
         {
             // Zero counts as positive, so 0 and -0 pair with positives and never with negatives.
-            return ((num1 >= 0) && (num2 >= 0)) || ((num1 < 0) && (num2 < 0));
+            return ((value >= 0) && (other >= 0)) || ((value < 0) && (other < 0));
         }
         
         public static bool IsSimilar(this Quaternion q1, Quaternion q2,float epsilon = 0.01f)
