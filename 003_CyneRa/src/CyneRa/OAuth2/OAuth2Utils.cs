@@ -42,15 +42,15 @@ namespace CyneRa.OAuth2
             HttpResponseMessage response = await UnifiedHttpClient.SendHttpRequest(request, 100, 3);
             if (response != null)
             {
-                Dictionary<string, object> dictionary = await UnifiedHttpClient.ParseHttpResponseBodyToDictionary(response);
+                Dictionary<string, object> replyData = await UnifiedHttpClient.ParseHttpResponseBodyToDictionary(response);
                 // Accepts the reply only when "result" is the integer 1; a "result" of another
                 // type makes the cast throw.
-                if (dictionary.ContainsKey("result") && (int)dictionary["result"] == 1)
+                if (replyData.ContainsKey("result") && (int)replyData["result"] == 1)
                 {
-                    return dictionary;
+                    return replyData;
                 }
                 // Joining a Dictionary to a string logs its type name, not its contents.
-                DebugLogUtils.LogErrorRelease("Got error response from server side: " + dictionary);
+                DebugLogUtils.LogErrorRelease("Got error response from server side: " + replyData);
             }
             return null;
         }
@@ -293,12 +293,12 @@ namespace CyneRa.OAuth2
             HttpResponseMessage response = await UnifiedHttpClient.SendHttpRequest(request, 100, 3);
             if (response != null)
             {
-                Dictionary<string, object> dictionary = await UnifiedHttpClient.ParseHttpResponseBodyToDictionary(response);
+                Dictionary<string, object> replyData = await UnifiedHttpClient.ParseHttpResponseBodyToDictionary(response);
                 // The local linked-service setting changes only if the server returns
                 // sso_service_name.
-                if (dictionary.ContainsKey("sso_service_name"))
+                if (replyData.ContainsKey("sso_service_name"))
                 {
-                    SocialManager.Instance.userLinkedOAuthService = (string)dictionary["sso_service_name"];
+                    SocialManager.Instance.userLinkedOAuthService = (string)replyData["sso_service_name"];
                     UserSettings.Instance.UpdateLinkWithOAuth2Service(SocialManager.Instance.userLinkedOAuthService);
                 }
             }
