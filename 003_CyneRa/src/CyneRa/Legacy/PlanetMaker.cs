@@ -282,15 +282,15 @@ namespace CyneRa.Legacy
 	/// </summary>
 	public int GetNextItemId()
 	{
-		int num = 0;
+		int highestId = 0;
 		foreach (PlacedItem placedItem in placedItems)
 		{
-			if (placedItem.itemData.id > num)
+			if (placedItem.itemData.id > highestId)
 			{
-				num = placedItem.itemData.id;
+				highestId = placedItem.itemData.id;
 			}
 		}
-		return num + 1;
+		return highestId + 1;
 	}
 
 	public void AddItem(DataModel.Item item, GameObject itemObject, bool addToGameData)
@@ -449,17 +449,17 @@ namespace CyneRa.Legacy
 	{
 		// Iterates backwards so that entries can be destroyed while walking the list. Null display
 		// entries are skipped before destroying, but every entry is cleared afterwards.
-		for (int num = sayLabels.Count - 1; num >= 0; num--)
+		for (int i = sayLabels.Count - 1; i >= 0; i--)
 		{
-			UnityEngine.Object.Destroy(sayLabels[num].gameObject);
+			UnityEngine.Object.Destroy(sayLabels[i].gameObject);
 		}
 		sayLabels.Clear();
-		for (int num2 = displayedDesigns.Count - 1; num2 >= 0; num2--)
+		for (int i = displayedDesigns.Count - 1; i >= 0; i--)
 		{
-			if (displayedDesigns[num2] != null)
+			if (displayedDesigns[i] != null)
 			{
-				displayedDesigns[num2].CleanUpAndReset();
-				UnityEngine.Object.Destroy(displayedDesigns[num2].gameObject);
+				displayedDesigns[i].CleanUpAndReset();
+				UnityEngine.Object.Destroy(displayedDesigns[i].gameObject);
 			}
 		}
 		displayedDesigns.Clear();
@@ -514,37 +514,37 @@ namespace CyneRa.Legacy
 			Debug.LogError("ItemIsComplete with item " + item.name + " couldn't find corresponding itemObject");
 			return;
 		}
-		foreach (ItemObject item2 in _itemObjects)
+		foreach (ItemObject otherItemObject in _itemObjects)
 		{
-			Script component = item2.itemObj.GetComponent<Script>();
-			if (!(component != null) || !component.RespondsToEvent(Script.OnItemComplete))
+			Script itemScript = otherItemObject.itemObj.GetComponent<Script>();
+			if (!(itemScript != null) || !itemScript.RespondsToEvent(Script.OnItemComplete))
 			{
 				continue;
 			}
-			for (int i = 0; i < component.eventTriggers.Count; i++)
+			for (int i = 0; i < itemScript.eventTriggers.Count; i++)
 			{
-				MiniGameKit.Event @event = component.eventTriggers[i];
+				MiniGameKit.Event @event = itemScript.eventTriggers[i];
 				if ((object)@event.e != Script.OnItemComplete || @event.commands.Count <= 0 || !itemObj.ContainsPoint(@event.commands[0].link))
 				{
 					continue;
 				}
-				bool flag = false;
+				bool alreadyTriggered = false;
 				foreach (PicaVoxelPoint triggeredItem in triggeredItems)
 				{
 					if (triggeredItem == @event.commands[0].link)
 					{
-						flag = true;
+						alreadyTriggered = true;
 					}
 				}
-				if (!flag)
+				if (!alreadyTriggered)
 				{
 					if (linkFilterID == "")
 					{
-						component.TriggerEventAfterDelay(Script.OnItemComplete, 0.1f);
+						itemScript.TriggerEventAfterDelay(Script.OnItemComplete, 0.1f);
 					}
 					else
 					{
-                        component.TriggerLinkedCommand(Script.OnItemComplete, linkFilterID);
+                        itemScript.TriggerLinkedCommand(Script.OnItemComplete, linkFilterID);
                     }
 					// Only Say commands are recorded, so a dialogue fires at most once per link
 					// point. Other command types can fire again on later completions.
@@ -555,7 +555,7 @@ namespace CyneRa.Legacy
 				}
 				else
 				{
-					Debug.LogWarning("Skipping triggering item at at " + @event.commands[0].link?.ToString() + " with script " + component);
+					Debug.LogWarning("Skipping triggering item at at " + @event.commands[0].link?.ToString() + " with script " + itemScript);
 				}
 			}
 		}
@@ -596,21 +596,21 @@ namespace CyneRa.Legacy
 		ShapeManager.Instance.AutoSaveDesign();
 		// Captured before ClearCanvas empties the canvas, because afterwards the design would
 		// always look empty.
-		bool flag = ShapeManager.Instance.GetDesign() != null && !DesignManager.Instance.DesignIsEmpty(ShapeManager.Instance.GetDesign());
+		bool hadContent = ShapeManager.Instance.GetDesign() != null && !DesignManager.Instance.DesignIsEmpty(ShapeManager.Instance.GetDesign());
 		ShapeManager.Instance.ClearCanvas(true);
 		// Assumes previousDesigns is not empty. Calling this with no history throws
 		// ArgumentOutOfRangeException.
 		currentDesign = previousDesigns[previousDesigns.Count - 1];
 		previousDesigns.RemoveAt(previousDesigns.Count - 1);
 		ShapeManager.Instance.shapeCanvas.editCanvasSaveInfo = currentDesign;
-		Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
-		Script[] array2 = array;
-		foreach (Script script in array2)
+		Script[] scripts = UnityEngine.Object.FindObjectsOfType<Script>();
+		Script[] sceneScripts = scripts;
+		foreach (Script script in sceneScripts)
 		{
 			script.TriggerEvent(Script.OnLoad);
 		}
 		ShapeManager.Instance.ShowHideEditorSlidePanel(showPanel: false);
-		PlanetManager.Instance.SwitchToPlanetView(flag);
+		PlanetManager.Instance.SwitchToPlanetView(hadContent);
 	}
 
 	public void CheckpointSetPrevious(GameObject itemObj)
@@ -642,11 +642,11 @@ namespace CyneRa.Legacy
 		DesignManager.Instance.FinishGoingToEditor(true);
 		CreateItems(currentDesign.gameData.items);
 		ShapeManager.Instance.ShowHideEditorSlidePanel(GameMaker.Instance.gameState != GameState.Playing);
-		Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
-		if (array != null)
+		Script[] scripts = UnityEngine.Object.FindObjectsOfType<Script>();
+		if (scripts != null)
 		{
-			Script[] array2 = array;
-			foreach (Script script in array2)
+			Script[] sceneScripts = scripts;
+			foreach (Script script in sceneScripts)
 			{
 				script.TriggerEvent(Script.OnLoad);
 				script.TriggerEvent(Script.OnStateStart);
@@ -667,13 +667,13 @@ namespace CyneRa.Legacy
 
 	public void CheckpointDetachDesign(GameObject itemObj)
 	{
-		Script component = itemObj.GetComponent<Script>();
-		if ((bool)component)
+		Script itemScript = itemObj.GetComponent<Script>();
+		if ((bool)itemScript)
 		{
-			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(component.transform.position);
+			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemScript.transform.position);
 			GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition).itemAtoms = new List<DataModelGameKitAtom>();
-			component.eventTriggers.Clear();
-			component.UpdateUI();
+			itemScript.eventTriggers.Clear();
+			itemScript.UpdateUI();
 		}
 	}
 
@@ -722,8 +722,8 @@ namespace CyneRa.Legacy
 
 	public void CameraPathAddPoint(GameObject itemObj, Command command)
 	{
-		Script component = itemObj.GetComponent<Script>();
-		if ((bool)component)
+		Script itemScript = itemObj.GetComponent<Script>();
+		if ((bool)itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
@@ -732,60 +732,60 @@ namespace CyneRa.Legacy
 			atom.v1 = ReferenceManagerSplash.Instance.editorShapesCamera.transform.eulerAngles;
 			atom.v2 = ReferenceManagerSplash.Instance.editorShapesCamera.transform.localScale;
 			command.parameters.Add(atom);
-			itemAtPoint.itemAtoms = component.Serialise();
-			component.UpdateUI();
+			itemAtPoint.itemAtoms = itemScript.Serialise();
+			itemScript.UpdateUI();
 		}
 	}
 
 	public void CameraPathDeletePoint(GameObject itemObj, Command command, int index)
 	{
-		Script component = itemObj.GetComponent<Script>();
-		if ((bool)component)
+		Script itemScript = itemObj.GetComponent<Script>();
+		if ((bool)itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
 			// After changing parameters, the script is serialised back into the item so the edit
 			// is saved with the design.
 			command.parameters.RemoveRange(index, 1);
-			itemAtPoint.itemAtoms = component.Serialise();
-			component.UpdateUI();
+			itemAtPoint.itemAtoms = itemScript.Serialise();
+			itemScript.UpdateUI();
 		}
 	}
 
 	public void CameraPathSetPoint(GameObject itemObj, Command command, int index)
 	{
-		Script component = itemObj.GetComponent<Script>();
-		if ((bool)component)
+		Script itemScript = itemObj.GetComponent<Script>();
+		if ((bool)itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
 			command.parameters[index].v0 = ReferenceManagerSplash.Instance.editorShapesCamera.transform.position;
 			command.parameters[index].v1 = ReferenceManagerSplash.Instance.editorShapesCamera.transform.eulerAngles;
 			command.parameters[index].v2 = ReferenceManagerSplash.Instance.editorShapesCamera.transform.localScale;
-			itemAtPoint.itemAtoms = component.Serialise();
-			component.UpdateUI();
+			itemAtPoint.itemAtoms = itemScript.Serialise();
+			itemScript.UpdateUI();
 		}
 	}
 
 	public void CameraPathShowPoint(GameObject itemObj, Command command, int index)
 	{
-		Script component = itemObj.GetComponent<Script>();
-		if ((bool)component)
+		Script itemScript = itemObj.GetComponent<Script>();
+		if ((bool)itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
 			ReferenceManagerSplash.Instance.editorShapesCamera.transform.position = command.parameters[index].v0;
 			ReferenceManagerSplash.Instance.editorShapesCamera.transform.eulerAngles = command.parameters[index].v1;
 			ReferenceManagerSplash.Instance.editorShapesCamera.transform.localScale = command.parameters[index].v2;
-			itemAtPoint.itemAtoms = component.Serialise();
-			component.UpdateUI();
+			itemAtPoint.itemAtoms = itemScript.Serialise();
+			itemScript.UpdateUI();
 		}
 	}
 
 	public void CameraPathClearPoints(GameObject itemObj, Command command)
 	{
-		Script component = itemObj.GetComponent<Script>();
-		if ((bool)component)
+		Script itemScript = itemObj.GetComponent<Script>();
+		if ((bool)itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
@@ -797,8 +797,8 @@ namespace CyneRa.Legacy
 			atom.v1 = ReferenceManagerSplash.Instance.editorShapesCamera.transform.eulerAngles;
 			atom.v2 = ReferenceManagerSplash.Instance.editorShapesCamera.transform.localScale;
 			command.parameters.Add(atom);
-			itemAtPoint.itemAtoms = component.Serialise();
-			component.UpdateUI();
+			itemAtPoint.itemAtoms = itemScript.Serialise();
+			itemScript.UpdateUI();
 		}
 	}
 
@@ -915,10 +915,10 @@ namespace CyneRa.Legacy
 	{
 		// Expects exactly two dash-separated parts, the first a numeric user id. Other shapes are
 		// ignored, but a non-numeric first part makes int.Parse throw.
-		string[] array = name.Split('-');
-		if (array.Length == 2)
+		string[] nameParts = name.Split('-');
+		if (nameParts.Length == 2)
 		{
-			int userId = int.Parse(array[0]);
+			int userId = int.Parse(nameParts[0]);
 			SocialManager.Instance.GetUserInfo(userId, base.gameObject, "");
 		}
 	}
@@ -1206,16 +1206,16 @@ namespace CyneRa.Legacy
 		{
 			return -1f;
 		}
-		float num = float.PositiveInfinity;
+		float closestDistance = float.PositiveInfinity;
 		for (int i = 0; i < _lavaPoints.Count; i++)
 		{
-			float num2 = Vector3.Distance(mazeAvatar.transform.position, _lavaPoints[i]);
-			if (num2 < num)
+			float distance = Vector3.Distance(mazeAvatar.transform.position, _lavaPoints[i]);
+			if (distance < closestDistance)
 			{
-				num = num2;
+				closestDistance = distance;
 			}
 		}
-		return num;
+		return closestDistance;
 	}
 
 	public override float GetDistanceToClosestIceBlock()
@@ -1224,16 +1224,16 @@ namespace CyneRa.Legacy
 		{
 			return -1f;
 		}
-		float num = float.PositiveInfinity;
+		float closestDistance = float.PositiveInfinity;
 		for (int i = 0; i < _icePoints.Count; i++)
 		{
-			float num2 = Vector3.Distance(mazeAvatar.transform.position, _icePoints[i]);
-			if (num2 < num)
+			float distance = Vector3.Distance(mazeAvatar.transform.position, _icePoints[i]);
+			if (distance < closestDistance)
 			{
-				num = num2;
+				closestDistance = distance;
 			}
 		}
-		return num;
+		return closestDistance;
 	}
 
 	public override void DesignCleared()
@@ -1379,9 +1379,9 @@ namespace CyneRa.Legacy
 	{
 		DesignInfo design = ShapeManager.Instance.GetDesign();
 		// Walks backwards because RemoveItem deletes from the same list during the loop.
-		for (int num = design.gameData.items.Count - 1; num >= 0; num--)
+		for (int i = design.gameData.items.Count - 1; i >= 0; i--)
 		{
-			DataModel.Item item = design.gameData.items[num];
+			DataModel.Item item = design.gameData.items[i];
 			if (World.Instance.modifyTerrain.voxelObject.IsPointOutsideOfFrame(ToPicaVoxelPoint(item.itemPosition)))
 			{
 				RemoveItem(design, item, ignoreData: false, batch: false);
@@ -1393,11 +1393,11 @@ namespace CyneRa.Legacy
 	public override void StartEditor()
 	{
 		Debug.LogFormat("{0}: StartEditor", name);
-		Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
-		if (array != null)
+		Script[] scripts = UnityEngine.Object.FindObjectsOfType<Script>();
+		if (scripts != null)
 		{
-			Script[] array2 = array;
-			foreach (Script script in array2)
+			Script[] sceneScripts = scripts;
+			foreach (Script script in sceneScripts)
 			{
 				script.TriggerEvent(Script.OnEditorLoad);
 			}
@@ -1411,11 +1411,11 @@ namespace CyneRa.Legacy
 		PlanetManager.Instance.LeftEditor();
 		if (designLoadReson == DesignManager.DesignLoadReason.playGame)
 		{
-			Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
-			if (array != null)
+			Script[] scripts = UnityEngine.Object.FindObjectsOfType<Script>();
+			if (scripts != null)
 			{
-				Script[] array2 = array;
-				foreach (Script script in array2)
+				Script[] sceneScripts = scripts;
+				foreach (Script script in sceneScripts)
 				{
 					script.TriggerEvent(Script.OnExit);
 				}
@@ -1431,11 +1431,11 @@ namespace CyneRa.Legacy
 
 	public override bool StartPlaying()
 	{
-		Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
-		if (array != null)
+		Script[] scripts = UnityEngine.Object.FindObjectsOfType<Script>();
+		if (scripts != null)
 		{
-			Script[] array2 = array;
-			foreach (Script script in array2)
+			Script[] sceneScripts = scripts;
+			foreach (Script script in sceneScripts)
 			{
 				script.ResetStates();
 				script.TriggerEvent(Script.OnStateStart);
@@ -1454,9 +1454,9 @@ namespace CyneRa.Legacy
 		while (!isReady)
 		{
 			bool allPreviewsReady = true;
-			for (int num = displayedDesigns.Count - 1; num >= 0; num--)
+			for (int i = displayedDesigns.Count - 1; i >= 0; i--)
 			{
-				if (displayedDesigns[num] != null && displayedDesigns[num].state != DesignDisplay.State.Ready && displayedDesigns[num].state != DesignDisplay.State.Failed && displayedDesigns[num].gameObject.activeInHierarchy)
+				if (displayedDesigns[i] != null && displayedDesigns[i].state != DesignDisplay.State.Ready && displayedDesigns[i].state != DesignDisplay.State.Failed && displayedDesigns[i].gameObject.activeInHierarchy)
 				{
 					allPreviewsReady = false;
 				}
@@ -1469,11 +1469,11 @@ namespace CyneRa.Legacy
 			yield return null;
 		}
 		yield return StartCoroutine(PerfManager.Instance.WaitForStableFrameRate(2f));
-		Script[] array = UnityEngine.Object.FindObjectsOfType<Script>();
-		if (array != null)
+		Script[] scripts = UnityEngine.Object.FindObjectsOfType<Script>();
+		if (scripts != null)
 		{
-			Script[] array2 = array;
-			foreach (Script script in array2)
+			Script[] sceneScripts = scripts;
+			foreach (Script script in sceneScripts)
 			{
 				script.TriggerEvent(Script.OnReady);
 			}
@@ -1570,9 +1570,9 @@ namespace CyneRa.Legacy
 		{
 			foreach (DataModel.Item item in design.gameData.items)
 			{
-				if (item.itemType == ItemType.Zombie && GetItemObjectAtPoint(ToPicaVoxelPoint(item.itemPosition)) is ItemObject { itemObj: var itemObj } && itemObj.TryGetComponent<Zombie>(out var component))
+				if (item.itemType == ItemType.Zombie && GetItemObjectAtPoint(ToPicaVoxelPoint(item.itemPosition)) is ItemObject { itemObj: var itemObj } && itemObj.TryGetComponent<Zombie>(out var zombie))
 				{
-					component.SetActiveState(activeState);
+					zombie.SetActiveState(activeState);
 				}
 			}
 		}
@@ -1585,9 +1585,9 @@ namespace CyneRa.Legacy
 		{
 			foreach (DataModel.Item item in design.gameData.items)
 			{
-				if (item.itemType == ItemType.Zombie && GetItemObjectAtPoint(ToPicaVoxelPoint(item.itemPosition)) is ItemObject { itemObj: var itemObj } && itemObj.TryGetComponent<Zombie>(out var component))
+				if (item.itemType == ItemType.Zombie && GetItemObjectAtPoint(ToPicaVoxelPoint(item.itemPosition)) is ItemObject { itemObj: var itemObj } && itemObj.TryGetComponent<Zombie>(out var zombie))
 				{
-					component.Reset();
+					zombie.Reset();
 				}
 			}
 		}
@@ -1600,9 +1600,9 @@ namespace CyneRa.Legacy
 		{
 			foreach (DataModel.Item item in design.gameData.items)
 			{
-				if (item.itemType == ItemType.Zombie && GetItemObjectAtPoint(ToPicaVoxelPoint(item.itemPosition)) is ItemObject { itemObj: var itemObj } && itemObj.TryGetComponent<Zombie>(out var component))
+				if (item.itemType == ItemType.Zombie && GetItemObjectAtPoint(ToPicaVoxelPoint(item.itemPosition)) is ItemObject { itemObj: var itemObj } && itemObj.TryGetComponent<Zombie>(out var zombie))
 				{
-					component.Stop();
+					zombie.Stop();
 				}
 			}
 		}
@@ -1612,9 +1612,9 @@ namespace CyneRa.Legacy
 	{
 		// Walks backwards because RemoveItem deletes from the list being iterated. Batch mode
 		// skips the per-item terrain change notice.
-		for (int num = design.gameData.items.Count - 1; num >= 0; num--)
+		for (int i = design.gameData.items.Count - 1; i >= 0; i--)
 		{
-			RemoveItem(design, design.gameData.items[num], cleared, batch: true);
+			RemoveItem(design, design.gameData.items[i], cleared, batch: true);
 		}
 		foreach (ItemObject item in _itemObjects)
 		{
@@ -1671,9 +1671,9 @@ namespace CyneRa.Legacy
 	public override byte? RemoveItemAtPoint(PicaVoxelPoint point, bool ignoreData)
 	{
 		DesignInfo design = ShapeManager.Instance.GetDesign();
-		for (int num = design.gameData.items.Count - 1; num >= 0; num--)
+		for (int i = design.gameData.items.Count - 1; i >= 0; i--)
 		{
-			DataModel.Item item = design.gameData.items[num];
+			DataModel.Item item = design.gameData.items[i];
 			if (point == ToPicaVoxelPoint(item.itemPosition))
 			{
 				RemoveItemObjectAtPosition(point);
@@ -1726,12 +1726,12 @@ namespace CyneRa.Legacy
 
 	private void RemoveItemObjectAtPosition(PicaVoxelPoint point)
 	{
-		for (int num = _itemObjects.Count - 1; num >= 0; num--)
+		for (int i = _itemObjects.Count - 1; i >= 0; i--)
 		{
-			if (_itemObjects[num].ContainsPoint(point))
+			if (_itemObjects[i].ContainsPoint(point))
 			{
-				UnityEngine.Object.DestroyImmediate(_itemObjects[num].itemObj);
-				_itemObjects.RemoveAt(num);
+				UnityEngine.Object.DestroyImmediate(_itemObjects[i].itemObj);
+				_itemObjects.RemoveAt(i);
 				break;
 			}
 		}
@@ -1750,9 +1750,9 @@ namespace CyneRa.Legacy
 		}
 		UpdateJumps();
 		ResetZombies();
-		foreach (ItemObject item2 in _itemObjects)
+		foreach (ItemObject itemObject in _itemObjects)
 		{
-			item2.itemObj.SetActive(value: true);
+			itemObject.itemObj.SetActive(value: true);
 		}
 		_timer = 0f;
 		_counting = true;
@@ -1765,16 +1765,16 @@ namespace CyneRa.Legacy
 		DataModel.Item itemOfType = design.GetItemOfType(itemType);
 		// Placing on a cell that already holds an item never adds a second item. A click without
 		// dragging on a zombie rotates it instead.
-		foreach (DataModel.Item item2 in design.gameData.items)
+		foreach (DataModel.Item existingItem in design.gameData.items)
 		{
-			if (item2.itemPosition.x == (float)arrayPoint.X && item2.itemPosition.y == (float)arrayPoint.Y && item2.itemPosition.z == (float)arrayPoint.Z)
+			if (existingItem.itemPosition.x == (float)arrayPoint.X && existingItem.itemPosition.y == (float)arrayPoint.Y && existingItem.itemPosition.z == (float)arrayPoint.Z)
 			{
-				if (item2.itemType == ItemType.Zombie && !dragging)
+				if (existingItem.itemType == ItemType.Zombie && !dragging)
 				{
-					item2.itemValue++;
-					if (item2.itemValue > 3)
+					existingItem.itemValue++;
+					if (existingItem.itemValue > 3)
 					{
-						item2.itemValue = 0;
+						existingItem.itemValue = 0;
 					}
 					_itemObjects.Where((ItemObject x) => x.ContainsPoint(arrayPoint)).FirstOrDefault().itemObj.transform.Rotate(Vector3.back, 90f);
 				}
