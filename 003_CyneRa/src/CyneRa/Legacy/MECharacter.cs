@@ -151,8 +151,8 @@ namespace CyneRa.Legacy
 			}
 			if ((lookAt != null) && lookAt.looking)
 			{
-				Vector3 vector = _target == null ? ReferenceManagerSplash.Instance.editorHero.transform.position : _target.transform.position;
-				lookAt.lookAtTargetPosition = vector;
+				Vector3 lookTarget = _target == null ? ReferenceManagerSplash.Instance.editorHero.transform.position : _target.transform.position;
+				lookAt.lookAtTargetPosition = lookTarget;
 			}
 			if (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame is PlanetMaker)
 			{
@@ -162,8 +162,8 @@ namespace CyneRa.Legacy
 			{
 				// In a GameKit the distance is measured from the maze avatar; everywhere else from
 				// the editor hero.
-				Vector3 vector2 = (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame is GameKit) ? GameMaker.Instance.ActiveGame.mazeAvatar.transform.position : ReferenceManagerSplash.Instance.editorHero.transform.position;
-				if (Vector3.Distance(vector2, _target.transform.position) < engageDistance)
+				Vector3 playerPosition = (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame is GameKit) ? GameMaker.Instance.ActiveGame.mazeAvatar.transform.position : ReferenceManagerSplash.Instance.editorHero.transform.position;
+				if (Vector3.Distance(playerPosition, _target.transform.position) < engageDistance)
 				{
 					HasApproached();
 					return;
@@ -171,14 +171,14 @@ namespace CyneRa.Legacy
 			}
 			else if (_engageState >= EngageState.Zooming)
 			{
-				bool flag = (GameMaker.Instance.ActiveGame != null) && (GameMaker.Instance.ActiveGame.avatar != null);
+				bool inRunningGame = (GameMaker.Instance.ActiveGame != null) && (GameMaker.Instance.ActiveGame.avatar != null);
 				if (_engageState == EngageState.Engaged)
 				{
-					Vector3 vector3 = (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame is GameKit) ? GameMaker.Instance.ActiveGame.mazeAvatar.transform.position : ReferenceManagerSplash.Instance.editorHero.transform.position;
-					float num = Vector3.Distance(vector3, _target.transform.position);
+					Vector3 playerPosition = (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame is GameKit) ? GameMaker.Instance.ActiveGame.mazeAvatar.transform.position : ReferenceManagerSplash.Instance.editorHero.transform.position;
+					float playerDistance = Vector3.Distance(playerPosition, _target.transform.position);
 					// A locked engagement (SetLockedTarget) survives the player walking beyond
 					// engageDistance.
-					if (!lockEngageState && num > engageDistance)
+					if (!lockEngageState && playerDistance > engageDistance)
 					{
 						Disengage(false);
 					}
@@ -186,32 +186,32 @@ namespace CyneRa.Legacy
 				// In a running game the avatars stand on a plane with -Vector3.forward as up, so z
 				// is flattened; in the iso world y is flattened. Without this the facing rotation
 				// would tilt the characters.
-				Vector3 vector4 = transform.position - _target.transform.position;
-				if (flag)
+				Vector3 lookDirection = transform.position - _target.transform.position;
+				if (inRunningGame)
 				{
-					vector4.z = 0;
+					lookDirection.z = 0;
 				}
 				else
 				{
-					vector4.y = 0;
+					lookDirection.y = 0;
 				}
-				Vector3 up = flag ? -Vector3.forward : Vector3.up;
-				Quaternion quaternion = Quaternion.LookRotation(vector4, up);
+				Vector3 up = inRunningGame ? -Vector3.forward : Vector3.up;
+				Quaternion lookRotation = Quaternion.LookRotation(lookDirection, up);
 				// A Slerp factor of 3 * deltaTime eases toward the target each frame rather than
 				// snapping; at 60 fps each frame covers about 5% of the remaining angle.
-				_target.transform.rotation = Quaternion.Slerp(_target.transform.rotation, quaternion, 3f * Time.deltaTime);
-				vector4 = _target.transform.position - transform.position;
-				if (flag)
+				_target.transform.rotation = Quaternion.Slerp(_target.transform.rotation, lookRotation, 3f * Time.deltaTime);
+				lookDirection = _target.transform.position - transform.position;
+				if (inRunningGame)
 				{
-					vector4.z = 0;
+					lookDirection.z = 0;
 				}
 				else
 				{
-					vector4.y = 0;
+					lookDirection.y = 0;
 				}
-				Debug.DrawRay(transform.position, vector4 * 20f, Color.blue);
-				quaternion = Quaternion.LookRotation(vector4, up);
-				transform.rotation = Quaternion.Slerp(transform.rotation, quaternion, 3f * Time.deltaTime);
+				Debug.DrawRay(transform.position, lookDirection * 20f, Color.blue);
+				lookRotation = Quaternion.LookRotation(lookDirection, up);
+				transform.rotation = Quaternion.Slerp(transform.rotation, lookRotation, 3f * Time.deltaTime);
 			}
 		}
 
@@ -390,19 +390,19 @@ namespace CyneRa.Legacy
 		{
 			DataModelHero heroData = new DataModelHero();
 			// Channels drawn from 0.4 to 1 keep skin and hair colours away from very dark values.
-			Color color = new Color(Random.Range(0.4f, 1f), Random.Range(0.4f, 1f), Random.Range(0.4f, 1f));
-			heroData.skinColor = DataModelShape.Color32ToSerializableColor(color);
-			Color color2 = new Color(Random.Range(0.4f, 1f), Random.Range(0.4f, 1f), Random.Range(0.4f, 1f));
-			heroData.hairColor = DataModelShape.Color32ToSerializableColor(color2);
+			Color skinColor = new Color(Random.Range(0.4f, 1f), Random.Range(0.4f, 1f), Random.Range(0.4f, 1f));
+			heroData.skinColor = DataModelShape.Color32ToSerializableColor(skinColor);
+			Color hairColor = new Color(Random.Range(0.4f, 1f), Random.Range(0.4f, 1f), Random.Range(0.4f, 1f));
+			heroData.hairColor = DataModelShape.Color32ToSerializableColor(hairColor);
 			heroData.parts = new List<DataHeroPartSetup>();
 			// Nine slots, MeshType 100 to 108; slots up to Hair are always filled, the rest half
 			// the time (Random.Range(0, 100) < 50). Empty slot lookups add no part.
 			for (int i = 100; i < 109; i++)
 			{
 				MeshType meshType = (MeshType)i;
-				float num = (meshType <= MeshType.Hair) ? 100f : 50f;
-				int num2 = Random.Range(0, 100);
-				if (num2 < num)
+				float chancePercent = (meshType <= MeshType.Hair) ? 100f : 50f;
+				int roll = Random.Range(0, 100);
+				if (roll < chancePercent)
 				{
 					string randomMeshUidInSlot = HeroEditor.Instance.GetRandomMeshUidInSlot(meshType);
 					if (!string.IsNullOrEmpty(randomMeshUidInSlot))
@@ -437,8 +437,8 @@ namespace CyneRa.Legacy
 				talkButtonParent.transform.localScale = Vector3.zero;
 				talkButtonParent.gameObject.SetActive(true);
 				ShortcutExtensions.DOScale(talkButtonParent.transform, Vector3.one, 0.66f).SetEase(Ease.OutBack).OnComplete(TalkButtonShown);
-				Script component = GetComponent<Script>();
-				talkButton.onClick.AddListener(component.TalkButtonPressed);
+				Script script = GetComponent<Script>();
+				talkButton.onClick.AddListener(script.TalkButtonPressed);
 			}
 		}
 
@@ -454,8 +454,8 @@ namespace CyneRa.Legacy
 				_talkButtonState = ButtonState.Hiding;
 				ShortcutExtensions.DOKill(talkButtonParent.transform);
 				ShortcutExtensions.DOScale(talkButtonParent.transform, Vector3.zero, 0.33f).SetEase(Ease.InCubic).OnComplete(DisableTalkButton);
-				Script component = GetComponent<Script>();
-				talkButton.onClick.RemoveListener(component.TalkButtonPressed);
+				Script script = GetComponent<Script>();
+				talkButton.onClick.RemoveListener(script.TalkButtonPressed);
 			}
 		}
 
@@ -500,22 +500,22 @@ namespace CyneRa.Legacy
 		public void BuildDialogues(string fileText)
 		{
 			_dialogues.Clear();
-			List<string> list;
+			List<string> lines;
 			// Text containing '\r' is split on "\r\n" only; otherwise on '\n'. Blank lines are
 			// skipped.
 			if (fileText.Contains("\r"))
 			{
-				list = new List<string>(fileText.Split(new string[]
+				lines = new List<string>(fileText.Split(new string[]
 				{
 					"\r\n"
 				}, StringSplitOptions.None));
 			}
 			else
 			{
-				list = new List<string>(fileText.Split('\n', StringSplitOptions.None));
+				lines = new List<string>(fileText.Split('\n', StringSplitOptions.None));
 			}
 			Dialogue dialogue = new Dialogue();
-			foreach (string item in list)
+			foreach (string item in lines)
 			{
 				if (!string.IsNullOrEmpty(item))
 				{
@@ -537,7 +537,7 @@ namespace CyneRa.Legacy
 						{
 							// IndexOf finds the first identical line, so the reported line number
 							// points to the earliest duplicate.
-							Debug.LogError("parsing dialogue file " + dialogueFileName + " failed with an incorrect number of arguments on line " + (list.IndexOf(item) + 1).ToString());
+							Debug.LogError("parsing dialogue file " + dialogueFileName + " failed with an incorrect number of arguments on line " + (lines.IndexOf(item) + 1).ToString());
 						}
 						else
 						{
@@ -555,41 +555,41 @@ namespace CyneRa.Legacy
 		/// </summary>
 		private Dialogue.DialogueNode ParseLine(string line)
 		{
-			string[] array = line.Split(':', StringSplitOptions.None);
-			string text = array[1];
-			string text2 = string.Empty;
+			string[] fields = line.Split(':', StringSplitOptions.None);
+			string text = fields[1];
+			string animName = string.Empty;
 			bool animAll = false;
 			int unlockValue = -1;
 			Dialogue.DialogueNode.NodeType nodeType;
 			List<Dialogue.DialogueNode.Button> buttons = null;
-			if (array[0].StartsWith("Buttons"))
+			if (fields[0].StartsWith("Buttons"))
 			{
 				nodeType = Dialogue.DialogueNode.NodeType.Buttons;
 				buttons = new List<Dialogue.DialogueNode.Button>();
-				int num = array[0].IndexOf('{');
-				int num2 = array[0].IndexOf('}');
+				int braceStart = fields[0].IndexOf('{');
+				int braceEnd = fields[0].IndexOf('}');
 				// Button spec sits in braces after "Buttons":
 				// "label,colour,icon,width,height,callback[,target]" separated by '|'; e.g.
 				// "{Yes,red,tick,32,32,OnYes|No,grey,cross,32,32,OnNo,Manager}" makes two buttons
 				// with indexes 0 and 1.
-				string[] array2 = array[0].Substring(num + 1, num2 - (num + 1)).Split('|', StringSplitOptions.None);
-				for (int i = 0; i < array2.Length; i++)
+				string[] buttonSpecs = fields[0].Substring(braceStart + 1, braceEnd - (braceStart + 1)).Split('|', StringSplitOptions.None);
+				for (int i = 0; i < buttonSpecs.Length; i++)
 				{
-					string[] array3 = array2[i].Split(',', StringSplitOptions.None);
+					string[] buttonFields = buttonSpecs[i].Split(',', StringSplitOptions.None);
 					Dialogue.DialogueNode.Button button = default(Dialogue.DialogueNode.Button);
-					button.label = array3[0];
-					button.backgroundColour = array3[1];
-					button.iconName = array3[2];
-					button.iconWidth = int.Parse(array3[3]);
-					button.iconHeight = int.Parse(array3[4]);
-					button.callback = array3[5];
-					if (array3.Length == 6)
+					button.label = buttonFields[0];
+					button.backgroundColour = buttonFields[1];
+					button.iconName = buttonFields[2];
+					button.iconWidth = int.Parse(buttonFields[3]);
+					button.iconHeight = int.Parse(buttonFields[4]);
+					button.callback = buttonFields[5];
+					if (buttonFields.Length == 6)
 					{
 						button.callbackTarget = "";
 					}
 					else
 					{
-						button.callbackTarget = array3[6];
+						button.callbackTarget = buttonFields[6];
 					}
 					button.index = i;
 					buttons.Add(button);
@@ -597,60 +597,60 @@ namespace CyneRa.Legacy
 			}
 			else
 			{
-				nodeType = (Dialogue.DialogueNode.NodeType)Enum.Parse(typeof(Dialogue.DialogueNode.NodeType), array[0]);
+				nodeType = (Dialogue.DialogueNode.NodeType)Enum.Parse(typeof(Dialogue.DialogueNode.NodeType), fields[0]);
 			}
 			// Brace tags are stripped from the text: {text|username} or {text|USERNAME} insert the
 			// user name, {anim|x} and {anim_all|x} set the animation, {unlock|n} sets the unlock
 			// value. Other tags are removed with nothing inserted.
 			while (text.Contains("{"))
 			{
-				int num3 = text.IndexOf('{');
-				int num4 = text.IndexOf('}');
-				string[] array4 = text.Substring(num3 + 1, num4 - (num3 + 1)).Split('|', StringSplitOptions.None);
-				string str = string.Empty;
-				if (array4[0] == "text")
+				int tagStart = text.IndexOf('{');
+				int tagEnd = text.IndexOf('}');
+				string[] tagParts = text.Substring(tagStart + 1, tagEnd - (tagStart + 1)).Split('|', StringSplitOptions.None);
+				string replacement = string.Empty;
+				if (tagParts[0] == "text")
 				{
-					if (array4[1] == "username")
+					if (tagParts[1] == "username")
 					{
-						str = SocialManager.Instance.m_sUsername.Trim();
+						replacement = SocialManager.Instance.m_sUsername.Trim();
 					}
-					else if (array4[1] == "USERNAME")
+					else if (tagParts[1] == "USERNAME")
 					{
-						str = SocialManager.Instance.m_sUsername.Trim().ToUpper();
+						replacement = SocialManager.Instance.m_sUsername.Trim().ToUpper();
 					}
 				}
-				else if (array4[0] == "anim")
+				else if (tagParts[0] == "anim")
 				{
-					text2 = array4[1];
+					animName = tagParts[1];
 				}
-				else if (array4[0] == "anim_all")
+				else if (tagParts[0] == "anim_all")
 				{
-					text2 = array4[1];
+					animName = tagParts[1];
 					animAll = true;
 				}
-				else if (array4[0] == "unlock")
+				else if (tagParts[0] == "unlock")
 				{
-					unlockValue = int.Parse(array4[1]);
+					unlockValue = int.Parse(tagParts[1]);
 				}
 				// Replace removes every identical copy of the tag at once, so a repeated {anim|x}
 				// is handled in one pass.
-				text = text.Replace(text.Substring(num3, num4 - num3 + 1), str);
+				text = text.Replace(text.Substring(tagStart, tagEnd - tagStart + 1), replacement);
 			}
 			// With "Talk:Hi:2:3" the array has four fields, giving nextIndexes {2, 3}; with just
 			// "Talk:Hi" it is empty.
-			int[] array5 = new int[array.Length - 2];
-			for (int j = 0; j < array5.Length; j++)
+			int[] nextIndexes = new int[fields.Length - 2];
+			for (int j = 0; j < nextIndexes.Length; j++)
 			{
-				array5[j] = int.Parse(array[j + 2]);
+				nextIndexes[j] = int.Parse(fields[j + 2]);
 			}
 			Dialogue.DialogueNode dialogueNode = new Dialogue.DialogueNode
 			{
 				nodeType = nodeType,
 				text = text,
-				animName = text2,
+				animName = animName,
 				animAll = animAll,
 				unlockValue = unlockValue,
-				nextIndexes = array5
+				nextIndexes = nextIndexes
 			};
 			if (nodeType == Dialogue.DialogueNode.NodeType.Buttons)
 			{
@@ -888,26 +888,26 @@ namespace CyneRa.Legacy
 			if (dialogue == null && ChallengeManager.Instance.locationsFetchedThisSession[0])
 			{
 				List<Challenge> challenges = MakerAssets.Instance.GetChallenges(0, SocialManager.Instance.curriculum);
-				int num = 0;
+				int completedCount = 0;
 				for (int i = 0; i < challenges.Count; i++)
 				{
 					if (challenges[i].Status == "complete")
 					{
-						num++;
+						completedCount++;
 					}
 				}
 				// Zero or one complete gives NoTutorials; fewer than all gives StartedTutorials;
-				// all complete gives FinishedTutorials. An empty list with num 0 hits NoTutorials
+				// all complete gives FinishedTutorials. An empty list with completedCount 0 hits NoTutorials
 				// first.
-				if (num <= 1)
+				if (completedCount <= 1)
 				{
 					dialogue = GetRandomDialogueForCondition(Dialogue.Condition.NoTutorials);
 				}
-				if (dialogue == null && num < challenges.Count)
+				if (dialogue == null && completedCount < challenges.Count)
 				{
 					dialogue = GetRandomDialogueForCondition(Dialogue.Condition.StartedTutorials);
 				}
-				if (dialogue == null && num == challenges.Count)
+				if (dialogue == null && completedCount == challenges.Count)
 				{
 					dialogue = GetRandomDialogueForCondition(Dialogue.Condition.FinishedTutorials);
 				}
@@ -937,14 +937,14 @@ namespace CyneRa.Legacy
 
 		private Dialogue GetRandomDialogueForCondition(Dialogue.Condition condition)
 		{
-			List<Dialogue> list = IEnumerableExtension.ToList(from x in _dialogues
+			List<Dialogue> matching = IEnumerableExtension.ToList(from x in _dialogues
 			where x.condition == condition
 			select x);
-			if (list.Count > 0)
+			if (matching.Count > 0)
 			{
 				// The int Random.Range excludes the upper bound, so every index in the list is
 				// reachable.
-				return list[Random.Range(0, list.Count)];
+				return matching[Random.Range(0, matching.Count)];
 			}
 			return null;
 		}
@@ -995,8 +995,8 @@ namespace CyneRa.Legacy
 						Vector3 cameraPosition = gameKit.GetCameraPosition();
 						Vector3 cameraTarget = gameKit.GetCameraTarget();
 						_targetCam.transform.DOMove(cameraPosition, 0.85f);
-						Quaternion quaternion = Quaternion.LookRotation(cameraTarget - cameraPosition, -Vector3.forward);
-						_targetCam.transform.DORotateQuaternion(quaternion, 0.85f);
+						Quaternion lookRotation = Quaternion.LookRotation(cameraTarget - cameraPosition, -Vector3.forward);
+						_targetCam.transform.DORotateQuaternion(lookRotation, 0.85f);
 					}
 				}
 				if (lookAt)
