@@ -86,29 +86,29 @@ namespace CyneRa.Legacy
 					for (int i = 0; i < child.childCount; i++)
 					{
 						Transform child2 = child.GetChild(i);
-						GameObject gameObject = NGUITools.AddChild(shadowFrameObj);
-						GameObject gameObject2 = NGUITools.AddChild(outlineFrameObj);
-						gameObject.AddComponent<MeshFilter>();
-						gameObject2.AddComponent<MeshFilter>();
-						gameObject.transform.localPosition = child2.localPosition;
-						gameObject2.transform.localPosition = child2.localPosition;
+						GameObject shadowChunk = NGUITools.AddChild(shadowFrameObj);
+						GameObject outlineChunk = NGUITools.AddChild(outlineFrameObj);
+						shadowChunk.AddComponent<MeshFilter>();
+						outlineChunk.AddComponent<MeshFilter>();
+						shadowChunk.transform.localPosition = child2.localPosition;
+						outlineChunk.transform.localPosition = child2.localPosition;
 						// The copies share the chunk meshes rather than building new ones, so they
 						// always match the shape as it is.
-						gameObject.GetComponent<MeshFilter>().mesh = child2.GetComponent<MeshFilter>().mesh;
-						gameObject2.GetComponent<MeshFilter>().mesh = child2.GetComponent<MeshFilter>().mesh;
-						gameObject.AddComponent<MeshRenderer>();
-						gameObject2.AddComponent<MeshRenderer>();
-						gameObject.GetComponent<MeshRenderer>().material = materialMeshShadow;
-						gameObject2.GetComponent<MeshRenderer>().material = materialMeshOutline;
+						shadowChunk.GetComponent<MeshFilter>().mesh = child2.GetComponent<MeshFilter>().mesh;
+						outlineChunk.GetComponent<MeshFilter>().mesh = child2.GetComponent<MeshFilter>().mesh;
+						shadowChunk.AddComponent<MeshRenderer>();
+						outlineChunk.AddComponent<MeshRenderer>();
+						shadowChunk.GetComponent<MeshRenderer>().material = materialMeshShadow;
+						outlineChunk.GetComponent<MeshRenderer>().material = materialMeshOutline;
 						// The shadow and outline copies go on their own layers so only the shadow
 						// and outline cameras draw them.
-						gameObject.layer = LayerMask.NameToLayer("Carousel");
-						gameObject2.layer = LayerMask.NameToLayer("ImportedMeshManipulation");
+						shadowChunk.layer = LayerMask.NameToLayer("Carousel");
+						outlineChunk.layer = LayerMask.NameToLayer("ImportedMeshManipulation");
 					}
 				}
-				Vector3 vector = new Vector3(currentFrame.XSize, currentFrame.YSize, currentFrame.ZSize);
-				vector = currentFrame.transform.localToWorldMatrix.MultiplyVector(vector);
-				float magnitude = vector.magnitude;
+				Vector3 frameDiagonal = new Vector3(currentFrame.XSize, currentFrame.YSize, currentFrame.ZSize);
+				frameDiagonal = currentFrame.transform.localToWorldMatrix.MultiplyVector(frameDiagonal);
+				float magnitude = frameDiagonal.magnitude;
 				// The shift grows with the depth in voxels; a volume one voxel deep gets no shift
 				// at all.
 				blockerCaptureCamera.GetComponent<CameraOrbit>().totalPositionShift = new Vector3(0.0f, 0.0f, -0.5f * (currentFrame.ZSize - 1) * 0.002604167f);
@@ -124,32 +124,32 @@ namespace CyneRa.Legacy
 				// see-through black shadow scaled 1.08 and offset down and right.
 				DataModelShape dataModelShape = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", Vector3.zero, Vector3.one, -1, -1);
 				dataModelShape.SetColor(new Color(0.7137255f, 0.7137255f, 0.7137255f, 1f), "_Color", 0f);
-				GameObject gameObject3 = new GameObject(dataModelMesh.meshName);
-				ViewShape viewShape = gameObject3.AddComponent<ViewShape>();
+				GameObject bodyObject = new GameObject(dataModelMesh.meshName);
+				ViewShape viewShape = bodyObject.AddComponent<ViewShape>();
 				viewShape.SetupView(dataModelShape, 0f, false, false, true, true, false);
 				DataModelShape dataModelShape2 = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", Vector3.zero, Vector3.one * 1.08f, -1, -1);
 				dataModelShape2.SetColor(new Color(0.7490196f, 0.9490196f, 1f, 1f), "_Color", 0f);
-				GameObject gameObject4 = new GameObject(dataModelMesh.meshName + "Outline");
-				gameObject4.AddComponent<ViewShape>().SetupView(dataModelShape2, 0f, false, false, true, true, false);
-				gameObject4.layer = LayerMask.NameToLayer("ImportedMeshManipulation");
-				gameObject4.GetComponent<Renderer>().material.shader = Shader.Find("Unlit/UnlitColourOnly");
+				GameObject outlineObject = new GameObject(dataModelMesh.meshName + "Outline");
+				outlineObject.AddComponent<ViewShape>().SetupView(dataModelShape2, 0f, false, false, true, true, false);
+				outlineObject.layer = LayerMask.NameToLayer("ImportedMeshManipulation");
+				outlineObject.GetComponent<Renderer>().material.shader = Shader.Find("Unlit/UnlitColourOnly");
 				DataModelShape dataModelShape3 = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", new Vector3(0.025f, -0.05f, 0.0f), Vector3.one * 1.08f, -1, -1);
 				dataModelShape3.SetColor(new Color(0.0f, 0.0f, 0.0f, 0.39215687f), "_Color", 0f);
-				GameObject gameObject5 = new GameObject(dataModelMesh.meshName + "Shadow");
-				gameObject5.AddComponent<ViewShape>().SetupView(dataModelShape3, 0f, false, false, true, true, false);
-				gameObject5.layer = LayerMask.NameToLayer("Carousel");
-				gameObject5.GetComponent<Renderer>().material.shader = Shader.Find("UnlitAlpha");
+				GameObject shadowObject = new GameObject(dataModelMesh.meshName + "Shadow");
+				shadowObject.AddComponent<ViewShape>().SetupView(dataModelShape3, 0f, false, false, true, true, false);
+				shadowObject.layer = LayerMask.NameToLayer("Carousel");
+				shadowObject.GetComponent<Renderer>().material.shader = Shader.Find("UnlitAlpha");
 				Bounds bounds = viewShape.GetComponent<Collider>().bounds;
 				Vector3 center = bounds.center;
-				Vector3 vector2 = bounds.size;
-				vector2 = viewShape.transform.localToWorldMatrix.MultiplyVector(vector2);
-				float zoomDistance = vector2.magnitude;
+				Vector3 boundsDiagonal = bounds.size;
+				boundsDiagonal = viewShape.transform.localToWorldMatrix.MultiplyVector(boundsDiagonal);
+				float zoomDistance = boundsDiagonal.magnitude;
 				// The camera centres on the body's collider bounds and stands back by their
 				// diagonal length.
 				shaperCaptureCamera.GetComponent<CameraOrbit>().SetTargetPosition(center, zoomDistance, null);
-				_currentMeshObject = gameObject3;
-				outlineFrameObj = gameObject4;
-				shadowFrameObj = gameObject5;
+				_currentMeshObject = bodyObject;
+				outlineFrameObj = outlineObject;
+				shadowFrameObj = shadowObject;
 			}
 		}
 
@@ -314,64 +314,64 @@ namespace CyneRa.Legacy
 						ShapePanelManager.Instance.newShapesBadge.SetActive(true);
 					}
 					ShapeManager.Instance.newDrawnShape = true;
-					Vector3 vector = Vector3.zero;
+					Vector3 spawnPosition = Vector3.zero;
 					if (HeroEditor.Instance.inPartSubedit)
 					{
-						MeshCollider component = ReferenceManagerSplash.Instance.editorHero.baseModelTransform.GetComponent<MeshCollider>();
+						MeshCollider baseCollider = ReferenceManagerSplash.Instance.editorHero.baseModelTransform.GetComponent<MeshCollider>();
 						// The base model's collider is turned on just for the sphere casts so the
 						// new shape can land on the hero; its previous state is put back
 						// afterwards.
-						bool flag = component ? component.enabled : false;
-						if (component)
+						bool colliderWasEnabled = baseCollider ? baseCollider.enabled : false;
+						if (baseCollider)
 						{
-							component.enabled = true;
+							baseCollider.enabled = true;
 						}
 						RaycastHit hitInfo;
 						Camera editorShapesCamera = ReferenceManagerSplash.Instance.editorShapesCamera;
 						Ray ray = editorShapesCamera.ScreenPointToRay(new Vector3(editorShapesCamera.pixelWidth / 2f, editorShapesCamera.pixelHeight / 2f, 0f));
-						bool flag2 = Physics.SphereCast(ray, 2f, out hitInfo);
-						if (!flag2)
+						bool hitSomething = Physics.SphereCast(ray, 2f, out hitInfo);
+						if (!hitSomething)
 						{
 							// If nothing lies straight ahead, a second cast aims at the part being
 							// edited, and if that misses too the part's own position is used.
-							flag2 = Physics.SphereCast(ray.origin, 2f, HeroEditor.Instance.GetPartParentTransform(HeroEditor.Instance.heroPartEditingType).position - ray.origin, out hitInfo);
+							hitSomething = Physics.SphereCast(ray.origin, 2f, HeroEditor.Instance.GetPartParentTransform(HeroEditor.Instance.heroPartEditingType).position - ray.origin, out hitInfo);
 						}
-						if (flag2)
+						if (hitSomething)
 						{
-							vector = hitInfo.point;
+							spawnPosition = hitInfo.point;
 						}
 						else
 						{
-							vector = HeroEditor.Instance.GetPartParentTransform(HeroEditor.Instance.heroPartEditingType).position;
+							spawnPosition = HeroEditor.Instance.GetPartParentTransform(HeroEditor.Instance.heroPartEditingType).position;
 						}
-						if (component)
+						if (baseCollider)
 						{
-							component.enabled = flag;
+							baseCollider.enabled = colliderWasEnabled;
 						}
 					}
-					ShapeManager.Instance.AddAndSelectShape(vector, CurrentMesh.uniqueID, true, false, false, animate: false);
+					ShapeManager.Instance.AddAndSelectShape(spawnPosition, CurrentMesh.uniqueID, true, false, false, animate: false);
 					Bounds shapeBounds = ShapeEditor.Instance.shapeBounds;
-					Vector2 vector2 = shapeBounds.size;
+					Vector2 fittedSize = shapeBounds.size;
 					// The longer side is set to 1 and the other keeps the ratio. For example, a
 					// size of (4, 2) becomes (1, 0.5) and then is multiplied by
 					// globalShapeScalingFactor.
-					if (vector2.x > vector2.y)
+					if (fittedSize.x > fittedSize.y)
 					{
-						vector2 = new Vector2(1f, vector2.y / vector2.x);
+						fittedSize = new Vector2(1f, fittedSize.y / fittedSize.x);
 					}
 					else
 					{
-						vector2 = new Vector2(vector2.x / vector2.y, 1f);
+						fittedSize = new Vector2(fittedSize.x / fittedSize.y, 1f);
 					}
-					vector2 *= ShapeManager.Instance.globalShapeScalingFactor;
+					fittedSize *= ShapeManager.Instance.globalShapeScalingFactor;
 					// This check keeps a flat or zero-sized shape from dividing by zero; such a shape (a straight
 					// stroke) is no longer selected either, as selecting it deletes it for its zero size.
-					if (vector2.x != 0f && vector2.y != 0f && shapeBounds.size.x != 0f && shapeBounds.size.y != 0f)
+					if (fittedSize.x != 0f && fittedSize.y != 0f && shapeBounds.size.x != 0f && shapeBounds.size.y != 0f)
 					{
-						ViewShape component2 = ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>();
-						Vector3 scaling = new Vector3(shapeBounds.size.x / vector2.x, shapeBounds.size.y / vector2.y, 1f);
-						component2.Move(shapeBounds.center, ShapeManager.Instance.CurrentTime);
-						component2.Scale(shapeBounds.center, scaling, true, ShapeManager.Instance.CurrentTime);
+						ViewShape selectedView = ShapeManager.Instance.selectedShapes[0].GetComponent<ViewShape>();
+						Vector3 scaling = new Vector3(shapeBounds.size.x / fittedSize.x, shapeBounds.size.y / fittedSize.y, 1f);
+						selectedView.Move(shapeBounds.center, ShapeManager.Instance.CurrentTime);
+						selectedView.Scale(shapeBounds.center, scaling, true, ShapeManager.Instance.CurrentTime);
 					}
 				}
 				Cancel(true);
@@ -434,10 +434,10 @@ namespace CyneRa.Legacy
 			if (CurrentCamera.rect.height < targetHeight)
 			{
 				targetHeight = CurrentCamera.rect.height;
-				int num = (int)(CurrentCamera.rect.height * Screen.height);
-				if (num < captureSize)
+				int captureHeight = (int)(CurrentCamera.rect.height * Screen.height);
+				if (captureHeight < captureSize)
 				{
-					captureSize = num;
+					captureSize = captureHeight;
 				}
 			}
 			CurrentCamera.rect = new Rect(CurrentCamera.rect.x, CurrentCamera.rect.y, targetWidth, targetHeight);
@@ -458,9 +458,9 @@ namespace CyneRa.Legacy
 			// This is the view width at the camera's distance. Making it 4 times wider and turning
 			// it back into an angle means the middle quarter of the view shows what the full view
 			// showed. For example, a 30 degree view becomes about 94 degrees.
-			float num2 = 2f * magnitude * Mathf.Tan(0.5f * CurrentCamera.fieldOfView * ((float)Math.PI / 180f));
-			num2 *= 4f;
-			CurrentCamera.fieldOfView = 2f * Mathf.Atan(num2 * 0.5f / magnitude) * 57.29578f;
+			float viewWidth = 2f * magnitude * Mathf.Tan(0.5f * CurrentCamera.fieldOfView * ((float)Math.PI / 180f));
+			viewWidth *= 4f;
+			CurrentCamera.fieldOfView = 2f * Mathf.Atan(viewWidth * 0.5f / magnitude) * Mathf.Rad2Deg;
 			yield return new WaitForEndOfFrame();
 			Texture2D texture2D = new Texture2D(64, 64, TextureFormat.ARGB32, false);
 			// A 64-pixel square from 0.375 to 0.625 of the viewport is that middle quarter, so the
@@ -500,12 +500,12 @@ namespace CyneRa.Legacy
 			iTween.Stop(titleErrorObject);
 			titleErrorObject.transform.localScale = Vector3.one;
 			titleErrorObject.SetActive(true);
-			TweenColor component = titleErrorObject.GetComponent<TweenColor>();
+			TweenColor errorTween = titleErrorObject.GetComponent<TweenColor>();
 			// The sprite is set to the tween's start colour, so each new error plays the fade from
 			// the start.
-			titleErrorObject.GetComponent<UISprite>().color = component.from;
-			component.ResetToBeginning();
-			component.PlayForward();
+			titleErrorObject.GetComponent<UISprite>().color = errorTween.from;
+			errorTween.ResetToBeginning();
+			errorTween.PlayForward();
 		}
 
 		public void AddPricePressed()
@@ -513,16 +513,16 @@ namespace CyneRa.Legacy
 			int cost = 0;
 			int.TryParse(costInput.value.Trim(), out cost);
 			// The buttons allow 0 to 25, but saving clamps to 1 to 25, so 0 is saved as 1.
-			int num = Mathf.Clamp(cost + 1, 0, 25);
-			costInput.value = num.ToString();
+			int newCost = Mathf.Clamp(cost + 1, 0, 25);
+			costInput.value = newCost.ToString();
 		}
 
 		public void MinusPricePressed()
 		{
 			int cost = 0;
 			int.TryParse(costInput.value.Trim(), out cost);
-			int num = Mathf.Clamp(cost - 1, 0, 25);
-			costInput.value = num.ToString();
+			int newCost = Mathf.Clamp(cost - 1, 0, 25);
+			costInput.value = newCost.ToString();
 		}
 
 		public void SetCostFromInput()
