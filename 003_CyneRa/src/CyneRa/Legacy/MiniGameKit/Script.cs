@@ -143,11 +143,11 @@ namespace CyneRa.Legacy.MiniGameKit
         /// OnItemComplete fires only when the loaded object's DesignDisplay has already reached
         /// Ready. A display that is still loading is ignored, not waited for.
         /// </summary>
-        public void OnDesignLoaded(GameObject obj)
+        public void OnDesignLoaded(GameObject loadedObject)
         {
-            if (obj != null)
+            if (loadedObject != null)
             {
-                DesignDisplay designLoader = obj.GetComponent<DesignDisplay>();
+                DesignDisplay designLoader = loadedObject.GetComponent<DesignDisplay>();
 
                 if (designLoader != null)
                 {
@@ -437,8 +437,8 @@ namespace CyneRa.Legacy.MiniGameKit
                 DestroyImmediate(gameKit.scriptEditorGrid.transform.GetChild(i).gameObject);
             }
 
-            var list = gameKit.scriptEditorGrid.GetChildList();
-            list.Clear();
+            var gridChildren = gameKit.scriptEditorGrid.GetChildList();
+            gridChildren.Clear();
 
             // special additions
 
@@ -540,7 +540,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     uiEvent.GetChildByName("button (Add)").GetComponent<UIButton>().onClick.Add(d);
                     uiEvent.GetChildByName("button (Clear)").GetComponent<UIButton>().onClick.Add(new EventDelegate(eventTrigger.ClearCommands));
 
-                    list.Add(uiEvent.transform);
+                    gridChildren.Add(uiEvent.transform);
 
                     if (eventTrigger != null)
                     {
@@ -568,7 +568,7 @@ namespace CyneRa.Legacy.MiniGameKit
                             d.parameters[0].value = iset;
                             uiCommand.GetChildByName("button (Play)").GetComponent<UIButton>().onClick.Add(d);
 
-                            list.Add(uiCommand.transform);
+                            gridChildren.Add(uiCommand.transform);
 
                             // The index i is baked into each delegate, so a point's buttons point
                             // at a fixed slot. After a point is deleted, the panel has to be
@@ -604,7 +604,7 @@ namespace CyneRa.Legacy.MiniGameKit
 
                                     Clone.GetChildByName("button (Set)").GetComponent<UIButton>().onClick.Add(d);
 
-                                    list.Add(Clone.transform);
+                                    gridChildren.Add(Clone.transform);
                                 }
                                 else
                                 {
@@ -614,7 +614,7 @@ namespace CyneRa.Legacy.MiniGameKit
                                     // Edits are written straight into the parameter on every
                                     // change, not on submit.
                                     Clone.GetComponentInChildren<UIInput>().onChange.Add(new EventDelegate(param.SetParameter));
-                                    list.Add(Clone.transform);
+                                    gridChildren.Add(Clone.transform);
                                 }
                             }
                         }
@@ -642,7 +642,7 @@ namespace CyneRa.Legacy.MiniGameKit
                     uiEvent.GetChildByName("button (Add)").GetComponent<UIButton>().onClick.Add(new EventDelegate(eventTrigger.NewCommand));
                     uiEvent.GetChildByName("button (Clear)").GetComponent<UIButton>().onClick.Add(new EventDelegate(eventTrigger.ClearCommands));
 
-                    list.Add(uiEvent.transform);
+                    gridChildren.Add(uiEvent.transform);
 
                     if (eventTrigger != null)
                         foreach (Command iset in eventTrigger.commands)
@@ -673,14 +673,14 @@ namespace CyneRa.Legacy.MiniGameKit
                                 uiCommand.GetComponentInChildren<UIInput>().onChange.Add(new EventDelegate(iset.SetLinkFilterID));
                             }
 
-                            list.Add(uiCommand.transform);
+                            gridChildren.Add(uiCommand.transform);
 
                             foreach (Atom param in iset.parameters)
                             {
                                 GameObject Clone = Instantiate(gameKit.scriptParameterUIPrefab, gameKit.scriptEditorGrid.transform);
                                 Clone.GetComponentInChildren<UIInput>().value = param.ToString();
                                 Clone.GetComponentInChildren<UIInput>().onChange.Add(new EventDelegate(param.SetParameter));
-                                list.Add(Clone.transform);
+                                gridChildren.Add(Clone.transform);
                             }
                         }
                 }
@@ -811,9 +811,9 @@ namespace CyneRa.Legacy.MiniGameKit
         /// Replaces the item-level events and conditions with fresh lists built from the atoms.
         /// States are left untouched.
         /// </summary>
-        public void Deserialise(List<DataModelGameKitAtom> list)
+        public void Deserialise(List<DataModelGameKitAtom> atoms)
         {
-            if (list == null)
+            if (atoms == null)
             {
                 Debug.LogError("No list to deserialise.");
                 return;
@@ -823,8 +823,8 @@ namespace CyneRa.Legacy.MiniGameKit
 
             try
             {
-                List<Event> newEvents = GetEventTriggersFromAtoms(list);
-                List<Condition> newConditions = GetConditionsFromAtoms(list);
+                List<Event> newEvents = GetEventTriggersFromAtoms(atoms);
+                List<Condition> newConditions = GetConditionsFromAtoms(atoms);
 
                 eventTriggers.Clear();
 
@@ -840,9 +840,9 @@ namespace CyneRa.Legacy.MiniGameKit
             }
         }
 
-        public void DeserialiseStates(List<ItemState> list)
+        public void DeserialiseStates(List<ItemState> savedStates)
         {
-            if (list == null)
+            if (savedStates == null)
             {
                 Debug.LogError("No list to deserialise.");
                 return;
@@ -855,7 +855,7 @@ namespace CyneRa.Legacy.MiniGameKit
             {
                 // Each saved state becomes a new State. A state with null atoms keeps whatever lists
                 // the State constructor gives it.
-                foreach (ItemState s in list)
+                foreach (ItemState s in savedStates)
                 {
                     State state = new State(this);
                     state.title = s.title;
@@ -890,24 +890,24 @@ namespace CyneRa.Legacy.MiniGameKit
         /// COMMAND "Say", String gives a condition with two parameters and one Say command with one
         /// parameter.
         /// </summary>
-        public List<Condition> GetConditionsFromAtoms(List<DataModelGameKitAtom> list)
+        public List<Condition> GetConditionsFromAtoms(List<DataModelGameKitAtom> atoms)
         {
             List<Condition> returnVal = new List<Condition>();
 
             // Index positions are gathered first so each block can be scanned from the atom just
             // after its header.
-            List<int> conditionIndexes = Enumerable.Range(0, list.Count).Where(i => list[i].type == DataModelGameKitDataType.CONDITION).ToList();
+            List<int> conditionIndexes = Enumerable.Range(0, atoms.Count).Where(i => atoms[i].type == DataModelGameKitDataType.CONDITION).ToList();
 
             for (int i = 0; i < conditionIndexes.Count; i++)
             {
                 // First() throws if the saved name matches no ConditionTypes entry, which aborts
                 // the whole load.
-                Condition condition = new Condition(this, ConditionTypes.Where(x => x.name == list[conditionIndexes[i]].str).First());
+                Condition condition = new Condition(this, ConditionTypes.Where(x => x.name == atoms[conditionIndexes[i]].str).First());
 
                 Command command = null;
-                for (int j = conditionIndexes[i] + 1; j < list.Count; j++)
+                for (int j = conditionIndexes[i] + 1; j < atoms.Count; j++)
                 {
-                    DataModelGameKitAtom atom = list[j];
+                    DataModelGameKitAtom atom = atoms[j];
 
                     if (atom.type == DataModelGameKitDataType.EVENT || atom.type == DataModelGameKitDataType.CONDITION)
                     {
@@ -966,23 +966,23 @@ namespace CyneRa.Legacy.MiniGameKit
         /// parameter atom is attached to the most recent COMMAND in that span, so a parameter must
         /// follow a command.
         /// </summary>
-        public List<Event> GetEventTriggersFromAtoms(List<DataModelGameKitAtom> list)
+        public List<Event> GetEventTriggersFromAtoms(List<DataModelGameKitAtom> atoms)
         {
             List<Event> returnVal = new List<Event>();
 
-            List<int> eventIndexes = Enumerable.Range(0, list.Count).Where(i => list[i].type == DataModelGameKitDataType.EVENT).ToList();
+            List<int> eventIndexes = Enumerable.Range(0, atoms.Count).Where(i => atoms[i].type == DataModelGameKitDataType.EVENT).ToList();
 
             for (int i = 0; i < eventIndexes.Count; i++)
             {
                 // Event names are looked up in EventTypes and RobotEventTypes, and an unknown name
                 // makes First() throw.
-                Event newEvent = new Event(this, EventTypes.Concat(RobotEventTypes).Where(x => x.name == list[eventIndexes[i]].str).First());
+                Event newEvent = new Event(this, EventTypes.Concat(RobotEventTypes).Where(x => x.name == atoms[eventIndexes[i]].str).First());
 
                 Command command = null;
-                for (int j = eventIndexes[i] + 1; j < list.Count; j++)
+                for (int j = eventIndexes[i] + 1; j < atoms.Count; j++)
                 {
 
-                    DataModelGameKitAtom atom = list[j];
+                    DataModelGameKitAtom atom = atoms[j];
 
                     if (atom.type == DataModelGameKitDataType.EVENT || atom.type == DataModelGameKitDataType.CONDITION)
                     {
