@@ -92,18 +92,18 @@ namespace CyneRa.Legacy
 			// If the saved colour fails to parse, the out value is left at its default, so the
 			// comparison below runs against that.
 			ColorUtility.TryParseHtmlString(design.bgColor, out color);
-			Color color2 = button.transform.Find("Image (Top)").GetComponent<Image>().color;
-			Vector3 v = new Vector3(color.r - color2.r, color.g - color2.g, color.b - color2.b);
+			Color swatchColor = button.transform.Find("Image (Top)").GetComponent<Image>().color;
+			Vector3 colorDifference = new Vector3(color.r - swatchColor.r, color.g - swatchColor.g, color.b - swatchColor.b);
 			// A second press on the already selected swatch, whose colour still matches the design
 			// within 0.05 squared RGB distance, opens the custom picker instead of reapplying the
 			// colour.
-			if (v.sqrMagnitude < 0.05f && button == selectedBackgroundColourButton)
+			if (colorDifference.sqrMagnitude < 0.05f && button == selectedBackgroundColourButton)
 			{
 				if (ShapeManager.Instance.GetDesign() != null)
 				{
 					AnalyticsManager.Instance.LogEvent(ShapeManager.Instance.GetFriendlyModuleName(ShapeManager.Instance.GetDesign().designType) + ":OpenBackgroundColourPicker", -1f);
 				}
-				DesignManager.Instance.customColour.OpenCustomColourPicker(color2, CustomColourType.Background);
+				DesignManager.Instance.customColour.OpenCustomColourPicker(swatchColor, CustomColourType.Background);
 				return;
 			}
 			if (ShapeManager.Instance.GetDesign() != null)
@@ -111,7 +111,7 @@ namespace CyneRa.Legacy
 				AnalyticsManager.Instance.LogEvent(ShapeManager.Instance.GetFriendlyModuleName(ShapeManager.Instance.GetDesign().designType) + ":Button:BackgroundColour", -1f);
 			}
 			selectedBackgroundColourButton = button;
-			DesignManager.Instance.SetBackgroundColor(color2, true);
+			DesignManager.Instance.SetBackgroundColor(swatchColor, true);
 			foreach (Button button2 in this.backgroundColourButtons)
 			{
 				button2.transform.Find("SelectedObject").gameObject.SetActive(button2 == button);
@@ -138,27 +138,27 @@ namespace CyneRa.Legacy
 			// The leading "#" is added when missing, because stored values are bare hex like
 			// "FF8800".
 			ColorUtility.TryParseHtmlString(hexColor.StartsWith("#") ? hexColor : "#" + hexColor, out color);
-			int num = -1;
+			int matchIndex = -1;
 			for (int i = 0; i < buttons.Length; i++)
 			{
-				Color color2 = buttons[i].transform.Find(findName).GetComponent<Image>().color;
-				Vector3 v = new Vector3(color.r - color2.r, color.g - color2.g, color.b - color2.b);
-				if (v.sqrMagnitude < 0.01f)
+				Color swatchColor = buttons[i].transform.Find(findName).GetComponent<Image>().color;
+				Vector3 colorDifference = new Vector3(color.r - swatchColor.r, color.g - swatchColor.g, color.b - swatchColor.b);
+				if (colorDifference.sqrMagnitude < 0.01f)
 				{
-					num = i;
+					matchIndex = i;
 					break;
 				}
 			}
 			for (int j = 0; j < buttons.Length; j++)
 			{
-				buttons[j].transform.Find("SelectedObject").gameObject.SetActive(j == num);
+				buttons[j].transform.Find("SelectedObject").gameObject.SetActive(j == matchIndex);
 			}
-			if (num == -1)
+			if (matchIndex == -1)
 			{
 				selectedButton = null;
 				return;
 			}
-			selectedButton = buttons[num];
+			selectedButton = buttons[matchIndex];
 		}
 
 		public void SetSelectedLightingButtonColour(Color colour)
@@ -178,13 +178,13 @@ namespace CyneRa.Legacy
 				string name = buttons[i].name;
 				if (PlayerPrefs.HasKey(keyPrefix + name))
 				{
-					string text = PlayerPrefs.GetString(keyPrefix + name);
-					if (!text.StartsWith("#"))
+					string savedHex = PlayerPrefs.GetString(keyPrefix + name);
+					if (!savedHex.StartsWith("#"))
 					{
-						text = "#" + text;
+						savedHex = "#" + savedHex;
 					}
 					Color color;
-					ColorUtility.TryParseHtmlString(text, out color);
+					ColorUtility.TryParseHtmlString(savedHex, out color);
 					if (customColourType == CustomColourType.Background)
 					{
 						buttons[i].transform.Find("Image (Top)").GetComponent<Image>().color = color;
@@ -315,65 +315,65 @@ namespace CyneRa.Legacy
 		{
 			// Commas are treated as decimal points, and parsing uses en-US, so "12,5" reads as
 			// 12.5 in any locale.
-			string text = this.yAxisInput.text.Replace(",", ".");
-			string text2 = this.xAxisInput.text.Replace(",", ".");
-			string text3 = this.zAxisInput.text.Replace(",", ".");
-			string value = Regex.Match(text2, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value;
-			string value2 = Regex.Match(text, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value;
-			string value3 = Regex.Match(text3, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value;
-			bool flag = float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out float num);
-			bool flag2 = float.TryParse(value2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out float num2);
-			bool flag3 = float.TryParse(value3, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out float num3);
-			if (string.IsNullOrEmpty(this.xAxisInput.text) || !flag)
+			string yText = this.yAxisInput.text.Replace(",", ".");
+			string xText = this.xAxisInput.text.Replace(",", ".");
+			string zText = this.zAxisInput.text.Replace(",", ".");
+			string xValue = Regex.Match(xText, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value;
+			string yValue = Regex.Match(yText, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value;
+			string zValue = Regex.Match(zText, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value;
+			bool xParsed = float.TryParse(xValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out float width);
+			bool yParsed = float.TryParse(yValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out float height);
+			bool zParsed = float.TryParse(zValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-US"), out float depth);
+			if (string.IsNullOrEmpty(this.xAxisInput.text) || !xParsed)
 			{
-				num = this.GetPlatformWidth();
+				width = this.GetPlatformWidth();
 			}
-			if (string.IsNullOrEmpty(this.yAxisInput.text) || !flag2)
+			if (string.IsNullOrEmpty(this.yAxisInput.text) || !yParsed)
 			{
-				num2 = this.GetPlatformHeight();
+				height = this.GetPlatformHeight();
 			}
-			if (string.IsNullOrEmpty(this.zAxisInput.text) || !flag3)
+			if (string.IsNullOrEmpty(this.zAxisInput.text) || !zParsed)
 			{
-				num3 = this.GetPlatformDepth();
+				depth = this.GetPlatformDepth();
 			}
 			if (DimensionsManager.Instance.UsingImperialSystem)
 			{
 				// Converts inches to mm, for example 4 inches is 101.6 mm.
-				num *= 25.4f;
-				num2 *= 25.4f;
-				num3 *= 25.4f;
+				width *= 25.4f;
+				height *= 25.4f;
+				depth *= 25.4f;
 			}
 			// This call runs before the clamp below, because SetPlatformSize clamps on its own. It
 			// returns false when a voxel resize is waiting on the data-loss popup, and then
 			// PlatformResized is not called here.
-			bool num4 = this.SetPlatformSize(num2, num, num3, ShapeManager.Instance.GetDesign().designType, false, false);
+			bool resized = this.SetPlatformSize(height, width, depth, ShapeManager.Instance.GetDesign().designType, false, false);
 			// The clamp here only shapes the warning and the values saved to PlayerPrefs. The
 			// warning shows whenever any axis was outside the mm range.
-			if (num < minBaseSize.x || num > maxBaseSize.x || num2 < minBaseSize.y || num2 > maxBaseSize.y || num3 < minBaseSize.z || num3 > maxBaseSize.z)
+			if (width < minBaseSize.x || width > maxBaseSize.x || height < minBaseSize.y || height > maxBaseSize.y || depth < minBaseSize.z || depth > maxBaseSize.z)
 			{
-				if (num < minBaseSize.x)
+				if (width < minBaseSize.x)
 				{
-					num = minBaseSize.x;
+					width = minBaseSize.x;
 				}
-				if (num > maxBaseSize.x)
+				if (width > maxBaseSize.x)
 				{
-					num = maxBaseSize.x;
+					width = maxBaseSize.x;
 				}
-				if (num2 < minBaseSize.y)
+				if (height < minBaseSize.y)
 				{
-					num2 = minBaseSize.y;
+					height = minBaseSize.y;
 				}
-				if (num2 > maxBaseSize.y)
+				if (height > maxBaseSize.y)
 				{
-					num2 = maxBaseSize.y;
+					height = maxBaseSize.y;
 				}
-				if (num3 < minBaseSize.z)
+				if (depth < minBaseSize.z)
 				{
-					num3 = minBaseSize.z;
+					depth = minBaseSize.z;
 				}
-				if (num3 > maxBaseSize.z)
+				if (depth > maxBaseSize.z)
 				{
-					num3 = maxBaseSize.z;
+					depth = maxBaseSize.z;
 				}
 				ShapeManager.Instance.ShowMessageAtTop(LanguageManager.Instance.GetTextValue(DimensionsManager.Instance.UsingImperialSystem ? "InvalidPlatformSizeImperial" : "InvalidPlatformSize", true, null), "", false);
 			}
@@ -381,11 +381,11 @@ namespace CyneRa.Legacy
 			{
 				ShapeManager.Instance.HideMessageAtTop();
 			}
-			if (num4)
+			if (resized)
 			{
-				this.SavePlatformSize(num, num2, num3);
+				this.SavePlatformSize(width, height, depth);
 			}
-			if (num4 && GameMaker.Instance.ActiveGame != null)
+			if (resized && GameMaker.Instance.ActiveGame != null)
 			{
 				GameMaker.Instance.ActiveGame.PlatformResized();
 			}
@@ -412,12 +412,12 @@ namespace CyneRa.Legacy
 				return false;
 			}
 			// Converts mm back to inches for display, since 1/25.4 = 0.03937008.
-			float num = DimensionsManager.Instance.UsingImperialSystem ? (width * 0.03937008f) : width;
-			float num2 = DimensionsManager.Instance.UsingImperialSystem ? (height * 0.03937008f) : height;
-			float num3 = DimensionsManager.Instance.UsingImperialSystem ? (depth * 0.03937008f) : depth;
-			this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (num.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
-			this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num2.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (num2.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
-			this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num3.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (num3.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+			float shownWidth = DimensionsManager.Instance.UsingImperialSystem ? (width * 0.03937008f) : width;
+			float shownHeight = DimensionsManager.Instance.UsingImperialSystem ? (height * 0.03937008f) : height;
+			float shownDepth = DimensionsManager.Instance.UsingImperialSystem ? (depth * 0.03937008f) : depth;
+			this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (shownWidth.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (shownWidth.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+			this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (shownHeight.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (shownHeight.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+			this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (shownDepth.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + " \"") : (shownDepth.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
 			// 0.034375 is 2.75 / 80, so a 160 mm width gives a scale of 5.5. The Get methods
 			// reverse this by multiplying by 80 / 2.75. The Y scale is fixed at 0.5.
 			Vector3 localScale = new Vector3(0.034375f * width, 2.75f, 0.034375f * height);
@@ -447,10 +447,10 @@ namespace CyneRa.Legacy
 		// designs.
 		private void SavePlatformSize(float x, float y, float z)
 		{
-			string text4 = (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel) ? "BlockerEditingSize" : "PlatformSize";
-			PlayerPrefs.SetInt(text4 + "X", (int)x);
-			PlayerPrefs.SetInt(text4 + "Y", (int)y);
-			PlayerPrefs.SetInt(text4 + "Z", (int)z);
+			string keyPrefix = (ShapeManager.Instance.GetDesign().designType == EnuDesignType.Voxel) ? "BlockerEditingSize" : "PlatformSize";
+			PlayerPrefs.SetInt(keyPrefix + "X", (int)x);
+			PlayerPrefs.SetInt(keyPrefix + "Y", (int)y);
+			PlayerPrefs.SetInt(keyPrefix + "Z", (int)z);
 		}
 
 		public void ConfirmPlatformResize(bool confirm)
@@ -473,12 +473,12 @@ namespace CyneRa.Legacy
 				float platformWidth = this.GetPlatformWidth();
 				float platformHeight = this.GetPlatformHeight();
 				float platformDepth = this.GetPlatformDepth();
-				float num = DimensionsManager.Instance.UsingImperialSystem ? (platformWidth * 0.03937008f) : platformWidth;
-				float num2 = DimensionsManager.Instance.UsingImperialSystem ? (platformHeight * 0.03937008f) : platformHeight;
-				float num3 = DimensionsManager.Instance.UsingImperialSystem ? (platformDepth * 0.03937008f) : platformDepth;
-				this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (num.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
-				this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num2.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (num2.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
-				this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (num3.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (num3.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+				float shownWidth = DimensionsManager.Instance.UsingImperialSystem ? (platformWidth * 0.03937008f) : platformWidth;
+				float shownHeight = DimensionsManager.Instance.UsingImperialSystem ? (platformHeight * 0.03937008f) : platformHeight;
+				float shownDepth = DimensionsManager.Instance.UsingImperialSystem ? (platformDepth * 0.03937008f) : platformDepth;
+				this.xAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (shownWidth.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (shownWidth.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+				this.yAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (shownHeight.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (shownHeight.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
+				this.zAxisInput.text = (DimensionsManager.Instance.UsingImperialSystem ? (shownDepth.ToString(DimensionsManager.Instance.ISDecimalType, CultureInfo.InvariantCulture) + "\"") : (shownDepth.ToString(DimensionsManager.Instance.MetricDecimalType, CultureInfo.InvariantCulture) + "mm"));
 			}
 		}
 
