@@ -17,9 +17,9 @@ namespace CyneRa.Legacy
 		public int SelectColour(Transform colorOption, bool apply = true)
 		{
 			Color color = colorOption.GetComponent<Renderer>().material.color;
-			PaletteColor component = colorOption.GetComponent<PaletteColor>();
+			PaletteColor paletteColor = colorOption.GetComponent<PaletteColor>();
 			// Metallic and smoothness are scaled from 0–1 to a byte, truncating: 0.5 gives 127.
-			return this.SelectColour(color, (byte)(255f * component.metallic), (byte)(255f * component.smoothness), apply);
+			return this.SelectColour(color, (byte)(255f * paletteColor.metallic), (byte)(255f * paletteColor.smoothness), apply);
 		}
 
 		/// <summary>
@@ -2555,9 +2555,9 @@ namespace CyneRa.Legacy
 			}
 			if (editedBox.itemsRemoved != null && editedBox.itemsRemoved.Count > 0)
 			{
-				foreach (DataModel.Item item2 in editedBox.itemsRemoved)
+				foreach (DataModel.Item removedItem in editedBox.itemsRemoved)
 				{
-					design.gameData.items.Add(item2);
+					design.gameData.items.Add(removedItem);
 				}
 				if (GameMaker.Instance.ActiveGame != null)
 				{
@@ -2604,9 +2604,9 @@ namespace CyneRa.Legacy
 			if (design.editingItems != null && design.gameData != null && design.gameData.items != null)
 			{
 				design.editingItems.Clear();
-				foreach (DataModel.Item item3 in design.gameData.items)
+				foreach (DataModel.Item currentItem in design.gameData.items)
 				{
-					design.editingItems.Add(item3);
+					design.editingItems.Add(currentItem);
 				}
 			}
 		}
@@ -2674,9 +2674,9 @@ namespace CyneRa.Legacy
 			}
 			if (editedBox.itemsAdded != null && editedBox.itemsAdded.Count > 0)
 			{
-				foreach (DataModel.Item item2 in editedBox.itemsAdded)
+				foreach (DataModel.Item addedItem in editedBox.itemsAdded)
 				{
-					design.gameData.items.Add(item2);
+					design.gameData.items.Add(addedItem);
 				}
 				if (GameMaker.Instance.ActiveGame != null)
 				{
@@ -2692,9 +2692,9 @@ namespace CyneRa.Legacy
 			if (design.editingItems != null && design.gameData != null && design.gameData.items != null)
 			{
 				design.editingItems.Clear();
-				foreach (DataModel.Item item3 in design.gameData.items)
+				foreach (DataModel.Item currentItem in design.gameData.items)
 				{
-					design.editingItems.Add(item3);
+					design.editingItems.Add(currentItem);
 				}
 			}
 		}
@@ -2792,11 +2792,11 @@ namespace CyneRa.Legacy
 					this.OnItemChange(item, true);
 				}
 			}
-			foreach (DataModel.Item item2 in design.editingItems)
+			foreach (DataModel.Item snapshotItem in design.editingItems)
 			{
-				if (!design.gameData.items.Contains(item2))
+				if (!design.gameData.items.Contains(snapshotItem))
 				{
-					this.OnItemChange(item2, false);
+					this.OnItemChange(snapshotItem, false);
 				}
 			}
 		}
@@ -3378,7 +3378,7 @@ namespace CyneRa.Legacy
 				MemoryStream memoryStream = new MemoryStream(buffer, 0, buffer.Length);
 				serializer.Deserialize(memoryStream, undoData, typeof(DataModel.DataModelBlockerUndoData));
 				memoryStream.Close();
-				List<ModifyTerrain.EditedBox> list = new List<ModifyTerrain.EditedBox>();
+				List<ModifyTerrain.EditedBox> editedBoxes = new List<ModifyTerrain.EditedBox>();
 				foreach (DataModel.DataModelBlockerEditedBox step in undoData.steps)
 				{
 					ModifyTerrain.EditedBox editedBox = new ModifyTerrain.EditedBox();
@@ -3416,9 +3416,9 @@ namespace CyneRa.Legacy
 					}
 					editedBox.paletteMetallic = step.paletteMetallic;
 					editedBox.paletteSmoothness = step.paletteSmoothness;
-					list.Add(editedBox);
+					editedBoxes.Add(editedBox);
 				}
-				return list;
+				return editedBoxes;
 			}
 
 			public PicaVoxelBox sourceBox;
