@@ -2366,15 +2366,15 @@ namespace CyneRa.Legacy
 			removedGameObjects.Clear();
 		}
 
-		void SetStandardShadersForExport_Recursive(Transform obj)
+		void SetStandardShadersForExport_Recursive(Transform node)
 		{
-			var renderer = obj.gameObject.GetComponent<MeshRenderer>();
+			var renderer = node.gameObject.GetComponent<MeshRenderer>();
 			if (renderer != null)
 			{
 				renderer.material.shader = Shader.Find("Standard");
 			}
 
-			foreach (Transform child in obj)
+			foreach (Transform child in node)
 			{
 				SetStandardShadersForExport_Recursive(child);
 			}
