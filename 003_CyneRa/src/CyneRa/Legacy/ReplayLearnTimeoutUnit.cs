@@ -130,13 +130,13 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 			{
 				// Dolls with an index at or above the remaining lives count as spent: they are
 				// pink and do not spin.
-				bool flag = i >= ReplayManager.Instance.lives;
-				lifeDolls[i].GetComponentInChildren<Renderer>().material.color = (flag ? Colours.Instance.muskPink : Colours.Instance.lime);
+				bool isSpent = i >= ReplayManager.Instance.lives;
+				lifeDolls[i].GetComponentInChildren<Renderer>().material.color = (isSpent ? Colours.Instance.muskPink : Colours.Instance.lime);
 				lifeDolls[i].transform.DOKill();
 				// The tween is killed and the rotation reset first, so reopening the panel does
 				// not stack spins on top of an earlier rotation.
 				lifeDolls[i].transform.localRotation = Quaternion.identity;
-				if (!flag)
+				if (!isSpent)
 				{
 					// With relative, incremental looping, each doll keeps adding dollSpinSpeed
 					// degrees per second indefinitely, until DOKill stops it.
@@ -184,8 +184,8 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 			// continue button tracks the avatar's x. This must run every frame while the camera
 			// moves.
 			Vector3 position = pathCamera.WorldToScreenPoint(avatarMoverTransform.position);
-			Vector3 vector = ReferenceManagerStart.Instance.otherUICamera.ScreenToWorldPoint(position);
-			float x = continueButton.transform.parent.InverseTransformPoint(vector).x;
+			Vector3 uiWorldPosition = ReferenceManagerStart.Instance.otherUICamera.ScreenToWorldPoint(position);
+			float x = continueButton.transform.parent.InverseTransformPoint(uiWorldPosition).x;
 			continueButton.transform.localPosition = new Vector3(x, continueButton.transform.localPosition.y, continueButton.transform.localPosition.z);
 			lifeDollsTransform.position = lifeDollsOrigin.position;
 		}
@@ -243,10 +243,10 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 		// AvatarMoveFinished returns it to rootPanel.
 		pathCamera.transform.parent = avatarMoverTransform;
 		MasterAudio.PlaySoundAndForget("ProTrainingTimeoutCue");
-		float num = (float)ReplayManager.Instance.lastLearnResult.completedSteps / (float)ReplayManager.Instance.lastLearnResult.totalSteps;
+		float completedShare = (float)ReplayManager.Instance.lastLearnResult.completedSteps / (float)ReplayManager.Instance.lastLearnResult.totalSteps;
 		// Places the avatar along the path by completed share, centred on zero. With avatarExtent
 		// 255 and 3 of 4 steps done: 255 * 0.75 - 127.5 = 63.75.
-		_currentPathTarget = (float)avatarExtent * num - (float)avatarExtent / 2f;
+		_currentPathTarget = (float)avatarExtent * completedShare - (float)avatarExtent / 2f;
 		avatarMoverTransform.DOLocalMoveX(_currentPathTarget, avatarMoveTime).SetEase(Ease.OutCubic).OnComplete(AvatarMoveFinished)
 			.SetDelay(0.1f)
 			.OnUpdate(AvatarMoving);
@@ -261,23 +261,23 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 	{
 		// Maps the mover's x from -avatarExtent..avatarExtent onto 0..1. At x = 0 with 10 blocks
 		// this gives 0.5, so block 5 lights up.
-		float num = Mathf.InverseLerp(-avatarExtent, avatarExtent, avatarMoverTransform.localPosition.x);
-		int num2 = Mathf.FloorToInt((float)pathBlocksParent.childCount * num);
-		if (num2 != _lastBlockIdx)
+		float pathProgress = Mathf.InverseLerp(-avatarExtent, avatarExtent, avatarMoverTransform.localPosition.x);
+		int blockIndex = Mathf.FloorToInt((float)pathBlocksParent.childCount * pathProgress);
+		if (blockIndex != _lastBlockIdx)
 		{
 			// Block 0 is never recoloured, and each index is coloured only once as the avatar
 			// passes it.
-			if (num2 > 0)
+			if (blockIndex > 0)
 			{
-				pathBlocksParent.GetChild(num2).GetComponent<Renderer>().material.color = Colours.Instance.lime;
+				pathBlocksParent.GetChild(blockIndex).GetComponent<Renderer>().material.color = Colours.Instance.lime;
 			}
-			_lastBlockIdx = num2;
+			_lastBlockIdx = blockIndex;
 		}
 		// Playback speed falls as the avatar nears its target. At -avatarExtent the factor is 0
 		// and speed is 2. Halfway to the target it is 1 and speed is 1. At the target it is 2 and
 		// speed is 0.
-		float num3 = Mathf.InverseLerp(-avatarExtent, _currentPathTarget, avatarMoverTransform.localPosition.x) * 2f;
-        ReferenceManagerSplash.Instance.editorHero.anim.speed = 2f - num3;
+		float slowdownFactor = Mathf.InverseLerp(-avatarExtent, _currentPathTarget, avatarMoverTransform.localPosition.x) * 2f;
+        ReferenceManagerSplash.Instance.editorHero.anim.speed = 2f - slowdownFactor;
 	}
 
 	public void AvatarMoveFinished()
@@ -307,9 +307,9 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 		bool hasCommenter = ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject != null;
 		if (hasCommenter)
 		{
-		MECharacter component = ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.GetComponent<MECharacter>();
+		MECharacter commenter = ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.GetComponent<MECharacter>();
 		// Sets the commenter's material depth so it draws in this panel's layering.
-		component.SetMaterialDepth(2002);
+		commenter.SetMaterialDepth(2002);
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.transform.localScale = Vector3.one * 0.45f;
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.transform.position = commenterTransform.position;
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.SetActive(value: true);
@@ -341,11 +341,11 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 		}
 		authorNameLabel.text = text;
 		authorCommentTypewriter.ResetToBeginning();
-		float num = (float)ReplayManager.Instance.lastLearnResult.completedSteps / (float)ReplayManager.Instance.lastLearnResult.totalSteps;
+		float completedShare = (float)ReplayManager.Instance.lastLearnResult.completedSteps / (float)ReplayManager.Instance.lastLearnResult.totalSteps;
 		// The thresholds are checked from highest to lowest. A share of 0.9 or more picks
 		// Progress1, 0.5 or more picks Progress2, 0.25 or more picks Progress3, and anything lower
 		// picks Progress4. For example, 0.6 gives Progress2.
-		string translationKey = ((!(num >= 0.9f)) ? ((!(num >= 0.5f)) ? ((!(num >= 0.25f)) ? "ReplayUnitProgress4" : "ReplayUnitProgress3") : "ReplayUnitProgress2") : "ReplayUnitProgress1");
+		string translationKey = ((!(completedShare >= 0.9f)) ? ((!(completedShare >= 0.5f)) ? ((!(completedShare >= 0.25f)) ? "ReplayUnitProgress4" : "ReplayUnitProgress3") : "ReplayUnitProgress2") : "ReplayUnitProgress1");
 		string textValue2 = LanguageManager.Instance.GetTextValue(translationKey);
 		if (ArabicFixer.IsCurrentLanguageArabic)
 		{
@@ -409,9 +409,9 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 		MasterAudio.PlaySoundAndForget("UseLife");
 		// Lives has not been decremented yet, because UseLife runs only after the fade. Index
 		// lives - 1 is therefore the last doll still lit, and that is the one spent here.
-		int num = ReplayManager.Instance.lives - 1;
-		lifeDollParticles[num].Play();
-		lifeDolls[num].GetComponentInChildren<Renderer>().material.color = Colours.Instance.muskPink;
+		int spentLifeIndex = ReplayManager.Instance.lives - 1;
+		lifeDollParticles[spentLifeIndex].Play();
+		lifeDolls[spentLifeIndex].GetComponentInChildren<Renderer>().material.color = Colours.Instance.muskPink;
 		yield return new WaitForSeconds(1.2f);
 		MasterAudio.PlaySoundAndForget("Woosh", 0.66f, null, 0f, "Woosh2");
 		lifeDollsTransform.DOScaleY(0f, 0.1f);
