@@ -463,28 +463,28 @@ namespace CyneRa.Legacy
                     {
                         nInfo.id = int.Parse((string)info["id"]);
                         string challengeName = (string)info["title"];
-                        string text = (string)info["comment"];
+                        string comment = (string)info["comment"];
                         // A challenge type of 3 is reported as 1 and all others as 0.
                         nInfo.myValue = (int.Parse((string)info["challenge_type"]) == 3) ? 1 : 0;
                         nInfo.text = LM.GetTextValue("MessageSelectedChallengeOutcome").Replace("<arg>", challengeName).Replace("<arg2>", DesignManager.Instance.GetRelativeTimespan(nInfo.createdAt, false));
-                        nInfo.text += "\n\n\"" + text + "\"";
+                        nInfo.text += "\n\n\"" + comment + "\"";
                         break;
                     }
                 case "challenge_feedback":
                     {
                         nInfo.id = int.Parse((string)info["id"]);
                         string author = (string)info["message_argument"];
-                        string text = (string)info["message_argument_2"];
+                        string feedback = (string)info["message_argument_2"];
                         nInfo.text = LM.GetTextValue("MessageSelectedChallengeFeedback").Replace("<arg>", author).Replace("<arg2>", DesignManager.Instance.GetRelativeTimespan(nInfo.createdAt, false));
-                        nInfo.text += "\n\n\"" + text + "\"";
+                        nInfo.text += "\n\n\"" + feedback + "\"";
                         break;
                     }
                 case "news_item":
                     {
                         nInfo.id = int.Parse((string)info["id"]);
 
-                        string text = (string)info["message"];
-                        nInfo.text = text;
+                        string newsMessage = (string)info["message"];
+                        nInfo.text = newsMessage;
                         nInfo.pictureUrl = (string)info["image_url"];
                         nInfo.showImage = true;
                         break;
