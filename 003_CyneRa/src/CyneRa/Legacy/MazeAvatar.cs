@@ -887,23 +887,23 @@ namespace CyneRa.Legacy
         private void OnTriggerEnteredListener(Collider enteredTrigger)
         {
             Script script = null;
-            Transform transform = enteredTrigger.transform;
+            Transform current = enteredTrigger.transform;
             // Walks up the parents to the nearest Script and fires OnTouch once. A "Button" object
             // is also reported complete to the game kit.
-            while (transform != null)
+            while (current != null)
             {
-                script = transform.GetComponent<Script>();
+                script = current.GetComponent<Script>();
                 if (!(script != null))
                 {
-                    transform = transform.parent;
+                    current = current.parent;
                     continue;
                 }
                 script.TriggerEvent(Script.OnTouch);
-                if (!(transform != null) || !transform.name.Contains("Button"))
+                if (!(current != null) || !current.name.Contains("Button"))
                 {
                     break;
                 }
-                (GameMaker.Instance.ActiveGame as GameKit).ItemIsComplete(transform.gameObject);
+                (GameMaker.Instance.ActiveGame as GameKit).ItemIsComplete(current.gameObject);
                 break;
             }
             if (enteredTrigger != null)
