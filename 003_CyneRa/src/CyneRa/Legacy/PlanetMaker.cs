@@ -481,10 +481,10 @@ namespace CyneRa.Legacy
 				PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle17"), (string)aData["msg"], instance.GetTextValue("ButtonOk"), null);
 				return;
 			}
-			string text = (string)aData["heroUID"];
-			if (text != string.Empty)
+			string heroUID = (string)aData["heroUID"];
+			if (heroUID != string.Empty)
 			{
-				StartCoroutine(SocialManager.Instance.PreviewDesign(text, DateTime.MaxValue, HandleSocialEvents.Instance.gameObject));
+				StartCoroutine(SocialManager.Instance.PreviewDesign(heroUID, DateTime.MaxValue, HandleSocialEvents.Instance.gameObject));
 			}
 		}
 	}
