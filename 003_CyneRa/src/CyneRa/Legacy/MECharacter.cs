@@ -750,14 +750,14 @@ namespace CyneRa.Legacy
 		{
 			if (GameMaker.Instance.ActiveGame == null)
 			{
-				Vector3 vector = (focusOverride == null) ? transform.position : focusOverride.position;
+				Vector3 focusPosition = (focusOverride == null) ? transform.position : focusOverride.position;
 				if (guide && Onboarding.Instance.phase < Onboarding.Phase.UnlockWorldIntro)
 				{
-					vector = Onboarding.Instance.GetGuideFocusPosition();
+					focusPosition = Onboarding.Instance.GetGuideFocusPosition();
 				}
 				// Outside a game the iso camera zooms to an orthographic size of 160 and reports
 				// back through the "ZoomedIn" message on this object.
-				CameraFader.Instance.ZoomCamera(_targetCam, vector, 0.85f, _targetCam.orthographicSize, 160f, "ZoomedIn", base.gameObject, null);
+				CameraFader.Instance.ZoomCamera(_targetCam, focusPosition, 0.85f, _targetCam.orthographicSize, 160f, "ZoomedIn", base.gameObject, null);
 			}
 			else
 			{
