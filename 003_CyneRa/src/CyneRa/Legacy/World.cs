@@ -804,19 +804,19 @@ namespace CyneRa.Legacy
 
             if (modifyTerrain != null && modifyTerrain.voxelObject != null && modifyTerrain.voxelObject.GetCurrentFrame() != null && modifyTerrain.voxelObject.GetCurrentFrame().GetChunks != null)
             {
-                PicaVoxel.Chunk[,,] list = modifyTerrain.voxelObject.GetCurrentFrame().GetChunks;
-                int length0 = list.GetUpperBound(0);
-                int length1 = list.GetUpperBound(1);
-                int length2 = list.GetUpperBound(2);
-                for (int j = list.GetLowerBound(0); j <= length0; j++)
+                PicaVoxel.Chunk[,,] chunks = modifyTerrain.voxelObject.GetCurrentFrame().GetChunks;
+                int length0 = chunks.GetUpperBound(0);
+                int length1 = chunks.GetUpperBound(1);
+                int length2 = chunks.GetUpperBound(2);
+                for (int j = chunks.GetLowerBound(0); j <= length0; j++)
                 {
-                    for (int k = list.GetLowerBound(1); k <= length1; k++)
+                    for (int k = chunks.GetLowerBound(1); k <= length1; k++)
                     {
-                        for (int l = list.GetLowerBound(2); l <= length2; l++)
+                        for (int l = chunks.GetLowerBound(2); l <= length2; l++)
                         {
                             // Every chunk renderer uses the shared colours texture, so palette
                             // edits show without rebuilding meshes.
-                            list[j, k, l].GetComponent<MeshRenderer>().sharedMaterial.mainTexture = coloursTexture;
+                            chunks[j, k, l].GetComponent<MeshRenderer>().sharedMaterial.mainTexture = coloursTexture;
                         }
                     }
                 }
