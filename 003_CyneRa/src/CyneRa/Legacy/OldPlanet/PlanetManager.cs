@@ -530,9 +530,9 @@ namespace CyneRa.Legacy.OldPlanet
             editorCameraOrbit._camera.transform.position = cam.transform.position;
             editorCameraOrbit._camera.transform.rotation = cam.transform.rotation;
             //Set the look at relative to the planet manipulation camera
-            var vector = selectedPlacedItem.Value.itemObject.transform.position - cam.transform.position;
+            var itemOffset = selectedPlacedItem.Value.itemObject.transform.position - cam.transform.position;
             editorCameraOrbit.totalPositionShift = Vector3.zero;
-            editorCameraOrbit.distance = vector.magnitude;
+            editorCameraOrbit.distance = itemOffset.magnitude;
             editorCameraOrbit.UpdateInternalValues(true);
             return coordAdjust;
         }
