@@ -2061,8 +2061,8 @@ namespace CyneRa.Legacy
 			// Widens the FOV so the design, framed for the full screen height, fills 75% of a
 			// texture-sized crop. For example, 1080/(0.75×512) ≈ 2.81 times the tangent of half
 			// the FOV.
-			float fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * currentDesign.cameraFOV * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
-			float screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
+			float fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * currentDesign.cameraFOV * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
+			float screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
 
 			playbackCamera.fieldOfView = fullTexDesiredVerticalFieldOfViewDegrees;
 			ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView = screenCurrentHorizontalFieldOfViewDegrees;
@@ -2152,8 +2152,8 @@ namespace CyneRa.Legacy
 				origX = (int)(.5f * (Screen.width - textureX));
 				origY = (int)(.5f * (Screen.height - textureY));
 
-				fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * currentDesign.cameraFOV * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
-				screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
+				fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * currentDesign.cameraFOV * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
+				screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
 
 				ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = fullTexDesiredVerticalFieldOfViewDegrees;
 				ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView = screenCurrentHorizontalFieldOfViewDegrees;
@@ -2212,8 +2212,8 @@ namespace CyneRa.Legacy
 						textureY = 256;
 
 						originalFOV = DesignInfo.heroPartCameraFOV;
-						fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * originalFOV * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
-						screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
+						fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * originalFOV * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
+						screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
 
 						ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = fullTexDesiredVerticalFieldOfViewDegrees;
 						ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView = screenCurrentHorizontalFieldOfViewDegrees;
@@ -2231,8 +2231,8 @@ namespace CyneRa.Legacy
 						origX = (int)(.5f * (Screen.width - textureX));
 						origY = (int)(.5f * (Screen.height - textureY));
 
-						fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * originalFOV * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
-						screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * 0.0174532924f) / (0.75f * textureY)) / 3.14159274f;
+						fullTexDesiredVerticalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * originalFOV * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
+						screenCurrentHorizontalFieldOfViewDegrees = 360f * Mathf.Atan(Screen.height * Mathf.Tan(0.5f * ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView * Mathf.Deg2Rad) / (0.75f * textureY)) / Mathf.PI;
 
 						ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = fullTexDesiredVerticalFieldOfViewDegrees;
 						ReferenceManagerSplash.Instance.home3DSceneCamera.fieldOfView = screenCurrentHorizontalFieldOfViewDegrees;
