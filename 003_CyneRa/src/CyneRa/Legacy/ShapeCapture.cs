@@ -460,7 +460,7 @@ namespace CyneRa.Legacy
 			// showed. For example, a 30 degree view becomes about 94 degrees.
 			float viewWidth = 2f * magnitude * Mathf.Tan(0.5f * CurrentCamera.fieldOfView * ((float)Math.PI / 180f));
 			viewWidth *= 4f;
-			CurrentCamera.fieldOfView = 2f * Mathf.Atan(viewWidth * 0.5f / magnitude) * Mathf.Rad2Deg;
+			CurrentCamera.fieldOfView = 2f * Mathf.Atan(viewWidth * 0.5f / magnitude) * 57.29578f;
 			yield return new WaitForEndOfFrame();
 			Texture2D texture2D = new Texture2D(64, 64, TextureFormat.ARGB32, false);
 			// A 64-pixel square from 0.375 to 0.625 of the viewport is that middle quarter, so the
