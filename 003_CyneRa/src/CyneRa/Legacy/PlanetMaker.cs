@@ -389,17 +389,17 @@ namespace CyneRa.Legacy
 		{
 			return string.Empty;
 		}
-		DataModelGameKitAtom dataModelGameKitAtom = itemData.itemStates[gameItemState].itemAtoms.Where((DataModelGameKitAtom x) => x.type == DataModelGameKitDataType.Command && x.str == Script.CommandSayOnPress.name).FirstOrDefault();
-		if (dataModelGameKitAtom == null)
+		DataModelGameKitAtom commandAtom = itemData.itemStates[gameItemState].itemAtoms.Where((DataModelGameKitAtom x) => x.type == DataModelGameKitDataType.Command && x.str == Script.CommandSayOnPress.name).FirstOrDefault();
+		if (commandAtom == null)
 		{
 			return string.Empty;
 		}
-		for (int i = itemData.itemStates[gameItemState].itemAtoms.IndexOf(dataModelGameKitAtom) + 1; i < itemData.itemStates[gameItemState].itemAtoms.Count; i++)
+		for (int i = itemData.itemStates[gameItemState].itemAtoms.IndexOf(commandAtom) + 1; i < itemData.itemStates[gameItemState].itemAtoms.Count; i++)
 		{
-			DataModelGameKitAtom dataModelGameKitAtom2 = itemData.itemStates[gameItemState].itemAtoms[i];
-			if (dataModelGameKitAtom2.type == DataModelGameKitDataType.String)
+			DataModelGameKitAtom valueAtom = itemData.itemStates[gameItemState].itemAtoms[i];
+			if (valueAtom.type == DataModelGameKitDataType.String)
 			{
-				return dataModelGameKitAtom2.str;
+				return valueAtom.str;
 			}
 		}
 		return string.Empty;
@@ -416,17 +416,17 @@ namespace CyneRa.Legacy
 		{
 			return string.Empty;
 		}
-		DataModelGameKitAtom dataModelGameKitAtom = itemData.itemStates[gameItemState].itemAtoms.Where((DataModelGameKitAtom x) => x.type == DataModelGameKitDataType.Command && x.str == Script.CommandPlayAnimation.name).FirstOrDefault();
-		if (dataModelGameKitAtom == null)
+		DataModelGameKitAtom commandAtom = itemData.itemStates[gameItemState].itemAtoms.Where((DataModelGameKitAtom x) => x.type == DataModelGameKitDataType.Command && x.str == Script.CommandPlayAnimation.name).FirstOrDefault();
+		if (commandAtom == null)
 		{
 			return string.Empty;
 		}
-		for (int i = itemData.itemStates[gameItemState].itemAtoms.IndexOf(dataModelGameKitAtom) + 1; i < itemData.itemStates[gameItemState].itemAtoms.Count; i++)
+		for (int i = itemData.itemStates[gameItemState].itemAtoms.IndexOf(commandAtom) + 1; i < itemData.itemStates[gameItemState].itemAtoms.Count; i++)
 		{
-			DataModelGameKitAtom dataModelGameKitAtom2 = itemData.itemStates[gameItemState].itemAtoms[i];
-			if (dataModelGameKitAtom2.type == DataModelGameKitDataType.String)
+			DataModelGameKitAtom valueAtom = itemData.itemStates[gameItemState].itemAtoms[i];
+			if (valueAtom.type == DataModelGameKitDataType.String)
 			{
-				return dataModelGameKitAtom2.str;
+				return valueAtom.str;
 			}
 		}
 		return string.Empty;
