@@ -713,11 +713,11 @@ namespace CyneRa.Legacy
 			// node with the same text exists.
 			if (_engageState > EngageState.NotEngaged)
 			{
-				Dialogue.DialogueNode dialogueNode = ParseLine(text);
-				Dialogue.DialogueNode dialogueNode2 = activeDialogue.nodes.Where((Dialogue.DialogueNode x) => x.text == dialogueNode.text).FirstOrDefault();
-				if (dialogueNode2 == null)
+				Dialogue.DialogueNode newNode = ParseLine(text);
+				Dialogue.DialogueNode existingNode = activeDialogue.nodes.Where((Dialogue.DialogueNode x) => x.text == newNode.text).FirstOrDefault();
+				if (existingNode == null)
 				{
-					activeDialogue.nodes.Add(dialogueNode);
+					activeDialogue.nodes.Add(newNode);
 				}
 				return;
 			}
@@ -831,29 +831,29 @@ namespace CyneRa.Legacy
 			}
 			if (dialogue == null && Onboarding.Instance.phase == Onboarding.Phase.UnlockWorldIntro)
 			{
-				Dialogue.Condition condition2 = Dialogue.Condition.WorldUnlockedIntro;
+				Dialogue.Condition introCondition = Dialogue.Condition.WorldUnlockedIntro;
 				// After the third intro stage (index above 2) the second set of intro lines is
 				// used.
 				if (Onboarding.Instance.currentIntroIdx > 2)
 				{
 					if (!UserSettings.Instance.IsSchoolUser)
 					{
-						condition2 = Dialogue.Condition.WorldUnlockedIntroNoSchool2;
+						introCondition = Dialogue.Condition.WorldUnlockedIntroNoSchool2;
 					}
 					else
 					{
-						condition2 = Dialogue.Condition.WorldUnlockedIntro2;
+						introCondition = Dialogue.Condition.WorldUnlockedIntro2;
 					}
 				}
 				else if (!UserSettings.Instance.IsSchoolUser)
 				{
-					condition2 = Dialogue.Condition.WorldUnlockedIntroNoSchool;
+					introCondition = Dialogue.Condition.WorldUnlockedIntroNoSchool;
 				}
 				else
 				{
-					condition2 = Dialogue.Condition.WorldUnlockedIntro;
+					introCondition = Dialogue.Condition.WorldUnlockedIntro;
 				}
-				dialogue = GetRandomDialogueForCondition(condition2);
+				dialogue = GetRandomDialogueForCondition(introCondition);
 			}
 			if (dialogue == null && Onboarding.Instance.phase == Onboarding.Phase.AdvancedTutorialIntro)
 			{
