@@ -82,20 +82,20 @@ namespace CyneRa.Legacy
 				outlineFrameObj.transform.localPosition = currentFrame.transform.localPosition - new Vector3(0.04f * volume.XSize, 0.04f * volume.YSize, 0.04f * volume.ZSize);
 				if (currentFrame.transform.childCount > 0)
 				{
-					Transform child = currentFrame.transform.GetChild(0);
-					for (int i = 0; i < child.childCount; i++)
+					Transform chunkRoot = currentFrame.transform.GetChild(0);
+					for (int i = 0; i < chunkRoot.childCount; i++)
 					{
-						Transform child2 = child.GetChild(i);
+						Transform chunk = chunkRoot.GetChild(i);
 						GameObject shadowChunk = NGUITools.AddChild(shadowFrameObj);
 						GameObject outlineChunk = NGUITools.AddChild(outlineFrameObj);
 						shadowChunk.AddComponent<MeshFilter>();
 						outlineChunk.AddComponent<MeshFilter>();
-						shadowChunk.transform.localPosition = child2.localPosition;
-						outlineChunk.transform.localPosition = child2.localPosition;
+						shadowChunk.transform.localPosition = chunk.localPosition;
+						outlineChunk.transform.localPosition = chunk.localPosition;
 						// The copies share the chunk meshes rather than building new ones, so they
 						// always match the shape as it is.
-						shadowChunk.GetComponent<MeshFilter>().mesh = child2.GetComponent<MeshFilter>().mesh;
-						outlineChunk.GetComponent<MeshFilter>().mesh = child2.GetComponent<MeshFilter>().mesh;
+						shadowChunk.GetComponent<MeshFilter>().mesh = chunk.GetComponent<MeshFilter>().mesh;
+						outlineChunk.GetComponent<MeshFilter>().mesh = chunk.GetComponent<MeshFilter>().mesh;
 						shadowChunk.AddComponent<MeshRenderer>();
 						outlineChunk.AddComponent<MeshRenderer>();
 						shadowChunk.GetComponent<MeshRenderer>().material = materialMeshShadow;
@@ -122,21 +122,21 @@ namespace CyneRa.Legacy
 				CurrentMesh = dataModelMesh;
 				// Three views of one mesh: the grey body, a light outline scaled 1.08, and a
 				// see-through black shadow scaled 1.08 and offset down and right.
-				DataModelShape dataModelShape = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", Vector3.zero, Vector3.one, -1, -1);
-				dataModelShape.SetColor(new Color(0.7137255f, 0.7137255f, 0.7137255f, 1f), "_Color", 0f);
+				DataModelShape bodyShape = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", Vector3.zero, Vector3.one, -1, -1);
+				bodyShape.SetColor(new Color(0.7137255f, 0.7137255f, 0.7137255f, 1f), "_Color", 0f);
 				GameObject bodyObject = new GameObject(dataModelMesh.meshName);
 				ViewShape viewShape = bodyObject.AddComponent<ViewShape>();
-				viewShape.SetupView(dataModelShape, 0f, false, false, true, true, false);
-				DataModelShape dataModelShape2 = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", Vector3.zero, Vector3.one * 1.08f, -1, -1);
-				dataModelShape2.SetColor(new Color(0.7490196f, 0.9490196f, 1f, 1f), "_Color", 0f);
+				viewShape.SetupView(bodyShape, 0f, false, false, true, true, false);
+				DataModelShape outlineShape = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", Vector3.zero, Vector3.one * 1.08f, -1, -1);
+				outlineShape.SetColor(new Color(0.7490196f, 0.9490196f, 1f, 1f), "_Color", 0f);
 				GameObject outlineObject = new GameObject(dataModelMesh.meshName + "Outline");
-				outlineObject.AddComponent<ViewShape>().SetupView(dataModelShape2, 0f, false, false, true, true, false);
+				outlineObject.AddComponent<ViewShape>().SetupView(outlineShape, 0f, false, false, true, true, false);
 				outlineObject.layer = LayerMask.NameToLayer("ImportedMeshManipulation");
 				outlineObject.GetComponent<Renderer>().material.shader = Shader.Find("Unlit/UnlitColourOnly");
-				DataModelShape dataModelShape3 = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", new Vector3(0.025f, -0.05f, 0.0f), Vector3.one * 1.08f, -1, -1);
-				dataModelShape3.SetColor(new Color(0.0f, 0.0f, 0.0f, 0.39215687f), "_Color", 0f);
+				DataModelShape shadowShape = DataModelShape.CreateShape(dataModelMesh.uniqueID, "", new Vector3(0.025f, -0.05f, 0.0f), Vector3.one * 1.08f, -1, -1);
+				shadowShape.SetColor(new Color(0.0f, 0.0f, 0.0f, 0.39215687f), "_Color", 0f);
 				GameObject shadowObject = new GameObject(dataModelMesh.meshName + "Shadow");
-				shadowObject.AddComponent<ViewShape>().SetupView(dataModelShape3, 0f, false, false, true, true, false);
+				shadowObject.AddComponent<ViewShape>().SetupView(shadowShape, 0f, false, false, true, true, false);
 				shadowObject.layer = LayerMask.NameToLayer("Carousel");
 				shadowObject.GetComponent<Renderer>().material.shader = Shader.Find("UnlitAlpha");
 				Bounds bounds = viewShape.GetComponent<Collider>().bounds;
@@ -225,9 +225,9 @@ namespace CyneRa.Legacy
 				CurrentMesh.drawerID = int.MaxValue;
 				CurrentMesh.category = "_drawn";
 				CurrentMesh.isPublic = true;
-				int cost2 = 3;
-				int.TryParse(costInput.value, out cost2);
-				CurrentMesh.cost = Mathf.Clamp(Mathf.RoundToInt(cost2), 1, 25);
+				int enteredCost = 3;
+				int.TryParse(costInput.value, out enteredCost);
+				CurrentMesh.cost = Mathf.Clamp(Mathf.RoundToInt(enteredCost), 1, 25);
 				CurrentMesh.Save(true, true, true, false, false);
 			}
 			// The pictures are taken only after Save, since they are written to files named by the
@@ -241,10 +241,10 @@ namespace CyneRa.Legacy
 			{
 				if (HandleSocialEvents.Instance.meshInVoxelCategoriesIds.ContainsKey("_mine"))
 				{
-					foreach (ShapeExplorer.ShapePackData shaperInternalPackData in ShapeExplorer.Instance.blockerInternalPackDatas)
+					foreach (ShapeExplorer.ShapePackData blockerPack in ShapeExplorer.Instance.blockerInternalPackDatas)
 					{
 						// The id is added only to "_mine" packs that already hold shapes.
-						if (!(shaperInternalPackData.packCategory != "_mine") && shaperInternalPackData.meshIdsInPack.Count > 0)
+						if (!(blockerPack.packCategory != "_mine") && blockerPack.meshIdsInPack.Count > 0)
 						{
 							ShapeExplorer.Instance.AddShapeToInternalPack(EnuDesignType.Voxel, "_mine", CurrentMesh.uniqueID);
 						}
@@ -257,9 +257,9 @@ namespace CyneRa.Legacy
 			{
 				if (HandleSocialEvents.Instance.meshInCategoriesIds.ContainsKey("_drawn"))
 				{
-					foreach (ShapeExplorer.ShapePackData shaperInternalPackData2 in ShapeExplorer.Instance.shaperInternalPackDatas)
+					foreach (ShapeExplorer.ShapePackData shaperPack in ShapeExplorer.Instance.shaperInternalPackDatas)
 					{
-						if (!(shaperInternalPackData2.packCategory != "_drawn") && shaperInternalPackData2.meshIdsInPack.Count > 0)
+						if (!(shaperPack.packCategory != "_drawn") && shaperPack.meshIdsInPack.Count > 0)
 						{
 							ShapeExplorer.Instance.AddShapeToInternalPack(EnuDesignType.Shaper, "_drawn", CurrentMesh.uniqueID);
 						}
