@@ -593,12 +593,12 @@ namespace CyneRa.Legacy
 				{
 					if (GameMaker.Instance.ActiveGame != null)
 					{
-						ItemObject itemObjectAtPoint2 = GameMaker.Instance.ActiveGame.GetItemObjectAtPoint(voxelArrayPosition);
-						if (itemObjectAtPoint2 != null)
+						ItemObject hoveredItemObject = GameMaker.Instance.ActiveGame.GetItemObjectAtPoint(voxelArrayPosition);
+						if (hoveredItemObject != null)
 						{
 							if (GameMaker.Instance.ActiveGame is GameKit && mouse1Up && ReferenceManagerStart.Instance.selectableCamera.isSelected)
 							{
-								(GameMaker.Instance.ActiveGame as GameKit).SelectItemObject(itemObjectAtPoint2, voxelArrayPosition);
+								(GameMaker.Instance.ActiveGame as GameKit).SelectItemObject(hoveredItemObject, voxelArrayPosition);
 							}
 							return;
 						}
@@ -1022,28 +1022,28 @@ namespace CyneRa.Legacy
 										// Pitch falls with world Z: at z 0 it is 0.8, and it
 										// reaches 0 at z equal to ZSize.
 										float blockPitch = 0.8f - 0.8f * rayPoint.z / (float)this.voxelObject.ZSize;
-										string playerSoundName2 = "BlockerAdd";
+										string addSoundName = "BlockerAdd";
 										if (ReferenceManagerStart.Instance.selectableBoxAdd.isSelected)
 										{
-											playerSoundName2 = "BlockerBoxAdd";
+											addSoundName = "BlockerBoxAdd";
 										}
 										else if (ReferenceManagerStart.Instance.selectableSubtract.isSelected)
 										{
-											playerSoundName2 = "BlockerSubtract";
+											addSoundName = "BlockerSubtract";
 										}
 										else if (ReferenceManagerStart.Instance.selectableBoxSubtract.isSelected)
 										{
-											playerSoundName2 = "BlockerSubtract";
+											addSoundName = "BlockerSubtract";
 										}
 										else if (ReferenceManagerStart.Instance.selectablePaint.isSelected)
 										{
-											playerSoundName2 = "BlockerPaint";
+											addSoundName = "BlockerPaint";
 										}
 										else if (ReferenceManagerStart.Instance.selectableBoxPaint.isSelected)
 										{
-											playerSoundName2 = "BlockerPaint";
+											addSoundName = "BlockerPaint";
 										}
-										DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(playerSoundName2, 1f, new float?(blockPitch), 0f, null, null);
+										DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(addSoundName, 1f, new float?(blockPitch), 0f, null, null);
 									}
 									if (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame is MazeMaker && (ReferenceManagerStart.Instance.selectablePaint.isSelected || ReferenceManagerStart.Instance.selectableBoxPaint.isSelected))
 									{
@@ -1055,28 +1055,28 @@ namespace CyneRa.Legacy
 							{
 								this.SetMultipleBlocks(blockPosition);
 								float multiPitch = 0.8f - 0.8f * rayPoint.z / (float)this.voxelObject.ZSize;
-								string playerSoundName3 = "BlockerAdd";
+								string multiSoundName = "BlockerAdd";
 								if (ReferenceManagerStart.Instance.selectableBoxAdd.isSelected)
 								{
-									playerSoundName3 = "BlockerBoxAdd";
+									multiSoundName = "BlockerBoxAdd";
 								}
 								else if (ReferenceManagerStart.Instance.selectableSubtract.isSelected)
 								{
-									playerSoundName3 = "BlockerSubtract";
+									multiSoundName = "BlockerSubtract";
 								}
 								else if (ReferenceManagerStart.Instance.selectableBoxSubtract.isSelected)
 								{
-									playerSoundName3 = "BlockerSubtract";
+									multiSoundName = "BlockerSubtract";
 								}
 								else if (ReferenceManagerStart.Instance.selectablePaint.isSelected)
 								{
-									playerSoundName3 = "BlockerPaint";
+									multiSoundName = "BlockerPaint";
 								}
 								else if (ReferenceManagerStart.Instance.selectableBoxPaint.isSelected)
 								{
-									playerSoundName3 = "BlockerPaint";
+									multiSoundName = "BlockerPaint";
 								}
-								DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(playerSoundName3, 1f, new float?(multiPitch), 0f, null, null);
+								DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(multiSoundName, 1f, new float?(multiPitch), 0f, null, null);
 							}
 						}
 						if (ReferenceManagerStart.Instance.selectableSubtract.isSelected)
@@ -1260,8 +1260,8 @@ namespace CyneRa.Legacy
 											}
 											if (this._changedVoxelExtents != null && !placingItem)
 											{
-												PicaVoxelPoint fillArrayPosition2 = this.voxelObject.GetVoxelArrayPosition(fillPosition);
-												PicaVoxelPoint roundedPosition = this.RoundByBlockSize(fillArrayPosition2, ray.direction);
+												PicaVoxelPoint fillPointInArray = this.voxelObject.GetVoxelArrayPosition(fillPosition);
+												PicaVoxelPoint roundedPosition = this.RoundByBlockSize(fillPointInArray, ray.direction);
 												this.SetMultipleBlocks(roundedPosition);
 											}
 										}
@@ -1270,12 +1270,12 @@ namespace CyneRa.Legacy
 											// Pitch is taken from the higher of the two endpoints
 											// on the negated Z axis.
 											float fillPitch = 0.8f + 0.8f * Mathf.Max(-this._lastAffectedBlockWorldPosition.z, -rayPoint.z) / (float)this.voxelObject.ZSize;
-											string playerSoundName4 = "BlockerAdd";
+											string fillSoundName = "BlockerAdd";
 											if (ReferenceManagerStart.Instance.selectableSubtract.isSelected)
 											{
-												playerSoundName4 = "BlockerSubtract";
+												fillSoundName = "BlockerSubtract";
 											}
-											DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(playerSoundName4, 1f, new float?(fillPitch), 0f, null, null);
+											DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(fillSoundName, 1f, new float?(fillPitch), 0f, null, null);
 										}
 									}
 								}
@@ -3066,9 +3066,9 @@ namespace CyneRa.Legacy
 				}
 				if (this._propogateAllFrames)
 				{
-					foreach (Frame frame2 in this.voxelObject.Frames)
+					foreach (Frame frame in this.voxelObject.Frames)
 					{
-						frame2.UpdateChunks(true);
+						frame.UpdateChunks(true);
 					}
 				}
 				else
