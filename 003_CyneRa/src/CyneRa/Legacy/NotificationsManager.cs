@@ -904,15 +904,15 @@ namespace CyneRa.Legacy
                 if (type == "mesh_ready" || type == "auto_update")
                 {
                     // Remove any notification with 'mesh_uploaded'
-                    string type2 = type;
+                    string replacedType = type;
                     // A ready mesh replaces its earlier "uploaded" notice, and a new auto_update
                     // replaces older auto_update notices. The banner is hidden so it doesn't show
                     // a removed entry.
-                    if (type == "mesh_ready") type2 = "mesh_uploaded";
+                    if (type == "mesh_ready") replacedType = "mesh_uploaded";
                     bool removedNotifications = false;
                     for (int i = inAppNotifications.Count - 1; i >= 0; i--)
                     {
-                        if (inAppNotifications[i] != null && inAppNotifications[i].type == type2)
+                        if (inAppNotifications[i] != null && inAppNotifications[i].type == replacedType)
                         {
                             inAppNotifications.RemoveAt(i);
                             removedNotifications = true;
