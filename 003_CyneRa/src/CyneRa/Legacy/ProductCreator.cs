@@ -2903,9 +2903,9 @@ namespace CyneRa.Legacy
 
 													meshRenderer.material.shader = Shader.Find("Standard");
 
-													foreach (Transform child2 in gobj.Cast<Transform>().ToList())
+													foreach (Transform grandchild in gobj.Cast<Transform>().ToList())
 													{
-														child2.parent = null;
+														grandchild.parent = null;
 													}
 		                                            
 													shapeMeshFilters.Add(meshFilter);
