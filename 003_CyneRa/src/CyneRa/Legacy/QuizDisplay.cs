@@ -192,11 +192,11 @@ namespace CyneRa.Legacy
             }
             else
             {
-                var textValue = ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.quiz ? LanguageManager.Instance.GetTextValue("QuizStartHeader1") : LanguageManager.Instance.GetTextValue("TalkShowStartHeader1");
-                var textValue2 = ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.quiz ? LanguageManager.Instance.GetTextValue("QuizStartHeader2") : LanguageManager.Instance.GetTextValue("TalkShowStartHeader2");
-                var textValue3 = ChallengeManager.Instance.activeChallenge.subtitle;
+                var header1 = ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.quiz ? LanguageManager.Instance.GetTextValue("QuizStartHeader1") : LanguageManager.Instance.GetTextValue("TalkShowStartHeader1");
+                var header2 = ChallengeManager.Instance.activeChallenge.challengeType == Challenge.ChallengeType.quiz ? LanguageManager.Instance.GetTextValue("QuizStartHeader2") : LanguageManager.Instance.GetTextValue("TalkShowStartHeader2");
+                var subtitle = ChallengeManager.Instance.activeChallenge.subtitle;
 
-                ShowTitle(textValue, textValue2, textValue3);
+                ShowTitle(header1, header2, subtitle);
             }
         }
 
