@@ -346,12 +346,12 @@ public class ReplayLearnTimeoutUnit : ReplayUIBase
 		// Progress1, 0.5 or more picks Progress2, 0.25 or more picks Progress3, and anything lower
 		// picks Progress4. For example, 0.6 gives Progress2.
 		string translationKey = ((!(completedShare >= 0.9f)) ? ((!(completedShare >= 0.5f)) ? ((!(completedShare >= 0.25f)) ? "ReplayUnitProgress4" : "ReplayUnitProgress3") : "ReplayUnitProgress2") : "ReplayUnitProgress1");
-		string textValue2 = LanguageManager.Instance.GetTextValue(translationKey);
+		string progressComment = LanguageManager.Instance.GetTextValue(translationKey);
 		if (ArabicFixer.IsCurrentLanguageArabic)
 		{
-			textValue2 = ArabicFixer.GetCorrectMultiLineText(textValue2, authorCommentLabel.width, authorCommentLabel.bitmapFont, authorCommentLabel.ArabicFontSize);
+			progressComment = ArabicFixer.GetCorrectMultiLineText(progressComment, authorCommentLabel.width, authorCommentLabel.bitmapFont, authorCommentLabel.ArabicFontSize);
 		}
-		authorCommentLabel.text = textValue2;
+		authorCommentLabel.text = progressComment;
 		if (hasCommenter)
 		{
 		ReplayManager.Instance.ReplayerUIManager.GetLearnUI().commenterObject.GetComponent<MECharacter>().anim.SetBool("in3d", value: true);
