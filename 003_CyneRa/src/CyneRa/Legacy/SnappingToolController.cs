@@ -180,18 +180,18 @@ namespace CyneRa.Legacy
 
 		private void ReadSnapDistInput()
 		{
-			float num;
+			float snapDistance;
 			// Only the first number found in the text is used, so unit suffixes such as " mm" are
 			// ignored. Values outside _minMaxRange (0 to 10 inclusive) show an error popup and
 			// keep the previous _snapDist.
-			if (!float.TryParse(Regex.Match(_snappingDistInput.value, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out num) || num < _minMaxRange.x || num > _minMaxRange.y)
+			if (!float.TryParse(Regex.Match(_snappingDistInput.value, "(-?(\\d+(\\.\\d+)?)|(\\.\\d+))|(-?(\\.\\d+))").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out snapDistance) || snapDistance < _minMaxRange.x || snapDistance > _minMaxRange.y)
 			{
-				string textValue = LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch", true, null);
-				string textValue2 = LanguageManager.Instance.GetTextValue("SnapInputRangeError", true, null);
-				PopupManager.Instance.ShowInfoPopup(textValue, textValue2, "OK", null, "", PopupType.message, "", "", false);
+				string errorTitle = LanguageManager.Instance.GetTextValue("CheckpointPasswordHeaderMismatch", true, null);
+				string errorMessage = LanguageManager.Instance.GetTextValue("SnapInputRangeError", true, null);
+				PopupManager.Instance.ShowInfoPopup(errorTitle, errorMessage, "OK", null, "", PopupType.message, "", "", false);
 				return;
 			}
-			_snapDist = num;
+			_snapDist = snapDistance;
 			_snappingDistInput.isSelected = false;
 			_snappingDistInput.label.supportEncoding = true;
 		}
@@ -247,22 +247,22 @@ namespace CyneRa.Legacy
 			if (ShapeManager.Instance.selectedShapes.Count > 0)
 			{
 				_cachedSelectedShape = ShapeManager.Instance.GetGroupKing("");
-				ViewShape component = _cachedSelectedShape.GetComponent<ViewShape>();
-				if (component)
+				ViewShape kingView = _cachedSelectedShape.GetComponent<ViewShape>();
+				if (kingView)
 				{
 					if (_snappingIndicator == null)
 					{
 						// A new indicator is built only when none exists. An existing one is just
 						// repositioned.
-						GameObject gameObject = ShapeManager.Instance.CreateShapeUIPrefab(Resources.Load("SnappingIndicator") as GameObject, "SnappingIndicator", null);
-						gameObject.layer = LayerMask.NameToLayer("Shapes");
-						_snappingIndicator = gameObject.GetComponent<SnapIndicator>();
-						Vector3 scale = component.dataModelShape.GetScale(ShapeManager.Instance.CurrentTime);
+						GameObject indicatorObject = ShapeManager.Instance.CreateShapeUIPrefab(Resources.Load("SnappingIndicator") as GameObject, "SnappingIndicator", null);
+						indicatorObject.layer = LayerMask.NameToLayer("Shapes");
+						_snappingIndicator = indicatorObject.GetComponent<SnapIndicator>();
+						Vector3 scale = kingView.dataModelShape.GetScale(ShapeManager.Instance.CurrentTime);
 						// The indicator is 5% of the shape's scale at the current time, e.g. a
 						// scale of (2,2,2) gives (0.1,0.1,0.1).
 						_snappingIndicator.transform.localScale = 0.05f * scale;
 					}
-					SetDefaultIndicator(component);
+					SetDefaultIndicator(kingView);
 				}
 			}
 		}
