@@ -112,9 +112,9 @@ namespace CyneRa.Legacy
 			}
 			selectedBackgroundColourButton = button;
 			DesignManager.Instance.SetBackgroundColor(swatchColor, true);
-			foreach (Button button2 in this.backgroundColourButtons)
+			foreach (Button swatchButton in this.backgroundColourButtons)
 			{
-				button2.transform.Find("SelectedObject").gameObject.SetActive(button2 == button);
+				swatchButton.transform.Find("SelectedObject").gameObject.SetActive(swatchButton == button);
 			}
 		}
 
