@@ -38,13 +38,13 @@ namespace CyneRa.Legacy
 				{
 					// One more dot than whole steps reached, so at 0 one dot shows; with 4 dots,
 					// 0.5 lights 3.
-					int num = Mathf.FloorToInt(_value * (float)loadingDots.Length) + 1;
+					int litDotCount = Mathf.FloorToInt(_value * (float)loadingDots.Length) + 1;
 					for (int i = 0; i < loadingDots.Length; i++)
 					{
-						loadingDots[i].SetActive(i < num);
+						loadingDots[i].SetActive(i < litDotCount);
 						// Only the newest lit dot pulses; ScaleBack on this object returns it to
 						// normal size.
-						if (useTween && i == num - 1)
+						if (useTween && i == litDotCount - 1)
 						{
 							iTween.ScaleTo(loadingDots[i], iTween.Hash("scale", Vector3.one * 1.3f, "time", 0.75f, "easetype", "easeOutBack", "oncomplete", "ScaleBack", "oncompleteparams", loadingDots[i], "oncompletetarget", base.gameObject));
 						}
@@ -92,10 +92,10 @@ namespace CyneRa.Legacy
 			// Since the bar starts at 0, this setter call may be below the threshold and change
 			// nothing, so every dot is hidden explicitly.
 			sliderValue = 0f;
-			GameObject[] array = loadingDots;
-			foreach (GameObject gameObject in array)
+			GameObject[] dots = loadingDots;
+			foreach (GameObject dot in dots)
 			{
-				gameObject.SetActive(false);
+				dot.SetActive(false);
 			}
 		}
 	}
