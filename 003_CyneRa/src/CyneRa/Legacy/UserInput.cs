@@ -31,8 +31,8 @@ namespace CyneRa.Legacy
 			{
 				if (_instance == null)
 				{
-					GameObject gameObject = new GameObject("UserInput");
-					_instance = gameObject.AddComponent<UserInput>();
+					GameObject instanceObject = new GameObject("UserInput");
+					_instance = instanceObject.AddComponent<UserInput>();
 				}
 				return _instance;
 			}
