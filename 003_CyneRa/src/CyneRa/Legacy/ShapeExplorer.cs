@@ -2041,9 +2041,9 @@ namespace CyneRa.Legacy
             // grids and new-shape counters are touched.
             if (designType == EnuDesignType.Hero)
             {
-                foreach (Transform transform in cardsGrid.transform)
+                foreach (Transform cardTransform in cardsGrid.transform)
                 {
-                    Card cardInGrid = transform.GetComponent<Card>();
+                    Card cardInGrid = cardTransform.GetComponent<Card>();
                     if (cardInGrid.dataModelMesh.uniqueID == meshId)
                     {
                         cardInGrid.CardUnlocked();
@@ -2059,9 +2059,9 @@ namespace CyneRa.Legacy
 
             // Unlike the hero branch, this loop does not stop at the first match. Every card for
             // this mesh in the grid is updated.
-            foreach (Transform transform in cardsGrid.transform)
+            foreach (Transform cardTransform in cardsGrid.transform)
             {
-                Card cardInGrid = transform.GetComponent<Card>();
+                Card cardInGrid = cardTransform.GetComponent<Card>();
                 if (cardInGrid.dataModelMesh.uniqueID == meshId)
                 {
                     cardInGrid.CardUnlocked();
