@@ -143,20 +143,20 @@ namespace CyneRa.Legacy
 		/// </summary>
 		public List<UIButtonSelectable> GetPopupButtons()
 		{
-			List<UIButtonSelectable> list = new List<UIButtonSelectable>();
+			List<UIButtonSelectable> activeButtons = new List<UIButtonSelectable>();
 			if (buttonLeft != null && buttonLeft.gameObject.activeSelf)
 			{
-				list.Add(buttonLeft);
+				activeButtons.Add(buttonLeft);
 			}
 			if (buttonRight != null && buttonRight.gameObject.activeSelf)
 			{
-				list.Add(buttonRight);
+				activeButtons.Add(buttonRight);
 			}
 			if (buttonCenter != null && buttonCenter.gameObject.activeSelf)
 			{
-				list.Add(buttonCenter);
+				activeButtons.Add(buttonCenter);
 			}
-			return list;
+			return activeButtons;
 		}
 
 		public void ShowTextInputPopup(EnuTextInputPopupType eType, Color backgroundColour)
