@@ -182,11 +182,11 @@ namespace CyneRa.Legacy
 		/// </summary>
 		protected DataModelShape FindShapeInHistory(int shapeId)
 		{
-			foreach (ObservedDesignEditorStateList list in new[] { undoStates, redoStates })
+			foreach (ObservedDesignEditorStateList history in new[] { undoStates, redoStates })
 			{
-				for (int i = list.Count - 1; i >= 0; i--)
+				for (int i = history.Count - 1; i >= 0; i--)
 				{
-					foreach (UndoRedoState state in list[i].shapeStatesList)
+					foreach (UndoRedoState state in history[i].shapeStatesList)
 					{
 						if (state.shapeID == shapeId && state.bufferDataModelShape != null)
 						{
