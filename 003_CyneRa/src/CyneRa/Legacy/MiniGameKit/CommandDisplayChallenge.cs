@@ -11,8 +11,8 @@ namespace CyneRa.Legacy.MiniGameKit
             string compondingValue = "ChallengeDisplay-" + parameters[0].str;
             if (sender.transform.Find(compondingValue) == null)
             {
-                GameObject obj = new GameObject("ChallengeDisplay-" + parameters[0].str);
-                ChallengeDisplay bd = obj.AddComponent<ChallengeDisplay>();
+                GameObject displayObject = new GameObject("ChallengeDisplay-" + parameters[0].str);
+                ChallengeDisplay bd = displayObject.AddComponent<ChallengeDisplay>();
                 bd.transform.position = sender.transform.position;
                 bd.transform.localScale = Vector3.one * 0.1f;
                 bd.Setup(parameters[0].i);
