@@ -38,8 +38,8 @@ namespace CyneRa.Legacy
 
                     // Created on first use under this object's parent and reused after that; it is
                     // recreated if destroyed.
-                    var obj = Instantiate(_rotationFloatingUIPrefab.gameObject, transform.parent);
-                    _rotationFloatingUI = obj.GetComponent<RotationFloatingUI>();
+                    var floatingUIObject = Instantiate(_rotationFloatingUIPrefab.gameObject, transform.parent);
+                    _rotationFloatingUI = floatingUIObject.GetComponent<RotationFloatingUI>();
                 }
                 return _rotationFloatingUI;
             }
