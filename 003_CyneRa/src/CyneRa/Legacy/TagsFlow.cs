@@ -144,11 +144,11 @@ namespace CyneRa.Legacy
                     }
                 }
 
-                foreach (string str in aTags)
+                foreach (string tagText in aTags)
                 {
-                    if (currentExistingTags.Contains(str) == false)
+                    if (currentExistingTags.Contains(tagText) == false)
                     {
-                        currentExistingTags.Add(str);
+                        currentExistingTags.Add(tagText);
                     }
                 }
 
@@ -166,11 +166,11 @@ namespace CyneRa.Legacy
                 idx++;
             }
 
-            foreach (string str in aTags)
+            foreach (string tagText in aTags)
             {
-                if (str.Length > 0)
+                if (tagText.Length > 0)
                 {
-                    if (AddTag(str, idx % ChallengeManager.Instance.advancedTagColours.Length) == false)
+                    if (AddTag(tagText, idx % ChallengeManager.Instance.advancedTagColours.Length) == false)
                         break;
                     idx++;
                 }
