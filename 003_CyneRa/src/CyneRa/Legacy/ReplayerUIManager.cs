@@ -145,14 +145,12 @@ namespace CyneRa.Legacy
 
 		public ReplayLearnUIUnit GetLearnUI()
 		{
-			var rluu = replayerUIDictionary[ReplayerUIPage.LearnUI] as ReplayLearnUIUnit;
-			return rluu;
+			return replayerUIDictionary[ReplayerUIPage.LearnUI] as ReplayLearnUIUnit;
 		}
 
 		public ReplayerFinishUIUnit GetFinishUI()
 		{
-			var rfuu = replayerUIDictionary[ReplayerUIPage.LearnFinishUI] as ReplayerFinishUIUnit;
-			return rfuu;
+			return replayerUIDictionary[ReplayerUIPage.LearnFinishUI] as ReplayerFinishUIUnit;
 		}
 
 		/// <summary>
