@@ -569,20 +569,20 @@ namespace CyneRa.Legacy
                 // cache hero meshes
                 DataModelMesh mesh = MeshManager.Instance.GetMeshData(design.meshUid);
 
-                byte[] data2 = mesh.DoSerializeMetadata();
+                byte[] meshBytes = mesh.DoSerializeMetadata();
                 FileInfo meshFile = new FileInfo(defaultAssetsPath + "Meshes/" + mesh.uniqueID + ".mshmeta.bytes");
                 FileStream meshData = meshFile.OpenWrite();
                 meshData.SetLength(0);
                 meshData.Flush();
-                meshData.Write(data2, 0, data2.Length);
+                meshData.Write(meshBytes, 0, meshBytes.Length);
                 meshData.Close();
 
-                data2 = mesh.DoSerializeBase();
+                meshBytes = mesh.DoSerializeBase();
                 FileInfo mshFile = new FileInfo(defaultAssetsPath + "MeshData/" + mesh.uniqueID + "_msh.bytes");
                 FileStream mshData = mshFile.OpenWrite();
                 mshData.SetLength(0);
                 mshData.Flush();
-                mshData.Write(data2, 0, data2.Length);
+                mshData.Write(meshBytes, 0, meshBytes.Length);
                 mshData.Close();
 
                 if (mesh.GetTexture() == null)
@@ -2100,11 +2100,11 @@ namespace CyneRa.Legacy
             long startTicks = DateTime.Now.Ticks;
             foreach (FileInfo file in meshFiles)
             {
-                FileStream file2 = file.OpenRead();
+                FileStream fileStream = file.OpenRead();
                 var mesh = new DataModelMesh();
                 byte[] fileBytes = new byte[file.Length];
-                file2.Read(fileBytes, 0, fileBytes.Length);  // Read the contents of the file
-                file2.Close();  // Close the file
+                fileStream.Read(fileBytes, 0, fileBytes.Length);  // Read the contents of the file
+                fileStream.Close();  // Close the file
                 mesh.DoDeserializeMetadata(fileBytes);
                 savedMeshList.Add(mesh);
                 savedMeshUids.Add(mesh.uniqueID);
