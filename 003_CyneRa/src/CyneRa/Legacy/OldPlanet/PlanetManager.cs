@@ -468,12 +468,12 @@ namespace CyneRa.Legacy.OldPlanet
             editButtonRoot.gameObject.SetActive(false);
             // If no placed item matches, FirstOrDefault returns a default PlacedItem, which is
             // still stored as a non-null selection.
-            var match2 = planetMaker.placedItems.Where(x => x.itemObject == itemObject).FirstOrDefault();
-            selectedPlacedItem = match2;
+            var matchingItem = planetMaker.placedItems.Where(x => x.itemObject == itemObject).FirstOrDefault();
+            selectedPlacedItem = matchingItem;
 
             if (showPanel) 
             {
-                playPanel.UpdateData(match2.itemData, itemObject);
+                playPanel.UpdateData(matchingItem.itemData, itemObject);
                 playPanel.SlideIn();
                 selectedItemButtonRoot.SetActive(true);
                 Instance.planetState = PlanetState.SelectedItem;
