@@ -1697,14 +1697,14 @@ namespace CyneRa.Legacy
 			if (this.voxelObject.Frames[0].GetChunks != null)
 			{
 				Chunk[,,] chunks = this.voxelObject.Frames[0].GetChunks;
-				int upperBound = chunks.GetUpperBound(0);
-				int upperBound2 = chunks.GetUpperBound(1);
-				int upperBound3 = chunks.GetUpperBound(2);
-				for (int i = chunks.GetLowerBound(0); i <= upperBound; i++)
+				int lastX = chunks.GetUpperBound(0);
+				int lastY = chunks.GetUpperBound(1);
+				int lastZ = chunks.GetUpperBound(2);
+				for (int i = chunks.GetLowerBound(0); i <= lastX; i++)
 				{
-					for (int j = chunks.GetLowerBound(1); j <= upperBound2; j++)
+					for (int j = chunks.GetLowerBound(1); j <= lastY; j++)
 					{
-						for (int k = chunks.GetLowerBound(2); k <= upperBound3; k++)
+						for (int k = chunks.GetLowerBound(2); k <= lastZ; k++)
 						{
 							chunks[i, j, k].SetWireframe(enable);
 						}
