@@ -156,14 +156,14 @@ namespace CyneRa.Legacy
 		private void AddTexturesToCaptureVolume()
 		{
 			PicaVoxel.Chunk[,,] getChunks = volume.GetCurrentFrame().GetChunks;
-			int upperBound = getChunks.GetUpperBound(0);
-			int upperBound2 = getChunks.GetUpperBound(1);
-			int upperBound3 = getChunks.GetUpperBound(2);
-			for (int j = getChunks.GetLowerBound(0); j <= upperBound; j++)
+			int lastX = getChunks.GetUpperBound(0);
+			int lastY = getChunks.GetUpperBound(1);
+			int lastZ = getChunks.GetUpperBound(2);
+			for (int j = getChunks.GetLowerBound(0); j <= lastX; j++)
 			{
-				for (int k = getChunks.GetLowerBound(1); k <= upperBound2; k++)
+				for (int k = getChunks.GetLowerBound(1); k <= lastY; k++)
 				{
-					for (int l = getChunks.GetLowerBound(2); l <= upperBound3; l++)
+					for (int l = getChunks.GetLowerBound(2); l <= lastZ; l++)
 					{
 						// This changes the shared material, so every renderer using it gets the
 						// colour and properties textures too.
@@ -462,14 +462,14 @@ namespace CyneRa.Legacy
 			viewWidth *= 4f;
 			CurrentCamera.fieldOfView = 2f * Mathf.Atan(viewWidth * 0.5f / magnitude) * 57.29578f;
 			yield return new WaitForEndOfFrame();
-			Texture2D texture2D = new Texture2D(64, 64, TextureFormat.ARGB32, false);
+			Texture2D thumbnail = new Texture2D(64, 64, TextureFormat.ARGB32, false);
 			// A 64-pixel square from 0.375 to 0.625 of the viewport is that middle quarter, so the
 			// thumbnail shows the same framing as the large picture.
 			bottomLeft = CurrentCamera.ViewportToScreenPoint(new Vector3(0.375f, 0.375f));
-			texture2D.ReadPixels(new Rect(bottomLeft.x, bottomLeft.y, 64f, 64f), 0, 0);
-			texture2D.Apply();
-			texture2D.name = "ShapeCapture SnapIcon thumb";
-			byte[] bytes = texture2D.EncodeToPNG();
+			thumbnail.ReadPixels(new Rect(bottomLeft.x, bottomLeft.y, 64f, 64f), 0, 0);
+			thumbnail.Apply();
+			thumbnail.name = "ShapeCapture SnapIcon thumb";
+			byte[] bytes = thumbnail.EncodeToPNG();
 			if (CurrentCamera == shaperCaptureCamera)
 			{
 				// The Shaper camera gets its view angle back from its orbit's initial value.
@@ -483,7 +483,7 @@ namespace CyneRa.Legacy
 			File.WriteAllBytes(MakerAssets.PATH_MESHES + CurrentMesh.uniqueID + ".png", bytes);
 			File.WriteAllBytes(MakerAssets.PATH_MESHES + CurrentMesh.uniqueID + "_lrg.png", pngForIcon);
 			CurrentMesh.largeTexture = _snappedIcon;
-			CurrentMesh.texture = texture2D;
+			CurrentMesh.texture = thumbnail;
 			ReferenceManagerSplash.Instance.home3DSceneCamera.enabled = true;
 			ReferenceManagerSplash.Instance.editorShapesCamera.enabled = true;
 			ReferenceManagerSplash.Instance.designBoundsCamera.enabled = true;
