@@ -805,14 +805,14 @@ namespace CyneRa.Legacy
             if (modifyTerrain != null && modifyTerrain.voxelObject != null && modifyTerrain.voxelObject.GetCurrentFrame() != null && modifyTerrain.voxelObject.GetCurrentFrame().GetChunks != null)
             {
                 PicaVoxel.Chunk[,,] chunks = modifyTerrain.voxelObject.GetCurrentFrame().GetChunks;
-                int length0 = chunks.GetUpperBound(0);
-                int length1 = chunks.GetUpperBound(1);
-                int length2 = chunks.GetUpperBound(2);
-                for (int j = chunks.GetLowerBound(0); j <= length0; j++)
+                int lastX = chunks.GetUpperBound(0);
+                int lastY = chunks.GetUpperBound(1);
+                int lastZ = chunks.GetUpperBound(2);
+                for (int j = chunks.GetLowerBound(0); j <= lastX; j++)
                 {
-                    for (int k = chunks.GetLowerBound(1); k <= length1; k++)
+                    for (int k = chunks.GetLowerBound(1); k <= lastY; k++)
                     {
-                        for (int l = chunks.GetLowerBound(2); l <= length2; l++)
+                        for (int l = chunks.GetLowerBound(2); l <= lastZ; l++)
                         {
                             // Every chunk renderer uses the shared colours texture, so palette
                             // edits show without rebuilding meshes.
