@@ -66,8 +66,8 @@ namespace CyneRa.Legacy
 			}
 			else if (!SocialManager.IsConnectedToInternet)
 			{
-				LanguageManager instance2 = LanguageManager.Instance;
-				PopupManager.Instance.ShowInfoPopup(instance2.GetTextValue("PopupTitle76", true, null), instance2.GetTextValue("ConnectionError", true, null), instance2.GetTextValue("ButtonOk", true, null), null, "", PopupType.message, "", "", false);
+				LanguageManager instance = LanguageManager.Instance;
+				PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle76", true, null), instance.GetTextValue("ConnectionError", true, null), instance.GetTextValue("ButtonOk", true, null), null, "", PopupType.message, "", "", false);
 			}
 			else
 			{
