@@ -555,10 +555,10 @@ namespace CyneRa.Legacy
 					// ReadPixels needs the frame to be rendered before it can read the pixel under
 					// the cursor.
 					yield return new WaitForEndOfFrame();
-					Texture2D texture2D = new Texture2D(1, 1);
-					texture2D.ReadPixels(new Rect(vMousePos.x, vMousePos.y, 1f, 1f), 0, 0);
-					Color color = texture2D.GetPixel(0, 0);
-					Destroy(texture2D);
+					Texture2D pixelTexture = new Texture2D(1, 1);
+					pixelTexture.ReadPixels(new Rect(vMousePos.x, vMousePos.y, 1f, 1f), 0, 0);
+					Color color = pixelTexture.GetPixel(0, 0);
+					Destroy(pixelTexture);
 					
 					customPicker.CurrentColor = color;
 					DisableEyedrop();
