@@ -866,13 +866,13 @@ namespace CyneRa.Legacy
         }
 
         /// <summary>
-        /// Sets the layer on obj and on every descendant, depth first.
+        /// Sets the layer on root and on every descendant, depth first.
         /// </summary>
-        public static void SetLayer(GameObject obj, int nLayer)
+        public static void SetLayer(GameObject root, int nLayer)
         {
-            obj.layer = nLayer;
+            root.layer = nLayer;
 
-            foreach (Transform child in obj.transform)
+            foreach (Transform child in root.transform)
             {
                 SetLayer(child.gameObject, nLayer);
             }
