@@ -405,30 +405,30 @@ namespace CyneRa.Legacy
             if (!aData.ContainsKey("UserUID"))
                 return;
             int id = int.Parse((string)aData["UserUID"]);
-            if ((UnityEngine.Object)UserPopup.Instance != (UnityEngine.Object)null && UserPopup.Instance.currentUserId == id)
+            if (UserPopup.Instance != null && UserPopup.Instance.currentUserId == id)
             {
                 if ((int)aData["result"] != 0)
                 {
                     string aDescriptionIn = (string)aData["Description"];
-                    string str = (string)aData["Location"];
+                    string location = (string)aData["Location"];
                     string aUsernameIn = aData.ContainsKey("UserName") ? (string)aData["UserName"] : UserPopup.Instance.userNameLabel.text;
-                    DateTime dateTime2;
-                    if (DateTime.TryParse((string)aData["AccountCreationDate"], out dateTime2))
+                    DateTime accountCreationDate;
+                    if (DateTime.TryParse((string)aData["AccountCreationDate"], out accountCreationDate))
                     {
-                        dateTime2 = DateTime.SpecifyKind(dateTime2, DateTimeKind.Utc);
-                        dateTime2 = dateTime2.ToLocalTime();
+                        accountCreationDate = DateTime.SpecifyKind(accountCreationDate, DateTimeKind.Utc);
+                        accountCreationDate = accountCreationDate.ToLocalTime();
                     }
                     else
-                        dateTime2 = DateTime.Now;
+                        accountCreationDate = DateTime.Now;
 
                     string msg;
                     if (ArabicFixer.IsCurrentLanguageArabic)
-                        msg = DesignManager.Instance.GetRelativeTimespan(dateTime2, false) + " " + LanguageManager.Instance.GetTextValue("PopupUserJoined", true);
+                        msg = DesignManager.Instance.GetRelativeTimespan(accountCreationDate, false) + " " + LanguageManager.Instance.GetTextValue("PopupUserJoined", true);
                     else
-                        msg = LanguageManager.Instance.GetTextValue("PopupUserJoined", true) + " " + DesignManager.Instance.GetRelativeTimespan(dateTime2, false);
-                    int num1 = (int)aData["Designs"];
-                    int aViewsIn = num1 > 0 ? (int)aData["Views"] : 0;
-                    int aLikesIn = num1 > 0 ? (int)aData["Likes"] : 0;
+                        msg = LanguageManager.Instance.GetTextValue("PopupUserJoined", true) + " " + DesignManager.Instance.GetRelativeTimespan(accountCreationDate, false);
+                    int aNumDesignsIn = (int)aData["Designs"];
+                    int aViewsIn = aNumDesignsIn > 0 ? (int)aData["Views"] : 0;
+                    int aLikesIn = aNumDesignsIn > 0 ? (int)aData["Likes"] : 0;
                     int aNumFollowersIn = int.Parse((string)aData["Followers"]);
                     int aNumCommentsIn = aData.ContainsKey("Comments") ? (int)aData["Comments"] : 0;
                     bool aShowFollowButtonIn = (string)aData["IsFollowedByMe"] != "0";
@@ -438,11 +438,11 @@ namespace CyneRa.Legacy
                     int aTokensIn = int.Parse((string)aData["tokens"]);
                     int aMentionsIn = (int)aData["mentions"];
                     string aHeroUID = (string)aData["heroUID"];
-                    DateTime dateTime3 = DateTime.MaxValue;
-                    if (aData.ContainsKey("heroUpdatedAt") && DateTime.TryParse((string)aData["heroUpdatedAt"], out dateTime3))
+                    DateTime heroUpdatedAt = DateTime.MaxValue;
+                    if (aData.ContainsKey("heroUpdatedAt") && DateTime.TryParse((string)aData["heroUpdatedAt"], out heroUpdatedAt))
                     {
-                        dateTime3 = DateTime.SpecifyKind(dateTime3, DateTimeKind.Utc);
-                        dateTime3 = dateTime3.ToLocalTime();
+                        heroUpdatedAt = DateTime.SpecifyKind(heroUpdatedAt, DateTimeKind.Utc);
+                        heroUpdatedAt = heroUpdatedAt.ToLocalTime();
                     }
 
                     int gold = 0;
@@ -459,15 +459,15 @@ namespace CyneRa.Legacy
                         }
                     }
 
-                    UserPopup.Instance.FillUserData(aHeroUID, aUsernameIn, aDescriptionIn, aNumCommentsIn, num1, aViewsIn,
+                    UserPopup.Instance.FillUserData(aHeroUID, aUsernameIn, aDescriptionIn, aNumCommentsIn, aNumDesignsIn, aViewsIn,
                         aLikesIn, aNumFollowersIn, aShowFollowButtonIn, aahasBeenBlocked, aCategoryUidIn, aCategoryTitleIn,
-                        msg, aTokensIn, aMentionsIn, gold, silver, dateTime3);
+                        msg, aTokensIn, aMentionsIn, gold, silver, heroUpdatedAt);
                 }
                 else
                 {
-                    LanguageManager instance = LanguageManager.Instance;
-                    PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle17", true),
-                        (string) aData["msg"], instance.GetTextValue("ButtonOk", true), (GameObject) null, "",
+                    LanguageManager languageManager = LanguageManager.Instance;
+                    PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle17", true),
+                        (string) aData["msg"], languageManager.GetTextValue("ButtonOk", true), null, "",
                         PopupType.message, "", "", false);
                 }
             }
@@ -488,9 +488,9 @@ namespace CyneRa.Legacy
                 }
                 else
                 {
-                    LanguageManager instance = LanguageManager.Instance;
-                    PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle17", true),
-                        (string) aData["msg"], instance.GetTextValue("ButtonOk", true), (GameObject) null, "",
+                    LanguageManager languageManager = LanguageManager.Instance;
+                    PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle17", true),
+                        (string) aData["msg"], languageManager.GetTextValue("ButtonOk", true), null, "",
                         PopupType.message, "", "", false);
                 }
             }
@@ -504,8 +504,8 @@ namespace CyneRa.Legacy
             }
             else
             {
-                LanguageManager instance = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle19", true), !aData.ContainsKey("msg") ? instance.GetTextValue("PopupContent11", true) : (string)aData["msg"], instance.GetTextValue("ButtonOk", true), (GameObject)null, "", PopupType.message, "", "", false);
+                LanguageManager languageManager = LanguageManager.Instance;
+                PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle19", true), !aData.ContainsKey("msg") ? languageManager.GetTextValue("PopupContent11", true) : (string)aData["msg"], languageManager.GetTextValue("ButtonOk", true), null, "", PopupType.message, "", "", false);
             }
             DesignManager.Instance.HideLoadingIndicator();
             LoginManager.Instance.HideLoadingIndicator();
@@ -519,8 +519,8 @@ namespace CyneRa.Legacy
             }
             else
             {
-                LanguageManager instance = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle20", true), !aData.ContainsKey("msg") ? instance.GetTextValue("PopupContent11", true) : (string)aData["msg"], instance.GetTextValue("ButtonOk", true), (GameObject)null, "", PopupType.message, "", "", false);
+                LanguageManager languageManager = LanguageManager.Instance;
+                PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle20", true), !aData.ContainsKey("msg") ? languageManager.GetTextValue("PopupContent11", true) : (string)aData["msg"], languageManager.GetTextValue("ButtonOk", true), null, "", PopupType.message, "", "", false);
             }
             DesignManager.Instance.HideLoadingIndicator();
             LoginManager.Instance.HideLoadingIndicator();
@@ -530,8 +530,8 @@ namespace CyneRa.Legacy
         {
             if ((int)aData["result"] == 0)
             {
-                LanguageManager instance = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle19", true), !aData.ContainsKey("msg") ? instance.GetTextValue("PopupContent11", true) : (string)aData["msg"], instance.GetTextValue("ButtonOk", true), (GameObject)null, "", PopupType.message, "", "", false);
+                LanguageManager languageManager = LanguageManager.Instance;
+                PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle19", true), !aData.ContainsKey("msg") ? languageManager.GetTextValue("PopupContent11", true) : (string)aData["msg"], languageManager.GetTextValue("ButtonOk", true), null, "", PopupType.message, "", "", false);
             }
             DesignManager.Instance.HideLoadingIndicator();
             LoginManager.Instance.HideLoadingIndicator();
@@ -543,26 +543,26 @@ namespace CyneRa.Legacy
             {
                 int aCategoryUidIn = int.Parse((string)aData["CategoryUID"]);
                 UserSettings.Instance.UpdateUserCategorySettings(aCategoryUidIn);
-                int int32 = int.Parse((string)aData["SharingPolicy"]);
-                SocialManager.Instance.m_eSharingPolicy = int32 >= 0 && int32 < Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)int32 : EnuPolicyScope.Class;
-                int result = int.Parse((string)aData["ViewingPolicy"]);
-                SocialManager.Instance.m_eViewingPolicy = result >= 0 && result < Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)result : EnuPolicyScope.Class;
+                int sharingPolicy = int.Parse((string)aData["SharingPolicy"]);
+                SocialManager.Instance.m_eSharingPolicy = sharingPolicy >= 0 && sharingPolicy < Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)sharingPolicy : EnuPolicyScope.Class;
+                int viewingPolicy = int.Parse((string)aData["ViewingPolicy"]);
+                SocialManager.Instance.m_eViewingPolicy = viewingPolicy >= 0 && viewingPolicy < Enum.GetNames(typeof(EnuPolicyScope)).Length ? (EnuPolicyScope)viewingPolicy : EnuPolicyScope.Class;
 
-                if ((UnityEngine.Object)Competition.Instance != (UnityEngine.Object)null && aData.ContainsKey("ValidCompetition"))
+                if (Competition.Instance != null && aData.ContainsKey("ValidCompetition"))
                 {
                     Dictionary<string, object> aPartsData = (Dictionary<string, object>)aData["ValidCompetition"];
                     Competition.Instance.SetCompetitionFromArray(aPartsData);
                 }
                 SocialManager.Instance.m_sPassword = SocialManager.Instance.GetMd5Hash(LoginManager.Instance.passwordInputText);
                 HandleSocialEvents.Instance.OnLoggedIn(true, false, 0);
-                bool flag = LoginManager.Instance.UpdateAutoLoginFlag();
-                PlayerPrefs.SetString("PasswordHash", !flag ? "" : SocialManager.Instance.m_sPassword);
+                bool storeCredentials = LoginManager.Instance.UpdateAutoLoginFlag();
+                PlayerPrefs.SetString("PasswordHash", !storeCredentials ? "" : SocialManager.Instance.m_sPassword);
                 PlayerPrefs.Save();
             }
             else
             {
-                LanguageManager instance = LanguageManager.Instance;
-                PopupManager.Instance.ShowInfoPopup(instance.GetTextValue("PopupTitle19", true), (string)aData["msg"], instance.GetTextValue("ButtonOk", true), (GameObject)null, "", PopupType.message, "", "", false);
+                LanguageManager languageManager = LanguageManager.Instance;
+                PopupManager.Instance.ShowInfoPopup(languageManager.GetTextValue("PopupTitle19", true), (string)aData["msg"], languageManager.GetTextValue("ButtonOk", true), null, "", PopupType.message, "", "", false);
                 DesignManager.Instance.HideLoadingIndicator();
                 LoginManager.Instance.HideLoadingIndicator();
             }
