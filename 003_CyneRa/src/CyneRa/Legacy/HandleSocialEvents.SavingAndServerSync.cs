@@ -337,7 +337,7 @@ namespace CyneRa.Legacy
 				// above) and is picked up later by SyncLocalToServerDesign.
 				if (!SocialManager.IsConnectedToInternet || !SocialManager.IsLoggedIn)
 				{
-					if ((UnityEngine.Object) ShapeManager.Instance != (UnityEngine.Object) null)
+					if (ShapeManager.Instance != null)
 						ShapeManager.Instance.ShowSaveIcon();
 					return;
 				}
