@@ -152,7 +152,7 @@ namespace CyneRa.Legacy
 						curriculum = (int)UAECurriculum.Elemantry;
 					}
 
-					SocialManager.Instance.SetUserCurriculum((int)curriculum, HandleSocialEvents.Instance.gameObject);
+					SocialManager.Instance.SetUserCurriculum(curriculum, HandleSocialEvents.Instance.gameObject);
 				}
 
 				SocialManager.Instance.curriculum = (curriculum == 0 ? 1 : curriculum);
@@ -235,22 +235,22 @@ namespace CyneRa.Legacy
 			SocialManager.Instance.waitingMissions = new List<int>();
 			if (aData.ContainsKey("waiting_missions"))
 			{
-				string f = ((string)aData["waiting_missions"]);
+				string waitingMissionsText = ((string)aData["waiting_missions"]);
 
-				if (f.Contains(","))
+				if (waitingMissionsText.Contains(","))
 				{
-					SocialManager.Instance.waitingMissions = new List<int>(Array.ConvertAll(f.Split(','), int.Parse));
+					SocialManager.Instance.waitingMissions = new List<int>(Array.ConvertAll(waitingMissionsText.Split(','), int.Parse));
 				}
 				else
 				{
 					try
 					{
-						int i = int.Parse(f);
+						int i = int.Parse(waitingMissionsText);
 						SocialManager.Instance.waitingMissions.Add(i);
 					}
 					catch (FormatException)
 					{
-						Debug.LogWarning("Unable to parse '" + f + "'");
+						Debug.LogWarning("Unable to parse '" + waitingMissionsText + "'");
 					}
 				}
 			}
@@ -706,8 +706,8 @@ namespace CyneRa.Legacy
 
 			if (aData.ContainsKey("AccountCreationDate"))
 			{
-				bool b = DateTime.TryParse((string)aData["AccountCreationDate"], out creationDate);
-				if (b == true)
+				bool isCreationDateParsed = DateTime.TryParse((string)aData["AccountCreationDate"], out creationDate);
+				if (isCreationDateParsed == true)
 				{
 					creationDate = DateTime.SpecifyKind(creationDate, DateTimeKind.Utc).ToLocalTime();
 				}
