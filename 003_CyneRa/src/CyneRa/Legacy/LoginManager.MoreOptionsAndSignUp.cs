@@ -701,14 +701,14 @@ namespace CyneRa.Legacy
 
 			return null;
 		}
-		string GetURISubstring(string uri, string str)
+		string GetURISubstring(string uri, string marker)
 		{
 			var output = "";
 			if (!string.IsNullOrEmpty(uri))
 			{
-				// Only the part between the first and second occurrence of str is kept. For
-				// example, "x" + str + "a" + str + "b" gives "a".
-				var result = uri.Split(new string[] { str }, StringSplitOptions.None);
+				// Only the part between the first and second occurrence of marker is kept. For
+				// example, "x" + marker + "a" + marker + "b" gives "a".
+				var result = uri.Split(new string[] { marker }, StringSplitOptions.None);
 				if (result.Length > 1)
 				{
 					output = result[1];
