@@ -78,8 +78,8 @@ namespace CyneRa.Legacy {
                             // When adding a shape that already belongs to a group, every member of
                             // that group is outlined, because the whole group is added together.
                             if (addToGroup && !string.IsNullOrEmpty(viewShape.dataModelShape.modelBase.groupUID)) {
-                                foreach (GameObject gameObject in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
-                                    ViewShape vs = gameObject.GetComponent<ViewShape>();
+                                foreach (GameObject canvasShape in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
+                                    ViewShape vs = canvasShape.GetComponent<ViewShape>();
                                     if (vs.dataModelShape.modelBase.groupUID == viewShape.dataModelShape.modelBase.groupUID) {
                                         vs.HighlightShape(outlineOnlyMat, true, 0f, false, true);
                                     }
@@ -118,8 +118,8 @@ namespace CyneRa.Legacy {
                                 // Grouped shapes are outlined as a unit, because selecting one
                                 // selects the whole group.
                                 if (!string.IsNullOrEmpty(vs.dataModelShape.modelBase.groupUID)) {
-                                    foreach (GameObject gameObject2 in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
-                                        ViewShape vs2 = gameObject2.GetComponent<ViewShape>();
+                                    foreach (GameObject canvasShape in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
+                                        ViewShape vs2 = canvasShape.GetComponent<ViewShape>();
                                         if (vs2.dataModelShape.modelBase.groupUID == vs.dataModelShape.modelBase.groupUID) {
                                             vs2.HighlightShape(outlineOnlyMat, true, 0f, false, true);
                                         }
@@ -138,8 +138,8 @@ namespace CyneRa.Legacy {
                             ViewShape vs = stepHighlightedShape.GetComponent<ViewShape>();
                             vs.HighlightShape(outlineOnlyMat, true, 0f, false, true);
                             if (!string.IsNullOrEmpty(vs.dataModelShape.modelBase.groupUID)) {
-                                foreach (GameObject gameObject3 in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
-                                    ViewShape vs2 = gameObject3.GetComponent<ViewShape>();
+                                foreach (GameObject canvasShape in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
+                                    ViewShape vs2 = canvasShape.GetComponent<ViewShape>();
                                     if (vs2.dataModelShape.modelBase.groupUID == vs.dataModelShape.modelBase.groupUID) {
                                         vs2.HighlightShape(outlineOnlyMat, true, 0f, false, true);
                                     }
@@ -544,8 +544,8 @@ namespace CyneRa.Legacy {
                         ViewShape vs = stepHighlightedShape.GetComponent<ViewShape>();
                         vs.RemoveHighlight();
                         if (!string.IsNullOrEmpty(vs.dataModelShape.modelBase.groupUID)) {
-                            foreach (GameObject gameObject in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
-                                ViewShape vs2 = gameObject.GetComponent<ViewShape>();
+                            foreach (GameObject canvasShape in ShapeManager.Instance.shapeCanvas.ShapesInCanvas) {
+                                ViewShape vs2 = canvasShape.GetComponent<ViewShape>();
                                 if (vs2.dataModelShape.modelBase.groupUID == vs.dataModelShape.modelBase.groupUID) {
                                     vs2.RemoveHighlight();
                                 }
