@@ -193,20 +193,20 @@ using Pathfinding.Serialization.JsonFx;
                     {
                         if (aData.TryGetValue("password", out object pass))
                         {
-                            string sZmailPass = (string)pass;
-                            SocialManager.Instance.m_sPassword = sZmailPass;
+                            string password = (string)pass;
+                            SocialManager.Instance.m_sPassword = password;
                         }
 
                         ChallengeManager.Instance.checkpointClassCode.SetActive(true);
                     }
                     
-                    string classWebsiteYn = "";
+                    string realName = "";
                     if (aData.ContainsKey("RealName"))
                     {
-                        classWebsiteYn = (string)aData["RealName"];
+                        realName = (string)aData["RealName"];
                     }
                     
-                    ChallengeManager.Instance.ClassCodeResponse(true, classWebsiteYn);
+                    ChallengeManager.Instance.ClassCodeResponse(true, realName);
                 }
                 else if(LoginManager.Instance.classChoicePanel.activeSelf)
                 {
