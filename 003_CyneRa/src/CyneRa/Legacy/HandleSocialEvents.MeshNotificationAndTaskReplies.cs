@@ -920,11 +920,11 @@ namespace CyneRa.Legacy
             int nResult = (int)aData["result"];
             if (nResult != 0)
             {
-                Dictionary<string, System.Object>[] mesh = (Dictionary<string, System.Object>[])aData["tasks"];
+                Dictionary<string, System.Object>[] tasks = (Dictionary<string, System.Object>[])aData["tasks"];
 
-                for (int i = 0; i < mesh.Length; ++i )
+                for (int i = 0; i < tasks.Length; ++i )
                 {
-                    Dictionary<string, System.Object> data = mesh[i];
+                    Dictionary<string, System.Object> data = tasks[i];
 
                     DataModelTODOTask task = new DataModelTODOTask();
 
