@@ -532,7 +532,7 @@ namespace CyneRa.Legacy
 
                                 // Type 17 is sent to the mission scroller even though it falls in
                                 // the game range.
-                                if (isGame && challengeType != 17)
+                                if (isGame && challengeType != (int) Challenge.ChallengeType.planet)
                                 {
                                     if (challengeType == (int) Challenge.ChallengeType.maze)
                                     {
