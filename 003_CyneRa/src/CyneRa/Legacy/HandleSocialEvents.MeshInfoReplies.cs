@@ -242,7 +242,7 @@ namespace CyneRa.Legacy
                 DataModelMesh mesh = MeshManager.Instance.GetMeshData(meshUID);
                 if (mesh != null && (int)mesh.meshType >= 100)
                 {
-                    var meshType = (DataModel.MeshType) mesh.meshType;
+                    var meshType = mesh.meshType;
                     // Face parts share the head slot in the hero editor, so they are looked up
                     // under BasicHeroHead.
                     if (meshType == DataModel.MeshType.BasicHeroFace)
