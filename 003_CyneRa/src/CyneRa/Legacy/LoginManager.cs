@@ -375,9 +375,9 @@ namespace CyneRa.Legacy
 			hasStarted = true;
 		}
 
-		private void Instance_LinkActivated(LinkActivation s)
+		private void Instance_LinkActivated(LinkActivation linkActivation)
 		{
-			string uri = s.Uri;
+			string uri = linkActivation.Uri;
 
 			DebugLogUtils.LogRelease("Instance_LinkActivated " + uri);
 			string scheme = uri.Substring(uri.IndexOf("://") + 3, uri.IndexOf("?") > -1 ? uri.IndexOf("?") - uri.IndexOf("://") - 3 : uri.Length - 1 - uri.IndexOf("://") - 3);
@@ -402,7 +402,7 @@ namespace CyneRa.Legacy
 					UAEESEOAuth2.LinkActivated(uri);
 					break;
 				default:
-					OpenURL(s.Uri);
+					OpenURL(linkActivation.Uri);
 					break;
 			}
 		}
