@@ -274,7 +274,7 @@ namespace Player
                 TrySet(password, "currentPasswordInput", current);
                 TrySet(password, "newPasswordInput", newPassword);
                 // The current password's label the code shows with its field (PopupUserPassword.cs:79, 197) is the field's own; the border
-                // the code turns red on a refused password (:132, 146; the student's popup's one field, LoginManager.6.cs:494) is the new one's.
+                // the code turns red on a refused password (:132, 146; the student's popup's one field, LoginManager.ResponsesAndOnboardingButtons.cs:494) is the new one's.
                 TrySet(password, "currentPasswordLabel", current.label);
                 TrySet(password, "passwordUIInputBorder", MakeUI("Border", newPassword.transform).AddComponent<UISprite>());
                 TrySet(password, "passwordSubmitButton", Button("SubmitButton", content.transform, password, "SubmitPassword"));

@@ -174,7 +174,7 @@ namespace Player
             TrySet(explorer, "shopkeepSpeechBubble", SpeechBubble(screen.transform, "shopkeepSpeechBubble", ("NotEnoughTokens", "ReportMoneySuggestion")));
 
             // The shop's own pack of shapes, the drawn ones (the code adds the imported ones'). (Not the basic shapes' pack, "_44": it
-            // lists the basic shapes the code names, HandleSocialEvents.9.cs:48, whose cards need each shape, and the Player ships
+            // lists the basic shapes the code names, HandleSocialEvents.SavingAndServerSync.cs:48, whose cards need each shape, and the Player ships
             // nine of the 21.)
             var packType = explorer.GetType().GetNestedType("ShapePackData");
             var packs = Array.CreateInstance(packType, 1);

@@ -755,7 +755,7 @@ namespace Player
                 TrySet(references, "blockSizeSlider", blockSizeSlider);
                 TrySet(references, "blockSizeSprite", MakeUI("blockSizeSprite", blockSizePanel.transform).AddComponent<UISprite>());
             }
-            // The level-up stinger, here since Escape on the login screens asks whether it shows (LoginManager.7.cs:145).
+            // The level-up stinger, here since Escape on the login screens asks whether it shows (LoginManager.BackButtonAndLoginInputs.cs:145).
             Add(Make("LevelUpStinger", root.transform), "CyneRa.Legacy.LevelUpStinger");
             // Every other reference the scene file sets gets a plain object of its own.
             // (The gallery's selection and current tab are set at run time, the design browser is loaded from the resources: none in the scene;
