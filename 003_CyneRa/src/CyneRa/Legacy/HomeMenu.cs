@@ -322,7 +322,7 @@ public class HomeMenu : MonoBehaviour
 		anchorWidget.transform.position = challengeTab.transform.position;
 		// With the editor open, leaving it is handed to LeaveEditor together with this tab, and
 		// the rest of this method is skipped.
-		if ((bool)ShapeManager.Instance && ShapeManager.Instance.isEditorEnabled)
+		if (ShapeManager.Instance && ShapeManager.Instance.isEditorEnabled)
 		{
 			DesignManager.Instance.LeaveEditor(fromNotification: false, viewMoreChallengeDesigns: false, forced: false, forcedNoChallenge: false, challengeTab, openSettings: false, fromCompleteButton: false, dontSave: false);
 			return;
