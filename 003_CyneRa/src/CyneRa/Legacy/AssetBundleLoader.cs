@@ -184,7 +184,7 @@ namespace CyneRa.Legacy
                     {
                         yield return (StartCoroutine(request));
                         TextAsset hexAsset = request.GetAsset<TextAsset>();
-                        if ((bool)hexAsset)
+                        if (hexAsset)
                         {
                             hexText = hexAsset.text;
                         }
