@@ -226,7 +226,7 @@ namespace CyneRa.Legacy
                     // Destroyed entries are skipped.
                     foreach (GameObject bbl in HeroEditor.Instance.buyButtonLocks)
                     {
-                        if ((bool)bbl)
+                        if (bbl)
                         {
                             bbl.SetActive(LoginManager.Instance.EditingTempHero);
                         }
