@@ -155,15 +155,15 @@ namespace CyneRa.Legacy
             // Creation is lazy: the prefab is loaded from Resources only once, then instantiated
             // under the splash popup root. When shouldCreateIfNotExist is false and no browser
             // exists yet, this returns null and does not show the overlay or run a search.
-            if (!(bool)this._designBrowser && shouldCreateIfNotExist)
+            if (!this._designBrowser && shouldCreateIfNotExist)
             {
-                if (!(bool)this._designBrowserPrefab)
+                if (!this._designBrowserPrefab)
                     this._designBrowserPrefab = Resources.Load("Prefabs/DesignBrowser") as GameObject;
                 this._designBrowser = UnityEngine.Object.Instantiate<GameObject>(this._designBrowserPrefab, ReferenceManagerSplash.Instance.popupHighRoot.transform).transform.Find("scrollPanel").GetComponentInChildren<InfiniteScrollDesigns>();
             }
             // Stop here when the browser is still missing, so the overlay is never turned on
             // without a browser behind it.
-            if (!(bool)this._designBrowser)
+            if (!this._designBrowser)
                 return this._designBrowser;
             ReferenceManagerSplash.Instance.overlayPanel.SetActive(true);
             this._designBrowser.Search();
@@ -250,7 +250,7 @@ namespace CyneRa.Legacy
             this.FinishChangingTheGallery(this.wrapContent.GetActiveChildCount() > 0);
             this.ResetScopes();
             this.UpdateDesignButtons();
-            if (!(bool)this.backButtonLabel)
+            if (!this.backButtonLabel)
                 return;
             if (this.currentGallery == this.buttonMyDesigns)
                 this.backButtonLabel.text = LanguageManager.Instance.GetTextValue("GalleryPanel2");
@@ -306,9 +306,9 @@ namespace CyneRa.Legacy
             }
             // With ignoreChallengeBrowser set, both the challenge browser and the game browser are
             // skipped, not only the challenge browser.
-            if ((bool)ChallengeBrowser.Instance && !ignoreChallengeBrowser)
+            if (ChallengeBrowser.Instance && !ignoreChallengeBrowser)
                 ChallengeBrowser.Instance.SetVisibleScopes(viewingPolicy);
-            if (!(bool)GameBrowser.Instance || ignoreChallengeBrowser)
+            if (!GameBrowser.Instance || ignoreChallengeBrowser)
                 return;
             GameBrowser.Instance.SetVisibleScopes(viewingPolicy);
         }
