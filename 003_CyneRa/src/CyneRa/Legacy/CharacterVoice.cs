@@ -72,7 +72,7 @@ namespace CyneRa.Legacy
 			// Both speech coroutines share this field, so a new call resets the start time of any
 			// speech already running.
 			_timeStartedSpeaking = Time.time;
-			if ((bool)MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
+			if (MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
 			{
 				MasterAudio.PlaySoundAndForget(voice + "Chirp");
 			}
@@ -93,7 +93,7 @@ namespace CyneRa.Legacy
 				// Only the first clip can be Positive. Later clips are Normal.
 				soundGroup = voice + "Normal";
 			}
-			if ((bool)MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
+			if (MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
 			{
 				MasterAudio.PlaySoundAndForget(voice + "Chirp");
 			}
@@ -102,7 +102,7 @@ namespace CyneRa.Legacy
 		private IEnumerator SpeakWhileTypingInternal(TypewriterEffect typewriterEffect, bool positive)
 		{
 			_timeStartedSpeaking = Time.time;
-			if ((bool)MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
+			if (MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
 			{
 				MasterAudio.PlaySoundAndForget(voice + "Chirp");
 				// Random 0.2–0.5 s pause between the chirp and the talking.
@@ -110,7 +110,7 @@ namespace CyneRa.Legacy
 			}
 			string soundGroup = voice + (positive ? "Positive" : "Normal");
 			// Without a matching group, the talking is skipped but the closing chirp still plays.
-			if ((bool)MasterAudio.GrabGroup(soundGroup, logIfMissing: false))
+			if (MasterAudio.GrabGroup(soundGroup, logIfMissing: false))
 			{
 				while (typewriterEffect.isActive)
 				{
@@ -135,7 +135,7 @@ namespace CyneRa.Legacy
 					soundGroup = voice + "Normal";
 				}
 			}
-			if ((bool)MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
+			if (MasterAudio.GrabGroup(voice + "Chirp", logIfMissing: false))
 			{
 				MasterAudio.PlaySoundAndForget(voice + "Chirp");
 			}
