@@ -239,7 +239,7 @@ namespace CyneRa.Legacy
 			{
 				title = UIInput.current.value;
 				// For Arabic text the unfixed original is stored, not the display-shaped value.
-				if (ArabicSupport.ArabicFixer.HasArabicCharacters(title) && (bool)UIInput.current.GetComponent<SL_NGUIInput>())
+				if (ArabicSupport.ArabicFixer.HasArabicCharacters(title) && UIInput.current.GetComponent<SL_NGUIInput>())
 				{
 					title = UIInput.current.GetComponent<SL_NGUIInput>().textBeforeFixes;
 				}
@@ -248,7 +248,7 @@ namespace CyneRa.Legacy
 			else
 			{
 				title = ReferenceManagerStart.Instance.polaroidTitleInput.value;
-				if (ArabicSupport.ArabicFixer.HasArabicCharacters(title) && (bool)ReferenceManagerStart.Instance.polaroidTitleInput.GetComponent<SL_NGUIInput>())
+				if (ArabicSupport.ArabicFixer.HasArabicCharacters(title) && ReferenceManagerStart.Instance.polaroidTitleInput.GetComponent<SL_NGUIInput>())
 				{
 					title = ReferenceManagerStart.Instance.polaroidTitleInput.GetComponent<SL_NGUIInput>().textBeforeFixes;
 				}
