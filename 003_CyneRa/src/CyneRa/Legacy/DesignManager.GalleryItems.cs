@@ -647,7 +647,7 @@ namespace CyneRa.Legacy
 					ownedDesigns.Add(receivedOwnedDesign.globalUID, receivedOwnedDesign);
 					// This resumes a pending edit once the purchased copy of the awaited parent
 					// arrives.
-					if (receivedOwnedDesign.parentUID != null && (bool)SelectedGalleryItem.Instance && SelectedGalleryItem.Instance.waitingToEditPurchasedParentUID != "" && SelectedGalleryItem.Instance.waitingToEditPurchasedParentUID == receivedOwnedDesign.parentUID)
+					if (receivedOwnedDesign.parentUID != null && SelectedGalleryItem.Instance && SelectedGalleryItem.Instance.waitingToEditPurchasedParentUID != "" && SelectedGalleryItem.Instance.waitingToEditPurchasedParentUID == receivedOwnedDesign.parentUID)
 					{
 						selectedDesign = receivedOwnedDesign;
 						StartGoToEditor("Edit", SelectedGalleryItem.Instance.editButton);
