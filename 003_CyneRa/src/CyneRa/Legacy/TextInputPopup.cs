@@ -85,7 +85,7 @@ namespace CyneRa.Legacy
 		/// </summary>
 		private void Awake()
 		{
-			if ((bool)parentElement)
+			if (parentElement)
 			{
 				_localY = parentElement.transform.localPosition.y;
 			}
@@ -370,7 +370,7 @@ namespace CyneRa.Legacy
 					string comment = textInput.value.Trim();
 					// Arabic text is shown reshaped for display, so the text from before those
 					// fixes is sent instead.
-					if (ArabicFixer.HasArabicCharacters(comment) && (bool)textInput.GetComponent<SL_NGUIInput>())
+					if (ArabicFixer.HasArabicCharacters(comment) && textInput.GetComponent<SL_NGUIInput>())
 					{
 						comment = textInput.GetComponent<SL_NGUIInput>().textBeforeFixes;
 					}
