@@ -16,7 +16,7 @@ namespace CyneRa.Legacy
         {
             // Following stops while the hero is inactive or My Designs is selected. The listener
             // then stays where it was.
-            return (bool)ReferenceManagerSplash.Instance && ReferenceManagerSplash.Instance.editorHero != null && ReferenceManagerSplash.Instance.editorHero.gameObject.activeSelf && !HomeMenu.Instance.myDesignsTab.isSelected;
+            return ReferenceManagerSplash.Instance && ReferenceManagerSplash.Instance.editorHero != null && ReferenceManagerSplash.Instance.editorHero.gameObject.activeSelf && !HomeMenu.Instance.myDesignsTab.isSelected;
         }
     }
 }
