@@ -92,7 +92,7 @@ namespace CyneRa.Legacy
 				Debug.LogWarning("CHALLENGE: Template design is not loaded yet.");
 				return;
 			}
-			if ((bool)Singleton<World>.Instance)
+			if (Singleton<World>.Instance)
 			{
 				Singleton<World>.Instance.isActive = false;
 			}
