@@ -443,7 +443,7 @@ namespace CyneRa.Legacy {
 
             BrowserItemClick browserItem = DesignManager.Instance.GetBrowserItemByDesignUid(designInfo.globalUID);
             // The design may have no browser tile, so it is looked up before the label is set.
-            if ((bool)browserItem)
+            if (browserItem)
             {
                 browserItem.labelComments.text = designInfo.comments.ToString();
             }
