@@ -462,7 +462,7 @@ namespace CyneRa.Legacy
     	private void BakeHeroMesh(GameObject gobj)
     	{
     		MeshCollider meshCollider = gobj.GetComponent<MeshCollider>();
-    		if ((bool)meshCollider)
+    		if (meshCollider)
     		{
     			Debug.LogWarning("Already has a meshcollider");
     			// DestroyImmediate removes the old collider this frame, so the AddComponent below
