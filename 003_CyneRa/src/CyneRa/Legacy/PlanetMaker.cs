@@ -668,7 +668,7 @@ namespace CyneRa.Legacy
 	public void CheckpointDetachDesign(GameObject itemObj)
 	{
 		Script itemScript = itemObj.GetComponent<Script>();
-		if ((bool)itemScript)
+		if (itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemScript.transform.position);
 			GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition).itemAtoms = new List<DataModelGameKitAtom>();
@@ -699,7 +699,7 @@ namespace CyneRa.Legacy
 
 	public void CameraPathAdd(GameObject itemObj, MiniGameKit.Event eventTrigger)
 	{
-		if ((bool)itemObj.GetComponent<Script>())
+		if (itemObj.GetComponent<Script>())
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
@@ -723,7 +723,7 @@ namespace CyneRa.Legacy
 	public void CameraPathAddPoint(GameObject itemObj, Command command)
 	{
 		Script itemScript = itemObj.GetComponent<Script>();
-		if ((bool)itemScript)
+		if (itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
@@ -740,7 +740,7 @@ namespace CyneRa.Legacy
 	public void CameraPathDeletePoint(GameObject itemObj, Command command, int index)
 	{
 		Script itemScript = itemObj.GetComponent<Script>();
-		if ((bool)itemScript)
+		if (itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
@@ -755,7 +755,7 @@ namespace CyneRa.Legacy
 	public void CameraPathSetPoint(GameObject itemObj, Command command, int index)
 	{
 		Script itemScript = itemObj.GetComponent<Script>();
-		if ((bool)itemScript)
+		if (itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
@@ -770,7 +770,7 @@ namespace CyneRa.Legacy
 	public void CameraPathShowPoint(GameObject itemObj, Command command, int index)
 	{
 		Script itemScript = itemObj.GetComponent<Script>();
-		if ((bool)itemScript)
+		if (itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
@@ -785,7 +785,7 @@ namespace CyneRa.Legacy
 	public void CameraPathClearPoints(GameObject itemObj, Command command)
 	{
 		Script itemScript = itemObj.GetComponent<Script>();
-		if ((bool)itemScript)
+		if (itemScript)
 		{
 			PicaVoxelPoint voxelArrayPosition = World.Instance.modifyTerrain.voxelObject.GetVoxelArrayPosition(itemObj.transform.position);
 			DataModel.Item itemAtPoint = GameMaker.Instance.ActiveGame.GetItemAtPoint(voxelArrayPosition);
