@@ -59,7 +59,7 @@ public class UVScroller : MonoBehaviour
 			float offset;
 			
 			// NGUI
-			if ((bool)_tex)
+			if (_tex)
 			{
 				Rect nR = new Rect(_tex.uvRect.x + Time.deltaTime * speed * direction.x,
 				                   _tex.uvRect.y + Time.deltaTime * speed * direction.y,
@@ -82,7 +82,7 @@ public class UVScroller : MonoBehaviour
             }
 			
 			// Unity
-			if ((bool)_mat)
+			if (_mat)
             {
                 if (ignoreTimeScale) // custom independent offset calculation
                 {
