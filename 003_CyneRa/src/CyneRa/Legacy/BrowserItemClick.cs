@@ -99,7 +99,7 @@ namespace CyneRa.Legacy
 			if (designInfo != null)
 			{
 				Texture2D thumbnailSnapshot = designInfo.GetThumbnailSnapshot();
-				if ((bool)thumbnailSnapshot && designPicture.mainTexture != thumbnailSnapshot)
+				if (thumbnailSnapshot && designPicture.mainTexture != thumbnailSnapshot)
 				{
 					OnImageReceived();
 				}
@@ -132,7 +132,7 @@ namespace CyneRa.Legacy
 				// for removal.
 				_heartParticle = NGUITools.AddChild(heartSprite.gameObject, DesignManager.Instance.heartParticlePrefab);
 			}
-			else if ((bool)_heartParticle)
+			else if (_heartParticle)
 			{
 				UnityEngine.Object.Destroy(_heartParticle);
 			}
@@ -154,7 +154,7 @@ namespace CyneRa.Legacy
 		public void SelectOrDeselect()
 		{
 			isSelected = !isSelected;
-			if ((bool)selectableButton)
+			if (selectableButton)
 			{
 				selectableButton.ChangeSelection(isSelected);
 			}
@@ -251,9 +251,9 @@ namespace CyneRa.Legacy
 				Texture2D thumbnailSnapshot = designInfo.GetThumbnailSnapshot();
 				if (designPicture.mainTexture != thumbnailSnapshot)
 				{
-					if ((bool)thumbnailSnapshot)
+					if (thumbnailSnapshot)
 					{
-						if ((bool)tapMe)
+						if (tapMe)
 						{
 							tapMe.SetActive(false);
 						}
@@ -285,7 +285,7 @@ namespace CyneRa.Legacy
 							designPicture.uvRect = new Rect(0.5f * (1f - uvWidth), 0.5f * (1f - uvHeight), uvWidth, uvHeight);
 						}
 					}
-					if ((bool)myLoadingIndicator)
+					if (myLoadingIndicator)
 					{
 						bool isVisible = true;
 						// Only tiles inside a UIWrapContent are tested against the grid panel's
@@ -323,7 +323,7 @@ namespace CyneRa.Legacy
 					}
 					// Uses loadingParent without a check, so any tile with a bodyParent must also
 					// have a loadingParent.
-					if ((bool)bodyParent)
+					if (bodyParent)
 					{
 						loadingParent.SetActive(false);
 						bodyParent.SetActive(true);
@@ -357,7 +357,7 @@ namespace CyneRa.Legacy
 
 		public void RefreshDesignInfo(bool ignoreImages = false)
 		{
-			if ((bool)labelTitle)
+			if (labelTitle)
 			{
 				// An empty title falls back to a localised placeholder; only real titles go
 				// through the Arabic fixer.
@@ -368,7 +368,7 @@ namespace CyneRa.Legacy
 				}
 				labelTitle.text = title;
 				TweenPosition titleTween = labelTitle.GetComponent<TweenPosition>();
-				if ((bool)titleTween)
+				if (titleTween)
 				{
 					float titleWidth = labelTitle.width;
 					UIPanel titlePanel = labelTitle.transform.parent.GetComponent<UIPanel>();
@@ -389,7 +389,7 @@ namespace CyneRa.Legacy
 					}
 				}
 			}
-			if ((bool)labelAuthor)
+			if (labelAuthor)
 			{
 				// Shows one author when there is no base parent author, when the base parent is
 				// the same author, or for a linked design of challenge type 0; otherwise both the
@@ -421,7 +421,7 @@ namespace CyneRa.Legacy
 				}
 				labelAuthor.text = authorText;
 				TweenPosition authorTween = labelAuthor.GetComponent<TweenPosition>();
-				if ((bool)authorTween)
+				if (authorTween)
 				{
 					float authorWidth = labelAuthor.width;
 					UIPanel authorPanel = labelAuthor.transform.parent.GetComponent<UIPanel>();
@@ -439,48 +439,48 @@ namespace CyneRa.Legacy
 					}
 				}
 			}
-			if ((bool)offlineImage)
+			if (offlineImage)
 			{
 				offlineImage.SetActive(!SocialManager.Instance.m_bIsConnectedToInternet);
 				likeButton.SetActive(SocialManager.Instance.m_bIsConnectedToInternet);
 			}
-			if ((bool)labelLikes)
+			if (labelLikes)
 			{
 				labelLikes.text = UserSettings.Instance.NumberToShortString(designInfo.likes);
 			}
-			if ((bool)labelViews)
+			if (labelViews)
 			{
 				labelViews.text = UserSettings.Instance.NumberToShortString(designInfo.views);
 			}
-			if ((bool)labelComments)
+			if (labelComments)
 			{
 				labelComments.text = UserSettings.Instance.NumberToShortString(designInfo.comments);
 				labelComments.enabled = designInfo.comments > 0;
 			}
-			if ((bool)spriteEditable)
+			if (spriteEditable)
 			{
 				spriteEditable.enabled = designInfo.authorID == 0 || designInfo.authorID == SocialManager.Instance.m_nUserID || designInfo.authorID == SocialManager.Instance.m_nDefaultUserID || designInfo.isCustomisable;
 			}
-			if ((bool)spriteShared)
+			if (spriteShared)
 			{
 				spriteShared.enabled = designInfo.isShared;
 			}
-			if ((bool)spriteComments)
+			if (spriteComments)
 			{
 				spriteComments.enabled = designInfo.comments > 0;
 			}
 			// A remix has a base parent, no linked status, and a base parent by someone else;
 			// linked designs count only when challengeType is not 0.
 			bool isRemix = designInfo.baseParentUID != string.Empty && designInfo.linkedStatus == string.Empty && designInfo.baseParentAuthorID != SocialManager.Instance.m_nUserID && (designInfo.linkedId == -1 || designInfo.challengeType != 0);
-			if ((bool)remixObject)
+			if (remixObject)
 			{
 				remixObject.SetActive(isRemix);
 			}
-			if ((bool)ownCopyObject)
+			if (ownCopyObject)
 			{
 				ownCopyObject.SetActive(!isRemix && ((designInfo.baseParentUID != string.Empty && designInfo.linkedStatus == string.Empty && designInfo.baseParentAuthorID == SocialManager.Instance.m_nUserID) || (designInfo.parentUID != string.Empty && designInfo.parentAuthorID == SocialManager.Instance.m_nUserID)));
 			}
-			if ((bool)winnerRibbonObject)
+			if (winnerRibbonObject)
 			{
 				// Reads remixObject.activeSelf just set above, so the ribbon and challenge badge
 				// depend on the remix badge being assigned and updated first.
@@ -494,11 +494,11 @@ namespace CyneRa.Legacy
 					winnerRibbonObject.SetActive(false);
 				}
 			}
-			if ((bool)challengeObject)
+			if (challengeObject)
 			{
 				challengeObject.SetActive(designInfo.linkedId > 0 && designInfo.challengeType >= 0 && !remixObject.activeSelf);
 			}
-			if ((bool)printSlotObject && (bool)noteObject)
+			if (printSlotObject && noteObject)
 			{
 				// When both badges show, the print slot moves 36 units left to make room for the
 				// note.
@@ -506,15 +506,15 @@ namespace CyneRa.Legacy
 				printSlotObject.SetActive(designInfo.isInPrintQueue);
 				noteObject.SetActive(designInfo.isAnnotated);
 			}
-			if ((bool)heartSprite && !ignoreHeartSprite)
+			if (heartSprite && !ignoreHeartSprite)
 			{
 				heartSprite.spriteName = (designInfo.isLikedByMe ? "MAK_Heart Solid" : "MAK_Heart Outline");
 			}
-			if ((bool)buttonClicker)
+			if (buttonClicker)
 			{
 				buttonClicker.mouseDownSound = (designInfo.isLikedByMe ? "HeartDownUnlike" : "HeartDownLike");
 			}
-			if ((bool)newIndicator)
+			if (newIndicator)
 			{
 				newIndicator.SetActive(designInfo.authorID == SocialManager.Instance.m_nUserID && designInfo.isNew);
 				// isNew is cleared on the first refresh, so the indicator appears once per design
@@ -529,26 +529,26 @@ namespace CyneRa.Legacy
 			// is shown.
 			if (designInfo.waitingForResponse)
 			{
-				if ((bool)designInfo.snapshotThumbnail)
+				if (designInfo.snapshotThumbnail)
 				{
 					OnImageReceived();
 				}
-				if ((bool)myLoadingIndicator)
+				if (myLoadingIndicator)
 				{
 					myLoadingIndicator.gameObject.SetActive(true);
 				}
 				return;
 			}
-			if ((bool)designPictureAltSprite)
+			if (designPictureAltSprite)
 			{
 				designPictureAltSprite.gameObject.SetActive(false);
 			}
-			if ((bool)designInfo.snapshotThumbnail)
+			if (designInfo.snapshotThumbnail)
 			{
 				OnImageReceived();
 				return;
 			}
-			if ((bool)designPictureAltSprite && designInfo.thumbnailUrl.StartsWith("atlas://"))
+			if (designPictureAltSprite && designInfo.thumbnailUrl.StartsWith("atlas://"))
 			{
 				designPictureAltSprite.gameObject.SetActive(true);
 				designPictureAltSprite.spriteName = designInfo.thumbnailUrl.Substring(8);
@@ -558,7 +558,7 @@ namespace CyneRa.Legacy
 			{
 				// Reuses an existing indicator; a new one is created only once per tile and
 				// forwards hover and press to this tile so taps still reach it.
-				if ((bool)myLoadingIndicator)
+				if (myLoadingIndicator)
 				{
 					myLoadingIndicator.gameObject.SetActive(true);
 					return;
@@ -572,19 +572,19 @@ namespace CyneRa.Legacy
 				return;
 			}
 			designPicture.mainTexture = null;
-			if ((bool)tapMe)
+			if (tapMe)
 			{
 				tapMe.SetActive(true);
 				// Hides the loading indicator when one has been created.
-				if ((bool)myLoadingIndicator)
+				if (myLoadingIndicator)
 				{
 					myLoadingIndicator.gameObject.SetActive(false);
 				}
-				if ((bool)loadingParent)
+				if (loadingParent)
 				{
 					loadingParent.SetActive(false);
 				}
-				if ((bool)bodyParent)
+				if (bodyParent)
 				{
 					bodyParent.SetActive(true);
 				}
@@ -606,39 +606,39 @@ namespace CyneRa.Legacy
 		public void Clear(bool showLoadingIndicator)
 		{
 			ResetImage();
-			if ((bool)winnerRibbonObject)
+			if (winnerRibbonObject)
 			{
 				winnerRibbonObject.SetActive(false);
 			}
-			if ((bool)remixObject)
+			if (remixObject)
 			{
 				remixObject.SetActive(false);
 			}
-			if ((bool)challengeObject)
+			if (challengeObject)
 			{
 				challengeObject.SetActive(false);
 			}
-			if ((bool)heartSprite && !ignoreHeartSprite)
+			if (heartSprite && !ignoreHeartSprite)
 			{
 				heartSprite.spriteName = "MAK_Heart Outline";
 			}
-			if ((bool)labelTitle)
+			if (labelTitle)
 			{
 				labelTitle.text = "";
 			}
-			if ((bool)labelAuthor)
+			if (labelAuthor)
 			{
 				labelAuthor.text = "";
 			}
-			if ((bool)labelLikes)
+			if (labelLikes)
 			{
 				labelLikes.text = "";
 			}
-			if ((bool)labelViews)
+			if (labelViews)
 			{
 				labelViews.text = "";
 			}
-			if ((bool)labelComments)
+			if (labelComments)
 			{
 				labelComments.text = "";
 			}
@@ -649,19 +649,19 @@ namespace CyneRa.Legacy
 				designInfo.onDesignChangedE -= OnDesignChanged;
 			}
 			designInfo = null;
-			if ((bool)_heartParticle)
+			if (_heartParticle)
 			{
 				UnityEngine.Object.Destroy(_heartParticle);
 			}
-			if ((bool)noResultObject)
+			if (noResultObject)
 			{
 				noResultObject.SetActive(false);
 			}
-			if (showLoadingIndicator && (bool)myLoadingIndicator)
+			if (showLoadingIndicator && myLoadingIndicator)
 			{
 				myLoadingIndicator.gameObject.SetActive(true);
 			}
-			if ((bool)bodyParent)
+			if (bodyParent)
 			{
 				iTween.Stop(bodyParent);
 				bodyParent.transform.localScale = Vector3.one;
@@ -675,7 +675,7 @@ namespace CyneRa.Legacy
 		{
 			// Textures are freed only on low memory devices or in a low memory state; otherwise
 			// they stay cached on the design.
-			if (designInfo != null && (bool)PerfManager.Instance && (PerfManager.Instance.IsLowMemoryDevice() || PerfManager.Instance.IsInLowMemoryState()))
+			if (designInfo != null && PerfManager.Instance && (PerfManager.Instance.IsLowMemoryDevice() || PerfManager.Instance.IsInLowMemoryState()))
 			{
 				designInfo.DestroyTextures(false);
 			}
