@@ -196,7 +196,7 @@ namespace CyneRa.Legacy
 		{
 			if (canvasInfo == null)
 			{
-				Debug.LogError((object) "DesignInfo null in SaveChanges");
+				Debug.LogError("DesignInfo null in SaveChanges");
 				return;
 			}
 			// A temporary hero being edited is only saved when the caller is explicitly saving a
