@@ -24,8 +24,8 @@ namespace CyneRa.PlanetCollabScene.UI
 			this.InitListeners(true);
 			// The visible item is a copy of the template under the root; states reach it only
 			// through the blackboard key.
-			GameObject obj = Object.Instantiate<GameObject>(this._scrollViewObjectTemplate, this._scrollViewObjectRoot);
-			this._localDataBlackBoard.TryAddData("DesignScrollViewObjectFSM_DesignScrollViewObjectReference", obj.GetComponent<ScrollViewObjectBase>());
+			GameObject scrollViewObjectInstance = Object.Instantiate<GameObject>(this._scrollViewObjectTemplate, this._scrollViewObjectRoot);
+			this._localDataBlackBoard.TryAddData("DesignScrollViewObjectFSM_DesignScrollViewObjectReference", scrollViewObjectInstance.GetComponent<ScrollViewObjectBase>());
 			// Starts in Idle, which waits for the InitLoad event.
 			this.ChangeState(this._runtimeStateDictionary["DesignScrollViewObjectState_Idle"], null, this._scrollViewObjectTemplate, false);
 		}
