@@ -35,22 +35,22 @@ namespace CyneRa.PlanetCollabScene.UI
 
 		private bool CollectDesignInfo()
 		{
-			object obj;
-			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignScrollViewObjectReference", out obj))
+			object scrollViewObjectData;
+			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignScrollViewObjectReference", out scrollViewObjectData))
 			{
 				Debug.LogError("[DesignScrollViewObjectFSM]: temp scroll view object reference not found...");
 				this._localEventNotifier.NotifyEvent("OnTryChangeState", "DesignScrollViewObjectState_Error");
 				return false;
 			}
-			object obj2;
-			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out obj2))
+			object designInfoData;
+			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out designInfoData))
 			{
 				Debug.LogError("[DesignScrollViewObjectFSM]: temp design info save not found...");
 				this._localEventNotifier.NotifyEvent("OnTryChangeState", "DesignScrollViewObjectState_Error");
 				return false;
 			}
-			this._tempDesignScrollViewObjectReference = (ScrollViewObjectBase)obj;
-			this._tempDesignInfoSave = (DesignInfo)obj2;
+			this._tempDesignScrollViewObjectReference = (ScrollViewObjectBase)scrollViewObjectData;
+			this._tempDesignInfoSave = (DesignInfo)designInfoData;
 			return true;
 		}
 
