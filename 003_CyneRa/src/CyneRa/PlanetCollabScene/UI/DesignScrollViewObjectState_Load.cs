@@ -31,10 +31,10 @@ namespace CyneRa.PlanetCollabScene.UI
 			// Expects the (uid, status, texture) reply tuple from Preload; if data is missing,
 			// Value throws.
 			ValueTuple<string, int, Texture2D>? valueTuple = dataObj as ValueTuple<string, int, Texture2D>?;
-			object obj;
-			if (this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out obj))
+			object designInfoData;
+			if (this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out designInfoData))
 			{
-				DesignInfo designInfo = obj as DesignInfo;
+				DesignInfo designInfo = designInfoData as DesignInfo;
 				if (designInfo != null)
 				{
 					designInfo.waitingForResponse = false;
