@@ -32,22 +32,22 @@ namespace CyneRa.PlanetCollabScene.UI
 
 		private bool CollectDesignInfo()
 		{
-			object obj;
-			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out obj))
+			object designInfoData;
+			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out designInfoData))
 			{
 				Debug.LogError("[DesignScrollViewObjectFSM]: scroll view transform not found...");
 				this._localEventNotifier.NotifyEvent("OnStateComplete", false);
 				return false;
 			}
-			object obj2;
-			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignScrollViewObjectReference", out obj2))
+			object scrollViewObjectData;
+			if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignScrollViewObjectReference", out scrollViewObjectData))
 			{
 				Debug.LogError("[DesignScrollViewObjectFSM]: temp scroll view object reference not found...");
 				this._localEventNotifier.NotifyEvent("OnStateComplete", false);
 				return false;
 			}
-			this._tempDesignInfoSave = (DesignInfo)obj;
-			this._tempDesignScrollViewObjectReference = (ScrollViewObjectBase)obj2;
+			this._tempDesignInfoSave = (DesignInfo)designInfoData;
+			this._tempDesignScrollViewObjectReference = (ScrollViewObjectBase)scrollViewObjectData;
 			return true;
 		}
 
@@ -90,22 +90,22 @@ namespace CyneRa.PlanetCollabScene.UI
 			{
 				return;
 			}
-			string item = valueTuple.Value.Item1;
-			int item2 = valueTuple.Value.Item2;
-			Texture2D item3 = valueTuple.Value.Item3;
-			Debug.Log(string.Format("textureSize: {0}", (item3 != null) ? item3.texelSize.ToString() : "null"));
-			if (item2 != 3)
+			string replyUid = valueTuple.Value.Item1;
+			int replyStatus = valueTuple.Value.Item2;
+			Texture2D replyTexture = valueTuple.Value.Item3;
+			Debug.Log(string.Format("textureSize: {0}", (replyTexture != null) ? replyTexture.texelSize.ToString() : "null"));
+			if (replyStatus != 3)
 			{
-				object obj;
-				if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out obj))
+				object designInfoData;
+				if (!this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out designInfoData))
 				{
 					Debug.LogError("[DesignScrollViewObjectFSM]: design scroll view design info not found...");
 					return;
 				}
-				DesignInfo designInfo = (DesignInfo)obj;
+				DesignInfo designInfo = (DesignInfo)designInfoData;
 				// Both the view's uid and the blackboard design uid must equal the reply uid, so a
 				// stale reply for a recycled item is dropped.
-				if (!this._tempDesignScrollViewObjectReference.IsCurrentUIDMatch(item) || designInfo.globalUID != item)
+				if (!this._tempDesignScrollViewObjectReference.IsCurrentUIDMatch(replyUid) || designInfo.globalUID != replyUid)
 				{
 					Debug.Log("[DesignScrollViewObjectFSM]: design scroll view object get wrong match data");
 					return;
@@ -122,7 +122,7 @@ namespace CyneRa.PlanetCollabScene.UI
 			else
 			{
 				// A failed reply for a recycled item's earlier uid is dropped too.
-				if (!this._tempDesignScrollViewObjectReference.IsCurrentUIDMatch(item))
+				if (!this._tempDesignScrollViewObjectReference.IsCurrentUIDMatch(replyUid))
 				{
 					Debug.Log("[DesignScrollViewObjectFSM]: design scroll view object get wrong match data");
 					return;
