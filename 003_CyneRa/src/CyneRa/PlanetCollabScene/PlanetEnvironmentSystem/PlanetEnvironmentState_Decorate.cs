@@ -140,7 +140,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
         /// Custom transforms are used as given in world space, with no raycast or slope test, and
         /// the prefab argument is not used.
         /// </summary>
-        private void PlaceCustomDecoration(GameObject obj, CustomTransformData t,PlanetEnvironment_DecorationDrawer parent)
+        private void PlaceCustomDecoration(GameObject prefab, CustomTransformData t,PlanetEnvironment_DecorationDrawer parent)
         {
             Matrix4x4 spawnMatrix = Matrix4x4.TRS(t.position, Quaternion.Euler(t.rotation), t.scale);
             parent.AddInstance(spawnMatrix);
@@ -166,20 +166,20 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
             }
         }
 
-        private void PlaceDecoration(PlanetEnvironment_Decorator obj, float heightModifier,
+        private void PlaceDecoration(PlanetEnvironment_Decorator decorator, float heightModifier,
             float designZoneRadius, Vector2 center, Vector3 baseScale)
         {
             PlanetEnvironment_DecorationDrawer decorDrawerInstance = Instantiate(_decorationDrawerPrefab, this.transform);
-            decorDrawerInstance.gameObject.name = obj.gameObject.name + "_CONTAINER";
-            if (obj.isRendered)
+            decorDrawerInstance.gameObject.name = decorator.gameObject.name + "_CONTAINER";
+            if (decorator.isRendered)
             {
-                decorDrawerInstance.SetMaterial(obj.GetComponent<MeshRenderer>().sharedMaterial);
+                decorDrawerInstance.SetMaterial(decorator.GetComponent<MeshRenderer>().sharedMaterial);
             }
 
-            decorDrawerInstance.SetMesh(obj.GetComponent<MeshFilter>().sharedMesh);
-            decorDrawerInstance.SetCollision(obj.hasCollision);
-            decorDrawerInstance.SetCulling(obj.isQualityCulled);
-            decorDrawerInstance.SetInstancing(obj.isInstanced);
+            decorDrawerInstance.SetMesh(decorator.GetComponent<MeshFilter>().sharedMesh);
+            decorDrawerInstance.SetCollision(decorator.hasCollision);
+            decorDrawerInstance.SetCulling(decorator.isQualityCulled);
+            decorDrawerInstance.SetInstancing(decorator.isInstanced);
             foreach (Vector2 p in _poissonVerticePoints)
             {
                 // Skips points inside the central design zone so decorations stay out of the build
@@ -187,7 +187,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 if (Vector2.Distance(p, center) < designZoneRadius) continue;
                 // massDensity works as a percentage. Range(0, 101) returns an integer from 0 to
                 // 100, so 100 keeps every point and 0 keeps about one in 101.
-                if (Random.Range(0, 101) > obj.massDensity) continue;
+                if (Random.Range(0, 101) > decorator.massDensity) continue;
 
                 // Rays start at twice the height modifier so they begin above the tallest terrain,
                 // assuming peaks stay below that height.
@@ -197,20 +197,20 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 {
                     // Slopes at or above slopeAngleMax degrees are rejected, which keeps
                     // decorations off steep faces.
-                    if (Vector3.Angle(hitInfo.normal, Vector3.up) < obj.slopeAngleMax)
+                    if (Vector3.Angle(hitInfo.normal, Vector3.up) < decorator.slopeAngleMax)
                     {
-                        Matrix4x4 spawnMatrix = Matrix4x4.TRS(hitInfo.point, obj.orientateToNormal
-                            ? Quaternion.FromToRotation(obj.transform.up, hitInfo.normal)
-                            : obj.transform.rotation, baseScale + Vector3.one * Random.Range(-obj.scaleJitter, obj.scaleJitter));
+                        Matrix4x4 spawnMatrix = Matrix4x4.TRS(hitInfo.point, decorator.orientateToNormal
+                            ? Quaternion.FromToRotation(decorator.transform.up, hitInfo.normal)
+                            : decorator.transform.rotation, baseScale + Vector3.one * Random.Range(-decorator.scaleJitter, decorator.scaleJitter));
 
                         decorDrawerInstance.AddInstance(spawnMatrix);
 
                         // Burst placement runs only when both bounds are non-zero. The max is
                         // inclusive, so min 2 and max 4 spawns 2 to 4 extras.
-                        if (obj.burstPlacementMinAmount != 0 && obj.burstPlacementMaxAmount != 0)
+                        if (decorator.burstPlacementMinAmount != 0 && decorator.burstPlacementMaxAmount != 0)
                         {
-                            int spawnAmount = Random.Range(obj.burstPlacementMinAmount, obj.burstPlacementMaxAmount + 1);
-                            BurstPlacement(obj, sampleOrigin, spawnAmount, decorDrawerInstance, baseScale);
+                            int spawnAmount = Random.Range(decorator.burstPlacementMinAmount, decorator.burstPlacementMaxAmount + 1);
+                            BurstPlacement(decorator, sampleOrigin, spawnAmount, decorDrawerInstance, baseScale);
                         }
                     }
                 }
@@ -224,19 +224,19 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
         /// main ray. Because the signed distance jitter can be negative, points may land on either
         /// side; each extra is rejected on the same slope rule.
         /// </summary>
-        private void BurstPlacement(PlanetEnvironment_Decorator obj, Vector3 origin, int amount, PlanetEnvironment_DecorationDrawer parent, Vector3 baseScale)
+        private void BurstPlacement(PlanetEnvironment_Decorator decorator, Vector3 origin, int amount, PlanetEnvironment_DecorationDrawer parent, Vector3 baseScale)
         {
             for (int i = 0; i < amount; i++)
             {
                 float angleRad = Random.value * Mathf.PI * 2f;
                 Vector3 dir = new Vector3(Mathf.Sin(angleRad), 0, Mathf.Cos(angleRad));
-                if (Physics.Raycast(origin + dir * Random.Range(-obj.burstDistanceJitter, obj.burstDistanceJitter), Vector3.down, out RaycastHit hitInfo))
+                if (Physics.Raycast(origin + dir * Random.Range(-decorator.burstDistanceJitter, decorator.burstDistanceJitter), Vector3.down, out RaycastHit hitInfo))
                 {
-                    if (Vector3.Angle(hitInfo.normal, Vector3.up) < obj.slopeAngleMax)
+                    if (Vector3.Angle(hitInfo.normal, Vector3.up) < decorator.slopeAngleMax)
                     {
-                        Matrix4x4 spawnMatrix = Matrix4x4.TRS(hitInfo.point, obj.orientateToNormal
-                            ? Quaternion.FromToRotation(obj.transform.up, hitInfo.normal)
-                            : obj.transform.rotation, baseScale + Vector3.one * Random.Range(-obj.scaleJitter, obj.scaleJitter));
+                        Matrix4x4 spawnMatrix = Matrix4x4.TRS(hitInfo.point, decorator.orientateToNormal
+                            ? Quaternion.FromToRotation(decorator.transform.up, hitInfo.normal)
+                            : decorator.transform.rotation, baseScale + Vector3.one * Random.Range(-decorator.scaleJitter, decorator.scaleJitter));
                         parent.AddInstance(spawnMatrix);
                     }
                 }
