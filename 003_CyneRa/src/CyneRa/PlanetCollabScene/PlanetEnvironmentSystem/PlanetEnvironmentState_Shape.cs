@@ -34,9 +34,9 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
 
             // Without the config the method returns before OnStateComplete is raised, so the state
             // machine stays in this state.
-            if (!_localDataBlackBoard.TryGetData("PlanetEnvironmentFSM_Config", out var obj)) return;
+            if (!_localDataBlackBoard.TryGetData("PlanetEnvironmentFSM_Config", out var configData)) return;
 
-            PlanetEnvironmentConfig data = obj as PlanetEnvironmentConfig;
+            PlanetEnvironmentConfig data = configData as PlanetEnvironmentConfig;
 
             _baseRadius = data.minPointDistance;
             _maxRadius  = data.maxPointDistance;
