@@ -485,8 +485,8 @@ namespace CyneRa.PlanetCollabScene
         
         private IEnumerator RegisterPlanetRTE()
         {
-            var obj = Instantiate(_planetRTEPrefab, transform);
-            _cachedplanetRTEPrefab = obj;
+            var rteInstance = Instantiate(_planetRTEPrefab, transform);
+            _cachedplanetRTEPrefab = rteInstance;
             yield return null;
         }
 
