@@ -107,7 +107,7 @@ namespace CyneRa.PlanetCollabScene.RuntimeEditor
 		/// Enabling or disabling an object changes which renderers are active, so the outline set
 		/// is rebuilt; only one rebuild is queued at a time.
 		/// </summary>
-		private void OnObjectEnabled(ExposeToEditor obj)
+		private void OnObjectEnabled(ExposeToEditor exposedObject)
 		{
 			if (_coUpdate == null && gameObject != null && gameObject.activeInHierarchy)
 			{
@@ -116,7 +116,7 @@ namespace CyneRa.PlanetCollabScene.RuntimeEditor
 			}
 		}
 
-		private void OnObjectDisabled(ExposeToEditor obj)
+		private void OnObjectDisabled(ExposeToEditor exposedObject)
 		{
 			if (_coUpdate == null && gameObject != null && gameObject.activeInHierarchy)
 			{
@@ -228,8 +228,8 @@ namespace CyneRa.PlanetCollabScene.RuntimeEditor
 					continue;
 				}
 
-				ExposeToEditor obj = go.GetComponent<ExposeToEditor>();
-				if (obj != null && !obj.ShowSelectionGizmo)
+				ExposeToEditor exposeToEditor = go.GetComponent<ExposeToEditor>();
+				if (exposeToEditor != null && !exposeToEditor.ShowSelectionGizmo)
 				{
 					continue;
 				}
