@@ -155,13 +155,13 @@ namespace CyneRa.PlanetCollabScene.Test
 			{
 				return;
 			}
-			(string, int, Texture2D)? obj = data as (string, int, Texture2D)?;
-			if (obj.HasValue)
+			(string, int, Texture2D)? reply = data as (string, int, Texture2D)?;
+			if (reply.HasValue)
 			{
-				Debug.Log((object)$"textureSize: {obj.Value.Item3?.texelSize}");
-				if (obj.Value.Item3 != null)
+				Debug.Log((object)$"textureSize: {reply.Value.Item3?.texelSize}");
+				if (reply.Value.Item3 != null)
 				{
-					UnityEngine.Object.Destroy(obj.Value.Item3);
+					UnityEngine.Object.Destroy(reply.Value.Item3);
 				}
 			}
 		}
