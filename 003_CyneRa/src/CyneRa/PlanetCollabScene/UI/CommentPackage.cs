@@ -26,20 +26,20 @@ namespace CyneRa.PlanetCollabScene.UI
 			{
 				return;
 			}
-			(string designId, int itemType, Texture2D profilePicture)? obj = data as (string, int, Texture2D)?;
-			if (!obj.HasValue)
+			(string designId, int itemType, Texture2D profilePicture)? reply = data as (string, int, Texture2D)?;
+			if (!reply.HasValue)
 			{
 				return;
 			}
 			// Reads the texture before the failure check; a null texture logs an empty size.
-			Debug.Log($"textureSize: {obj.Value.profilePicture?.texelSize}");
-			if (obj.Value.itemType == 3)
+			Debug.Log($"textureSize: {reply.Value.profilePicture?.texelSize}");
+			if (reply.Value.itemType == 3)
 			{
 				Debug.LogError("[FeedbackView]: View Object get texture from server failed...");
 			}
 			else
 			{
-				picture = obj.Value.profilePicture;
+				picture = reply.Value.profilePicture;
 				externalEventNotifier.NotifyEvent("UpdateCommentPackage", null);
 			}
 		}
