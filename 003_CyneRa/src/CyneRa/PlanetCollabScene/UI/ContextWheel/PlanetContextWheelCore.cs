@@ -37,18 +37,18 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 			{
 				for (int i = 0; i < LocalContextWheelData.contextWheelActions.Count; i++)
 				{
-					GenericContextWheelButton component = Object.Instantiate<GameObject>(contextWheelButtonPrefab, ((Component)rootCanvasGroup).transform).GetComponent<GenericContextWheelButton>();
-					component.InitUI(LocalContextWheelData.contextWheelActions[i], this, BasedOnSceneSapece);
+					GenericContextWheelButton generatedButton = Object.Instantiate<GameObject>(contextWheelButtonPrefab, rootCanvasGroup.transform).GetComponent<GenericContextWheelButton>();
+					generatedButton.InitUI(LocalContextWheelData.contextWheelActions[i], this, BasedOnSceneSapece);
 					Vector3 btnLerpPos = GetBtnLerpPos(displayType, i);
 					// Buttons expand one after another. With a gap of 0.05, the fourth button (i =
 					// 3) starts after 0.15 s.
-					component.LerpToLocalPos(btnLerpPos, expandDuration, expandDelayGap * (float)i);
-					SpawnedContextButtons.Add(component);
+					generatedButton.LerpToLocalPos(btnLerpPos, expandDuration, expandDelayGap * (float)i);
+					SpawnedContextButtons.Add(generatedButton);
 				}
 			}
 			if ((bool)backOrHideButton && (bool)rootCanvasGroup)
 			{
-				((Component)backOrHideButton).transform.localPosition = ((Component)rootCanvasGroup).transform.localPosition;
+				backOrHideButton.transform.localPosition = rootCanvasGroup.transform.localPosition;
 			}
 			rootFadeTweener.Duration = wheelFadeInDuration;
 			rootFadeTweener.ShowUI();
@@ -61,29 +61,29 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 			{
 				if (BasedOnSceneSapece)
 				{
-					Quaternion targetSceneSpaceFacingRotation = Quaternion.LookRotation(((Component)rootCanvasGroup).transform.position - ((Component)ParentSpawner.TrackingSceneCamera).transform.position, ((Component)this).transform.up);
+					Quaternion targetSceneSpaceFacingRotation = Quaternion.LookRotation(rootCanvasGroup.transform.position - ParentSpawner.TrackingSceneCamera.transform.position, transform.up);
 					// A rotation lerp is started only when none is running, so the facing is
 					// sampled once per lerp rather than every frame.
 					if (!IsSceneSpaceItemFaceLerping)
 					{
 						IsSceneSpaceItemFaceLerping = true;
-						_sceneSapceLerpingCoroutine = ((MonoBehaviour)this).StartCoroutine(LerpRootRotationSceneSpace(targetSceneSpaceFacingRotation, sceneSpaceItemFacingLerpDuration));
+						_sceneSapceLerpingCoroutine = StartCoroutine(LerpRootRotationSceneSpace(targetSceneSpaceFacingRotation, sceneSpaceItemFacingLerpDuration));
 					}
 					return;
 				}
-				Vector3 vector = ParentSpawner.TrackingSceneCamera.WorldToViewportPoint(FollowTarget.position);
+				Vector3 viewportPoint = ParentSpawner.TrackingSceneCamera.WorldToViewportPoint(FollowTarget.position);
 				// A negative z means the target is behind the camera, so the wheel closes instead
 				// of showing at a mirrored position.
-				if (vector.z < 0f)
+				if (viewportPoint.z < 0f)
 				{
 					ParentSpawner.HideContextWheel(this);
 					return;
 				}
-				float x = ParentSpawner.TrackingCanvasRect.sizeDelta.x;
-				float y = ParentSpawner.TrackingCanvasRect.sizeDelta.y;
+				float width = ParentSpawner.TrackingCanvasRect.sizeDelta.x;
+				float height = ParentSpawner.TrackingCanvasRect.sizeDelta.y;
 				// Viewport 0..1 is mapped onto a canvas centred on zero. For a 1920 wide canvas, x
 				// = 0.75 gives 1440 - 960 = 480.
-				m_RectTransform.anchoredPosition = new Vector2(vector.x * x - x / 2f, vector.y * y - y / 2f);
+				m_RectTransform.anchoredPosition = new Vector2(viewportPoint.x * width - width / 2f, viewportPoint.y * height - height / 2f);
 			}
 			else
 			{
@@ -93,10 +93,10 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 				{
 					return;
 				}
-				Vector3 vector2 = ParentSpawner.TrackingSceneCamera.WorldToViewportPoint(FollowScenePosition);
-				float x2 = ParentSpawner.TrackingCanvasRect.sizeDelta.x;
-				float y2 = ParentSpawner.TrackingCanvasRect.sizeDelta.y;
-				m_RectTransform.anchoredPosition = new Vector2(vector2.x * x2 - x2 / 2f, vector2.y * y2 - y2 / 2f);
+				Vector3 viewportPoint = ParentSpawner.TrackingSceneCamera.WorldToViewportPoint(FollowScenePosition);
+				float width = ParentSpawner.TrackingCanvasRect.sizeDelta.x;
+				float height = ParentSpawner.TrackingCanvasRect.sizeDelta.y;
+				m_RectTransform.anchoredPosition = new Vector2(viewportPoint.x * width - width / 2f, viewportPoint.y * height - height / 2f);
 			}
 		}
 	}
