@@ -64,29 +64,29 @@ namespace CyneRa.PlanetCollabScene.UI
 			}
 			foreach (TextMeshProUGUI contentText in this._contentTexts)
 			{
-				LocalizedTextExtension component = contentText.GetComponent<LocalizedTextExtension>();
-				if (component)
+				LocalizedTextExtension contentLocalizer = contentText.GetComponent<LocalizedTextExtension>();
+				if (contentLocalizer)
 				{
 					// Resetting to the initial key keeps an earlier format from piling up when the
 					// popup is reused.
-					component.LocalisedKey = component.initialKey;
-					component.SetFormatArgs(new string[]
+					contentLocalizer.LocalisedKey = contentLocalizer.initialKey;
+					contentLocalizer.SetFormatArgs(new string[]
 					{
 						text
 					});
-					component.GetCacheData();
-					component.LocaliseAndFormatToCurrentLanguage();
+					contentLocalizer.GetCacheData();
+					contentLocalizer.LocaliseAndFormatToCurrentLanguage();
 				}
 			}
 			foreach (TextMeshProUGUI scoreText in this._scoreTexts)
 			{
-				LocalizedTextExtension component2 = scoreText.GetComponent<LocalizedTextExtension>();
-				if (component2)
+				LocalizedTextExtension scoreLocalizer = scoreText.GetComponent<LocalizedTextExtension>();
+				if (scoreLocalizer)
 				{
-					component2.LocalisedKey = component2.initialKey;
+					scoreLocalizer.LocalisedKey = scoreLocalizer.initialKey;
 					// The order of these five scores must match the placeholders in the localized
 					// score string.
-					component2.SetFormatArgs(new string[]
+					scoreLocalizer.SetFormatArgs(new string[]
 					{
 						this._complexityInfo.normalShapeScore.ToString(),
 						this._complexityInfo.textShapeScore.ToString(),
@@ -94,8 +94,8 @@ namespace CyneRa.PlanetCollabScene.UI
 						this._complexityInfo.booleanShapeScore.ToString(),
 						this._complexityInfo.totalScore.ToString()
 					});
-					component2.GetCacheData();
-					component2.LocaliseAndFormatToCurrentLanguage();
+					scoreLocalizer.GetCacheData();
+					scoreLocalizer.LocaliseAndFormatToCurrentLanguage();
 				}
 			}
 			switch (this._complexityPopupType)
