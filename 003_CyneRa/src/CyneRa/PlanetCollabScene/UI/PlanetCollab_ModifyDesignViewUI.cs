@@ -164,18 +164,18 @@ namespace CyneRa.PlanetCollabScene.UI
         {
             // Text that does not parse is dropped without a message, and the field keeps whatever
             // was typed.
-            if (!float.TryParse(sData, out float num)) return;
-            _localEventNotifier.NotifyEvent("PlanetCollab_Planet_ModifyDesignXField", num);
+            if (!float.TryParse(sData, out float xValue)) return;
+            _localEventNotifier.NotifyEvent("PlanetCollab_Planet_ModifyDesignXField", xValue);
         }
         private void OnYValueChange(string sData)
         {
-            if (!float.TryParse(sData, out float num)) return;
-            _localEventNotifier.NotifyEvent("PlanetCollab_Planet_ModifyDesignYField", num);
+            if (!float.TryParse(sData, out float yValue)) return;
+            _localEventNotifier.NotifyEvent("PlanetCollab_Planet_ModifyDesignYField", yValue);
         }
         private void OnZValueChange(string sData)
         {
-            if (!float.TryParse(sData, out float num)) return;
-            _localEventNotifier.NotifyEvent("PlanetCollab_Planet_ModifyDesignZField", num);
+            if (!float.TryParse(sData, out float zValue)) return;
+            _localEventNotifier.NotifyEvent("PlanetCollab_Planet_ModifyDesignZField", zValue);
         }
         private void OnSaveExitClick()
         {
