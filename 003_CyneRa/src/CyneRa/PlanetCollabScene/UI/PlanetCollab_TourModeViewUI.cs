@@ -104,8 +104,8 @@ namespace CyneRa.PlanetCollabScene.UI
             slider.maxValue = totalDesignsCount - 1;
             // Without the ID list, setup stops here with initialised still false, leaving the
             // screen inert.
-            if (!_localBlackboard.TryGetData("PlanetCollab_Planet_TourMode_DesignIDS", out var list)) return;
-            this.planetIDS = list as List<string>;
+            if (!_localBlackboard.TryGetData("PlanetCollab_Planet_TourMode_DesignIDS", out var designIdsData)) return;
+            this.planetIDS = designIdsData as List<string>;
             // The index survives disable and enable, so it is clamped in case the design count
             // shrank.
             _lrNavIndex = Mathf.Clamp(_lrNavIndex, 0, totalDesignsCount - 1);
