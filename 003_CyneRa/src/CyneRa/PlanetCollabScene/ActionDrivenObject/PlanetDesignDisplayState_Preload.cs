@@ -18,22 +18,22 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 return;
             if (!status)
             {
-                Debug.LogError((object)("[DesignDisplayFSM]: preview design " + designID + " failed..."));
-                this._localEventNotifier.NotifyEvent("OnStateComplete", (object)false);
+                Debug.LogError("[DesignDisplayFSM]: preview design " + designID + " failed...");
+                this._localEventNotifier.NotifyEvent("OnStateComplete", false);
             }
             else
             {
                 this._designToLoad = DesignManager.Instance.GetDesign(this._targetDesignID);
                 if (this._designToLoad == null)
                 {
-                    Debug.LogError((object)("[DesignDisplayFSM]: design " + designID + " data not found..."));
-                    this._localEventNotifier.NotifyEvent("OnStateComplete", (object)false);
+                    Debug.LogError("[DesignDisplayFSM]: design " + designID + " data not found...");
+                    this._localEventNotifier.NotifyEvent("OnStateComplete", false);
                 }
                 else
                 {
                     if (!this.InitCanvas())
                     {
-                        Debug.LogError((object)("[DesignDisplayFSM]: design " + designID + " data not found..."));
+                        Debug.LogError("[DesignDisplayFSM]: design " + designID + " data not found...");
                     }
                     else
                     {
@@ -41,8 +41,8 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                         // blackboard before later steps read it.
                         ValidateLocalCaches(_designToLoad);
                         _shapeCanvas.SetDesign(this._designToLoad);
-                        this._localDataBlackBoard.TryAddData("DesignDisplayFSM_DesignInfo", (object)this._designToLoad);
-                        this._localEventNotifier.NotifyEvent("OnStateComplete", (object)true);
+                        this._localDataBlackBoard.TryAddData("DesignDisplayFSM_DesignInfo", this._designToLoad);
+                        this._localEventNotifier.NotifyEvent("OnStateComplete", true);
                     }
                 }
             }
@@ -59,18 +59,18 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             if (string.IsNullOrEmpty(mergedMeshLODPath) || !File.Exists(mergedMeshLODPath))
             {
                 _localSettings.forceRegenerate = true;
-                this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", (object)_localSettings);
+                this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", _localSettings);
                 return;
             }
             // File time is local time; this compares it directly against modificationDate.
             if (File.GetLastWriteTime(mergedMeshLODPath) < targetDesign.modificationDate)
             {
                 _localSettings.forceRegenerate = true;
-                this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", (object)_localSettings);
+                this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", _localSettings);
                 return;
             }
             _localSettings.forceRegenerate = false;
-            this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", (object)_localSettings);
+            this._localDataBlackBoard.TryAddData("DesignDisplayFSM_Settings", _localSettings);
         }
     }
 }
