@@ -94,10 +94,10 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         /// </summary>
         private void SyncInitializeDataToLocalBlackboard()
         {
-            this._localDataBlackBoard.TryAddData("DataKey_ObjectRoot", (object)base.gameObject);
-            this._localDataBlackBoard.TryAddData("DataKey_PlanetDesignInfo", (object)this._planetDesignInfo);
-            this._localDataBlackBoard.TryAddData("DataKey_ExternalEventNotifier", (object)this._externalEventNotifier);
-            this._localDataBlackBoard.TryAddData("DataKey_ExternalDataBlackboard", (object)this._externalDataBlackboard);
+            this._localDataBlackBoard.TryAddData("DataKey_ObjectRoot", base.gameObject);
+            this._localDataBlackBoard.TryAddData("DataKey_PlanetDesignInfo", this._planetDesignInfo);
+            this._localDataBlackBoard.TryAddData("DataKey_ExternalEventNotifier", this._externalEventNotifier);
+            this._localDataBlackBoard.TryAddData("DataKey_ExternalDataBlackboard", this._externalDataBlackboard);
         }
         
         public void InitObject(PlanetDesignInfo planetDesignInfo, EventNotifier externalNotifier, DataBlackboard externalBlackboard)
@@ -116,7 +116,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         {
             // Throws FormatException if planetDesignId is not an integer string. Sends the current
             // transform, not the values in _planetDesignInfo.
-            this._localEventNotifier.NotifyEvent("Event_TrySubmitPlanetObjectDataChangesToServer", (object) (this._planetDesignInfo.planetDesignUID, int.Parse(this._planetDesignInfo.planetDesignId),_planetDesignInfo.designId, transform.position, transform.rotation, transform.localScale));
+            this._localEventNotifier.NotifyEvent("Event_TrySubmitPlanetObjectDataChangesToServer", (this._planetDesignInfo.planetDesignUID, int.Parse(this._planetDesignInfo.planetDesignId),_planetDesignInfo.designId, transform.position, transform.rotation, transform.localScale));
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             this._runtimeStateQueue.Add(this._runtimeStateDictionary["PlanetDesignObject_Load"]);
             this._runtimeStateQueue.Add(this._runtimeStateDictionary["PlanetDesignObject_ConstraintSize"]);
             this._runtimeStateQueue.Add(this._runtimeStateDictionary["PlanetDesignObject_Display"]);
-            this.ChangeState(this._runtimeStateDictionary["PlanetDesignObject_Load"], (object) null, (object) null);
+            this.ChangeState(this._runtimeStateDictionary["PlanetDesignObject_Load"], null, null);
         }
         [ContextMenu("Remove and Dispose")]
         public void InitRemoveAndDisposingProcess()
@@ -180,7 +180,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             this._runtimeStateQueue.Add(this._runtimeStateDictionary["PlanetDesignObject_RequestRemove"]);
             this._runtimeStateQueue.Add(this._runtimeStateDictionary["PlanetDesignObject_Dispose"]);
             // The enter data false is passed to RequestRemove.
-            this.ChangeState(this._runtimeStateDictionary["PlanetDesignObject_RequestRemove"], (object) null, (object) false);
+            this.ChangeState(this._runtimeStateDictionary["PlanetDesignObject_RequestRemove"], null, false);
         }
         [ContextMenu("Dispose")]
         public void AutoDispose(bool instant)
@@ -188,7 +188,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             if (_planetDesignInfo == null) return;
             if (string.IsNullOrEmpty(_planetDesignInfo.designId) || string.IsNullOrEmpty(_planetDesignInfo.planetDesignUID)) return;
             this._runtimeStateQueue.Clear();
-            this.ChangeState(this._runtimeStateDictionary["PlanetDesignObject_Dispose"], (object) null, (object) instant);
+            this.ChangeState(this._runtimeStateDictionary["PlanetDesignObject_Dispose"], null, instant);
         }
 
         public void SetVisibleStatus(LODRuntimeDisplayState toState)
