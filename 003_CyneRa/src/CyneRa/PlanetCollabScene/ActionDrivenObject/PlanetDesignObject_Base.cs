@@ -34,17 +34,17 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         {
             if (!this._localDataBlackBoard.TryGetData("DataKey_PlanetDesignInfo", out var dataPlanetDesignInfo))
             {
-                Debug.LogError((object)"[PlanetDesignObject_RequestAdd]: unable to parse planet design data...");
+                Debug.LogError("[PlanetDesignObject_RequestAdd]: unable to parse planet design data...");
                 return;
             }
             if (!this._localDataBlackBoard.TryGetData("DataKey_ExternalEventNotifier", out var dataExternalEventNotifier))
             {
-                Debug.LogError((object)"[PlanetDesignObject_RequestAdd]: unable to parse external event notifier...");
+                Debug.LogError("[PlanetDesignObject_RequestAdd]: unable to parse external event notifier...");
                 return;
             }
             if (!this._localDataBlackBoard.TryGetData("DataKey_ExternalDataBlackboard", out var dataExternalDataBlackboard))
             {
-                Debug.LogError((object)"[PlanetDesignObject_RequestAdd]: unable to parse external data blackboard...");
+                Debug.LogError("[PlanetDesignObject_RequestAdd]: unable to parse external data blackboard...");
                 return;
             }
             
