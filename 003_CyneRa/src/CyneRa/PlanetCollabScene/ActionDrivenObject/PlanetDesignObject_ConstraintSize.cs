@@ -22,7 +22,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         public override void Enter(object dataObj)
         {
             Debug.Log(
-                (object)"[<color=blue>PlanetDesignObject</color>]: <color=green>entering PlanetDesignObject_ConstraintSize</color>");
+                "[<color=blue>PlanetDesignObject</color>]: <color=green>entering PlanetDesignObject_ConstraintSize</color>");
             base.Enter(dataObj);
             ParseExternalComponents();
             ApplyConstraintSize();
@@ -45,12 +45,12 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
            // parse sets.
            if (!this._localDataBlackBoard.TryGetData("DataKey_LODObject", out var dataLODObject))
             {
-                Debug.LogError((object)"[PlanetDesignObject_ConstraintSize]: unable to parse external data blackboard...");
+                Debug.LogError("[PlanetDesignObject_ConstraintSize]: unable to parse external data blackboard...");
                 return;
             }
             if (!this._externalDataBlackboard.TryGetData("PlanetCollab_DesignNormalizeScale", out var dataDesignNormalizeScale))
             {
-                Debug.LogError((object)"[PlanetDesignObject_ConstraintSize]: unable to get the design normalize scale value...");
+                Debug.LogError("[PlanetDesignObject_ConstraintSize]: unable to get the design normalize scale value...");
                 return;
             }
             this._lodObject = dataLODObject as GameObject;
@@ -86,7 +86,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             // A new add keeps the override at one, giving one tenth of the limit scale, such as 5
             // becoming 0.5.
             planetDesignObject.transform.localScale = Vector3.Scale(limitResultScale * 0.1f, overridingPreviousScale);
-            this._localEventNotifier.NotifyEvent("OnStateComplete", (object)true);
+            this._localEventNotifier.NotifyEvent("OnStateComplete", true);
         }
     }
 }
