@@ -463,19 +463,19 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         {
           return;
         }
-        Transform transform = eventData as Transform;
+        Transform eventTransform = eventData as Transform;
         switch (eventName)
         {
           case "PlanetCollab_OnSelectObject" :
           {
-            if (transform == null)
+            if (eventTransform == null)
             {
               return;
             }
 
-            _lastHitPoint = transform.position;
-            SetLastHitPointColliderTrigger(transform.GetComponentInChildren<Collider>());
-            ToggleSelection(transform, true);
+            _lastHitPoint = eventTransform.position;
+            SetLastHitPointColliderTrigger(eventTransform.GetComponentInChildren<Collider>());
+            ToggleSelection(eventTransform, true);
             break;
           }
           case "PlanetCollab_OnToggleObject":
@@ -497,11 +497,11 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
           }
           case "PlanetCollab_OnUnselectObject":
           {
-            if (transform == null)
+            if (eventTransform == null)
             {
               return;
             }
-            UnselectObject(transform);
+            UnselectObject(eventTransform);
             break;
           }
           case "PlanetCollab_SetGameObjectHighlightEffect":
