@@ -41,7 +41,7 @@ namespace CyneRa.PlanetCollabScene.AudioSystem
 
         public void FireEvent()
         {
-            _externalEventNotifier.NotifyEvent(AudioEnumTranslate(_eventToFire), (object)null);
+            _externalEventNotifier.NotifyEvent(AudioEnumTranslate(_eventToFire), null);
         }
 
         public void FireEvent(Transform t)
