@@ -683,7 +683,7 @@ namespace CyneRa.PlanetCollabScene
                     
                     _externalEventNotifier.NotifyEvent("PlanetCollab_TrySpawnLocalPlayer", spawnRequest);
                     // Stored as an int, as the runtime editor stores it: the camera FSM unboxes it with (int).
-                    _externalDataBlackBoard.TryAddData("PlanetCollab_CurrentInputSystem", (object)(int)InputSystemType.Desktop);
+                    _externalDataBlackBoard.TryAddData("PlanetCollab_CurrentInputSystem", (int)InputSystemType.Desktop);
                     break;
 
                 case LoadingStatus_Player.PlayerSpawned:
