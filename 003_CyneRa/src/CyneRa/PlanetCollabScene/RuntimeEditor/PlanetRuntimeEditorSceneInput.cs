@@ -19,7 +19,7 @@ namespace CyneRa.PlanetCollabScene.RuntimeEditor
         
         public void UpdateBlackboardPriorityToRuntimeEditor()
         {
-            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (object)((int)PlanetInputSystemEnum.RuntimeEditor));
+            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (int)PlanetInputSystemEnum.RuntimeEditor);
         }
 
         protected override void OnDestroy()
@@ -27,12 +27,12 @@ namespace CyneRa.PlanetCollabScene.RuntimeEditor
             // When destroyed, ownership goes back to the camera so input is not left with an
             // editor that no longer exists.
             base.OnDestroy();
-            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (object)((int)PlanetInputSystemEnum.AntiDesignCamera));
+            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (int)PlanetInputSystemEnum.AntiDesignCamera);
         }
 
         public void UpdateBlackboardPriorityToCamera()
         {
-            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (object)((int)PlanetInputSystemEnum.AntiDesignCamera));
+            _externalDataBlackboard.TryAddData("PlanetCollab_CurrentInputSystem", (int)PlanetInputSystemEnum.AntiDesignCamera);
         }
 
     }
