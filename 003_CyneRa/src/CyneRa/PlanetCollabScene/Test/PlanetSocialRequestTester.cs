@@ -61,7 +61,7 @@ namespace CyneRa.PlanetCollabScene.Test
 			DesignInfo design = DesignManager.Instance.GetDesign(_designId);
 			if (design == null)
 			{
-				Debug.Log((object)"Design not found");
+				Debug.Log("Design not found");
 			}
 			else
 			{
@@ -77,7 +77,7 @@ namespace CyneRa.PlanetCollabScene.Test
 			// Only a null URL stops the request; an empty string is still sent.
 			if (sUserPictureUrl == null)
 			{
-				Debug.Log((object)"Design not found");
+				Debug.Log("Design not found");
 			}
 			else
 			{
@@ -158,7 +158,7 @@ namespace CyneRa.PlanetCollabScene.Test
 			(string, int, Texture2D)? reply = data as (string, int, Texture2D)?;
 			if (reply.HasValue)
 			{
-				Debug.Log((object)$"textureSize: {reply.Value.Item3?.texelSize}");
+				Debug.Log($"textureSize: {reply.Value.Item3?.texelSize}");
 				if (reply.Value.Item3 != null)
 				{
 					UnityEngine.Object.Destroy(reply.Value.Item3);
