@@ -38,12 +38,12 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 			}
 			if (actionData != null)
 			{
-				LocalizedTextExtension component = ((Component)textMesh).GetComponent<LocalizedTextExtension>();
-				if ((bool)component)
+				LocalizedTextExtension textLocalizer = textMesh.GetComponent<LocalizedTextExtension>();
+				if ((bool)textLocalizer)
 				{
-					component.LocalisedKey = actionData.actionName;
-					component.GetCacheData();
-					component.LocaliseAndFormatToCurrentLanguage();
+					textLocalizer.LocalisedKey = actionData.actionName;
+					textLocalizer.GetCacheData();
+					textLocalizer.LocaliseAndFormatToCurrentLanguage();
 				}
 				LocalContextWheelAction = actionData;
 				m_button.onClick.AddListener(OnContextWheelButtonClicked);
@@ -86,7 +86,7 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 			}
 			else
 			{
-				Debug.Log((object)"Context Wheel Action Data NULL...");
+				Debug.Log("Context Wheel Action Data NULL...");
 			}
 		}
 	}
