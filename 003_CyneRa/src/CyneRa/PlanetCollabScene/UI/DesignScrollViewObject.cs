@@ -60,20 +60,20 @@ namespace CyneRa.PlanetCollabScene.UI
 			// With no title the linked title is used; if that is empty too, the localized default
 			// key fills the text.
 			this._mNameText.text = (string.IsNullOrEmpty(itemData.title) ? itemData.linkedTitle : itemData.title);
-			LocalizedTextExtension component = this._mNameText.GetComponent<LocalizedTextExtension>();
-			if (component)
+			LocalizedTextExtension nameLocalizer = this._mNameText.GetComponent<LocalizedTextExtension>();
+			if (nameLocalizer)
 			{
 				if (this._mNameText.text == "")
 				{
-					component.SetIgnoreKeyChangesRuntime(false);
-					component.LocalisedKey = component.initialKey;
-					component.GetCacheData();
-					component.LocaliseAndFormatToCurrentLanguage();
+					nameLocalizer.SetIgnoreKeyChangesRuntime(false);
+					nameLocalizer.LocalisedKey = nameLocalizer.initialKey;
+					nameLocalizer.GetCacheData();
+					nameLocalizer.LocaliseAndFormatToCurrentLanguage();
 				}
 				else
 				{
 					// A real title is marked so localization won't overwrite it.
-					component.SetIgnoreKeyChangesRuntime(true);
+					nameLocalizer.SetIgnoreKeyChangesRuntime(true);
 				}
 			}
 			this._designTitleMarquee.StartTextMarquee();
