@@ -200,11 +200,11 @@ namespace Sketch.Components
             var indices = new List<List<int>>();
             for (var i = 0; i < tris.Length; i += 3)
             {
-                var list = new List<int>();
-                list.Add(tris[i + 2]);
-                list.Add(tris[i + 1]);
-                list.Add(tris[i]);
-                indices.Add(list);
+                var triangle = new List<int>();
+                triangle.Add(tris[i + 2]);
+                triangle.Add(tris[i + 1]);
+                triangle.Add(tris[i]);
+                indices.Add(triangle);
             }
             first.PolygonIndices = indices;
 
@@ -301,19 +301,19 @@ namespace Sketch.Components
             // Maps obj's local space into world space, then fits a box around the
             // eight corners of bounds.
             var matrix4X = obj.transform.localToWorldMatrix;
-            var bounds1 = ParentSolidShape.AttachedMeshRenderer.bounds;
-            var bounds2 = new Bounds(matrix4X.MultiplyPoint(bounds.center), Vector3.zero);
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, bounds.extents.y, bounds.extents.z)));
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, bounds.extents.y, -bounds.extents.z)));
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, -bounds.extents.y, bounds.extents.z)));
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, -bounds.extents.y, -bounds.extents.z)));
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, bounds.extents.y, bounds.extents.z)));
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, bounds.extents.y, -bounds.extents.z)));
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, -bounds.extents.y, bounds.extents.z)));
-            bounds2.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, -bounds.extents.y, -bounds.extents.z)));
-            // Compares against the renderer's world-space bounds; bounds2 also lies in world
+            var rendererBounds = ParentSolidShape.AttachedMeshRenderer.bounds;
+            var worldBounds = new Bounds(matrix4X.MultiplyPoint(bounds.center), Vector3.zero);
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, bounds.extents.y, bounds.extents.z)));
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, bounds.extents.y, -bounds.extents.z)));
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, -bounds.extents.y, bounds.extents.z)));
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(bounds.extents.x, -bounds.extents.y, -bounds.extents.z)));
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, bounds.extents.y, bounds.extents.z)));
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, bounds.extents.y, -bounds.extents.z)));
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, -bounds.extents.y, bounds.extents.z)));
+            worldBounds.Encapsulate(matrix4X.MultiplyPoint(bounds.center + new Vector3(-bounds.extents.x, -bounds.extents.y, -bounds.extents.z)));
+            // Compares against the renderer's world-space bounds; worldBounds also lies in world
             // space.
-            return bounds1.Intersects(bounds2);
+            return rendererBounds.Intersects(worldBounds);
         }
 
         public override void CreateCollisionMesh()
