@@ -296,9 +296,9 @@ namespace Sketch.Core.FSM
                 _initialGroupKings[shapeID] = viewShape.dataModelShape.modelBase.isGroupKing;
             }
 
-            foreach (var obj in SketchInteractableSelection.Instance.SelectedObjects)
+            foreach (var selectedObject in SketchInteractableSelection.Instance.SelectedObjects)
             {
-                _initialSelection.Add(obj);
+                _initialSelection.Add(selectedObject);
             }
 
             SketchInteractableElement.SetSelectedObjects(null, false);
