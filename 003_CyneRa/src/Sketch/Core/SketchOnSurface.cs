@@ -826,9 +826,9 @@ namespace Sketch.Core
                     // Node X and Y are plane coordinates mapped to local X and Z, with local Y set
                     // to 0, so points lie on the surface plane.
                     Vector3    worldPos = transform.TransformPoint(new Vector3(spawnedPoint.X, 0, spawnedPoint.Y));
-                    GameObject obj      = Instantiate(SketchDrawingResourceManager.SceneCPointPrefab, worldPos, transform.rotation);
-                    CPoint     cPointInstance  = obj.GetComponent<CPoint>();
-                    obj.transform.parent         = CPointRoot;
+                    GameObject cPointObject      = Instantiate(SketchDrawingResourceManager.SceneCPointPrefab, worldPos, transform.rotation);
+                    CPoint     cPointInstance  = cPointObject.GetComponent<CPoint>();
+                    cPointObject.transform.parent         = CPointRoot;
                     cPointInstance.RefNodeData   = spawnedPoint;
                     spawnedPoint.GeneratedCPoint = cPointInstance;
                     // Points are keyed by node id, and edges look up their end points in this
@@ -867,9 +867,9 @@ namespace Sketch.Core
             var edgeInfos = GetEdgeInfoFromNodeGraph(SurfaceData.SurfaceConstraintGraph.NodePoints);
             foreach (var edgeInfo in edgeInfos)
             {
-                GameObject        obj             = Instantiate(SketchDrawingResourceManager.EdgePrefab, Vector3.zero, Quaternion.identity);
-                SketchSceneEdge sceneEdgeInstance = obj.GetComponent<SketchSceneEdge>();
-                obj.transform.parent = EdgeRoot;
+                GameObject        edgeObject             = Instantiate(SketchDrawingResourceManager.EdgePrefab, Vector3.zero, Quaternion.identity);
+                SketchSceneEdge sceneEdgeInstance = edgeObject.GetComponent<SketchSceneEdge>();
+                edgeObject.transform.parent = EdgeRoot;
                 GraphSketchNode startNode = SurfaceData.SurfaceConstraintGraph.NodePoints[edgeInfo.Value.StartNodeId] as GraphSketchNode;
                 GraphSketchNode endNode   = SurfaceData.SurfaceConstraintGraph.NodePoints[edgeInfo.Value.EndNodeId] as GraphSketchNode;
                 sceneEdgeInstance.BuildEdge(this, edgeInfo.Value, startNode, endNode);
