@@ -70,14 +70,14 @@ namespace Sketch.Core
             // then centres on the origin.
             var totalBounds = new Bounds();
             var encapsulateFirst = false;
-            foreach (Transform obj in DrawingManager.SolidObjectsParentRoot)
+            foreach (Transform child in DrawingManager.SolidObjectsParentRoot)
             {
-                if (obj == null)
+                if (child == null)
                 {
                     continue;
                 }
 
-                var solidShape = obj.GetComponent<Components.SolidShape>();
+                var solidShape = child.GetComponent<Components.SolidShape>();
                 if (solidShape == null || !solidShape.gameObject.activeInHierarchy)
                 {
                     continue;
