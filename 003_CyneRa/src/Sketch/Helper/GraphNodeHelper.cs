@@ -368,13 +368,13 @@ namespace Sketch.Helper
             foreach (var kvp in adjacency)
             {
                 var origin = graph[kvp.Key].ToVec2;
-                var list = new List<string>(kvp.Value);
-                list.Sort((x, y) =>
+                var sortedNeighbours = new List<string>(kvp.Value);
+                sortedNeighbours.Sort((x, y) =>
                 {
                     int c = LeavingAngle(kvp.Key, x, origin, graph, curves).CompareTo(LeavingAngle(kvp.Key, y, origin, graph, curves));
                     return c != 0 ? c : string.CompareOrdinal(x, y);
                 });
-                ordered[kvp.Key] = list;
+                ordered[kvp.Key] = sortedNeighbours;
             }
 
             var usedHalfEdges = new HashSet<string>(System.StringComparer.Ordinal);
