@@ -185,11 +185,11 @@ namespace Sketch.UI.ContextWheel
                 if (SketchInteractableSelection.Instance.HasSelection)
                 {
                     // Every selected object, old and new, is set to the Selected state again.
-                    foreach (var obj in SketchInteractableSelection.Instance.SelectedObjects)
+                    foreach (var selectedObject in SketchInteractableSelection.Instance.SelectedObjects)
                     {
-                        if (obj != null)
+                        if (selectedObject != null)
                         {
-                            obj.SetSelectionMode(InteractableFocusStateType.Selected);
+                            selectedObject.SetSelectionMode(InteractableFocusStateType.Selected);
                         }
                     }
                 }
@@ -207,11 +207,11 @@ namespace Sketch.UI.ContextWheel
             {
                 if (SketchInteractableSelection.Instance.HasSelection)
                 {
-                    foreach (var obj in SketchInteractableSelection.Instance.SelectedObjects)
+                    foreach (var selectedObject in SketchInteractableSelection.Instance.SelectedObjects)
                     {
-                        if (obj != null)
+                        if (selectedObject != null)
                         {
-                            obj.SetSelectionMode(InteractableFocusStateType.Displaying);
+                            selectedObject.SetSelectionMode(InteractableFocusStateType.Displaying);
                         }
                     }
                 }
