@@ -24,17 +24,17 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         /// </summary>
         protected override void InitStandaloneLODs()
         {
-            GameObject root1 = new GameObject("LOD_" + this._targetDesignID);
-            root1.transform.parent = null;
-            root1.transform.position = Vector3.zero;
-            root1.transform.rotation = Quaternion.identity;
-            root1.transform.localScale = Vector3.one;
+            GameObject lodRoot = new GameObject("LOD_" + this._targetDesignID);
+            lodRoot.transform.parent = null;
+            lodRoot.transform.position = Vector3.zero;
+            lodRoot.transform.rotation = Quaternion.identity;
+            lodRoot.transform.localScale = Vector3.one;
             // Must run before the branch below, which reads _isDeviceLowMemory.
             GetDeviceMemoryTable();
-            MeshFilter componentInChildren = this._combinerRoot.GetComponentInChildren<MeshFilter>();
-            if ((Object)componentInChildren != (Object)null)
+            MeshFilter sourceMeshFilter = this._combinerRoot.GetComponentInChildren<MeshFilter>();
+            if (sourceMeshFilter != null)
             {
-                Material[] sharedMaterials = componentInChildren.GetComponent<MeshRenderer>().sharedMaterials;
+                Material[] sharedMaterials = sourceMeshFilter.GetComponent<MeshRenderer>().sharedMaterials;
                 // Materials are always instantiated per LOD object, so edits to them do not reach
                 // the source renderer's shared materials.
                 Material[] materialArray = new Material[sharedMaterials.Length];
@@ -44,17 +44,17 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 // duplicating it, so the two share one mesh asset.
                 if (_isDeviceLowMemory)
                 {
-                    this.CreateLODObject(this._targetDesignID, componentInChildren.sharedMesh, materialArray, root1.transform);
+                    this.CreateLODObject(this._targetDesignID, sourceMeshFilter.sharedMesh, materialArray, lodRoot.transform);
                 }
                 else
                 {
-                    this.CreateLODObject(this._targetDesignID, Object.Instantiate<Mesh>(componentInChildren.sharedMesh), materialArray, root1.transform);
+                    this.CreateLODObject(this._targetDesignID, Object.Instantiate<Mesh>(sourceMeshFilter.sharedMesh), materialArray, lodRoot.transform);
                 }
             }
             else
-                this.CreateLODObject(this._targetDesignID, (Mesh)null, (Material[])null, root1.transform);
+                this.CreateLODObject(this._targetDesignID, null, null, lodRoot.transform);
 
-            DesignDisplayFSMHelper.SetNestedLayer(root1, this._combinerRoot.gameObject.layer);
+            DesignDisplayFSMHelper.SetNestedLayer(lodRoot, this._combinerRoot.gameObject.layer);
             Vector3 localPosition = Vector3.zero;
             Quaternion localRotation = Quaternion.identity;
             Vector3 localScale = Vector3.one;
@@ -65,13 +65,13 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
             localPosition = parent.position;
             localRotation = parent.rotation;
             localScale = parent.localScale;
-            root1.transform.position = localPosition;
-            root1.transform.rotation = localRotation;
-            root1.transform.localScale = localScale;
+            lodRoot.transform.position = localPosition;
+            lodRoot.transform.rotation = localRotation;
+            lodRoot.transform.localScale = localScale;
             // The combiner root is hidden so only the standalone LOD copy renders.
             this._combinerRoot.gameObject.SetActive(false);
-            this._localDataBlackBoard.TryAddData("DesignDisplayFSM_StandaloneLODObject", root1);
-            this._localEventNotifier.NotifyEvent("DesignDisplayFSMEvent_OnStandaloneLODCreated", root1);
+            this._localDataBlackBoard.TryAddData("DesignDisplayFSM_StandaloneLODObject", lodRoot);
+            this._localEventNotifier.NotifyEvent("DesignDisplayFSMEvent_OnStandaloneLODCreated", lodRoot);
         }
 
         /// <summary>
