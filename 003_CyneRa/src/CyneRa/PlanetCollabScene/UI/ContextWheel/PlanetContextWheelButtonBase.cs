@@ -81,7 +81,7 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 				if (actionData.actionSprite != null)
 				{
 					iconImage.sprite = actionData.actionSprite;
-					((Graphic)iconImage).color = new Color(255f, 255f, 255f);
+					iconImage.color = new Color(255f, 255f, 255f);
 				}
 			}
 			else
