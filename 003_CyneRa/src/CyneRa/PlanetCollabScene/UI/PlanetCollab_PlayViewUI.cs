@@ -254,7 +254,7 @@ namespace CyneRa.PlanetCollabScene.UI
                         // Selecting the player's own animator object appears to keep it from being
                         // picked while clicking is turned off.
                         _externalEventNotifier.NotifyEvent("PlanetCollab_OnSelectObject",
-                            ((Component)currentPlayerController.GetAnimator()).gameObject.transform);
+                            currentPlayerController.GetAnimator().gameObject.transform);
                         _externalEventNotifier.NotifyEvent("PlanetCollab_SetSelectOnClick", false);
                         _externalEventNotifier.NotifyEvent("PlanetCollab_SetEnableHighlight", false);
                         _externalEventNotifier.NotifyEvent("PlanetCollab_CurrentPlayMode", PlanetPlayStateGameMode.ghost);
@@ -285,7 +285,7 @@ namespace CyneRa.PlanetCollabScene.UI
                     {
                         PlanetPlayerController currentPlayerController = localPlayerController as PlanetPlayerController;
                         _externalEventNotifier.NotifyEvent("PlanetCollab_OnUnselectObject",
-                            ((Component)currentPlayerController.GetAnimator()).gameObject.transform);
+                            currentPlayerController.GetAnimator().gameObject.transform);
                         _externalEventNotifier.NotifyEvent("PlanetCollab_SetSelectOnClick", true);
                         _externalEventNotifier.NotifyEvent("PlanetCollab_SetEnableHighlight", true);
                         _externalEventNotifier.NotifyEvent("PlanetCollab_CurrentPlayMode", PlanetPlayStateGameMode.normal);
