@@ -76,12 +76,12 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                     // Rebuilds the queue in the order of _regenerateStateQueue, keeping only the
                     // names that exist in _runtimeStateDictionary; if none match, the index [0]
                     // below throws.
-                    foreach (var t1 in _regenerateStateQueue)
+                    foreach (var queuedState in _regenerateStateQueue)
                     {
-                        foreach (var t in _runtimeStateDictionary)
+                        foreach (var stateEntry in _runtimeStateDictionary)
                         {
-                            if (t1.GetStateName != t.Key) continue;
-                            _runtimeStateQueue.Add(t.Value);
+                            if (queuedState.GetStateName != stateEntry.Key) continue;
+                            _runtimeStateQueue.Add(stateEntry.Value);
                             break;
                         }
                     }
@@ -96,12 +96,12 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                     _runtimeStateQueue.Clear();
                     // Same name-matching rebuild as the regenerate case, in the order the caller
                     // supplied.
-                    foreach (var t1 in stateQueue)
+                    foreach (var queuedState in stateQueue)
                     {
-                        foreach (var t in _runtimeStateDictionary)
+                        foreach (var stateEntry in _runtimeStateDictionary)
                         {
-                            if (t1.GetStateName != t.Key) continue;
-                            _runtimeStateQueue.Add(t.Value);
+                            if (queuedState.GetStateName != stateEntry.Key) continue;
+                            _runtimeStateQueue.Add(stateEntry.Value);
                             break;
                         }
                     }
