@@ -22,8 +22,8 @@ public class MouseRotation : MonoBehaviour
             transform.DOKill();
         }
         
-        var pressedMouseThisFrame2 = Input.GetMouseButton(0);
-        if (pressedMouseThisFrame2)
+        var isMouseHeld = Input.GetMouseButton(0);
+        if (isMouseHeld)
         {
             var mouseY = Input.GetAxis("Mouse Y");
             var mouseX = -Input.GetAxis("Mouse X");
