@@ -267,13 +267,13 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         selectedObjects.Clear();
       }
 
-      void ToggleSelection(Transform transform, bool forceSelection)
+      void ToggleSelection(Transform targetTransform, bool forceSelection)
       {
-        HighlightEffect hfx = transform.GetComponent<HighlightEffect>();
+        HighlightEffect hfx = targetTransform.GetComponent<HighlightEffect>();
         if (hfx == null)
         {
-          HighlightEffect parentHfx = transform.GetComponentInParent<HighlightEffect>();
-          if (parentHfx != null && parentHfx.Includes(transform))
+          HighlightEffect parentHfx = targetTransform.GetComponentInParent<HighlightEffect>();
+          if (parentHfx != null && parentHfx.Includes(targetTransform))
           {
             // parent includes the object
             hfx = parentHfx;
@@ -288,7 +288,7 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
           else
           {
             // add new effect
-            hfx = transform.gameObject.AddComponent<HighlightEffect>();
+            hfx = targetTransform.gameObject.AddComponent<HighlightEffect>();
             hfx.camerasLayerMask = _baseEffect.camerasLayerMask;
             hfx.ignoreObjectVisibility = _baseEffect.ignoreObjectVisibility;
             // A newly added effect starts from the base effect's settings: they are saved into
@@ -314,14 +314,14 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
           {
             // The selection handlers run before any state changes, so a veto returns early and
             // leaves the effect untouched.
-            if (OnObjectSelected != null && !OnObjectSelected(transform.gameObject))
+            if (OnObjectSelected != null && !OnObjectSelected(targetTransform.gameObject))
             {
               return;
             }
           }
           else
           {
-            if (OnObjectUnSelected != null && !OnObjectUnSelected(transform.gameObject))
+            if (OnObjectUnSelected != null && !OnObjectUnSelected(targetTransform.gameObject))
             {
               return;
             }
@@ -678,16 +678,16 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         }
         hfx.Refresh(false);
       }
-      public void UnselectObject(Transform transform)
+      public void UnselectObject(Transform targetTransform)
       {
-        if (transform == null)
+        if (targetTransform == null)
         {
           return;
         }
-        HighlightEffect hfx = transform.GetComponent<HighlightEffect>();
+        HighlightEffect hfx = targetTransform.GetComponent<HighlightEffect>();
         if (hfx == null)
         {
-          hfx = transform.GetComponentInParent<HighlightEffect>();
+          hfx = targetTransform.GetComponentInParent<HighlightEffect>();
           if (hfx == null)
           {
             // not found / not included
@@ -696,24 +696,24 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
         }
         if (hfx.isSelected)
         {
-          ToggleSelection(transform, false);
+          ToggleSelection(targetTransform, false);
           // The hover effect is cleared so it does not keep pointing at the object that was just
           // deselected.
           SwitchesObject(null);
         }
       }
 
-      public void ToggleHighlight(Transform transform, bool state)
+      public void ToggleHighlight(Transform targetTransform, bool state)
       {
-        if (transform == null)
+        if (targetTransform == null)
         {
           return;
         }
-        HighlightEffect hfx = transform.GetComponent<HighlightEffect>();
+        HighlightEffect hfx = targetTransform.GetComponent<HighlightEffect>();
         if (hfx == null)
         {
-          HighlightEffect parentHfx = transform.GetComponentInParent<HighlightEffect>();
-          if (parentHfx != null && parentHfx.Includes(transform))
+          HighlightEffect parentHfx = targetTransform.GetComponentInParent<HighlightEffect>();
+          if (parentHfx != null && parentHfx.Includes(targetTransform))
           {
             // parent includes the object
             hfx = parentHfx;
@@ -721,12 +721,12 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
           else
           {
             // add new effect
-            if (transform.GetComponentInChildren<Renderer>() == null)
+            if (targetTransform.GetComponentInChildren<Renderer>() == null)
             {
-              Debug.LogWarning(transform.name + " has no renderers for HighlightEffect.");
+              Debug.LogWarning(targetTransform.name + " has no renderers for HighlightEffect.");
               return;
             }
-            hfx = transform.gameObject.AddComponent<HighlightEffect>();
+            hfx = targetTransform.gameObject.AddComponent<HighlightEffect>();
             hfx.camerasLayerMask = _baseEffect.camerasLayerMask;
             hfx.ignoreObjectVisibility = _baseEffect.ignoreObjectVisibility;
             hfx.previousSettings = ScriptableObject.CreateInstance<HighlightProfile>();
