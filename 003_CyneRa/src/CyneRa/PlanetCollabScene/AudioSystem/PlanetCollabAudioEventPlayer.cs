@@ -126,9 +126,9 @@ namespace CyneRa.PlanetCollabScene.AudioSystem
 
                 _loopingAudioLibrary.Add(data.CustomStringData, player);
             }
-            else if (eventData is Transform transform)
+            else if (eventData is Transform sourceTransform)
             {
-                player.FireEvent(_audioEventDictionary[audioKey], transform);
+                player.FireEvent(_audioEventDictionary[audioKey], sourceTransform);
             }
             else if (eventData == null)
             {
