@@ -14,7 +14,7 @@ namespace CyneRa.PlanetCollabScene.AudioSystem
         
         private WaitForSeconds checkTime = new WaitForSeconds(0.5f);
 
-        public void FireEvent(PlanetCollabAudioEvent audioEvent, Transform transform = null)
+        public void FireEvent(PlanetCollabAudioEvent audioEvent, Transform sourceTransform = null)
         {
             _audioSource.clip = audioEvent.audioClip;
             _audioSource.outputAudioMixerGroup = audioEvent.mixerGroup;
@@ -23,11 +23,11 @@ namespace CyneRa.PlanetCollabScene.AudioSystem
 
             // Spatial settings are only set when a position is given; otherwise the source keeps
             // its existing blend.
-            if (audioEvent.positionalAudio && transform != null)
+            if (audioEvent.positionalAudio && sourceTransform != null)
             {
                 _audioSource.spatialize = true;
                 _audioSource.spatialBlend = 1f;
-                this.transform.position = transform.position;
+                this.transform.position = sourceTransform.position;
             }
 
             // Looping players never start the self-destroy routine, so they stay alive until
