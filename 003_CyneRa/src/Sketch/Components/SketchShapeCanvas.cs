@@ -566,9 +566,9 @@ namespace Sketch.Components
                     if (entry.Value == null)
                     {
                         string path = "";
-                        for (Transform transform = this.transform; transform != null; transform = transform.parent)
+                        for (Transform ancestor = this.transform; ancestor != null; ancestor = ancestor.parent)
                         {
-                            path = transform.name + "/" + path;
+                            path = ancestor.name + "/" + path;
 
                         }
 
