@@ -69,7 +69,7 @@ namespace WindowsUpdate {
         /// "1.2.3.x" both give null, which Compare reports as a failed comparison.
         /// </summary>
         public static int[] ParseVersionNumber(string name) {
-            int[] array = new int[4];
+            int[] numbers = new int[4];
             string[] bits = name.Trim().Split(new char[]{'.'});
             if (bits.Length != 4)
                 return null;
@@ -78,9 +78,9 @@ namespace WindowsUpdate {
                 int val;
                 if (!int.TryParse(bits[i], out val))
                     return null;
-                array[i] = val;
+                numbers[i] = val;
             }
-            return array;
+            return numbers;
         }
 
         /// <summary>
