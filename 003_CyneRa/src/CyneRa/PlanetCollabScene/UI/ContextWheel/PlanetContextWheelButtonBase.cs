@@ -39,7 +39,7 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 			if (actionData != null)
 			{
 				LocalizedTextExtension textLocalizer = textMesh.GetComponent<LocalizedTextExtension>();
-				if ((bool)textLocalizer)
+				if (textLocalizer)
 				{
 					textLocalizer.LocalisedKey = actionData.actionName;
 					textLocalizer.GetCacheData();
@@ -50,25 +50,25 @@ namespace CyneRa.PlanetCollabScene.UI.ContextWheel
 				LocalContextWheelAction.OnActionInit(parentContextWheel, this);
 				// Ping is disabled only when the settings are on the blackboard and forbid pings.
 				// If the settings are missing, the button stays usable.
-				if (actionData is PlanetContextWheelPingAction && _externalDataBlackboard.TryGetData("PlanetCollab_CurrentPlanetConfigSettings", out var data) && !(data as PlanetCollabConfigSettings).PlayerComm_AllowPing)
+				if (actionData is PlanetContextWheelPingAction && _externalDataBlackboard.TryGetData("PlanetCollab_CurrentPlanetConfigSettings", out var pingSettings) && !(pingSettings as PlanetCollabConfigSettings).PlayerComm_AllowPing)
 				{
 					m_button.interactable = false;
 				}
-				if (actionData is PlanetContextWheelBuildAction && _externalDataBlackboard.TryGetData("PlanetCollab_CurrentPlanetConfigSettings", out var data2))
+				if (actionData is PlanetContextWheelBuildAction && _externalDataBlackboard.TryGetData("PlanetCollab_CurrentPlanetConfigSettings", out var buildSettings))
 				{
 					// SchoolUserOnly and AdminOnly disable the button only when the role flag is
 					// found and false; a missing flag leaves it enabled. NoOne always disables it.
 					// Other strategies leave it unchanged.
-					switch ((data2 as PlanetCollabConfigSettings).DesignSetting_AddingStrategy)
+					switch ((buildSettings as PlanetCollabConfigSettings).DesignSetting_AddingStrategy)
 					{
 					case PlanetDesignAddStrategy.SchoolUserOnly:
-						if (_externalDataBlackboard.TryGetData("PlanetCollab_ME_IsSchoolUser", out var data3) && !(bool)data3)
+						if (_externalDataBlackboard.TryGetData("PlanetCollab_ME_IsSchoolUser", out var isSchoolUser) && !(bool)isSchoolUser)
 						{
 							m_button.interactable = false;
 						}
 						break;
 					case PlanetDesignAddStrategy.AdminOnly:
-						if (_externalDataBlackboard.TryGetData("PlanetCollab_ME_IsAdmin", out var data4) && !(bool)data4)
+						if (_externalDataBlackboard.TryGetData("PlanetCollab_ME_IsAdmin", out var isAdmin) && !(bool)isAdmin)
 						{
 							m_button.interactable = false;
 						}
