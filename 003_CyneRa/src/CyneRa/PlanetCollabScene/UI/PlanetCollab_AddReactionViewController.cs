@@ -277,9 +277,9 @@ namespace CyneRa.PlanetCollabScene.UI
                         {
                             var hasFoundMatchingReactions = false;
 
-                            if (aData.TryGetValue("reactions", out var result2))
+                            if (aData.TryGetValue("reactions", out var reactionsValue))
                             {
-                                if (result2 is Dictionary<string, object> reactionsData)
+                                if (reactionsValue is Dictionary<string, object> reactionsData)
                                 {
                                     // The counts are reset to zero on every fetch, so slots
                                     // missing from the reply read as zero.
@@ -287,18 +287,18 @@ namespace CyneRa.PlanetCollabScene.UI
                                 
                                     foreach (var reactionPair in reactionsData)
                                     {
-                                        if (int.TryParse(reactionPair.Key, out int result3))
+                                        if (int.TryParse(reactionPair.Key, out int reactionSlot))
                                         {
                                             // A numeric key outside 0 to 5 throws here, because
                                             // only those keys exist.
-                                            _tempReactionCount[result3] += System.Convert.ToInt32(reactionPair.Value);
+                                            _tempReactionCount[reactionSlot] += System.Convert.ToInt32(reactionPair.Value);
                                             hasFoundMatchingReactions = true;
                                             // Each reaction key that is returned turns on its
                                             // toggle in the view.
                                             _localEventNotifier.NotifyEvent(NotifyEventName.PlanetCollab_UpdateUIView,
                                                 new CustomEventData
                                                 {
-                                                    CustomIntData = result3,
+                                                    CustomIntData = reactionSlot,
                                                 });
                                         }
                                     }
