@@ -37,18 +37,18 @@ namespace CyneRa.PlanetCollabScene.ActionDrivenObject
                 Material[] sharedMaterials = sourceMeshFilter.GetComponent<MeshRenderer>().sharedMaterials;
                 // Materials are always instantiated per LOD object, so edits to them do not reach
                 // the source renderer's shared materials.
-                Material[] materialArray = new Material[sharedMaterials.Length];
+                Material[] lodMaterials = new Material[sharedMaterials.Length];
                 for (int index = 0; index < sharedMaterials.Length; ++index)
-                    materialArray[index] = Object.Instantiate<Material>(sharedMaterials[index]);
+                    lodMaterials[index] = Object.Instantiate<Material>(sharedMaterials[index]);
                 // On low-memory devices the LOD object reuses the source mesh instead of
                 // duplicating it, so the two share one mesh asset.
                 if (_isDeviceLowMemory)
                 {
-                    this.CreateLODObject(this._targetDesignID, sourceMeshFilter.sharedMesh, materialArray, lodRoot.transform);
+                    this.CreateLODObject(this._targetDesignID, sourceMeshFilter.sharedMesh, lodMaterials, lodRoot.transform);
                 }
                 else
                 {
-                    this.CreateLODObject(this._targetDesignID, Object.Instantiate<Mesh>(sourceMeshFilter.sharedMesh), materialArray, lodRoot.transform);
+                    this.CreateLODObject(this._targetDesignID, Object.Instantiate<Mesh>(sourceMeshFilter.sharedMesh), lodMaterials, lodRoot.transform);
                 }
             }
             else
