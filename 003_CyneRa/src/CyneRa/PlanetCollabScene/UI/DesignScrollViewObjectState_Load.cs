@@ -30,7 +30,7 @@ namespace CyneRa.PlanetCollabScene.UI
 		{
 			// Expects the (uid, status, texture) reply tuple from Preload; if data is missing,
 			// Value throws.
-			ValueTuple<string, int, Texture2D>? valueTuple = dataObj as ValueTuple<string, int, Texture2D>?;
+			ValueTuple<string, int, Texture2D>? reply = dataObj as ValueTuple<string, int, Texture2D>?;
 			object designInfoData;
 			if (this._localDataBlackBoard.TryGetData("DesignScrollViewObjectFSM_DesignInfo", out designInfoData))
 			{
@@ -38,7 +38,7 @@ namespace CyneRa.PlanetCollabScene.UI
 				if (designInfo != null)
 				{
 					designInfo.waitingForResponse = false;
-					designInfo.snapshotTexture = valueTuple.Value.Item3;
+					designInfo.snapshotTexture = reply.Value.Item3;
 					this._localEventNotifier.NotifyEvent("OnStateComplete", true);
 					return;
 				}
