@@ -85,14 +85,14 @@ namespace CyneRa.PlanetCollabScene.UI
 			{
 				return;
 			}
-			ValueTuple<string, int, Texture2D>? valueTuple = data as ValueTuple<string, int, Texture2D>?;
-			if (valueTuple == null)
+			ValueTuple<string, int, Texture2D>? reply = data as ValueTuple<string, int, Texture2D>?;
+			if (reply == null)
 			{
 				return;
 			}
-			string replyUid = valueTuple.Value.Item1;
-			int replyStatus = valueTuple.Value.Item2;
-			Texture2D replyTexture = valueTuple.Value.Item3;
+			string replyUid = reply.Value.Item1;
+			int replyStatus = reply.Value.Item2;
+			Texture2D replyTexture = reply.Value.Item3;
 			Debug.Log(string.Format("textureSize: {0}", (replyTexture != null) ? replyTexture.texelSize.ToString() : "null"));
 			if (replyStatus != 3)
 			{
