@@ -37,16 +37,16 @@ namespace CyneRa.PlanetCollabScene.UI
 			}
 			// Any data that is not exactly this four-item tuple is ignored and the previous
 			// contents stay.
-			ValueTuple<int, string, DesignInfo, DesignComplexityInfo>? valueTuple = dataObj as ValueTuple<int, string, DesignInfo, DesignComplexityInfo>?;
-			if (valueTuple == null)
+			ValueTuple<int, string, DesignInfo, DesignComplexityInfo>? receivedData = dataObj as ValueTuple<int, string, DesignInfo, DesignComplexityInfo>?;
+			if (receivedData == null)
 			{
 				return;
 			}
-			ValueTuple<int, string, DesignInfo, DesignComplexityInfo>? valueTuple2 = valueTuple;
-			this._complexityPopupType = valueTuple2.Value.Item1;
-			this._planetDesignUid = valueTuple2.Value.Item2;
-			this._targetDesign = valueTuple2.Value.Item3;
-			this._complexityInfo = valueTuple2.Value.Item4;
+			ValueTuple<int, string, DesignInfo, DesignComplexityInfo>? popupData = receivedData;
+			this._complexityPopupType = popupData.Value.Item1;
+			this._planetDesignUid = popupData.Value.Item2;
+			this._targetDesign = popupData.Value.Item3;
+			this._complexityInfo = popupData.Value.Item4;
 			this.InitUIElements();
 		}
 
