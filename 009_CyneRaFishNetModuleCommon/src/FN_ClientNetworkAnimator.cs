@@ -129,14 +129,14 @@ namespace CyneRa.FishNetModule.Common
                 return;
             }
 
-            FN_ClientNetworkAnimatorParameter newBool = new FN_ClientNetworkAnimatorParameter
+            FN_ClientNetworkAnimatorParameter newInt = new FN_ClientNetworkAnimatorParameter
             {
                 parameterHashKey = hashId,
                 type = NetworkAnimatorParameterType.IntType,
                 parameterIntValue = toValue,
             };
 
-            SetChange(newBool);
+            SetChange(newInt);
         }
 
         /// <summary>
@@ -151,14 +151,14 @@ namespace CyneRa.FishNetModule.Common
                 return;
             }
 
-            FN_ClientNetworkAnimatorParameter newBool = new FN_ClientNetworkAnimatorParameter
+            FN_ClientNetworkAnimatorParameter newFloat = new FN_ClientNetworkAnimatorParameter
             {
                 parameterHashKey = hashId,
                 type = NetworkAnimatorParameterType.FloatType,
                 parameterFloatValue = toValue,
             };
 
-            SetChange(newBool);
+            SetChange(newFloat);
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace CyneRa.FishNetModule.Common
 
             // Damp and delta are replayed as given on the remote SetFloat, so the delta is the
             // sender's frame time, not the receiver's.
-            FN_ClientNetworkAnimatorParameter newBool = new FN_ClientNetworkAnimatorParameter
+            FN_ClientNetworkAnimatorParameter newFloat = new FN_ClientNetworkAnimatorParameter
             {
                 parameterHashKey = hashId,
                 type = NetworkAnimatorParameterType.FloatType,
@@ -184,7 +184,7 @@ namespace CyneRa.FishNetModule.Common
                 parameterDeltaValue = deltaTime,
             };
 
-            SetChange(newBool);
+            SetChange(newFloat);
         }
 
         /// <summary>
@@ -214,14 +214,14 @@ namespace CyneRa.FishNetModule.Common
                 return;
             }
 
-            FN_ClientNetworkAnimatorParameter newBool = new FN_ClientNetworkAnimatorParameter
+            FN_ClientNetworkAnimatorParameter newString = new FN_ClientNetworkAnimatorParameter
             {
                 parameterHashKey = hashId,
                 type = NetworkAnimatorParameterType.StringType,
                 parameterStringValue = toValue,
             };
 
-            SetChange(newBool);
+            SetChange(newString);
         }
 
 
