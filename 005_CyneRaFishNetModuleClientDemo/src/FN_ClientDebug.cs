@@ -137,17 +137,17 @@ namespace CyneRa.FishNetModule.Client.Demo
 
                 case FN_Event_Common.FN_Event_OnNetworkObjectSpawned:
 
-                    FN_ClientNetworkObject testObject1 = (FN_ClientNetworkObject)eventData;
+                    FN_ClientNetworkObject spawnedObject = (FN_ClientNetworkObject)eventData;
                     // Attaches the demo animator before logging, so a spawned object that requests
                     // animator sync gets a visible animated child.
-                    HandlesAnimator(testObject1);
-                    _debugConsoleLogs.Add(string.Format("[{0}][FN_Client]: object {1} from owner {2} spawned...", System.DateTime.Now.ToString("yy-MM-dd-HH-mm-ss"), testObject1.ObjectId, testObject1.OwnerId));
+                    HandlesAnimator(spawnedObject);
+                    _debugConsoleLogs.Add(string.Format("[{0}][FN_Client]: object {1} from owner {2} spawned...", System.DateTime.Now.ToString("yy-MM-dd-HH-mm-ss"), spawnedObject.ObjectId, spawnedObject.OwnerId));
                     break;
 
                 case FN_Event_Common.FN_Event_OnNetworkObjectDeSpawned:
 
-                    FN_ClientNetworkObject testObject2 = (FN_ClientNetworkObject)eventData;
-                    _debugConsoleLogs.Add(string.Format("[{0}][FN_Client]: object {1} from owner {2} de-spawned...", System.DateTime.Now.ToString("yy-MM-dd-HH-mm-ss"), testObject2.ObjectId, testObject2.OwnerId));
+                    FN_ClientNetworkObject despawnedObject = (FN_ClientNetworkObject)eventData;
+                    _debugConsoleLogs.Add(string.Format("[{0}][FN_Client]: object {1} from owner {2} de-spawned...", System.DateTime.Now.ToString("yy-MM-dd-HH-mm-ss"), despawnedObject.ObjectId, despawnedObject.OwnerId));
                     break;
 
                 case FN_ClientEvent_Common.FN_RPC_ClientEvent_OnCustomContentCalled:
