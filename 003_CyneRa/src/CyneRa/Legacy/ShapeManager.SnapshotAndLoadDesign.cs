@@ -59,7 +59,7 @@ namespace CyneRa.Legacy
 					else if (editCanvasSaveInfo.designType == EnuDesignType.Hero || _mesh != null)
 					{
 						ReferenceManagerSplash.Instance.editorShapesCamera.transform.position = focusTransform.position + DesignInfo.heroPictureAngleTweak * focusTransform.forward * 120f;
-						Vector3 lookDirection = transform.position - ReferenceManagerSplash.Instance.editorShapesCamera.transform.position;
+						Vector3 lookDirection = focusTransform.position - ReferenceManagerSplash.Instance.editorShapesCamera.transform.position;
 						ReferenceManagerSplash.Instance.editorShapesCamera.transform.rotation = Quaternion.LookRotation(Vector3.Normalize(lookDirection), Vector3.back);
 					}
 					else
