@@ -1022,28 +1022,28 @@ namespace CyneRa.Legacy
 										// Pitch falls with world Z: at z 0 it is 0.8, and it
 										// reaches 0 at z equal to ZSize.
 										float blockPitch = 0.8f - 0.8f * rayPoint.z / (float)this.voxelObject.ZSize;
-										string addSoundName = "BlockerAdd";
+										string blockSoundName = "BlockerAdd";
 										if (ReferenceManagerStart.Instance.selectableBoxAdd.isSelected)
 										{
-											addSoundName = "BlockerBoxAdd";
+											blockSoundName = "BlockerBoxAdd";
 										}
 										else if (ReferenceManagerStart.Instance.selectableSubtract.isSelected)
 										{
-											addSoundName = "BlockerSubtract";
+											blockSoundName = "BlockerSubtract";
 										}
 										else if (ReferenceManagerStart.Instance.selectableBoxSubtract.isSelected)
 										{
-											addSoundName = "BlockerSubtract";
+											blockSoundName = "BlockerSubtract";
 										}
 										else if (ReferenceManagerStart.Instance.selectablePaint.isSelected)
 										{
-											addSoundName = "BlockerPaint";
+											blockSoundName = "BlockerPaint";
 										}
 										else if (ReferenceManagerStart.Instance.selectableBoxPaint.isSelected)
 										{
-											addSoundName = "BlockerPaint";
+											blockSoundName = "BlockerPaint";
 										}
-										DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(addSoundName, 1f, new float?(blockPitch), 0f, null, null);
+										DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(blockSoundName, 1f, new float?(blockPitch), 0f, null, null);
 									}
 									if (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame is MazeMaker && (ReferenceManagerStart.Instance.selectablePaint.isSelected || ReferenceManagerStart.Instance.selectableBoxPaint.isSelected))
 									{
