@@ -2787,7 +2787,7 @@ namespace CyneRa.SvgImporter
 			{
 				componentParents[j] = j;
 			}
-			List<int> keptTriangleCorners = new List<int>(meshTriangles.Length / 3);
+			List<int> keptTriangleFirstCorners = new List<int>(meshTriangles.Length / 3);
 			for (int k = 0; k < meshTriangles.Length; k += 3)
 			{
 				int corner0 = meshTriangles[k];
@@ -2804,22 +2804,22 @@ namespace CyneRa.SvgImporter
 				// Triangles that collapse after welding add no connectivity and are ignored.
 				if (welded0 != welded1 && welded1 != welded2 && welded0 != welded2)
 				{
-					keptTriangleCorners.Add(welded0);
+					keptTriangleFirstCorners.Add(welded0);
 					JoinComponents(welded0, welded1);
 					JoinComponents(welded1, welded2);
 				}
 			}
-			if (keptTriangleCorners.Count == 0)
+			if (keptTriangleFirstCorners.Count == 0)
 			{
 				failureReason = "all " + meshTriangles.Length / 3 + " triangles collapse to nothing once vertices are welded";
 				return false;
 			}
 			HashSet<int> componentRoots = new HashSet<int>();
-			for (int l = 0; l < keptTriangleCorners.Count; l++)
+			for (int l = 0; l < keptTriangleFirstCorners.Count; l++)
 			{
-				componentRoots.Add(FindComponentRoot(keptTriangleCorners[l]));
+				componentRoots.Add(FindComponentRoot(keptTriangleFirstCorners[l]));
 			}
-			UnityEngine.Debug.Log("SVG import: at canvas scale the built solid welds to " + weldedCount + " vertices and " + keptTriangleCorners.Count + " triangles with area, forming " + componentRoots.Count + " connected components");
+			UnityEngine.Debug.Log("SVG import: at canvas scale the built solid welds to " + weldedCount + " vertices and " + keptTriangleFirstCorners.Count + " triangles with area, forming " + componentRoots.Count + " connected components");
 			MCutController mCut = MCutController.Instance;
 			// One connected component is accepted directly. Otherwise the mesh must at least split
 			// into pieces that can each be cut.
