@@ -13,7 +13,7 @@ namespace CyneRa.Legacy.PatchUpdater
 
     public class Updater
     {
-        public static string CdnServer => LocalServer.Redirect("http://cdn.cynera.com");
+        public static string CdnServer => LocalServer.Redirect("https://cdn.cynera.com");
         public static string DashServer => LocalServer.Redirect("http://dash.cynera.com");
         WindowsUpdate.VersionLib versionLib = new WindowsUpdate.VersionLib();
         WindowsUpdate.Version us;
