@@ -26,9 +26,10 @@ namespace CyneRa.DesignExport
         public static IEnumerator ExportTransformsGenerator(IEnumerable<Transform> transforms, string filepath)
         {
             // Runs before the scene is added so the exporter sees the repaired meshes. The changes
-            // act on shared meshes and materials, so they persist after export and reach every
-            // object that shares them.
-            FixMeshes(transforms);
+            // act on shared meshes, so they persist after export and reach every object that
+            // shares them; the shared materials' colours are set back once the file is written.
+            var materialColors = new Dictionary<Material, Color>();
+            FixMeshes(transforms, materialColors);
 
             // Skinned meshes are kept out of the export by disabling their renderers; only those
             // that were enabled are recorded, so renderers the caller had switched off stay off
@@ -58,6 +59,10 @@ namespace CyneRa.DesignExport
             // Yields until the save task completes, whether it succeeded or failed, so callers can
             // run this as a coroutine and wait for the file.
             yield return new WaitUntil(() => task.IsCompleted);
+            foreach (var materialColor in materialColors)
+            {
+                materialColor.Key.color = materialColor.Value;
+            }
             if (task.IsFaulted)
             {
                 Debug.LogException(task.Exception);
@@ -146,16 +151,16 @@ namespace CyneRa.DesignExport
         /// <summary>
         /// Corrects mesh layout to be consistent with the GLTF spec and proper for most other programs editing the output mesh.
         /// </summary>
-        static void FixMeshes(IEnumerable<Transform> transforms)
+        static void FixMeshes(IEnumerable<Transform> transforms, Dictionary<Material, Color> materialColors)
         {
             var meshFilters = GetUniqueMeshFiltersInChildren(transforms);
             foreach (var meshFilter in meshFilters)
             {
-                FixMesh(meshFilter);
+                FixMesh(meshFilter, materialColors);
             }
         }
 
-        static void FixMesh(MeshFilter meshFilter)
+        static void FixMesh(MeshFilter meshFilter, Dictionary<Material, Color> materialColors)
         {
             var mesh = meshFilter.sharedMesh;
 
@@ -179,10 +184,14 @@ namespace CyneRa.DesignExport
             var meshRenderer = meshFilter.GetComponent<MeshRenderer>();
             if (meshRenderer != null)
             {
-                // Each export converts the shared material colour to linear again, so exporting
-                // the same objects twice darkens the colour twice.
+                // Each shared material colour is converted to linear once, its own colour kept in
+                // materialColors to be set back after the export.
                 foreach (var material in meshRenderer.sharedMaterials)
                 {
+                    if (!materialColors.TryAdd(material, material.color))
+                    {
+                        continue;
+                    }
                     var linearColor = material.color.linear;
                     material.color = linearColor;
                 }

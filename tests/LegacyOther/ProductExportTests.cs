@@ -59,5 +59,41 @@ namespace Tests.LegacyOther
             // Colours go to the file in linear space (the export converts them), so red stays pure red.
             Assert.Contains("\"baseColorFactor\":[1,0,0,1]", json);
         }
+
+        static string ExportJson(GameObject design)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "h10-export-" + System.Guid.NewGuid().ToString("N") + ".glb");
+            var runner = new GameObject("Runner").AddComponent<Runner>();
+            bool done = false;
+            runner.StartCoroutine(Run());
+            System.Collections.IEnumerator Run()
+            {
+                yield return ExportGLTF.ExportTransformsGenerator(new[] { design.transform }, path);
+                done = true;
+            }
+            Assert.True(EngineLoop.RunUntil(() => done, 60));
+            var bytes = File.ReadAllBytes(path);
+            File.Delete(path);
+            return Encoding.UTF8.GetString(bytes, 20, (int)System.BitConverter.ToUInt32(bytes, 12));
+        }
+
+        /// <summary>Two shapes share one grey material: each export writes it in linear space once, and the scene keeps its colour.</summary>
+        [Fact]
+        public void ASharedMaterialIsConvertedOnceAndKeepsItsColour()
+        {
+            EngineLoop.Reset();
+            var grey = new Color(0.5f, 0.5f, 0.5f, 1f);
+            var design = new GameObject("Design");
+            var first = Shape("First", grey, new Vector3(2, 0, 0));
+            var second = Shape("Second", grey, new Vector3(-2, 0, 0));
+            second.GetComponent<MeshRenderer>().sharedMaterial = first.GetComponent<MeshRenderer>().sharedMaterial;
+            first.transform.SetParent(design.transform, true);
+            second.transform.SetParent(design.transform, true);
+
+            var linear = "\"baseColorFactor\":[" + grey.linear.r.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal(2, ExportJson(design).Split(linear).Length - 1);
+            Assert.Equal(2, ExportJson(design).Split(linear).Length - 1);
+            Assert.Equal(grey, first.GetComponent<MeshRenderer>().sharedMaterial.color);
+        }
     }
 }
