@@ -334,6 +334,10 @@ namespace Tests.LegacyOther
                 // (Listed among hers, newest first: made in the same second as Moon rover, it may come second.)
                 System.Func<ChallengeBrowseObject> made = () => ChallengeBrowser.Instance.missionScroller.GetComponentsInChildren<ChallengeBrowseObject>().FirstOrDefault(c => c.titleLabel.text == "Sky dome");
                 Assert.True(EngineLoop.RunUntil(() => browser.shareChallengePanel.activeSelf && made() != null, 300));
+                // Its share panel, built at once from the makers followed (listed already), shares it, not Moon rover, from alan's button.
+                LegacyScenes.Line("click " + share + "shareChallengeUserGrid/ShareUserButton/button");
+                Assert.True(EngineLoop.RunUntil(() => server.Calls("SendChallengeToUser").Count() == 3, 300));
+                Assert.Equal(server.Store.challenges.Single(m => m.title == "Sky dome").id.ToString(), server.Calls("SendChallengeToUser").Last().Form["challengeId"]);
                 // Started on a new device, where that design is hers but not yet loaded.
                 LegacyScenes.Line("click " + share + "CloseButton");
                 Application.persistentDataPath = System.IO.Directory.CreateTempSubdirectory("mission").FullName;
@@ -346,7 +350,7 @@ namespace Tests.LegacyOther
                 Assert.Equal("Sky dome", ChallengeManager.Instance.activeChallenge.title);
 
                 // alan logs in (his other messages read): the share's banner opens the mission, shared twice.
-                lock (server.Store) foreach (var n in server.Store.notifications.Where(n => n.user == 502 && n.type != "challenge_share")) n.read = true;
+                lock (server.Store) foreach (var n in server.Store.notifications.Where(n => n.user == 502 && (n.type != "challenge_share" || n.message != mission.ToString()))) n.read = true;
                 LegacyScenes.LoginOnline("alan", "alan-pw");
                 Assert.True(EngineLoop.RunUntil(() => NotificationsManager.Instance.inAppNotificationObject.activeInHierarchy, 900));
                 LegacyScenes.Line("click SocialManagers/NotificationsManager/inAppNotificationObject");

@@ -408,6 +408,9 @@ namespace CyneRa.Legacy
         {
             if (createChallengePanel.activeSelf)
             {
+                // Stored before the share panel opens, so buttons built from a list that is
+                // already filled carry the new id.
+                _lastAddedChallengeId = challengeId;
                 BackFromAddChallenge();
                 sentTween.gameObject.SetActive(false);
                 sentTween.ResetToBeginning();
@@ -432,10 +435,6 @@ namespace CyneRa.Legacy
                 sortButtonPopup.SetSelectedByTitle("new");
                 statusButtonPopup.SetSelectedByTitle("all");
                 missionScroller.Search("mine", "new", "all", 0, true);
-
-                // Stored after the share panel opens, so buttons built from a list that is already
-                // filled still carry the previous id.
-                _lastAddedChallengeId = challengeId;
             }
         }
 
