@@ -1516,8 +1516,9 @@ namespace CyneRa.Legacy
 
         /// <summary>
         /// The clone is a new unsaved design owned by the current user, with a new GUID and with
-        /// its parent set to this design's parent. Shape data round-trips through bytes, so shapes
-        /// and history are deep-copied. Animations and designImportData are shared by reference.
+        /// its parent set to this design's parent. Shape data round-trips through bytes, so shapes,
+        /// history and animations are deep-copied. designImportData, and the animations of other
+        /// designs, are shared by reference.
         /// </summary>
         public DesignInfo Clone()
         {
@@ -1591,7 +1592,8 @@ namespace CyneRa.Legacy
             clone.isShared = isShared;
             clone.designImportData = designImportData;
 
-            if (animations != null)
+            // Shape designs already have their animations from the byte round trip above.
+            if (animations != null && clone.animations.Count == 0)
             {
                 foreach (DataModelAnimation animation in animations)
                 {
