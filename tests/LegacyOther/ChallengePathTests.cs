@@ -366,7 +366,8 @@ namespace Tests.LegacyOther
         /// <summary>
         /// In the UAE regions a teacher with the install's PIN assesses, on the pupil's device, a path challenge waiting for it:
         /// the editor's mark button on the pupil's design asks for the PIN (a wrong one locks it for a moment), and the
-        /// assessment passes the challenge, kept on the server with the teacher's result and feedback.
+        /// assessment passes the challenge, kept on the server with the teacher's result and feedback. (The device holds a
+        /// truncated assessment file, which the next start passes over.)
         /// </summary>
         [Fact]
         public void ATeachersLocalAssessmentPassesAWaitingChallengeOnTheServer()
@@ -375,6 +376,8 @@ namespace Tests.LegacyOther
             try
             {
                 LegacyScenes.LoginOnline();
+                System.IO.File.WriteAllBytes(MakerAssets.PATH_ASSESSMENTS + "603", new byte[] { 0x08, 0xDB, 0x04, 0x1A, 0x03, 0x44 });
+                LegacyScenes.LoginOnline(persistentDataPath: Application.persistentDataPath);
                 SocialManager.Instance.activeRegion = EnuRegion.UAE;
                 TeacherPasswordAccess.Instance.password = SocialManager.Instance.GetMd5Hash("4321").ToUpper();
                 EngineLoop.RunFor(5f);

@@ -59,11 +59,12 @@ namespace Tests.LegacySocial
 
         /// <summary>
         /// Opens the app as the Player does with a saved user (of the app server stand-in's store) who logs in to it, and
-        /// waits until the login screen has given way to the home screen.
+        /// waits until the login screen has given way to the home screen (with a data folder, on the same device as an earlier start).
         /// </summary>
-        public static void LoginOnline(string name = "ada", string password = "ada-pw")
+        public static void LoginOnline(string name = "ada", string password = "ada-pw", string persistentDataPath = null)
         {
             EngineLoop.Reset();
+            if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.SetString("Username", name);
             PlayerPrefs.SetString("PasswordHash", AppServer.Server.Md5(password));
             PlayerPrefs.SetInt("AutoLogin", 1);

@@ -63,8 +63,8 @@ namespace CyneRa.Legacy
 		}
 
 		/// <summary>
-		/// Deserializes every file in the assessments folder. When two files share a ChallengeId,
-		/// only the first one read is kept.
+		/// Deserializes every file in the assessments folder, skipping one that does not read. When
+		/// two files share a ChallengeId, only the first one read is kept.
 		/// </summary>
 		void GetAssessmentsFromDisk()
 		{
@@ -77,7 +77,16 @@ namespace CyneRa.Legacy
 					var serializer = new DataModelSerializer();
 					MemoryStream assessmentStream = new MemoryStream(File.ReadAllBytes(file));
 					DataModelAssessment assessment = new DataModelAssessment();
-					serializer.Deserialize(assessmentStream, assessment, typeof(DataModelAssessment));
+					// A file that does not read is skipped, so the others are still read.
+					try
+					{
+						serializer.Deserialize(assessmentStream, assessment, typeof(DataModelAssessment));
+					}
+					catch (Exception e)
+					{
+						Debug.LogWarning("Failed to deserialise assessment " + file + " - exception " + e);
+						continue;
+					}
 					assessmentStream.Close();
 					// Keeps Assessments to at most one entry per ChallengeId.
 					if (GetAssessment(assessment.ChallengeId) == null)
