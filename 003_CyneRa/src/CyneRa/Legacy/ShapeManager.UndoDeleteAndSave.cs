@@ -634,10 +634,10 @@ namespace CyneRa.Legacy
 
         public void AutoSaveDesign(bool localOnly)
         {
-            // The && binds tighter than ||, so the null checks guard only the lastChange
-            // comparison; the tutorial, completion-panel and editability checks are evaluated even
-            // when shapeCanvas is null.
-            if (shapeCanvas != null && shapeCanvas.editCanvasSaveInfo != null &&
+            // Nothing is saved without a canvas and its design, nor when nothing changed since the
+            // last save, in a game's tutorial, behind the completion panel or on a design that is
+            // not editable.
+            if (shapeCanvas == null || shapeCanvas.editCanvasSaveInfo == null ||
                 (shapeCanvas.editCanvasSaveInfo.lastChange == lastChangeSaveTime) ||
                 (GameMaker.Instance.ActiveGame != null && GameMaker.Instance.ActiveGame.tutorial) ||
                 CompleteStepsHandler.Instance.completeMasterPanel.activeSelf ||
