@@ -106,10 +106,14 @@ namespace CyneRa.Legacy
         {
             int originalCount = _searchedTemplates.Count;
 
-            // Previously stored templates are prepended to the incoming page, so the loop walks
-            // old entries first; they are skipped by ListContains and only advance listIndex. With
-            // 5 stored entries and startIndex 5, the first new result lands at 5 + 5 = 10, not 5.
-            searchResults.InsertRange(0, _searchedTemplates);
+            // On the first page the stored templates (after a clear, the template entry alone) are
+            // prepended, so the loop walks them first; they are skipped by ListContains and only
+            // advance listIndex, and the first result lands after them. A later page is placed
+            // from its startIndex.
+            if (startIndex == 0)
+            {
+                searchResults.InsertRange(0, _searchedTemplates);
+            }
             int listIndex = 0;
             foreach (DesignInfo challenge in searchResults)
             {
@@ -147,7 +151,7 @@ namespace CyneRa.Legacy
             {
                 return;
             }
-            // The combined list, with the earlier entries at its front, is passed on, so
+            // The list is passed on (on the first page with the earlier entries at its front), so
             // ShowTemplates pairs list position i with startIndex + i.
             StartShowTemplates(searchResults, startIndex);
         }
