@@ -868,6 +868,9 @@ namespace CyneRa.Legacy
 		{
 			if (createGamePanel.activeSelf)
 			{
+				// This id is used for sharing, because no game is selected right after creation;
+				// it is stored before the share panel fills, whose buttons capture it.
+				_lastAddedGameId = challengeId;
 				createGamePanel.SetActive(false);
 				browserPanel.SetActive(true);
 
@@ -894,9 +897,6 @@ namespace CyneRa.Legacy
 				statusButtonPopup.SetSelectedByTitle("all");
 				// This shows the newest worldwide games so the newly added one is visible.
 				gameScroller.Search("world", "new", "all", 0, true);
-
-				// This id is used for sharing, because no game is selected right after creation.
-				_lastAddedGameId = challengeId;
 			}
 		}
 
