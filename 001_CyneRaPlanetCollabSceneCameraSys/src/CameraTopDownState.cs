@@ -113,10 +113,11 @@ namespace CyneRa.PlanetCollabScene.CameraSystem
             }
             else
             {
-                // Without a kept angle the view returns to straight down at zoom 15 with no yaw
-                // and no rotation lock.
+                // Without a kept angle the view returns to straight down at zoom 15 with no yaw;
+                // the rotation lock stays as the setting asks.
                 ResetDefaultParameter();
                 _lookAtPoint = _followTarget.position;
+                _isRotateLimit = setting.isLockRotateLimit;
 
             }
 

@@ -142,6 +142,16 @@ namespace Tests.PlanetCamera
         }
 
         [Fact]
+        public void TopDown_WithTheRotationLocked_RightDragDoesNotTurn()
+        {
+            var s = PlanetCameraScene.Load();
+            s.ChangeCameraAndWait(ChooseType.TopDown, lockRotate: true);
+            Input.SetMouseButton(1, true);
+            PlanetCameraScene.MouseMove(new Vector2(100f, 100f));
+            Assert.InRange(s.Around(Target).Pitch, 89.4f, 90f); // still straight down
+        }
+
+        [Fact]
         public void TopDown_DoubleClickOnTheTarget_FocusesOnIt()
         {
             var s = PlanetCameraScene.Load();

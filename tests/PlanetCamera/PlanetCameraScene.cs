@@ -65,7 +65,7 @@ namespace Tests.PlanetCamera
 
         public string StateName => Fsm.CurrentState == null ? null : Fsm.CurrentState.GetStateName;
 
-        public void ChangeCamera(CameraFSMSetting.CameraChooseType type, bool keepAngle = false)
+        public void ChangeCamera(CameraFSMSetting.CameraChooseType type, bool keepAngle = false, bool lockRotate = false)
         {
             External.NotifyEvent(CameraFSMConstants.CameraFSMEvent_ChangeCameraExternal, new CameraFSMSetting
             {
@@ -73,16 +73,17 @@ namespace Tests.PlanetCamera
                 orbitCameraSetting = new OrbitCameraType(OrbitCameraType.OrbitCameraChooseType.defaultOrbitalFollow),
                 targetTransform = Target,
                 isKeepPreviousAngle = keepAngle,
+                isLockRotateLimit = lockRotate,
             });
         }
 
         public bool TransitionFinished => Events.Any(e => e.Name == CameraFSMConstants.CameraFSMEvent_OnCameraTransitionFinish);
 
         /// <summary>Changes the camera and runs frames until the transition reports it has finished.</summary>
-        public void ChangeCameraAndWait(CameraFSMSetting.CameraChooseType type, bool keepAngle = false)
+        public void ChangeCameraAndWait(CameraFSMSetting.CameraChooseType type, bool keepAngle = false, bool lockRotate = false)
         {
             Events.Clear();
-            ChangeCamera(type, keepAngle);
+            ChangeCamera(type, keepAngle, lockRotate);
             EngineLoop.RunUntil(() => TransitionFinished, 300);
             EngineLoop.Frame();
         }
