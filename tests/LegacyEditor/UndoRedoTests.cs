@@ -71,6 +71,25 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
+        public void UndoOfAnItemDeleteRedonePutsTheItemBackAndRedoDeletesItAgain()
+        {
+            EditorScenes.Open();
+            EditorScenes.NewDesign();
+            var canvas = ShapeManager.Instance.shapeCanvas;
+            var item = new global::DataModel.Item { name = "Goal" };
+            var items = (canvas.editCanvasSaveInfo.gameData = new global::DataModel.DataModelGameData { items = { item } }).items;
+            // The game's history holds an item delete that was undone.
+            canvas.redoStates.Add(new DesignEditorState(item, global::DataModel.UndoRedoType.DeleteItem, 0, "maker"));
+
+            RedoThenSettle();
+            Assert.Empty(items);
+            UndoThenSettle();
+            Assert.Equal(new[] { item }, items);
+            RedoThenSettle();
+            Assert.Empty(items);
+        }
+
+        [Fact]
         public void UndoOfAColourPutsTheFormerColourBack()
         {
             EditorScenes.Open();

@@ -8,7 +8,8 @@ namespace CyneRa.Actions
 	public class GameMakerAction_DeleteItem : GameMakerAction
 	{
 		/// <summary>
-		/// Mirrors the add step: DeleteItem on execute and AddItem on undo.
+		/// Set on execute and cleared on undo; the records it clones are DeleteItem steps either
+		/// way, as the canvas undoes and redoes a step by its own type.
 		/// </summary>
 		public bool IsExecuteAction { get; private set; }
 		public GameMakerAction_DeleteItem(DesignEditorState stateInfo, ShapeCanvas targetCanvas, GameMaker targetGameMaker)
@@ -23,8 +24,8 @@ namespace CyneRa.Actions
 			LocalShapeCanvas.editCanvasSaveInfo.gameData.items.Remove(LocalDesignEditorState.itemData);
 
 			DesignEditorState tempNewRecord = CloneRecord(LocalDesignEditorState);
-			// Unlike the add step, execute fills RedoRecords and undo fills UndoRecords.
-			RedoRecords.Add(tempNewRecord);
+			// As in the add step, execute fills UndoRecords and undo fills RedoRecords.
+			UndoRecords.Add(tempNewRecord);
 
 			if (LocalGameMaker != null && LocalGameMaker.ActiveGame != null)
 			{
@@ -40,7 +41,7 @@ namespace CyneRa.Actions
 			LocalShapeCanvas.editCanvasSaveInfo.gameData.items.Add(LocalDesignEditorState.itemData);
 
 			DesignEditorState tempNewRecord = CloneRecord(LocalDesignEditorState);
-			UndoRecords.Add(tempNewRecord);
+			RedoRecords.Add(tempNewRecord);
 
 			if (LocalGameMaker != null && LocalGameMaker.ActiveGame != null)
 			{
@@ -52,7 +53,7 @@ namespace CyneRa.Actions
 
 		protected override DesignEditorState CloneRecord(DesignEditorState templateState)
 		{
-			return new DesignEditorState(templateState.itemData, (IsExecuteAction) ? UndoRedoType.DeleteItem : UndoRedoType.AddItem, 
+			return new DesignEditorState(templateState.itemData, UndoRedoType.DeleteItem, 
 				timeCode: 0, templateState.username);
 		}
 	}
