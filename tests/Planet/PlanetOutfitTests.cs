@@ -23,12 +23,13 @@ namespace Tests.Planet
         // J71/J73: the signed-in user's outfit (their hero design) loads onto their planet avatar as the planet starts:
         // the player's outfit loader takes the outfit id from the room's player list, previews the hero design, puts a
         // design display machine on each part bone, builds the hat (a user design) through it into the outfit LOD on the
-        // head bone, skips the base part as the planet asks, and reports the outfit created.
+        // head bone, puts the hair (a stock part, from its asset bundle) on the hair bone, skips the base part as the planet
+        // asks, and reports the outfit created.
         [Fact]
         public void TheLocalPlayersOutfitLoadsItsHatDesignOntoTheAvatarsHeadAsThePlanetStarts()
         {
             var hero = new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero };
-            hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup> { new DataHeroPartSetup { meshUID = "m-hat" }, new DataHeroPartSetup { meshUID = "m-base" }, new DataHeroPartSetup { meshUID = "m-base2" } } };
+            hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup> { new DataHeroPartSetup { meshUID = "m-hat" }, new DataHeroPartSetup { meshUID = "m-base" }, new DataHeroPartSetup { meshUID = "m-base2" }, new DataHeroPartSetup { meshUID = "m-hair" } } };
             using var server = PlanetSceneFixture.PlanetServer();
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();
@@ -43,9 +44,18 @@ namespace Tests.Planet
             MeshManager.Instance.AddMeshData(PartMesh("m-hat", MeshType.HeroHead, "D-2"));
             MeshManager.Instance.AddMeshData(PartMesh("m-base", MeshType.Base));
             MeshManager.Instance.AddMeshData(PartMesh("m-base2", MeshType.Base));
+            MeshManager.Instance.AddMeshData(PartMesh("m-hair", MeshType.HeroHair));
 
             ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new SubModuleConfigs("PlanetCollabModuleLoader", null)));
             Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name), 300, 0.1f), PlanetSceneFixture.Errors());
+            // The asset bundle loader answers a stock part's load with the part's prefab (here a plain object).
+            var bundles = (EventNotifier)Player.SceneBuilder.Get(Player.PlanetCollabScene.Last.Prefabs.Find("OutfitStateTemplates/OutfitLoaderState_Load")
+                                                                  .GetComponent<CyneRa.Common.OutfitLoader.OutfitLoaderState_Load>(), "_assetBundleLoaderEventNotifier");
+            bundles.OnEventNotified += (name, data) =>
+            {
+                if (name == "InstantiateGameObjectAsync" && data is ValueTuple<string, string, string, string, MeshType, int, GameObject> r)
+                    bundles.NotifyEvent("InstantiateGameObjectAsyncFinish", (r.Item1, r.Item4, r.Item5, r.Item6, "", new GameObject(r.Item3)));
+            };
             var board = Player.PlanetCollabScene.Last.Board;
             PlanetPlayerController player = null;
             Assert.True(EngineLoop.RunUntil(() => board.TryGetData("PlanetCollab_LocalPlayerController", out var c) && (player = c as PlanetPlayerController) != null, 600, 0.1f), PlanetSceneFixture.Errors());
@@ -61,6 +71,7 @@ namespace Tests.Planet
             Assert.Equal(new[] { "LOD_D-2" }, head.Cast<Transform>().Select(t => t.name));
             Assert.NotNull(head.GetComponentInChildren<DesignDisplayLOD_Runtime>());
             Assert.Empty(player.transform.Find("Model/Back").Cast<Transform>());
+            Assert.NotNull(player.transform.Find("Model/Hair/m-hair"));
             Assert.Empty(player.GetComponentsInChildren<DesignDisplayFSM>(true));
         }
     }

@@ -122,10 +122,10 @@ namespace CyneRa.Common.OutfitLoader
 
             // The handler is removed before it is added again, so repeated calls with isAdd true
             // never subscribe it twice and a call with false always leaves it removed.
-            _assetBundleLoaderEventNotifier.OnEventNotified -= base.OnEventNotified;
+            _assetBundleLoaderEventNotifier.OnEventNotified -= OnEventNotified;
             if (isAdd)
             {
-                _assetBundleLoaderEventNotifier.OnEventNotified += base.OnEventNotified;
+                _assetBundleLoaderEventNotifier.OnEventNotified += OnEventNotified;
             }
         }
 
