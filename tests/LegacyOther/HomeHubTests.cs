@@ -80,6 +80,7 @@ namespace Tests.LegacyOther
                 Assert.True(EngineLoop.RunUntil(() => ChallengeManager.Instance.currentLocation != ChallengeManager.ChallengeLocation.navigationMap, 120));
                 Assert.Equal(DoorType.academy, world.heroLocation);
                 Assert.True(EngineLoop.RunUntil(() => !CameraFader.Instance.fadeSprite.gameObject.activeSelf, 120));
+                Assert.False(CameraFader.Instance.FadedOut);
 
                 // ada (level 3) is in the lab's choice room: each door opens its room, whose world button leads back to the lab,
                 // and the lab's own leads back to the hub, where the mission maker still stands. The rooms hold the server's

@@ -57,6 +57,7 @@ public bool FadedOut{get{return _fadedToBlack;}
 	/// </summary>
 	public void FadeComplete() {
 		if (_fadingToBlack) {
+			_fadedToBlack = true;
 			if (_caller.activeInHierarchy) {
 				IsoWorld.Instance.heroLocation = IsoWorld.Instance.approachingLocation;
 				_caller.SendMessage(_returnMethodName, SendMessageOptions.DontRequireReceiver);
@@ -72,9 +73,7 @@ public bool FadedOut{get{return _fadedToBlack;}
 				loadingIndicator = null;
 			}
 		}
-		// Sets _fadedToBlack even after a fade back in. It only clears again in FadeBackIn.
 		_fadingToBlack = false;
-		_fadedToBlack = true;
 	}
 	/// <summary>
 	/// Tweens this object's value for the ortho size. When the iso world camera exists, it also
