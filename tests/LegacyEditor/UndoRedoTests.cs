@@ -71,7 +71,7 @@ namespace Tests.LegacyEditor
         }
 
         [Fact]
-        public void UndoOfAnItemDeleteRedonePutsTheItemBackAndRedoDeletesItAgain()
+        public void UndoOfAnItemDeleteOrAddRedoneRepeatsTheStep()
         {
             EditorScenes.Open();
             EditorScenes.NewDesign();
@@ -87,6 +87,13 @@ namespace Tests.LegacyEditor
             Assert.Equal(new[] { item }, items);
             RedoThenSettle();
             Assert.Empty(items);
+            // An item add likewise: redone it adds the item, undone it takes it out, redone again it adds it back.
+            canvas.redoStates.Add(new DesignEditorState(item, global::DataModel.UndoRedoType.AddItem, 0, "maker"));
+            RedoThenSettle();
+            UndoThenSettle();
+            Assert.Empty(items);
+            RedoThenSettle();
+            Assert.Equal(new[] { item }, items);
         }
 
         [Fact]

@@ -8,8 +8,8 @@ namespace CyneRa.Actions
 	public class GameMakerAction_AddItem : GameMakerAction
 	{
 		/// <summary>
-		/// Set before CloneRecord is called, so the cloned record is typed AddItem on execute and
-		/// DeleteItem on undo.
+		/// Set on execute and cleared on undo; the records it clones are AddItem steps either way,
+		/// as the canvas undoes and redoes a step by its own type.
 		/// </summary>
 		public bool IsExecuteAction { get; private set; }
 		public GameMakerAction_AddItem(DesignEditorState stateInfo, ShapeCanvas targetCanvas, GameMaker targetGameMaker)
@@ -52,7 +52,7 @@ namespace CyneRa.Actions
 
 		protected override DesignEditorState CloneRecord(DesignEditorState templateState)
 		{
-			return new DesignEditorState(templateState.itemData, (IsExecuteAction) ? UndoRedoType.AddItem : UndoRedoType.DeleteItem,
+			return new DesignEditorState(templateState.itemData, UndoRedoType.AddItem,
 				timeCode: 0, templateState.username);
 		}
 	}
