@@ -81,6 +81,20 @@ namespace Tests.Sketch
         }
 
         [Fact]
+        public void APolygonDraggedAfterAClickWithNoDragIsCentredWhereItsDragBegan()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Polygon");
+            SketchHarness.Line("pick " + SketchHarness.Canvas + "SketchView/ToolBarLeft/SideDrawer/PolygonPanel/PropertyPanel/NumberOfSides 6");
+            // A click with no drag draws nothing and leaves no centre behind for the next shape.
+            SketchHarness.Click(new Vector3(3, 0, 2));
+            SketchHarness.Drag(new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0));
+            var outline = Outline(Assert.Single(DrawingManager.CurrentSketchSurface.GeneratedClosedPolygonShapes.Values));
+            Assert.Equal((0f, 0f, 4f), (outline.center.x, outline.center.z, outline.size.x));
+        }
+
+        [Fact]
         public void ADraggedCircleBecomesARoundPolygon()
         {
             SketchHarness.OpenNewSketch();

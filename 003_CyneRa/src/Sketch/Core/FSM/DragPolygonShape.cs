@@ -113,6 +113,10 @@ namespace Sketch.Core.FSM
                 // End dragging
                 if (DrawingCandidateCorners.Count < 2)
                 {
+                    // A click with no drag draws nothing; its centre is dropped so the next press
+                    // starts a fresh shape.
+                    DrawingCandidateCorners.Clear();
+                    _isDragging = false;
                     return;
                 }
 
