@@ -89,6 +89,21 @@ namespace Tests.Planet
             Assert.True(scene.Board.TryGetData("PlanetCollab_LocalPlayerController", out var player));
             Assert.NotNull(player);
         }
+        // The end of loading restores the settings a visit before saved: a render scale of its own outlasts the graphics level's.
+        [Fact]
+        public void AtTheEndOfLoadingASavedRenderScaleIsKeptOverTheSavedGraphicsLevels()
+        {
+            using var server = PlanetSceneFixture.PlanetServer();
+            var scene = PlanetSceneFixture.LoadAndInit();
+            PlayerPrefs.SetInt("PlanetCollab_PlayerPref_QualityLevel", 4);
+            PlayerPrefs.SetInt("PlanetCollab_PlayerPref_RenderScalePercentage", 50);
+            Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetCollab_TriggerLoadingDoneCutscene"), 3600));
+            EngineLoop.Frame();
+            Assert.True(scene.Board.TryGetData("PlanetCollab_DefaultScreenResolution", out var resolution));
+            Assert.Equal((((int, int))resolution).Item1 / 2, scene.Parts.DownScale.width);
+            Assert.Equal(50, PlayerPrefs.GetInt("PlanetCollab_PlayerPref_RenderScalePercentage"));
+        }
+
             [Fact]
         public void WithNoLobbyInThePlanetSummaryTheInitJoinsTheFishNetModulesDefaultLobby()
         {

@@ -113,6 +113,11 @@ namespace CyneRa.PlanetCollabScene.UI
 					int languageIndex = PlayerPrefs.HasKey("PlanetCollab_PlayerPref_Language") ? PlayerPrefs.GetInt("PlanetCollab_PlayerPref_Language") : (int)LanguageSelection.ENGLISH_UK;
 					OnLanguageChange(languageIndex);
 
+					// Read before the graphics setting because that call saves its preset's render
+					// scale over it; a saved percentage then wins, and with none the preset's stays.
+					bool hasSavedRenderScale = PlayerPrefs.HasKey("PlanetCollab_PlayerPref_RenderScalePercentage");
+					int renderScale = PlayerPrefs.GetInt("PlanetCollab_PlayerPref_RenderScalePercentage");
+
 					// Without a saved quality level, a default is picked from the platform and
 					// memory instead.
 					if (PlayerPrefs.HasKey("PlanetCollab_PlayerPref_QualityLevel"))
@@ -125,10 +130,10 @@ namespace CyneRa.PlanetCollabScene.UI
 						InitialiseGraphicSettings();
 					}
 
-					// Runs after the graphics setting because that call overwrites render scale
-					// with its preset; the saved percentage then wins.
-					int renderScale = PlayerPrefs.HasKey("PlanetCollab_PlayerPref_RenderScalePercentage") ? PlayerPrefs.GetInt("PlanetCollab_PlayerPref_RenderScalePercentage") : 100;
-					OnRenderScaleChange(renderScale);
+					if (hasSavedRenderScale)
+					{
+						OnRenderScaleChange(renderScale);
+					}
 
 					_externalBlackBoard.TryGetData("PlanetCollab_CurrentPlanetSummaryInfo", out object info);
 					PlanetSummaryInfo summaryInfo = info as PlanetSummaryInfo;
