@@ -73,17 +73,17 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
 
             if (eventName == "PlanetCollab_GraphicSettingChange")
             {
-                // eventData must be a boxed int. Levels 2 and above hide the decorations; lower
-                // levels show them.
+                // eventData must be a boxed int. Levels 2 and above show the decorations; lower
+                // levels hide them.
                 if ((int)eventData >= 2)
                 {
-                    // Collision decorations exist as objects, so they are hidden with SetActive.
+                    // Collision decorations exist as objects, so they are shown with SetActive.
                     // Otherwise the instanced draw flag is switched.
                     if (_hasCollision)
                     {
                         foreach (GameObject t in _spawnedDecorations)
                         {
-                            t.SetActive(false);
+                            t.SetActive(true);
                         }
                     }
                     else
@@ -97,7 +97,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                     {
                         foreach (GameObject t in _spawnedDecorations)
                         {
-                            t.SetActive(true);
+                            t.SetActive(false);
                         }
                     }
                     else
