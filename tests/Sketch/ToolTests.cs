@@ -174,6 +174,33 @@ namespace Tests.Sketch
             Assert.Equal(SketchStateType.Move3DShape, DrawingManager.CurrentSketchState);
         }
 
+        // A tile handed a new mesh while the picture of its last is still fetched (as the panel hands it the mesh its base data came
+        // as) fetches the new one's picture and then takes clicks.
+        [Fact]
+        public void APrimitiveTileGivenANewMeshWhileItsPictureIsFetchedFetchesThatOnesAndTakesClicks()
+        {
+            SketchHarness.OpenNewSketch();
+            var server = Tests.LegacySocial.LegacyScenes.Serve();
+            try
+            {
+                // Online, with the asset root an online login sets.
+                CyneRa.Legacy.SocialManager.Instance.m_bIsConnectedToInternet = true;
+                CyneRa.Legacy.SocialManager.Instance.m_sAssetRootUrl = server.Address + "assets/";
+                SketchHarness.ToolButton(SketchStateType.AddPrimitiveSolid);
+                var tile = Player.Commands.FindPath(SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/AddPrimitiveSolidPanel/Content/Mesh_b62bcad7-6f4b-4a87-a035-620fb84134bf")
+                    .GetComponent<StereoView_PrimitiveFakeDraggableItemUI>();
+                string id = SketchHarness.Field<CyneRa.Legacy.DataModelMesh>(tile, "_targetMeshData").uniqueID;
+                // The tile's mesh as its metadata came, with no picture yet: the picture is fetched.
+                tile.InitMeshData(new CyneRa.Legacy.DataModelMesh { uniqueID = id });
+                Assert.NotNull(SketchHarness.Field<Coroutine>(tile, "_fetchMeshThumbnailCoroutine"));
+                var fresh = new CyneRa.Legacy.DataModelMesh { uniqueID = id };
+                tile.InitMeshData(fresh);
+                Assert.True(EngineLoop.RunUntil(() => SketchHarness.Field<bool>(tile, "_isClickable"), 600), SketchHarness.Dump());
+                Assert.NotNull(fresh.GetTexture());
+            }
+            finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
+        }
+
         [Fact]
         public void TheTextToolPlacesTheTypedTextAsASolidOfItsGlyphsWhichTypingThenChanges()
         {

@@ -185,6 +185,12 @@ namespace Sketch.UI
                     TrySetMeshImage();
                     RefreshLoadingState();
                 }
+                else if (_isWaitingForImageData)
+                {
+                    // The tile was handed another mesh while this fetch ran, and InitMeshData left
+                    // its picture to this fetch; it is fetched now.
+                    _fetchMeshThumbnailCoroutine = StartCoroutine(FetchMeshThumbnail());
+                }
             }
         }
 
