@@ -8,7 +8,7 @@ using Tests.LegacyEditor;
 
 namespace Tests.LegacyOther
 {
-    /// <summary>J54, J55: a maze from the home world's game door: the templates and back, a template chosen (its path in the editor) and played once its start and finish are placed, made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, rated at its finish, then left before its finish (still complete, its best kept); the title screen's tutorial, after which the door opens the list (on a new device too), where a click selects a maze once and whose create button starts a new maze.</summary>
+    /// <summary>J54, J55: a maze from the home world's game door: the templates and back, a template chosen (its path in the editor) and played once its start and finish are placed, made in the editor with its start, a jump and its finish, played (the jump picked up on the way to the finish), made again, published (a title needed), shared and played from the game browser's list, rated at its finish, then left before its finish (still complete, its best kept), and a second made and shared from a followed maker's button; the title screen's tutorial, after which the door opens the list (on a new device too), where a click selects a maze once and whose create button starts a new maze.</summary>
     public class MazeTests : IDisposable
     {
         readonly AppServer.Server _server = Tests.LegacySocial.LegacyScenes.Serve();
@@ -64,6 +64,8 @@ namespace Tests.LegacyOther
         [Fact]
         public void AMazeMadeBehindTheGameDoorIsPlayed()
         {
+            // (Ada follows alan: the share panels list him.)
+            lock (_server.Store) _server.Store.Account("ada").follows.Add(502);
             // The hero walks in through the game door: the game browser opens on the maze, at its title screen.
             LoginToTheGameDoor();
             var maze = Assert.IsType<MazeMaker>(GameMaker.Instance.ActiveGame);
@@ -196,6 +198,21 @@ namespace Tests.LegacyOther
             Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/statusChoices/Grid/complete\nwait 2");
             lock (_server.Store) Assert.Equal(("complete", design), _server.Store.userChallenges.Where(u => u.challenge.ToString() == id && u.user == 501).Select(u => (u.status, u.design)).Single());
             Assert.True(EngineLoop.RunUntil(() => browser.gameScroller.wrapContent.transform.GetChild(0).GetComponent<GameBrowseObject>().titleLabel.text == "Leap" && !browser.gameScroller.noResultsObject.activeSelf, 600));
+            // A second maze made and published: its share panel, built at once from the makers followed (fetched for Leap's), shares
+            // it, not Leap, from alan's button.
+            Lines("click StartRoot/GameBrowser/gameBrowserPanel/browserPanel/CreateButton\nclick StartRoot/GameBrowser/gameBrowserPanel/templatePanel/MakeYourOwnButton");
+            Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled, 600), string.Join("\n", _errors));
+            foreach (var (button, x) in new[] { ("addStartPointButton", 10), ("addEndPointButton", 12) })
+            {
+                Lines(items + button);
+                ClickAt(camera, volume.GetVoxelWorldPosition(x, 20, 39) + Vector3.forward * 0.5f);
+            }
+            Lines("click StartRoot/VoxelPanel/PlayButton\nwait 1\nhold W 0.3\nwait 1\nclick SocialManagers/GameMaker/MazeMaker/endGameUiPanel/finishButton\nwait 3");
+            Assert.True(EngineLoop.RunUntil(() => browser.createGamePanel.activeSelf, 600), string.Join("\n", _errors));
+            Lines($"type {create}createGameTitleInput Leap again\ntype {create}createGameDescriptionInput Jump again\nclick {create}createClickableNext");
+            Assert.True(EngineLoop.RunUntil(() => browser.shareGamePanel.activeSelf && !browser.shareGameLoading.activeSelf, 600), string.Join("\n", _errors));
+            Lines($"click {share}shareGameUserGrid/ShareUserButton/button\nwait 1");
+            lock (_server.Store) Assert.Equal(_server.Store.challenges.Single(c => c.title == "Leap again").id.ToString(), _server.Store.notifications.Last(n => n.type == "game_share" && n.user == 502).message);
             Assert.True(_errors.Count == 0, string.Join("\n", _errors));
         }
 
