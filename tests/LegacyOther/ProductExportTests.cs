@@ -23,44 +23,8 @@ namespace Tests.LegacyOther
             return go;
         }
 
-        [Fact]
-        public void TheShapesAreWrittenAsOneGlbFile()
-        {
-            EngineLoop.Reset();
-            var design = new GameObject("Design");
-            Shape("Red", Color.red, new Vector3(2, 0, 0)).transform.SetParent(design.transform, true);
-            Shape("Blue", Color.blue, new Vector3(-2, 0, 0)).transform.SetParent(design.transform, true);
-            var path = Path.Combine(Path.GetTempPath(), "h10-export-" + System.Guid.NewGuid().ToString("N") + ".glb");
-
-            var runner = new GameObject("Runner").AddComponent<Runner>();
-            bool done = false;
-            runner.StartCoroutine(Run());
-            System.Collections.IEnumerator Run()
-            {
-                yield return ExportGLTF.ExportTransformsGenerator(new[] { design.transform }, path);
-                done = true;
-            }
-            EngineLoop.RunUntil(() => done, 60);
-
-            Assert.True(done);
-            var bytes = File.ReadAllBytes(path);
-            File.Delete(path);
-            Assert.Equal("glTF", Encoding.ASCII.GetString(bytes, 0, 4));
-            Assert.Equal(2u, System.BitConverter.ToUInt32(bytes, 4));
-            Assert.Equal((uint)bytes.Length, System.BitConverter.ToUInt32(bytes, 8));
-            var jsonLength = (int)System.BitConverter.ToUInt32(bytes, 12);
-            var json = Encoding.UTF8.GetString(bytes, 20, jsonLength);
-            // The design's transform is a node whose children are its shapes.
-            Assert.Contains("\"name\":\"Design\",\"children\":[1,2]", json);
-            Assert.Contains("\"name\":\"Red\"", json);
-            Assert.Contains("\"name\":\"Blue\"", json);
-            Assert.Contains("\"POSITION\"", json);
-            Assert.Contains("\"count\":4,\"type\":\"VEC3\"", json);
-            // Colours go to the file in linear space (the export converts them), so red stays pure red.
-            Assert.Contains("\"baseColorFactor\":[1,0,0,1]", json);
-        }
-
-        static string ExportJson(GameObject design)
+        /// <summary>Runs the export of the design as the product export's coroutine and returns the file's bytes.</summary>
+        static byte[] Export(GameObject design)
         {
             var path = Path.Combine(Path.GetTempPath(), "h10-export-" + System.Guid.NewGuid().ToString("N") + ".glb");
             var runner = new GameObject("Runner").AddComponent<Runner>();
@@ -74,7 +38,32 @@ namespace Tests.LegacyOther
             Assert.True(EngineLoop.RunUntil(() => done, 60));
             var bytes = File.ReadAllBytes(path);
             File.Delete(path);
-            return Encoding.UTF8.GetString(bytes, 20, (int)System.BitConverter.ToUInt32(bytes, 12));
+            return bytes;
+        }
+
+        static string Json(byte[] glb) => Encoding.UTF8.GetString(glb, 20, (int)System.BitConverter.ToUInt32(glb, 12));
+
+        [Fact]
+        public void TheShapesAreWrittenAsOneGlbFile()
+        {
+            EngineLoop.Reset();
+            var design = new GameObject("Design");
+            Shape("Red", Color.red, new Vector3(2, 0, 0)).transform.SetParent(design.transform, true);
+            Shape("Blue", Color.blue, new Vector3(-2, 0, 0)).transform.SetParent(design.transform, true);
+
+            var bytes = Export(design);
+            Assert.Equal("glTF", Encoding.ASCII.GetString(bytes, 0, 4));
+            Assert.Equal(2u, System.BitConverter.ToUInt32(bytes, 4));
+            Assert.Equal((uint)bytes.Length, System.BitConverter.ToUInt32(bytes, 8));
+            var json = Json(bytes);
+            // The design's transform is a node whose children are its shapes.
+            Assert.Contains("\"name\":\"Design\",\"children\":[1,2]", json);
+            Assert.Contains("\"name\":\"Red\"", json);
+            Assert.Contains("\"name\":\"Blue\"", json);
+            Assert.Contains("\"POSITION\"", json);
+            Assert.Contains("\"count\":4,\"type\":\"VEC3\"", json);
+            // Colours go to the file in linear space (the export converts them), so red stays pure red.
+            Assert.Contains("\"baseColorFactor\":[1,0,0,1]", json);
         }
 
         /// <summary>Two shapes share one grey material: each export writes it in linear space once, and the scene keeps its colour.</summary>
@@ -91,8 +80,8 @@ namespace Tests.LegacyOther
             second.transform.SetParent(design.transform, true);
 
             var linear = "\"baseColorFactor\":[" + grey.linear.r.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
-            Assert.Equal(2, ExportJson(design).Split(linear).Length - 1);
-            Assert.Equal(2, ExportJson(design).Split(linear).Length - 1);
+            Assert.Equal(2, Json(Export(design)).Split(linear).Length - 1);
+            Assert.Equal(2, Json(Export(design)).Split(linear).Length - 1);
             Assert.Equal(grey, first.GetComponent<MeshRenderer>().sharedMaterial.color);
         }
     }
