@@ -37,6 +37,9 @@ namespace Tests.CyneRaScenes
                     var entry = new V7TarEntry(TarEntryType.V7RegularFile, name) { DataStream = new MemoryStream(Encoding.UTF8.GetBytes(text)) };
                     tar.WriteEntry(entry);
                 }
+                // A folder comes as an entry of its own before its files.
+                tar.WriteEntry(new V7TarEntry(TarEntryType.Directory, "meshes/"));
+                tar.WriteEntry(new V7TarEntry(TarEntryType.V7RegularFile, "meshes/c.obj") { DataStream = new MemoryStream(Encoding.UTF8.GetBytes("v 0 0 0")) });
             }
 
             var output = Path.Combine(dir, "out");
@@ -45,6 +48,7 @@ namespace Tests.CyneRaScenes
 
             Assert.Equal("first", File.ReadAllText(Path.Combine(output, "a.txt")));
             Assert.Equal(big, File.ReadAllText(Path.Combine(output, "b.json")));
+            Assert.Equal("v 0 0 0", File.ReadAllText(Path.Combine(output, "meshes", "c.obj")));
         }
 
         [Fact]

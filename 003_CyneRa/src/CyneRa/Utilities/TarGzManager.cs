@@ -66,8 +66,9 @@ namespace CyneRa.Utilities
                 bool insideOutputDir = IsInsideDirectory(outputDir, outputFile);
                 if (insideOutputDir && !Directory.Exists(Path.GetDirectoryName(outputFile))) Directory.CreateDirectory(Path.GetDirectoryName(outputFile));
 
-                // The "./" entry names the archive root and carries no file data.
-                if (!name.Equals("./", StringComparison.InvariantCulture))
+                // A directory entry ("./", the archive root, or "meshes/") carries no file data; its
+                // folder is made above.
+                if (!name.EndsWith("/", StringComparison.InvariantCulture))
                 {
                     if (insideOutputDir)
                     {
