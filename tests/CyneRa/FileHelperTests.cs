@@ -44,6 +44,8 @@ namespace Tests.CyneRaScenes
 
             var output = Path.Combine(dir, "out");
             Directory.CreateDirectory(output);
+            // A file left from an earlier unpacking, longer than the archive's, is replaced whole.
+            File.WriteAllText(Path.Combine(output, "a.txt"), "an older and longer text");
             TarGzManager.ExtractTarGz(archive, output);
 
             Assert.Equal("first", File.ReadAllText(Path.Combine(output, "a.txt")));

@@ -72,7 +72,7 @@ namespace CyneRa.Utilities
                 {
                     if (insideOutputDir)
                     {
-                        using (var outputStream = File.Open(outputFile, FileMode.OpenOrCreate, FileAccess.Write))
+                        using (var outputStream = File.Open(outputFile, FileMode.Create, FileAccess.Write))
                         {
                             var contents = new byte[size];
                             currentStreamPosition += ReadFully(stream, contents, contents.Length);
