@@ -71,19 +71,22 @@ namespace Tests.Planet
             Assert.All(rocks, r => Assert.True(Physics.Raycast(r.transform.position + Vector3.up, Vector3.down, out var hit, 1.01f) && hit.collider.name.StartsWith("Chunk: "), r.transform.position.ToString()));
         }
 
-        // Quality culling: decorations with colliders (objects of their own) show from the medium graphics level up and hide below it.
-        [Fact]
-        public void DecorationsWithCollidersHideAtTheLowGraphicsLevelsAndShowAtTheHigherOnes()
+        // Quality culling: decorations spawned as objects of their own (with colliders, or, as the theme's rock, not instanced)
+        // show from the medium graphics level up and hide below it.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SpawnedDecorationsHideAtTheLowGraphicsLevelsAndShowAtTheHigherOnes(bool collision)
         {
             var scene = PlanetSceneFixture.Load();
             scene.WriteEnvironmentConfig(Key, Config("1.0.0"));
-            Resources.Load<GameObject>("PlanetThemes/" + Theme + "/1.0.0/Prefabs/Rock").GetComponent<PlanetEnvironment_Decorator>().hasCollision = true;
+            Resources.Load<GameObject>("PlanetThemes/" + Theme + "/1.0.0/Prefabs/Rock").GetComponent<PlanetEnvironment_Decorator>().hasCollision = collision;
             scene.External.NotifyEvent("PlanetEnvironmentFSM_INIT", new CustomEventData { CustomStringData = Key, GenericData = "1.2.0" });
             Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetEnvironmentFSM_OnComplete"), 600));
             var drawer = Object.FindObjectsOfType<PlanetEnvironment_DecorationDrawer>().Single(d => d.name.StartsWith("Rock"));
             var rocks = PlanetSceneFixture.Get<System.Collections.Generic.List<GameObject>>(drawer, "_spawnedDecorations");
             Assert.NotEmpty(rocks);
-            Assert.All(rocks, r => Assert.NotNull(r.GetComponent<MeshCollider>()));
+            Assert.All(rocks, r => Assert.Equal(collision, r.GetComponent<MeshCollider>() != null));
 
             scene.External.NotifyEvent("PlanetCollab_GraphicSettingChange", 0);
             Assert.All(rocks, r => Assert.False(r.activeSelf));

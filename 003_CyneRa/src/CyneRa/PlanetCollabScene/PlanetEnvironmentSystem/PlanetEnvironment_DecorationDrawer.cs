@@ -77,9 +77,10 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 // levels hide them.
                 if ((int)eventData >= 2)
                 {
-                    // Collision decorations exist as objects, so they are shown with SetActive.
-                    // Otherwise the instanced draw flag is switched.
-                    if (_hasCollision)
+                    // Decorations with collision or without instancing exist as objects (as
+                    // Finalise spawns them), so they are shown with SetActive. Otherwise the
+                    // instanced draw flag is switched.
+                    if (_hasCollision || !_isInstanced)
                     {
                         foreach (GameObject t in _spawnedDecorations)
                         {
@@ -93,7 +94,7 @@ namespace CyneRa.PlanetCollabScene.PlanetEnvironmentSystem
                 }
                 else
                 {
-                    if (_hasCollision)
+                    if (_hasCollision || !_isInstanced)
                     {
                         foreach (GameObject t in _spawnedDecorations)
                         {
