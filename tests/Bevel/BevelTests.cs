@@ -99,6 +99,37 @@ namespace Tests.Bevel
                 Assert.Equal(parameters.Amount, new Vector2(p.y - 0.4f, p.z + 0.4f).magnitude, 3);
         }
 
+        [Fact]
+        public async Task Chamfer_of_two_edges_in_line_cuts_their_shared_vertex_square_to_them()
+        {
+            // Two cubes side by side as one box (their inner faces left out), and its top front edge, two edges in line.
+            var verts = new List<Vector3>();
+            var tris = new List<int>();
+            foreach (var (cube, inner) in new[] { (Cube(new Vector3(-0.5f, 0f, 0f)), 0), (Cube(new Vector3(0.5f, 0f, 0f)), 1) })
+                for (int f = 0; f < 6; f++)
+                {
+                    if (f == inner) continue;
+                    int b = verts.Count;
+                    verts.AddRange(cube.vertices.Skip(f * 4).Take(4));
+                    tris.AddRange(new[] { b, b + 1, b + 2, b, b + 2, b + 3 });
+                }
+            var box = new Mesh { vertices = verts.ToArray(), triangles = tris.ToArray() };
+            box.RecalculateNormals();
+            int middle = IndexAt(box, new Vector3(0f, 0.5f, -0.5f));
+            var edges = new[] { new EdgePair(IndexAt(box, new Vector3(-1f, 0.5f, -0.5f)), middle), new EdgePair(middle, IndexAt(box, new Vector3(1f, 0.5f, -0.5f))) };
+            // The offsets are not slid along the edges between the two (the top's and the front's middle edges).
+            var parameters = BevelParams.DefaultChamfer;
+            parameters.LoopSlide = false;
+
+            var result = await BevelProcessor.ProcessAsync(box, StableEdgeHandleFactory.MintMany(box, edges), parameters);
+            Assert.True(result.Success, result.ErrorMessage);
+            // At the middle vertex the cut lies across the edge, at the amount inside the top and the front, not along the edge.
+            var points = Distinct(result.ResultSnapshot.Vertices);
+            Assert.Contains(points, p => (p - new Vector3(0f, 0.5f, -0.4f)).sqrMagnitude < Eps * Eps);
+            Assert.Contains(points, p => (p - new Vector3(0f, 0.4f, -0.5f)).sqrMagnitude < Eps * Eps);
+            Assert.DoesNotContain(points, p => Mathf.Abs(p.x) > Eps && Mathf.Abs(p.x) < 0.9f);
+        }
+
         /// <summary>The corners of a regular tetrahedron with edges of length 1.</summary>
         static readonly Vector3[] TetrahedronCorners =
         {

@@ -182,7 +182,7 @@ namespace GardaZo.Math
         /// </summary>
         public static bool ComputeMeetPointBlender(
             Vector3 vertexPos,
-            Vector3 dir1Toward,   // normalized direction from vert toward prev other-vertex
+            Vector3 dir1Toward,   // direction from prev other-vertex toward vert
             float offset1,        // offset along the first offset line
             Vector3 dir2Away,     // normalized direction from vert toward next other-vertex
             float offset2,        // offset along the second offset line
@@ -195,10 +195,10 @@ namespace GardaZo.Math
         {
             meetPoint = vertexPos;
 
-            // The angle is taken between the incoming direction and the reversed outgoing one. 0
-            // means the two edges continue straight through the vertex, and PI means they fold
-            // back on each other.
-            float miterAngle = Mathf.Acos(Mathf.Clamp(Vector3.Dot(dir1Toward.normalized, (-dir2Away).normalized), -1f, 1f));
+            // The angle is taken between the incoming direction and the outgoing one. 0 means the
+            // two edges continue straight through the vertex, and PI means they fold back on each
+            // other.
+            float miterAngle = Mathf.Acos(Mathf.Clamp(Vector3.Dot(dir1Toward.normalized, dir2Away.normalized), -1f, 1f));
 
             // Parallel case (miterAngle ~ 0)
             if (miterAngle < 0.035f)
