@@ -130,6 +130,21 @@ namespace Tests.Bevel
             Assert.DoesNotContain(points, p => Mathf.Abs(p.x) > Eps && Mathf.Abs(p.x) < 0.9f);
         }
 
+        [Fact]
+        public void Offset_points_at_a_vertex_between_faces_of_different_slopes_slide_each_leg_by_the_amount()
+        {
+            // The first face lies flat (normal up), the second slopes up and back from the vertex; every corner of each is 90 degrees.
+            Vector3 v = Vector3.zero, v1 = new Vector3(1f, 0f, 0f), v2 = new Vector3(0f, 1f, -1f);
+            Vector3 e0 = new Vector3(1f, 0f, -1f), e4 = new Vector3(0f, 0f, -1f), e3 = new Vector3(-1f, 1f, -1f), e5 = new Vector3(-1f, 0f, 0f);
+            GardaZo.Math.GeometryMath.OffsetMeetLinesPercentOrAbsolute(v, v1, v2, e0, e3, e4, e5, 0.1f, false,
+                Vector3.up, new Vector3(0f, -1f, -1f).normalized, out var off1a, out var off1b, out var off2a, out var off2b);
+
+            Assert.Equal(new Vector3(0f, 0f, -0.1f), off1a);
+            Assert.Equal(new Vector3(1f, 0f, -0.1f), off1b);
+            Assert.Equal(new Vector3(-0.1f, 0f, 0f), off2a);
+            Assert.Equal(new Vector3(-0.1f, 1f, -1f), off2b);
+        }
+
         /// <summary>The corners of a regular tetrahedron with edges of length 1.</summary>
         static readonly Vector3[] TetrahedronCorners =
         {

@@ -1107,7 +1107,7 @@ namespace GardaZo.Math
             if (!EdgeEdgeAngleLessThan180(d0, d4, faceNormal1) ||
                 !EdgeEdgeAngleLessThan180(d1, d5, faceNormal1) ||
                 !EdgeEdgeAngleLessThan180(d2, d3, faceNormal2) ||
-                !EdgeEdgeAngleLessThan180(d6, d7, faceNormal1))
+                !EdgeEdgeAngleLessThan180(d6, d7, faceNormal2))
             {
                 off1a = vPos;
                 off1b = v1Pos;
