@@ -274,6 +274,10 @@ namespace Tests.LegacyOther
                 LegacyScenes.Line("click " + Editor + "SlotTabs/LeftHandTab");
                 EngineLoop.RunFor(1f);
                 Assert.Equal(editor.GetFriendlySlotName(MeshType.HeroRightHand), editor.slotHeaderLabel.text);
+                // Its search filters the right hand's parts (none holds the word); emptied, the search lists them all again.
+                LegacyScenes.Line("type " + Editor + "PartPanel/PartScrollView/SearchInput Rocket");
+                Assert.Equal(new[] { "clear" }, Listed());
+                LegacyScenes.Line("type " + Editor + "PartPanel/PartScrollView/SearchInput");
                 // The poses tab lists the app's own pose: pressed, the hero strikes it; the auras tab's aura goes on.
                 foreach (var tab in new[] { "PoseTab", "AuraTab" })
                     foreach (var line in new[] { "SlotTabs/" + tab, "PartPanel/PartScrollView/Grid/PartButton1" }) LegacyScenes.Line("click " + Editor + line);

@@ -520,8 +520,10 @@ namespace CyneRa.Legacy
         {
             CurrentScroller.Clear();
             // An empty filter shows the cached list itself. Otherwise only meshes whose name
-            // contains the filter text are shown, and the match is case sensitive.
-            List<DataModelMesh> results = CurrentScroller.filter == string.Empty ? meshesBySlot[selectedSlot] : meshesBySlot[selectedSlot].Where(x => x.meshName.Contains(CurrentScroller.filter)).ToList();
+            // contains the filter text are shown, and the match is case sensitive. The extended hand
+            // tab filters the right hand's list, as SlotSelected shows it.
+            DataModel.MeshType actualSlot = selectedSlot == DataModel.MeshType.HeroHandExtended ? DataModel.MeshType.HeroRightHand : selectedSlot;
+            List<DataModelMesh> results = CurrentScroller.filter == string.Empty ? meshesBySlot[actualSlot] : meshesBySlot[actualSlot].Where(x => x.meshName.Contains(CurrentScroller.filter)).ToList();
 
             //cast to back to List<ISearchable>
             var objList = results.ConvertAll(x => (ISearchable)x);
