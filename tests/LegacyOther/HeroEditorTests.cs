@@ -72,6 +72,7 @@ namespace Tests.LegacyOther
             hair.designUid = "hair-design-1";
             MeshManager.Instance.initialHeroMeshUids.Add(hair.uniqueID);
             MeshManager.Instance.initialHeroMeshUids.Add(Part("voice-1", MeshType.HeroSound, 0, 0, -1).uniqueID);
+            MeshManager.Instance.initialHeroMeshUids.Add(Part("hand-1", MeshType.HeroRightHand, 0, 0, -1).uniqueID);
             // (The start's login screen comes first: it hides the editor, SocialManager.ConnectionAndAccounts.cs:88-112.)
             EngineLoop.RunFor(6f);
             // The user's hero, as the gallery holds the user's own designs.
@@ -82,6 +83,10 @@ namespace Tests.LegacyOther
             Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 300), EditorScenes.Report());
             var skinBefore = ReferenceManagerSplash.Instance.editorHero.skinColour;
+            // The extended hand tab, pressed as the editor opens (before its looks list has started), lists the right hand's parts.
+            Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/LeftHandTab");
+            EngineLoop.Frames(5);
+            Assert.Contains("hand-1", editor.partScroller.GetComponentsInChildren<HeroPartButton>().Select(b => b.GetPartId));
             Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/SlotTabs/HairTab");
             EngineLoop.Frames(5);
             var button = editor.partScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == "hair-1");

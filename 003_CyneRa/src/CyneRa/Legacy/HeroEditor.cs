@@ -710,9 +710,7 @@ namespace CyneRa.Legacy
             while (CurrentScroller.Initialized == false)
                 yield return null;
 
-            // Logs meshesBySlot[selectedSlot], which throws for HeroHandExtended because that key
-            // is absent, even though isbs came from the right hand list.
-            Debug.LogFormat("part scroller initialized! display all {0} {1} meshes", meshesBySlot[selectedSlot].Count, selectedSlot.ToString());
+            Debug.LogFormat("part scroller initialized! display all {0} {1} meshes", isbs.Count, selectedSlot.ToString());
             CurrentScroller.AddSearchResults(isbs, 0, -1);
         }
 
