@@ -271,10 +271,14 @@ namespace Tests.LegacyOther
                 foreach (var line in new[] { "hold LeftControl 0.5", "key Z" }) LegacyScenes.Line(line);
                 Assert.True(EngineLoop.RunUntil(() => editor.displayedParts.Count(p => p != null) == worn.Length && editor.loadingParts.Count == 0, 300));
                 Assert.Equal(worn, editor.displayedParts.Where(p => p != null).Select(p => p.name));
+                // (The hero panel off the world's origin, as a screen's layout may place it: the tabs move up and down alone.)
+                var heroPanel = editor.tabButtonParent.parent;
+                heroPanel.localPosition += new Vector3(-300f, 0f, 0f);
                 LegacyScenes.Line("click " + Editor + "downButton");
-                Assert.Equal((108f, true), (editor.tabButtonParent.localPosition.y, editor.upButton.activeSelf));
+                Assert.Equal((0f, 108f, true), (editor.tabButtonParent.localPosition.x, editor.tabButtonParent.localPosition.y, editor.upButton.activeSelf));
                 LegacyScenes.Line("click " + Editor + "upButton");
-                Assert.Equal((0f, true), (editor.tabButtonParent.localPosition.y, editor.downButton.activeSelf));
+                Assert.Equal((0f, 0f, true), (editor.tabButtonParent.localPosition.x, editor.tabButtonParent.localPosition.y, editor.downButton.activeSelf));
+                heroPanel.localPosition -= new Vector3(-300f, 0f, 0f);
                 // The hand tab after the skin's is the extended hand: the hand's header over the right hand's parts.
                 LegacyScenes.Line("click " + Editor + "SlotTabs/LeftHandTab");
                 EngineLoop.RunFor(1f);

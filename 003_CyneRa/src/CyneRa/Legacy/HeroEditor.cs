@@ -209,14 +209,14 @@ namespace CyneRa.Legacy
             upButton.SetActive(false);
             // Shows the first row of tabs. The down button moves the tab strip to y = 108 to show
             // the rest.
-            tabButtonParent.localPosition = new Vector2(tabButtonParent.position.x, 0f);
+            tabButtonParent.localPosition = new Vector2(tabButtonParent.localPosition.x, 0f);
             downButton.SetActive(true);
         }
 
         public void DownButtonPressed()
         {
             downButton.SetActive(false);
-            tabButtonParent.localPosition = new Vector2(tabButtonParent.position.x, 108f);
+            tabButtonParent.localPosition = new Vector2(tabButtonParent.localPosition.x, 108f);
             upButton.SetActive(true);
         }
 
