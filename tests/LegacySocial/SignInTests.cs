@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -124,6 +125,57 @@ namespace Tests.LegacySocial
             Assert.True(EngineLoop.RunUntil(() => send.IsCompleted, 3000));
             Assert.True(send.Result.IsSuccessStatusCode);
             Assert.Single(_server.Calls("Ping").Where(r => r.Verb == "GET" && r.Query == "?method=Ping"));
+        }
+
+        [Fact]
+        public void ANativeRequestIsWaitedForUpToItsTimeoutNotThreeSeconds()
+        {
+            // Frames in real time (up to 15 s): answers are handed back on the main thread.
+            void RunUntil(Func<bool> done) { for (int i = 0; i < 750 && !done(); i++) { EngineLoop.Frame(); Thread.Sleep(20); } Assert.True(done()); }
+            // The start's HttpClient test, which chooses the client, ends first.
+            bool tested = false;
+            Application.LogCallback onLog = (condition, trace, type) => tested |= condition.StartsWith("UNIFIED_HTTP - Successfully Test Finished") || condition.StartsWith("UNIFIED_HTTP - Network unavailable");
+            Application.logMessageReceived += onLog;
+            BootToLogin();
+            RunUntil(() => tested);
+            Application.logMessageReceived -= onLog;
+
+            // The native helper's end of the pipes: it takes the request line and answers it four seconds later, within the
+            // request's 20 s.
+            var pipe = SocialManager.Instance.webPipe;
+            using var requests = new NamedPipeServerStream("ME-WebPipe-Requests");
+            var accepted = requests.WaitForConnectionAsync();
+            pipe.clientRequests = new NamedPipeClientStream("ME-WebPipe-Requests");
+            pipe.clientRequests.Connect(5000);
+            accepted.Wait(5000);
+            pipe.pipeWriter = new StreamWriter(pipe.clientRequests);
+            var helper = Task.Run(async () =>
+            {
+                string id = (await new StreamReader(requests).ReadLineAsync()).Split(' ')[0];
+                await Task.Delay(4000);
+                using var reply = new NamedPipeServerStream("ME-WebPipe-" + id);
+                await reply.WaitForConnectionAsync();
+                using var writer = new StreamWriter(reply);
+                await writer.WriteLineAsync(id + " OK " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("pong")));
+            });
+            bool native = SocialManager.usingNativeRequest, unified = UnifiedHttpClient.useUnifiedHttpClient;
+            try
+            {
+                SocialManager.usingNativeRequest = true;
+                UnifiedHttpClient.useUnifiedHttpClient = false;
+                var send = UnifiedHttpClient.SendHttpRequest(new HttpRequestMessage(HttpMethod.Get, SocialManager.Instance.m_sServiceUrl + "?method=Ping"));
+                RunUntil(() => send.IsCompleted);
+                Assert.Equal("pong", send.Result?.Content.ReadAsStringAsync().Result);
+                Assert.True(helper.Wait(1000));
+            }
+            finally
+            {
+                SocialManager.usingNativeRequest = native;
+                UnifiedHttpClient.useUnifiedHttpClient = unified;
+                pipe.pipeWriter = null;
+                pipe.clientRequests.Dispose();
+                pipe.clientRequests = null;
+            }
         }
 
         [Fact]

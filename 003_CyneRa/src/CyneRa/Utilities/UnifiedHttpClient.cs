@@ -590,9 +590,9 @@ namespace CyneRa.Utilities
             Dictionary<string, string> hds = HeaderListToDictionary(requestHeaders);
             NativeWebRequest request = SocialManager.Instance.webPipe.SendHttpWebRequest(sUrl, hds, requestBody, timeout, method);
 
-            // The wait is capped at 3 seconds whatever timeout is passed in; after that the caller
-            // gets null while the native request may still be running.
-            DateTime timeOut = DateTime.Now.AddSeconds(3);
+            // The wait lasts the request's timeout; after that the caller gets null while the
+            // native request may still be running.
+            DateTime timeOut = DateTime.Now.AddSeconds(timeout);
             // Runs on a worker thread, because the polling loop blocks with Thread.Sleep.
             return await Task.Run(() => GetWebPipeRequestMessageResponse(request, timeOut));
         }
