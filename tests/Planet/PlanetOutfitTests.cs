@@ -24,12 +24,12 @@ namespace Tests.Planet
         // the player's outfit loader takes the outfit id from the room's player list, previews the hero design, puts a
         // design display machine on each part bone, builds the hat (a user design) through it into the outfit LOD on the
         // head bone, puts the hair (a stock part, from its asset bundle) on the hair bone, skips the base part as the planet
-        // asks, and reports the outfit created.
+        // asks and a part whose mesh the server no longer has, and reports the outfit created.
         [Fact]
         public void TheLocalPlayersOutfitLoadsItsHatDesignOntoTheAvatarsHeadAsThePlanetStarts()
         {
             var hero = new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero };
-            hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup> { new DataHeroPartSetup { meshUID = "m-hat" }, new DataHeroPartSetup { meshUID = "m-base" }, new DataHeroPartSetup { meshUID = "m-base2" }, new DataHeroPartSetup { meshUID = "m-hair" } } };
+            hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup> { new DataHeroPartSetup { meshUID = "m-hat" }, new DataHeroPartSetup { meshUID = "m-base" }, new DataHeroPartSetup { meshUID = "m-base2" }, new DataHeroPartSetup { meshUID = "m-hair" }, new DataHeroPartSetup { meshUID = "m-gone" } } };
             using var server = PlanetSceneFixture.PlanetServer();
             PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
             PlanetSceneFixture.Environment();

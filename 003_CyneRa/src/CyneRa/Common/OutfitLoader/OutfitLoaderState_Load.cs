@@ -372,9 +372,9 @@ namespace CyneRa.Common.OutfitLoader
                 if (meshData == null || string.IsNullOrEmpty(meshData.uniqueID))
                 {
                     Debug.LogError($"[OutfitLoaderFSM]: DataModelMesh - {meshUid} of part not found...");
-                    // An unknown mesh is skipped without decrementing the countdown, so an outfit
-                    // containing one does not reach the finish events unless other calls drive the
-                    // count down.
+                    // An unknown mesh is skipped and still counts as finished, so it does not
+                    // hold back completion.
+                    TryFinishLoading();
                     continue;
                 }
 
