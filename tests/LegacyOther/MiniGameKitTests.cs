@@ -84,6 +84,18 @@ namespace Tests.LegacyOther
                 Assert.DoesNotContain(kit.scriptEditorGrid.GetComponentsInChildren<UIPopupListEx>(), list => list.gameObject.activeInHierarchy);
                 Play();
                 Assert.Equal((0, false), (kit.GameScore, kit.endGamePanel.activeSelf));
+                // Back to making it, a lava block put beside the start: played, the hero walked onto it dies and, a second on, the game starts
+                // again with him back at the start.
+                var start = kit.mazeAvatar.transform.position;
+                var screen = ReferenceManagerSplash.Instance.editorShapesCamera.WorldToScreenPoint(start);
+                Lines("click StartRoot/gameBackToEditButton", "click SocialManagers/GameMaker/MazeMaker/ItemButtons/addLavaBlockButton", $"mouse {screen.x + 9:0} {screen.y - 5:0}", "down", "up",
+                      "click StartRoot/VoxelPanel/PlayButton", "hold D 0.1");
+                EngineLoop.RunFor(0.1f);
+                Player.Commands.Tick();
+                EngineLoop.RunFor(0.4f);
+                Assert.False(kit.mazeAvatar.gameObject.activeSelf);
+                EngineLoop.RunFor(1f);
+                Assert.True(kit.mazeAvatar.gameObject.activeSelf && kit.mazeAvatar.transform.position == start, kit.mazeAvatar.transform.position.ToString());
                 // Back to making it, its items chosen in turn (a timer, a button, a person), each put on the floor: each is the one chosen last.
                 Lines("click StartRoot/gameBackToEditButton");
                 foreach (var (item, x) in new[] { ("Timer", 1000), ("Button", 1040), ("Person", 1080) })

@@ -667,7 +667,7 @@ namespace CyneRa.Legacy
 
         /// <summary>
         /// Lava death hides the avatar and restarts after 1 s if play is still going. Zombie death
-        /// turns to the camera and zooms on the face; ZoomedOnFace later restarts the maze.
+        /// turns to the camera and zooms on the face; ZoomedOnFace later restarts the maze or game kit.
         /// </summary>
         private IEnumerator Die(string hitName)
         {
@@ -685,7 +685,14 @@ namespace CyneRa.Legacy
                 yield return new WaitForSeconds(1f);
                 if (GameMaker.Instance.gameState == GameState.Playing)
                 {
-                    (GameMaker.Instance.ActiveGame as MazeMaker).RestartMaze();
+                    if (GameMaker.Instance.ActiveGame is GameKit)
+                    {
+                        (GameMaker.Instance.ActiveGame as GameKit).RestartGame();
+                    }
+                    else
+                    {
+                        (GameMaker.Instance.ActiveGame as MazeMaker).RestartMaze();
+                    }
                 }
             }
             else if (hitName == "Zombie")
@@ -844,7 +851,14 @@ namespace CyneRa.Legacy
         {
             if (_zoomingOnFace)
             {
-                (GameMaker.Instance.ActiveGame as MazeMaker).RestartMaze();
+                if (GameMaker.Instance.ActiveGame is GameKit)
+                {
+                    (GameMaker.Instance.ActiveGame as GameKit).RestartGame();
+                }
+                else
+                {
+                    (GameMaker.Instance.ActiveGame as MazeMaker).RestartMaze();
+                }
                 ReferenceManagerSplash.Instance.editorShapesCamera.fieldOfView = 60f;
                 _zoomingOnFace = false;
             }
