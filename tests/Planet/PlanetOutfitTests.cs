@@ -74,5 +74,36 @@ namespace Tests.Planet
             Assert.NotNull(player.transform.Find("Model/Hair/m-hair"));
             Assert.Empty(player.GetComponentsInChildren<DesignDisplayFSM>(true));
         }
+
+        // J71: a hero design with no parts, on a planet that does not randomise outfits, loads as the plain body in the
+        // design's skin colour, and the outfit is reported created.
+        [Fact]
+        public void AHeroWithNoPartsLoadsThePlainBodyInItsSkinColourWhenThePlanetDoesNotRandomise()
+        {
+            var skin = new Color32(200, 150, 100, 255);
+            var hero = new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero };
+            hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup>(), skinColor = DataModelShape.Color32ToSerializableColor(skin) };
+            using var server = PlanetSceneFixture.PlanetServer();
+            PlanetSceneFixture.Planet(server).settings["PlayerOutfit_AllowRandomizeOutfit"] = "0";
+            PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
+            PlanetSceneFixture.Environment();
+            PlanetSceneFixture.SignIn();
+            lock (server.Store)
+                server.Store.designs.Add(new AppServer.Design { uid = "H-1", title = "Me", owner = 501, type = (int)EnuDesignType.Hero, created = "2024-03-01 10:00:00",
+                                                                modified = "2024-03-01 10:00:00", data = Convert.ToBase64String(hero.HeroDataToByteArray()) });
+            DesignManager.Instance.ownedDesigns.Add("H-1", hero);
+
+            ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new SubModuleConfigs("PlanetCollabModuleLoader", null)));
+            Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name), 300, 0.1f), PlanetSceneFixture.Errors());
+            var board = Player.PlanetCollabScene.Last.Board;
+            PlanetPlayerController player = null;
+            Assert.True(EngineLoop.RunUntil(() => board.TryGetData("PlanetCollab_LocalPlayerController", out var c) && (player = c as PlanetPlayerController) != null, 600, 0.1f), PlanetSceneFixture.Errors());
+            var loader = player.GetComponentInChildren<PlanetCollabOutfitLoaderFSM>(true);
+            Assert.True(EngineLoop.RunUntil(() => loader.LastLoadedOutfitID != "", 600, 0.1f), PlanetSceneFixture.Errors());
+
+            Assert.Equal("H-1", loader.LastLoadedOutfitID);
+            var body = player.transform.Find("Model/Base").GetComponent<SkinnedMeshRenderer>();
+            Assert.Equal(((Color)skin).ToString(), body.sharedMaterial.color.ToString());
+        }
     }
 }

@@ -339,22 +339,20 @@ namespace CyneRa.Common.OutfitLoader
 
         private void LoadParts(in List<DataHeroPartSetup> partDatas)
         {
-            // An empty or null part list returns before the colours are applied and before the
-            // default body is set. Nothing is decremented, so a non-random empty outfit never
-            // raises the finish events from here.
-            if (partDatas == null)
-            {
-                return;
-            }
-            if (partDatas.Count == 0)
-            {
-                return;
-            }
-
             _avatarColor.SetSkinColor(_designToLoad.heroData.skinColor != null ? (Color)DataModelShape.SerializableColorToColor32(_designToLoad.heroData.skinColor) : Color.white);
             // With no saved hair colour a fixed brown is used; with no saved skin colour, white is
             // used.
             _avatarColor.SetHairColor(_designToLoad.heroData.hairColor != null ? (Color)DataModelShape.SerializableColorToColor32(_designToLoad.heroData.hairColor) : new Color(0.60784316f, 0.37254903f, 0.05490196f));
+
+            // An empty or null part list has no part to wait for: the default body is set in the
+            // saved colours and the countdown, at zero, is taken below it so the finish events
+            // fire at once.
+            if (partDatas == null || partDatas.Count == 0)
+            {
+                LoadDefaultCostume(_avatarColor);
+                TryFinishLoading();
+                return;
+            }
 
             foreach (DataHeroPartSetup partData in partDatas)
             {
