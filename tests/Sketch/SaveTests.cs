@@ -68,5 +68,33 @@ namespace Tests.Sketch
             var surface = DrawingManager.DefaultPlaneSurfaces[0];
             Assert.Equal(4, surface.SurfaceData.SurfaceConstraintGraph.NodePoints.Count);
         }
+
+        [Fact]
+        public void ALineDeletedFromTheSketchStaysDeletedWhenTheSavedDesignReopens()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.BeginSketchOnGroundPlane();
+            SketchHarness.Tool2D("Rectangle");
+            SketchHarness.Drag(new Vector3(-1, 0, -1), new Vector3(1, 0, 0), new Vector3(3, 0, 1));
+            SketchHarness.Tool2D("Move");
+            EngineLoop.Frames(2);
+            int Lines() { return DrawingManager.DefaultPlaneSurfaces[0].SurfaceData.SurfaceConstraintGraph.NodePoints.Values.Sum(n => n.ConnectedNeighbors.Count) / 2; }
+            Assert.Equal(4, Lines());
+
+            // The front line's wheel, its "Delete line".
+            SketchHarness.RightClick(new Vector3(1, 0, -1));
+            var wheel = Object.FindObjectOfType<global::Sketch.UI.ContextWheel.SketchEdgeContextWheel>();
+            Assert.True(wheel != null && EngineLoop.RunUntil(() => wheel.HasInitialized, 120), SketchHarness.Dump());
+            SketchHarness.ClickUI(SketchHarness.Field<UnityEngine.UI.Button>(wheel.SpawnedContextButtons[2], "m_button").gameObject);
+            Assert.Equal(3, Lines());
+            SketchHarness.FinishSketch();
+            SketchHarness.Shortcut(KeyCode.S);
+            var design = DrawingManager.SketchDesignDataHandler.LoadedDesign;
+            SketchHarness.Close(true);
+
+            // Opened again for editing, the sketch's records are replayed: the deleted line stays deleted.
+            SketchHarness.Open(design);
+            Assert.Equal(3, Lines());
+        }
     }
 }

@@ -246,9 +246,14 @@ namespace Sketch.Core
                 {
                     string refEdgeId = pair.Key;
                     // Edges or nodes that are already gone are skipped, so replaying a removal
-                    // twice does not fail on missing ids.
+                    // twice does not fail on missing ids. While mass loading, the edges are in the
+                    // graph data only (painted once the load is done), so they are removed there.
                     if (!targetSurface.PaintedEdges.ContainsKey(refEdgeId))
                     {
+                        if (isMassLoading)
+                        {
+                            targetSurface.SurfaceData.SurfaceConstraintGraph.TryRemoveEdge(pair.Value.StartNodeId, pair.Value.EndNodeId);
+                        }
                         continue;
                     }
                     Sketch.Components.SketchSceneEdge targetEdge = targetSurface.PaintedEdges[refEdgeId];
