@@ -175,7 +175,8 @@ namespace Tests.Sketch
         }
 
         // A tile handed a new mesh while the picture of its last is still fetched (as the panel hands it the mesh its base data came
-        // as) fetches the new one's picture and then takes clicks.
+        // as) fetches the new one's picture and then takes clicks; a tile that waits on another tile's fetch of the same picture takes
+        // clicks once that fetch ends, even when the picture is not there.
         [Fact]
         public void APrimitiveTileGivenANewMeshWhileItsPictureIsFetchedFetchesThatOnesAndTakesClicks()
         {
@@ -197,6 +198,15 @@ namespace Tests.Sketch
                 tile.InitMeshData(fresh);
                 Assert.True(EngineLoop.RunUntil(() => SketchHarness.Field<bool>(tile, "_isClickable"), 600), SketchHarness.Dump());
                 Assert.NotNull(fresh.GetTexture());
+
+                // Two tiles handed one mesh whose picture the server has not: the first fetches it, the second waits on that fetch.
+                var other = Player.Commands.FindPath(SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/AddPrimitiveSolidPanel/Content/Mesh_dceb7fdd-c735-4e9e-aaf9-676a7bb8700d")
+                    .GetComponent<StereoView_PrimitiveFakeDraggableItemUI>();
+                var unpictured = new CyneRa.Legacy.DataModelMesh { uniqueID = "no-picture" };
+                tile.InitMeshData(unpictured);
+                other.InitMeshData(unpictured);
+                Assert.True(EngineLoop.RunUntil(() => SketchHarness.Field<bool>(tile, "_isClickable") && SketchHarness.Field<bool>(other, "_isClickable"), 600), SketchHarness.Dump());
+                Assert.Null(unpictured.GetTexture());
             }
             finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
         }

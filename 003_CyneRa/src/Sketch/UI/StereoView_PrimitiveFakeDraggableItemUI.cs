@@ -130,10 +130,21 @@ namespace Sketch.UI
             }
 
             // Another tile is already downloading this mesh's texture; this tile is updated
-            // through onTextureChangedE when it arrives, so it just exits.
+            // through onTextureChangedE when it arrives, and waits for that download to end so a
+            // failed one does not leave it loading.
             if (meshData.isTextureRequestRunning)
             {
+                yield return new WaitWhile(() => meshData.isTextureRequestRunning);
                 _fetchMeshThumbnailCoroutine = null;
+                if (_targetMeshData == meshData)
+                {
+                    _isWaitingForImageData = false;
+                    RefreshLoadingState();
+                }
+                else if (_isWaitingForImageData)
+                {
+                    _fetchMeshThumbnailCoroutine = StartCoroutine(FetchMeshThumbnail());
+                }
                 yield break;
             }
 
