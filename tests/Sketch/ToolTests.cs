@@ -211,6 +211,21 @@ namespace Tests.Sketch
             finally { Tests.LegacySocial.LegacyScenes.Stop(server); }
         }
 
+        // A tile configured again for another mesh runs only that mesh's insert on a click.
+        [Fact]
+        public void APrimitiveTileConfiguredAgainInsertsOnlyItsLastMeshOnAClick()
+        {
+            SketchHarness.OpenNewSketch();
+            SketchHarness.ToolButton(SketchStateType.AddPrimitiveSolid);
+            var tile = Player.Commands.FindPath(SketchHarness.Canvas + "StereoView/ToolBarLeft/SideDrawer/AddPrimitiveSolidPanel/Content/Mesh_b62bcad7-6f4b-4a87-a035-620fb84134bf")
+                .GetComponent<StereoView_PrimitiveFakeDraggableItemUI>();
+            var inserted = new System.Collections.Generic.List<string>();
+            tile.ConfigureEventData((_, id) => inserted.Add(id), "first");
+            tile.ConfigureEventData((_, id) => inserted.Add(id), "second");
+            SketchHarness.ClickUI(tile.gameObject);
+            Assert.Equal(new[] { "second" }, inserted);
+        }
+
         [Fact]
         public void TheTextToolPlacesTheTypedTextAsASolidOfItsGlyphsWhichTypingThenChanges()
         {

@@ -258,8 +258,10 @@ namespace Sketch.UI
                 _localEventTrigger.triggers.Add(localEvent);
             }
 
-            // The click check happens when the click fires, not when it is registered, so
-            // listeners added while loading begin working once loading ends.
+            // The click check happens when the click fires, not when it is registered, so a
+            // listener added while loading begins working once loading ends. A tile configured
+            // again drops its earlier listener, so a click inserts only the last mesh ID.
+            localEvent.callback.RemoveAllListeners();
             localEvent.callback.AddListener((eventData) =>
             {
                 if (!_isClickable)
