@@ -82,6 +82,17 @@ namespace Tests.LegacySocial
                 SmartLocalization.LanguageManager.Instance.ChangeLanguage(language);
             }
         }
+        /// <summary>A design made earlier in the day whose daily tasks (five hours of them left) are listed counts for them; one made before
+        /// they began, a day before they end, does not.</summary>
+        [Fact]
+        public void ADesignMadeSinceTheDailyTasksBeganCountsForThem()
+        {
+            LegacyScenes.LoginOnline();
+            var todo = TODOList.Instance;
+            Assert.True(EngineLoop.RunUntil(() => todo.tasks != null, 300));
+            Assert.True(todo.WasCreatedThisTODOAssignment(DateTime.Now.AddHours(-6)));
+            Assert.False(todo.WasCreatedThisTODOAssignment(DateTime.Now.AddHours(-20)));
+        }
         /// <summary>A user who has not finished onboarding (as one made in the app) gets the shipped training tasks; a like, a follow and the
         /// basic training (the path's reward card calls DidBasicTraining) each bring their popup and reward, and the last brings the daily tasks.</summary>
         [Fact]

@@ -470,13 +470,13 @@ namespace CyneRa.Legacy
         }
 
         /// <summary>
-        /// Estimates when the current assignment began as now minus the time remaining; as written
-        /// this is the expiry instant, so only records created after it count.
+        /// Estimates when the current daily assignment began as a day before its expiry (now plus
+        /// the time remaining), so only records created since then count.
         /// </summary>
         public bool WasCreatedThisTODOAssignment(DateTime createdAt)
         {
             float diff = expiresAt - Time.realtimeSinceStartup;
-            var lastUpdateAt = DateTime.Now.Subtract(TimeSpan.FromSeconds(diff));
+            var lastUpdateAt = DateTime.Now.Add(TimeSpan.FromSeconds(diff)).AddDays(-1);
             return hasExpiry && createdAt > lastUpdateAt;
         }
 
