@@ -104,6 +104,27 @@ namespace Tests.Planet
             Assert.Equal(50, PlayerPrefs.GetInt("PlanetCollab_PlayerPref_RenderScalePercentage"));
         }
 
+        // A planet's settings with fractional values (its reset position, where the player is spawned, and its gravity) read the
+        // same on a device whose culture writes a comma for the decimal point.
+        [Fact]
+        public void APlanetsFractionalSettingsReadTheSameUnderACommaDecimalCulture()
+        {
+            using var server = PlanetSceneFixture.PlanetServer();
+            PlanetSceneFixture.Planet(server).settings["PlayerControl_ResetPosition"] = "1.5_10.25_-2";
+            PlanetSceneFixture.Planet(server).settings["PlayerControl_Gravity_y"] = "-9.5";
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var scene = PlanetSceneFixture.LoadAndInit();
+                Assert.True(EngineLoop.RunUntil(() => scene.Saw("PlanetCollab_TrySpawnLocalPlayer"), 3600), PlanetSceneFixture.Errors());
+                Assert.Equal(new Vector3(1.5f, 10.25f, -2f), ((CyneRa.PlanetCollabScene.PlanetPlayerControlSystem.PlanetCollabPlayerSpawnRequest)scene.Events.First(e => e.Name == "PlanetCollab_TrySpawnLocalPlayer").Data).position);
+                Assert.True(scene.Board.TryGetData("PlanetCollab_CurrentPlanetConfigSettings", out var settings));
+                Assert.Equal(-9.5f, ((CyneRa.Common.DataModels.PlanetCollabConfigSettings)settings).PlayerControl_Gravity_y);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
             [Fact]
         public void WithNoLobbyInThePlanetSummaryTheInitJoinsTheFishNetModulesDefaultLobby()
         {

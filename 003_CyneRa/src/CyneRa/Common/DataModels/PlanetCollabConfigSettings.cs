@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using UnityEngine;
 using DataModel;
@@ -373,8 +374,9 @@ namespace CyneRa.Common.DataModels
         }
         
         /// <summary>
-        /// Same approach as TryGetIntValue. Parsing uses the current culture, so "9.81" may fail or
-        /// misread where the comma is the decimal separator.
+        /// Same approach as TryGetIntValue, but the value (text or number) is written and read in
+        /// the invariant culture, so "9.81" reads the same where the comma is the decimal
+        /// separator; a stored null reads as no value.
         /// </summary>
         private bool TryGetFloatValue(in Dictionary<string, object> serverDatas, string key, out float retValue)
         {
@@ -385,7 +387,7 @@ namespace CyneRa.Common.DataModels
                 return false;
             }
 
-            return float.TryParse(orgValue.ToString(), out retValue);
+            return float.TryParse(Convert.ToString(orgValue, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out retValue);
         }
         
         /// <summary>
@@ -417,9 +419,9 @@ namespace CyneRa.Common.DataModels
                 return false;
             }
 
-            if (float.TryParse(splitedArray[0], out float tempX)
-                && float.TryParse(splitedArray[1], out float tempY)
-                && float.TryParse(splitedArray[2], out float tempZ))
+            if (float.TryParse(splitedArray[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float tempX)
+                && float.TryParse(splitedArray[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float tempY)
+                && float.TryParse(splitedArray[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float tempZ))
             {
                 retValue = new Vector3(tempX, tempY, tempZ);
                 return true;
