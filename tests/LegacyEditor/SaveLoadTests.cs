@@ -178,5 +178,15 @@ namespace Tests.LegacyEditor
                                  global::DataModel.UndoRedoType.ColorChange, global::DataModel.UndoRedoType.Group },
                          stored.undoList.Select(h => h.actionType));
         }
+
+        /// <summary>A design's app version checked against the lowest valid one part by part: a newer two-part version passes an older
+        /// three-part one, and a version with a part more than an equal one passes it.</summary>
+        [Fact]
+        public void ADesignsAppVersionIsCheckedPartByPart()
+        {
+            Assert.True(DesignInfo.CheckIfVersionValid("v4.10", "v4.8.2"));
+            Assert.False(DesignInfo.CheckIfVersionValid("v4.8.2", "v4.10"));
+            Assert.True(DesignInfo.CheckIfVersionValid("4.8.0", "4.8"));
+        }
     }
 }

@@ -1616,24 +1616,32 @@ namespace CyneRa.Legacy
         }
 
         /// <summary>
-        /// All non-digit characters are stripped, and the remaining digits are compared as one
-        /// integer. For example, "1.10.2" becomes 1102 and "1.9.9" becomes 199.
+        /// All characters but digits and dots are stripped, and the versions are compared part by
+        /// part as integers, a missing part counting as 0. For example, "1.10" is newer than "1.9.9".
         /// </summary>
         public static bool CheckIfVersionValid(string designInfoVersion, string validVersion)
         {
             if (designInfoVersion != null && designInfoVersion.Length > 0 && validVersion != null && validVersion.Length > 0)
             {
-                designInfoVersion = new string(designInfoVersion.Where(c => char.IsDigit(c)).ToArray());
-                validVersion = new string(validVersion.Where(c => char.IsDigit(c)).ToArray());
+                string[] designParts = new string(designInfoVersion.Where(c => char.IsDigit(c) || c == '.').ToArray()).Split('.');
+                string[] validParts = new string(validVersion.Where(c => char.IsDigit(c) || c == '.').ToArray()).Split('.');
 
-                int minVersion = 0;
-                int designVersion = 0;
-                // Empty strings, null, digit-free input, or more digits than fit in an int all
-                // return false.
-                if (Int32.TryParse(designInfoVersion, out designVersion) && Int32.TryParse(validVersion, out minVersion))
+                for (int i = 0; i < Mathf.Max(designParts.Length, validParts.Length); i++)
                 {
-                    return designVersion >= minVersion;
+                    int minVersion = 0;
+                    int designVersion = 0;
+                    // Empty strings, null, digit-free input, an empty part, or more digits in a
+                    // part than fit in an int all return false.
+                    if ((i < designParts.Length && !Int32.TryParse(designParts[i], out designVersion)) || (i < validParts.Length && !Int32.TryParse(validParts[i], out minVersion)))
+                    {
+                        return false;
+                    }
+                    if (designVersion != minVersion)
+                    {
+                        return designVersion > minVersion;
+                    }
                 }
+                return true;
             }
 
             return false;
