@@ -142,7 +142,9 @@ namespace Tests.LegacyOther
             DesignManager.Instance.ownedDesigns.Add(hero.globalUID, hero);
             Player.Commands.Run("click SocialManagers/User Settings/buttonHero");
             Assert.True(EngineLoop.RunUntil(() => ShapeManager.Instance.isEditorEnabled && ShapeManager.Instance.GetDesign() == hero, 120), EditorScenes.Report());
-            // Hair another maker sells for 10, eyes of the user's own for 5.
+            // Hair another maker sells for 10, eyes of the user's own for 5; on the hero's record, a back another maker sells for 2, whose
+            // design isn't shown yet.
+            hero.heroData.parts.Add(new DataHeroPartSetup { meshUID = Part("back-1", MeshType.HeroBack, 2, 2, 77).uniqueID });
             Wear(Part("hair-1", MeshType.HeroHair, 10, 10, 77));
             Wear(Part("eye-1", MeshType.HeroEye, 5, 3, SocialManager.Instance.m_nUserID));
 
@@ -162,7 +164,9 @@ namespace Tests.LegacyOther
             Assert.False(panel.transform.Find("PanelRoot").gameObject.activeSelf);
             var look = Assert.Single(MeshManager.Instance.Meshes.Values, m => m.meshType == MeshType.HeroLook);
             Assert.Equal(("Space look", -1, SocialManager.Instance.m_nUserID), (look.meshName, look.cost, look.ownerID));
-            // The looks tab lists it; pressed, it is worn (its record holds no parts, as the hero's held none: the hair and eyes go).
+            // Its record holds the back itself, as no copy of it (with a design) was made.
+            Assert.Equal("back-1", DesignManager.Instance.GetDesign(look.designUid).heroData.parts.Single().meshUID);
+            // The looks tab lists it; pressed, it is worn (its record holds the back alone: the hair and eyes go).
             var cell = HeroEditor.Instance.lookScroller.GetComponentsInChildren<HeroPartButton>().Single(b => b.GetPartId == look.uniqueID);
             Player.Commands.Run("click StartRoot/HeroEditor/HeroPanel/LookPanel/LookScrollView/Grid/" + cell.name);
             Assert.True(EngineLoop.RunUntil(() => HeroEditor.Instance.displayedParts[0] == null && HeroEditor.Instance.displayedParts[1] == null, 120), EditorScenes.Report());

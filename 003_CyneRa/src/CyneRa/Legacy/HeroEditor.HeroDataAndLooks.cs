@@ -490,10 +490,6 @@ namespace CyneRa.Legacy
 
 					newPartMesh.readOnly = true;
 
-					// The look points at the copied mesh even if the design lookup below fails and
-					// the iteration is skipped.
-					newDesign.heroData.parts[i].meshUID = newPartMesh.uniqueID;
-
 					DesignInfo designInfo = null;
 
 					// The display is found under the override slot when one is set, or else under
@@ -530,6 +526,9 @@ namespace CyneRa.Legacy
 
 					newPartMesh.designUid = partDesign.globalUID;
 					partDesign.meshUid = newPartMesh.uniqueID;
+					// The look points at the copied mesh only once the copy is saved below; a part
+					// whose design is missing keeps its own mesh.
+					newDesign.heroData.parts[i].meshUID = newPartMesh.uniqueID;
 
 					newPartMesh.Save(true, true, false, true, false);
 
@@ -627,8 +626,6 @@ namespace CyneRa.Legacy
 
 					newPartMesh.readOnly = true;
 
-					newDesign.heroData.parts[i].meshUID = newPartMesh.uniqueID;
-
 					DesignInfo designInfo = null;
 
 					var designDisplay = GetPartParentTransform((int)part.mountPointOverride >= 100 ? part.mountPointOverride : mesh.meshType).GetComponentInChildren<DesignDisplay>();
@@ -663,6 +660,7 @@ namespace CyneRa.Legacy
 
 					newPartMesh.designUid = partDesign.globalUID;
 					partDesign.meshUid = newPartMesh.uniqueID;
+					newDesign.heroData.parts[i].meshUID = newPartMesh.uniqueID;
 					
 					newPartMesh.Save(true, true, false, true, false);
 					
