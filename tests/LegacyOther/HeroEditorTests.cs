@@ -330,6 +330,9 @@ namespace Tests.LegacyOther
                     Assert.True(editor.minimumPriceWarningLabel.isVisible && editor.meshPriceInput.value == "0", EditorScenes.Report());
                     LegacyScenes.Line("click " + Title + "minimumPriceWarningPanel/CloseButton");
                 }
+                // A lone minus (no number) is the minimum too.
+                LegacyScenes.Line("type " + Title + "MeshPriceInput -");
+                Assert.Equal("0", editor.meshPriceInput.value);
                 Assert.False(editor.minimumPriceWarningLabel.isVisible || editor.minimumPriceDetailPartsLabel.isVisible);
                 foreach (var line in new[] { "click " + Title + "NotForSaleButton", "type " + Title + "MeshTitleInput Spiky hair", "click " + Title + "NextButton" })
                     LegacyScenes.Line(line);

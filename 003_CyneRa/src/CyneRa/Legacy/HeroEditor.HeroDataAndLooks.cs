@@ -553,8 +553,9 @@ namespace CyneRa.Legacy
 			if(lookTitle == string.Empty)
 				lookTitle = "";
 
-			// Int32.Parse throws on empty or non-numeric price text when the look is for sale.
-			int price = notForSaleObject.activeSelf ? -1 : Int32.Parse(meshPriceInput.value);
+			// Empty or non-numeric price text counts as the minimum price, as the price field's
+			// deselect sets it.
+			int price = notForSaleObject.activeSelf ? -1 : Int32.TryParse(meshPriceInput.value, out var typedPrice) ? typedPrice : _meshMinimumPrice;
 
 			var partsDesign = ShapeManager.Instance.GetDesign();
 

@@ -296,15 +296,15 @@ namespace CyneRa.Legacy
                 try
                 {
                     // The empty check runs first, so int.Parse never sees an empty string here.
-                    // Text that is not a number throws FormatException, which this try does not
-                    // catch.
+                    // Text that is not a number (a lone minus) or too large a number is reset to
+                    // the minimum below.
                     if (meshPriceInput.value == string.Empty || int.Parse(meshPriceInput.value) < 0 || (_meshMinimumPrice > 0 && int.Parse(meshPriceInput.value) < _meshMinimumPrice))
                     {
                         meshPriceInput.value = _meshMinimumPrice.ToString();
                         ShowMinimumPriceWarning();
                     }
                 }
-                catch (OverflowException)
+                catch (Exception e) when (e is OverflowException || e is FormatException)
                 {
                     meshPriceInput.value = _meshMinimumPrice.ToString();
                 }
