@@ -161,6 +161,21 @@ namespace Tests.LegacyEditor
             Assert.False(ReferenceManagerStart.Instance.blockSizePanel.activeInHierarchy);
         }
 
+        /// <summary>The blocks' destroy button turns the destroy mode on, and the place button turns it off.</summary>
+        [Fact]
+        public void TheDestroyAndPlaceButtonsTurnTheDestroyModeOnAndOff()
+        {
+            EditorScenes.Open();
+            var clickType = typeof(EventManager).GetField("clicktype", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            foreach (var (name, destroy) in new[] { ("ButtonDestroy", true), ("ButtonPlace", false) })
+            {
+                var button = new GameObject(name).AddComponent<EventManager>();
+                clickType.SetValue(button, EventManager.enuClickType.SetBlockerMode);
+                button.OnClick();
+                Assert.Equal(destroy, World.Instance.modifyTerrain.destroyMode);
+            }
+        }
+
         [Fact]
         public void ASelectedShapeFlipsByTheMenuAndTheFlipIsUndone()
         {

@@ -966,14 +966,14 @@ namespace CyneRa.Legacy
                     SelectedGalleryItem.Instance.CancelComment();
                     break;
                 case enuClickType.SetBlockerMode:
-                    // ButtonPlace sets destroyMode to true and ButtonDestroy sets it to false.
+                    // ButtonPlace sets destroyMode to false and ButtonDestroy sets it to true.
                     if (this.name == "ButtonPlace")
                     {
-                        Singleton<World>.Instance.modifyTerrain.destroyMode = true;
+                        Singleton<World>.Instance.modifyTerrain.destroyMode = false;
                     }
                     else if (this.name == "ButtonDestroy")
                     {
-                        Singleton<World>.Instance.modifyTerrain.destroyMode = false;
+                        Singleton<World>.Instance.modifyTerrain.destroyMode = true;
                     }
                     break;
                 case enuClickType.Buy:
