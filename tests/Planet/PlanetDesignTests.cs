@@ -120,6 +120,36 @@ namespace Tests.Planet
             Assert.Equal("pd-2", UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Single().PlanetDesignInfo.planetDesignUID);
         }
 
+        // J70: a flat design (its shape without depth on one axis) in the edit state's scale mode keeps a scale on every axis:
+        // its flat axis is scaled as its others are.
+        [Fact]
+        public void AFlatDesignInTheScaleModeKeepsItsScaleOnEveryAxis()
+        {
+            using var server = PlanetSceneFixture.PlanetServer(keepDesigns: true);
+            PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
+            PlanetSceneFixture.Environment();
+            PlanetSceneFixture.SignIn();
+            // alan's tower's cube, flattened to a square.
+            var square = Tests.LegacyEditor.EditorScenes.Cube("b62bcad7-6f4b-4a87-a035-620fb84134bf");
+            square.vertices = square.vertices.Select(v => new Vector3(v.x, v.y, 0f)).ToArray();
+            square.GenerateSplitMesh();
+            var scene = PlanetSceneFixture.EnterFromHome();
+            scene.ContinueTutorial(0.1f);
+            PlanetDesignObject placed = null;
+            Assert.True(EngineLoop.RunUntil(() => (placed = UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().SingleOrDefault()) != null && placed.CurrentState is PlanetDesignObject_Display, 600, 0.1f), PlanetSceneFixture.Errors());
+            var flat = placed.GetComponentInChildren<MeshFilter>().sharedMesh.bounds.size;
+            Assert.Contains(0f, new[] { flat.x, flat.y, flat.z });
+
+            // As the inspection's edit button and the edit view's scale button send them.
+            scene.External.NotifyEvent("PlanetCollab_OnChangeGameState", new CustomEventData { CustomStringData = "PlanetGameState_ModifyDesign", GenericData = placed.gameObject });
+            EngineLoop.RunFor(1f, 0.1f);
+            Assert.Equal("PlanetGameState_ModifyDesign", scene.GameState);
+            scene.External.NotifyEvent("PlanetCollab_Planet_ModifyDesignSwapTool", 0);
+            EngineLoop.RunFor(1f, 0.1f);
+            var scale = placed.transform.localScale;
+            Assert.True(scale.x > 0f && scale.x == scale.y && scale.y == scale.z, scale.ToString());
+        }
+
         // J70: a placement the planet's list holds with fractional values (as another player's device stored it) reads back
         // the same on a device whose culture writes a comma for the decimal point.
         [Fact]

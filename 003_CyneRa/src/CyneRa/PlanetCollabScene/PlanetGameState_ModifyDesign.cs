@@ -165,18 +165,18 @@ namespace CyneRa.PlanetCollabScene
             switch (_currentSubState)
             {
                 case SubState.Scale:
-                    Vector3 dim = _meshFilterInfo.sharedMesh.bounds.size;
-                    Vector3 lsca = Vector3.Scale(dim, _meshFilterInfo.transform.lossyScale);
+                    Vector3 lsca = _meshFilterInfo.transform.lossyScale;
                     Vector3 referenceObjectScale =
                         DesignScaleHelper.LimitObjectScaleWithReferenceObjectWithStandardScale(_meshFilterInfo, _referenceObjectRenderer, _designNormalizeScale, _designNormalizeScale);
                     
-                    // The UI value is the lossy size divided by the reference-derived base size,
-                    // rounded to two decimals (×100, round, ÷100) and clamped to the design scale
-                    // range. Example: lossy 3.0, mesh 1.0, reference 1.5, standard 1.0 gives 2.00,
-                    // then clamped.
-                    value.x = Mathf.Clamp(Mathf.Round(lsca.x / (dim.x * referenceObjectScale.x * _standardScale) * _verticalOffset)/_verticalOffset, _designMinScale, _designMaxScale);
-                    value.y = Mathf.Clamp(Mathf.Round(lsca.y / (dim.y * referenceObjectScale.y * _standardScale) * _verticalOffset)/_verticalOffset, _designMinScale, _designMaxScale);
-                    value.z = Mathf.Clamp(Mathf.Round(lsca.z / (dim.z * referenceObjectScale.z * _standardScale) * _verticalOffset)/_verticalOffset, _designMinScale, _designMaxScale);
+                    // The UI value is the lossy scale divided by the reference-derived base scale
+                    // (the mesh size cancels out of size over base size, so an axis on which the
+                    // mesh is flat divides no zero by zero), rounded to two decimals (×100, round,
+                    // ÷100) and clamped to the design scale range. Example: lossy 3.0, reference
+                    // 1.5, standard 1.0 gives 2.00, then clamped.
+                    value.x = Mathf.Clamp(Mathf.Round(lsca.x / (referenceObjectScale.x * _standardScale) * _verticalOffset)/_verticalOffset, _designMinScale, _designMaxScale);
+                    value.y = Mathf.Clamp(Mathf.Round(lsca.y / (referenceObjectScale.y * _standardScale) * _verticalOffset)/_verticalOffset, _designMinScale, _designMaxScale);
+                    value.z = Mathf.Clamp(Mathf.Round(lsca.z / (referenceObjectScale.z * _standardScale) * _verticalOffset)/_verticalOffset, _designMinScale, _designMaxScale);
                     
                     // Each axis of the base scale is floored at 1e-06 so a zero reference or
                     // standard scale never yields a zero local scale.
