@@ -96,6 +96,12 @@ namespace Tests.LegacyOther
                 Assert.False(kit.mazeAvatar.gameObject.activeSelf);
                 EngineLoop.RunFor(1f);
                 Assert.True(kit.mazeAvatar.gameObject.activeSelf && kit.mazeAvatar.transform.position == start, kit.mazeAvatar.transform.position.ToString());
+                // Walked off the start's other side, he falls and, fallen far, is back at the start too.
+                Lines("hold A 0.1");
+                EngineLoop.RunFor(0.1f);
+                Player.Commands.Tick();
+                EngineLoop.RunFor(4f);
+                Assert.True(kit.mazeAvatar.transform.position == start, kit.mazeAvatar.transform.position.ToString());
                 // Back to making it, its items chosen in turn (a timer, a button, a person), each put on the floor: each is the one chosen last.
                 Lines("click StartRoot/gameBackToEditButton");
                 foreach (var (item, x) in new[] { ("Timer", 1000), ("Button", 1040), ("Person", 1080) })

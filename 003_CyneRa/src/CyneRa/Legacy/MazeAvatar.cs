@@ -429,8 +429,8 @@ namespace CyneRa.Legacy
                     MasterAudio.PlaySoundAndForget(DieFallCharacterSoundName);
                     _playedDieFall = true;
                 }
-                // At z = 20 below, the fall counts as a death. Only a MazeMaker active game is
-                // restarted here.
+                // At z = 20 below, the fall counts as a death. Only a MazeMaker or GameKit active
+                // game is restarted here.
                 if (base.transform.position.z > 20f)
                 {
                     _m_velocity = Vector3.zero;
@@ -440,7 +440,14 @@ namespace CyneRa.Legacy
                     _anim.SetFloat("vely", 0f);
                     MasterAudio.StopAllOfSound("Falling");
                     _playedDieFall = false;
-                    (GameMaker.Instance.ActiveGame as MazeMaker)?.RestartMaze();
+                    if (GameMaker.Instance.ActiveGame is GameKit)
+                    {
+                        (GameMaker.Instance.ActiveGame as GameKit).RestartGame();
+                    }
+                    else
+                    {
+                        (GameMaker.Instance.ActiveGame as MazeMaker)?.RestartMaze();
+                    }
                 }
                 // Exponential smoothing of horizontal speed: with 0.98, each frame adds 2% of the
                 // current speed, so brief bursts barely move it.
