@@ -75,6 +75,38 @@ namespace Tests.Planet
             Assert.Empty(player.GetComponentsInChildren<DesignDisplayFSM>(true));
         }
 
+        // J71: on a planet without custom outfits (nor random ones), a part that is a user's design (the hat) is swapped for a
+        // stock part of its slot; with none to draw, the slot stays empty and the outfit is still reported created.
+        [Fact]
+        public void OnAPlanetWithoutCustomOutfitsADesignPartWithNoStockPartToDrawIsLeftOffAndTheOutfitLoads()
+        {
+            var hero = new DesignInfo { globalUID = "H-1", title = "Me", designType = EnuDesignType.Hero };
+            hero.heroData = new DataModelHero { parts = new List<DataHeroPartSetup> { new DataHeroPartSetup { meshUID = "m-hat" } } };
+            using var server = PlanetSceneFixture.PlanetServer();
+            PlanetSceneFixture.Planet(server).settings["PlayerOutfit_EnableCustomOutfit"] = "0";
+            PlanetSceneFixture.Planet(server).settings["PlayerOutfit_AllowRandomizeOutfit"] = "0";
+            PlanetSceneFixture.BootToHome(() => Tests.FishNet.FishNetWorld.Start());
+            PlanetSceneFixture.Environment();
+            PlanetSceneFixture.SignIn();
+            lock (server.Store)
+                server.Store.designs.Add(new AppServer.Design { uid = "H-1", title = "Me", owner = 501, type = (int)EnuDesignType.Hero, created = "2024-03-01 10:00:00",
+                                                                modified = "2024-03-01 10:00:00", data = Convert.ToBase64String(hero.HeroDataToByteArray()) });
+            DesignManager.Instance.ownedDesigns.Add("H-1", hero);
+            MeshManager.Instance.AddMeshData(PartMesh("m-hat", MeshType.HeroHead, "D-2"));
+
+            ME_EventService.TriggerEvent("ME_OnInitializingSubModule", new CustomEventData(new SubModuleConfigs("PlanetCollabModuleLoader", null)));
+            Assert.True(EngineLoop.RunUntil(() => PlanetSceneFixture.Loaded(Player.PlanetCollabScene.Name), 300, 0.1f), PlanetSceneFixture.Errors());
+            var board = Player.PlanetCollabScene.Last.Board;
+            PlanetPlayerController player = null;
+            Assert.True(EngineLoop.RunUntil(() => board.TryGetData("PlanetCollab_LocalPlayerController", out var c) && (player = c as PlanetPlayerController) != null, 600, 0.1f), PlanetSceneFixture.Errors());
+            var loader = player.GetComponentInChildren<PlanetCollabOutfitLoaderFSM>(true);
+            Assert.True(EngineLoop.RunUntil(() => loader.LastLoadedOutfitID != "", 600, 0.1f), PlanetSceneFixture.Errors());
+
+            Assert.Equal("H-1", loader.LastLoadedOutfitID);
+            Assert.DoesNotContain(server.Calls("PreviewDesign"), r => r["DesignUID"] == "D-2");
+            Assert.Empty(player.transform.Find("Model/Head").Cast<Transform>());
+        }
+
         // J71: a hero design with no parts, on a planet that does not randomise outfits, loads as the plain body in the
         // design's skin colour, and the outfit is reported created.
         [Fact]

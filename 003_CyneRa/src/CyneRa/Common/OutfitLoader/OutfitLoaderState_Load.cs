@@ -852,12 +852,10 @@ namespace CyneRa.Common.OutfitLoader
                     return;
                 }
             }
-            else
-            {
-                // The countdown drops only when the part is not rolled. A rolled part with no
-                // matching mesh neither loads nor decrements.
-                TryFinishLoading();
-            }
+
+            // The countdown drops whenever no part is loaded: when the part is not rolled, and
+            // when a rolled part has no matching mesh.
+            TryFinishLoading();
         }
 
         private DataModelMesh GetRandomMeshInSlot(MeshType slot, List<DataModelMesh> avaliableMeshList)
