@@ -47,6 +47,8 @@ namespace Tests.Sketch
         public void AClickOnTheViewCubesTopFaceTurnsTheCameraToLookDown()
         {
             SketchHarness.OpenNewSketch();
+            // The cube's camera follows the 3D camera's once the orbit state runs; the click waits until it is drawn there.
+            EngineLoop.RunFor(0.1f);
             var cube = SketchCameraManager.Instance.ViewCubeManager;
             var top = SketchHarness.Field<Camera>(cube, "_viewCubeVisualCamera").WorldToScreenPoint(SketchHarness.Field<Transform>(cube, "_viewCubeVisualRoot").position + new Vector3(0f, 0.5f, 0f));
             SketchHarness.Line("mouse " + top.x + " " + top.y);
