@@ -299,7 +299,8 @@ namespace Tests.LegacyOther
                 // The hair tab's search lists the hair whose name holds the word typed; emptied, all of it again. Its make button starts a
                 // new hair in the editor.
                 LegacyScenes.Line("click " + Editor + "SlotTabs/HairTab");
-                EngineLoop.Frames(5);
+                // (Its list, the server's reply, shown, the clear cell and the four hairs: a search typed before its cells are filled, a frame after the reply, is overwritten by them.)
+                Assert.True(EngineLoop.RunUntil(() => Listed().Length == 5, 300));
                 // The hair worn is alan's: its edit button's shield covers it.
                 Assert.NotNull(GameObject.Find(Editor + "EditPartButton/Shield"));
                 string[] Listed() => editor.partScroller.GetComponentsInChildren<HeroPartButton>().Select(b => b.GetPartId).ToArray();
