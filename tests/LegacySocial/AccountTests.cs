@@ -706,7 +706,9 @@ namespace Tests.LegacySocial
             Assert.Equal("******", popup.passwordInput.label.text);
             Assert.False(popup.enterPasswordInput.gameObject.activeInHierarchy || popup.enterPasswordEmailLabel.gameObject.activeInHierarchy);
             LegacyScenes.Line("click " + account + "SubmitButton");
-            Assert.Equal("ada", LegacyScenes.WaitForCall(_server, "LoginUser").Form["username"]);
+            // (The second login request: nobody's came first.)
+            Assert.True(EngineLoop.RunUntil(() => _server.Calls("LoginUser").Count() == 2, 600));
+            Assert.Equal("ada", _server.Calls("LoginUser").Last().Form["username"]);
             Assert.True(EngineLoop.RunUntil(() => SocialManager.Instance.m_nUserID == 501 && HandleSocialEvents.Instance.isLoggedIn, 600));
         }
 

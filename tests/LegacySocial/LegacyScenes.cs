@@ -117,6 +117,15 @@ namespace Tests.LegacySocial
             Application.logMessageReceivedThreaded += (message, trace, type) => { if (message.StartsWith("[PATCH] Hello from the updater thread")) s_Updaters.Enqueue(Thread.CurrentThread); };
         }
 
+        /// <summary>Each EngineLoop.Reset also forgets an earlier start's failed HttpClient test (UnifiedHttpClient's report flag), as a new
+        /// process does: kept, every online login after a start with no server sent its HttpClientTestFailed report (each start's
+        /// PlayerPrefs, which mark it sent, are new), and a test's own e-mail request was taken for it.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void ForgetHttpClientReportOnReset()
+        {
+            EngineLoop.OnReset += () => typeof(CyneRa.Utilities.UnifiedHttpClient).GetField("doSendExceptionReport", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        }
+
         /// <summary>The app server stand-in, freshly seeded, with the app's server address pointed at it.</summary>
         public static AppServer.Server Serve()
         {
