@@ -22,7 +22,7 @@ namespace Tests.LegacyEditor
             EngineLoop.Reset();
             if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
             Errors.Clear();
-            s_HttpClientTested = false;
+            s_HttpClientTested = s_CharactersAnswered = s_CreditsAnswered = false;
             Application.logMessageReceived -= Collect;
             Application.logMessageReceived += Collect;
             Player.Scenes.Register();
@@ -34,6 +34,8 @@ namespace Tests.LegacyEditor
             Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 300));
             EngineLoop.Frames(2);
             AwaitHttpClientTest();
+            // (And the start's other requests, whose failures are logged as errors: with replies a few frames late they came after the clear.)
+            Assert.True(EngineLoop.RunUntil(() => s_CharactersAnswered && s_CreditsAnswered, 600), "the start's requests have not ended");
             Errors.Clear();
         }
 
@@ -87,6 +89,12 @@ namespace Tests.LegacyEditor
         static bool s_HttpClientTested;
 
         /// <summary>
+        /// Whether this start's characters request (SocialManager's start asks for them with itself as receiver, which has no HandleReplies: the
+        /// engine logs that as its reply is handled) and credits page download (UserSettings' start) have ended.
+        /// </summary>
+        static bool s_CharactersAnswered, s_CreditsAnswered;
+
+        /// <summary>
         /// Runs frames at the engine's pace until the start's HttpClient test has ended: with no server its refusal is logged (an
         /// exception) on the frame after HttpClient answers, which the frames do not wait for, so on a slow machine it came after a
         /// test had begun to count errors.
@@ -137,6 +145,8 @@ namespace Tests.LegacyEditor
         static void Collect(string condition, string stackTrace, LogType type)
         {
             if (condition.StartsWith("UNIFIED_HTTP - Successfully Test Finished") || condition.StartsWith("UNIFIED_HTTP - Network unavailable")) s_HttpClientTested = true;
+            if (condition == "SendMessage HandleReplies has no receiver!") s_CharactersAnswered = true;
+            if (System.Text.RegularExpressions.Regex.IsMatch(condition, @"^\[LegacyCreditsPageHandler\]: (download|credit page successfully)")) s_CreditsAnswered = true;
             if (type != LogType.Exception && type != LogType.Error) return;
             var at = (condition + "\n" + stackTrace).Split('\n').FirstOrDefault(l => System.Text.RegularExpressions.Regex.IsMatch(l, @" in .*/0\d\d_")) ?? "";
             var entry = condition.Split('\n')[0] + " " + at.Trim();
