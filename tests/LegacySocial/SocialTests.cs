@@ -106,6 +106,10 @@ namespace Tests.LegacySocial
             void Collect(string title)
             {
                 Assert.True(EngineLoop.RunUntil(() => todo.ui.currentTaskCompletePopup != null && todo.ui.currentTaskCompletePopup.taskLabel.text == title, 300));
+                // The popup opens as the task's progress is sent; that reaches the server before a person could collect (the server
+                // refuses to complete a task it has not seen done), so the reward is collected once it has.
+                var task = todo.onboardingTasks.Single(t => t.title == title);
+                Assert.True(EngineLoop.RunUntil(() => { lock (_server.Store) return _server.Store.Account("grace").taskProgress.GetValueOrDefault(task.TODOTaskId) >= task.iValue; }, 300));
                 todo.ui.currentTaskCompletePopup.getRewardButton.OnClick();
                 Assert.True(EngineLoop.RunUntil(() => todo.onboardingTasks.Single(t => t.title == title).done && todo.ui.currentTaskCompletePopup == null, 300));
             }
