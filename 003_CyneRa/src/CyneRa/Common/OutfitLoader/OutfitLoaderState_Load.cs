@@ -1062,11 +1062,12 @@ namespace CyneRa.Common.OutfitLoader
                 Debug.Log($"textureSize: {TextureData.Item3.texelSize}");
             }
 
-            // A status of 3 means the server request failed. The countdown is not decremented in
-            // that case, so the finish events do not fire.
+            // A status of 3 means the server request failed. The part still counts as finished,
+            // so it does not hold back completion.
             if (TextureData.Item2 == 3)
             {
                 Debug.LogError("[OutfitLoaderState_Load]: outfit object get data from server failed...");
+                TryFinishLoading();
                 return;
             }
             if (TextureData.Item3 != null)
