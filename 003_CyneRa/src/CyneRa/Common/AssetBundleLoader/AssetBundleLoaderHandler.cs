@@ -235,6 +235,12 @@ namespace CyneRa.Common.AssetBundleLoader
                     _assetBundleEventNotifier.NotifyEvent("LoadTextureAsyncFinish", (requestID, uid, assetName, rendererObject, tex, textAsset));
                 }
             }
+            else if (requestCaller != null && requestCaller.activeInHierarchy == true)
+            {
+                // A bundle with no such texture is reported with none, so the caller can count the
+                // part as finished.
+                _assetBundleEventNotifier.NotifyEvent("LoadTextureAsyncFinish", (requestID, uid, assetName, rendererObject, tex, (TextAsset)null));
+            }
         }
     }
 }

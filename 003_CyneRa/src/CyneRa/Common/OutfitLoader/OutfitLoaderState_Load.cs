@@ -928,8 +928,10 @@ namespace CyneRa.Common.OutfitLoader
                 // The hex-code asset must be present whenever a texture arrives, because its text
                 // is read without a null check.
                 avatarPart.ParseHexCodes(hexCodeFile.text, avatarRenderer.gameObject, this._avatarColor);
-                TryFinishLoading();
             }
+            // A load that found no texture still counts as finished, so it does not hold back
+            // completion.
+            TryFinishLoading();
         }
 
 
