@@ -178,8 +178,10 @@ namespace Tests.LegacySocial
             }
         }
 
-        [Fact]
-        public void BehindAProxyThatCannotBeResolvedWwwsTestSwitchesToTheHttpClientWhichGoesThroughTheInstallsProxy()
+        [Theory]
+        [InlineData("")]
+        [InlineData("http://")]
+        public void BehindAProxyThatCannotBeResolvedWwwsTestSwitchesToTheHttpClientWhichGoesThroughTheInstallsProxy(string scheme)
         {
             // The install's proxy, on this machine: it passes each connection on to the app server and counts them; as a proxy
             // does, it closes the app's side when the server's side ends or can't be had.
@@ -207,7 +209,7 @@ namespace Tests.LegacySocial
                 HttpClient.DefaultProxy = new WebProxy("http://nowhere.invalid:3128");
                 EngineLoop.Reset();
                 config = Path.Combine(Application.streamingAssetsPath, "Webpipeconfig.txt");
-                File.WriteAllText(config, "127.0.0.1:" + ((IPEndPoint)relay.LocalEndpoint).Port);
+                File.WriteAllText(config, scheme + "127.0.0.1:" + ((IPEndPoint)relay.LocalEndpoint).Port);
                 Player.Scenes.Register();
                 SceneManager.LoadScene(Player.Scenes.Persistent);
 

@@ -393,8 +393,8 @@ namespace CyneRa.Utilities
                         string[] hostPort = privateProxyUrl.Split(new string[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
                         if (hostPort.Length > 1)
                         {
-                            privateProxyPort = hostPort[1];
-                            privateProxyUrl = hostPort[0];
+                            privateProxyPort = hostPort[hostPort.Length - 1];
+                            privateProxyUrl = string.Join(":", hostPort, 0, hostPort.Length - 1);
                         }
                         // With no port this gives "host:", which Uri reads as the default port for
                         // the scheme.
