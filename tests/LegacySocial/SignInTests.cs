@@ -178,6 +178,21 @@ namespace Tests.LegacySocial
             }
         }
 
+        [Fact]
+        public void TheUnityWebRequestFallbackPostsAUrlEncodedFormDecodedOnce()
+        {
+            // As FormUrlEncodedContent sends "a bé", with an empty field and a field without "=".
+            var message = new HttpRequestMessage(HttpMethod.Post, _server.Address + "form") { Content = new StringContent("word=a+b%C3%A9&&flag", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded") };
+            // Sent from the engine's main thread, as the app sends its requests, so the answer comes back in a frame.
+            EngineLoop.Frame();
+            var send = UnityWebRequestFallback.GetHttpRequestMessageResponse(message);
+            Assert.True(EngineLoop.RunUntil(() => send.IsCompleted, 3000));
+
+            var form = _server.Requests.Single(r => r.Path == "/form").Form;
+            Assert.Equal("a b\u00e9", form["word"]);
+            Assert.Equal("", form["flag"]);
+        }
+
         [Theory]
         [InlineData("")]
         [InlineData("http://")]

@@ -510,13 +510,13 @@ namespace CyneRa.Utilities
                     if (message.Content != null)
                     {
                         headers = headers.Concat(message.Content.Headers.ToList()).ToList();
-                        // Each field must be "name=value"; a field without "=" throws, and values
-                        // are passed on without URL decoding.
-                        string[] fieldsValue = (await message.Content.ReadAsStringAsync()).Split('&').ToList().ToArray();
+                        // Each field is "name=value", split at its first "="; a field without "=" gets
+                        // an empty value, and names and values are URL decoded, as the form encodes them.
+                        string[] fieldsValue = (await message.Content.ReadAsStringAsync()).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).ToList().ToArray();
                         foreach (string fieldValue in fieldsValue)
                         {
-                            string[] splitFieldValue = fieldValue.Split('=');
-                            form.AddField(splitFieldValue[0], splitFieldValue[1]);
+                            string[] splitFieldValue = fieldValue.Split(new[] { '=' }, 2);
+                            form.AddField(WebUtility.UrlDecode(splitFieldValue[0]), splitFieldValue.Length > 1 ? WebUtility.UrlDecode(splitFieldValue[1]) : "");
                         }
                     }
                     request = UnityWebRequest.Post(message.RequestUri, form);
