@@ -36,13 +36,14 @@ namespace Tests.LegacySocial
 
             // The characters request waits 20 s, then 40, 80 and 160 s: four attempts, then the reply that says the
             // connection failed.
-            // (Frames and physics steps of two seconds, so the five minutes of waits pass in few frames; each frame leaves the
-            // connection tests, which go on meanwhile, a moment of real time for their answer.)
+            // (Frames and physics steps of two seconds, so the five minutes of waits pass in few frames; while a connection test,
+            // which goes on meanwhile, waits for its answer, frames of a tenth of a second, so that its 20 s limit leaves the answer
+            // real time: on a loaded machine the ten frames of two seconds passed before it came, and the app went offline.)
             SocialManager.Instance.AppGetMECharacters(SocialManager.Instance.gameObject);
             Time.maximumDeltaTime = Time.fixedDeltaTime = 2f;
             try
             {
-                for (int i = 0; i < 300 && SocialManager.IsConnectedToInternet; i++) { EngineLoop.Frame(2f); System.Threading.Thread.Sleep(20); }
+                for (float end = Time.time + 600f; Time.time < end && SocialManager.IsConnectedToInternet;) { EngineLoop.Frame(SocialManager.Instance.connectionTestURLs.Count > 0 ? 0.1f : 2f); System.Threading.Thread.Sleep(20); }
                 Assert.False(SocialManager.IsConnectedToInternet);
             }
             finally { Time.maximumDeltaTime = 1f / 3f; Time.fixedDeltaTime = 0.02f; silent.Stop(); }
