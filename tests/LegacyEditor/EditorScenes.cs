@@ -61,7 +61,10 @@ namespace Tests.LegacyEditor
             Errors.Clear();
         }
 
-        /// <summary>The Player's offline sign-in of a new local user; with a data folder, on the same device as an earlier session.</summary>
+        /// <summary>
+        /// The Player's offline sign-in of a new local user; with a data folder, on the same device as an earlier session, whose remembered
+        /// login the app signs in by itself (a login typed meanwhile was a second sign-in beside the app's own).
+        /// </summary>
         public static void SignIn(string persistentDataPath = null)
         {
             EngineLoop.Reset();
@@ -78,9 +81,10 @@ namespace Tests.LegacyEditor
             Assert.True(EngineLoop.RunUntil(() => LoginManager.Instance != null && LoginManager.Instance.hasStarted && ReferenceManagerStart.Instance != null, 3000));
             EngineLoop.Frames(30);
             const string login = "Cameras/LoginScreenCamera/LoginUI/";
-            foreach (var line in new[] { "click " + login + "LoginOptionsPanel/LoginButton", "type " + login + "LoginUserPanel/DesktopSection/UsernameInput maker", "type " + login + "LoginUserPanel/DesktopSection/PasswordInput maker-pw" })
-                Player.Commands.Run(line);
-            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900));
+            if (PlayerPrefs.GetInt("AutoLogin") != 1)
+                foreach (var line in new[] { "click " + login + "LoginOptionsPanel/LoginButton", "type " + login + "LoginUserPanel/DesktopSection/UsernameInput maker", "type " + login + "LoginUserPanel/DesktopSection/PasswordInput maker-pw" })
+                    Player.Commands.Run(line);
+            Assert.True(EngineLoop.RunUntil(() => ReferenceManagerEditor.Instance != null && ReferenceManagerEditor.Instance.hasStarted, 900), Report());
             EngineLoop.RunFor(2f);
             AwaitHttpClientTest();
         }
