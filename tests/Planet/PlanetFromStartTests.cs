@@ -69,7 +69,8 @@ namespace Tests.Planet
                 Lines(@"type PopupCanvas/HomeToPlanetConfirmPopup/planetCodeInputField 3_ME_CLASS1
                         click PopupCanvas/HomeToPlanetConfirmPopup/yesButton
                         wait 30");
-                Assert.Equal("TutorialView", Views);
+                // (The planet's room comes over the lobby's sockets in real time: on a loaded machine it was still loading after the 30 s.)
+                Assert.True(Answered(() => Views == "TutorialView"), Views);
                 Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<PlanetDesignObject>().Count(d => d.CurrentState is PlanetDesignObject_Display));
                 // alan's hair (a design, with its own collider on the hero's body) met the portal too: the second code popup, hidden
                 // in the queue until then, shows now; its No lets the queue go on (the leave popup waits behind it).
